@@ -1,0 +1,9 @@
+namespace Connecter
+{
+    public enum AddOrUpdateEntryInListResult
+    {
+        Added,
+        Updated,
+        SkippedDuplicate
+    }
+}

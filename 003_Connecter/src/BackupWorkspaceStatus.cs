@@ -1,0 +1,9 @@
+namespace Connecter
+{
+    public enum BackupWorkspaceStatus
+    {
+        None,
+        Successful,
+        Failed
+    }
+}

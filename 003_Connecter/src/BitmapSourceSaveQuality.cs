@@ -1,0 +1,10 @@
+namespace Connecter
+{
+    public enum BitmapSourceSaveQuality
+    {
+        Low,
+        Mid,
+        High,
+        VeryHigh
+    }
+}

@@ -1,0 +1,10 @@
+namespace Connecter.Composition
+{
+    /// <summary>
+    /// Lets a part set itself up differently when loaded by a designer.
+    /// </summary>
+    public interface IDesignTimeAware
+    {
+        void DesignTimeInitialization();
+    }
+}

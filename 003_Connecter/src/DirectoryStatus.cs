@@ -1,0 +1,10 @@
+namespace Connecter
+{
+    public enum DirectoryStatus
+    {
+        None,
+        Found,
+        MissingFromFS,
+        NotAccessible
+    }
+}

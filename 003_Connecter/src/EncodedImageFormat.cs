@@ -1,0 +1,9 @@
+namespace Connecter
+{
+    public enum EncodedImageFormat
+    {
+        None,
+        Jpg,
+        Png
+    }
+}

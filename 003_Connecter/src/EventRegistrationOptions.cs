@@ -1,0 +1,8 @@
+namespace Connecter
+{
+    public enum EventRegistrationOptions
+    {
+        None,
+        OneTime
+    }
+}

@@ -1,0 +1,9 @@
+namespace Connecter
+{
+    public enum GroupCollapseOptions
+    {
+        NotCollapsable,
+        CollapsedByDefault,
+        ExpandedByDefault
+    }
+}

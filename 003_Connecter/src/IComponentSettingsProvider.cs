@@ -1,0 +1,7 @@
+namespace Connecter
+{
+    public interface IComponentSettingsProvider : ISettingsProvider
+    {
+        void Initialize(string componentName);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Connecter
+{
+    public interface IContainCreatedAt
+    {
+        DateTime CreatedAt { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows.Media.Imaging;
+
+namespace Connecter
+{
+    public interface IContainImage
+    {
+        BitmapSource Image { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Connecter
+{
+    public interface IContainName
+    {
+        string Name { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Connecter
+{
+    public interface IContainTitle
+    {
+        string Title { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Connecter
+{
+    public interface ICustomEnumType
+    {
+        IEnumerable<ICustomEnumValue> Values { get; }
+    }
+}

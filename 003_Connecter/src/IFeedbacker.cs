@@ -1,0 +1,8 @@
+namespace Connecter
+{
+    public interface IFeedbacker
+    {
+        void Open();
+        void OpenForCrashReport();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Connecter
+{
+    public interface IIndexable
+    {
+        int Index { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Connecter
+{
+    public interface INotificationAction
+    {
+        string Name { get; }
+        bool RemoveNotificationOnExecute { get; }
+        void Execute();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Connecter
+{
+    public interface IOrderable
+    {
+        double OrderingPriority { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Connecter
+{
+    public interface ISelectable
+    {
+        bool IsSelected { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Connecter.Input
+{
+    public interface IKeyDownInputHandler
+    {
+        /// <summary>
+        /// Returns true when the event was handled.
+        /// </summary>
+        bool KeyDown(KeyInputEvent keyInputEvent);
+    }
+}

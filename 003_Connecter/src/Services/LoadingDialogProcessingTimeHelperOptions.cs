@@ -1,0 +1,7 @@
+namespace Connecter.Services
+{
+	public class LoadingDialogProcessingTimeHelperOptions
+	{
+		public bool ShowHours { get; set; }
+	}
+}

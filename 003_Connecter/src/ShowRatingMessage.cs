@@ -1,0 +1,11 @@
+namespace Connecter
+{
+	public sealed class ShowRatingMessage
+	{
+		public bool IsNeverShowAgainVisible { get; private set; }
+		public ShowRatingMessage(bool isNeverShowAgainVisible)
+		{
+			this.IsNeverShowAgainVisible = isNeverShowAgainVisible;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace sybelio.IO
+{
+    /// <summary>
+    /// Returned by enumeration callbacks to end the enumeration early.
+    /// </summary>
+    public enum EnumerationAction
+    {
+        Continue,
+        Stop
+    }
+}

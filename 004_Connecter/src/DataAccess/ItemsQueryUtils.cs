@@ -1,0 +1,92 @@
+using Connecter.Model.BusinessObjects;
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using Connecter.IO;
+using System.Linq.Expressions;
+using sybelio.IO;
+using sybelio;
+using sybelio.Linq;
+
+namespace Connecter.DataAccess
+{
+    public static class ItemsQueryUtils
+    {
+        private const string PreviewExitstForItemQueryText = "SELECT EXISTS(SELECT ID FROM Previews WHERE Item_ID={0} LIMIT 1)";
+
+        public static bool HasPreviews(DbContext context, long itemID)
+        {
+            // IDs below 1 are treated as having no previews, so the database is never queried for
+            // them.
+            if (itemID < 1)
+            {
+                return false;
+            }
+
+            // itemID is a long inserted by string.Format, so the SQL text carries only digits;
+            // SQLite returns EXISTS as 0 or 1, read here as bool.
+            var q = context.Database.SqlQuery<bool>(string.Format(PreviewExitstForItemQueryText, itemID));
+
+            return q.First();
+        }
+
+
+        #region Query attributes
+
+        public static IEnumerable<ItemAttribute> FindAttributes(IItemAttributesDataProvider provider, FilePath itemPath)
+        {
+            var q = provider.Find(a => a.FullPathEnc == itemPath.FullPathEnc);
+
+            return q;
+        }
+
+        public static IEnumerable<ItemAttribute> FindAttributes(IItemAttributesDataProvider provider, FilePath itemPath, int attribute)
+        {
+            return provider.Find(a => a.FullPathEnc == itemPath.FullPathEnc && a.Attribute == attribute);
+        }
+
+        public static IEnumerable<ItemAttribute> FindAttributesFromRepository(IItemAttributesDataProvider provider, DirectoryPath repositoryPath, bool includeSubfolders, FilesFilter itemsIncludeFilter)
+        {
+            string repositoryFullPathEnc = repositoryPath.FullPathEnc;
+
+            IEnumerable<ItemAttribute> attributes;
+
+            if (!includeSubfolders)
+            {
+                attributes = provider.Find(a => a.DirectoryFullPathEnc == repositoryFullPathEnc);
+            }
+            else
+            {
+                // StartsWith also matches sibling folders whose path begins with the same text,
+                // not just subfolders.
+                attributes = provider.Find(a => a.DirectoryFullPathEnc.StartsWith(repositoryFullPathEnc));
+            }
+            
+            // A null filter means no file filtering; the provider result is returned as is.
+            if (itemsIncludeFilter == null)
+            {
+                return attributes;
+            }
+
+            // The file filter runs in memory after the provider query, and ToArray evaluates it
+            // once so callers don't repeat it.
+            var filteredAttributes = attributes.Where(a => itemsIncludeFilter.ContainsFile(a.FileName)).ToArray();
+
+            return filteredAttributes;
+        }
+
+        public static IEnumerable<ItemAttribute> FindAttributes(IItemAttributesDataProvider provider, IEnumerable<IBaseItem> items)
+        {
+            var itemPathsArray = items.Select(i => i.FilePath.FullPathEnc).ToArray();
+
+            // Builds one "path in list" predicate so all items are matched in a single provider
+            // query; an empty item list gives an empty path array.
+            var predicate = ExpressionsUtils.GetWhereInExpression<ItemAttribute, string>(attr => attr.FullPathEnc, itemPathsArray);
+
+            return provider.Find(predicate);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,20 @@
+using System.Linq;
+
+namespace Connecter.Components.AutoAssignPreviews
+{
+	internal class DefaultMatchPattern : MatchPattern
+	{
+		/// <summary>
+		/// Matches any name through one WordChar entry; nothing more can be appended.
+		/// </summary>
+		public DefaultMatchPattern()
+			: base(new PatternEntryType[] { PatternEntryType.WordChar })
+		{
+			var descr =
+				PatternEntryDescriptors.Descriptors.First(
+					d => d.EntryType == PatternEntryType.WordChar);
+
+			Append(descr, string.Empty);
+		}
+	}
+}

@@ -1,0 +1,20 @@
+namespace Connecter.Components.Feedbacker
+{
+	/// <summary>
+	/// Serialized into the data file, and property names are the JSON keys.
+	/// </summary>
+	internal class UserInfo
+	{
+		public string Name
+		{
+			get;
+			set;
+		}
+
+		public string Email
+		{
+			get;
+			set;
+		}
+	}
+}

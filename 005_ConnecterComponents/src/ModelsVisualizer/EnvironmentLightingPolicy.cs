@@ -1,0 +1,31 @@
+using System.Linq;
+using Connecter.Components.ModelsVisualizer.PBR;
+
+namespace Connecter.Components.ModelsVisualizer
+{
+    /// <summary>
+    /// Decides whether HDR environment lighting can be used.
+    /// </summary>
+    internal static class EnvironmentLightingPolicy
+    {
+        /// <summary>
+        /// determines if HDR lighting can be used or not
+        /// </summary>
+        /// <returns>true if HDR lighting can be used</returns>
+        public static bool CanUseHDRLighting()
+        {
+            // An explicit Enabled or Disabled setting wins. Any other mode falls through to the
+            // GPU check.
+            if (PBRDefaultRenderingSettings.EnvironmentLightingMode == EnvironmentLightingMode.Enabled)
+                return true;
+
+            if (PBRDefaultRenderingSettings.EnvironmentLightingMode == EnvironmentLightingMode.Disabled)
+                return false;
+
+            var gpus = EnvironmentService.GetGPUInfoList();
+            // At least one GPU must report more than 512 MB, so exactly 512 fails. An empty GPU
+            // list gives false.
+            return gpus.Any(gpuInfo =>  gpuInfo.GetRAMInMB() > 512);
+        }
+    }
+}

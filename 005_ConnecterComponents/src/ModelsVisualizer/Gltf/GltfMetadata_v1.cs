@@ -1,0 +1,7 @@
+namespace Connecter.Components.ModelsVisualizer.Gltf
+{
+    internal class GltfMetadata_v1
+    {
+        public GltfAssetMetadata Asset { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using Sybelio.OpenGL;
+
+namespace Connecter.Components.ModelsVisualizer.PBR
+{
+    /// <summary>
+    /// Null-object provider: every slot type gets null, which means no default texture.
+    /// </summary>
+    internal class NoDefaultTextureProvider : IDefaultTextureProvider
+    {
+        public static readonly NoDefaultTextureProvider Instance = new NoDefaultTextureProvider();
+
+        public GlTexture2D GetDefaultTexture(PbrTextureSlotType slotType)
+        {
+            return null;
+        }
+    }
+}

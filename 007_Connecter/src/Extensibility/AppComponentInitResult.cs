@@ -1,0 +1,11 @@
+namespace Connecter.Extensibility
+{
+    /// <summary>
+    /// Discard lets a component drop out after Initialize.
+    /// </summary>
+    public enum AppComponentInitResult
+    {
+        Keep,
+        Discard
+    }
+}

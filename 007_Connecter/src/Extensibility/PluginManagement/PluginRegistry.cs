@@ -1,0 +1,7 @@
+namespace Connecter.Extensibility.PluginManagement
+{
+    internal class PluginRegistry
+    {
+        public PluginRegistryEntry[] Plugins { get; set; }
+    }
+}

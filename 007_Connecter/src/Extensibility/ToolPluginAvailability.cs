@@ -1,0 +1,12 @@
+namespace Connecter.Extensibility
+{
+    /// <summary>
+    /// NotAvailable is distinct from Disabled.
+    /// </summary>
+    public enum ToolPluginAvailability
+    {
+        Enabled,
+        Disabled,
+        NotAvailable
+    }
+}

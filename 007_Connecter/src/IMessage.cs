@@ -1,0 +1,10 @@
+namespace Connecter
+{
+    /// <summary>
+    /// Marker for commands sent through MessageBus.SendMessage.
+    /// </summary>
+    public interface IMessage
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace Connecter.IO
+{
+	/// <summary>
+	/// Handler type used by IFileSystemEventListener for item changes.
+	/// </summary>
+	public delegate void FileSystemItemChangedEventHandler(object sender, FileSystemItemChangedEventArgs args);
+}

@@ -1,0 +1,7 @@
+namespace Connecter.IO
+{
+    /// <summary>
+    /// The created and deleted handlers share FileSystemChangedEventArgs.
+    /// </summary>
+    public delegate void FileSystemItemCreatedEventHandler(object sender, FileSystemChangedEventArgs args);
+}

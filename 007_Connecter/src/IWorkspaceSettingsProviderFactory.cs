@@ -1,0 +1,10 @@
+namespace Connecter
+{
+	/// <summary>
+	/// Creates a new provider, which still needs Initialize before use.
+	/// </summary>
+	public interface IWorkspaceSettingsProviderFactory
+    {
+        IWorkspaceSettingsProvider CreateProvider();
+	}
+}

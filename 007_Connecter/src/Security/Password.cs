@@ -1,0 +1,42 @@
+#region Directives
+
+using System;
+using sybelio;
+
+#endregion
+
+namespace Connecter.Security {
+    /// <summary>
+    /// Value object used to sotre and compare a password on a record.
+    /// </summary>
+    public sealed class Password : ValueObject <Password> {
+        public Password(string encryptedPasswordString, string passwordString) {
+            if (string.IsNullOrEmpty(encryptedPasswordString)) {
+                throw new ArgumentException("encryptedPasswordString cannot be null");
+            }
+
+            if (string.IsNullOrEmpty(encryptedPasswordString)) {
+                throw new ArgumentException("value cannot be null");
+            }
+
+            Value = passwordString;
+            EncryptedValue = encryptedPasswordString;
+        }
+
+        public string Value {
+            get; private set;
+        }
+
+        public string EncryptedValue {
+            get; private set;
+        }
+
+        protected override bool EqualsCore(Password other) {
+            return string.Equals(Value, other.Value);
+        }
+
+        protected override int GetHashCodeCore() {
+            return Value != null ? Value.GetHashCode() : 0;
+        }
+    }
+}

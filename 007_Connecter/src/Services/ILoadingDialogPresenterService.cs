@@ -1,0 +1,14 @@
+namespace Connecter.Services
+{
+	/// <summary>
+	/// Creates loading dialogs bound to the UI dispatcher.
+	/// </summary>
+	public interface ILoadingDialogPresenterService
+		: IDispatcherObject<ILoadingDialogPresenterService>
+	{
+		/// <summary>
+		/// By default the dialog is shown without a border.
+		/// </summary>
+		ILoadingDialog CreateLoadingDialog(string loadingMessage, bool showBorder = false);
+	}
+}

@@ -1,0 +1,11 @@
+namespace Connecter
+{
+    public enum TagsSortMode
+    {
+        ByNameAscending,
+
+        ByNameDescending,
+
+        ByOrderingPriority
+    }
+}

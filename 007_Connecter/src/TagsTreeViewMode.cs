@@ -1,0 +1,9 @@
+namespace Connecter
+{
+    public enum TagsTreeViewMode
+    {
+        Normal,
+
+        Pinned
+    }
+}

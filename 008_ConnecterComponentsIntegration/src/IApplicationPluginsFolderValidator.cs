@@ -1,0 +1,9 @@
+using Connecter.IO;
+
+namespace Connecter.Components.Integration
+{
+	internal interface IApplicationPluginsFolderValidator
+	{
+		bool Validate(DirectoryPath directoryPath);
+	}
+}

@@ -1,0 +1,11 @@
+namespace Connecter.Components.Integration.MaxIntegration
+{
+  internal static class MaxInstegrationSettingsKeys
+  {
+    public const ushort DedicatedMaxInstanceConfig = 2;
+    /// <summary>
+    /// At 1000, well away from the small numbers used by the other keys.
+    /// </summary>
+    public const ushort DevSettings = 1000;
+  }
+}

@@ -1,0 +1,12 @@
+namespace Connecter.Components.Integration.Revit
+{
+    /// <summary>
+    /// Reply to ConvertAssetsToFamily; it carries no data.
+    /// </summary>
+    public class ConvertAssetsToFamilyResponse
+    {
+        public ConvertAssetsToFamilyResponse()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Connecter.Components.Integration.Revit
+{
+    /// <summary>
+    /// Reply to ImportAssets; it carries no data.
+    /// </summary>
+    public class ImportAssetsResponse
+    {
+        public ImportAssetsResponse()
+        {
+        }
+    }
+}

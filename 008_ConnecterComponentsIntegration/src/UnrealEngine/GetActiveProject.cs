@@ -1,0 +1,9 @@
+namespace Connecter.Components.Integration.UnrealEngine
+{
+	internal class GetActiveProject
+	{
+		public GetActiveProject()
+		{
+		}
+	}
+}

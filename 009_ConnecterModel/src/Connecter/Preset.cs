@@ -1,0 +1,5 @@
+using System.Collections.Immutable;
+
+namespace Connecter
+{
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Connecter.Model.Items
+{
+    public interface IRepositoryItemsEnumerator
+    {
+        Task StartAsync();
+    }
+}

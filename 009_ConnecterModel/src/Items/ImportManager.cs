@@ -1,0 +1,7 @@
+using Connecter.Services;
+using Connecter.IO;
+using System.ComponentModel.Composition;
+
+namespace Connecter.Model.Items
+{
+}

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Connecter.Extensibility;
+using Connecter.IO;
+using Connecter.Model.BusinessObjects;
+using Connecter.Services;
+using Connecter.Model;
+using sybelio.IO;
+
+namespace Connecter.Model.Items.ItemPreviews
+{
+    internal class RemoveAllImagePreivewsFromItemsAction : RemoveImagePreviewsActionBase
+    {
+        public RemoveAllImagePreivewsFromItemsAction(IFileSystem fileSystem, IUndoManager undoManager, IItemsManager itemsManager, IMessageDialog messageDialog, IItemPreviewsManager itemPreviewsManager, IPopupNotificationsQueue popupNotificationsQueue, IBackgroundProcessesManager backgroundProcessesManager, AddPreviewsSettingManager settings, RemoveAllImagePreviewsFromItemsParams prms, DirectoryPath tempDirectorytoStoreDeletedPreviewFiles)
+            : base(fileSystem, itemsManager, itemPreviewsManager, settings, tempDirectorytoStoreDeletedPreviewFiles)
+        {
+            this.mUndoManager                = undoManager;
+            this.mMessageDialog              = messageDialog;
+            this.mPopupNotificationsQueue    = popupNotificationsQueue;
+            this.mBackgroundProcessesManager = backgroundProcessesManager;
+            this.mParams                   = prms;
+            mCancellationTokenSource = new CancellationTokenSource();
+            mCancellationToken       = mCancellationTokenSource.Token;
+            // The caption follows the option: "Delete" for DeleteCustomPreviews, "Remove" for any
+            // other option.
+            var reportermCaptionTitle = (mParams.Options == RemovePreviewsFromItemOptions.DeleteCustomPreviews ? "Delete Custom Previews" : "Remove Custom Previews");
+            // CancelCurrentAction is the reporter's stop callback and is the only place the token
+            // source is cancelled.
+            mBackgroundProcessReporter = new BackgroundProcessReporter( reportermCaptionTitle , "Removing previews...", BackgroundProcessStartupType.Default, false, true, false, 20, null, CancelCurrentAction);
+        }
+
+        public async Task<RemovedItemPreviewsAppServiceResult> ExecuteAsync()
+        {
+            IEnumerable<RemoveImagePreviewsFromItemResult> results = await this.RemoveAllImagePreivewsFromItemsAsync().ConfigureAwait(false);
+            // Undo parameters are built from every result, failed ones included, but only when
+            // some item was processed. A declined dialog or a cancel before the first item leaves
+            // them unset.
+            if (results.Any())
+            {
+                this.mUndoParams = UndoRemoveImagePreviewsActionItem.FromResults(results);
+            }
+            IImagePreview[] removedPreviews = (from r in results
+                                               where r.IsSuccessful
+                                               from p in r.Previews
+                                               select p).ToArray();
+            // The undo action and Undo notification appear only when at least one preview was
+            // actually removed. Failed results and results without previews alone register
+            // nothing.
+            if (removedPreviews.Any())
+            {
+                await this.mUndoManager.RegisterActionAsync(this).ConfigureAwait(false);
+                // The Undo button acts only if this action still matches ActionInfo in the undo
+                // manager, so a later action on the stack is not undone by mistake.
+                this.mPopupNotificationsQueue.PushNotification(PopupNotification.WithButton("PREVIEWS REMOVED", "UNDO", () => this.mUndoManager.UndoIfActionMatchesAsync(ActionInfo), false));
+            }
+            return new RemovedItemPreviewsAppServiceResult(removedPreviews);
+        }
+
+        protected override Task RedoAsync()
+        {           
+            return RemoveAllImagePreivewsFromItemsAsync();
+        }
+
+        private async Task<IEnumerable<RemoveImagePreviewsFromItemResult>> RemoveAllImagePreivewsFromItemsAsync()
+        {
+            List<RemoveImagePreviewsFromItemResult> results = new List<RemoveImagePreviewsFromItemResult>();
+            // Runs on both the first execution and RedoAsync, so a redo asks the user again, and a
+            // "No" returns an empty list with no background process registered.
+            if (await AskUserToRemovePreviewsAsync().ConfigureAwait(false))
+            {
+                mPopupNotificationsQueue.PushNotification("PREVIEWS ARE BEING REMOVED NOW");
+                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Busy;
+                mBackgroundProcessesManager.RegisterProcess(mBackgroundProcessReporter);
+                try
+                {
+                    // The token is checked only between items, so an item already being processed
+                    // finishes before cancellation takes effect. On cancel the loop stops, the
+                    // results gathered so far are kept and returned, and the remaining items get
+                    // no result at all.
+                    foreach (IBaseItem iteratorVariable1 in mParams.Items)
+                    {
+                        this.mCancellationToken.ThrowIfCancellationRequested();
+                        RemoveImagePreviewsFromItemResult iteratorVariable2 = await this.RemovePreviewsFromItemAsync(iteratorVariable1).ConfigureAwait(false);
+                        results.Add(iteratorVariable2);
+                    }
+                }
+                catch (OperationCanceledException)
+                {
+                }
+                finally
+                {
+                    this.mCancellationTokenSource.Dispose();
+                    this.mBackgroundProcessReporter.Status = BackgroundProcessStatus.Idle;
+                    this.mBackgroundProcessesManager.UnregisterProcess(this.mBackgroundProcessReporter);
+                }
+            }
+            return results;
+        }
+
+        private async Task<RemoveImagePreviewsFromItemResult> RemovePreviewsFromItemAsync(IBaseItem item)
+        {
+            RemoveImagePreviewsFromItemResult fileSystem;
+            // Previews are loaded first, so the removal policy below sees the item's full preview
+            // list. This load uses CancellationToken.None and does not stop on cancel.
+            if (!item.PreviewsState.HasFlag(ItemPreviewsState.Loaded))
+            {
+                await this.mPreviewsManager.LoadItemPreviewsAsync(item, NativePreviewLoadOptions.Fast, CancellationToken.None).ConfigureAwait(false);
+            }
+            // Only previews whose policy allows removal are taken. They are ordered by Index so
+            // they are removed in a stable order.
+            IImagePreview[] itemPreviews = item.GetImagePreviews().Where<IImagePreview>((IImagePreview p) => this.mPreviewsManager.GetPolicy(p).CanBeRemoved).OrderBy<IImagePreview, int>((IImagePreview p) => p.Index).ToArray<IImagePreview>();
+            if (itemPreviews.Any<IImagePreview>())
+            {
+                fileSystem = await this.RemovePreviewsFromItemAsync_NoThrow(item, itemPreviews, this.mParams.Options).ConfigureAwait(false);
+            }
+            else
+            {
+                // An item with nothing removable counts as successful with an empty preview list,
+                // so it neither fails nor adds to the removed set.
+                fileSystem = RemoveImagePreviewsFromItemResult.SuccessfulWithoutPreviews(item);
+            }
+            return fileSystem;
+        }
+
+        private async Task<bool> AskUserToRemovePreviewsAsync()
+        {
+            MessageDialogOptions messageDialogOption6 = new MessageDialogOptions();
+            // Uses the caller's message when one is given, otherwise a generic prompt.
+            messageDialogOption6.Message = (!StringUtil.IsNullOrEmpty(mParams.Message) ? mParams.Message : "Remove previews?");
+            messageDialogOption6.ButtonOptions = MessageDialogButtonOption.YesNo;
+            messageDialogOption6.MessageType = mParams.DialogType;
+            messageDialogOption6.YesButtonCaption = "Yes, remove";
+            messageDialogOption6.NoButtonCaption = "No";
+            MessageDialogOptions options = messageDialogOption6;
+            MessageDialogResult messageDialogResult = await this.mMessageDialog.ShowDialogAsync(options).ConfigureAwait(false);
+            // Any result other than Yes, including closing the dialog, counts as a refusal.
+            return messageDialogResult == MessageDialogResult.Yes;
+        }
+
+        private async Task CancelCurrentAction()
+        {
+            this.mBackgroundProcessReporter.Message = "Canceling...";
+            this.mBackgroundProcessReporter.Status = BackgroundProcessStatus.Canceling;
+            // Stop is disabled once cancellation starts, so the user cannot trigger it a second
+            // time.
+            this.mBackgroundProcessReporter.CanStop = false;
+            this.mCancellationTokenSource.Cancel();
+        }
+
+        private readonly IUndoManager mUndoManager;
+        private readonly IMessageDialog mMessageDialog;
+        private readonly IPopupNotificationsQueue mPopupNotificationsQueue;
+        private readonly IBackgroundProcessesManager mBackgroundProcessesManager;
+        private readonly RemoveAllImagePreviewsFromItemsParams mParams;
+        private readonly CancellationTokenSource mCancellationTokenSource;
+        private readonly CancellationToken mCancellationToken;
+        private readonly BackgroundProcessReporter mBackgroundProcessReporter;
+    }
+}

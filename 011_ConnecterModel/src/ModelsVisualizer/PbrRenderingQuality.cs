@@ -1,0 +1,13 @@
+namespace Connecter.Model.ModelsVisualizer
+{
+    /// <summary>
+    /// Declared from lowest to highest quality.
+    /// </summary>
+    enum PbrRenderingQuality
+    {
+        Low,
+        Mid,
+        High,
+        VeryHigh
+    }
+}

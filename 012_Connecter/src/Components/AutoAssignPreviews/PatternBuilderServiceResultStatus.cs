@@ -1,0 +1,11 @@
+namespace Connecter.Components.AutoAssignPreviews
+{
+    /// <summary>
+    /// Result of building a pattern.
+    /// </summary>
+    public enum PatternBuilderServiceResultStatus
+    {
+        OK,
+        Failed
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using Connecter.IO;
+using Connecter.Linq;
+
+using sybelio.IO;
+using Connecter.Common.Contracts;
+
+namespace Connecter.Components.DuplicateAssetsFinder
+{
+	internal class DuplicateAssetsFilterByDateModified : IDuplicateAssetsFilter
+	{
+		#region Fields
+
+		private DateTime mFromDate;
+		private DateTime mToDate;
+		#endregion
+
+		#region Constructors
+
+		/// <summary>
+		/// Same fallback as the created filter: MinValue to today when the period is off or a bound
+		/// is missing.
+		/// </summary>
+		public DuplicateAssetsFilterByDateModified(DuplicateAssetsFinderSettings settings)
+		{
+			mFromDate = settings.IsModifiedInPeriod && settings.ModifiedFromDate.HasValue ? settings.ModifiedFromDate.Value : DateTime.MinValue;
+			mToDate = settings.IsModifiedInPeriod && settings.ModifiedToDate.HasValue ? settings.ModifiedToDate.Value : DateTime.Today;
+		}
+		#endregion
+
+		#region Methods
+
+		public bool IsSatisfiedBy(IFileInfo fileInfo)
+		{
+			DateTime c;
+			// The success flag of the try call is not checked.
+			fileInfo.TryGetLastWriteTime(out c);
+
+			return c.Date >= mFromDate.Date && c.Date <= mToDate;
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,36 @@
+using Connecter.IO;
+using Connecter.Model;
+using sybelio.framework;
+
+namespace Connecter.Components.DuplicateAssetsFinder
+{
+    /// <summary>
+    /// Any disables the filter. The other modes choose which bound or which date is tested.
+    /// </summary>
+    public enum DuplicateAssetsFilterBySizeMode
+    {
+        Any,
+        Min,
+        Max
+    }
+
+    public enum DuplicateAssetsFilterByDateMode
+    {
+        Any,
+        Created,
+        Modified
+    }
+
+    public enum DuplicateAssetsFilterByNameMode
+    {
+        Any,
+        Include,
+        Exclude
+    }
+
+    public enum DuplicateAssetsFilterByExtensionsMode
+    {
+        Any,
+        Extensions
+    }
+}

@@ -1,0 +1,7 @@
+namespace Connecter.Components.GeneratePreviewsWithStudios
+{
+	public interface IGetPreviewStudiosFromWebWindowPresenterService : IDispatcherObject<IGetPreviewStudiosFromWebWindowPresenterService>
+	{
+		void Show();
+	}
+}

@@ -1,0 +1,16 @@
+using System.Threading.Tasks;
+using System.Windows.Threading;
+
+namespace Connecter.Components.GeneratePreviewsWithStudios
+{
+    public static class IPreviewWithStudioGenerationActionsQueuePresenterServiceExtensions
+    {
+        /// <summary>
+        /// Queues Show onto the UI thread at Normal priority and returns a Task for that work.
+        /// </summary>
+        public static Task ShowAsync(this IPreviewWithStudioGenerationActionsQueuePresenterService service)
+        {
+            return service.SendWorkAsync(() => service.Show(), DispatcherPriority.Normal);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Connecter.IO;
+
+namespace Connecter.Components.GeneratePreviewsWithStudios
+{
+	public enum RenderingStudioPreviewSourceType
+	{
+		Url,
+		FilePath
+	}
+}

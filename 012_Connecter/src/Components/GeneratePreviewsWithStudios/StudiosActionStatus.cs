@@ -1,0 +1,9 @@
+namespace Connecter.Components.GeneratePreviewsWithStudios
+{
+	public enum StudiosActionStatus
+	{
+		Successful,
+		StudiosDirectoryNotSet,
+		StudiosDirectoryMissingFromFS
+	}
+}

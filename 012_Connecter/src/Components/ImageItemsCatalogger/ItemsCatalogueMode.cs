@@ -1,0 +1,8 @@
+namespace Connecter.Components.ImageItemsCatalogger
+{
+	public enum ItemsCatalogueMode
+	{
+		MatchByPattern,
+		TagsFromSubfolders
+	}
+}

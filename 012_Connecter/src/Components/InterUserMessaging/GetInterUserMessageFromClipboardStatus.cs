@@ -1,0 +1,9 @@
+namespace Connecter.Components.InterUserMessaging
+{
+	public enum GetInterUserMessageFromClipboardStatus
+	{
+		Successful,
+		InvalidMessage,
+		MessageNotContainedInClipboard
+	}
+}

@@ -1,0 +1,7 @@
+namespace Connecter.Components.MaterialBuilder
+{
+	public interface IMaterialBuilderPresenterService : IPreviewToolPresenterService
+	{
+		void Open(OpenMaterialBuilderParams prms);
+	}
+}

@@ -1,0 +1,11 @@
+namespace Connecter.DataAccess
+{
+    /// <summary>
+    /// Whether tag loading pulls in the tags' items.
+    /// </summary>
+    public enum ItemIncludeOptions
+    {
+        IncludeItems,
+        SkipItems
+    }
+}

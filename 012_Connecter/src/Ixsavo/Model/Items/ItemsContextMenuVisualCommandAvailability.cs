@@ -1,0 +1,13 @@
+namespace Ixsavo.Model.Items
+{
+    /// <summary>
+    /// Inactive and NotAvailable are separate states, so a command can appear disabled rather than
+    /// being hidden.
+    /// </summary>
+    public enum ItemsContextMenuVisualCommandAvailability
+    {
+        Active,
+        Inactive,
+        NotAvailable
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixsavo.Model.Items
+{
+    /// <summary>
+    /// None removes previews only, while DeletePreviewFiles also deletes the preview files.
+    /// </summary>
+    public enum RemovePreviewsFromItemOptions
+    {
+        None,
+        DeletePreviewFiles
+    }
+}

@@ -1,0 +1,14 @@
+namespace Ixsavo.Model.Items
+{
+    /// <summary>
+    /// Outcome of reviewing a single version, as distinct from the multi-version
+    /// ReviewVersionsStatus.
+    /// </summary>
+    public enum ReviewVersionStatus
+    {
+        Successful,
+        MissingFileContent,
+        FailedWithUnexpectedError,
+        Canelled
+    }
+}

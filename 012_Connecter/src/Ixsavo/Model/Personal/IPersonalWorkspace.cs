@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace Ixsavo.Model.Personal
+{
+    /// <summary>
+    /// A file-system workspace that also exposes the details of its databases.
+    /// </summary>
+    public interface IPersonalWorkspace : IFileSystemWorkspace
+    {
+        IEnumerable<WorkspaceDatabaseDetails> DatabaseDetailsList { get; }
+    }
+}

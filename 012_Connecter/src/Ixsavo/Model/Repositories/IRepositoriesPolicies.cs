@@ -1,0 +1,10 @@
+namespace Ixsavo.Model.Repositories
+{
+    /// <summary>
+    /// Policies that govern repository behaviour.
+    /// </summary>
+    public interface IRepositoriesPolicies
+    {
+        FolderFullPathChangedInFSPolicy FolderFullPathChangedInFSPolicy { get; }
+    }
+}

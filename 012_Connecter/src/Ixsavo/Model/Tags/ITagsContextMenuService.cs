@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Ixsavo;
+
+namespace Ixsavo.Model.Tags
+{
+    /// <summary>
+    /// Exposes the tags context menu commands grouped into sections.
+    /// </summary>
+    public interface ITagsContextMenuService : IContextMenuService<ITagsContextMenuCommand, ICheckableTagsContextMenuCommand, ITagsContextMenuCommandGroup>
+    {
+        IReadOnlyList<CommandSection<ICommonCommand>> Sections { get; }
+    }
+}

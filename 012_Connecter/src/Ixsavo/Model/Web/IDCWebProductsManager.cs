@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using Ixsavo.Model.BusinessObjects.WebProducts;
+
+namespace Ixsavo.Model.Web
+{
+    /// <summary>
+    /// A products manager that can also count the sample products on their own.
+    /// </summary>
+    public interface IDCWebProductsManager : IWebProductsManager
+    {
+        Task<int> GetSampleProductsCountAsync();
+    }
+}

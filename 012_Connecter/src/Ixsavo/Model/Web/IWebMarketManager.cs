@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Threading;
+
+using Ixsavo.Model.BusinessObjects.WebProducts;
+
+namespace Ixsavo.Model.Web
+{
+    /// <summary>
+    /// Manages the web market. GetOrCreateMarket returns the market through its out parameter, and
+    /// its boolean result reports the outcome.
+    /// </summary>
+    public interface IWebMarketManager
+    {
+        bool GetOrCreateMarket(out IMarket market);
+
+        Task<IEnumerable<IWebCategory>> SupplyAllCategoriesAsync(CancellationToken cancellation);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ixsavo.Model.Web
+{
+    /// <summary>
+    /// Delegate for the WebAuthorizationRequired event.
+    /// </summary>
+    public delegate void WebAuthorizationRequiredEventHandler(object sender, WebAuthorizationRequiredEventArgs e);
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using Ixsavo.Model.BusinessObjects.WebProducts;
+using Ixsavo.IO;
+
+namespace Ixsavo.Model.WebProducts.DC
+{
+    /// <summary>
+    /// Matches files under a directory to the given products, delivering the results through the
+    /// subscription.
+    /// </summary>
+    public interface IDCWebProductFilesMatchManager
+    {
+        void MatchFilesFromFileSystem(SupplySubscription<ProductFilesMatchResult> subscription, IEnumerable<IWebProduct> products, DirectoryPath directoryPath);
+    }
+}

@@ -1,0 +1,14 @@
+using Ixsavo.Model.Personal;
+
+namespace Ixsavo.Personal
+{
+    /// <summary>
+    /// Holds the personal module's active workspaces, which are settable.
+    /// </summary>
+    public interface IPersonalModuleState
+    {
+        IPersonalWorkspace ActiveWorkspace { get; set; }
+
+        IPersonalWebProductsWorkspace ActiveWebProductsWorkspace { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ixsavo.Services
+{
+    /// <summary>
+    /// None means no authentication type applies.
+    /// </summary>
+    public enum UserAuthenticationType
+    {
+        None,
+        UserCredentials,
+        AzureID
+    }
+}

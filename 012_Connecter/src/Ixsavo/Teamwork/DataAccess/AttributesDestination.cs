@@ -1,0 +1,11 @@
+namespace Ixsavo.Teamwork.DataAccess
+{
+    /// <summary>
+    /// Whether attributes go to the local database or the shared one.
+    /// </summary>
+    public enum AttributesDestination
+    {
+        Local,
+        Shared
+    }
+}

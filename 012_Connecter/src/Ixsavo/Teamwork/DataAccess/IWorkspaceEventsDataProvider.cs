@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace Ixsavo.Teamwork.DataAccess
+{
+    /// <summary>
+    /// Adds writing of workspace events to the read-only provider.
+    /// </summary>
+    public interface IWorkspaceEventsDataProvider : IReadOnlyWorkspaceEventsDataProvider
+    {
+        void Add(IEnumerable<IWorkspaceEvent> events);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixsavo.Teamwork
+{
+    /// <summary>
+    /// Kind of credentials used for data storage: an access token or AWS credentials.
+    /// </summary>
+    public enum DataStorageCredentialsType
+    {
+        AccessToken,
+        AWSCredentials
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ixsavo.Teamwork
+{
+    /// <summary>
+    /// Mirrors VersionControlSystemStatus value for value.
+    /// </summary>
+    public enum GetVersionControlStatus
+    {
+        Available,
+        NotAvailable,
+        NoPermissions
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Ixsavo.Teamwork
+{    
+    /// <summary>
+    /// An event sent to a web catalog. Its Guid is a string here.
+    /// </summary>
+    public interface IIntegrationEvent
+    {
+        string Guid { get; }
+        string Type { get; }
+    }
+}

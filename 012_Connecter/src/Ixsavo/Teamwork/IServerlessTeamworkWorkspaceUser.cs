@@ -1,0 +1,18 @@
+using System;
+using System.ComponentModel;
+using Ixsavo.Model.BusinessObjects;
+
+
+namespace Ixsavo.Teamwork
+{
+    /// <summary>
+    /// A serverless workspace user with a name, an application GUID and rights, which raises change
+    /// notifications.
+    /// </summary>
+    public interface IServerlessTeamworkWorkspaceUser : ITeamworkWorkspaceUser, INotifyPropertyChanged, INotifyPropertyChanging
+    {        
+        string UserName { get; }
+        Guid ApplicationGUID { get; }
+        TeamworkWorkspaceUserRights UserRights { get; }
+    }
+}

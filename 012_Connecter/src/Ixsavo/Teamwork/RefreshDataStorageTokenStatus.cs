@@ -1,0 +1,13 @@
+namespace Ixsavo.Teamwork
+{
+    /// <summary>
+    /// InvalidGrant and NoPermissions are reported separately from a general failure.
+    /// </summary>
+    public enum RefreshDataStorageTokenStatus
+    {
+        Successful,
+        InvalidGrant,
+        NoPermissions,
+        Failed
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixsavo.Teamwork
+{
+    public enum WorkspaceEventOriginatorType
+    {
+        User,
+        Application
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace Ixsavo.Tooltips
+{
+    /// <summary>
+    /// A group of tooltips that is started and stopped together.
+    /// </summary>
+    public interface ITooltipGroup
+    {
+        IEnumerable<ITooltip> Tooltips { get; }
+        void Start();
+        void Stop(); 
+    }
+}

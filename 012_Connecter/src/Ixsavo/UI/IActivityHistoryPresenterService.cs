@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+using Ixsavo;
+
+namespace Ixsavo.UI
+{
+    public interface IActivityHistoryPresenterService : IDispatcherObject<IActivityHistoryPresenterService>
+    {
+        /// <summary>
+        /// Shows the dialog and returns a handle that can later be used to refresh or close it.
+        /// </summary>
+        IActivityHistoryDialog Show(IconID iconID, string processName, IEnumerable<ProcessActivity> activityHistory);
+    }
+}

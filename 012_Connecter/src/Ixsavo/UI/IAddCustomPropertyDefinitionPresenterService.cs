@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+
+using Ixsavo.Model.BusinessObjects;
+
+namespace Ixsavo.UI
+{
+    /// <summary>
+    /// Shows the dialog for adding a new definition, or for updating an existing one.
+    /// </summary>
+    public interface IAddCustomPropertyDefinitionPresenterService
+    {
+        Task ShowAsync();
+        Task ShowForUpdateAsync(ICustomPropertyDefinition definition);
+    }
+}

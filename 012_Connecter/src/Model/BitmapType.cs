@@ -1,0 +1,12 @@
+namespace Connecter.Model
+{
+    /// <summary>
+    /// Ways to render an image difference.
+    /// </summary>
+    public enum BitmapType
+    {
+        DifferenceWithPercentage,
+        DifferenceWithBorders,
+        DifferenceOnly
+    }
+}

@@ -1,0 +1,12 @@
+namespace Connecter.Model.BusinessObjects
+{
+    /// <summary>
+    /// None means the preview has no type.
+    /// </summary>
+    public enum ItemPreviewType
+    {
+        None,
+        Custom,
+        Native
+    }
+}

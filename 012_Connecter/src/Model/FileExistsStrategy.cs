@@ -1,0 +1,11 @@
+namespace Connecter.Model
+{
+    /// <summary>
+    /// What happens when the target file already exists.
+    /// </summary>
+    public enum FileExistsStrategy
+    {
+        OverwriteIfExists,
+        CopyButKeepBothFiles
+    }
+}

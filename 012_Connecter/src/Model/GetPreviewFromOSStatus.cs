@@ -1,0 +1,12 @@
+namespace Connecter.Model
+{
+    /// <summary>
+    /// Result of asking the operating system for a preview.
+    /// </summary>
+    public enum GetPreviewFromOSStatus
+    {
+        Successful,
+        FileNotReadable,
+        PreviewNotAvailable
+    }
+}

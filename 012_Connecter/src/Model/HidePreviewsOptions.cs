@@ -1,0 +1,9 @@
+namespace Connecter.Model
+{
+    public enum HidePreviewsOptions
+    {
+        Default,
+        Hide,
+        DoNotHide
+    }
+}

@@ -1,0 +1,38 @@
+namespace Connecter.Model.Items
+{
+    using System.Collections.Generic;
+
+    using Connecter.Model.BusinessObjects;
+
+    public class CustomPropertyInstancesAddedToItem : IDomainEvent
+    {
+        #region Public Properties
+
+        public IBaseItem Item { get; private set; }
+
+        public IEnumerable<ICustomPropertyInstance> PropertyInstances { get; private set; }
+
+        #endregion Public Properties
+
+        #region Public Constructors
+
+        /// <summary>
+        /// Wraps the single instance in a one-element array so handlers always see a sequence.
+        /// </summary>
+        public CustomPropertyInstancesAddedToItem(IBaseItem item, ICustomPropertyInstance propertyInstance)
+            : this(item, new[] { propertyInstance })
+        {
+        }
+
+        /// <summary>
+        /// The sequence is stored as given, without copying.
+        /// </summary>
+        public CustomPropertyInstancesAddedToItem(IBaseItem item, IEnumerable<ICustomPropertyInstance> propertyInstances)
+        {
+            this.Item = item;
+            this.PropertyInstances = propertyInstances;
+        }
+
+        #endregion Public Constructors
+    }
+}

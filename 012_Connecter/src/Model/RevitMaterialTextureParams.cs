@@ -1,0 +1,49 @@
+namespace Connecter.Model
+{
+  /// <summary>
+  /// Texture settings for a Revit material. The private constants define group IDs, display order
+  /// and collapse state for the property grid.
+  /// </summary>
+  public class RevitMaterialTextureParams
+  {
+    private const int GraphicsGroupID = 1;
+    private const double GraphicsGroupOrdering = 1;
+    private const string GraphicsGroup = "Graphics";
+    private const int InformationGroupID = 2;
+    private const double InformationGroupOrdering = 2;
+    private const string InformationGroup = "Information";
+    private const int GenericGrouppID = 3;
+    private const double GenericGroupOrdering = 3;
+    private const string GenericGroup = "Generic";
+    private const int ReflectivityGroupID = 4;
+    private const double ReflectivityGroupOrdering = 4;
+    private const string ReflectivityGroup = "Reflectivity";
+    private const GroupCollapseOptions ReflectibityCollapseOptions = GroupCollapseOptions.Collapsed;
+    private const int BumpGroupID = 5;
+    private const double BumpGroupOrdering = 5;
+    private const string BumpGroup = "Bump";
+    private const GroupCollapseOptions ButmpGroupCollapseOptions = GroupCollapseOptions.Collapsed;
+    /// <summary>
+    /// ValueStep and ValueModifier are the editing step and the display scale for numeric values.
+    /// </summary>
+    private const float ValueStep = 0.01f;
+    private const double ValueModifier = 100;
+    public IO.FilePath TextureFilePath { get; set; }
+    public double Brightness { get; set; }
+    public bool InvertImage { get; set; }
+    public bool LinkTextureTransforms { get; set; }
+    public double Rotation { get; set; }
+    public RevitTextureRepeat HorizontalRepeat { get; set; }
+    public RevitTextureRepeat VerticalRepeat { get; set; }
+
+    /// <summary>
+    /// Defaults to brightness 1 and tiling in both directions.
+    /// </summary>
+    public RevitMaterialTextureParams()
+    {
+      Brightness = 1;
+      HorizontalRepeat = RevitTextureRepeat.Tile;
+      VerticalRepeat = RevitTextureRepeat.Tile;
+    }
+  }
+}

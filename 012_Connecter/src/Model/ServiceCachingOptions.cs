@@ -1,0 +1,17 @@
+namespace Connecter.Model
+{
+    public enum ServiceMode
+    {
+        Normal,
+        Verbose
+    }
+
+    /// <summary>
+    /// IgnoreCache bypasses any cached result for that call.
+    /// </summary>
+    public enum ServiceCachingOptions
+    {
+        None,
+        IgnoreCache
+    }
+}

@@ -1,0 +1,13 @@
+namespace Connecter
+{
+    /// <summary>
+    /// Outcome of a workspace action. None means nothing happened.
+    /// </summary>
+    public enum WorkspaceActionResult
+    {
+        None,
+        Successful,
+        Canceled,
+        Failed,
+    }
+}

@@ -1,0 +1,13 @@
+using Connecter.Model.Commands.Descriptions;
+
+namespace Connecter.Teamwork.Components.VersionControlSystem
+{
+    /// <summary>
+    /// Tells whether a new version is added to an item or to an existing version.
+    /// </summary>
+    enum AddNewVersionTargetType
+    {
+        Item,
+        Version
+    }
+}

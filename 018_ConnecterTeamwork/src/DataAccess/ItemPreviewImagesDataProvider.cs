@@ -1,0 +1,89 @@
+namespace Connecter.Teamwork.DataAccess
+{
+    #region using...
+
+    using System.Collections.Generic;
+    using System.ComponentModel.Composition;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using System.Windows.Media.Imaging;
+    using Connecter.Cryptography;
+    using Connecter.DataAccess;
+    using Connecter.DataAccess.HostedWorkspace;
+    using Connecter.DataAccess.Items;
+    using Connecter.IO;
+    using Connecter.Model;
+    using Connecter.Teamwork;
+    using Connecter.Model.BusinessObjects;
+    using sybelio.IO;
+
+    #endregion
+
+    /// <summary>
+    /// Shared MEF part: the backing provider is picked once, from whatever workspace is active when
+    /// this is first composed, and is not re-picked if the active workspace later changes.
+    /// </summary>
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    [Export(typeof(IItemPreviewImagesDataProvider))]
+    internal class ItemPreviewImagesDataProvider : IItemPreviewImagesDataProvider
+    {
+        #region Private members
+
+        private readonly IItemPreviewImagesDataProvider mProvider;
+
+        #endregion
+
+        [ImportingConstructor]
+        public ItemPreviewImagesDataProvider
+            (IFileSystem fileSystem, ITeamworkModuleState teamworkModuleState, ISettingsManager settingsManager,
+             IPreviewsGenerator previewsGenerator)
+        {
+            ITeamworkWorkspace workspace = teamworkModuleState.ActiveWorkspace;
+
+            // Any workspace type other than the hosted client is cast to the serverless interface,
+            // so a new workspace kind that implements neither would fail here with an
+            // InvalidCastException.
+            if (workspace.WorkspaceType == WorkspaceType.HostedTeamworkClient)
+                mProvider = new HostedWorkspace.ItemPreviewImagesDataProvider
+                    (settingsManager, previewsGenerator, (IHostedTeamworkWorkspace)workspace);
+            else
+                mProvider = new InFolderItemPreviewImagesDataProvider(fileSystem, previewsGenerator, 
+                                                                      ((IServerlessTeamworkWorkspace)workspace).FullSizePreviewsDirectoryPath);
+        }
+
+        #region IItemPreviewImagesDataProvider members
+
+        /// <summary>
+        /// Every member forwards unchanged to the provider chosen in the constructor; results,
+        /// nulls and exceptions come straight from it.
+        /// </summary>
+        public ImageStorageType GetStorageType(ICustomImagePreview preview)
+        {
+            return mProvider.GetStorageType(preview);
+        }
+
+        public string GetStorageLocation(ICustomImagePreview preview)
+        {
+            return mProvider.GetStorageLocation(preview);
+        }
+
+        public Task<BitmapSource> GetThumbnailAsync(ICustomImagePreview preview, CancellationToken cancellation)
+        {
+            return mProvider.GetThumbnailAsync(preview, cancellation);
+        }
+
+        public Task<BitmapSource> GetFullSizeImageAsync(ICustomImagePreview preview,
+                                                        ImageGenerationOptions imageGenerationOptions,
+                                                        CancellationToken cancellation)
+        {
+            return mProvider.GetFullSizeImageAsync(preview, imageGenerationOptions, cancellation);
+        }
+
+        public Task<IEnumerable<MD5Hash>> GetStoredImagesHashesForItemAsync(IBaseItem item)
+        {
+            return mProvider.GetStoredImagesHashesForItemAsync(item);
+        }
+
+        #endregion
+    }
+}

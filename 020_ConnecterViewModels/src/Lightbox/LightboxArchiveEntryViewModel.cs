@@ -1,0 +1,93 @@
+using Connecter.Common.Contracts;
+using Connecter.IO;
+using Connecter.Model;
+
+namespace Connecter.ViewModels.Lightbox
+{
+    /// <summary>
+    /// Lightbox preview of one entry inside an archive; thumbnail and full size are loaded
+    /// separately and each can be cancelled on its own.
+    /// </summary>
+    class LightboxArchiveEntryViewModel : LightboxImageViewModelBase, ILightBoxImageViewModel
+    {
+        internal ArchiveEntryPath ArchiveEntryPath { get; private set; }
+
+        public LightboxArchiveEntryViewModel(ArchiveEntryPath filePath, LightboxSettings lightboxSettings, IPreviewsProvider previewsProvider) :
+            base(lightboxSettings, previewsProvider)
+        {
+            this.ArchiveEntryPath = filePath;
+        }
+
+        internal override void LoadPreviewThumbnail()
+        {
+            // Any earlier load is cancelled before the monitor is replaced, so a late result from
+            // it cannot overwrite the new one.
+            CancelAnyUnfinishedThumbnailLoading();
+
+            PreviewThumbnailStatus = ImageStatus.Pending;
+
+            mThumbnailTaskMonitor = new TaskMonitor<ImageResult>();
+
+            var task = mPreviewsProvider.GetThumbnailAsync(ArchiveEntryPath, mThumbnailTaskMonitor.CancellationToken, Model.ThumbnailGenerationFlags.EnforceSpecifiedMaxSize);
+
+            // CaptureContext makes the callbacks run on the calling context, so the bound status
+            // properties are set on the UI thread.
+            mThumbnailTaskMonitor.AttachTo(task)
+                .CaptureContext()
+                .OnError(ex =>
+                {
+                    PreviewThumbnailStatus = ImageStatus.Missing;
+                })
+                .WhenDone(result =>
+                {
+                    var bitmap = result.Image;
+                    if (bitmap != null)
+                    {
+                        PreviewThumbnail = bitmap;
+                        PreviewThumbnailStatus = ImageStatus.Ready;
+                    }
+                    else
+                    {
+                        // A result marked missing means the format could not be previewed, shown
+                        // as Unsupported; any other empty result counts as Missing.
+                        PreviewThumbnailStatus = result.IsImageMissing ? ImageStatus.Unsupported : ImageStatus.Missing;
+                    }
+                });
+        }
+
+        internal override void LoadPreviewFullSize()
+        {
+            FriendlyStateViewModel.Hide();
+
+            CancelAnyUnfinishedFullsizeLoading();
+
+            PreviewFullSizeStatus = ImageStatus.Pending;
+
+            mFullSizeTaskMonitor = new TaskMonitor<GeneratePreviewResult>();
+
+            var task = mPreviewsProvider.GetFullSizeImageAsync(ArchiveEntryPath, mLightboxSettings.ImageGenerationOptions, mFullSizeTaskMonitor.CancellationToken);
+            mFullSizeTaskMonitor.AttachTo(task)
+                .CaptureContext()
+                .OnError(ex =>
+                {
+                    PreviewFullSizeStatus = ImageStatus.Missing;
+                    ShowErrorFriendlyStateBasedOnFullSizeStatus();
+                })
+                .WhenDone(result =>
+                {
+                    if (result.IsSuccessful)
+                    {
+                        PreviewFullSize = result.Bitmap;
+                        PreviewFullSizeStatus = ImageStatus.Ready;
+                    }
+                    else
+                    {
+                        // Only a raw-processing failure is shown as Unsupported; every other
+                        // failure is Missing.
+                        PreviewFullSizeStatus = (result.Status == ImageGenerationStatus.ErrorRawProcessing) ? ImageStatus.Unsupported : ImageStatus.Missing;
+                        ShowErrorFriendlyStateBasedOnFullSizeStatus();
+                    }
+                });
+        }
+    }
+}

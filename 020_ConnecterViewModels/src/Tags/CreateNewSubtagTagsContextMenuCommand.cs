@@ -1,0 +1,30 @@
+using System.Linq;
+using Connecter.Model;
+using Connecter.UI;
+
+namespace Connecter.ViewModels.Tags
+{
+    internal class CreateNewSubtagTagsContextMenuCommand : ICommonCommand<TagsViewContextMenuCommandContext>
+    {
+        private const string Title = "Create new subtag";
+
+        public CommonCommandCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+        {
+            // A new subtag needs one parent, so the entry only shows when exactly one tag is
+            // selected.
+            return ctx.TagViews.Count() == 1
+                ? new CommonCommandCommandStatus(Title)
+                : CommonCommandCommandStatus.NotAvailable;
+        }
+
+        public void Execute(TagsViewContextMenuCommandContext ctx)
+        {
+            // Guards an empty selection; with several selected, only the first would get the
+            // subtag.
+            if (ctx.TagViews.Any())
+            {
+                ctx.TagViews.First().AddNewSubtag();
+            }
+        }
+    }
+}

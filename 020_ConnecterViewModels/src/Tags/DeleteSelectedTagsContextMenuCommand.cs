@@ -1,0 +1,45 @@
+using System.Linq;
+using Connecter.Model;
+
+namespace Connecter.ViewModels.Tags
+{
+    internal class DeleteSelectedTagsContextMenuCommand : ICommonCommand<TagsViewContextMenuCommandContext>
+    {
+        private const string Title = "Delete";
+        /// <summary>
+        /// Built once and returned for every context, so Delete is always offered regardless of
+        /// selection.
+        /// </summary>
+        private readonly CommonCommandCommandStatus mStatus;
+
+        public DeleteSelectedTagsContextMenuCommand()
+        {
+            mStatus = new CommonCommandCommandStatus(Title);
+        }
+
+        public CommonCommandCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+        {
+            return mStatus;
+        }
+
+        public void Execute(TagsViewContextMenuCommandContext ctx)
+        {
+            // Since the entry is always shown, an empty selection has to be ignored here.
+            if (!ctx.TagViews.Any())
+                return;
+
+            if (ctx.TagViews.Count() == 1)
+            {
+                ctx.TagViews.First().DeleteTag();
+            }
+            else
+            {
+                // Several tags are deleted in one call through the tree of the first selected
+                // view, which assumes all selected views share that tree.
+                var firstCtx = ctx.TagViews.First();
+                var tree = firstCtx.TreeView;
+                tree.DeleteTags(ctx.TagViews);
+            }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System.Linq;
+using Connecter.Model;
+using Connecter.UI;
+
+namespace Connecter.ViewModels.Tags
+{
+    internal class RenameTagTagsContextMenuCommand : ICommonCommand<TagsViewContextMenuCommandContext>
+    {
+        private const string Title = "Rename";
+
+        public CommonCommandCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+        {
+            // Renaming applies to a single tag only, so the entry is hidden for zero or several
+            // selections.
+            return ctx.TagViews.Count() == 1
+                ? new CommonCommandCommandStatus(Title)
+                : CommonCommandCommandStatus.NotAvailable;
+        }
+
+        public void Execute(TagsViewContextMenuCommandContext ctx)
+        {
+            // Guards an empty selection even though the status already requires exactly one tag.
+            if (ctx.TagViews.Any())
+            {
+                ctx.TagViews.First().EnterRenameMode();
+            }
+        }
+    }
+}

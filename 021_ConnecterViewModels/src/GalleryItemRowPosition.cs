@@ -1,0 +1,12 @@
+namespace Connecter.ViewModels
+{
+    /// <summary>
+    /// Which row edge of the gallery an item sits on, if any.
+    /// </summary>
+    public enum GalleryItemRowPosition
+    {
+        None,
+        Top,
+        Bottom
+    }
+}

@@ -1,0 +1,12 @@
+namespace Connecter.ViewModels
+{
+    /// <summary>
+    /// Lets callers select a tab of the application settings view.
+    /// </summary>
+    public interface IApplicationSettingsViewModel
+    {
+        void SwitchToFileTypesTab();
+
+        void SwitchToGeneralTab();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Connecter.ViewModels
+{
+    /// <summary>
+    /// Switches the window between its states.
+    /// </summary>
+    public interface IMainWindowViewModel
+    {
+        void ToggleWindowState();
+    }
+}

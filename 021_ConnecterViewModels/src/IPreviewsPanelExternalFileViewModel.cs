@@ -1,0 +1,14 @@
+using System.Windows.Input;
+using JetBrains.Annotations;
+
+namespace Connecter.ViewModels
+{
+    /// <summary>
+    /// Input handlers return true when they have handled the event.
+    /// </summary>
+    public interface IPreviewsPanelExternalFileViewModel
+    {
+        bool OnMouseDown([NotNull] MouseButtonEventArgs e);
+        bool OnKeyDown([NotNull] KeyEventArgs e);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Connecter.ViewModels
+{
+    /// <summary>
+    /// True while content is loading.
+    /// </summary>
+    public interface ISupportLoadingViewModel
+    {
+        bool IsLoading { get; }
+    }
+}

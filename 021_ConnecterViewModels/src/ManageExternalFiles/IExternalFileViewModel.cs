@@ -1,0 +1,10 @@
+namespace Connecter.ViewModels.ManageExternalFiles
+{
+	/// <summary>
+	/// Selection state is settable so the view can bind to it two-way.
+	/// </summary>
+	public interface IExternalFileViewModel
+	{
+    bool          IsSelected        { get; set; }
+	}
+}

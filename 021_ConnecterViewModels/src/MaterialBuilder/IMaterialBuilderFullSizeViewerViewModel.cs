@@ -1,0 +1,21 @@
+using Connecter.Cairo;
+using Connecter.Components.MaterialBuilder;
+using Connecter.IO;
+using Connecter.Model.BusinessObjects;
+using Connecter.Model.Interactivity;
+using Connecter.Model.Items;
+using Connecter.Model.MaterialBuilder;
+using Connecter.Model.Presets;
+
+
+namespace Connecter.ViewModels.MaterialBuilder
+{
+  /// <summary>
+  /// Full-size preview for the material editor, set up from the same parameter type used to open
+  /// it.
+  /// </summary>
+  public interface IMaterialBuilderFullSizeViewerViewModel : IInteractiveToolViewModel
+  {
+    void                  Initialize                      (OpenMaterialBuilderParams prms);
+  }
+}

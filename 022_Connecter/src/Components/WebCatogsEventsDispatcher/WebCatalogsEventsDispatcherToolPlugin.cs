@@ -1,0 +1,61 @@
+using System.ComponentModel.Composition;
+
+using Connecter.Components.WebCatalogsEventsDispatcher;
+using Connecter.Extensibility;
+
+using Connecter.Services;
+using Connecter.Teamwork;
+
+namespace Connecter.Components.WebCatogsEventsDispatcher
+{
+    /// <summary>
+    /// NonShared means each composition gets its own instance, and therefore its own message bus
+    /// registration.
+    /// </summary>
+    [Export(typeof(IToolPlugin))]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    internal class WebCatalogsEventsDispatcherToolPlugin : ToolPluginBase
+    {
+        private const string ToolName = "Web Catalog";
+
+        private readonly IDispatcherService mDispatcherService;
+        private readonly ITeamworkModuleState mTeamworkModuleState;
+        private readonly IWebCatalogsProgressDialogPresenterService mWebCatalogsProgressDialogPresenterService;
+
+        [ImportingConstructor]
+        public WebCatalogsEventsDispatcherToolPlugin(IDispatcherService dispatcherService, ITeamworkModuleState teamworkModuleState, IWebCatalogsProgressDialogPresenterService webCatalogsProgressDialogPresenterService)
+            : base(ToolName, PluginAvailability.Access, ToolPluginGroups.Group3, 20)
+        {
+            mDispatcherService = dispatcherService;
+            mTeamworkModuleState = teamworkModuleState;
+            mWebCatalogsProgressDialogPresenterService = webCatalogsProgressDialogPresenterService;
+
+            // A strong registration keeps this plugin reachable from the message bus, so the
+            // handler keeps firing even when nothing else holds the plugin.
+            MessageBus.RegisterEventHandler<WebCatalogsAvailabilityChecked>(OnWebCatalogAvailabitliChecked, EventRegistrationOptions.StrongReference);
+        }
+
+        public override PluginInitResult Initialize()
+        {
+            // Only hosted teamwork workspaces support the tool. Any other workspace, or none,
+            // reports NotSupported.
+            var isHosted = mTeamworkModuleState.ActiveWorkspace is IHostedTeamworkWorkspace;
+            return isHosted ? PluginInitResult.Success : PluginInitResult.NotSupported;
+        }
+
+        public override void Run()
+        {
+            mWebCatalogsProgressDialogPresenterService.Show();
+        }
+
+        private void OnWebCatalogAvailabitliChecked(WebCatalogsAvailabilityChecked evnt)
+        {
+            // Availability is changed on the dispatcher rather than on the raising thread. Every
+            // availability check result disables the tool, whatever the event carries.
+            mDispatcherService.BeginInvoke(() =>
+            {
+                Availability = PluginAvailability.NotAvailable;
+            });
+        }
+    }
+}

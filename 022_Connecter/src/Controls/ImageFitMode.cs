@@ -1,0 +1,9 @@
+namespace Connecter.Controls
+{
+    public enum ImageFitMode
+    {
+        DoNotFit,
+        Fit,
+        FitOnlyLarge
+    }
+}

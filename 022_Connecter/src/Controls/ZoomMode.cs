@@ -1,0 +1,11 @@
+namespace Connecter.Controls
+{
+  /// <summary>
+  /// ZoomIn is value zero, so default(ZoomMode) is ZoomIn.
+  /// </summary>
+  public enum ZoomMode
+  {
+    ZoomIn,
+    ZoomOut
+  }
+}

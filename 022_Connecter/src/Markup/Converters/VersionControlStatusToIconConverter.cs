@@ -1,0 +1,30 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using Connecter.ViewModels;
+
+namespace Connecter.Markup.Converters
+{
+    public class VersionControlStatusToIconConverter : MarkupConverter
+    {
+        protected override IValueConverter InitConverterInstance()
+        {
+            return new VersionControlStatusToIconConverter();
+        }
+
+        protected override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            GalleryItemVersionControlStatus versionControlStatus = (GalleryItemVersionControlStatus) value;
+            // None yields no icon. Every other status gets an icon from the factory.
+            if (versionControlStatus == GalleryItemVersionControlStatus.None)
+                return null;
+            return Connecter.Views.GalleryItemView.IconFactory.CreateVersionControlStatusIcon(versionControlStatus);
+        }
+
+        protected override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // This converter is one-way only.
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Connecter.Views
+{
+    public enum ContextMenuArrowPosition
+    {
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        BottomRight
+    }
+}

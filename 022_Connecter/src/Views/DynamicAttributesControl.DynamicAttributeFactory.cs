@@ -1,0 +1,401 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Connecter.Controls;
+using Connecter.Extensibility;
+using Connecter.IO;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects;
+using Connecter.Services;
+
+namespace Connecter.Views
+{
+    /// <summary>
+    /// Builds the dynamic attribute fields for an object, either from one of the specialised
+    /// factories or by reflecting over its properties and their descriptors.
+    /// </summary>
+    internal static class DynamicAttributeFactory
+    {
+        public static IEnumerable<DynamicAttribute> Create(object obj, DynamicAttributesCreationOptions options)
+        {
+            // The type checks run in this order, so an object implementing several of these
+            // interfaces goes to the first matching factory and property reflection is skipped.
+            if (obj is IParameterSet)
+                return ParameterSetFactory.Create((IParameterSet)obj, options.Control);
+            if (obj is IContainCustomProperties)
+                return CustomPropertyFactory.Create((IContainCustomProperties)obj, options.Control);
+            if (obj is IObjectWithSettingsList)
+                return SettingsCollectionFactory.Create((IObjectWithSettingsList)obj, options.Control);
+
+            // Non-public instance properties are included, so private properties carrying a
+            // descriptor also produce fields. Static properties are ignored.
+            var collection = obj.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .SelectMany(p => CreateForPropety(obj, p, options))
+                .ToArray();
+
+            // This runs only on attributes built from this object's own properties. Edit
+            // conditions are never wired across the specialised factories or across separate
+            // calls.
+            FixupDependentAttributes(collection);
+
+            return collection;
+        }
+
+        /// <summary>
+        /// Returns null when the resolved control type has no matching attribute type, for example
+        /// None or an unsupported IntegerOrPlusInfinity property.
+        /// </summary>
+        public static DynamicAttribute TryCreateFromDescriptor(DynamicAttributeDescriptor attributeDescriptor, object obj, string propertyName, DynamicAttributesCreationOptions options)
+        {
+            var propertyInfo = attributeDescriptor.GetPropertyInfo(obj, propertyName);
+
+            // With Automatic, the control type is inferred from the property's CLR type. An
+            // unmatched or missing property gives None, and no attribute is created.
+            var type = attributeDescriptor.ControlType == DynamicAttributeControlType.Automatic
+                ? TryGetDefaultControlTypeForPropertyInfo(propertyInfo)
+                : attributeDescriptor.ControlType;
+
+            var group = GetTheGroupToUse(attributeDescriptor, options);
+            var args = AttributesCreationArgs.ForObject(mDispatcher, obj, group, propertyInfo, attributeDescriptor, options.AttributesGroupName, type, options.Control);
+            return CreateAttributeForPropertyInfo(propertyInfo, type, args, options);
+        }
+
+        #region Member
+
+        /// <summary>
+        /// This is resolved once, when the type is first used, so composition must be set up before
+        /// any attribute is created.
+        /// </summary>
+        private static readonly IDispatcherService mDispatcher = Composition.CompositionCore.Get<IDispatcherService>();
+
+        #endregion
+
+        #region Private Methods
+
+        #region CreateAttributeForPropertyInfo
+
+        /// <summary>
+        /// Maps a control type to a concrete attribute class. Several control types share one value
+        /// type; for example, every text-like variant is stored as a string.
+        /// </summary>
+        private static DynamicAttribute CreateAttributeForPropertyInfo(PropertyInfo propertyInfo, DynamicAttributeControlType controlType, AttributesCreationArgs args, DynamicAttributesCreationOptions options)
+        {
+            switch (controlType)
+            {
+                case DynamicAttributeControlType.Boolean:
+                    return new DynamicAttribute<bool>(args);
+                case DynamicAttributeControlType.FixedList:
+                case DynamicAttributeControlType.AdjustableList:
+                case DynamicAttributeControlType.Text:
+                case DynamicAttributeControlType.MultilineText:
+                case DynamicAttributeControlType.Password:
+                case DynamicAttributeControlType.ReadOnlyText:
+                case DynamicAttributeControlType.Label:
+                case DynamicAttributeControlType.TextWithSuggestions:
+                    return new DynamicAttribute<string>(args);
+                case DynamicAttributeControlType.CustomDateRange:
+                    return new DynamicAttribute<DateTime>(args);
+                case DynamicAttributeControlType.Number:
+                    return new DynamicAttribute<double>(args);
+                // An int property gets a scalar field. Int, float or double sequences get a vector
+                // field, and any other type gives null.
+                case DynamicAttributeControlType.IntegerOrPlusInfinity:
+                    if (propertyInfo.PropertyType == typeof(int))
+                        return new DynamicAttribute<int>(args);
+                    if (typeof(System.Collections.Generic.IEnumerable<int>).IsAssignableFrom(propertyInfo.PropertyType) ||
+                        typeof(System.Collections.Generic.IEnumerable<float>).IsAssignableFrom(propertyInfo.PropertyType) ||
+                        typeof(System.Collections.Generic.IEnumerable<double>).IsAssignableFrom(propertyInfo.PropertyType))
+                    {
+                        // GetElementType returns a non-null value only for arrays, so this generic
+                        // construction expects the property to be an array such as int[] rather
+                        // than a List<int>.
+                        Type vectorType = typeof(DynamicAttributeVector<>).MakeGenericType(new[] { propertyInfo.PropertyType.GetElementType() });
+                        return Activator.CreateInstance(vectorType, new[] { args }) as DynamicAttribute;
+                    }
+                    return null;
+                case DynamicAttributeControlType.Integer:
+                    return new DynamicAttribute<int>(args);
+                case DynamicAttributeControlType.Enum:
+                    if (typeof(ICollectionAttribute).IsAssignableFrom(propertyInfo.PropertyType))
+                        return DynamicAttributeComboBoxCollection.CreateIfNotEmpty(args);
+                    return new DynamicAttribute<object>(args); 
+                case DynamicAttributeControlType.Folder:
+                    return new DynamicAttributeFolder(FolderBrowserDialogPresenter.Instance, args);
+                case DynamicAttributeControlType.File:
+                    return new DynamicAttributeFilePath(FileBrowserDialog.Instance, args);
+                case DynamicAttributeControlType.FixedOption:
+                    return new DynamicAttributeOption(args, options);
+                case DynamicAttributeControlType.AutomaticMutexGroup:
+                    return new DynamicAttributeMutexGroup(args);
+                case DynamicAttributeControlType.DateRange:
+                    return new DynamicAttributeDateRange(args);
+                case DynamicAttributeControlType.FileFormats:
+                case DynamicAttributeControlType.FileFormatsWithActivation:
+                    return new DynamicAttributeFileFormatsSeletor(args);
+                case DynamicAttributeControlType.FileFormatsList:
+                case DynamicAttributeControlType.FileFormatsWithActivationList:
+                    return new DynamicAttributeFileFormatsSeletorsList(args);
+                case DynamicAttributeControlType.Character:
+                    return new DynamicAttributeCharacterInput(args);
+                case DynamicAttributeControlType.StringCollection:
+                    return new DynamicAttributeTextEntryList(args);
+                case DynamicAttributeControlType.SharedCustomProperty:
+                    return new DynamicAttributeSharedCustomProperty(args);
+                case DynamicAttributeControlType.RendererSelector:
+                    return new DynamicAttributeRenderer(args);
+                case DynamicAttributeControlType.Color:
+                case DynamicAttributeControlType.SystemColor:
+                case DynamicAttributeControlType.HighQualityColor:
+                    return new DynamicAttributeColor(args);
+                case DynamicAttributeControlType.Vector:
+                    if (typeof(System.Collections.Generic.IEnumerable<int>).IsAssignableFrom(propertyInfo.PropertyType) ||
+                        typeof(System.Collections.Generic.IEnumerable<float>).IsAssignableFrom(propertyInfo.PropertyType) ||
+                        typeof(System.Collections.Generic.IEnumerable<double>).IsAssignableFrom(propertyInfo.PropertyType))
+                    {
+                        Type vectorType = typeof(DynamicAttributeVector<>).MakeGenericType(new[] { propertyInfo.PropertyType.GetElementType() });
+                        return Activator.CreateInstance(vectorType, new[] { args }) as DynamicAttribute;
+                    }
+                    // If the property is not a numeric sequence, a Vector descriptor falls back to
+                    // a plain DynamicAttribute of the property's own type, created through
+                    // reflection.
+                    Type attributeType = typeof(DynamicAttribute<>).MakeGenericType(new[] { propertyInfo.PropertyType });
+                    return Activator.CreateInstance(attributeType, new[] { args }) as DynamicAttribute;
+                case DynamicAttributeControlType.StatusSelector:
+                    return new DynamicAttributesStatusSelector(args);
+                case DynamicAttributeControlType.Object:
+                    return new DynamicAttributeObject(args);
+                default:
+                    return null;
+            }
+        }
+
+        #endregion
+  
+        /// <summary>
+        /// The checks run in order and the first match wins. For example, string matches FixedList
+        /// before the IEnumerable&lt;string&gt; check, so a string never becomes a
+        /// StringCollection.
+        /// </summary>
+        private static DynamicAttributeControlType TryGetDefaultControlTypeForPropertyInfo(PropertyInfo propertyInfo)
+        {
+            if (propertyInfo != null)
+            {
+                if (propertyInfo.PropertyType == typeof(int))
+                    return DynamicAttributeControlType.Integer;
+                // Plain string properties default to a fixed list rather than free text. Use an
+                // explicit ControlType to get a text box.
+                if (propertyInfo.PropertyType == typeof(string))
+                    return DynamicAttributeControlType.FixedList;
+                if (propertyInfo.PropertyType == typeof(bool))
+                    return DynamicAttributeControlType.Boolean;
+                if (propertyInfo.PropertyType == typeof(RendererInfo))
+                    return DynamicAttributeControlType.RendererSelector;
+                if (propertyInfo.PropertyType == typeof(FilePath))
+                    return DynamicAttributeControlType.File;
+                if (propertyInfo.PropertyType == typeof(DirectoryPath))
+                    return DynamicAttributeControlType.Folder;
+                if (propertyInfo.PropertyType == typeof(FileFormatsSetting))
+                    return DynamicAttributeControlType.FileFormats;
+                if (propertyInfo.PropertyType == typeof(FileFormatsSettingWithActivation))
+                    return DynamicAttributeControlType.FileFormatsWithActivation;
+                if (propertyInfo.PropertyType == typeof(System.Windows.Media.Color))
+                    return DynamicAttributeControlType.Color;
+                if (propertyInfo.PropertyType.IsEnum)
+                    return DynamicAttributeControlType.Enum;
+                if (typeof(Option).IsAssignableFrom(propertyInfo.PropertyType))
+                    return DynamicAttributeControlType.FixedOption;
+                if (typeof(IRange).IsAssignableFrom(propertyInfo.PropertyType))
+                    return DynamicAttributeControlType.DateRange;
+                // This comes after the enum check and maps collection attributes to the same Enum
+                // control, which then picks the combo box collection.
+                if (typeof(ICollectionAttribute).IsAssignableFrom(propertyInfo.PropertyType))
+                    return DynamicAttributeControlType.Enum;
+                if (typeof(System.Collections.IEnumerable).IsAssignableFrom(propertyInfo.PropertyType)
+                    && propertyInfo.PropertyType.IsGenericType
+                    && propertyInfo.PropertyType.GenericTypeArguments.First() == typeof(FileFormatsSetting))
+                    return DynamicAttributeControlType.FileFormatsList;
+                // The && operators bind tighter than ||, so this matches either the named list
+                // type exactly or any generic enumerable whose first type argument is
+                // FileFormatsSettingWithActivation.
+                if (propertyInfo.PropertyType == typeof(FileFormatsSettingWithActivationList)
+                     || typeof(System.Collections.IEnumerable).IsAssignableFrom(propertyInfo.PropertyType)
+                            && propertyInfo.PropertyType.IsGenericType
+                            && propertyInfo.PropertyType.GenericTypeArguments.First() == typeof(FileFormatsSettingWithActivation))
+                    return DynamicAttributeControlType.FileFormatsWithActivationList;
+                if (propertyInfo.PropertyType == typeof(char))
+                    return DynamicAttributeControlType.Character;
+                if (typeof(IEnumerable<string>).IsAssignableFrom(propertyInfo.PropertyType))
+                    return DynamicAttributeControlType.StringCollection;
+                if (typeof(IEnumerable<int>).IsAssignableFrom(propertyInfo.PropertyType) ||
+                        typeof(IEnumerable<float>).IsAssignableFrom(propertyInfo.PropertyType) ||
+                        typeof(IEnumerable<double>).IsAssignableFrom(propertyInfo.PropertyType))
+                    return DynamicAttributeControlType.Vector;
+            }
+
+            // A null property or an unrecognised type gives None, and
+            // CreateAttributeForPropertyInfo turns that into a null attribute.
+            return DynamicAttributeControlType.None;
+        }
+
+        #region CreateForPropety
+
+        /// <summary>
+        /// Properties without a descriptor produce nothing. A parameter set property with a null
+        /// value also produces nothing.
+        /// </summary>
+        private static IEnumerable<DynamicAttribute> CreateForPropety(object obj, PropertyInfo propertyInfo, DynamicAttributesCreationOptions options)
+        {
+            var attributes = Enumerable.Empty<DynamicAttribute>();
+
+            var attributeDescriptor = propertyInfo.GetDynamicAttributeDescriptor();
+            if (attributeDescriptor != null)
+            {
+                if (typeof(IParameterSet).IsAssignableFrom(propertyInfo.PropertyType))
+                {
+                    var paramSet = propertyInfo.GetValue(obj) as IParameterSet;
+                    if (paramSet != null)
+                        return ParameterSetFactory.Create(paramSet, options.Control);
+                }
+                else
+                    attributes = CreateForProperty(obj, propertyInfo, attributeDescriptor, options);
+                    
+            }
+
+            return attributes;
+        }
+
+        private static IEnumerable<DynamicAttribute> CreateForProperty(object obj, PropertyInfo propertyInfo, DynamicAttributeDescriptor attributeDescriptor, DynamicAttributesCreationOptions options)
+        {
+            var attributes = Enumerable.Empty<DynamicAttribute>();
+
+            // A GroupedLayout property is expanded recursively into its value's own fields, and
+            // those fields are put in the property's group. A null value yields no fields.
+            if (attributeDescriptor.ControlType == DynamicAttributeControlType.GroupedLayout)
+            {
+                var objectValue = propertyInfo.GetValue(obj);
+                if (objectValue != null)
+                {
+                    var group = GetTheGroupToUse(attributeDescriptor, options);
+                    attributes = Create(objectValue, options.WithGroup(group));
+                }
+            }
+            else
+            {
+                var attribute = TryCreateFromDescriptor(attributeDescriptor, obj, propertyInfo.Name, options);
+                if (attribute != null)
+                    attributes = new[] { attribute };
+            }
+
+            return attributes;
+        }
+
+        #endregion
+
+        #region GetTheGroupToUse
+
+        /// <summary>
+        /// The descriptor's own group takes precedence. The inherited options group is used only
+        /// when the descriptor's group is null or None.
+        /// </summary>
+        private static GroupDescription GetTheGroupToUse(DynamicAttributeDescriptor propertyDescriptor, DynamicAttributesCreationOptions options)
+        {
+            var group = propertyDescriptor.Group;
+            if (group.IsNullOrNone())
+                group = options.Group;
+            return (group);
+        }
+
+        #endregion
+
+        #region FixupDependentAttributes
+
+        /// <summary>
+        /// Registers each attribute as a dependant of the attribute whose Tag equals its
+        /// EditConditionAttributeTag. Only the first attribute with that tag is used, and a tag
+        /// with no match is ignored.
+        /// </summary>
+        private static void FixupDependentAttributes(DynamicAttribute[] attributes)
+        {
+            foreach (var attribute in attributes)
+            {
+                if (attribute.DynamicAttributeDescriptor != null && attribute.DynamicAttributeDescriptor.EditConditionAttributeTag != null)
+                {
+                    var editConditionAttributeTag = attribute.DynamicAttributeDescriptor.EditConditionAttributeTag; 
+                    // This reads DynamicAttributeDescriptor on every candidate without a null
+                    // check, so an attribute with a null descriptor in the array throws here.
+                    var editConditionAttribute = attributes.FirstOrDefault(a => string.Equals(a.DynamicAttributeDescriptor.Tag, editConditionAttributeTag));
+                    if (editConditionAttribute != null)
+                    {
+                        editConditionAttribute.RegisterDependant(attribute);
+                    }
+                }
+            }
+        }
+
+        #endregion
+        #endregion
+    }
+
+    internal class DynamicAttributesCreationOptions
+    {
+        #region None
+
+        public static DynamicAttributesCreationOptions None(DynamicAttributesControl control)
+        {
+            return new DynamicAttributesCreationOptions(GroupDescription.None, null, control);
+        }
+
+        #endregion
+
+        #region WithRandonGroupName
+
+        public static DynamicAttributesCreationOptions WithRandonGroupName(GroupDescription group, DynamicAttributesControl control)
+        {
+            // Each call gets a new GUID string as its group name, so attributes from separate
+            // calls never share a name.
+            return new DynamicAttributesCreationOptions(group, GuidGenerator.NewStringGuid(true), control);
+        }
+
+        #endregion
+
+        #region Properties
+
+        public GroupDescription Group { get; private set; }
+
+        public string AttributesGroupName { get; private set; }
+
+        public DynamicAttributesControl Control { get; private set; }
+
+        #endregion
+
+        #region Constructors
+
+
+        private DynamicAttributesCreationOptions()
+        {
+        }
+
+        public DynamicAttributesCreationOptions(GroupDescription group, string attributesGroupName, DynamicAttributesControl control)
+        {
+            Group = group;
+            AttributesGroupName = attributesGroupName;
+            Control = control;
+        }
+
+        #endregion
+
+        #region WithGroup
+
+        /// <summary>
+        /// Returns a copy so that nested grouped layouts can change the group without changing the
+        /// caller's options. The group name and control are carried over.
+        /// </summary>
+        public DynamicAttributesCreationOptions WithGroup(GroupDescription group)
+        {
+            return new DynamicAttributesCreationOptions(group, AttributesGroupName, Control);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,54 @@
+using System.Windows;
+using System.Windows.Input;
+using Connecter.Common;
+using Connecter.Controls;
+using Connecter.Helpers;
+using Connecter.ViewModels;
+using Connecter.Views.Contract;
+using sybelio.Diagnostics;
+using sybelio.helpers;
+using sybelio.presentationframework;
+using sybelio.presentationframework.Logging;
+
+namespace Connecter.Views
+{
+    public partial class GlobalSearchView : GlobalSearchTextBox
+    {
+        /// <summary>
+        /// Focus requests are wired on Loaded rather than here because the DataContext is read
+        /// there.
+        /// </summary>
+        public GlobalSearchView()
+        {
+            this.InitializeComponent();
+            this.Loaded += OnLoadedEventHandler;
+        }
+        
+        
+        private void OnLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            // If the DataContext is not an IMainAreaViewModel, no focus requests are wired and the
+            // box ignores them.
+            var mainArea = this.DataContext as IMainAreaViewModel;
+
+            if (mainArea != null)
+            {
+                mainArea.FocusSearchBoxRequest.Raised += delegate {
+                    this.GlobalSearchBox.Focus();
+                };
+
+                mainArea.UnfocusSearchBoxRequest.Raised += delegate
+                {
+                    // Only acts while the box holds focus, so an unfocus request never takes focus
+                    // away from another element.
+                    if (this.GlobalSearchBox.IsFocused)
+                    {
+                        //the textbox has the focus. Give it to the previous element
+                        var request = new TraversalRequest(FocusNavigationDirection.Previous);
+                        this.GlobalSearchBox.MoveFocus(request);
+                    }
+                };
+            }
+        }
+    }
+}

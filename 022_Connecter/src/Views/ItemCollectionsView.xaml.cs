@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Connecter.Views
+{
+    /// <summary>
+    /// Interaction logic for ItemCollectionsView.xaml
+    /// </summary>
+    public partial class ItemCollectionsView : UserControl
+    {
+        /// <summary>
+        /// Konstruktor
+        /// </summary>
+        public ItemCollectionsView()
+        {
+            // Loads the XAML. The markup declares no content, so the control shows nothing.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Connecter.ViewModels;
+
+namespace Connecter.Views
+{
+  /// <summary>
+  /// Interaction logic for RepositoriesTreeView.xaml
+  /// </summary>
+  public partial class RepositoriesTreeView : UserControl
+  {
+    /// <summary>
+    /// Null when the DataContext is not a tree view model, and the handlers then skip the model.
+    /// </summary>
+    private IRepositoriesTreeViewModel ViewModel
+    {
+      get { return DataContext as IRepositoriesTreeViewModel; }
+    }
+
+    #region Construtors
+
+    public RepositoriesTreeView()
+    {
+      InitializeComponent();
+    }
+
+    #endregion
+
+    #region Event handlers
+
+    /// <summary>
+    /// Clicking focuses the grid so that key presses reach its KeyDown handler and the view model.
+    /// </summary>
+    private void OnRepositoriesGridMouseLeftButtonDownEventHandler(object sender, MouseButtonEventArgs e)
+    {
+      if ( !RepositoriesGrid.IsFocused )
+      {
+        RepositoriesGrid.Focus();
+      }
+
+      var viewModel = ViewModel;
+      if ( viewModel != null )
+      {
+        viewModel.OnMouseDown( e );
+      }
+    }
+
+    private void OnRepositoriesGridKeyDownEventHandler(object sender, KeyEventArgs e)
+    {
+      // Keys typed into the search box are not forwarded to the tree's view model.
+      if ( RepositoriesSearchrBox.IsFocused )
+      {
+        return;
+      }
+
+      var viewModel = ViewModel;
+      if ( viewModel != null )
+      {
+        viewModel.OnKeyPressed( e );
+      }
+    }
+
+    /// <summary>
+    /// Focuses the search box on every visibility change, whether it is shown or hidden.
+    /// </summary>
+    private void OnRepositoriesSearchrBoxIsVisibleChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e)
+    {
+      if ( RepositoriesSearchrBox != null )
+      {
+        RepositoriesSearchrBox.Focus();
+      }
+    }
+
+    #endregion
+  }
+}

@@ -1,0 +1,10 @@
+namespace Connecter.Views
+{
+    /// <summary>
+    /// ApplicationSettingsWindow adds content only for Normal.
+    /// </summary>
+    public enum SettingsWindowMode
+    {
+        Normal
+    }
+}

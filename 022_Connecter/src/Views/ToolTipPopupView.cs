@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Connecter.Views {
+    partial class ToolTipPopupView {
+        /// <summary>
+        /// Null by default. ToolTipPopup sets it once when it creates this view.
+        /// </summary>
+        public string Text {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
+
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(nameof(Text), typeof(string), typeof(ToolTipPopup), new PropertyMetadata(null));
+
+        public ToolTipPopupView() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+
+using System.Drawing;
+using System.Windows.Media.Imaging;
+
+using Sybelio.FileFormats.Core;
+using Sybelio.FileFormats.Core.Utils;
+using Sybelio.FileFormats.Thumbnails;
+
+namespace Sybelio.FileFormats.C4D
+{
+    /// <summary>
+    /// MEF export, so the file browser picks this reader up for the extensions it lists.
+    /// </summary>
+    [Export(typeof(IThumbnailReader))]
+    public class C4DFileReader : IThumbnailReader
+    {
+        #region Public properties
+
+        public IEnumerable<string> SupportedExtensions => new string[] { ".c4d" };
+
+        #endregion
+
+        #region Public methods
+
+        public void Initialize(IApplicationContext context)
+        { }
+
+        public bool ReadThumbnail(string filePath, ThumbnailSize size, out Bitmap thumbnail)
+        {
+            BitmapSource bitmapSource = null;
+
+            // Converts the WPF result to a System.Drawing bitmap. On failure the out value is
+            // null.
+            if (ReadThumbnail(filePath, size, out bitmapSource))
+            {
+                thumbnail = bitmapSource.ToBitmap();
+
+                return true;
+            }
+
+            thumbnail = null;
+
+            return false;
+        }
+
+        public bool ReadThumbnail(string filePath, ThumbnailSize size, out BitmapSource thumbnail)
+        {
+            using (var p = C4DFilePreview.CreatePreviewFromFile(filePath))
+            {
+                // Files with no embedded preview go to the generic reader instead.
+                if (p.IsEmpty)                
+                    return FileThumbnailReader.ReadThumbnail(filePath, size, out thumbnail);                
+                
+                // Rgb24 matches the 3-byte packed layout that Stride and GetPixelColor assume.
+                var writableBitmap = new WriteableBitmap(p.Width, p.Height,
+                    96d, 96d, System.Windows.Media.PixelFormats.Rgb24, null);
+
+                writableBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, p.Width, p.Height),
+                    p.Pixels, p.Stride, 0);
+
+                // Frozen so other threads can use it, because the native preview is freed when the
+                // using block ends.
+                writableBitmap.Freeze();
+
+                thumbnail = writableBitmap;
+
+                return true;
+            }
+        }
+        #endregion        
+    }
+}

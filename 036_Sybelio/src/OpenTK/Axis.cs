@@ -1,0 +1,12 @@
+namespace OpenTK
+{
+    /// <summary>
+    /// Chooses the fixed rotation axis for Vector3Extensions.RotateAroundAxis.
+    /// </summary>
+    public enum Axis
+    {
+        X,
+        Y,
+        Z
+    }
+}
