@@ -1,7 +1,5 @@
 using System.ComponentModel.Composition;
 
-using sybelio.api.Contracts;
-using sybelio.api.Contracts.Products;
 using sybelio.api.Exceptions;
 using sybelio.api.Extensions;
 using sybelio.api.Rest.Data;

@@ -87,7 +87,11 @@ namespace sybelio.api.Rest.Web {
         /// <summary>
         /// Stores a value that indicates that the login failed since the request timed out.
         /// </summary>
-        TimedOut
+        TimedOut,
+        /// <summary>
+        /// Stores a value that indicates that the server refused the username or password (401).
+        /// </summary>
+        InvalidCredentials
     }
 
     /// <summary>

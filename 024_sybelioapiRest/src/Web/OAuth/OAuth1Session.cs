@@ -128,13 +128,13 @@ namespace sybelio.api.Rest.Web.OAuth
             }
             
             // Any method other than POST is signed as GET.
-            HttpMethodType methodType = HttpMethodType.GET;
+            HttpMethodType methodType = HttpMethodType.Get;
 
             switch (request.Method)
             {
                 case "POST":
                     {
-                        methodType = HttpMethodType.POST;
+                        methodType = HttpMethodType.Post;
                         break;
                     }
             }
@@ -209,7 +209,7 @@ namespace sybelio.api.Rest.Web.OAuth
                 // attempt gets this one.
                 if (!keepTrying && result == null)
                 {
-                    result = OAuth1SessionLoggerResult.Failed(OAuth1SessionLoginStatus.Failed_Internal, "Cancelled by user");
+                    result = OAuth1SessionLoggerResult.Failed(OAuth1SessionLoginStatus.UserCancelled, "Cancelled by user");
                 }
             }
             catch (System.Exception ex)

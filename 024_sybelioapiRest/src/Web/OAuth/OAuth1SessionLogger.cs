@@ -24,7 +24,7 @@ namespace sybelio.api.Rest.Web.OAuth
 
                 var request = JSON.HttpWebRequestFactoryJSON.Instance
                     .CreatePostRequestWithAuthorization(url,
-                                                        OAuthUtility.GenerateAuthorizationHeader(url, HttpMethodType.POST),
+                                                        OAuthUtility.GenerateAuthorizationHeader(url, HttpMethodType.Post),
                                                         body);
 
                 // Thirty seconds, expressed in milliseconds as Timeout expects: 30000.
@@ -36,7 +36,7 @@ namespace sybelio.api.Rest.Web.OAuth
             }
             catch (WebException webException)
             {
-                OAuth1SessionLoginStatus errorStatusCode = OAuth1SessionLoginStatus.Exception;
+                OAuth1SessionLoginStatus errorStatusCode = OAuth1SessionLoginStatus.Failed;
                 string detailedError = null;
 
                 var response = webException.Response as HttpWebResponse;
