@@ -42,7 +42,7 @@ namespace sybelio.api.Rest.Web.OAuth
                 var response = webException.Response as HttpWebResponse;
 
                 // Only a 401 reply counts as bad credentials; other failures, including ones with
-                // no response, stay as Exception.
+                // no response, stay as Failed.
                 if (response != null && response.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     errorStatusCode = OAuth1SessionLoginStatus.InvalidCredentials;
