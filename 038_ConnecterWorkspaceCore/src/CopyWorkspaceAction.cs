@@ -1,18 +1,11 @@
 using Connecter.IPC;
 using Connecter.IPC.Contracts;
-using Connecter.Workspace.Core.Serialization;
-using Microsoft.Windows.Shell;
 using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using Connecter.IPC.Services;
-using Connecter.IPC.Services.Messages;
-using Connecter.Utils;
 using sybelio.IO;
-using sybelio.Utils;
 using System.Collections.Generic;
-using TraceLevel = sybelio.Diagnostics.TraceLevel;
 
 namespace Connecter.Workspace.Core
 {

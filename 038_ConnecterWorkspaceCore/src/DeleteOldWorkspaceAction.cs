@@ -1,17 +1,10 @@
 using Connecter.IPC;
 using Connecter.IPC.Contracts;
-using Connecter.IPC.Services;
-using Connecter.IPC.Services.Messages;
-using Connecter.Utils;
 using sybelio.IO;
-using sybelio.Utils;
 using System;
 using System.IO;
-using System.IO.Packaging;
 using System.Linq;
 using System.Windows;
-using Microsoft.Windows.Shell;
-using Connecter.Workspace.Core.Serialization;
 
 namespace Connecter.Workspace.Core
 {

@@ -1,5 +1,3 @@
-using Connecter.FileSystem;
-using Connecter.WorkspaceManagement.Core;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,13 +65,13 @@ namespace Connecter.Workspace.Core
             
             // Requires both the folder and the main database; either one missing is reported as
             // workspace not found.
-            if (!FileSystem.FileSystem.DirectoryExists(workspace.FullPath) ||
-                !FileSystem.FileSystem.FileExists(workspace.UserDatabase.FullPath))
+            if (!FileSystem.DirectoryExists(workspace.FullPath) ||
+                !FileSystem.FileExists(workspace.UserDatabase.FullPath))
             { 
                 throw new WorkspaceNotFoundException(WorkspaceType.CurrentWorkspace, "Current workspace not found! " + workspace.FullPath);                
             }
 
-            if (!FileSystem.FileSystem.FileExists(workspace.UserDatabase.FullPath))
+            if (!FileSystem.FileExists(workspace.UserDatabase.FullPath))
             { 
                 throw new DatabaseNotFoundException(string.Format("Cannot find current workspace main database {0}", workspace.UserDatabase.FullPath));
             }
@@ -93,12 +91,12 @@ namespace Connecter.Workspace.Core
             }
 
             //check if directory exists
-            bool exists = FileSystem.FileSystem.DirectoryExists(newWorkspace.FullPath);
+            bool exists = FileSystem.DirectoryExists(newWorkspace.FullPath);
             // A missing target folder is created here, so validation can change the disk.
             if (!exists)
             {
                 //try to create it
-                exists = FileSystem.FileSystem.CreateDirectory(newWorkspace.FullPath);
+                exists = FileSystem.CreateDirectory(newWorkspace.FullPath);
             }
             if (!exists)
             {
@@ -116,7 +114,7 @@ namespace Connecter.Workspace.Core
             IEnumerable<WorkspaceItem> userDatabases = newWorkspace.Items.Where(wsitem => wsitem.Type == WorkspaceItemType.File);
             foreach (var db in userDatabases)
             {
-                exists = FileSystem.FileSystem.FileExists(db.FullPath);
+                exists = FileSystem.FileExists(db.FullPath);
                 if (exists)
                 {
                     throw new FolderContainsWorkspaceException("Workspace found in " + context.NewWorkspace.FullPath);

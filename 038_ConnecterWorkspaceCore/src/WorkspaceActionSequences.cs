@@ -1,14 +1,8 @@
 using System.Collections.Generic;
-using Connecter.Utils;
 using Connecter.IPC;
 using Connecter.IPC.Contracts;
-using Connecter.IPC.Services;
-using Connecter.IPC.Services.Messages;
-using Microsoft.Windows.Shell;
 using sybelio;
 using sybelio.IO;
-using sybelio.Utils;
-using Connecter.Workspace.Core.Serialization;
 using System.Windows;
 
 namespace Connecter.Workspace.Core
