@@ -21,11 +21,11 @@ namespace Sybelio.FileFormats.Max
         /// </summary>
         public static void UpdateAssetsInFile(string fileFullPath, IEnumerable<AssetMetaData> assets)
         {
-            CompoundFile compoundFile = null;
+            RootStorage compoundFile = null;
 
-            using (compoundFile = new CompoundFile(fileFullPath, CFSUpdateMode.Update, CFSConfiguration.Default))
+            using (compoundFile = RootStorage.Open(fileFullPath, FileMode.Open, StorageModeFlags.Transacted))
             {
-                var assetsStream = FindFileAssetMetadataStream(compoundFile.RootStorage);
+                var assetsStream = FindFileAssetMetadataStream(compoundFile);
                 if (assetsStream == null)
                     throw new Exception(string.Format("Cannot find assets stream in {0}", fileFullPath));
 
@@ -65,11 +65,11 @@ namespace Sybelio.FileFormats.Max
         /// </summary>
         public static void DeleteAssetsFromFile(string fileFullPath, IEnumerable<AssetMetaData> assetsToDelete)
         {
-            CompoundFile compoundFile = null;
+            RootStorage compoundFile = null;
 
-            using (compoundFile = new CompoundFile(fileFullPath, CFSUpdateMode.Update, CFSConfiguration.Default))
+            using (compoundFile = RootStorage.Open(fileFullPath, FileMode.Open, StorageModeFlags.Transacted))
             {
-                var assetsStream = FindFileAssetMetadataStream(compoundFile.RootStorage);
+                var assetsStream = FindFileAssetMetadataStream(compoundFile);
                 if (assetsStream == null)
                     throw new Exception(string.Format("Cannot find assets stream in {0}", fileFullPath));
 
@@ -113,7 +113,7 @@ namespace Sybelio.FileFormats.Max
         /// Reads entries back to back until the data ends; the stream name's last character picks
         /// the format, and any other name yields an empty list.
         /// </summary>
-        internal static IList<AssetMetaData> ReadAssetsFromCFStream(CFStream cfstream)
+        internal static IList<AssetMetaData> ReadAssetsFromCFStream(CfbStream cfstream)
         {
             var assetMetaDataList = new List<AssetMetaData>();
 
@@ -121,7 +121,7 @@ namespace Sybelio.FileFormats.Max
             {
                 while (stream.Position < stream.Length)
                 {
-                    var assetMetaData = ReadAssetMetadataFromStream(stream, cfstream.Name);
+                    var assetMetaData = ReadAssetMetadataFromStream(stream, cfstream.EntryInfo.Name);
 
                     if (assetMetaData != null)
                         assetMetaDataList.Add(assetMetaData);
@@ -203,15 +203,15 @@ namespace Sybelio.FileFormats.Max
         /// Visits direct children of the root only; if both stream names exist, the one visited
         /// last wins.
         /// </summary>
-        internal static CFStream FindFileAssetMetadataStream(CFStorage storage)
+        internal static CfbStream FindFileAssetMetadataStream(Storage storage)
         {
-            CFStream found = null;
+            CfbStream found = null;
 
-            storage.VisitEntries(cfi =>
+            foreach (var cfi in storage.EnumerateEntries())
             {
                 if (cfi.Name == FileAssetMetadata2StreamName || cfi.Name == FileAssetMetadata3StreamName)
-                    found = (CFStream)cfi;
-            }, false);
+                    found = storage.OpenStream(cfi.Name);
+            }
 
             return found;
         }

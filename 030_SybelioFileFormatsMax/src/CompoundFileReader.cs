@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Version = System.Version;
 
 namespace Sybelio.FileFormats.Max
 {
@@ -15,9 +16,9 @@ namespace Sybelio.FileFormats.Max
         /// Opens read-only and closes without disposing the caller's stream, so the caller keeps
         /// ownership of it.
         /// </summary>
-        public static void OpenCompoundFileForReading(Stream stream, Action<CompoundFile> action)
+        public static void OpenCompoundFileForReading(Stream stream, Action<RootStorage> action)
         {
-            using (var cf = new CompoundFile(stream, CFSUpdateMode.ReadOnly, CFSConfiguration.Default))
+            using (var cf = RootStorage.Open(stream, StorageModeFlags.LeaveOpen))
             {
                 try
                 {
@@ -25,14 +26,14 @@ namespace Sybelio.FileFormats.Max
                 }
                 finally
                 {
-                    cf.Close(false);
+                    cf.Dispose();
                 }
             }
         }
 
-        public static TResult OpenCompoundFileForReading<TResult>(Stream stream, Func<CompoundFile, TResult> action)
+        public static TResult OpenCompoundFileForReading<TResult>(Stream stream, Func<RootStorage, TResult> action)
         {
-            using (var cf = new CompoundFile(stream, CFSUpdateMode.ReadOnly, CFSConfiguration.Default))
+            using (var cf = RootStorage.Open(stream, StorageModeFlags.LeaveOpen))
             {
                 try
                 {
@@ -40,15 +41,17 @@ namespace Sybelio.FileFormats.Max
                 }
                 finally
                 {
-                    cf.Close(false);
+                    cf.Dispose();
                 }
             }
         }
 
-        public static byte[] ReadThumbnail(CompoundFile compoundFile)
+        public static byte[] ReadThumbnail(RootStorage compoundFile)
         {
             byte[] thumbbytes;
-            var thumb_summmaryinfostream = compoundFile.RootStorage.GetStream(SummaryInformation.DEFAULT_STREAM_NAME);
+            // A missing stream is a data fault, not an IO one: the path reader then reports no thumbnail.
+            if (!compoundFile.TryOpenStream(SummaryInformation.DEFAULT_STREAM_NAME, out var thumb_summmaryinfostream))
+                throw new InvalidDataException("The file has no summary information stream");
             var ps2 = new PropertySet(thumb_summmaryinfostream.GetData());
             var si2 = new SummaryInformation(ps2);
             thumbbytes = si2.Thumbnail;
@@ -63,7 +66,7 @@ namespace Sybelio.FileFormats.Max
         public static List<string> GetFirstNDocpartsFromCompoundFile(Stream stream, int numParts)
         {
             var props = new List<string>();
-            using (var cf = new CompoundFile(stream, CFSUpdateMode.ReadOnly, CFSConfiguration.Default))
+            using (var cf = RootStorage.Open(stream, StorageModeFlags.LeaveOpen))
             {
                 try
                 {
@@ -71,7 +74,7 @@ namespace Sybelio.FileFormats.Max
                 }
                 finally
                 {
-                    cf.Close(false);
+                    cf.Dispose();
                 }
             }
             return props;
@@ -80,7 +83,7 @@ namespace Sybelio.FileFormats.Max
         public static List<string> GetFirstNDocpartsFromCompoundFile(string filePath, int numParts)
         {
             var props = new List<string>();
-            using (var cf = new CompoundFile(filePath))
+            using (var cf = RootStorage.OpenRead(filePath))
             {
                 GetFirstNDocpartsFromCompoundFile(cf, numParts, props);
             }
@@ -88,9 +91,9 @@ namespace Sybelio.FileFormats.Max
             return props;
         }
 
-        public static void GetFirstNDocpartsFromCompoundFile(CompoundFile compundFile, int numParts, List<string> props)
+        public static void GetFirstNDocpartsFromCompoundFile(RootStorage compundFile, int numParts, List<string> props)
         {
-            var streamDocSummaryInfo = compundFile.RootStorage.GetStream(DocumentSummaryInformation.DEFAULT_STREAM_NAME);
+            var streamDocSummaryInfo = compundFile.OpenStream(DocumentSummaryInformation.DEFAULT_STREAM_NAME);
             var psDS2 = new PropertySet(streamDocSummaryInfo.GetData());
             var dsi2 = new DocumentSummaryInformation(psDS2);
             var start = 4; // docpart sizeinbytes is actially in 1 byte blocks,2 byte chars counting from the back
@@ -108,9 +111,9 @@ namespace Sybelio.FileFormats.Max
             }
         }
 
-        public static ReadRendererResult ReadAssignedRenderer(CompoundFile compoundFile)
+        public static ReadRendererResult ReadAssignedRenderer(RootStorage compoundFile)
         {
-            var streamDocSummaryInfo = compoundFile.RootStorage.GetStream(DocumentSummaryInformation.DEFAULT_STREAM_NAME);
+            var streamDocSummaryInfo = compoundFile.OpenStream(DocumentSummaryInformation.DEFAULT_STREAM_NAME);
             var psDS2 = new PropertySet(streamDocSummaryInfo.GetData());
             var dsi2 = new DocumentSummaryInformation(psDS2);
 
@@ -159,12 +162,12 @@ namespace Sybelio.FileFormats.Max
                 if (props[4].IndexOf("vertice", StringComparison.CurrentCultureIgnoreCase) >= 0)
                 {
                     statInfo = props[4].Split(' ');
-                    info.Faces = statInfo[statInfo.Length - 1];
+                    info.Vertices = statInfo[statInfo.Length - 1];
                 }
                 if (props[5].IndexOf("face", StringComparison.CurrentCultureIgnoreCase) >= 0)
                 {
                     statInfo = props[5].Split(' ');
-                    info.Vertices = statInfo[statInfo.Length - 1];
+                    info.Faces = statInfo[statInfo.Length - 1];
                 }
                 if (props[6].IndexOf("object", StringComparison.CurrentCultureIgnoreCase) >= 0)
                 {

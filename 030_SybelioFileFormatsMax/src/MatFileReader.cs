@@ -34,9 +34,9 @@ namespace Sybelio.FileFormats.Max
         {
             ValidateFileExtension(fileFullPath);
 
-            using (var cf = new CompoundFile(fileFullPath))
+            using (var cf = RootStorage.OpenRead(fileFullPath))
             {
-                var assetsStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf.RootStorage);
+                var assetsStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf);
                 if (assetsStream == null)
                     return Enumerable.Empty<AssetMetaData>();
 
@@ -51,7 +51,7 @@ namespace Sybelio.FileFormats.Max
         {
             return CompoundFileReader.OpenCompoundFileForReading(stream, cf =>
             {
-                var assetsStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf.RootStorage);
+                var assetsStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf);
                 if (assetsStream == null)
                     return Enumerable.Empty<AssetMetaData>();
 

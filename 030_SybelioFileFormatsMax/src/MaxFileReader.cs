@@ -38,7 +38,7 @@ namespace Sybelio.FileFormats.Max
 
             try
             {
-                using (var compoundFile = new CompoundFile(filePath))
+                using (var compoundFile = RootStorage.OpenRead(filePath))
                     thumbBytes = CompoundFileReader.ReadThumbnail(compoundFile);
             }
             catch (Exception ex)
@@ -89,7 +89,7 @@ namespace Sybelio.FileFormats.Max
             version = MaxFileVersion.Empty;
             // The version is read from the first four docparts only. A file with no docparts
             // yields false, and version is left as Empty.
-            var docparts = CompoundFileReader.GetFirstNDocpartsFromCompoundFile(filePath, docpartCount: 4);
+            var docparts = CompoundFileReader.GetFirstNDocpartsFromCompoundFile(filePath, numParts: 4);
             if (docparts.Count == 0)
                 return false;
 
@@ -98,7 +98,7 @@ namespace Sybelio.FileFormats.Max
         public bool ReadFileVersion(Stream stream, out MaxFileVersion version)
         {
             version = MaxFileVersion.Empty;
-            var docparts = CompoundFileReader.GetFirstNDocpartsFromCompoundFile(stream, docpartCount: 4);
+            var docparts = CompoundFileReader.GetFirstNDocpartsFromCompoundFile(stream, numParts: 4);
             if (docparts.Count == 0)
                 return false;
 
@@ -109,7 +109,7 @@ namespace Sybelio.FileFormats.Max
         #region Renderer...
         public ReadRendererResult ReadAssignedRenderer(string filePath)
         {
-            using (var compoundFile = new CompoundFile(filePath))
+            using (var compoundFile = RootStorage.OpenRead(filePath))
                 return CompoundFileReader.ReadAssignedRenderer(compoundFile);
         }
         public ReadRendererResult ReadAssignedRenderer(Stream stream)
@@ -124,12 +124,12 @@ namespace Sybelio.FileFormats.Max
         {
             // This reads ten docparts where the version read takes four, because the scene info
             // needs more of the docpart list.
-            var docparts = CompoundFileReader.GetFirstNDocpartsFromCompoundFile(filePath, docpartCount: 10);
+            var docparts = CompoundFileReader.GetFirstNDocpartsFromCompoundFile(filePath, numParts: 10);
             return CompoundFileReader.ReadMaxFileInfo(docparts);
         }
         public MaxFileInfo ReadMaxFileInfo(Stream stream)
         {
-            var docparts = CompoundFileReader.GetFirstNDocpartsFromCompoundFile(stream, docpartCount: 10);
+            var docparts = CompoundFileReader.GetFirstNDocpartsFromCompoundFile(stream, numParts: 10);
             return CompoundFileReader.ReadMaxFileInfo(docparts);
         }
         #endregion
@@ -139,9 +139,9 @@ namespace Sybelio.FileFormats.Max
         public IEnumerable<AssetMetaData> ReadAssets(string filePath)
         {
 
-            using (var cf = new CompoundFile(filePath))
+            using (var cf = RootStorage.OpenRead(filePath))
             {
-                var fileAssetMetadataStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf.RootStorage);
+                var fileAssetMetadataStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf);
                 if (fileAssetMetadataStream == null)
                     return Enumerable.Empty<AssetMetaData>();
 
@@ -152,7 +152,7 @@ namespace Sybelio.FileFormats.Max
         {
             return CompoundFileReader.OpenCompoundFileForReading(stream, cf =>
             {
-                var fileAssetMetadataStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf.RootStorage);
+                var fileAssetMetadataStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf);
                 if (fileAssetMetadataStream == null)
                     return Enumerable.Empty<AssetMetaData>();
 
@@ -164,12 +164,12 @@ namespace Sybelio.FileFormats.Max
         /// Reads the asset list and flags the asset whose file name matches the render output path
         /// from the document summary docparts, compared case-insensitively.
         /// </summary>
-        private IEnumerable<AssetMetaData> ReadAssets(CompoundFile cf, CFStream fileAssetMetadataStream)
+        private IEnumerable<AssetMetaData> ReadAssets(RootStorage cf, CfbStream fileAssetMetadataStream)
         {
             var assetList = AssetMetaDataUtil.ReadAssetsFromCFStream(fileAssetMetadataStream);
 
             //Get the render output filename for reading this value;
-            var docParts = cf.RootStorage.TryGetStream(NPOI.HPSF.DocumentSummaryInformation.DEFAULT_STREAM_NAME);
+            cf.TryOpenStream(NPOI.HPSF.DocumentSummaryInformation.DEFAULT_STREAM_NAME, out var docParts);
             if (docParts != null)
             {
                 string rendererOutput = null;
@@ -211,25 +211,25 @@ namespace Sybelio.FileFormats.Max
         /// <param name="bitmapAssets"></param>
         public bool SetReferencedMapPaths(string filePath, string destFilePath, IEnumerable<AssetMetaData> bitmapAssets)
         {
-            CompoundFile cf = null;
-            CFStream fileAssetMetadataStream = null;
+            RootStorage cf = null;
+            CfbStream fileAssetMetadataStream = null;
             // Opening the file or locating the metadata stream can fail. In that case the file is
             // closed and false is returned instead of throwing.
             try
             {
-                cf = new CompoundFile(filePath);
-                fileAssetMetadataStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf.RootStorage);
+                cf = RootStorage.OpenRead(filePath);
+                fileAssetMetadataStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf);
             }
             catch (Exception)
             {
                 //Make sure the file is closed 
-                cf?.Close();
+                cf?.Dispose();
                 return false;
             }
 
             if (fileAssetMetadataStream == null)
             {
-                cf.Close();
+                cf.Dispose();
                 return false;
             }
 
@@ -243,7 +243,7 @@ namespace Sybelio.FileFormats.Max
 
             if (!changed)
             {
-                cf.Close();
+                cf.Dispose();
                 // Nothing changed, so nothing is saved and destFilePath is not written, yet the
                 // method still reports success.
                 return true;
@@ -280,16 +280,16 @@ namespace Sybelio.FileFormats.Max
             {
                 // The result is written to destFilePath, so the source file stays as it was. If
                 // the save fails, the file is closed and false is returned.
-                cf.Save(destFilePath);
+                cf.SwitchTo(destFilePath);
             }
             catch (Exception)
             {
                 //Pitty if saving throws an exception then I must close the file again because I can't be sure, what the outcome is
-                cf.Close();
+                cf.Dispose();
                 return false;
             }
 
-            cf.Close();
+            cf.Dispose();
             return true;
         }
         #endregion

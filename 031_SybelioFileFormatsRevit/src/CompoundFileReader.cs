@@ -12,14 +12,14 @@ namespace Sybelio.FileFormats.Revit
         /// <summary>
         /// Read a compound file by opening it and then ensuring it is properly
         /// closed. This method executes the Action provided passing it the
-        /// open <see cref="CompoundFile"/>.
+        /// open <see cref="RootStorage"/>.
         /// </summary>
         /// <param name="stream">An open stream which contains a compound file.</param>
         /// <param name="action">The action to execute when the compound file is opened.</param>
-        public static void OpenCompoundFileForReading(Stream stream, Action<CompoundFile> action)
+        public static void OpenCompoundFileForReading(Stream stream, Action<RootStorage> action)
         {
             // ReadOnly mode, so opening never writes back into the caller's stream.
-            using (var file = new CompoundFile(stream, CFSUpdateMode.ReadOnly, CFSConfiguration.Default))
+            using (var file = RootStorage.Open(stream, StorageModeFlags.LeaveOpen))
             {
                 try
                 {
@@ -27,9 +27,9 @@ namespace Sybelio.FileFormats.Revit
                 }
                 finally
                 {
-                    // Close(false) leaves the caller's stream open, and the using block still
-                    // disposes the CompoundFile. The caller keeps ownership of the stream.
-                    file.Close(false);
+                    // LeaveOpen leaves the caller's stream open, and the using block still
+                    // disposes the RootStorage. The caller keeps ownership of the stream.
+                    file.Dispose();
                 }
             }
         }
@@ -37,14 +37,14 @@ namespace Sybelio.FileFormats.Revit
         /// <summary>
         /// Read a compound file by opening it and then ensuring it is properly
         /// closed. This method executes the function provided passing it the
-        /// open <see cref="CompoundFile"/>.
+        /// open <see cref="RootStorage"/>.
         /// </summary>
         /// <typeparam name="TResult">The type of the data returned from the function.</typeparam>
         /// <param name="stream">An open stream which contains a compound file.</param>
         /// <param name="action">The function to execute when the compound file is opened.</param>
-        public static TResult OpenCompoundFileForReading<TResult>(Stream stream, Func<CompoundFile, TResult> action)
+        public static TResult OpenCompoundFileForReading<TResult>(Stream stream, Func<RootStorage, TResult> action)
         {
-            using (var compoundFile = new CompoundFile(stream, CFSUpdateMode.ReadOnly, CFSConfiguration.Default))
+            using (var compoundFile = RootStorage.Open(stream, StorageModeFlags.LeaveOpen))
             {
                 try
                 {
@@ -54,7 +54,7 @@ namespace Sybelio.FileFormats.Revit
                 }
                 finally
                 {
-                    compoundFile.Close(false);
+                    compoundFile.Dispose();
                 }
             }
         }

@@ -93,7 +93,7 @@ namespace Sybelio.FileFormats.Revit
             byte[] bytes = null;
             // This opens the file by path and disposes it at the end of the using block. The
             // stream overload uses CompoundFileReader instead.
-            using (var compoundFile = new CompoundFile(fileFullPath))
+            using (var compoundFile = RootStorage.OpenRead(fileFullPath))
             {
                 bytes = GetBytes(compoundFile, oleStream);
             }
@@ -167,12 +167,11 @@ namespace Sybelio.FileFormats.Revit
         /// <param name="compoundFile">The open compound file to read from.</param>
         /// <param name="oleStream">The name of the stream to locate within the OLE file.</param>
         /// <returns>The raw data from the stream if it exists.</returns>
-        private static byte[] GetBytes(CompoundFile compoundFile, string oleStream)
+        private static byte[] GetBytes(RootStorage compoundFile, string oleStream)
         {
             try
             {
-                CFStorage rootStorage = compoundFile.RootStorage;
-                CFStream cfStream = rootStorage.GetStream(oleStream);
+                compoundFile.TryOpenStream(oleStream, out CfbStream cfStream);
                 // A missing stream is turned into InvalidDataException here, then wrapped again
                 // below, so callers always see a nested exception.
                 if (cfStream == null)

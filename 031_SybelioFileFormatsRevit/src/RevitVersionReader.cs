@@ -36,9 +36,9 @@ namespace Sybelio.FileFormats.Revit
         {
             var result = ReadRevitVersionResult.WithoutVersion;
             string fileInfo = null;
-            using (var compoundFile = new CompoundFile(filePath))
+            using (var compoundFile = RootStorage.OpenRead(filePath))
             {
-                CFStream cfStream = compoundFile.RootStorage.GetStream(BasicFileInfoStreamName);
+                compoundFile.TryOpenStream(BasicFileInfoStreamName, out CfbStream cfStream);
                 if (cfStream != null)
                 {
                     // The NUL characters are stripped so the build string can be matched as plain
@@ -75,7 +75,7 @@ namespace Sybelio.FileFormats.Revit
             string data = null;
             CompoundFileReader.OpenCompoundFileForReading(stream, (compoundFile) =>
             {
-                CFStream cfStream = compoundFile.RootStorage.GetStream(BasicFileInfoStreamName);
+                compoundFile.TryOpenStream(BasicFileInfoStreamName, out CfbStream cfStream);
                 if (cfStream != null)
                 {
                     // data is captured by the lambda, and the compound file is closed before it is
