@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
 using System.Drawing;
+using System.IO;
 using System.Windows.Media.Imaging;
 
 using Sybelio.FileFormats.Core;
@@ -17,6 +18,12 @@ namespace Sybelio.FileFormats.C4D
     public class C4DFileReader : IThumbnailReader
     {
         #region Public properties
+
+        /// <summary>
+        /// The native helper reads from a file path only, so the stream overloads report no
+        /// thumbnail.
+        /// </summary>
+        public bool CanReadFromStream => false;
 
         public IEnumerable<string> SupportedExtensions => new string[] { ".c4d" };
 
@@ -68,6 +75,26 @@ namespace Sybelio.FileFormats.C4D
 
                 return true;
             }
+        }
+
+        public bool ReadThumbnail(Stream stream, ThumbnailSize size, out Bitmap thumbnail)
+        {
+            thumbnail = null;
+            return false;
+        }
+
+        public bool ReadThumbnail(Stream stream, ThumbnailSize size, out BitmapSource thumbnail)
+        {
+            thumbnail = null;
+            return false;
+        }
+
+        /// <summary>
+        /// The renderer set active in the scene's render settings, as the native helper reads it.
+        /// </summary>
+        public C4DRenderer GetActiveRenderer(string filePath)
+        {
+            return MelangeManagedWrapper.GetActiveRenderer(filePath);
         }
         #endregion        
     }

@@ -12,11 +12,11 @@ namespace Sybelio.FileFormats.C4D
 		Hardware = 4,
 		Physical = 5,
 		Cineman = 6,
-		ProRenderer = 7,
-		Vray = 8,
+		FireRender = 7,
+		VRay = 8,
 		Corona = 9,
 		Octane = 10,
 		Arnold = 11,
-		RedShift = 12
+		Redshift = 12
 	}
 }

@@ -16,5 +16,11 @@ namespace Sybelio.FileFormats.C4D
         /// </summary>
         [DllImport("Sybelio.FileFormats.C4D.Native.dll", EntryPoint = "DestroyPreview", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         public static extern void DestroyPreview(ref FilePreview preview);
+
+        /// <summary>
+        /// Returns the scene's active renderer by its fixed C4DRenderer number.
+        /// </summary>
+        [DllImport("Sybelio.FileFormats.C4D.Native.dll", EntryPoint = "GetActiveRenderer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        public static extern C4DRenderer GetActiveRenderer(string filename);
     }
 }

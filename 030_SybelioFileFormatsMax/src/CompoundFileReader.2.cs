@@ -18,10 +18,10 @@ namespace Sybelio.FileFormats.Max
         Arion,
         Indigo,
         Brazil,
-        Fryrender,
-        Final,
-        Thea,
-        FStrom,
+        FryRender,
+        FinalRender,
+        TheaRender,
+        FStorm,
         Redshift
     }
 
@@ -100,17 +100,16 @@ namespace Sybelio.FileFormats.Max
                 return MaxRenderer.Brazil;
 
             if (rendererText.IndexOf("fryrender", StringComparison.CurrentCultureIgnoreCase) >= 0)
-                return MaxRenderer.Fryrender;
+                return MaxRenderer.FryRender;
 
             if (rendererText.IndexOf("final", StringComparison.CurrentCultureIgnoreCase) >= 0)
-                return MaxRenderer.Final;
+                return MaxRenderer.FinalRender;
 
             if (rendererText.IndexOf("thea", StringComparison.CurrentCultureIgnoreCase) >= 0)
-                return MaxRenderer.Thea;
+                return MaxRenderer.TheaRender;
 
-            // The text "fstorm" maps to the member spelled FStrom.
             if (rendererText.IndexOf("fstorm", StringComparison.CurrentCultureIgnoreCase) >= 0)
-                return MaxRenderer.FStrom;
+                return MaxRenderer.FStorm;
 
             if (rendererText.IndexOf("redshift", StringComparison.CurrentCultureIgnoreCase) >= 0)
                 return MaxRenderer.Redshift;

@@ -22,6 +22,14 @@ namespace Sybelio.FileFormats.Skp
         private static readonly byte[] END_PNG = new byte[] { 0x49, 0x45, 0x4E, 0x44 };
 
         /// <summary>
+        /// The file is scanned by path only, so the stream overloads report no thumbnail.
+        /// </summary>
+        public bool CanReadFromStream
+        {
+            get { return false; }
+        }
+
+        /// <summary>
         /// Extensions supported by this reader
         /// </summary>
         public System.Collections.Generic.IEnumerable<string> SupportedExtensions
@@ -181,6 +189,18 @@ namespace Sybelio.FileFormats.Skp
             thumbnail = null;
             return false;
         }
+        public bool ReadThumbnail(Stream stream, ThumbnailSize size, out Bitmap thumbnail)
+        {
+            thumbnail = null;
+            return false;
+        }
+
+        public bool ReadThumbnail(Stream stream, ThumbnailSize size, out BitmapSource thumbnail)
+        {
+            thumbnail = null;
+            return false;
+        }
+
         /// <summary>
         /// Scans one chunk for the marker. A full match returns its index with foundPart set to -1.
         /// A match cut off by the chunk's end returns its start index and sets foundPart to the

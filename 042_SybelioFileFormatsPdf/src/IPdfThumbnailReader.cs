@@ -1,0 +1,11 @@
+using Sybelio.FileFormats.Core;
+
+namespace Sybelio.FileFormats.Pdf
+{
+    /// <summary>
+    /// The thumbnail reader of PDF documents.
+    /// </summary>
+    public interface IPdfThumbnailReader : IThumbnailReader
+    {
+    }
+}
