@@ -129,19 +129,19 @@ namespace Sybelio.FileFormats.Dwg
 		
 		private static Stream FromBMP(Stream dwgStream, BinaryReader binaryReader, int imageHeaderStart, int imageHeaderSize)
 		{
-			// These reads continue from the section table, not from imageHeaderStart; the seek
-			// below returns to the real header.
-			binaryReader.ReadBytes(14);			//skip BMP file header
-			
-			var bitsPerPixel = binaryReader.ReadUInt16();
-			binaryReader.ReadBytes(4);			//skip planes
-			var imageDataSize = binaryReader.ReadUInt32();
-			
 			if (imageHeaderStart < 0 || imageHeaderStart > dwgStream.Length)
 				throw new InvalidDataException("Thumbnail image offset is outside the dwg file");
 			
 			if (imageHeaderSize < 0 || imageHeaderSize > dwgStream.Length - imageHeaderStart)
 				throw new InvalidDataException("Thumbnail image size exceeds the dwg file");
+			
+			dwgStream.Seek(imageHeaderStart, SeekOrigin.Begin);		//To the start of the bitmap info header
+			
+			binaryReader.ReadBytes(14);			//skip size, width, height and planes
+			
+			var bitsPerPixel = binaryReader.ReadUInt16();
+			binaryReader.ReadBytes(4);			//skip compression
+			var imageDataSize = binaryReader.ReadUInt32();
 			
 			dwgStream.Seek(imageHeaderStart, SeekOrigin.Begin);		//Back to the start of the bitmap info header
 			
