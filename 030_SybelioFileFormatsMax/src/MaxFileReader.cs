@@ -217,7 +217,11 @@ namespace Sybelio.FileFormats.Max
             // closed and false is returned instead of throwing.
             try
             {
-                cf = RootStorage.OpenRead(filePath);
+                // Opened over a copy in memory, so the changes reach destFilePath only.
+                var memory = new MemoryStream();
+                using (var source = File.OpenRead(filePath))
+                    source.CopyTo(memory);
+                cf = RootStorage.Open(memory);
                 fileAssetMetadataStream = AssetMetaDataUtil.FindFileAssetMetadataStream(cf);
             }
             catch (Exception)
