@@ -104,5 +104,28 @@ namespace sybelio.IO
     {
       return !string.IsNullOrWhiteSpace(fileName) && !DoesContainInvalidFileNameChar(fileName);
     }
+
+    private static readonly string[] sSISuffixes = { "B", "KB", "MB", "GB", "TB", "PB" };
+    private static readonly string[] sShortSuffixes = { "B", "K", "M", "G", "T", "P" };
+    private static readonly string[] sFullSuffixes = { "Bytes", "Kilobytes", "Megabytes", "Gigabytes", "Terabytes", "Petabytes" };
+
+    /// <summary>
+    /// The size in the largest unit it reaches, with at most one decimal, e.g. "0 B", "1.5 MB".
+    /// </summary>
+    public static string GetSizeReadable(this long size, SuffixMode mode = SuffixMode.SI)
+    {
+      string[] suffixes = mode == SuffixMode.Short ? sShortSuffixes : mode == SuffixMode.Full ? sFullSuffixes : sSISuffixes;
+      double step = mode == SuffixMode.Decimal ? 1000 : 1024;
+
+      double value = Math.Abs((double)size);
+      int unit = 0;
+      while (value >= step && unit < suffixes.Length - 1)
+      {
+        value /= step;
+        ++unit;
+      }
+
+      return string.Format("{0}{1:0.#} {2}", size < 0 ? "-" : "", value, suffixes[unit]);
+    }
   }
 }
