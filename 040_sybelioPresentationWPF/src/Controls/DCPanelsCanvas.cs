@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using sybelio.Diagnostics;
-using sybelio.Framework;
 
 namespace sybelio.Presentation.WPF.Controls
 {
