@@ -189,6 +189,7 @@ namespace Sybelio.FileFormats.Skp
             thumbnail = null;
             return false;
         }
+
         public bool ReadThumbnail(Stream stream, ThumbnailSize size, out Bitmap thumbnail)
         {
             thumbnail = null;
