@@ -79,7 +79,7 @@ namespace Sybelio.OpenGL
         /// <param name="mipmapLevel">The mipmap level to use.</param>
         public void ChangeRenderTarget(GLTextureCubeMap texture, GLTextureCubeMapFace face, int mipmapLevel = 0)
         {
-            SetRenderTarget(texture.TextureID, face, mipmapLevel);
+            SetRenderTarget(texture.TextureID, (TextureTarget)face, mipmapLevel);
         }
         /// <summary>
         /// Changes the render target.

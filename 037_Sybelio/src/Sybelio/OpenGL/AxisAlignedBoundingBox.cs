@@ -1,7 +1,7 @@
 using OpenTK;
 using System;
 
-namespace Sybelio.OpenGL
+namespace Sybelio.Graphics
 {
     /// <summary>
     /// An immutable box given by its min and max corners, with the centre worked out once in the

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
+using Sybelio.Graphics;
+using Sybelio.OpenGL.Shapes;
 
 namespace Sybelio.OpenGL
 {
@@ -9,11 +11,9 @@ namespace Sybelio.OpenGL
     /// Builds a UV sphere centred on the origin and uploads it to a vertex buffer once, in the
     /// constructor; the lists are only filled before that upload.
     /// </summary>
-    public class GLSphere : IDisposable
+    public class GLSphere : GLShapeBase
     {
         #region Fields
-
-        private readonly GLVertexBuffer mVertexBuffer;
 
         private readonly List<int> mIndices = new List<int>();
 
@@ -41,9 +41,26 @@ namespace Sybelio.OpenGL
             Transform = transform;
             // Must run before the buffer is created, since the buffer receives the filled lists.
             GenerateSphere1(Radius, segmentsCount);
-
-            mVertexBuffer = new GLVertexBuffer(mVertices, mNormals, mTangents, mBitangents, mIndices, mTextureCoords, BeginMode.Triangles);
+            LocalToWorldMatrix = transform;
         }
+
+        /// <summary>
+        /// The attribute indices must match the shader's attribute locations.
+        /// </summary>
+        public static GLSphere WithVertexBuffer(float radius, int segmentsCount, int verticesIndex, int normalsIndex,
+            int tangentsIndex, int bitangentsIndex, int texCoordsIndex)
+        {
+            var sphere = new GLSphere(Matrix4.Identity, radius, segmentsCount);
+            sphere.VertexBuffer = GLVertexBufferFactory.ForSphere(sphere, verticesIndex, normalsIndex, tangentsIndex, bitangentsIndex, texCoordsIndex);
+            return sphere;
+        }
+
+        public override IReadOnlyList<int> Indices { get { return mIndices; } }
+        public override IReadOnlyList<Vector3> Vertices { get { return mVertices; } }
+        public override IReadOnlyList<Vector3> Normals { get { return mNormals; } }
+        public override IReadOnlyList<Vector2> TextureCoords { get { return mTextureCoords; } }
+        public IReadOnlyList<Vector3> Tangents { get { return mTangents; } }
+        public IReadOnlyList<Vector3> Bitangents { get { return mBitangents; } }
 
         #endregion
 
@@ -54,24 +71,19 @@ namespace Sybelio.OpenGL
         /// <summary>
         /// Ignores Transform, so the box is in local space, always centred on the origin.
         /// </summary>
-        public AxisAlignedBoundingBox ComputeBoundingBox()
+        public override AxisAlignedBoundingBox ComputeBoundingBox()
         {
             return new AxisAlignedBoundingBox(new Vector3(-Radius), new Vector3(Radius));
         }
 
         public void Render()
         {
-            mVertexBuffer.Render();
+            VertexBuffer.Render();
         }
 
         public void Render(BeginMode mode)
         {
-            mVertexBuffer.Render(mode);
-        }
-
-        public void Dispose()
-        {
-            mVertexBuffer.Dispose();
+            VertexBuffer.Render((PrimitiveType)mode);
         }
 
         /// <summary>

@@ -253,6 +253,11 @@ namespace Sybelio.OpenGL
             return CreateTextureWithColor(new Size(width, height), color);
         }
 
+        public static GlTexture2D CreateTextureWithColor(int size, Color4 color)
+        {
+            return CreateTextureWithColor(new Size(size, size), color);
+        }
+
 
         public static GlTexture2D CreateTextureWithColor(Size size, float r, float g, float b, float a)
         {

@@ -15,7 +15,7 @@ namespace Sybelio.OpenGL
     {
         public int TextureID { get; private set; }
 
-        public TextureUnit? TextureUnit { get; private set; }
+        public TextureUnit? TextureUnit { get; set; }
 
         public TextureTarget TextureTarget { get; private set; }
 

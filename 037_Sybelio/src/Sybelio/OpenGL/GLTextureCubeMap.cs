@@ -52,7 +52,7 @@ namespace Sybelio.OpenGL
         /// </summary>
         public GLTextureCubeMapFace GetFaceFromIndex(int face)
         {
-            return (GLTextureCubeMapFace)((int)GLTextureCubeMapFace.TextureCubeMapPositiveX + face);
+            return (GLTextureCubeMapFace)((int)GLTextureCubeMapFace.Right + face);
         }
 
         #region UploadFace
@@ -95,7 +95,7 @@ namespace Sybelio.OpenGL
                 () =>
                 {
                     UploadCore(
-                        face,
+                        (TextureTarget)face,
                         size,
                         pixelSettings,
                         pixels);
@@ -112,7 +112,7 @@ namespace Sybelio.OpenGL
                 () =>
                 {
                     UploadCore(
-                        face,
+                        (TextureTarget)face,
                         size,
                         pixelSettings,
                         pixels);
@@ -125,7 +125,7 @@ namespace Sybelio.OpenGL
                 () =>
                 {
                     UploadCore(
-                        face,
+                        (TextureTarget)face,
                         bmp,
                         GLTexturePixelSettings.BbraUByte,
                         uploadOptions);

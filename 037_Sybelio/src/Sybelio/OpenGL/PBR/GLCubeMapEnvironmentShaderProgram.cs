@@ -1,4 +1,4 @@
-using Sybelio.OpenGL.Properties;
+using Sybelio.Graphics.Properties;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 

@@ -83,15 +83,15 @@ namespace Sybelio.OpenGL.PBR
         /// flag, which decides texture disposal.
         /// </summary>
         protected override GLPbrSpecularGlossinessMaterial CreateMaterialCore() {
-            var mat = new GLPbrSpecularGlossinessMaterial(mOwnsTextures);
+            var mat = new GLPbrSpecularGlossinessMaterial(AdditionalMaterialParameters, mOwnsTextures);
             foreach (var kvp in mLoadedTextures)
-                mat.FillTextureSlot(kvp.Key, kvp.Value);
+                FillTextureSlot(mat, kvp);
             return mat;
         }
         /// <summary>
-        /// Adds Diffuse to the maps the base already requires.
+        /// Only the diffuse map is required; the other slots are optional.
         /// </summary>
-        protected override IEnumerable<GLPbrTextureSlotType> GetAdditionalRequiredMaps() {
+        protected override IEnumerable<GLPbrTextureSlotType> GetRequiredMaps() {
             yield return GLPbrTextureSlotType.Diffuse;
         }
     }

@@ -9,11 +9,9 @@ namespace Sybelio.OpenGL.Shapes
     /// Builds an unindexed triangle list: every vertex has its own index, so the vertex list,
     /// normal list and UV list must stay the same length and order.
     /// </summary>
-    public class GLCube : IDisposable
+    public class GLCube : GLShapeBase
     {
         #region Fields
-
-        private readonly GLVertexBuffer mVertexBuffer;
 
         private readonly List<int> mIndices = new List<int>();
 
@@ -39,8 +37,23 @@ namespace Sybelio.OpenGL.Shapes
             Transform = transform;
             // Must fill the lists before the vertex buffer copies them.
             GenerateCube();
-            mVertexBuffer = new GLVertexBuffer(mVertices, mNormals, mIndices, mTextureCoords, BeginMode.Triangles);
+            LocalToWorldMatrix = transform;
         }
+
+        /// <summary>
+        /// The attribute indices must match the shader's attribute locations.
+        /// </summary>
+        public static GLCube WithVertexBuffer(float sideSize, int verticesIndex, int normalsIndex, int texCoordsIndex)
+        {
+            var cube = new GLCube(sideSize);
+            cube.VertexBuffer = GLVertexBufferFactory.ForCube(cube, verticesIndex, normalsIndex, texCoordsIndex);
+            return cube;
+        }
+
+        public override IReadOnlyList<int> Indices { get { return mIndices; } }
+        public override IReadOnlyList<Vector3> Vertices { get { return mVertices; } }
+        public override IReadOnlyList<Vector3> Normals { get { return mNormals; } }
+        public override IReadOnlyList<Vector2> TextureCoords { get { return mTextureCoords; } }
 
         #endregion
 
@@ -54,17 +67,12 @@ namespace Sybelio.OpenGL.Shapes
 
         public void Render()
         {
-            mVertexBuffer.Render();
+            VertexBuffer.Render();
         }
 
         public void Render(BeginMode mode)
         {
-            mVertexBuffer.Render(mode);
-        }
-
-        public void Dispose()
-        {
-            mVertexBuffer.Dispose();
+            VertexBuffer.Render((PrimitiveType)mode);
         }
 
         #region Private methods
