@@ -1,0 +1,258 @@
+// Stand-in for AssimpNet: the importer context, its settings and errors. Importing hands the
+// file to the native assimp library (libassimp.so.5) and copies the result into managed classes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace Assimp
+{
+    [Flags]
+    public enum PostProcessSteps
+    {
+        None = 0x0,
+        CalculateTangentSpace = 0x1,
+        JoinIdenticalVertices = 0x2,
+        MakeLeftHanded = 0x4,
+        Triangulate = 0x8,
+        RemoveComponent = 0x10,
+        GenerateNormals = 0x20,
+        GenerateSmoothNormals = 0x40,
+        SplitLargeMeshes = 0x80,
+        PreTransformVertices = 0x100,
+        LimitBoneWeights = 0x200,
+        ValidateDataStructure = 0x400,
+        ImproveCacheLocality = 0x800,
+        RemoveRedundantMaterials = 0x1000,
+        FixInFacingNormals = 0x2000,
+        SortByPrimitiveType = 0x8000,
+        FindDegenerates = 0x10000,
+        FindInvalidData = 0x20000,
+        GenerateUVCoords = 0x40000,
+        TransformUVCoords = 0x80000,
+        FindInstances = 0x100000,
+        OptimizeMeshes = 0x200000,
+        OptimizeGraph = 0x400000,
+        FlipUVs = 0x800000,
+        FlipWindingOrder = 0x1000000,
+        SplitByBoneCount = 0x2000000,
+        Debone = 0x4000000,
+    }
+
+    public static class PostProcessPreset
+    {
+        public static PostProcessSteps TargetRealTimeFast
+        {
+            get
+            {
+                return PostProcessSteps.CalculateTangentSpace | PostProcessSteps.GenerateNormals
+                    | PostProcessSteps.JoinIdenticalVertices | PostProcessSteps.Triangulate
+                    | PostProcessSteps.GenerateUVCoords | PostProcessSteps.SortByPrimitiveType;
+            }
+        }
+
+        public static PostProcessSteps TargetRealTimeQuality
+        {
+            get
+            {
+                return PostProcessSteps.CalculateTangentSpace | PostProcessSteps.GenerateSmoothNormals
+                    | PostProcessSteps.JoinIdenticalVertices | PostProcessSteps.ImproveCacheLocality
+                    | PostProcessSteps.LimitBoneWeights | PostProcessSteps.RemoveRedundantMaterials
+                    | PostProcessSteps.SplitLargeMeshes | PostProcessSteps.Triangulate
+                    | PostProcessSteps.GenerateUVCoords | PostProcessSteps.SortByPrimitiveType
+                    | PostProcessSteps.FindDegenerates | PostProcessSteps.FindInvalidData;
+            }
+        }
+
+        public static PostProcessSteps TargetRealTimeMaximumQuality
+        {
+            get
+            {
+                return TargetRealTimeQuality | PostProcessSteps.FindInstances
+                    | PostProcessSteps.ValidateDataStructure | PostProcessSteps.OptimizeMeshes;
+            }
+        }
+    }
+
+    public class AssimpException : Exception
+    {
+        public AssimpException() { }
+
+        public AssimpException(string message) : base(message) { }
+
+        public AssimpException(string message, Exception innerException) : base(message, innerException) { }
+    }
+
+    /// <summary>
+    /// An importer setting, handed to the native property store under its name.
+    /// </summary>
+    public abstract class PropertyConfig
+    {
+        public string Name { get; private set; }
+
+        protected PropertyConfig(string name)
+        {
+            Name = name;
+        }
+
+        internal abstract void ApplyValue(IntPtr propertyStore);
+    }
+
+    public class FloatPropertyConfig : PropertyConfig
+    {
+        public float Value { get; set; }
+
+        public FloatPropertyConfig(string name, float value) : base(name)
+        {
+            Value = value;
+        }
+
+        internal override void ApplyValue(IntPtr propertyStore)
+        {
+            NativeMethods.aiSetImportPropertyFloat(propertyStore, Name, Value);
+        }
+    }
+
+    public class IntegerPropertyConfig : PropertyConfig
+    {
+        public int Value { get; set; }
+
+        public IntegerPropertyConfig(string name, int value) : base(name)
+        {
+            Value = value;
+        }
+
+        internal override void ApplyValue(IntPtr propertyStore)
+        {
+            NativeMethods.aiSetImportPropertyInteger(propertyStore, Name, Value);
+        }
+    }
+
+    /// <summary>
+    /// The largest angle, in degrees, between faces whose normals are smoothed together when
+    /// smooth normals are generated.
+    /// </summary>
+    public class NormalSmoothingAngleConfig : FloatPropertyConfig
+    {
+        public const string NormalSmoothingAngleConfigName = "PP_GSN_MAX_SMOOTHING_ANGLE";
+
+        public NormalSmoothingAngleConfig(float maxAngle) : base(NormalSmoothingAngleConfigName, maxAngle) { }
+    }
+
+    public class AssimpContext : IDisposable
+    {
+        private readonly Dictionary<string, PropertyConfig> mConfigs = new Dictionary<string, PropertyConfig>();
+
+        public void SetConfig(PropertyConfig config)
+        {
+            if (config != null)
+            {
+                mConfigs[config.Name] = config;
+            }
+        }
+
+        public void RemoveConfigs()
+        {
+            mConfigs.Clear();
+        }
+
+        public Scene ImportFile(string file)
+        {
+            return ImportFile(file, PostProcessSteps.None);
+        }
+
+        /// <summary>
+        /// Throws FileNotFoundException for a missing file and AssimpException when the native
+        /// importer fails.
+        /// </summary>
+        public Scene ImportFile(string file, PostProcessSteps postProcessFlags)
+        {
+            if (!File.Exists(file))
+            {
+                throw new FileNotFoundException("Cannot import a file that does not exist", file);
+            }
+
+            return Import(store => NativeMethods.aiImportFileExWithProperties(file, (uint)postProcessFlags, IntPtr.Zero, store));
+        }
+
+        /// <summary>
+        /// formatHint is the file extension (without dot) that tells the importer the format.
+        /// </summary>
+        public Scene ImportFileFromStream(Stream stream, PostProcessSteps postProcessFlags, string formatHint = null)
+        {
+            byte[] data;
+            using (var ms = new MemoryStream())
+            {
+                stream.CopyTo(ms);
+                data = ms.ToArray();
+            }
+
+            var hint = formatHint == null ? string.Empty : formatHint.TrimStart('.');
+            return Import(store => NativeMethods.aiImportFileFromMemoryWithProperties(data, (uint)data.Length, (uint)postProcessFlags, hint, store));
+        }
+
+        public Scene ImportFileFromStream(Stream stream, string formatHint = null)
+        {
+            return ImportFileFromStream(stream, PostProcessSteps.None, formatHint);
+        }
+
+        public bool IsImportFormatSupported(string format)
+        {
+            if (string.IsNullOrEmpty(format))
+            {
+                return false;
+            }
+            var extension = format.StartsWith(".") ? format : "." + format;
+            return NativeMethods.aiIsExtensionSupported(extension.ToLowerInvariant()) != 0;
+        }
+
+        /// <summary>
+        /// Extensions with their dot, e.g. ".obj".
+        /// </summary>
+        public string[] GetSupportedImportFormats()
+        {
+            var list = new NativeMethods.AiString();
+            NativeMethods.aiGetExtensionList(ref list);
+            return list.GetString().Split(';')
+                .Select(e => e.Trim().TrimStart('*'))
+                .Where(e => e.Length > 0)
+                .ToArray();
+        }
+
+        public void Dispose()
+        {
+            mConfigs.Clear();
+        }
+
+        private Scene Import(Func<IntPtr, IntPtr> importCall)
+        {
+            var store = NativeMethods.aiCreatePropertyStore();
+            try
+            {
+                foreach (var config in mConfigs.Values)
+                {
+                    config.ApplyValue(store);
+                }
+
+                var nativeScene = importCall(store);
+                if (nativeScene == IntPtr.Zero)
+                {
+                    throw new AssimpException("Error importing file: " + NativeMethods.GetErrorString());
+                }
+
+                try
+                {
+                    return SceneReader.Read(nativeScene);
+                }
+                finally
+                {
+                    NativeMethods.aiReleaseImport(nativeScene);
+                }
+            }
+            finally
+            {
+                NativeMethods.aiReleasePropertyStore(store);
+            }
+        }
+    }
+}
