@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 
 namespace Assimp
 {
@@ -41,17 +40,7 @@ namespace Assimp
 
     public static class PostProcessPreset
     {
-        public static PostProcessSteps TargetRealTimeFast
-        {
-            get
-            {
-                return PostProcessSteps.CalculateTangentSpace | PostProcessSteps.GenerateNormals
-                    | PostProcessSteps.JoinIdenticalVertices | PostProcessSteps.Triangulate
-                    | PostProcessSteps.GenerateUVCoords | PostProcessSteps.SortByPrimitiveType;
-            }
-        }
-
-        public static PostProcessSteps TargetRealTimeQuality
+        public static PostProcessSteps TargetRealTimeMaximumQuality
         {
             get
             {
@@ -60,16 +49,9 @@ namespace Assimp
                     | PostProcessSteps.LimitBoneWeights | PostProcessSteps.RemoveRedundantMaterials
                     | PostProcessSteps.SplitLargeMeshes | PostProcessSteps.Triangulate
                     | PostProcessSteps.GenerateUVCoords | PostProcessSteps.SortByPrimitiveType
-                    | PostProcessSteps.FindDegenerates | PostProcessSteps.FindInvalidData;
-            }
-        }
-
-        public static PostProcessSteps TargetRealTimeMaximumQuality
-        {
-            get
-            {
-                return TargetRealTimeQuality | PostProcessSteps.FindInstances
-                    | PostProcessSteps.ValidateDataStructure | PostProcessSteps.OptimizeMeshes;
+                    | PostProcessSteps.FindDegenerates | PostProcessSteps.FindInvalidData
+                    | PostProcessSteps.FindInstances | PostProcessSteps.ValidateDataStructure
+                    | PostProcessSteps.OptimizeMeshes;
             }
         }
     }
@@ -113,21 +95,6 @@ namespace Assimp
         }
     }
 
-    public class IntegerPropertyConfig : PropertyConfig
-    {
-        public int Value { get; set; }
-
-        public IntegerPropertyConfig(string name, int value) : base(name)
-        {
-            Value = value;
-        }
-
-        internal override void ApplyValue(IntPtr propertyStore)
-        {
-            NativeMethods.aiSetImportPropertyInteger(propertyStore, Name, Value);
-        }
-    }
-
     /// <summary>
     /// The largest angle, in degrees, between faces whose normals are smoothed together when
     /// smooth normals are generated.
@@ -149,16 +116,6 @@ namespace Assimp
             {
                 mConfigs[config.Name] = config;
             }
-        }
-
-        public void RemoveConfigs()
-        {
-            mConfigs.Clear();
-        }
-
-        public Scene ImportFile(string file)
-        {
-            return ImportFile(file, PostProcessSteps.None);
         }
 
         /// <summary>
@@ -189,34 +146,6 @@ namespace Assimp
 
             var hint = formatHint == null ? string.Empty : formatHint.TrimStart('.');
             return Import(store => NativeMethods.aiImportFileFromMemoryWithProperties(data, (uint)data.Length, (uint)postProcessFlags, hint, store));
-        }
-
-        public Scene ImportFileFromStream(Stream stream, string formatHint = null)
-        {
-            return ImportFileFromStream(stream, PostProcessSteps.None, formatHint);
-        }
-
-        public bool IsImportFormatSupported(string format)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                return false;
-            }
-            var extension = format.StartsWith(".") ? format : "." + format;
-            return NativeMethods.aiIsExtensionSupported(extension.ToLowerInvariant()) != 0;
-        }
-
-        /// <summary>
-        /// Extensions with their dot, e.g. ".obj".
-        /// </summary>
-        public string[] GetSupportedImportFormats()
-        {
-            var list = new NativeMethods.AiString();
-            NativeMethods.aiGetExtensionList(ref list);
-            return list.GetString().Split(';')
-                .Select(e => e.Trim().TrimStart('*'))
-                .Where(e => e.Length > 0)
-                .ToArray();
         }
 
         public void Dispose()

@@ -27,86 +27,25 @@ namespace Assimp
         Unknown = 18,
     }
 
-    public enum TextureMapping
-    {
-        FromUV = 0,
-        Sphere = 1,
-        Cylinder = 2,
-        Box = 3,
-        Plane = 4,
-        Unknown = 5,
-    }
-
-    public enum TextureOperation
-    {
-        Multiply = 0,
-        Add = 1,
-        Subtract = 2,
-        Divide = 3,
-        SmoothAdd = 4,
-        SignedAdd = 5,
-    }
-
-    public enum TextureWrapMode
-    {
-        Wrap = 0,
-        Clamp = 1,
-        Mirror = 2,
-        Decal = 3,
-    }
-
-    public enum ShadingMode
-    {
-        None = 0,
-        Flat = 1,
-        Gouraud = 2,
-        Phong = 3,
-        Blinn = 4,
-        Toon = 5,
-        OrenNayar = 6,
-        Minnaert = 7,
-        CookTorrance = 8,
-        NoShading = 9,
-        Fresnel = 10,
-    }
-
     /// <summary>
     /// One texture reference of a material: the file path as written in the model ("*N" for
-    /// embedded texture N) and how it is applied.
+    /// embedded texture N).
     /// </summary>
     public struct TextureSlot
     {
         public string FilePath;
         public TextureType TextureType;
-        public int TextureIndex;
-        public TextureMapping Mapping;
-        public int UVIndex;
-        public float BlendFactor;
-        public TextureOperation Operation;
-        public TextureWrapMode WrapModeU;
-        public TextureWrapMode WrapModeV;
-        public int Flags;
 
-        public TextureSlot(string filePath, TextureType typeSemantic, int texIndex, TextureMapping mapping, int uvIndex,
-            float blendFactor, TextureOperation texOp, TextureWrapMode wrapModeU, TextureWrapMode wrapModeV, int flags)
+        public TextureSlot(string filePath, TextureType typeSemantic)
         {
             FilePath = filePath;
             TextureType = typeSemantic;
-            TextureIndex = texIndex;
-            Mapping = mapping;
-            UVIndex = uvIndex;
-            BlendFactor = blendFactor;
-            Operation = texOp;
-            WrapModeU = wrapModeU;
-            WrapModeV = wrapModeV;
-            Flags = flags;
         }
     }
 
     public class Material
     {
         public string Name { get; set; }
-        public bool HasName { get { return Name != null; } }
 
         private Color4D? mColorDiffuse;
         public Color4D ColorDiffuse { get { return mColorDiffuse ?? new Color4D(0, 0, 0, 1); } set { mColorDiffuse = value; } }
@@ -124,10 +63,6 @@ namespace Assimp
         public Color4D ColorEmissive { get { return mColorEmissive ?? new Color4D(0, 0, 0, 1); } set { mColorEmissive = value; } }
         public bool HasColorEmissive { get { return mColorEmissive.HasValue; } }
 
-        private Color4D? mColorTransparent;
-        public Color4D ColorTransparent { get { return mColorTransparent ?? new Color4D(0, 0, 0, 1); } set { mColorTransparent = value; } }
-        public bool HasColorTransparent { get { return mColorTransparent.HasValue; } }
-
         private float? mShininess;
         public float Shininess { get { return mShininess ?? 0f; } set { mShininess = value; } }
         public bool HasShininess { get { return mShininess.HasValue; } }
@@ -139,14 +74,6 @@ namespace Assimp
         private float? mOpacity;
         public float Opacity { get { return mOpacity ?? 1f; } set { mOpacity = value; } }
         public bool HasOpacity { get { return mOpacity.HasValue; } }
-
-        private ShadingMode? mShadingMode;
-        public ShadingMode ShadingMode { get { return mShadingMode ?? ShadingMode.None; } set { mShadingMode = value; } }
-        public bool HasShadingMode { get { return mShadingMode.HasValue; } }
-
-        private bool? mIsTwoSided;
-        public bool IsTwoSided { get { return mIsTwoSided ?? false; } set { mIsTwoSided = value; } }
-        public bool HasTwoSided { get { return mIsTwoSided.HasValue; } }
 
         private readonly List<TextureSlot> mTextures = new List<TextureSlot>();
 
@@ -160,19 +87,9 @@ namespace Assimp
             return mTextures.ToArray();
         }
 
-        public TextureSlot[] GetMaterialTextures(TextureType type)
-        {
-            return mTextures.Where(t => t.TextureType == type).ToArray();
-        }
-
-        public int GetMaterialTextureCount(TextureType type)
-        {
-            return mTextures.Count(t => t.TextureType == type);
-        }
-
         public bool GetMaterialTexture(TextureType type, int index, out TextureSlot texture)
         {
-            var slots = GetMaterialTextures(type);
+            var slots = mTextures.Where(t => t.TextureType == type).ToArray();
             if (index >= 0 && index < slots.Length)
             {
                 texture = slots[index];
@@ -181,8 +98,5 @@ namespace Assimp
             texture = default(TextureSlot);
             return false;
         }
-
-        public bool HasTextureDiffuse { get { return GetMaterialTextureCount(TextureType.Diffuse) > 0; } }
-        public TextureSlot TextureDiffuse { get { TextureSlot t; GetMaterialTexture(TextureType.Diffuse, 0, out t); return t; } }
     }
 }

@@ -30,18 +30,12 @@ namespace Assimp
             Z = z;
         }
 
-        public Vector3D(float value) : this(value, value, value) { }
-
-        public float Length() { return (float)Math.Sqrt(LengthSquared()); }
-
-        public float LengthSquared() { return X * X + Y * Y + Z * Z; }
-
         /// <summary>
         /// A zero vector is left as it is.
         /// </summary>
         public void Normalize()
         {
-            var length = Length();
+            var length = (float)Math.Sqrt(X * X + Y * Y + Z * Z);
             if (length > 0)
             {
                 X /= length;
@@ -49,13 +43,6 @@ namespace Assimp
                 Z /= length;
             }
         }
-
-        public static Vector3D operator +(Vector3D a, Vector3D b) { return new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
-        public static Vector3D operator -(Vector3D a, Vector3D b) { return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
-        public static Vector3D operator -(Vector3D a) { return new Vector3D(-a.X, -a.Y, -a.Z); }
-        public static Vector3D operator *(Vector3D a, float s) { return new Vector3D(a.X * s, a.Y * s, a.Z * s); }
-        public static Vector3D operator *(float s, Vector3D a) { return a * s; }
-        public static Vector3D operator /(Vector3D a, float s) { return new Vector3D(a.X / s, a.Y / s, a.Z / s); }
 
         public override string ToString() { return $"{{X:{X} Y:{Y} Z:{Z}}}"; }
     }
@@ -123,11 +110,6 @@ namespace Assimp
         public float C1, C2, C3, C4;
         public float D1, D2, D3, D4;
 
-        public static Matrix4x4 Identity
-        {
-            get { return new Matrix4x4(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1); }
-        }
-
         public Matrix4x4(float a1, float a2, float a3, float a4, float b1, float b2, float b3, float b4,
             float c1, float c2, float c3, float c4, float d1, float d2, float d3, float d4)
         {
@@ -135,37 +117,6 @@ namespace Assimp
             B1 = b1; B2 = b2; B3 = b3; B4 = b4;
             C1 = c1; C2 = c2; C3 = c3; C4 = c4;
             D1 = d1; D2 = d2; D3 = d3; D4 = d4;
-        }
-
-        public bool IsIdentity
-        {
-            get { return Equals(Identity); }
-        }
-
-        public void Transpose()
-        {
-            this = new Matrix4x4(A1, B1, C1, D1, A2, B2, C2, D2, A3, B3, C3, D3, A4, B4, C4, D4);
-        }
-
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-        {
-            return new Matrix4x4(
-                a.A1 * b.A1 + a.A2 * b.B1 + a.A3 * b.C1 + a.A4 * b.D1,
-                a.A1 * b.A2 + a.A2 * b.B2 + a.A3 * b.C2 + a.A4 * b.D2,
-                a.A1 * b.A3 + a.A2 * b.B3 + a.A3 * b.C3 + a.A4 * b.D3,
-                a.A1 * b.A4 + a.A2 * b.B4 + a.A3 * b.C4 + a.A4 * b.D4,
-                a.B1 * b.A1 + a.B2 * b.B1 + a.B3 * b.C1 + a.B4 * b.D1,
-                a.B1 * b.A2 + a.B2 * b.B2 + a.B3 * b.C2 + a.B4 * b.D2,
-                a.B1 * b.A3 + a.B2 * b.B3 + a.B3 * b.C3 + a.B4 * b.D3,
-                a.B1 * b.A4 + a.B2 * b.B4 + a.B3 * b.C4 + a.B4 * b.D4,
-                a.C1 * b.A1 + a.C2 * b.B1 + a.C3 * b.C1 + a.C4 * b.D1,
-                a.C1 * b.A2 + a.C2 * b.B2 + a.C3 * b.C2 + a.C4 * b.D2,
-                a.C1 * b.A3 + a.C2 * b.B3 + a.C3 * b.C3 + a.C4 * b.D3,
-                a.C1 * b.A4 + a.C2 * b.B4 + a.C3 * b.C4 + a.C4 * b.D4,
-                a.D1 * b.A1 + a.D2 * b.B1 + a.D3 * b.C1 + a.D4 * b.D1,
-                a.D1 * b.A2 + a.D2 * b.B2 + a.D3 * b.C2 + a.D4 * b.D2,
-                a.D1 * b.A3 + a.D2 * b.B3 + a.D3 * b.C3 + a.D4 * b.D3,
-                a.D1 * b.A4 + a.D2 * b.B4 + a.D3 * b.C4 + a.D4 * b.D4);
         }
 
         /// <summary>

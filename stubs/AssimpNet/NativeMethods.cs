@@ -23,19 +23,10 @@ namespace Assimp
         private static extern IntPtr aiGetErrorString();
 
         [DllImport(Library, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int aiIsExtensionSupported([MarshalAs(UnmanagedType.LPStr)] string extension);
-
-        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)]
-        public static extern void aiGetExtensionList(ref AiString list);
-
-        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr aiCreatePropertyStore();
 
         [DllImport(Library, CallingConvention = CallingConvention.Cdecl)]
         public static extern void aiReleasePropertyStore(IntPtr store);
-
-        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)]
-        public static extern void aiSetImportPropertyInteger(IntPtr store, [MarshalAs(UnmanagedType.LPStr)] string name, int value);
 
         [DllImport(Library, CallingConvention = CallingConvention.Cdecl)]
         public static extern void aiSetImportPropertyFloat(IntPtr store, [MarshalAs(UnmanagedType.LPStr)] string name, float value);
@@ -45,9 +36,6 @@ namespace Assimp
 
         [DllImport(Library, CallingConvention = CallingConvention.Cdecl)]
         public static extern int aiGetMaterialFloatArray(IntPtr material, [MarshalAs(UnmanagedType.LPStr)] string key, uint type, uint index, out float value, IntPtr max);
-
-        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int aiGetMaterialIntegerArray(IntPtr material, [MarshalAs(UnmanagedType.LPStr)] string key, uint type, uint index, out int value, IntPtr max);
 
         [DllImport(Library, CallingConvention = CallingConvention.Cdecl)]
         public static extern int aiGetMaterialString(IntPtr material, [MarshalAs(UnmanagedType.LPStr)] string key, uint type, uint index, ref AiString value);

@@ -9,67 +9,39 @@ namespace Assimp
         public Node RootNode { get; set; }
 
         public List<Mesh> Meshes { get; } = new List<Mesh>();
-        public int MeshCount { get { return Meshes.Count; } }
         public bool HasMeshes { get { return Meshes.Count > 0; } }
 
         public List<Material> Materials { get; } = new List<Material>();
         public int MaterialCount { get { return Materials.Count; } }
-        public bool HasMaterials { get { return Materials.Count > 0; } }
 
         public List<EmbeddedTexture> Textures { get; } = new List<EmbeddedTexture>();
         public int TextureCount { get { return Textures.Count; } }
         public bool HasTextures { get { return Textures.Count > 0; } }
 
         public List<Animation> Animations { get; } = new List<Animation>();
-        public int AnimationCount { get { return Animations.Count; } }
-        public bool HasAnimations { get { return Animations.Count > 0; } }
     }
 
     public class Node
     {
         public string Name { get; set; }
 
-        public Matrix4x4 Transform { get; set; } = Matrix4x4.Identity;
+        public Matrix4x4 Transform { get; set; }
 
         public Node Parent { get; private set; }
 
         public List<Node> Children { get; } = new List<Node>();
         public int ChildCount { get { return Children.Count; } }
-        public bool HasChildren { get { return Children.Count > 0; } }
 
         /// <summary>
         /// Indices into Scene.Meshes.
         /// </summary>
         public List<int> MeshIndices { get; } = new List<int>();
-        public int MeshCount { get { return MeshIndices.Count; } }
         public bool HasMeshes { get { return MeshIndices.Count > 0; } }
-
-        public Node() { }
 
         public Node(string name, Node parent)
         {
             Name = name;
             Parent = parent;
-        }
-
-        /// <summary>
-        /// This node or the first descendant (depth first) with the name; null if none.
-        /// </summary>
-        public Node FindNode(string name)
-        {
-            if (Name == name)
-            {
-                return this;
-            }
-            foreach (var child in Children)
-            {
-                var found = child.FindNode(name);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
         }
     }
 
@@ -86,7 +58,6 @@ namespace Assimp
     {
         public List<int> Indices { get; } = new List<int>();
         public int IndexCount { get { return Indices.Count; } }
-        public bool HasIndices { get { return Indices.Count > 0; } }
     }
 
     public class Mesh
@@ -102,32 +73,20 @@ namespace Assimp
 
         public List<Vector3D> Vertices { get; } = new List<Vector3D>();
         public int VertexCount { get { return Vertices.Count; } }
-        public bool HasVertices { get { return Vertices.Count > 0; } }
 
         public List<Vector3D> Normals { get; } = new List<Vector3D>();
         public bool HasNormals { get { return Normals.Count > 0; } }
 
-        public List<Vector3D> Tangents { get; } = new List<Vector3D>();
-        public List<Vector3D> BiTangents { get; } = new List<Vector3D>();
-        public bool HasTangentBasis { get { return Tangents.Count > 0 && BiTangents.Count > 0; } }
-
         public List<Face> Faces { get; } = new List<Face>();
-        public int FaceCount { get { return Faces.Count; } }
-        public bool HasFaces { get { return Faces.Count > 0; } }
 
         public List<Color4D>[] VertexColorChannels { get; } = CreateChannels<Color4D>(MaxVertexColorChannels);
-        public int VertexColorChannelCount { get { return VertexColorChannels.Count(c => c.Count > 0); } }
 
         /// <summary>
-        /// UVW per vertex; UVComponentCount tells how many of the components are used.
+        /// UVW per vertex.
         /// </summary>
         public List<Vector3D>[] TextureCoordinateChannels { get; } = CreateChannels<Vector3D>(MaxTextureCoordinateChannels);
-        public int TextureCoordinateChannelCount { get { return TextureCoordinateChannels.Count(c => c.Count > 0); } }
-        public int[] UVComponentCount { get; } = new int[MaxTextureCoordinateChannels];
 
         public List<Bone> Bones { get; } = new List<Bone>();
-        public int BoneCount { get { return Bones.Count; } }
-        public bool HasBones { get { return Bones.Count > 0; } }
 
         public bool HasVertexColors(int channelIndex)
         {
@@ -144,7 +103,7 @@ namespace Assimp
         /// </summary>
         public int[] GetIndices()
         {
-            if (!HasFaces)
+            if (Faces.Count == 0)
             {
                 return null;
             }
@@ -184,8 +143,6 @@ namespace Assimp
         public Matrix4x4 OffsetMatrix { get; set; }
 
         public List<VertexWeight> VertexWeights { get; } = new List<VertexWeight>();
-        public int VertexWeightCount { get { return VertexWeights.Count; } }
-        public bool HasVertexWeights { get { return VertexWeights.Count > 0; } }
     }
 
     public struct Texel
@@ -202,8 +159,6 @@ namespace Assimp
     /// </summary>
     public class EmbeddedTexture
     {
-        public string Filename { get; set; }
-
         public bool IsCompressed { get; set; }
 
         public int Width { get; set; }
@@ -214,7 +169,6 @@ namespace Assimp
         public bool HasCompressedData { get { return CompressedData != null && CompressedData.Length > 0; } }
 
         public Texel[] NonCompressedData { get; set; }
-        public bool HasNonCompressedData { get { return NonCompressedData != null && NonCompressedData.Length > 0; } }
     }
 
     public struct VectorKey
@@ -249,15 +203,12 @@ namespace Assimp
         public string NodeName { get; set; }
 
         public List<VectorKey> PositionKeys { get; } = new List<VectorKey>();
-        public int PositionKeyCount { get { return PositionKeys.Count; } }
         public bool HasPositionKeys { get { return PositionKeys.Count > 0; } }
 
         public List<QuaternionKey> RotationKeys { get; } = new List<QuaternionKey>();
-        public int RotationKeyCount { get { return RotationKeys.Count; } }
         public bool HasRotationKeys { get { return RotationKeys.Count > 0; } }
 
         public List<VectorKey> ScalingKeys { get; } = new List<VectorKey>();
-        public int ScalingKeyCount { get { return ScalingKeys.Count; } }
         public bool HasScalingKeys { get { return ScalingKeys.Count > 0; } }
     }
 
@@ -273,7 +224,5 @@ namespace Assimp
         public double TicksPerSecond { get; set; }
 
         public List<NodeAnimationChannel> NodeAnimationChannels { get; } = new List<NodeAnimationChannel>();
-        public int NodeAnimationChannelCount { get { return NodeAnimationChannels.Count; } }
-        public bool HasNodeAnimations { get { return NodeAnimationChannels.Count > 0; } }
     }
 }

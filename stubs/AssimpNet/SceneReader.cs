@@ -95,8 +95,6 @@ namespace Assimp
             var vertexCount = native.NumVertices;
             mesh.Vertices.AddRange(ReadArray<Vector3D>(native.Vertices, vertexCount));
             mesh.Normals.AddRange(ReadArray<Vector3D>(native.Normals, vertexCount));
-            mesh.Tangents.AddRange(ReadArray<Vector3D>(native.Tangents, vertexCount));
-            mesh.BiTangents.AddRange(ReadArray<Vector3D>(native.Bitangents, vertexCount));
 
             for (var c = 0; c < Mesh.MaxVertexColorChannels; c++)
             {
@@ -105,7 +103,6 @@ namespace Assimp
             for (var t = 0; t < Mesh.MaxTextureCoordinateChannels; t++)
             {
                 mesh.TextureCoordinateChannels[t].AddRange(ReadArray<Vector3D>(native.TextureCoords[t], vertexCount));
-                mesh.UVComponentCount[t] = (int)native.NumUVComponents[t];
             }
 
             foreach (var nativeFace in ReadArray<NativeMethods.AiFace>(native.Faces, native.NumFaces))
@@ -161,10 +158,6 @@ namespace Assimp
             {
                 material.ColorEmissive = color;
             }
-            if (NativeMethods.aiGetMaterialColor(materialPtr, "$clr.transparent", 0, 0, out color) == NativeMethods.AiReturnSuccess)
-            {
-                material.ColorTransparent = color;
-            }
 
             float value;
             if (NativeMethods.aiGetMaterialFloatArray(materialPtr, "$mat.shininess", 0, 0, out value, IntPtr.Zero) == NativeMethods.AiReturnSuccess)
@@ -178,16 +171,6 @@ namespace Assimp
             if (NativeMethods.aiGetMaterialFloatArray(materialPtr, "$mat.opacity", 0, 0, out value, IntPtr.Zero) == NativeMethods.AiReturnSuccess)
             {
                 material.Opacity = value;
-            }
-
-            int integer;
-            if (NativeMethods.aiGetMaterialIntegerArray(materialPtr, "$mat.shadingm", 0, 0, out integer, IntPtr.Zero) == NativeMethods.AiReturnSuccess)
-            {
-                material.ShadingMode = (ShadingMode)integer;
-            }
-            if (NativeMethods.aiGetMaterialIntegerArray(materialPtr, "$mat.twosided", 0, 0, out integer, IntPtr.Zero) == NativeMethods.AiReturnSuccess)
-            {
-                material.IsTwoSided = integer != 0;
             }
 
             foreach (TextureType type in Enum.GetValues(typeof(TextureType)))
@@ -208,8 +191,7 @@ namespace Assimp
                     if (NativeMethods.aiGetMaterialTexture(materialPtr, (int)type, i, ref path, out mapping, out uvIndex,
                             out blend, out op, mapModes, out flags) == NativeMethods.AiReturnSuccess)
                     {
-                        material.AddMaterialTexture(new TextureSlot(path.GetString(), type, (int)i, (TextureMapping)mapping,
-                            (int)uvIndex, blend, (TextureOperation)op, (TextureWrapMode)mapModes[0], (TextureWrapMode)mapModes[1], (int)flags));
+                        material.AddMaterialTexture(new TextureSlot(path.GetString(), type));
                     }
                 }
             }
@@ -223,7 +205,7 @@ namespace Assimp
         private static EmbeddedTexture ReadTexture(IntPtr texturePtr)
         {
             var native = Marshal.PtrToStructure<NativeMethods.AiTexture>(texturePtr);
-            var texture = new EmbeddedTexture { Filename = native.Filename.GetString() };
+            var texture = new EmbeddedTexture();
 
             if (native.Height == 0)
             {

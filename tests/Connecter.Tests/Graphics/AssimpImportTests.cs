@@ -41,7 +41,7 @@ namespace Connecter.Tests.Graphics
 
             var mesh = scene.Meshes.Single();
             // Triangulated into two triangles over the four corners, with generated normals.
-            Assert.Equal(2, mesh.FaceCount);
+            Assert.Equal(2, mesh.Faces.Count);
             Assert.All(mesh.Faces, f => Assert.Equal(3, f.IndexCount));
             Assert.Equal(4, mesh.VertexCount);
             Assert.True(mesh.HasNormals);
@@ -50,8 +50,7 @@ namespace Connecter.Tests.Graphics
             Assert.Equal(PrimitiveType.Triangle, mesh.PrimitiveType);
             Assert.Equal(2f, mesh.Vertices.Max(v => v.X));
 
-            var meshNode = scene.RootNode.FindNode("Quad");
-            Assert.NotNull(meshNode);
+            var meshNode = scene.RootNode.Children.Single(n => n.Name == "Quad");
             Assert.Same(scene.RootNode, meshNode.Parent);
             Assert.Equal(mesh, scene.Meshes[meshNode.MeshIndices.Single()]);
 
@@ -70,7 +69,7 @@ namespace Connecter.Tests.Graphics
         {
             using (var context = new AssimpContext())
             {
-                Assert.Throws<FileNotFoundException>(() => context.ImportFile(Path.Combine(mDirectory, "none.obj")));
+                Assert.Throws<FileNotFoundException>(() => context.ImportFile(Path.Combine(mDirectory, "none.obj"), PostProcessSteps.None));
                 Assert.Throws<AssimpException>(() =>
                     context.ImportFileFromStream(new MemoryStream(new byte[] { 1, 2, 3 }), PostProcessSteps.None, "obj"));
             }
