@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using Sybelio.Graphics;
-using Sybelio.OpenGL.Shapes;
 
-namespace Sybelio.OpenGL
+namespace Sybelio.OpenGL.Shapes
 {
     /// <summary>
     /// Builds a UV sphere centred on the origin and uploads it to a vertex buffer once, in the
