@@ -64,6 +64,45 @@ namespace Connecter.Tests.Graphics
             Assert.Equal(TextureType.Diffuse, slot.TextureType);
         }
 
+        /// <summary>
+        /// A glTF triangle skinned to one joint ("Bone", inverse bind matrix moving x by -1) whose
+        /// animation "Move" translates it up by 2 and turns it 90 degrees about Z over one second.
+        /// </summary>
+        private const string SkinnedGltf = @"{""asset"":{""version"":""2.0""},""scene"":0,""scenes"":[{""nodes"":[0,1]}],""nodes"":[{""name"":""Mesh"",""mesh"":0,""skin"":0},{""name"":""Bone"",""translation"":[0,0,0]}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0,""JOINTS_0"":4,""WEIGHTS_0"":5}}]}],""skins"":[{""joints"":[1],""inverseBindMatrices"":6}],""animations"":[{""name"":""Move"",""samplers"":[{""input"":1,""output"":2},{""input"":1,""output"":3}],""channels"":[{""sampler"":0,""target"":{""node"":1,""path"":""translation""}},{""sampler"":1,""target"":{""node"":1,""path"":""rotation""}}]}],""buffers"":[{""byteLength"":224,""uri"":""data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAAAAAAAAAAgD8AAAAAAAAAAAAAAAAAAAAAAAAAQAAAAAAAAAAAAAAAAAAAAAAAAIA/AAAAAAAAAADzBDU/8wQ1PwAAAAAAAAAAAAAAAAAAgD8AAAAAAAAAAAAAAAAAAIA/AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAAAAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAAAAAAIA/AAAAAAAAgL8AAAAAAAAAAAAAgD8=""}],""bufferViews"":[{""buffer"":0,""byteOffset"":0,""byteLength"":36},{""buffer"":0,""byteOffset"":36,""byteLength"":8},{""buffer"":0,""byteOffset"":44,""byteLength"":24},{""buffer"":0,""byteOffset"":68,""byteLength"":32},{""buffer"":0,""byteOffset"":100,""byteLength"":12},{""buffer"":0,""byteOffset"":112,""byteLength"":48},{""buffer"":0,""byteOffset"":160,""byteLength"":64}],""accessors"":[{""bufferView"":0,""componentType"":5126,""count"":3,""type"":""VEC3"",""min"":[0,0,0],""max"":[1,1,0]},{""bufferView"":1,""componentType"":5126,""count"":2,""type"":""SCALAR"",""min"":[0],""max"":[1]},{""bufferView"":2,""componentType"":5126,""count"":2,""type"":""VEC3""},{""bufferView"":3,""componentType"":5126,""count"":2,""type"":""VEC4""},{""bufferView"":4,""componentType"":5121,""count"":3,""type"":""VEC4""},{""bufferView"":5,""componentType"":5126,""count"":3,""type"":""VEC4""},{""bufferView"":6,""componentType"":5126,""count"":1,""type"":""MAT4""}]}";
+
+        [Fact]
+        public void ImportsBonesAndNodeAnimations()
+        {
+            var path = Path.Combine(mDirectory, "skinned.gltf");
+            File.WriteAllText(path, SkinnedGltf);
+
+            Scene scene;
+            using (var context = new AssimpContext())
+            {
+                scene = context.ImportFile(path, PostProcessSteps.None);
+            }
+
+            var bone = scene.Meshes.Single().Bones.Single();
+            Assert.Equal("Bone", bone.Name);
+            Assert.Equal(new[] { 0, 1, 2 }, bone.VertexWeights.Select(w => w.VertexID));
+            Assert.All(bone.VertexWeights, w => Assert.Equal(1f, w.Weight));
+            // Row-major: the translation is in the fourth column.
+            Assert.Equal(-1f, bone.OffsetMatrix.A4);
+            Assert.Equal(1f, bone.OffsetMatrix.D4);
+
+            var animation = scene.Animations.Single();
+            Assert.Equal("Move", animation.Name);
+            Assert.True(animation.TicksPerSecond > 0);
+            Assert.Equal(animation.TicksPerSecond, animation.DurationInTicks);
+            var channel = animation.NodeAnimationChannels.Single();
+            Assert.Equal("Bone", channel.NodeName);
+            Assert.Equal(2f, channel.PositionKeys.Last().Value.Y);
+            Assert.Equal(animation.DurationInTicks, channel.PositionKeys.Last().Time);
+            var turn = channel.RotationKeys.Last().Value;
+            Assert.Equal(0.7071f, turn.W, 3);
+            Assert.Equal(0.7071f, turn.Z, 3);
+        }
+
         [Fact]
         public void ImportFailuresAreReported()
         {
