@@ -50,9 +50,9 @@ namespace Connecter.Teamwork
 		/// <inheritdoc/>
 		public AccessTokenData GetAccessTokenDataIfAvailable()
 		{
-			if (AuthenticationMethod.Type == UserAuthenticationMethodType.Mobile)
+			if (AuthenticationMethod.Type == UserAuthenticationMethodType.Token)
 			{
-				// Only mobile sign-in carries token data; every other method returns null.
+				// Only token sign-in carries token data; every other method returns null.
 				return AuthenticationMethod.TokenData.AccessTokenData;
 			}
 

@@ -128,7 +128,7 @@ namespace Connecter.Teamwork
             // is sent.
             switch (user.AuthenticationMethod.Type)
             {
-                case UserAuthenticationMethodType.InAppAccount:
+                case UserAuthenticationMethodType.Password:
                     {
                         dataToSend = new
                         {
@@ -137,7 +137,7 @@ namespace Connecter.Teamwork
                         };
                     }
                     break;
-                case UserAuthenticationMethodType.SocialAccount:
+                case UserAuthenticationMethodType.Token:
                     {
                         dataToSend = new
                         {

@@ -79,12 +79,12 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
             // Upload thumbnail bytes
             FileMetadata thumbnailFile = await DropboxFileService
-                .UploadFileAsync(AccessToken, dropboxPaths.ThumbnailPath, thumbnail.ConvertToBytes()).ConfigureAwait(false);
+                .UploadFileAsync(AccessToken, dropboxPaths.ThumbnailPath, thumbnail.ConvertToBytes(), System.Threading.CancellationToken.None).ConfigureAwait(false);
 
             // Metadata is uploaded after the thumbnail; if the thumbnail upload throws, no
             // metadata file is written for this call.
             FileMetadata metadataFile = await DropboxFileService
-                .UploadFileAsync(AccessToken, dropboxPaths.MetadataFilePath, JSON.SerializeToBytes(imageMetadata)).ConfigureAwait(false);
+                .UploadFileAsync(AccessToken, dropboxPaths.MetadataFilePath, JSON.SerializeToBytes(imageMetadata), System.Threading.CancellationToken.None).ConfigureAwait(false);
 
             // Links are requested only after both uploads complete, since sharing needs the
             // thumbnail file to exist at its path.

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Teamwork.SDK;
 using Connecter;
-using Teamwork.TypeLib;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {
