@@ -2,6 +2,7 @@ namespace Connecter
 {
     using Connecter.Common;
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.Linq;
     using System.Reflection;
@@ -14,6 +15,11 @@ namespace Connecter
     internal class ThemeManager : IThemeManager
     {
         public Theme CurrentTheme { get; private set; }
+
+        public IEnumerable<Theme> AvailableThemes
+        {
+            get { throw new NotImplementedException(); }
+        }
 
         public ThemeManager()
         {

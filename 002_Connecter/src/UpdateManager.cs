@@ -182,7 +182,7 @@ namespace Connecter
                 // priority, after the current UI work.
                 if (closingForInstall)
                 {
-                    CurrentState = UpdateState.ReadyForInstall;
+                    CurrentState = UpdateState.Ready;
                     mDispatcher.BeginInvoke(new Action(mUpdater.FlushResponses), DispatcherPriority.DataBind);
                 }
                 else
@@ -201,9 +201,9 @@ namespace Connecter
             catch (Exception ex)
             {
                 // Logged on a pool thread so the error path does not block the caller. The state
-                // still becomes ErrorWhileInitializing, and that value is returned.
+                // still becomes InitializationFailed, and that value is returned.
                 Task.Run(() => sybelio.Diagnostics.Log.Error(ex, "Error while initializng updater"));
-                CurrentState = UpdateState.ErrorWhileInitializing;
+                CurrentState = UpdateState.InitializationFailed;
             }
 
             return CurrentState;
@@ -308,7 +308,7 @@ namespace Connecter
             // Restart is requested by message, so this class never closes the app itself.
             var restartAction = new NotificationAction("Restart", new System.Action(() => mMessageMediator.SendMessage<string>("RestartApplicationMessage")));
 
-            var notification = new Notification("Update is available", restartAction, dismissNotificationAction: null);
+            var notification = new Notification("Update is available", restartAction, onClosedByUser: null);
 
             mNotificationsQueue.PushNotification(notification);
         }
@@ -321,8 +321,8 @@ namespace Connecter
             // The popup hides itself after PopupNotificationDelayInSeconds, 10 seconds. The queued
             // notification above offers the same restart and has no dismiss action.
             var popupNotification = new PopupNotification(
-                mainText: "Update is available",
-                hideAfter: TimeSpan.FromSeconds(PopupNotificationDelayInSeconds),
+                message: "Update is available",
+                duration: TimeSpan.FromSeconds(PopupNotificationDelayInSeconds),
                 buttons: new Services.IButtonInfo[]
                 {
                     new Services.ButtonInfo("Restart", new System.Action(() => mMessageMediator.SendMessage<string>("RestartApplicationMessage")))
@@ -487,7 +487,7 @@ namespace Connecter
 
             // Set before completion, as in the other handlers, so Wait callers see
             // ReadyForInstall.
-            CurrentState = UpdateState.ReadyForInstall;
+            CurrentState = UpdateState.Ready;
 
             OnUpdateCheckFinished();
 
@@ -538,7 +538,7 @@ namespace Connecter
 
             // Each failure handler records its state, then ends the check, then raises its event
             // on the dispatcher.
-            CurrentState = UpdateState.ErrorWhileCheckingUpdates;
+            CurrentState = UpdateState.CheckingFailed;
             OnUpdateCheckFinished();
 
             var raiser = CheckingFailed;
@@ -559,7 +559,7 @@ namespace Connecter
         {
             mLog.Error("DownloadingFailed, error: " + e.ErrorMessage);
 
-            CurrentState = UpdateState.ErrorWhileDownloadingUpdates;
+            CurrentState = UpdateState.DownloadingFailed;
             OnUpdateCheckFinished();
 
             var raiser = DownloadingFailed;
@@ -580,7 +580,7 @@ namespace Connecter
         {
             mLog.Error("ExtractingFailed, error: " + e.ErrorMessage);
 
-            CurrentState = UpdateState.ErrorWhileDownloadingUpdates;
+            CurrentState = UpdateState.DownloadingFailed;
             OnUpdateCheckFinished();
 
             var raiser = ExtractingFailed;

@@ -1,4 +1,3 @@
-using SLF;
 using System;
 using System.Collections.Generic;
 using System.Threading;

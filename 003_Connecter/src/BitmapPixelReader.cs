@@ -18,7 +18,7 @@ namespace Connecter
             return new BitmapPixelData(pixelData, stride, bitmap.PixelWidth, bitmap.PixelHeight, bitmap.Format);
         }
 
-        public static byte[] ReadPixelsToByteArray(this BitmapSource bitmap)
+        public static byte[] ReadPixelsToByteArray(BitmapSource bitmap)
         {
             return ReadPixels(bitmap).Pixels;
         }

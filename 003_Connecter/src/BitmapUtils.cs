@@ -8,7 +8,7 @@ namespace Connecter
         /// Rounds bits up to whole bytes per pixel; for example 24 bpp gives 3, and width 10 gives
         /// a stride of 30.
         /// </summary>
-        public static int GetStride(this BitmapSource bitmap)
+        public static int GetStride(BitmapSource bitmap)
         {
             return bitmap.PixelWidth * ((bitmap.Format.BitsPerPixel + 7) / 8);
         }

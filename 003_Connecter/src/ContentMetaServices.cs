@@ -1,4 +1,3 @@
-using Connecter.Streaming;
 
 namespace Connecter
 {

@@ -33,7 +33,7 @@ namespace Connecter
 
         public async Task SendWorkAsync(Action work, DispatcherPriority priority = DispatcherPriority.Normal)
         {
-            await mDispatcher.SendWorkAsync(work: work, priority: priority);
+            await mDispatcher.SendWorkAsync(action: work, priority: priority);
         }
 
         public async Task<TResult> SendWorkAsync<TResult>(Func<TResult> work, DispatcherPriority priority = DispatcherPriority.Normal)
@@ -45,12 +45,12 @@ namespace Connecter
         {
             // this as TObj is null when the derived class does not implement TObj, and work then
             // gets null.
-            await mDispatcher.SendWorkAsync(work: () => work(this as TObj), priority: priority);
+            await mDispatcher.SendWorkAsync(action: () => work(this as TObj), priority: priority);
         }
 
         public async Task<TResult> SendWorkAsync<TResult>(Func<TObj, TResult> work, DispatcherPriority priority = DispatcherPriority.Normal)
         {
-            return await mDispatcher.SendWorkAsync(work: () => work(this as TObj), priority: priority);
+            return await mDispatcher.SendWorkAsync(action: () => work(this as TObj), priority: priority);
         }
 
         #endregion

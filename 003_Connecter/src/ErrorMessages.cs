@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Connecter.IO.Common;
 using Connecter.IO;
 
 namespace Connecter

@@ -191,7 +191,7 @@ namespace Connecter
         private bool ActivateLastUsedWorkspace(IEnumerable<IWorkspaceManager> workspaceManagers)
         {
             var activeWorkspaceType = ApplicationConfiguration.GetActiveWorkspaceType();
-            if (activeWorkspaceType == WorkspaceType.None)
+            if (activeWorkspaceType == WorkspaceType.Unknown)
             {
                 // No stored type falls back to the first manager, by priority, that has a
                 // last-used workspace, or else Personal.

@@ -1,16 +1,11 @@
 namespace Connecter
 {
-    using Centroid.Models;
-    using Connecter.Http;
     using System;
     using System.ComponentModel.Composition;
     using System.Runtime.Serialization;
 
-    using Centroid.Http;
 
-    using SybeLio.Framework.Core;
     using System.Collections.Immutable;
-    using SybeLio.Framework.Core.Extensions;
 
     /// <summary>
     /// Derives from UserException, so handlers for that type also catch a missing local file.

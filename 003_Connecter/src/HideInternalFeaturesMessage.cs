@@ -1,4 +1,3 @@
-using SLF;
 
 namespace Connecter
 {

@@ -9,7 +9,6 @@ using Connecter.Collections;
 using Connecter.Cryptography;
 using Connecter.Diagnostics;
 using Connecter.IO;
-using Connecter.System;
 
 namespace Connecter
 {
@@ -341,7 +340,7 @@ namespace Connecter
                 encryptor.EncryptToBase64String(
                     value,
                     encoding: encoding,
-                    data: encryptionData));
+                    encryptionKey: encryptionData));
         }
 
         public static String TryGetDecrypted<TEncyptionData>(
@@ -363,7 +362,7 @@ namespace Connecter
             return encryptor.DecryptFromBase64String(
                     value,
                     encoding: encoding,
-                    data: encryptionData);
+                    encryptionKey: encryptionData);
         }
 
         #endregion //GeneralEncrypting

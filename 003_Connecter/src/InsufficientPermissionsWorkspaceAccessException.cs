@@ -5,10 +5,7 @@ namespace Connecter
     using System.Collections.Immutable;
     using System.Runtime.Serialization;
 
-    using Centroid.Http;
 
-    using SybeLio.Framework.Core;
-    using SybeLio.Framework.Core.Extensions;
 
     /// <summary>
     /// Handlers catching WorkspaceAccessException also catch this; catch it first where missing

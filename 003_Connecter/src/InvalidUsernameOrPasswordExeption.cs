@@ -1,16 +1,12 @@
 namespace Connecter
 {
-    using Centroid.Models;
     using System;
     using System.ComponentModel.Composition;
     using System.Collections.Immutable;
     using System.Runtime.Serialization;
     using System.Xml.Serialization;
 
-    using Centroid.Http;
 
-    using SybeLio.Framework.Core;
-    using SybeLio.Framework.Core.Extensions;
 
     /// <summary>
     /// Handlers catching AuthenticationException also catch a rejected login, since this derives

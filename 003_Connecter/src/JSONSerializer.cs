@@ -1,11 +1,6 @@
-using Connecter.Context;
-using Connecter.Context.Extensions;
 using Connecter.Serialization.JSON;
-using SybeLio.Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Jalmevia.Metrics.Contracts;
-using SLF;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -112,9 +112,9 @@ namespace Connecter
 		{
 			var exceptions = new List<Exception>();
 
-			// InsertSequence disposes the first-added object first. Any other mode disposes the
+			// Normal disposes the first-added object first. Any other mode disposes the
 			// last-added first, so objects built on earlier ones go before them.
-			var objects = mMode == ObjectHolderDisposeSequenceMode.InsertSequence ? mObjects : mObjects.Reverse<IDisposable>();
+			var objects = mMode == ObjectHolderDisposeSequenceMode.Normal ? mObjects : mObjects.Reverse<IDisposable>();
 
 			foreach (var o in objects)
 			{

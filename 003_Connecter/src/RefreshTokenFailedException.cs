@@ -6,10 +6,7 @@ namespace Connecter
     using System.Runtime.Serialization;
     using System.Xml.Serialization;
 
-    using Centroid.Http;
 
-    using SybeLio.Framework.Core;
-    using SybeLio.Framework.Core.Extensions;
 
     /// <summary>
     /// Derives from Exception, not AuthenticationException, so handlers for rejected logins do not

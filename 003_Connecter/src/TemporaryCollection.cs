@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Threading.Tasks;
 using Connecter.Threading;
-using SLF.Diagnostics;
 
 namespace Connecter
 {

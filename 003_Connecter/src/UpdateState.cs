@@ -16,6 +16,8 @@ namespace Connecter
         CheckingFailed,
         DownloadingFailed,
         ExtractingFailed,
-        UpdateFailed
+        UpdateFailed,
+        NotInitialized,
+        InitializationFailed
     }
 }

@@ -31,7 +31,7 @@ namespace Connecter
     /// Dictionary.Add throws on a duplicate key; entries added before it stay, so a failed call
     /// leaves a partial result.
     /// </summary>
-    public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, ICollection<KeyValuePair<TKey, TValue>> collection)
+    public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, IEnumerable<KeyValuePair<TKey, TValue>> collection)
     {
       foreach (var item in collection)
       {

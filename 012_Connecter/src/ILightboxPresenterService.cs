@@ -1,7 +1,6 @@
 using System;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.UI.Maximized.Lightbox;
 using System.Threading.Tasks;
 using System.Windows;
 

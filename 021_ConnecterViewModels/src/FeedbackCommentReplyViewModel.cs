@@ -1,5 +1,4 @@
 using Connecter.Common;
-using Connecter.Components.DOM;
 using Connecter.Components.Feedback;
 using System;
 using System.Linq;

@@ -17,7 +17,6 @@ namespace Connecter.ViewModels
     using sybelio.Presentation.WPF.Commands;
     using Services;
     using UndoRedo;
-    using Util;
     
     /// <summary>
     /// View model for one review comment: holds its markups, connector paths, replies and the

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Connecter.WindowsAPI.FileSystem;
 using sybelio.Presentation.WPF.Commands;
 
 namespace Connecter.ViewModels

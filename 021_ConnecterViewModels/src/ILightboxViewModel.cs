@@ -1,3 +1,4 @@
+using Connecter.Components.Lightbox;
 namespace Connecter.ViewModels
 {
     using System.Windows.Input;

@@ -1,3 +1,5 @@
+using sybelio.Presentation.WPF.Commands;
+using sybelio.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -5,11 +7,8 @@ using System.Linq;
 using System.Threading;
 using Connecter.Threading;
 using Connecter.Messaging;
-using Connecter.ObjectModel;
 using Connecter.Services;
 using Connecter.Teamwork;
-using SybeLio.Diagnostics;
-using SybeLio.Presentation.WPF.Commands;
 
 namespace Connecter.ViewModels
 {

@@ -1,6 +1,5 @@
+using sybelio.Presentation.WPF.Commands;
 using System.Windows.Media;
-using SybeLio.Presentation.WPF.Commands;
-using Connecter.ObjectModel;
 using Connecter.Messaging;
 
 namespace Connecter.ViewModels

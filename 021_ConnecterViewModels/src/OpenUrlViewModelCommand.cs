@@ -1,5 +1,4 @@
 using System;
-using Connecter.WindowsAPI.FileSystem;
 
 namespace Connecter.ViewModels
 {

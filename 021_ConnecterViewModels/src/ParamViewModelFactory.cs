@@ -2,7 +2,6 @@ namespace Connecter.ViewModels
 {
     using System;
 
-    using Connecter.Common.Contracts;
 
     /// <summary>
     /// Factory class for instantiating parameter view models based on their value type.

@@ -1,4 +1,4 @@
-using SybeLio.Presentation.WPF.Commands;
+using sybelio.Presentation.WPF.Commands;
 
 namespace Connecter.ViewModels
 {

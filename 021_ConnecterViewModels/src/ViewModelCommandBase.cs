@@ -4,7 +4,6 @@ using sybelio.ComponentModel;
 
 using sybelio.Presentation.WPF.Commands;
 
-using Connecter.Common.Contracts;
 
 namespace Connecter.ViewModels
 {

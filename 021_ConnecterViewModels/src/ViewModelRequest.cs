@@ -1,5 +1,5 @@
+using sybelio;
 using System;
-using SybeLio;
 
 namespace Connecter.ViewModels
 {

@@ -14,7 +14,7 @@ namespace Connecter.Services
     /// One shared instance per container. The constructor needs Application.Current to be set
     /// already, so this cannot be composed before the WPF application exists.
     /// </summary>
-    [ExportService(ServiceType.Composition, typeof(IDispatcherService))]
+    [ExportService(ServiceType.Both, typeof(IDispatcherService))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     internal class DispatcherService : IDispatcherService, IDispatcher
     {

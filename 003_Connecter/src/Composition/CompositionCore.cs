@@ -7,7 +7,6 @@ namespace Connecter.Composition
     using System.Linq;
     using System.Windows;
     using Connecter.Common;
-    using Connecter.Logging;
 
 
     /// <summary>

@@ -1,5 +1,4 @@
 using Connecter.IO;
-using Connecter.Text;
 using System;
 using System.Collections.Immutable;
 using System.IO;

@@ -5,13 +5,13 @@ using System.Windows;
 namespace Connecter.DragDrop {
     public class DragDirections {
         /// <summary>
-        /// The comparisons are strict, so equal coordinates count as Right2Left or Down2Up. With
-        /// WPF's downward Y, start (5,5) and end (5,8) gives Right2Left, Up2Down.
+        /// The comparisons are strict, so equal coordinates count as RightToLeft or BottomToTop. With
+        /// WPF's downward Y, start (5,5) and end (5,8) gives RightToLeft, TopToBottom.
         /// </summary>
         public static DragDirections Create(Point dragStartPosition, Point dragEndPosition) {
             return new DragDirections(
-                dragStartPosition.X < dragEndPosition.X ? DragDirectionInXAxis.Left2Right : DragDirectionInXAxis.Right2Left,
-                dragStartPosition.Y < dragEndPosition.Y ? DragDirectionInYAxis.Up2Down : DragDirectionInYAxis.Down2Up);
+                dragStartPosition.X < dragEndPosition.X ? DragDirectionInXAxis.LeftToRight : DragDirectionInXAxis.RightToLeft,
+                dragStartPosition.Y < dragEndPosition.Y ? DragDirectionInYAxis.TopToBottom : DragDirectionInYAxis.BottomToTop);
         }
 
         public DragDirectionInXAxis XAxis { get; private set; }

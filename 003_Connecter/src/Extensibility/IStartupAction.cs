@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using sybelio.Services;
 
 namespace Connecter.Extensibility
 {

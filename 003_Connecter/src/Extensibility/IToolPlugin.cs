@@ -5,6 +5,13 @@ using System.Windows.Controls;
 
 namespace Connecter.Extensibility
 {
+    /// <summary>
+    /// A runnable plugin listed under the tools menu; ToolPluginBase is its base class.
+    /// </summary>
+    public interface IToolPlugin : IRunnablePlugin
+    {
+    }
+
     public enum ToolPluginInitResult
     {
         Keep,

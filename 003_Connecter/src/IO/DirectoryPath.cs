@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
-using Connecter.Extensions;
 using sybelio.IO;
 
 namespace Connecter.IO

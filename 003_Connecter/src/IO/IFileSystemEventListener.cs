@@ -1,5 +1,4 @@
 using System;
-using sybelio.Extensibility;
 
 namespace Connecter.IO
 {

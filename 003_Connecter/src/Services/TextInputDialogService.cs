@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using SLF;
 using Connecter.IO;
 
 namespace Connecter.Services
@@ -26,7 +25,7 @@ namespace Connecter.Services
       // conversion follows, which needs no interface access.
       var dialogResult = await dialog.ShowDialogAsync(TextInputDialogOptions.WithFullySelectedFileName(caption, fileName)).ConfigureAwait(false);
 
-      if (dialogResult.UserChoice == TextInputDialogUserChoice.OK)
+      if (dialogResult.UserChoice == DialogUserChoice.OK)
       {
         result = dialogResult.Text.ToFileName();
       }

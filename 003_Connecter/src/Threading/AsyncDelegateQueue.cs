@@ -16,10 +16,10 @@ namespace Connecter.Threading
 		public AsyncDelegateQueue()
 		{
 			this.mEntriesQueue = new Queue<Entry>();
-			this.mTaskFactory = new LimitedConcurrencyLevelTaskFactory(maximumConcurrencyLevel: 1);
+			this.mTaskFactory = new LimitedConcurrencyLevelTaskFactory(maxDegreeOfParallelism: 1);
 		}
 
-		public void Enqueue(Func<Task> action, Action<Exception> onError)
+		public void Enqueue(Func<Task> action, Action<Exception> onError = null)
 		{
 			mTaskFactory.StartNew(() =>
 			{

@@ -20,7 +20,7 @@ namespace Connecter.Threading
 			this.mItemEntriesMap = new Dictionary<TItem, ItemEntry>();
 			// Concurrency level 1 serialises all map access, so the Dictionary needs no lock of
 			// its own.
-			this.mTaskFactory = new LimitedConcurrencyLevelTaskFactory(maximumConcurrencyLevel: 1);
+			this.mTaskFactory = new LimitedConcurrencyLevelTaskFactory(maxDegreeOfParallelism: 1);
 		}
 
 		public Task<IDisposable> AcquireLockAsync(TItem item)

@@ -21,5 +21,32 @@ namespace Connecter.Compression
         {
             CompressionType = compressionType;
         }
+
+        public async Task<byte[]> CompressAsync(byte[] bytes)
+        {
+            using (var input = new System.IO.MemoryStream(bytes))
+            using (var output = new System.IO.MemoryStream())
+            {
+                await CompressAsync(input, output).ConfigureAwait(false);
+                return output.ToArray();
+            }
+        }
+
+        public async Task<byte[]> DecompressAsync(byte[] bytes)
+        {
+            using (var input = new System.IO.MemoryStream(bytes))
+            {
+                return await DecompressAsync(input).ConfigureAwait(false);
+            }
+        }
+
+        public async Task<byte[]> DecompressAsync(System.IO.Stream compressedStream)
+        {
+            using (var output = new System.IO.MemoryStream())
+            {
+                await DecompressAsync(compressedStream, output).ConfigureAwait(false);
+                return output.ToArray();
+            }
+        }
     }
 }

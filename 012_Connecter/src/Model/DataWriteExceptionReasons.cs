@@ -1,4 +1,3 @@
-using Connecter.Data;
 
 namespace Connecter.Model
 {

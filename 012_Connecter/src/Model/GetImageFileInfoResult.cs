@@ -1,4 +1,3 @@
-using Connecter.Components.BlobImageFiles;
 using Connecter.IO;
 
 namespace Connecter.Model

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.IO;
 
 namespace Connecter.Model
 {

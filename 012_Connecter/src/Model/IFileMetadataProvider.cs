@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Connecter.IO;
-using Connecter.Model.IO;
 
 namespace Connecter.Model
 {

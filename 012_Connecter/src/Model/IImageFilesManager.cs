@@ -3,9 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Connecter.ActionResults;
 using Connecter.IO;
-using Connecter.Model.IO;
 
 namespace Connecter.Model
 {

@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
-using Connecter.Common.Contracts.IO;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.IO;
 
 namespace Connecter.Model
 {

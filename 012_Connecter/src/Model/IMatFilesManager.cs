@@ -2,7 +2,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.IO;
 using System.Collections.Generic;
 
 namespace Connecter.Model

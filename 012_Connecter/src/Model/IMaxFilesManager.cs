@@ -1,7 +1,6 @@
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Connecter.ActionResults;
 using Connecter.IO;
 
 namespace Connecter.Model

@@ -1,3 +1,4 @@
+using Connecter.Components.ModelsVisualizer;
 using System.ComponentModel;
 using System.Windows.Media;
 

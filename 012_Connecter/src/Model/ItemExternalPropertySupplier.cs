@@ -1,5 +1,4 @@
 using Connecter.IO;
-using Connecter.MetadataExporting;
 using Connecter.Model.BusinessObjects;
 using Connecter.Threading;
 using sybelio.IO;

@@ -1,3 +1,4 @@
+using Connecter.Components.ModelsVisualizer;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,6 +1,5 @@
 using Connecter;
 using Connecter.IO;
-using Connecter.Preview;
 
 using sybelio.IO;
 

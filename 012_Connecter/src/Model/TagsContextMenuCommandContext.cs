@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using Connecter.Collections;
-using Connecter.Commands;
 using Connecter.IO;
-using Connecter.Logging;
 using Connecter.Messaging;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using Connecter.UI;
 using Connecter.UI.Tags;
-using Connecter.Data;
 
 
 namespace Connecter.Model

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Connecter.Auth;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Security;

@@ -1,6 +1,5 @@
 using System.Windows;
 using Connecter.IO;
-using Connecter.Logging;
 using Connecter.Model.BusinessObjects;
 
 namespace Connecter.UI

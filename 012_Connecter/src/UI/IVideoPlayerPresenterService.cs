@@ -1,5 +1,4 @@
 using System.Windows;
-using Connecter.Commands;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 

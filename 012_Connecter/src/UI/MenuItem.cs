@@ -1,4 +1,4 @@
-using Connecter.Annotations;
+using JetBrains.Annotations;
 using System;
 using System.ComponentModel;
 

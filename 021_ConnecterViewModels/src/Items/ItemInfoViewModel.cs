@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Windows.Commands;
 using JetBrains.Annotations;
 
 namespace Connecter.ViewModels.Items

@@ -3,11 +3,7 @@ using System.Windows.Input;
 using Connecter.Common;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Contract;
 using Connecter.Model.Items;
-using Connecter.Model.JS;
-using Connecter.Model.MaterialBuilder;
-using Connecter.Model.Presets;
 using Connecter.Components.Lightbox;
 using Connecter.Components.MaterialBuilder;
 

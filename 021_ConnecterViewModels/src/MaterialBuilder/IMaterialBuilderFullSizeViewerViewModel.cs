@@ -1,11 +1,7 @@
-using Connecter.Cairo;
 using Connecter.Components.MaterialBuilder;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Interactivity;
 using Connecter.Model.Items;
-using Connecter.Model.MaterialBuilder;
-using Connecter.Model.Presets;
 
 
 namespace Connecter.ViewModels.MaterialBuilder

@@ -1,8 +1,4 @@
-using Connecter.Cairo;
 using Connecter.IO;
-using Connecter.Model.Interactivity;
-using Connecter.Model.MaterialBuilder;
-using Connecter.Model.Presets;
 
 namespace Connecter.ViewModels.MaterialBuilder
 {

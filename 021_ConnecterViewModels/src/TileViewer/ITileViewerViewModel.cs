@@ -2,11 +2,9 @@ using System.Diagnostics.Contracts;
 using System.Windows.Input;
 
 using Connecter.IO;
-using Connecter.IO.Archives;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
-using Connecter.Model.MaterialData;
 
 namespace Connecter.ViewModels.TileViewer
 {

@@ -1,3 +1,4 @@
+using sybelio.api.Rest;
 namespace Connecter.Services
 {
     public class LoginResult

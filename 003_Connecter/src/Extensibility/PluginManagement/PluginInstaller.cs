@@ -70,8 +70,8 @@ namespace Connecter.Extensibility.PluginManagement
                 }
 
                 return step == InstallStep.EnsuringDirectory ?
-                       PluginInstallCommandResult.CouldNotCreateFolder :
-                       PluginInstallCommandResult.InvalidPluginFile;
+                       PluginInstallCommandResult.Fail :
+                       PluginInstallCommandResult.PluginCorrupted;
             }
             finally
             {

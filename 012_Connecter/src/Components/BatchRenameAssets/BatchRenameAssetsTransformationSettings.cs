@@ -1,7 +1,3 @@
-using SybeLio.Component;
-using SybeLio.Component.DataModel;
-using SybeLio.Component.DataModel.Parameter;
-using SybeLio.Component.DataModel.Value;
 
 namespace Connecter.Components.BatchRenameAssets
 {

@@ -1,9 +1,7 @@
 using System;
 using Connecter.IO;
-using Connecter.Linq;
 
 using sybelio.IO;
-using Connecter.Common.Contracts;
 
 namespace Connecter.Components.DuplicateAssetsFinder
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Connecter.IO;
-using Connecter.Linq;
 
 using sybelio.IO;
-using Connecter.Common.Contracts;
 
 namespace Connecter.Components.DuplicateAssetsFinder
 {

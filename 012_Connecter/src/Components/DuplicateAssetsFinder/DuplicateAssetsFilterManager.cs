@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Connecter.IO;
-using Connecter.Linq;
 
 using sybelio.IO;
 

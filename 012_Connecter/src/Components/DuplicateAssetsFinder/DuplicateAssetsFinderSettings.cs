@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.DatabaseCommand;
 
 namespace Connecter.Components.DuplicateAssetsFinder
 {

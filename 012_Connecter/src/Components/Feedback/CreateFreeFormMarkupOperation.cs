@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using Connecter.Components.Feedback.Contract;
 
 namespace Connecter.Components.Feedback {
 	public class CreateFreeFormMarkupOperation : ICreateMarkupOperation {

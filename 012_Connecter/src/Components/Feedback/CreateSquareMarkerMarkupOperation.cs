@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using Connecter.Components.Feedback.Contract;
 
 namespace Connecter.Components.Feedback {
 	public class CreateSquareMarkerMarkupOperation : ICreateMarkupOperation {

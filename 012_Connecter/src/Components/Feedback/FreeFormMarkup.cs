@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using Connecter.Common.Data.Feedback;
 
 namespace Connecter.Components.Feedback
 {

@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Connecter.Common.Data.Feedback;
-using Connecter.Helpers;
 
 using MediaColor = System.Windows.Media.Color;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using Connecter.Common.Data.Feedback;
 using Connecter.UndoRedo;
 using Newtonsoft.Json;
 

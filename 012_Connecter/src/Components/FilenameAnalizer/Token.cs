@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using Connecter.IOLayer;
 
 namespace Connecter.Components.FilenameAnalizer {
 	public class Token {

@@ -1,4 +1,3 @@
-using Connecter.Services.Contracts;
 using Connecter.Model.BusinessObjects;
 using Connecter.Common;
 using Connecter.IO;
@@ -10,7 +9,6 @@ using System.Linq;
 
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
-using Connecter.ClientModel;
 
 namespace Connecter.Components.GeneratePreviewsWithStudios
 {

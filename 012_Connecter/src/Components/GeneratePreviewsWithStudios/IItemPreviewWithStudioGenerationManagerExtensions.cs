@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Connecter.ClientModels;
 using Connecter.IO;
 using Connecter.Model;
 

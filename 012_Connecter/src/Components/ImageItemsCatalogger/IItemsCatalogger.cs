@@ -1,3 +1,4 @@
+using Connecter.Components.ItemsCatalogger;
 using System;
 using System.Threading.Tasks;
 using Connecter.Model.BusinessObjects;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Connecter.Compression;
 using Connecter.IO;
-using Connecter.JSON;
 using Newtonsoft.Json;
 using Timer = System.Threading.Timer;
 

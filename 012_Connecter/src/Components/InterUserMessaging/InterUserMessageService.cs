@@ -1,5 +1,4 @@
 using Connecter.Composition;
-using Connecter.OperatingSystem.Wpf;
 using sybelio;
 using System;
 using System.Threading.Tasks;

@@ -1,3 +1,4 @@
+using Connecter.Components.ImageItemsCatalogger;
 using System.Collections.Immutable;
 
 namespace Connecter.Components.ItemsCatalogger

@@ -1,4 +1,3 @@
-using Connecter.Components.ViewportRenderers;
 using Connecter.IO;
 
 namespace Connecter.Components.ModelsVisualizer

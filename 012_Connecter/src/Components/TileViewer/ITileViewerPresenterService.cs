@@ -20,11 +20,11 @@ namespace Connecter.Components.TileViewer
         /// <summary>
         /// Shows bitmap data that has already been loaded from a file.
         /// </summary>
-        void Show(Connecter.Model.BitmapFromFileData data);
+        void Show(Connecter.BitmapFromFileData data);
 
         /// <summary>
         /// Shows an entry inside an archive rather than a file on disk.
         /// </summary>
-        void Show(Connecter.IO.ArchiveEntryPath archiveEntryPath);
+        void Show(Connecter.ArchiveEntryPath archiveEntryPath);
     }
 }

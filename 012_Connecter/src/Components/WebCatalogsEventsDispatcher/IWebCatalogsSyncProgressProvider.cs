@@ -1,8 +1,5 @@
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using Connecter.Commands;
-using Connecter.DataModel;
-using Connecter.Logging;
 using Connecter.Model;
 using Connecter.Services;
 

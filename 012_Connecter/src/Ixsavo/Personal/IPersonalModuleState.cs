@@ -1,6 +1,6 @@
-using Ixsavo.Model.Personal;
+using Connecter.Model.Personal;
 
-namespace Ixsavo.Personal
+namespace Connecter.Personal
 {
     /// <summary>
     /// Holds the personal module's active workspaces, which are settable.

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Threading.Tasks;
 
-using Ixsavo.IO;
+using Connecter.IO;
 
-namespace Ixsavo.Personal
+namespace Connecter.Personal
 {
     /// <summary>
     /// Manages personal workspaces, including backups through IWorkspaceBackupper.

@@ -1,8 +1,8 @@
-using Ixsavo.Model.BusinessObjects;
+using Connecter.Model.BusinessObjects;
 
-using Ixsavo.Teamwork;
+using Connecter.Teamwork;
 
-namespace Ixsavo.Services
+namespace Connecter.Services
 {
     /// <summary>
     /// Shows the hosted teamwork login window and returns its result.

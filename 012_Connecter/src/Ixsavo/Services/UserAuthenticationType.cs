@@ -1,4 +1,4 @@
-namespace Ixsavo.Services
+namespace Connecter.Services
 {
     /// <summary>
     /// None means no authentication type applies.

@@ -1,4 +1,4 @@
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// Kind of credentials used for data storage: an access token or AWS credentials.

@@ -1,4 +1,4 @@
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// Account details that include an access token. Guid is a string here.

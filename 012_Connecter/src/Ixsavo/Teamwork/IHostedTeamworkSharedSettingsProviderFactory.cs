@@ -1,4 +1,4 @@
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// Creates a settings provider for a given section of a hosted workspace.

@@ -1,8 +1,8 @@
 using System;
 
-using Ixsavo.Model.BusinessObjects;
+using Connecter.Model.BusinessObjects;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// A hosted team workspace, identified by both a numeric ID and a Guid. It also carries the

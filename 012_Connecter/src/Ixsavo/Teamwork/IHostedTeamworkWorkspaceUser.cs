@@ -1,8 +1,8 @@
 using System;
 
-using Ixsavo.Model.BusinessObjects;
+using Connecter.Model.BusinessObjects;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// A hosted workspace user, identified by both an ID and a Guid.

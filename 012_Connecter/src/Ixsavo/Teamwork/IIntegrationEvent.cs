@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {    
     /// <summary>
     /// An event sent to a web catalog. Its Guid is a string here.

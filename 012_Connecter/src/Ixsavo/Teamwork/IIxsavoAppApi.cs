@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using Ixsavo.IO;
-using Ixsavo.Model.BusinessObjects;
+using Connecter.IO;
+using Connecter.Model.BusinessObjects;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// Calls to the application's server API for hosted workspaces.

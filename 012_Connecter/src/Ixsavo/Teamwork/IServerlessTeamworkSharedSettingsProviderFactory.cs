@@ -1,6 +1,6 @@
-using Ixsavo.IO;
+using Connecter.IO;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// Creates a settings provider for a given section, keyed by the workspace directory.

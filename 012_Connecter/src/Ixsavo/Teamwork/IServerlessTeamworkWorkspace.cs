@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using Ixsavo.IO;
+using Connecter.IO;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// A serverless team workspace whose databases are files inside the workspace. Each lock is

@@ -3,9 +3,9 @@ using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Ixsavo.IO;
+using Connecter.IO;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// Manages serverless team workspaces, including user limits, a workspace password and the

@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel;
-using Ixsavo.Model.BusinessObjects;
+using Connecter.Model.BusinessObjects;
 
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// A serverless workspace user with a name, an application GUID and rights, which raises change

@@ -1,9 +1,9 @@
 using System.ComponentModel;
 
-using Ixsavo.Model.BusinessObjects;
-using Ixsavo.Teamwork.DataAccess;
+using Connecter.Model.BusinessObjects;
+using Connecter.Teamwork.DataAccess;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// State of the teamwork module, which raises property change notifications. Initialize

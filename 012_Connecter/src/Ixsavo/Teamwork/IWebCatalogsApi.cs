@@ -4,7 +4,7 @@ using System.Collections.Immutable;
 using System.Threading.Tasks;
 
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     public interface IWebCatalogsApi
     {

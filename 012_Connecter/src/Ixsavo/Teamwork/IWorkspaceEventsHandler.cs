@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// Handles workspace events. Its Initialize result decides whether the handler is kept or

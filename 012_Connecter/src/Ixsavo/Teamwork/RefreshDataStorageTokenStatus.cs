@@ -1,4 +1,4 @@
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// InvalidGrant and NoPermissions are reported separately from a general failure.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     /// <summary>
     /// ReadWrite includes the Read bit, so it equals 3. A test for the Read flag is therefore true

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ixsavo.Tooltips
+namespace Connecter.Tooltips
 {
     /// <summary>
     /// A group of tooltips that is started and stopped together.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixsavo.Tooltips
+namespace Connecter.Tooltips
 {
     /// <summary>
     /// Setting keys for the getting-started tooltips. Each key must stay unique and unchanged,

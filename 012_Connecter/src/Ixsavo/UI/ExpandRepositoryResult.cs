@@ -1,4 +1,4 @@
-namespace Ixsavo.UI
+namespace Connecter.UI
 {
     /// <summary>
     /// Outcome of expanding a repository, where NotVisibleInView is separate from NotFound.

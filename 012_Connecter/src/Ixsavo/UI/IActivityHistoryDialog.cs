@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Ixsavo.UI
+namespace Connecter.UI
 {
     /// <summary>
     /// A dialog that shows activity history. It can be closed, and refreshed with a new history

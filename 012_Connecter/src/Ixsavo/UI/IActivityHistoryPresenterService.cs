@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
-using Ixsavo;
+using Connecter;
 
-namespace Ixsavo.UI
+namespace Connecter.UI
 {
     public interface IActivityHistoryPresenterService : IDispatcherObject<IActivityHistoryPresenterService>
     {

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using Ixsavo.Model.BusinessObjects;
+using Connecter.Model.BusinessObjects;
 
-namespace Ixsavo.UI
+namespace Connecter.UI
 {
     /// <summary>
     /// Shows the dialog for adding custom properties to the given items.

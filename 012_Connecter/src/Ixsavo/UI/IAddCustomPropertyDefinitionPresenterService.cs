@@ -1,8 +1,8 @@
 using System.Threading.Tasks;
 
-using Ixsavo.Model.BusinessObjects;
+using Connecter.Model.BusinessObjects;
 
-namespace Ixsavo.UI
+namespace Connecter.UI
 {
     /// <summary>
     /// Shows the dialog for adding a new definition, or for updating an existing one.

@@ -1,4 +1,3 @@
-using Connecter.Services.Contracts.ObjectModel.Objects;
 using System;
 
 namespace Connecter.Model.BusinessObjects

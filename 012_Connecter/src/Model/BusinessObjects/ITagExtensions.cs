@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Connecter.IO;
-using Connecter.Tagging;
 
 namespace Connecter.Model.BusinessObjects
 {

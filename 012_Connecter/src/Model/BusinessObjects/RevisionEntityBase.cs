@@ -1,5 +1,4 @@
 using System;
-using Connecter.Props;
 using Connecter.Cryptography;
 using Connecter.IO;
 using Connecter.Model.Items;

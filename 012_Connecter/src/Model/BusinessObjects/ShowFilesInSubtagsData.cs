@@ -1,6 +1,5 @@
 using sybelio;
 using Connecter.IO;
-using Connecter.Tagging;
 
 namespace Connecter.Model.BusinessObjects
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media;
 using sybelio;
 using Connecter.IO;
-using Connecter.Tagging;
 
 namespace Connecter.Model.BusinessObjects
 {

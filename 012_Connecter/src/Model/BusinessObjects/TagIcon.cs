@@ -2,7 +2,6 @@ using System;
 using sybelio;
 using Connecter;
 using Connecter.IO;
-using Connecter.Tagging;
 
 namespace Connecter.Model.BusinessObjects
 {

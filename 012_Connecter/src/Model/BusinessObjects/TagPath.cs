@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using sybelio;
 using Connecter.IO;
-using Connecter.Tagging;
 
 namespace Connecter.Model.BusinessObjects
 {

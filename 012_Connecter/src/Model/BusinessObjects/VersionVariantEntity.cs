@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Connecter.IO;
-using Connecter.Props;
 using Connecter.Cryptography;
-using Connecter.Common.Files;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model;
 using Connecter.Model.Items;

@@ -1,5 +1,4 @@
 using Connecter.Common;
-using Connecter.Services.Contracts;
 
 namespace Connecter.Model.Items
 {

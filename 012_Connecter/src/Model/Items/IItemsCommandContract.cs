@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using Connecter.Annotations;
+using JetBrains.Annotations;
 using Connecter.Model;
-using Connecter.Model.Communication;
 using Connecter.UI;
 
 namespace Connecter.Model.Items

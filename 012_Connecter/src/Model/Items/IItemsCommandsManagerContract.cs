@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Connecter.Model;
-using Connecter.Model.Communication;
 using Connecter.Model.Items;
 
 namespace Connecter.Model.Items

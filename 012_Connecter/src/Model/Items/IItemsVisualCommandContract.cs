@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Connecter.Annotations;
+using JetBrains.Annotations;
 
 namespace Connecter.Model.Items
 {

@@ -1,4 +1,3 @@
-using Connecter.Extensions;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using System;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Connecter.Extensions;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 

@@ -1,11 +1,8 @@
 using System;
-using Connecter.Commands;
 using Connecter.IO;
-using Connecter.Logging;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Repositories;
 using Connecter.Services;
-using Connecter.Systems.FileSystem;
 using Connecter.UI;
 using Connecter.UI.Tags;
 

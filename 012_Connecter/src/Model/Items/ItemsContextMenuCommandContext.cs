@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Connecter.Annotations;
+using JetBrains.Annotations;
 using Connecter.Model.BusinessObjects;
 
 namespace Connecter.Model.Items

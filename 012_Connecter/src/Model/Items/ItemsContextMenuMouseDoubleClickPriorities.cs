@@ -1,4 +1,4 @@
-using Connecter.Annotations;
+using JetBrains.Annotations;
 
 namespace Connecter.Model.Items
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Connecter.Annotations;
+using JetBrains.Annotations;
 
 namespace Connecter.Model.Items
 {

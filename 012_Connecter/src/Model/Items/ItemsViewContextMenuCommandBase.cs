@@ -1,4 +1,4 @@
-using Connecter.Annotations;
+using JetBrains.Annotations;
 using Connecter.Model.Items;
 
 namespace Connecter.Model.Items

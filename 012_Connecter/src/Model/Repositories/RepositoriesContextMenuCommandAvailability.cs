@@ -1,10 +1,6 @@
-using Connecter.Commands;
-using Connecter.Data;
 using Connecter.IO;
-using Connecter.Logging;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
-using Connecter.Systems.FileSystem;
 
 namespace Connecter.Model.Repositories
 {

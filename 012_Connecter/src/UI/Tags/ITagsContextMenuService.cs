@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
-using Connecter.Commands;
 using Connecter.IO;
-using Connecter.Logging;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.UI;

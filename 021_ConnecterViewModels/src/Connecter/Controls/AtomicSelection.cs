@@ -1,4 +1,4 @@
-using SybeLio;
+using sybelio;
 
 namespace Connecter.Controls
 {

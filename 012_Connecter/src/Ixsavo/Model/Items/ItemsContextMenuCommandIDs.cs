@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Items
+namespace Connecter.Model.Items
 {
     /// <summary>
     /// Command identifiers for the items context menu. Each value is the string key a command is

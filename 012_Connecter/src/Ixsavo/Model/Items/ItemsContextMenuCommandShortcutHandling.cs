@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
-using Ixsavo.Model.Repositories;
+using Connecter.Model.Repositories;
 
-namespace Ixsavo.Model.Items
+namespace Connecter.Model.Items
 {
     /// <summary>
     /// Selects whether a command also handles the application's global shortcuts.

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
-using Ixsavo.Model.Repositories;
+using Connecter.Model.Repositories;
 
-namespace Ixsavo.Model.Items
+namespace Connecter.Model.Items
 {
     /// <summary>
     /// Groups items context menu commands. The numeric values leave gaps so that a new group can be

@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Items
+namespace Connecter.Model.Items
 {
     /// <summary>
     /// Sort keys for items context menu commands, where lower values come first. Values are doubles

@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Items
+namespace Connecter.Model.Items
 {
     /// <summary>
     /// Inactive and NotAvailable are separate states, so a command can appear disabled rather than

@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Items
+namespace Connecter.Model.Items
 {
     /// <summary>
     /// Result of reading package metadata, distinguishing corrupt content from content that is

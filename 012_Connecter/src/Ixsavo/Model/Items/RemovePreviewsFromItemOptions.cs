@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Items
+namespace Connecter.Model.Items
 {
     /// <summary>
     /// None removes previews only, while DeletePreviewFiles also deletes the preview files.

@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Items
+namespace Connecter.Model.Items
 {
     /// <summary>
     /// ContentIsSameAsVersion is reported separately from failure, for content that already matches

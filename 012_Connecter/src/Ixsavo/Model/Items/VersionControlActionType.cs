@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Items
+namespace Connecter.Model.Items
 {
     /// <summary>
     /// The values are powers of two so that actions can be combined bitwise, with None = 0. A new

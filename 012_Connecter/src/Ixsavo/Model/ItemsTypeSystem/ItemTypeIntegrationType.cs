@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.ItemsTypeSystem
+namespace Connecter.Model.ItemsTypeSystem
 {
     /// <summary>
     /// Defines logical groups of item types.

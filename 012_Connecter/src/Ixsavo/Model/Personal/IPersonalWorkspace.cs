@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ixsavo.Model.Personal
+namespace Connecter.Model.Personal
 {
     /// <summary>
     /// A file-system workspace that also exposes the details of its databases.

@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Repositories
+namespace Connecter.Model.Repositories
 {
     /// <summary>
     /// Decides whether a repository's stored path follows its folder when that folder's full path

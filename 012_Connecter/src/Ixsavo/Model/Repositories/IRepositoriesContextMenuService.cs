@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Ixsavo;
+using Connecter;
 
-namespace Ixsavo.Model.Repositories
+namespace Connecter.Model.Repositories
 {
     /// <summary>
     /// Besides the command-related generic types, this service exposes its commands grouped into

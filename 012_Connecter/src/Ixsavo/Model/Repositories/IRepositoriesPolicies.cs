@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Repositories
+namespace Connecter.Model.Repositories
 {
     /// <summary>
     /// Policies that govern repository behaviour.

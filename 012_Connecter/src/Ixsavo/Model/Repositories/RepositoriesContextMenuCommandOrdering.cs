@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Repositories
+namespace Connecter.Model.Repositories
 {
     /// <summary>
     /// Sort keys for the repositories context menu, where lower values come first. Gaps of 5 or 10

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Ixsavo;
+using Connecter;
 
-namespace Ixsavo.Model.Tags
+namespace Connecter.Model.Tags
 {
     /// <summary>
     /// Exposes the tags context menu commands grouped into sections.

@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Tags
+namespace Connecter.Model.Tags
 {
     /// <summary>
     /// Sort keys for the tags context menu, where lower values come first. The steps of 10 leave

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
-using Ixsavo.Model.BusinessObjects.WebProducts;
+using Connecter.Model.BusinessObjects.WebProducts;
 
-namespace Ixsavo.Model.Web
+namespace Connecter.Model.Web
 {
     /// <summary>
     /// A products manager that can also count the sample products on their own.

@@ -1,9 +1,9 @@
 using System;
 using System.Threading.Tasks;
 
-using Ixsavo.Model.BusinessObjects.WebProducts;
+using Connecter.Model.BusinessObjects.WebProducts;
 
-namespace Ixsavo.Model.Web
+namespace Connecter.Model.Web
 {
     /// <summary>
     /// Web account login state. Initialize is part of the contract, alongside an Initialized event.

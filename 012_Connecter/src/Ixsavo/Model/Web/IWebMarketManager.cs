@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;
 
-using Ixsavo.Model.BusinessObjects.WebProducts;
+using Connecter.Model.BusinessObjects.WebProducts;
 
-namespace Ixsavo.Model.Web
+namespace Connecter.Model.Web
 {
     /// <summary>
     /// Manages the web market. GetOrCreateMarket returns the market through its out parameter, and

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Ixsavo.Model.BusinessObjects.WebProducts;
+using Connecter.Model.BusinessObjects.WebProducts;
 
-namespace Ixsavo.Model.Web
+namespace Connecter.Model.Web
 {
     /// <summary>
     /// Access to web products. The supply methods take a cancellation token, while the star and

@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Web
+namespace Connecter.Model.Web
 {
     /// <summary>
     /// Failed means an exception occurred, while Unauthorized means the authorization itself was

@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Web
+namespace Connecter.Model.Web
 {
     /// <summary>
     /// Status of a file with respect to a product: matched, added by the user, or neither.

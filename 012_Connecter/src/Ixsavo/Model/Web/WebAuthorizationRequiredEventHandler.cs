@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.Web
+namespace Connecter.Model.Web
 {
     /// <summary>
     /// Delegate for the WebAuthorizationRequired event.

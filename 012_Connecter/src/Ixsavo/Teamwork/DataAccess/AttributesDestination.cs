@@ -1,4 +1,4 @@
-namespace Ixsavo.Teamwork.DataAccess
+namespace Connecter.Teamwork.DataAccess
 {
     /// <summary>
     /// Whether attributes go to the local database or the shared one.

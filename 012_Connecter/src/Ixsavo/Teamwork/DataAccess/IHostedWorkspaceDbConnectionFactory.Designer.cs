@@ -1,6 +1,6 @@
 using System.Data.Common;
 
-namespace Ixsavo.Teamwork.DataAccess
+namespace Connecter.Teamwork.DataAccess
 {
     public interface IHostedWorkspaceDbConnectionFactory
     {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Ixsavo.DataAccess;
+using Connecter.DataAccess;
 
-namespace Ixsavo.Teamwork.DataAccess
+namespace Connecter.Teamwork.DataAccess
 {
     /// <summary>
     /// Read-only access to workspace events, which can be read starting from an event ID or from a

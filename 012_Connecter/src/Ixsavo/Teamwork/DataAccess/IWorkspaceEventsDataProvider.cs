@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ixsavo.Teamwork.DataAccess
+namespace Connecter.Teamwork.DataAccess
 {
     /// <summary>
     /// Adds writing of workspace events to the read-only provider.

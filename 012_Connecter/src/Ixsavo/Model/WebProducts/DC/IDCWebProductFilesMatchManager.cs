@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Ixsavo.Model.BusinessObjects.WebProducts;
-using Ixsavo.IO;
+using Connecter.Model.BusinessObjects.WebProducts;
+using Connecter.IO;
 
-namespace Ixsavo.Model.WebProducts.DC
+namespace Connecter.Model.WebProducts.DC
 {
     /// <summary>
     /// Matches files under a directory to the given products, delivering the results through the

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Ixsavo.Model.BusinessObjects.WebProducts;
+using Connecter.Model.BusinessObjects.WebProducts;
 
-namespace Ixsavo.Model.WebProducts.DC
+namespace Connecter.Model.WebProducts.DC
 {
     /// <summary>
     /// Provides access to application's cached WebProducts.

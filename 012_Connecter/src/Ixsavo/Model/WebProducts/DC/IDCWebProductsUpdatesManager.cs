@@ -1,4 +1,4 @@
-namespace Ixsavo.Model.WebProducts.DC
+namespace Connecter.Model.WebProducts.DC
 {
     public delegate void NewProductsAvailableEventHandler(object sender, NewProductsAvailableEventArgs args);
     public delegate void ConnectionLostEventHandler(object sender, ConnectionLostEventArgs args);
