@@ -36,7 +36,7 @@ namespace Connecter.Web
 
         public Task SendPostRequestJsonAsync(string url, object body)
         {
-            HttpWebRequest httpWebRequest = HttpWebRequestFactoryJSON.Instance.CreatePostRequest(url, body);
+            IWebRequest httpWebRequest = HttpWebRequestFactoryJSON.Instance.CreatePostRequest(url, body);
             
             // The task is returned unawaited, so send errors appear only when the caller awaits
             // it.

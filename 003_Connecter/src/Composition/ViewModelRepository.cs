@@ -27,9 +27,11 @@ namespace Connecter.Composition
             {
                 if (mInstance != null) return;
 
-                var isDesignTime = Designer.IsInDesignMode;
-                IComposer composer = CompositionContainerInitializer.Composer
-                                     ?? (isDesignTime ? (IComposer)new DefaultDesignTimeComposer() : new DefaultRuntimeComposer());
+                // An applied composer comes from the running application, so it is run time.
+                IComposer composer = CompositionContainerInitializer.Composer;
+                var isDesignTime = composer == null && Designer.IsInDesignMode;
+                if (composer == null)
+                    composer = isDesignTime ? (IComposer)new DefaultDesignTimeComposer() : new DefaultRuntimeComposer();
                 mInstance = new ViewModelRepository(new MEFedMVVMResolver(composer, isDesignTime));
             }
         }
