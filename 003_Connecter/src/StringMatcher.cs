@@ -16,7 +16,7 @@ namespace Connecter
 			return String.Equals(string1, string2);
 		}
 
-		public static bool ExactMatchNoCase(string string1, string string2)
+		public static bool ExactMatchNoCase(this string string1, string string2)
 		{
 			return String.Equals(string1, string2, StringComparison.OrdinalIgnoreCase);
 		}

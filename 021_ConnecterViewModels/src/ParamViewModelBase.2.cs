@@ -1,7 +1,5 @@
 using System;
-using sybelio.application;
 using sybelio.Collections;
-using sybelio.databinding;
 using sybelio.Diagnostics;
 
 namespace Connecter.ViewModels

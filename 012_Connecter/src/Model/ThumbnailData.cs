@@ -38,7 +38,7 @@ namespace Connecter.Model
         /// </summary>
         public static ThumbnailData ForImage(BitmapSource bmp, Size originalSize)
         {
-            var status = bmp != null ? GetThumbnailStatus.Success : GetThumbnailStatus.ImageNotAvailable;
+            var status = bmp != null ? GetThumbnailStatus.Successful : GetThumbnailStatus.ImageNotAvailable;
             return new ThumbnailData(bmp, originalSize, status);
         }
 

@@ -1,6 +1,5 @@
 using Connecter.IO;
 using Connecter.Model;
-using sybelio.framework;
 
 namespace Connecter.Components.DuplicateAssetsFinder
 {

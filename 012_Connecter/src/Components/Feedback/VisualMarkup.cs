@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Connecter.UndoRedo;
 using sybelio;
 using sybelio.ComponentModel;
-using sybelio.Utils;
 using Newtonsoft.Json;
 
 namespace Connecter.Components.Feedback {
