@@ -1,0 +1,11 @@
+using Connecter.Model.BusinessObjects;
+
+namespace Connecter.Model.Items
+{
+    /// <summary>
+    /// The loaded groups of item collections.
+    /// </summary>
+    public interface IItemCollectionGroupsContainer : IEntitiesContainer<IItemsCollectionGroup>
+    {
+    }
+}
