@@ -21,7 +21,7 @@ namespace sybelio.IO
         public ByEntryFullPathZipEntriesFilter(IEnumerable<string> entryFullNames)
         {
             // Duplicate names collapse to one entry.
-            mEntryFullNames = entryFullNames.ToHashSet();
+            mEntryFullNames = CollectionsExtensions.ToHashSet(entryFullNames);
         }
 
         public bool PassesFilter(System.IO.Compression.ZipArchiveEntry entry)

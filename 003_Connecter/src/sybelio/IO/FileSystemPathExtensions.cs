@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Threading.Tasks;
 using Connecter.IO;
 
@@ -70,6 +71,36 @@ namespace sybelio.IO
             {
                 await content.CopyToAsync(output).ConfigureAwait(false);
             }
+        }
+
+        /// <summary>
+        /// Copies the stream into a new file; see CreateFileAsync.
+        /// </summary>
+        public static void CreateFile(this IFileSystem fileSystem, FilePath filePath, Stream content, bool replaceExisting)
+        {
+            var mode = replaceExisting ? FileMode.Create : FileMode.CreateNew;
+            using (var output = fileSystem.OpenFileStream(filePath.FullPath, mode, FileAccess.Write, FileShare.None))
+            {
+                content.CopyTo(output);
+            }
+        }
+
+        /// <summary>
+        /// Opens the file as a read-only zip archive for the callback; archive and stream are
+        /// disposed when the callback's task completes.
+        /// </summary>
+        public static async Task OpenZipArchiveForReadingAsync(this IFileSystem fileSystem, FilePath filePath, Func<ZipArchive, Task> asyncAction)
+        {
+            using (var fileStream = await fileSystem.OpenFileStreamForReadingAsync(filePath).ConfigureAwait(false))
+            using (var archive = new ZipArchive(fileStream, ZipArchiveMode.Read))
+                await asyncAction(archive).ConfigureAwait(false);
+        }
+
+        public static async Task<TResult> OpenZipArchiveForReadingAsync<TResult>(this IFileSystem fileSystem, FilePath filePath, Func<ZipArchive, Task<TResult>> asyncAction)
+        {
+            using (var fileStream = await fileSystem.OpenFileStreamForReadingAsync(filePath).ConfigureAwait(false))
+            using (var archive = new ZipArchive(fileStream, ZipArchiveMode.Read))
+                return await asyncAction(archive).ConfigureAwait(false);
         }
 
         /// <summary>
