@@ -2,10 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Windows.Input;
 using Connecter.Composition;
-using Connecter.Contract.Views.Options;
 using Connecter.Messaging;
-using Connecter.Properties;
-using Connecter.ViewModels.Contract;
 using sybelio.Presentation.WPF.Commands;
 
 namespace Connecter.ViewModels

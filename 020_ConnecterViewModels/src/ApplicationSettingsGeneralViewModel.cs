@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Connecter.Messaging;
 using Connecter.Model;
-using Connecter.ViewModels.Contracts;
 using sybelio.Collections;
 using System.Windows.Data;
 using Connecter.Composition;

@@ -1,4 +1,3 @@
-using Connecter.ViewModels.Contracts;
 using System.ComponentModel.Composition;
 using Connecter.Composition;
 

@@ -2,24 +2,13 @@ namespace Connecter.ViewModels
 {
     using Connecter;
     using Connecter.Messaging;
-    using Connecter.Messaging.Messages;
     using Connecter.Model;
     using Connecter.Services;
-    using Connecter.Settings;
-    using Connecter.Translation;
-    using Connecter.Translation.SystemMonitoring;
     using Connecter.UI;
-    using Connecter.View.Contract;
     using Connecter.ViewModels.Commands;
-    using Connecter.ViewModels.UsefullPathsViewmodels;
     using sybelio;
-    using sybelio.Async;
-    using sybelio.Commands;
     using sybelio.Diagnostics;
-    using sybelio.Input;
-    using sybelio.Monitoring;
     using sybelio.Threading;
-    using sybelio.UriNavigation;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -6,7 +6,6 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using sybelio.Diagnostics;
-using sybelio.Extensions;
 
 namespace Connecter.ViewModels
 {

@@ -3,8 +3,6 @@
 
 using Connecter.Components.Lightbox;
 using Connecter.Model.BusinessObjects.WebProducts;
-using Connecter.ViewModels.Contract;
-using Connecter.Views.Contract;
 
 #endregion
 

@@ -1,4 +1,3 @@
-using Connecter.ViewModels.Contracts;
 
 namespace Connecter.ViewModels
 {

@@ -18,7 +18,6 @@ namespace Connecter.ViewModels
   using sybelio.IO;
   using sybelio.Linq;
   using sybelio.Presentation.WPF.Commands;
-  using Events;
   using IO;
   using Messaging;
   using Model;

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Data;
 using Connecter.Composition;
 using Connecter.Model;
-using Connecter.Model.Data;
 using sybelio.Collections;
 using sybelio.Diagnostics;
 using sybelio.Linq;

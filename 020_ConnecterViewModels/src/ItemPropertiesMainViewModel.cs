@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Connecter.ViewModels.Contracts;
 using Connecter.Services;
 using Connecter.Model;
 using System.ComponentModel.Composition;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Data;
-using Connecter.Common.Contracts.ViewModels;
 using Connecter.Composition;
 using Connecter.Input;
 using Connecter.Messaging;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Windows.Data;
-using Connecter.Common.Contracts.ViewModels;
 using Connecter.Input;
 using Connecter.Messaging;
 using Connecter.Model;

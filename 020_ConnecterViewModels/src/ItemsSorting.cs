@@ -1,4 +1,3 @@
-using Connecter.ComponentModel;
 using Connecter.Model;
 using System;
 using System.Collections;

@@ -10,8 +10,6 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Services;
-using Connecter.ViewModels.Contract;
-using sybelio.SystemOverrides;
 using JetBrains.Annotations;
 
 namespace Connecter.ViewModels

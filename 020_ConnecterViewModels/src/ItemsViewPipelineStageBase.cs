@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Connecter.ViewModels.Contract.Events;
 
 
 namespace Connecter.ViewModels

@@ -1,5 +1,4 @@
 using Connecter.Model.BusinessObjects;
-using Connecter.ViewModels.Contracts;
 
 namespace Connecter.ViewModels
 {

@@ -1,6 +1,4 @@
-using Connecter.Common.Extensions;
 using Connecter.Model.BusinessObjects;
-using Connecter.ViewModels.Contracts;
 using System;
 
 namespace Connecter.ViewModels

@@ -14,7 +14,6 @@ using Connecter.Model.BusinessObjects;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Model.Items;
 using Connecter.Services;
-using Connecter.ViewModels.Contract;
 using sybelio.Presentation.WPF.Commands;
 using sybelio.Diagnostics;
 using GongSolutions.Wpf.DragDrop;

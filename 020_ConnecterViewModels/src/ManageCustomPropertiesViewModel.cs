@@ -8,7 +8,6 @@ using sybelio.Collections;
 using sybelio.Diagnostics;
 using sybelio.Presentation.WPF.Commands;
 using Connecter.Services;
-using Connecter.ViewModels.Contract;
 using Connecter.Model.Items;
 using Connecter.UI;
 using Connecter.Model.BusinessObjects;

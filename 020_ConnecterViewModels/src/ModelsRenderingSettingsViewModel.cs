@@ -5,11 +5,8 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 using Connecter.Components.ModelsVisualizer;
-using Connecter.ViewModels.Contract;
 using sybelio.Collections;
 using sybelio.Diagnostics;
-using sybelio.Extensions;
-using sybelio.Presentation.WPF.ValueConverters;
 
 namespace Connecter.ViewModels
 {

@@ -3,13 +3,9 @@ using System.Threading;
 
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Services.System;
-using Connecter.Viewmodels;
 
 using sybelio.Collections;
-using sybelio.Extensions;
 using sybelio.Linq;
-using sybelio.Mvvm;
 
 namespace Connecter.ViewModels
 {

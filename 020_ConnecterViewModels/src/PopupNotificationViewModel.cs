@@ -9,7 +9,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using Connecter.Services.Tasks;
 
 namespace Connecter.ViewModels
 {

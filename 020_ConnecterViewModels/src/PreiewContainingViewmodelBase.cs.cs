@@ -4,12 +4,9 @@ namespace Connecter.ViewModels
 	using Connecter.Model;
 	using Connecter.Model.BusinessObjects;
 	using Connecter.Services;
-	using Connecter.Settings;
-	using Connecter.Translation;
 	using Connecter.UI;
 	using Connecter.ViewModels;
 	using sybelio;
-	using sybelio.Commands;
 	using sybelio.Media;
 	using System;
 

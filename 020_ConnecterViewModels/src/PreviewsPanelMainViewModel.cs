@@ -25,7 +25,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Data;
 using System.Collections.Immutable;
-using Connecter.Model.Workflows;
 
 namespace Connecter.ViewModels
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 using Connecter.Services;
-using Connecter.Viewmodels.Contract;
 using Connecter.Web;
 using Connecter.ViewModels.Rating;
 using Connecter.Composition;

@@ -3,10 +3,7 @@ using System;
 using Connecter.Model.BusinessObjects;
 
 using sybelio.Collections;
-using sybelio.Extensions;
 using sybelio.Linq;
-using sybelio.Mvvm;
-using sybelio.Windows.Input;
 
 namespace Connecter.ViewModels
 {

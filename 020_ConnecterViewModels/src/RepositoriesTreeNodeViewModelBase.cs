@@ -1,18 +1,14 @@
 using Connecter;
-using Connecter.Commands;
 using Connecter.IO;
 using Connecter.UI;
 using Connecter.Messaging;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.ChildProcessManager;
 using Connecter.Model.Repositories;
 using Connecter.Services;
 using sybelio.Collections;
 using sybelio.Diagnostics;
 using sybelio.Presentation.WPF.Commands;
-using sybelio.Presentation.WPF.Input;
-using sybelio.Presentation.WPF.Threading;
 using System.Collections.Immutable;
 using System.Windows.Threading;
 using sybelio.IO;
@@ -20,15 +16,8 @@ using Connecter.ViewModels;
 using Connecter.Views;
 using sybelio;
 using sybelio.ComponentModel;
-using sybelio.Collections.Specialized;
-using DragDrop;
-using Connecter.IO.FileSystem;
 
 using Models=Connecter.Models;
-using Connecter.Commands.Contracts;
-using Connecter.Commands.Presentation;
-using Connecter.Views.Contract;
-using Connecter.ViewModels.Contract;
 
 
 

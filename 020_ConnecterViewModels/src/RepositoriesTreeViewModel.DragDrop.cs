@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Infrastructure;
 
 namespace Connecter.ViewModels
 {

@@ -3,7 +3,6 @@ namespace Connecter.ViewModels
     using System.Collections.Generic;
     using System.Linq;
     using sybelio.Collections;
-    using sybelio.Presentation.ViewModel;
     using Model;
     using Model.BusinessObjects;
 

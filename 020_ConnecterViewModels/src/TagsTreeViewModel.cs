@@ -18,7 +18,6 @@ using sybelio.Diagnostics;
 using sybelio.Linq;
 using sybelio.Presentation.WPF.Commands;
 using Connecter.Composition;
-using Connecter.Composition.Contracts;
 using Connecter.Controls;
 using Connecter.Input;
 using Connecter.Messaging;

@@ -16,7 +16,6 @@ using Connecter.Services;
 using sybelio;
 using sybelio.IO;
 using sybelio.Presentation.WPF.Commands;
-using Connecter.Scanners;
 using System.Text.RegularExpressions;
 
 namespace Connecter.ViewModels

@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 
-using sybelio.Collections.Generic;
 using sybelio.Linq;
 using sybelio.Presentation.WPF.Commands;
 using Connecter.Composition;

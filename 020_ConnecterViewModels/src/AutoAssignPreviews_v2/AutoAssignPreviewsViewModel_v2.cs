@@ -8,9 +8,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
-using Connecter.Commands;
 using Connecter.Common;
-using Connecter.Common.Contracts;
 using Connecter.Components;
 using Connecter.Components.AutoAssignPreviews;
 using Connecter.Components.FilenameAnalizer;
@@ -20,7 +18,6 @@ using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
-using Connecter.ViewModels.Events;
 
 namespace Connecter.ViewModels.AutoAssignPreviews_v2
 {

@@ -11,27 +11,17 @@ using sybelio.ComponentModel;
 using sybelio.Diagnostics;
 using sybelio.IO;
 using sybelio.Presentation.WPF.Commands;
-using Connecter.CNR;
 using Connecter.Components.BatchRenameAssets;
 using Connecter.Components.Lightbox;
 using Connecter.Composition;
-using Connecter.Context;
-using Connecter.Events;
-using Connecter.Exceptions;
-using Connecter.Exceptions.TaskExceptions;
-using Connecter.FileSystem;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
-using Connecter.Properties;
 using Connecter.Services;
-using Connecter.Tasks;
 using Connecter.Threading;
 using Connecter.ViewModels;
-using Connecter.ViewModels.Presentation;
 using System.Runtime.CompilerServices;
-using Connecter.PersistentObjects.BatchRenameAssets;
 
 namespace Connecter.ViewModels.BatchRenameAssets
 {

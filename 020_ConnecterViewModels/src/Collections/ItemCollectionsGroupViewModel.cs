@@ -7,7 +7,6 @@ using Connecter.Model.Items;
 using Connecter.Services;
 using sybelio.Collections;
 using sybelio.Diagnostics;
-using sybelio.Framework;
 
 namespace Connecter.ViewModels.Collections
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using Connecter.ComponentModel;
 using Connecter.Components.DuplicateAssetsFinder;
 using sybelio.Presentation.WPF.Commands;
 using System.Windows.Input;

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using Connecter.ViewModels.Items;
-using Connecter.Views.Contract;
 using sybelio.Diagnostics;
 
 namespace Connecter.ViewModels.ImageDifferencesViewer

@@ -10,7 +10,6 @@ using Connecter.Composition;
 using Connecter.ViewModels.MultiImageViewer;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Messages;
 using Connecter.Model.Items;
 using Connecter.Input;
 using Connecter.Services;

@@ -5,7 +5,6 @@ using Connecter.Model;
 using Connecter.Model.Tags;
 using Connecter.UI;
 using Connecter.ViewModels.ItemTagsManagementComponent;
-using Connecter.ViewModels.ViewModelApplicationMessages;
 using sybelio.Diagnostics;
 
 namespace Connecter.ViewModels.ImageItemsCatalogger

@@ -4,15 +4,11 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Connecter.Commands;
 using Connecter.Components.ImageItemsCatalogger;
 using Connecter.Composition;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Services;
-using Connecter.ViewModelContracts.ImageItemsCatalogger;
-using Connecter.ViewModels.Common;
-using Connecter.Views.Contract;
 using sybelio.Diagnostics;
 using sybelio.Presentation.WPF.Commands;
 

@@ -11,11 +11,9 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using Connecter.UI;
-using Connecter.Popup;
 using sybelio.Diagnostics;
 using sybelio.Presentation.WPF;
 using sybelio.Presentation.WPF.Commands;
-using sybelio.Primitives;
 
 
 namespace Connecter.ViewModels.ItemDetails

@@ -7,8 +7,6 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using System.Windows.Data;
 using Connecter.Services;
-using Connecter.ViewModels.Services;
-using sybelio.Windows.Input;
 using Connecter.Input;
 
 namespace Connecter.ViewModels.ItemDetails

@@ -10,7 +10,6 @@ using Connecter.Services;
 using sybelio.Collections;
 using sybelio.Presentation.WPF.Commands;
 using System.Windows.Input;
-using Connecter.Resources;
 using System.Windows.Data;
 
 namespace Connecter.ViewModels.ItemDetails

@@ -1,6 +1,5 @@
 using Connecter.Model.BusinessObjects;
 using sybelio;
-using sybelio.Presentation.CommonDialogs;
 
 namespace Connecter.ViewModels.ItemTagsManagementComponent
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Connecter.Model.BusinessObjects.Paths;
-using Connecter.Data;
 
 namespace Connecter.ViewModels.ItemTagsManagementComponent
 {

@@ -2,7 +2,6 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
 {
     using Connecter.Model.BusinessObjects;
     using Connecter.Services;
-    using Connecter.ViewModels.Contract;
     using sybelio.Diagnostics;
     using System;
     using System.Collections;

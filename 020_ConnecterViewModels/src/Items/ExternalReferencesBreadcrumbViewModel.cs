@@ -8,7 +8,6 @@ using Connecter.Services;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Threading;
-using Connecter.ViewModels.ViewModelsData;
 using Connecter.Components.ManageExternalFiles;
 
 namespace Connecter.ViewModels.Items

@@ -1,14 +1,10 @@
 using System;
 using System.Linq;
-using Connecter.Commands;
 using Connecter.Components.ImageItemsCatalogger;
 using Connecter.Composition;
-using Connecter.ViewModelContracts.ImageItemsCatalogger;
 using System.ComponentModel.Composition;
 using Connecter.IO;
 using Connecter.Services;
-using Connecter.Views.Contract;
-using Connecter.ViewModels.Common;
 using sybelio.Diagnostics;
 
 namespace Connecter.ViewModels.ItemsCatalogger {

@@ -14,7 +14,6 @@ using Connecter.Model;
 using System.Collections.Immutable;
 using sybelio.Presentation.WPF.Commands;
 using System.Windows.Input;
-using Connecter.Model.BusinessObjects.Paths;
 using sybelio;
 using System.Threading;
 using System.Windows.Data;

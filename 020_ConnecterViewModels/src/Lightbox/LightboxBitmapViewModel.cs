@@ -1,4 +1,3 @@
-using Connecter.Common.Contracts;
 using Connecter.Model;
 using System.Windows.Media.Imaging;
 using Connecter.IO;

@@ -1,9 +1,7 @@
-using Connecter.Common.Contracts;
 using Connecter.DragDrop;
 using Connecter.Messaging;
 using Connecter.Model;
 using Connecter.Model.Items;
-using Connecter.ViewModels.Setup;
 using System;
 using System.Windows;
 

@@ -1,12 +1,8 @@
 using Connecter.Composition;
 using Connecter.Extensibility;
-using Connecter.Extensibility.Configuration;
 using Connecter.Model;
 using Connecter.Components.Lightbox;
 using System.ComponentModel.Composition;
-using Connecter.Constants;
-using Connecter.Extensibility.Serialization;
-using Connecter.Services.Contracts;
 
 namespace Connecter.ViewModels.Lightbox
 {

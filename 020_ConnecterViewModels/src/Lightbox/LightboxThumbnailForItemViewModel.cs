@@ -1,15 +1,7 @@
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.BusinessObjects.ImageSelector;
-using Connecter.Model.BusinessObjects.Item;
-using Connecter.Model.BusinessObjects.PIM;
-using Connecter.Viewmodels.Contract;
-using Connecter.ViewModels.Events;
-using SybeLio.Framework;
 using System.ComponentModel.Composition;
 using Connecter.Common;
-using Connecter.Model.BusinessObjects.Messages;
-using Connecter.Views.Contract;
 
 namespace Connecter.ViewModels.Lightbox
 {

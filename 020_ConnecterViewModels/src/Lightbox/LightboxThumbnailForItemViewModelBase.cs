@@ -4,7 +4,6 @@ using Connecter.Model;
 using Connecter.Model.Items;
 using Connecter.Serialization;
 using Connecter.Services;
-using Connecter.Viewmodels.Lightbox.MoreImageActions;
 using Connecter.ViewModels;
 using System;
 using System.Linq;

@@ -8,7 +8,6 @@ using Connecter.Model;
 using Connecter.Models;
 using Connecter.Services;
 using sybelio.IO;
-using sybelio.Text;
 using System.Windows.Threading;
 
 namespace Connecter.ViewModels.ManageExternalFiles

@@ -8,7 +8,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Connecter.IO;
 using Connecter.Services;
-using Connecter.Storage.Persistence;
 using sybelio.Collections;
 using sybelio.ComponentModel;
 using sybelio.Diagnostics;

@@ -11,8 +11,6 @@ using Connecter.Components.MaterialBuilder;
 using Connecter.Components.ModelsVisualizer;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.ReadableFilteredFileSystems.Unknown;
-using Connecter.Utilities;
 using sybelio.Diagnostics;
 using sybelio.IO;
 using sybelio.Presentation.WPF;

@@ -10,9 +10,7 @@ using Connecter.Composition;
 using Connecter.Input;
 using Connecter.Services;
 using Connecter.Model;
-using Connecter.Model.Business;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.BusinessObjects.IFileSystem;
 using Connecter.Model.Items;
 
 namespace Connecter.ViewModels.MultiImageViewer

@@ -9,7 +9,6 @@ using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
-using Connecter.Services.Resources;
 
 using sybelio.Diagnostics;
 using sybelio.Threading;

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Connecter.Model;
 using Connecter.Services;
-using Connecter.ViewModels.Base;
 using sybelio.Diagnostics;
 
 namespace Connecter.ViewModels.PreviewsPanel

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
-using Connecter.Components.Interactivity;
 using Connecter.Components.ModelsVisualizer;
 using Connecter.Input;
 using Connecter.IO;

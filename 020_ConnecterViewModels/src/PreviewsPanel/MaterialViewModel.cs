@@ -12,7 +12,6 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using sybelio.Diagnostics;
-using sybelio.Drawing;
 using sybelio.Presentation.WPF.Commands;
 using GongSolutions.Wpf.DragDrop;
 

@@ -1,13 +1,10 @@
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Services;
-using Connecter.StorageProvider;
-using Connecter.ViewModels.Contract.StorageProviderViewer;
 using System;
 using Connecter.Components.StorageProviderViewer;
 using sybelio.IO;
 using System.Threading.Tasks;
-using Connecter.ResourceManagement;
 using Connecter.Compression;
 
 namespace Connecter.ViewModels.StorageProviderViewer

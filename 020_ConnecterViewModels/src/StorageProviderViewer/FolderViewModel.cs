@@ -1,8 +1,6 @@
 using Connecter.IO;
-using Connecter.ViewModels.Contract.StorageProviderViewer;
 using Connecter.Components.StorageProviderViewer;
 using Connecter.Services;
-using Connecter.ResourceManagement;
 
 namespace Connecter.ViewModels.StorageProviderViewer
 {

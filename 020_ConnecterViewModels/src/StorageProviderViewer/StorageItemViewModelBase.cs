@@ -1,13 +1,9 @@
 using Connecter.IO;
-using Connecter.Presentation;
 using Connecter.Services;
-using Connecter.StorageProvider;
-using Connecter.ViewModels.Contract.StorageProviderViewer;
 using System;
 using System.Windows;
 using System.Windows.Media;
 using Connecter.Components.StorageProviderViewer;
-using Connecter.ResourceManagement;
 
 namespace Connecter.ViewModels.StorageProviderViewer
 {

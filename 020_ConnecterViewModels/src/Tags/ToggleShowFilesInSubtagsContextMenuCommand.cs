@@ -2,7 +2,6 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.UI;
 using sybelio.Diagnostics;
-using sybelio.Presentation.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

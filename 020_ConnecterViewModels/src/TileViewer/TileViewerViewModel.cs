@@ -10,7 +10,6 @@ using Connecter.Model;
 using Connecter.Composition;
 using Connecter.IO;
 using Connecter.Services;
-using Connecter.Settings;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.ViewModels.Items;

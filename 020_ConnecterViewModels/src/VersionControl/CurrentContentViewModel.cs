@@ -10,7 +10,6 @@ using Connecter.Services;
 using Connecter.Threading;
 using Connecter.ViewModels.Previews;
 using Connecter.Components.Lightbox;
-using Connecter.Views.Interfaces.Menus.ContextMenus;
 using System.Windows.Data;
 using sybelio.Diagnostics;
 using System.Windows.Media;

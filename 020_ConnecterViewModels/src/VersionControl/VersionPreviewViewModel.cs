@@ -1,4 +1,3 @@
-using Connecter.Presentation;
 using System;
 using Connecter.IO;
 using Connecter.Model;

@@ -16,7 +16,6 @@ using Connecter.Threading;
 using Connecter.ViewModels.Previews;
 using sybelio;
 using sybelio.Diagnostics;
-using sybelio.io;
 using sybelio.Presentation.WPF.Commands;
 
 namespace Connecter.ViewModels.VersionControl

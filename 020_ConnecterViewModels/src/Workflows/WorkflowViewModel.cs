@@ -9,8 +9,6 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using Connecter.Collections;
 using sybelio.Collections;
-using sybelio.Messages;
-using sybelio.Messages.System;
 
 namespace Connecter.ViewModels.Workflows
 {

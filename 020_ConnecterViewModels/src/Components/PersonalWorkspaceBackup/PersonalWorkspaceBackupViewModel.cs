@@ -8,8 +8,6 @@ using sybelio.Presentation.WPF.Commands;
 using Connecter.Components.PersonalWorkspaceBackup;
 using Connecter.Composition;
 using Connecter.IO;
-using Connecter.Options;
-using Connecter.Repository;
 using Connecter.Services;
 
 namespace Connecter.ViewModels.Components.PersonalWorkspaceBackup

@@ -2,17 +2,14 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-using Assets.Model;
 
 using Connecter.Components.Lightbox;
 using Connecter.Common;
-using Connecter.Common.Resources;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Services;
-using Connecter.Services.Items;
 
 using sybelio;
 using sybelio.Diagnostics;

@@ -1,4 +1,3 @@
-using sybelio.ViewModel;
 
 namespace Connecter.ViewModels.PreviewsPanel.MaterialsTab
 {

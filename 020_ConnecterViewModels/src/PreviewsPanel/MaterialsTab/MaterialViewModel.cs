@@ -3,8 +3,6 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using sybelio.Presentation.WPF.Commands;
 using Connecter.Services;
-using Connecter.ViewModels.Contract.PreviewsPanel;
-using Connecter.ViewModels.Contract.PreviewsPanel.AssetTab;
 using System;
 using System.Collections.Generic;
 using System.Linq;

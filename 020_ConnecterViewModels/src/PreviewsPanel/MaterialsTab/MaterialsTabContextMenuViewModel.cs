@@ -1,5 +1,4 @@
 using Connecter.ViewModels.PreviewsPanel.MaterialsTab;
-using sybelio.ViewModel;
 
 namespace Connecter.ViewModels.PreviewsPanel.MaterialsTab
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Connecter.Model.BusinessObjects;
-using sybelio.ViewModel;
 
 namespace Connecter.ViewModels.PreviewsPanel.MaterialsTab
 {

@@ -7,13 +7,10 @@ using Connecter.Input;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
-using Connecter.Model.Workflows.Transfers;
 using Connecter.Services;
-using Connecter.Utils;
 using Connecter.ViewModels.Gallery;
 using Connecter.ViewModels.Items;
 using sybelio;
-using sybelio.Dispatchers;
 
 namespace Connecter.ViewModels.PreviewsPanel.StacksViewTab
 {

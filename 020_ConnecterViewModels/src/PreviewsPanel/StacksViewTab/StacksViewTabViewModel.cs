@@ -3,7 +3,6 @@ using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Services;
 using Connecter.UI;
-using Connecter.UI.AttachedProperties;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,9 +10,7 @@ using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.ViewModels.Commands;
-using Connecter.Views.Contract;
 using sybelio;
-using sybelio.Commands;
 using sybelio.Diagnostics;
 using System.Linq;
 

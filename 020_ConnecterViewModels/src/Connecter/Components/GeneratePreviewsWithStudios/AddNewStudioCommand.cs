@@ -1,4 +1,3 @@
-using Connecter.Resources;
 using Connecter.Services;
 using Connecter.ViewModels;
 using sybelio.Diagnostics;

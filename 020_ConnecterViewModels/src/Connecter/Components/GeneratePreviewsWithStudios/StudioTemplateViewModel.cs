@@ -1,7 +1,5 @@
-using Connecter.ComponentModel;
 using System;
 using System.ComponentModel;
-using Connecter.Imaging.Processing.CSharp;
 using Connecter.ViewModels;
 using Connecter.DragDrop;
 using Connecter.IO;
