@@ -15,7 +15,6 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Model.Web;
 
-using Stubs = Connecter.Common.Contracts;
 
 namespace Connecter.ViewModels
 {

@@ -272,7 +272,7 @@ namespace Connecter.ViewModels.ExternalFiles
 
                 IMaxAssets maxFileAssets = maxAssetsResult.MaxAssets;
 
-                MaxAssetsAnalyzationResult analyzationResult = await AnalyzeAssetsAsync(maxFileAssets, cancellation);
+                AnalyzeMaxAssetsResult analyzationResult = await AnalyzeAssetsAsync(maxFileAssets, cancellation);
 
                 // Adds to the set that Reset cleared, so only this file's found bitmaps are kept;
                 // the set removes duplicate paths.
@@ -367,7 +367,7 @@ namespace Connecter.ViewModels.ExternalFiles
             mProperties.Add(String.Format("Proxies: {0}", proxiesCount));
         }
 
-        private Task<MaxAssetsAnalyzationResult> AnalyzeAssetsAsync(IMaxAssets maxFileAssets, CancellationToken cancellation)
+        private Task<AnalyzeMaxAssetsResult> AnalyzeAssetsAsync(IMaxAssets maxFileAssets, CancellationToken cancellation)
         {
             AnalyzeMaxAssetsAction action = new AnalyzeMaxAssetsAction(mFileSystem,
                 new AnalyzeMaxAssetsActionParams(maxFileAssets.AssetsMetadata, cancellation));
@@ -380,32 +380,32 @@ namespace Connecter.ViewModels.ExternalFiles
         /// </summary>
         private void ShowExternalFilesDetails(AssetsStats info)
         {
-            var countSB = new StringBuilder(info.BitmapsCount.ToString());
-            if (info.MissingBitmapsCount > 0)
+            var countSB = new StringBuilder(info.BitmapStats.AssetsCount.ToString());
+            if (info.BitmapStats.MissingAssetsCount > 0)
             {
-                countSB.AppendFormat(" ({0} missing)", info.MissingBitmapsCount);
+                countSB.AppendFormat(" ({0} missing)", info.BitmapStats.MissingAssetsCount);
             }
 
-            if (info.FoundBitmapsCount > 0)
+            if (info.BitmapStats.FoundAssetsCount > 0)
             {
-                if (info.MissingBitmapsCount > 0)
+                if (info.BitmapStats.MissingAssetsCount > 0)
                 {
                     // Drops the ")" from " (3 missing)" so the found count goes inside the same
                     // brackets.
                     countSB.Remove(countSB.Length - 1, 1);
                     //Remove ')'
 
-                    countSB.AppendFormat(", {0} found)", info.FoundBitmapsCount);
+                    countSB.AppendFormat(", {0} found)", info.BitmapStats.FoundAssetsCount);
                 }
                 else
                 {
-                    countSB.AppendFormat(" ({0} found)", info.FoundBitmapsCount);
+                    countSB.AppendFormat(" ({0} found)", info.BitmapStats.FoundAssetsCount);
                 }
             }
 
             ShowProperties(countSB.ToString(),
-                info.XrefsCount.ToString(),
-                info.ProxiesCount.ToString());
+                info.XRefsStats.AssetsCount.ToString(),
+                info.ProxiesStats.AssetsCount.ToString());
         }
 
         private void OnUIStatePropertyChangedEventHandler(object sender, PropertyChangedEventArgs e)
