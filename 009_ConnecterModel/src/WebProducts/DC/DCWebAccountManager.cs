@@ -18,7 +18,7 @@ namespace Connecter.Model.WebProducts.DC
     /// on the user's row of the store market in the web products database, where the session's
     /// credentials provider finds it again; signing out blanks it there.
     /// </summary>
-    [ExportService(ServiceType.Global, typeof(IDCWebAccountManager)),
+    [ExportService(ServiceType.Runtime, typeof(IDCWebAccountManager)),
         PartCreationPolicy(CreationPolicy.Shared)]
     internal class DCWebAccountManager : IDCWebAccountManager
     {
@@ -189,7 +189,7 @@ namespace Connecter.Model.WebProducts.DC
                 switch (args.Result.Status)
                 {
                     case OAuth1SessionLoginStatus.Successful:
-                        status = LoginProcessStatus.Ok;
+                        status = LoginProcessStatus.Success;
                         break;
                     case OAuth1SessionLoginStatus.UserCancelled:
                     case OAuth1SessionLoginStatus.TimedOut:
