@@ -1,4 +1,3 @@
-using Connecter.ComponentModel.Extension;
 using sybelio.IO;
 using System;
 using System.ComponentModel.Composition;

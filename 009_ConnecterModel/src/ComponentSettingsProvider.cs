@@ -1,4 +1,3 @@
-using Connecter.ComponentModel.Extension;
 using Connecter.IO;
 using sybelio.IO;
 using System;

@@ -10,7 +10,6 @@ using sybelio.Diagnostics;
 using sybelio.IO;
 using Connecter.Messaging;
 using Connecter.Model.BusinessObjects;
-using sybelio.Extensions;
 using Connecter.Services;
 
 namespace Connecter.Model

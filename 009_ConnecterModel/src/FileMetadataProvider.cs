@@ -7,8 +7,8 @@ using System.Threading;
 
 using Connecter.IO;
 
-using Sybelio.IO;
-using Sybelio.Diagnostics;
+using sybelio.IO;
+using sybelio.Diagnostics;
 
 using MetadataExtractor;
 

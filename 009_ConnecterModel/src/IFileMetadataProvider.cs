@@ -7,10 +7,8 @@ using Newtonsoft.Json.Converters;
 
 using Connecter.IO;
 
-using Sybelio.IO;
-using Sybelio.Diagnostics;
-using Sybelio.MimeTypes;
-using Sybelio.Functional;
+using sybelio.IO;
+using sybelio.Diagnostics;
 
 
 namespace Connecter.Model

@@ -2,18 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using Connecter.Common.Contracts;
-using Connecter.Databases;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Repositories.Index.Contract;
-using Connecter.Model.Repositories.Open.Contract;
-using Connecter.Services.Contract.Db;
-using Connecter.Services.Contract.ImageProcessing;
-using Connecter.Services.Impl;
-using Connecter.Services.Impl.Configuration;
-using Connecter.Services.Impl.ImageProcessing;
-using Connecter.Services.Impl.ImageProcessing.FileFormats;
 using Sybelio.FileFormats.Core;
 using sybelio.Linq;
 

@@ -10,14 +10,10 @@ namespace Connecter.Model
 
     using Connecter.DataAccess;
     using Connecter.IO;
-    using Connecter.Metadata;
     using Connecter.Model.BusinessObjects;
 
     using sybelio.Diagnostics;
     using sybelio.IO;
-    using sybelio.Metadata;
-    using sybelio.Networking;
-    using sybelio.Text;
 
     /// <summary>
     /// Represents a service responsable of creating catalogued and non-catalogued item instances.

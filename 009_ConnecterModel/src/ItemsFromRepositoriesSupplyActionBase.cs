@@ -2,7 +2,6 @@ using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Model.Repositories;
-using Connecter.Model.Repositories.WatchList;
 using sybelio.IO;
 using System;
 using System.Collections;

@@ -1,7 +1,7 @@
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Search;
-using sybelio.collections;
+using sybelio.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,5 @@
-using Connecter.CurrentSettings;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
-using Connecter.TaskExecutionGuards;
 using sybelio;
 using sybelio.IO;
 using System;

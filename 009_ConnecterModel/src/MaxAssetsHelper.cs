@@ -6,7 +6,7 @@ using System.Threading;
 using Connecter.IO;
 using sybelio;
 using sybelio.Diagnostics;
-using sybelio.FileFormats;
+using Sybelio.FileFormats;
 using sybelio.IO;
 
 namespace Connecter.Model

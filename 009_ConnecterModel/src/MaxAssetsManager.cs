@@ -1,5 +1,4 @@
 using Connecter.Common;
-using Connecter.Contract;
 using Connecter.IO;
 using Sybelio.FileFormats.Max;
 using sybelio.IO;

@@ -9,7 +9,7 @@ using MetadataExtractor;
 
 using Connecter.IO;
 
-using Sybelio.IO;
+using sybelio.IO;
 
 namespace Connecter.Model
 {

@@ -1,6 +1,5 @@
 using Connecter.IO;
 using Connecter.Model.Components;
-using Connecter.Properties;
 using sybelio;
 using sybelio.ComponentModel;
 using sybelio.Diagnostics;

@@ -1,4 +1,3 @@
-using Connecter.ComponentModel.Extension;
 using Connecter.Extensibility;
 using sybelio.IO;
 using System.ComponentModel.Composition;

@@ -6,7 +6,6 @@ using System.ComponentModel.Composition;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Repositories;
-using Connecter.Common.Contracts;
 
 namespace Connecter.Model
 {

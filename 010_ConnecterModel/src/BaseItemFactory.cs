@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using sybelio.IO;
-using Connecter.Exceptions;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.BusinessObjects.Cache;

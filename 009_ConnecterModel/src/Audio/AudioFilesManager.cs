@@ -6,8 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Connecter.IO;
-using Connecter.Model.ItemTypes;
-using Connecter.Model.TextFiles;
 
 namespace Connecter.Model.Audio
 {

@@ -1,4 +1,3 @@
-using Connecter.Metadata;
 using sybelio.IO;
 using JetBrains.Annotations;
 using System.ComponentModel.Composition;

@@ -1,5 +1,4 @@
 namespace Connecter.Model.ExternalReferencesSupply {
-    using Common.Contracts;
     using sybelio.IO;
     using Items;
     using System.ComponentModel.Composition;

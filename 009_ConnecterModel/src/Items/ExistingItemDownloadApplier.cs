@@ -4,7 +4,6 @@ using sybelio.IO;
 using System.ComponentModel.Composition;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
-using Connecter.Repository;
 using User = Connecter.Model.BusinessObjects.User;
 
 namespace Connecter.Model.Items

@@ -1,5 +1,3 @@
-using Connecter.Companion.XmlMessages;
-using Connecter.Creator.Ipc.Messages;
 
 namespace Connecter.Model.Items
 {

@@ -1,5 +1,3 @@
-using Connecter.Companion.XmlMessages;
-using Connecter.Creator.Ipc.Messages;
 using Connecter.IPC;
 using Connecter.Services;
 using Connecter.IO;

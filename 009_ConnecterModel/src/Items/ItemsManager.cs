@@ -2,7 +2,6 @@ using sybelio;
 using sybelio.Diagnostics;
 using sybelio.IO;
 using sybelio.Linq;
-using sybelio.Threading.Tasks;
 using Connecter;
 using Connecter.DataAccess;
 using Connecter.Diagnostics;

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Connecter.DataAccess;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using sybelio.Framework.IO;
-using Connecter.Validations;
 using sybelio.IO;
 
 namespace Connecter.Model.Items

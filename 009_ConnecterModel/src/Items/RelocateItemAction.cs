@@ -4,8 +4,6 @@ using Connecter.DataAccess;
 using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using sybelio.Framework.IO;
-using Connecter.Validations;
 using sybelio.IO;
 
 namespace Connecter.Model.Items

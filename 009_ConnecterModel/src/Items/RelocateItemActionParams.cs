@@ -1,6 +1,4 @@
 using Connecter.Model.BusinessObjects;
-using sybelio.Framework.IO;
-using Connecter.Validations;
 using Connecter.IO;
 
 namespace Connecter.Model.Items

@@ -6,12 +6,9 @@ using Connecter.Common;
 using Connecter.IO;
 using Connecter.Services;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Internal;
 
 using sybelio;
-using sybelio.Composition;
 using sybelio.Diagnostics;
-using sybelio.Extensions;
 
 namespace Connecter.Model.Items
 {

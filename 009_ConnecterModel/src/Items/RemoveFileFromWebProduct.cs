@@ -3,14 +3,11 @@ using System.ComponentModel.Composition;
 
 using Connecter.Common;
 using Connecter.Model;
-using Connecter.Configurator.Runtime;
 using Connecter.Services;
 using Connecter.Model.BusinessObjects.WebProducts;
 
 using sybelio;
 using sybelio.Diagnostics;
-using sybelio.Extensions;
-using sybelio.Composition;
 
 namespace Connecter.Model.Items
 {

@@ -1,5 +1,4 @@
 using Connecter.Model.BusinessObjects;
-using Connecter.Repository;
 using System.Threading.Tasks;
 
 namespace Connecter.Model.Items

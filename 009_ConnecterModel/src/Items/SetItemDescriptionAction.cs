@@ -3,7 +3,6 @@ namespace Connecter.Model.Items
     using Connecter.Model.BusinessObjects;
     using System;
     using System.Threading.Tasks;
-    using Connecter.Validations;
 
     internal class SetItemDescriptionAction : ItemsActionBase
     {

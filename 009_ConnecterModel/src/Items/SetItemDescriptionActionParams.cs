@@ -1,7 +1,6 @@
 namespace Connecter.Model.Items
 {
     using Connecter.Model.BusinessObjects;
-    using Connecter.Validations;
 
     internal class SetItemDescriptionActionParams
     {

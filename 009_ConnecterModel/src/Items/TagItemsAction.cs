@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Contract;
 
 namespace Connecter.Model.Items
 {

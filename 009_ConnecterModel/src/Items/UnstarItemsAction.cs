@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Contract;
 
 namespace Connecter.Model.Items
 {

@@ -3,7 +3,6 @@ namespace Connecter.Model.ItemsFilters
     using System.ComponentModel;
     using System;
 
-    using Connecter.Common.Contracts;
 
     /// <summary>
     /// Base for dynamic filter entries; each setter raises PropertyChanged only when the value

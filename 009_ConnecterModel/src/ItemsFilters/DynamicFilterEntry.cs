@@ -1,4 +1,3 @@
-using Connecter.Model.Contract.ItemsFilters;
 using sybelio.ComponentModel;
 
 namespace Connecter.Model.ItemsFilters

@@ -1,5 +1,3 @@
-using Connecter.Model.Indexing;
-using Connecter.Model.Loading;
 using Connecter.Services;
 using System.Collections.Generic;
 

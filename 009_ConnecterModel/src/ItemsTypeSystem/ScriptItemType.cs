@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Connecter.Clients;
-using Connecter.Common.Extentions;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.ItemsTypeSystem;
-using Connecter.Models.Businessobjects;
 
 namespace Connecter.Model.ItemsTypeSystem
 {

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Connecter.Clients;
-using Connecter.Common.Extentions;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.ItemsTypeSystem;
-using Connecter.Models.Businessobjects;
 
 namespace Connecter.Model.ItemsTypeSystem
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Connecter.Common.Contracts.Modules.General;
 
 namespace Connecter.Model.Navigation
 {

@@ -1,5 +1,4 @@
 using Connecter.Model.BusinessObjects;
-using Connecter.Repository;
 using sybelio;
 using sybelio.Diagnostics;
 using sybelio.IO;

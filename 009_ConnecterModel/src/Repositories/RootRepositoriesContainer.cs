@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Connecter.Helpers;
 using Connecter.Model.BusinessObjects;
 using sybelio;
 using sybelio.Collections;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Connecter.Api;
 using Connecter.Extensibility;
 using Connecter.Tools;
 using sybelio.IO;

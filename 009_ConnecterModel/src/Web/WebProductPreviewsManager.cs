@@ -3,7 +3,6 @@ using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Personal;
-using Connecter.Runtime;
 using sybelio.api.Rest.DC;
 using sybelio.Diagnostics;
 using sybelio.IO;

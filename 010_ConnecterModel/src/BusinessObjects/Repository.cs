@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using sybelio;
 using sybelio.ComponentModel;
-using Connecter.ExtensionMethods;
 using Connecter.IO;
 using Connecter.Model.Repositories;
 

@@ -11,7 +11,6 @@ using Connecter.IO;
 using Connecter.Model.BusinessObjects.Cache;
 using Connecter.DataAccess.Cache;
 using Connecter.DataAccess.Cache.Serialization;
-using sybelio.Commands.Exceptions;
 
 namespace Connecter.DataAccess.Cache
 {

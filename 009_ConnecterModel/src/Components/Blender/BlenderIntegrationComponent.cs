@@ -7,8 +7,6 @@ using Connecter.IO;
 using sybelio.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Input;
-using Connecter.Model.Extensibility;
-using sybelio.Disposables;
 using System.Linq;
 
 namespace Connecter.Model.Components.Blender

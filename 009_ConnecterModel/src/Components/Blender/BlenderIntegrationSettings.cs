@@ -1,5 +1,4 @@
 using Connecter.IO;
-using sybelio.Settings;
 
 namespace Connecter.Model.Components.Blender
 {

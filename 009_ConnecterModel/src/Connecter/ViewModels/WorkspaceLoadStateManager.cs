@@ -6,7 +6,6 @@ using System.Text;
 using Connecter.Extensibility;
 using Connecter.Model;
 using Connecter.Services;
-using sybelio.framework;
 using Repositories = Connecter.Model.Repositories;
 using Tags = Connecter.Model.Tags;
 using Items = Connecter.Model.Items;

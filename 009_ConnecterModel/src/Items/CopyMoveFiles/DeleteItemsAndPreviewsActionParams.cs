@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Connecter.Model.BusinessObjects;
-using Connecter.Common.Contracts;
 using Connecter.Common;
 
 namespace Connecter.Model.Items.CopyMoveFiles

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.ItemImport;
 using Connecter.Services;
 
 using sybelio.Diagnostics;

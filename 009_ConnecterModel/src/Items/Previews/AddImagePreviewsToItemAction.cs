@@ -1,17 +1,14 @@
 using sybelio;
 using sybelio.IO;
 using sybelio.Diagnostics;
-using Connecter.Common.Constants;
 using Connecter.DataAccess;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Resources;
 using Connecter.Cryptography;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Connecter.Model.Query;
 
 namespace Connecter.Model.Items.Previews
 {

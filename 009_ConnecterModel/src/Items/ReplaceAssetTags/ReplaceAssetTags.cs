@@ -1,9 +1,5 @@
-using Connecter.Common.Contracts;
-using Connecter.Common.Misc;
 using Connecter.Model;
-using Connecter.Model.Items.Tags.ActionsModels;
 using Connecter.Model.BusinessObjects;
-using Sybelio.Framework;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

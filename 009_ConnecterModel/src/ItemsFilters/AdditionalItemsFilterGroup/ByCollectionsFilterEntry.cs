@@ -2,7 +2,6 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 {
     using Connecter.Model.BusinessObjects;
 
-    using Connecter.Common.Contracts;
 
     /// <summary>
     /// One filter entry per collection; it keeps a background count apart from the count the UI

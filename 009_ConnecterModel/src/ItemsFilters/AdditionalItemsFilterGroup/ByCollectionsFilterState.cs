@@ -4,7 +4,6 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
     using System.Collections.Generic;
     using System.Collections.Immutable;
 
-    using Connecter.Logging;
 
     internal class ByCollectionsFilterState : CommonFilterSessionState<IItemsCollection, ByCollectionsFilterEntry>
     {

@@ -5,7 +5,6 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
     using System.Collections.Immutable;
     using System.Linq;
 
-    using Connecter.Logging;
 
     /// <summary>
     /// Per-session map from item ID to the infos it is registered for, plus the entries that have

@@ -1,6 +1,5 @@
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Contract.Data;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;

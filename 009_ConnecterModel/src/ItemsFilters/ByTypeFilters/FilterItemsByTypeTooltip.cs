@@ -1,7 +1,6 @@
 using Connecter.IO;
 using Connecter.Messaging;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Contract.Data;
 using Connecter.Tooltips;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,7 @@
 using System.ComponentModel.Composition;
 using System.Linq;
-using Connecter.Components.Counter;
-using Connecter.Dialogs;
 using Connecter.Messaging;
 using Connecter.Model;
-using Connecter.Properties;
 using Connecter.Services;
 using sybelio.Diagnostics;
 

@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Properties;
 
 namespace Connecter.Model.Repositories.ContextMenuCommands
 {

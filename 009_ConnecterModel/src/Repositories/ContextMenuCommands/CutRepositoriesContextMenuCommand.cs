@@ -2,8 +2,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Properties;
-using Connecter.RepositoriesUtils;
 
 namespace Connecter.Model.Repositories.ContextMenuCommands
 {

@@ -2,10 +2,8 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Input;
-using Connecter.Dialogs;
 using Connecter.Messaging;
 using Connecter.Model;
-using Connecter.Properties;
 using Connecter.Services;
 using sybelio.Diagnostics;
 

@@ -2,13 +2,10 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows;
-using Connecter.Dialogs;
 using Connecter.Messaging;
 using Connecter.Model;
-using Connecter.Properties;
 using Connecter.Services;
 using Connecter.IO;
-using Connecter.Model.Messages;
 using sybelio.Diagnostics;
 
 namespace Connecter.Model.Repositories.ContextMenuCommands

@@ -3,8 +3,6 @@ using System.ComponentModel.Composition;
 using System.Windows.Media.Animation;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Properties;
-using Connecter.RepositoriesUtils;
 using Connecter.Services;
 using sybelio.Diagnostics;
 using Connecter.Messaging;

@@ -3,8 +3,6 @@ using System.Linq;
 using Connecter.Components.ManageExternalFiles;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Properties;
-using Connecter.RepositoryListing;
 
 namespace Connecter.Model.Repositories.ContextMenuCommands
 {

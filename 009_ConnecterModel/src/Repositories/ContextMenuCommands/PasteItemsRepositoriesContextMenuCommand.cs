@@ -6,7 +6,6 @@ using sybelio;
 using sybelio.Diagnostics;
 using Connecter.Model.BusinessObjects;
 using Connecter.UI;
-using sybelio.Extensions;
 
 namespace Connecter.Model.Repositories.ContextMenuCommands
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Connecter.Components.ModelsVisualizer;
 using Connecter.Messaging;
 using Connecter.Model;
-using Connecter.Properties;
 
 namespace Connecter.Model.Repositories.ContextMenuCommands
 {

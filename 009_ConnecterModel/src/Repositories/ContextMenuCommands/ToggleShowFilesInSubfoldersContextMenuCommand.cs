@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.Composition;
-using Connecter.Helpers;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.UI;

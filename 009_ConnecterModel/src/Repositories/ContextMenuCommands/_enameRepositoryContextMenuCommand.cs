@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.Composition;
-using Connecter.Helpers;
 using Connecter.Model;
 using Connecter.UI;
 using sybelio.Diagnostics;

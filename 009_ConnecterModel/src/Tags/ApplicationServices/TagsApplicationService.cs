@@ -1,4 +1,3 @@
-using Connecter.Common.Core;
 using Connecter.Messaging;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;

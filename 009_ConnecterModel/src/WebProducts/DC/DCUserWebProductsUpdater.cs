@@ -1,6 +1,5 @@
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Model.WebProducts.DC;
-using sybelio.api.Contracts;
 using sybelio.api.Rest.DC;
 using sybelio.Diagnostics;
 using Connecter.Services;

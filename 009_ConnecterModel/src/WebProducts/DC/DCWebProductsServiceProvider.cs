@@ -8,8 +8,6 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Connecter;
-using Connecter.CommandPattern;
-using Connecter.Configuration;
 using Connecter.DataAccess;
 using Connecter.DataAccess.WebProducts;
 using Connecter.IO;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using Connecter.DataAccess;
 using Connecter.DataAccess.WebProducts;
-using Connecter.Model.BusinessObjects.Settings;
 using Connecter.Model.BusinessObjects.WebProducts;
 using sybelio.api.Rest.DC;
 using sybelio.api.Rest.Data.Items;

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Services;
-using sybelio.api.Contracts;
 using sybelio.api.Rest.DC;
 using sybelio.Diagnostics;
-using sybelio.Plugin.Model.ImportExport.Contracts;
 using Connecter.Model.Web;
-using sybelio.FileFormats.Contracts;
-using Connecter.ConnecterException;
 using Connecter.Tools;
 
 namespace Connecter.Model.WebProducts.DC

@@ -2,11 +2,8 @@ namespace Connecter.Model.WebProducts.DC
 {
     using Connecter.DataAccess;
     using Connecter.IO;
-    using Connecter.Model.Account;
     using Connecter.Model.BusinessObjects;
     using Connecter.Model.BusinessObjects.WebProducts;
-    using Connecter.Service;
-    using Connecter.Utility;
     using sybelio.api.Rest.Data.Items;
     using System.Collections.Generic;
     using System.Threading;

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using Connecter.Model.Web;
 using Connecter.Services;
-using Connecter.StandardTags;
 
 namespace Connecter.Model.BusinessObjects.WebProducts
 {

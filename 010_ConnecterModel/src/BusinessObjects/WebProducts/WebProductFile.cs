@@ -5,7 +5,6 @@ namespace Connecter.Model.BusinessObjects.WebProducts
     using System.ComponentModel;
 
     using System.Linq.Expressions;
-    using sybelio.Bindings;
     using sybelio.ComponentModel;
     using sybelio.IO;
 

@@ -1,5 +1,4 @@
 using Connecter.Model;
-using Connecter.Model.Entities;
 using System;
 
 namespace Connecter.DataAccess.Cache.Serialization

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Connecter.Model.Business;
 using Connecter.Model;
 using System;
 using Connecter.IO;

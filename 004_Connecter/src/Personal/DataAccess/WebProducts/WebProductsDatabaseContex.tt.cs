@@ -9,7 +9,6 @@ using System.Reflection;
 
 using Connecter.Model.BusinessObjects.WebProducts;
 using System.Data.SQLite;
-using Connecter.DataAccess.DataAccess;
 
 namespace Connecter.Personal.DataAccess.WebProducts
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using sybelio.Resources;
 using Connecter.Extensibility;
 using Connecter.IO;
 using Connecter.Model;

@@ -3,7 +3,6 @@ using System.Linq;
 using Connecter.IO;
 using Connecter.Model;
 using Newtonsoft.Json;
-using PresentationFramework.Extensions;
 
 namespace Connecter.Serialization.JSON
 {

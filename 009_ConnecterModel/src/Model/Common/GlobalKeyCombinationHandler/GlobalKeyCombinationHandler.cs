@@ -8,12 +8,9 @@ using Connecter.Services;
 using Connecter.Input;
 using sybelio.Diagnostics;
 using sybelio.IO;
-using sybelio.UI.ComponentModel;
 using Connecter.IO;
-using Connecter.Annotations;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
-using Connecter.ComponentModel;
 
 namespace Connecter.Model.Model.Common.GlobalKeyCombinationHandler
 {

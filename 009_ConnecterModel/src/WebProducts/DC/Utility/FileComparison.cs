@@ -1,7 +1,5 @@
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects.WebProducts;
-using Connecter.Service;
-using Connecter.Utility;
 using sybelio.api.Rest.Data.Items;
 
 namespace Connecter.Model.WebProducts.DC.Utility

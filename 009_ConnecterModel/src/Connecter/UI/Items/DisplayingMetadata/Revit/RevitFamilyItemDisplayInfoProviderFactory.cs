@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using System.Threading;
-using Connecter.Framework;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 
