@@ -17,7 +17,7 @@ namespace Connecter.Model {
 	/// Shared MEF part, so all importers get the same instance and the same state.
 	/// </summary>
 	[PartCreationPolicy(CreationPolicy.Shared)]
-	[ExportService(ServiceType.Regular, typeof (ICurrentStateService))]
+	[ExportService(ServiceType.Runtime, typeof (ICurrentStateService))]
 	class CurrentStateService : DispatcherObjectBase<ICurrentStateService>, ICurrentStateService {
 
 		/// <summary>

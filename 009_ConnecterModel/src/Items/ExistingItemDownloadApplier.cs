@@ -4,7 +4,7 @@ using sybelio.IO;
 using System.ComponentModel.Composition;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
-using User = Connecter.Model.BusinessObjects.User;
+using User = Connecter.Model.BusinessObjects.WebProducts.User;
 
 namespace Connecter.Model.Items
 {

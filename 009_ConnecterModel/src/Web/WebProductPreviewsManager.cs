@@ -22,7 +22,7 @@ using System.Windows.Media.Imaging;
 namespace Connecter.Model.Web
 {
 	[PartCreationPolicy(CreationPolicy.Shared)]
-	[ExportService(ServiceType.Singleton, typeof(IWebProductPreviewsManager))]
+	[ExportService(ServiceType.Runtime, typeof(IWebProductPreviewsManager))]
 	class WebProductPreviewsManager : IWebProductPreviewsManager
 	{
 		/// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using Connecter.Extensibility;
+using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using sybelio.IO;

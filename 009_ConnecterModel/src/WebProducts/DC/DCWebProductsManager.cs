@@ -23,7 +23,7 @@ namespace Connecter.Model.WebProducts.DC
     /// <summary>
     /// Manages all products uploaded to the web maintaining client-side cache which reduces server roundtrips.
     /// </summary>
-    [ExportService( ServiceType.Global, typeof( IDCWebProductsManager ) ),
+    [ExportService( ServiceType.Runtime, typeof( IDCWebProductsManager ) ),
         PartCreationPolicy( CreationPolicy.Shared )]
     internal class DCWebProductsManager : IDCWebProductsManager
     {

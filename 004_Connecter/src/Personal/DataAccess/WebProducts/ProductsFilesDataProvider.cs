@@ -1,10 +1,10 @@
 using System.ComponentModel.Composition;
 using System.Data.Objects;
 using Connecter.DataAccess;
-using Model = Connecter.Model.BusinessObjects.WebProducts;
 
 namespace Connecter.Personal.DataAccess.WebProducts
 {
+    using Model = Connecter.Model.BusinessObjects.WebProducts;
 	/// <summary>
 	/// MEF exports this under the contract interface, so consumers resolve it by entity type, not
 	/// by this internal class.

@@ -1,10 +1,10 @@
 using System.ComponentModel.Composition;
 using System.Data.Objects;
 using Connecter.DataAccess;
-using Model = Connecter.Model.BusinessObjects.WebProducts;
 
 namespace Connecter.Personal.DataAccess.WebProducts
 {
+    using Model = Connecter.Model.BusinessObjects.WebProducts;
     /// <summary>
     /// Exported by contract type; only one export per entity type should exist for single imports
     /// to resolve.
