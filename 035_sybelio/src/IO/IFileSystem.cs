@@ -76,10 +76,10 @@ namespace sybelio.IO
 
         void CopyDirectory(string sourceFullPath, string destFullPath, bool overwriteIfExists);
 
-        bool DeleteFile(string fullPath, bool moveToRecycleBin);
+        bool DeleteFile(string fullPath, bool moveToRecycleBin = false);
 
         IEnumerable<string> DeleteFiles(IEnumerable<string> fullPaths, bool moveToRecycleBin);
 
-        bool DeleteDirectory(string fullPath, bool moveToRecycleBin, bool onlyIfEmpty = false);
+        bool DeleteDirectory(string fullPath, bool moveToRecycleBin = false, bool onlyIfEmpty = false);
     }
 }
