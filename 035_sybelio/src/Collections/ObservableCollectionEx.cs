@@ -57,17 +57,26 @@ namespace sybelio.Collections
         }
 
         /// <summary>
-        /// Removes itemsToRemove, then adds itemsToAdd, each step with its own notification.
+        /// Removes itemsToRemove, then adds itemsToAdd, and raises a single Reset notification, so
+        /// views (a ListCollectionView takes no multi-item Add or Remove) re-read the whole
+        /// collection.
         /// </summary>
         public void AddRemoveRange(IEnumerable<T> itemsToAdd, IEnumerable<T> itemsToRemove)
         {
-            // The items to remove are taken before anything changes, so a sequence built from this
+            CheckReentrancy();
+
+            // Both sequences are taken before anything changes, so a sequence built from this
             // collection stays valid.
             var toRemove = itemsToRemove.ToList();
             var toAdd = itemsToAdd.ToList();
 
-            RemoveRange(toRemove);
-            AddRange(toAdd);
+            var removedItems = RemoveRangeCore(toRemove);
+            AddRangeCore(toAdd);
+            if (removedItems.Count == 0 && toAdd.Count == 0)
+                return;
+
+            OnCountChanged();
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public void RemoveFirst()

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Collections.Specialized;
 using System.Linq;
+using sybelio.Collections;
 using sybelio.Diagnostics;
 using sybelio.IO;
 using sybelio.Linq;
@@ -37,6 +39,29 @@ namespace Connecter.Tests.Sybelio
             Assert.True(new DirectoryInfo(Path.Combine(data.FullName, "sub")).IsDirectSubdirectoryOf(data));
             Assert.False(new DirectoryInfo(Path.Combine(data.FullName, "sub", "deeper")).IsDirectSubdirectoryOf(data));
             Assert.False(new DirectoryInfo(data.FullName + "X").IsSubdirectoryOf(data));
+        }
+
+        [Fact]
+        public void Ranges_change_the_collection_with_one_notification_each()
+        {
+            var collection = new ObservableCollectionEx<string>(new[] { "a" });
+            var events = new List<NotifyCollectionChangedEventArgs>();
+            collection.CollectionChanged += (s, e) => events.Add(e);
+
+            collection.AddRange(new[] { "b", "c" });
+            // Only what was there is reported removed; nothing to do raises nothing.
+            collection.RemoveRange(new[] { "a", "x" });
+            collection.RemoveRange(new[] { "x" });
+            collection.AddRemoveRange(new[] { "d" }, collection.ToArray());
+
+            Assert.Equal(new[] { "d" }, collection);
+            Assert.Equal(3, events.Count);
+            Assert.Equal(NotifyCollectionChangedAction.Add, events[0].Action);
+            Assert.Equal(new[] { "b", "c" }, events[0].NewItems.Cast<string>());
+            Assert.Equal(1, events[0].NewStartingIndex);
+            Assert.Equal(NotifyCollectionChangedAction.Remove, events[1].Action);
+            Assert.Equal(new[] { "a" }, events[1].OldItems.Cast<string>());
+            Assert.Equal(NotifyCollectionChangedAction.Reset, events[2].Action);
         }
 
         [Fact]
