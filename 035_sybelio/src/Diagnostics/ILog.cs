@@ -3,7 +3,7 @@ using System;
 namespace sybelio.Diagnostics
 {
     /// <summary>
-    /// A named logger. A message with arguments is a format string; without arguments it is taken
+    /// A named logger (see Log.GetLogger). A message with arguments is a format string; without arguments it is taken
     /// as it is.
     /// </summary>
     public interface ILog

@@ -90,7 +90,7 @@ namespace Connecter.Tests.Sybelio
         /// <summary>
         /// Records only what the test's own thread logs, as other tests may log meanwhile.
         /// </summary>
-        private class RecordingLogFactory : ILogFactory, ILog
+        private class RecordingLogFactory : Slf.ILoggerFactory, Slf.ILogger
         {
             private readonly int mThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
             public List<string> RequestedNames = new List<string>();
@@ -99,29 +99,22 @@ namespace Connecter.Tests.Sybelio
 
             public string Name { get { return "recording"; } }
 
-            public ILog GetLogger(string name)
+            private bool IsTestThread { get { return System.Threading.Thread.CurrentThread.ManagedThreadId == mThreadId; } }
+
+            public Slf.ILogger GetLogger(string name)
             {
-                if (System.Threading.Thread.CurrentThread.ManagedThreadId == mThreadId)
+                if (IsTestThread)
                     RequestedNames.Add(name);
                 return this;
             }
 
-            private void Record(Exception exception, string message, object[] args)
+            public void Log(Slf.LogItem item)
             {
-                if (System.Threading.Thread.CurrentThread.ManagedThreadId != mThreadId)
+                if (!IsTestThread)
                     return;
-                Exceptions.Add(exception);
-                Messages.Add(args.Length == 0 ? message : string.Format(message, args));
+                Messages.Add(item.Message);
+                Exceptions.Add(item.Exception);
             }
-
-            public void Debug(string message, params object[] args) { Record(null, message, args); }
-            public void Debug(Exception exception, string message, params object[] args) { Record(exception, message, args); }
-            public void Info(string message, params object[] args) { Record(null, message, args); }
-            public void Info(Exception exception, string message, params object[] args) { Record(exception, message, args); }
-            public void Warn(string message, params object[] args) { Record(null, message, args); }
-            public void Warn(Exception exception, string message, params object[] args) { Record(exception, message, args); }
-            public void Error(string message, params object[] args) { Record(null, message, args); }
-            public void Error(Exception exception, string message, params object[] args) { Record(exception, message, args); }
         }
     }
 }
