@@ -8,7 +8,7 @@ namespace Connecter.DataAccess
     /// Marker for the data providers that only read; only these can be requested from an
     /// <see cref="IWorkspaceQueryContext"/>.
     /// </summary>
-    public interface IReadOnlyDataProvider
+    public interface IReadOnlyDataProvider : IDataProvider
     {
     }
 
