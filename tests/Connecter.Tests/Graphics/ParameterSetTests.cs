@@ -1,9 +1,10 @@
 using System;
-using Sybelio.Graphics;
 using Xunit;
 
 namespace Connecter.Tests.Graphics
 {
+    using ParameterSet = global::Sybelio.Graphics.ParameterSet;
+
     public class ParameterSetTests
     {
         private class Owned : IDisposable

@@ -6,6 +6,9 @@ using Xunit;
 
 namespace Connecter.Tests.WorkspaceCore
 {
+    using WorkspaceType = global::Connecter.Workspace.Core.WorkspaceType;
+    using WorkspaceNotFoundException = global::Connecter.Workspace.Core.WorkspaceNotFoundException;
+
     /// <summary>
     /// A move that its validation refuses: the operation stops before anything is touched, the
     /// failure goes to the subscription and the operation is still ended.
