@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Connecter.Components.ModelsVisualizer;
+using Connecter.DataAccess;
+using Connecter.IO;
+using Connecter.Model.BusinessObjects;
+using Connecter.UndoRedo;
+using Xunit;
+
+namespace Connecter.Tests.Core
+{
+    /// <summary>
+    /// Rules of the 012/021 contracts that jobs rest on: version activity recorded as workspace
+    /// events, the feedback undo history, collection diffs and material sources.
+    /// </summary>
+    public class ContractsTests
+    {
+        [Fact]
+        public void A_comment_added_to_a_version_is_recorded_as_a_workspace_event_and_in_its_activity_history()
+        {
+            WorkspaceEventsRegistry.ClearEvents();
+            var itemGuid = Guid.NewGuid();
+            var publisher = new VersionPublisher(Guid.NewGuid(), "Ann");
+            var version = VersionEntity.Create(1, itemGuid, 1, publisher, "first", null, "chair.max", 10);
+
+            var comment = version.CreateComment(publisher, "looks good");
+
+            var recorded = Assert.IsType<ItemVersionCommentAddedWorkspaceEvent>(Assert.Single(WorkspaceEventsRegistry.GetEvents()));
+            Assert.Equal(itemGuid, recorded.ItemGuid);
+            Assert.Equal(version.Guid, recorded.VersionGuid);
+            Assert.Equal(comment.Guid, recorded.CommentGuid);
+
+            // The activity history keeps the event serialized; reading it back gives the same event.
+            var activity = version.ActivityHistory.Last();
+            var readBack = Assert.IsType<ItemVersionCommentAddedWorkspaceEvent>(activity.DeserializeEvent());
+            Assert.Equal(comment.Guid, readBack.CommentGuid);
+            Assert.Equal("looks good", readBack.Text);
+            Assert.Equal("Ann", readBack.Publisher.Name);
+            WorkspaceEventsRegistry.ClearEvents();
+        }
+
+        [Fact]
+        public async Task Workspace_events_are_kept_per_thread_until_that_thread_clears_them()
+        {
+            WorkspaceEventsRegistry.ClearEvents();
+            var publisher = new VersionPublisher(Guid.NewGuid(), "Ann");
+            var version = VersionEntity.Create(1, Guid.NewGuid(), 1, publisher, "first", null, "chair.max", 10);
+
+            int seenOnOtherThread = await Task.Factory.StartNew(() =>
+            {
+                version.CreateComment(publisher, "from another thread");
+                int count = WorkspaceEventsRegistry.GetEvents().Count();
+                WorkspaceEventsRegistry.ClearEvents();
+                return count;
+            }, TaskCreationOptions.LongRunning);
+
+            Assert.Equal(1, seenOnOtherThread);
+            Assert.Empty(WorkspaceEventsRegistry.GetEvents());
+
+            version.CreateComment(publisher, "here");
+            Assert.Single(WorkspaceEventsRegistry.GetEvents());
+            WorkspaceEventsRegistry.ClearEvents();
+            Assert.Empty(WorkspaceEventsRegistry.GetEvents());
+        }
+
+        private sealed class Shape
+        {
+            public UndoHistory History;
+            private int mWidth;
+
+            // Like the markups: every change of the property is offered to the history.
+            public int Width
+            {
+                get { return mWidth; }
+                set
+                {
+                    var old = mWidth;
+                    mWidth = value;
+                    History?.Add(PropertyUndoRedoChange.Create(this, nameof(Width), old, value));
+                }
+            }
+        }
+
+        [Fact]
+        public void Undo_and_redo_replay_property_changes_and_changes_raised_by_the_undo_itself_are_not_recorded()
+        {
+            var history = new UndoHistory(int.MaxValue);
+            var shape = new Shape { History = history };
+            shape.Width = 2;
+            shape.Width = 5;
+
+            Assert.True(history.Undo());
+            Assert.Equal(2, shape.Width);
+            Assert.True(history.Undo());
+            Assert.Equal(0, shape.Width);
+            Assert.False(history.Undo());
+            Assert.Empty(history.Changes);
+            Assert.True(history.CanRedo);
+
+            Assert.True(history.Redo());
+            Assert.True(history.Redo());
+            Assert.Equal(5, shape.Width);
+            Assert.False(history.Redo());
+            Assert.Equal(2, history.Changes.Count());
+        }
+
+        [Fact]
+        public void A_new_change_clears_redo_and_the_oldest_steps_fall_off_past_the_depth()
+        {
+            var history = new UndoHistory(2);
+            var shape = new Shape { History = history };
+            shape.Width = 1;
+            shape.Width = 2;
+            shape.Width = 3;
+
+            Assert.Equal(2, history.Changes.Count());
+            history.Undo();
+            shape.Width = 7;
+            Assert.False(history.CanRedo);
+
+            history.Undo();
+            history.Undo();
+            Assert.False(history.Undo());
+            Assert.Equal(1, shape.Width);
+        }
+
+        [Fact]
+        public void A_step_of_several_changes_is_undone_in_reverse_order()
+        {
+            var order = new List<string>();
+            var history = new UndoHistory(10);
+            history.Add(new UndoRedoChange[] { new Recording("a", order), new Recording("b", order) });
+
+            history.Undo();
+            history.Redo();
+
+            Assert.Equal(new[] { "undo b", "undo a", "redo a", "redo b" }, order);
+        }
+
+        private sealed class Recording : UndoRedoChange
+        {
+            private readonly string mName;
+            private readonly List<string> mOrder;
+
+            public Recording(string name, List<string> order)
+            {
+                mName = name;
+                mOrder = order;
+            }
+
+            public override void Undo() => mOrder.Add("undo " + mName);
+
+            public override void Redo() => mOrder.Add("redo " + mName);
+        }
+
+        [Fact]
+        public void A_diff_lists_what_to_add_and_remove_to_reach_the_other_collection()
+        {
+            var change = new[] { "a", "b", "c" }.DiffWith(new[] { "b", "c", "d" });
+
+            Assert.Equal(new[] { "d" }, change.AddedItems);
+            Assert.Equal(new[] { "a" }, change.RemovedItems);
+            Assert.False(new[] { "x" }.DiffWith(new[] { "x" }).HasChanges);
+        }
+
+        [Fact]
+        public void A_texture_files_source_without_ignored_files_keeps_the_others_and_other_sources_stay_as_they_are()
+        {
+            var albedo = FilePath.Create("/tmp/mat/albedo.png");
+            var rough = FilePath.Create("/tmp/mat/roughness.png");
+            var source = MaterialSource.FromTextureFilePath(new[] { albedo, rough });
+
+            var reduced = source.WithoutTextureFiles(new[] { rough.FileName });
+
+            Assert.True(reduced.IsTextureFilePaths());
+            Assert.Equal(new[] { albedo }, reduced.TextureFilePaths);
+
+            var fromFile = MaterialSource.FromFilePath(FilePath.Create("/tmp/mat.zip"));
+            Assert.Same(fromFile, fromFile.WithoutTextureFiles(new[] { rough.FileName }));
+            Assert.False(MaterialSource.None.IsNotNullOrNone());
+        }
+
+        [Fact]
+        public void An_archive_entry_is_named_by_the_last_segment_of_its_full_name()
+        {
+            var archive = FilePath.Create("/tmp/pack.zip");
+            var entries = new ArchiveEntriesList(archive, new[] { "textures/wood/albedo.png", "readme.txt" });
+
+            Assert.Equal(new[] { "albedo.png", "readme.txt" }, entries.EntryPaths.Select(e => e.FileName.Value));
+            Assert.All(entries.EntryPaths, e => Assert.Equal(archive, e.ArchiveFilePath));
+            Assert.Equal(new ArchiveEntryPath(archive, "readme.txt"), entries.EntryPaths.Last());
+        }
+    }
+}
