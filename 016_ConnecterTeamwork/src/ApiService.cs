@@ -1,5 +1,3 @@
-using Connecter.API.Contract.Authentication;
-using Connecter.API.Web.Authentication.Contract;
 using Connecter.AzureAD;
 using Connecter.Notification;
 using Connecter.Web.Integration;

@@ -1,5 +1,3 @@
-using Connecter.API.Authentication.Contract;
-using Connecter.API.Contract.Authentication;
 using Connecter.Authentication;
 using Connecter.AzureAD;
 using Connecter.Notification;
@@ -12,7 +10,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Connecter.Web.Integration;
 using Newtonsoft.Json;
-using Connecter.Web.Integration.Contract;
 using Connecter.Threading;
 
 namespace Connecter.Teamwork

@@ -208,15 +208,15 @@ namespace Connecter.Personal
                     return PersonalWorkspaceStatus.Missing;
                 }
 
-                // A workspace this process already holds a lock on is reported Ok, even though a
-                // new lock could not be acquired. Only a lock held elsewhere counts as Locked.
+                // A workspace this process already holds a lock on is reported Available, even though a
+                // new lock could not be acquired. Only a lock held elsewhere counts as AlreadyInUse.
                 if (!mPersonalWorkspaceLocker.HasLock(personalWorkspace) &&
                     !mPersonalWorkspaceLocker.CanAcquireLock(personalWorkspace))
                 {
-                    return PersonalWorkspaceStatus.Locked;
+                    return PersonalWorkspaceStatus.AlreadyInUse;
                 }
 
-                return PersonalWorkspaceStatus.Ok;
+                return PersonalWorkspaceStatus.Available;
             }
 
         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Connecter.Common.Contracts;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Personal.DataAccess.WebProducts;

@@ -48,13 +48,12 @@ namespace Connecter.WorkspaceBackup
 
 			if (!await IsValidBackupsDirectoryAsync(backupsDirectoryPath).ConfigureAwait(false))
 			{
-				string selectedPath = await mFolderBrowserDialog.BrowseForFolderAsync("Select the folder for the workspace backups").ConfigureAwait(false);
-				if (string.IsNullOrEmpty(selectedPath))
+				backupsDirectoryPath = await mFolderBrowserDialog.BrowseForFolderAsync("Select the folder for the workspace backups").ConfigureAwait(false);
+				if (backupsDirectoryPath == null || string.IsNullOrEmpty(backupsDirectoryPath.FullPath))
 				{
 					return null;
 				}
 
-				backupsDirectoryPath = DirectoryPath.Create(selectedPath);
 				if (!await IsValidBackupsDirectoryAsync(backupsDirectoryPath).ConfigureAwait(false))
 				{
 					await mMessageDialog.ShowErrorAsync("The selected folder cannot be written to").ConfigureAwait(false);

@@ -23,13 +23,12 @@ namespace Connecter.WorkspaceBackup
 			mBackgroundProcessesManager = backgroundProcessesManager;
 			mBackgroundProcessReporter = new BackgroundProcessReporter
 			(
-				id: toolName,
-				displayName: "Performs workspace backups",
+				name: toolName,
+				description: "Performs workspace backups",
 				startupType: BackgroundProcessStartupType.Manual,
 				canStart: false,
 				canStop: false,
-				canRemove: false,
-				hardLogLimit: 20
+				maxActivitiesCount: 20
 			);
 		}
 

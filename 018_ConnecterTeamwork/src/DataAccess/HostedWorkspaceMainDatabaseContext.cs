@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration.Conventions;
 
-using Connecter.Common.Contracts;
 using Connecter.Components.Feedback;
 using Connecter.Cryptography;
 using Connecter.DataAccess;

@@ -6,7 +6,6 @@ using Connecter.DataAccess;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Contract;
 using Connecter.Model.Items;
 using Connecter.Teamwork.DataAccess;
 using sybelio.Diagnostics;

@@ -13,7 +13,6 @@ namespace Connecter.Teamwork.MetadataHervester
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Media.Imaging;
-    using Common.Contracts;
     using Connecter.IO;
     using Connecter.Model;
     using Connecter.Model.Items;

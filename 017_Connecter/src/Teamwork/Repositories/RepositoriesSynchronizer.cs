@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using Connecter.Common.Contracts;
 using System.Linq;
 using System.Threading.Tasks;
 using sybelio.Diagnostics;

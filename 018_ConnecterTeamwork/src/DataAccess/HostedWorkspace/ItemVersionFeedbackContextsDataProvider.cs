@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Data.Entity;
 using System.Linq;
-using Connecter.Components.Contract;
 using Connecter.Components.Feedback;
 using Connecter.DataAccess;
 using Connecter.IO;

@@ -1,4 +1,4 @@
-namespace Ixsavo.Teamwork
+namespace Connecter.Teamwork
 {
     using System.Data.Entity;
 

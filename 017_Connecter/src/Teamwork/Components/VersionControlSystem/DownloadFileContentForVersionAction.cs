@@ -1,5 +1,4 @@
 using Connecter.IO;
-using Connecter.Logging;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
-using Connecter.Common.Contracts;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Serializers;

@@ -10,8 +10,6 @@ using Connecter.Model;
 using Connecter.Threading;
 using Connecter.DataAccess;
 using Connecter.Teamwork.DataAccess;
-using Contracts = Connecter.Common.Contracts;
-using Connecter.Contracts;
 using sybelio;
 using sybelio.Diagnostics;
 

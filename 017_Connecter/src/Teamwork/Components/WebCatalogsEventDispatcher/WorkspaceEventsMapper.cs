@@ -1,4 +1,3 @@
-using Connecter.Environment.Contract;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.Items;

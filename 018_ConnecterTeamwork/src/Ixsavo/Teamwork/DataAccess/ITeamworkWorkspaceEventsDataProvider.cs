@@ -1,11 +1,11 @@
-namespace Ixsavo.Teamwork.DataAccess
+namespace Connecter.Teamwork.DataAccess
 {
     using System.Collections.Generic;
     using System.Data.Entity;
 
-    using Ixsavo.DataAccess;
+    using Connecter.DataAccess;
 
-    using InfoEntity = Ixsavo.Teamwork.EventEntity;
+    using InfoEntity = Connecter.Teamwork.EventEntity;
 
     /// <summary>
     /// Provides data access to workspace events, including adding new events.

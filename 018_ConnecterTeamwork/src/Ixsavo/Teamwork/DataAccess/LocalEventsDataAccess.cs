@@ -1,4 +1,4 @@
-namespace Ixsavo.Teamwork.DataAccess
+namespace Connecter.Teamwork.DataAccess
 {
     #region Using directives
     using System;
@@ -6,11 +6,11 @@ namespace Ixsavo.Teamwork.DataAccess
     using System.Data.Entity;
 
     using Newtonsoft.Json;
-    using Ixsavo.Teamwork;
+    using Connecter.Teamwork;
 
     using Npgsql;
 
-    using InfoEntity = Ixsavo.Teamwork.EventEntity;
+    using InfoEntity = Connecter.Teamwork.EventEntity;
     #endregion
 
     /// <summary>

@@ -1,10 +1,10 @@
 using System;
 using System.ComponentModel.Composition;
-using Ixsavo.Extensibility;
-using Ixsavo.Model.Items;
-using Ixsavo.UI.Items;
+using Connecter.Extensibility;
+using Connecter.Model.Items;
+using Connecter.UI.Items;
 
-namespace Ixsavo.Teamwork.Components.VersionControlSystem
+namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     /// <summary>
     /// NonShared gives each importer its own instance, so each one subscribes to IsEnabledChanged

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixsavo.Composition;
-using Ixsavo.Cryptography;
+using Connecter.Composition;
+using Connecter.Cryptography;
 using sybelio.Diagnostics;
 using sybelio.IO;
-using Ixsavo.Model.BusinessObjects;
+using Connecter.Model.BusinessObjects;
 
-namespace Ixsavo.Teamwork.Components.VersionControlSystem
+namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     /// <summary>
     /// Re-uploads stored versions whose content is missing or empty in storage, using the current

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Ixsavo.Model.BusinessObjects;
+using Connecter.Model.BusinessObjects;
 
-namespace Ixsavo.Teamwork.Components.VersionControlSystem
+namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     /// <summary>
     /// Carries the items to check; the sequence is enumerated once per run and may be lazy.

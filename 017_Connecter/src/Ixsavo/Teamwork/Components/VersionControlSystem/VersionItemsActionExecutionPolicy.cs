@@ -1,8 +1,8 @@
-using Ixsavo.Model;
-using Ixsavo.Model.BusinessObjects;
-using Ixsavo.Model.Items;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects;
+using Connecter.Model.Items;
 
-namespace Ixsavo.Teamwork.Components.VersionControlSystem
+namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     internal class VersionItemsActionExecutionPolicy : IItemsActionExecutionPolicy
     {

@@ -1,6 +1,6 @@
-namespace Ixsavo.Teamwork.Tools.RestorePreviewsTool
+namespace Connecter.Teamwork.Tools.RestorePreviewsTool
 {
-	using Ixsavo.Model.BusinessObjects;
+	using Connecter.Model.BusinessObjects;
 
     /// <summary>
     /// Represents a view to be restored.

@@ -1,9 +1,9 @@
-namespace Ixsavo.Teamwork.Tools.WorkspaceMigrationTool
+namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
 {
-    using Ixsavo.DataAccess;
-    using Ixsavo.IO;
-    using Ixsavo.Model;
-    using Ixsavo.Model.BusinessObjects;
+    using Connecter.DataAccess;
+    using Connecter.IO;
+    using Connecter.Model;
+    using Connecter.Model.BusinessObjects;
 
     /// <summary>
     /// Maps repository and item paths of the source workspace to paths stored in the target; each

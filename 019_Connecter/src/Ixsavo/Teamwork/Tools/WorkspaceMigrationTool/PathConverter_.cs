@@ -1,7 +1,7 @@
-namespace Ixsavo.Teamwork.Tools.WorkspaceMigrationTool
+namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
 {
-    using Ixsavo.DataAccess;
-    using Ixsavo.Model.BusinessObjects;
+    using Connecter.DataAccess;
+    using Connecter.Model.BusinessObjects;
 
     /// <summary>
     /// Passes every path through unchanged and never fails, for transfers where the paths need no

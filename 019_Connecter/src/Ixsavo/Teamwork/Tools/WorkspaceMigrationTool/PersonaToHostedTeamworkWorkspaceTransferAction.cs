@@ -1,9 +1,9 @@
-namespace Ixsavo.Teamwork.Tools.WorkspaceMigrationTool
+namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
 {
-    using Ixsavo.DataAccess;
-    using Ixsavo.Model;
-    using Ixsavo.Model.Personal;
-    using Ixsavo.Personal.DataAccess;
+    using Connecter.DataAccess;
+    using Connecter.Model;
+    using Connecter.Model.Personal;
+    using Connecter.Personal.DataAccess;
     using sybelio.IO;
     using System;
 

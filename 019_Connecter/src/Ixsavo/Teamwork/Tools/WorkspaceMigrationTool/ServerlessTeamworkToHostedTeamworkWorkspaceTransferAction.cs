@@ -1,15 +1,15 @@
-namespace Ixsavo.Teamwork.Tools.WorkspaceMigrationTool
+namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
 
-    using Ixsavo.DataAccess;
-    using Ixsavo.IO;
-    using Ixsavo.Model;
-    using Ixsavo.Model.BusinessObjects;
-    using Ixsavo.Services;
-    using Ixsavo.Teamwork.DataAccess;
+    using Connecter.DataAccess;
+    using Connecter.IO;
+    using Connecter.Model;
+    using Connecter.Model.BusinessObjects;
+    using Connecter.Services;
+    using Connecter.Teamwork.DataAccess;
 
     using sybelio.Diagnostics;
     using sybelio.IO;
