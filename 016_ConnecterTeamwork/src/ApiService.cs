@@ -1,6 +1,4 @@
 using Connecter.AzureAD;
-using Connecter.Notification;
-using Connecter.Web.Integration;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

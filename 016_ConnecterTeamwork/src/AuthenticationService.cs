@@ -1,14 +1,11 @@
 using Connecter.Authentication;
 using Connecter.AzureAD;
-using Connecter.Notification;
-using Connecter.Task;
 using System;
 using System.Linq;
 using Microsoft.Identity.Client;
 using System.Threading.Tasks;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Connecter.Web.Integration;
 using Newtonsoft.Json;
 using Connecter.Threading;
 

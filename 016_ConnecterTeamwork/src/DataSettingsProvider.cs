@@ -6,7 +6,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using Connecter.Security;
-using Connecter.Teamwork.Common.Implementation;
 using Npgsql;
 
 namespace Connecter.Teamwork

@@ -1,7 +1,6 @@
 using System.Data.Entity;
 
 using Connecter.Common;
-using Connecter.Teamwork.Common.ExecutingDataEntry;
 using Connecter.Teamwork.DataAccess;
 
 using Npgsql;

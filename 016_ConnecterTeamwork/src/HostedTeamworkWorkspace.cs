@@ -13,7 +13,7 @@ namespace Connecter.Teamwork
 
 		public WorkspaceType WorkspaceType
 		{
-			get { return WorkspaceType.Hosted; }
+			get { return WorkspaceType.HostedTeamwork; }
 		}
 
 		/// <inheritdoc/>

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Connecter.Web.Core.Json;
-using Connecter.WebClient.Common.Core.Teamwork;
 using Newtonsoft.Json;
 using Npgsql;
 using Connecter.Teamwork.HostedWorkspace;

@@ -5,7 +5,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Connecter.Common.Models.Dataaccess;
 using Connecter.IO;
 using Connecter.Messaging;
 using Connecter.Teamwork.HostedWorkspace;
@@ -77,7 +76,7 @@ namespace Connecter.Teamwork
             ConnecterAppApi.Initialize(mSettings.ConnecterAppHost);
         }
 
-        public WorkspaceType WorkspaceType => WorkspaceType.HOSTED_TEAMWORK;
+        public WorkspaceType WorkspaceType => WorkspaceType.HostedTeamwork;
         public double ActivationOrderingPriority => 10;
 
         public string ConnecterAppHost

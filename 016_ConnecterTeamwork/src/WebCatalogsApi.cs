@@ -1,4 +1,3 @@
-using Connecter.Teamwork.Api;
 using sybelio.api.Exceptions;
 using sybelio.api.Rest.Utility;
 using sybelio.api.Rest.Web;

@@ -1,8 +1,6 @@
 using Connecter.Teamwork.Core.Properties;
 using Connecter.DataAccess;
-using Connecter.PlattformAbstraction.UIWidget;
 using sybelio.Diagnostics;
-using sybelio.Framework;
 using sybelio.IO;
 using System;
 using System.IO;

@@ -1,6 +1,4 @@
 using Connecter.Media;
-using Connecter.Storage;
-using Connecter.Task;
 using System;
 
 namespace Connecter.Teamwork.ConnecterApp

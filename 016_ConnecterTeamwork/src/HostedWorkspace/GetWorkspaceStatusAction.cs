@@ -1,7 +1,4 @@
-using Connecter.Common.Models.Data.Workspace;
 using sybelio.Diagnostics;
-using sybelio.fmg.Security;
-using sybelio.fmg.UserManagement;
 using System;
 using System.Data.Entity;
 using System.Linq;

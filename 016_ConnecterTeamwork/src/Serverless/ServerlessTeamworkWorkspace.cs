@@ -22,7 +22,7 @@ namespace Connecter.Teamwork.Serverless
 
         #region Public properties
 
-        public WorkspaceType WorkspaceType => WorkspaceType.ServerlessTeamwork;
+        public WorkspaceType WorkspaceType => WorkspaceType.Teamwork;
 
         public string Location => WorkspacePath.FullPath;
 

@@ -2,8 +2,6 @@ namespace Connecter.Teamwork.Serverless.DataAccess
 {
     using System;
     using sybelio.ComponentModel;
-    using sybelio.Data;
-    using sybelio.Data.SQLite;
     using sybelio.Diagnostics;
     using Connecter.DataAccess;
 
