@@ -10,8 +10,8 @@ namespace Connecter.ViewModels
   using System.Threading.Tasks;
   using System.Windows.Input;
   using System.Windows.Threading;
-  using Components.ManageExternalFiles;
-  using Components.Navigation;
+  using Connecter.Components.ManageExternalFiles;
+  using Connecter.Components.Navigation;
   using Composition;
   using sybelio.ComponentModel;
   using sybelio.Diagnostics;

@@ -14,7 +14,6 @@ using Connecter.ViewModels.PreviewsPanel.InteractivePreviewParametersTab;
 using Connecter.ViewModels.PreviewsPanel.InteractiveTab;
 using Connecter.ViewModels.PreviewsPanel.StacksViewTab;
 using Connecter.ViewModels.PreviewsPanel.ZipAssetsTab;
-using Connecter.Views;
 using sybelio;
 using sybelio.ComponentModel;
 using sybelio.Collections;
@@ -236,7 +235,7 @@ namespace Connecter.ViewModels
             IMaxAssetsManager maxAssetsManager,
             IDispatcherService dispatcherService,
             IItemPreviewsManager itemPreviewsManager,
-            Components.ModelsVisualizer.IMaterialVisualizerFactory materialVizualizerFactory,
+            Connecter.Components.ModelsVisualizer.IMaterialVisualizerFactory materialVizualizerFactory,
             IFileBrowserDialog fileBrowserDialog,
             IModelVisualizerFactory modelVisualizerFactory,
             IDragDropDataObjectManager dragDropObjectManager,
@@ -258,8 +257,8 @@ namespace Connecter.ViewModels
             IWorkflowsContainer workflowsContainer,
             IVersionControlSystem versionControlSystem,
             IArchivesApplicationService archivesApplicationService,
-            Components.TileViewer.ITileViewerPresenterService tileViewerPresenterService,
-            Components.MultiImageViewer.IMultiImageViewerPresenterService multiImageViewerPresenterService)
+            Connecter.Components.TileViewer.ITileViewerPresenterService tileViewerPresenterService,
+            Connecter.Components.MultiImageViewer.IMultiImageViewerPresenterService multiImageViewerPresenterService)
         {
             this.mMessageMediator = messageMediator;
             this.mStateService = stateService;

@@ -13,11 +13,9 @@ using System.Collections.Immutable;
 using System.Windows.Threading;
 using sybelio.IO;
 using Connecter.ViewModels;
-using Connecter.Views;
 using sybelio;
 using sybelio.ComponentModel;
 
-using Models=Connecter.Models;
 
 
 

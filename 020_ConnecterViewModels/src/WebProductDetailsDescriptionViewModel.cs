@@ -10,7 +10,6 @@ using Connecter.IO;
 using Connecter.Messaging;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Model.Web;
-using Connecter.Models;
 using Connecter.Services;
 
 using sybelio;

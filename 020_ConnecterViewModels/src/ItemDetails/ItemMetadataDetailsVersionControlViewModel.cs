@@ -8,7 +8,7 @@ namespace Connecter.ViewModels.ItemDetails
 	using sybelio.Collections;
 	using sybelio.Diagnostics;
 	using sybelio.Presentation.WPF.Commands;
-	using Components.Feedback;
+	using Connecter.Components.Feedback;
 	using Model;
 	using Model.BusinessObjects;
 	using Model.Items;
@@ -59,7 +59,7 @@ namespace Connecter.ViewModels.ItemDetails
 			get { return Parent.WorkflowsContainer; }
 		}
 
-		private Components.Feedback.IFeedbackToolsSuite FeedbackToolsSuite
+		private Connecter.Components.Feedback.IFeedbackToolsSuite FeedbackToolsSuite
 		{
 			get { return Parent.FeedbackToolsSuite; }
 		}

@@ -6,7 +6,7 @@ namespace Connecter.ViewModels.ItemDetails
 	using sybelio.Collections;
 	using sybelio.Diagnostics;
 	using sybelio.Presentation.WPF.Commands;
-	using Components.ItemTagsManagement;
+	using Connecter.Components.ItemTagsManagement;
 	using Model;
 	using Services;
 
@@ -39,7 +39,7 @@ namespace Connecter.ViewModels.ItemDetails
 
 		internal ICurrentStateService CurrentStateService { get; private set; }
 
-		internal Components.ItemTagsManagement.IItemTagsManagementComponentPresenterService ItemTagsManagementComponentPresenterService { get; private set; }
+		internal Connecter.Components.ItemTagsManagement.IItemTagsManagementComponentPresenterService ItemTagsManagementComponentPresenterService { get; private set; }
 
 		public ICollectionView Tags
 		{
@@ -75,7 +75,7 @@ namespace Connecter.ViewModels.ItemDetails
 		#region Constructors
 
 		public ItemTagsDetailsViewModel(IIconsProvider tagIconsProvider, IDispatcherService dispatcherService, ICurrentStateService currentStateService,
-										Components.ItemTagsManagement.IItemTagsManagementComponentPresenterService itemTagsManagementComponentPresenterService)
+										Connecter.Components.ItemTagsManagement.IItemTagsManagementComponentPresenterService itemTagsManagementComponentPresenterService)
 			: base("TAGS", dispatcherService)
 		{
 			TagIconsProvider = tagIconsProvider;

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Models;
 using Connecter.Services;
 using sybelio.IO;
 using System.Windows.Threading;

@@ -4,7 +4,6 @@ using System.Threading;
 using sybelio.IO;
 using sybelio.Presentation.WPF.Commands;
 using Connecter.IO;
-using Connecter.Models;
 using Connecter.Services;
 
 namespace Connecter.ViewModels.ManageExternalFiles

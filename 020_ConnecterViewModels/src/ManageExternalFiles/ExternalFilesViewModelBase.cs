@@ -1,4 +1,3 @@
-using Connecter.Models;
 using sybelio.ComponentModel;
 
 namespace Connecter.ViewModels.ManageExternalFiles

@@ -47,7 +47,7 @@ namespace Connecter.ViewModels.MaterialBuilder
 		{
 			// Usage is recorded before the preview request goes out.
 			Analytics.TrackFeature(Analytics.Features.Files_ShowModelsVisualizer);
-			MessageBus.SendMessage(new LoadMaterialInPBRViewerMessage(Components.ModelsVisualizer.MaterialSource.FromFilePath(ctx.Target.Item.FilePath)));
+			MessageBus.SendMessage(new LoadMaterialInPBRViewerMessage(Connecter.Components.ModelsVisualizer.MaterialSource.FromFilePath(ctx.Target.Item.FilePath)));
 		}
 
 		/// <summary>

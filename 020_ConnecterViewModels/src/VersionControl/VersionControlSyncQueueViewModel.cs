@@ -20,7 +20,7 @@ namespace Connecter.ViewModels.VersionControl
 
         internal IVersionControlSystem VersionControlSystem { get; private set; }
 
-        internal Components.Lightbox.ILightboxPresenterService LightboxPresenterService { get; private set; }
+        internal Connecter.Components.Lightbox.ILightboxPresenterService LightboxPresenterService { get; private set; }
 
         internal UI.Items.IVersionHistoryPresenterService VersionHistoryPresenterService { get; private set; }
 
@@ -34,7 +34,7 @@ namespace Connecter.ViewModels.VersionControl
                                                 IDispatcherService dispatcherService,
                                                 IItemPreviewsManager itemPreviewsManager,
                                                 IVersionControlSystem versionControlSystem,
-                                                Components.Lightbox.ILightboxPresenterService lightboxPresenterService,
+                                                Connecter.Components.Lightbox.ILightboxPresenterService lightboxPresenterService,
                                                 UI.Items.IVersionHistoryPresenterService versionHistoryPresenterService,
                                                 UI.IActivityHistoryPresenterService activityHistoryPresenterService,
                                                 IVersionControlSettingsProvider versionControlSettingsProvider) : base(dispatcherService, versionControlSystem, activityHistoryPresenterService, IContainCreatedAtDescSorter.Instance)

@@ -10,13 +10,13 @@ namespace Connecter.ViewModels.PreviewsPanel.ZipAssetsTab
     using Models;
     using Model;
     using Services;
-    using Components.Lightbox;
+    using Connecter.Components.Lightbox;
     using IO;
 
     using sybelio.Diagnostics;
     using Model.BusinessObjects;
-    using Components.TileViewer;
-    using Components.MultiImageViewer;
+    using Connecter.Components.TileViewer;
+    using Connecter.Components.MultiImageViewer;
 
     internal class ZipAssetsTabViewModel : AssetsTabPreviewsPanelViewModelBase<ZipEntryViewModel>, IZipAssetsTabViewModel
     {
