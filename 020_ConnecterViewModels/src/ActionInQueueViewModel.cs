@@ -79,7 +79,7 @@ namespace Connecter.ViewModels
 		{
 			// Zero elapsed time (not started or canceled) shows "N / A" instead of a formatted
 			// duration.
-			ElapsedTimeText = (ElapsedTime == TimeSpan.Zero) ? "N / A" : DateTimeFormatter.Format(ElapsedTime);
+			ElapsedTimeText = (ElapsedTime == TimeSpan.Zero) ? "N / A" : Connecter.DateTimeFormatter.Format(ElapsedTime);
 		}
 
 		public string ElapsedTimeText
@@ -241,15 +241,15 @@ namespace Connecter.ViewModels
 		{
 			switch (Action.Status)
 			{
-				case ActionExecutionStatus.NotStarted:
-				case ActionExecutionStatus.Canceled:
+				case ActionExecutionStatus.NotRunning:
+				case ActionExecutionStatus.Cancelled:
 					ElapsedTime = TimeSpan.Zero;
 					break;
 				case ActionExecutionStatus.Running:
 					ElapsedTime = Action.StartedAt - DateTime.Now;
 					break;
-				case ActionExecutionStatus.CompletedWithSuccess:
-				case ActionExecutionStatus.CompletedWithFailure:
+				case ActionExecutionStatus.Successful:
+				case ActionExecutionStatus.Failed:
 					ElapsedTime = Action.StartedAt - Action.FinishedAt;
 					break;
 			}
@@ -279,13 +279,13 @@ namespace Connecter.ViewModels
 			var action = Action;
 			switch (action.Status)
 			{
-				case ActionExecutionStatus.Canceled:
+				case ActionExecutionStatus.Cancelled:
 				StatusIconID = "MessageDialogWarningIconGeometry";
 				break;
-				case ActionExecutionStatus.CompletedWithSuccess:
+				case ActionExecutionStatus.Successful:
 				StatusIconID = "CheckmarkIconGeometry";
 					break;
-				case ActionExecutionStatus.CompletedWithFailure:
+				case ActionExecutionStatus.Failed:
 				StatusIconID = "MessageDialogWarningIconGeometry";
 					break;
 				default:
