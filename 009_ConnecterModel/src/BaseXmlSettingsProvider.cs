@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using sybelio;
 using sybelio.IO;
 using System.Xml.Linq;
 using sybelio.Diagnostics;
@@ -375,7 +376,7 @@ namespace Connecter.Model
             // Only updates newer than the stored version are applied, in the order the subclass
             // supplies them. A document at version 2 with updates 1, 2 and 3 receives only update
             // 3.
-            var notSyncedUpdates = updates.Where(u => u.Version.GreaterThan(currentVersion)).ToArray();
+            var notSyncedUpdates = updates.Where(u => DoubleUtil.GreaterThan(u.Version, currentVersion)).ToArray();
 
             if (notSyncedUpdates.Length == 0)
                 return false;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Connecter.Model.Items;
 using sybelio.ComponentModel;
 
 namespace Connecter.Model.BusinessObjects

@@ -58,7 +58,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
         public override FilterPluginType FilterPluginType
         {
-            get { return FilterPluginType.Dynamic; }
+            get { return FilterPluginType.Additional; }
         }
 
         public override TooltipConfiguration TooltipConfiguration
