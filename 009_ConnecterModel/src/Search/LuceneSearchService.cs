@@ -1,7 +1,7 @@
 using Lucene.Net.Analysis;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
 using Lucene.Net.Util;
@@ -38,7 +38,7 @@ namespace Connecter.Model.Search
          }
          else
          {
-            mIndexDirectory = FSDirectory.Open(indexDirectoryPath.FullPath);
+            mIndexDirectory = FSDirectory.Open(new DirectoryInfo(indexDirectoryPath.FullPath));
             mIsRamDir = false;
          }
       }
@@ -50,7 +50,7 @@ namespace Connecter.Model.Search
       public void StartIndex()
       {
          mAnalyzer = new SubStrAnalyzer(true);
-         mIndexWriter = new IndexWriter(mIndexDirectory, mAnalyzer, true, IndexWriter.MaxFieldLength.UNLIMITED);
+         mIndexWriter = new IndexWriter(mIndexDirectory, new IndexWriterConfig(LuceneVersion.LUCENE_48, mAnalyzer) { OpenMode = OpenMode.CREATE });
       }
 
       public void AddToIndex(IndexedItem item)
@@ -94,11 +94,11 @@ namespace Connecter.Model.Search
       {
          if (!mIsRamDir)
          {
-            mIndexWriter.Optimize();
+            mIndexWriter.ForceMerge(1);
             mIndexWriter.Commit();
          }
          
-         mAnalyzer.Close();
+         mAnalyzer.Dispose();
          mIndexWriter.Dispose();
       }
 
@@ -107,18 +107,18 @@ namespace Connecter.Model.Search
       /// </summary>
       public IEnumerable<SearchResultItem> Search(string searchTerm, string[] searchFields, string[] nonSearchableFields = null)
       {
-         using (IndexSearcher searcher = new IndexSearcher(mIndexDirectory, true))
+         using (DirectoryReader reader = DirectoryReader.Open(mIndexDirectory))
          {
-            searcher.SetDefaultFieldSortScoring(true, true);
+            IndexSearcher searcher = new IndexSearcher(reader);
             // The query side does not n-gram the search term, so a term matches any indexed n-gram
             // of the same text, which gives substring matching.
             using (SubStrAnalyzer analyzer = new SubStrAnalyzer(false))
             {
                var query = GetQuery(analyzer, searchTerm, searchFields);
                
-               // Asks for int.MaxValue hits, so every matching document is returned and sorted by
-               // relevance.
-               TopDocs hits = searcher.Search(query, null, int.MaxValue, Sort.RELEVANCE);
+               // Asks for as many hits as the index holds documents, so every matching document is
+               // returned and sorted by relevance, with scores.
+               TopDocs hits = searcher.Search(query, null, Math.Max(1, reader.MaxDoc), Sort.RELEVANCE, true, true);
                ScoreDoc[] scoreDocs = hits.ScoreDocs;
 
                List<SearchResultItem> results = new List<SearchResultItem>();
@@ -147,7 +147,7 @@ namespace Connecter.Model.Search
 
       private Query GetQuery(Analyzer analyzer, string searchTerm, string[] searchFields)
       {
-         var parser = new MultiFieldQueryParser(Lucene.Net.Util.Version.LUCENE_30, searchFields, analyzer) { AllowLeadingWildcard = true };
+         var parser = new MultiFieldQueryParser(LuceneVersion.LUCENE_48, searchFields, analyzer) { AllowLeadingWildcard = true };
          return ParseQuery(searchTerm, parser);
       }
 

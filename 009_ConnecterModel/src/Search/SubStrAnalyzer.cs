@@ -1,5 +1,7 @@
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Core;
 using Lucene.Net.Analysis.NGram;
+using Lucene.Net.Util;
 using System.IO;
 
 namespace Connecter.Model.Search
@@ -22,19 +24,20 @@ namespace Connecter.Model.Search
       /// Splits on whitespace and lowercases. For indexing, each token is expanded into every
       /// n-gram of 1 to 200 characters, so "Chair" yields "c", "ch" and so on up to "chair".
       /// </summary>
-      public override TokenStream TokenStream(string fieldName, TextReader reader)
+      protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
       {
-         TokenStream ts = new Lucene.Net.Analysis.Standard.StandardFilter(new LowerCaseFilter(new WhitespaceTokenizer(reader)));
+         var tokenizer = new WhitespaceTokenizer(LuceneVersion.LUCENE_48, reader);
+         TokenStream ts = new Lucene.Net.Analysis.Standard.StandardFilter(LuceneVersion.LUCENE_48, new LowerCaseFilter(LuceneVersion.LUCENE_48, tokenizer));
          if (mIsForIndexing)
          {
-            ts = new NGramTokenFilter(ts, MinNGram, MaxNGram);
+            ts = new NGramTokenFilter(LuceneVersion.LUCENE_48, ts, MinNGram, MaxNGram);
          }
-         return ts;
+         return new TokenStreamComponents(tokenizer, ts);
       }
 
-      public override TokenStream ReusableTokenStream(string fieldName, TextReader reader)
+      public TokenStream ReusableTokenStream(string fieldName, TextReader reader)
       {
-         return TokenStream(fieldName, reader);
+         return GetTokenStream(fieldName, reader);
       }
    }
 }
