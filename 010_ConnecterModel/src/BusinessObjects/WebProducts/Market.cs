@@ -78,7 +78,7 @@ namespace Connecter.Model.BusinessObjects.WebProducts
                 {
                     OnPropertyChanging("Products");
                     _products = new FixupCollection<Product>();
-                    _products.CollectionChanged += FixupProducts;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_products).CollectionChanged += FixupProducts;
                     OnPropertyChanged("Products");
                 }
                 return _products;
@@ -120,7 +120,7 @@ namespace Connecter.Model.BusinessObjects.WebProducts
                 {
                     OnPropertyChanging("Sellers");
                     _sellers = new FixupCollection<Seller>();
-                    _sellers.CollectionChanged += FixupSellers;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_sellers).CollectionChanged += FixupSellers;
                     OnPropertyChanged("Sellers");
                 }
                 return _sellers;
@@ -158,7 +158,7 @@ namespace Connecter.Model.BusinessObjects.WebProducts
                 {
                     OnPropertyChanging("Users");
                     _users = new FixupCollection<User>();
-                    _users.CollectionChanged += FixupUsers;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_users).CollectionChanged += FixupUsers;
                     OnPropertyChanged("Users");
                 }
                 return _users;
@@ -197,7 +197,7 @@ namespace Connecter.Model.BusinessObjects.WebProducts
                 {
                     OnPropertyChanging("Categories");
                     _categories = new FixupCollection<Category>();
-                    _categories.CollectionChanged += FixupCategories;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_categories).CollectionChanged += FixupCategories;
                     OnPropertyChanged("Categories");
                 }
                 return _categories;

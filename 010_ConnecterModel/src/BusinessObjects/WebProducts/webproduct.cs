@@ -29,8 +29,8 @@ namespace Connecter.Model.BusinessObjects.WebProducts
             WrappedProduct.PropertyChanging += OnWrappedProductPropertyChanging;
             WrappedProduct.PropertyChanged += OnWrappedProductPropertyChanged;
 
-            WrappedProduct.PhysicalFiles.CollectionChanged += OnWebProductPhysicalFilesChangedEventHandler;
-            WrappedProduct.ProductFiles.CollectionChanged += OnWebProductProductFilesEventHandler;
+            ((System.Collections.Specialized.INotifyCollectionChanged)WrappedProduct.PhysicalFiles).CollectionChanged += OnWebProductPhysicalFilesChangedEventHandler;
+            ((System.Collections.Specialized.INotifyCollectionChanged)WrappedProduct.ProductFiles).CollectionChanged += OnWebProductProductFilesEventHandler;
 
             // May be null; OnPropertyAccessed then does nothing.
             mOnPropertyAccessed = onPropertyAccessed;
