@@ -47,7 +47,7 @@ namespace Connecter.Model
                     differencePercent += (float)Math.Abs(mFirstNormalizedHistogram[i] - mSecondNormalizedHistogram[i]);
                 }
                 
-                return new DifferenceHistogramsResult(differencePercent);
+                DifferenceHistogramsResult = new DifferenceHistogramsResult(differencePercent);
             });
         }
         #endregion

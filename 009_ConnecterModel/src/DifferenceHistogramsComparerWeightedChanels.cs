@@ -53,7 +53,7 @@ namespace Connecter.Model
                 int differencePercnet = differenceSum * 100 / 256;
                 var result = new DifferenceHistogramsResult(differencePercnet);
 
-                return result;
+                DifferenceHistogramsResult = result;
             });
         }
         #endregion

@@ -66,7 +66,7 @@ namespace Connecter.Model
                     ShrinkToSmallerSize(false);
                 }
 
-                availableTransformations.AddRange(new[] { TransformationType.None, TransformationType.RotateCW90, TransformationType.Rotate180, TransformationType.RotateCCW90, TransformationType.FlipX, TransformationType.FlipY, TransformationType.FlipXY });
+                availableTransformations.AddRange(new[] { TransformationType.Rotation0, TransformationType.Rotation90, TransformationType.Rotation180, TransformationType.Rotation270, TransformationType.FlipX, TransformationType.FlipY, TransformationType.FlipXY });
                 return availableTransformations;
             }
 
@@ -79,7 +79,7 @@ namespace Connecter.Model
                     ShrinkToSmallerSize(false);
                 }
 
-                availableTransformations.AddRange(new[] { TransformationType.None, TransformationType.Rotate180, TransformationType.FlipX, TransformationType.FlipY, TransformationType.FlipXY });
+                availableTransformations.AddRange(new[] { TransformationType.Rotation0, TransformationType.Rotation180, TransformationType.FlipX, TransformationType.FlipY, TransformationType.FlipXY });
                 return availableTransformations;
             }
 
@@ -92,7 +92,7 @@ namespace Connecter.Model
                     ShrinkToSmallerSize(isRotated: true);
                 }
 
-                availableTransformations.AddRange(new[] { TransformationType.RotateCW90, TransformationType.RotateCCW90 });
+                availableTransformations.AddRange(new[] { TransformationType.Rotation90, TransformationType.Rotation270 });
                 return availableTransformations;
             }
 
@@ -145,16 +145,16 @@ namespace Connecter.Model
             {
                 switch (transformation)
                 {
-                    case TransformationType.None:
+                    case TransformationType.Rotation0:
                         mDifferenceOnlyComparers.Add(new DifferenceOnlyComparer0(mFirstImage, mSecondImage));
                         break;
-                    case TransformationType.RotateCW90:
+                    case TransformationType.Rotation90:
                         mDifferenceOnlyComparers.Add(new DifferenceOnlyComparer90(mFirstImage, mSecondImage));
                         break;
-                    case TransformationType.Rotate180:
+                    case TransformationType.Rotation180:
                         mDifferenceOnlyComparers.Add(new DifferenceOnlyComparer180(mFirstImage, mSecondImage));
                         break;
-                    case TransformationType.RotateCCW90:
+                    case TransformationType.Rotation270:
                         mDifferenceOnlyComparers.Add(new DifferenceOnlyComparer270(mFirstImage, mSecondImage));
                         break;
                     case TransformationType.FlipX:
