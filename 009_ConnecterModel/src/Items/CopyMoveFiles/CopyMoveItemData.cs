@@ -10,7 +10,7 @@ namespace Connecter.Model.Items.CopyMoveFiles {
         /// Without explicit options, an existing file at the target is replaced; NewFullPathExists
         /// starts false until set.
         /// </summary>
-        public CopyMoveItemData(IBaseItem item) : this(item, ConflictingFileOptions.ReplaceConflictingFiles) {
+        public CopyMoveItemData(IBaseItem item) : this(item, ConflictingFileOptions.CopyAndReplace) {
         }
 
         public CopyMoveItemData(IBaseItem item, ConflictingFileOptions options) {
