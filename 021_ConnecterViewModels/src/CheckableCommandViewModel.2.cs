@@ -20,7 +20,7 @@ namespace Connecter.ViewModels
 		public ICommonCommand CommonCommand { get { return Command; } }
 		public ICheckableCommand<TCommandContext> Command { get; private set; }
 
-		public bool IsSubcommand { get { return Command.Flags.HasFlag( CheckableCommandFlags.IsSubcommand ); } }
+		public bool IsSubcommand { get { return Command.Flags.HasFlag( CheckableCommandFlags.Subcommand ); } }
 
 		#endregion
 

@@ -139,7 +139,7 @@ namespace Connecter.ViewModels
 			{
 				try
 				{
-					if (this.ConnecterPath.ConnecterPathMessage.Type == ConnecterPathMessageType.Isolateview)
+					if (this.ConnecterPath.ConnecterPathMessage.Type == ConnecterPathMessageType.IsolateViewMessage)
 					{
 						var itemReferences = this.ConnecterPath.ConnecterPathMessage.GetItemReferences();
 						if (itemReferences.Count() == 1)
@@ -183,7 +183,7 @@ namespace Connecter.ViewModels
 			try
 			{
 				var connecterPathMessage = this.ConnecterPath.ConnecterPathMessage;
-				if (connecterPathMessage.Type == ConnecterPathMessageType.Isolateview)
+				if (connecterPathMessage.Type == ConnecterPathMessageType.IsolateViewMessage)
 				{
 					var itemReferences = connecterPathMessage.GetItemReferences();
 					if (itemReferences.Any())

@@ -99,7 +99,7 @@ namespace Connecter.ViewModels
         // give null.
         switch (FeedbackContext.Type)
         {
-          case FeedbackContextType.EntityContext:
+          case FeedbackContextType.Entity:
             return GetEntityContextDescription();
           case FeedbackContextType.AdditionalContentFile:
             return $"Additional feedback context: {GetTargetFileName()}";
@@ -185,7 +185,7 @@ namespace Connecter.ViewModels
 
       // Entity contexts cannot be removed, so they get no Remove entry; the can-execute check
       // repeats the same rule.
-      if (FeedbackContext.Type != FeedbackContextType.EntityContext)
+      if (FeedbackContext.Type != FeedbackContextType.Entity)
       {
         mContextMenuViewModel.AddCommand(new ViewModelCommand("Remove Context",
           () =>
@@ -193,7 +193,7 @@ namespace Connecter.ViewModels
             // Removal passes contextCanBeRestored true so the parent can offer it back.
             mParent.RemoveContext(this, contextCanBeRestored: true);
           },
-          () => FeedbackContext.Type != FeedbackContextType.EntityContext, 1d));
+          () => FeedbackContext.Type != FeedbackContextType.Entity, 1d));
       }
 
       mContextMenuViewModel.AddCommands(

@@ -395,7 +395,7 @@ namespace Connecter.ViewModels
                 var result = await mBehavior.AddCommentAsync(CurrentContext.FeedbackContext, comment);
                 switch (result)
                 {
-                    case FeedbackActionResult.Done:
+                    case FeedbackActionResult.Success:
                         return true;
                     // The context is already gone from the workspace, so it is removed only
                     // locally (removeFromWorkspace false). That skips the confirmation prompt and

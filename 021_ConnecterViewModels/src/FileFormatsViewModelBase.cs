@@ -209,7 +209,7 @@ namespace Connecter.ViewModels
         /// </summary>
         private string GetTitle()
         {
-            if (mItemType.TypeID == Model.ItemTypeID.Model3D)
+            if (mItemType.TypeID == Model.ItemTypeID.Model)
             {
                 return FileFormatDropDownTitles.ModelsTitle;
             }
@@ -222,7 +222,7 @@ namespace Connecter.ViewModels
         /// </summary>
         private string GetNameFromType()
         {
-            if (mItemType.TypeID == Model.ItemTypeID.Model3D)
+            if (mItemType.TypeID == Model.ItemTypeID.Model)
             {
                 return FileFormatDropDownTitles.ModelsName;
             }

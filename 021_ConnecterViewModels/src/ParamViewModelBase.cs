@@ -28,7 +28,7 @@ namespace Connecter.ViewModels
         /// </summary>
         public bool IsReadOnly
         {
-            get { return this.mParamDescriptor.UIMode == ParamUIMode.ReadOnly; }
+            get { return this.mParamDescriptor.UIMode == ParamUIMode.DisplayOnly; }
         }
 
         #endregion Properties

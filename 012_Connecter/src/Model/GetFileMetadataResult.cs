@@ -12,7 +12,7 @@ namespace Connecter.Model
     /// Reading the file failed because the content is not available.
     /// </summary>
     public static readonly GetFileMetadataResult ContentNotAvailable
-      = new GetFileMetadataResult(ReadFileContentStatus.ContentNotAvailable, Enumerable.Empty<FileMetadata>());
+      = new GetFileMetadataResult(ReadFileContentStatus.ContentNotAvailableOnDisk, Enumerable.Empty<FileMetadata>());
 
     /// <summary>
     /// Returns successful result.

@@ -18,11 +18,11 @@ namespace Connecter.Model
     private const int ReflectivityGroupID = 4;
     private const double ReflectivityGroupOrdering = 4;
     private const string ReflectivityGroup = "Reflectivity";
-    private const GroupCollapseOptions ReflectibityCollapseOptions = GroupCollapseOptions.Collapsed;
+    private const GroupCollapseOptions ReflectibityCollapseOptions = GroupCollapseOptions.CollapsedByDefault;
     private const int BumpGroupID = 5;
     private const double BumpGroupOrdering = 5;
     private const string BumpGroup = "Bump";
-    private const GroupCollapseOptions ButmpGroupCollapseOptions = GroupCollapseOptions.Collapsed;
+    private const GroupCollapseOptions ButmpGroupCollapseOptions = GroupCollapseOptions.CollapsedByDefault;
     /// <summary>
     /// ValueStep and ValueModifier are the editing step and the display scale for numeric values.
     /// </summary>

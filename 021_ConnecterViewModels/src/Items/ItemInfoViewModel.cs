@@ -158,7 +158,7 @@ namespace Connecter.ViewModels.Items
 					ShowInfo(context.Item, itemTypeSystem.GetItemTypeID(context.Item));
 					break;
 
-				case CommonToolContextType.LocalFile:
+				case CommonToolContextType.File:
 					ShowInfo(context.FilePath, itemTypeSystem.GetItemTypeID(context.FilePath));
 					break;
 			}
