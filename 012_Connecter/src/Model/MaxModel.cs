@@ -97,10 +97,10 @@ namespace Connecter.Model
         public static Task<GetMaterialsResult> GetMaterialsAsync(this IMatFilesManager matFilesManager,
             FilePath filePath, CancellationToken cancellation)
         {
-            // Passing a token here keeps caching at LoadFromCacheWhenPossible; use the overload
+            // Passing a token here keeps caching at None (the cached result is used when possible); use the overload
             // with ServiceCachingOptions to force a fresh read.
             return matFilesManager.GetMaterialsAsync(filePath, ServiceMode.Normal,
-                ServiceCachingOptions.LoadFromCacheWhenPossible, cancellation);
+                ServiceCachingOptions.None, cancellation);
         }
 
         public static Task<GetMaterialsResult> GetMaterialsAsync(this IMatFilesManager matFilesManager,

@@ -149,8 +149,8 @@ namespace Connecter.Components.DuplicateAssetsFinder
 		{
 			foreach(var itemType in itemTypes)
 			{
-				// Types with TypeID None get no entry.
-				if(itemType.TypeID != ItemTypeID.None)
+				// Types with TypeID Unknown get no entry.
+				if(itemType.TypeID != ItemTypeID.Unknown)
 				{
 					InitializeExtensions(itemType, itemType.AllExtensions);
 				}

@@ -87,12 +87,12 @@ namespace Connecter.DataAccess.Actions
                 /// </summary>
                 private void ChangeItemPaths()
                 {
-                        IEnumerable<ItemEntity> oldItems = ItemsDataProvider.FindItemsFromRepository(RepositoryPath, subdirs: true, options: ItemLoadOptions.None);
+                        IEnumerable<ItemEntity> oldItems = ItemsDataProvider.FindItemsFromRepository(RepositoryPath, includeSubfolders: true, options: ItemLoadOptions.None);
                         if (oldItems.Any())
                         {
                                 // Keyed by encoded full path; ToDictionary throws if two items at
                                 // the new location share one encoded path.
-                                Dictionary<string, ItemEntity> allItems = ItemsDataProvider.FindItemsFromRepository(NewRepositoryPath, subdirs: true, options: ItemLoadOptions.None).ToDictionary(i => i.FullPathEnc);
+                                Dictionary<string, ItemEntity> allItems = ItemsDataProvider.FindItemsFromRepository(NewRepositoryPath, includeSubfolders: true, options: ItemLoadOptions.None).ToDictionary(i => i.FullPathEnc);
                                 foreach (ItemEntity oldItem in oldItems)
                                 {
                                         // Only the directory prefix is swapped, so an old path

@@ -30,8 +30,8 @@ namespace Connecter.DataAccess.Actions
                 {
                         bool wasRoot = TryDeleteRootWithPathIfAvailable();
                         RrepositoryAttributesDataProvider.DeleteAttributes(mParams.RepositoryPath, true);
-                        ItemsDataProvider.DeleteItemsAndPreviewsFromRepository(mParams.RepositoryPath, subdirs: true);
-                        ItemAttributesDataProvider.DeleteAttributesFromRepository(mParams.RepositoryPath, subdirs: true);
+                        ItemsDataProvider.DeleteItemsAndPreviewsFromRepository(mParams.RepositoryPath, includeSubrepositories: true);
+                        ItemAttributesDataProvider.DeleteAttributesFromRepository(mParams.RepositoryPath, includeSubrepositories: true);
                         // The removed event is raised only for a non-root repository; a caller
                         // handling a root deletion learns of it through WasRoot in the result.
                         if (wasRoot == false)
