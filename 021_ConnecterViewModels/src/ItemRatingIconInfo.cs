@@ -28,7 +28,7 @@ namespace Connecter.ViewModels
 		{
 			Icon = null,
 			Brush = Brushes.Transparent,
-			ItemRating = ItemRating.Unknown
+			ItemRating = ItemRating.None
 		};
 
 		/// <summary>

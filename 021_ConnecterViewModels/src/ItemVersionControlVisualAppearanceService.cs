@@ -108,9 +108,9 @@ namespace Connecter.ViewModels
 				{
 					return mGreenStatus;
 				}
-				case Model.Items.FileContentStatus.OutOfDate:
-				case Model.Items.FileContentStatus.Modified:
-				case Model.Items.FileContentStatus.Missing:
+				case Model.Items.FileContentStatus.OlderVersion:
+				case Model.Items.FileContentStatus.ContentModified:
+				case Model.Items.FileContentStatus.MissingContent:
 				{
 					return mOrangeStatus;
 				}

@@ -12,7 +12,7 @@ namespace Connecter.ViewModels
 		private DelegateCommand mCommand;
 
 		/// <summary>
-		/// Types other than Personal and Shared are shown as "Unknown".
+		/// Types other than Personal and Teamwork (shown as "Shared") are shown as "Unknown".
 		/// </summary>
 		public string Title
 		{
@@ -20,7 +20,7 @@ namespace Connecter.ViewModels
 			{
 				if ( mWorkspace.WorkspaceType == WorkspaceType.Personal )
 					return "Personal";
-				if ( mWorkspace.WorkspaceType == WorkspaceType.Shared )
+				if ( mWorkspace.WorkspaceType == WorkspaceType.Teamwork )
 					return "Shared";
 				return "Unknown";
 			}

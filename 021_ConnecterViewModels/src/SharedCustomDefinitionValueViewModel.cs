@@ -63,7 +63,7 @@ namespace Connecter.ViewModels
         public SharedCustomDefinitionValueViewModel(ISharedCustomPropertyValue sharedPropertyValue, DelegateCommand addValueCommand)
         {
             // Fallback type for add mode; update mode replaces it with the definition's type.
-            mPropertyType = SupportedSharedCustomPropertyType.String;
+            mPropertyType = SupportedSharedCustomPropertyType.ShortText;
 
             var sharedValue = sharedPropertyValue;
 

@@ -60,7 +60,7 @@ namespace Connecter.ViewModels
             get { return mValue; }
             set
             {
-                // Null toggles: Ascending goes to Descending, and Descending or NotSorted goes to
+                // Null toggles: Ascending goes to Descending, and Descending or None goes to
                 // Ascending.
                 if (!value.HasValue)
                 {
@@ -103,7 +103,7 @@ namespace Connecter.ViewModels
         public void Activate()
         {
             // A sorter with a mode just becomes current again without changing direction.
-            if (SortMode == SortMode.NotSorted)
+            if (SortMode == SortMode.None)
             {
                 Activate(SortMode.Ascending);
             }
@@ -114,13 +114,13 @@ namespace Connecter.ViewModels
         }
 
         ///<summary>
-        ///Deactivates the sorter (sets the mSortMode to NotSorted)
+        ///Deactivates the sorter (sets the mSortMode to None)
         ///</summary>
         public void Deactivate()
         {
             // Only the mode changes; which sorter is current is left to MakeCurrentSorter
             // elsewhere.
-            SetSortMode(SortMode.NotSorted);
+            SetSortMode(SortMode.None);
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace Connecter.Model
         {
             // Defaults: images are stored by reference rather than copied, and new previews go
             // after existing custom previews.
-            return manager.AddCustomImagePreviewsAsync(item, imageFilePaths, ImageStorageMode.Reference, hidePreviewsOptions,
+            return manager.AddCustomImagePreviewsAsync(item, imageFilePaths, ImageStorageMode.LinkOnly, hidePreviewsOptions,
                 CustomPreviewInsertPosition.Last);
         }
 
