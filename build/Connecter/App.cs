@@ -1,15 +1,119 @@
 using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using System.Windows;
+using Connecter.Composition;
+using Connecter.Diagnostics;
+using Connecter.Extensibility;
+using Connecter.Messaging;
+using sybelio.Diagnostics;
 
 namespace Connecter
 {
-    // The program's start. Until Connecter.Core builds, App is a plain WPF application; it becomes
-    // App : EvleVolication (issue: the program's start).
-    public class App : System.Windows.Application
+    /// <summary>
+    /// The program's start: calls the init helpers of <see cref="EvleVolication"/> in the order
+    /// their comments require, then starts the application components, shows the main window and
+    /// runs the startup actions. Closing the main window (or the shutdown/restart messages) goes
+    /// through the base's shutdown path.
+    /// </summary>
+    public class App : EvleVolication
     {
+        /// <summary>
+        /// Resource of this assembly (build action Resource) the splash screen shows.
+        /// </summary>
+        private const string SplashScreenResourceName = "SplashScreen.png";
+
+        private readonly TracerXLoggerConfiguration mLoggerConfiguration = new TracerXLoggerConfiguration();
+
         [STAThread]
         public static void Main()
         {
             new App().Run();
+        }
+
+        protected override async void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            var folders = StartFolders.ForCurrentUser();
+            EnsureWorkingDirs(folders.ApplicationDataDirectory, folders.DefaultUserDataDirectory, folders.PluginsDataDirectory);
+            mLoggerConfiguration.Initialize(folders.LogsDirectory);
+            Log.SetLoggerFactory(mLoggerConfiguration.LoggerFactory);
+            Log.Info("application is starting ...");
+
+            using (var initializationContext = new ApplicationInitializationContext(SplashScreenResourceName))
+            {
+                initializationContext.ShowSplashScreen();
+
+                // Read by InitializeWorkspace (the last active workspace type).
+                ApplicationConfiguration.Initialize(folders.ApplicationDataDirectory);
+
+                InitializeComposition(folders.ModulesDirectories, folders.LibDirectory, new string[0]);
+                mMediator = CompositionCore.Get<IMessageMediator>();
+                mMediator.RegisterHandler(MediatorActionMessages.ShutdownApplication, OnShutdownApplicationMessage);
+                mMediator.RegisterHandler(MediatorActionMessages.RestartApplication, RestartApplication);
+
+                InitializeSettings(folders.ApplicationDataDirectory, folders.DefaultUserDataDirectory, folders.PluginsDataDirectory, folders.LogsDirectory, folders.LibDirectory);
+                InitializeUpdater(ResourceAssembly.Location);
+                RegisterForUnhandledExceptionsAndFailedContracts();
+                InitializeUITheme();
+                AppActions.ExecuteCoreInitializationActions();
+
+                if (!InitializeWorkspace(initializationContext))
+                {
+                    Shutdown();
+                    return;
+                }
+
+                // Integration has no init helper of its own: it is an application component
+                // (IntegrationComponent) and starts with the others.
+                InitializeAnalytics();
+                AppComponentsManager.Initialize();
+                AppComponentsManager.Start();
+
+                ShowMainWindow();
+                mWindowManager.MainWindow.Closing += OnMainWindowClosing;
+            }
+
+            AppActions.ExecuteInitializationActions();
+            await AppActions.ExecuteStartupActionsAsync();
+        }
+
+        protected override Task<ShutdownAction> ExecuteShutdownContiionsAsync()
+        {
+            return AppActions.ExecuteShutdownConditionsAsync();
+        }
+
+        protected override void OnBeforeShutDown()
+        {
+            AppComponentsManager.BeforeShutDown();
+        }
+
+        protected override async Task OnShuttingDownAsync()
+        {
+            await AppActions.ExecuteShutdownActionsAsync();
+            AppComponentsManager.ShutDown();
+            Analytics.Stop();
+        }
+
+        /// <summary>
+        /// A close the application did not issue is turned into the application's shutdown, which
+        /// may be stopped by a shutdown condition; the close the shutdown itself makes goes on.
+        /// </summary>
+        private async void OnMainWindowClosing(object sender, CancelEventArgs e)
+        {
+            if (IsShuttingDownIssuedByApplication)
+                return;
+
+            e.Cancel = true;
+            IsShuttingDownIssuedByApplication = true;
+            await ShutDownApplicationAsync();
+        }
+
+        private async void OnShutdownApplicationMessage()
+        {
+            IsShuttingDownIssuedByApplication = true;
+            await ShutDownApplicationAsync();
         }
     }
 }
