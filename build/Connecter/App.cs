@@ -57,7 +57,7 @@ namespace Connecter
                 InitializeUpdater(ResourceAssembly.Location);
                 RegisterForUnhandledExceptionsAndFailedContracts();
                 InitializeUITheme();
-                AppActions.ExecuteCoreInitializationActions();
+                AppActions.ExecuteCoreInitializationActions(CompositionCore.GetMany<ICoreInitializationAction>());
 
                 if (!InitializeWorkspace(initializationContext))
                 {
@@ -75,13 +75,13 @@ namespace Connecter
                 mWindowManager.MainWindow.Closing += OnMainWindowClosing;
             }
 
-            AppActions.ExecuteInitializationActions();
-            await AppActions.ExecuteStartupActionsAsync();
+            AppActions.ExecuteInitializationActions(CompositionCore.GetMany<IInitializationAction>());
+            await AppActions.ExecuteStartupActionsAsync(CompositionCore.GetMany<IStartupAction>());
         }
 
         protected override Task<ShutdownAction> ExecuteShutdownContiionsAsync()
         {
-            return AppActions.ExecuteShutdownConditionsAsync();
+            return AppActions.ExecuteShutdownConditionsAsync(CompositionCore.GetMany<IShutDownCondition>());
         }
 
         protected override void OnBeforeShutDown()
@@ -91,7 +91,7 @@ namespace Connecter
 
         protected override async Task OnShuttingDownAsync()
         {
-            await AppActions.ExecuteShutdownActionsAsync();
+            await AppActions.ExecuteShutdownActionsAsync(CompositionCore.GetMany<IShutdownAction>());
             AppComponentsManager.ShutDown();
             Analytics.Stop();
         }
