@@ -48,7 +48,10 @@ namespace Connecter
                 // Read by InitializeWorkspace (the last active workspace type).
                 ApplicationConfiguration.Initialize(folders.ApplicationDataDirectory);
 
-                InitializeComposition(folders.ModulesDirectories, folders.LibDirectory, new string[0]);
+                // Installed add-ons (their pending removals, updates and installs applied first)
+                // join the composition.
+                PluginManager.Initialize(folders.PluginsDataDirectory, folders.ApplicationDataDirectory);
+                InitializeComposition(folders.ModulesDirectories, folders.LibDirectory, PluginManager.GetPluginAssemblyPaths());
                 mMediator = CompositionCore.Get<IMessageMediator>();
                 mMediator.RegisterHandler(MediatorActionMessages.ShutdownApplication, OnShutdownApplicationMessage);
                 mMediator.RegisterHandler(MediatorActionMessages.RestartApplication, RestartApplication);
