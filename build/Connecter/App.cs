@@ -5,6 +5,7 @@ using System.Windows;
 using Connecter.Composition;
 using Connecter.Diagnostics;
 using Connecter.Extensibility;
+using Connecter.Integration;
 using Connecter.Messaging;
 using sybelio.Diagnostics;
 
@@ -68,8 +69,12 @@ namespace Connecter
                     return;
                 }
 
-                // Integration has no init helper of its own: it is an application component
-                // (IntegrationComponent) and starts with the others.
+                // EvleVolication keeps no init helper for integration: messages queued in the
+                // integration buffer before listening begins are handled first.
+                var integrationManager = CompositionCore.Get<IIntegrationManager>();
+                integrationManager.ProcessPendingMessages();
+                integrationManager.StartListening();
+
                 InitializeAnalytics();
                 AppComponentsManager.Initialize();
                 AppComponentsManager.Start();
