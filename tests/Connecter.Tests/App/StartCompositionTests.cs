@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using Connecter;
 using Connecter.Composition;
-using Sybelio.FileFormats.Core;
 using Xunit;
 
 namespace Connecter.Tests.App
@@ -14,7 +13,8 @@ namespace Connecter.Tests.App
     /// <summary>
     /// Composition the start makes (EvleVolication.InitializeComposition: a DirsComposer over the
     /// modules directories and the assemblies of the lib folder) over the exe's own build output.
-    /// Only the catalog is read: no part is created, so no WPF type is touched.
+    /// Only the catalog is read: no part is created, so no WPF type is touched. The lib folder's
+    /// files stand for the fixed list EvleVolication.GetDllsFromLibFolder names (private there).
     /// </summary>
     public class StartCompositionTests
     {
