@@ -65,7 +65,7 @@ namespace Connecter.Model
             // Maps the boolean onto HidePreviewsOptions; false leaves existing previews as they
             // are.
             return manager.AddCustomImagePreviewsAsync(item, imageFilePaths, storageMode,
-                hidePreviews ? HidePreviewsOptions.HidePreviews : HidePreviewsOptions.LeavePreviewsAsIs, position);
+                hidePreviews ? HidePreviewsOptions.Hide : HidePreviewsOptions.DoNotHide, position);
         }
     }
 }

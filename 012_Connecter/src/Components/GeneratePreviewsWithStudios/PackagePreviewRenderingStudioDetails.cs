@@ -52,7 +52,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios {
         /// guid.ToString(), which also has no braces.
         /// </summary>
         public PackagePreviewRenderingStudioDetails() {
-            this.mGuid = GuidGenerator.NewStringGuid(useBraces: false);
+            this.mGuid = GuidGenerator.NewStringGuid(isTrimmed: false);
         }
 
         public PackagePreviewRenderingStudioDetails(Guid guid) {
