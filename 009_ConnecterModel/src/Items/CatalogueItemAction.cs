@@ -34,7 +34,7 @@ namespace Connecter.Model.Items
         WorkspaceCommandOptions.SaveChanges,
         cmdCtx => cmdCtx.GetOrCreateEntityFor(mParams.Item)).ConfigureAwait(false);
 
-      mParams.Item.Catalogue(tx, entity);
+      mParams.Item.Catalogue(tx, entity.ID, entity.Guid.ToGuid(), entity.Description, entity.Rating);
     }
   }
 }
