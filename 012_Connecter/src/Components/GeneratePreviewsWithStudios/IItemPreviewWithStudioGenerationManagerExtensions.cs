@@ -21,7 +21,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                                 // Building the set once keeps each action lookup constant-time
                                 // rather than rescanning the items for every action.
                                 var itemPaths = items.Select(i => i.FilePath).ToHashSet();
-                                return manager.Actions.Where(a => a.Status == ActionExecutionStatus.Pending || a.Status == ActionExecutionStatus.Running)
+                                return manager.Actions.Where(a => a.Status == ActionExecutionStatus.NotRunning || a.Status == ActionExecutionStatus.Running)
                                                       .Any(a => itemPaths.Contains(a.ItemFilePath));
                             });
         }
