@@ -14,7 +14,7 @@ namespace Connecter.Model
             // reading ImageFileInfo.
             return 
                 new GetItemImageFileInfoResult(
-                    item, status: ReadFileContentStatus.FileOrDirectoryDoesNotExist, imageFileInfo: null);
+                    item, status: ReadFileContentStatus.ContentNotAvailableOnDisk, imageFileInfo: null);
         }
 
         public static GetItemImageFileInfoResult Successful(IBaseItem item, ImageInfo imageFileInfo)
