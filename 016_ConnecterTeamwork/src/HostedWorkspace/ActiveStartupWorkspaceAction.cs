@@ -36,7 +36,7 @@ namespace Connecter.Teamwork.HostedWorkspace
             mApplicationGuid = applicationGuid;
             mApplicationVersion = applicationVersion;
             mPermissions = Permissions.None;
-            mWorkspaceStatus = HostedWorkspaceStatus.WorkspaceNotAccessible;
+            mWorkspaceStatus = HostedWorkspaceStatus.NotAccessible;
             mCustomPermissions = Enumerable.Empty<CustomPermissionsInfo>();
         }
 
@@ -48,7 +48,7 @@ namespace Connecter.Teamwork.HostedWorkspace
                 return false;
             }
             await TryGetWorkspaceAndAccountStateFromApiAsync().ConfigureAwait(false);
-            if (mWorkspaceStatus != HostedWorkspaceStatus.WorkspaceAvailable)
+            if (mWorkspaceStatus != HostedWorkspaceStatus.Available)
             {
                 HandleWorkspaceNotAvailableAndThrowException();
             }
@@ -85,7 +85,7 @@ namespace Connecter.Teamwork.HostedWorkspace
                 {
                     throw new WorkspaceAccessException("Cannot acces this workspace. The user is not authorized", e);
                 }
-                mWorkspaceStatus = HostedWorkspaceStatus.WorkspaceAvailable;
+                mWorkspaceStatus = HostedWorkspaceStatus.Available;
             }
         }
 
@@ -165,11 +165,11 @@ namespace Connecter.Teamwork.HostedWorkspace
             {
                 throw new WorkspaceAccessException(string.Format("Workspace is not available to {0}. Subscription expired", User.Email));
             }
-            else if (mWorkspaceStatus == HostedWorkspaceStatus.WorkspaceNotAccessible)
+            else if (mWorkspaceStatus == HostedWorkspaceStatus.NotAccessible)
             {
                 throw new WorkspaceAccessException(string.Format("Workspace is not available to {0}", User.Email));
             }
-            else if (mWorkspaceStatus == HostedWorkspaceStatus.WorkspaceDeleted)
+            else if (mWorkspaceStatus == HostedWorkspaceStatus.Deleted)
             {
                 DeleteLocalResourceForWorkspace(Workspace);
                 throw new WorkspaceNotFoundException(string.Format("Cannot connect to workspace {0}, it's deleted", Workspace.Location));

@@ -25,9 +25,9 @@ namespace Connecter.Teamwork.HostedWorkspace
         
         public async Task<HostedWorkspaceStatus> ExecuteAsync()
         {
-            // Starts as No_Permission, so a failed service call with any exception other than bad
+            // Starts as NotAvailable, so a failed service call with any exception other than bad
             // credentials ends here and skips the database checks.
-            HostedWorkspaceStatus status = HostedWorkspaceStatus.No_Permission;
+            HostedWorkspaceStatus status = HostedWorkspaceStatus.NotAvailable;
             int maxAccounts = 0;
 
             try
@@ -41,17 +41,17 @@ namespace Connecter.Teamwork.HostedWorkspace
                 Log.Error(exc, "Error while trying to get workspace status");
                 if (exc is InvalidUsernameOrPasswordExeption)
                 {
-                    status = HostedWorkspaceStatus.Invalid_Username_Password;
+                    status = HostedWorkspaceStatus.InvalidAccountEmailOrPassword;
                 }
             }
 
-            // Database checks run only when the service reports Accessible; every other status is
+            // Database checks run only when the service reports Available; every other status is
             // returned unchanged.
-            if (status == HostedWorkspaceStatus.Accessible)
+            if (status == HostedWorkspaceStatus.Available)
             {
                 if (! PostgresDbService.IsWorkspaceAccessible(mWorkspace))
                 {
-                    status = HostedWorkspaceStatus.Inaccessible;
+                    status = HostedWorkspaceStatus.NotAccessible;
                 }
                 else
                 {
@@ -68,16 +68,16 @@ namespace Connecter.Teamwork.HostedWorkspace
                                 int currentActiveAccounts = ctx.ActiveConnections.Count(c => c.UserID != mUser.ID);
                                 if (currentActiveAccounts >= maxAccounts)
                                 {
-                                    status = HostedWorkspaceStatus.Max_Accounts_Reached;
+                                    status = HostedWorkspaceStatus.MaxAccountsLimitReached;
                                 }
                             }
 
                             ActiveConnection activeConnection = ctx.ActiveConnections.FirstOrDefault(c => c.UserID == mUser.ID);
                             // A live connection from another application instance wins over
-                            // Max_Accounts_Reached, since this check runs last.
+                            // MaxAccountsLimitReached, since this check runs last.
                             if (activeConnection != null && activeConnection.ApplicationGUID != mApplicationGuid && activeConnection.Expires > now)
                             {
-                                status = HostedWorkspaceStatus.Account_In_Use;
+                                status = HostedWorkspaceStatus.AccountAlreadyInUse;
                             }
                         }
                     }
@@ -85,8 +85,8 @@ namespace Connecter.Teamwork.HostedWorkspace
                     {
                         Log.Error(exc, "Error while trying to access get active connection");
                         // Any database error while checking connections turns the status into
-                        // Inaccessible.
-                        status = HostedWorkspaceStatus.Inaccessible;
+                        // NotAccessible.
+                        status = HostedWorkspaceStatus.NotAccessible;
                     }                    
                 }
             }

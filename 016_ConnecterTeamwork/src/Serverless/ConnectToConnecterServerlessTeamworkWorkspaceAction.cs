@@ -108,7 +108,7 @@ namespace Connecter.Teamwork.Serverless {
 			if (existingUser == null) {
 				VerifiUsersLimitItNotReached();
 
-				var newUser = new ServerlessTeamworkWorkspaceUser(mWorkspacePath, mApplicationGuid, mUserName, TeamworkWorkspaceUserRights.ReadOnly);
+				var newUser = new ServerlessTeamworkWorkspaceUser(mWorkspacePath, mApplicationGuid, mUserName, TeamworkWorkspaceUserRights.Read);
 				mWorkspaceUsersDataProvider.AddNew(mWorkspacePath, newUser);
 			}
 		}
