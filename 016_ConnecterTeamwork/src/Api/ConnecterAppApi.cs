@@ -215,11 +215,6 @@ namespace Connecter.Teamwork
             get { return (HostedTeamworkWorkspaceUser)mTeamworkModuleState.ActiveUser; }
         }
 
-        public Task GetWorkspacesForUserAsync()
-        {
-            return GetWorkspacesForUserAsync(ActiveUser);
-        }
-
         public async Task<WorkspaceDataStoreInfo> GetWebCatalogDataStoreAsync(IHostedTeamworkWorkspace workspace)
         {
             DataStoreDto dataStore = await SendAsync(ActiveUser, token =>
@@ -324,7 +319,6 @@ namespace Connecter.Teamwork
             public string storage_account_name { get; set; }
             public string container_name { get; set; }
             public string bucket_name { get; set; }
-            public string region { get; set; }
             public AwsCredentialsDto aws_credentials { get; set; }
 
             public WorkspaceDataStoreInfo ToDataStoreInfo()
@@ -340,9 +334,9 @@ namespace Connecter.Teamwork
                     case WorkspaceDataStoreType.AzureBlobStore:
                         return WorkspaceDataStoreInfo.AzureBlobStore(new AzureBlobStorageData(access_token, storage_account_name, container_name));
                     case WorkspaceDataStoreType.GoogleObjectStore:
-                        return WorkspaceDataStoreInfo.GoogleObjectStorage(new GoogleObjectStorageData(access_token, bucket_name));
+                        return WorkspaceDataStoreInfo.GoogleObjectStorage(new GoogleObjectStorageData(bucket_name, access_token));
                     case WorkspaceDataStoreType.AmazonS3:
-                        return WorkspaceDataStoreInfo.AmazonS3(new AWSStorageData(bucket_name, region, aws_credentials?.ToCredentials()));
+                        return WorkspaceDataStoreInfo.AmazonS3(new AWSStorageData(bucket_name, aws_credentials?.ToCredentials()));
                     default:
                         throw new ConnecterAppApiException(string.Format("Unknown data store type '{0}' was returned from the server", type));
                 }
