@@ -11,8 +11,8 @@ namespace Connecter.WorkspaceBackup
 
 	/// <summary>
 	/// Names the backup files of a workspace in a backups directory and finds them again: each file
-	/// is "&lt;workspace name&gt;_backup_&lt;local time&gt;.zip", so backups of several workspaces can
-	/// share one directory and each is dated by its name.
+	/// is "&lt;workspace folder name&gt;_backup_&lt;local time&gt;.zip", so backups of several workspaces
+	/// can share one directory and each is dated by its name.
 	/// </summary>
 	internal class BackupStorage
 	{
@@ -66,8 +66,7 @@ namespace Connecter.WorkspaceBackup
 
 		private static string GetBackupFilePrefix(IFileSystemWorkspace workspace)
 		{
-			var invalidChars = Path.GetInvalidFileNameChars();
-			string name = new string(workspace.DisplayName.Select(c => invalidChars.Contains(c) ? '_' : c).ToArray());
+			string name = Path.GetFileName(workspace.WorkspacePath.FullPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
 			return name + BackupFileMarker;
 		}
 	}
