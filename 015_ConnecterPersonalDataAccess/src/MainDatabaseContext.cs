@@ -122,7 +122,7 @@ namespace Connecter.Personal.DataAccess
 
         public void Refresh(System.Data.Objects.RefreshMode refreshMode, IEnumerable entitiesToRefresh)
         {
-            ((IObjectContextAdapter)this).ObjectContext.Refresh(refreshMode, entitiesToRefresh);
+            ((IObjectContextAdapter)this).ObjectContext.Refresh((RefreshMode)refreshMode, entitiesToRefresh);
         }
 
         /// <summary>
@@ -131,12 +131,12 @@ namespace Connecter.Personal.DataAccess
         /// </summary>
         public IEnumerable<object> GetEntitiesWithState(System.Data.EntityState entityState)
         {
-            return this.ObjectStateManager.GetObjectStateEntries(entityState).Select(e => e.Entity).Where(e => e != null).ToArray();
+            return this.ObjectStateManager.GetObjectStateEntries((System.Data.Entity.EntityState)entityState).Select(e => e.Entity).Where(e => e != null).ToArray();
         }
 
         public void ChangeObjectState(object entity, System.Data.EntityState entityState)
         {
-            this.ObjectStateManager.ChangeObjectState(entity, entityState);
+            this.ObjectStateManager.ChangeObjectState(entity, (System.Data.Entity.EntityState)entityState);
         }
     }
 }

@@ -3,7 +3,6 @@ namespace Connecter.Personal.DataAccess
     using Connecter.DataAccess;
     using Connecter.IO;
     using Connecter.Model.Personal;
-    using Connecter.Utilities;
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
 

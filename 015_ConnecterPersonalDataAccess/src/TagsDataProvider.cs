@@ -5,7 +5,6 @@ using System.Data.Entity;
 using System.Linq;
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects;
-using Connecter.DataAccess.EF.Config;
 
 namespace Connecter.Personal.DataAccess
 {
