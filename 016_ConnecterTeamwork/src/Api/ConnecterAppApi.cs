@@ -180,7 +180,7 @@ namespace Connecter.Teamwork
                     .GetResponseAsync<List<WorkspaceInfo>>().ConfigureAwait(false) ?? new List<WorkspaceInfo>());
         }
 
-        public static Task<UserWorkspaceStatus> GetWorkspaceStatusAsync(HostedTeamworkWorkspaceUser user, HostedTeamworkWorkspace workspace)
+        public static Task<UserWorkspaceStatus> GetWorkspaceStatusAsync(HostedTeamworkWorkspaceUser user, IHostedTeamworkWorkspace workspace)
         {
             return SendAsync(user, token =>
                 Authorized(msWebRequestFactory.CreateGetRequest(Urls.GetWorkspaceStatusUrl(workspace.ID)), token)
