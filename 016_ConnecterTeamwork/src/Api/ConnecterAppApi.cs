@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using Connecter.Authentication;
+using Connecter.AzureAD;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.HostedWorkspace;
 using Newtonsoft.Json.Linq;
@@ -156,7 +157,7 @@ namespace Connecter.Teamwork
             {
                 return await sendAsync(accessToken).ConfigureAwait(false);
             }
-            catch (System.Net.WebException ex) when (ex.TryGetStatusCode() == System.Net.HttpStatusCode.Unauthorized)
+            catch (System.Net.WebException ex) when ((ex.Response as System.Net.HttpWebResponse)?.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
                 accessToken = (await GetAccountInfoAsync(user.Email, user.AuthenticationMethod).ConfigureAwait(false)).AccessToken;
                 return await sendAsync(accessToken).ConfigureAwait(false);

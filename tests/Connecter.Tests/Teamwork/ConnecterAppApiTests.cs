@@ -87,7 +87,7 @@ namespace Connecter.Tests.Teamwork
             await ConnecterAppApi.DeleteWorkspaceMessageAsync(user, 3, "m1");
 
             Assert.Equal(HostedWorkspaceStatus.Available, status.Status);
-            Assert.Equal(Permissions.Custom, status.Permissions);
+            Assert.Equal(Connecter.Teamwork.Permissions.Custom, status.Permissions);
             Assert.Equal(new[] { "a56b086c-7441-431c-b79a-5808971d8d99" }, status.CustomPermissions.Select(p => p.Guid));
             Assert.Equal(5, status.max_accounts);
             Assert.Equal("studio_db", status.Workspace.GetDatabaseName());
