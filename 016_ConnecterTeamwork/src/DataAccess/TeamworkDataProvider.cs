@@ -295,7 +295,7 @@ namespace Connecter.Teamwork.DataAccess
             }
             catch (Exception ex)
             {
-                throw new DatabaseNotFoundException(string.Format("Error while trying to communicate with {0}", mTeamworkManagementDatabaseFullPath), ex);
+                throw new global::Connecter.Workspace.Core.DatabaseNotFoundException(string.Format("Error while trying to communicate with {0}", mTeamworkManagementDatabaseFullPath), ex);
             }
         }
 

@@ -243,7 +243,7 @@ namespace Connecter.Teamwork.HostedWorkspace
         {
             if (mPermissions == Permissions.ReadWrite)
             {
-                this.Configuration = new HostedWorkspaceConfiguration(ActiveConnection.ID, WorkspaceAccessPermissions.Unrestricted);
+                this.Configuration = new HostedWorkspaceConfiguration(ActiveConnection.ID, WorkspaceAccessPermissions.ReadWrite);
             }
             else if (mPermissions == Permissions.Read)
             {
@@ -251,7 +251,7 @@ namespace Connecter.Teamwork.HostedWorkspace
             }
             else
             {
-                this.Configuration = new HostedWorkspaceConfiguration(ActiveConnection.ID, WorkspaceAccessPermissions.Restricted, mCustomPermissions.Select(p => p.Guid).ToArray());
+                this.Configuration = new HostedWorkspaceConfiguration(ActiveConnection.ID, WorkspaceAccessPermissions.Custom, mCustomPermissions.Select(p => p.Guid).ToArray());
             }
         }
 

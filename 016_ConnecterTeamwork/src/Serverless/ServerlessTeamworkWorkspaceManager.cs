@@ -218,29 +218,29 @@ namespace Connecter.Teamwork.Serverless
                 {
                     // Check first if the workspace is missing to avoid suffering a delay on the rest of the checks (related to loading and opening databases)
                     if (IsWorkspaceMissing((ServerlessTeamworkWorkspace) workspace))
-                        return ServerlessWorkspaceStatus.Missing;
+                        return ServerlessWorkspaceStatus.MissingFromFS;
                 }
                 catch (UnauthorizedAccessException e)
                 {
                     Log.Error(e, "Error while trying to check that workspace {0} is missing", workspacePath);
-                    return ServerlessWorkspaceStatus.AccessDenied;
+                    return ServerlessWorkspaceStatus.UnathorizedAccessToFolder;
                 }
 
                 try
                 {
                     if (!mWorkspaceUsersDataProvider.ExistsForApplication(workspacePath, mApplicationGUID))
-                        return ServerlessWorkspaceStatus.NotConnected;
+                        return ServerlessWorkspaceStatus.UserDoesntExist;
 
                     if (!mActiveConnectionDataProvider.HasAvailableUserSlots(workspacePath, mApplicationGUID))
-                        return ServerlessWorkspaceStatus.MaxUsersCountReached;
+                        return ServerlessWorkspaceStatus.MaxUsersLimitReached;
                 }
                 catch (Exception exception)
                 {
                     Log.Error(exception, "Error while trying to read workspace metadata for {0}", workspacePath);
-                    return ServerlessWorkspaceStatus.Invalid;
+                    return ServerlessWorkspaceStatus.Corrupted;
                 }
                 
-                return ServerlessWorkspaceStatus.Valid;
+                return ServerlessWorkspaceStatus.Available;
             }
         }
 

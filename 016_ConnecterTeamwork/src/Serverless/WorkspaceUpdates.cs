@@ -1,4 +1,5 @@
 using Connecter.DataAccess;
+using Connecter.Teamwork.Serverless.DataAccess;
 using System.Collections.Generic;
 
 namespace Connecter.Teamwork.Serverless
