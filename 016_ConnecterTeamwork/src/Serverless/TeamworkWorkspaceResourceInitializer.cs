@@ -4,6 +4,7 @@ namespace Connecter.Teamwork.Serverless
 {
     using DataAccess;
     using IO;
+    using sybelio.IO;
 
     /// <summary>
     /// Class TeamworkWorkspaceResourceInitializer.
