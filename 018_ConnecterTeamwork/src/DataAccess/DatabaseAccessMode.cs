@@ -1,7 +1,6 @@
 using System.Data.Entity;
 using Connecter.DataAccess;
 using System.ComponentModel.Composition;
-using Connecter.DataAccess.PlatformImpl;
 
 namespace Connecter.Teamwork.DataAccess
 {

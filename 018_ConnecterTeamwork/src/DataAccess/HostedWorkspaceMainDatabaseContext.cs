@@ -8,7 +8,6 @@ using Connecter.Cryptography;
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.DataAccess.HostedWorkspace;
-using Connecter.Teamwork.Model.BusinessObjects;
 
 namespace Connecter.Teamwork.DataAccess
 {

@@ -1,8 +1,6 @@
 using System.ComponentModel.Composition;
 using Connecter.DataAccess;
-using Connecter.DataAccess.PlatformAbstractions;
 using Connecter.Model;
-using Connecter.Teamwork.Azure;
 
 namespace Connecter.Teamwork.DataAccess
 {

@@ -9,7 +9,6 @@ namespace Connecter.Teamwork.DataAccess
     using System.Windows.Media.Imaging;
     using Connecter.Cryptography;
     using Connecter.DataAccess;
-    using Connecter.DataAccess.HostedWorkspace;
     using Connecter.DataAccess.Items;
     using Connecter.IO;
     using Connecter.Model;

@@ -5,7 +5,6 @@ using System.Data.Entity.ModelConfiguration;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.DataAccess;
-using sybelio.Ioc;
 
 namespace Connecter.Teamwork.DataAccess
 {

@@ -1,4 +1,3 @@
-using Connecter.DataAccess.PlatformAbstractions;
 
 namespace Connecter.Teamwork.DataAccess
 {

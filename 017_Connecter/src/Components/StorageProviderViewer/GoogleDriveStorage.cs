@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Connecter.Compression;
 using Connecter.IO;
 using Connecter.Teamwork.Components.VersionControlSystem.Google.Drive;
-using Connecter.Teamwork.Models;
 
 namespace Connecter.Components.StorageProviderViewer {
     /// <summary>

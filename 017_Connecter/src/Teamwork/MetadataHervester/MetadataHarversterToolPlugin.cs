@@ -9,7 +9,6 @@ namespace Connecter.Teamwork.MetadataHervester
     using System.Threading.Tasks;
     using System.Windows.Media.Imaging;
     using Connecter;
-    using Connecter.Ex;
     using Connecter.Extensibility;
     using Connecter.IO;
     using Connecter.Model;

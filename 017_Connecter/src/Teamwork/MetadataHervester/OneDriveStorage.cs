@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using Connecter.Teamwork.Components.VersionControlSystem.OneDrive;
-using Connecter.Preview;
 using Connecter.IO;
 
 namespace Connecter.Teamwork.MetadataHervester

@@ -1,13 +1,10 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
-using Connecter.DataAccessObjects;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Repositories;
-using Connecter.UserInteraction;
-using Connecter.UserInteraction.Jobs;
 using sybelio.IO;
 
 namespace Connecter.Teamwork.Repositories

@@ -1,7 +1,5 @@
 using Connecter.Components.Feedback;
 using Connecter.DataAccess;
-using Connecter.DataAccess.Exceptions;
-using Connecter.Exceptions;
 using Connecter.IO;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,6 @@ using Connecter.Cryptography;
 using Connecter.Model;
 using Connecter.DataAccess;
 using sybelio;
-using sybelio.Services;
 
 namespace Connecter.Teamwork.DataAccess.HostedWorkspace
 {

@@ -7,7 +7,6 @@ using System.Linq;
 using Connecter.Components.Feedback;
 using Connecter.DataAccess;
 using Connecter.IO;
-using Connecter.Teamwork.DataAccess.Properties;
 
 #endregion
 

@@ -12,13 +12,7 @@ using Connecter.DataAccess;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.DataAccess;
 using Connecter.Model.Items;
-using Connecter.Teamwork.Events;
-using Connecter.Teamwork.DomainEvents.Items;
-using Connecter.Model.Services;
-using Connecter.Teamwork.Services;
-using Connecter.Teamwork.Workspace.Services;
 using sybelio.IO;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem

@@ -2,11 +2,8 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     using Connecter.IO;
     using Connecter.Model.Items;
-    using Connecter.Packaging;
-    using Connecter.Teamwork.Model.Paths;
     using sybelio;
     using sybelio.Diagnostics;
-    using sybelio.Exceptions;
     using sybelio.IO;
     using System;
     using System.Threading;

@@ -1,8 +1,6 @@
 using System;
 using Connecter.Cryptography;
-using Connecter.Extensions;
 using Connecter.Model.Items;
-using Connecter.Storage;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {

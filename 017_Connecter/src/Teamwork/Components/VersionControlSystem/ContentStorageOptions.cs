@@ -1,6 +1,5 @@
 using Connecter.Cryptography;
 using Connecter.Model.Items;
-using Connecter.Storage.StoragePath;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.Model.Items;
-using Connecter.Storage.Api;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Model.Items;
-using Connecter.Storage.Api;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {

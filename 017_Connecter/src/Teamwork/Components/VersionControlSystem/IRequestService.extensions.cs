@@ -1,6 +1,4 @@
-using sybelio.api.Rest.Async.Mvp.Views;
 using sybelio.api.Rest.Data;
-using sybelio.api.Rest.Response;
 using sybelio.api.Rest.Utility;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Model.Items;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Users;
 using Connecter.IO;
 using System;
 

@@ -1,4 +1,3 @@
-using Connecter.Storage.Api;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {

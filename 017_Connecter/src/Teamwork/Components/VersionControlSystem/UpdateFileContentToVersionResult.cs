@@ -1,4 +1,3 @@
-using Connecter.Model.Entities;
 using Connecter.Model.Items;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem

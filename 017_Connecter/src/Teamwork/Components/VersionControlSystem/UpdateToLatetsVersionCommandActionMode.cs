@@ -1,4 +1,3 @@
-using Connecter.Model.Commands.Descriptions;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {

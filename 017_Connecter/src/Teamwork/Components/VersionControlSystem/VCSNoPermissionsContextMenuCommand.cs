@@ -1,4 +1,3 @@
-using Connecter.Exceptions;
 using Connecter.Model;
 using Connecter.Model.Items;
 using Connecter.Model.Repositories;

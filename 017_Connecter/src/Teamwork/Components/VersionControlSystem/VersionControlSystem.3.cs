@@ -2,13 +2,9 @@ using Connecter.DataAccess;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
-using Connecter.Processes;
 using Connecter.Serialization;
 using Connecter.Threading;
-using Sybelio.Composition;
 using Sybelio.FileFormats.Substance;
-using Sybelio.FileFormats.Substance.Json;
-using Sybelio.FileFormats.Visualisation;
 using Sybelio.Graphics;
 using Newtonsoft.Json;
 using System;
@@ -19,8 +15,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Sybelio.Data;
-using Sybelio.Data.BinaryStreams;
 using sybelio;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem

@@ -1,10 +1,7 @@
-using Connecter.Dispatching;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.IO;
 using Connecter.Model.Items;
-using Connecter.Model.VersionControlSystem;
 using Connecter.Services;
 using System;
 using System.Collections.Generic;

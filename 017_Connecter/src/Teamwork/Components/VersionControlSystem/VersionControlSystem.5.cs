@@ -6,7 +6,6 @@ using Connecter.Model.Items;
 using Connecter.Cryptography;
 using System.ComponentModel.Composition;
 using Connecter.DataAccess;
-using Connecter.DataAccess.Domain;
 using Connecter.Model.BusinessObjects;
 using Connecter.IO;
 using Connecter.Model;

@@ -1,4 +1,3 @@
-using Connecter.IntegrationEvents;
 using System;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using Connecter.Teamwork.Components.VersionControlSystem.Dropbox;
 using System;
-using Connecter.Serializers;
+using static Connecter.Serializers;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.Components.VersionControlSystem.Dropbox;
-using Connecter.Serializers;
+using static Connecter.Serializers;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {

@@ -5,7 +5,7 @@ using System.Windows.Media.Imaging;
 using Connecter.Teamwork.Components.VersionControlSystem.Dropbox;
 using System;
 using System.Collections.Generic;
-using Connecter.Serializers;
+using static Connecter.Serializers;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {

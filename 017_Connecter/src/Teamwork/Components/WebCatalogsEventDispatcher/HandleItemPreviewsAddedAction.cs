@@ -1,7 +1,6 @@
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {
 	using Connecter;
-	using Connecter.Componenets.WebCatalogsEventDispatcher;
 	using Connecter.Components.WebCatalogsEventsDispatcher;
 	using Connecter.IO;
 	using Connecter.Model;

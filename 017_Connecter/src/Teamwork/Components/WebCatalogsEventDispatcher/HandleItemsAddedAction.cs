@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Connecter.Common.Extensions;
 using Connecter.Components.WebCatalogsEventsDispatcher;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.WebCatalogs.Contract.Events;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {

@@ -1,5 +1,4 @@
 using sybelio;
-using sybelio.components;
 
 using System.Threading.Tasks;
 

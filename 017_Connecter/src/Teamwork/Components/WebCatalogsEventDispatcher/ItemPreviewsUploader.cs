@@ -136,7 +136,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                 }
 
                 var generatePreviewMetadataResult = mPreviewMetadataGenerator.GenerateMetadata(item.NativePreview);
-                if (generatePreviewMetadataResult.ImageStatus == PreviewImageStatus.Available)
+                if (generatePreviewMetadataResult.ImageStatus == PreviewImageStatus.Found)
                 {
                     metadata = generatePreviewMetadataResult.ImageMetadata;
                 }
@@ -177,7 +177,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                 var generateMetadataResult = mPreviewMetadataGenerator.GenerateMetadata(customImagePreview);
                 // Metadata generation doubles as the availability check; an image it cannot read
                 // is never sent through UploadCustomPreviewAsync.
-                if (generateMetadataResult.ImageStatus == PreviewImageStatus.Available)
+                if (generateMetadataResult.ImageStatus == PreviewImageStatus.Found)
                 {
                     var metadata = generateMetadataResult.ImageMetadata;
                     var customResult = await UploadCustomPreviewAsync(

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Serializers;
+using static Connecter.Serializers;
 using sybelio.IO;
 using Connecter.ImageProcessing;
 

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 using Connecter.Model.BusinessObjects;
 
-using Connecter.Serializers;
+using static Connecter.Serializers;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {

@@ -2,14 +2,9 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Threading.Tasks;
-using Connecter.ChangesProcessing;
-using Connecter.Common.Logging;
 using Connecter.Components.WebCatalogsEventsDispatcher;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.Infrastructure;
-using Connecter.Teamwork.Main;
-using Version5.Connecter.Model.Utility;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {

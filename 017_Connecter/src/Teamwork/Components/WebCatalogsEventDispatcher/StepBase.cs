@@ -1,8 +1,5 @@
 using Connecter.Components.WebCatalogsEventsDispatcher;
-using Connecter.Exceptions;
-using Connecter.Teamwork.Components.TeamworkLogger;
 using Connecter.Teamwork.Components.WebCatalogsEventDispatcher;
-using Connecter.WebCatalogs;
 using sybelio;
 using sybelio.Diagnostics;
 using System;

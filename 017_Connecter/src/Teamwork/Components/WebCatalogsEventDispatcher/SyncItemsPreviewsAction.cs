@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Connecter.Extensibility;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Teamwork.Models;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {

@@ -7,7 +7,6 @@ using Connecter.Model;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {
-	using BusinessObjects;
 
 	/// <summary>
 	/// Uploads an item's previews, then sends the web catalog one update event for the previews

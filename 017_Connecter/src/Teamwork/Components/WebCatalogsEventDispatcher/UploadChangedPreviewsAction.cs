@@ -143,7 +143,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
     {
       var generateMetadataResult = mPreviewMetadataGenerator.GenerateMetadata(customPreview);
 
-      if (generateMetadataResult.ImageStatus == PreviewImageStatus.Ok)
+      if (generateMetadataResult.ImageStatus == PreviewImageStatus.Found)
       {
         var currentMetadata = generateMetadataResult.ImageMetadata;
         var metadata = await mPreviewsStorage

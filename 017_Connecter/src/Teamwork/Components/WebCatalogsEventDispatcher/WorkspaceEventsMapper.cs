@@ -8,7 +8,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using sybelio.IO;
-using Connecter.Teamwork.Models;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Connecter.IO;
-using Connecter.Serializers;
+using static Connecter.Serializers;
 using Connecter;
 using sybelio.IO;
 using Connecter.Model.BusinessObjects;

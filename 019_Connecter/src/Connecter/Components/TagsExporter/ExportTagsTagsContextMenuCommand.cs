@@ -1,5 +1,4 @@
 using Connecter.Model;
-using Connecter.Model.DragDrop;
 using Connecter.Model.Navigation;
 using Connecter.Model.Tags;
 using Connecter.Services;

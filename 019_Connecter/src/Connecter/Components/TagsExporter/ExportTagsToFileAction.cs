@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Model.DragDrop;
 using Connecter.Model.Tags;
 using sybelio.Diagnostics;
 using sybelio.IO;

@@ -3,7 +3,6 @@ using System.Collections.Immutable;
 using System.IO;
 using System.Threading.Tasks;
 using Connecter.Compression;
-using Connecter.HttpClientExtensions;
 using sybelio.api.Rest.Web;
 using sybelio.api.Rest.Web.XML;
 

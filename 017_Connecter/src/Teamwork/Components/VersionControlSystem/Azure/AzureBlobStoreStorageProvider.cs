@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Connecter.Compression;
 using Connecter.Cryptography;
 using Connecter.Model.Items;
-using Connecter.Storage.StoragePath;
 using Connecter.Teamwork.Components.VersionControlSystem;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.Azure

@@ -1,5 +1,4 @@
 using Connecter.Cryptography;
-using Connecter.Cryptography.Encryptors;
 namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
 {
 	internal class DropboxStorageProviderSettings

@@ -1,4 +1,3 @@
-using Connecter.Teamwork.Models.Items;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
 {

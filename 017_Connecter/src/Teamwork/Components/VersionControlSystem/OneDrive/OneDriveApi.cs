@@ -7,9 +7,7 @@ using Connecter.Authentication;
 using Connecter.AzureAD;
 using Connecter.Compression;
 using sybelio.api.Rest.Web;
-using Connecter.JSON;
 using sybelio.api.Rest.Web.JSON;
-using Connecter.Teamwork.OneDrive.Requests;
 using Microsoft.Samples.OneDriveExplorerCS.Models;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive

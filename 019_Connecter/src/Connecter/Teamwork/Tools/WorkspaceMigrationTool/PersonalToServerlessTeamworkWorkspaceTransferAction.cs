@@ -1,9 +1,6 @@
 using System;
 using System.IO;
-using Connecter.CategoryProperties;
 using Connecter.DataAccess;
-using Connecter.EntityProperties;
-using Connecter.HierarchyProperties;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Connecter.DataAccess;
-using Connecter.EntityProperties;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Connecter.Api.Common.Models;
 using Connecter.Teamwork.Components;
-using Connecter.Teamwork.Components.VersionControlSystem.Google.RequestServices;
 using sybelio.api.Rest.Web;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorage

@@ -1,0 +1,22 @@
+namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
+{
+    /// <summary>
+    /// Where one preview's files lie in a web catalog storage: its folder, and the thumbnail,
+    /// full-size image and metadata.json in it.
+    /// </summary>
+    internal class PreviewPaths
+    {
+        public string RootFolderPath { get; private set; }
+        public string ThumbnailPath { get; private set; }
+        public string FullSizePath { get; private set; }
+        public string MetadataFilePath { get; private set; }
+
+        public PreviewPaths(string rootFolderPath, string thumbnailPath, string fullSizePath, string metadataFilePath)
+        {
+            RootFolderPath = rootFolderPath;
+            ThumbnailPath = thumbnailPath;
+            FullSizePath = fullSizePath;
+            MetadataFilePath = metadataFilePath;
+        }
+    }
+}
