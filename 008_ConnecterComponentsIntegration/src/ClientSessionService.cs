@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Components.Integration;
-using Connecter.Components.IntegrationImplementation;
 using Connecter.Extensibility;
 using Connecter.Integration;
 using Connecter.IO;

@@ -1,7 +1,6 @@
 using Connecter.Diagnostics;
 using Connecter.Extensibility;
 using Connecter.IO;
-using Connecter.Process;
 using Connecter.Threading;
 using System;
 using System.Threading;

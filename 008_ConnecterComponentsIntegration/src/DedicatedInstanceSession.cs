@@ -8,7 +8,6 @@ using Connecter.Extensibility;
 using Connecter.IO;
 using Connecter.IPC;
 using Connecter.Threading;
-using Connecter.Utilities;
 using Newtonsoft.Json;
 using sybelio.Diagnostics;
 using Timer = System.Timers.Timer;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Connecter.Common.Contracts.BusinessObjects;
 using Connecter.Integration;
 using Connecter.IO;
 

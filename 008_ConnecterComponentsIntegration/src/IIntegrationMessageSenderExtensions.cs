@@ -1,4 +1,3 @@
-using Connecter.Exceptions;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -1,5 +1,4 @@
 using System.IO;
-using Connecter.Models;
 
 namespace Connecter.Components.Integration
 {

@@ -1,11 +1,7 @@
 using System.Collections.Immutable;
 using System.ComponentModel.Composition;
-using Connecter.Applications;
-using Connecter.Common.IPC.Api;
 using Connecter.Integration;
-using Connecter.Integration.Infrastructure.Messages;
 using Connecter.Model;
-using SybeLio.Applications;
 
 namespace Connecter.Components.Integration
 {

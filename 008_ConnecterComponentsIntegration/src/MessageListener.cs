@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.IPC;
 using Connecter.Integration;
-using Connecter.Models;
-using Connecter.Models.Validation;
 using sybelio;
 using sybelio.Diagnostics;
 using sybelio.IO;

@@ -1,5 +1,4 @@
 using System;
-using Connecter.Instances;
 
 namespace Connecter.Components.Integration
 {

@@ -1,4 +1,3 @@
-using Connecter.Common.Contracts;
 using Connecter.IO;
 
 namespace Connecter.Components.AutoAssignPreviews

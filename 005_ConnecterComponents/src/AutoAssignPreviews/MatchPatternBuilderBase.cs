@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Connecter.Common.Extensions;
 
 namespace Connecter.Components.AutoAssignPreviews
 {

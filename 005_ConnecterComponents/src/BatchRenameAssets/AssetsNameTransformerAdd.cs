@@ -33,10 +33,10 @@ namespace Connecter.Components.BatchRenameAssets
             int insertPosition = 0;
             switch (batchRenameAssetsSettings.InsertTransformationAtOption)
             {                
-                case (InsertAtOptions.AtPosition):
+                case (InsertAtOptions.Position):
                     insertPosition = batchRenameAssetsSettings.InsertTransformationAtPosition;                    
                     break;
-                case (InsertAtOptions.AfterString):
+                case (InsertAtOptions.Before):
                     if (batchRenameAssetsSettings.InsertTransformationBeforeString.IsNullOrEmpty())
                         insertPosition = -1; // non-existing gerbage value so CanApplyTransformation will return false.
                     else
@@ -47,7 +47,7 @@ namespace Connecter.Components.BatchRenameAssets
             // Backward positions count from the end. For "model" (5 characters) and position 2,
             // text is inserted at 5 - 2 = 3: "mod" + text + "el". A -1 from the search becomes
             // Length + 1, which is still rejected.
-            if(batchRenameAssetsSettings.InsertTransformationDirection == Direction.Backward)
+            if(batchRenameAssetsSettings.InsertTransformationDirection == Direction.RightToLeft)
                 insertPosition = (fileName.Length - insertPosition);
 
             return insertPosition;

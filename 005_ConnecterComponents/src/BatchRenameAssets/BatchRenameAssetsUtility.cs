@@ -15,10 +15,10 @@ namespace Connecter.Components.BatchRenameAssets
             int startIndex = 0;
             switch (direction) 
             {                
-                case Direction.Forward:
+                case Direction.LeftToRight:
                     startIndex = fileName.IndexOf(stringToFind);
                     break;
-                case Direction.Backward:
+                case Direction.RightToLeft:
                     var reversedFileName = fileName.Reverse();
                     var reversedStringToFind = stringToFind.Reverse();
                     startIndex = reversedFileName.IndexOf(reversedStringToFind);

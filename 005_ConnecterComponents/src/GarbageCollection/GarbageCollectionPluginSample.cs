@@ -2,7 +2,6 @@ using System;
 
 using Connecter;
 using Connecter.Extensibility;
-using Connecter.Interfaces;
 using System.ComponentModel.Composition;
 using Connecter.Components;
 using Connecter.Model.BusinessObjects;

@@ -1,5 +1,4 @@
 using Connecter.IO;
-using sybelio.Graphics.AssimpNet;
 using System;
 
 namespace Connecter.Components.GeneratePreviewsWithStudios

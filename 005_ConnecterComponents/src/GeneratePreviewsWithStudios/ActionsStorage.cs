@@ -1,7 +1,6 @@
 using Connecter.Components;
 using Connecter.IO;
 using Connecter.Threading;
-using Connecter.Extensions;
 using Connecter.Teamwork;
 using sybelio.IO;
 using System;

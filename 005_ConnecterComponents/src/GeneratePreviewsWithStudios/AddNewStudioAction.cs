@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Model.BusinessObjects.Graphics.PreviewRenderers.Studios;
 using sybelio.IO;
 
 namespace Connecter.Components.GeneratePreviewsWithStudios

@@ -5,7 +5,6 @@ using Connecter.IO;
 using Connecter.Web;
 using Newtonsoft.Json;
 using sybelio.IO;
-using Connecter.Components.Library.Repositories;
 using Connecter.Common;
 
 namespace Connecter.Components.GeneratePreviewsWithStudios

@@ -1,7 +1,6 @@
 using System;
 using sybelio.IO;
 using System.Linq;
-using Connecter.Models;
 using System.Threading;
 using sybelio;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Threading.Tasks;
 using Connecter.DataAccess;
 using sybelio.Diagnostics;
 using Connecter.Teamwork;
-using Connecter.Extensions;
 using Connecter.Components.Properties;
 
 namespace Connecter.Components.GeneratePreviewsWithStudios

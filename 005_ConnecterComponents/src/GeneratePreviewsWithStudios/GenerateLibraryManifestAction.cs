@@ -1,6 +1,4 @@
 using Connecter.IO;
-using Connecter.Library;
-using Connecter.Models.Contract;
 using sybelio.IO;
 using Newtonsoft.Json;
 using System;

@@ -1,7 +1,6 @@
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
-using Connecter.Preferences.BusinessObjects;
 using sybelio.IO;
 using System;
 using System.Collections.Generic;

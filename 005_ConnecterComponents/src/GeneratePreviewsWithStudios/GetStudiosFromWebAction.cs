@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Connecter.IO;
-using Connecter.Models.Contract;
 using Connecter.Web;
 using Newtonsoft.Json;
 using System.Threading;

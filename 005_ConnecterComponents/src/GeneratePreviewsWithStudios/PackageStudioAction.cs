@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
-using sybelio.Extensions;
 using sybelio.IO;
 using Connecter;
 using FileStorage = sybelio.IO;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Connecter.IO;
-using sybelio.Content;
 using sybelio.Diagnostics;
 using sybelio.IO;
 

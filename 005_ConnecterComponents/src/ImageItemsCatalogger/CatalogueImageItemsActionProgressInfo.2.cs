@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Model.Extensions;
 using Connecter.Model.BusinessObjects;
 
 namespace Connecter.Components.ImageItemsCatalogger

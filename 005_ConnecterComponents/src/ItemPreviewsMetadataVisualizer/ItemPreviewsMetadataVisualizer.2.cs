@@ -3,23 +3,13 @@ using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Connecter.Common.Extensibility;
-using Connecter.Common.Metadata;
-using Connecter.Components.ThumbnailsCataloging;
-using Connecter.Components.ThumbnailsViewer;
 using Connecter.Extensibility;
 using Connecter.IO;
-using Connecter.Metadata;
 using Connecter.Model;
 using sybelio.Diagnostics;
-using sybelio.Graphics;
-using sybelio.Graphics.ImageProcessing;
-using sybelio.Media.Imaging;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using sybelio.IO;
-using sybelio.IO.FileSystemExtensions;
-using sybelio.UI;
 
 namespace Connecter.Components.ItemPreviewsMetadataVisualizer
 {

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Connecter.Components.Scene.SceneActions;
 using Connecter.Input;
 using Sybelio.Graphics;
 

@@ -3,7 +3,6 @@ using Connecter.Model;
 using Connecter.Components.ModelsVisualizer.PBR;
 using Connecter.Components.ModelsVisualizer.Substance;
 using Connecter.IO;
-using Sybelio.Contracts;
 using Sybelio.FileFormats.Images.HDR;
 using Sybelio.FileFormats.Substance;
 using Sybelio.Graphics;

@@ -5,7 +5,6 @@ using OpenTK;
 using System.Drawing;
 using System.Windows.Media.Imaging;
 using Sybelio.Graphics;
-using Sybelio.Graphics.PBR;
 
 namespace Connecter.Components.ModelsVisualizer
 {                                        

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using OpenTK;
-using Connecter.Components.Scene.SceneActions.ViewAction.Rendering;
 
 namespace Connecter.Components.ModelsVisualizer
 {

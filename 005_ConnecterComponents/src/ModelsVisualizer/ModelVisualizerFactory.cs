@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using sybelio.IO;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Models.Services;
 using Connecter.Services;
 
 namespace Connecter.Components.ModelsVisualizer

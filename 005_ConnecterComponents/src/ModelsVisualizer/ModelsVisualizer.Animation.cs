@@ -1,5 +1,3 @@
-using Connecter.Models.Contract.Animations;
-using Connecter.Models.Contract.Models;
 
 namespace Connecter.Components.ModelsVisualizer
 {

@@ -1,7 +1,5 @@
 using Connecter.Common;
-using Connecter.Common.Contracts;
 using Connecter.IO;
-using Connecter.Models;
 using Sybelio.FileFormats.Images.HDR;
 using System.IO;
 using System.Threading.Tasks;

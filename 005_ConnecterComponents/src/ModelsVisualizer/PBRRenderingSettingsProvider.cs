@@ -1,5 +1,4 @@
 using Connecter.Common;
-using Connecter.Common.Contracts;
 using Connecter.IO;
 using System;
 using System.Windows.Media;

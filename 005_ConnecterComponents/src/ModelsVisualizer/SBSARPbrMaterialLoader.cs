@@ -1,6 +1,5 @@
 using Connecter.IO;
 using Sybelio.FileFormats.Substance;
-using Sybelio.FileFormats.Substance.Data.Runtime;
 using Sybelio.Graphics;
 using Sybelio.OpenGL.PBR;
 using OpenTK.Graphics.OpenGL;

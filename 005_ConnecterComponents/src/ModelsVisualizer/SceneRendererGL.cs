@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using Assimp;
-using Connecter.Common.Extensions;
 using Sybelio.Graphics;
 using Sybelio.OpenGL;
 using Sybelio.OpenGL.Shapes;

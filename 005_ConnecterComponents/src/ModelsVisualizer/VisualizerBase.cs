@@ -10,7 +10,6 @@ using Connecter.Services;
 using Sybelio.Graphics;
 using System.Drawing;
 using sybelio;
-using Connecter.Properties;
 
 namespace Connecter.Components.ModelsVisualizer
 {

@@ -2,7 +2,6 @@ using Connecter.Extensibility;
 using Connecter.Input;
 using Connecter.Messaging;
 using Connecter.Services;
-using Connecter.Utils;
 using sybelio.Diagnostics;
 using System;
 using System.ComponentModel.Composition;

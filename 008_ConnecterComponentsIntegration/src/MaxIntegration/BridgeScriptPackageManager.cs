@@ -1,7 +1,6 @@
 using Connecter.Diagnostics;
 using Connecter.IO;
 using Connecter.Integration.Properties;
-using Connecter.Models.Contract;
 using sybelio.Diagnostics;
 using sybelio.IO;
 using System;

@@ -1,4 +1,3 @@
-using Connecter.Models.Contract;
 
 namespace Connecter.Components.Integration.MaxIntegration
 {

@@ -2,16 +2,13 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading.Tasks;
-using Connecter.Components.Integration.Handlers;
 using Connecter.Integration;
 using Connecter.IO;
-using Connecter.Messages;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Integration;
 using Connecter.Services;
 using sybelio.IO;
-using sybelio.Rx;
 using Log = sybelio.Diagnostics.Log;
 
 namespace Connecter.Components.Integration.MessageHandlers

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Connecter.Integration;
 using Connecter.Model;
-using SybeLio.Applications;
 using Connecter.Model.BusinessObjects;
 
 namespace Connecter.Components.Integration.MessageHandlers

@@ -2,7 +2,6 @@ using System;
 using Connecter.Integration;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
-using Connecter.Integration.Infrastructure.Messages;
 
 namespace Connecter.Components.Integration.MessageHandlers
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Connecter.Clients;
 using Connecter.Integration;
 using Connecter.Model;
 using sybelio.Diagnostics;

@@ -4,8 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using sybelio.Diagnostics;
-using Connecter.Common.Integration.Protocol;
-using Connecter.Common.Integration.Protocol.Model;
 using Connecter.Integration;
 using Connecter.Model;
 

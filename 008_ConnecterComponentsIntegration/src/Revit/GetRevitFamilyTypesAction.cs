@@ -1,4 +1,3 @@
-using Connecter.Common.Contracts;
 using Connecter.DataAccess;
 using Connecter.IO;
 using Connecter.Model;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Connecter.Extensibility;
 using Connecter.Extensibility.Integration;
 using Connecter.Services;
-using Connecter.Services.Infrastructure;
 using sybelio.Diagnostics;
 
 namespace Connecter.Components.Integration.Revit

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
-using Connecter.Extensions;
 using Connecter.IO;
-using sybelio.Framework.Contracts.Environment;
 using sybelio.IO;
 
 namespace Connecter.Components.Integration.Revit

@@ -1,17 +1,10 @@
-using Connecter.Exceptions;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Model.Contract;
-using Connecter.Revit;
-using Connecter.Tcp.Client;
-using Connecter.Tcp.Client.Interfaces;
-using Connecter.Tcp.Common.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Connecter.Tcp.Common.Service.Interfaces;
 using Connecter.Integration;
 using Connecter.Components.Integration;
 

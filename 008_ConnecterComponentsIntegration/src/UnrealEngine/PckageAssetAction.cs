@@ -1,10 +1,8 @@
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Models.Integration;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Integration;
 using Connecter.Services;
-using Connecter.System.Dispatcher;
 using System;
 using System.Collections.Generic;
 using System.IO;

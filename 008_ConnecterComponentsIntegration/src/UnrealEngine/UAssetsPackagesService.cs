@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.IO.Compression;
-using Connecter.Common.Extensions;
 using Connecter.IO;
 using Connecter.Model.Items;
 

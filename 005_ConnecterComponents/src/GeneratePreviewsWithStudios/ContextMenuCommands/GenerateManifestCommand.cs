@@ -1,5 +1,4 @@
 using System;
-using sybelio.Content;
 using sybelio.Diagnostics;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;

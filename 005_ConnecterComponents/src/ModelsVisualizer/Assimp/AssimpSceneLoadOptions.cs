@@ -1,10 +1,7 @@
 using Assimp;
 using Connecter.IO;
-using Connecter.Common.Contracts;
 using Sybelio.FileFormats.Substance;
-using Sybelio.FileFormats.Substance.InternalDataModel;
 using Sybelio.Graphics;
-using Sybelio.Graphics.Substance;
 using Sybelio.OpenGL;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;

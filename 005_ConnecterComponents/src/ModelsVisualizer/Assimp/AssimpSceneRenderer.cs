@@ -11,7 +11,6 @@ using Connecter.Model;
 using Connecter.Services;
 using Connecter.IO;
 using System.Drawing;
-using Sybelio.Graphics.ModelRenderer;
 using PixelFormat = System.Windows.Media.PixelFormat;
 using System.Windows;
 using System.Threading;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Connecter.Components.Shader;
 using Assimp;
 using Sybelio.OpenGL;
 using OpenTK.Graphics.OpenGL;

@@ -1,5 +1,4 @@
 using Connecter.Components.ModelsVisualizer.PBR;
-using Connecter.Components.ModelsVisualizer.Utils;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Services;

@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using sybelio;
 using sybelio.IO;
 using Connecter.Model;
-using Connecter.Models.Services;
 using Connecter.Services;
 
 namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer

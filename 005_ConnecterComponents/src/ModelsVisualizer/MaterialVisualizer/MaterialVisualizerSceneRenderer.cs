@@ -7,7 +7,6 @@ using Sybelio.OpenGL;
 using Sybelio.OpenGL.PBR;
 using OpenTK.Graphics.OpenGL;
 using Connecter.Model;
-using Connecter.Models.Services;
 using Connecter.Services;
 using Connecter.Components.ModelsVisualizer.PBR;
 

@@ -1,5 +1,4 @@
 using System;
-using Sybelio.Graphics.Cameras;
 using Sybelio.OpenGL;
 using Sybelio.OpenGL.PBR;
 using Sybelio.OpenGL.Shapes;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Components;
-using Connecter.Common.Contracts;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Services;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Windows.Media.Imaging;
-using Connecter.Components.OpenGL;
 using Sybelio.Graphics;
 using Sybelio.OpenGL;
 using Sybelio.OpenGL.PBR;

@@ -2,8 +2,6 @@ using Connecter.Components.ModelsVisualizer.Assimp;
 using Connecter.Components.ModelsVisualizer.Gltf;
 using Connecter.Model;
 using sybelio.IO;
-using Sybelio.OpenGL.Cameras;
-using Sybelio.OpenGL.Lighting;
 using Sybelio.OpenGL.PBR;
 using Sybelio.OpenGL.Shapes;
 using System;

@@ -1,6 +1,4 @@
 using Sybelio.Graphics;
-using Sybelio.Graphics.Cameras;
-using Sybelio.Graphics.Lights;
 
 namespace Connecter.Components.ModelsVisualizer.PBR
 {

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Components.ModelsVisualizer.PBR;
 using Connecter.IO;
-using Connecter.Components.SBSTools;
 using Sybelio.FileFormats.Images;
 using Sybelio.FileFormats.Substance;
 using Sybelio.OpenGL;

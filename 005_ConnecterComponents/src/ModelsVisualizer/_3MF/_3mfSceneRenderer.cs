@@ -6,8 +6,6 @@ using System.Windows.Media.Imaging;
 using Connecter.Model;
 using Connecter.Services;
 using Connecter.IO;
-using Connecter.UI.Controls;
-using Connecter.UI.Models;
 using sybelio.IO;
 
 namespace Connecter.Components.ModelsVisualizer._3MF
