@@ -84,7 +84,7 @@ namespace Connecter.Components.Integration
                 Log.Warn(errorMessage);
                 // The result list is never empty: a message no handler accepts still yields one
                 // error result.
-                result.Add(Connecter.Integration.HandleMessageResult.WithResponse(new ErrorResponse(ErrorCode.NoAppropriateHandlers, errorMessage)));
+                result.Add(Connecter.Integration.HandleMessageResult.WithResponse(new ErrorResponse(CommonErrorCodes.HandlerNotFound, errorMessage)));
             }
             else
             {

@@ -29,7 +29,7 @@ namespace Connecter.Components.Integration
             mBackgroundProcessReporter = new BackgroundProcessReporter(
                 "Integration Manager",
                 "Provides integration with external application",
-                BackgroundProcessStartupType.Automatically);
+                BackgroundProcessStartupType.Automatic);
 
             mMessageDispathcer = new MessageDispatcher(messageHandlers);
             mMessageDispathcer.Progress += this.OnProgressEventHandler;
@@ -77,7 +77,7 @@ namespace Connecter.Components.Integration
 
             //Clear status
             mBackgroundProcessReporter.UpdateMessageWithDelay(string.Empty);
-            mBackgroundProcessReporter.Status = BackgroundProcessStatus.Disabled;
+            mBackgroundProcessReporter.Status = BackgroundProcessStatus.Stopped;
 
             mMessageDispathcer.Progress -= this.OnProgressEventHandler;
             mMessageDispathcer.ErrorOccurred -= this.OnErrorOccurredEventHandler;
@@ -95,7 +95,7 @@ namespace Connecter.Components.Integration
                 mMessageListener.Start();
                 mIsListening = true;
 
-                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Active;
+                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Running;
                 mBackgroundProcessReporter.UpdateMessageWithDelay("Waiting for messages...");
             }
             catch (Exception ex)
@@ -107,7 +107,7 @@ namespace Connecter.Components.Integration
 
         private void SetStatusToErrored()
         {
-            mBackgroundProcessReporter.Status = BackgroundProcessStatus.Error;
+            mBackgroundProcessReporter.Status = BackgroundProcessStatus.Errored;
             mBackgroundProcessReporter.UpdateMessageWithDelay("Error while staring");
         }
 

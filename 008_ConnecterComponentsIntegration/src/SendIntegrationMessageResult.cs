@@ -49,7 +49,7 @@ namespace Connecter.Components.Integration
         {
             // No response arrived, so the message is wrapped in an InvalidState ErrorResponse and
             // callers can read it the same way as for Failed.
-            return new SendIntegrationMessageResult<TResponse>(default(TResponse), new ErrorResponse(ErrorCode.InvalidState, errorMessage), SendIntegrationMessageStatus.ServiceUnavailable);
+            return new SendIntegrationMessageResult<TResponse>(default(TResponse), new ErrorResponse(CommonErrorCodes.ServiceUnavailable, errorMessage), SendIntegrationMessageStatus.ServiceUnavailable);
         }
 
         public static SendIntegrationMessageResult<TResponse> Failed (ErrorResponse errorResponse)
