@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace Connecter.Controls
+{
+    /// <summary>
+    /// The gallery's list box. It knows the wrap panel that lays out its items, which the gallery
+    /// view hands it once the panel is loaded, so that code working on the list can reach the
+    /// panel's rows and columns.
+    /// </summary>
+    public class GalleryListBox : ListBox
+    {
+        public BalancedWrapPanel ListBoxPanel { get; set; }
+    }
+}

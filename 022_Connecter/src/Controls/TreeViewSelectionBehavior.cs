@@ -1,0 +1,166 @@
+namespace Connecter.Controls
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Input;
+    using System.Windows.Interactivity;
+    using System.Windows.Media;
+
+    /// <summary>
+    /// Selection of a tree's items by mouse, kept in the TreeViewSelection attached properties
+    /// (so the tree's SelectedItems list follows): a click selects the clicked item alone, a
+    /// Ctrl+click adds or removes it when multi-select is on, and a click on no item clears the
+    /// selection when deselect-all is on. Items whose CanBeSelected is false are skipped, and
+    /// when the tree names a selectable part only clicks within that part of an item count. A
+    /// change of several items runs as one atomic selection of the tree's AtomicSelectionHelper.
+    /// </summary>
+    public class TreeViewSelectionBehavior : Behavior<TreeView>
+    {
+        private readonly TreeView mTreeView;
+        private readonly List<TreeViewItem> mSelectedItems = new List<TreeViewItem>();
+
+        public TreeViewSelectionBehavior(TreeView treeView)
+        {
+            mTreeView = treeView;
+        }
+
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+            mTreeView.PreviewMouseLeftButtonDown += OnTreeViewPreviewMouseLeftButtonDownEventHandler;
+        }
+
+        protected override void OnDetaching()
+        {
+            mTreeView.PreviewMouseLeftButtonDown -= OnTreeViewPreviewMouseLeftButtonDownEventHandler;
+            base.OnDetaching();
+        }
+
+        private void OnTreeViewPreviewMouseLeftButtonDownEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            var source = e.OriginalSource as DependencyObject;
+            var item = FindAncestor<TreeViewItem>(source);
+
+            if (item == null)
+            {
+                if (TreeViewSelection.GetIsDeselectAllEnabled(mTreeView))
+                {
+                    RunAtomically(() => DeselectAll(null));
+                }
+                return;
+            }
+
+            if (!TreeViewSelection.GetCanBeSelected(item) || !IsWithinSelectablePart(item, source))
+            {
+                return;
+            }
+
+            bool isMultiSelect = TreeViewSelection.GetIsMultiSelectEnabled(mTreeView)
+                && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+
+            if (isMultiSelect)
+            {
+                SetSelected(item, !TreeViewSelection.GetIsSelected(item));
+            }
+            else
+            {
+                RunAtomically(() =>
+                {
+                    DeselectAll(item);
+                    SetSelected(item, true);
+                });
+            }
+        }
+
+        private bool IsWithinSelectablePart(TreeViewItem item, DependencyObject source)
+        {
+            string partName = TreeViewSelection.GetSelectablePartName(mTreeView);
+            if (string.IsNullOrEmpty(partName) || item.Template == null)
+            {
+                return true;
+            }
+
+            var part = item.Template.FindName(partName, item) as DependencyObject;
+            if (part == null)
+            {
+                return true;
+            }
+
+            for (var current = source; current != null && current != item; current = GetParent(current))
+            {
+                if (current == part)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private void DeselectAll(TreeViewItem except)
+        {
+            foreach (var selected in mSelectedItems.ToList())
+            {
+                if (selected != except)
+                {
+                    SetSelected(selected, false);
+                }
+            }
+        }
+
+        private void SetSelected(TreeViewItem item, bool isSelected)
+        {
+            TreeViewSelection.SetIsSelected(item, isSelected);
+            if (isSelected)
+            {
+                if (!mSelectedItems.Contains(item))
+                {
+                    mSelectedItems.Add(item);
+                }
+            }
+            else
+            {
+                mSelectedItems.Remove(item);
+            }
+        }
+
+        private void RunAtomically(System.Action action)
+        {
+            var atomicSelection = TreeViewSelection.GetAtomicSelectionHelper(mTreeView);
+            if (atomicSelection == null)
+            {
+                action();
+                return;
+            }
+
+            atomicSelection.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                atomicSelection.End();
+            }
+        }
+
+        private static T FindAncestor<T>(DependencyObject current) where T : DependencyObject
+        {
+            while (current != null && !(current is T))
+            {
+                current = GetParent(current);
+            }
+            return current as T;
+        }
+
+        private static DependencyObject GetParent(DependencyObject current)
+        {
+            if (current is Visual || current is System.Windows.Media.Media3D.Visual3D)
+            {
+                return VisualTreeHelper.GetParent(current);
+            }
+            return LogicalTreeHelper.GetParent(current);
+        }
+    }
+}
