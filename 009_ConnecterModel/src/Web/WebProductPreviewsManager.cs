@@ -3,7 +3,6 @@ using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Personal;
-using Connecter.Runtime;
 using sybelio.api.Rest.DC;
 using sybelio.Diagnostics;
 using sybelio.IO;
@@ -23,7 +22,7 @@ using System.Windows.Media.Imaging;
 namespace Connecter.Model.Web
 {
 	[PartCreationPolicy(CreationPolicy.Shared)]
-	[ExportService(ServiceType.Singleton, typeof(IWebProductPreviewsManager))]
+	[ExportService(ServiceType.Runtime, typeof(IWebProductPreviewsManager))]
 	class WebProductPreviewsManager : IWebProductPreviewsManager
 	{
 		/// <summary>
