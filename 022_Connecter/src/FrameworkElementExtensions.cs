@@ -1,5 +1,4 @@
 using Connecter.Input;
-using Connecter.Support;
 using Connecter.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using sybelio.Native;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using System.Windows;
 using System.Windows.Media;
 

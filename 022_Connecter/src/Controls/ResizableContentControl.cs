@@ -1,4 +1,5 @@
 using System.Windows;
+using sybelio.Presentation.WPF.Controls;
 using System.Windows.Markup;
 
 namespace Connecter.Controls

@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using sybelio.Diagnostics;
 using sybelio.Presentation.WPF.Commands;
-using sybelio.Presentation.WPF.Extensions;
-using Connecter.Behaviors;
 using System.Windows.Threading;
 
 namespace Connecter.Input

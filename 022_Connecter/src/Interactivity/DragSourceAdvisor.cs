@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Connecter.Common.Contracts.Interactivity;
 using DragDropEffects = System.Windows.DragDropEffects;
 using System.Windows.Controls;
 using System.Linq;

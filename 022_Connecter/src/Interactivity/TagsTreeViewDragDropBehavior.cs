@@ -9,7 +9,6 @@ namespace Connecter.Interactivity
     using Connecter;
     using Connecter.Controls;
     using Connecter.ViewModels;
-    using sybelio.Framework.Behaviors;
 
     /// <summary>
     /// Drag and drop for the tag tree: it tracks the insert position and drop feedback, expands

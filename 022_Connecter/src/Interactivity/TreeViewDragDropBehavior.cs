@@ -3,7 +3,6 @@ using System.Security.AccessControl;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Connecter.Common.Contracts.Interactivity;
 using DragDropEffects = System.Windows.DragDropEffects;
 using DragEventArgs = System.Windows.DragEventArgs;
 using Microsoft.Win32;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Connecter.Common.Contracts.Interactivity;
 using Rectangle = System.Windows.Shapes.Rectangle;
 
 namespace Connecter.Interactivity

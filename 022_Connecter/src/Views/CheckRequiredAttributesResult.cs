@@ -1,7 +1,6 @@
 using Connecter.Common;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
-using Connecter.Model.Services;
 using Connecter.Services;
 using sybelio.Presentation.WPF;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using Connecter.Common;
 using Connecter.Components;
 using Connecter.Composition;
 using Connecter.Controls;
-using Connecter.Exceptions;
 using Connecter.Model.BusinessObjects;
 using Connecter.ViewModels;
 using System;

@@ -1,11 +1,9 @@
 using Connecter.Composition;
 using Connecter.Controls;
 using Connecter.Extensibility;
-using Connecter.ItemActions.Attributes;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Services;
-using Connecter.XmlSchemes;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

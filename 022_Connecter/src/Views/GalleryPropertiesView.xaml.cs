@@ -1,5 +1,4 @@
 using Connecter.Common;
-using Connecter.ViewModels.Contract.Items;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

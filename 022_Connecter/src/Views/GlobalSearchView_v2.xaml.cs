@@ -2,13 +2,8 @@ using System.Windows;
 using System.Windows.Input;
 using Connecter.Common;
 using Connecter.Controls;
-using Connecter.Helpers;
 using Connecter.ViewModels;
-using Connecter.Views.Contract;
 using sybelio.Diagnostics;
-using sybelio.helpers;
-using sybelio.presentationframework;
-using sybelio.presentationframework.Logging;
 
 namespace Connecter.Views
 {

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Connecter.Components;
-using Connecter.Components.ImageDifferencesViewer;
 using Connecter.Controls;
 using Connecter.IO;
 using Connecter.Model;

@@ -3,11 +3,7 @@ using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using Connecter.Diagnostics;
 using Connecter.Extensibility;
-using Connecter.Framework;
-using Connecter.Presentation;
 using Connecter.Services;
-using Connecter.Mvp;
-using Connecter.CustomPreviews;
 using Connecter.Views.AutoAssignPreviews_v2;
 
 namespace Connecter.Components.AutoAssignPreviews

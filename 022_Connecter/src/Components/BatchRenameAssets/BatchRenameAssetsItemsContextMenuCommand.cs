@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using Connecter.Diagnostics;
 using Connecter.Extensibility;
-using Connecter.Framework;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;

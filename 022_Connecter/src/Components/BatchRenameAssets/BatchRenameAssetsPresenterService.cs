@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Windows;
 using Connecter.Diagnostics;
-using Connecter.Framework;
 using Connecter.Model.BusinessObjects;
-using Connecter.Presentation;
 using Connecter.Services;
 using Connecter.Views;
 

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 
 using Connecter.Common;
-using Connecter.DispatcherExtensions;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using Connecter.Views;

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using sybelio.Presentation.WPF.Media;
+using sybelio.Markup.Converters;
 
 namespace Connecter.Markup.Converters
 {

@@ -2,6 +2,7 @@ using Connecter.Model;
 using System;
 using System.Windows;
 using System.Windows.Data;
+using sybelio.Markup.Converters;
 
 namespace Connecter.Markup.Converters
 {

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using Connecter.Model;
+using sybelio.Markup.Converters;
 
 namespace Connecter.Markup.Converters
 {

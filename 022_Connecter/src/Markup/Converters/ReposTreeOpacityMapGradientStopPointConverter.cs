@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
+using sybelio.Markup.Converters;
 
 namespace Connecter.Markup.Converters
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Data;
 using System.Windows;
+using sybelio.Markup.Converters;
 
 namespace Connecter.Markup.Converters
 {

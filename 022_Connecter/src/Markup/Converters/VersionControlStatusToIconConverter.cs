@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using Connecter.ViewModels;
+using sybelio.Markup.Converters;
 
 namespace Connecter.Markup.Converters
 {

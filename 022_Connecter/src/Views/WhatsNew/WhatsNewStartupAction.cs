@@ -3,9 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 
 using Connecter.Extensibility;
-using Connecter.Framework;
 using Connecter.Messaging;
-using sybelio.Contracts;
 
 namespace Connecter.Views.WhatsNew
 {

@@ -1,6 +1,7 @@
 using System.Windows.Controls;
+using Connecter.Controls;
 
-namespace Connecter.Controls
+namespace Connecter.Views
 {
     /// <summary>
     /// The gallery's list box. It knows the wrap panel that lays out its items, which the gallery
