@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using Connecter.Authentication;
+using Connecter.AzureAD;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.HostedWorkspace;
 using Newtonsoft.Json.Linq;
@@ -156,7 +157,7 @@ namespace Connecter.Teamwork
             {
                 return await sendAsync(accessToken).ConfigureAwait(false);
             }
-            catch (System.Net.WebException ex) when (ex.TryGetStatusCode() == System.Net.HttpStatusCode.Unauthorized)
+            catch (System.Net.WebException ex) when ((ex.Response as System.Net.HttpWebResponse)?.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
                 accessToken = (await GetAccountInfoAsync(user.Email, user.AuthenticationMethod).ConfigureAwait(false)).AccessToken;
                 return await sendAsync(accessToken).ConfigureAwait(false);
@@ -180,7 +181,7 @@ namespace Connecter.Teamwork
                     .GetResponseAsync<List<WorkspaceInfo>>().ConfigureAwait(false) ?? new List<WorkspaceInfo>());
         }
 
-        public static Task<UserWorkspaceStatus> GetWorkspaceStatusAsync(HostedTeamworkWorkspaceUser user, HostedTeamworkWorkspace workspace)
+        public static Task<UserWorkspaceStatus> GetWorkspaceStatusAsync(HostedTeamworkWorkspaceUser user, IHostedTeamworkWorkspace workspace)
         {
             return SendAsync(user, token =>
                 Authorized(msWebRequestFactory.CreateGetRequest(Urls.GetWorkspaceStatusUrl(workspace.ID)), token)
@@ -213,11 +214,6 @@ namespace Connecter.Teamwork
         private HostedTeamworkWorkspaceUser ActiveUser
         {
             get { return (HostedTeamworkWorkspaceUser)mTeamworkModuleState.ActiveUser; }
-        }
-
-        public Task GetWorkspacesForUserAsync()
-        {
-            return GetWorkspacesForUserAsync(ActiveUser);
         }
 
         public async Task<WorkspaceDataStoreInfo> GetWebCatalogDataStoreAsync(IHostedTeamworkWorkspace workspace)
@@ -324,7 +320,6 @@ namespace Connecter.Teamwork
             public string storage_account_name { get; set; }
             public string container_name { get; set; }
             public string bucket_name { get; set; }
-            public string region { get; set; }
             public AwsCredentialsDto aws_credentials { get; set; }
 
             public WorkspaceDataStoreInfo ToDataStoreInfo()
@@ -340,9 +335,9 @@ namespace Connecter.Teamwork
                     case WorkspaceDataStoreType.AzureBlobStore:
                         return WorkspaceDataStoreInfo.AzureBlobStore(new AzureBlobStorageData(access_token, storage_account_name, container_name));
                     case WorkspaceDataStoreType.GoogleObjectStore:
-                        return WorkspaceDataStoreInfo.GoogleObjectStorage(new GoogleObjectStorageData(access_token, bucket_name));
+                        return WorkspaceDataStoreInfo.GoogleObjectStorage(new GoogleObjectStorageData(bucket_name, access_token));
                     case WorkspaceDataStoreType.AmazonS3:
-                        return WorkspaceDataStoreInfo.AmazonS3(new AWSStorageData(bucket_name, region, aws_credentials?.ToCredentials()));
+                        return WorkspaceDataStoreInfo.AmazonS3(new AWSStorageData(bucket_name, aws_credentials?.ToCredentials()));
                     default:
                         throw new ConnecterAppApiException(string.Format("Unknown data store type '{0}' was returned from the server", type));
                 }
