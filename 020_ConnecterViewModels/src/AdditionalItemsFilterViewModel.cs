@@ -67,7 +67,7 @@ namespace Connecter.ViewModels
                 foreach (var entry in DynamicFilter.DynamicEntries.Where(e => e.IsValid))
                     if (!entry.IsActive)
                         return false;
-                foreach (var dynFilter in DynamicFiltersCollectionViewModel.DynamicFilters)
+                foreach (var dynFilter in DynamicFiltersCollectionViewModel.DynamicFiltersInternal)
                     foreach (var item in ((IDynamicItemsFilterPlugin)dynFilter.Filter).DynamicEntries)
                         if (item.IsActive)
                             return false;
