@@ -27,7 +27,7 @@ namespace Connecter.ViewModels
 		{
 			// A missing setting means the user has never answered. Once any answer is stored,
 			// later startups skip the question and only report the saved window layout.
-			var isSettingSet = mSettingsManager.SettingExists(KnownSetting.AllowAnalytics);
+			var isSettingSet = mSettingsManager.SettingExists(SettingsKeys.AllowAnalytics);
 			if (!isSettingSet)
 				await AskUserForAnalyticsAsync();
 			else

@@ -12,6 +12,7 @@ using Connecter.Services;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
+using JetBrains.Annotations;
 
 namespace Connecter.ViewModels.MultiImageViewer
 {

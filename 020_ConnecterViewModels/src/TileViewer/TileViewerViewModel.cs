@@ -290,7 +290,7 @@ namespace Connecter.ViewModels.TileViewer
 			mItemsContextMenuCommandsManager	= itemsContextMenuCommandsManager;
 
 			// Falls back to the defaults when no stored value is available.
-			this.mSettings					= mSettingsManager.TryGetSettingValueJSON<TileViewerSettings>((ushort)BuiltInSettingsID.TileViewer, TileViewerSettings.CreateDefault());
+			this.mSettings					= mSettingsManager.TryGetSettingValueJSON<TileViewerSettings>(SettingsKeys.TileViewerSettings, TileViewerSettings.CreateDefault());
 
 			// Row and column counts are not taken from the saved settings; every viewer starts at
 			// 2 by 2.
@@ -623,7 +623,7 @@ namespace Connecter.ViewModels.TileViewer
 
 			// save settings
 			try {
-				mSettingsManager.SetSettingValueJSON((ushort)BuiltInSettingsID.TileViewer, this.mSettings);
+				mSettingsManager.SetSettingValueJSON(SettingsKeys.TileViewerSettings, this.mSettings);
 			}
 			catch (Exception ex) {
 				Task.Run(() => Log.Error(ex, "Error while saving settings"));

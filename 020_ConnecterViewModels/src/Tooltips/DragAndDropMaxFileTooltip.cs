@@ -7,10 +7,9 @@ namespace Connecter.ViewModels.Tooltips
     internal class DragAndDropMaxFileTooltip : ItemSelectionTooltipBase
     {
         /// <summary>
-        /// Links this tooltip to its stored general setting, cast to ushort to match the overridden
-        /// property's type.
+        /// Links this tooltip to its stored getting-started setting.
         /// </summary>
-        public override ushort SettingKey { get { return (ushort)GlobalGeneralSetting.DragAndDropMaxFileTooltip; } }
+        public override ushort SettingKey { get { return Connecter.Tooltips.GettingStartedSettingKeys.DragAndDropMaxFileTooltip; } }
 
         protected override TooltipData TooltipData
         {

@@ -7,7 +7,6 @@ namespace Connecter.ViewModels.PreviewsPanel.ZipAssetsTab
     using System.Threading.Tasks;
     using System.IO.Compression;
 
-    using Models;
     using Model;
     using Services;
     using Connecter.Components.Lightbox;
