@@ -246,7 +246,7 @@ namespace Connecter.ViewModels
 
 		public TreeNodeBaseViewModel<T> GetAdjacentNeighbour(NeighbourPosition position)
 		{
-			if (position == NeighbourPosition.Previous)
+			if (position == NeighbourPosition.Before)
 				return GetPrevNodeFromSameLevel();
 			else
 				return GetNextNodeFromSameLevel();
