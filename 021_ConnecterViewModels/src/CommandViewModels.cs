@@ -201,7 +201,7 @@ namespace Connecter.ViewModels
                     IsEnabled = false;
                     IsVisible = true;
                     break;
-                case (CommandAvailability.Hidden):
+                case (CommandAvailability.NotAvailable):
                     IsVisible = false;
                     break;
             }
@@ -216,39 +216,6 @@ namespace Connecter.ViewModels
         {
             base.OnDispose();
             mCommand.RequiresRefresh -= OnCommandRequiresRefreshEventHandler;
-        }
-    }
-
-    ///<summary>
-    ///A View Model of a common command.
-    ///</summary>
-    ///<typeparam name="TCommandContext"></typeparam>
-    public class CheckableCommandViewModel<TCommandContext> : CommandViewModel<TCommandContext>, ICheckableCommand
-        where TCommandContext : class
-    {
-        /// <summary>
-        /// Kept separately from the base field as the checkable type so IsChecked can reach the
-        /// command without a cast.
-        /// </summary>
-        private readonly ICheckableCommand<TCommandContext> mCommand;
-        ///<summary>
-        ///</summary>
-        ///<param name="dispatcherService"></param>
-        ///<param name="cmd"></param>
-        public CheckableCommandViewModel(IDispatcherService dispatcherService, ICheckableCommand<TCommandContext> cmd)
-            : base(dispatcherService, cmd)
-        {
-            mCommand = cmd;
-        }
-
-        ///<summary>
-        ///</summary>
-        public bool? IsChecked
-        {
-            get { return mCommand.IsChecked; }
-            // Writes straight through to the command; this view model stores no checked state of
-            // its own.
-            set { mCommand.IsChecked = value; }
         }
     }
 }
