@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Connecter.Components.ModelsVisualizer;
 using Connecter.DataAccess;
 using Connecter.IO;
+using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.UndoRedo;
 using Xunit;
@@ -38,6 +39,30 @@ namespace Connecter.Tests.Core
             Assert.Equal(comment.Guid, readBack.CommentGuid);
             Assert.Equal("looks good", readBack.Text);
             Assert.Equal("Ann", readBack.Publisher.Name);
+            WorkspaceEventsRegistry.ClearEvents();
+        }
+
+        [Fact]
+        public void Moving_a_preview_next_to_a_neighbour_swaps_the_two_and_a_farther_move_shifts_the_ones_between()
+        {
+            WorkspaceEventsRegistry.ClearEvents();
+            var item = new ItemEntity(FilePath.Create("/tmp/assets/chair.max"), "chair", ItemRating.None);
+            var previews = Enumerable.Range(0, 3)
+                .Select(i => new PreviewEntity(Guid.NewGuid(), FilePath.Create("/tmp/assets/chair" + i + ".png"), 10, 10))
+                .ToArray();
+            item.AddPreviews(previews, CustomPreviewInsertPosition.Last);
+            WorkspaceEventsRegistry.ClearEvents();
+
+            Assert.True(item.ChangePreviewPosition(previews[0], 1));
+            Assert.Equal(new[] { 1, 0, 2 }, previews.Select(p => p.Index));
+            var swap = Assert.IsType<ItemPreviewsOrderingChangedWorkspaceEvent>(Assert.Single(WorkspaceEventsRegistry.GetEvents()));
+            Assert.Equal(2, swap.Changes.Length);
+
+            // previews[1] is first now; moving it to the end shifts the other two one place up.
+            Assert.True(item.ChangePreviewPosition(previews[1], 2));
+            Assert.Equal(new[] { 0, 2, 1 }, previews.Select(p => p.Index));
+
+            Assert.False(item.ChangePreviewPosition(previews[2], 1));
             WorkspaceEventsRegistry.ClearEvents();
         }
 
