@@ -84,7 +84,7 @@ namespace Connecter.ViewModels
     {
       // Setting zero can hide the filter in the UI, as the class summary says.
       ItemsCount = comments.Count(c =>
-          c.PublishingStatus == CommentPublishingStatus.OwnCommentPublished &&
+          c.PublishingStatus == CommentPublishingStatus.Added &&
           c.Status == StatusType);
     }
   }

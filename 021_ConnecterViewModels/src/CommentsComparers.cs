@@ -22,7 +22,7 @@ namespace Connecter.ViewModels
 
 			// Starts unsorted; the compare delegate stays unset until a sort mode change assigns
 			// it, so comparing before then throws.
-			SetSortMode(SortMode.Unchanged);
+			SetSortMode(SortMode.None);
 		}
 
 		public override int Compare(FeedbackCommentViewModel commentX, FeedbackCommentViewModel commentY)
@@ -244,7 +244,7 @@ namespace Connecter.ViewModels
 			}
 
 			// For differing statuses, a posted comment always sorts before any other.
-			if (vmX.PublishingStatus == CommentPublishingStatus.Posted)
+			if (vmX.PublishingStatus == CommentPublishingStatus.Added)
 			{
 				return -1;
 			}
@@ -264,7 +264,7 @@ namespace Connecter.ViewModels
 				// The previous key is reset to unchanged so only one sorter shows a direction.
 				if (mCurrentComparer != null)
 				{
-					mCurrentComparer.SetSortMode(SortMode.Unchanged);
+					mCurrentComparer.SetSortMode(SortMode.None);
 				}
 
 				mCurrentComparer = comparer;

@@ -222,11 +222,11 @@ namespace Connecter.ViewModels
 			{
 				switch (itemReference.Type)
 				{
-					case IsolateViewItemReferenceType.Id:
+					case IsolateViewItemReferenceType.ByID:
 						var item = await this.ItemsManager.GetItemByIDAsync(itemReference.ID.Value);
 						items.Add(item);
 						break;
-					case IsolateViewItemReferenceType.ExternalFilePath:
+					case IsolateViewItemReferenceType.ByPath:
 						var itemPathInfo = await this.ItemsManager.GetItemPathInfoAsync(itemReference.Path);
 						// A path inside the library is opened as its catalogued item, so it shows
 						// up with item data rather than as a bare file.
@@ -353,10 +353,10 @@ namespace Connecter.ViewModels
 		{
 			switch (itemReference.Type)
 			{
-				case IsolateViewItemReferenceType.Id:
+				case IsolateViewItemReferenceType.ByID:
 					var itemByID = this.CataloguedItemsContainer.GetItemsByID(itemReference.ID.Value);
 					return itemByID.FilePath;
-				case IsolateViewItemReferenceType.ExternalFilePath:
+				case IsolateViewItemReferenceType.ByPath:
 					return itemReference.Path;
 				default:
 					// The null result is handled by the empty-path check in

@@ -57,7 +57,7 @@ namespace Connecter.ViewModels
       Text = reply.Text;
       // A positive ID marks a reply that has been stored, so it starts as published; zero or a
       // negative ID means it has not been sent yet.
-      mPublishingStatus = reply.ID > 0 ? CommentPublishingStatus.Published : CommentPublishingStatus.NotPublished;
+      mPublishingStatus = reply.ID > 0 ? CommentPublishingStatus.Added : CommentPublishingStatus.Draft;
 
       foreach (var path in reply.ConnecterPaths)
         ConnecterPaths.Add(CreateConnecterPathViewModel(path));
@@ -99,7 +99,7 @@ namespace Connecter.ViewModels
 
     public void PrepareForAdd()
     {
-      PublishingStatus = CommentPublishingStatus.Published;
+      PublishingStatus = CommentPublishingStatus.Added;
       // The reply is updated with the edited text and links before its timestamp is set, so the
       // entity being sent matches what the view shows.
       UpdateReplyFromViewModel();

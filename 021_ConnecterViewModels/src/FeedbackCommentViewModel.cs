@@ -125,7 +125,7 @@ namespace Connecter.ViewModels
             {
                 mPublishingStatus = Comment.ID == 0
                     ? CommentPublishingStatus.Draft
-                    : CommentPublishingStatus.Published;
+                    : CommentPublishingStatus.Added;
             }
 
             // NewReply must exist before the Refresh calls below, and before the CommentState
@@ -671,7 +671,7 @@ namespace Connecter.ViewModels
                 return false;
             }
 
-            PublishingStatus = CommentPublishingStatus.Published;
+            PublishingStatus = CommentPublishingStatus.Added;
 
             UpdateCommentFromViewModel();
 

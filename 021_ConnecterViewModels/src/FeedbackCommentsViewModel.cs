@@ -56,8 +56,8 @@ namespace Connecter.ViewModels
 				{
 					new ByStatusCommentFilter(CommentStatus.Open),
 					new ByStatusCommentFilter(CommentStatus.Resolved),
-					new ByStatusCommentFilter(CommentStatus.Closed),
-					new ByStatusCommentFilter(CommentStatus.ReadyToClose),
+					new ByStatusCommentFilter(CommentStatus.Canceled),
+					new ByStatusCommentFilter(CommentStatus.Done),
 				};
 			foreach (var filter in mFilters)
 			{
@@ -384,7 +384,7 @@ namespace Connecter.ViewModels
 		/// </summary>
 		bool CommentPassesFilters(FeedbackCommentViewModel comment)
 		{
-			if (comment.PublishingStatus == CommentPublishingStatus.Published)
+			if (comment.PublishingStatus == CommentPublishingStatus.Added)
 			{
 				if (mFilters.Any((f) => f.IsActive))
 				{
@@ -471,7 +471,7 @@ namespace Connecter.ViewModels
 					.Select((c) => c.GetDraftCommentState())
 					.ToArray();
 				var changedCommentStates = mAllComments
-					.Where((c) => c.PublishingStatus == CommentPublishingStatus.Published)
+					.Where((c) => c.PublishingStatus == CommentPublishingStatus.Added)
 					.Select((c) => c.GetUnsavedChanges())
 					.Where((c) => c.HasUnsavedChangesInCommentOrReplies())
 					.ToArray();

@@ -101,9 +101,9 @@ namespace Connecter.ViewModels
         {
           case FeedbackContextType.Entity:
             return GetEntityContextDescription();
-          case FeedbackContextType.AdditionalContentFile:
+          case FeedbackContextType.ExternalImage:
             return $"Additional feedback context: {GetTargetFileName()}";
-          case FeedbackContextType.AdditionalViewableFile:
+          case FeedbackContextType.SceneState:
             return $"Additional feedback context: {GetTargetFileName()} (interactive preview)";
           case FeedbackContextType.VideoFrame:
             return $"Additional feedback context: {GetTargetFileName()} (video frame)";
@@ -191,7 +191,7 @@ namespace Connecter.ViewModels
           () =>
           {
             // Removal passes contextCanBeRestored true so the parent can offer it back.
-            mParent.RemoveContext(this, contextCanBeRestored: true);
+            mParent.RemoveContext(this, removeFromWorkspace: true);
           },
           () => FeedbackContext.Type != FeedbackContextType.Entity, 1d));
       }

@@ -400,7 +400,7 @@ namespace Connecter.ViewModels
                     // The context is already gone from the workspace, so it is removed only
                     // locally (removeFromWorkspace false). That skips the confirmation prompt and
                     // the second server call.
-                    case FeedbackActionResult.FeedbackContextNotFound:
+                    case FeedbackActionResult.ActionTargetEntityNotFound:
                         await MessageDialog.ShowErrorAsync("The context was deleted by another user");
                         RemoveContext(CurrentContext, false);
                     return false;
@@ -682,7 +682,7 @@ namespace Connecter.ViewModels
                     {
                         FeedbackContextViewModel vm = null;
 
-                        if (ctx.Type == FeedbackContextType.ExternalOrEntity)
+                        if (ctx.Type == FeedbackContextType.Entity)
                         {
                             vm = CreateFeedbackContextViewModel(ctx);
                             mAssetContexts.Add(vm);
@@ -695,7 +695,7 @@ namespace Connecter.ViewModels
 
                         foreach (var comment in result.Comments.Where(c => object.ReferenceEquals(c.FeedbackContext, ctx)))
                         {
-                            allComments.Add(new FeedbackCommentViewModel(this, comment, ctx, isPublished: true));
+                            allComments.Add(new FeedbackCommentViewModel(this, comment, ctx, commentPublishingStatus: CommentPublishingStatus.Added));
                         }
                     }
                 }

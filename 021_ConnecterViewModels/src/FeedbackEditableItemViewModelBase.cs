@@ -536,8 +536,8 @@ namespace Connecter.ViewModels
         {
             switch (PublishingStatus)
             {
-                case CommentPublishingStatus.Untracked:
-                case CommentPublishingStatus.Adding:
+                case CommentPublishingStatus.None:
+                case CommentPublishingStatus.Draft:
                     IsEditable = true;
                     TimestampToDisplay = string.Empty;
                     break;

@@ -20,9 +20,19 @@ public class ClipboardServiceImpl : DispatcherObjectBase<IClipboardService>, ICl
 	{
 	}
 
-	public void CopyStringToClipboard(string value)
+	public string GetText()
 	{
-		ClipboardService.CopyStringToClipboard (value);
+		return ClipboardService.GetText ();
+	}
+
+	public bool ContainsFilesDropList()
+	{
+		return ClipboardService.ContainsFilesDropList ();
+	}
+
+	public bool CopyStringToClipboard(string value)
+	{
+		return ClipboardService.CopyStringToClipboard (value);
 	}
 }
 }

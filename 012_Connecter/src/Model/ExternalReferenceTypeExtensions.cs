@@ -11,7 +11,7 @@ namespace Connecter.Model
         {
             switch (type)
             {
-                case ExternalReferenceType.Proxy:
+                case ExternalReferenceType.Other:
                 case ExternalReferenceType.ExternalLink:
                     return true;
                 default:

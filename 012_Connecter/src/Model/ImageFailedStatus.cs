@@ -16,6 +16,8 @@ namespace Connecter.Model
         /// <summary>
         /// The file exists, but its content is not stored on the local disk.
         /// </summary>
-        ImageContentNotAvailableOnDisk = 4
+        ImageContentNotAvailableOnDisk = 4,
+
+        ImageNotFound = 5
     }
 }

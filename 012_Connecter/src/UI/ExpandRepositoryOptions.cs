@@ -6,7 +6,7 @@ namespace Connecter.UI
         /// Shared instance: select after expanding, Combined mode.
         /// </summary>
         public static readonly ExpandRepositoryOptions Default
-            = new ExpandRepositoryOptions(true, ServiceMode.Combined);
+            = new ExpandRepositoryOptions(true, ServiceMode.Normal);
 
         public bool SelectWhenExpanded { get; private set; }
 

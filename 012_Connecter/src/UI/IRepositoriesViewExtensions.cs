@@ -23,6 +23,6 @@ namespace Connecter.UI
             bool selectWhenExpanded)
             => view.ExpandRepositoryAsync(
                 repositoryPath,
-                new ExpandRepositoryOptions(selectWhenExpanded, ServiceMode.Combined));
+                new ExpandRepositoryOptions(selectWhenExpanded, ServiceMode.Normal));
     }
 }

@@ -88,7 +88,7 @@ namespace Connecter.Components.FilenameAnalizer
                     }
                 }
             }
-            else if (mOptions == TokenSequenceFilterDiscardOptions.DiscardSequencesWithClassifiedTokens)
+            else if (mOptions == TokenSequenceFilterDiscardOptions.DiscardSequencesWithAssetName)
             {
                 // Keeps only sequences made of classified tokens. A number is allowed only as a
                 // single potential sequence number.

@@ -21,7 +21,7 @@ namespace Connecter.Model.BusinessObjects
     public bool IsMatchingCurrentState(ICurrentStateService currentStateService)
     {
       return
-        currentStateService.ItemsMode == ItemsSupplyMode.Folder &&
+        currentStateService.ItemsMode == ItemsSupplyMode.Normal &&
         currentStateService.SelectedRepository != null &&
         currentStateService.SelectedRepository.DirectoryPath == DirectoryPath;
     }

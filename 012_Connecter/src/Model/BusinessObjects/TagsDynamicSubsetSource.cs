@@ -24,7 +24,7 @@ namespace Connecter.Model.BusinessObjects
     public bool IsMatchingCurrentState(ICurrentStateService currentStateService)
     {
       return
-        currentStateService.ItemsMode == ItemsSupplyMode.Folder &&
+        currentStateService.ItemsMode == ItemsSupplyMode.Normal &&
         currentStateService.TagsSelection.HasSelectedTags;
     }
   }

@@ -21,7 +21,7 @@ namespace Connecter.Model.Items
         {
             get
             {
-                return ItemsContextMenuCommandType.Main;
+                return ItemsContextMenuCommandType.OpenAsset;
             }
         }
     }
@@ -39,7 +39,7 @@ namespace Connecter.Model.Items
         {
             get
             {
-                return ItemsContextMenuCommandType.Additional;
+                return ItemsContextMenuCommandType.Other;
             }
         }
     }
