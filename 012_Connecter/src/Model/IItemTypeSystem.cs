@@ -35,6 +35,16 @@ namespace Connecter.Model
         /// </summary>
         ItemType UnknownItemType { get; }
 
+        /// <summary>
+        /// The extensions (as text) of the model, material, image, video and other item types, read
+        /// by the type resolver and the by-type items filters.
+        /// </summary>
+        IEnumerable<string> ModelFileExtensions { get; }
+        IEnumerable<string> MaterialFileExtensions { get; }
+        IEnumerable<string> ImageFileExtensions { get; }
+        IEnumerable<string> VideoFileExtensions { get; }
+        IEnumerable<string> OtherFileExtensions { get; }
+
         event EventHandler GlobalFileTypesListChanged;
         event SingleValueArgsEventHandler<ItemTypeID> ItemTypeExtensionsChanged;
         event SingleValueArgsEventHandler<ItemType> ItemTypeIsActiveStateChanged;
