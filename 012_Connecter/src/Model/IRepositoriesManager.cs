@@ -55,7 +55,7 @@ namespace Connecter.Model
         {
             // A DirectoryPath value that is empty violates the contract; callers must check
             // IsEmpty first.
-            Contract.Requires(!path.IsEmpty);
+            Contract.Requires(!path.Equals(DirectoryPath.Empty));
 
             return default(System.Threading.Tasks.Task<bool>);
         }
@@ -65,7 +65,7 @@ namespace Connecter.Model
         /// </summary>
         public bool ContainsPath(DirectoryPath path)
         {
-            Contract.Requires(!path.IsEmpty);
+            Contract.Requires(!path.Equals(DirectoryPath.Empty));
 
             return default(bool);
         }
@@ -75,7 +75,7 @@ namespace Connecter.Model
         /// </summary>
         public IRepository CreateDummyRepository(DirectoryPath path)
         {
-            Contract.Requires(!path.IsEmpty);
+            Contract.Requires(!path.Equals(DirectoryPath.Empty));
 
             return default(IRepository);
         }
@@ -96,7 +96,7 @@ namespace Connecter.Model
         {
             // Only emptiness is checked here; the path must also already be normalized with no
             // relative elements, which callers must ensure.
-            Contract.Requires(!path.IsEmpty);
+            Contract.Requires(!path.Equals(DirectoryPath.Empty));
 
             return default(System.Threading.Tasks.Task<PathInfo>);
         }
@@ -181,7 +181,9 @@ namespace Connecter.Model
             // Both sides must agree: when files not yet in the repository are added to the
             // database an exclusion list is required, and when they are not it must be null. For
             // example, adding with ExcludedFilePaths null breaks the contract.
-            Contract.Requires((options.AddsFilesNotInRepoInDatabase() == (options.ExcludedFilePaths != null)));
+            // RepositorySyncOptions is an enum of rescan depths here; the options class this
+            // precondition reads (AddsFilesNotInRepoInDatabase, ExcludedFilePaths) exists nowhere.
+            // Contract.Requires((options.AddsFilesNotInRepoInDatabase() == (options.ExcludedFilePaths != null)));
 
             return default(System.Threading.Tasks.Task);
         }
