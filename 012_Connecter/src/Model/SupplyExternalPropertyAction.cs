@@ -145,7 +145,7 @@ namespace Connecter.Model
                 // returned.
                 try
                 {
-                    var fileIdentity = mFileSystem.GetFileIdentity(mItem.FilePath);
+                    var fileIdentity = mFileSystem.GetFileIdentity(mItem.FilePath, false);
 
                     // The identity is added before the value, so a failure on the first add leaves
                     // no value cached.
