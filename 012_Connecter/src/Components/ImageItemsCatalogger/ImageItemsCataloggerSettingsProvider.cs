@@ -9,33 +9,33 @@ namespace Connecter.Components.ImageItemsCatalogger
 
         public bool IgnoreWhitespaceInNames
         {
-            get => mSettingsProvider.TryGetBoolValue(Setting.IgnoreWhitespaceInNames);
-            set => mSettingsProvider.SetBoolValue(Setting.IgnoreWhitespaceInNames, value);
+            get => mSettingsProvider.TryGetBoolValue(ImageItemsCataloggerSettingsKeys.IgnoreWhitespaceInNames);
+            set => mSettingsProvider.SetBoolValue(ImageItemsCataloggerSettingsKeys.IgnoreWhitespaceInNames, value);
         }
 
         public bool UppercaseFirstLetterInTagNames
         {
-            get => mSettingsProvider.TryGetBoolValue(Setting.UppercaseFirstLetterInTagNames);
-            set => mSettingsProvider.SetBoolValue(Setting.UppercaseFirstLetterInTagNames, value);
+            get => mSettingsProvider.TryGetBoolValue(ImageItemsCataloggerSettingsKeys.UppercaseFirstLetterInTagNames);
+            set => mSettingsProvider.SetBoolValue(ImageItemsCataloggerSettingsKeys.UppercaseFirstLetterInTagNames, value);
         }
 
         public bool ParseKeywordAsTagPath
         {
-            get => mSettingsProvider.TryGetBoolValue(Setting.ParseKeywordAsTagPath);
-            set => mSettingsProvider.SetBoolValue(Setting.ParseKeywordAsTagPath, value);
+            get => mSettingsProvider.TryGetBoolValue(ImageItemsCataloggerSettingsKeys.ParseKeywordAsTagPath);
+            set => mSettingsProvider.SetBoolValue(ImageItemsCataloggerSettingsKeys.ParseKeywordAsTagPath, value);
         }
 
         public string ParentTagName
         {
-            get => mSettingsProvider.TryGetStringValue(Setting.ParentTagName);
-            set => mSettingsProvider.SetStringValue(Setting.ParentTagName, value);
+            get => mSettingsProvider.TryGetStringValue(ImageItemsCataloggerSettingsKeys.ParentTagName);
+            set => mSettingsProvider.SetStringValue(ImageItemsCataloggerSettingsKeys.ParentTagName, value);
         }
 
         public System.Collections.Generic.IEnumerable<string> ImageExtensions
         {
             get
             {
-                var values = mSettingsProvider.TryGetStringValue(Setting.Extensions);
+                var values = mSettingsProvider.TryGetStringValue(ImageItemsCataloggerSettingsKeys.ImageExtensions);
 
                 // An unset or empty value yields no extensions instead of one empty entry.
                 if (StringUtil.IsNullOrEmpty(values)) return Enumerable.Empty<string>();
@@ -44,7 +44,7 @@ namespace Connecter.Components.ImageItemsCatalogger
                 // entries; the setter joins with the same separator.
                 return values.Split(';');
             }
-            set => mSettingsProvider.SetStringValue(Setting.Extensions, StringUtil.ToString(value, ';'));
+            set => mSettingsProvider.SetStringValue(ImageItemsCataloggerSettingsKeys.ImageExtensions, StringUtil.ToString(value, ';'));
         }
 
         public ImageItemsCataloggerRepositoryMode RepositoryMode
@@ -53,22 +53,22 @@ namespace Connecter.Components.ImageItemsCatalogger
             {
                 // A missing setting means AllFolders, so the absent case must be checked before
                 // parsing the enum.
-                if (!mSettingsProvider.Exists(Setting.RepositoryMode))
+                if (!mSettingsProvider.Exists(ImageItemsCataloggerSettingsKeys.RepositoryMode))
                 {
                     // by default - all folders mode
                     return ImageItemsCataloggerRepositoryMode.AllFolders;
                 }
 
-                return mSettingsProvider.TryGetEnumValue<ImageItemsCataloggerRepositoryMode>(Setting.RepositoryMode);
+                return mSettingsProvider.TryGetEnumValue<ImageItemsCataloggerRepositoryMode>(ImageItemsCataloggerSettingsKeys.RepositoryMode);
             }
             // Stored as the enum member's name, which the getter parses back as an enum.
-            set => mSettingsProvider.SetStringValue(Setting.RepositoryMode, value.ToString());
+            set => mSettingsProvider.SetStringValue(ImageItemsCataloggerSettingsKeys.RepositoryMode, value.ToString());
         }
 
         public bool IncludeSubrepositories
         {
-            get => mSettingsProvider.TryGetBoolValue(Setting.IncludeSubrepositories);
-            set => mSettingsProvider.SetBoolValue(Setting.IncludeSubrepositories, value);
+            get => mSettingsProvider.TryGetBoolValue(ImageItemsCataloggerSettingsKeys.IncludeSubrepositories);
+            set => mSettingsProvider.SetBoolValue(ImageItemsCataloggerSettingsKeys.IncludeSubrepositories, value);
         }
 
         public ImageItemsCataloggerSettingsProvider(IComponentSettingsProvider settingsProvider)
@@ -86,9 +86,9 @@ namespace Connecter.Components.ImageItemsCatalogger
 
             // The schema version is written only once, so existing settings keep the version they
             // were created with.
-            if (!mSettingsProvider.Exists(Setting.SchemaVersion))
+            if (!mSettingsProvider.Exists(ImageItemsCataloggerSettingsKeys.Version))
             {
-                mSettingsProvider.SetStringValue(Setting.SchemaVersion, ImageItemsCataloggerDescriptor.Version.ToString());
+                mSettingsProvider.SetStringValue(ImageItemsCataloggerSettingsKeys.Version, ImageItemsCataloggerDescriptor.Version.ToString());
             }
         }
     }
