@@ -70,7 +70,7 @@ namespace Connecter.ViewModels
             if (sharedValue != null)
             {
                 SharedPropertyValue = sharedValue;
-                mPropertyType = SharedPropertyValue.Definition.PropertyType;
+                mPropertyType = (SupportedSharedCustomPropertyType)SharedPropertyValue.Definition.PropertyType;
                 // The field is set directly, so no PropertyChanged is raised during construction.
                 mValue = SharedPropertyValue.Value;
             }
