@@ -82,7 +82,7 @@ namespace Connecter.ViewModels
 
         /// <summary>
         /// Publishing status, when not given, is derived from the comment ID: ID 0 means never
-        /// stored, so Draft; any other ID means Published. loadDataFromComment false lets the
+        /// stored, so Draft; any other ID means Added (published). loadDataFromComment false lets the
         /// CommentState constructor fill collections from saved state instead.
         /// </summary>
         public FeedbackCommentViewModel(FeedbackContextsMainViewModel feedbackContextsMainViewModel, FeedbackComment comment,
@@ -519,7 +519,7 @@ namespace Connecter.ViewModels
         public DelegateCommand RemoveDraftCommentCommand { get; set; }
 
         /// <summary>
-        /// Only pure drafts can be removed here; Added or Published comments are ignored.
+        /// Only pure drafts can be removed here; Added (published) comments are ignored.
         /// </summary>
         private void RemoveDraftCommentCommandAction()
         {
@@ -547,7 +547,7 @@ namespace Connecter.ViewModels
 
         /// <summary>
         /// Drafts are published as new comments; Added comments are saved through the base save
-        /// path. Published comments do nothing.
+        /// path.
         /// </summary>
         private void PublishDrafOrSaveChangesCommandAction()
         {
@@ -661,7 +661,7 @@ namespace Connecter.ViewModels
 
         /// <summary>
         /// Returns false without changes when there is no text. Otherwise the status is set to
-        /// Published before the entity is updated and handed to the main view model, whose result
+        /// Added (published) before the entity is updated and handed to the main view model, whose result
         /// is returned.
         /// </summary>
         public async Task<bool> PublishCommentAsync()

@@ -190,7 +190,7 @@ namespace Connecter.ViewModels
         mContextMenuViewModel.AddCommand(new ViewModelCommand("Remove Context",
           () =>
           {
-            // Removal passes contextCanBeRestored true so the parent can offer it back.
+            // Removal passes removeFromWorkspace true, so the context is removed from the workspace too.
             mParent.RemoveContext(this, removeFromWorkspace: true);
           },
           () => FeedbackContext.Type != FeedbackContextType.Entity, 1d));

@@ -529,7 +529,7 @@ namespace Connecter.ViewModels
         }
 
         /// <summary>
-        /// Statuses other than Untracked, Adding and Added leave editability and the displayed
+        /// Statuses other than None, Draft and Added leave editability and the displayed
         /// timestamp as they are.
         /// </summary>
         protected void RefreshEditability()
@@ -571,7 +571,7 @@ namespace Connecter.ViewModels
         }
 
         /// <summary>
-        /// Only published (Added) items track changes, so edits made while Untracked or Adding
+        /// Only published (Added) items track changes, so edits made while None or Draft
         /// never set HasUnsavedChanges. The flag is set before the hook runs, so overrides see it
         /// as true, and the hook fires once per editing session.
         /// </summary>
