@@ -51,6 +51,14 @@ namespace Connecter.Controls
             adornedElement.SizeChanged += OnAdornedElementSizeChanged;
         }
 
+        /// <summary>
+        /// The element shown; null once disconnected.
+        /// </summary>
+        public FrameworkElement Child
+        {
+            get { return mChild; }
+        }
+
         public new FrameworkElement AdornedElement
         {
             get { return (FrameworkElement)base.AdornedElement; }

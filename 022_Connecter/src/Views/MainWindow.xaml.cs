@@ -1,19 +1,17 @@
-using System;
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Connecter.Controls;
 using Connecter.ViewModels;
-using Connecter.ViewModels.MainWindow;
 
 namespace Connecter.Views
 {
     /// <summary>
     /// The application's main window: hosts the main area and gives the adorner layer above it
     /// to overlays. Exported as the one <see cref="IDCMainWindow"/> the window manager imports.
-    /// Its view model (exported as "MainWindowViewModel") asks it to toggle between maximised and
-    /// normal; a double click on the title area does so.
+    /// Its view model (exported as "MainWindowViewModel") toggles it between maximised and
+    /// normal, on a double click on the title area or the maximise button.
     /// </summary>
     [Export(typeof(IDCMainWindow))]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -22,36 +20,11 @@ namespace Connecter.Views
         public MainWindow()
         {
             InitializeComponent();
-
-            var viewModel = DataContext as MainWindowViewModel;
-            if (viewModel != null)
-            {
-                viewModel.ToggleWindowStateRequest.Raised += OnToggleWindowStateRequestRaisedEventHandler;
-                viewModel.ShowWindowRequest.Raised += (s, e) => Show();
-                viewModel.HideWindowRequest.Raised += (s, e) => Hide();
-            }
         }
 
         public AdornerLayer GetAdornerLayer()
         {
             return RootAdornerDecorator.AdornerLayer;
-        }
-
-        protected override void OnClosed(EventArgs e)
-        {
-            base.OnClosed(e);
-
-            var viewModel = DataContext as MainWindowViewModel;
-            if (viewModel != null)
-            {
-                viewModel.ToggleWindowStateRequest.Raised -= OnToggleWindowStateRequestRaisedEventHandler;
-                viewModel.OnWindowClosed();
-            }
-        }
-
-        private void OnToggleWindowStateRequestRaisedEventHandler(object sender, EventArgs e)
-        {
-            WindowState = WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
         }
 
         private void OnTitleAreaMouseLeftButtonDownEventHandler(object sender, MouseButtonEventArgs e)
