@@ -54,7 +54,7 @@ namespace Connecter.Model
         {
             // Defaults: images are stored by reference rather than copied, and new previews go
             // after existing custom previews.
-            return manager.AddCustomImagePreviewsAsync(item, imageFilePaths, ImageStorageMode.Reference, hidePreviewsOptions,
+            return manager.AddCustomImagePreviewsAsync(item, imageFilePaths, ImageStorageMode.LinkOnly, hidePreviewsOptions,
                 CustomPreviewInsertPosition.Last);
         }
 
@@ -65,7 +65,7 @@ namespace Connecter.Model
             // Maps the boolean onto HidePreviewsOptions; false leaves existing previews as they
             // are.
             return manager.AddCustomImagePreviewsAsync(item, imageFilePaths, storageMode,
-                hidePreviews ? HidePreviewsOptions.HidePreviews : HidePreviewsOptions.LeavePreviewsAsIs, position);
+                hidePreviews ? HidePreviewsOptions.Hide : HidePreviewsOptions.DoNotHide, position);
         }
     }
 }
