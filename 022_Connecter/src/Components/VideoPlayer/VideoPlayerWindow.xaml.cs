@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Connecter.Components.Feedback;
 using Connecter.Controls;
 using Connecter.Model;
+using Connecter.Model.Items;
 using Connecter.Services;
 using Connecter.ViewModels.Items;
 using Connecter.Views;
