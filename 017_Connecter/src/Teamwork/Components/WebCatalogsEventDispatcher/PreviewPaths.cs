@@ -6,14 +6,14 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
     /// </summary>
     internal class PreviewPaths
     {
-        public string RootFolderPath { get; private set; }
+        public string PreviewFolderPath { get; private set; }
         public string ThumbnailPath { get; private set; }
         public string FullSizePath { get; private set; }
         public string MetadataFilePath { get; private set; }
 
-        public PreviewPaths(string rootFolderPath, string thumbnailPath, string fullSizePath, string metadataFilePath)
+        public PreviewPaths(string previewFolderPath, string thumbnailPath, string fullSizePath, string metadataFilePath)
         {
-            RootFolderPath = rootFolderPath;
+            PreviewFolderPath = previewFolderPath;
             ThumbnailPath = thumbnailPath;
             FullSizePath = fullSizePath;
             MetadataFilePath = metadataFilePath;

@@ -150,4 +150,15 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             ImageLinks = imageLinks;
         }
     }
+
+    internal static class NativePreviewDataExtensions
+    {
+        /// <summary>
+        /// True when there is native preview data with links to its images.
+        /// </summary>
+        public static bool IsNotNullOrNone(this NativePreviewData nativePreviewData)
+        {
+            return nativePreviewData != null && nativePreviewData.HasImageLinks;
+        }
+    }
 }
