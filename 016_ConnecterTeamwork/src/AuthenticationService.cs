@@ -1,18 +1,12 @@
-using Connecter.API.Authentication.Contract;
-using Connecter.API.Contract.Authentication;
 using Connecter.Authentication;
 using Connecter.AzureAD;
-using Connecter.Notification;
-using Connecter.Task;
 using System;
 using System.Linq;
 using Microsoft.Identity.Client;
 using System.Threading.Tasks;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Connecter.Web.Integration;
 using Newtonsoft.Json;
-using Connecter.Web.Integration.Contract;
 using Connecter.Threading;
 
 namespace Connecter.Teamwork

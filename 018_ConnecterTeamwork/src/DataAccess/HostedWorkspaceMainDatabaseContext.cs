@@ -3,13 +3,11 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration.Conventions;
 
-using Connecter.Common.Contracts;
 using Connecter.Components.Feedback;
 using Connecter.Cryptography;
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.DataAccess.HostedWorkspace;
-using Connecter.Teamwork.Model.BusinessObjects;
 
 namespace Connecter.Teamwork.DataAccess
 {
