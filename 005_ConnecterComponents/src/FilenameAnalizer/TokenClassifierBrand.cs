@@ -51,7 +51,7 @@ namespace Connecter.Components.FilenameAnalizer
 
       private ITokenClassifierDictionary GetBrands(TokenClassifierContext context)
       {
-         return context.Dictionaries.FirstOrDefault(d => d.Type == ClassifierTypeID.BRAND);
+         return context.Dictionaries.FirstOrDefault(d => d.Type == ClassifierTypeID.Brand);
       }
 
       private ApplyClassifierResult TryToApplyClassifier(ITokenClassifierDictionary brands, List<Token> filenameTokens, Int32 currentTokenIndex)

@@ -54,7 +54,7 @@ namespace Connecter.Components.FilenameAnalizer
 
       private ITokenClassifierDictionary GetPreviews(TokenClassifierContext context)
       {
-         return context.Dictionaries.FirstOrDefault(d => d.Type == ClassifierTypeID.PREVIEW);
+         return context.Dictionaries.FirstOrDefault(d => d.Type == ClassifierTypeID.Preview);
       }
 
       private ApplyClassifierResult TryToApplyClassifier(ITokenClassifierDictionary previews, List<Token> filenameTokens, Token currentToken, Int32 currentTokenIndex)

@@ -50,7 +50,7 @@ namespace Connecter.Components.FilenameAnalizer
 
       private ITokenClassifierDictionary GetRenderers(TokenClassifierContext context)
       {
-         return context.Dictionaries.FirstOrDefault(d => d.Type == ClassifierTypeID.RENDERER);
+         return context.Dictionaries.FirstOrDefault(d => d.Type == ClassifierTypeID.Renderer);
       }
 
       private ApplyClassifierResult TryToApplyClassifier(ITokenClassifierDictionary renderers, List<Token> filenameTokens, Int32 currentTokenIndex)

@@ -59,7 +59,7 @@ namespace Connecter.Components.FilenameAnalizer
 
       private ITokenClassifierDictionary GetTexturesDictionary(TokenClassifierContext context)
       {
-         return context.Dictionaries.FirstOrDefault(d => d.Type == ClassifierTypeID.TEXTURE);
+         return context.Dictionaries.FirstOrDefault(d => d.Type == ClassifierTypeID.Texture);
       }
 
       private ApplyClassifierResult TryToApplyClassifier(ITokenClassifierDictionary textures, List<Token> filenameTokens, Int32 currentTokenIndex)
