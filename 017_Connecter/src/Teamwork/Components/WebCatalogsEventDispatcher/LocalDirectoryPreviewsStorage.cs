@@ -2,10 +2,9 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
-using Connecter.Common.Contracts;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
-using Connecter.Serializers;
+using static Connecter.Serializers;
 using sybelio.IO;
 using Connecter.ImageProcessing;
 

@@ -1,4 +1,3 @@
-using Connecter.Environment.Contract;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.Items;
@@ -9,7 +8,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using sybelio.IO;
-using Connecter.Teamwork.Models;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {
