@@ -1,8 +1,4 @@
-using Connecter.API.Contract.Authentication;
-using Connecter.API.Web.Authentication.Contract;
 using Connecter.AzureAD;
-using Connecter.Notification;
-using Connecter.Web.Integration;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Connecter.Teamwork.Api;
 using sybelio.api.Exceptions;
 using sybelio.api.Rest.Utility;
 using sybelio.api.Rest.Web;
@@ -128,7 +127,7 @@ namespace Connecter.Teamwork
             // is sent.
             switch (user.AuthenticationMethod.Type)
             {
-                case UserAuthenticationMethodType.InAppAccount:
+                case UserAuthenticationMethodType.Password:
                     {
                         dataToSend = new
                         {
@@ -137,7 +136,7 @@ namespace Connecter.Teamwork
                         };
                     }
                     break;
-                case UserAuthenticationMethodType.SocialAccount:
+                case UserAuthenticationMethodType.Token:
                     {
                         dataToSend = new
                         {

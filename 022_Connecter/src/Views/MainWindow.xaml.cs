@@ -1,0 +1,55 @@
+using System.ComponentModel.Composition;
+using System.Windows;
+using System.Windows.Documents;
+using System.Windows.Input;
+using Connecter.Controls;
+using Connecter.ViewModels;
+
+namespace Connecter.Views
+{
+    /// <summary>
+    /// The application's main window: hosts the main area and gives the adorner layer above it
+    /// to overlays. Exported as the one <see cref="IDCMainWindow"/> the window manager imports.
+    /// Its view model (exported as "MainWindowViewModel") toggles it between maximised and
+    /// normal, on a double click on the title area or the maximise button.
+    /// </summary>
+    [Export(typeof(IDCMainWindow))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public partial class MainWindow : WindowBase, IDCMainWindow
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
+        public AdornerLayer GetAdornerLayer()
+        {
+            return RootAdornerDecorator.AdornerLayer;
+        }
+
+        private void OnTitleAreaMouseLeftButtonDownEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ClickCount == 2)
+            {
+                (DataContext as IMainWindowViewModel)?.ToggleWindowState();
+                e.Handled = true;
+                return;
+            }
+
+            if (WindowState == WindowState.Normal)
+            {
+                DragMove();
+            }
+        }
+
+        private void OnMinimizeButtonClickEventHandler(object sender, RoutedEventArgs e)
+        {
+            WindowState = WindowState.Minimized;
+        }
+
+        private void OnMaximizeButtonClickEventHandler(object sender, RoutedEventArgs e)
+        {
+            (DataContext as IMainWindowViewModel)?.ToggleWindowState();
+        }
+    }
+}
