@@ -12,6 +12,12 @@ namespace Connecter.Model.BusinessObjects
         CustomPreviewsLoaded = 2,
         NativePreviewLoaded = 4,
         FullyLoaded = CustomPreviewsLoaded | NativePreviewLoaded,
-        NotAvailable = 7
+        NotAvailable = 7,
+        // BaseItem's names: validated = custom previews loaded, native resolved = native loaded
+        NoPreviews = NotLoaded,
+        IsValidated = CustomPreviewsLoaded,
+        ValidatedNoPreviews = IsValidated,
+        HasNativePreview = NativePreviewLoaded,
+        HasCustomPreviews = 8 | IsValidated
     }
 }
