@@ -213,7 +213,7 @@ namespace Connecter.Model.BusinessObjects
         public BaseItem(FilePath filePath, ItemEntity item, FileDescription fileDescription, FileFormatData fileFormatData)
         {
             PreviewsState = ItemPreviewsState.NoPreviews;
-            NativePreviewState = NativePreviewState.NeverLoaded;
+            NativePreviewState = NativePreviewState.NotLoaded;
 
             mTags = ImmutableList<Tag>.Empty;
             mImagePreviews = new IItemPreview[0];
@@ -386,7 +386,7 @@ namespace Connecter.Model.BusinessObjects
             if(String.IsNullOrEmpty(Description))
                 ChangeDescription(tx, item.Description);
 
-            if(ItemRating == ItemRating.Undefined)
+            if(ItemRating == ItemRating.None)
                 ChangeRating(tx, item.ItemRating);
             
             HasFeedback = item.HasFeedback;
@@ -722,19 +722,19 @@ namespace Connecter.Model.BusinessObjects
                 if (mNativePreview != null)
                     return;
 
-                // A null result is remembered as InitializedNull, so callers can tell "no native
+                // A null result is remembered as NotAvailable, so callers can tell "no native
                 // preview" apart from "never loaded".
                 if (nativePreview == null)
                 {
                     mNativePreview = null;
-                    NativePreviewState = NativePreviewState.InitializedNull;
+                    NativePreviewState = NativePreviewState.NotAvailable;
                     UpdatePreviewsState();
                 }
                 else
                 {
                     mNativePreview = nativePreview;
                     mNativePreview.PropertyChanged += OnImagePreviewPropertyChangedEventHandler;
-                    NativePreviewState = NativePreviewState.InitializedObject;
+                    NativePreviewState = NativePreviewState.Initialized;
                     AddImagePreviewsNonLocking(new[] { nativePreview });
                 }
                 
@@ -1220,7 +1220,7 @@ namespace Connecter.Model.BusinessObjects
             if (previews.Any())
                 RemoveCustomPreviewsCore(null, previews);
 
-            ItemRating = ItemRating.Undefined;
+            ItemRating = ItemRating.None;
 
             OnPropertyChanged(nameof(IsCatalogued));
             OnPropertyChanged("WrappedItem");

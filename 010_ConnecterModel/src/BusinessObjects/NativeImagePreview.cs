@@ -11,7 +11,7 @@ namespace Connecter.Model.BusinessObjects
     /// </summary>
     public sealed class NativeImagePreview : NotifyingPropertyChangeObject, INativeImagePreview
     {
-        public FilePath FilePath { get; private set; }
+        public FilePath FilePath { get; internal set; }
         public int Width { get; private set; }
         public int Height { get; private set; }
 
