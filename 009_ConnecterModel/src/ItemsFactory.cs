@@ -142,7 +142,7 @@ namespace Connecter.Model
                 {
                     if (!this.mTags.ContainsKey(subTag.ID))
                     {
-                        this.mTags.Add(subTag.ID, subTag);
+                        this.mTags.Add(subTag.ID, (Tag)subTag);
                     }
                 }
             }
@@ -539,7 +539,7 @@ namespace Connecter.Model
                 return Tuple.Create((ItemEntity)null, bitem, true);
             }
 
-            var dbitem = queryContext.GetDataProvider<IReadOnlyItemsDataProvider>().FindByPath(filePath);
+            var dbitem = queryContext.GetDataProvider<IReadOnlyItemsDataProvider>().FindByPath(filePath, ItemLoadOptions.None);
 
             // When there is no catalogue record, createItem may supply one; GetItemForCore never
             // passes it, so there it stays null.

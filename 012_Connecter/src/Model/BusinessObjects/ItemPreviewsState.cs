@@ -18,6 +18,8 @@ namespace Connecter.Model.BusinessObjects
         IsValidated = CustomPreviewsLoaded,
         ValidatedNoPreviews = IsValidated,
         HasNativePreview = NativePreviewLoaded,
-        HasCustomPreviews = 8 | IsValidated
+        HasCustomPreviews = 8 | IsValidated,
+        // ItemsFactory skips reloading an item's catalogue previews while this is set
+        MissingCustomPreviewsFromCatalogue = 16
     }
 }
