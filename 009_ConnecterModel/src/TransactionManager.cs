@@ -52,17 +52,17 @@ namespace Connecter.Model {
 
         private void ExecuteNextTransaction() {
             // Requests are admitted strictly in FIFO order: any number of non-write transactions
-            // may run together, but a write runs alone.
+            // may run together, but a write (Exclusive) runs alone.
             while (mTransactionsQueue.Count > 0) {
                 var type = mTransactionsQueue.Peek().Transaction.Type;
                 if (mActiveTransactions.Count > 0) {
                     // An active write blocks everything queued behind it until it finishes.
-                    if (mActiveTransactions.Last().Type == TransationType.Write) {
+                    if (mActiveTransactions.Last().Type == TransationType.Exclusive) {
                         break;
                     }
                     // A write waits for all active reads to finish; reads queued after it also
                     // wait, which keeps the order.
-                    if (type == TransationType.Write) {
+                    if (type == TransationType.Exclusive) {
                         return;
                     }
                 }

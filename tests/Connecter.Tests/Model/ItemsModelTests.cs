@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Connecter.IO;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects;
+using sybelio.IO;
+using Xunit;
+
+namespace Connecter.Tests.Model
+{
+    /// <summary>
+    /// Items of a folder made here, catalogued, tagged and given custom previews in the
+    /// model's own transactions (TransactionManager: commit keeps, dispose without commit reverts).
+    /// </summary>
+    public class ItemsModelTests : IDisposable
+    {
+        private readonly string mFolder;
+        private readonly TransactionManager mTransactions = new TransactionManager();
+        private readonly BaseItemFactory mFactory = new BaseItemFactory(new FileSystem());
+
+        public ItemsModelTests()
+        {
+            mFolder = Path.Combine(Path.GetTempPath(), "model-items-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(mFolder);
+            File.WriteAllText(Path.Combine(mFolder, "chair.obj"), "v 0 0 0");
+            File.WriteAllBytes(Path.Combine(mFolder, "wood.png"), new byte[] { 1, 2, 3 });
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(mFolder, true);
+        }
+
+        private BaseItem[] FolderItems()
+        {
+            return Directory.GetFiles(mFolder).OrderBy(f => f)
+                .Select(f => mFactory.CreateBaseItemFor(f.ToFilePath())).ToArray();
+        }
+
+        private static CustomImagePreview Preview(string folder, string name, int index)
+        {
+            return new CustomImagePreview(index + 1, Guid.NewGuid(), Path.Combine(folder, name).ToFilePath(), name, 64, 64, index);
+        }
+
+        [Fact]
+        public async Task CataloguingTheItemsOfAFolderKeepsThemCataloguedOnCommit()
+        {
+            var items = FolderItems();
+            Assert.Equal(2, items.Length);
+            Assert.All(items, i => Assert.False(i.IsCatalogued));
+            Assert.All(items, i => Assert.False(i.IsFileMissingInFS));
+
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+            {
+                for (int n = 0; n < items.Length; n++)
+                    items[n].Catalogue(tx, n + 1, Guid.NewGuid(), "desc " + n, ItemRating.ThreeStars);
+                tx.Commit();
+            }
+
+            Assert.All(items, i => Assert.True(i.IsCatalogued));
+            Assert.Equal(new long[] { 1, 2 }, items.Select(i => i.ID));
+            Assert.Equal(ItemRating.ThreeStars, items[0].ItemRating);
+        }
+
+        [Fact]
+        public async Task CataloguingNotCommittedIsUndoneAndAMissingFileIsFlagged()
+        {
+            var item = FolderItems()[0];
+
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+                item.Catalogue(tx, 7, Guid.NewGuid(), "desc", ItemRating.OneStar);
+
+            Assert.False(item.IsCatalogued);
+            Assert.Equal(ItemRating.None, item.ItemRating);
+
+            var missing = mFactory.CreateBaseItemFor(Path.Combine(mFolder, "gone.obj").ToFilePath());
+            Assert.True(missing.IsFileMissingInFS);
+        }
+
+        [Fact]
+        public async Task TaggingAndUntaggingLinkBothSides()
+        {
+            var items = FolderItems();
+            var tag = new Tag(1, Guid.NewGuid(), "wood", 0);
+
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+            {
+                var result = tag.TagItem(tx, items[0]);
+                Assert.Single(result.Items);
+                tx.Commit();
+            }
+
+            Assert.True(items[0].HasTags);
+            Assert.Contains(tag, items[0].GetTags());
+            Assert.Contains(items[0], tag.TaggedItems);
+            Assert.False(items[1].HasTags);
+
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+            {
+                tag.UntagItem(tx, items[0]);
+                tx.Commit();
+            }
+
+            Assert.False(items[0].HasTags);
+            Assert.DoesNotContain(items[0], tag.TaggedItems);
+        }
+
+        [Fact]
+        public async Task TaggingNotCommittedIsUndoneAndATagTakesItemsFromItsParent()
+        {
+            var item = FolderItems()[0];
+            var child = new Tag(2, Guid.NewGuid(), "oak", 0);
+            var parent = new Tag(1, Guid.NewGuid(), "wood", 0, Enumerable.Empty<BaseItem>(), new[] { child });
+
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+                parent.TagItem(tx, item);
+
+            Assert.False(item.HasTags);
+            Assert.Empty(parent.TaggedItems);
+
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+            {
+                parent.TagItem(tx, item);
+                var result = child.TagItem(tx, item);
+                Assert.Contains(result.AffectedTagsInHierarchy, c => c.Tag == parent);
+                tx.Commit();
+            }
+
+            Assert.Equal(new ITag[] { child }, item.GetTags());
+        }
+
+        [Fact]
+        public async Task CustomPreviewsAreAddedAndReordered()
+        {
+            var item = FolderItems()[0];
+            item.LoadCustomPreviews(Enumerable.Empty<CustomImagePreview>());
+            Assert.Equal(ItemPreviewsState.ValidatedNoPreviews, item.PreviewsState);
+
+            var first = Preview(mFolder, "p1.png", 0);
+            var second = Preview(mFolder, "p2.png", 1);
+
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+            {
+                item.AddNewCustomPreviews(tx, new[] { first, second });
+                tx.Commit();
+            }
+
+            Assert.Equal(ItemPreviewsState.HasCustomPreviews, item.PreviewsState);
+            Assert.Equal(new IImagePreview[] { first, second }, item.GetImagePreviews().OrderBy(p => p.Index));
+            Assert.Same(first, item.MainImagePreview);
+
+            var reordered = new[]
+            {
+                new CustomImagePreview(second.ID, second.Guid, second.FilePath, "p2.png", 64, 64, 0),
+                new CustomImagePreview(first.ID, first.Guid, first.FilePath, "p1.png", 64, 64, 1),
+            };
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+            {
+                item.SynchronizeCustomPreviews(tx, reordered);
+                tx.Commit();
+            }
+
+            Assert.Equal(0, second.Index);
+            Assert.Equal(1, first.Index);
+            Assert.Same(second, item.MainImagePreview);
+        }
+    }
+}
