@@ -117,8 +117,8 @@ namespace Connecter.Components.PdfCatalogueGenerator
         {
             var fontFamily = PdfCatalogueSettings.DefaultFontName;
             var fontOptions = new PdfSharp.Drawing.XPdfFontOptions(PdfSharp.Pdf.PdfFontEncoding.Unicode);
-            mItemNamesFont = new PdfSharp.Drawing.XFont(fontFamily, PdfCatalogueSettings.ItemNameFontSize, PdfSharp.Drawing.XFontStyle.Regular, fontOptions);
-            mCatalogueTextFont = new PdfSharp.Drawing.XFont(fontFamily, PdfCatalogueSettings.CatalogueNameFontSize, PdfSharp.Drawing.XFontStyle.Bold, fontOptions);
+            mItemNamesFont = new PdfSharp.Drawing.XFont(fontFamily, PdfCatalogueSettings.ItemNameFontSize, PdfSharp.Drawing.XFontStyleEx.Regular, fontOptions);
+            mCatalogueTextFont = new PdfSharp.Drawing.XFont(fontFamily, PdfCatalogueSettings.CatalogueNameFontSize, PdfSharp.Drawing.XFontStyleEx.Bold, fontOptions);
         }
 
         void StartNewPage()
@@ -339,7 +339,7 @@ namespace Connecter.Components.PdfCatalogueGenerator
                 if (mConfiguration.ExportFullSizeImages)
                 {
                     // Falls back to the thumbnail when no full-size preview can be produced.
-                    bmp = await mItemPreviewsManager.GetMainPreviewFullSizeAsync(item, UnsupportedFullSizeResolutionStrategy.GetThumbnail, mCancellation)
+                    bmp = await mItemPreviewsManager.GetMainPreviewFullSizeAsync(item, UnsupportedFullSizeResolutionStrategy.ProvideThumbnailInstead, mCancellation)
                         .ConfigureAwait(false);
                 }
                 else
