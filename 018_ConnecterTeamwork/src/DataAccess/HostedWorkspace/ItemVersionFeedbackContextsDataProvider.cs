@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Data.Entity;
 using System.Linq;
-using Connecter.Components.Contract;
 using Connecter.Components.Feedback;
 using Connecter.DataAccess;
 using Connecter.IO;
-using Connecter.Teamwork.DataAccess.Properties;
 
 #endregion
 
