@@ -10,15 +10,14 @@ namespace Connecter.ViewModels
   using System.Threading.Tasks;
   using System.Windows.Input;
   using System.Windows.Threading;
-  using Components.ManageExternalFiles;
-  using Components.Navigation;
+  using Connecter.Components.ManageExternalFiles;
+  using Connecter.Components.Navigation;
   using Composition;
   using sybelio.ComponentModel;
   using sybelio.Diagnostics;
   using sybelio.IO;
   using sybelio.Linq;
   using sybelio.Presentation.WPF.Commands;
-  using Events;
   using IO;
   using Messaging;
   using Model;
