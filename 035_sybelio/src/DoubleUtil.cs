@@ -49,7 +49,7 @@ namespace sybelio
             return Math.Abs(value - 1.0) < 10.0 * DBL_EPSILON;
         }
 
-        public static bool IsZero(double value)
+        public static bool IsZero(this double value)
         {
             return Math.Abs(value) < 10.0 * DBL_EPSILON;
         }

@@ -250,6 +250,14 @@ namespace sybelio.Presentation.WPF.Media
             return stream;
         }       
 
+        /// <summary>
+        /// Captures the visual at the device-independent 96 DPI.
+        /// </summary>
+        public static BitmapSource CaptureScreen(this Visual target)
+        {
+            return CaptureScreen(target, 96.0, 96.0);
+        }
+
         public static BitmapSource CaptureScreen(Visual target, double dpiX, double dpiY)
         {
             var bounds = VisualTreeHelper.GetDescendantBounds(target);
