@@ -8,7 +8,7 @@ namespace Connecter.Services
 	/// <summary>
 	/// Provides services for the presenting of loading dialogs.
 	/// </summary>
-	[ExportService(ServiceType.GlobalApplicationService, typeof(ILoadingDialogPresenterService))]
+	[ExportService(ServiceType.Runtime, typeof(ILoadingDialogPresenterService))]
 	[PartCreationPolicy(CreationPolicy.Shared)]
 	internal class LoadingDialogPresenterService : DispatcherObjectBase<ILoadingDialogPresenterService>, ILoadingDialogPresenterService
 	{

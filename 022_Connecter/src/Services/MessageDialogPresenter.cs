@@ -12,7 +12,7 @@ namespace Connecter.Services
     /// Registered as a shared part, so one presenter serves every caller. Each ShowDialog call
     /// builds its own window, and no dialog state is kept on the instance.
     /// </summary>
-    [ExportService(ServiceType.Deployment, typeof(IMessageDialog))]
+    [ExportService(ServiceType.Runtime, typeof(IMessageDialog))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public class MessageDialogPresenter : DispatcherObjectBase<IMessageDialog>, IMessageDialog
     {

@@ -6,6 +6,7 @@ using Connecter.IO;
 using Connecter.Model;
 using Connecter.Services;
 using Connecter.UI;
+using ManageExternalFilesParams = Connecter.Components.ManageExternalFiles.ManageExternalFilesParams;
 
 namespace Connecter.Views.ManageExternalFiles
 {
