@@ -101,9 +101,9 @@ namespace Connecter.ViewModels
         {
           case FeedbackContextType.Entity:
             return GetEntityContextDescription();
-          case FeedbackContextType.AdditionalContentFile:
+          case FeedbackContextType.ExternalImage:
             return $"Additional feedback context: {GetTargetFileName()}";
-          case FeedbackContextType.AdditionalViewableFile:
+          case FeedbackContextType.SceneState:
             return $"Additional feedback context: {GetTargetFileName()} (interactive preview)";
           case FeedbackContextType.VideoFrame:
             return $"Additional feedback context: {GetTargetFileName()} (video frame)";
@@ -190,8 +190,8 @@ namespace Connecter.ViewModels
         mContextMenuViewModel.AddCommand(new ViewModelCommand("Remove Context",
           () =>
           {
-            // Removal passes contextCanBeRestored true so the parent can offer it back.
-            mParent.RemoveContext(this, contextCanBeRestored: true);
+            // Removal passes removeFromWorkspace true, so the context is removed from the workspace too.
+            mParent.RemoveContext(this, removeFromWorkspace: true);
           },
           () => FeedbackContext.Type != FeedbackContextType.Entity, 1d));
       }
