@@ -25,12 +25,12 @@ namespace Connecter.ViewModels.Tags
             mMessageMediator = messageMediator;
         }
 
-        public CommonCommandCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+        public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
         {
             // Available for one or more selected tags; hidden when nothing is selected.
             return ctx.TagViews.Any()
-                ? CommonCommandCommandStatus.Enabled(Title)
-                : CommonCommandCommandStatus.NotAvailable;
+                ? CommandStatus.Enabled(Title)
+                : CommandStatus.NotAvailable;
         }
 
         public void Execute(TagsViewContextMenuCommandContext ctx)

@@ -8,13 +8,13 @@ namespace Connecter.ViewModels.Tags
     {
         private const string Title = "Create new subtag";
 
-        public CommonCommandCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+        public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
         {
             // A new subtag needs one parent, so the entry only shows when exactly one tag is
             // selected.
             return ctx.TagViews.Count() == 1
-                ? new CommonCommandCommandStatus(Title)
-                : CommonCommandCommandStatus.NotAvailable;
+                ? new CommandStatus(Title)
+                : CommandStatus.NotAvailable;
         }
 
         public void Execute(TagsViewContextMenuCommandContext ctx)

@@ -10,14 +10,14 @@ namespace Connecter.ViewModels.Tags
         /// Built once and returned for every context, so Delete is always offered regardless of
         /// selection.
         /// </summary>
-        private readonly CommonCommandCommandStatus mStatus;
+        private readonly CommandStatus mStatus;
 
         public DeleteSelectedTagsContextMenuCommand()
         {
-            mStatus = new CommonCommandCommandStatus(Title);
+            mStatus = new CommandStatus(Title);
         }
 
-        public CommonCommandCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+        public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
         {
             return mStatus;
         }

@@ -8,13 +8,13 @@ namespace Connecter.ViewModels.Tags
     {
         private const string Title = "Rename";
 
-        public CommonCommandCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+        public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
         {
             // Renaming applies to a single tag only, so the entry is hidden for zero or several
             // selections.
             return ctx.TagViews.Count() == 1
-                ? new CommonCommandCommandStatus(Title)
-                : CommonCommandCommandStatus.NotAvailable;
+                ? new CommandStatus(Title)
+                : CommandStatus.NotAvailable;
         }
 
         public void Execute(TagsViewContextMenuCommandContext ctx)

@@ -26,16 +26,16 @@ namespace Connecter.ViewModels.Tags
 			mPopupNotificationQueue = popupNotificationQueue;
 		}
 
-		public CommonCommandCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+		public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
 		{
 			// Shown checked only when every selected tag already applies to children; one
 			// unchecked tag leaves the box unchecked.
 			if (ctx.TagViews.Any(v => !v.Tag.ShowFilesInSubtags.ApplyOnChildren))
 			{
-				return new CommonCommandCommandStatus(Title, CommonCommandAvailability.Visible);
+				return new CommandStatus(Title, CommonCommandAvailability.Visible);
 			}
 
-			return new CommonCommandCommandStatus(Title, CommonCommandAvailability.IsChecked);
+			return new CommandStatus(Title, CommonCommandAvailability.IsChecked);
 		}
 
 		public async void Execute(TagsViewContextMenuCommandContext ctx)

@@ -27,16 +27,16 @@ namespace Connecter.ViewModels.Tags
 			mPopupNotificationQueue = popupNotificationQueue;
 		}
 
-		public CommonCommandCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+		public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
 		{
 			// Checked only when all selected tags have it enabled; any disabled tag shows it
 			// unchecked.
 			if (ctx.TagViews.Any(v => !v.Tag.ShowFilesInSubtags.IsEnabled))
 			{
-				return new CommonCommandCommandStatus(Title, CommonCommandAvailability.Visible);
+				return new CommandStatus(Title, CommonCommandAvailability.Visible);
 			}
 
-			return new CommonCommandCommandStatus(Title, CommonCommandAvailability.IsChecked);
+			return new CommandStatus(Title, CommonCommandAvailability.IsChecked);
 		}
 
 		public async void Execute(TagsViewContextMenuCommandContext ctx)
