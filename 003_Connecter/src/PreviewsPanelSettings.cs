@@ -30,5 +30,6 @@ namespace Connecter
     {
         public double SinglePreviewsPanelSize { get; set; }
         public double MultiPreviewsPanelSize { get; set; }
+        public bool IsSinglePreviewsPanelCollapsed { get; set; }
     }
 }

@@ -7,6 +7,8 @@ namespace Connecter.ViewModels
     {
         None,
         Top,
-        Bottom
+        Bottom,
+        // The name the gallery view uses for Bottom.
+        Last = Bottom
     }
 }

@@ -52,5 +52,7 @@ namespace Connecter.ViewModels
     {
         None,
         FileFoundAndSelected,
+        // The name the gallery view uses for None.
+        NotHandled = None,
     }
 }

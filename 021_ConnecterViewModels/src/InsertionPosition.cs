@@ -8,5 +8,11 @@ namespace Connecter.ViewModels
         AboveItem,
         IntoItem,
         BelowItem,
+        // The names the drag-drop behaviors and drop actions use for the same places.
+        Before = AboveItem,
+        After = BelowItem,
+        Inside = IntoItem,
+        AsChild = IntoItem,
+        AtTarget = IntoItem,
     }
 }

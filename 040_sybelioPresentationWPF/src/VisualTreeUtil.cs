@@ -40,7 +40,7 @@ namespace sybelio.Presentation.WPF
 		/// <summary>
 		/// Descendants of type T, depth first in child order; the element itself is not included.
 		/// </summary>
-		public static IEnumerable<T> Children<T>(DependencyObject element) where T : DependencyObject
+		public static IEnumerable<T> Children<T>(this DependencyObject element) where T : DependencyObject
 		{
 			if (element == null)
 			{
@@ -64,7 +64,7 @@ namespace sybelio.Presentation.WPF
 		/// <summary>
 		/// The first descendant of type T, or null.
 		/// </summary>
-		public static T FindChild<T>(DependencyObject element) where T : DependencyObject
+		public static T FindChild<T>(this DependencyObject element) where T : DependencyObject
 		{
 			return Children<T>(element).FirstOrDefault();
 		}
@@ -72,7 +72,7 @@ namespace sybelio.Presentation.WPF
 		/// <summary>
 		/// The first descendant of type T whose Name is childName, or null.
 		/// </summary>
-		public static T FindChild<T>(DependencyObject element, string childName) where T : DependencyObject
+		public static T FindChild<T>(this DependencyObject element, string childName) where T : DependencyObject
 		{
 			return Children<T>(element).FirstOrDefault(child => child is FrameworkElement && ((FrameworkElement)(object)child).Name == childName);
 		}

@@ -81,13 +81,13 @@ namespace Connecter.Controls
             if ((bool)e.NewValue)
             {
                 // Same attach and detach pattern as IsEnabled, with the _v2 behavior type.
-                Interaction.GetBehaviors(d).Add(new TreeViewSelectionBehavior_v2((TreeView)d));
+                Interaction.GetBehaviors(d).Add(new TreeViewSelectionBehavior((TreeView)d));
             }
             else
             {
                 var behavior = Interaction
                     .GetBehaviors(d)
-                    .OfType<TreeViewSelectionBehavior_v2>()
+                    .OfType<TreeViewSelectionBehavior>()
                     .FirstOrDefault();
 
                 if (behavior != null)
@@ -121,15 +121,15 @@ namespace Connecter.Controls
 
             if ((bool)e.NewValue)
             {
-                // Same attach and detach pattern as IsEnabled, with the TreeViewSelectionBehavior_
+                // Same attach and detach pattern as IsEnabled, with the TreeViewSelectionBehavior
                 // type.
-                Interaction.GetBehaviors(d).Add(new TreeViewSelectionBehavior_((TreeView)d));
+                Interaction.GetBehaviors(d).Add(new TreeViewSelectionBehavior((TreeView)d));
             }
             else
             {
                 var behavior = Interaction
                     .GetBehaviors(d)
-                    .OfType<TreeViewSelectionBehavior_>()
+                    .OfType<TreeViewSelectionBehavior>()
                     .FirstOrDefault();
 
                 if (behavior != null)

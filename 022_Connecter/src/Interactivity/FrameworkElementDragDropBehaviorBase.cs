@@ -205,7 +205,7 @@ namespace Connecter.Interactivity
                     // DoDragDrop blocks until the drop finishes or is cancelled, pumping messages
                     // meanwhile; the GiveFeedback and QueryContinueDrag handlers run inside this
                     // call.
-                    finalDropEffect = DragDrop.DoDragDrop(uiElement, data, dragSourceAdvisor.SupportedEffects);
+                    finalDropEffect = System.Windows.DragDrop.DoDragDrop(uiElement, data, dragSourceAdvisor.SupportedEffects);
                 }
                 catch (System.Runtime.InteropServices.COMException e)
                 {

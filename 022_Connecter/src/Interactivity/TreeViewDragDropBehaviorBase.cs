@@ -323,7 +323,7 @@ namespace Connecter.Interactivity
                     try
                     {
                         // Blocks until the drop or cancel and returns the effect the target chose.
-                        dragDropEffects = DragDrop.DoDragDrop(uiElement, dragData, dragSourceAdvisor.SupportedEffects);
+                        dragDropEffects = System.Windows.DragDrop.DoDragDrop(uiElement, dragData, dragSourceAdvisor.SupportedEffects);
                     }
                     catch (COMException ex)
                     {
