@@ -79,7 +79,7 @@ namespace Connecter.Model
 
         private Task<ItemEntity> DeletePreviewsFromWorkspaceAsync(HashSet<long> previewIDs)
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.ReadWrite, cmdCtx =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
             {
                 var itemsMgr = cmdCtx.GetDataProvider<IItemsDataProvider>();
 

@@ -78,7 +78,7 @@ namespace Connecter.Model.ItemsFilters
         {
             get
             {
-                return FilterPluginType.BuiltIn;
+                return FilterPluginType.Main;
             }
         }
 

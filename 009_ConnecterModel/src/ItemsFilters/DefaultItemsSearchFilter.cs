@@ -12,7 +12,7 @@ namespace Connecter.Model.ItemsFilters
 
         #region public properties
 
-        public override FilterPluginType FilterPluginType => FilterPluginType.Filter;
+        public override FilterPluginType FilterPluginType => FilterPluginType.Search;
 
         #endregion
 

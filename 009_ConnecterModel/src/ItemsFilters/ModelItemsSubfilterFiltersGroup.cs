@@ -20,7 +20,7 @@ namespace Connecter.Model.ItemsFilters
         {
             get
             {
-                return FilterPluginType.SubFilter;
+                return FilterPluginType.MainSubfilter;
             }
         }
 

@@ -8,6 +8,7 @@ using Connecter.Model.ItemsTypeSystem;
 
 namespace Connecter.Model.ItemsTypeSystem
 {
+    using IconConfiguration = Connecter.IconConfiguration; // the item types' icons (ItemType.IconConfiguration); Connecter.Model.IconConfiguration is the filters' one
 	/// <summary>
 	/// Holds a type's default extensions together with the user's custom ones. Custom extensions
 	/// are stored under SettingKey.

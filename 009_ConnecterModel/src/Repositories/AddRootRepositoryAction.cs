@@ -128,7 +128,7 @@ namespace Connecter.Model.Repositories
         private Task<AddRootRepositoryStatus> TryAddRootRepositoryToWorkspaceAsync()
         {
             return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.Write,
+                WorkspaceCommandOptions.SaveChanges,
                 cmdCtx =>
                 {
                     AddRootRepositoryStatus status = PerformValidations(cmdCtx);

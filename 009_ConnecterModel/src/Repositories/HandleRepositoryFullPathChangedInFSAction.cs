@@ -105,7 +105,7 @@ namespace Connecter.Model.Repositories
         /// </summary>
         private Task ChangeRepositoryPathInWorkspaceAsync()
         {
-            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write, cmdCtx =>
+            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
             {
                 IWorkspaceQueryContext queryCtx = cmdCtx.AsQueryContext();
 

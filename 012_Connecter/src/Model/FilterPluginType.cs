@@ -9,6 +9,10 @@ namespace Connecter.Model
 		MainSubfilter,
 		Additional,
 		Search,
-		Metadata
+		Metadata,
+		// filters built at run time from the items (by type, by previews, sub-filters); 020 lists these
+		Dynamic,
+		// the max-file filters
+		Runtime
 	}
 }

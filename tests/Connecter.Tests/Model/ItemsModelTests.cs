@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.Model;
+using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects;
 using sybelio.IO;
 using Xunit;
@@ -44,24 +45,46 @@ namespace Connecter.Tests.Model
             return new CustomImagePreview(index + 1, Guid.NewGuid(), Path.Combine(folder, name).ToFilePath(), name, 64, 64, index);
         }
 
-        [Fact]
-        public async Task CataloguingTheItemsOfAFolderKeepsThemCataloguedOnCommit()
+        /// <summary>The entity as the workspace store gives it back, with the ID the store assigned.</summary>
+        private static ItemEntity StoredEntity(string path, long id, string description)
         {
-            var items = FolderItems();
+            var entity = new ItemEntity(path.ToFilePath(), description, ItemRating.ThreeStars);
+            typeof(ItemEntity).GetProperty("ID").SetValue(entity, id);
+            return entity;
+        }
+
+        [Fact]
+        public async Task TheFactoryCataloguesTheItemsOfAFolderFromTheirStoredEntities()
+        {
+            var fileSystem = new FileSystem();
+            var factory = new ItemsFactory(new ItemsCache(), fileSystem, null, new ItemAttributesContainer(), null);
+
+            var items = factory.CreateNonCataloguedItemsFromFileInfos(fileSystem.EnumerateFileInfos(mFolder)).ToArray();
             Assert.Equal(2, items.Length);
             Assert.All(items, i => Assert.False(i.IsCatalogued));
-            Assert.All(items, i => Assert.False(i.IsFileMissingInFS));
 
+            var chair = items.Single(i => i.FilePath.FileName.ToString() == "chair.obj");
+            var elsewhere = Path.Combine(mFolder, "sub", "lamp.obj");
+            BaseItem[] catalogued;
             using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
             {
-                for (int n = 0; n < items.Length; n++)
-                    items[n].Catalogue(tx, n + 1, Guid.NewGuid(), "desc " + n, ItemRating.ThreeStars);
+                catalogued = factory.CreateItemsFromEntities(tx, new[]
+                {
+                    StoredEntity(chair.FilePath.FullPath, 11, "a chair"),
+                    StoredEntity(elsewhere, 12, "a lamp"),
+                }, Enumerable.Empty<ItemTagLink>(), false, false).ToArray();
                 tx.Commit();
             }
 
-            Assert.All(items, i => Assert.True(i.IsCatalogued));
-            Assert.Equal(new long[] { 1, 2 }, items.Select(i => i.ID));
-            Assert.Equal(ItemRating.ThreeStars, items[0].ItemRating);
+            // the cached item of the folder is the one catalogued, not a second instance
+            Assert.Same(chair, catalogued[0]);
+            Assert.True(chair.IsCatalogued);
+            Assert.Equal(11, chair.ID);
+            Assert.Equal("a chair", chair.Description);
+            Assert.Same(chair, factory.GetItemFor(chair.FilePath));
+            Assert.True(catalogued[1].IsCatalogued);
+            Assert.Equal(elsewhere, catalogued[1].FilePath.FullPath);
+            Assert.False(items.Single(i => i != chair).IsCatalogued);
         }
 
         [Fact]

@@ -89,7 +89,7 @@ namespace Connecter.Personal.DataAccess
         }
 
         /// <summary>
-        /// Only this overload and its TResult twin honour WorkspaceCommandOptions.SaveEntities.
+        /// Only this overload and its TResult twin honour WorkspaceCommandOptions.SaveChanges.
         /// </summary>
         public Task StartWorkspaceCommandAsync(WorkspaceCommandOptions options, Action<IWorkspaceCommandContext> action)
         {
@@ -157,7 +157,7 @@ namespace Connecter.Personal.DataAccess
                         // Saving happens inside the try so the context is disposed after the save,
                         // and providers get OperationEnded only after SaveChanges has notified
                         // them.
-                        if (options.HasFlag(WorkspaceCommandOptions.SaveEntities))
+                        if (options.HasFlag(WorkspaceCommandOptions.SaveChanges))
                         {
                             var command = context as WorkspaceCommandContext;
                             if (command != null)
@@ -226,7 +226,7 @@ namespace Connecter.Personal.DataAccess
                         work(typedContext);
 
                         // Skipped when the work throws, so nothing is saved after a failed action.
-                        if (options.HasFlag(WorkspaceCommandOptions.SaveEntities))
+                        if (options.HasFlag(WorkspaceCommandOptions.SaveChanges))
                         {
                             var command = context as WorkspaceCommandContext;
                             if (command != null)

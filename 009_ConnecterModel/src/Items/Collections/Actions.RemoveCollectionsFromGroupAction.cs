@@ -35,7 +35,7 @@ namespace Connecter.Model.Items.Collections
         /// </summary>
         private Task RemoveCollectionsFromGroupInWorkspaceAsync() =>
             mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.ReadWrite,
+                WorkspaceCommandOptions.SaveChanges,
                 (ctx) =>
                 {
                     // Extract the collection IDs

@@ -38,7 +38,7 @@ namespace Connecter.Model.Items.Collections
 
         private Task RemoveItemsFromCollectionsInWorkspaceAsync() =>
             mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.ReadWrite,
+                WorkspaceCommandOptions.SaveChanges,
                 (ctx) =>
                 {
                     // Get all

@@ -32,7 +32,7 @@ namespace Connecter.Model.Items.Collections
         /// </summary>
         private Task RenameGroupInWorkspaceAsync() =>
             mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.ReadWrite,
+                WorkspaceCommandOptions.SaveChanges,
                 (ctx) =>
                 {
                     // Get current collection

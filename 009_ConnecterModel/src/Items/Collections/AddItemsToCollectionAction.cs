@@ -64,7 +64,7 @@ namespace Connecter.Model.Items.Collections
                 var itemsToCatalogue = mParams.Items.Where(i => !i.IsCatalogued).ToArray();
                 var items = await mWorkspaceServiceProvider
                     .StartWorkspaceCommandAsync(
-                        WorkspaceCommandOptions.ReadWrite,
+                        WorkspaceCommandOptions.SaveChanges,
                         ctx => itemsToCatalogue
                             .Select(i => ctx.GetOrCreateEntityFor(i))
                             .ToArray())
@@ -106,7 +106,7 @@ namespace Connecter.Model.Items.Collections
         private Task AddItemsToCollectionInWorkspaceAsync()
         {
             return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.ReadWrite,
+                WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var collection = ctx.ItemsCollectionsDataProvider.GetByID(mParams.Collection.ID);

@@ -66,7 +66,7 @@ namespace Connecter.Model.Items.Collections
         private Task DeleteCollectionFromWorkspaceAsync()
         {
             return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.ReadWrite,
+                WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var item = ctx.ItemsCollectionsDataProvider

@@ -41,7 +41,7 @@ namespace Connecter.Model.Items.DynamicSubsets
         /// </summary>
         private Task UpdateIndicedInWorkspaceAsync(IEnumerable<DynamicSubsetsPositionChange> changes)
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write,
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                                                                         ctx =>
                                                                         {
                                                                             foreach (DynamicSubsetsPositionChange change in changes)

@@ -56,7 +56,7 @@ namespace Connecter.Model.Items.DynamicSubsets
                 = await JSONSerializer.Instance.SerializeToStringAsync(subset).ConfigureAwait(continueOnCapturedContext: false);
 
             DynamicSubsetEntity result
-                = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write,
+                = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                                                                              cmdCtx =>
                                                                              {
                                                                                  DynamicSubsetEntity dynamicSubsetEntity

@@ -40,7 +40,7 @@ namespace Connecter.Model.Items.DynamicSubsets
 
         private Task DeleteSubsetFromWorkspaceAsync()
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write,
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                                                                         ctx =>
                                                                         {
                                                                             DynamicSubsetEntity dynamicSubsetEntity

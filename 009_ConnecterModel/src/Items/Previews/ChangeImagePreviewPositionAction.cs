@@ -58,7 +58,7 @@ namespace Connecter.Model.Items.Previews
     /// </summary>
     private Task<ItemEntity> ChangePositionInWorkspaceAsync()
     {
-      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write, cmdCtx =>
+      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
       {
         var itemsDataProvider = cmdCtx.GetDataProvider<IItemsDataProvider>();
         var itemEntity = itemsDataProvider.FindByID(mParams.Item.ID, ItemLoadOptions.Previews);

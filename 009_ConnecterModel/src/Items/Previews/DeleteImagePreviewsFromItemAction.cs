@@ -71,7 +71,7 @@ namespace Connecter.Model.Items.Previews
 
     private Task<ItemEntity> DeletePreviewsFromWorkspaceAsync(HashSet<long> previewIDs)
     {
-      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write, cmdCtx =>
+      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
       {
         var itemsDataProvider = cmdCtx.GetDataProvider<IItemsDataProvider>();
         var itemEntity = itemsDataProvider.FindByID(mParams.Item.ID, ItemLoadOptions.Previews);

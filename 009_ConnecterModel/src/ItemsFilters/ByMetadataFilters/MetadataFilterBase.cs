@@ -14,7 +14,7 @@ namespace Connecter.Model.ItemsFilters.ByMetadataFilters
     {
         public override FilterPluginType FilterPluginType
         {
-            get { return FilterPluginType.ByMetadata; }
+            get { return FilterPluginType.Metadata; }
         }
 
         public bool IsSubfilter

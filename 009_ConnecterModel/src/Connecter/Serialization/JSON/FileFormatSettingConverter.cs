@@ -38,7 +38,7 @@ namespace Connecter.Serialization.JSON
 			}
 			else if ( reader.TokenType == JsonToken.StartObject )
 			{
-				var itemTypeID = ItemTypeID.NONE;
+				var itemTypeID = ItemTypeID.Unknown;
 				var extensions = Enumerable.Empty< FileExtension >();
 				// Manual token loop; stops at the first EndObject, so a nested object in an
 				// unknown property would end reading early.

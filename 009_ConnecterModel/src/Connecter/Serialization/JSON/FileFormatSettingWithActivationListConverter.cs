@@ -39,7 +39,7 @@ namespace Connecter.Serialization.JSON
 				{
 					var itemType = mItemTypeSystem.ItemTypes[ i ];
 					// The NONE type never gets a setting.
-					if ( itemType.TypeID != ItemTypeID.NONE && ( !listOfSettixngsWithActionvation.Any( s => s.ItemType == itemType ) ) )
+					if ( itemType.TypeID != ItemTypeID.Unknown && ( !listOfSettixngsWithActionvation.Any( s => s.ItemType == itemType ) ) )
 					{
 						// Added types start active.
 						listOfSettixngsWithActionvation.Insert( i, new FileFormatsSettingWithActivation( itemType, true ) );

@@ -39,7 +39,7 @@ namespace Connecter.Serialization.JSON
 			}
 			else if ( reader.TokenType == JsonToken.StartObject )
 			{
-				var itemTypeID = ItemTypeID.NONE;
+				var itemTypeID = ItemTypeID.Unknown;
 				var extensions = Enumerable.Empty< FileExtension >();
 				// Saved data without an IsActive property stays active.
 				var isActive = true;
