@@ -33,9 +33,9 @@ namespace Connecter.Model
         private readonly bool mInsertBeforeExistingPreviews;
         private readonly IEnumerable<FilePath> mPreviewsPaths;
 
-        public TransationType TransationType
+        public Connecter.Model.TransationType TransationType
         {
-            get { return TransationType.Mutating; }
+            get { return Connecter.Model.TransationType.Exclusive; }
         }
 
         public IEnumerable<IBaseItem> TargetItems { get; private set; }
@@ -75,7 +75,7 @@ namespace Connecter.Model
 
         private Task<AddImagePreviewsResult> AddImagePreviewsToItemAsync()
         {
-            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.Mutating, TransactionOptions.Default,
+            return this.mTransactionManager.ExecuteTransactionAsync(Connecter.Model.TransationType.Exclusive, TransactionOptions.Default,
                 async tx =>
             {
                 mItem.IsFileMissingInFS = !mFileSystem.FileExists(mItem.FilePath);

@@ -21,9 +21,9 @@ namespace Connecter.Model
             get { return "da40439d-cc80-4273-bf95-24834480ecd3"; }
         }
 
-        public TransationType TransationType
+        public Connecter.Model.TransationType TransationType
         {
-            get { return TransationType.ReadWrite; }
+            get { return Connecter.Model.TransationType.Exclusive; }
         }
 
         public IEnumerable<IBaseItem> TargetItems { get; private set; }
@@ -59,7 +59,7 @@ namespace Connecter.Model
         {
             // The item update, the store delete and the resync share this transaction; leaving the
             // using block without Commit means the item changes are not committed.
-            using (var transaction = await mTransactionManager.StartTransationAsync(TransationType.ReadWrite).ConfigureAwait(false))
+            using (var transaction = await mTransactionManager.StartTransationAsync(Connecter.Model.TransationType.Exclusive).ConfigureAwait(false))
             {
                 // IDs are taken before RemoveCustomPreviews runs so the store delete matches
                 // exactly the requested previews.

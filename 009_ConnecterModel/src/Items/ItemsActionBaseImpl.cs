@@ -11,10 +11,10 @@ namespace Connecter.Model.Items
         /// <summary>
         /// User display name and action description.
         /// </summary>
-        public virtual TransationType TransationType
+        public virtual Connecter.Model.TransationType TransationType
         {
-            // Actions that do not override this report TransationType.None.
-            get { return TransationType.None; }
+            // Actions that do not override this report Connecter.Model.TransationType.Exclusive.
+            get { return Connecter.Model.TransationType.Exclusive; }
         }
                 
         /// <summary>

@@ -19,7 +19,7 @@ namespace Connecter.Model.Items
     /// </summary>
     public override string Permissions { get { return "65023951-bf4f-40fc-a056-8ce36248994f"; } }
 
-    public override TransationType TransationType { get { return TransationType.SaveWithHistory; } }
+    public override Connecter.Model.TransationType TransationType { get { return Connecter.Model.TransationType.Exclusive; } }
 
     public RateItemAction(ITransactionManager transactionManager, IPermissionsManager permissionsManager, IWorkspaceServiceProvider workspaceServiceProvider, RateItemActionParams prms)
       : base(transactionManager, permissionsManager, prms.Item)

@@ -28,11 +28,11 @@ namespace Connecter.Model.Items
         /// This action is marked as external data, unlike the merge and relocate actions, which
         /// keep the base transaction type.
         /// </summary>
-        public override TransationType TransationType
+        public override Connecter.Model.TransationType TransationType
         {
             get
             {
-                return TransationType.ExternalData;
+                return Connecter.Model.TransationType.Exclusive;
             }
         }
 

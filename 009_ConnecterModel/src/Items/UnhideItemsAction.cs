@@ -17,7 +17,7 @@ namespace Connecter.Model.Items
 
     public override string Permissions { get { return "None"; } }
 
-    public override TransationType TransationType { get { return TransationType.SaveWithHistory; } }
+    public override Connecter.Model.TransationType TransationType { get { return Connecter.Model.TransationType.Exclusive; } }
 
     public UnhideItemsAction(
       ITransactionManager transactionManager,

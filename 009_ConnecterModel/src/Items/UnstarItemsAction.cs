@@ -31,7 +31,7 @@ namespace Connecter.Model.Items
         #region Overrides of ActionBase
 
         public override string Permissions => "None";
-        public override TransationType TransationType => TransationType.Foreground;
+        public override Connecter.Model.TransationType TransationType => Connecter.Model.TransationType.Exclusive;
         protected override async Task<IEnumerable<ItemCommandResult>> ExecuteCoreAsync(ITransaction tx)
         {
             try

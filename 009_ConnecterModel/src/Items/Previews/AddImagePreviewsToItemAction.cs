@@ -36,9 +36,9 @@ namespace Connecter.Model.Items.Previews
 		#endregion
 
 		#region Properties
-		public TransationType TransationType
+		public Connecter.Model.TransationType TransationType
 		{
-			get { return TransationType.Write; }
+			get { return Connecter.Model.TransationType.Exclusive; }
 		}
 
 		public IEnumerable<IBaseItem> TargetItems
@@ -94,7 +94,7 @@ namespace Connecter.Model.Items.Previews
 
 		private Task<AddImagePreviewsResult> AddImagePreviewsToItemAsync()
 		{
-			return mTransactionManager.ExecuteTransactionAsync( TransationType.Write , TransactionOptions.ObtainItemsLockOnWrite, async tx =>
+			return mTransactionManager.ExecuteTransactionAsync( Connecter.Model.TransationType.Exclusive , TransactionOptions.ObtainItemsLockOnWrite, async tx =>
 			{
 				// Stored back on the item, so a file that has gone missing is flagged even though
 				// the add then throws.

@@ -34,9 +34,9 @@ namespace Connecter.Model.Items.Previews
       get { return "94eba9bc-55d0-45c5-add3-e404460cc83c"; }
     }
 
-    public TransationType TransationType
+    public Connecter.Model.TransationType TransationType
     {
-      get { return TransationType.Write; }
+      get { return Connecter.Model.TransationType.Exclusive; }
     }
 
     public IEnumerable<IBaseItem> TargetItems { get; private set; }

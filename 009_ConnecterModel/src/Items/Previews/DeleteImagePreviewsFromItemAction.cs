@@ -26,9 +26,9 @@ namespace Connecter.Model.Items.Previews
       get { return "da40439d-cc80-4273-bf95-24834480ecd3"; }
     }
 
-    public TransationType TransationType
+    public Connecter.Model.TransationType TransationType
     {
-      get { return TransationType.Write; }
+      get { return Connecter.Model.TransationType.Exclusive; }
     }
 
     public IEnumerable<IBaseItem> TargetItems { get; private set; }

@@ -11,7 +11,7 @@ namespace Connecter.Model.Items
   {
     string Permissions { get; }
 
-    TransationType TransationType { get; }
+    Connecter.Model.TransationType TransationType { get; }
 
     IEnumerable<IBaseItem> TargetItems { get; }
 

@@ -61,7 +61,7 @@ namespace Connecter.Model.Items
     /// </summary>
     string Permissions { get; }
 
-    TransationType TransationType { get; }
+    Connecter.Model.TransationType TransationType { get; }
 
     IEnumerable<IBaseItem> TargetItems { get; }
 
