@@ -26,9 +26,9 @@ namespace Connecter.Model.Items.Previews
       get { return "da40439d-cc80-4273-bf95-24834480ecd3"; }
     }
 
-    public TransationType TransationType
+    public Connecter.Model.TransationType TransationType
     {
-      get { return TransationType.Write; }
+      get { return Connecter.Model.TransationType.Exclusive; }
     }
 
     public IEnumerable<IBaseItem> TargetItems { get; private set; }
@@ -71,7 +71,7 @@ namespace Connecter.Model.Items.Previews
 
     private Task<ItemEntity> DeletePreviewsFromWorkspaceAsync(HashSet<long> previewIDs)
     {
-      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write, cmdCtx =>
+      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
       {
         var itemsDataProvider = cmdCtx.GetDataProvider<IItemsDataProvider>();
         var itemEntity = itemsDataProvider.FindByID(mParams.Item.ID, ItemLoadOptions.Previews);
