@@ -1,4 +1,5 @@
 using Connecter.Extensibility;
+using Connecter.Integration;
 using Connecter.IPC;
 using Connecter.Threading;
 using Newtonsoft.Json;
@@ -138,7 +139,7 @@ namespace Connecter.Components.Integration.MaxIntegration
         {
             // Keep-alives take the lock at high priority and requests at low, so the two never use
             // mSender at the same time.
-            using (await mLock.AcquireLockAsync(AsyncLockPriority.High).ConfigureAwait(false))
+            using (await mLock.AcquireLockAsync(AsyncLockPriority.Hight).ConfigureAwait(false))
             {
                 try
                 {

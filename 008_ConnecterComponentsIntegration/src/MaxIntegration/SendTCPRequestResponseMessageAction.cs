@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Connecter.Integration;
 using Connecter.IPC;
 
 namespace Connecter.Components.Integration.MaxIntegration
@@ -63,7 +64,7 @@ namespace Connecter.Components.Integration.MaxIntegration
         private async Task SendMessageAsync()
         {
             var serializer = IntegrationMessageSerializers.GetSerializer(mMessageFormat);
-            await mTcpSender.SendAsync(serializer.Serialize(mMessage), MaxTcpSettings.SendTimeout).ConfigureAwait(false);
+            await mTcpSender.SendAsync(serializer.Serialize(mMessage, System.Text.Encoding.UTF8), MaxTcpSettings.SendTimeout).ConfigureAwait(false);
         }
 
         private async Task WaitForResponseAsync()
