@@ -83,7 +83,7 @@ namespace Connecter.Model
             {
                 var itemsMgr = cmdCtx.GetDataProvider<IItemsDataProvider>();
 
-                var dbItem = itemsMgr.FindByID(mParams.Item.ID, ItemLoadOptions.Previews);
+                var dbItem = itemsMgr.FindByID(mParams.Item.ID, ItemLoadOptions.None);
 
                 // A missing item throws, which skips Commit on the surrounding transaction.
                 if (dbItem == null)

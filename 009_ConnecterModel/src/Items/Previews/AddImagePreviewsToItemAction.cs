@@ -275,7 +275,7 @@ namespace Connecter.Model.Items.Previews
 
 		private Task<ItemEntity> AddPreviewsToWorkspaceAsync()
 		{
-			return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.OpenRepositoriesForReadWrite, cmdCtx =>
+			return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
 			{
 				// Previews are loaded so that mPosition is applied relative to the existing
 				// previews.

@@ -74,7 +74,7 @@ namespace Connecter.Model.Items.Previews
       return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
       {
         var itemsDataProvider = cmdCtx.GetDataProvider<IItemsDataProvider>();
-        var itemEntity = itemsDataProvider.FindByID(mParams.Item.ID, ItemLoadOptions.Previews);
+        var itemEntity = itemsDataProvider.FindByID(mParams.Item.ID, ItemLoadOptions.None);
         // A missing item fails the whole action instead of silently deleting nothing.
         if (itemEntity == null)
           throw new InvalidOperationException(string.Format("Cannot find item with id {0}", mParams.Item.ID));
