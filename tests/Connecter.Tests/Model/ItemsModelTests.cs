@@ -1,11 +1,14 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects;
+using Connecter.Model.Items.Previews;
+using Moq;
 using sybelio.IO;
 using Xunit;
 
@@ -187,6 +190,41 @@ namespace Connecter.Tests.Model
 
             Assert.Equal(0, second.Index);
             Assert.Equal(1, first.Index);
+            Assert.Same(second, item.MainImagePreview);
+        }
+
+        [Fact]
+        public async Task MovingACustomPreviewReordersTheStoredPreviewsAndTheItems()
+        {
+            var fileSystem = new FileSystem();
+            var factory = new ItemsFactory(new ItemsCache(), fileSystem, null, new ItemAttributesContainer(), null);
+            var entity = StoredEntity(Path.Combine(mFolder, "chair.obj"), 11, "a chair");
+            entity.Previews.Add(new PreviewEntity(Guid.NewGuid(), Path.Combine(mFolder, "p1.png").ToFilePath(), "p1.png", 64, 64, 0));
+            entity.Previews.Add(new PreviewEntity(Guid.NewGuid(), Path.Combine(mFolder, "p2.png").ToFilePath(), "p2.png", 64, 64, 1));
+
+            BaseItem item;
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+            {
+                item = factory.CreateItemsFromEntities(tx, new[] { entity }, Enumerable.Empty<ItemTagLink>(), false, false).Single();
+                tx.Commit();
+            }
+            item.LoadCustomPreviews(factory.CreatePreviews(entity.Previews));
+            var second = item.GetImagePreviews().OfType<CustomImagePreview>().Single(p => p.Index == 1);
+
+            // the workspace store: the item's stored entity, found by ID
+            var itemsData = new Mock<IItemsDataProvider>();
+            itemsData.Setup(d => d.FindByID(11, It.IsAny<ItemLoadOptions>())).Returns(entity);
+            var command = new Mock<IWorkspaceCommandContext>();
+            command.Setup(c => c.GetDataProvider<IItemsDataProvider>()).Returns(itemsData.Object);
+            var workspace = new Mock<IWorkspaceServiceProvider>();
+            workspace.Setup(w => w.StartWorkspaceCommandAsync(It.IsAny<WorkspaceCommandOptions>(), It.IsAny<Func<IWorkspaceCommandContext, ItemEntity>>()))
+                .Returns((WorkspaceCommandOptions o, Func<IWorkspaceCommandContext, ItemEntity> f) => Task.FromResult(f(command.Object)));
+
+            await new ChangeImagePreviewPositionAction(factory, mTransactions, workspace.Object,
+                new ChangeImagePreviewPositionActionParams(item, second, 0)).ExecuteAsync();
+
+            Assert.Equal(new[] { "p2.png", "p1.png" }, entity.Previews.OrderBy(p => p.Index).Select(p => p.LocalFileNameEnc));
+            Assert.Equal(0, second.Index);
             Assert.Same(second, item.MainImagePreview);
         }
     }
