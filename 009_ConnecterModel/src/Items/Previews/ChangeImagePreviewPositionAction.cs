@@ -34,9 +34,9 @@ namespace Connecter.Model.Items.Previews
       get { return "94eba9bc-55d0-45c5-add3-e404460cc83c"; }
     }
 
-    public TransationType TransationType
+    public Connecter.Model.TransationType TransationType
     {
-      get { return TransationType.Write; }
+      get { return Connecter.Model.TransationType.Exclusive; }
     }
 
     public IEnumerable<IBaseItem> TargetItems { get; private set; }
@@ -58,10 +58,10 @@ namespace Connecter.Model.Items.Previews
     /// </summary>
     private Task<ItemEntity> ChangePositionInWorkspaceAsync()
     {
-      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write, cmdCtx =>
+      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
       {
         var itemsDataProvider = cmdCtx.GetDataProvider<IItemsDataProvider>();
-        var itemEntity = itemsDataProvider.FindByID(mParams.Item.ID, ItemLoadOptions.Previews);
+        var itemEntity = itemsDataProvider.FindByID(mParams.Item.ID, ItemLoadOptions.None);
         if (itemEntity == null)
           throw new InvalidOperationException(string.Format("Cannot find item with id {0}", mParams.Item.ID));
 
