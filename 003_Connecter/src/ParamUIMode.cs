@@ -12,6 +12,10 @@ namespace Connecter
         /// <summary>
         /// The param is display only and can NOT be modified
         /// </summary>
-        DisplayOnly
+        DisplayOnly,
+        /// <summary>
+        /// The name the parameter accessors and services use for DisplayOnly
+        /// </summary>
+        ReadOnly = DisplayOnly
     }
 }

@@ -35,6 +35,11 @@ namespace Connecter.Services
     {
         Normal,
         Multiline,
-        WithInlineFormatting
+        WithInlineFormatting,
+        // The names the text input dialog and its callers use for the same modes.
+        OneLine = Normal,
+        SingleLine = Normal,
+        MultiLine = Multiline,
+        TextWithInlineFormatting = WithInlineFormatting
     }
 }

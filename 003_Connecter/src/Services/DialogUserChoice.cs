@@ -6,6 +6,10 @@ namespace Connecter.Services
     public enum DialogUserChoice
     {
         OK,
-        Cancel
+        Cancel,
+        // The names the dialogs use for the same choices (the text input dialog's Yes/No buttons).
+        Ok = OK,
+        Yes = OK,
+        No = Cancel
     }
 }
