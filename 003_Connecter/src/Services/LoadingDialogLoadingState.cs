@@ -7,6 +7,10 @@ namespace Connecter.Services
     {
         NotStarted,
         Loading,
-        StoppedLoading
+        StoppedLoading,
+        // The names the loading dialog uses for the same states.
+        Unknown = NotStarted,
+        Started = Loading,
+        Stopping = StoppedLoading
     }
 }
