@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
+using JetBrains.Annotations;
 using System.Runtime;
 using System.Windows;
 using System.Windows.Controls;
