@@ -4,6 +4,14 @@ namespace Connecter
     {
         NotCollapsable,
         CollapsedByDefault,
-        ExpandedByDefault
+        ExpandedByDefault,
+        // The names the groups' builders and views use for the same options (an undefined group
+        // cannot be collapsed).
+        NotCollapsible = NotCollapsable,
+        None = NotCollapsable,
+        Undefined = NotCollapsable,
+        Collapsed = CollapsedByDefault,
+        Expanded = ExpandedByDefault,
+        CollapsibleByDefault = ExpandedByDefault
     }
 }
