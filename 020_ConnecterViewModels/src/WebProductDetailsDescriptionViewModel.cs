@@ -10,13 +10,11 @@ using Connecter.IO;
 using Connecter.Messaging;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Model.Web;
-using Connecter.Models;
 using Connecter.Services;
 
 using sybelio;
 using sybelio.IO;
 using sybelio.Presentation.WPF.Commands;
-using Connecter.Scanners;
 using System.Text.RegularExpressions;
 
 namespace Connecter.ViewModels

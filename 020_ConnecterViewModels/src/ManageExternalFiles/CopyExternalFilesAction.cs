@@ -5,10 +5,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Models;
 using Connecter.Services;
 using sybelio.IO;
-using sybelio.Text;
 using System.Windows.Threading;
 
 namespace Connecter.ViewModels.ManageExternalFiles

@@ -7,16 +7,15 @@ namespace Connecter.ViewModels.PreviewsPanel.ZipAssetsTab
     using System.Threading.Tasks;
     using System.IO.Compression;
 
-    using Models;
     using Model;
     using Services;
-    using Components.Lightbox;
+    using Connecter.Components.Lightbox;
     using IO;
 
     using sybelio.Diagnostics;
     using Model.BusinessObjects;
-    using Components.TileViewer;
-    using Components.MultiImageViewer;
+    using Connecter.Components.TileViewer;
+    using Connecter.Components.MultiImageViewer;
 
     internal class ZipAssetsTabViewModel : AssetsTabPreviewsPanelViewModelBase<ZipEntryViewModel>, IZipAssetsTabViewModel
     {
