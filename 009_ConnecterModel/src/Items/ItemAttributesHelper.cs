@@ -24,7 +24,7 @@ namespace Connecter.Model.Items
         public Task AddOrUpdateAttributesAsync(IEnumerable<BusinessObjects.IBaseItem> items, int attributeKey, string attributeValue)
         {
             return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.SchedulePendingSync,
+                WorkspaceCommandOptions.SaveChanges,
                 cmdCtx =>
                 {
                     var attributesDataProvider = cmdCtx.GetDataProvider<DataAccess.IItemAttributesDataProvider>();
@@ -66,7 +66,7 @@ namespace Connecter.Model.Items
             if (attributesToDelete.IsEmpty()) return;
 
             await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.SchedulePendingSync,
+                WorkspaceCommandOptions.SaveChanges,
                 cmdCtx =>
                 {
                     var attributesDataProvider = cmdCtx.GetDataProvider<DataAccess.IItemAttributesDataProvider>();

@@ -102,7 +102,7 @@ namespace Connecter.Model.Items
 
 		private Task MergetItemEntitiesInWorkspaceAsync(ITransaction tx, IEnumerable<TagItemsResult> tagItemResults)
 		{
-			return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.AutoCommit, cmdCtx =>
+			return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
 			{
 				MergeItemEntitiesInWorkspace(tx, cmdCtx, tagItemResults);
 			});

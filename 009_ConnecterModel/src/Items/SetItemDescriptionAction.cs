@@ -55,7 +55,7 @@ namespace Connecter.Model.Items
             // fails, the item keeps the new description within the transaction.
             mItem.ChangeDescription(transaction,mDescription);
             ItemEntity itemEntity = null;
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.AutoCommit, cmdCtx =>
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
                 {
                     // The entity is created when the item has none yet, which lets a
                     // non-catalogued item be catalogued below with it.
@@ -65,7 +65,7 @@ namespace Connecter.Model.Items
             // Setting a description catalogues an item that was not catalogued before.
             if (!mItem.IsCatalogued)
             {
-                mItem.Catalogue(transaction, itemEntity);
+                mItem.Catalogue(transaction, itemEntity.ID, itemEntity.Guid.ToGuid(), itemEntity.Description, itemEntity.Rating);
             } 
         }
     }
