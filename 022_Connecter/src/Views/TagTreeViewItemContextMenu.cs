@@ -1,5 +1,6 @@
 using Connecter.UI;
 using Connecter.ViewModels.Tags;
+using Connecter.ViewModels;
 
 namespace Connecter.Views
 {
