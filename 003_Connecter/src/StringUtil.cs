@@ -159,6 +159,10 @@ namespace Connecter {
             return !value.IsNullOrEmpty();
         }
 
+        public static bool IsValidGuid(this string value) {
+            return Guid.TryParse(value, out _);
+        }
+
         public static bool IsNullOrWhiteSpace(this string value) {
             return String.IsNullOrWhiteSpace(value);
         }

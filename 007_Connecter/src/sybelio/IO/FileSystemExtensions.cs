@@ -77,9 +77,9 @@ namespace sybelio.IO
             fileSystem.MoveDirectory(oldPath.FullPath, newPath.FullPath, overwriteIfExists);
         }
 
-        public static void CopyDirectory(this IFileSystem fileSystem, DirectoryPath sourceDirectoryPath, DirectoryPath destDirectoryPath, bool overwriteIfExists)
+        public static void CopyDirectory(this IFileSystem fileSystem, DirectoryPath sourceDirectoryPath, DirectoryPath destDirectoryPath, bool overwriteEnabled)
         {
-            fileSystem.CopyDirectory(sourceDirectoryPath.FullPath, destDirectoryPath.FullPath, overwriteIfExists);
+            fileSystem.CopyDirectory(sourceDirectoryPath.FullPath, destDirectoryPath.FullPath, overwriteEnabled);
         }
 
         public static bool DirectoryExists(this IFileSystem fileSystem, DirectoryPath directoryPath)
@@ -100,6 +100,52 @@ namespace sybelio.IO
         public static void CopyFile(this IFileSystem fileSystem, string sourceFileFullPath, FilePath destFilePath, bool overwriteIfExists)
         {
             fileSystem.CopyFile(sourceFileFullPath, destFilePath.FullPath, overwriteIfExists);
+        }
+
+        /// <summary>
+        /// Copies the file into the folder under its own name and returns the copy's path.
+        /// copyWatermark is passed on as the overwrite flag.
+        /// </summary>
+        public static FilePath CopyFile(this IFileSystem fileSystem, FilePath sourceFilePath, DirectoryPath destDirectoryPath, bool copyWatermark)
+        {
+            var destFilePath = sourceFilePath.ChangeDirectoryPath(destDirectoryPath);
+            fileSystem.CopyFile(sourceFilePath.FullPath, destFilePath.FullPath, copyWatermark);
+            return destFilePath;
+        }
+
+        public static bool DeleteDirectory(this IFileSystem fileSystem, DirectoryPath directoryPath, bool moveToRecycleBin = false, bool onlyIfEmpty = false)
+        {
+            return fileSystem.DeleteDirectory(directoryPath.FullPath, moveToRecycleBin, onlyIfEmpty);
+        }
+
+        /// <summary>
+        /// Deletes the folder, first clearing read-only on its files when overrideReadOnly is set.
+        /// Not recursively, only an empty folder is removed.
+        /// </summary>
+        public static bool DeleteDirectory(this IFileSystem fileSystem, string directoryFullPath, bool overrideReadOnly, bool recursively)
+        {
+            if (!fileSystem.DirectoryExists(directoryFullPath))
+            {
+                return true;
+            }
+
+            if (overrideReadOnly)
+            {
+                foreach (var fileInfo in fileSystem.EnumerateFileInfos(directoryFullPath, "*", SearchOption.AllDirectories))
+                {
+                    if (fileInfo.IsReadOnly)
+                    {
+                        fileInfo.IsReadOnly = false;
+                    }
+                }
+            }
+
+            if (!recursively && (fileSystem.EnumerateFiles(directoryFullPath, "*", SearchOption.TopDirectoryOnly).Any() || fileSystem.EnumerateDirectories(directoryFullPath, SearchOption.TopDirectoryOnly).Any()))
+            {
+                return false;
+            }
+
+            return fileSystem.DeleteDirectory(directoryFullPath, false, !recursively);
         }
 
         public static byte[] ReadFileBytes(this IFileSystem fileSystem, string fileFullPath)
