@@ -48,11 +48,11 @@ namespace Connecter.Components.Feedback
                 ).ConfigureAwait(false);
                 // The first button ("Let me check!") maps to Yes and cancels shutdown; only the
                 // second button (No) lets the application quit.
-                return result == MessageDialogResult.No ? ShutdownAction.QuitApplication : ShutdownAction.Cancel;
+                return result == MessageDialogResult.No ? ShutdownAction.ContinueShutdown : ShutdownAction.StopShutdown;
             }
             // Without drafts, or when the storage check fails and reports false, shutdown goes
             // ahead without asking.
-            return ShutdownAction.QuitApplication;
+            return ShutdownAction.ContinueShutdown;
         }
 
         #endregion
