@@ -41,7 +41,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 switch (this.mParams.ContentSource.Type)
                 {
                     case AddNewVersionContentSourceType.File:
-                    case AddNewVersionContentSourceType.WorkingCopy:
+                    case AddNewVersionContentSourceType.Item:
                         result = await this.ValidateItemOrFileAsync().ConfigureAwait(false);
                         break;
                     case AddNewVersionContentSourceType.Variant:
@@ -67,13 +67,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         private async Task<ValidateForNewVersionResult> ValidateItemOrFileAsync()
         {
             var contentSource = this.mParams.ContentSource;
-            // WorkingCopy validates the item's own file on disk, while File validates the path
+            // Item (the working copy) validates the item's own file on disk, while File validates the path
             // chosen in the content source.
-            var srcFilePath = contentSource.Type == AddNewVersionContentSourceType.WorkingCopy ? this.mParams.Item.FilePath : contentSource.FilePath;
+            var srcFilePath = contentSource.Type == AddNewVersionContentSourceType.Item ? this.mParams.Item.FilePath : contentSource.FilePath;
             var exists = await this.mFileSystem.FileExistsAsync(srcFilePath).ConfigureAwait(false);
             if (!exists)
             {
-                return ValidateForNewVersionResult.AddFileNotExists;
+                return ValidateForNewVersionResult.ItemIsMissingInFS;
             }
 
             // Hashing only runs after the existence check, so a missing file yields
@@ -83,10 +83,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // content and rejected.
             if (hash == this.mParams.Item.GetLastVersion().Hash)
             {
-                return ValidateForNewVersionResult.AddIdenticalContent;
+                return ValidateForNewVersionResult.FileContentSameAsLastVersion;
             }
 
-            return ValidateForNewVersionResult.Ok;
+            return ValidateForNewVersionResult.Successful;
         }
 
         private async Task<ValidateForNewVersionResult> ValidateVariantAsync()
@@ -97,14 +97,14 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // latest version is rejected without querying the storage provider.
             if (hash == this.mParams.Item.GetLastVersion().Hash)
             {
-                return ValidateForNewVersionResult.VariantIdenticalContent;
+                return ValidateForNewVersionResult.VariantContentSameAsLastVersion;
             }
             var result = await this.mStorageProvider.IsContentAvailableAsync(this.mParams.Item.Guid, variant).ConfigureAwait(false);
             if (!result)
             {
-                return ValidateForNewVersionResult.VariantNotExists;
+                return ValidateForNewVersionResult.VariantContentIsMissingInStorage;
             }
-            return ValidateForNewVersionResult.Ok;
+            return ValidateForNewVersionResult.Successful;
         }
     }
 
