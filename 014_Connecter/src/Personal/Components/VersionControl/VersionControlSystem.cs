@@ -58,7 +58,7 @@ namespace Connecter.Personal.Components.VersionControl
 
     public bool IsSupportedForCurrentWorkspace => false;
 
-    public VersionControlSystemStatus Status => VersionControlSystemStatus.NotRunning;
+    public VersionControlSystemStatus Status => VersionControlSystemStatus.NotAvailable;
 
     #endregion Enabling and availability
 
@@ -194,7 +194,7 @@ namespace Connecter.Personal.Components.VersionControl
     /// Every item passes validation, so callers reach AddNewVersionAsync and get Cancelled results
     /// there.
     /// </summary>
-    public Task<ValidateForNewVersionResult> ValidateForNewVersionAsync(ItemNewVersionContentSourcePair item, CancellationToken cancellation) => Task.FromResult(ValidateForNewVersionResult.Valid);
+    public Task<ValidateForNewVersionResult> ValidateForNewVersionAsync(ItemNewVersionContentSourcePair item, CancellationToken cancellation) => Task.FromResult(ValidateForNewVersionResult.Successful);
 
     #endregion Versions content and previews methods
 
