@@ -42,7 +42,7 @@ namespace Connecter.WorkspaceBackup
 			// Start and stop permissions are kept mutually exclusive with the current state.
 			mBackgroundProcessReporter.CanStop = true;
 			mBackgroundProcessReporter.CanStart = false;
-			mBackgroundProcessReporter.Status = BackgroundProcessStatus.Started;
+			mBackgroundProcessReporter.Status = BackgroundProcessStatus.Running;
 		}
 
 		public void TransitionToStoppedState()
@@ -58,8 +58,8 @@ namespace Connecter.WorkspaceBackup
 		{
 			// A success clears a prior failure warning; other statuses, such as Stopped, are left
 			// unchanged.
-			if (Status == BackgroundProcessStatus.Warning)
-				Status = BackgroundProcessStatus.Started;
+			if (Status == BackgroundProcessStatus.Errored)
+				Status = BackgroundProcessStatus.Running;
 
 			mBackgroundProcessReporter.RegisterActivity("Backup successful.");
 		}
@@ -67,20 +67,20 @@ namespace Connecter.WorkspaceBackup
 		public void BackupFailed()
 		{
 			// Warning persists until the next successful backup resets it.
-			mBackgroundProcessReporter.Status = BackgroundProcessStatus.Warning;
+			mBackgroundProcessReporter.Status = BackgroundProcessStatus.Errored;
 			mBackgroundProcessReporter.Message = "Backup failed";
 			mBackgroundProcessReporter.RegisterActivity(mBackgroundProcessReporter.Message);
 		}
 
 		public void StartFailed(Exception ex)
 		{
-			mBackgroundProcessReporter.Status = BackgroundProcessStatus.Warning;
+			mBackgroundProcessReporter.Status = BackgroundProcessStatus.Errored;
 			mBackgroundProcessReporter.AddError("Error while starting {0}", ex.Message);
 		}
 
 		public void StopFailed(Exception ex)
 		{
-			mBackgroundProcessReporter.Status = BackgroundProcessStatus.Warning;
+			mBackgroundProcessReporter.Status = BackgroundProcessStatus.Errored;
 			mBackgroundProcessReporter.AddError("Error while stopping {0}", ex.Message);
 		}
 
