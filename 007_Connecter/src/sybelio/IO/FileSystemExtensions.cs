@@ -148,6 +148,23 @@ namespace sybelio.IO
             return fileSystem.DeleteDirectory(directoryFullPath, false, !recursively);
         }
 
+        /// <summary>
+        /// Copies the folder's files one at a time, each to the same relative place under the
+        /// destination, checking for cancellation before each file.
+        /// </summary>
+        public static void CopyFilesOnByOne(this IFileSystem fileSystem, DirectoryPath sourceDirectoryPath, DirectoryPath destDirectoryPath, SearchOption searchOption, bool overwriteIfExists, CancellationToken cancellationToken)
+        {
+            foreach (var sourceFileFullPath in fileSystem.EnumerateFiles(sourceDirectoryPath.FullPath, "*", searchOption))
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+
+                var sourceFilePath = FilePath.Create(sourceFileFullPath);
+                var destDirectory = destDirectoryPath.GetChildDirectoryPath(sourceDirectoryPath.GetChildSubPath(sourceFilePath.DirectoryPath));
+                fileSystem.CreateDirectoryIfNotExists(destDirectory);
+                fileSystem.CopyFile(sourceFilePath, destDirectory, overwriteIfExists);
+            }
+        }
+
         public static byte[] ReadFileBytes(this IFileSystem fileSystem, string fileFullPath)
         {
             using (var ms = new MemoryStream())
