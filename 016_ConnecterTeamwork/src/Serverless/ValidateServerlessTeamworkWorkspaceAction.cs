@@ -85,7 +85,7 @@ namespace Connecter.Teamwork.Serverless
 
             // Only the shared attributes and workspace events databases are marked for repair;
             // every other failing database is marked for backup.
-            return repairableDatabasePaths.Contains(databaseFilePath) ? DabaseCorrectiveActionType.Repair : DabaseCorrectiveActionType.Backup;
+            return repairableDatabasePaths.Contains(databaseFilePath) ? DabaseCorrectiveActionType.DeleteDatabase : DabaseCorrectiveActionType.None;
         }
     }
 } // namespace Connecter.Teamwork.Serverless
