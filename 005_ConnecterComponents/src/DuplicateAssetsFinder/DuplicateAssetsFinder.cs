@@ -34,10 +34,9 @@ namespace Connecter.Components.DuplicateAssetsFinder
             mRootRepositoriesContainer = rootRepositoriesContainer;
         }
 
-        public Task<List<DuplicateAssetsMatch>> FindDuplicateAssetsAsync(
+        public Task<List<DuplicateAssetsFinderResultsGroup>> FindDuplicateAssetsAsync(
             DuplicateAssetsFinderSettings settings,
-            IDuplicateAssetsFinderProgress progress,
-            ILoadingDialogPresenterService loadingDialogPresenterService)
+            IDuplicateAssetsFinderProgress progress)
         {
             // Each call builds a fresh DuplicateAssetsMatchAction from the caller's settings and
             // progress, so separate searches get separate action objects.
