@@ -45,7 +45,7 @@ namespace Connecter.Components.PdfCatalogueGenerator
         {
             var catalogueActionParams = new GeneratePdfCatalogueActionParams(items, configuration);
             var catalogueAction = new GeneratePdfCatalogueAction(mItemPreviewsManager,
-                new Connecter.Model.ItemTypeResolver(mTypeSystem), cancellation,
+                mTypeSystem.CreateTypeResolver(), cancellation,
                 catalogueActionParams);
             // ConfigureAwait(false) lets the continuation run off the caller's context, so nothing
             // after this await may touch UI objects.
