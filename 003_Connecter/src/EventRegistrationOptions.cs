@@ -3,6 +3,8 @@ namespace Connecter
     public enum EventRegistrationOptions
     {
         None,
-        OneTime
+        OneTime,
+        // The handler also gets, on registering, the last event of its type published before it.
+        ReplayLastEvent = 2
     }
 }

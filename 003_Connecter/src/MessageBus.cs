@@ -87,6 +87,7 @@ namespace Connecter
 	public class EventDispatcher
 	{
 		private readonly List<Entry> mEntires;
+		private readonly Dictionary<Type, object> mLastEvents = new Dictionary<Type, object>();
 
 		public int EntriesCount => mEntires.Count;
 
@@ -102,14 +103,22 @@ namespace Connecter
 		public bool RegisterHandler<T>(Action<T> handler, EventRegistrationOptions options)
 		{
 			var ret = false;
+			Entry entry = null;
+			object lastEvent = null;
 			lock (mEntires)
 			{
 				if (!mEntires.Any(e => e.IsEntryFor(handler)))
 				{
-					mEntires.Add(Entry.FromAction(handler, options));
+					entry = Entry.FromAction(handler, options);
+					mEntires.Add(entry);
 					ret = true;
+					if (options.HasFlag(EventRegistrationOptions.ReplayLastEvent))
+						mLastEvents.TryGetValue(entry.EventType, out lastEvent);
 				}
 			}
+			// A late subscriber gets the last event of its type at once, as if it had been there.
+			if (lastEvent != null)
+				DispatchTo(new[] { entry }, lastEvent);
 			return ret;
 		}
 
@@ -136,9 +145,14 @@ namespace Connecter
 			{
 				entires = mEntires
 					.Where(h => h.EventType == eventType).ToArray();
-
+				mLastEvents[eventType] = evnt;
 			}
 
+			DispatchTo(entires, evnt);
+		}
+
+		private void DispatchTo(Entry[] entires, object evnt)
+		{
 			var disposeEntries = new List<Entry>();
 			foreach (var entry in entires)
 			{
