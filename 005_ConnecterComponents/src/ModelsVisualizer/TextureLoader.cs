@@ -48,7 +48,7 @@ namespace Connecter.Components.ModelsVisualizer
                     case TextureSourceType.BitmapData:
                         result = LoadTextureFromBitmapData(textureSource);
                         break;
-                    case TextureSourceType.BitmapSource:
+                    case TextureSourceType.Bitmap:
                         result = LoadTextureFromBitmap(textureSource.Bitmap);
                         break;
                     default:
@@ -101,7 +101,7 @@ namespace Connecter.Components.ModelsVisualizer
                     case TextureSourceType.BitmapData:
                         result = await LoadTextureFromBitmapDataAsync(textureSource);
                         break;
-                    case TextureSourceType.BitmapSource:
+                    case TextureSourceType.Bitmap:
                         result = await LoadTextureFromBitmapAsync(textureSource.Bitmap);
                         break;
                     default:

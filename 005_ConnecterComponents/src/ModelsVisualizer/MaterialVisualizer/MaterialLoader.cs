@@ -53,13 +53,13 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
             // being thrown.
             switch (this.mMaterialSource.Type)
             {
-                case MaterialSourceType.File:
+                case MaterialSourceType.FilePath:
                     return this.LoadFromFile();
 
-                case MaterialSourceType.Directory:
+                case MaterialSourceType.DirectoryPath:
                     return this.LoadFromDirectory();
 
-                case MaterialSourceType.TextureFiles:
+                case MaterialSourceType.TextureFilePaths:
                     return this.LoadFromTextureFiles();
 
                 case MaterialSourceType.ArchiveEntriesList:
