@@ -5,9 +5,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 	using System.Threading;
 	using System.Threading.Tasks;
 	using Connecter.Extensibility;
-	using Connecter.Ipc.Api;
 	using Connecter.Threading;
-	using Connecter.Models.Contract.Integrations;
 	using Connecter.Services;
 	using sybelio.Diagnostics;
 	using sybelio.IO;
@@ -149,13 +147,13 @@ namespace Connecter.Components.Integration.MaxIntegration
 			this.DisposeCurrentProxy();
 		}
 
-		public async Task<SendIntegrationMessageResult<TResponse>> SendMessageAsync<TResponse>(IntegrationMessage message, Connecter.Model.ServiceMode serviceMode, CancellationToken cancellation)
+		public async Task<SendIntegrationMessageResult<TResponse>> SendMessageAsync<TResponse>(IntegrationMessage message, ServiceMode serviceMode, CancellationToken cancellation)
 		{
 			// Disabled follows a user cancel or stop. Requests fail at once and never start Max.
 			// Only Normal mode shows a popup.
 			if (this.Status == MaxIntegrationMessageSenderStatus.Disabled)
 			{
-				if (serviceMode == Connecter.Model.ServiceMode.Normal)
+				if (serviceMode == ServiceMode.Normal)
 				{
 					this.mPopupNotificationQueue.PushNotification(
 						"3ds Max is not available",
@@ -167,7 +165,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 
 			// The popup is informational only. The request still goes on and waits for the start
 			// to finish.
-			if (this.mIsStarting3dsMax && serviceMode == Connecter.Model.ServiceMode.Normal)
+			if (this.mIsStarting3dsMax && serviceMode == ServiceMode.Normal)
 			{
 				this.mPopupNotificationQueue.PushNotificationWithButton(
 					"Starting 3ds Max dedicated instance. This may take some moments.", 
@@ -193,7 +191,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 
 			if (this.mMaxProxy.Status == MaxProxyStatus.Errored)
 			{
-				if (serviceMode == Connecter.Model.ServiceMode.Normal)
+				if (serviceMode == ServiceMode.Normal)
 				{
 					this.mPopupNotificationQueue.PushNotification(
 						"3ds Max is not available",
