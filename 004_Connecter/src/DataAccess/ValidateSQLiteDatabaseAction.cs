@@ -82,7 +82,7 @@ namespace Connecter.DataAccess {
         void PerformIntegrityCheck() {
             // integrity_check returns the single text "ok" when no problem is found; anything else
             // is kept as the error message.
-            string res = SQLiteUtil.ExecuteScalar<string>(this.mFilePath.FullPath, "pragma integrity_check");
+            string res = SQLiteUtil.ExecuteScalar<string>(this.mFilePath.FullPath, "pragma integrity_check", null);
             if (!StringMatcher.ExactMatchNoCase(res, "ok")) {
                 this.mErrors.Add(new DatabaseValidationError(DatabaseValidationErrorType.IntegrityError, res));
             }
