@@ -85,12 +85,12 @@ namespace Connecter.ViewModels {
 		}
 
 		private void RefreshCanRunPlugin(PluginAvailability availability) {
-			// Only Available can run; a plugin can be visible but not runnable.
-			CanRunPlugin = availability == PluginAvailability.Available;
+			// Only Enabled can run; a plugin can be visible but not runnable.
+			CanRunPlugin = availability == PluginAvailability.Enabled;
 		}
 
 		private void RefreshIsAvailable(PluginAvailability availability) {
-			IsVisible = availability != PluginAvailability.NotVisible;
+			IsVisible = availability != PluginAvailability.NotAvailable;
 		}
 
 		private void RaiseBeforeRunPlugin() {

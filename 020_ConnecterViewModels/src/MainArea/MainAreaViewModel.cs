@@ -364,7 +364,7 @@ namespace Connecter.ViewModels.MainArea
             // interfaces, and they throw InvalidCastException if not. Every other case, including
             // no active workspace, uses the settings' active workspace.
             if (teamworkModuleState.ActiveWorkspace != null &&
-                teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamworkWorkspace)
+                teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 // Written to the field, not the property, so no WorkspaceViewModel change notice
                 // is raised during construction.
@@ -391,15 +391,15 @@ namespace Connecter.ViewModels.MainArea
             SettingsViewModel = new DropDownMenuViewModel(new List<object> {
                 new ViewModelCommand("Preferences", 
                                     () => mMessageMediator.SendMessage(ViewMessages.ShowPreferencesView), 
-                                    isEnabled:true),
+                                    initialIsEnabled:true),
 
                 new ViewModelCommand("Asset Types", 
                                     () => mMessageMediator.SendMessage(ViewMessages.ShowAssetTypesView),
-                                    isEnabled:true),
+                                    initialIsEnabled:true),
 
                 new ViewModelCommand("Custom Properties", 
                                     () => mMessageMediator.SendMessage(ViewMessages.ShowManageCustomPropertiesView),
-                                    isEnabled:true),
+                                    initialIsEnabled:true),
             });
 
 
@@ -408,24 +408,24 @@ namespace Connecter.ViewModels.MainArea
                 new OpenUrlViewModelCommand("Videos", @"https://www.youtube.com/channel/CHANNEL_ID"),
                 new ViewModelCommand("What's New",
                                     () => mMessageMediator.SendMessage(ViewMessages.ShowWhatsNew),
-                                    isEnabled:true),
+                                    initialIsEnabled:true),
 
                 new ViewModelCommand("Reset Tooltips", ResetTooltips,
-                                     isEnabled:true),
+                                     initialIsEnabled:true),
 
                 new ViewModelCommand("Report a Problem", 
                                     () => mFeedbacker.Open(), 
-                                    isEnabled:true),
+                                    initialIsEnabled:true),
 
                 new OpenUrlViewModelCommand("Send Feedback", @"https://www.connecter.example/#feedback"),
 
                 new ViewModelCommand("Rate Connecter",
-                                    () => mMessageMediator.SendMessage(new ShowRatingMessage(withDelay: false)), 
-                                    isEnabled:true),
+                                    () => mMessageMediator.SendMessage(new ShowRatingMessage(isNeverShowAgainVisible: false)), 
+                                    initialIsEnabled:true),
 
                 new ViewModelCommand("About Connecter",
                                     () => mMessageMediator.SendMessage(ViewMessages.ShowAboutView), 
-                                    isEnabled:true),
+                                    initialIsEnabled:true),
             });
         }
 
@@ -509,10 +509,10 @@ namespace Connecter.ViewModels.MainArea
         private async void ResetTooltips()
         {
             var messageResult = await mMessageDialog.ShowQuestionAsync(
-                text: "Reset tooltips?",
-                yesString: "Yes",
-                noString: "No",
-                hasCancel: false);
+                message: "Reset tooltips?",
+                yesButtonCaption: "Yes",
+                noButtonCaption: "No",
+                showCancel: false);
 
             if (messageResult == MessageDialogResult.Yes)
             {

@@ -36,13 +36,13 @@ namespace Connecter.Extensibility {
 		}
 
 		/// <summary>
-		/// A plugin that returns Remove or throws during Initialize is dropped from the registry,
+		/// A plugin that returns Discard or throws during Initialize is dropped from the registry,
 		/// so RegisterPlugin can return true for a plugin that is no longer listed.
 		/// </summary>
 		private void InitializePlugin(IRunnablePlugin plugin) {
 			try {
 				PluginInitResult initResult = plugin.Initialize();
-				if (initResult == PluginInitResult.Remove) {
+				if (initResult == PluginInitResult.Discard) {
 					mPlugins = mPlugins.Remove(plugin);
 				}
 			} catch (Exception e) {
