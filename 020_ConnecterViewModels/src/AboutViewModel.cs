@@ -178,7 +178,7 @@ namespace Connecter.ViewModels
             // Picks up an update that was already downloaded before this window opened, since the
             // ReadyToBeInstalled event will not fire again for it.
             var updaterState = mUpdateManager.CurrentState;
-            if (updaterState == UpdateState.ReadyToBeInstalled)
+            if (updaterState == UpdateState.Ready)
             {
                 UpdaterMessage = "Update is available and will be installed on next startup";
                 IsUpdateReadyToInstall = true;

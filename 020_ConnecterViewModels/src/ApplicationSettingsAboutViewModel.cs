@@ -48,7 +48,7 @@ namespace Connecter.ViewModels
             var state = mUpdateManager.CurrentState;
             // A ready update is detected when the page is created because its ReadyToBeInstalled
             // event may already have fired before this view model subscribed.
-            if (state == UpdateState.ReadyToBeInstalled)
+            if (state == UpdateState.Ready)
             {
                 UpdaterMessage = "Update is available and will be installed on next startup";
                 IsUpdateReadyToInstall = true;

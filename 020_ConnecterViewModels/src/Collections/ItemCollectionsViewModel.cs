@@ -181,7 +181,7 @@ namespace Connecter.ViewModels.Collections
         {
             // Leaving a hint state clears the text and removes the sample entries shown behind it
             // before the real items come back.
-            if (oldValue != FeatureUIState.None)
+            if (oldValue != FeatureUIState.Active)
             {
                 DisabledFeatureText = null;
                 ClearItems();
@@ -189,13 +189,13 @@ namespace Connecter.ViewModels.Collections
 
             // Entering either hint state replaces the list with sample entries; ClearItems above
             // has already run if the previous state was a hint too.
-            if (newValue != FeatureUIState.None)
+            if (newValue != FeatureUIState.Active)
             {
-                if (newValue == FeatureUIState.FeatureNotSupported)
+                if (newValue == FeatureUIState.Disabled)
                 {
                     DisabledFeatureText = "Use Collections to organize personal selections of assets for 1-click access. Get with Connecter Server.";
                 }
-                else if (newValue == FeatureUIState.NoItemsInCollecitonsAndGroups)
+                else if (newValue == FeatureUIState.Empty)
                 {
                     DisabledFeatureText = "Use Collections to organize personal selections of assets for 1-click access. Click the + button to add a collection.";
                 }
@@ -731,7 +731,7 @@ namespace Connecter.ViewModels.Collections
         {
             if (ItemCollectionsContainer.EntitiesCount == 0 && ItemsCollectionGroupsContainer.EntitiesCount == 0)
             {
-                FeatureState = FeatureUIState.NoItemsInCollecitonsAndGroups;
+                FeatureState = FeatureUIState.Empty;
             }
         }
 
@@ -741,7 +741,7 @@ namespace Connecter.ViewModels.Collections
         /// </summary>
         private void ExitEmptyStateIfNecessary()
         {
-            FeatureState = FeatureUIState.None;
+            FeatureState = FeatureUIState.Active;
         }
 
         #endregion
@@ -772,7 +772,7 @@ namespace Connecter.ViewModels.Collections
             }
             else
             {
-                FeatureState = FeatureUIState.FeatureNotSupported;
+                FeatureState = FeatureUIState.Disabled;
             }
         }
 

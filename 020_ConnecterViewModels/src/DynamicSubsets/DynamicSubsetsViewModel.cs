@@ -84,13 +84,13 @@ namespace Connecter.ViewModels.DynamicSubsets
 		/// </summary>
 		private void OnFeatureStateChanged(FeatureUIState oldValue, FeatureUIState newValue)
 		{
-			if (oldValue != FeatureUIState.None)
+			if (oldValue != FeatureUIState.Active)
 			{
 				DisabledFeatureText = string.Empty;
 				ClearSubsets();
 			}
 
-			if (newValue != FeatureUIState.None)
+			if (newValue != FeatureUIState.Active)
 			{
 				CreateDummyEntries();
 				DisabledFeatureText = "Use Dynamic Subsets to save navigation shortcuts to tags, folders " +
@@ -353,7 +353,7 @@ namespace Connecter.ViewModels.DynamicSubsets
 		{
 			// This always leaves the empty state. The setter then clears the sample entries before
 			// the real ones are added.
-			FeatureState = FeatureUIState.None;
+			FeatureState = FeatureUIState.Active;
 		}
 		
 		

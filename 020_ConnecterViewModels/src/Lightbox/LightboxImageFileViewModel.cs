@@ -30,7 +30,7 @@ namespace Connecter.ViewModels.Lightbox
             // properties update there.
             this.mThumbnailTaskMonitor.AttachTo(loadingTask).CaptureContext().OnError((ex) =>
             {
-                PreviewThumbnailStatus = ImageStatus.Error;
+                PreviewThumbnailStatus = ImageStatus.Failed;
             })
             .WhenDone((result) => 
             {
@@ -44,7 +44,7 @@ namespace Connecter.ViewModels.Lightbox
                 {
                     // A null image means Missing when the file is gone and Error otherwise; the
                     // old thumbnail is left in place.
-                    PreviewThumbnailStatus = result.IsImageMissing ? ImageStatus.Missing : ImageStatus.Error;
+                    PreviewThumbnailStatus = result.IsImageMissing ? ImageStatus.Missing : ImageStatus.Failed;
                 }
             });
         }
@@ -65,7 +65,7 @@ namespace Connecter.ViewModels.Lightbox
                 .CaptureContext()
                 .OnError((ex) =>
                 {
-                    PreviewFullSizeStatus = ImageStatus.Error;
+                    PreviewFullSizeStatus = ImageStatus.Failed;
                     this.ShowErrorFriendlyStateBasedOnFullSizeStatus();
                 })
                 .WhenDone((result) =>
@@ -79,7 +79,7 @@ namespace Connecter.ViewModels.Lightbox
                     {
                         // Only ImageFileMissing maps to Missing; every other failed status becomes
                         // Error.
-                        PreviewFullSizeStatus = result.Status == ImageGenerationStatus.ImageFileMissing ? ImageStatus.Missing : ImageStatus.Error;
+                        PreviewFullSizeStatus = result.Status == ImageGenerationStatus.ImageFileMissing ? ImageStatus.Missing : ImageStatus.Failed;
                         this.ShowErrorFriendlyStateBasedOnFullSizeStatus();
                     }
                 });

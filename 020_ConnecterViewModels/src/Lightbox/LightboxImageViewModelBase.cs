@@ -137,7 +137,7 @@ namespace Connecter.ViewModels.Lightbox
         /// </summary>
         protected void ShowErrorFriendlyStateBasedOnFullSizeStatus()
         {
-            string reason = PreviewFullSizeStatus == ImageStatus.Error ? "Reading preview failed" : "Preview not available";
+            string reason = PreviewFullSizeStatus == ImageStatus.Failed ? "Reading preview failed" : "Preview not available";
 
             FriendlyStateViewModel.Show("ImageItemTypeIcon", reason);
         }

@@ -113,7 +113,7 @@ namespace Connecter.ViewModels.Lightbox
                                  .CaptureContext()
                                  .OnError(ex =>
                                  {
-                                     PreviewThumbnailStatus = ImageStatus.Error;
+                                     PreviewThumbnailStatus = ImageStatus.Failed;
                                  })
                                  .WhenDone(result =>
                                  {
@@ -127,7 +127,7 @@ namespace Connecter.ViewModels.Lightbox
                                      {
                                          // A null image counts as Invalid when the file is
                                          // reported missing and as Error otherwise.
-                                         PreviewThumbnailStatus = result.IsImageMissing ? ImageStatus.Invalid : ImageStatus.Error;
+                                         PreviewThumbnailStatus = result.IsImageMissing ? ImageStatus.Invalid : ImageStatus.Failed;
                                      }
                                  });
         }
@@ -151,7 +151,7 @@ namespace Connecter.ViewModels.Lightbox
                                 .CaptureContext()
                                 .OnError(ex =>
                                 {
-                                    PreviewFullSizeStatus = ImageStatus.Error;
+                                    PreviewFullSizeStatus = ImageStatus.Failed;
                                     FriendlyStateViewModel.Show("ImageItemTypeIcon", "Unexpected error occured");
                                 })
                                 .WhenDone(result =>
@@ -173,7 +173,7 @@ namespace Connecter.ViewModels.Lightbox
                                             ShowErrorFriendlyState(result.Status);
                                             break;
                                         default:
-                                            PreviewFullSizeStatus = ImageStatus.Error;
+                                            PreviewFullSizeStatus = ImageStatus.Failed;
                                             ShowErrorFriendlyState(result.Status);
                                             break;
                                     }

@@ -614,13 +614,13 @@ namespace Connecter.ViewModels.ManageExternalFiles
                 else
                 {
                     this.Thumbnail = null;
-                    this.ThumbnailStatus = ImageStatus.Error;
+                    this.ThumbnailStatus = ImageStatus.Failed;
                 }
             }
             catch (Exception)
             {
                 this.Thumbnail = null;
-                this.ThumbnailStatus = ImageStatus.Error;
+                this.ThumbnailStatus = ImageStatus.Failed;
             }
         }
         public void UnloadThumbnail()

@@ -1,4 +1,5 @@
 using Connecter.Components.Navigation;
+using INavigationManager = Connecter.Components.Navigation.INavigationManager; // the one 005 NavigationManager exports
 using Connecter.Messaging;
 using Connecter.Model;
 
