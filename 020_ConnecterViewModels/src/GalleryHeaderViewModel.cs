@@ -1,5 +1,6 @@
 namespace Connecter.ViewModels
 {
+  using INavigationManager = Connecter.Components.Navigation.INavigationManager; // the one 005 NavigationManager exports
   using System;
   using System.Collections;
   using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using IItemTagsManagementComponentPresenterService = Connecter.Components.ItemTagsManagement.IItemTagsManagementComponentPresenterService; // the one 022 presenter exports
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -14,7 +14,7 @@ namespace Connecter.ViewModels.PreviewsPanel
             mFamiliesTabViewModel = familiesTabViewModel;
 
             // Refresh is always enabled and forces the tab view to reload its families.
-            mContextMenuCommands.Add(new ViewModelCommand("Refresh", RefreshCommandAction, isEnabled: true));
+            mContextMenuCommands.Add(new ViewModelCommand("Refresh", RefreshCommandAction, initialIsEnabled: true));
         }
 
         void RefreshCommandAction()
