@@ -9,6 +9,8 @@ namespace Connecter.ViewModels
         FilesInTags,
         FilesInSelectedTags,
         FilesInSelectedFolder,
-        WebProducts
+        WebProducts,
+        // Selected tags, items in all of them (FilesInSelectedTags is in any of them).
+        InSelectedTagsIntersection
     }
 }

@@ -17,6 +17,8 @@ namespace Connecter.Model
         SearchInSelectedTags = 4,
         IsolatedView = 5,
         StackView = 6,
-        ReferencesView = 7
+        ReferencesView = 7,
+        // Selected tags, items in all of them (SearchInSelectedTags is in any of them).
+        InSelectedTagsIntersection = 8
     }
 }

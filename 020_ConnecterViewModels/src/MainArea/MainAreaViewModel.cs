@@ -139,7 +139,7 @@ namespace Connecter.ViewModels.MainArea
         }
 
         /// <summary>
-        /// ShowAllFiles and InSelectedFolder share the same text. The tag modes have no case, so
+        /// Files and FilesInSelectedFolder share the same text. The tag modes have no case, so
         /// they keep the empty string.
         /// </summary>
         public string SearchWatermark
@@ -150,10 +150,10 @@ namespace Connecter.ViewModels.MainArea
 
                 switch (mSearchMode)
                 {
-                    case GlobalSearchMode.ShowAllFiles:
+                    case GlobalSearchMode.Files:
                         result = "Search files";
                         break;
-                    case GlobalSearchMode.InSelectedFolder:
+                    case GlobalSearchMode.FilesInSelectedFolder:
                         result = "Search files";
                         break;
                     case GlobalSearchMode.WebProducts:
@@ -190,14 +190,14 @@ namespace Connecter.ViewModels.MainArea
             // closed.
             bool isSelectedRepositoryFolder = mCurrentStateService.SelectedRepository != null;
 
-            // With no repository selected, InSelectedFolder has nothing to search. The mode falls
-            // back to ShowAllFiles before the option is hidden, so the watermark and the next
+            // With no repository selected, FilesInSelectedFolder has nothing to search. The mode falls
+            // back to Files before the option is hidden, so the watermark and the next
             // search never point at a missing folder.
             if (!isSelectedRepositoryFolder)
             {
-                if (SearchMode == GlobalSearchMode.InSelectedFolder)
+                if (SearchMode == GlobalSearchMode.FilesInSelectedFolder)
                 {
-                    SearchMode = GlobalSearchMode.ShowAllFiles;
+                    SearchMode = GlobalSearchMode.Files;
                 }
             }
 
@@ -343,7 +343,7 @@ namespace Connecter.ViewModels.MainArea
 
             // Set on the field directly, so no property change or watermark notice is raised
             // during construction.
-            mSearchMode =  GlobalSearchMode.ShowAllFiles; // default
+            mSearchMode =  GlobalSearchMode.Files; // default
             mCloseSearchFieldGuard = new EventCascadeGuard();
 
             // Subscriptions to shared services are made here and never removed in this class. The
@@ -527,7 +527,7 @@ namespace Connecter.ViewModels.MainArea
         private void SwithSearchModeAndFocusOnSearchBox(GlobalSearchMode mode)
         {
             // Read before SearchMode is assigned. Pressing the same mode's trigger while its
-            // options are open hides them, for example Ctrl+F twice with ShowAllFiles. Any other
+            // options are open hides them, for example Ctrl+F twice with Files. Any other
             // case shows them and focuses the box.
             bool toggleSearchOption = SearchOptionsAreVisible && SearchMode == mode;
 
@@ -557,21 +557,21 @@ namespace Connecter.ViewModels.MainArea
         /// </summary>
         private void SyncSearchModeWithCurrentStateService()
         {
-            if (mCurrentStateService.ItemsMode == ItemsSupplyMode.ShowAllFiles)
+            if (mCurrentStateService.ItemsMode == ItemsSupplyMode.SearchInAllFolders)
             {
-                SearchMode = GlobalSearchMode.ShowAllFiles;
+                SearchMode = GlobalSearchMode.Files;
                 return;
             }
 
-            if (mCurrentStateService.ItemsMode == ItemsSupplyMode.InSelectedFolder)
+            if (mCurrentStateService.ItemsMode == ItemsSupplyMode.SearchInSelectedFolder)
             {
-                SearchMode = GlobalSearchMode.InSelectedFolder;
+                SearchMode = GlobalSearchMode.FilesInSelectedFolder;
                 return;
             }
 
-            if (mCurrentStateService.ItemsMode == ItemsSupplyMode.InSelectedTagsUnion)
+            if (mCurrentStateService.ItemsMode == ItemsSupplyMode.SearchInSelectedTags)
             {
-                SearchMode = GlobalSearchMode.InSelectedTagsUnion;
+                SearchMode = GlobalSearchMode.FilesInSelectedTags;
                 return;
             }
 
@@ -599,27 +599,27 @@ namespace Connecter.ViewModels.MainArea
 
             switch (SearchMode)
             {
-                case GlobalSearchMode.ShowAllFiles:
+                case GlobalSearchMode.Files:
 
                     Analytics.TrackFeature(Analytics.Features.General_SearchFiles);
 
-                    mCurrentStateService.EnterItemsSearchMode(SearchString, ItemsSupplyMode.ShowAllFiles);
+                    mCurrentStateService.EnterItemsSearchMode(SearchString, ItemsSupplyMode.SearchInAllFolders);
                     break;
 
                 // Both tag modes share one analytics feature but pass different supply modes:
                 // union versus intersection.
-                case GlobalSearchMode.InSelectedTagsUnion:
+                case GlobalSearchMode.FilesInSelectedTags:
 
                     Analytics.TrackFeature(Analytics.Features.General_SearchFilesInTags);
 
-                    mCurrentStateService.EnterItemsSearchMode(SearchString, ItemsSupplyMode.InSelectedTagsUnion);
+                    mCurrentStateService.EnterItemsSearchMode(SearchString, ItemsSupplyMode.SearchInSelectedTags);
                     break;
 
-                case GlobalSearchMode.InSelectedFolder:
+                case GlobalSearchMode.FilesInSelectedFolder:
 
                     Analytics.TrackFeature(Analytics.Features.General_SearchFilesInSelectedFolder);
 
-                    mCurrentStateService.EnterItemsSearchMode(SearchString, ItemsSupplyMode.InSelectedFolder);
+                    mCurrentStateService.EnterItemsSearchMode(SearchString, ItemsSupplyMode.SearchInSelectedFolder);
                     break;
 
                 case GlobalSearchMode.InSelectedTagsIntersection:
@@ -689,7 +689,7 @@ namespace Connecter.ViewModels.MainArea
         {
             if (UIState.Instance.IsMouseOverItemsArea)
             {
-                SwithSearchModeAndFocusOnSearchBox(GlobalSearchMode.ShowAllFiles);
+                SwithSearchModeAndFocusOnSearchBox(GlobalSearchMode.Files);
             }
         }
 
@@ -759,7 +759,7 @@ namespace Connecter.ViewModels.MainArea
 
         /// <summary>
         /// After logout the products option is hidden, and an active WebProducts mode falls back to
-        /// ShowAllFiles so the next search does not target the web.
+        /// Files so the next search does not target the web.
         /// </summary>
         private void OnDcWebAccountManagerUserLoggedOutEventHandler(object sender, EventArgs e)
         {
@@ -767,14 +767,14 @@ namespace Connecter.ViewModels.MainArea
 
             if (SearchMode == GlobalSearchMode.WebProducts)
             {
-                SearchMode = GlobalSearchMode.ShowAllFiles;
+                SearchMode = GlobalSearchMode.Files;
             }
         }
 
         private void OnStateServiceSelectedRepositoryChangedEventHandler(object sender, SelectedRepositoryChangedEventArgs args)
         {
             // The folder option follows the selected repository. A null new value hides it. Unlike
-            // the options refresh above, this does not move the mode off InSelectedFolder.
+            // the options refresh above, this does not move the mode off FilesInSelectedFolder.
             DisplaySearchInSelectedFolderOption = (args.NewValue != null);
         }
 
