@@ -158,13 +158,13 @@ namespace Connecter.ViewModels
 
                 // Width over height, e.g. 1920/1080 ≈ 1.78 gives Landscape and 600/800 = 0.75
                 // gives Portrait. A height of zero makes the ratio infinite or NaN.
-                var aspectRatio = MainImagePreview.Width / MainImagePreview.Height;
+                var aspectRatio = (double)MainImagePreview.Width / MainImagePreview.Height;
 
                 // A ratio that is approximately one counts as Square.
-                if (aspectRatio.IsOne())
+                if (DoubleUtil.IsOne(aspectRatio))
                     return ImageProportions.Square;
 
-                if (aspectRatio.GreaterThan(1.0))
+                if (DoubleUtil.GreaterThan(aspectRatio, 1.0))
                     return ImageProportions.Landscape;
 
                 return ImageProportions.Portrait;
