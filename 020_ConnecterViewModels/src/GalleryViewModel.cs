@@ -1,0 +1,381 @@
+using Connecter.Components.FilenameAnalizer;
+using Connecter.Composition;
+using Connecter.Extensibility;
+using Connecter.Input;
+using Connecter.IO;
+using Connecter.Messaging;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects;
+using Connecter.Model.Items;
+using Connecter.Services;
+using Connecter.UI.Items;
+using Connecter.ViewModels.Gallery;
+using sybelio;
+using sybelio.Collections;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.Linq;
+using System.Windows.Input;
+
+namespace Connecter.ViewModels
+{
+    /// <summary>
+    /// The gallery of the current items: builds an items view pipeline for each items container
+    /// the state service supplies, keeps the selection, and passes item events to the services.
+    /// Written from its callers (the gallery tiles, the pipeline stages, the friendly-states,
+    /// tooltips and shortcut view models, and the gallery view).
+    /// </summary>
+    [ExportViewModel("GalleryViewModel")]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    internal class GalleryViewModel : BaseViewModel, IGalleryViewModel
+    {
+        private const double DefaultThumbWidth = 160;
+
+        private readonly IItemsContextMenuCommandsManager mItemsContextMenuCommandsManager;
+        private readonly ViewModelRequest mSelectAllItemsRequest;
+        private readonly ViewModelRequest<IGalleryItemViewModel> mFocusItemRequest;
+        private readonly ViewModelRequest<CanShowTooltipRequest> mCanShowTooltip;
+        private readonly ViewModelRequest<EnsureItemIsVisibleRequest> mEnsureItemIsVisibleRequest;
+        private double mThumbWidth = DefaultThumbWidth;
+        private bool mIsLoading;
+        private string mTypedText = string.Empty;
+        private DateTime mLastTextInputTime;
+
+        [ImportingConstructor]
+        public GalleryViewModel(IDispatcherService dispatcher,
+                                ISettingsManager settingsManager,
+                                ICurrentStateService currentStateService,
+                                IMessageMediator messageMediator,
+                                IMessageDialog messageDialog,
+                                IKeyboardService keyboardService,
+                                IItemsFiltersManager itemsFiltersManager,
+                                IRepositoriesApplicationService repositoriesApplicationService,
+                                IImagePreviewsApplicationService imagePreviewsApplicationService,
+                                IAddNewVersionDialogPresenterService addNewVersionDialogPresenterService,
+                                IItemTypeSystem typeSystem,
+                                IItemsManager itemsManager,
+                                IItemPreviewsCache itemPreviewsCache,
+                                IItemPreviewsManager itemPreviewsManager,
+                                IVersionControlSystem versionControlSystem,
+                                IWorkflowsContainer workflowsContainer,
+                                IMatFilesManager matFilesManager,
+                                IPopupNotificationsQueue popupNotificationsQueue,
+                                IDragDropDataObjectManager dragDropDataObjectManager,
+                                IMatFilesDragDropObjectManager matFilesDragObjectManager,
+                                IFilenameAnalizer filenameAnalizer,
+                                IItemsContextMenuCommandsManager itemsContextMenuCommandsManager)
+        {
+            Dispatcher = dispatcher;
+            SettingsManager = settingsManager;
+            CurrentStateService = currentStateService;
+            MessageMediator = messageMediator;
+            MessageDialog = messageDialog;
+            KeyboardService = keyboardService;
+            ItemsFiltersManager = itemsFiltersManager;
+            RepositoriesApplicationService = repositoriesApplicationService;
+            ImagePreviewsApplicationService = imagePreviewsApplicationService;
+            AddNewVersionDialogPresenterService = addNewVersionDialogPresenterService;
+            TypeSystem = typeSystem;
+            ItemsManager = itemsManager;
+            ItemPreviewsCache = itemPreviewsCache;
+            ItemPreviewsManager = itemPreviewsManager;
+            VersionControlSystem = versionControlSystem;
+            WorkflowsContainer = workflowsContainer;
+            MatFilesManager = matFilesManager;
+            PopupNotificationsQueue = popupNotificationsQueue;
+            DragDropDataObjectManager = dragDropDataObjectManager;
+            MatFilesDragObjectManager = matFilesDragObjectManager;
+            FilenameAnalizer = filenameAnalizer;
+            mItemsContextMenuCommandsManager = itemsContextMenuCommandsManager;
+
+            ItemsSelection = new ItemsSelection();
+            SelectionViewModel = new GallerySelectionViewModel(ItemsSelection);
+
+            mSelectAllItemsRequest = new ViewModelRequest(this);
+            mFocusItemRequest = new ViewModelRequest<IGalleryItemViewModel>(this);
+            mCanShowTooltip = new ViewModelRequest<CanShowTooltipRequest>(this);
+            mEnsureItemIsVisibleRequest = new ViewModelRequest<EnsureItemIsVisibleRequest>(this);
+
+            CurrentStateService.CurrentItemsContainerChanged += OnCurrentItemsContainerChangedEventHandler;
+            if (CurrentStateService.CurrentItemsContainer != null)
+            {
+                CreatePipeline(CurrentStateService.CurrentItemsContainer);
+            }
+        }
+
+        #region Services
+
+        public IDispatcherService Dispatcher { get; private set; }
+        public ISettingsManager SettingsManager { get; private set; }
+        public ICurrentStateService CurrentStateService { get; private set; }
+        public IMessageMediator MessageMediator { get; private set; }
+        public IMessageDialog MessageDialog { get; private set; }
+        public IKeyboardService KeyboardService { get; private set; }
+        public IItemsFiltersManager ItemsFiltersManager { get; private set; }
+        public IRepositoriesApplicationService RepositoriesApplicationService { get; private set; }
+        public IImagePreviewsApplicationService ImagePreviewsApplicationService { get; private set; }
+        public IAddNewVersionDialogPresenterService AddNewVersionDialogPresenterService { get; private set; }
+        public IItemTypeSystem TypeSystem { get; private set; }
+        public IItemsManager ItemsManager { get; private set; }
+        public IItemPreviewsCache ItemPreviewsCache { get; private set; }
+        public IItemPreviewsManager ItemPreviewsManager { get; private set; }
+        public IVersionControlSystem VersionControlSystem { get; private set; }
+        public IWorkflowsContainer WorkflowsContainer { get; private set; }
+        public IMatFilesManager MatFilesManager { get; private set; }
+        public IPopupNotificationsQueue PopupNotificationsQueue { get; private set; }
+        public IDragDropDataObjectManager DragDropDataObjectManager { get; private set; }
+        public IMatFilesDragDropObjectManager MatFilesDragObjectManager { get; private set; }
+        public IFilenameAnalizer FilenameAnalizer { get; private set; }
+
+        #endregion
+
+        #region State
+
+        public ItemsSelection ItemsSelection { get; private set; }
+        public GallerySelectionViewModel SelectionViewModel { get; private set; }
+        public ObservableCollectionEx<IGalleryItemViewModel> SelectedItems => SelectionViewModel.SelectedItems;
+
+        public ItemsViewPipeline CurrentPipeline { get; private set; }
+
+        /// <summary>
+        /// The tiles the gallery view shows: the last stage of the current pipeline.
+        /// </summary>
+        public IEnumerable<GalleryItemViewModelBase> Items => CurrentPipeline?.ItemsToViewModelsStage.Items;
+
+        /// <summary>
+        /// Asked by a tile before it lets a version or a variant be dropped on it; the user can
+        /// turn the question off.
+        /// </summary>
+        public bool AskUserToChooseBetweenVersionOrVariantOnDrop { get; set; } = true;
+
+        public bool IsLoading
+        {
+            get { return mIsLoading; }
+            private set
+            {
+                if (mIsLoading == value)
+                    return;
+                mIsLoading = value;
+                OnPropertyChanged(nameof(IsLoading));
+            }
+        }
+
+        /// <summary>
+        /// Raised when the current pipeline has finished its operations.
+        /// </summary>
+        public event EventHandler SupplyEnded;
+
+        public double ThumbWidth
+        {
+            get { return mThumbWidth; }
+            set
+            {
+                var width = Math.Max(MinThumbWidth, Math.Min(MaxThumbWidth, value));
+                if (mThumbWidth == width)
+                    return;
+                mThumbWidth = width;
+                OnPropertyChanged(nameof(ThumbWidth));
+                OnPropertyChanged(nameof(ThumbSize));
+            }
+        }
+
+        public double MinThumbWidth => 64;
+        public double MaxThumbWidth => 512;
+
+        /// <summary>
+        /// The size class of the tiles, by thumbnail width: up to a third of the range is tiny,
+        /// up to two thirds small, the rest large.
+        /// </summary>
+        public GalleryThumbSize ThumbSize
+        {
+            get
+            {
+                var third = (MaxThumbWidth - MinThumbWidth) / 3;
+                if (ThumbWidth < MinThumbWidth + third)
+                    return GalleryThumbSize.Tiny;
+                if (ThumbWidth < MinThumbWidth + 2 * third)
+                    return GalleryThumbSize.Small;
+                return GalleryThumbSize.Large;
+            }
+        }
+
+        public DirectoryPath SelectedRepositoryPath => CurrentStateService.SelectedRepository?.DirectoryPath;
+
+        public IViewModelRequest SelectAllItemsRequest => mSelectAllItemsRequest;
+        public IViewModelRequest<IGalleryItemViewModel> FocusItemRequest => mFocusItemRequest;
+        public IViewModelRequest<CanShowTooltipRequest> CanShowTooltip => mCanShowTooltip;
+        public IViewModelRequest<EnsureItemIsVisibleRequest> EnsureItemIsVisibleRequest => mEnsureItemIsVisibleRequest;
+
+        #endregion
+
+        #region Pipeline
+
+        private void OnCurrentItemsContainerChangedEventHandler(object sender, OldNewValueEventArgs<IItemsContainer> e)
+        {
+            CreatePipeline(e.NewValue);
+        }
+
+        /// <summary>
+        /// A new items container gets a new pipeline; the selection of the previous one is passed
+        /// on so the same items stay selected.
+        /// </summary>
+        private void CreatePipeline(IItemsContainer itemsContainer)
+        {
+            var selectionToRestore = SelectionViewModel.GetSelectionState();
+            if (CurrentPipeline != null)
+            {
+                CurrentPipeline.OperationsFinished -= OnPipelineOperationsFinishedEventHandler;
+            }
+
+            CurrentPipeline = itemsContainer == null
+                ? null
+                : new ItemsViewPipeline(this, ItemsFiltersManager, itemsContainer, CurrentStateService.ItemsSupplyType, selectionToRestore);
+
+            if (CurrentPipeline != null)
+            {
+                CurrentPipeline.OperationsFinished += OnPipelineOperationsFinishedEventHandler;
+            }
+
+            IsLoading = CurrentPipeline != null && CurrentPipeline.HasRunningOperations;
+            OnPropertyChanged(nameof(CurrentPipeline));
+            OnPropertyChanged(nameof(Items));
+            MessageMediator.SendMessage("ItemsViewPipelineChanged", CurrentPipeline);
+        }
+
+        private void OnPipelineOperationsFinishedEventHandler(object sender, EventArgs e)
+        {
+            IsLoading = false;
+            SupplyEnded?.Invoke(this, EventArgs.Empty);
+        }
+
+        #endregion
+
+        #region Requests toward the view
+
+        public void EnsureViewModelIsVisible(IGalleryItemViewModel viewModel)
+        {
+            mEnsureItemIsVisibleRequest.Raise(new EnsureItemIsVisibleRequest(viewModel, GalleryItemRowPosition.None));
+        }
+
+        public void RequestCanShowTooltip(CanShowTooltipRequest request)
+        {
+            mCanShowTooltip.Raise(request);
+        }
+
+        #endregion
+
+        #region Item events
+
+        public ItemsContextMenuCommandContext GetContextMenuCommandContext(GalleryItemViewModelBase viewModel, ItemsContextMenuCommandExecutionContext executionContext)
+        {
+            var target = viewModel.GetSupplyResults().FirstOrDefault();
+            if (target == null)
+                return null;
+            return new ItemsContextMenuCommandContext(new ItemsContextMenuTarget(target), executionContext, ItemsSelection.SelectedItems);
+        }
+
+        public bool ExecuteContextMenuCommandOnItemsSelection(string commandID, GalleryItemViewModelBase viewModel, ItemsContextMenuCommandExecutionContext executionContext)
+        {
+            var context = GetContextMenuCommandContext(viewModel, executionContext);
+            return context != null && mItemsContextMenuCommandsManager.ExecuteCommandByID(commandID, context);
+        }
+
+        public void HandleMouseLeftButtonDoubleClickOnItem(GalleryItemViewModelBase viewModel)
+        {
+            var context = GetContextMenuCommandContext(viewModel, ItemsContextMenuCommandExecutionContext.MouseDoubleClick);
+            if (context != null)
+            {
+                mItemsContextMenuCommandsManager.ExecuteCommandFromMouseDoubleClick(context);
+            }
+        }
+
+        public bool HandleKeyDownOnItem(GalleryItemViewModelBase viewModel, KeyEventArgs e)
+        {
+            return OnKeyDown(e);
+        }
+
+        /// <summary>
+        /// Shows the items of a stack on their own.
+        /// </summary>
+        public void EnterStackView(GalleryItemsStackViewModel stackViewModel)
+        {
+            CurrentStateService.EnterStackViewItemsMode(stackViewModel.GetSupplyResults().Select(r => r.Result.FilePath).ToArray());
+        }
+
+        #endregion
+
+        #region IGalleryViewModel selection and keyboard
+
+        public IGalleryViewModelDefferedSelection StartDifferedSelection()
+        {
+            return SelectionViewModel.StartDifferedSelection();
+        }
+
+        public bool MoveSelectionForwardTo(IGalleryItemViewModel item)
+        {
+            return MoveSelectionTo(item, forward: true);
+        }
+
+        public bool MoveSelectionBackwardTo(IGalleryItemViewModel item)
+        {
+            return MoveSelectionTo(item, forward: false);
+        }
+
+        /// <summary>
+        /// Selects the tiles from the last selected one up to the given one, in the direction
+        /// given; false when the item is not in that direction.
+        /// </summary>
+        private bool MoveSelectionTo(IGalleryItemViewModel item, bool forward)
+        {
+            var items = Items?.Cast<IGalleryItemViewModel>().ToList();
+            if (items == null)
+                return false;
+            var to = items.IndexOf(item);
+            if (to < 0)
+                return false;
+            var last = SelectedItems.LastOrDefault(i => i.IsLastSelected) ?? SelectedItems.LastOrDefault();
+            var from = last == null ? to : items.IndexOf(last);
+            if (from < 0 || (forward ? to < from : to > from))
+                return false;
+
+            var range = forward ? items.GetRange(from, to - from + 1) : items.GetRange(to, from - to + 1);
+            SelectionViewModel.SetSelection(range);
+            mFocusItemRequest.Raise(item);
+            EnsureViewModelIsVisible(item);
+            return true;
+        }
+
+        public bool OnKeyDown(KeyEventArgs e)
+        {
+            if (e.Key == Key.A && Keyboard.Modifiers == ModifierKeys.Control)
+            {
+                mSelectAllItemsRequest.Raise();
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Type-ahead: text typed within a second is joined, and the first tile whose title starts
+        /// with it is selected.
+        /// </summary>
+        public KeyboardSelectionResult OnTextInput(TextCompositionEventArgs e)
+        {
+            var now = DateTime.Now;
+            mTypedText = (now - mLastTextInputTime).TotalSeconds < 1 ? mTypedText + e.Text : e.Text;
+            mLastTextInputTime = now;
+
+            var match = Items?.FirstOrDefault(i => i.Title != null && i.Title.StartsWith(mTypedText, StringComparison.CurrentCultureIgnoreCase));
+            if (match == null)
+                return KeyboardSelectionResult.None;
+
+            SelectionViewModel.SetSelection(match);
+            mFocusItemRequest.Raise(match);
+            EnsureViewModelIsVisible(match);
+            return KeyboardSelectionResult.FileFoundAndSelected;
+        }
+
+        #endregion
+    }
+}
