@@ -20,7 +20,7 @@ namespace Connecter.ViewModels
     /// Base for one gallery tile; it reads thumb size and selection from the containing gallery and
     /// owns a version-control status manager that it disposes in OnDispose.
     /// </summary>
-    internal abstract class GalleryItemViewModelBase : PreviewContainingViewModelBase, IGalleryItemViewModel, ISortableItem
+    internal abstract class GalleryItemViewModelBase : PreviewContainingViewModelBase, IGalleryItemViewModel, ISortableItem, IContainVersionControlStatusViewModel
     {
         public IItemsSupplyElement SupplyElement { get; private set; }
         protected readonly GalleryViewModel mContainingVM;
