@@ -21,7 +21,7 @@ namespace Connecter.Model.Repositories
         {
             // The workspace update runs first, inside the exclusive transaction. The repository
             // object is changed only after the store accepted the attribute.
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Default, async tx =>
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 ChangeStatusToCloudRepositoryStatus changeStatus = await TryChangeRepositoryStatusInWorkspaceAsync().ConfigureAwait(false);
 
@@ -55,7 +55,7 @@ namespace Connecter.Model.Repositories
         {
             // Exclusive access keeps the check and the write together, so no other command can add
             // the attribute in between.
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.ExclusiveAccess, ctx =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, ctx =>
                 {
                     ChangeStatusToCloudRepositoryStatus changeStatus = this.PerformValidationsAsync(ctx);
 

@@ -36,7 +36,7 @@ namespace Connecter.Model.Repositories
 
         public async Task ExecuteAsync()
         {
-            await this.mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Write, async tx =>
+            await this.mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 // Case-only change: DirectoryPath equality treats the old and new paths as equal,
                 // so only the entry name follows the disk.

@@ -39,7 +39,7 @@ namespace Connecter.Model.Repositories
 
         public Task<MoveRepositoryInFsResult> ExecuteAsync()
         {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Default, async tx =>
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 MoveRepositoryInFsResult result = null;
                 var isSuccessful = false;
@@ -132,7 +132,7 @@ namespace Connecter.Model.Repositories
         /// <summary>
         /// Runs before ChangeRepositoryPath so the index update still receives the old path.
         /// </summary>
-        private Task ChangeRepositoryPathInWorkspaceAsync() => mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Default, cmdCtx =>
+        private Task ChangeRepositoryPathInWorkspaceAsync() => mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
         {
             cmdCtx.ChangeRepositoryPath(mRepository.DirectoryPath, mNewRepositoryPath);
         });

@@ -31,7 +31,7 @@ namespace Connecter.Model.Repositories
         {
             // Validation and the move share one exclusive transaction, so the roots checked cannot
             // change before the update runs.
-            return this.mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.UseNewTransaction, async tx =>
+            return this.mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 var status = await this.PerformValidationsAsync().ConfigureAwait(false);
                 RelocateRepositoryResult result = null;
@@ -103,7 +103,7 @@ namespace Connecter.Model.Repositories
 
         private Task RelocateRepositoryInWorkspaceAsync()
         {
-            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.CreateAlways, cmdCtx =>
+            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
             {
                 this.RelocateRepositoryInWorkspace(cmdCtx);
             });

@@ -44,7 +44,7 @@ namespace Connecter.Model.Repositories
         public Task<RenameRepositoryInFSResult> ExecuteAsync()
         {
             return mTransactionManager.ExecuteExclusiveTransactionAsync(
-                TransactionOptions.WithPropagateParentChanges,
+                TransactionOptions.Commit,
                 async (tx) =>
                 {
                     // Validation runs inside the exclusive transaction so nothing can claim the
@@ -122,7 +122,7 @@ namespace Connecter.Model.Repositories
         private Task RenameRepositoryInWorkspaceAsync()
         {
             return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.WithPropagateParentChanges,
+                WorkspaceCommandOptions.SaveChanges,
                 (cmdCtx) =>
                 {
                     cmdCtx.ChangeRepositoryPath(mOldPath, mNewPath);

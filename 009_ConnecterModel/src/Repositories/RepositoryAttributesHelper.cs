@@ -48,10 +48,10 @@ namespace Connecter.Model.Repositories
             {
                 // Clearing subfolder values touches descendants, so the lock must then cover the
                 // whole subtree.
-                var recursive = options.HasFlag(RepositoryAttributeUpdateOptions.UpdateChildrenValues);
+                var recursive = options.HasFlag(RepositoryAttributeUpdateOptions.RemoveAttributeFromSubtree);
                 using (await mConcurrencyManager.AcquireLockForRepositoryAsync(repo, recursive).ConfigureAwait(false))
                 {
-                    await mTransactionManager.ExecuteTransactionAsync(TransationType.Maya, TransactionOptions.TaskManaged, async transaction =>
+                    await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async transaction =>
                     {
                         // The caller's own folder changes run first, inside the same transaction
                         // as the attribute write.
@@ -76,7 +76,7 @@ namespace Connecter.Model.Repositories
                 // Only this folder's attributes change here, so a non-recursive lock is enough.
                 using (await mConcurrencyManager.AcquireLockForRepositoryAsync(repo, false).ConfigureAwait(false))
                 {
-                    await mTransactionManager.ExecuteTransactionAsync(TransationType.Maya, TransactionOptions.TaskManaged, async transaction =>
+                    await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async transaction =>
                     {
                         updateRepo?.Invoke(transaction, (Repository)repo);
                         await DeleteAttributeAsync(transaction, repo, attributeKey).ConfigureAwait(false);
@@ -106,7 +106,7 @@ namespace Connecter.Model.Repositories
                 // update with children leaves the value on this folder only.
                 var newAttribute = attributesProvider.AddOrUpdateAttribute(repo, attributeKey, value);
                 
-                if (options.HasFlag(RepositoryAttributeUpdateOptions.UpdateChildrenValues))
+                if (options.HasFlag(RepositoryAttributeUpdateOptions.RemoveAttributeFromSubtree))
                 {
                     childrenAttributes = attributesProvider.DeleteAttributesFromChildren(repository.DirectoryPath, attributeKey);
                 }

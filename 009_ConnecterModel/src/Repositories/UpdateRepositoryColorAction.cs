@@ -24,7 +24,7 @@ namespace Connecter.Model.Repositories
         {
             // The whole colour change runs in one transaction that locks the workspace
             // exclusively, so the attribute check and the write see the same state.
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(Model.TransactionOptions.LockWorkspaceExclusive, async tx =>
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(Model.TransactionOptions.Commit, async tx =>
             {
                 await UpdateRepositoryColorAsync(tx).ConfigureAwait(false);
             });
@@ -94,7 +94,7 @@ namespace Connecter.Model.Repositories
         {
             // When children's colours are to be cleared, their stored attributes are deleted along
             // with this update, so they fall back to inheriting.
-            var colorUpdateOption = mParams.ClearColorsFromChildren ? RepositoryAttributeUpdateOptions.DeleteAttributesFromSubrepositories : RepositoryAttributeUpdateOptions.None;
+            var colorUpdateOption = mParams.ClearColorsFromChildren ? RepositoryAttributeUpdateOptions.RemoveAttributeFromSubtree : RepositoryAttributeUpdateOptions.None;
             var colorAttributeValue = ColorRepositoryAttributeDescriptor.SerializeToAttributeValue(mParams.Color);
 
             await mRepositoryAttributesHelper.AddOrUpdateAttributeAsync(

@@ -50,7 +50,7 @@ namespace Connecter.Model.Tags
         public Task ExecuteAsync()
         {
             return mTransactionManager.ExecuteExclusiveTransactionAsync(
-                TransactionOptions.CommitOnExit,
+                TransactionOptions.Commit,
                 async tx =>
                 {
                     // The tree change is made first, and its result drives the entity updates in
@@ -63,7 +63,7 @@ namespace Connecter.Model.Tags
         private Task AddChildInWorkspaceAsync(TagsHierarchyChange change)
         {
             return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.CommitOnExit,
+                WorkspaceCommandOptions.SaveChanges,
                 cmdCtx =>
                 {
                     AddChildInWorkspace(cmdCtx, change);

@@ -33,7 +33,7 @@ namespace Connecter.Model.Tags
         public Task ExecuteAsync()
         {
             // Calls the UpdateTagColorAsync method, outlined below
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.NotifyChanges,
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                 async tx => await UpdateTagColorAsync(tx).ConfigureAwait(false));
         }
         
@@ -67,8 +67,8 @@ namespace Connecter.Model.Tags
             
             // Serialise color
             RepositoryAttributeUpdateOptions options = mRemoveColorsFromChildren ?
-                RepositoryAttributeUpdateOptions.RemoveAttributesFromChildren :
-                RepositoryAttributeUpdateOptions.Diffuse;
+                RepositoryAttributeUpdateOptions.RemoveAttributeFromSubtree :
+                RepositoryAttributeUpdateOptions.None;
             // The update option follows the caller's flag: children's colour attributes are
             // cleared when it is set, and the value is diffused otherwise.
             string value = TagAttributesSerializer.Serialize(mColor);

@@ -33,7 +33,7 @@ namespace Connecter.Model.Tags
         public Task ExecuteAsync()
         {
             // Calls the UpdateTagIconAsync method, outlined below
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.NotifyChanges,
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                 async tx => await UpdateTagIconAsync(tx).ConfigureAwait(false));
         }
         
@@ -66,8 +66,8 @@ namespace Connecter.Model.Tags
             
             // Serialise icon
             RepositoryAttributeUpdateOptions options = mRemoveIconsFromChildren ?
-                RepositoryAttributeUpdateOptions.RemoveAttributesFromChildren :
-                RepositoryAttributeUpdateOptions.Diffuse;
+                RepositoryAttributeUpdateOptions.RemoveAttributeFromSubtree :
+                RepositoryAttributeUpdateOptions.None;
             // The update option follows the caller's flag: children's icon attributes are cleared
             // when it is set, and the value is diffused otherwise.
             string value = TagAttributesSerializer.Serialize(mIcon);

@@ -25,7 +25,7 @@ namespace Connecter.Model.Items.Collections
         public async Task ExecuteAsync()
         {
             // Remove collections from group in workspace
-            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.ReadWrite,
+            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                 RemoveCollectionsFromGroupInWorkspaceAsync).ConfigureAwait(false);
         }
 

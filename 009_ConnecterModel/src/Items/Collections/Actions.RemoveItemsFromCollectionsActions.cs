@@ -24,7 +24,7 @@ namespace Connecter.Model.Items.Collections
 
         public async Task ExecuteAsync()
         {
-            await mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.ReadWrite, async tx =>
+            await mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 // Remove items from collections in workspace
                 mItemIDs = mParams.Items.Select(i => i.ID).ToArray();

@@ -23,7 +23,7 @@ namespace Connecter.Model.Items.Collections
         public async Task ExecuteAsync()
         {
             // Rename collection in workspace db
-            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.ReadWrite,
+            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                 RenameGroupInWorkspaceAsync).ConfigureAwait(false);
         }
 

@@ -36,7 +36,7 @@ namespace Connecter.Model.Items.Collections
 
         public Task ExecuteAsync()
         {
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Transactional,
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                                                                          async tx =>
                                                                          {
                                                                              // Awaited before the in-memory step, so a failed
@@ -48,7 +48,7 @@ namespace Connecter.Model.Items.Collections
 
         private Task AddCollectionToGroupInWorkspaceAsync()
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Transactional,
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                                                                         ctx =>
                                                                         {
                                                                             var group = ctx.ItemsCollectionGroupsDataProvider().GetByID(Group.ID);

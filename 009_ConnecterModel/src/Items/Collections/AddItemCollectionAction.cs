@@ -29,7 +29,7 @@ namespace Connecter.Model.Items.Collections
         }
         public Task<ItemsCollection> ExecuteAsync()
         {
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Default,
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                 async tx =>
                     {
                         var collectionEntity = await
@@ -59,7 +59,7 @@ namespace Connecter.Model.Items.Collections
         {
             return await
                 mWorkspaceServiceProvider.StartWorkspaceCommandAsync<ItemCollectionEntity>
-                    (WorkspaceCommandOptions.Default,
+                    (WorkspaceCommandOptions.SaveChanges,
                     ctx =>
                         {
                             // The group ID is written onto the stored entity, so the link is

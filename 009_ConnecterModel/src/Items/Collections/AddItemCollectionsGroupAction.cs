@@ -35,7 +35,7 @@ namespace Connecter.Model.Items.Collections
         public async Task<IItemsCollectionGroup> ExecuteAsync()
         {
             var group = await 
-                mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Default,
+                mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                 async tx =>
                     {
                         var collectionGroup = await
@@ -66,7 +66,7 @@ namespace Connecter.Model.Items.Collections
         private Task<ItemCollectionGroupEntity> AddGroupToWorkspaceAsync()
         {
             return mWorkspaceServiceProvider.StartWorkspaceCommandAsync<ItemCollectionGroupEntity>
-                (WorkspaceCommandOptions.Default,
+                (WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                     {
                         // Groups carry only a name, with no parent ID or other fields.

@@ -33,7 +33,7 @@ namespace Connecter.Model.Items.Collections
         {
             await mTransactionManager
                 .ExecuteExclusiveTransactionAsync(
-                    TransactionOptions.ReadWrite,
+                    TransactionOptions.Commit,
                     async tx =>
                     {
                         // Registration runs first so every item has a workspace entity ID before

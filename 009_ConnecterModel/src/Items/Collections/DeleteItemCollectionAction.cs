@@ -37,7 +37,7 @@ namespace Connecter.Model.Items.Collections
         {
             await mTransactionManager
                 .ExecuteConcurrentTransactionAsync(
-                    TransactionOptions.ReadWrite,
+                    TransactionOptions.Commit,
                     async tx =>
                     {
                         // The store is updated before the in-memory state, so a failing workspace

@@ -30,7 +30,7 @@ namespace Connecter.Model.Items.Collections
 
 		public async Task ExecuteAsync()
 		{
-			await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Normal, async tx =>
+			await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, async tx =>
 			{
 				// Workspace records are removed first; the in-memory lists change only after that
 				// call completes, and if it throws they stay untouched.
@@ -47,7 +47,7 @@ namespace Connecter.Model.Items.Collections
 
 		private Task RemoveGroupAndCollectionsFromWorkspaceAsync()
 		{
-			return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveLocally, ctx =>
+			return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, ctx =>
 			{
 				// Collections are deleted before the group record, within the same workspace
 				// command saved locally.

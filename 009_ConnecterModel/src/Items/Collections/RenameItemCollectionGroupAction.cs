@@ -24,7 +24,7 @@ namespace Connecter.Model.Items.Collections
 
         public async Task ExecuteAsync()
         {
-            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Transactional,
+            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                                                                         async tx =>
                                                                         {
                                                                             // The workspace write is awaited before the
@@ -42,7 +42,7 @@ namespace Connecter.Model.Items.Collections
 
         private Task RenameGroupInWorkspaceAsync()
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Transactional,
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                                                                         ctx =>
                                                                         {
                                                                             // A group missing from the workspace is skipped

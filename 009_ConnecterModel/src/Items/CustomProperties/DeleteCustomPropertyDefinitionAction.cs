@@ -30,7 +30,7 @@ namespace Connecter.Model.Items.CustomProperties {
 
     public async Task ExecuteAsync() {
       // All three steps share one editable transaction, and tx is passed to the item removal step.
-      await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Editable, async tx => {
+      await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, async tx => {
         // The store is updated before memory, so a failed workspace command leaves the in-memory
         // list and item values untouched.
         await RemoveDefinitionFromWorkspaceAsync().ConfigureAwait(false);
@@ -40,7 +40,7 @@ namespace Connecter.Model.Items.CustomProperties {
     }
 
     private Task RemoveDefinitionFromWorkspaceAsync() {
-      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Editable,
+      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
         ctx => {
           var entity = ctx.CustomPropertyDefinitionsDataProvider().GetByID(mParams.Definition.ID);
           // A definition already missing from the store is skipped rather than treated as an

@@ -42,7 +42,7 @@ namespace Connecter.Model.Items.CustomProperties
         {
             // Both reads run inside one exclusive read-only transaction so definitions and stored
             // values come from the same state of the workspace.
-            await mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.ReadOnly, async (tx) =>
+            await mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async (tx) =>
             {
                 // Definitions must be loaded first: instance creation resolves each definition ID
                 // through the dictionary built at the end of LoadDefinitionsAsync.

@@ -35,7 +35,7 @@ namespace Connecter.Model.Items.CustomProperties
     {
       // Both steps run inside one atomic transaction; the workspace update is awaited first so the
       // added value entities exist before the in-memory definition is updated.
-      return mTransactionManager.ExecuteConcurrentTransactionAsync ( TransactionOptions.AtomicTransaction, 
+      return mTransactionManager.ExecuteConcurrentTransactionAsync ( TransactionOptions.Commit, 
         async tx => {
           await ApplyUpdatesInWorkspaceAsync ().ConfigureAwait ( false );
           UpdateDescriptionAndPropertyInstances ( tx );
@@ -45,7 +45,7 @@ namespace Connecter.Model.Items.CustomProperties
 
     private Task ApplyUpdatesInWorkspaceAsync ()
     {
-      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync ( WorkspaceCommandOptions.Default,
+      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync ( WorkspaceCommandOptions.SaveChanges,
         ctx => {
           var definitionEntity = ctx.CustomPropertyDefinitionsDataProvider ().GetByID ( Definition.ID );
           // If the definition is no longer stored, no change is written and no value entity is
