@@ -113,7 +113,7 @@ namespace Connecter.Model.Items
             // Uncatalogue first so any stale entry for the destination path is replaced rather
             // than merged with the new entity.
             mNewFilePathItem.Uncatalogue(tx);
-            mNewFilePathItem.Catalogue(tx, result.ItemEntity);
+            mNewFilePathItem.Catalogue(tx, result.ItemEntity.ID, result.ItemEntity.Guid.ToGuid(), result.ItemEntity.Description, result.ItemEntity.Rating);
             if (mNewFilePathItem.PreviewsState.HasFlag(ItemPreviewsState.CustomPreview))
                 mNewFilePathItem.AddNewCustomPreviews(tx, result.PreviewEntities.ToPreviews());
             // Clearing before transfer keeps attributes from an overwritten destination item from

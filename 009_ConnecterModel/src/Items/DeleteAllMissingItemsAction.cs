@@ -57,7 +57,7 @@ namespace Connecter.Model.Items
 
         private Task DeleteItemsInWorkspaceAsync()
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.PromoteVolatilityActionToProjectAction, cmdCtx =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
             {
                 DeleteItemsInWorkspace(cmdCtx);
             });
@@ -72,7 +72,7 @@ namespace Connecter.Model.Items
 
             if (mMissingItemIDs.IsEmpty()) return;
 
-            var itemsToDelete = itemsProvider.FindItemsByIDs(mMissingItemIDs, ItemLoadOptions.LoadAllAttributes);
+            var itemsToDelete = itemsProvider.FindItemsByIDs(mMissingItemIDs, ItemLoadOptions.None);
             foreach (var entity in itemsToDelete)
             {
                 cmdCtx.DeleteItemEntityFromWorkspace(entity);

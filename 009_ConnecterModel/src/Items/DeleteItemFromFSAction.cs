@@ -50,7 +50,7 @@ namespace Connecter.Model.Items
                 // catalogue steps fail.
                 mItem.IsFileMissingInFS = true;
 
-                await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SkipDataTransfer, cmdCtx =>
+                await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
                 {
                     cmdCtx.DeleteItemFromWorkspace(mItem);
                 }).ConfigureAwait(false);

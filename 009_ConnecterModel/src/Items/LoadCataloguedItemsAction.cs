@@ -39,8 +39,8 @@ namespace Connecter.Model.Items
 
             try
             {
-                // Read-only, and plugin events are bypassed while the load runs.
-                await mTransactionManager.ExecuteTransactionAsync(TransationType.ReadOnly, TransactionOptions.BypassPluginEvents, async delegate(ITransaction tx)
+                // Reads the store only; the commit keeps the loaded items and publishes their events.
+                await mTransactionManager.ExecuteTransactionAsync(Connecter.Model.TransationType.Concurrent, TransactionOptions.Commit, async delegate(ITransaction tx)
                 {
                     // Defaults keep the later steps valid if the query assigns nothing.
                     IEnumerable<ItemEntity> itemEntities = Enumerable.Empty<ItemEntity>();
@@ -49,7 +49,7 @@ namespace Connecter.Model.Items
 
                     await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(ctx =>
                     {
-                        itemEntities = ctx.ItemsProvider().GetAll(ItemLoadOptions.LoadAllAttributes);
+                        itemEntities = ctx.ItemsProvider().GetAll(ItemLoadOptions.None);
                         itemAttributes = ctx.ItemAttributesProvider().GetAll();
                         itamTagLinks = ctx.ItemsProvider().GetItemTagLinks();
 

@@ -33,20 +33,20 @@ namespace Connecter.Model.Items
       mParams.Item.ChangeRating(tx, mParams.Rating);
       // The store is updated before cataloguing because Catalogue receives the entity returned
       // from this command.
-      var updatedEntity = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.AllowReadOnlyAccess, (cmdCtx) => GetRatingDataAccessRequest(cmdCtx)).ConfigureAwait(false);
+      var updatedEntity = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (cmdCtx) => GetRatingDataAccessRequest(cmdCtx)).ConfigureAwait(false);
 
       // Cataloguing happens only once; items already catalogued keep their catalogue entry.
       if (!mParams.Item.IsCatalogued)
       {
-        mParams.Item.Catalogue(tx, updatedEntity);
+        mParams.Item.Catalogue(tx, updatedEntity.ID, updatedEntity.Guid.ToGuid(), updatedEntity.Description, updatedEntity.Rating);
       }
     }
 
     private Model.BusinessObjects.ItemEntity GetRatingDataAccessRequest(Connecter.DataAccess.IWorkspaceCommandContext cmdCtx)
     {
-      // LoadNothing means only the rating is changed on the entity; the item's other data is not
+      // SkipTags: only the rating is changed on the entity, so the item's tags are not
       // loaded.
-      var dbItem = cmdCtx.GetOrCreateEntityFor(mParams.Item, Connecter.DataAccess.ItemLoadOptions.LoadNothing);
+      var dbItem = cmdCtx.GetOrCreateEntityFor(mParams.Item, Connecter.DataAccess.ItemLoadOptions.SkipTags);
       dbItem.ChangeRating(mParams.Rating);
       return dbItem;
     }

@@ -57,7 +57,7 @@ namespace Connecter.Model.Items
             // callback having run.
             List<Tuple<BaseItem, ItemEntity>> newItemEntities = null;
 
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Persistent, cmdCtx =>
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
             {
                 // The target tag is looked up together with the tags losing items, so one query
                 // loads every entity touched.
@@ -90,7 +90,7 @@ namespace Connecter.Model.Items
                 var item = newItemEntity.Item1;
                 var catalogueEntity = newItemEntity.Item2;
 
-                item.Catalogue(tx, catalogueEntity);
+                item.Catalogue(tx, catalogueEntity.ID, catalogueEntity.Guid.ToGuid(), catalogueEntity.Description, catalogueEntity.Rating);
             }
         }
 

@@ -31,7 +31,7 @@ namespace Connecter.Model.Items
 		protected override async Task ExecuteCoreAsync(ITransaction tx)
 		{
 			// first remove items from the workspace
-			await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.ShareWarehouseLock, this.RemoveItemsFromDatabase).ConfigureAwait(false);
+			await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, this.RemoveItemsFromDatabase).ConfigureAwait(false);
 
 			// then delete the item stuff
 			foreach (BaseItem item in this.TargetItems)

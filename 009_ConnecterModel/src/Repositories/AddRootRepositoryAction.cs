@@ -35,7 +35,7 @@ namespace Connecter.Model.Repositories
         {
             // The whole add runs in one write transaction; the tree changes below use this
             // transaction.
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Change, TransactionOptions.Write, async tx =>
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx =>
             {
                 AddRootRepositoryResult addRootRepositoryResult = null;
                 // The file system check comes first and is cheap, so a missing folder fails

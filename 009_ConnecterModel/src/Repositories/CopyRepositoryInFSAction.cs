@@ -77,9 +77,9 @@ namespace Connecter.Model.Repositories
 		{
 			CopyRepositoryInFsResult result = null;
 			await mTransactionManager.ExecuteTransactionAsync(
-				TransationType.ReadWrite,
+				TransationType.Exclusive,
 
-				TransactionOptions.RunTransactionAsNewScope,
+				TransactionOptions.Commit,
 
 				async (ITransaction tx) =>
 				{

@@ -37,7 +37,7 @@ namespace Connecter.Model.Repositories
         public async Task<IRepository> ExecuteAsync()
         {
             // Run this within a transaction.
-            return await mTransactionManager.ExecuteTransactionAsync(TransationType.StructureChange, TransactionOptions.FailIfActiveTransaction, tx =>
+            return await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, tx =>
             {
                 // Validation runs inside the transaction so that nothing else can change the
                 // folder between the existence check and the creation.

@@ -77,9 +77,9 @@ namespace Connecter.Model.Repositories
         /// </summary>
         private async Task DeleteRepositoryAsync()
         {
-            // Fails if another transaction is active, so the disk, the workspace service and the
+            // Runs as an exclusive transaction, so the disk, the workspace service and the
             // tree are not changed in parallel.
-            await mTransactionManager.ExecuteTransactionAsync(TransationType.Delete, TransactionOptions.FailIfActiveTransaction, async tx =>
+            await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx =>
             {
                 // With the recycle-bin flag set, the folder is moved to the recycle bin instead of
                 // being removed permanently.

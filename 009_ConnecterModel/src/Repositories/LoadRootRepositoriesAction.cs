@@ -34,7 +34,7 @@ namespace Connecter.Model.Repositories
             // rethrown, so callers still observe it.
             try
             {
-                await mTransactionManager.ExecuteTransactionAsync(TransationType.Read, TransactionOptions.ExcludeBlockedWorkspace, async tx =>
+                await mTransactionManager.ExecuteTransactionAsync(TransationType.Concurrent, TransactionOptions.Commit, async tx =>
                 {
                     var rootRepositories = await LoadRootRepositoriesFromWorkspaceAsync(tx).ConfigureAwait(continueOnCapturedContext: false);
 
@@ -76,7 +76,7 @@ namespace Connecter.Model.Repositories
             }).ConfigureAwait(continueOnCapturedContext: false);
 
 
-            var loadOptions = RepositoryLoadOptions.LoadRepositoryContent | RepositoryLoadOptions.LoadSubRepositories;
+            var loadOptions = RepositoryLoadOptions.None;
 
             // ToArray materializes the repositories once, so attribute application, tree
             // registration and the background check all act on the same instances instead of

@@ -65,9 +65,8 @@ namespace Connecter.Model.Repositories
 
         public Task<MergeRepositoriesResult> ExecuteAsync()
         {
-            // The whole operation, validation included, runs as one write transaction, enlisting
-            // into an outer transaction when there is one.
-            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.Write, TransactionOptions.EnlistIfHasNestedTransaction, async tx =>
+            // The whole operation, validation included, runs as one exclusive transaction.
+            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx =>
             {
                 var validationState = await this.PerformValidationAsync().ConfigureAwait(false);
                 MergeRepositoriesResult mergeResult = null;

@@ -21,7 +21,7 @@ namespace Connecter.Model.Repositories
 
         public async Task ExecuteAsync()
         {
-            await this.mTransactionManager.ExecuteTransactionAsync(TransationType.ReadWrite, TransactionOptions.CreateNewTransaction, async tx =>
+            await this.mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx =>
             {
                 // Read before removal, so the finish event reports the role the repository had.
                 var wasUserRoot = this.mRepository.IsUserRoot;

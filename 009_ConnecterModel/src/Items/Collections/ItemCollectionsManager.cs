@@ -310,7 +310,7 @@ namespace Connecter.Model.Items.Collections
 				// Runs on a new transaction connection rather than a caller's transaction, since
 				// this path starts from a message-bus event with no surrounding operation.
 				await mTransactionManager.ExecuteConcurrentTransactionAsync(
-					TransactionOptions.CreateNewTransactionConnection,
+					TransactionOptions.Commit,
 					async tx =>
 					{
 						// A failure on one collection is logged and swallowed, so later

@@ -54,10 +54,10 @@ namespace Connecter.Model.Items.CustomProperties
 
         private Task<CustomPropertyDefinitionEntity> AddDefinitionToWorkspaceAsync()
         {
-            // Runs inside a workspace command with the EmitChangeAundo option, so the insert takes
-            // part in change notification and undo.
+            // Runs inside a workspace command that saves its changes, so the insert is stored
+            // with the command.
             return mworkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.EmitChangeAundo, (IWorkspaceCommandContext ctx) =>
+                WorkspaceCommandOptions.SaveChanges, (IWorkspaceCommandContext ctx) =>
                 {
                     // The entity is built inside the command callback so it is created and stored
                     // in the same command context.

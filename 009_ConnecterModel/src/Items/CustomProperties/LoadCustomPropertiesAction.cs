@@ -42,7 +42,7 @@ namespace Connecter.Model.Items.CustomProperties
         {
             // Both reads run inside one exclusive read-only transaction so definitions and stored
             // values come from the same state of the workspace.
-            await mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async (tx) =>
+            await mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async (tx) =>
             {
                 // Definitions must be loaded first: instance creation resolves each definition ID
                 // through the dictionary built at the end of LoadDefinitionsAsync.
@@ -149,10 +149,10 @@ namespace Connecter.Model.Items.CustomProperties
             {
                 case CustomPropertyDefinitionType.Shared:
                     return new SharedCustomPropertyDefinition(entity.ID, entity.Guid.ToGuid(), entity.Name, entity.PropertyType, entity.Values);
-                case CustomPropertyDefinitionType.Undefined:
+                case CustomPropertyDefinitionType.NonShared:
                     return new CustomPropertyDefinition(entity.ID, entity.Guid.ToGuid(), entity.Name, entity.PropertyType);
                 default:
-                    // Any definition type other than Shared or Undefined aborts the whole load,
+                    // Any definition type other than Shared or NonShared aborts the whole load,
                     // since this throw is not caught in LoadDefinitionsAsync.
                     throw new NotSupportedException("Definition Type not supported");
             }

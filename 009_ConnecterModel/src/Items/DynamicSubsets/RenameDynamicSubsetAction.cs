@@ -59,7 +59,7 @@ namespace Connecter.Model.Items.DynamicSubsets
 
     Task UpdateSourceInWorkspaceAsync()
     {
-      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.RequireSave, ctx =>
+      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, ctx =>
       {
         // A subset with no stored entity is renamed in memory only; nothing is written and no
         // error is raised.

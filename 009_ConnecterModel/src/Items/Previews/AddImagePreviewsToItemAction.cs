@@ -258,7 +258,7 @@ namespace Connecter.Model.Items.Previews
 			// AddPreviewsToWorkspaceAsync.
 			if (!mItem.IsCatalogued)
 			{
-				mItem.Catalogue(transaction, entity);
+				mItem.Catalogue(transaction, entity.ID, entity.Guid.ToGuid(), entity.Description, entity.Rating);
 			}
 
 			if (entity.Previews.Any())
