@@ -94,7 +94,7 @@ namespace Connecter.Model.Items.Previews
 
 		private Task<AddImagePreviewsResult> AddImagePreviewsToItemAsync()
 		{
-			return mTransactionManager.ExecuteTransactionAsync( Connecter.Model.TransationType.Exclusive , TransactionOptions.ObtainItemsLockOnWrite, async tx =>
+			return mTransactionManager.ExecuteTransactionAsync( Connecter.Model.TransationType.Exclusive , TransactionOptions.Commit, async tx =>
 			{
 				// Stored back on the item, so a file that has gone missing is flagged even though
 				// the add then throws.
@@ -123,7 +123,7 @@ namespace Connecter.Model.Items.Previews
 
 		private async Task GetPreviewsToAddAsync() 
 		{
-			if (mStorageMode == ImageStorageMode.IndividualFilesLinkedOnly)
+			if (mStorageMode == ImageStorageMode.LinkOnly)
 			{
 				await GetPreviewsToAdd_LinkOnlyModeAsync().ConfigureAwait(false);
 			}
@@ -145,19 +145,19 @@ namespace Connecter.Model.Items.Previews
 				if (EnsureFilePathIsContained(path, out validatedFilePath))
 				{
 					// HashSet.Add returns false both for paths the item already has and for
-					// repeats within this call, so each is reported once as DuplicatedFile.
+					// repeats within this call, so each is reported once as ImageAlreadyAdded.
 					if (processedFilesPaths.Add(validatedFilePath))
 					{
 						pathsToProcess.Add(validatedFilePath);
 					}
 					else
 					{
-						mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.DuplicatedFile));
+						mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.ImageAlreadyAdded));
 					}
 				}
 				else
 				{
-					mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.RootRepositoryNotContainedInPaths));
+					mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.PathNotSupported));
 				}
 			}
 
@@ -168,16 +168,16 @@ namespace Connecter.Model.Items.Previews
 				
 				switch (sizeResult.Status)
 				{
-					case ReadMetadataFromFileStatus.Ok:
+					case ReadMetadataFromFileStatus.Successful:
 
 						var value = sizeResult.Value;
 						mPreviewsData.Add(new PreviewData(path, value.Width, value.Height));
 						break;
-					case ReadMetadataFromFileStatus.ErrorReadingFile:
-						mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.ErrorReadingImage));
+					case ReadMetadataFromFileStatus.NotAvailable:
+						mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.ImageNotReadable));
 						break;
-					case ReadMetadataFromFileStatus.InvalidMetadata:
-						mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.MetadataInvalid));
+					case ReadMetadataFromFileStatus.FileContentNotAvailableOnDisk:
+						mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.ImageContentNotAvailableOnDisk));
 						break;
 					default:
 						// A status with no mapping aborts the whole transaction rather than being
@@ -217,18 +217,18 @@ namespace Connecter.Model.Items.Previews
 					{
 						if (hash.IsEmpty)
 						{
-							mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.ErrorReadingImage));
+							mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.ImageNotReadable));
 						}
 						else
 						{
-							mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.DuplicatedFile));
+							mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.ImageAlreadyAdded));
 						}
 					}
 				}
 				catch (Exception ex)
 				{
 					Log.Error(ex, "Error while trying to add preview");
-					mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.ErrorReadingImage));
+					mResults.Add(ImagePreviewAddResult.FailedFor(path, ImageFailedStatus.ImageNotReadable));
 				}
 			}
 		}
@@ -248,9 +248,9 @@ namespace Connecter.Model.Items.Previews
 			}
 			catch (Exception)
 			{
-				// Every pending preview is marked Unknown before rethrowing. Because the rethrow
+				// Every pending preview is marked UnknownError before rethrowing. Because the rethrow
 				// ends the transaction, these entries do not reach the returned result.
-				this.mResults.AddRange(mPreviewsData.Select(p => ImagePreviewAddResult.FailedFor(p.PreviewPath, ImageFailedStatus.Unknown)));
+				this.mResults.AddRange(mPreviewsData.Select(p => ImagePreviewAddResult.FailedFor(p.PreviewPath, ImageFailedStatus.UnknownError)));
 				throw;
 			}
 			
@@ -279,7 +279,7 @@ namespace Connecter.Model.Items.Previews
 			{
 				// Previews are loaded so that mPosition is applied relative to the existing
 				// previews.
-				var entity = cmdCtx.GetOrCreateEntityFor(mItem, ItemLoadOptions.LoadWithPreviews);
+				var entity = cmdCtx.GetOrCreateEntityFor(mItem, ItemLoadOptions.None);
 
 				var previewsData = cmdCtx.GetDataProvider<IItemPreviewsDataProvider>().Add(this.mPreviewsData, mStorageMode);
 
