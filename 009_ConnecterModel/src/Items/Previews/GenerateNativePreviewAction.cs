@@ -65,7 +65,7 @@ namespace Connecter.Model.Items.Previews
 
             // A disk read error is reported ahead of the missing-preview check, so it wins even
             // when a preview object exists.
-            if (mThumbnailData.Status == GetThumbnailStatus.ReadFromDiskError)
+            if (mThumbnailData.Status == GetThumbnailStatus.NotReadableFromFile)
             {
                 return GenerateNativePreviewResult.Failed(
                     GenerateNativePreviewStatus.ContentNotAvailableOnDisk
@@ -243,7 +243,7 @@ namespace Connecter.Model.Items.Previews
         {
             // NoUpdate leaves the persistent cache untouched, for example when the file has not
             // changed.
-            if (mUpdateAction == CacheUpdateAction.NoUpdate)
+            if (mUpdateAction == CacheUpdateAction.None)
             {
                 return;
             }
@@ -254,7 +254,7 @@ namespace Connecter.Model.Items.Previews
                 (int)this.mThumbnailData.OriginalImageSize.Height
             );
 
-            var imageData = this.mThumbnailData.Bitmap.GetImageData(BitmapSourceSaveQuality.Best);
+            var imageData = this.mThumbnailData.Bitmap.GetImageData(BitmapSourceSaveQuality.VeryHigh);
 
             if (mUpdateAction == CacheUpdateAction.CreateCacheItem)
             {
@@ -303,7 +303,7 @@ namespace Connecter.Model.Items.Previews
                             imageData
                         );
                     }
-                    else if (mThumbnailData.Status == GetThumbnailStatus.NoThumbnail)
+                    else if (mThumbnailData.Status == GetThumbnailStatus.ImageNotAvailable)
                     {
                         this.mCachedPreviewsDataProvider.UpdateImagePreviewThumbnailAsync(
                             existingPreview,

@@ -155,7 +155,7 @@ namespace Connecter.Model.Items.Previews
 
          // Caches are refreshed only for images actually produced or extracted, so fallback or
          // failed results never overwrite stored previews.
-         if (thumbData.Status == GetThumbnailStatus.GeneratedThumbnail || thumbData.Status == GetThumbnailStatus.ExtractedThumbnail)
+         if (thumbData.Status == GetThumbnailStatus.Successful)
          {
             UpdateThumbnailInCaches(preview, thumbData);
          }

@@ -57,7 +57,7 @@ namespace Connecter.Model.Items.Previews
 			{
 				// Items flagged as having custom previews not attached skip the workspace query
 				// and keep their current custom previews.
-				if (!mItem.PreviewsState.HasFlag(ItemPreviewsState.CustomPreviewsNotAttached))
+				if (!mItem.PreviewsState.HasFlag(ItemPreviewsState.MissingCustomPreviewsFromCatalogue))
 				{
 					var previews = await GetCustomPreviewsFromWorkspaceAsync().ConfigureAwait(false);
 					mItem.LoadCustomPreviews(previews);
@@ -73,7 +73,7 @@ namespace Connecter.Model.Items.Previews
 			mCancellation.ThrowIfCancellationRequested();
 
 			// Native preview from the previews cache
-			if (mItem.NativePreviewState == NativePreviewState.NotLoaded && mItem.NativePreviewState != NativePreviewState.NotFound)
+			if (mItem.NativePreviewState == NativePreviewState.NotLoaded && mItem.NativePreviewState != NativePreviewState.NotAvailable)
 			{
 				var native = await GetNativePreviewAsync().ConfigureAwait(false);
 				// Checked after the await so a cancelled load does not record a native preview or
@@ -128,7 +128,7 @@ namespace Connecter.Model.Items.Previews
 				if (preview.HasImages)
 				{
 					extraPreviews = preview.ImageFilePaths;
-					await mItemPreviewsManager.AddCustomImagePreviewsAsync(mItem, extraPreviews, ImageStorageMode.FileSystem, HidePreviewsOptions.HideAll, CustomPreviewInsertPosition.AppendHeadPreview).ConfigureAwait(false);
+					await mItemPreviewsManager.AddCustomImagePreviewsAsync(mItem, extraPreviews, ImageStorageMode.LinkOnly, HidePreviewsOptions.Hide, CustomPreviewInsertPosition.Last).ConfigureAwait(false);
 				}
 			}
 			catch (Exception ex)

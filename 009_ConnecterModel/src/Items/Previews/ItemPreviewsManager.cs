@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using System.Runtime.InteropServices;
 using Connecter.Model.BusinessObjects.Cache;
-using Connecter.Workspace;
 
 namespace Connecter.Model.Items.Previews
 {
@@ -27,7 +26,7 @@ namespace Connecter.Model.Items.Previews
     class ItemPreviewsManager : IItemPreviewsManager
     {
         //Settings
-        private readonly ThumbnailGenerationFlags ThumbnailGenerationFlags = ThumbnailGenerationFlags.FastThumbnail;
+        private readonly ThumbnailGenerationFlags ThumbnailGenerationFlags = ThumbnailGenerationFlags.Performance;
 
         //Dependencies
         private readonly IFileSystem mFileSystem;
@@ -191,7 +190,7 @@ namespace Connecter.Model.Items.Previews
         {
             if(preview is INativeImagePreview)
             {
-                return ImageStorageType.FileSystem;
+                return ImageStorageType.LinkedFromFS;
             }
             else if(preview is ICustomImagePreview)
             {
@@ -255,7 +254,7 @@ namespace Connecter.Model.Items.Previews
         {
             // This check runs without the lock as a fast path; the locked body checks IsLoaded
             // again inside LoadItemPreviewsNonLockigAsync.
-            if (item.PreviewsState == ItemPreviewsState.IsLoaded)
+            if (item.PreviewsState == ItemPreviewsState.CustomPreviewsLoaded)
             {
                 return LoadItemPreviewsResult.AlreadyLoaded;
             }
@@ -266,9 +265,9 @@ namespace Connecter.Model.Items.Previews
             {
                 await this.LoadItemPreviewsNonLockigAsync(item, cancellation).ConfigureAwait(false);
 
-                // With NativePreviewLoadOptions.All the file's embedded preview is also read, but
+                // With NativePreviewLoadOptions.Initialize the file's embedded preview is also read, but
                 // only while its state is still IsLoadable.
-                if (options == NativePreviewLoadOptions.All && item.NativePreviewState == NativePreviewState.IsLoadable)
+                if (options == NativePreviewLoadOptions.Initialize && item.NativePreviewState == NativePreviewState.RequiresInitialization)
                 {
                     var nativePreviewInitializationResult = await this.InitializeNativePreviewNonLockingAsync(item, cancellation).ConfigureAwait(false);
                     if(nativePreviewInitializationResult.Status ==  ReadMetadataFromFileStatus.FileContentNotAvailableOnDisk)
@@ -295,26 +294,26 @@ namespace Connecter.Model.Items.Previews
         /// <inherit />
         public async Task<ReadNativePreviewResult> ReadNativePreviewAsync(IBaseItem item, UnsupportedFullSizeResolutionStrategy fullSizePreviewResolutionStrategy, CancellationToken cancellation)
         {
-            if (item.NativePreviewState == NativePreviewState.IsntAvailable)
+            if (item.NativePreviewState == NativePreviewState.NotAvailable)
             {
                 return ReadNativePreviewResult.NotAvailable;
             }
 
-            if (item.NativePreviewState == NativePreviewState.Unknown)
+            if (item.NativePreviewState == NativePreviewState.NotLoaded)
             {
-                // Loading with NativePreviewLoadOptions.None resolves the native preview state
+                // Loading with NativePreviewLoadOptions.DoNotInitialize resolves the native preview state
                 // without reading the file; that reading happens just below, under its own lock.
-                await this.LoadItemPreviewsAsync(item, NativePreviewLoadOptions.None, cancellation).ConfigureAwait(false);
+                await this.LoadItemPreviewsAsync(item, NativePreviewLoadOptions.DoNotInitialize, cancellation).ConfigureAwait(false);
             }
 
-            if (item.NativePreviewState == NativePreviewState.IsntAvailable)
+            if (item.NativePreviewState == NativePreviewState.NotAvailable)
             {
                 return ReadNativePreviewResult.NotAvailable;
             }
 
             ImageResult? thumbnail = null;
 
-            if(item.NativePreviewState == NativePreviewState.IsLoadable)
+            if(item.NativePreviewState == NativePreviewState.RequiresInitialization)
             {
                 var initalizeResult = await this.InitializeNativePreviewAsync(item, cancellation).ConfigureAwait(false);
                 if(initalizeResult.Status == ReadMetadataFromFileStatus.FileContentNotAvailableOnDisk)
@@ -325,7 +324,7 @@ namespace Connecter.Model.Items.Previews
             }
 
             //The native preview state might have changed during initalize preview
-            if(item.NativePreviewState == NativePreviewState.IsntAvailable)
+            if(item.NativePreviewState == NativePreviewState.NotAvailable)
             {
                 return ReadNativePreviewResult.NotAvailable;
             }
@@ -493,13 +492,13 @@ namespace Connecter.Model.Items.Previews
                         // An unsupported full-size format falls back to the thumbnail only when
                         // the caller asks for UseSmallerThumbnail; otherwise the generator's
                         // status is mapped directly.
-                        if(generateResult.Status == ImageGenerationStatus.ImageFormatUnsupported 
-                            && resolutionStrategy == UnsupportedFullSizeResolutionStrategy.UseSmallerThumbnail)
+                        if(generateResult.Status == ImageGenerationStatus.ImageNotSupported 
+                            && resolutionStrategy == UnsupportedFullSizeResolutionStrategy.ProvideThumbnailInstead)
                         {
                             //Get the thumbnail instead
 
                             var thumnailResult = await this.GetPreviewThumbnailAsync(imagePreview, cancellation).ConfigureAwait(false);
-                            if (thumnailResult!.HasImage)
+                            if (thumnailResult!.IsSuccessful)
                             {
                                 result = GetPreviewImageResult.Successful(thumnailResult!.Image!);
                             }
@@ -573,13 +572,13 @@ namespace Connecter.Model.Items.Previews
                     bool hidePreviews = false;
                     switch (hidePreviewsOptions)
                     {
-                        case HidePreviewsOptions.Automatic:
+                        case HidePreviewsOptions.Default:
                             hidePreviews = this.mAddPreviewsSettingManager.AutoHidePreviews;
                             break;
                         case HidePreviewsOptions.Hide:
                             hidePreviews = true;
                             break;
-                        case HidePreviewsOptions.DontHide:
+                        case HidePreviewsOptions.DoNotHide:
                         // Any value not listed falls through to DontHide, so previews are never
                         // hidden unless Hide or Automatic asks for it.
                         default:
@@ -758,7 +757,7 @@ namespace Connecter.Model.Items.Previews
         /// </summary>
         private async Task LoadItemPreviewsNonLockigAsync(IBaseItem item, CancellationToken cancellation)
         {
-            if(item.PreviewsState == ItemPreviewsState.IsLoaded)
+            if(item.PreviewsState == ItemPreviewsState.CustomPreviewsLoaded)
             {
                 return;
             }
@@ -798,7 +797,7 @@ namespace Connecter.Model.Items.Previews
                 // When previews are already loaded, or the native preview was already resolved as
                 // unloaded or unavailable, and a native preview object exists, only its thumbnail
                 // is read and the file is not parsed again.
-                if ((item.PreviewsState == ItemPreviewsState.IsLoaded || item.NativePreviewState == NativePreviewState.Unloaded || item.NativePreviewState == NativePreviewState.IsntAvailable) && item.NativePreview!=null)
+                if ((item.PreviewsState == ItemPreviewsState.CustomPreviewsLoaded || item.NativePreviewState == NativePreviewState.NotLoaded || item.NativePreviewState == NativePreviewState.NotAvailable) && item.NativePreview!=null)
                 {
                     //The preview is already loaded, we just need the thumbnail
                     var thumbnail = await this.GetPreviewThumbnailAsync(item.NativePreview, cancellation).ConfigureAwait(false);
