@@ -412,7 +412,7 @@ namespace Connecter.Integration
 
         private void OnHideInternalFeaturesMessageHandler(HideInternalFeaturesMessage m)
         {
-            Availability = PluginAvailability.Private;
+            Availability = PluginAvailability.NotAvailable;
         }
     }
 }

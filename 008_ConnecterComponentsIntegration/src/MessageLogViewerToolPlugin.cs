@@ -30,7 +30,7 @@ namespace Connecter.Components.Integration
             IFolderBrowserDialog folderBrowserDialog,
             IIntegrationMessageLogger integrationMessageLogger,
             IMessageLogViewerPresenterService messageLogViewerPresenterService)
-            : base(Title, PluginAvailability.RevitActive, double.MaxValue)
+            : base(Title, PluginAvailability.Enabled, double.MaxValue)
         {
             mFileSystem = fileSystem;
             mMessageDialog = messageDialog;
@@ -116,7 +116,7 @@ namespace Connecter.Components.Integration
 
         private void OnHideInternalFeaturesMessageHandler(HideInternalFeaturesMessage m)
         {
-            Availability = PluginAvailability.Hidden;
+            Availability = PluginAvailability.NotAvailable;
         }
     }
 }

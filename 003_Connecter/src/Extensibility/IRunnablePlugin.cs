@@ -51,6 +51,8 @@ namespace Connecter.Extensibility
     {
         Enabled,
         Disabled,
-        NotAvailable
+        NotAvailable,
+        /// <summary>Offered only in the full (paid) version.</summary>
+        FullVersion
     }
 }

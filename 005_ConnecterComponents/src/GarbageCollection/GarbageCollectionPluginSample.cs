@@ -20,9 +20,9 @@ namespace Connecter.Components.GarbageCollection {
                 // The tool is hidden unless internal features are on, whatever availability was
                 // passed to the constructor.
                 if (!InternalFeaturesState.AreInternalFeaturesEnabled)
-                    return PluginAvailability.Hidden;
+                    return PluginAvailability.NotAvailable;
 
-                return PluginAvailability.AvailableForProjects;
+                return PluginAvailability.Enabled;
             }
             // The empty setter discards assignments, so availability always comes from the getter.
             protected set {
@@ -34,7 +34,7 @@ namespace Connecter.Components.GarbageCollection {
         /// <summary>
         /// Constructor.
         /// </summary>
-        public GarbageCollectionCaller () : base ("(DEV) GC.Collect", PluginAvailability.AvailableForProjects, Double.MaxValue) {
+        public GarbageCollectionCaller () : base ("(DEV) GC.Collect", PluginAvailability.Enabled, Double.MaxValue) {
         }
 
 
@@ -59,9 +59,9 @@ namespace Connecter.Components.GarbageCollection {
         public override PluginAvailability Availability {
             get {
                 if (!InternalFeaturesState.AreInternalFeaturesEnabled)
-                    return PluginAvailability.Hidden;
+                    return PluginAvailability.NotAvailable;
 
-                return PluginAvailability.AvailableForProjects;
+                return PluginAvailability.Enabled;
             }
         // The empty setter discards assignments, so availability always comes from the getter.
         protected set {
@@ -71,7 +71,7 @@ namespace Connecter.Components.GarbageCollection {
         /// <summary>
         /// Constructor.
         /// </summary>
-        public GarbageCollectionCaller_Gen1 () : base ("(DEV) GC.Collect_gen1", PluginAvailability.AvailableForProjects, Double.MaxValue) {
+        public GarbageCollectionCaller_Gen1 () : base ("(DEV) GC.Collect_gen1", PluginAvailability.Enabled, Double.MaxValue) {
         }
 
 

@@ -25,7 +25,7 @@ namespace Connecter.Components.ItemPreviewsMetadataVisualizer
         [ImportingConstructor]
         public ItemPreviewsMetadataVisualizer(IFileSystem fileSystem, IMessageDialog messageDialog,
             ICurrentStateService currentStateService)
-            : base("(INT) Previews Metadata Tool", PluginAvailability.Any)
+            : base("(INT) Previews Metadata Tool", PluginAvailability.Enabled)
         {
             mFileSystem = fileSystem;
             mMessageDialog = messageDialog;
@@ -110,7 +110,7 @@ namespace Connecter.Components.ItemPreviewsMetadataVisualizer
 
         private void OnHideInternalFeaturesMessageHandler(HideInternalFeaturesMessage m)
         {
-            Availability = PluginAvailability.Undefined;
+            Availability = PluginAvailability.NotAvailable;
         }
     }
 }

@@ -21,7 +21,7 @@ internal class ExportMapsFromAssimpSupportedAssetItemsContextMenuCommand : Items
 	#endregion   ///////////////////////////////////////////////////////////
 	#region Properties   ------------------------------------------------------
 
-	public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ExportMapsFromAssimpSupportedAsset;
+	public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.FormatSpecific;
 
 	#endregion   ///////////////////////////////////////////////////////////
 	#region Constructor   -----------------------------------------------------

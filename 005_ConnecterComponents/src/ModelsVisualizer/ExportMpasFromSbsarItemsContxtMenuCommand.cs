@@ -11,7 +11,7 @@ namespace Connecter.Components.ModelsVisualizer
     {
         readonly ISubstanceMaterialsApplicationService mSubstanceMaterialsService;
 
-        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.ExportMpasFromSbsar; } }
+        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.FormatSpecific; } }
 
         [ImportingConstructor]
         public ExportMpasFromSbsarItemsContxtMenuCommand(ISubstanceMaterialsApplicationService substanceMaterialsService)

@@ -25,7 +25,7 @@ namespace Connecter.Components.RemoveAllMissingFiles
             ILoadingDialogPresenterService loadingDialogPresenterService)
             : base(
                 name: "Remove missing files",
-                availability: PluginAvailability.GlobalOnly, 
+                availability: PluginAvailability.Enabled, 
                 group: ToolPluginGroups.Group4,
                 order: 10)
         {

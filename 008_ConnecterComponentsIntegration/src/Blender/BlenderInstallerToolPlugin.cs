@@ -24,7 +24,7 @@ namespace Connecter.Components.Integration.Blender
       IMultiButtonDialog multiButtonDialog, IFileBrowserDialog fileBrowserDialog,
       IBlenderPluginInstaller installer) :
       base(
-        "Blender Integration Installer", PluginAvailability.Available,
+        "Blender Integration Installer", PluginAvailability.Enabled,
         IntegrationPluginGroups.Blender, 100.0D)
     {
       mFileSystem = fileSystem;

@@ -44,7 +44,7 @@ namespace Connecter.Components.Integration.Cinema4D {
     /// </summary>
     private async Task CheckForExistingInstallations() {
       try {
-        mDispatcherService.SendWorkAsync(() => { Availability = PluginAvailability.Available; }, DispatcherPriority.Normal);
+        mDispatcherService.SendWorkAsync(() => { Availability = PluginAvailability.Enabled; }, DispatcherPriority.Normal);
       } catch (Exception e) {
         Log.Error(e, "Error while checking for existing installations");
       }
@@ -58,11 +58,11 @@ namespace Connecter.Components.Integration.Cinema4D {
   /// </summary>
   internal class DEV_Cinema4DDedicatedInstanceToolPlugin : IntegrationPluginBase {
     public override PluginAvailability Availability {
-      get { return InternalFeaturesState.AreInternalFeaturesEnabled ? PluginAvailability.Available : PluginAvailability.NotAvailable; }
+      get { return InternalFeaturesState.AreInternalFeaturesEnabled ? PluginAvailability.Enabled : PluginAvailability.NotAvailable; }
       protected set { }
     }
 
-    public DEV_Cinema4DDedicatedInstanceToolPlugin() : base(string.Format("(INT) {0} for DEVS", "Dedicated Cinema4D"), PluginAvailability.Available, double.MaxValue) {
+    public DEV_Cinema4DDedicatedInstanceToolPlugin() : base(string.Format("(INT) {0} for DEVS", "Dedicated Cinema4D"), PluginAvailability.Enabled, double.MaxValue) {
     }
 
     public override PluginInitResult Initialize() {

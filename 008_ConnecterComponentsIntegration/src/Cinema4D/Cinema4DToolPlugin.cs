@@ -35,7 +35,7 @@ namespace Connecter.Components.Integration.Cinema4D
 			IMultiButtonDialog multiButtonDialog,
 			ICinema4DIntegrationInstaller installer
 		)
-			: base("Cinema4D Integration Installer", Extensibility.PluginAvailability.All,
+			: base("Cinema4D Integration Installer", Extensibility.PluginAvailability.Enabled,
 				  Extensibility.Integration.IntegrationPluginGroups.Cinema4D, 90.0)
 		{
 			mFileSystem = fileSystem;

@@ -21,7 +21,7 @@ namespace Connecter.Components.Integration.MaxIntegration
         [ImportingConstructor]
         public DevManageDedicatedInstanceToolPlugin(IMultiButtonDialog multiButtonDialog,
                                                     [ImportMany] IEnumerable<IMaxDedicatedInstanceUser> users)
-            : base(Title, PluginAvailability.Always, double.MaxValue)
+            : base(Title, PluginAvailability.Enabled, double.MaxValue)
         {
             // Snapshot, so later changes to the imported sequence don't alter the buttons.
             mUsers = users.ToArray();
@@ -54,7 +54,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 
         private void OnHideInternalFeaturesMessageHandler(HideInternalFeaturesMessage m)
         {
-            Availability = PluginAvailability.Never;
+            Availability = PluginAvailability.NotAvailable;
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Connecter.Components.Integration.MaxIntegration
     {
       get
       {
-        return ItemsContextMenuCommandType.Unknown;
+        return ItemsContextMenuCommandType.ExternalOperations;
       }
     }
 

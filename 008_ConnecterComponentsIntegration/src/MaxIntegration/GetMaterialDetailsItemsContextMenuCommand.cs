@@ -62,7 +62,7 @@ namespace Connecter.Components.Integration.MaxIntegration
     {
       get
       {
-        return ItemsContextMenuCommandType.Unknown;
+        return ItemsContextMenuCommandType.ExternalOperations;
       }
     }
 

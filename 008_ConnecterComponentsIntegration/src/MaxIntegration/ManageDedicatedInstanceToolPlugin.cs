@@ -20,7 +20,7 @@ namespace Connecter.Components.Integration.MaxIntegration
         [ImportingConstructor]
         public ManageDedicatedInstanceToolPlugin(IMultiButtonDialog multiButtonDialog,
                                                  [ImportMany] IEnumerable<IMaxDedicatedInstanceUser> maxInstanceUsers)
-            : base("Dedicated 3ds Max", PluginAvailability.Always, IntegrationPluginGroups.Max, 85.0)
+            : base("Dedicated 3ds Max", PluginAvailability.Enabled, IntegrationPluginGroups.Max, 85.0)
         {
             mMaxInstanceUsers = maxInstanceUsers.ToArray();
             mMultiButtonDialog = multiButtonDialog;

@@ -26,7 +26,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 
         [ImportingConstructor]
         public MaxPluginInstallerToolPlugin(IMessageDialog messageDialog, IFileBrowserDialog fileBrowserDialog, IMultiButtonDialog multiButtonDialog, IMaxPluginInstaller maxPluginInstaller, IPopupNotificationsQueue popupNotificationQueue)
-            : base("3ds Max Integration Installer", PluginAvailability.ApplicationStart, IntegrationPluginGroups.Max, 80)
+            : base("3ds Max Integration Installer", PluginAvailability.Enabled, IntegrationPluginGroups.Max, 80)
         {
             mMessageDialog = messageDialog;
             mFileBrowserDialog = fileBrowserDialog;

@@ -29,7 +29,7 @@ namespace Connecter.Components.Integration.Revit
 			ILoadingDialogPresenterService loadingDialogPresenterService,
 			IRevitAddInInstallationsProvider revitAddInInstallationsLocator
 		)
-			: base("Revit Integration Installer", PluginAvailability.VisibleAndAvailableIfConnectedToModel, IntegrationPluginGroups.Revit, 115)
+			: base("Revit Integration Installer", PluginAvailability.Enabled, IntegrationPluginGroups.Revit, 115)
 		{
 			mMultiButtonDialog = multiButtonDialog;
 			mRevitAddInInstaller = revitAddInInstaller;

@@ -23,7 +23,7 @@ namespace Connecter.Components.Integration.Revit
         /// </summary>
         [ImportingConstructor]
         public RevitIntegrationToolPlugin(IDispatcherService dispatcherService, IRevitAddInInstallationsProvider revitAddInInstallationsLocator)
-            : base("Dedicated Revit", PluginAvailability.Unavailable, IntegrationPluginGroups.Revit, 125d)
+            : base("Dedicated Revit", PluginAvailability.Disabled, IntegrationPluginGroups.Revit, 125d)
         {
             mDispatcherService = dispatcherService;
             mRevitAddInInstallationsLocator = revitAddInInstallationsLocator;
@@ -56,7 +56,7 @@ namespace Connecter.Components.Integration.Revit
                 {
                     // After ConfigureAwait(false) this may run off the UI thread, so Availability
                     // is set through the dispatcher.
-                    mDispatcherService.SendWorkAsync(() => Availability = PluginAvailability.Available);
+                    mDispatcherService.SendWorkAsync(() => Availability = PluginAvailability.Enabled);
                 }
             }
             catch (Exception ex)
@@ -67,7 +67,7 @@ namespace Connecter.Components.Integration.Revit
 
         private void OnRevitPluginInstalledDomainEventHandler(RevitPluginInstalled evnt)
         {
-            mDispatcherService.SendWorkAsync(() => Availability = PluginAvailability.Available);
+            mDispatcherService.SendWorkAsync(() => Availability = PluginAvailability.Enabled);
         }
     }
 }

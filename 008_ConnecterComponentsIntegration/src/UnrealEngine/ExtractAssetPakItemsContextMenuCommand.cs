@@ -27,7 +27,7 @@ namespace Connecter.Components.Integration.UnrealEngine
         /// </summary>
         public override Double OrderingPriority => 2;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Standard;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ExternalOperations;
 
         public ExtractAssetPakItemsContextMenuCommand(IFolderBrowserDialog folderBrowserDialog, IPopupNotificationsQueue popupNotificationsQueue, UAssetPackageExtractor packageExtractor)
         {

@@ -28,7 +28,7 @@ namespace Connecter.Components.Integration.UnrealEngine
         /// </summary>
         public override Double OrderingPriority => 1;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Standard;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ExternalOperations;
 
         public ExtractAssetPakToActiveProjectItemsContextMenuCommand(IMultiButtonDialog multiButtonDialog, IPopupNotificationsQueue popupNotificationsQueue,
             UnrealIntegrationMessageSender messageSender, UAssetPackageExtractor packageExtractor)

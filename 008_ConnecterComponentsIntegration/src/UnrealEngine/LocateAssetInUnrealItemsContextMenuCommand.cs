@@ -22,7 +22,7 @@ namespace Connecter.Components.Integration.UnrealEngine
 
         public override String ID => CommandID;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Standard;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ExternalOperations;
 
         public LocateAssetInUnrealItemsContextMenuCommand(IPopupNotificationsQueue popupNotificationsQueue, UnrealIntegrationMessageSender messageSender)
         {

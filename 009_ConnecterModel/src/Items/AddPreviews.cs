@@ -26,7 +26,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority => 90.0;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ItemDescription;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ManagePreviews;
 
         [ImportingConstructor]
         public AddPreviews(

@@ -22,7 +22,7 @@ namespace Connecter.Model.Items
         /// </summary>
         public override double OrderingPriority => double.MaxValue;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Custom;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Other;
 
         [ImportingConstructor]
         public CatalogItems(IItemsManager itemsManager)

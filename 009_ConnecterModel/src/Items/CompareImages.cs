@@ -18,7 +18,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority => double.MaxValue;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Custom;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.CompareImages;
 
         [ImportingConstructor]
         public CompareImages(IImageComparerPresenterService imageComparerPresenterService)

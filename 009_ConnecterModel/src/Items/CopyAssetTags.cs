@@ -12,7 +12,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority => 142;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Assets;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Tags;
 
         public override CommandStatus GetStatus(ItemsContextMenuCommandContext ctx)
         {

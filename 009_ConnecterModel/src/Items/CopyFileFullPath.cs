@@ -12,7 +12,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority => 35.0;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Clipboard;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.WindowsOperations;
 
         /// <summary>
         /// Only one path is copied, so the command is limited to a single selection.

@@ -14,7 +14,7 @@ namespace Connecter.Model.Items
     {
         public override string ID { get { return "CopyFiles"; } }
         public override double OrderingPriority => 132;
-        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Library | ItemsContextMenuCommandType.FilesList; } }
+        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations | ItemsContextMenuCommandType.WindowsOperations; } }
 
         public CopyFilesToClipboard() : base(CommandShortcuts.Copy)
         {

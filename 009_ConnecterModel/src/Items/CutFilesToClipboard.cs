@@ -13,7 +13,7 @@ namespace Connecter.Model.Items
   {
     public override string ID { get { return "CutFiles"; } }
     public override double OrderingPriority => 131;
-    public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Library | ItemsContextMenuCommandType.FilesList; } }
+    public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations | ItemsContextMenuCommandType.WindowsOperations; } }
 
     public CutFilesToClipboard() : base(CommandShortcuts.Cut)
     {

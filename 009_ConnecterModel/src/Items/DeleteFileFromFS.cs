@@ -20,7 +20,7 @@ namespace Connecter.Model.Items
 
         public override string ID { get { return "DeleteFile"; } }
         public override double OrderingPriority => 139;
-        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Library | ItemsContextMenuCommandType.FilesList; } }
+        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations | ItemsContextMenuCommandType.WindowsOperations; } }
 
         /// <summary>
         /// Bound to two shortcuts: permanent delete and send to the recycle bin.

@@ -22,7 +22,7 @@ namespace Connecter.Model.Items
         /// </summary>
         public override string ID { get { return "DeleteAssetAndPreviews"; } }
         public override double OrderingPriority => 139.5;
-        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Library | ItemsContextMenuCommandType.FilesList; } }
+        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations | ItemsContextMenuCommandType.WindowsOperations; } }
       
         [ImportingConstructor]
         public DeleteItemAndPreviewsFromFS(IDeleteItemsApplicationService deleteItemsApplicationService)

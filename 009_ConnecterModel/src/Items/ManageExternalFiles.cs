@@ -16,7 +16,7 @@ namespace Connecter.Model.Items
         private readonly IManageExternalFilesPresenterService mManageExternalFilesPresetnerService;
         public override string ID => "ManageExternalFiles";
         public override double OrderingPriority => 50;
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ShowContextualData;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ManageExternalFiles;
 
         [ImportingConstructor]
         public ManageExternalFiles(IManageExternalFilesPresenterService manageExternalFilesPresetnerService) : base(CommandShortcuts.OpenManageExternalFiles)

@@ -9,7 +9,7 @@ namespace Connecter.Model.Items
     {
         public override string ID => "OpenFileWithDefaultProgram";
         public override double OrderingPriority => 10;
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Primary;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.OpenAsset;
 
         public OpenFileWithDefaultProgram() : base(CommandShortcuts.Open)
         {

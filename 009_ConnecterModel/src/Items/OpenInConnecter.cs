@@ -14,7 +14,7 @@ namespace Connecter.Model.Items
         /// 105 sorts this after the other commands here, which use 10 to 50.
         /// </summary>
         public override double OrderingPriority => 105;
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Preview;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.PreviewAsset;
 
         [ImportingConstructor]
         public OpenInConnecter(IModelsVisualizerPresenterService modelVisualizerPresenterService)

@@ -10,7 +10,7 @@ namespace Connecter.Model.Items
     {
         public override string ID => "OpenInExplorer";
         public override double OrderingPriority => 30;
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.System;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.LocateAsset;
 
         public override CommandStatus GetStatus(ItemsContextMenuCommandContext ctx)
         {

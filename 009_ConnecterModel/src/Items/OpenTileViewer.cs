@@ -14,7 +14,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority => 48.0;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Execution;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.TileImage;
 
         [ImportingConstructor]
         public OpenTileViewer(ITileViewerPresenterService tileViewerPresenterService)

@@ -9,7 +9,7 @@ namespace Connecter.Model.Items
     {
         public override string ID => "OpenWithProgram";
         public override double OrderingPriority => 20;
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.System;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.OpenAsset;
 
         public override CommandStatus GetStatus(ItemsContextMenuCommandContext ctx)
         {

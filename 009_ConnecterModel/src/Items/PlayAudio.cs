@@ -15,7 +15,7 @@ namespace Connecter.Model.Items
 
         public override string ID { get { return "PlayAudio"; } }
         public override double OrderingPriority => 47;
-        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Library; } }
+        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.PreviewAsset; } }
 
         [ImportingConstructor]
         public PlayAudio(IVideoPlayerPresenterService videoPlayerPresenterService) : base(CommandShortcuts.OpenVideoPlayer)

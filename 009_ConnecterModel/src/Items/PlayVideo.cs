@@ -13,7 +13,7 @@ namespace Connecter.Model.Items
         /// 47 sorts this between Open in Explorer (30) and Manage External Files (50).
         /// </summary>
         public override double OrderingPriority => 47;
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Preview;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.PreviewAsset;
 
         [ImportingConstructor]
         public PlayVideo(IVideoPlayerPresenterService videoPlayerPresenterService) : base(CommandShortcuts.OpenVideoPlayer)

@@ -55,7 +55,7 @@ namespace Connecter.Model.Items
 
 		public override ItemsContextMenuCommandType CommandType
 		{
-			get { return ItemsContextMenuCommandType.WithItem; }
+			get { return ItemsContextMenuCommandType.LocateAsset; }
 		}
 
 		/// <summary>

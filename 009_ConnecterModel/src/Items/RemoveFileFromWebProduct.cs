@@ -44,7 +44,7 @@ namespace Connecter.Model.Items
 
 		public override ItemsContextMenuCommandType CommandType
 		{
-			get { return ItemsContextMenuCommandType.WithWebProductFile; }
+			get { return ItemsContextMenuCommandType.ExternalOperations; }
 		}	
 		
 		public override CommandStatus GetStatus(ItemsContextMenuCommandContext ctx)

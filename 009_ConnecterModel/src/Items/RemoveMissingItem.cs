@@ -28,7 +28,7 @@ namespace Connecter.Model.Items
 
         public override ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.RemoveAssets; }
+            get { return ItemsContextMenuCommandType.Other; }
         }
 
         [ImportingConstructor]

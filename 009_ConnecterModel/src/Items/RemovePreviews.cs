@@ -24,7 +24,7 @@ namespace Connecter.Model.Items
 
         public override ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.DestructiveOperations; }
+            get { return ItemsContextMenuCommandType.ManagePreviews; }
         }
 
         [ImportingConstructor]

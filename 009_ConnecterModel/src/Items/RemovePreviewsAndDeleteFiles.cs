@@ -11,7 +11,7 @@ namespace Connecter.Model.Items {
 		public override string ID { get { return "RemovePreviewsAndDeleteFiles"; } }
 
 		public override double OrderingPriority { get { return 98d; } }
-		public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.DeleteFiles; } }
+		public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations; } }
 
 		readonly ICurrentStateService mCurrentStateService;
 		readonly IImagePreviewsApplicationService mImagePreviewsApplicationService;

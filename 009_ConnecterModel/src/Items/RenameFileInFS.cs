@@ -25,7 +25,7 @@ namespace Connecter.Model.Items
 
 		public override double OrderingPriority => 140d;
 
-		public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.EditItems;
+		public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.WindowsOperations;
 
 		[ImportingConstructor]
 		public RenameFileInFS(IFileSystem fileSystem, IItemsManager itemsManager, IMessageDialog messageDialog, IPermissionsManager permissionsManager, ITextInputDialog textInputDialog) :

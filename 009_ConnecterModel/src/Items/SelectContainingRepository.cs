@@ -22,7 +22,7 @@ namespace Connecter.Model.Items
 
         public override ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.FindFilesOperations; }
+            get { return ItemsContextMenuCommandType.LocateAsset; }
         }
 
         [ImportingConstructor]

@@ -17,7 +17,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority => 150.0;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.SupplyDescription;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.WindowsOperations;
 
         /// <summary>
         /// Offered for a single item only; the Windows properties sheet needs a file on disk.

@@ -32,7 +32,7 @@ namespace Connecter.Model.Items
 
         public override ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.Undefined; }
+            get { return ItemsContextMenuCommandType.Other; }
         }
 
         [ImportingConstructor]

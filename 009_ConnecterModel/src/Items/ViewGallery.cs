@@ -27,7 +27,7 @@ namespace Connecter.Model.Items
 
         public override ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.Primary; }
+            get { return ItemsContextMenuCommandType.PreviewAsset; }
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace Connecter.Model.Items
 
         public override ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.ViewGallery; }
+            get { return ItemsContextMenuCommandType.PreviewAsset; }
         }
 
         [ImportingConstructor]

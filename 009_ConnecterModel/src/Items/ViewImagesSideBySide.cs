@@ -17,7 +17,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority => 155.0;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Compare;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.CompareImages;
 
         [ImportingConstructor]
         public ViewImagesSideBySide(IMultiImageViewerPresenterService multiImageViewerPresenterService)

@@ -14,7 +14,7 @@ namespace Connecter.ViewModels.Lightbox
     {
         readonly LightboxViewModel mLightboxViewModel;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.EnterFullscreen;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.PreviewAsset;
 
         public EntereFullScreenItemsContextMenuCommand(LightboxViewModel lightboxViewModel)
         {

@@ -18,7 +18,7 @@ namespace Connecter.ViewModels.MaterialBuilder
 
 		public override ItemsContextMenuCommandType CommandType
 		{
-			get { return ItemsContextMenuCommandType.PreviewMaterialInPBRViewer; }
+			get { return ItemsContextMenuCommandType.PreviewAsset; }
 		}
 
 		public OpenPbrMaterialFromZip ()

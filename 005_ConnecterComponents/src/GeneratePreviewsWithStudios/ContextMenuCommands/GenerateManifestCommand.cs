@@ -23,7 +23,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios.ContextMenuCommands
 
         public override ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.GenerateManifestAction; }
+            get { return ItemsContextMenuCommandType.ManagePreviews; }
         }
 
         // -- Constructor --

@@ -34,7 +34,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios.ContextMenuCommands
 
         public ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.GenerateManifestAction; }
+            get { return ItemsContextMenuCommandType.ManagePreviews; }
         }
 
         public IEnumerable<IItemsContextMenuCommand> ContextMenuCommands { get; private set; }

@@ -21,7 +21,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios.ContextMenuCommands
         [ImportingConstructor]
         public OpenGeneratePreviewsActionsQueueToolPlugin(
             IPreviewWithStudioGenerationActionsQueuePresenterService presenterService)
-            : base("Previews Generation Queue", PluginAvailability.Editing, ToolPluginGroups.SyncQueues, 10)
+            : base("Previews Generation Queue", PluginAvailability.Enabled, ToolPluginGroups.SyncQueues, 10)
         {
             mPresenterService = presenterService;
         }

@@ -25,7 +25,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios.ContextMenuCommands
         private readonly IPopupNotificationsQueue mPopupNotificationsQueue;
         private readonly IItemPreviewWithStudioGenerationManager mItemPreviewWithStudioGenerationManager;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.PackageStudioForWeb;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ManagePreviews;
         
         public PackageStudioForWeb(
             IFileSystem fileSystem,

@@ -16,7 +16,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios.ContextMenuCommands
     {
         private readonly IItemPreviewWithStudiosGenerationPresenterService mItemPreviewWithStudiosGenerationPresenterService;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.RenderPreviewWithStudios;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ManagePreviews;
         public override double OrderingPriority => 92;
 
         [ImportingConstructor]

@@ -25,7 +25,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
 
         public override double OrderingPriority => 195;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.DocumentContentCreation;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ExternalOperations;
 
         [ImportingConstructor]
         public ConvertAssetToFamilyContextMenuCommand(IFileSystem fileSystem, ITextInputDialog textInputDialog, IRevitFamiliesManager revitFilesManager, IPopupNotificationsQueue popupNotificationsQueue)

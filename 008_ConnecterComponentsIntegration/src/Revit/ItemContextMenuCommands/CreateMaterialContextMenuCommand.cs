@@ -57,7 +57,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
 
     public override ItemsContextMenuCommandType CommandType
     {
-      get { return ItemsContextMenuCommandType.CreateMaterial; }
+      get { return ItemsContextMenuCommandType.ExternalOperations; }
     }
 
 

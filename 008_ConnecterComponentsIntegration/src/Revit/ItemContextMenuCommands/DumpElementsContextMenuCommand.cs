@@ -23,7 +23,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
         {
             get
             {
-                return ItemsContextMenuCommandType.DeveloperCommand;
+                return ItemsContextMenuCommandType.ExternalOperations;
             }
         }
 

@@ -33,7 +33,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
 
         public override ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.LoadInRevit; }
+            get { return ItemsContextMenuCommandType.ExternalOperations; }
         }
 
         [ImportingConstructor]

@@ -18,7 +18,7 @@ namespace Connecter.Model.Items.AddAssetTags
 
         public override double OrderingPriority { get { return 144; } }
 
-        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.UserInterface | ItemsContextMenuCommandType.ItemsCommand; } }
+        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Tags | ItemsContextMenuCommandType.Tags; } }
 
         private readonly IUndoManager mUndoManager;
         private readonly IItemsManager mItemsManager;

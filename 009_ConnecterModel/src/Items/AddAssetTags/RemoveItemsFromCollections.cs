@@ -22,7 +22,7 @@ namespace Connecter.Model.Items.AddAssetTags
 
         public override double OrderingPriority => 200;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Delete;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Collections;
 
         [ImportingConstructor]
         public RemoveItemsFromCollections(ICurrentStateService currentStateService, IItemCollectionsManager itemCollectionsManager, IPopupNotificationsQueue popupNotificationsQueue)

@@ -12,7 +12,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
     {
         private readonly Connecter.UI.IAddCustomPropertiesToItemsPresenterService mAddCustomPropertiesToItemsPresenterService;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Transformation;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.CustomProperties;
 
         public override double OrderingPriority => 10;
 

@@ -12,7 +12,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
         private readonly IMaxAssetsManager mMaxAssetsManager;
         private readonly ICurrentStateService mCurrentStateService;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Library | ItemsContextMenuCommandType.FilesList;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ManageExternalFiles | ItemsContextMenuCommandType.ManageExternalFiles;
         public override double OrderingPriority => 55;
 
         [ImportingConstructor]

@@ -27,7 +27,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
 
         public override double OrderingPriority => 70.0;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.View;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.LocateAsset;
 
         /// <summary>
         /// The isolate action can be nested, but is hidden when it would not narrow the current

@@ -20,7 +20,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
         readonly IPopupNotificationsQueue mPopupNotificationsQueue;
         readonly IItemCustomPropertiesManager mItemCustomPropertiesManager;
 
-        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Library; } }
+        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.CustomProperties; } }
         public override double OrderingPriority => 20;
 
         [ImportingConstructor]

@@ -11,7 +11,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
     {
         readonly IArchivesApplicationService mArchivesApplicationService;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Extension;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ArchiveOperations;
 
         public UnzipAssets(IArchivesApplicationService archivesApplicationService)
         {

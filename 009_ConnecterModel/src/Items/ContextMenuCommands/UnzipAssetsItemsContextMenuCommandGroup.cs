@@ -22,7 +22,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
         /// </summary>
         public double OrderingPriority => double.MinValue;
 
-        public ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Extension;
+        public ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ArchiveOperations;
         public IEnumerable<IItemsContextMenuCommand> ContextMenuCommands { get; private set; }
 
         [ImportingConstructor]

@@ -21,7 +21,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
         readonly string mTitle;
         readonly bool mExtractToSeparateFolder;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Extension;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ArchiveOperations;
 
         public UnzipToCurrentFolder(IArchivesApplicationService archivesApplicationService, string title, bool extractToSeparateFolder)
         {

@@ -12,8 +12,8 @@ namespace Connecter.Model.Items.ContextMenuCommands
     {
         private readonly IArchivesApplicationService mArchivesApplicationService;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Library |
-                                                                   ItemsContextMenuCommandType.Preview;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ArchiveOperations |
+                                                                   ItemsContextMenuCommandType.ArchiveOperations;
         
         [ImportingConstructor]
         public ZipAssets(IArchivesApplicationService archivesApplicationService)

@@ -17,7 +17,7 @@ namespace Connecter.Model.Items.ReplaceAssetTags
 
         public override String ID { get { return "ReplaceAssetTags"; } }
         public override Double OrderingPriority { get { return 148d; } }
-        public override ItemsContextMenuCommandType CommandType { get { return (ItemsContextMenuCommandType.AssetsTags | ItemsContextMenuCommandType.Shared); } }
+        public override ItemsContextMenuCommandType CommandType { get { return (ItemsContextMenuCommandType.Tags | ItemsContextMenuCommandType.Tags); } }
 
 
 

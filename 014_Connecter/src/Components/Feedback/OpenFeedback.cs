@@ -20,7 +20,7 @@ namespace Connecter.Components.Feedback
         /// </summary>
         public override double OrderingPriority { get { return double.MaxValue; } }
 
-        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Internal; } }
+        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Feedback; } }
 
         [System.ComponentModel.Composition.ImportingConstructor]
         public OpenFeedback(IFeedbackToolsSuite feedbackToolsSuite)

@@ -12,8 +12,8 @@ namespace Connecter.Components.Feedback
 		public override double OrderingPriority => double.MaxValue;
 
 		public override ItemsContextMenuCommandType CommandType => 
-			ItemsContextMenuCommandType.NewContentCommands |
-			ItemsContextMenuCommandType.ShowAfterNewMenu;
+			ItemsContextMenuCommandType.Feedback |
+			ItemsContextMenuCommandType.Feedback;
 
 		public OpenFeedback(IFeedbackToolsSuite feedbackToolsSuite) : base(CommandShortcuts.OpenFeedback)
 		{

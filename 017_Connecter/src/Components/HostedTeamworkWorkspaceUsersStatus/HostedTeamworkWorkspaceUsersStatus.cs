@@ -20,7 +20,7 @@ namespace Connecter.Components.HostedTeamworkWorkspaceUsersStatus
 		[ImportingConstructor]
 		public HostedTeamworkWorkspaceUsersStatus( IMessageDialog messageDialog, ISettingsManager settingsManager, IHostedTeamworkWorkspaceManager workspaceManager )
 			: base( "(INT) Workspace Users Status",
-					settingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork ? PluginAvailability.Normal : PluginAvailability.Hidden,
+					settingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork ? PluginAvailability.Enabled : PluginAvailability.NotAvailable,
 					double.MaxValue )
 		{
 			mMessageDialog		= messageDialog;
@@ -91,7 +91,7 @@ namespace Connecter.Components.HostedTeamworkWorkspaceUsersStatus
 		/// </summary>
 		private void OnHideInternalFeaturesMessageHandler( HideInternalFeaturesMessage m )
 		{
-			Availability = PluginAvailability.Hidden;
+			Availability = PluginAvailability.NotAvailable;
 		}
 	}
 }

@@ -77,7 +77,7 @@ namespace Connecter.Teamwork.MetadataHervester
             IConnecterAppApi connecterAppApi,
             IC4dFilesManager c4DFilesManager,
             [ImportMany] IEnumerable<IAssetMetadataProcessor> processors)
-            : base("(INT) Metadata Harvester", PluginAvailability.Available, double.MaxValue)
+            : base("(INT) Metadata Harvester", PluginAvailability.Enabled, double.MaxValue)
         {
             this.mFileSystem = fileSystem;
             this.mSettingsDialog = settingsDialog;
@@ -126,10 +126,10 @@ namespace Connecter.Teamwork.MetadataHervester
                 // the base constructor is not what this getter returns.
                 if (!InternalFeaturesState.AreInternalFeaturesEnabled)
                 {
-                    return PluginAvailability.Hidden;
+                    return PluginAvailability.NotAvailable;
                 }
 
-                return PluginAvailability.Available;
+                return PluginAvailability.Enabled;
             }
             // Left empty, so Availability always comes from the internal-features flag.
             protected set

@@ -7,7 +7,7 @@ namespace Connecter.ViewModels.MultiImageViewer.Items
     {
         private readonly ISupportFullscreen mMultiImageViewerViewModel;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.EnterExitFullScreenMode;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.PreviewAsset;
 
         public EnterExitFullScreenModeContextMenuCommand(ISupportFullscreen multiImageViewerViewModel)
         {

@@ -14,7 +14,7 @@ namespace Connecter.Components.AutoAssignPreviews {
 
         [ImportingConstructor]
         public AutoAssignPreviewsToolPlugin(IAutoAssignPreviewsPresenterService autoAssignPreviewsService)
-            : base("Auto-assign Previews (Legacy)", PluginAvailability.AlwaysEnabled, ToolPluginGroups.Group2, 20) {
+            : base("Auto-assign Previews (Legacy)", PluginAvailability.Enabled, ToolPluginGroups.Group2, 20) {
             mAutoAssignPreviewsService = autoAssignPreviewsService;
         }
 

@@ -29,7 +29,7 @@ namespace Connecter.Components.AutoAssignPreviews
 
         [ImportingConstructor]
         public AutoAssignToolPlugin_v2(IMessageDialog messageDialog, IPermissionsManager permissionsManager, IAutoAssignSettingsProvider settingsProvider)
-            : base("Auto-assign Previews", PluginAvailability.Default, ToolPluginGroups.Group2, 10)
+            : base("Auto-assign Previews", PluginAvailability.Enabled, ToolPluginGroups.Group2, 10)
         {
             mMessageDialog = messageDialog;
             mPermissionsManager = permissionsManager;

@@ -20,7 +20,7 @@ namespace Connecter.Components.BatchRenameAssets
 
         public override double OrderingPriority { get { return 140; } }
 
-        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.BatchRenameAssets; } }
+        public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations; } }
 
         /// <summary>
         /// The shortcut fires only when the menu item is enabled, so it follows the same

@@ -20,7 +20,7 @@ namespace Connecter.Components.BatchRenameAssets
 
         [ImportingConstructor]
         public BatchRenameAssetsToolPlugin(IItemsSelection itemsSelection, IMessageDialog messageDialog, IBatchRenameAssetsPresenterService batchRenameAssetsPresenterService)
-            : base("Batch Rename Assets", PluginAvailability.Default, ToolPluginGroups.Group1, 10)
+            : base("Batch Rename Assets", PluginAvailability.Enabled, ToolPluginGroups.Group1, 10)
         {
             mItemsSelection = itemsSelection;
             mMessageDialog = messageDialog;

@@ -17,7 +17,7 @@ namespace Connecter.Components.DuplicateAssetsFinder
         ///     Principal constructor.
         /// </summary>
         [ImportingConstructor]
-        public DuplicateAssetsFinderToolPlugin() : base(Title, PluginAvailability.ContentStorage, ToolPluginGroups.Group2, 40)
+        public DuplicateAssetsFinderToolPlugin() : base(Title, PluginAvailability.Enabled, ToolPluginGroups.Group2, 40)
         {   
         }
 

@@ -24,7 +24,7 @@ namespace Connecter.Components.WebCatogsEventsDispatcher
 
         [ImportingConstructor]
         public WebCatalogsEventsDispatcherToolPlugin(IDispatcherService dispatcherService, ITeamworkModuleState teamworkModuleState, IWebCatalogsProgressDialogPresenterService webCatalogsProgressDialogPresenterService)
-            : base(ToolName, PluginAvailability.Access, ToolPluginGroups.Group3, 20)
+            : base(ToolName, PluginAvailability.Enabled, ToolPluginGroups.Group3, 20)
         {
             mDispatcherService = dispatcherService;
             mTeamworkModuleState = teamworkModuleState;

@@ -43,7 +43,7 @@ namespace Connecter.Tools.ImageItemsCatalogger
 
         [ImportingConstructor]
         public ImageItemsCataloggerToolPlugin(IMessageDialog messageDialog, IPermissionsManager permissionsManager, IImageItemsCataloggerSettingsProvider settingsProvider)
-            : base(title: "Tags from Keywords", availability: PluginAvailability.AvailableForConnected, group: ToolPluginGroups.Group2, order: 30)
+            : base(title: "Tags from Keywords", availability: PluginAvailability.Enabled, group: ToolPluginGroups.Group2, order: 30)
         {
             mMessageDialog = messageDialog;
             mPermissionsManager = permissionsManager;

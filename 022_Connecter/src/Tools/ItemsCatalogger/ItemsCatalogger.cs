@@ -28,7 +28,7 @@ namespace Connecter.Tools.ItemsCatalogger
         {
             if (!permissionsManager.HasPermissionsFor("37210117-f7f7-4312-99cc-422a4ead4ab4"))
                 return PluginAvailability.Disabled;
-            return PluginAvailability.Available;
+            return PluginAvailability.Enabled;
         }  
 
         public override void Run()

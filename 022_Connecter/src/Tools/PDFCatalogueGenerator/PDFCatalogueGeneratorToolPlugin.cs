@@ -17,13 +17,13 @@ namespace Connecter.Tools.PDFCatalogueGenerator
         {
             // Availability is read from mCanRunPdfGeneratorTool on every get, so the Blocked
             // passed to the base constructor and any set value have no effect.
-            get { return mCanRunPdfGeneratorTool.CanRun ? PluginAvailability.Available : PluginAvailability.Blocked; }
+            get { return mCanRunPdfGeneratorTool.CanRun ? PluginAvailability.Enabled : PluginAvailability.Disabled; }
             protected set { }
         }
 
         [ImportingConstructor]
         public PDFCatalogueGeneratorToolPlugin(ICanRunPdfGeneratorTool canRunPdfGeneratorTool)
-            : base(ToolName, PluginAvailability.Blocked, ToolPluginGroups.Group2, 50)
+            : base(ToolName, PluginAvailability.Disabled, ToolPluginGroups.Group2, 50)
         {
             mCanRunPdfGeneratorTool = canRunPdfGeneratorTool;
         }

@@ -14,7 +14,7 @@ namespace Connecter.Personal.Components.WorkspaceBackup
     private readonly IPersonalWorkspaceBackupSettingsPresenterService mSettingsDialogPresenter;
 
     [ImportingConstructor]
-    public PersonalWorkspaceBackupTool(IPersonalWorkspaceBackupSettingsPresenterService settingsDialogPresenter) : base("Workspace backup", PluginAvailability.Immediately, ToolPluginGroups.Group3, 0x32)
+    public PersonalWorkspaceBackupTool(IPersonalWorkspaceBackupSettingsPresenterService settingsDialogPresenter) : base("Workspace backup", PluginAvailability.Enabled, ToolPluginGroups.Group3, 0x32)
     {
       mSettingsDialogPresenter = settingsDialogPresenter;
     }

@@ -26,7 +26,7 @@ namespace Connecter.Teamwork.Components.CustomIconsInstaller
         [ImportingConstructor]
         public CustomIconsInstallerToolPlugin(IMessageDialog messageDialog, ITeamworkModuleState teamworkModuleState, ICustomIconsManager customIconsManager,
             IPopupNotificationsQueue popupNotificationsQueue, IMultiButtonDialog multiButtonDialog, ILoadingDialogPresenterService loadingDialogPresenterService)
-            : base(Title, teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.INT ? PluginAvailability.Available : PluginAvailability.DontShow, double.MaxValue)
+            : base(Title, teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.INT ? PluginAvailability.Enabled : PluginAvailability.NotAvailable, double.MaxValue)
         {
             mMessageDialog = messageDialog;
             mMultiButtonDialog = multiButtonDialog;
@@ -179,7 +179,7 @@ namespace Connecter.Teamwork.Components.CustomIconsInstaller
         private void OnHideInternalFeaturesMessageHandler(HideInternalFeaturesMessage m)
         {
             // Hiding is one-way here: nothing in this class sets Availability back to Available.
-            Availability = PluginAvailability.DontShow;
+            Availability = PluginAvailability.NotAvailable;
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Connecter.Teamwork.Components.InterUserMessagingComponent
 
         public override ItemsContextMenuCommandType CommandType
         {
-            get { return ItemsContextMenuCommandType.CopyConnecterPath; }
+            get { return ItemsContextMenuCommandType.WindowsOperations; }
         }
 
         /// <summary>

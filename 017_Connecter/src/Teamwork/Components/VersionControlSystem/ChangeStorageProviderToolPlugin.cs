@@ -13,7 +13,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 	{
 
         [ImportingConstructor]
-        public ChangeStorageProviderToolPlugin(VersionControlView versionControlView) : base("(DEV) Version Control Storage", PluginAvailability.AvailableForAllLicenseTypes)
+        public ChangeStorageProviderToolPlugin(VersionControlView versionControlView) : base("(DEV) Version Control Storage", PluginAvailability.Enabled)
         {
             mVersionControlView = versionControlView;
             // Registered in the constructor so a hide request sent any time after composition

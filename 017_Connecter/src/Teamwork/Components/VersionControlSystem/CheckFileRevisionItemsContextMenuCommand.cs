@@ -17,7 +17,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             get
             {
-                return VcsItemsContextMenuCommandType.CheckFileRevision;
+                return ItemsContextMenuCommandType.VersionControl;
             }
         }
 

@@ -21,7 +21,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         public override double OrderingPriority => double.MaxValue;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.VersionControlSystem;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.VersionControl;
 
         private readonly IMessageDialog mMessageDialog;
         private readonly IVersionControlSystem mVersionControlSystem;

@@ -26,7 +26,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
 		public override double OrderingPriority => 140.0;
 
-		public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.RemoveFromVersionControl;
+		public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.VersionControl;
 
 		public RemoveFromVersionControlItemsContextMenuCommand(IMessageDialog messageDialog,
 			IVersionControlSystem versionControlSystem,

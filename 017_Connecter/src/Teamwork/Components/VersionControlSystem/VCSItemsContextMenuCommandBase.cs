@@ -14,7 +14,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         public override double OrderingPriority => double.MaxValue;
 
-        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.VersionControlSystem;
+        public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.VersionControl;
 
         /// <summary>
         /// True if even one selected item has no versions; false for an empty selection.

@@ -26,7 +26,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 		/// Items menus see a fixed checked-in type, while the explicit ICommonCommand member
 		/// returns the element type given at construction.
 		/// </summary>
-		public ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.VersionControl_CheckedIn; } }
+		public ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.VersionControl; } }
 		ElementType ICommonCommand.CommandType { get { return mTagOrFoldersElementType; } }
 
 		private readonly ElementType mTagOrFoldersElementType;

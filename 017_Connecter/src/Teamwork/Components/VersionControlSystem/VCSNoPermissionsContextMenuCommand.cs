@@ -13,7 +13,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
 		public override ItemsContextMenuCommandType CommandType
 		{
-			get { return ItemsContextMenuCommandType.VersionControl_CheckedIn; }
+			get { return ItemsContextMenuCommandType.VersionControl; }
 		}
 
 		ElementType ICommonCommand.CommandType

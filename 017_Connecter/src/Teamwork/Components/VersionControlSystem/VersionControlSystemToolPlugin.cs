@@ -13,7 +13,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 	{
 
         [ImportingConstructor]
-        public VersionControlSystemToolPlugin(VersionControlView versionControlView) : base("(INT) Version Control", PluginAvailability.AvailableForAllLicenseTypes)
+        public VersionControlSystemToolPlugin(VersionControlView versionControlView) : base("(INT) Version Control", PluginAvailability.Enabled)
         {
             mVersionControlView = versionControlView;
             // Registered in the constructor so a hide request sent any time after composition

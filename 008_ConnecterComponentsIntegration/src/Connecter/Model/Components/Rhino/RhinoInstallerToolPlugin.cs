@@ -29,7 +29,7 @@ namespace Connecter.Model.Components.Rhino
                                         IMultiButtonDialog      multiButtonDialog,
                                         IRhinoPluginInstaller   rhinoPluginInstaller)
             : base("Rhino Integration Installer",
-                   PluginAvailability.Online,
+                   PluginAvailability.Enabled,
                    IntegrationPluginGroups.Rhino,
                    110)
         {

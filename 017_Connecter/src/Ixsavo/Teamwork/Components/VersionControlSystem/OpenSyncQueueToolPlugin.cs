@@ -21,7 +21,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         public OpenSyncQueueToolPlugin(
             IVersionControlSystem versionControlSystem,
             IVersionControlSyncQueuePresenterService versionControlSyncQueuePresenter)
-            : base("Version Control Sync Queue", PluginAvailability.Hidden, ToolPluginGroups.SyncQueues, 20)
+            : base("Version Control Sync Queue", PluginAvailability.NotAvailable, ToolPluginGroups.SyncQueues, 20)
         {
             mVersionControlSystem = versionControlSystem;
             mVersionControlSyncQueuePresenter = versionControlSyncQueuePresenter;
@@ -53,7 +53,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         private void RefreshAvailability()
         {
             // The tool stays hidden rather than disabled while version control is off.
-            Availability = mVersionControlSystem.IsEnabled ? PluginAvailability.Enabled : PluginAvailability.Hidden;
+            Availability = mVersionControlSystem.IsEnabled ? PluginAvailability.Enabled : PluginAvailability.NotAvailable;
         }
 
         private void OnVersionControlSystemIsEnabledChangedEventHandler(object sender, EventArgs e)

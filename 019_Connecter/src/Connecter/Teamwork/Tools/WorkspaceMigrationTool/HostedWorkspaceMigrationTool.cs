@@ -40,7 +40,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
             IPersonalWorkspaceManager personalWorkspaceManager, ILoadingDialogPresenterService loadingPresenterService,
             IMultiButtonDialog multiButtonDialog, IServerlessTeamworkWorkspaceManager serverlessTeamworkWorkspaceManager,
             MigrationToolSettings settings)
-            : base(ToolName, PluginAvailability.RegularApp | PluginAvailability.DeepApp, ToolPluginGroups.Group3, 40)
+            : base(ToolName, PluginAvailability.Enabled | PluginAvailability.Enabled, ToolPluginGroups.Group3, 40)
         {
             mSettings = settings;
             mFileSystem = fileSystem;
