@@ -2,6 +2,7 @@ namespace Connecter.ViewModels
 {
     using System;
 
+    using Connecter.Components.ManageExternalFiles;
     using Connecter.Model;
 
     /// <summary>

@@ -1,3 +1,4 @@
+using Connecter.Components.ManageExternalFiles;
 using Connecter.Model;
 
 namespace Connecter.Messaging
