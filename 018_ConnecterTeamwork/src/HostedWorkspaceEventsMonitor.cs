@@ -29,9 +29,9 @@ namespace Connecter.Teamwork
             this.mWorkspace = (IHostedTeamworkWorkspace)teamworkModuleState.ActiveWorkspace;
             this.mNotificationsTaskFactory = new SingleThreadTaskFactory("Workspace events notification thread");
 
-            // Starting in ConnectionChecked makes the first pass of the listen loop read the
+            // Starting in Initializing makes the first pass of the listen loop read the
             // latest event ID before listening.
-            this.Status = BackgroundProcessStatus.ConnectionChecked;
+            this.Status = BackgroundProcessStatus.Initializing;
         }
 
         #endregion
@@ -107,7 +107,7 @@ namespace Connecter.Teamwork
                         {
                             // Only on the first pass is the baseline ID taken, so events that
                             // already exist are not dispatched again as new.
-                            if (this.Status == Connecter.Extensibility.BackgroundProcessStatus.ConnectionChecked)
+                            if (this.Status == Connecter.Extensibility.BackgroundProcessStatus.Initializing)
                             {
                                 this.Message = "Retrieving last message id...";
                                 this.mLastEventID = this.GetLatestEventID();
@@ -120,12 +120,12 @@ namespace Connecter.Teamwork
 
                                 // After an error, catch up on events that were inserted while the
                                 // connection was down, before listening again.
-                                if (this.Status == BackgroundProcessStatus.Error)
+                                if (this.Status == BackgroundProcessStatus.Errored)
                                 {
                                     this.GetAndDispatchNewEvents();
                                 }
 
-                                this.Status = BackgroundProcessStatus.CheckingForEvents;
+                                this.Status = BackgroundProcessStatus.Running;
                                 // A fresh connection is created on every retry, so this handler is
                                 // attached only to the current connection.
                                 connection.Notification += (s, en) =>
@@ -164,10 +164,10 @@ namespace Connecter.Teamwork
                         {
                             // Only the first failure in a row is logged and reported; repeated
                             // failures while in Error retry quietly every five seconds.
-                            if (this.Status != BackgroundProcessStatus.Error)
+                            if (this.Status != BackgroundProcessStatus.Errored)
                             {
                                 Log.Error(e, "Error occured while checking for events");
-                                this.Status = BackgroundProcessStatus.Error;
+                                this.Status = BackgroundProcessStatus.Errored;
                                 this.UpdateMessageWithDelay(string.Empty);
                                 this.SetError("Error occured while checking for events");
                             }

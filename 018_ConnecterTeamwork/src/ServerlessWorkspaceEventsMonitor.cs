@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Connecter.DataAccess;
+using Connecter.Extensibility;
 using Connecter.Teamwork.DataAccess;
 
 using sybelio.Diagnostics;
@@ -55,7 +56,7 @@ namespace Connecter.Teamwork
 
                     Log.Info("Last workspace event ID acquired. Starting polling");
                     this.Message = string.Empty;
-                    this.Status = BackgroundProcessStatus.CheckingForEvents;
+                    this.Status = BackgroundProcessStatus.Running;
                     while (this.mPoll)
                     {
                         // The wait comes first, so the first check happens one interval after
@@ -92,7 +93,7 @@ namespace Connecter.Teamwork
             pollingTask.ContinueOnDefaultContext().OnError(ex =>
                 {
                     Log.Error(ex, "Error occured while polling");
-                    this.Status = BackgroundProcessStatus.Error;
+                    this.Status = BackgroundProcessStatus.Errored;
                     this.AddError("Error occured while trying to start checking for events");
                 });
         }
@@ -100,7 +101,7 @@ namespace Connecter.Teamwork
         public override void StopMonitoring()
         {
             this.mPoll = false;
-            this.Status = BackgroundProcessStatus.StopCheckingForEvents;
+            this.Status = BackgroundProcessStatus.Stopped;
             this.Message = string.Empty;
         }
 

@@ -98,7 +98,7 @@ namespace Connecter.Teamwork
             {
                 // The monitor type follows the workspace that is active at start, matching how the
                 // preview data provider picks its storage.
-                if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamworkClient)
+                if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
                     mMonitor = new HostedWorkspaceEventsMonitor(mTeamworkModuleState, mHandlers, mTeamworkUserSettingsProviderFactory);
                 else
                     mMonitor = new ServerlessWorkspaceEventsMonitor(mTeamworkModuleState, mHandlers);

@@ -40,7 +40,7 @@ namespace Connecter.Teamwork
             string originatorIDColumnName,
             string originatorNameColumnName,
             string workspaceEventsDatabaseConnectionString)
-            : base ("Workspace Changes Monitor", "Monitors for changes in the workspace", BackgroundProcessStartupType.AppLoaded, 20)
+            : base ("Workspace Changes Monitor", "Monitors for changes in the workspace", BackgroundProcessStartupType.Automatic, 20)
         {
             mOriginatorID = originatorID;
             mOriginatorIDColumnName = originatorIDColumnName;

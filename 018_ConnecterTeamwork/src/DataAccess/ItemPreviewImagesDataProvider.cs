@@ -42,7 +42,7 @@ namespace Connecter.Teamwork.DataAccess
             // Any workspace type other than the hosted client is cast to the serverless interface,
             // so a new workspace kind that implements neither would fail here with an
             // InvalidCastException.
-            if (workspace.WorkspaceType == WorkspaceType.HostedTeamworkClient)
+            if (workspace.WorkspaceType == WorkspaceType.HostedTeamwork)
                 mProvider = new HostedWorkspace.ItemPreviewImagesDataProvider
                     (settingsManager, previewsGenerator, (IHostedTeamworkWorkspace)workspace);
             else

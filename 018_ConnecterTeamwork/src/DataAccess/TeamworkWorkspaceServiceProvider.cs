@@ -80,7 +80,7 @@ namespace Connecter.Teamwork.DataAccess
       : this(new TeamworkWorkspaceAccessData(teamworkModuleState.ActiveUser, teamworkModuleState.ActiveWorkspace,
         teamworkModuleState.ApplicationGUID, canWriteAttributes: true/* local user is always writer */),
         teamworkModuleState.RepositoryAttributesRoute,
-        useMultipleWriters: teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedOnline)
+        useMultipleWriters: teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
     {
       this.mDispatcherService = dispatcherService;
       this.mTeamworkModuleState = teamworkModuleState;
@@ -97,7 +97,7 @@ namespace Connecter.Teamwork.DataAccess
       // The workspace type decides the backing store: PostgreSQL for hosted, SQLite otherwise. The
       // cast requires the workspace to implement the matching interface, otherwise it throws
       // InvalidCastException.
-      if (this.mTeamworkWorkspace.WorkspaceType == WorkspaceType.HostedOnline)
+      if (this.mTeamworkWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
       {
         this.mDataAccessFactory = new PostgreSqlTeamworkDataAccessFactory((IHostedTeamworkWorkspace)this.mTeamworkWorkspace);
       }
@@ -494,7 +494,7 @@ namespace Connecter.Teamwork.DataAccess
 
       // A command context matches the workspace type so it pairs with the data access factory
       // chosen in the constructor.
-      if (this.mTeamworkWorkspace.WorkspaceType == WorkspaceType.HostedOnline)
+      if (this.mTeamworkWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
       {
         return new Connecter.Teamwork.DataAccess.HostedWorkspace.HostedWorkspaceCommandContext(this.mDataAccessFactory, this.mAccessData, this.mSharedResources, repositoryAttributesRoute);
       }

@@ -48,7 +48,7 @@ namespace Connecter.Model.Teamwork
     [ImportingConstructor]
     public PermissionsManager(ISettingsManager settingsManager, ITeamworkModuleState teamworkModuleState)
     {
-      if (settingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.Serverless)
+      if (settingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork)
         mManager = new ServerlessTeamworkWorkspacePermissionsManager(teamworkModuleState);
       else
         mManager = new HostedTeamworkWorkspacePermissionsManager(teamworkModuleState);

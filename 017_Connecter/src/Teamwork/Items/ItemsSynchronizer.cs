@@ -163,7 +163,7 @@ namespace Connecter.Teamwork.Items {
         /// </summary>
         public override Task HandleUnobservedEventAsync(IWorkspaceEvent evnt) {
 
-            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Local) {
+            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork) {
 
                 var itemChangedEvnt = evnt as ItemChangedWorkspaceEvent;
                 if (itemChangedEvnt != null) {
@@ -857,7 +857,7 @@ namespace Connecter.Teamwork.Items {
         /// UpdateItemAttributesAsync.
         /// </summary>
         private async Task UpdateItemAttributesFullPathsAsync(FilePath itemPath, FilePath newItemPath) {
-            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Local) {
+            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork) {
                 return;
             }
 
@@ -878,7 +878,7 @@ namespace Connecter.Teamwork.Items {
         /// command.
         /// </summary>
         private Task<IEnumerable<ItemAttribute>> UpdateItemAttributesAsync(ITransaction tx, FilePath oldPath, FilePath newPath) {
-            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Local) {
+            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork) {
                 return Task.FromResult(Enumerable.Empty<ItemAttribute>());
             }
 
@@ -898,7 +898,7 @@ namespace Connecter.Teamwork.Items {
         /// attributes.
         /// </summary>
         private async Task ClearItemAttributesOfRemovedItemsAsync(IEnumerable<FilePath> itemsPaths) {
-            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Local) {
+            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork) {
                 return;
             }
 

@@ -109,7 +109,7 @@ namespace Connecter.Teamwork.MetadataHervester
                     // is not counted in the elapsed time.
                     mStopwatch.Start();
                     mBackgroundProcessReporter.Message = string.Empty;
-                    mBackgroundProcessReporter.Status = BackgroundProcessStatus.Processing;
+                    mBackgroundProcessReporter.Status = BackgroundProcessStatus.Running;
 
                     try
                     {
@@ -138,16 +138,16 @@ namespace Connecter.Teamwork.MetadataHervester
                         // complete bag of collected metadata.
                         await ProcessMetadataAsync().ConfigureAwait(false);
 
-                        mBackgroundProcessReporter.Status = BackgroundProcessStatus.Completed;
+                        mBackgroundProcessReporter.Status = BackgroundProcessStatus.Finished;
                     }
                     catch (OperationCanceledException)
                     {
-                        mBackgroundProcessReporter.Status = BackgroundProcessStatus.Canceled;
+                        mBackgroundProcessReporter.Status = BackgroundProcessStatus.Stopped;
                     }
                     catch (Exception e)
                     {
                         Log.Error(e, "Error while harvesting metadata");
-                        mBackgroundProcessReporter.Status = BackgroundProcessStatus.Failed;
+                        mBackgroundProcessReporter.Status = BackgroundProcessStatus.Errored;
                     }
                     finally
                     {

@@ -109,7 +109,7 @@ namespace Connecter.Teamwork.MetadataHervester
             this.mBackgroundProcessReporter = new BackgroundProcessReporter(
                 "(INT) Metadata Harvester",
                 "Harvests metadata for assets",
-                BackgroundProcessStartupType.Scheduled,
+                BackgroundProcessStartupType.Automatic,
                 true,
                 false,
                 false, 
@@ -141,7 +141,7 @@ namespace Connecter.Teamwork.MetadataHervester
         {
             // The plugin only works for workspaces opened from a file-system path. With no active
             // workspace, or any other type, it fails and registers no background process.
-            if (this.mTeamworkModuleState.ActiveWorkspace != null && this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.WorkspaceFromFilesystemPath)
+            if (this.mTeamworkModuleState.ActiveWorkspace != null && this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork)
             {
                 // Registration comes first, so the scheduled reporter can start the harvest
                 // through StartAsync.

@@ -103,7 +103,7 @@ namespace Connecter.Teamwork.Repositories
         {
             // With a central database, only the file cache needs re-pathing for events that were
             // missed. Everything else is rebuilt from the database.
-            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.WorkspaceWithCentralDatabase)
+            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 if (evnt is RepositoryFullPathChangedWorkspaceEvent)
                 {
@@ -377,7 +377,7 @@ namespace Connecter.Teamwork.Repositories
         {
             // A workspace with a central database holds no local attribute rows, so there is
             // nothing to re-path.
-            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.WorkspaceWithCentralDatabase)
+            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 return Task.FromResult(true);
             }
@@ -438,7 +438,7 @@ namespace Connecter.Teamwork.Repositories
         private async Task TransferRepositoryAttributes(ITransaction transaction, Repository repository, Repository targetRepository)
         {
             // Transferring attributes applies only to local attribute storage.
-            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.WorkspaceWithCentralDatabase)
+            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 return;
             }
@@ -466,7 +466,7 @@ namespace Connecter.Teamwork.Repositories
 
         private async Task SyncLocalAttributesAsync(DirectoryPath oldRepositoryPath, DirectoryPath newRepositoryPath)
         {
-            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.WorkspaceWithCentralDatabase)
+            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.HostedTeamwork)
             {
                 await this.mTransactionManager.ExecuteTransactionAsync(TransationType.WorkspaceChange, TransactionOptions.Silent, async tx =>
                 {
@@ -533,7 +533,7 @@ namespace Connecter.Teamwork.Repositories
 
         private async Task ClearLocalAttributesAsync(DirectoryPath repositoryPath, Boolean removeOnlyIfRootNotInDB)
         {
-            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.WorkspaceWithCentralDatabase)
+            if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.HostedTeamwork)
             {
                 // On the unobserved and root-removal paths, cleanup is skipped while the path is
                 // still registered as a root in the database.

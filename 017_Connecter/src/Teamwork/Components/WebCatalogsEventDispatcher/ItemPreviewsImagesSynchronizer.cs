@@ -221,11 +221,11 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                     }
                     catch (OperationCanceledException)
                     {
-                        mReporter.Status = BackgroundProcessStatus.Canceled;
+                        mReporter.Status = BackgroundProcessStatus.Stopped;
                     }
                     catch (Exception)
                     {
-                        mReporter.Status = BackgroundProcessStatus.Error;
+                        mReporter.Status = BackgroundProcessStatus.Errored;
                     }
                 }
             }

@@ -51,7 +51,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             using (await mLocker.AcquirePreviewImagesSyncLock(mCancellation).ConfigureAwait(false))
             {
                 mReporter.CanStop = true;
-                mReporter.Status = BackgroundProcessStatus.Working;
+                mReporter.Status = BackgroundProcessStatus.Running;
                 try
                 {
                     var action = ProgressPreviewsAction.SyncChangedPreviewsOnly;
@@ -65,7 +65,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                     await SyncItemsPreviewsAsync().ConfigureAwait(false);
 
                     mReporter.CanStop = false;
-                    mReporter.Status = BackgroundProcessStatus.Normal;
+                    mReporter.Status = BackgroundProcessStatus.Finished;
                 }
                 catch (OperationCanceledException)
                 {
@@ -76,7 +76,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                 catch (Exception)
                 {
                     mReporter.CanStop = false;
-                    mReporter.Status = BackgroundProcessStatus.Error;
+                    mReporter.Status = BackgroundProcessStatus.Errored;
                     throw;
                 }
                 finally

@@ -41,12 +41,12 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 					WebCatalogSyncProgress progress = await mProgressStorage.GetSyncProgressAsync().ConfigureAwait(false);
 					result = progress != null
 						? CreateProgressFromSyncProgress(progress)
-						: BackgroundProcessProgress.Create(Name, BackgroundProcessStatus.Success);
+						: BackgroundProcessProgress.Create(Name, BackgroundProcessStatus.Finished);
 
 				}
 				catch (System.Exception)
 				{
-					result = BackgroundProcessProgress.Create(Name, BackgroundProcessStatus.Failure);
+					result = BackgroundProcessProgress.Create(Name, BackgroundProcessStatus.Errored);
 				}
 			}
 			else
@@ -85,7 +85,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 			}
 			return new BackgroundProcessProgress(
 				Name, GetMessage(progress),
-				BackgroundProcessStatus.Failure,
+				BackgroundProcessStatus.Errored,
 				activities, Activities);
 		}
 

@@ -180,7 +180,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {            
             // Start only sets the idle status; actual syncing is triggered by the catalogue event
             // or by an explicit call.
-            this.mBackgroundProcess.Status = BackgroundProcessStatus.Completed;
+            this.mBackgroundProcess.Status = BackgroundProcessStatus.Finished;
         }
         
 
@@ -255,7 +255,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
                     this.mBackgroundProcess.ClearErrors();
                     this.mBackgroundProcess.Message = "Synchronizing...";
-                    this.mBackgroundProcess.Status = BackgroundProcessStatus.Active;                    
+                    this.mBackgroundProcess.Status = BackgroundProcessStatus.Running;                    
                 }
                 else
                 {
@@ -376,7 +376,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
                                     this.mBackgroundProcess.ClearErrors();
                                     this.mBackgroundProcess.Message = "Synchronizing...";
-                                    this.mBackgroundProcess.Status = BackgroundProcessStatus.Active;
+                                    this.mBackgroundProcess.Status = BackgroundProcessStatus.Running;
 
 
                                     // Resumes from the step recorded in storage, so an instance
@@ -393,7 +393,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                             {
                                 this.mBackgroundProcess.ClearErrors();
                                 this.mBackgroundProcess.Message = "WebCatalog is not actived for this workspace";
-                                this.mBackgroundProcess.Status = BackgroundProcessStatus.Completed;
+                                this.mBackgroundProcess.Status = BackgroundProcessStatus.Finished;
                             }
 
                             // Both outcomes, active and not active, count as success and end the
@@ -416,7 +416,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                             if (index == StartDispatchingRetriesCount - 1)
                             {
                                 Log.Error(touchProcessError, "Error while starting dispatch process");
-                                this.mBackgroundProcess.Status = BackgroundProcessStatus.Critical;
+                                this.mBackgroundProcess.Status = BackgroundProcessStatus.Errored;
                                 this.mBackgroundProcess.AddError("Error while starting");
                             }
                             else

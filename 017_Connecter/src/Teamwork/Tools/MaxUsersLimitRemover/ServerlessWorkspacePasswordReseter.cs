@@ -39,7 +39,7 @@ namespace Connecter.Teamwork.Tools.MaxUsersLimitRemover
         /// </summary>
         public override AppComponentInitResult Initialize()
         {
-            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.Serverless)
+            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.Teamwork)
             {
                 return AppComponentInitResult.Ignore;
             }

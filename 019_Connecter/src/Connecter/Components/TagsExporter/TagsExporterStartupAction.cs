@@ -95,7 +95,7 @@ namespace Connecter.Components.TagsExporter {
     /// </summary>
     public Task ExecuteAsync() {
       if (mTeamworkModuleState.ActiveWorkspace != null &&
-          mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Hosted) {
+          mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork) {
 
         // The task is not awaited. Any failure inside it is only logged by the catch below and
         // never reaches the caller.

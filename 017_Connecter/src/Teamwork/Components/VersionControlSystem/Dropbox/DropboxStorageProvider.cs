@@ -25,7 +25,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
             IHostedTeamworkWorkspace hostedWorkspace = null;
             // Only an online workspace supplies a hosted workspace. Otherwise the API is built
             // with a null workspace and the Guid stays empty.
-            if (teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Online)
+            if (teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 hostedWorkspace = (IHostedTeamworkWorkspace) teamworkModuleState.ActiveWorkspace;
                 activeWorkspaceGuid = hostedWorkspace.Guid;

@@ -67,18 +67,18 @@ namespace Connecter.Teamwork.Tools.RestorePreviewsTool
                 try
                 {
                     FindAndRelocatePreviews();
-                    mBackgroundProcessReporter.Status = BackgroundProcessStatus.Completed;
+                    mBackgroundProcessReporter.Status = BackgroundProcessStatus.Finished;
                 }
                 catch(Exception)
                 {
-                    mBackgroundProcessReporter.Status = BackgroundProcessStatus.Faulted;
+                    mBackgroundProcessReporter.Status = BackgroundProcessStatus.Errored;
                     throw;
                 }
                 return ActionResult.Success;
             }
             else
             {
-                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Completed;
+                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Finished;
                 return ActionResult.Canceled;
             }
         }

@@ -55,7 +55,7 @@ namespace Connecter.Teamwork.Tools.RestorePreviewsTool
 			mBackgroundProcessReporter = new BackgroundProcessReporter(
 				ToolName,
 				"Restores missing previews from existing workspace",
-				BackgroundProcessStartupType.OnDemand,
+				BackgroundProcessStartupType.Manual,
 				false,
 				false,
 				false,
@@ -71,7 +71,7 @@ namespace Connecter.Teamwork.Tools.RestorePreviewsTool
 		public override PluginInitResult Initialize()
 		{
 			if (mTeamworkModuleState.ActiveWorkspace != null && 
-				mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Serverless)
+				mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork)
 			{
 				return PluginInitResult.Enabled;
 			}
