@@ -14,7 +14,7 @@ namespace Connecter.Teamwork.DataAccess
     /// Base for per-entity providers: keeps its own lists of pending adds and deletes so queries in
     /// write mode see unsaved changes before SaveChanges runs.
     /// </summary>
-    internal abstract class CommonDataProviderBase<TEntity> : ITeamworkWorkspaceDataProvider<TEntity>
+    internal abstract class CommonDataProviderBase<TEntity> : ITeamworkWorkspaceDataProvider, ICommonDataProvider<TEntity>
         where TEntity : class
     {
         private bool mAreContextsInitialized;
@@ -61,7 +61,7 @@ namespace Connecter.Teamwork.DataAccess
             get { return WorkspaceOperationContext.AccessData; }
         }
 
-        protected Model.SharedResources SharedResources
+        protected Connecter.Model.SharedResources SharedResources
         {
             get { return WorkspaceOperationContext.SharedResources; }
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Linq.Expressions;
+using Connecter.DataAccess;
 
 namespace Connecter.Teamwork.DataAccess
 {
@@ -10,7 +11,7 @@ namespace Connecter.Teamwork.DataAccess
 	/// No-op provider: lookups return null, zero, false or an empty sequence, and writes are
 	/// ignored, so callers need no null check on the provider.
 	/// </summary>
-	internal abstract class DummyDataProviderBase<TEntity> : ITeamworkWorkspaceDataProvider<TEntity>
+	internal abstract class DummyDataProviderBase<TEntity> : ITeamworkWorkspaceDataProvider, ICommonDataProvider<TEntity>
 		where TEntity : class
 	{
 		/// <summary>

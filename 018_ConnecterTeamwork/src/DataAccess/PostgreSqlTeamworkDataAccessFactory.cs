@@ -32,7 +32,7 @@ namespace Connecter.Teamwork.DataAccess
             return (IDataProvider)mContainer.GetExportedValue<TDataProvider>();
         }
 
-        public DatabaseContextBase CreateDatabaseContext(TargetResources targetResources, Model.SharedResources sharedResources)
+        public DatabaseContextBase CreateDatabaseContext(TargetResources targetResources, Connecter.Model.SharedResources sharedResources)
         {
             // Both targetResources and sharedResources are ignored; every context opens a new
             // connection to the workspace connection string.

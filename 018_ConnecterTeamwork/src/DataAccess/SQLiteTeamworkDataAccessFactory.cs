@@ -30,7 +30,7 @@ namespace Connecter.Teamwork.DataAccess
             return (IDataProvider)mContainer.GetExportedValue<TDataProvider>();
         }
 
-        public DatabaseContextBase CreateDatabaseContext(TargetResources targetResources, Model.SharedResources sharedResources)
+        public DatabaseContextBase CreateDatabaseContext(TargetResources targetResources, Connecter.Model.SharedResources sharedResources)
         {
             // Any TargetResources value not listed here throws ArgumentException.
             if (targetResources == TargetResources.Main) return new MainDatabaseContext(mWorkspace, mFactory.CreateConnection(mWorkspace.MainDatabasePath.FullPath), sharedResources);

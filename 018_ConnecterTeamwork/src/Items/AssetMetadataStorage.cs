@@ -39,7 +39,7 @@ namespace Connecter.Teamwork.Items
         {
             using (await mAsyncLock.AcquireLockAsync().ConfigureAwait(false))
             {
-                return OnDatabaseContext(DatabaseAccessMode.ReadOnly, ctx => ctx.MetadataEntities.Any());
+                return OnDatabaseContext(DatabaseAccessMode.Read, ctx => ctx.MetadataEntities.Any());
             }
         }
 
@@ -48,7 +48,7 @@ namespace Connecter.Teamwork.Items
             string result = null;
             using (await mAsyncLock.AcquireLockAsync().ConfigureAwait(false))
             {
-                OnDatabaseContext(DatabaseAccessMode.ReadOnly, ctx =>
+                OnDatabaseContext(DatabaseAccessMode.Read, ctx =>
                 {
                     // Only the thumbnail column is projected, so the serialized Data is not
                     // loaded. A null result means either no entry or a stored null location.
@@ -68,7 +68,7 @@ namespace Connecter.Teamwork.Items
             Connecter.Model.Items.GetMetadataTimestampResult result = null;
             using (await mAsyncLock.AcquireLockAsync().ConfigureAwait(false))
             {
-                OnDatabaseContext(DatabaseAccessMode.ReadOnly, ctx =>
+                OnDatabaseContext(DatabaseAccessMode.Read, ctx =>
                 {
                     var entry = ctx.MetadataEntities.Where(e => e.FullPath == filePath.FullPathEnc).Select(e => new { FileSize = e.FileSize, DateCreated = e.DateCreated, DateModified = e.DateModified, ThumbnailLocation = e.ThumbnailLocation }).FirstOrDefault();
                     if (entry != null)
@@ -93,7 +93,7 @@ namespace Connecter.Teamwork.Items
         {
             using (await mAsyncLock.AcquireLockAsync(cancellation).ConfigureAwait(false))
             {
-                var metadataEntity = OnDatabaseContext(DatabaseAccessMode.ReadOnly,
+                var metadataEntity = OnDatabaseContext(DatabaseAccessMode.Read,
                     ctx => ctx.MetadataEntities.Where(e => e.FullPath == filePath.FullPathEnc).FirstOrDefault());
 
                 if (metadataEntity == null)
@@ -121,7 +121,7 @@ namespace Connecter.Teamwork.Items
                 if (fromID > -1)
                 {
                     metadataEntities = OnDatabaseContext(
-                        DatabaseAccessMode.ReadOnly,
+                        DatabaseAccessMode.Read,
                         ctx =>
                         {
                             IQueryable<MetadataEntity> resultQuery = ctx.MetadataEntities.OrderBy(e => e.ID).Where(e => e.ID >= fromID);
@@ -141,7 +141,7 @@ namespace Connecter.Teamwork.Items
                 }
                 else
                 {
-                    metadataEntities = OnDatabaseContext(DatabaseAccessMode.ReadOnly, ctx => ctx.MetadataEntities.ToArray());
+                    metadataEntities = OnDatabaseContext(DatabaseAccessMode.Read, ctx => ctx.MetadataEntities.ToArray());
                 }
 
                 // JSON deserialization runs after the context is gone but still under the lock.
