@@ -28,7 +28,7 @@ namespace Connecter.Teamwork
 			{
 				if (typeName == "Connecter.Model.BusinessObjects.StatusDetails") // Backward compatibility.
 				{
-					type = typeof(StatusDetailsDTO);
+					type = typeof(ItemVersionStatusDetails);
 					mTypeNameTypeDictionary = mTypeNameTypeDictionary.Add(typeName, type);
 				}
 				else
