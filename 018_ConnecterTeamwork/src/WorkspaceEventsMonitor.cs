@@ -83,9 +83,9 @@ namespace Connecter.Teamwork
                 mSettingsProvider.SetBoolValue(WorkspaceEventsMonitorSettings.IsEnabled, true);
 
             if (!mIsEnabled)
-                return AppComponentInitResult.Disabled;
+                return AppComponentInitResult.Discard;
 
-            return AppComponentInitResult.Success;
+            return AppComponentInitResult.Keep;
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace Connecter.Teamwork
             foreach (var handler in mHandlers)
             {
                 var initResult = handler.Initialize();
-                if (initResult == WorkspaceEventsHandlerInitResult.DeferredHandling)
+                if (initResult == WorkspaceEventsHandlerInitResult.Discard)
                 {
                     // Reassigning the field inside the loop is allowed because foreach over an
                     // ImmutableArray walks the value that was read when the loop started. Handlers

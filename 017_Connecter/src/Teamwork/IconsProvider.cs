@@ -69,7 +69,7 @@ namespace Connecter.Teamwork
 
 		public override AppComponentInitResult Initialize()
 		{
-			return AppComponentInitResult.Completed;
+			return AppComponentInitResult.Keep;
 		}
 		
 		/// <summary>

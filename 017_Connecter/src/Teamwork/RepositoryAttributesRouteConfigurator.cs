@@ -100,7 +100,7 @@ namespace Connecter.Teamwork
         }
       }
 
-      return AppComponentInitResult.Success;
+      return AppComponentInitResult.Keep;
     }
 
     private void UpdateRepositoryAttributesRouteFor(ITeamworkWorkspace teamworkWorkspace, 

@@ -20,7 +20,7 @@ namespace Connecter.Teamwork
         /// </summary>
         public virtual WorkspaceEventsHandlerInitResult Initialize()
         {
-            return WorkspaceEventsHandlerInitResult.NotModified;
+            return WorkspaceEventsHandlerInitResult.Keep;
         }
     }
 }

@@ -32,8 +32,8 @@ namespace Connecter.Components.StorageProviderViewer
             // Initialization fails unless a workspace is open and that workspace is
             // version-controlled.
             return (mTeamworkModuleState.ActiveWorkspace != null && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.VersionControl) ?
-                PluginInitResult.Success :
-                PluginInitResult.Failed;
+                PluginInitResult.Keep :
+                PluginInitResult.Discard;
         }
 
         public override void Run()

@@ -148,11 +148,11 @@ namespace Connecter.Teamwork.MetadataHervester
                 this.mBackgroundProcessesManager.RegisterProcess(this.mBackgroundProcessReporter);
                 this.LoadMetadata();
                 this.CreatePreviewsStorage();
-                return PluginInitResult.Success;
+                return PluginInitResult.Keep;
             }
             else
             {
-                return PluginInitResult.Failure;
+                return PluginInitResult.Discard;
             }
         }
 

@@ -65,7 +65,7 @@ namespace Connecter.Teamwork.Repositories
         {
             // A change to the attribute route re-applies the colours of all folders.
             this.mTeamworkModuleState.PropertyChanged += this.OnTeamworkSettingsPropertyChangedEventHandler;
-            return WorkspaceEventsHandlerInitResult.SuccessCompleted;
+            return WorkspaceEventsHandlerInitResult.Keep;
         }
 
         public override Task HandleEventAsync(WorkspaceEventData eventData)

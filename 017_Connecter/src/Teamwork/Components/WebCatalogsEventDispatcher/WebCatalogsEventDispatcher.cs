@@ -143,7 +143,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             {
                 this.mWebCatalogsSyncProgressProvider.ComponentNotSupported();
 
-                return AppComponentInitResult.Failed;
+                return AppComponentInitResult.Discard;
             }
 
             this.BackgroundProcessManager.RegisterProcess(this.mBackgroundProcess);
@@ -172,7 +172,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
             this.ExecutionChecker = new ExecutionChecker(DedicatedSyncerStorage, ThisInstanceSyncerInfo);
             
-            return AppComponentInitResult.Success;
+            return AppComponentInitResult.Keep;
         }
 
 

@@ -41,11 +41,11 @@ namespace Connecter.Teamwork.Tools.MaxUsersLimitRemover
         {
             if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.Teamwork)
             {
-                return AppComponentInitResult.Ignore;
+                return AppComponentInitResult.Discard;
             }
             
             mKeyboardService.RegisterHandler(Key.A, ModifierKeys.Control | ModifierKeys.Alt, ChangePassword);
-            return AppComponentInitResult.Success;
+            return AppComponentInitResult.Keep;
         }
 
         private void ChangePassword()

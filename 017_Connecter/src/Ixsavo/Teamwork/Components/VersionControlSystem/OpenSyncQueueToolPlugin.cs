@@ -33,7 +33,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // support never show the tool.
             if (!mVersionControlSystem.IsSupportedForCurrentWorkspace)
             {
-                return PluginInitResult.Cancel;
+                return PluginInitResult.Discard;
             }
 
             RefreshAvailability();
@@ -42,7 +42,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // for its own lifetime.
             mVersionControlSystem.IsEnabledChanged += OnVersionControlSystemIsEnabledChangedEventHandler;
 
-            return PluginInitResult.Success;
+            return PluginInitResult.Keep;
         }
 
         public override void Run()

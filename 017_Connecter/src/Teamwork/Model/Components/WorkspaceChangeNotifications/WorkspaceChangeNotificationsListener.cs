@@ -68,7 +68,7 @@ namespace Connecter.Teamwork.Model.Components.WorkspaceChangeNotifications
     {
       // Serverless workspaces get no change notifications, and the mapper is never built for them.
       if (mWorkspace == null)
-        return WorkspaceEventsHandlerInitResult.Stop;
+        return WorkspaceEventsHandlerInitResult.Discard;
 
       mMapper = new EventToNotificationMapper(mTagsTree, 
                                          mWorkspace, 
@@ -76,7 +76,7 @@ namespace Connecter.Teamwork.Model.Components.WorkspaceChangeNotifications
                                          mWorkspaceManager,
                                          mCataloguedItemsContainer,
                                          mCustomPropertyDefinitionsContainer);
-      return WorkspaceEventsHandlerInitResult.Success;
+      return WorkspaceEventsHandlerInitResult.Keep;
     }
 
     /// <summary>

@@ -73,9 +73,9 @@ namespace Connecter.Teamwork.Tools.RestorePreviewsTool
 			if (mTeamworkModuleState.ActiveWorkspace != null && 
 				mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork)
 			{
-				return PluginInitResult.Enabled;
+				return PluginInitResult.Keep;
 			}
-			return PluginInitResult.Disabled;
+			return PluginInitResult.Discard;
 		}
 
 		/// <summary>

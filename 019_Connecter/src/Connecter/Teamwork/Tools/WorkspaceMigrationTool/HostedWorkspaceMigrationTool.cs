@@ -61,10 +61,10 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
             // relies on when it casts ActiveWorkspace.
             if (mTeamworkModuleState.ActiveWorkspace != null && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
-                return PluginInitResult.Success;
+                return PluginInitResult.Keep;
             }
 
-            return PluginInitResult.Failure;
+            return PluginInitResult.Discard;
         }
 
         public override void Run()

@@ -51,7 +51,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
         public override AppComponentInitResult Initialize()
         {
             MessageBus.RegisterEventHandler<ServerlessTeamworkWorkspaceCreated>(OnServerlessTeamworkWorkspaceCreatedDomainEventHandler);
-            return AppComponentInitResult.DoneLoading;
+            return AppComponentInitResult.Keep;
         }
 
         /// <summary>
