@@ -85,7 +85,7 @@ namespace Connecter.Components.Feedback
             var result = FeedbackActionResult.Success;
             FeedbackCommentEntity commentEntity = null;
             ItemFeedbackContextEntity contextEntity = null;
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(Model.WorkspaceCommandOptions.CanCommit,
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(Model.WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     // NOTE: THIS NEXTED METHOD RUNS WHEN WORKSPACXE COMMAND SETUP HAS COMPLETED I.E. ON BACKGROUND THREAD 

@@ -41,7 +41,7 @@ namespace Connecter.Components.Feedback
 			var contextEntity = default(VersionFeedbackContextEntity);
 
 			await mWorkspaceServiceProvider
-				.StartWorkspaceCommandAsync((WorkspaceCommandOptions.Write),
+				.StartWorkspaceCommandAsync((WorkspaceCommandOptions.SaveChanges),
 					ctx =>
 					{
 						contextEntity = ctx.VersionFeedbackContextsDataProvider().GetByID(Context.ID);

@@ -72,7 +72,7 @@ namespace Connecter.Components.Feedback
 
         private Task<ItemFeedbackContextEntity> AddContextToWorkspaceAsync()
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(Model.WorkspaceCommandOptions.CanCommit, ctx =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(Model.WorkspaceCommandOptions.SaveChanges, ctx =>
             {
                 var contextEntity = ItemFeedbackContextEntity.CreateNewForFeedbackContext(Item.ID, Item.Guid, Context);
                 ctx.ItemFeedbackContextsDataProvider().Add(contextEntity);

@@ -37,7 +37,7 @@ namespace Connecter.Components.Feedback
 		private IFeedbackContext Context => mParams.Context;
 
 		private Task<VersionFeedbackContextEntity> AddContextToWorkspaceAsync() => 
-			mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write,
+			mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
 				ctx =>
 				{
 					var contextEntity = VersionFeedbackContextEntity.FromFeedbackContext(VersionDetails, Context);

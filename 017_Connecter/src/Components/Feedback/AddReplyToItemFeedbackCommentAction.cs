@@ -56,7 +56,7 @@ namespace Connecter.Components.Feedback
 
             // The lambda only records its outcome in captured locals; the caller reads them after
             // the persisting command has completed.
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.PersistChangedEntities,
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var contextFeedbackComment = ctx.ItemFeedbackContextsDataProvider().GetCommentByID(this.Comment.ID);

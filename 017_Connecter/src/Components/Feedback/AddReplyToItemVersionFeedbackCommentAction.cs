@@ -41,7 +41,7 @@ namespace Connecter.Components.Feedback
 			var replyEntity = default(VersionFeedbackReplyEntity);
 
 			await mWorkspaceServiceProvider
-				.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write,
+				.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
 					ctx =>
 					{
 						var commentEntity = ctx.VersionFeedbackContextsDataProvider().GetCommentByID(Comment.ID);

@@ -59,7 +59,7 @@ namespace Connecter.Components.Feedback
         private Task<FeedbackCommentEntity> ChangeStatusInWorkspaceAsync()
         {
             return mWorkspaceServiceProvider.StartWorkspaceCommandAsync<FeedbackCommentEntity>(
-                WorkspaceCommandOptions.PersistChangedEntities,
+                WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var commentEntity = ctx.ItemFeedbackContextsDataProvider().GetCommentByID(this.Comment.ID);

@@ -53,7 +53,7 @@ namespace Connecter.Components.Feedback
 		private CommentStatus Status => mParams.Status;
 
 		private Task<VersionFeedbackCommentEntity> ChangeStatusInWorkspaceAsync() => 
-			mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write,
+			mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
 				ctx =>
 				{
 					var commentEntity = ctx.VersionFeedbackContextsDataProvider().GetCommentByID(Comment.ID);

@@ -48,7 +48,7 @@ namespace Connecter.Components.Feedback
             // Success is the default; only the missing-entity branch changes it.
             var result = FeedbackActionResult.Success;
 
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.UpdateAutoCommit, (IWorkspaceCommandContext ctx) =>
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (IWorkspaceCommandContext ctx) =>
             {
                 var entity = ctx.ItemFeedbackContextsDataProvider().GetByID(Context.ID);
 

@@ -47,7 +47,7 @@ namespace Connecter.Components.Feedback
             var result = FeedbackActionResult.Success;
             // The lambda sets the result captured from the enclosing method; the value is read
             // only after the command has been awaited.
-            await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.UploadToServer,
+            await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var entity = DataProvider.VersionFeedbackContextsDataProvider(ctx).GetByID(this.Context.ID);

@@ -72,7 +72,7 @@ namespace Connecter.Components.Feedback
 
         private Task<FeedbackCommentEntity> UpdateCommentInWorkspaceAsync()
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.UpdateAutoCommit, (IWorkspaceCommandContext ctx) => {
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (IWorkspaceCommandContext ctx) => {
                 
                 var entity = ctx.ItemFeedbackContextsDataProvider().GetCommentByID(Comment.ID);
 

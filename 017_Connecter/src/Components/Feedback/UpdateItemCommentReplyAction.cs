@@ -68,7 +68,7 @@ namespace Connecter.Components.Feedback
         {
             var result = FeedbackActionResult.Success;
 
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.UpdateAutoCommit, (IWorkspaceCommandContext ctx) => {
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (IWorkspaceCommandContext ctx) => {
 
                 var entity = ctx.ItemFeedbackContextsDataProvider().GetReplyByID(Reply.ID);
 

@@ -65,7 +65,7 @@ namespace Connecter.Components.Feedback
 
         private Task<VersionFeedbackCommentEntity> UpdateCommentInWorkspaceAsync()
         {
-            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.UploadToServer,
+            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var entity = DataProvider.VersionFeedbackContextsDataProvider(ctx).GetCommentByID(this.Comment.ID);

@@ -61,7 +61,7 @@ namespace Connecter.Components.Feedback
         private async Task<FeedbackActionResult> AddReplyAsync()
         {
             var result = FeedbackActionResult.Success;
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.UploadToServer,
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var entity = DataProvider.VersionFeedbackContextsDataProvider(ctx).GetReplyByID(Reply.ID);

@@ -690,7 +690,7 @@ namespace Connecter.Teamwork.Items {
                     item.ClearAttributes(tx); //Don't need to wait for this (do not await)
                 }
 
-                await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.AutoSaveChanges, commandContext => {
+                await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, commandContext => {
                     IItemAttributesDataProvider itemAttributesProvider = commandContext.GetDataProvider<IItemAttributesDataProvider>();
                     foreach (var uncataloguedItem in itemsToUncatalogue) {
                         itemAttributesProvider.DeleteAttributesForPath(uncataloguedItem.FilePath);
@@ -833,7 +833,7 @@ namespace Connecter.Teamwork.Items {
         /// </summary>
         private Task MergeItemAttributesAsync(FilePath sourceItemPath, FilePath targetItemPath) {
             return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
-                var itemAttributes = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.AutoSaveChanges, commandContext => {
+                var itemAttributes = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, commandContext => {
                     return commandContext.GetDataProvider<IItemAttributesDataProvider>().TransferAttributes(sourceItemPath, targetItemPath);
                 }).ConfigureAwait(false);
 

@@ -209,7 +209,7 @@ namespace Connecter.Teamwork.Tags
         /// </summary>
         private Task RemoveTagAttributesAsync(Guid tagGuid)
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.NoNotification, (cmdContext) =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (cmdContext) =>
             {
                 cmdContext.GetDataProvider<ITagAttributesDataProvider>().CleanupAttributes(tagGuid);
             });
@@ -342,7 +342,7 @@ namespace Connecter.Teamwork.Tags
 
         private Task UpdateTagOrderingPriorityAsync(Tag tag)
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.NoNotification, (cmdContext) =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (cmdContext) =>
             {
                 // The priority is read when the command runs, so it reflects the tag's position in
                 // the tree at that moment, after the add or move.

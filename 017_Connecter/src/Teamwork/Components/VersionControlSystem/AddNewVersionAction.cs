@@ -516,7 +516,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private async Task AddNewVariantToWorkspaceAsync(ITransaction tx)
         {
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.ItemVersionHistory, ctx =>
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, ctx =>
             {
                 // The target version must already exist in the workspace; otherwise the command
                 // throws and the action fails.
@@ -540,7 +540,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private async Task<VersionEntity> AddVersionToWorkspaceAsync()
         {
-            return await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.ItemVersionHistory, ctx =>
+            return await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, ctx =>
             {
                 var version = VersionEntity.Create(mParams.Item.ID, 
                                                    mParams.Item.Guid, 

@@ -37,7 +37,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private Task DeleteFromWorkspaceAsync()
         {
-            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.IsWrite, ctx =>
+            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, ctx =>
             {
                 ctx.ItemVersionProvider().DeleteVersionsForItem(this.mParams.ItemGuid);
             });

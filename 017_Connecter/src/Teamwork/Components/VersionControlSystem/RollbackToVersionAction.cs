@@ -103,7 +103,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private Task<VersionEntity> AddVersionToWorkspaceAsync()
         {
-            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Transaction, ctx =>
+            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, ctx =>
             {
                 var versionToRollbackTo = this.GetVersionToRollbackTo(ctx);
 

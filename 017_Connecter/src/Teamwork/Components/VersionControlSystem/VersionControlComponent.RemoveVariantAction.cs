@@ -82,7 +82,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
     private Task DeleteFromWorkspaceAsync(ITransaction tx)
     {
-      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.ReadWrite, ctx =>
+      return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, ctx =>
       {
         VersionEntity version = ctx.ItemVersionProvider().GetVersionByID(mParams.Variant.VersionID);
 

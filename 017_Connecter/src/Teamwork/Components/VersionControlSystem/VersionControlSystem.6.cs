@@ -16,7 +16,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             // The permission check runs before the workspace is opened, so a denied caller writes
             // nothing.
             mPermissionsManager.VerifyPermissions("5088a850-799f-47ad-88db-e996c3f87fbc");
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Writable, (ctx) => {
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (ctx) => {
                 var entity = ctx.ItemVersionProvider().GetVersionByID(versionDetails.ID);
                 var comment = entity.CreateComment(Publisher, text);
                 ctx.ItemVersionCommentsProvider().Add(comment);
@@ -28,7 +28,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             if(StringUtil.IsNullOrEmpty(text)) {
                 throw new ArgumentException("Comment text cannot be empty");
             }
-            var wasSaved = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Writable, (ctx) => {
+            var wasSaved = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (ctx) => {
                 var entity = ctx.ItemVersionCommentsProvider().GetByGuid(comment.Guid);
                 if(entity != null) {
                     entity.Text = text;
@@ -49,7 +49,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             // The workspace write runs inside the transaction and comes before the item update, so
             // the item's statuses change only after the stored version has accepted them.
             await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, async (tx) => {
-                await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Writable, (cmdCtx) => {
+                await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (cmdCtx) => {
                     var entity = cmdCtx.ItemVersionProvider().GetVersionByID(version.ID);
                    // A result with WasRemoved set means the status was taken off, so its status
                    // entity is deleted from the store.
@@ -76,7 +76,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             // Statuses and the comment are written in one command inside one transaction. If
             // neither is given, the transaction still runs but changes nothing.
             await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, async (tx) => {
-                await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Writable, (cmdCtx) => {
+                await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (cmdCtx) => {
                    var entity = cmdCtx.ItemVersionProvider().GetVersionByID(version.ID);
                    // The statuses sequence is enumerated more than once, so it must give the same
                    // items each time.
