@@ -122,7 +122,7 @@ namespace Connecter.Components.Feedback
                             // for a context other than the design origin it is required to specify the context in 
                             // AddCommentToItemFeedbackParams if the context was not created yet. we cannot create 
                             // the context here as we don't know share plugin id.
-                            result = FeedbackActionResult.ContextDoesNotExist;
+                            result = FeedbackActionResult.ActionTargetEntityNotFound;
                         }
                     }
 

@@ -57,7 +57,7 @@ namespace Connecter.Components.Feedback
 						}
 
 						// Only Whole contexts are created on demand; any other context type must
-						// already exist, else the action reports Abort and nothing is written.
+						// already exist, else the action reports ActionTargetEntityNotFound and nothing is written.
 						if (contextEntity == null)
 						{
 							if (Context.Type == FeedbackContextType.Whole)
@@ -67,7 +67,7 @@ namespace Connecter.Components.Feedback
 							}
 							else
 							{
-								result = FeedbackActionResult.Abort;
+								result = FeedbackActionResult.ActionTargetEntityNotFound;
 							}
 						}
 
@@ -86,7 +86,7 @@ namespace Connecter.Components.Feedback
 				.ConfigureAwait(false);
 
 			// IDs are copied back only after the write command completes, so the caller's objects
-			// reflect what was stored; on Abort they stay untouched.
+			// reflect what was stored; on ActionTargetEntityNotFound they stay untouched.
 			if (commentEntity != null)
 			{
 				Comment.InitializeID(commentEntity.ID);

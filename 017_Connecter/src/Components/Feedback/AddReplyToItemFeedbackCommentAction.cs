@@ -68,7 +68,7 @@ namespace Connecter.Components.Feedback
                     {
                         // A missing comment is reported as a result, not an exception, and leaves
                         // replyEntity null so no ID is assigned.
-                        result = FeedbackActionResult.EntityNotFound;
+                        result = FeedbackActionResult.ActionTargetEntityNotFound;
                     }
                 })
                 .ConfigureAwait(false);

@@ -47,7 +47,7 @@ namespace Connecter.Components.Feedback
 						var commentEntity = ctx.VersionFeedbackContextsDataProvider().GetCommentByID(Comment.ID);
 
 						// A reply to a comment that no longer exists in the workspace writes
-						// nothing and returns Abort.
+						// nothing and returns ActionTargetEntityNotFound.
 						if (commentEntity != null)
 						{
 							replyEntity = commentEntity.AddReply(VersionGuid, Reply);
@@ -59,7 +59,7 @@ namespace Connecter.Components.Feedback
 						}
 						else
 						{
-							result = FeedbackActionResult.Abort;
+							result = FeedbackActionResult.ActionTargetEntityNotFound;
 						}
 					})
 				.ConfigureAwait(false);

@@ -46,7 +46,7 @@ namespace Connecter.Components.Feedback
             // old status.
             if (contextComment == null)
             {
-                return FeedbackActionResult.EntityNotFound;
+                return FeedbackActionResult.ActionTargetEntityNotFound;
             }
 
             // Runs only after the persisting command returned, so the local object is updated only

@@ -38,9 +38,9 @@ namespace Connecter.Components.Feedback
 		{
 			var commentEntity = await ChangeStatusInWorkspaceAsync().ConfigureAwait(false);
 			// A null entity means the comment was not found, so the local comment keeps its old
-			// status and the caller gets Abort.
+			// status and the caller gets ActionTargetEntityNotFound.
 			if (commentEntity == null)
-				return FeedbackActionResult.Abort;
+				return FeedbackActionResult.ActionTargetEntityNotFound;
 
 			// The local status changes only after the write succeeds, keeping the caller's view in
 			// line with what was stored.

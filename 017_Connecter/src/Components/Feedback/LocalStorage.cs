@@ -27,7 +27,7 @@ namespace Connecter.Components.Feedback
                         entry = Entries.FirstOrDefault(e => e.EntityFilePath == item.FilePath);
                     return entry;
                 }
-                case FeedbackTargetType.Version:
+                case FeedbackTargetType.ItemVersion:
                     // Versions are matched only by Guid, because their entries store no file path.
                     return Entries.FirstOrDefault(e => e.EntityGuid == target.VersionDetails.Guid);
                 default:

@@ -21,7 +21,7 @@ namespace Connecter.Components.Feedback
                     // either one. The state file name is a new random Guid plus the JSON
                     // extension, so it never depends on the item's name.
                     return new LocalStorageEntry(target.Item.Guid, target.Item.FilePath, FileName.Create(GuidGenerator.NewGuid().ToString(), FileExtensions.JSON));
-                case FeedbackTargetType.Version:
+                case FeedbackTargetType.ItemVersion:
                     // Version entries have a null path and are only ever found by Guid.
                     return new LocalStorageEntry(target.VersionDetails.Guid, null, FileName.Create(GuidGenerator.NewGuid().ToString(), FileExtensions.JSON));
                 default:

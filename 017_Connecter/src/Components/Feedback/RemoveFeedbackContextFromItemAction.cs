@@ -64,7 +64,7 @@ namespace Connecter.Components.Feedback
                 {
                     // No deletion is attempted, and the outcome is reported to the caller rather
                     // than raised.
-                    result = FeedbackActionResult.EntityNotFound;
+                    result = FeedbackActionResult.ActionTargetEntityNotFound;
                 }
             }).ConfigureAwait(false);
 

@@ -60,7 +60,7 @@ namespace Connecter.Components.Feedback
                     }
                     else
                     {
-                        result = FeedbackActionResult.AlreadyDeleted;
+                        result = FeedbackActionResult.ActionTargetEntityNotFound;
                     }
                 }
             ).ConfigureAwait(false);

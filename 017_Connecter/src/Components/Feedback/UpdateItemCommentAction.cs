@@ -51,7 +51,7 @@ namespace Connecter.Components.Feedback
             }
             else
             {
-                result = FeedbackActionResult.EntityNotFound;
+                result = FeedbackActionResult.ActionTargetEntityNotFound;
             }
 
             return result;

@@ -87,7 +87,7 @@ namespace Connecter.Components.Feedback
                 {
                     // Nothing is written when the reply is missing; the caller gets this result
                     // instead of an exception.
-                    result = FeedbackActionResult.EntityNotFound;
+                    result = FeedbackActionResult.ActionTargetEntityNotFound;
                 }
             }).ConfigureAwait(false);
 

@@ -53,7 +53,7 @@ namespace Connecter.Components.Feedback
             if (commentEntity != null)
                 this.InitializeReplies(commentEntity);
             else
-                result = FeedbackActionResult.AlreadyDeleted;
+                result = FeedbackActionResult.ActionTargetEntityNotFound;
             return result;
         }
 

@@ -79,7 +79,7 @@ namespace Connecter.Components.Feedback
                     }
                     else
                     {
-                        result = FeedbackActionResult.AlreadyDeleted;
+                        result = FeedbackActionResult.ActionTargetEntityNotFound;
                     }
                 }
             ).ConfigureAwait(false);
