@@ -40,7 +40,7 @@ namespace Connecter.Teamwork
             string originatorIDColumnName,
             string originatorNameColumnName,
             string workspaceEventsDatabaseConnectionString)
-            : base ("Workspace Changes Monitor", "Monitors for changes in the workspace", BackgroundProcessStartupType.AppLoaded, 20)
+            : base ("Workspace Changes Monitor", "Monitors for changes in the workspace", BackgroundProcessStartupType.Automatic, 20)
         {
             mOriginatorID = originatorID;
             mOriginatorIDColumnName = originatorIDColumnName;
@@ -57,7 +57,7 @@ namespace Connecter.Teamwork
             foreach (var handler in mHandlers)
             {
                 var initResult = handler.Initialize();
-                if (initResult == WorkspaceEventsHandlerInitResult.DeferredHandling)
+                if (initResult == WorkspaceEventsHandlerInitResult.Discard)
                 {
                     // Reassigning the field inside the loop is allowed because foreach over an
                     // ImmutableArray walks the value that was read when the loop started. Handlers

@@ -56,7 +56,7 @@ namespace Connecter.Components.Feedback
 
             // The lambda only records its outcome in captured locals; the caller reads them after
             // the persisting command has completed.
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.PersistChangedEntities,
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var contextFeedbackComment = ctx.ItemFeedbackContextsDataProvider().GetCommentByID(this.Comment.ID);
@@ -68,7 +68,7 @@ namespace Connecter.Components.Feedback
                     {
                         // A missing comment is reported as a result, not an exception, and leaves
                         // replyEntity null so no ID is assigned.
-                        result = FeedbackActionResult.EntityNotFound;
+                        result = FeedbackActionResult.ActionTargetEntityNotFound;
                     }
                 })
                 .ConfigureAwait(false);

@@ -46,7 +46,7 @@ namespace Connecter.Components.Feedback
             // old status.
             if (contextComment == null)
             {
-                return FeedbackActionResult.EntityNotFound;
+                return FeedbackActionResult.ActionTargetEntityNotFound;
             }
 
             // Runs only after the persisting command returned, so the local object is updated only
@@ -59,7 +59,7 @@ namespace Connecter.Components.Feedback
         private Task<FeedbackCommentEntity> ChangeStatusInWorkspaceAsync()
         {
             return mWorkspaceServiceProvider.StartWorkspaceCommandAsync<FeedbackCommentEntity>(
-                WorkspaceCommandOptions.PersistChangedEntities,
+                WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var commentEntity = ctx.ItemFeedbackContextsDataProvider().GetCommentByID(this.Comment.ID);

@@ -38,9 +38,9 @@ namespace Connecter.Components.Feedback
 		{
 			var commentEntity = await ChangeStatusInWorkspaceAsync().ConfigureAwait(false);
 			// A null entity means the comment was not found, so the local comment keeps its old
-			// status and the caller gets Abort.
+			// status and the caller gets ActionTargetEntityNotFound.
 			if (commentEntity == null)
-				return FeedbackActionResult.Abort;
+				return FeedbackActionResult.ActionTargetEntityNotFound;
 
 			// The local status changes only after the write succeeds, keeping the caller's view in
 			// line with what was stored.
@@ -53,7 +53,7 @@ namespace Connecter.Components.Feedback
 		private CommentStatus Status => mParams.Status;
 
 		private Task<VersionFeedbackCommentEntity> ChangeStatusInWorkspaceAsync() => 
-			mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Write,
+			mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
 				ctx =>
 				{
 					var commentEntity = ctx.VersionFeedbackContextsDataProvider().GetCommentByID(Comment.ID);

@@ -48,7 +48,7 @@ namespace Connecter.Components.Feedback
             // Success is the default; only the missing-entity branch changes it.
             var result = FeedbackActionResult.Success;
 
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.UpdateAutoCommit, (IWorkspaceCommandContext ctx) =>
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (IWorkspaceCommandContext ctx) =>
             {
                 var entity = ctx.ItemFeedbackContextsDataProvider().GetByID(Context.ID);
 
@@ -64,7 +64,7 @@ namespace Connecter.Components.Feedback
                 {
                     // No deletion is attempted, and the outcome is reported to the caller rather
                     // than raised.
-                    result = FeedbackActionResult.EntityNotFound;
+                    result = FeedbackActionResult.ActionTargetEntityNotFound;
                 }
             }).ConfigureAwait(false);
 

@@ -68,7 +68,7 @@ namespace Connecter.Components.Feedback
         {
             var result = FeedbackActionResult.Success;
 
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.UpdateAutoCommit, (IWorkspaceCommandContext ctx) => {
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (IWorkspaceCommandContext ctx) => {
 
                 var entity = ctx.ItemFeedbackContextsDataProvider().GetReplyByID(Reply.ID);
 
@@ -87,7 +87,7 @@ namespace Connecter.Components.Feedback
                 {
                     // Nothing is written when the reply is missing; the caller gets this result
                     // instead of an exception.
-                    result = FeedbackActionResult.EntityNotFound;
+                    result = FeedbackActionResult.ActionTargetEntityNotFound;
                 }
             }).ConfigureAwait(false);
 

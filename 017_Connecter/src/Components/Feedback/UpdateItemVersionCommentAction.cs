@@ -53,7 +53,7 @@ namespace Connecter.Components.Feedback
             if (commentEntity != null)
                 this.InitializeReplies(commentEntity);
             else
-                result = FeedbackActionResult.AlreadyDeleted;
+                result = FeedbackActionResult.ActionTargetEntityNotFound;
             return result;
         }
 
@@ -65,7 +65,7 @@ namespace Connecter.Components.Feedback
 
         private Task<VersionFeedbackCommentEntity> UpdateCommentInWorkspaceAsync()
         {
-            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.UploadToServer,
+            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
                     var entity = DataProvider.VersionFeedbackContextsDataProvider(ctx).GetCommentByID(this.Comment.ID);

@@ -39,13 +39,13 @@ namespace Connecter.Teamwork.Tools.MaxUsersLimitRemover
         /// </summary>
         public override AppComponentInitResult Initialize()
         {
-            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.Serverless)
+            if (mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.Teamwork)
             {
-                return AppComponentInitResult.Ignore;
+                return AppComponentInitResult.Discard;
             }
             
             mKeyboardService.RegisterHandler(Key.A, ModifierKeys.Control | ModifierKeys.Alt, ChangePassword);
-            return AppComponentInitResult.Success;
+            return AppComponentInitResult.Keep;
         }
 
         private void ChangePassword()
