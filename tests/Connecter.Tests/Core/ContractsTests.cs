@@ -67,19 +67,20 @@ namespace Connecter.Tests.Core
         }
 
         [Fact]
-        public async Task Workspace_events_are_kept_per_thread_until_that_thread_clears_them()
+        public void Workspace_events_are_kept_per_thread_until_that_thread_clears_them()
         {
             WorkspaceEventsRegistry.ClearEvents();
             var publisher = new VersionPublisher(Guid.NewGuid(), "Ann");
             var version = VersionEntity.Create(1, Guid.NewGuid(), 1, publisher, "first", null, "chair.max", 10);
 
-            int seenOnOtherThread = await Task.Factory.StartNew(() =>
+            // Waited for without await, so the checks below stay on this test's own thread.
+            int seenOnOtherThread = Task.Factory.StartNew(() =>
             {
                 version.CreateComment(publisher, "from another thread");
                 int count = WorkspaceEventsRegistry.GetEvents().Count();
                 WorkspaceEventsRegistry.ClearEvents();
                 return count;
-            }, TaskCreationOptions.LongRunning);
+            }, TaskCreationOptions.LongRunning).Result;
 
             Assert.Equal(1, seenOnOtherThread);
             Assert.Empty(WorkspaceEventsRegistry.GetEvents());
