@@ -6,6 +6,7 @@ namespace Connecter.Components
     using System.Linq;
 
     using OpenTK.Graphics.OpenGL;
+    using PrimitiveType = OpenTK.Graphics.OpenGL.PrimitiveType;
 
     using Sybelio.Graphics;
 

@@ -33,6 +33,11 @@ namespace Assimp
         /// <summary>
         /// A zero vector is left as it is.
         /// </summary>
+        public static Vector3D operator *(Vector3D v, float scale)
+        {
+            return new Vector3D(v.X * scale, v.Y * scale, v.Z * scale);
+        }
+
         public void Normalize()
         {
             var length = (float)Math.Sqrt(X * X + Y * Y + Z * Z);

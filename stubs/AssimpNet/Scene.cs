@@ -19,6 +19,18 @@ namespace Assimp
         public bool HasTextures { get { return Textures.Count > 0; } }
 
         public List<Animation> Animations { get; } = new List<Animation>();
+
+        /// <summary>
+        /// Drops the node tree and every mesh, material, texture and animation.
+        /// </summary>
+        public void Clear()
+        {
+            RootNode = null;
+            Meshes.Clear();
+            Materials.Clear();
+            Textures.Clear();
+            Animations.Clear();
+        }
     }
 
     public class Node

@@ -98,9 +98,9 @@ namespace Connecter.Components.ModelsVisualizer
             if (mActorMesh.TextureCoords.Any())
             {
                 bufferSlots = new GLVertexBufferSlot[]{
-                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Position, 0, vertices),
-                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normal, 1, normals),
-                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.UV, 2, this.mActorMesh.TextureCoords)
+                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Vertices, 0, vertices),
+                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, 1, normals),
+                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, 2, this.mActorMesh.TextureCoords)
                     };
 
                 mGenerateRawData = this.GenerateRawDataWithTexCoords;
@@ -108,8 +108,8 @@ namespace Connecter.Components.ModelsVisualizer
             else
             {
                 bufferSlots = new GLVertexBufferSlot[]{
-                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Position, 0, vertices),
-                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normal, 1, normals)};
+                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Vertices, 0, vertices),
+                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, 1, normals)};
 
                 mGenerateRawData = this.GenerateRawDataWithoutTexCoords;
             }

@@ -39,7 +39,7 @@ namespace Connecter.Components.ModelsVisualizer
 
             // Reversed disposal matters because the scene is added before the renderer built on
             // it, so the renderer is released first.
-            this.mObjectsHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Reversed);
+            this.mObjectsHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Reverse);
         }
 
         public SceneContext SceneContext { get; private set; }
@@ -285,6 +285,6 @@ namespace Connecter.Components.ModelsVisualizer
     internal static class AssimpRenderingSettingsParams
     {
         public static readonly Connecter.ParameterDescriptor ShowGridParamDescriptor =
-            new Connecter.ParameterDescriptor("ShowGrid", "Show Grid", Connecter.ParamType.Bool, Connecter.ParamUIMode.Advanced, Connecter.ParamUIControlType.CheckBox);
+            new Connecter.ParameterDescriptor("ShowGrid", "Show Grid", Connecter.ParamType.Bool, Connecter.ParamUIMode.Advanced, Connecter.ParamUIControlType.Checkbox);
     }
 }

@@ -180,7 +180,7 @@ namespace Connecter.Components.ModelsVisualizer
 
             // MaxStyle orbits around the fixed SceneUpVector. The other modes use the camera's
             // current Up, so the orbit axis follows the camera.
-            if (ModelRenderingSettingsParams.CameraMode(RenderingSettings) == CameraMode.MaxStyle)
+            if (ModelRenderingSettingsParams.CameraMode(RenderingSettings) == CameraMode.MaxOrbit)
             {
                 AddYawPitchToCamera_Max(yaw, pitch);
             }

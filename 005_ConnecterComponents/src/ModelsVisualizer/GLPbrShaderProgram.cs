@@ -256,16 +256,16 @@ namespace Connecter.Components.ModelsVisualizer
         /// </summary>
         private void ActivateCommonMaps(IGLPbrMaterial material)
         {
-            material.GetTexture(GLPbrTextureSlotType.NormalMap).Activate(TextureUnit.Texture1);
+            material.GetTexture(GLPbrTextureSlotType.Normal).Activate(TextureUnit.Texture1);
             this.mShaderProgram.SetInt("normalMap", 1);
 
-            material.GetTexture(GLPbrTextureSlotType.Occlusion).Activate(TextureUnit.Texture4);
+            material.GetTexture(GLPbrTextureSlotType.AmbientOcclusion).Activate(TextureUnit.Texture4);
             this.mShaderProgram.SetInt("ao", 4);
 
-            material.GetTexture(GLPbrTextureSlotType.HeightMap).Activate(TextureUnit.Texture5);
+            material.GetTexture(GLPbrTextureSlotType.Height).Activate(TextureUnit.Texture5);
             this.mShaderProgram.SetInt("heightMap", 5);
 
-            material.GetTexture(GLPbrTextureSlotType.OpacityMap).Activate(TextureUnit.Texture6);
+            material.GetTexture(GLPbrTextureSlotType.Opacity).Activate(TextureUnit.Texture6);
             this.mShaderProgram.SetInt("opacityMap", 6);
         }
 

@@ -72,7 +72,7 @@ namespace Connecter.Components.ModelsVisualizer
             {
                 // Objects are disposed in reverse order of adding, so the renderer, added first,
                 // is disposed after the scene and controllers added later.
-                using (var holder = new ObjectHolder(ObjectHolderDisposeSequenceMode.ReverseAddSequence))
+                using (var holder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Reverse))
                 {
                     var renderingSettings = new ModelRenderingSettings();
 

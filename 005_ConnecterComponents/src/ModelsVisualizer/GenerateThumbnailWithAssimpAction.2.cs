@@ -34,7 +34,7 @@ namespace Connecter.Components.ModelsVisualizer
 			// The holder disposes the scene and renderer before returning, so the bitmap must
 			// already be frozen. Objects are disposed in the order they were added: scene first,
 			// renderer second.
-			using (var objectHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.DisposeInAddingOrder))
+			using (var objectHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Normal))
 			{
 				var scene = TryLoadScene(objectHolder);
 				if (scene == null)

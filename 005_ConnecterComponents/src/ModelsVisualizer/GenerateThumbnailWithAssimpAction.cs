@@ -51,7 +51,7 @@ namespace Connecter.Components.ModelsVisualizer
                 // Everything added to the holder is disposed in the order it was added: the scene
                 // first, then the renderer, the camera controller and the light controller. All of
                 // them outlive the render call.
-                using (ObjectHolder objectHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.FIFO))
+                using (ObjectHolder objectHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Normal))
                 {
                     MVScene scene = TryLoadScene(objectHolder);
 

@@ -70,7 +70,7 @@ namespace Connecter.Components.ModelsVisualizer
                 {
                     GLVertexBufferSlot.Create(GLVertexBufferSlotType.Vertices, GLVertexBufferSlotIndices.VerticesPositionIndex, verticesArray),
                     GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, GLVertexBufferSlotIndices.NormalVectorsIndex, normalsArray),
-                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoordinates, GLVertexBufferSlotIndices.TextureCoordinatesIndex, mActorMesh.TextureCoords),
+                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, GLVertexBufferSlotIndices.TextureCoordinatesIndex, mActorMesh.TextureCoords),
                 };
             }
 

@@ -31,13 +31,13 @@ namespace Connecter.Components.ModelsVisualizer
 		public static HDRData Load(IFileSystem fileSystem, Connecter.IO.FilePath filePath)
 		{
 			// The mode comes from the default settings, not from the caller.
-			var hdriLoader = new HDRLoader(fileSystem, filePath, PBRDefaultRenderingSettings.HdrLoadMode);
+			var hdriLoader = new HDRLoader(fileSystem, filePath, PBR.PBRDefaultRenderingSettings.HdrLoadMode);
 			return hdriLoader.Load();
 		}
 
 		public static async Task<HDRData> LoadAsync(IFileSystem fileSystem, Connecter.IO.FilePath filePath)
 		{
-			var hdriLoader = new HDRLoader(fileSystem, filePath, PBRDefaultRenderingSettings.HdrLoadMode);
+			var hdriLoader = new HDRLoader(fileSystem, filePath, PBR.PBRDefaultRenderingSettings.HdrLoadMode);
 			// ConfigureAwait(false) avoids resuming on the WPF dispatcher, so blocking on this
 			// task there does not deadlock.
 			var result = await hdriLoader.LoadAsync().ConfigureAwait(false);
@@ -112,7 +112,7 @@ namespace Connecter.Components.ModelsVisualizer
 					exrImage.Flip();
 					// Pixels are read inside both using blocks because they must be copied out
 					// before the image and stream are disposed.
-					hdrData = new HDRData(exrImage.Width, exrImage.Height, new BitmapPixelData(exrImage.GetPixels().GetValues(), exrImage.Width, exrImage.Height, PixelFormats.Rgba64));
+					hdrData = new HDRData((int)exrImage.Width, (int)exrImage.Height, new BitmapPixelData(exrImage.GetPixels().GetValues(), (int)exrImage.Width, (int)exrImage.Height, PixelFormats.Rgba64));
 				}
 			}
 
@@ -129,8 +129,8 @@ namespace Connecter.Components.ModelsVisualizer
 					// This is the same flip as the EXR path, but the pixels are labelled Rgb24
 					// instead of Rgba64. Consumers read PixelData by this format.
 					hdriImage.Flip();
-					hdrData = new HDRData(hdriImage.Width, hdriImage.Height,
-						new BitmapPixelData(hdriImage.GetPixels().GetValues(), hdriImage.Width, hdriImage.Height, PixelFormats.Rgb24));
+					hdrData = new HDRData((int)hdriImage.Width, (int)hdriImage.Height,
+						new BitmapPixelData(hdriImage.GetPixels().GetValues(), (int)hdriImage.Width, (int)hdriImage.Height, PixelFormats.Rgb24));
 				}
 			}
 

@@ -119,9 +119,9 @@ namespace Connecter.Components.ModelsVisualizer
 			{
 				SetColorForTexture(GLMaterialTextureSlotType.Specular, mDefaultColor);
 			}
-			if (!mMaterial.ContainsSlot(GLMaterialTextureSlotType.Ambiente))
+			if (!mMaterial.ContainsSlot(GLMaterialTextureSlotType.Ambient))
 			{
-				SetColorForTexture(GLMaterialTextureSlotType.Ambiente, Color4.Black);
+				SetColorForTexture(GLMaterialTextureSlotType.Ambient, Color4.Black);
 			}
 			if (!mMaterial.ContainsSlot(GLMaterialTextureSlotType.Opacity))
 			{

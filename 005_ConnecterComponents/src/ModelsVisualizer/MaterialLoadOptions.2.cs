@@ -1,6 +1,6 @@
 namespace Connecter.Components.ModelsVisualizer
 {
-    internal class MaterialLoadOptions
+    internal partial class MaterialLoadOptions
     {
         /// <summary>
         /// LoadTexturesIntoSlots stays false.

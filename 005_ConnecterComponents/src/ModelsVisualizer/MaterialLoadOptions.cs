@@ -7,13 +7,13 @@ namespace Connecter.Components.ModelsVisualizer {
     /// ShouldLoadSlot is true only for slot types in the given sequence. It scans the sequence on
     /// every call, so a lazy query is re-evaluated each time.
     /// </summary>
-    internal class MaterialLoadOptions {
+    internal partial class MaterialLoadOptions {
         public IEnumerable<GLMaterialTextureSlotType> TextureSlotsToLoad {
             get;
             private set;
         }
 
-        public MaterialLoadOptions(IEnumerable<GLMaterialTextureSlotType> textureSlotsToLoad) {
+        public MaterialLoadOptions(IEnumerable<GLMaterialTextureSlotType> textureSlotsToLoad) : this() {
             TextureSlotsToLoad = textureSlotsToLoad;
         }
 

@@ -205,7 +205,7 @@ namespace Connecter.Components.ModelsVisualizer
                 case TextureType.None:
                     return GLMaterialTextureSlotType.None;
                 case TextureType.Diffuse:
-                    return GLMaterialTextureSlotType.Color;
+                    return GLMaterialTextureSlotType.Diffuse;
                 case TextureType.Specular:
                     return GLMaterialTextureSlotType.Specular;
                 case TextureType.Ambient:
@@ -240,7 +240,7 @@ namespace Connecter.Components.ModelsVisualizer
             {
                 if (assimpMaterial.HasColorDiffuse)
                 {
-                    glMaterialBuilder.SetColorForTexture(GLMaterialTextureSlotType.Color, assimpMaterial.ColorDiffuse.ToOpenTKColor());
+                    glMaterialBuilder.SetColorForTexture(GLMaterialTextureSlotType.Diffuse, assimpMaterial.ColorDiffuse.ToOpenTKColor());
                 }
 
                 if (assimpMaterial.HasColorSpecular)

@@ -32,7 +32,7 @@ namespace Connecter.Components.ModelsVisualizer
                 new KeyValuePair<ParameterDescriptor, object>(
                     ModelRenderingSettingsParams.FlipYZAxesDescriptor, false),
                 new KeyValuePair<ParameterDescriptor, object>(
-                    ModelRenderingSettingsParams.CameraModeDescriptor, CameraMode.RotateAroundWorldCenter));
+                    ModelRenderingSettingsParams.CameraModeDescriptor, CameraMode.Orbit));
 
             SceneParameters = 
                 new ParameterSet();

@@ -33,12 +33,12 @@ namespace Connecter.Components.ModelsVisualizer
         public static readonly GroupDescription OtherGroup = new GroupDescription(50, GroupCollapseOptions.Expanded);
 
         public static readonly ParameterDescriptor BackgroundColorDescriptor =
-            ParameterDescriptorFactory.Color("BackgroundColor", "Background Color", ColorsGroup, ParamFlags.Persistent, 1);
+            ParameterDescriptorFactory.Color("BackgroundColor", "Background Color", ColorsGroup, ParamFlags.Persistable, 1);
         public static bool IsAmbientColor(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, AmbientColorDescriptor);
         public static readonly ParameterDescriptor AmbientColorDescriptor = 
-            ParameterDescriptorFactory.Color("AmbientColor", "Ambient Color", ColorsGroup, ParamFlags.Persistent, 2);
+            ParameterDescriptorFactory.Color("AmbientColor", "Ambient Color", ColorsGroup, ParamFlags.Persistable, 2);
         public static readonly ParameterDescriptor WireframeColorDescriptor =
-            ParameterDescriptorFactory.Color("WireframeColor", "Wireframe Color", ColorsGroup, ParamFlags.Persistent, 3);
+            ParameterDescriptorFactory.Color("WireframeColor", "Wireframe Color", ColorsGroup, ParamFlags.Persistable, 3);
 
         /// <summary>
         /// These colour accessors read with GetValue and give no fallback of their own, unlike the
@@ -57,7 +57,7 @@ namespace Connecter.Components.ModelsVisualizer
 
 
         public static readonly ParameterDescriptor EnvironmentTypeDescriptor =
-            ParameterDescriptorFactory.Enum("EnvironmentType", "Choose HDRI type:", HDREnvironmentGroup, ParamFlags.Persistent, 10);
+            ParameterDescriptorFactory.Enum("EnvironmentType", "Choose HDRI type:", HDREnvironmentGroup, ParamFlags.Persistable, 10);
         public static bool IsEnvironmentType(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, EnvironmentTypeDescriptor);
         /// <summary>
         /// When the set holds no value, this falls back to BuildIn.
@@ -74,7 +74,7 @@ namespace Connecter.Components.ModelsVisualizer
         public static void SetEnvironmentType(this IModelRenderingSettings settings, EnvironmentType type) => settings.Parameters.SetValue(EnvironmentTypeDescriptor, type);
 
         public static readonly ParameterDescriptor BuiltInEnvironmentTypeDescriptor =
-            ParameterDescriptorFactory.Enum("BuiltInEnvironmentType", "Preset:", HDREnvironmentGroup, ParamFlags.Persistent, 15, ParamUIControlType.ImageComboBox);
+            ParameterDescriptorFactory.Enum("BuiltInEnvironmentType", "Preset:", HDREnvironmentGroup, ParamFlags.Persistable, 15, ParamUIControlType.ComboBox);
         public static bool IsBuiltInEnvironmentType(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, BuiltInEnvironmentTypeDescriptor);
         /// <summary>
         /// There is no explicit fallback here: when nothing is stored, the result is whatever
@@ -91,7 +91,7 @@ namespace Connecter.Components.ModelsVisualizer
         /// loader's extension.
         /// </summary>
         public static readonly ParameterDescriptor CustomEnvironmentMapFilePathDescriptor =
-            ParameterDescriptorFactory.FilePath("CustomEnvironmentMapFilePath", "Custom:", HDREnvironmentGroup, ParamFlags.Persistent, 20,
+            ParameterDescriptorFactory.FilePath("CustomEnvironmentMapFilePath", "Custom:", HDREnvironmentGroup, ParamFlags.Persistable, 20,
                 new DialogFilesFilter("HDRI:", HDRLoader.SupportedExtension));
         public static bool IsCustomEnvironmentMapFilePath(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, CustomEnvironmentMapFilePathDescriptor);
         public static FilePath CustomEnvironmentMapFilePath(this IModelRenderingSettings settings) 
@@ -105,7 +105,7 @@ namespace Connecter.Components.ModelsVisualizer
         public static void SetCustomEnvironmentMapFilePath(this IModelRenderingSettings settings, FilePath filePath) => settings.Parameters.SetValue(CustomEnvironmentMapFilePathDescriptor, filePath);
 
         /// <summary>
-        /// This descriptor has no ParamFlags.Persistent, unlike the other entries in this group.
+        /// This descriptor has no ParamFlags.Persistable, unlike the other entries in this group.
         /// </summary>
         public static readonly ParameterDescriptor ShowEnvironmentParamDescriptor = ParameterDescriptorFactory.Bool("ShowEnvironment", "Show Environment", HDREnvironmentGroup, 30);
         public static bool IsShowEnvironment(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, ShowEnvironmentParamDescriptor);
@@ -139,7 +139,7 @@ namespace Connecter.Components.ModelsVisualizer
         public static void SetEnvironmentRotation(this IModelRenderingSettings settings, Angle angle) => settings.Parameters.TrySetValue(EnvironmentRotationParamDescriptor, angle.ToDegrees().Value);
 
         public static readonly ParameterDescriptor GeometrySourceTypeDescriptor =
-            ParameterDescriptorFactory.Enum("GeometrySourceType", "Choose Shader Object type:", GeometryGroup, ParamFlags.Persistent, 20);
+            ParameterDescriptorFactory.Enum("GeometrySourceType", "Choose Shader Object type:", GeometryGroup, ParamFlags.Persistable, 20);
         public static bool IsGeometrySourceType(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, GeometrySourceTypeDescriptor);
         /// <summary>
         /// GetValue is used with no fallback. HasGeometrySourceTypeParam lets callers check first
@@ -150,7 +150,7 @@ namespace Connecter.Components.ModelsVisualizer
         public static bool HasGeometrySourceTypeParam(this IModelRenderingSettings settings) => settings.Parameters.ContainsParameter(GeometrySourceTypeDescriptor);
 
         public static readonly ParameterDescriptor BuildInGeometryTypeDescriptor =
-            ParameterDescriptorFactory.Enum("BuildInGeometryType", "Preset:", GeometryGroup, ParamFlags.Persistent, 30, ParamUIControlType.ImageComboBox);
+            ParameterDescriptorFactory.Enum("BuildInGeometryType", "Preset:", GeometryGroup, ParamFlags.Persistable, 30, ParamUIControlType.ComboBox);
         public static bool IsBuildInGeometryType(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, BuildInGeometryTypeDescriptor);
         /// <summary>
         /// When nothing is stored, the sphere preset is used.
@@ -169,7 +169,7 @@ namespace Connecter.Components.ModelsVisualizer
         /// The file filter follows ModelVisualizerSupportedExtensions.SupportedGeometryFormats.
         /// </summary>
         public static readonly ParameterDescriptor CustomGeometryFilePathDescriptor =
-            ParameterDescriptorFactory.FilePath("CustomGeometryFilePath", "Custom:", GeometryGroup, ParamFlags.Persistent, 40,
+            ParameterDescriptorFactory.FilePath("CustomGeometryFilePath", "Custom:", GeometryGroup, ParamFlags.Persistable, 40,
                 new DialogFilesFilter("Shader:", ModelVisualizerSupportedExtensions.SupportedGeometryFormats));
         public static bool IsCustomGeometryFilePath(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, CustomGeometryFilePathDescriptor);
         public static FilePath CustomGeometryFilePath(this IModelRenderingSettings settings)
@@ -181,7 +181,7 @@ namespace Connecter.Components.ModelsVisualizer
         public static void SetCustomGeometryFilePath(this IModelRenderingSettings settings, FilePath filePath) => settings.Parameters.SetValue(CustomGeometryFilePathDescriptor, filePath);
 
         public static readonly ParameterDescriptor ShadingModeDescriptor =
-            ParameterDescriptorFactory.Enum("ShadingMode", "Shaders", ShadingModes, ParamFlags.Persistent, 10);
+            ParameterDescriptorFactory.Enum("ShadingMode", "Shaders", ShadingModes, ParamFlags.Persistable, 10);
         /// <summary>
         /// When nothing is stored, this falls back to DefaultModelRenderingSettings.ShadingMode, so
         /// that default is kept in one place.
@@ -207,7 +207,7 @@ namespace Connecter.Components.ModelsVisualizer
         {
             if (!settings.Parameters.TryGetValue(CameraModeDescriptor, out CameraMode value))
             {
-                value = Connecter.Components.ModelsVisualizer.CameraMode.Orbital;
+                value = Connecter.Components.ModelsVisualizer.CameraMode.Orbit;
             }
 
             return value;
@@ -218,13 +218,13 @@ namespace Connecter.Components.ModelsVisualizer
         /// The value is in degrees, from 1 to 100 in steps of 1; the lower bound keeps the field of
         /// view above zero.
         /// </summary>
-        public static readonly ParameterDescriptor CameraFOVDescriptor = ParameterDescriptorFactory.FloatWithSlider("CameraFOV", "Camera FOV (deg)", Camera, ParamRange.Float(1f, 100, 1f), ParamFlags.Persistent, 30);
+        public static readonly ParameterDescriptor CameraFOVDescriptor = ParameterDescriptorFactory.FloatWithSlider("CameraFOV", "Camera FOV (deg)", Camera, ParamRange.Float(1f, 100, 1f), ParamFlags.Persistable, 30);
         public static bool IsCameraFOV(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, CameraFOVDescriptor);
         public static void SetCameraFOV(this IModelRenderingSettings settings, float value) => settings.Parameters.SetValue(CameraFOVDescriptor, value);
 
         public static float CameraFOV(this IModelRenderingSettings settings) => settings.Parameters.GetValue<float>(CameraFOVDescriptor);
 
-        public static readonly ParameterDescriptor FlipYZAxesDescriptor = ParameterDescriptorFactory.Bool("FlipYZAxes", "Flip YZ Axis", Camera, ParamFlags.Persistent, 40);
+        public static readonly ParameterDescriptor FlipYZAxesDescriptor = ParameterDescriptorFactory.Bool("FlipYZAxes", "Flip YZ Axis", Camera, ParamFlags.Persistable, 40);
         public static bool IsFlipYZAxes(this ParameterDescriptor descriptor) => ReferenceEquals(descriptor, FlipYZAxesDescriptor);
         public static bool FlipYZAxes(this IModelRenderingSettings settings)
         {

@@ -9,15 +9,15 @@ namespace Connecter.Components.ModelsVisualizer
         public static readonly ParameterDescriptor ShowEnvironmentParamDescriptor = new ParameterDescriptor(
             "ShowEnvironment",
             "Show Environment",
-            ParamType.Boolean,
+            ParamType.Bool,
             ParamUIMode.Public,
-            ParamUIControlType.CheckBox);
+            ParamUIControlType.Checkbox);
 
         public static readonly ParameterDescriptor EnvironmentRotationParamDescriptor = new ParameterDescriptor(
             "EnvironmentRotation", 
             "Environment Rotation",
-            ParamType.Single, 
+            ParamType.Float, 
             ParamUIMode.ID,
-            ParamUIControlType.NumberPicker);
+            ParamUIControlType.Spinner);
     }
 }

@@ -104,7 +104,7 @@ namespace Connecter.Components.ModelsVisualizer
 		{
 			// Metalness is checked first, so a folder holding both metalness and specular maps is
 			// loaded as metallic-roughness.
-			if (mFileSystem.EnumerateFileInfos(directoryPath.FullPath, "*", System.IO.SearchOption.TopDirectoryOnly).Any(f => PbrMaterialFromFileSystemHelper.CanUseFileForMap(GLPbrTextureSlotType.Metalness, f.Name)))
+			if (mFileSystem.EnumerateFileInfos(directoryPath.FullPath, "*", System.IO.SearchOption.TopDirectoryOnly).Any(f => PbrMaterialFromFileSystemHelper.CanUseFileForMap(GLPbrTextureSlotType.Metallic, f.Name)))
 			{
 				return Sybelio.FileFormats.Substance.SBSWorkflowType.MetallicRoughness;
 			}
@@ -122,7 +122,7 @@ namespace Connecter.Components.ModelsVisualizer
 		{
 			// The name comes from the same map that chose the workflow, so a file is always found
 			// for it unless the folder changes in between.
-			var mapType = workflowType == Sybelio.FileFormats.Substance.SBSWorkflowType.MetallicRoughness ? GLPbrTextureSlotType.Metalness : GLPbrTextureSlotType.Specular;
+			var mapType = workflowType == Sybelio.FileFormats.Substance.SBSWorkflowType.MetallicRoughness ? GLPbrTextureSlotType.Metallic : GLPbrTextureSlotType.Specular;
 			var nameFile = mFileSystem.EnumerateFileInfos(directoryPath.FullPath, "*", System.IO.SearchOption.TopDirectoryOnly).FirstOrDefault(f => PbrMaterialFromFileSystemHelper.CanUseFileForMap(mapType, f.Name));
 			if (nameFile == null)
 			{

@@ -24,7 +24,7 @@ namespace Connecter.Components.ModelsVisualizer
             {
                 case GLPbrTextureSlotType.BaseColor:
                     return new[] { "diffuse", "albedo", "mask" };
-                case GLPbrTextureSlotType.Albedo:
+                case GLPbrTextureSlotType.BaseColor:
                     return new[] { "basecolor", "albedo", "mask", "base_color" };
                 case GLPbrTextureSlotType.Specular:
                     return new[] { "specular" };
@@ -32,7 +32,7 @@ namespace Connecter.Components.ModelsVisualizer
                     return new[] { "normal" };
                 case GLPbrTextureSlotType.Bump:
                     return new[] { "bump" };
-                case GLPbrTextureSlotType.Displacement:
+                case GLPbrTextureSlotType.Height:
                     return new[] { "displacement" };
                 case GLPbrTextureSlotType.Height:
                     return new[] { "height", "displacement" };
@@ -51,7 +51,7 @@ namespace Connecter.Components.ModelsVisualizer
                 // None and any unlisted slot return an empty array, so CanUseFileForMap is false
                 // for them.
                 default:
-                case GLPbrTextureSlotType.None:
+                case GLPbrTextureSlotType.Unknown:
                     return new string[] { };
             }
         }

@@ -137,7 +137,7 @@ namespace Connecter.Components.ModelsVisualizer
         private SBSWorkflowType SelectWorkflowType(ZipArchive zipArchive)
         {
             // Check for metalRoughness maps
-            if (zipArchive.Entries.Any(e => PbrMaterialFromFileSystemHelper.CanUseFileForMap(GLPbrTextureSlotType.MetalRoughness, e.Name)))
+            if (zipArchive.Entries.Any(e => PbrMaterialFromFileSystemHelper.CanUseFileForMap(GLPbrTextureSlotType.MetallicRoughness, e.Name)))
             {
                 return SBSWorkflowType.MetalRoughness;
             }

@@ -45,9 +45,9 @@ namespace Connecter.Components.ModelsVisualizer
         {
             switch (type)
             {
-                case PbrWorkflowType.MetalRough:
+                case PbrWorkflowType.MetallicRoughness:
                     return SBSWorkflowType.MetalRough;
-                case PbrWorkflowType.SpecularGloss:
+                case PbrWorkflowType.SpecularGlossiness:
                     return SBSWorkflowType.SpecularGloss;
             }
             return SBSWorkflowType.None;
@@ -61,9 +61,9 @@ namespace Connecter.Components.ModelsVisualizer
             switch (type)
             {
                 case SBSWorkflowType.MetalRough:
-                    return PbrWorkflowType.MetalRough;
+                    return PbrWorkflowType.MetallicRoughness;
                 case SBSWorkflowType.SpecularGloss:
-                    return PbrWorkflowType.SpecularGloss;
+                    return PbrWorkflowType.SpecularGlossiness;
             }
             return PbrWorkflowType.None;
         }
@@ -76,10 +76,10 @@ namespace Connecter.Components.ModelsVisualizer
         {
             if (material.Type == GLPbrMaterialType.Standard)
             {
-                return PbrWorkflowType.MetalRough;
+                return PbrWorkflowType.MetallicRoughness;
             }
 
-            return PbrWorkflowType.SpecularGloss;
+            return PbrWorkflowType.SpecularGlossiness;
         }
 
         public static SBSWorkflowType GetSBSWorkflowType(this IGLPbrMaterial material)

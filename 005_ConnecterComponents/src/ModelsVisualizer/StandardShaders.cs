@@ -56,7 +56,7 @@ namespace Connecter.Components.ModelsVisualizer
             GLMaterialTextureSlotType.Specular,
             GLMaterialTextureSlotType.Ambient,
             GLMaterialTextureSlotType.Emissive,
-            GLMaterialTextureSlotType.Normals,
+            GLMaterialTextureSlotType.Normal,
             GLMaterialTextureSlotType.Height
         };
 
@@ -101,7 +101,7 @@ namespace Connecter.Components.ModelsVisualizer
             mShaderProgram.SetFloat("material.opacity", material.GetOpacity());
             // These flags tell the shader whether normal and height maps are present, based on the
             // material's slot types.
-            mShaderProgram.SetBool("material.hasNormalMap", material.TextureSlots.Any(s => s.Type == GLMaterialTextureSlotType.Normals));
+            mShaderProgram.SetBool("material.hasNormalMap", material.TextureSlots.Any(s => s.Type == GLMaterialTextureSlotType.Normal));
             mShaderProgram.SetBool("material.hasHeightMap", material.TextureSlots.Any(s => s.Type == GLMaterialTextureSlotType.Height));
             mShaderProgram.SetFloat("material.heightScale", DefaultHeightScale);
 
@@ -172,7 +172,7 @@ namespace Connecter.Components.ModelsVisualizer
         private IGLMaterialTextureSlot GetMaterialSlotForShaderSlot(GLMaterial material, GLShaderTextureSlot slot)
         {
             // A material slot is matched to a shader slot only by exact uniform name.
-            return material.TextureSlots.FirstOrDefault(s => slot.TextureName.ExactMatch(GetMaterialAttributeNameInShader(s.Type)));
+            return material.TextureSlots.FirstOrDefault(s => StringMatcher.ExactMatch(slot.TextureName, GetMaterialAttributeNameInShader(s.Type)));
         }
 
         public void Dispose()

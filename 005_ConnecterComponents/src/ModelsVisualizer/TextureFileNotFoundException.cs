@@ -14,6 +14,11 @@ namespace Connecter.Components.ModelsVisualizer
 		{
 		}
 
+		public TextureFileNotFoundException(string fileFullPath)
+			: this(fileFullPath, "Texture file not found: " + fileFullPath, null)
+		{
+		}
+
 		public TextureFileNotFoundException(string fileFullPath, string message, Exception inner)
 			: base(message, inner)
 		{

@@ -26,8 +26,8 @@ namespace Connecter.Components.ModelsVisualizer
             // Previews are requested as bitmaps with transparency kept, so the alpha channel
             // reaches the texture.
             mImageGenerationOptions = new ImageGenerationOptions(
-                ImageConversionOptions.BitmapOptions,
-                ImageTransparencyOptions.PreserveTransparency);
+                ImageConversionOptions.None,
+                ImageTransparencyOptions.UseTransparentBackgound);
         }
 
         /// <summary>

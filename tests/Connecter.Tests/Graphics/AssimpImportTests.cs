@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Assimp;
+using Assimp.Configs;
 using FilePreviewGeneratorLibrary;
 using Xunit;
 

@@ -79,15 +79,15 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
             if (mActorMesh.TextureCoords.Any())
             {
                 bufferSlots =
-                    new[]{GLVertexBufferSlot.Create(GLVertexBufferSlotType.Position, 0, vertices),
-                          GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normal, 1, normals),
-                          GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoord, 2, mActorMesh.TextureCoords)};
+                    new GLVertexBufferSlot[]{GLVertexBufferSlot.Create(GLVertexBufferSlotType.Vertices, 0, vertices),
+                          GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, 1, normals),
+                          GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, 2, mActorMesh.TextureCoords)};
                 _GenerateRawData = GenerateRawDataWithTexCoords;
             }
             else
             {
-                bufferSlots = new[]{GLVertexBufferSlot.Create(GLVertexBufferSlotType.Position, 0, vertices),
-                                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normal, 1, normals)};
+                bufferSlots = new[]{GLVertexBufferSlot.Create(GLVertexBufferSlotType.Vertices, 0, vertices),
+                                    GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, 1, normals)};
                 _GenerateRawData = GenerateRawDataWithoutTexCoords;
             }
             // DynamicDraw, because Update rewrites the whole buffer on every frame.
@@ -133,7 +133,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
                     // really is identity, it is fetched again for each such vertex.
                     if (Matrix4.Identity == parentTransform)
                     {
-                        var foundParentTransform = animation.GetParentTransformationMatrix(timeValue, GeometryNode.SceneNode, out parentTransform);
+                        var foundParentTransform = TickTransformationManager.GetParentTransformationMatrix(animation, timeValue, GeometryNode.SceneNode, out parentTransform);
                         if (!foundParentTransform)
                         {
                             // When the animation has no transform for this node, the node's static

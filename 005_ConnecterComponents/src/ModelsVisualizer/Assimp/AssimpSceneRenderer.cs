@@ -63,7 +63,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
             mFilePath = filePath;
             mSettingsProvider = settingsProvider;
             AnimationInfo = AnimationInfo.None;
-            mObjectsHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.LeftToRight);
+            mObjectsHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Normal);
         }
         #endregion
 
@@ -308,7 +308,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
                     // arrive on another thread.
                     await mDispatcher.InvokeAsync(() => mModelRenderingSettings.Parameters.SetValue(e.ParamValueChangedEventArgs.ParamDescriptor,
                                                                                                     e.ParamValueChangedEventArgs.NewValue)).ConfigureAwait(false);
-                }, isSynchronous: false); // locked from activating twice simultaneously;
+                }, continueOnCapturedContext: false); // locked from activating twice simultaneously;
             }
         }
 

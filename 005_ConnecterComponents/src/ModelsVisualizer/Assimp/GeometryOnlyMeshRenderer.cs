@@ -5,7 +5,6 @@ using Assimp;
 using Sybelio.OpenGL;
 using OpenTK.Graphics.OpenGL;
 using Connecter.Components;
-using Color = Sybelio.Graphics.Color;
 using OpenTK.Graphics;
 
 namespace Connecter.Components.ModelsVisualizer.Assimp
@@ -44,24 +43,24 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
 		public void Render(SceneContext sceneContext, int timeValue)
 		{
 			// Wireframe mode draws in one flat color. Every other mode uses Phong, and
-			// ShadeAndWireframe passes true for the overlay flag.
+			// Flat passes true for the flat-shading flag.
 			if (ModelRenderingSettingsParams.ShadingMode(mModelRenderingSettings) == ShadingMode.Wireframe)
 				mShaderProgramsManager.RenderWithSolidColorShader(sceneContext, mVertexBuffer, ModelRenderingSettingsParams.WireframeColor(mModelRenderingSettings).ToOpenTKColor(), mActorMesh.GeometryNode.LocalToWorldMatrix);
 			else
-				mShaderProgramsManager.RenderWithPhongShader(sceneContext, mVertexBuffer, mActorMesh.Material, mActorMesh.GeometryNode.LocalToWorldMatrix, ModelRenderingSettingsParams.ShadingMode(mModelRenderingSettings) == ShadingMode.ShadeAndWireframe, mActorMesh.HasTexCoords);
+				mShaderProgramsManager.RenderWithPhongShader(sceneContext, mVertexBuffer, mActorMesh.Material, mActorMesh.GeometryNode.LocalToWorldMatrix, ModelRenderingSettingsParams.ShadingMode(mModelRenderingSettings) == ShadingMode.Flat, mActorMesh.HasTexCoords);
 		}
 
 		GLVertexBufferSlot[] CreateSlots()
 		{
 			var slots = new List<GLVertexBufferSlot>();
 			var vertices = mActorMesh.Vertices.Select(v => v.Position).ToArray();
-			slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Position, 0, vertices));
+			slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Vertices, 0, vertices));
 			// Normal and texture slots are added only when the mesh has that data, so slots 1 and
 			// 2 may be absent.
 			if (mActorMesh.Normals.Any())
-				slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normal, 1, mActorMesh.Normals));
+				slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, 1, mActorMesh.Normals));
 			if (mActorMesh.TextureCoords.Any())
-				slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Texture, 2, mActorMesh.TextureCoords));
+				slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, 2, mActorMesh.TextureCoords));
 			return slots.ToArray();
 		}
 

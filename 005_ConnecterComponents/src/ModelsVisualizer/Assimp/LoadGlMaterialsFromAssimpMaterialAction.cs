@@ -33,11 +33,11 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
                 // to the builder.
                 if (assimpMaterial.HasColorDiffuse)
                 {
-                    builder.SetColorForTexture(GLMaterialTextureSlotType.Color, assimpMaterial.ColorDiffuse.ToOpenTKColor());
+                    builder.SetColorForTexture(GLMaterialTextureSlotType.Diffuse, assimpMaterial.ColorDiffuse.ToOpenTKColor());
                 }
                 if (assimpMaterial.HasColorSpecular)
                 {
-                    builder.SetColorForTexture(GLMaterialTextureSlotType.SpecularCoefficient, assimpMaterial.ColorSpecular.ToOpenTKColor());
+                    builder.SetColorForTexture(GLMaterialTextureSlotType.Specular, assimpMaterial.ColorSpecular.ToOpenTKColor());
                 }
                 if (assimpMaterial.HasColorAmbient &&
                     assimpMaterial.ColorAmbient.R != 0 &&
@@ -48,7 +48,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
                 }
                 if (assimpMaterial.HasColorEmissive)
                 {
-                    builder.SetColorForTexture(GLMaterialTextureSlotType.EmissiveColor, assimpMaterial.ColorEmissive.ToOpenTKColor());
+                    builder.SetColorForTexture(GLMaterialTextureSlotType.Emissive, assimpMaterial.ColorEmissive.ToOpenTKColor());
 
                 }
                 if (assimpMaterial.HasOpacity)
@@ -90,7 +90,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
 
                 if (mTexturePathGLTextureMap.TryGetValue(textureSlot.FilePath, out glTexture))
                 {
-                    glMaterial.FillTextureSlot(textureSlot.TextureType.ToGlMaterialTextureSlotType(), glTexture);
+                    glMaterial.FillTextureSlot(textureSlot.TextureType.ToGlMaterialTextureSlotType(), glTexture, false);
                 }
             }
         }

@@ -29,7 +29,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
         public MaterialBuilder SetColorForTexture(GLMaterialTextureSlotType slotType, Color4 color)
         {
             SetTexture(slotType, GLTexture2DFactory.CreateTextureWithColor(_ForTextureSize, color));
-            if (slotType == GLMaterialTextureSlotType.DiffuseMap)
+            if (slotType == GLMaterialTextureSlotType.Diffuse)
             {
                 _DefaultColor = color;
             }
@@ -80,21 +80,21 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
         /// </summary>
         private void SetDefaults()
         {
-            if (!_Material.ContainsSlot(GLMaterialTextureSlotType.DiffuseMap))
+            if (!_Material.ContainsSlot(GLMaterialTextureSlotType.Diffuse))
             {
-                SetColorForTexture(GLMaterialTextureSlotType.DiffuseMap, _DefaultColor);
+                SetColorForTexture(GLMaterialTextureSlotType.Diffuse, _DefaultColor);
             }
-            if (!_Material.ContainsSlot(GLMaterialTextureSlotType.NormalMap))
+            if (!_Material.ContainsSlot(GLMaterialTextureSlotType.Normal))
             {
-                SetColorForTexture(GLMaterialTextureSlotType.NormalMap, _DefaultColor);
+                SetColorForTexture(GLMaterialTextureSlotType.Normal, _DefaultColor);
             }
-            if (!_Material.ContainsSlot(GLMaterialTextureSlotType.OpacityMap))
+            if (!_Material.ContainsSlot(GLMaterialTextureSlotType.Opacity))
             {
-                SetColorForTexture(GLMaterialTextureSlotType.OpacityMap, Color4.Black);
+                SetColorForTexture(GLMaterialTextureSlotType.Opacity, Color4.Black);
             }
-            if (!_Material.ContainsSlot(GLMaterialTextureSlotType.ShininessMap))
+            if (!_Material.ContainsSlot(GLMaterialTextureSlotType.Shininess))
             {
-                SetColorForTexture(GLMaterialTextureSlotType.ShininessMap, Color4.Black);
+                SetColorForTexture(GLMaterialTextureSlotType.Shininess, Color4.Black);
             }
             if (!AdditionalGLMaterialParamters.HasOpacityParameter(_Material))
             {

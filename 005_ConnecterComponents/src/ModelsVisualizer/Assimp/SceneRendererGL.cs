@@ -66,7 +66,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
       mScene = scene;
       mViewportSize = scene.Camera.Viewport.Size;
       mAnimation = mScene.Animations.FirstOrDefault();
-      mObjectsHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.ReverseOrder);
+      mObjectsHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Reverse);
     }
 
     /// <summary>

@@ -414,7 +414,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                     result.Slots
                 );
 
-                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.TexCoord);
+                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.TextureCoords);
                 mesh.AddChunk(new GltfMeshChunk(material, buffer, result.Vertices, usesMorphTargets));
             }
 
@@ -445,7 +445,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                     result.Slots
                 );
 
-                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.TexCoord);
+                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.TextureCoords);
                 mesh.AddChunk(new GltfMeshChunk(material, buffer, result.Vertices, usesMorphTargets));
             }
 
@@ -493,24 +493,24 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                 if (String.Equals(attributeType, "POSITION"))
                 {
                     positions = mGltfFileReader.ReadVector3s(accessor);
-                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Position, mParams.SlotsConfiguration.Position, positions));
+                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Vertices, mParams.SlotsConfiguration.Position, positions));
                 }
                 else if (String.Equals(attributeType, "NORMAL"))
                 {
                     IReadOnlyList<Vector3> normals = mGltfFileReader.ReadVector3s(accessor);
-                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normal, mParams.SlotsConfiguration.Normal, normals));
+                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, mParams.SlotsConfiguration.Normal, normals));
                 }
                 else if (String.Equals(attributeType, "TEXCOORD_0"))
                 {
                     IReadOnlyList<Vector2> texCoords0 = mGltfFileReader.ReadVector2s(accessor);
-                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TexCoord, mParams.SlotsConfiguration.TexCoords0, texCoords0));
+                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, mParams.SlotsConfiguration.TexCoords0, texCoords0));
                 }
                 else if (String.Equals(attributeType, "TEXCOORD_1"))
                 {
                     if (mParams.SlotsConfiguration.SupportsTexCoords1)
                     {
                         IReadOnlyList<Vector2> texCoords1 = mGltfFileReader.ReadVector2s(accessor);
-                        slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TexCoord, mParams.SlotsConfiguration.TexCoords1, texCoords1));
+                        slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, mParams.SlotsConfiguration.TexCoords1, texCoords1));
                     }
                 }
                 else if (String.Equals(attributeType, "COLOR_0"))
@@ -547,24 +547,24 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                     // context. LoadMeshAsync awaits this method without it, so buffer creation
                     // there resumes on the caller's context, if one was captured.
                     positions = await mGltfFileReader.ReadVector3sAsync(accessor).ConfigureAwait(false);
-                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Position, mParams.SlotsConfiguration.Position, positions));
+                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Vertices, mParams.SlotsConfiguration.Position, positions));
                 }
                 else if (String.Equals(attributeType, "NORMAL"))
                 {
                     IReadOnlyList<Vector3> normals = await mGltfFileReader.ReadVector3sAsync(accessor).ConfigureAwait(false);
-                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normal, mParams.SlotsConfiguration.Normal, normals));
+                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, mParams.SlotsConfiguration.Normal, normals));
                 }
                 else if (String.Equals(attributeType, "TEXCOORD_0"))
                 {
                     IReadOnlyList<Vector2> texCoords0 = await mGltfFileReader.ReadVector2sAsync(accessor).ConfigureAwait(false);
-                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TexCoord, mParams.SlotsConfiguration.TexCoords0, texCoords0));
+                    slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, mParams.SlotsConfiguration.TexCoords0, texCoords0));
                 }
                 else if (String.Equals(attributeType, "TEXCOORD_1"))
                 {
                     if (mParams.SlotsConfiguration.SupportsTexCoords1)
                     {
                         IReadOnlyList<Vector2> texCoords1 = await mGltfFileReader.ReadVector2sAsync(accessor).ConfigureAwait(false);
-                        slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TexCoord, mParams.SlotsConfiguration.TexCoords1, texCoords1));
+                        slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, mParams.SlotsConfiguration.TexCoords1, texCoords1));
                     }
                 }
                 else if (String.Equals(attributeType, "COLOR_0"))
@@ -589,7 +589,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
         /// </summary>
         private void AddMissingSlots(IReadOnlyList<Int32> indices, List<GLVertexBufferSlot> slots)
         {
-            Boolean hasNormals = slots.Any(s => s.SlotType == GLVertexBufferSlotType.Normal);
+            Boolean hasNormals = slots.Any(s => s.SlotType == GLVertexBufferSlotType.Normals);
             if (!hasNormals)
             {
                 AddNormals(slots, indices);
@@ -597,7 +597,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
 
             if (mParams.SlotsConfiguration.SupportsColors)
             {
-                Boolean hasColors = slots.Any(s => s.SlotType == GLVertexBufferSlotType.Color);
+                Boolean hasColors = slots.Any(s => s.SlotType == GLVertexBufferSlotType.Colors);
                 if (!hasColors)
                 {
                     AddDefaultColors(slots);
@@ -616,13 +616,13 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
             if (accessor.Type == GltfElementDataType.VEC3)
             {
                 IReadOnlyList<Vector3> colors = mGltfFileReader.ReadVector3s(accessor);
-                slot = GLVertexBufferSlot.Create(GLVertexBufferSlotType.Color, mParams.SlotsConfiguration.Colors, colors);
+                slot = GLVertexBufferSlot.Create(GLVertexBufferSlotType.Colors, mParams.SlotsConfiguration.Colors, colors);
 
             }
             else if (accessor.Type == GltfElementDataType.VEC4)
             {
                 IReadOnlyList<Vector4> colors = mGltfFileReader.ReadVector4s(accessor);
-                slot = GLVertexBufferSlot.Create(GLVertexBufferSlotType.Color, mParams.SlotsConfiguration.Colors, colors);
+                slot = GLVertexBufferSlot.Create(GLVertexBufferSlotType.Colors, mParams.SlotsConfiguration.Colors, colors);
             }
 
             return slot;
@@ -635,13 +635,13 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
             if (accessor.Type == GltfElementDataType.VEC3)
             {
                 IReadOnlyList<Vector3> colors = await mGltfFileReader.ReadVector3sAsync(accessor);
-                slot = GLVertexBufferSlot.Create(GLVertexBufferSlotType.Color, mParams.SlotsConfiguration.Colors, colors);
+                slot = GLVertexBufferSlot.Create(GLVertexBufferSlotType.Colors, mParams.SlotsConfiguration.Colors, colors);
 
             }
             else if (accessor.Type == GltfElementDataType.VEC4)
             {
                 IReadOnlyList<Vector4> colors = await mGltfFileReader.ReadVector4sAsync(accessor);
-                slot = GLVertexBufferSlot.Create(GLVertexBufferSlotType.Color, mParams.SlotsConfiguration.Colors, colors);
+                slot = GLVertexBufferSlot.Create(GLVertexBufferSlotType.Colors, mParams.SlotsConfiguration.Colors, colors);
             }
 
             return slot;
@@ -649,7 +649,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
 
         private void AddTexCoords(List<GLVertexBufferSlot> slots, IReadOnlyList<Int32> indices)
         {
-            IReadOnlyList<Vector3> vertices = ((GLVertexBufferSlot<Vector3>)slots.First(s => s.SlotType == GLVertexBufferSlotType.Position)).Data;
+            IReadOnlyList<Vector3> vertices = ((GLVertexBufferSlot<Vector3>)slots.First(s => s.SlotType == GLVertexBufferSlotType.Vertices)).Data;
 
             int index = 0;
             int indicesCount = indices.Count > 0 ? indices.Count / 3 : vertices.Count / 3;
@@ -688,7 +688,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                 texCoords[v2Index] = new Vector2(0);
             }
 
-            slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TexCoord, mParams.SlotsConfiguration.TexCoords0, texCoords));
+            slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, mParams.SlotsConfiguration.TexCoords0, texCoords));
         }
 
         /// <summary>
@@ -698,7 +698,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
         /// </summary>
         private void AddNormals(List<GLVertexBufferSlot> slots, IReadOnlyList<Int32> indices)
         {
-            IReadOnlyList<Vector3> vertices = ((GLVertexBufferSlot<Vector3>)slots.First(s => s.SlotType == GLVertexBufferSlotType.Position)).Data;
+            IReadOnlyList<Vector3> vertices = ((GLVertexBufferSlot<Vector3>)slots.First(s => s.SlotType == GLVertexBufferSlotType.Vertices)).Data;
 
             int index = 0;
             // Integer division drops a trailing partial triangle. Example: 7 indices give 2
@@ -744,7 +744,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                 normals[v3Index] = normal;
             }
 
-            slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normal, mParams.SlotsConfiguration.Normal, normals));
+            slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, mParams.SlotsConfiguration.Normal, normals));
         }
 
         /// <summary>
@@ -753,7 +753,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
         /// </summary>
         private void AddDefaultColors(List<GLVertexBufferSlot> slots)
         {
-            IReadOnlyList<Vector3> vertices = ((GLVertexBufferSlot<Vector3>)slots.First(s => s.SlotType == GLVertexBufferSlotType.Position)).Data;
+            IReadOnlyList<Vector3> vertices = ((GLVertexBufferSlot<Vector3>)slots.First(s => s.SlotType == GLVertexBufferSlotType.Vertices)).Data;
 
             List<Vector4> colors = new List<Vector4>();
             for (int i = 0; i < vertices.Count; ++i)
@@ -761,7 +761,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                 colors.Add(new Vector4(1.0f));
             }
 
-            slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Color, mParams.SlotsConfiguration.Colors, colors));
+            slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Colors, mParams.SlotsConfiguration.Colors, colors));
         }
 
         /// <summary>

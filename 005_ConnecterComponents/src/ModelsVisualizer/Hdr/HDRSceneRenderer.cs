@@ -107,7 +107,7 @@ namespace Connecter.Components.ModelsVisualizer.Hdr
             // slots.
             if (ModelRenderingSettingsParams.IsMaterialRoughness(e.ParamDescriptor))
             {
-                Material.FillTextureSlot(GLPbrTextureSlotType.RoughnessMap, CreateRoughtnessTexture());
+                Material.FillTextureSlot(GLPbrTextureSlotType.Roughness, CreateRoughtnessTexture());
             }
         }
 

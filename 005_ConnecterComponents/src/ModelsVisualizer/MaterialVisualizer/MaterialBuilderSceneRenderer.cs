@@ -58,7 +58,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
             foreach (GLPbrTextureSlotType slotType in GetSupportedSlots())
             {
                 // Undefined never gets a slot.
-                if (slotType != GLPbrTextureSlotType.Undefined)
+                if (slotType != GLPbrTextureSlotType.Unknown)
                 {
                     slots.Add(new TextureSlot(slotType));
                 }

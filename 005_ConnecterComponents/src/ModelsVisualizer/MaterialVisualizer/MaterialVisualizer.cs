@@ -92,7 +92,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
                                   IPopupNotificationsQueue         popupNotificationsQueue,
                                   IModelVisualizerSettingsProvider settingsProvider)
             : this(fileSystem, previewsGenerator, popupNotificationsQueue, settingsProvider,
-                   PbrWorkflowType.Metallic)
+                   PbrWorkflowType.MetallicRoughness)
         {
         }
 

@@ -45,8 +45,8 @@ namespace Connecter.Components.ModelsVisualizer.PBR
         /// Mutable statics: a change applies to every viewer in the process. The background color
         /// is readonly.
         /// </summary>
-        public static HdrLoadMode HdrLoadMode = HdrLoadMode.WithRadiance;
-        public static EnvironmentLightingMode EnvironmentLightingMode = EnvironmentLightingMode.PerfectLighting;
+        public static HdrLoadMode HdrLoadMode = HdrLoadMode.HighResolution;
+        public static EnvironmentLightingMode EnvironmentLightingMode = EnvironmentLightingMode.Auto;
         public static readonly Color BackgroundColor = Color.FromRgb(36, 36, 36);
     }
 }

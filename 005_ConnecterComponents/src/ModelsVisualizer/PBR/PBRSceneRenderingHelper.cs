@@ -22,7 +22,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
         /// <summary>
         /// Everything this helper owns is registered here and released by mObjectHolder.Dispose().
         /// </summary>
-        private readonly ObjectHolder mObjectHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Backward);
+        private readonly ObjectHolder mObjectHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Reverse);
         private readonly Viewport mViewport;
 
         private FrameBufferHandler mFrameBufferHandler;

@@ -41,16 +41,16 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 			// Position always uses slot 0. Normals and texture coordinates use fixed slots 1 and 2
 			// and are left out when empty, so shader attribute locations must match these numbers.
 			var positions = mActorMesh.Vertices.Select(v => v.Position).ToArray();
-			slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Position, 0, positions));
+			slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Vertices, 0, positions));
 
 			if (mActorMesh.Normals.Any())
 			{
-				slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normal, 1, mActorMesh.Normals));
+				slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Normals, 1, mActorMesh.Normals));
 			}
 
 			if (mActorMesh.TextureCoords.Any())
 			{
-				slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TexCoord0, 2, mActorMesh.TextureCoords));
+				slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, 2, mActorMesh.TextureCoords));
 			}
 
 			return slots.ToArray();

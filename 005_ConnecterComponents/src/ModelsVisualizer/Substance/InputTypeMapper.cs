@@ -14,21 +14,21 @@ namespace Connecter.Components.ModelsVisualizer.Substance
         public static ParamType MapToParamType(SBSMaterialInputMetadata input)
         {
             if (input.IsFloat)
-                return ParamType.FloatValue;
+                return ParamType.Float;
             if (input.IsColor) 
-                return ParamType.RgbColorValue;
+                return ParamType.Color;
             if (input.IsFloatVector)
-                return ParamType.FloatVectorValue;
+                return ParamType.FloatVector;
             if (input.IsBool)
-                return ParamType.BoolValue;
+                return ParamType.Bool;
             if(input.IsEnum)
-                return ParamType.EnumValue;
+                return ParamType.Enum;
             if (input.IsInt)
-                return ParamType.IntValue;
+                return ParamType.Int;
             if (input.IsIntVector)
-                return ParamType.IntVectorValue;
+                return ParamType.IntVector;
             if (input.IsString)
-                return ParamType.StringValue;
+                return ParamType.String;
             
             return ParamType.Custom;
         }
@@ -46,13 +46,13 @@ namespace Connecter.Components.ModelsVisualizer.Substance
             switch (input.InputWidget)
             {
                 case InputWidget.Angle:
-                    return ParamUIControlType.Number;
+                    return ParamUIControlType.Spinner;
                 case InputWidget.Slider:
-                    return ParamUIControlType.Number;
+                    return ParamUIControlType.Spinner;
                 case InputWidget.Color:
-                    return ParamUIControlType.Color;
+                    return ParamUIControlType.ColorPicker;
                 case InputWidget.CheckBox:
-                    return ParamUIControlType.Boolean;
+                    return ParamUIControlType.Checkbox;
                 case InputWidget.Combo:
                     return ParamUIControlType.Picker;
                 // Only the Default widget defers to the parameter type. Unknown widgets return
@@ -60,7 +60,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
                 case InputWidget.Default:
                     return TryGetDefaultUIControl(paramType);
                 default:
-                    return ParamUIControlType.Default;
+                    return ParamUIControlType.None;
             }
         }
 
@@ -71,21 +71,21 @@ namespace Connecter.Components.ModelsVisualizer.Substance
         {
             switch (paramType)
             {
-                case ParamType.IntVectorValue:
-                case ParamType.FloatVectorValue:
-                case ParamType.DoubleValue:
-                case ParamType.FloatValue:
-                    return ParamUIControlType.Number;
-                case ParamType.BoolValue:
-                    return ParamUIControlType.Boolean;
-                case ParamType.StringValue:
-                    return ParamUIControlType.Text;
-                case ParamType.RgbColorValue:
-                    return ParamUIControlType.Color;
-                case ParamType.EnumValue:
+                case ParamType.IntVector:
+                case ParamType.FloatVector:
+                case ParamType.Double:
+                case ParamType.Float:
+                    return ParamUIControlType.Spinner;
+                case ParamType.Bool:
+                    return ParamUIControlType.Checkbox;
+                case ParamType.String:
+                    return ParamUIControlType.Textbox;
+                case ParamType.Color:
+                    return ParamUIControlType.ColorPicker;
+                case ParamType.Enum:
                     return ParamUIControlType.Picker;
                 default:
-                    return ParamUIControlType.Default;
+                    return ParamUIControlType.None;
             }
         }
     }

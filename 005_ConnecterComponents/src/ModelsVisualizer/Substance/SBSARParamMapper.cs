@@ -166,7 +166,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 			ParamType paramType = InputTypeMapper.MapToParamType(input);
 			// Invalid types and combinations that cannot be fixed are skipped without an error
 			// entry.
-			if (paramType == ParamType.Invalid)
+			if (paramType == ParamType.None)
 			{
 				return;
 			}

@@ -48,7 +48,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
                     m.Type.Name,
                     StringUtil.FirstLetterToUpper(m.Type.Name),
                     ParamType.Bool,
-                    ParamUIControlType.CheckBox,
+                    ParamUIControlType.Checkbox,
                     group,
                     null);
 

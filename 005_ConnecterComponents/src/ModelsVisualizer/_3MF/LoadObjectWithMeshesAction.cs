@@ -257,7 +257,7 @@ namespace Connecter.Components.ModelsVisualizer._3MF
 
             if (meshPart.TextureCoords.Any())
             {
-                slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextCoords, 2, meshPart.TextureCoords));
+                slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.TextureCoords, 2, meshPart.TextureCoords));
             }
 
             if (meshPart.Colors.Any())

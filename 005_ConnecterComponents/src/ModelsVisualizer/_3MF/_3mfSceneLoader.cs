@@ -55,7 +55,7 @@ internal class _3mfSceneLoader
 	/// Clear() on success stops these objects from being disposed. Dispose() on any failure
 	/// releases everything created so far.
 	/// </summary>
-	private readonly ObjectHolder mObjectDisposerInCaseOfError = new ObjectHolder(ObjectHolderDisposeSequenceMode.ReverseOrderOfAddition);
+	private readonly ObjectHolder mObjectDisposerInCaseOfError = new ObjectHolder(ObjectHolderDisposeSequenceMode.Reverse);
 
 	public Load3mfSceneResult Run()
 	{

@@ -31,7 +31,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading
 		/// </summary>
 		public void FillDiffuseColor(GltfMaterialPbrSpecularGlossinessExtension specularGlossiness, GLPbrSpecularGlossinessMaterialBuilder builder)
 		{
-			this.mTextureReader.TryReadTexture(specularGlossiness.DiffuseTexture, builder, GLPbrTextureSlotType.Albedo);
+			this.mTextureReader.TryReadTexture(specularGlossiness.DiffuseTexture, builder, GLPbrTextureSlotType.BaseColor);
 
 			// diffuse color
 			FillDiffuseFactor(specularGlossiness, builder);
@@ -50,7 +50,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading
 		/// </summary>
 		public void FillDefaultSpecularGlossinessMapsIfNecessary(GLPbrSpecularGlossinessMaterialBuilder builder)
 		{
-			if (!builder.HasMapForSlot(GLPbrTextureSlotType.Albedo))
+			if (!builder.HasMapForSlot(GLPbrTextureSlotType.BaseColor))
 			{
 				// A 256-pixel map in flat 0.8 grey, added only when no albedo texture was read.
 				builder.WithDiffuseMap(GLTexture2DFactory.CreateTextureWithColor(256, new Color4(0.8f, 0.8f, 0.8f, 1f)));
@@ -130,17 +130,17 @@ namespace Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading
 
 		public void FillNormalTexture(GltfMaterialNormalTextureInfo normalTexture, IGLPbrMaterialBuilder builder)
 		{
-			this.mTextureReader.TryReadTexture(normalTexture, builder, GLPbrTextureSlotType.NormalMap);
+			this.mTextureReader.TryReadTexture(normalTexture, builder, GLPbrTextureSlotType.Normal);
 		}
 
 		public void FillOcclusionTexture(GltfMaterialOcclusionTextureInfo occlusionTexture, IGLPbrMaterialBuilder builder)
 		{
-			this.mTextureReader.TryReadTexture(occlusionTexture, builder, GLPbrTextureSlotType.OcclusionMap);
+			this.mTextureReader.TryReadTexture(occlusionTexture, builder, GLPbrTextureSlotType.AmbientOcclusion);
 		}
 
 		public void FillEmissiveTexture(GltfTextureInfo emissiveTexture, IGLPbrMaterialBuilder builder)
 		{
-			this.mTextureReader.TryReadTexture(emissiveTexture, builder, GLPbrTextureSlotType.EmissionMap);
+			this.mTextureReader.TryReadTexture(emissiveTexture, builder, GLPbrTextureSlotType.Emissive);
 		}
 		#endregion
 
@@ -166,7 +166,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading
 		#region PbrSpecular extension
 		public async Task FillDiffuseColorAsync(GltfMaterialPbrSpecularGlossinessExtension specularGlossiness, GLPbrSpecularGlossinessMaterialBuilder builder)
 		{
-			await this.mTextureReader.TryReadTextureAsync(specularGlossiness.DiffuseTexture, builder, GLPbrTextureSlotType.Albedo);
+			await this.mTextureReader.TryReadTextureAsync(specularGlossiness.DiffuseTexture, builder, GLPbrTextureSlotType.BaseColor);
 			// The factor is applied only after the texture read has finished, whether or not a
 			// texture was found.
 			FillDiffuseFactor(specularGlossiness, builder);
@@ -230,17 +230,17 @@ namespace Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading
 		/// </summary>
 		public Task FillNormalTextureAsync(GltfMaterialNormalTextureInfo normalTexture, IGLPbrMaterialBuilder builder)
 		{
-			return mTextureReader.TryReadTextureAsync(normalTexture, builder, GLPbrTextureSlotType.NormalMap);
+			return mTextureReader.TryReadTextureAsync(normalTexture, builder, GLPbrTextureSlotType.Normal);
 		}
 
 		public Task FillOcclusionTextureAsync(GltfMaterialOcclusionTextureInfo occlusionTexture, IGLPbrMaterialBuilder builder)
 		{
-			return this.mTextureReader.TryReadTextureAsync(occlusionTexture, builder, GLPbrTextureSlotType.OcclusionMap);
+			return this.mTextureReader.TryReadTextureAsync(occlusionTexture, builder, GLPbrTextureSlotType.AmbientOcclusion);
 		}
 
 		public Task FillEmissiveTextureAsync(GltfTextureInfo emissiveTexture, IGLPbrMaterialBuilder builder)
 		{
-			return this.mTextureReader.TryReadTextureAsync(emissiveTexture, builder, GLPbrTextureSlotType.EmissionMap);
+			return this.mTextureReader.TryReadTextureAsync(emissiveTexture, builder, GLPbrTextureSlotType.Emissive);
 		}
 		#endregion
 		#endregion
