@@ -13,27 +13,27 @@ namespace Connecter.Components.ModelsVisualizer
         /// A plain cast, so both enums must keep the same numeric values. A value with no match in
         /// the target enum is passed through as its number, not rejected.
         /// </summary>
-        public static GLPbrTextureSlotType ToGLPbrSlotType(this PbrTextureSlotType type)
+        public static GLPbrTextureSlotType ToGLPbrSlotType(this Connecter.PbrTextureSlotType type)
         {
             return (GLPbrTextureSlotType)type;
         }
 
-        public static IEnumerable<GLPbrTextureSlotType> ToGLPbrSlotTypes(this IEnumerable<PbrTextureSlotType> types)
+        public static IEnumerable<GLPbrTextureSlotType> ToGLPbrSlotTypes(this IEnumerable<Connecter.PbrTextureSlotType> types)
         {
             // ToArray makes the result a snapshot instead of a query that reruns on each
             // enumeration.
             return types.Select(t => t.ToGLPbrSlotType()).ToArray();
         }
 
-        public static PbrTextureSlotType ToPbrSlotType(this GLPbrTextureSlotType type)
+        public static Connecter.PbrTextureSlotType ToPbrSlotType(this GLPbrTextureSlotType type)
         {
-            return (PbrTextureSlotType)type;
+            return (Connecter.PbrTextureSlotType)type;
         }
 
         /// <summary>
         /// Same snapshot behaviour as ToGLPbrSlotTypes.
         /// </summary>
-        public static IEnumerable<PbrTextureSlotType> ToPbrSlotTypes(this IEnumerable<GLPbrTextureSlotType> types)
+        public static IEnumerable<Connecter.PbrTextureSlotType> ToPbrSlotTypes(this IEnumerable<GLPbrTextureSlotType> types)
         {
             return types.Select(t => t.ToPbrSlotType()).ToArray();
         }
@@ -41,55 +41,55 @@ namespace Connecter.Components.ModelsVisualizer
         /// <summary>
         /// Any other value, including None, maps to SBSWorkflowType.None.
         /// </summary>
-        public static SBSWorkflowType ToSBSWorkflowType(this PbrWorkflowType type)
+        public static SBSWorkflowType ToSBSWorkflowType(this Connecter.PbrWorkflowType type)
         {
             switch (type)
             {
-                case PbrWorkflowType.MetallicRoughness:
-                    return SBSWorkflowType.MetalRough;
-                case PbrWorkflowType.SpecularGlossiness:
-                    return SBSWorkflowType.SpecularGloss;
+                case Connecter.PbrWorkflowType.MetallicRoughness:
+                    return SBSWorkflowType.MetallicRoughness;
+                case Connecter.PbrWorkflowType.SpecularGlossiness:
+                    return SBSWorkflowType.SpecularGlossiness;
             }
             return SBSWorkflowType.None;
         }
 
         /// <summary>
-        /// Any other value maps to PbrWorkflowType.None.
+        /// Any other value maps to Connecter.PbrWorkflowType.None.
         /// </summary>
-        public static PbrWorkflowType ToPbrWorkflowType(this SBSWorkflowType type)
+        public static Connecter.PbrWorkflowType ToPbrWorkflowType(this SBSWorkflowType type)
         {
             switch (type)
             {
-                case SBSWorkflowType.MetalRough:
-                    return PbrWorkflowType.MetallicRoughness;
-                case SBSWorkflowType.SpecularGloss:
-                    return PbrWorkflowType.SpecularGlossiness;
+                case SBSWorkflowType.MetallicRoughness:
+                    return Connecter.PbrWorkflowType.MetallicRoughness;
+                case SBSWorkflowType.SpecularGlossiness:
+                    return Connecter.PbrWorkflowType.SpecularGlossiness;
             }
-            return PbrWorkflowType.None;
+            return Connecter.PbrWorkflowType.None;
         }
 
         /// <summary>
         /// Only Standard counts as metal/rough. Every other material type is treated as
         /// specular/gloss.
         /// </summary>
-        public static PbrWorkflowType GetPbrWorkflowType(this IGLPbrMaterial material)
+        public static Connecter.PbrWorkflowType GetPbrWorkflowType(this IGLPbrMaterial material)
         {
-            if (material.Type == GLPbrMaterialType.Standard)
+            if (material.Type == GLPbrMaterialType.MetallicRoughness)
             {
-                return PbrWorkflowType.MetallicRoughness;
+                return Connecter.PbrWorkflowType.MetallicRoughness;
             }
 
-            return PbrWorkflowType.SpecularGlossiness;
+            return Connecter.PbrWorkflowType.SpecularGlossiness;
         }
 
         public static SBSWorkflowType GetSBSWorkflowType(this IGLPbrMaterial material)
         {
-            if (material.Type == GLPbrMaterialType.Standard)
+            if (material.Type == GLPbrMaterialType.MetallicRoughness)
             {
-                return SBSWorkflowType.MetalRough;
+                return SBSWorkflowType.MetallicRoughness;
             }
 
-            return SBSWorkflowType.SpecularGloss;
+            return SBSWorkflowType.SpecularGlossiness;
         }
     }
 }

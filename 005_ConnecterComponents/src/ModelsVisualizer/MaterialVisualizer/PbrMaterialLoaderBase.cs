@@ -13,6 +13,8 @@ using sybelio.Diagnostics;
 
 namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
 {
+	using PbrTextureSlotType = Connecter.PbrTextureSlotType;
+	using PbrWorkflowType = Connecter.PbrWorkflowType;
 	/// <summary>
 	/// Base for loading one material: a subclass supplies the candidate files, and this class picks
 	/// the workflow, loads the best texture per slot, fills in defaults and builds the material.

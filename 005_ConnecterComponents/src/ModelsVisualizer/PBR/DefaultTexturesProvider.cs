@@ -11,12 +11,12 @@ namespace Connecter.Components.ModelsVisualizer.PBR
     {
         public static readonly IDefaultTextureProvider Instance = new DefaultTexturesProvider();
 
-        public static GlTexture2D GetDefaultTexture(PbrTextureSlotType slotType)
+        public static GlTexture2D GetDefaultTexture(Connecter.PbrTextureSlotType slotType)
         {
             return GLPbrMaterialDefaultTexturesProvider.GetDefaultTexture(slotType.ToGLPbrSlotType());
         }
 
-        GlTexture2D IDefaultTextureProvider.GetDefaultTexture(PbrTextureSlotType slotType)
+        GlTexture2D IDefaultTextureProvider.GetDefaultTexture(Connecter.PbrTextureSlotType slotType)
         {
             return GetDefaultTexture(slotType);
         }

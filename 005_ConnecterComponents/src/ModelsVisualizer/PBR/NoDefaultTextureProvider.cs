@@ -9,7 +9,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
     {
         public static readonly NoDefaultTextureProvider Instance = new NoDefaultTextureProvider();
 
-        public GlTexture2D GetDefaultTexture(PbrTextureSlotType slotType)
+        public GlTexture2D GetDefaultTexture(Connecter.PbrTextureSlotType slotType)
         {
             return null;
         }

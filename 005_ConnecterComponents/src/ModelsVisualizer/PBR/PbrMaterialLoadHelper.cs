@@ -3,6 +3,7 @@ using Sybelio.OpenGL.PBR;
 
 namespace Connecter.Components.ModelsVisualizer.PBR
 { 
+    using PbrWorkflowType = Connecter.PbrWorkflowType;
     class PbrMaterialLoadHelper
     {
         /// <summary>
@@ -14,11 +15,11 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             IGLPbrMaterialBuilder builder = null;
             if (workflowType == PbrWorkflowType.MetallicRoughness)
             {
-                builder = new GLPbrMetallicRoughnessMaterialBuilder();
+                builder = new GLPbrMetallicRoughnessMaterialBuilder(false);
             }
             else
             {
-                builder = new GLPbrSpecularGlossinessMaterialBuilder();
+                builder = new GLPbrSpecularGlossinessMaterialBuilder(false);
             }
             builder.WithOwnsTextures(true);
             return builder;
@@ -32,11 +33,11 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             IGLPbrMaterialBuilder builder = null;
             if (workflowType == SBSWorkflowType.MetallicRoughness)
             {
-                builder = new GLPbrMetallicRoughnessMaterialBuilder();
+                builder = new GLPbrMetallicRoughnessMaterialBuilder(false);
             }
             else
             {
-                builder = new GLPbrSpecularGlossinessMaterialBuilder();
+                builder = new GLPbrSpecularGlossinessMaterialBuilder(false);
             }
             builder.WithOwnsTextures(true);
             return builder;

@@ -59,7 +59,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             // ignored file is enough to raise the warning.
             if (ignoredFileNames.Any())
             {
-                ret.Warnings = MaterialLoadResultWarnings.IgnoredFilesExistInThePackage;
+                ret.Warnings = MaterialLoadResultWarnings.HasIgnoredFiles;
             }
             return ret;
         }
@@ -74,7 +74,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             return new PbrMaterialLoadResult(missingMaps)
             {
                 MissingMaps = missingMaps,
-                Status = PbrMaterialLoadStatus.UnsuccessfulMissingMap
+                Status = PbrMaterialLoadStatus.MissingMaps
             };
         }
 

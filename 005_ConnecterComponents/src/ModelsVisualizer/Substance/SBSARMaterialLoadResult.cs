@@ -58,7 +58,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
             return new SBSARMaterialLoadResult(missingMaps)
             {
                 MissingMaps = missingMaps,
-                Status = PbrMaterialLoadStatus.UnsuccessfulMissingMap
+                Status = PbrMaterialLoadStatus.MissingMaps
             };
         }
 
