@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Connecter.Components;
+using Connecter.Components.ModelsVisualizer;
+using Connecter.Components.ModelsVisualizer.Assimp;
+using Connecter.Components.ModelsVisualizer.MaterialVisualizer;
+using Connecter.Components.ModelsVisualizer.PBR;
+using Connecter.IO;
+using Connecter.Model;
+using OpenTK;
+using Sybelio.Graphics;
+using Xunit;
+
+namespace Connecter.Tests.Components
+{
+    /// <summary>
+    /// The model viewer's UI-free cores: a model file read into the viewer's scene (through the
+    /// native assimp library), and the choice of PBR maps from texture file names.
+    /// </summary>
+    public class ModelsVisualizerTests : IDisposable
+    {
+        // A tetrahedron 2 wide, 1 high and 0.5 deep, one triangle per face.
+        private const string TetrahedronObj = "o Tetra\nv 0 0 0\nv 2 0 0\nv 0 1 0\nv 0 0 0.5\nf 1 3 2\nf 1 2 4\nf 1 4 3\nf 2 3 4\n";
+
+        private readonly string mDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        public ModelsVisualizerTests()
+        {
+            Directory.CreateDirectory(mDirectory);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(mDirectory, true);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void LoadsAModelIntoTheSceneWithCameraFittedToItsBounds(bool fromBytes)
+        {
+            var path = Path.Combine(mDirectory, "tetra.obj");
+            File.WriteAllText(path, TetrahedronObj);
+            var source = fromBytes
+                ? AssimpSceneSource.ForBytes(File.ReadAllBytes(path), path.ToFilePath().FileExtension)
+                : AssimpSceneSource.ForFilePath(path.ToFilePath());
+
+            var loader = new AssimpSceneLoader(new sybelio.IO.FileSystem(), source, new Viewport(400, 300), AssimpSceneLoadOptions.None, CancellationToken.None);
+            loader.Run();
+
+            Assert.True(loader.HasScene);
+            var scene = loader.Scene;
+            var mesh = AllGeometryNodes(scene.RootGeometryNode).SelectMany(n => n.Meshes).Single();
+            Assert.Equal(12, mesh.Indices.Count);
+            Assert.Equal(2f, scene.BoundingBox.Width, 4);
+            Assert.Equal(0.5f, scene.BoundingBox.Depth, 4);
+
+            // Four times the largest side (2) in front of the box, looking at its centre; a model
+            // no deeper than one unit gets the near clip plane of small models.
+            var camera = scene.Camera;
+            Assert.Equal(new Vector3(1f, 0.5f, 8.5f), camera.Position);
+            Assert.Equal(0.01f, camera.ClipPlaneNear);
+            Assert.True(Vector3.Dot(camera.Direction, -Vector3.UnitZ) > 0.99f);
+        }
+
+        [Fact]
+        public void ModelThatCannotBeImportedFailsTheLoad()
+        {
+            var path = Path.Combine(mDirectory, "broken.obj");
+            File.WriteAllBytes(path, new byte[] { 0, 1, 2, 3 });
+
+            var loader = new AssimpSceneLoader(new sybelio.IO.FileSystem(), AssimpSceneSource.ForFilePath(path.ToFilePath()), new Viewport(400, 300), AssimpSceneLoadOptions.None, CancellationToken.None);
+
+            Assert.ThrowsAny<Exception>(() => loader.Run());
+            Assert.False(loader.HasScene);
+        }
+
+        [Theory]
+        [InlineData(PbrWorkflowType.MetallicRoughness, "wood_basecolor.png", "wood_roughness.png", "wood_metallic.png", "wood_normal.png")]
+        [InlineData(PbrWorkflowType.SpecularGlossiness, "brick_diffuse.jpg", "brick_specular.jpg", "brick_glossiness.jpg")]
+        [InlineData(PbrWorkflowType.MetallicRoughness, "stone_albedo.png")]
+        [InlineData(PbrWorkflowType.None, "readme.txt", "preview.jpg")]
+        public void WorkflowIsRecognizedFromTheTextureNames(PbrWorkflowType expected, params string[] fileNames)
+        {
+            var service = new PbrWorkflowService(fileNames.Select(n => PbrTextureCandidate.FromFilePath(Path.Combine(mDirectory, n).ToFilePath())));
+
+            Assert.Equal(expected, service.WorkflowType);
+        }
+
+        [Fact]
+        public void EachFileGoesToTheSlotOfItsLongestMapNameBestNamesFirst()
+        {
+            var fileNames = new[] { "cacao_albedo.png", "cacao_basecolor.png", "cacao_diffuse.png", "cacao_ao.png", "cacao_roughness.png", "notes.txt" };
+            var service = new PbrWorkflowService(fileNames.Select(n => PbrTextureCandidate.FromFilePath(Path.Combine(mDirectory, n).ToFilePath())));
+
+            var result = service.SelectCandidatesForSlots(PbrTextureSlotType.BaseColor, PbrTextureSlotType.AmbientOcclusion, PbrTextureSlotType.Metallic);
+
+            // "basecolor" outranks "albedo"; the diffuse map is the synonym's, tried last.
+            Assert.Equal(new[] { "cacao_basecolor.png", "cacao_albedo.png", "cacao_diffuse.png" },
+                result.Candidates[PbrTextureSlotType.BaseColor].Select(c => c.FileName.Value));
+            // "cacao" holds "ao", but only the file whose longest map name is "ao" is an occlusion map.
+            Assert.Equal("cacao_ao.png", result.Candidates[PbrTextureSlotType.AmbientOcclusion].Single().FileName.Value);
+            Assert.Empty(result.Candidates[PbrTextureSlotType.Metallic]);
+            Assert.Equal(new[] { "cacao_roughness.png", "notes.txt" }, result.GetIgnoredFileNames().Select(n => n.Value));
+        }
+
+        [Fact]
+        public void MaterialLoadStopsWhenNoWorkflowIsRecognized()
+        {
+            var files = new[] { "readme.txt", "preview.jpg" }.Select(n => Path.Combine(mDirectory, n).ToFilePath()).ToArray();
+            var loader = new PbrMaterialFromFilesLoader(null, NoDefaultTextureProvider.Instance,
+                new PbrMaterialFromFilesLoaderParams(files, new MaterialLoadOptions(), CancellationToken.None));
+
+            var result = loader.Load();
+
+            Assert.Equal(PbrMaterialLoadStatus.WorkflowNotRecognized, result.Status);
+            Assert.Empty(loader.LoadedTextures);
+        }
+
+        private static System.Collections.Generic.IEnumerable<GeometryNode> AllGeometryNodes(GeometryNode node)
+        {
+            return new[] { node }.Concat(node.Children.SelectMany(AllGeometryNodes));
+        }
+    }
+}
