@@ -96,6 +96,16 @@ namespace sybelio.IO
                 await asyncAction(archive).ConfigureAwait(false);
         }
 
+        /// <summary>
+        /// Synchronous form: the archive and its stream are disposed when the callback returns.
+        /// </summary>
+        public static TResult OpenZipArchiveForReading<TResult>(this IFileSystem fileSystem, FilePath filePath, Func<ZipArchive, TResult> action)
+        {
+            using (var fileStream = fileSystem.OpenFileStreamForReading(filePath))
+            using (var archive = new ZipArchive(fileStream, ZipArchiveMode.Read))
+                return action(archive);
+        }
+
         public static async Task<TResult> OpenZipArchiveForReadingAsync<TResult>(this IFileSystem fileSystem, FilePath filePath, Func<ZipArchive, Task<TResult>> asyncAction)
         {
             using (var fileStream = await fileSystem.OpenFileStreamForReadingAsync(filePath).ConfigureAwait(false))
