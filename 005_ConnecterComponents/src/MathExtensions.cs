@@ -3,7 +3,7 @@ using Assimp;
 namespace Connecter.Components
 {
     /// <summary>
-    /// Matrix helpers for Assimp's row-major matrices.
+    /// Matrix helpers for Assimp's row-major matrices, and a check of OpenTK vectors.
     /// </summary>
     internal static class MathExtensions
     {
@@ -30,6 +30,14 @@ namespace Connecter.Components
                 a.D1 * b.A2 + a.D2 * b.B2 + a.D3 * b.C2 + a.D4 * b.D2,
                 a.D1 * b.A3 + a.D2 * b.B3 + a.D3 * b.C3 + a.D4 * b.D3,
                 a.D1 * b.A4 + a.D2 * b.B4 + a.D3 * b.C4 + a.D4 * b.D4);
+        }
+
+        /// <summary>
+        /// True when any component is NaN (e.g. a direction normalized from a zero vector).
+        /// </summary>
+        public static bool HasNaNComponents(this OpenTK.Vector3 vector)
+        {
+            return float.IsNaN(vector.X) || float.IsNaN(vector.Y) || float.IsNaN(vector.Z);
         }
     }
 }

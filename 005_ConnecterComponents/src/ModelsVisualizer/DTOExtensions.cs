@@ -5,7 +5,7 @@ namespace Connecter.Components
 {
     /// <summary>
     /// Converts the OpenTK colours, vectors and matrices of the camera and light to the plain
-    /// data holders their saved states keep, and back.
+    /// data holders their saved states keep, and back; and a colour to a vector.
     /// </summary>
     internal static class DTOExtensions
     {
@@ -32,6 +32,11 @@ namespace Connecter.Components
         public static Matrix4 ToMatrix4(this Matrix4DTO dto)
         {
             return new Matrix4(ToVector4(dto.Row0), ToVector4(dto.Row1), ToVector4(dto.Row2), ToVector4(dto.Row3));
+        }
+
+        public static Vector4 ToVector4(this Color4 color)
+        {
+            return new Vector4(color.R, color.G, color.B, color.A);
         }
 
         private static Vector4DTO ToDTO(Vector4 vector)

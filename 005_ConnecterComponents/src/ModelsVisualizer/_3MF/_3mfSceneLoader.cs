@@ -110,7 +110,7 @@ internal class _3mfSceneLoader
 		{
 			// This path makes no cancellation checks of its own; only LoadModelAction receives the
 			// token.
-			return await mFileSystem.OpenZipArchiveForReadingAsync(mParams.FilePath, keepOpen: true, async (zipArchive) =>
+			return await mFileSystem.OpenZipArchiveForReadingAsync(mParams.FilePath, async (zipArchive) =>
 			{
 				var modelEntry = zipArchive.Entries.FirstOrDefault(e => e.FullName == EntryModelPath);
 				if (modelEntry == null)

@@ -132,10 +132,10 @@ namespace Connecter.Components.ModelsVisualizer._3MF
        
             
             // Render the model
-            if (RenderingSettings.ShadingMode() == ShadingMode.SmoothWireFrame)
+            if (RenderingSettings.ShadingMode() == ShadingMode.Wireframe)
             {
                 // Polygon mode persists in GL state, so it is set on every frame. Only
-                // SmoothWireFrame draws lines; every other mode fills.
+                // Wireframe draws lines; every other mode fills.
                 GL.PolygonMode(MaterialFace.FrontAndBack, PolygonMode.Line);
             }
             else
