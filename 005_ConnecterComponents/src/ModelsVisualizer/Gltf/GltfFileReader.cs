@@ -40,7 +40,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
             {
                 if (FilePath.FileExtension.IsGLTF())
                 {
-                    var buffer = mFileSystem.ReadFileBytes(FilePath);
+                    var buffer = mFileSystem.ReadFileBytes(FilePath.FullPath);
                     Result = GltfMetadataReader.Read(buffer);
                 }
                 else
@@ -200,7 +200,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
             else
             {
                 var path = GetContainedFilePath(imageMetadata.Uri);
-                return mFileSystem.OpenFileStreamForReading(path.FullPath);
+                return mFileSystem.OpenFileStreamForReading(path);
             }
         }
 
@@ -219,7 +219,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
             else
             {
                 var path = GetContainedFilePath(ProcessFilePathUri(imageMetadata.Uri));
-                return mFileSystem.OpenFileStreamForReading(path.FullPath);
+                return mFileSystem.OpenFileStreamForReading(path);
             }
         }
 

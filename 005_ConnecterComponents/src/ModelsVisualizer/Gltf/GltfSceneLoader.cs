@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 
 namespace Connecter.Components.ModelsVisualizer.Gltf
 {
+    using Boolean = System.Boolean;
     /// <summary>
     /// Builds a GltfScene from glTF metadata read through a GltfFileReader. A loader holds a mesh
     /// cache and a recursion set, so one instance should serve one load at a time.
@@ -414,7 +415,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                     result.Slots
                 );
 
-                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.TextureCoords);
+                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.Other);
                 mesh.AddChunk(new GltfMeshChunk(material, buffer, result.Vertices, usesMorphTargets));
             }
 
@@ -445,7 +446,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                     result.Slots
                 );
 
-                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.TextureCoords);
+                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.Other);
                 mesh.AddChunk(new GltfMeshChunk(material, buffer, result.Vertices, usesMorphTargets));
             }
 
@@ -467,7 +468,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                     if (String.Equals(attributeType, "POSITION"))
                     {
                         IReadOnlyList<Vector3> data = mGltfFileReader.ReadVector3s(accessor);
-                        slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.MorphTarget, targetsPositionIndex++, data));
+                        slots.Add(GLVertexBufferSlot.Create(GLVertexBufferSlotType.Other, targetsPositionIndex++, data));
                     }
                 }
             }

@@ -60,7 +60,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading
 			{
 				// The byte constructor scales each channel by 1/255, so 55 gives about 0.216 per
 				// channel with full alpha.
-				builder.WithSpecularGlossinessMap(GLTexture2DFactory.CreateTextureWithColor(256, new Color4((byte)55, (byte)55, (byte)55, (byte)255)));
+				builder.WithMap(GLPbrTextureSlotType.SpecularGlossiness, GLTexture2DFactory.CreateTextureWithColor(256, new Color4((byte)55, (byte)55, (byte)55, (byte)255)));
 			}
 		}
 		#endregion
