@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Connecter.Components;
 using Connecter.Components.ModelsVisualizer;
 using Connecter.Components.ModelsVisualizer.Assimp;
+using Connecter.Components.ModelsVisualizer.Gltf;
 using Connecter.Components.ModelsVisualizer.MaterialVisualizer;
 using Connecter.Components.ModelsVisualizer.PBR;
 using Connecter.IO;
@@ -117,6 +119,59 @@ namespace Connecter.Tests.Components
 
             Assert.Equal(PbrMaterialLoadStatus.WorkflowNotRecognized, result.Status);
             Assert.Empty(loader.LoadedTextures);
+        }
+
+        private const string GltfJson = "{\"asset\":{\"version\":\"2.0\"},\"nodes\":[{\"mesh\":3}],\"materials\":[{\"name\":\"Coat\",\"extensions\":{\"KHR_materials_clearcoat\":{\"clearcoatFactor\":0.75}}}]}";
+
+        [Theory]
+        [InlineData(2, ReadGltfMetadataStatus.Successul)]
+        [InlineData(1, ReadGltfMetadataStatus.UnsupportedVersion)]
+        public void ReadsTheJsonAndBinaryChunksOfAGlbFile(int version, ReadGltfMetadataStatus expected)
+        {
+            var path = Path.Combine(mDirectory, "box.glb");
+            File.WriteAllBytes(path, Glb(version, GltfJson, new byte[] { 1, 2, 3, 4 }));
+
+            var reader = new GlbReader(new sybelio.IO.FileSystem(), path.ToFilePath());
+            var result = reader.Read();
+
+            Assert.Equal(expected, result.Status);
+            Assert.Equal(version, result.GltfVersion);
+            if (result.IsSuccessful)
+            {
+                Assert.Equal(3, result.GltfMetadata.Nodes.Single().Mesh);
+                Assert.Equal(new byte[] { 1, 2, 3, 4 }, reader.DataBuffers.Single());
+                Assert.Equal(0.75f, result.GltfMetadata.Materials.Single().GetKhrMaterialsClearcoatExtension().ClearcoatFactor);
+            }
+        }
+
+        [Fact]
+        public void Version1JsonIsReportedUnsupported()
+        {
+            // glTF 1.0 keeps its meshes in an object keyed by id, which the 2.0 model cannot read.
+            var result = GltfMetadataReader.Read(Encoding.UTF8.GetBytes("{\"asset\":{\"version\":\"1.0\"},\"meshes\":{\"m\":{}}}"));
+
+            Assert.Equal(ReadGltfMetadataStatus.UnsupportedVersion, result.Status);
+            Assert.Equal(1, result.GltfVersion);
+        }
+
+        private static byte[] Glb(int version, string json, byte[] bin)
+        {
+            var jsonBytes = Encoding.UTF8.GetBytes(json.PadRight((json.Length + 3) / 4 * 4));
+            using (var stream = new MemoryStream())
+            using (var writer = new BinaryWriter(stream))
+            {
+                writer.Write(0x46546C67);
+                writer.Write(version);
+                writer.Write(12 + 8 + jsonBytes.Length + 8 + bin.Length);
+                writer.Write(jsonBytes.Length);
+                writer.Write(0x4E4F534A);
+                writer.Write(jsonBytes);
+                writer.Write(bin.Length);
+                writer.Write(0x004E4942);
+                writer.Write(bin);
+                writer.Flush();
+                return stream.ToArray();
+            }
         }
 
         private static System.Collections.Generic.IEnumerable<GeometryNode> AllGeometryNodes(GeometryNode node)
