@@ -14,12 +14,12 @@ namespace Connecter.Components.ModelsVisualizer
         /// <returns>true if HDR lighting can be used</returns>
         public static bool CanUseHDRLighting()
         {
-            // An explicit Enabled or Disabled setting wins. Any other mode falls through to the
+            // An explicit UseHDRLighting or DisableHDRLighting setting wins. Any other mode falls through to the
             // GPU check.
-            if (PBRDefaultRenderingSettings.EnvironmentLightingMode == EnvironmentLightingMode.Enabled)
+            if (PBR.PBRDefaultRenderingSettings.EnvironmentLightingMode == EnvironmentLightingMode.UseHDRLighting)
                 return true;
 
-            if (PBRDefaultRenderingSettings.EnvironmentLightingMode == EnvironmentLightingMode.Disabled)
+            if (PBR.PBRDefaultRenderingSettings.EnvironmentLightingMode == EnvironmentLightingMode.DisableHDRLighting)
                 return false;
 
             var gpus = EnvironmentService.GetGPUInfoList();

@@ -10,7 +10,8 @@ namespace Connecter.Components.ModelsVisualizer
 {
     /// <summary>
     /// Uploads pixels read from a bitmap into a new texture made with the loader's parameters,
-    /// with the rows reversed first when flipVertically is set (GL's first row is the bottom one).
+    /// with the rows reversed first when flipVertically is set (GL's first row is the bottom one);
+    /// and tells the GL format of such pixels.
     /// </summary>
     internal static class GLPbrTextureLoaderExtensions
     {
@@ -31,6 +32,18 @@ namespace Connecter.Components.ModelsVisualizer
         public static Task<GlTexture2D> LoadTextureFromPixelsAsync(this GLPbrTextureLoader loader, BitmapPixelData pixelData, bool flipVertically)
         {
             return Task.FromResult(loader.LoadTextureFromPixels(pixelData, flipVertically));
+        }
+
+        /// <summary>
+        /// The GL upload format matching the pixels' format.
+        /// </summary>
+        public static GLTexturePixelSettings GetPixelFormatData(this BitmapPixelData pixelData)
+        {
+            PixelFormat format;
+            PixelType pixelType;
+            PixelInternalFormat internalFormat;
+            GetGLFormat(pixelData.PixelFormat, out format, out pixelType, out internalFormat);
+            return new GLTexturePixelSettings(pixelType, format, internalFormat);
         }
 
         private static void GetGLFormat(System.Windows.Media.PixelFormat mediaFormat, out PixelFormat format, out PixelType pixelType, out PixelInternalFormat internalFormat)

@@ -229,7 +229,7 @@ namespace Connecter.Components.ModelsVisualizer
                 throw new UserException("This file has missing maps");
             }
 
-            if (loadResult.Status == PbrMaterialLoadStatus.NotFound)
+            if (loadResult.Status == PbrMaterialLoadStatus.MaterialNotFound)
             {
                 throw new UserException("This PBR material not found");
             }

@@ -109,11 +109,11 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             var loader = new GltfSceneLoader(
                 fileSystem: this.mFileSystem,
                 prms: new GltfSceneLoadParams(
-                    geometryFilePath: this.mParams.GeometryFilePath,
+                    filePath: this.mParams.GeometryFilePath,
                     viewport: this.mParams.Viewport,
                     loadOptions: GltfSceneLoadOptions.SkipMaterial,
                     slotsConfiguration: this.mParams.SlotsConfiguration,
-                    cancellationToken: System.Threading.CancellationToken.None)
+                    cancellation: System.Threading.CancellationToken.None)
                 );
 
             var loaderResult = loader.Run();
@@ -150,7 +150,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
                 new Load3mfParams(
                     filePath: this.mParams.GeometryFilePath,
                     viewport: this.mParams.Viewport,
-                    cancellationToken: System.Threading.CancellationToken.None)
+                    cancellation: System.Threading.CancellationToken.None)
                 );
 
             var loaderResult = loader.Run();

@@ -22,7 +22,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
         /// </summary>
         public GLTextureCubeMap Load()
         {            
-            using (var cube = GLCube.WithVertexBuffer(2f))
+            using (var cube = GLCube.WithVertexBuffer(2f, 0, 1, 2))
             {
                 return Load(cube);
             }

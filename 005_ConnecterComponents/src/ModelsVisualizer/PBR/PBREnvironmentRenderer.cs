@@ -22,7 +22,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
         public PBREnvironmentRenderer(ICamera camera, float environmentSize, GLTextureCubeMap environmentTexture)
         {
             mCamera = camera;
-            mEnvironmentCube = GLCube.WithVertexBuffer(environmentSize);
+            mEnvironmentCube = GLCube.WithVertexBuffer(environmentSize, 0, 1, 2);
             mEnvironmentTexture = environmentTexture;
 
             mEnvironmentShaderProgram = GLCubeMapEnvironmentShaderProgram.Create();

@@ -43,7 +43,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 		/// Owns the rendering settings manager, which is released when DisposeResources disposes
 		/// the holder.
 		/// </summary>
-		private readonly ObjectHolder      mObjectHolder        = new ObjectHolder();
+		private readonly ObjectHolder      mObjectHolder        = new ObjectHolder(ObjectHolderDisposeSequenceMode.Normal);
 
 		#endregion Private members
 
@@ -413,7 +413,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 		{
 			// A 600x600 viewport gets Medium; anything wider or taller gets High.
 			if (mViewport.Size.Width <= 600 && mViewport.Height <= 600)
-				return RenderingQuality.Medium;
+				return RenderingQuality.Mid;
 
 			return RenderingQuality.High;
 		}
@@ -578,11 +578,11 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 		{
 			switch (loadResult.Status)
 			{
-				case PbrMaterialLoadStatus.HaveToZipMapsError:
+				case PbrMaterialLoadStatus.MissingMaps:
 					throw new UserException("This file has missing maps");
-				case PbrMaterialLoadStatus.NoMaterialsFoundInSubstanceError:
+				case PbrMaterialLoadStatus.MaterialNotFound:
 					throw new UserException("No materials found");
-				case PbrMaterialLoadStatus.CannotDetermineWorkflowType:
+				case PbrMaterialLoadStatus.WorkflowNotRecognized:
 					throw new UserException("Cannot determine workflow tye for this material");
 				default:
 					throw new Exception("Unknown error occurred while loading SBSAR file");

@@ -95,7 +95,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
         /// </summary>
         public void StartSetup()
         {
-            mFrameBufferHandler = mObjectHolder.Add(() => new FrameBufferHandler(mViewport.Size, false));
+            mFrameBufferHandler = mObjectHolder.Add(() => new FrameBufferHandler(mViewport.Size, false, GLFrameBufferOptions.None));
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             GL.Disable(EnableCap.AlphaTest);
 
             GL.Enable(EnableCap.Blend);
-            GL.BlendFunc(BlendingFactor.SrcAlpha, BlendingFactor.OneMinusSrcAlpha);
+            GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
 
             GL.Enable(EnableCap.CullFace);
             GL.CullFace(CullFaceMode.Back);
@@ -296,7 +296,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             // Material must be assigned before a model is rendered.
             ShaderProgram.SetMaterial(mMaterial);
             ShaderProgram.SetLights(lights);
-            Scene.Render(sceneContext);
+            Scene.Render(sceneContext, 0);
         }
 
         private void RaiseSceneChanged()

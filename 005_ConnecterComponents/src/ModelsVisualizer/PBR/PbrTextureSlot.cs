@@ -5,6 +5,7 @@ using System;
 
 namespace Connecter.Components.ModelsVisualizer.PBR
 {
+    using PbrTextureSlotType = Connecter.PbrTextureSlotType;
     /// <summary>
     /// Holds two textures for one material slot, a default and a loaded one. The material slot
     /// shows the loaded one only while IsActive is true.
@@ -36,6 +37,19 @@ namespace Connecter.Components.ModelsVisualizer.PBR
         }
 
         public PbrTextureSlotType SlotType { get; private set; }
+
+        /// <summary>
+        /// Core's slot contract reads the visualizer enum of the same name: the slot type is
+        /// passed on by name, and a type that enum lacks (Emissive and the packed maps) as Unknown.
+        /// </summary>
+        Connecter.Components.ModelsVisualizer.PbrTextureSlotType IPbrTextureSlot.SlotType
+        {
+            get
+            {
+                Connecter.Components.ModelsVisualizer.PbrTextureSlotType slotType;
+                return Enum.TryParse(SlotType.ToString(), out slotType) ? slotType : Connecter.Components.ModelsVisualizer.PbrTextureSlotType.Unknown;
+            }
+        }
 
         public TextureSource TextureSource
         {

@@ -13,7 +13,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             {
                 case RenderingQuality.Low:
                     return SBSImageSize.Size512x512;
-                case RenderingQuality.Normal:
+                case RenderingQuality.Mid:
                     return SBSImageSize.Size1024x1024;
                 case RenderingQuality.High:
                     return SBSImageSize.Size2048x2048;

@@ -37,16 +37,16 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             {
                 case BuildInGeometryType.Sphere:
                     ret = PBRScene.Create(
-                        glSphere: CreateGLSphere(settings),
+                        CreateGLSphere(settings),
                         settings: settings,
                         viewport: viewport
                         );
                     break;
 
                 case BuildInGeometryType.Cube:
-                    // The cube is passed through the glSphere parameter of PBRScene.Create.
+                    // The cube goes to the GLCube overload of PBRScene.Create.
                     ret = PBRScene.Create(
-                        glSphere: CreateGLCube(settings),
+                        CreateGLCube(settings),
                         settings: settings,
                         viewport: viewport
                         );
@@ -76,7 +76,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 
                 default:
                     ret = PBRScene.Create(
-                        glSphere: CreateGLSphere(settings),
+                        CreateGLSphere(settings),
                         settings: settings,
                         viewport: viewport
                         );
@@ -95,7 +95,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             IGLPbrShaderProgram shaderProgram)
         {
             PBRScene ret = PBRScene.Create(
-                        glSphere: CreateGLSphere(settings),
+                        CreateGLSphere(settings),
                         settings: settings,
                         viewport: viewport
                         );
@@ -199,7 +199,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 
             var positionOffset = PbrShaderAttributeLocations.Position;
             var normalOffset = PbrShaderAttributeLocations.Normal;
-            var uvOffset = PbrShaderAttributeLocations.TextureCoordinates;
+            var uvOffset = PbrShaderAttributeLocations.TexCoords;
             // The attribute locations must match the PBR shader inputs. The sphere also supplies
             // tangent and bitangent, which the cube does not.
             var glSphere = GLSphere.WithVertexBuffer(
@@ -207,8 +207,8 @@ namespace Connecter.Components.ModelsVisualizer.PBR
                                      sphereSegmentCount,   
                                      positionOffset,
                                      normalOffset,
-                                     PbrShaderAttributeLocations.Tangent,
-                                     PbrShaderAttributeLocations.BiTangent,
+                                     PbrShaderAttributeLocations.Tangents,
+                                     PbrShaderAttributeLocations.Bitangents,
                                      uvOffset);
 
             return glSphere;
@@ -219,7 +219,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
         {            
             var positionOffset = PbrShaderAttributeLocations.Position;
             var normalOffset = PbrShaderAttributeLocations.Normal;
-            var uvOffset = PbrShaderAttributeLocations.TextureCoordinates;
+            var uvOffset = PbrShaderAttributeLocations.TexCoords;
             // The size is 1.7 times the sphere radius; for example, a radius of 1.0 gives 1.7.
             var glCube = GLCube.WithVertexBuffer(settings.SphereRadius * 1.7f, positionOffset, normalOffset, uvOffset);
 
