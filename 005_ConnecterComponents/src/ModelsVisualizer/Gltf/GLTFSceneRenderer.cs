@@ -11,6 +11,7 @@ using Connecter.Services;
 
 namespace Connecter.Components.ModelsVisualizer.Gltf
 {
+    using PBRDefaultRenderingSettings = Connecter.Components.ModelsVisualizer.PBR.PBRDefaultRenderingSettings;
     internal class GLTFSceneRenderer : ISceneRenderer, IDisposable
     {
         public SceneContext SceneContext { get; private set; }
@@ -55,7 +56,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
             mFilePath = filePath;
             // Everything added to this holder, including the settings manager, the scene renderer
             // and the scene, is disposed by mObjectsHolder.Dispose.
-            mObjectsHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.AddedBeforeParentHolder);
+            mObjectsHolder = new ObjectHolder(ObjectHolderDisposeSequenceMode.Reverse);
             AnimationInfo = AnimationInfo.None;
             mSettingsProvider = settingsProvider;
             mRenderingSettingsManager = mObjectsHolder.Add(() => new PBRRenderingSettingsManager(fileSystem, settingsProvider, ModelRenderingSettingsParams.GltfRendererParamSetGuid, DefaultModelRenderingSettings.BackgroundColor));

@@ -14,6 +14,7 @@ using Color4 = OpenTK.Graphics.Color4;
 
 namespace Connecter.Components.ModelsVisualizer.Gltf
 {
+    using PBREnvironmentMapGenerationSettings = Connecter.Components.ModelsVisualizer.PBR.PBREnvironmentMapGenerationSettings;
     internal class GltfPbrSceneRenderer : IDisposable
     {
         private readonly ObjectHolder mObjectHolder;
@@ -44,7 +45,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
 
         public void InitializeRenderingEnvironment(Size viewportSize)
         {
-            mFrameBufferHandler = mObjectHolder.Add(() => new FrameBufferHandler(viewportSize,true, GLFrameBufferOptions.WithDepthAndBlendingBuffers));
+            mFrameBufferHandler = mObjectHolder.Add(() => new FrameBufferHandler(viewportSize,true, GLFrameBufferOptions.None));
         }
 
         /// <summary>
@@ -86,7 +87,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
         {
             // The temporary frame buffer is sized to the requested viewport and disposed once the
             // image has been copied out.
-            using (var frameBuffer = new GLFrameBuffer(viewport.Size, GLFrameBufferOptions.WithDepthAndMultisampling))
+            using (var frameBuffer = new GLFrameBuffer(viewport.Size, GLFrameBufferOptions.None))
             {
                 var camera = SceneContext.ActiveCamera.WithViewport(viewport);
                 
