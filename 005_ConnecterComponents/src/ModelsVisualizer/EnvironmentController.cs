@@ -48,7 +48,7 @@ namespace Connecter.Components.ModelsVisualizer
                 var deltaX = (float)(x - PrevMouseX);
                 ModelRenderingSettingsParams.SetEnvironmentRotation(
                     RenderingSettings,
-                    (ModelRenderingSettingsParams.EnvironmentRotation(RenderingSettings) + deltaX * rotationSpeed).Clip());
+                    ((Angle)((float)ModelRenderingSettingsParams.EnvironmentRotation(RenderingSettings) + deltaX * rotationSpeed)).Clip());
                 handled = true;
             }
             return handled;

@@ -37,12 +37,12 @@ namespace Connecter.Components.ModelsVisualizer
     public void Execute()
     {
       DirectoryPath settingsDirectoryPath = mSettingsManager.TemporaryDataDirectory.GetChildDirectoryPath(RenderingSettingsDirectoryName);
-      PBRDefaultRenderingSettings.StudioEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"studio.hdr");
-      PBRDefaultRenderingSettings.BallroomEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"ballroom_xs.exr");
-      PBRDefaultRenderingSettings.GreenwichParkEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"greenwich_park_02_xs.exr");
-      PBRDefaultRenderingSettings.ModernBuildingsNightEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"modern_buildings_night_xs.exr");
-      PBRDefaultRenderingSettings.PiazzaSanMarcoEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"piazza_san_marco_xs.exr");
-      PBRDefaultRenderingSettings.ConnecterShaderballGeometryFilePath = settingsDirectoryPath.GetFilePath(@"connecter_shaderball.obj");
+      PBR.PBRDefaultRenderingSettings.StudioEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"studio.hdr");
+      PBR.PBRDefaultRenderingSettings.BallroomEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"ballroom_xs.exr");
+      PBR.PBRDefaultRenderingSettings.GreenwichParkEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"greenwich_park_02_xs.exr");
+      PBR.PBRDefaultRenderingSettings.ModernBuildingsNightEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"modern_buildings_night_xs.exr");
+      PBR.PBRDefaultRenderingSettings.PiazzaSanMarcoEnvironmentMapFilePath = settingsDirectoryPath.GetFilePath(@"piazza_san_marco_xs.exr");
+      PBR.PBRDefaultRenderingSettings.ConnecterShaderballGeometryFilePath = settingsDirectoryPath.GetFilePath(@"connecter_shaderball.obj");
       ExtractResources(settingsDirectoryPath);
     }
 

@@ -108,7 +108,7 @@ namespace Connecter.Components.ModelsVisualizer
 
 			mSceneManipulators = Enumerable.Empty<ISceneManipulator>();
 
-			Mode = ModelVisualizerMode.Stopped;
+			Mode = ModelVisualizerMode.ShowGeometry;
 
 			mGeneratePreviewsTokenSource = new CancellationTokenSource();
 			mGeneratePreviewsCancellation = mGeneratePreviewsTokenSource.Token;
@@ -284,7 +284,7 @@ namespace Connecter.Components.ModelsVisualizer
 		public void Start()
 		{
 			// Mode stays Stopped so that the refresh below draws frame 0.
-			Mode = ModelVisualizerMode.Stopped;
+			Mode = ModelVisualizerMode.ShowGeometry;
 
 			OnRefreshFrameRequired();
 		}
@@ -309,7 +309,7 @@ namespace Connecter.Components.ModelsVisualizer
 
 				if (isAnimationModeEntered)
 				{
-					Mode = ModelVisualizerMode.Playing;
+					Mode = ModelVisualizerMode.PlayAnimation;
 
 					mPlayAnimationCancellation = new CancellationTokenSource();
 					mAnimationController = new AnimationController(mAnimationInfo, mPlayAnimationCancellation.Token, RenderFrame);
@@ -321,7 +321,7 @@ namespace Connecter.Components.ModelsVisualizer
 			{
 				mAnimationController = null;
 
-				Mode = ModelVisualizerMode.Stopped;
+				Mode = ModelVisualizerMode.ShowGeometry;
 
 				if (!mIsDisposed)
 				{
@@ -547,7 +547,7 @@ namespace Connecter.Components.ModelsVisualizer
 			{
 				// Reuse renders into the same bitmap. Otherwise each frame gets a new bitmap that
 				// is frozen, so the WPF Freezable can be handed to other threads.
-				if (mFrameGenerationMode == ModelVisualizerFrameGenerationMode.Reuse)
+				if (mFrameGenerationMode == ModelVisualizerFrameGenerationMode.OverwriteFrame)
 				{
 					mSceneRenderer.Render(timeValue, ref mCurrentFrame);
 				}
@@ -691,7 +691,7 @@ namespace Connecter.Components.ModelsVisualizer
 		/// </summary>
 		protected override void OnRefreshFrameRequired()
 		{
-			if (Mode == ModelVisualizerMode.Stopped)
+			if (Mode == ModelVisualizerMode.ShowGeometry)
 			{
 				RenderFrame(0);
 			}

@@ -43,10 +43,10 @@ namespace Connecter.Components.ModelsVisualizer
             // Preview and Animation are checked independently. An unknown format yields an empty
             // list, and a format in only the animation list yields Animation alone.
             if (ModelVisualizerSupportedExtensions.Contains(format))
-                modes.Add(ModelVisualizerMode.Preview);
+                modes.Add(ModelVisualizerMode.ShowGeometry);
 
             if (ModelVisualizerAnimationSupportedExtensions.Contains(format))
-                modes.Add(ModelVisualizerMode.Animation);
+                modes.Add(ModelVisualizerMode.PlayAnimation);
 
             return modes;
         }

@@ -49,8 +49,8 @@ namespace Connecter.Components.ModelsVisualizer.Hdr
         protected override PbrMaterialLoadResult LoadMaterial(LoadSceneOptions options, ISceneState sceneState, CancellationToken cancellation)
         {
             var materialBuilder = new GLPbrMetallicRoughnessMaterialBuilder(false);
-            materialBuilder.WithBaseColorMap(GLTexture2DFactory.CreateWhiteTexture(TextureSize));
-            materialBuilder.WithMetallicMap(GLTexture2DFactory.CreateWhiteTexture(TextureSize));
+            materialBuilder.WithBaseColorMap(GLTexture2DFactory.CreateWhiteTexture(TextureSize, TextureSize));
+            materialBuilder.WithMetallicMap(GLTexture2DFactory.CreateWhiteTexture(TextureSize, TextureSize));
             materialBuilder.WithRoughnessMap(CreateRoughtnessTexture());
             return PbrMaterialLoadResult.Successful(materialBuilder.Build());
         }
@@ -118,7 +118,7 @@ namespace Connecter.Components.ModelsVisualizer.Hdr
         private GlTexture2D CreateRoughtnessTexture()
         {            
             float roughness = ModelRenderingSettingsParams.MaterialRoughness(mModelRenderingSettings);
-            return GLTexture2DFactory.CreateTextureWithColor(TextureSize, roughness, roughness, roughness, 1f);
+            return GLTexture2DFactory.CreateTextureWithColor(TextureSize, TextureSize, roughness, roughness, roughness, 1f);
         }
     }
 }
