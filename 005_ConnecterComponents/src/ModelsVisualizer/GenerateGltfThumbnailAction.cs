@@ -111,7 +111,7 @@ namespace Connecter.Components.ModelsVisualizer
             return snapshot;
         }
 
-        private HDRData LoadHDR() => HDRLoader.Load(mFileSystem, PBRDefaultRenderingSettings.StudioEnvironmentMapFilePath);
+        private HDRData LoadHDR() => HDRLoader.Load(mFileSystem, PBR.PBRDefaultRenderingSettings.StudioEnvironmentMapFilePath);
 
         private GltfSceneLoadResult LoadScene(GltfFileReader reader)
         {

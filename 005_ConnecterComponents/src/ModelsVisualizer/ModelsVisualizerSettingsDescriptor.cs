@@ -36,10 +36,10 @@ namespace Connecter.Components.ModelsVisualizer
         {
             // The getter reads the static PBR default, not the provider. The setter writes both,
             // so they stay in step.
-            get { return PBRDefaultRenderingSettings.HdrLoadMode; }
+            get { return PBR.PBRDefaultRenderingSettings.HdrLoadMode; }
             set
             {
-                PBRDefaultRenderingSettings.HdrLoadMode = value;
+                PBR.PBRDefaultRenderingSettings.HdrLoadMode = value;
                 mModelVisualizerSettingsProvider.HdrLoadMode = value;
             }
         }
@@ -56,7 +56,7 @@ namespace Connecter.Components.ModelsVisualizer
             set
             {
                 mModelVisualizerSettingsProvider.EnvironmentLightingMode = value;
-                PBRDefaultRenderingSettings.EnvironmentLightingMode = value;
+                PBR.PBRDefaultRenderingSettings.EnvironmentLightingMode = value;
             }
         }
     }
