@@ -20,7 +20,7 @@ namespace Connecter.ViewModels.MaterialBuilder
     [PartCreationPolicy(CreationPolicy.NonShared)]
     [ExportViewModel("MaterialBuilderFullSizeViewerViewModel")]
     internal class MaterialBuilderFullSizeViewerViewModel : 
-        BaseViewModel, IMaterialBuilderFullSizeViewerViewModel
+        BaseViewModel, IMaterialBuilderFullSizeViewerViewModel, IMaterialBuilderViewModelBase
     {
         #region Fields
 

@@ -90,7 +90,7 @@ namespace Connecter.ViewModels.VersionControl
 		internal ILightboxPresenterService LightboxPresenterService { get; private set; }
 
 		[Import]
-		internal IVideoPlayerPresenterService VideoPlayerPresenterService { get; private set; }
+		internal Connecter.Components.VideoPlayer.IVideoPlayerPresenterService VideoPlayerPresenterService { get; private set; }
 
 		[Import]
 		internal IModelsVisualizerPresenterService ModelsVisualizerPresenterService { get; private set; }

@@ -14,7 +14,7 @@ namespace Connecter.ViewModels.PreviewsPanel.InteractiveTab
     /// Preview tab that, for a single selected asset the visualizer can show as geometry, loads the
     /// scene in the background and exposes the resulting session and viewport.
     /// </summary>
-    internal class InteractivePreviewTabViewModel : PreviewsPanelTabViewModel, IPreviewsPanel3DViewerViewModel
+    internal class InteractivePreviewTabViewModel : PreviewsPanelTabViewModel, IPreviewsPanel3DViewerViewModel, IPreviewsPanelInputHandligTabViewModel
     {
         private const int SceneSize = 512;
         private readonly IDispatcherService mDispatcherService;
