@@ -179,17 +179,17 @@ namespace Connecter.ViewModels.ManageExternalFiles
 
 		private void ProcessCopyFileOptionsFor (ExternalFileViewModel file)
 		{
-			// With DoNothing the file is not added to mFilesToUpdate, so the scenes are not
+			// With None the file is not added to mFilesToUpdate, so the scenes are not
 			// rewritten for it.
-			if (mParams.Options == CopyExternalFilesOptions.DoNothing) {
+			if (mParams.Options == CopyExternalFilesOptions.None) {
 				return;
 			}
 
-			if (mParams.Options == CopyExternalFilesOptions.SetAssetPath) {
+			if (mParams.Options == CopyExternalFilesOptions.UpdatePaths) {
 				// File not found: I have to update asset directory
 				file.SetAssetDirectoryPath (mParams.DestinationDirectoryPath);
 			}
-			else if (mParams.Options == CopyExternalFilesOptions.UnsetAssetPath) {
+			else if (mParams.Options == CopyExternalFilesOptions.StripPaths) {
 				file.SetAssetDirectoryPath (DirectoryPath.Empty);
 			}
 

@@ -25,7 +25,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
 
         public override ExternalFilesMenu Menu
         {
-            get { return ExternalFilesMenu.CopyExternalFiles; }
+            get { return ExternalFilesMenu.Copy; }
         }
 
         public CopyExternalFilesOptions CopyFilesOptions

@@ -5,6 +5,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
   /// </summary>
   internal enum ExternalFileDirectoryStatus
   {
+    Unknown,
     Present,
     NotAccessible,
     Stripped,

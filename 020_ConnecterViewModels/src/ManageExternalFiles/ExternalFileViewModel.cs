@@ -437,7 +437,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
         {
             // A metadata belongs to this file only when its path equals the file's path, as
             // compared by EqualPaths.
-            return this.Path.EqualPaths(assetMeta.Path);
+            return DirectoryUtils.EqualPaths(this.Path, assetMeta.Path);
         }
         public bool ContainsAssetMetadata(IMaxAssetMetadata assetMeta)
         {
@@ -583,7 +583,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
             if (!this.Parent.PreviewsGenerator.IsImageFormatSupported(this.Extension))
             {
                 this.Thumbnail = null;
-                this.ThumbnailStatus = ImageStatus.NotSupported;
+                this.ThumbnailStatus = ImageStatus.NotAvailable;
                 return;
             }
 
@@ -591,7 +591,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
             if (previewFullPath.IsNullOrEmpty())
             {
                 this.Thumbnail = null;
-                this.ThumbnailStatus = ImageStatus.NotSupported;
+                this.ThumbnailStatus = ImageStatus.NotAvailable;
                 return;
             }
 

@@ -265,8 +265,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
                                             DispatcherPriority.Background).ConfigureAwait(false);
 
             // Scene files are rewritten only after the asset paths were changed on the dispatcher.
-            // Local changes in those files are not overwritten.
-            var updateAssetsResult = await mExternalFilesUpdater.UpdateAssetsInMaxFilesAsync(entiesToRelink.Select(e => e.File), overwriteLocalChanges: false).ConfigureAwait(false);
+            var updateAssetsResult = await mExternalFilesUpdater.UpdateAssetsInMaxFilesAsync(entiesToRelink.Select(e => e.File)).ConfigureAwait(false);
 
             var successfullyUpdatedPaths = updateAssetsResult.Where(r => r.IsSuccessful)
                                                              .ToHashSet(r => r.MaxFileAssets.ContainigFilePath);

@@ -103,9 +103,9 @@ namespace Connecter.ViewModels.ManageExternalFiles
 
         public CopyExternalFilesOptions CopyExternalFilesOptions
         {
-            get { return mSettingsProvider.TryGetEnumValue(SettingsID.CopyExternalFilesOptions, CopyExternalFilesOptions.DoNotCopy); }
+            get { return mSettingsProvider.TryGetEnumValue(SettingsID.CopyExternalFilesOptions, CopyExternalFilesOptions.None); }
             // Stored as the enum name, so renaming an enum member turns saved values into the
-            // DoNotCopy default.
+            // None default.
             set { mSettingsProvider.SetStringValue(SettingsID.CopyExternalFilesOptions, value.ToString()); }
         }
 

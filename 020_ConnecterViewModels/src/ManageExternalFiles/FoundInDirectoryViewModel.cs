@@ -76,7 +76,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
             
             foreach (ExternalFileViewModel externalFileViewModel in mParent.Parent.ExternalFiles)
             {
-                foreach(var directoryViewModel in externalFileViewModel.FoundInDirectories)
+                foreach(FoundInDirectoryViewModel directoryViewModel in externalFileViewModel.FoundInDirectories)
                 {
                     directoryViewModel.Update(directoryPath);
                 }

@@ -161,7 +161,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
                 {
                     if (!result.IsSuccessful)
                     {
-                        Log.Warning("Could not read the external files of {0}: {1}", result.FilePath, result.Status);
+                        Log.Warn("Could not read the external files of {0}: {1}", result.FilePath, result.Status);
                         continue;
                     }
                     foreach (var assetMeta in result.MaxAssets.AssetsMetadata)
@@ -227,7 +227,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
 
             // With "apply to all instances" every file of the same path gets the new name.
             var files = StateViewModel.ApplyToAllInstances
-                ? mExternalFiles.Where(f => f.Path.EqualPaths(file.Path)).ToArray()
+                ? mExternalFiles.Where(f => DirectoryUtils.EqualPaths(f.Path, file.Path)).ToArray()
                 : new[] { file };
             foreach (var f in files)
             {
@@ -244,7 +244,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
         /// Runs one action; then the changes it made are kept for undo and the affected files get
         /// their status again.
         /// </summary>
-        internal async Task ExecuteActionAsync(IExternalFilesAction action)
+        internal async Task<TAction> ExecuteActionAsync<TAction>(TAction action) where TAction : IExternalFilesAction
         {
             try
             {
@@ -262,6 +262,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
                 file.ApplyStatus(file.CalculateStatus());
             }
             mExternalFilesView.Refresh();
+            return action;
         }
 
         private async void UndoChangesAction()
@@ -351,7 +352,8 @@ namespace Connecter.ViewModels.ManageExternalFiles
         protected override void OnDispose()
         {
             mCancellation.Cancel();
-            SearchViewModel.CancelCurrentSearch();
+            // Leaving the active page deactivates it, which stops a running search.
+            ActiveMenu = ExternalFilesMenu.None;
             CopyViewModel.CancelCurrentCopy();
             StateViewModel.PropertyChanged -= OnStatePropertyChangedEventHandler;
             foreach (var file in mExternalFiles)

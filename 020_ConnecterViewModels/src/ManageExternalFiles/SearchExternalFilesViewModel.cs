@@ -29,7 +29,7 @@ namespace Connecter.ViewModels.ManageExternalFiles {
 		private bool mAllDirectoriesForSearchSelected;
 
 		public override ExternalFilesMenu Menu {
-			get { return ExternalFilesMenu.SearchOnDisk; }
+			get { return ExternalFilesMenu.Search; }
 		}
 
 		public bool IsSearchingForExternalFiles {
