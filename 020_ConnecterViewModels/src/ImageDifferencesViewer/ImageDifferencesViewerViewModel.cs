@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Data;
 using Connecter.Composition;
 using Connecter.ViewModels.MultiImageViewer;
+using Connecter.ViewModels.MultiImageViewer.Items;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
@@ -367,13 +368,13 @@ namespace Connecter.ViewModels.ImageDifferencesViewer
 
                 switch (source.Type)
                 {
-                    case FileContentSourceType.FilePaths:
+                    case FileContentSourceType.FilePath:
                         items = await mItemsManager.GetByFilePathsAsync(source.FilePaths, mCancellation);
                         break;
-                    case FileContentSourceType.Items:
+                    case FileContentSourceType.Item:
                         items = source.Items;
                         break;
-                    case FileContentSourceType.ArchiveEntries:
+                    case FileContentSourceType.ArchiveEntry:
                         InitializeWithArchiveEntries(source.ArchiveEntries);
                         break;
                 }
@@ -517,7 +518,7 @@ namespace Connecter.ViewModels.ImageDifferencesViewer
             // and is not cleared.
             if (result != null)
             {
-                if (result.Status == ImageDifferencesStatus.Success)
+                if (result.Status == ImageDifferencesStatus.Successful)
                 {
                     mDispatcherService.OnApplicationIdle(() =>
                         {

@@ -213,24 +213,24 @@ namespace Connecter.ViewModels.MultiImageViewer
         {
             switch (status)
             {
-                case ImageGenerationStatus.ItemDeletedOorMoved:
+                case ImageGenerationStatus.ImageMissing:
                     FriendlyStateViewModel.Show("ImageFilesFilterIconGeometry", "The image is missing");
                     break;
 
-                case ImageGenerationStatus.FileNotReadable:
+                case ImageGenerationStatus.ImageNotReadable:
                     FriendlyStateViewModel.Show("ImageFilesFilterIconGeometry", "The image is not readable");
                     break;
 
-                // FileNotWellImplemented deliberately shows the same message as FileNotReadable.
-                case ImageGenerationStatus.FileNotWellImplemented:
+                // ImageNotSupported deliberately shows the same message as ImageNotReadable.
+                case ImageGenerationStatus.ImageNotSupported:
                     FriendlyStateViewModel.Show("ImageFilesFilterIconGeometry", "The image is not readable");
                     break;
 
-                case ImageGenerationStatus.UnknownError:
+                case ImageGenerationStatus.ImageNotAccessible:
                     FriendlyStateViewModel.Show("ImageFilesFilterIconGeometry", "The image is not accessible");
                     break;
 
-                case ImageGenerationStatus.FileAccessWasForbidden:
+                case ImageGenerationStatus.FileContentNotAvailableOnDisk:
                     FriendlyStateViewModel.Show("ImageFilesFilterIconGeometry", "The content of the asset is not available on disk");
                     break;
             }

@@ -13,6 +13,7 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using JetBrains.Annotations;
+using Connecter.ViewModels.MultiImageViewer.Items;
 
 namespace Connecter.ViewModels.MultiImageViewer
 {
@@ -124,18 +125,18 @@ namespace Connecter.ViewModels.MultiImageViewer
                     // Archive entries are added here directly and leave initialItems null, so no
                     // message-bus handlers are registered for them; they do not follow renames or
                     // deletions.
-                    case FileContentSourceType.ArchiveEntries:
+                    case FileContentSourceType.ArchiveEntry:
                         {
                             InitializeWithArchiveEntries(source.ArchiveEntries);
                             break;
                         }
-                    case FileContentSourceType.FilePaths:
+                    case FileContentSourceType.FilePath:
                         {
                             //strategy: assume they will reply relatively fast
                             initialItems = await mItemsManager.GetByFilePathsAsync(source.FilePaths, mCancellation);
                             break;
                         }
-                    case FileContentSourceType.Items:
+                    case FileContentSourceType.Item:
                         {
                             initialItems = source.Items;
                             break;

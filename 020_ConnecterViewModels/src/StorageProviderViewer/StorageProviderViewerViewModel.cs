@@ -137,7 +137,7 @@ namespace Connecter.ViewModels.StorageProviderViewer
         mItems.Clear();
         RefreshCurrentfolderPath(WebDirectoryPath.Empty);
         RefreshItemsCount();
-        const GetStorageItemsOptions options = GetStorageItemsOptions.Recursive; 
+        const GetStorageItemsOptions options = GetStorageItemsOptions.IncludeSubfolders;
         var files = await StorageProviderFoldersService.GetStorageItemsInFolderAsync(rootFolderPath, options);
         foreach (var item in files)
         {
@@ -313,7 +313,7 @@ namespace Connecter.ViewModels.StorageProviderViewer
       IsLoading = true;
       try
       {
-        var items = await StorageProviderFoldersService.GetStorageItemsInFolderAsync(mCurrentFolderPath, GetStorageItemsOptions.IncludingSubFolders);
+        var items = await StorageProviderFoldersService.GetStorageItemsInFolderAsync(mCurrentFolderPath, GetStorageItemsOptions.None);
         mItems.Clear();
         foreach (var item in items)
         {

@@ -103,7 +103,7 @@ namespace Connecter.ViewModels.Workflows {
                     await AddItemsToStatusesAsync(items);
                 }
                 else if (itemsWithVersions.Length == 0) {
-                    await AddNewVersionDialogPresenterService.ShowForAddNewVersionAsync(items, Status);
+                    await AddNewVersionDialogPresenterService.ShowForAddNewVersionAsync(items, Status, AddNewVersionDialogNavigationOptions.None);
                 }
                 else {
                     await AddItemsToStatusesAsync(itemsWithVersions);
@@ -127,7 +127,7 @@ namespace Connecter.ViewModels.Workflows {
                     var currentItem = itemsEnumerator.Current;
                     try {
                         var result = await versionControlSystem.GetFileContentStatusForItemAsync(currentItem);
-                        if(result.IsLastVersion) {
+                        if(result.Status == FileContentStatus.LatestVersion) {
                             // The status is added only when the version lacks it, so dropping the
                             // same asset twice adds no duplicate.
                             if(!result.Version.HasStatus(Status)) {

@@ -151,20 +151,20 @@ namespace Connecter.ViewModels.Workflows
 
 				switch (result.Status)
 				{
-					// Only local-only and unchanged assets are kept with their version; every
+					// Only assets whose content is unchanged from a version are kept with their version; every
 					// other status leaves the asset out of the update.
-					case FileContentStatus.LocalOnly:
-					case FileContentStatus.Unchanged:
+					case FileContentStatus.LatestVersion:
+					case FileContentStatus.OlderVersion:
 						this.mItemVersionPairs.Add(new ItemVersionPair(item, result.Version));
 						break;
-					case FileContentStatus.Changed:
+					case FileContentStatus.ContentModified:
 						// not allowed to change statuses on modified assets
 						break;
-					case FileContentStatus.Missing:
+					case FileContentStatus.MissingContent:
 						// not allowed to change statuses on missing assets
 						break;
-					case FileContentStatus.Unknown:
-						// not allowed to change statuses on unknown assets
+					case FileContentStatus.NotVersioned:
+						// not allowed to change statuses on unversioned assets
 						break;
 					default:
 						// other cases unknown

@@ -365,7 +365,7 @@ namespace Connecter.ViewModels.Workflows
                 // is received only once. Initialization is therefore attempted at most once per
                 // trigger.
                 WorkflowsContainer.WorkflowsLoaded += OnWorkflowsContainerWorkflowsLoadedEventHandler;
-                MessageBus.RegisterEventHandler<LoadWorkspaceDataFinished>( OnLoadWorkspaceDataFinishedEventHandler, EventRegistrationOptions.ReceiveOnlyOnce );
+                MessageBus.RegisterEventHandler<LoadWorkspaceDataFinished>( OnLoadWorkspaceDataFinishedEventHandler, EventRegistrationOptions.OneTime );
 
                 // When version control is off, this waits for it to be enabled and shows the
                 // placeholder text meanwhile. When it is on, the loading indicator stays up until
