@@ -17,7 +17,7 @@ namespace Connecter.ViewModels.Previews
 		/// Null means ReloadThumbnailAsync does nothing and the status stays NotLoadedYet.
 		/// </summary>
 		private readonly Func<Task<BitmapSource>> mGetThubnailAction;
-		private ImageStatus mThumbnailStatus = ImageStatus.NotLoadedYet;
+		private ImageStatus mThumbnailStatus = ImageStatus.NotLoaded;
 		private BitmapSource mThumbnail;
 		private readonly Action mOpenPreviewInLightboxCommandAction;
 
@@ -71,7 +71,7 @@ namespace Connecter.ViewModels.Previews
 		{
 			// The second test always holds once the first does; only NotLoadedYet starts a load,
 			// so a load in progress or a failed or finished one is not repeated here.
-			if (ThumbnailStatus == ImageStatus.NotLoadedYet && ThumbnailStatus != ImageStatus.IsBeingLoaded)
+			if (ThumbnailStatus == ImageStatus.NotLoaded && ThumbnailStatus != ImageStatus.Loading)
 			{
 				// Not awaited: the load runs on, and every exception is caught inside
 				// ReloadThumbnailAsync.
@@ -87,35 +87,34 @@ namespace Connecter.ViewModels.Previews
 				{
 					// Set before the await so a second LoadThumbnailIfNotLoaded call during the
 					// load does not start another.
-					ThumbnailStatus = ImageStatus.IsBeingLoaded;
+					ThumbnailStatus = ImageStatus.Loading;
 
 					BitmapSource thumbnail = await mGetThubnailAction();
 
 					if (thumbnail != null)
 					{
 						Thumbnail = thumbnail;
-						ThumbnailStatus = ImageStatus.LoadedSuccessfully;
+						ThumbnailStatus = ImageStatus.Loaded;
 					}
 					else
 					{
 						Thumbnail = null;
-						// A null result is not a failure; ReloadNeeded keeps it apart from
-						// LoadingFailed.
-						ThumbnailStatus = ImageStatus.ReloadNeeded;
+						// A null result is not a failure; Unknown keeps it apart from Failed.
+						ThumbnailStatus = ImageStatus.Unknown;
 					}
 					
 				}
 				catch (OperationCanceledException)
 				{
 					Thumbnail = null;
-					// Cancellation returns to NotLoadedYet, so the next LoadThumbnailIfNotLoaded
+					// Cancellation returns to NotLoaded, so the next LoadThumbnailIfNotLoaded
 					// call tries again.
-					ThumbnailStatus = ImageStatus.NotLoadedYet;
+					ThumbnailStatus = ImageStatus.NotLoaded;
 				}
 				catch (Exception)
 				{
 					Thumbnail = null;
-					ThumbnailStatus = ImageStatus.LoadingFailed;
+					ThumbnailStatus = ImageStatus.Failed;
 				}
 
 			}

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using sybelio.Diagnostics;
 using Connecter.Services;
+using Connecter.Model.Items;
 
 namespace Connecter.ViewModels.VersionControl
 {

@@ -35,7 +35,7 @@ namespace Connecter.ViewModels.VersionControl
         {
             // The returned task is not awaited, so failures inside the dialog service do not
             // surface here.
-            mParent.AddNewVersionDialogPresenterService.ShowForAddNewVersionAsync(mParent.Item, AddNewVersionDialogNavigationOptions.FromImportedFilesOnly);
+            mParent.AddNewVersionDialogPresenterService.ShowForAddNewVersionAsync(mParent.Item, AddNewVersionDialogNavigationOptions.None);
         }
 
         private void RefreshIsEnabled()
@@ -48,20 +48,19 @@ namespace Connecter.ViewModels.VersionControl
         }
 
         /// <summary>
-        /// Only Loaded and Missing content may be added as a new version; every other status,
-        /// including values added to the enum later, falls to false.
+        /// Present (versioned or not) and missing content may be added as a new version; any value
+        /// added to the enum later falls to false.
         /// </summary>
         private bool IsEnabledForStatus(FileContentStatus fileContentStatus)
         {
             switch (fileContentStatus)
             {
-                case FileContentStatus.Loaded:
-                case FileContentStatus.Missing:
+                case FileContentStatus.NotVersioned:
+                case FileContentStatus.LatestVersion:
+                case FileContentStatus.OlderVersion:
+                case FileContentStatus.ContentModified:
+                case FileContentStatus.MissingContent:
                     return true;
-                case FileContentStatus.Unknown:
-                case FileContentStatus.Processing:
-                case FileContentStatus.Warning:
-                    return false;
                 default:
                     return false;
             }

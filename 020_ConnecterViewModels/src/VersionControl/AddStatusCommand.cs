@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using sybelio.Diagnostics;
 using Connecter.Services;
 using Connecter.Model.BusinessObjects;
+using Connecter.Model.Items;
 
 namespace Connecter.ViewModels.VersionControl
 {

@@ -133,20 +133,20 @@ namespace Connecter.ViewModels.VersionControl
 		{
 			try
 			{
-				// With UseCacheOnly the status is read from cache, keeping a refresh cheap enough
+				// Without ForceRefresh the status is read from cache, keeping a refresh cheap enough
 				// to run on every file change.
-				FileContentStatusResult result = await mParent.VersionControlSystem.GetFileContentStatusForItemAsync(mItem, GetFileContentStatusOptions.UseCacheOnly, mCancellation);
+				FileContentStatusResult result = await mParent.VersionControlSystem.GetFileContentStatusForItemAsync(mItem, GetFileContentStatusOptions.None, mCancellation);
 				FileContentStatus = result.Status;
 				FileContentVersion = result.Version;
 
-				// IsVersioned is tested before IsContentMissing, so a result flagged as both still
-				// shows its version number.
-				if (result.IsVersioned)
+				// A version is tested before missing content, so a result with both still shows its
+				// version number.
+				if (result.Version != null)
 				{
 					IsContentMissing = false;
 					Version = result.Version.VersionNumber.ToString();
 				}
-				else if (result.IsContentMissing)
+				else if (result.Status == FileContentStatus.MissingContent)
 				{
 					IsContentMissing = true;
 					Version = "Local content is missing or not accessible";
@@ -254,7 +254,7 @@ namespace Connecter.ViewModels.VersionControl
 
 		private Task<BitmapSource> GetThumbnailAsync()
 		{
-			return mParent.ItemPreviewsManager.GetMainPreviewThumbnailAsync(mItem, GetItemPreviewImageOptions.UseCache, mParent.Cancellation);
+			return mParent.ItemPreviewsManager.GetMainPreviewThumbnailAsync(mItem, GetItemPreviewImageOptions.None, mParent.Cancellation);
 		}
 
 		private void OpenPreviewInLightbox()

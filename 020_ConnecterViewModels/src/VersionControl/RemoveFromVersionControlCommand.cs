@@ -35,9 +35,9 @@ namespace Connecter.ViewModels.VersionControl
             {
                 var messageResult = await mParent.MessageDialog.ShowQuestionWithWarningAsync("This will permanently remove all versioned content and its metadata.\nThere’s no undo!", "Remove", "Cancel");
 
-                // Any choice other than the OK button, including dismissing the dialog, leaves the
+                // Any choice other than the Remove (Yes) button, including dismissing the dialog, leaves the
                 // item untouched.
-                if (messageResult.UserChoice == MessageDialogUserChoice.OKButton)
+                if (messageResult.UserChoice == MessageDialogUserChoice.Yes)
                 {
                     await mParent.VersionControlSystem.RemoveFromVersionControlAsync(mParent.Item);
 

@@ -71,7 +71,7 @@ namespace Connecter.ViewModels.VersionControl
 
                 // Only these two statuses lead to the folder prompt. Any other result ends the
                 // review silently.
-                if ((reviewResult.Status == ReviewVersionsStatus.DownloadDirectoryMissing) || (reviewResult.Status == ReviewVersionsStatus.DownloadDirectoryNotEmpty))
+                if ((reviewResult.Status == ReviewVersionsStatus.VersionDownloadsDirectoryMissing) || (reviewResult.Status == ReviewVersionsStatus.VersionDownloadsDirectoryNotSet))
                 {
                     var directoryPath = await FolderBrowserDialog.BrowseForFolderAsync("Select folder");
 
@@ -105,7 +105,7 @@ namespace Connecter.ViewModels.VersionControl
             // A review is blocked while any selected version is still being reviewed. This stops
             // the same version from being downloaded twice at once.
             IsEnabled = (mParent.SelectedVersions.Count > 0) &&
-                        mParent.SelectedVersions.All(v => v.IsReviewingVersion.IsFalse()) &&
+                        mParent.SelectedVersions.All(v => !v.IsReviewingVersion) &&
                         mParent.VersionControlSystem.HasPermissionsToDownloadVersionForReview();
         }
     }

@@ -64,7 +64,7 @@ namespace Connecter.ViewModels.VersionControl
             // Rolling back to the last version is disabled because it is already the newest
             // content.
             IsEnabled = (mParent.SelectedVersions.Count == 1) &&
-                        mParent.SelectedVersions.First().IsLastVersion.IsFalse() &&
+                        !mParent.SelectedVersions.First().IsLastVersion &&
                         mParent.VersionControlSystem.HasPermissionsToRollbackToVersion();
         }
     }

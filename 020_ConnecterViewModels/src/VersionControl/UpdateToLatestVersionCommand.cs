@@ -62,15 +62,15 @@ namespace Connecter.ViewModels.VersionControl
         {
             switch (fileContentStatus)
             {
-                case FileContentStatus.WorkingCopyMatchesFileSystem:
+                case FileContentStatus.LatestVersion:
                     return item.HasVersions();
-                case FileContentStatus.WorkingCopyContentIsOutdated:
-                case FileContentStatus.WorkingCopyMissing:
-                case FileContentStatus.WorkingCopyHasChanged:
+                case FileContentStatus.OlderVersion:
+                case FileContentStatus.MissingContent:
+                case FileContentStatus.ContentModified:
                     return true;
-                // Content missing from the file system, and any status not listed, keep the
-                // command disabled.
-                case FileContentStatus.FileSystemMissing:
+                // Content that is not versioned, and any status not listed, keep the command
+                // disabled.
+                case FileContentStatus.NotVersioned:
                     return false;
 
                 default: return false;

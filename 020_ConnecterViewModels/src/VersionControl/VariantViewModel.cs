@@ -122,10 +122,10 @@ namespace Connecter.ViewModels.VersionControl
             {
                 this.IsReviewingVariant = true;
 
-                // A result of SomeNotDownloaded or NoneDownloaded means files are missing locally,
+                // A downloads directory not set or missing means the files cannot be put locally,
                 // so the user is asked for a folder and the review runs once more.
                 var mResult = await this.mVersionControlSystem.ReviewRevisionAsync(this.mItem, (IRevisionDetails)this.Variant);
-                if (mResult.Status == ReviewVersionsStatus.SomeNotDownloaded || mResult.Status == ReviewVersionsStatus.NoneDownloaded)
+                if (mResult.Status == ReviewVersionsStatus.VersionDownloadsDirectoryNotSet || mResult.Status == ReviewVersionsStatus.VersionDownloadsDirectoryMissing)
                 {
                     var downloadsDirectoryPath = await this.mFolderBrowserDialog.BrowseForFolderAsync("Select folder");
                     // An empty or null path, such as from a cancelled dialog, ends the review

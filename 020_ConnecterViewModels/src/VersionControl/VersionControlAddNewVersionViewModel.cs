@@ -251,8 +251,8 @@ namespace Connecter.ViewModels.VersionControl
                     return;
                 }
 
-                if (this.Options.Mode == AddNewVersionDialogMode.AddVersion ||
-                    this.Options.Mode == AddNewVersionDialogMode.AddVariant)
+                if (this.Options.Mode == AddNewVersionDialogMode.AddNewVersion ||
+                    this.Options.Mode == AddNewVersionDialogMode.AddNewVariant)
                 {
                     await this.AddNewVersionOrVariantAsync();
                 }
@@ -310,7 +310,7 @@ namespace Connecter.ViewModels.VersionControl
 
                 switch (this.Options.Mode)
                 {
-                    case AddNewVersionDialogMode.AddVersion:
+                    case AddNewVersionDialogMode.AddNewVersion:
                         var statuses = new List<Status>();
                         // Only statuses the user set to something other than None are sent; a
                         // workflow left at None keeps whatever it had.
@@ -330,7 +330,7 @@ namespace Connecter.ViewModels.VersionControl
                                 statuses, this.Comment, previews).ConfigureAwait(false);
                         break;
 
-                    case AddNewVersionDialogMode.AddVariant:
+                    case AddNewVersionDialogMode.AddNewVariant:
                         await this.VersionControlSystem.AddNewVariantAsync(this.Options.AddNewVariantData, this.Description, previews).ConfigureAwait(false);
                         break;
 
@@ -480,7 +480,7 @@ namespace Connecter.ViewModels.VersionControl
         {
             // Statuses appear only for AddVersion, with at least one workflow and permission to
             // change statuses; otherwise Statuses stays empty and none are sent.
-            if (this.Options.Mode == AddNewVersionDialogMode.AddVersion && this.WorkflowsContainer.Any() &&
+            if (this.Options.Mode == AddNewVersionDialogMode.AddNewVersion && this.WorkflowsContainer.Any() &&
                 this.VersionControlSystem.HasPermissionsToChangeWorkflowsStatuses())
             {
                 // AddRange appends, so calling this more than once would duplicate the workflows.
@@ -494,7 +494,7 @@ namespace Connecter.ViewModels.VersionControl
 
         private void RefreshShowComment()
         {
-            if (this.Options.Mode == AddNewVersionDialogMode.AddVersion &&
+            if (this.Options.Mode == AddNewVersionDialogMode.AddNewVersion &&
                 this.VersionControlSystem.HasPermissionsToComment())
             {
                 this.ShowComment = true;
@@ -514,12 +514,12 @@ namespace Connecter.ViewModels.VersionControl
             // Any other navigation option leaves CanOpenVersionHistory at false.
             switch (this.Options.NavigationOptions)
             {
-                case AddNewVersionDialogNavigationOptions.ShowHistory:
+                case AddNewVersionDialogNavigationOptions.None:
                     // History is available only for exactly one item that already has versions.
                     this.CanOpenVersionHistory = this.Options.Items.Count() == 1 && this.Options.Items.First().HasVersions();
                     break;
 
-                case AddNewVersionDialogNavigationOptions.HideHistory:
+                case AddNewVersionDialogNavigationOptions.DontAllowVersionHistoryNavigation:
                     this.CanOpenVersionHistory = false;
                     break;
             }
@@ -529,11 +529,11 @@ namespace Connecter.ViewModels.VersionControl
         {
             switch (this.Options.Mode)
             {
-                case AddNewVersionDialogMode.AddVersion:
+                case AddNewVersionDialogMode.AddNewVersion:
                     this.Title = "Add to Version Control";
                     break;
 
-                case AddNewVersionDialogMode.AddVariant:
+                case AddNewVersionDialogMode.AddNewVariant:
                     this.AddVersionButtonCaption = "ADD VARIANT";
                     this.Title = "Add New Variant";
                     break;
@@ -549,11 +549,11 @@ namespace Connecter.ViewModels.VersionControl
         {
             switch (this.Options.Mode)
             {
-                case AddNewVersionDialogMode.AddVersion:
+                case AddNewVersionDialogMode.AddNewVersion:
                     this.Title = "Add to Version Control";
                     break;
 
-                case AddNewVersionDialogMode.AddVariant:
+                case AddNewVersionDialogMode.AddNewVariant:
                     this.AddVersionButtonCaption = "ADD VARIANTS";
                     this.Title = "Add Variants";
                     break;

@@ -769,14 +769,13 @@ namespace Connecter.ViewModels.VersionControl
             (
                 () =>
                 {
-                    // Only remove, rollback and the two revert actions turn the loading indicator
-                    // on. Any other action on this item sets it to false, which can clear a
+                    // Only remove, rollback and revert (update the content to a version) turn the
+                    // loading indicator on. Any other action on this item sets it to false, which can clear a
                     // loading state that another action started.
                     IsLoading =
-                        action.Type == VersionControlActionType.Remove ||
-                        action.Type == VersionControlActionType.RollbackVersionChange ||
-                        action.Type == VersionControlActionType.RevertFile ||
-                        action.Type == VersionControlActionType.RevertVersion;
+                        action.Type == VersionControlActionType.RemoveFromVersionControl ||
+                        action.Type == VersionControlActionType.RollbackToVersion ||
+                        action.Type == VersionControlActionType.UpdateFileContentToVersion;
                 }
             );
         }

@@ -163,13 +163,13 @@ namespace Connecter.ViewModels.VersionControl
 						var newVersionOrVariantContentSourcePair = mParent.Options.NewVersionOrVariantContentSourcePairs.First();
 						switch (newVersionOrVariantContentSourcePair.ContentSource.Type)
 						{
-							case AddNewVersionContentSourceType.Unchanged:
+							case AddNewVersionContentSourceType.Item:
 								Image = await VersionControlSystem.LoadDefaultVersionPreviewThumbnailAsync(newVersionOrVariantContentSourcePair.Item, cancellation);
 								break;
 							case AddNewVersionContentSourceType.File:
 								Image = await LoadThumbnailAsync(newVersionOrVariantContentSourcePair.ContentSource.FilePath!, cancellation);
 								break;
-							case AddNewVersionContentSourceType.Revision:
+							case AddNewVersionContentSourceType.Variant:
 								var content = await VersionControlSystem.GetPreviewThumbnailContentAsync(
 									newVersionOrVariantContentSourcePair.Item,
 									((IRevision) newVersionOrVariantContentSourcePair.ContentSource.Variant!).Previews.First(),
@@ -294,7 +294,7 @@ namespace Connecter.ViewModels.VersionControl
 				{
 					// The continuation may run off the UI thread; this method only returns a value
 					// and touches no bound state.
-					var fileSize = await FileSystem.GetFileSizeAsync(previewFilePath).ConfigureAwait(false);
+					var fileSize = await FileSystem.GetFileSizeAsync(previewFilePath.FullPath).ConfigureAwait(false);
 					return fileSize > maxFileSizeInBytes;
 				}
 				catch (Exception e)
@@ -406,14 +406,13 @@ namespace Connecter.ViewModels.VersionControl
 		{
 			switch (mParent.Options.Mode)
 			{
-				case AddNewVersionDialogMode.NewVersionForExistingItem:
-				case AddNewVersionDialogMode.MultipleNewVersionsForExistingItem:
+				case AddNewVersionDialogMode.AddNewVersion:
 					// Previews apply only when exactly one item gets a new version; variants never
 					// show them.
 					IsVisible = mParent.Options.HasSingleItemOnly;
 					break;
 
-				case AddNewVersionDialogMode.NewVariantsForExistingItem:
+				case AddNewVersionDialogMode.AddNewVariant:
 					IsVisible = false;
 					break;
 			}

@@ -468,10 +468,10 @@ namespace Connecter.ViewModels.VersionControl
 		private void OnVersionControlSystemActionFinishedEventHandler(object sender, SingleValueEventArgs<IVersionControlItemAction> e )
 		{
 			IVersionControlItemAction action = e.Value;
-			// Uploaded chunks only count when they belong to this item (reference equality), while
-			// any EditUploaded action triggers a refresh whatever its item.
-			if ( ( ReferenceEquals ( action.Item , this.Item ) && action.Type == VersionControlActionType.UploadChunk ) ||
-				action.Type == VersionControlActionType.EditUploaded )
+			// Added variants only count when they belong to this item (reference equality), while
+			// any RemoveVariant action triggers a refresh whatever its item.
+			if ( ( ReferenceEquals ( action.Item , this.Item ) && action.Type == VersionControlActionType.AddNewVariant ) ||
+				action.Type == VersionControlActionType.RemoveVariant )
 			{
 				// The refresh goes through the same guard that RemoveVariantsAsync activates, and
 				// is queued on the dispatcher because ActionFinished may be raised off the UI

@@ -87,8 +87,8 @@ namespace Connecter.ViewModels.VersionControl
                     var reviewVersionsResult = await mVersionControlSystem.ReviewRevisionAsync(mItem, VersionDetails);
                     // Only a missing or unreachable download folder gets a retry. Any other
                     // status, success or failure, ends the review here.
-                    if(reviewVersionsResult.Status != Model.Items.ReviewVersionsStatus.DOWNLOAD_FOLDER_NOT_SET && 
-                       reviewVersionsResult.Status != Model.Items.ReviewVersionsStatus.DOWNLOAD_FOLDER_NOT_FOUND)
+                    if(reviewVersionsResult.Status != Model.Items.ReviewVersionsStatus.VersionDownloadsDirectoryNotSet && 
+                       reviewVersionsResult.Status != Model.Items.ReviewVersionsStatus.VersionDownloadsDirectoryMissing)
                         return;
 
                     var contentDownloadTargetFolderPath = await mFolderBrowserDialog.BrowseForFolderAsync("Select folder");
@@ -176,9 +176,9 @@ namespace Connecter.ViewModels.VersionControl
 
         protected override void OnVersionControlActionFinished(Model.Items.IVersionControlItemAction action)
         {
-            // Only adding a version or a review can change the variant count. Other actions leave
+            // Only adding a version or a variant (review) can change the variant count. Other actions leave
             // it as it is.
-            if (action.Type == Model.Items.VersionControlActionType.AddVersion || action.Type == Model.Items.VersionControlActionType.AddReview)
+            if (action.Type == Model.Items.VersionControlActionType.AddNewVersion || action.Type == Model.Items.VersionControlActionType.AddNewVariant)
             {
                 // The refresh is queued through the dispatcher service, so the count property is
                 // set from there and not from the thread that finished the action.

@@ -300,7 +300,7 @@ namespace Connecter.ViewModels.VersionControl
         bool IsDownloadContentActionForCurrentItem(IVersionControlItemAction action)
         {
             return ReferenceEquals(action.Item, mItem) &&
-                   action.Type == VersionControlActionType.DownloadContent;
+                   action.Type == VersionControlActionType.UpdateFileContentToVersion;
         }
 
         protected async void OpenPreviewInLightbox()
@@ -417,7 +417,7 @@ namespace Connecter.ViewModels.VersionControl
                 {
                     // An errored download sets Failed directly, which shows the failure tooltip.
                     // Any other finish starts a recheck instead.
-                    if (action.Status == ActionExecutionStatus.Error)
+                    if (action.Status == ActionExecutionStatus.Failed)
                     {
                         ReviewStatus = ReviewStatus.Failed;
                     }

@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using sybelio.Diagnostics;
+using Connecter.Model.Items;
+using Connecter.UI.Items;
 
 namespace Connecter.ViewModels.VersionControl
 {

@@ -69,8 +69,8 @@ namespace Connecter.ViewModels.VersionControl.VersionVariants
 
                 var validateResult = await VersionControlSystem.ValidateForNewVersionAsync(contentSource);
 
-                // The dialog opens only for a Valid result. Every other result goes to ShowError.
-                if (validateResult == ValidateForNewVersionResult.Valid)
+                // The dialog opens only for a Successful result. Every other result goes to ShowError.
+                if (validateResult == ValidateForNewVersionResult.Successful)
                 {
                     await ShowAddNewVersionDialogAsync(variant, contentSource);
                 }
@@ -88,7 +88,7 @@ namespace Connecter.ViewModels.VersionControl.VersionVariants
 
         private async Task ShowAddNewVersionDialogAsync(IVersionVariant variant, ItemNewVersionContentSourcePair contentSource)
         {
-            var dialogOptions = AddNewVersionDialogOptions.ForNewVersion(contentSource, variant.Description, AddNewVersionDialogNavigationOptions.NoNavigation);
+            var dialogOptions = AddNewVersionDialogOptions.ForNewVersion(contentSource, variant.Description, AddNewVersionDialogNavigationOptions.DontAllowVersionHistoryNavigation);
 
             var dialogUserChoice = await AddNewVersionDialogPresenterService.ShowAsync(dialogOptions);
             if (dialogUserChoice == DialogUserChoice.Ok)
@@ -106,11 +106,11 @@ namespace Connecter.ViewModels.VersionControl.VersionVariants
 
             switch (result)
             {
-                case ValidateForNewVersionResult.WorkingCopyPathMissing:
+                case ValidateForNewVersionResult.VariantContentIsMissingInStorage:
                     errorMessage = "Variant content is missing";
                     break;
 
-                case ValidateForNewVersionResult.AlreadyVersionedToLatest:
+                case ValidateForNewVersionResult.VariantContentSameAsLastVersion:
                     errorMessage = "Variant content is already the latest version";
                     break;
 

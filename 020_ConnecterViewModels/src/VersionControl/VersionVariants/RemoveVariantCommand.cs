@@ -1,4 +1,5 @@
 using System.Linq;
+using Connecter.Model.Items;
 
 namespace Connecter.ViewModels.VersionControl.VersionVariants
 {
@@ -48,7 +49,7 @@ namespace Connecter.ViewModels.VersionControl.VersionVariants
         {
             // Snapshot the selection so changes to it during the await do not alter which variants
             // are removed.
-            await mParent.RemoveVariantsAsync(SelectedVariants.ToArray()).CaptureContext();
+            await mParent.RemoveVariantsAsync(SelectedVariants.ToArray());
         }
 
         #endregion

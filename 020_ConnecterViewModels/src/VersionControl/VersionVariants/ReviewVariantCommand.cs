@@ -1,4 +1,8 @@
 using System.Linq;
+using Connecter.Model.Items;
+using sybelio.Diagnostics;
+using Connecter.UI.Items;
+using Connecter.Services;
 
 namespace Connecter.ViewModels.VersionControl.VersionVariants
 {
@@ -58,13 +62,13 @@ namespace Connecter.ViewModels.VersionControl.VersionVariants
                 try
                 {
                     var variants = variantViewModles.Select(vm => vm.Variant).ToArray();
-                    var result   = await VersionControlSystem.ReviewRevisionsAsync(mParent.Item, variants).CaptureContext();
+                    var result   = await VersionControlSystem.ReviewRevisionsAsync(mParent.Item, variants);
 
                     // These two statuses lead to asking the user for a download folder and
                     // retrying once; any other status ends the review without further action.
-                    if (result.Status == Model.Items.ReviewVersionsStatus.AlreadyReviewingReview || result.Status == Model.Items.ReviewVersionsStatus.ReviewFileSetNotDownloaded)
+                    if (result.Status == Model.Items.ReviewVersionsStatus.VersionDownloadsDirectoryNotSet || result.Status == Model.Items.ReviewVersionsStatus.VersionDownloadsDirectoryMissing)
                     {
-                        var folderPath = await FolderBrowserDialog.BrowseForFolderAsync("Select folder").CaptureContext();
+                        var folderPath = await FolderBrowserDialog.BrowseForFolderAsync("Select folder");
                         // A cancelled or empty folder choice leaves the stored download path
                         // unchanged and skips the retry.
                         if (folderPath.IsNotNullOrEmpty())
@@ -73,7 +77,7 @@ namespace Connecter.ViewModels.VersionControl.VersionVariants
                             // chosen folder.
                             VersionControlSystem.VersionDownloadsDirectoryPath = folderPath;
 
-                            await VersionControlSystem.ReviewRevisionsAsync(mParent.Item, variants).CaptureContext();
+                            await VersionControlSystem.ReviewRevisionsAsync(mParent.Item, variants);
                         }
                     }
                 }

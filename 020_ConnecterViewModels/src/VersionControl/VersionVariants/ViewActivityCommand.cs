@@ -1,3 +1,7 @@
+using Connecter.Model.Items;
+using sybelio.Diagnostics;
+using Connecter.UI.Items;
+using Connecter.Services;
 namespace Connecter.ViewModels.VersionControl.VersionVariants
 {
     /// <summary>
@@ -30,7 +34,7 @@ namespace Connecter.ViewModels.VersionControl.VersionVariants
             try
             {
                 var versionDetails = mParent.VersionViewModel.VersionDetails;
-                await mParent.VersionActivityHistoryPresenterService.ShowAsync(mParent.Item, versionDetails).CaptureContext();
+                await mParent.VersionActivityHistoryPresenterService.ShowAsync(mParent.Item, versionDetails);
             }
             catch (System.Exception ex)
             {

@@ -1,3 +1,7 @@
+using Connecter.Model.Items;
+using sybelio.Diagnostics;
+using Connecter.UI.Items;
+using Connecter.Services;
 namespace Connecter.ViewModels.VersionControl.VersionVariants
 {
     /// <summary>
@@ -42,7 +46,7 @@ namespace Connecter.ViewModels.VersionControl.VersionVariants
             try
             {
                 var versionDetails = this.VersionViewModel.VersionDetails;
-                await mParent.VersionWorkflowsPresenterService.ShowAsync(mParent.Item, versionDetails).CaptureContext();
+                await mParent.VersionWorkflowsPresenterService.ShowAsync(mParent.Item, versionDetails);
             }
             catch (System.Exception ex)
             {
