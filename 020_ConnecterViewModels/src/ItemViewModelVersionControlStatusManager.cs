@@ -58,27 +58,26 @@ namespace Connecter.ViewModels
                     using (await this.mVcsActionsLock.AcquireLockAsync(token))
                     {
                         // This status is restored if the refresh is cancelled or fails, so the
-                        // item never stays at the intermediate HasDataSourceVersioningInformation
-                        // status.
+                        // item never stays at the intermediate CheckingStatus status.
                         GalleryItemVersionControlStatus statusBeforeDetectingVersionControlStatus = this.mViewModel.VersionControlStatus;
                         try
                         {
                             if (!item.HasVersions())
                             {
                                 this.ClearVersionStatuses();
-                                this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.NotApplicable;
+                                this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.NotVersioned;
                                 return;
                             }
 
                             if (item.IsFileMissingInFS)
                             {
-                                this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.FileMissingInFS;
+                                this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.MissingContent;
                                 return;
                             }
 
                             // This is an intermediate status that shows while the server query
                             // runs. Every later exit path replaces it.
-                            this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.HasDataSourceVersioningInformation;
+                            this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.CheckingStatus;
 
                             FileContentStatusResult statusResult = await this.mVersionControlSystem.GetFileContentStatusForItemAsync(item, token);
 
@@ -141,34 +140,30 @@ namespace Connecter.ViewModels
 
         /// <summary>
         /// Maps the server content status to the gallery status. A value not listed here falls back
-        /// to NotApplicable.
+        /// to NotVersioned.
         /// </summary>
         private void ProcessStatus(FileContentStatus status)
         {
             switch (status)
             {
-                case FileContentStatus.Deleted:
-                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.FileDeletedOnServer;
+                case FileContentStatus.MissingContent:
+                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.MissingContent;
                     break;
 
-                case FileContentStatus.Error:
-                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.Error;
+                case FileContentStatus.OlderVersion:
+                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.OlderVersion;
                     break;
 
-                case FileContentStatus.NotExisting:
-                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.FileTooOld;
+                case FileContentStatus.ContentModified:
+                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.ContentModified;
                     break;
 
-                case FileContentStatus.OutdatedOnServer:
-                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.FileDifferentToLocalOne;
-                    break;
-
-                case FileContentStatus.UpToDate:
-                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.FileUpToDate;
+                case FileContentStatus.LatestVersion:
+                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.LatestVersion;
                     break;
 
                 default:
-                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.NotApplicable;
+                    this.mViewModel.VersionControlStatus = GalleryItemVersionControlStatus.NotVersioned;
                     break;
             }
         }

@@ -267,7 +267,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                         if (asset.ImagePreviewsCount == 0 && asset.PreviewsState.IsNotFullyLoaded())
                         {
                             //load the asset from disk to be able to get the previews
-                            await mItemPreviewsManager.LoadItemPreviewsAsync(asset, NativePreviewLoadOptions.LoadBitmap, cancellation);
+                            await mItemPreviewsManager.LoadItemPreviewsAsync(asset, NativePreviewLoadOptions.Initialize, cancellation);
                         }
 
                         if (asset.ImagePreviewsCount > 0)
@@ -392,7 +392,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                                     var thumbnail = await mItemPreviewsManager.GetPreviewThumbnailAsync((IImagePreview)preview.Preview, cancellation);
                                     // An empty result keeps the old thumbnail rather than blanking
                                     // it.
-                                    if (thumbnail.HasImage)
+                                    if (thumbnail.IsSuccessful)
                                     {
                                         preview.PreviewThumbnail = thumbnail.Image;
                                     }
@@ -440,7 +440,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                                     if (vm == null && item.NativePreview != null)
                                     {
                                         var thumbnail = await mItemPreviewsManager.GetPreviewThumbnailAsync(item.NativePreview, cancellation);
-                                        if (thumbnail.HasImage)
+                                        if (thumbnail.IsSuccessful)
                                         {
                                             mItems.Add(new AssetPreviewViewModel(this, item, item.NativePreview, thumbnail.Image, Assets.IndexOf(item)));
                                             nativePreviewHasChanged = true;

@@ -133,7 +133,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 			get
 			{
 				// Generated previews have no file name of their own, so they report a null name.
-				if (Preview.Type != ItemPreviewType.Generated)
+				if (Preview.Type != ItemPreviewType.Native)
 					return Preview.FilePath.FileName.Value;
 				return null;
 			}

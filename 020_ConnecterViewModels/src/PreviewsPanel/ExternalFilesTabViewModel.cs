@@ -303,7 +303,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                 var filePath = bitmapAssetInfo.TryGetFilePathWhereAssetExistsInFS();
                 if (filePath.IsNotNullOrEmpty())
                 {
-                    var result = await mPreviewsProvider.GetThumbnailAsync(filePath, cancellation, ThumbnailGenerationFlags.AllowLowQuality);
+                    var result = await mPreviewsProvider.GetThumbnailAsync(filePath, cancellation, ThumbnailGenerationFlags.Performance);
                     // Checked after the await so that no item is added once the session was
                     // cancelled; at that point the items have already been cleared.
                     if (cancellation.IsCancellationRequested)
@@ -311,7 +311,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                         break;
                     }
 
-                    if (result.HasImage)
+                    if (result.IsSuccessful)
                     {
                         this.mItems.Add(new ExternalFileViewModel(this, asset, bitmapAssetInfo.MaxAssetMetadata, filePath, result.Image));
                         mLoadedThumbnailPaths = mLoadedThumbnailPaths.Add(filePath);
@@ -343,8 +343,8 @@ namespace Connecter.ViewModels.PreviewsPanel
 
                         try
                         {
-                            var result = await mPreviewsProvider.GetThumbnailAsync(filePath, cancellation, ThumbnailGenerationFlags.AllowLowQuality);
-                            if (result.HasImage)
+                            var result = await mPreviewsProvider.GetThumbnailAsync(filePath, cancellation, ThumbnailGenerationFlags.Performance);
+                            if (result.IsSuccessful)
                             {
                                 itemVm.PreviewThumbnail = result.Image;
                             }
@@ -477,13 +477,13 @@ namespace Connecter.ViewModels.PreviewsPanel
 
                                 if (filePath.IsNotNullOrEmpty())
                                 {
-                                    var result = await mPreviewsProvider.GetThumbnailAsync(filePath, cancellation, ThumbnailGenerationFlags.AllowLowQuality);
+                                    var result = await mPreviewsProvider.GetThumbnailAsync(filePath, cancellation, ThumbnailGenerationFlags.Performance);
                                     if (cancellation.IsCancellationRequested)
                                     {
                                         break;
                                     }
 
-                                    if (result.HasImage)
+                                    if (result.IsSuccessful)
                                     {
                                         if (itemVm == null)
                                         {

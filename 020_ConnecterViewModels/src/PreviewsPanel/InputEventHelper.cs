@@ -68,7 +68,7 @@ namespace Connecter.ViewModels.PreviewsPanel
     {
         private readonly System.Action mAction;
 
-        public DispatchMethodInputEvent(System.Action action) : base(InputEventType.Normal)
+        public DispatchMethodInputEvent(System.Action action) : base(InputEventType.None)
         {
             mAction = action;
         }

@@ -18,7 +18,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                                                        Model.IRevitService revitService,
                                                        IMultiButtonDialog multiButtonDialog,
                                                        IPopupNotificationsQueue popupNotificationsQueue)
-            : base("Load in Project", isEnabled: true)
+            : base("Load in Project", initialIsEnabled: true)
         {
             mFamilyViewModel = familyViewModel;
             mRevitService = revitService;

@@ -40,7 +40,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                 await ShowLoadingOnViewModelsAsync().ConfigureAwait(false);
                 var generateThumbnaisResult = await mRevitFamiliesManager
                     .GenerateFamilyTypesThumbnailAsync(mParams.Item.FilePath,
-                        ServiceMode.Synchronous, GetCachingOptions(), mParams.Cancellation)
+                        ServiceMode.Normal, GetCachingOptions(), mParams.Cancellation)
                     .ConfigureAwait(false);
                 // A result that neither succeeds nor has Failed status assigns nothing and logs
                 // nothing.
@@ -88,7 +88,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 
         private ServiceCachingOptions GetCachingOptions()
         {
-             return mParams.IgnoreCache ? ServiceCachingOptions.NoCache : ServiceCachingOptions.Default;
+             return mParams.IgnoreCache ? ServiceCachingOptions.IgnoreCache : ServiceCachingOptions.None;
         }
 
         private async Task AssignThumbnailsAsync(IEnumerable<FamilyPreviewData> previews)

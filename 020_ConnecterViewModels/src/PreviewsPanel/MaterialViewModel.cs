@@ -264,7 +264,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                             MatFileActionResult renameResult = await mParent.MatFilesManager.RenameMaterialAsync(
                                 GetDetails(),
                                 newName,
-                                ServiceMode.Wcf);
+                                ServiceMode.Normal);
                             // Name updates only after the service confirms success; a result that
                             // is neither successful nor Failed changes nothing and shows nothing.
                             if (renameResult.IsSuccessful)
@@ -317,7 +317,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                     if (result == MessageDialogResult.Yes)
                     {
                         MatFileActionResult deleteResult = await mParent.MatFilesManager.DeleteMaterialAsync(Asset.FilePath,
-                            matDetailsList, ServiceMode.Wcf);
+                            matDetailsList, ServiceMode.Normal);
                         if (deleteResult.IsSuccessful)
                         {
                             PushSuccessfullyDeleteMaterialsNotification(matDetailsList);

@@ -188,7 +188,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 						// overwrites the rows of a newer asset.
 						if (operationCancellation.IsCancellationRequested == false)
 						{
-							if (fileMetadataResult.Status == ReadFileContentStatus.FileNotAvailable)
+							if (fileMetadataResult.Status == ReadFileContentStatus.ContentNotAvailableOnDisk)
 								HandleContentNotAvailableOnDisk();
 							else
 								ProcessResult(fileMetadataResult.FileMetadataList);

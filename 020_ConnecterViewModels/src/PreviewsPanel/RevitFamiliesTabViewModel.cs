@@ -171,7 +171,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 				{
 					// Must be read before Remove, otherwise the removed family can no longer be
 					// compared with the last entry.
-					var isRemovingCurrentSelection = mSelectedFamilies.IsLastObject( familyVM );
+					var isRemovingCurrentSelection = ReferenceEquals( mSelectedFamilies.Last(), familyVM );
 
 					mSelectedFamilies.Remove( familyVM );
 
@@ -288,8 +288,8 @@ namespace Connecter.ViewModels.PreviewsPanel
 			mLoadingHelper.Start();
 			try
 			{
-				var cachingOptions = ignoreCache == true ? ServiceCachingOptions.Ignore : ServiceCachingOptions.UseCache;
-				var result = await RevitFamiliesManager.GetFamilyTypesAsync( asset.FilePath, ServiceMode.Foreground, cachingOptions, cancellation );
+				var cachingOptions = ignoreCache == true ? ServiceCachingOptions.IgnoreCache : ServiceCachingOptions.None;
+				var result = await RevitFamiliesManager.GetFamilyTypesAsync( asset.FilePath, ServiceMode.Normal, cachingOptions, cancellation );
 
 				// Cancellation may be requested while the call was in flight without the returned
 				// task failing, so the result is dropped here instead.
@@ -354,7 +354,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 
 		private void HandleLoadFamiliesFailed( GetRevitFamilyTypesResult result )
 		{
-			if( result.ActionStatus == RevitFileActionStatus.NotAvailable )
+			if( result.ActionStatus == RevitFileActionStatus.ServiceNotAvailable )
 			{
 				FriendlyStateViewModel.Show( "MessageDialogErrorIconGeometry", result.Error.Message );
 			}

@@ -139,10 +139,10 @@ namespace Connecter.ViewModels.PreviewsPanel.CuapAssetsTab
             // Any status other than these two leaves the list empty and shows no notice.
             switch (result.Status)
             {
-                case ReadFileContentStatus.Success:
+                case ReadUAssetPackageMetadataStatus.Successful:
                     LoadEntries(item, result.Entries);
                     break;
-                case ReadFileContentStatus.ErrorNotAvailableInFS:
+                case ReadUAssetPackageMetadataStatus.ContentNotAvailableOnDisk:
                     FriendlyStateViewModel.Show(IconID, "The content of the asset is not available on disk");
                     break;
             }

@@ -248,7 +248,7 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
 
                 // Shows the image when it comes from the active tab, or when nothing is being
                 // previewed yet. Otherwise the image is only stored until that tab becomes active.
-                if (evnt.TabViewModel.IsActiveTab || FullSizePreviewViewModel.PreviewState == PreviewsPanelPreviewState.None)
+                if (evnt.TabViewModel.IsActiveTab || FullSizePreviewViewModel.PreviewState == FullSizePreviewState.NotLoaded)
                 {
                     ShowImage(evnt.SelectedPreview, activateTab);
                 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
+using Connecter.Services;
 
 namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
 {
@@ -53,8 +54,8 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
             mTokenSource = new CancellationTokenSource();
             mCancellation = mTokenSource.Token;
 
-            mShouldHandleFileChangeEvent = previewInfo.PreviewSource.Type == PreviewSourceType.LocalFile ||
-                            previewInfo.PreviewSource.Type == PreviewSourceType.LocalImageFile;
+            mShouldHandleFileChangeEvent = previewInfo.PreviewSource.Type == PreviewSourceType.Preview ||
+                            previewInfo.PreviewSource.Type == PreviewSourceType.ImageFilePath;
         }
 
         public IBaseItem Asset => mPreviewInfo.Asset;
@@ -193,18 +194,19 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
 
             // Stored previews go through the item previews manager without resizing; every other
             // type goes through the previews provider.
-            if (mPreviewInfo.PreviewSource.Type == PreviewSourceType.LocalFile)
+            if (mPreviewInfo.PreviewSource.Type == PreviewSourceType.Preview)
             {
                 var result1 =
                     await mItemPreviewsManager.GetPreviewFullSizeAsync(mPreviewInfo.PreviewSource.Preview,
-                                                                       UnsupportedFullSizeResolutionStrategy.DoNotResize,
+                                                                       UnsupportedFullSizeResolutionStrategy.None,
+                                                                       null,
                                                                        mCancellation);
 
                 if (result1.IsSuccessful)
                 {
                     image = result1.Image;
                 }
-                else if (result1.Status == GetPreviewImageStatus.ContentNotAvailable)
+                else if (result1.Status == GetPreviewImageStatus.FileContentNotAvailableOnDisk)
                 {
                     errorMessage = "The content of the asset is not available on disk";
                 }
@@ -238,17 +240,17 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
             GeneratePreviewResult result = null;
             switch (mPreviewInfo.PreviewSource.Type)
             {
-                case PreviewSourceType.ContentBitmap:
+                case PreviewSourceType.ImageData:
                     result = await mPreviewsProvider.GetFullSizeImageAsync(mPreviewInfo.PreviewSource.ImageData,
                                                                            mCancellation);
                     break;
 
-                case PreviewSourceType.LocalImageFile:
+                case PreviewSourceType.ImageFilePath:
                     result = await mPreviewsProvider.GetFullSizeImageAsync(mPreviewInfo.PreviewSource.ImageFilePath,
                                                                            mCancellation);
                     break;
 
-                case PreviewSourceType.ImageData:
+                case PreviewSourceType.AsynImageDataProvider:
                     // Raw image data is decoded only when the provider supports its format. A
                     // ready-made bitmap is used as it is. If the source holds neither, it counts
                     // as a missing file.
@@ -263,7 +265,7 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
                         }
                         else
                         {
-                            result = GeneratePreviewResult.Failed(ImageGenerationStatus.NotSupported);
+                            result = GeneratePreviewResult.Failed(ImageGenerationStatus.ImageNotSupported);
                         }
                     }
                     else if (providerResult.HasBitmap)
@@ -272,7 +274,7 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
                     }
                     else
                     {
-                        result = GeneratePreviewResult.Failed(ImageGenerationStatus.MissingFile);
+                        result = GeneratePreviewResult.Failed(ImageGenerationStatus.ImageMissing);
                     }
                     break;
             }
@@ -290,9 +292,9 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
 
             switch (source.Type)
             {
-                case PreviewSourceType.LocalFile:
+                case PreviewSourceType.Preview:
                     return filePath == source.Preview.FilePath;
-                case PreviewSourceType.LocalImageFile:
+                case PreviewSourceType.ImageFilePath:
                     return filePath == source.ImageFilePath;
             }
 
@@ -350,15 +352,15 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
         {
             switch (status)
             {
-                case ImageGenerationStatus.NotSupported:
+                case ImageGenerationStatus.ImageNotSupported:
                     return "Preview is not supported";
-                case ImageGenerationStatus.NotReadable:
+                case ImageGenerationStatus.ImageNotReadable:
                     return "Preview is not readable";
-                case ImageGenerationStatus.MissingFile:
+                case ImageGenerationStatus.ImageMissing:
                     return "Preview is missing";
-                case ImageGenerationStatus.NotAccessible:
+                case ImageGenerationStatus.ImageNotAccessible:
                     return "Preview is not accessible";
-                case ImageGenerationStatus.UnsupportedSize:
+                case ImageGenerationStatus.PreviewSizeNotSupported:
                     return "Preview size is not supported";
             }
 

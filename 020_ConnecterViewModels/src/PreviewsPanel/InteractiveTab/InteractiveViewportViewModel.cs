@@ -149,7 +149,7 @@ namespace Connecter.ViewModels.PreviewsPanel.InteractiveTab
                 ParametersSetProxy renderingParamsProxy = null;
                 try
                 {
-                    mModelVisualizer.Initialize(size, mEventHelper, ModelVisualizerFrameGenerationMode.ImmediateMode);
+                    mModelVisualizer.Initialize(size, mEventHelper, ModelVisualizerFrameGenerationMode.Stream);
                     mModelVisualizer.LoadScene(Asset.FilePath, LoadSceneOptions.None, null, mCancellation);
                     sceneParamsProxy = new ParametersSetProxy(mDispatcherService, mEventHelper, mModelVisualizer.RenderingSettings.SceneParameters);
                     mSession = new InteractivePreviewSession(Asset, sceneParamsProxy.Parameters);

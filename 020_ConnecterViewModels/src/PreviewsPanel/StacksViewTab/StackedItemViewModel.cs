@@ -108,10 +108,9 @@ namespace Connecter.ViewModels.PreviewsPanel.StacksViewTab
 
         public override async Task<GetImageDataProviderResult> GetImageDataAsync(CancellationToken cancellation)
         {
-            // Oversized previews are clipped to the maximum supported size instead of being
-            // rejected. Because of ConfigureAwait(false), the continuation need not resume on the
+            // Oversized previews fall back to a thumbnail instead of being rejected. Because of ConfigureAwait(false), the continuation need not resume on the
             // calling context.
-            var img = await mParent.ItemPreviewsManager.GetMainPreviewFullSizeAsync(this.Asset, UnsupportedFullSizeResolutionStrategy.ClipToMaximumSupportedSize, cancellation).ConfigureAwait(false);
+            var img = await mParent.ItemPreviewsManager.GetMainPreviewFullSizeAsync(this.Asset, UnsupportedFullSizeResolutionStrategy.ProvideThumbnailInstead, cancellation).ConfigureAwait(false);
             return GetImageDataProviderResult.WithBitmap(img);
         }
 
@@ -121,7 +120,7 @@ namespace Connecter.ViewModels.PreviewsPanel.StacksViewTab
             // unhandled.
             if (mouseInputEvent.IsLeftButtonDoubleClick)
             {
-                return mParent.ItemsContextMenuCommandsManager.ExecuteCommandFromMouseDoubleClick(CreateItemsContextMenuCommandContext(ItemsContextMenuCommandExecutionContext.DefaultDoubleClick));
+                return mParent.ItemsContextMenuCommandsManager.ExecuteCommandFromMouseDoubleClick(CreateItemsContextMenuCommandContext(ItemsContextMenuCommandExecutionContext.MouseDoubleClick));
             }
 
             return false;
@@ -185,7 +184,7 @@ namespace Connecter.ViewModels.PreviewsPanel.StacksViewTab
             {
                 if (Asset.MainImagePreview == null)
                 {
-                    mPreviewsLoader.UnloadThubmnail(ImageStatus.Unavailable);
+                    mPreviewsLoader.UnloadThubmnail(ImageStatus.NotAvailable);
                 }
                 else
                 {

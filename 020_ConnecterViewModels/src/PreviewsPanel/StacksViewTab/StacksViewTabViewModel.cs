@@ -216,14 +216,14 @@ namespace Connecter.ViewModels.PreviewsPanel.StacksViewTab
             // dispatcher when idle.
             Dispatcher.OnApplicationIdle(() =>
                                          {
-                                             if (e.Action == ItemsStackChangeAction.AddItems)
+                                             if (e.Action == ItemsStackChangeAction.ItemsAdded)
                                              {
                                                  foreach (ItemSupplyResult supplyResult in e.Items)
                                                  {
                                                      AddItemIfNotAlreadyAdded(supplyResult);
                                                  }
                                              }
-                                             else if (e.Action == ItemsStackChangeAction.RemoveItems)
+                                             else if (e.Action == ItemsStackChangeAction.ItemsRemoved)
                                              {
                                                  foreach (ItemSupplyResult supplyResult in e.Items)
                                                  {

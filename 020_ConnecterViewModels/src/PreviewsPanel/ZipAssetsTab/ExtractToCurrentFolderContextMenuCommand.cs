@@ -54,7 +54,7 @@ namespace Connecter.ViewModels.PreviewsPanel.ZipAssetsTab
                                                                                .ToArray();
 
                 // ConfigureAwait(false) is fine because nothing after the await touches UI state.
-                await ArchivesApplicationService.ExtractAsync(new ArchiveEntriesList(archiveFilePath, fileNames), destinationFolder, ExtractArchiveOptions.ShowProgress)
+                await ArchivesApplicationService.ExtractAsync(new ArchiveEntriesList(archiveFilePath, fileNames), destinationFolder, ExtractArchiveOptions.None)
                                                 .ConfigureAwait(false);
             }
             catch (Exception ex)

@@ -24,7 +24,7 @@ namespace Connecter.ViewModels.PreviewsPanel.ZipAssetsTab
 
             // Extracts the selected entries of the current archive; no destination is passed here,
             // and the returned task is not awaited.
-            ArchivesApplicationService.ExtractAsync(new ArchiveEntriesList(mZipEntryViewModel.Parent.CurrentAsset.FilePath, fileNames), ExtractArchiveOptions.ShowProgress);
+            ArchivesApplicationService.ExtractAsync(new ArchiveEntriesList(mZipEntryViewModel.Parent.CurrentAsset.FilePath, fileNames), ExtractArchiveOptions.None);
         }
     }
 }

@@ -141,7 +141,7 @@ internal class ZipEntryViewModel : AssetViewModelBase, IContextMenuSupportingVie
 
 				// If this entry is not among the selected items, currentArchiveEntry is the
 				// default value, and the sequence receives that as its starting entry.
-				var currentArchiveEntry = archiveEntriesToProcess.FirstOrDefault(e => e.HasFullName(EntryFullName));
+				var currentArchiveEntry = archiveEntriesToProcess.FirstOrDefault(e => e.FullName == EntryFullName);
 
                 var seq = new LightboxArchiveEntriesSequence(archiveEntriesToProcess, currentArchiveEntry);
 
@@ -172,7 +172,7 @@ internal class ZipEntryViewModel : AssetViewModelBase, IContextMenuSupportingVie
 
 				IsLoading = true;
 				try {
-					var thumbnailData = await Parent.PreviewsProvider.GetThumbnailAsync(mData, FileName.Extension, mCancellationToken, ThumbnailGenerationFlags.IgnoreRasterImages);
+					var thumbnailData = await Parent.PreviewsProvider.GetThumbnailAsync(mData, FileName.Extension, mCancellationToken, ThumbnailGenerationFlags.Performance);
 					if (thumbnailData.Bitmap != null)
 						PreviewThumbnail = thumbnailData.Bitmap;
 				}
