@@ -71,7 +71,7 @@ namespace Connecter.ViewModels.Lightbox
         /// contexts have no item, so the command is unavailable there.
         /// </summary>
         protected override bool SupportsContext(LightboxContext context)
-            => context.Item != null && context.Item.GetItemType(mTypeSystem).SupportsPreviews(context.Item);
+            => context.Item != null && mTypeSystem.GetItemType(context.Item).SupportsPreviews(context.Item);
 
         protected override bool CanEnterDropMode(DataObject data)
         {
@@ -119,7 +119,7 @@ namespace Connecter.ViewModels.Lightbox
             IBaseItem item = mLightboxViewModel.Context.Item;
 
             return item != null
-                && item.GetItemType(mTypeSystem).SupportsPreviews(item)
+                && mTypeSystem.GetItemType(item).SupportsPreviews(item)
                 && this.ContainsSupportedImagesForPreviewsInFilesDropList(data);
         }
 

@@ -23,11 +23,11 @@ namespace Connecter.ViewModels.Lightbox
             // it cannot overwrite the new one.
             CancelAnyUnfinishedThumbnailLoading();
 
-            PreviewThumbnailStatus = ImageStatus.Pending;
+            PreviewThumbnailStatus = ImageStatus.Loading;
 
             mThumbnailTaskMonitor = new TaskMonitor<ImageResult>();
 
-            var task = mPreviewsProvider.GetThumbnailAsync(ArchiveEntryPath, mThumbnailTaskMonitor.CancellationToken, Model.ThumbnailGenerationFlags.EnforceSpecifiedMaxSize);
+            var task = mPreviewsProvider.GetThumbnailAsync(ArchiveEntryPath, mThumbnailTaskMonitor.CancellationToken, Model.ThumbnailGenerationFlags.Quality);
 
             // CaptureContext makes the callbacks run on the calling context, so the bound status
             // properties are set on the UI thread.
@@ -43,13 +43,13 @@ namespace Connecter.ViewModels.Lightbox
                     if (bitmap != null)
                     {
                         PreviewThumbnail = bitmap;
-                        PreviewThumbnailStatus = ImageStatus.Ready;
+                        PreviewThumbnailStatus = ImageStatus.Loaded;
                     }
                     else
                     {
                         // A result marked missing means the format could not be previewed, shown
-                        // as Unsupported; any other empty result counts as Missing.
-                        PreviewThumbnailStatus = result.IsImageMissing ? ImageStatus.Unsupported : ImageStatus.Missing;
+                        // as NotAvailable; any other empty result counts as Missing.
+                        PreviewThumbnailStatus = result.IsImageMissing ? ImageStatus.NotAvailable : ImageStatus.Missing;
                     }
                 });
         }
@@ -60,7 +60,7 @@ namespace Connecter.ViewModels.Lightbox
 
             CancelAnyUnfinishedFullsizeLoading();
 
-            PreviewFullSizeStatus = ImageStatus.Pending;
+            PreviewFullSizeStatus = ImageStatus.Loading;
 
             mFullSizeTaskMonitor = new TaskMonitor<GeneratePreviewResult>();
 
@@ -77,13 +77,13 @@ namespace Connecter.ViewModels.Lightbox
                     if (result.IsSuccessful)
                     {
                         PreviewFullSize = result.Bitmap;
-                        PreviewFullSizeStatus = ImageStatus.Ready;
+                        PreviewFullSizeStatus = ImageStatus.Loaded;
                     }
                     else
                     {
-                        // Only a raw-processing failure is shown as Unsupported; every other
+                        // Only an unreadable image is shown as NotAvailable; every other
                         // failure is Missing.
-                        PreviewFullSizeStatus = (result.Status == ImageGenerationStatus.ErrorRawProcessing) ? ImageStatus.Unsupported : ImageStatus.Missing;
+                        PreviewFullSizeStatus = (result.Status == ImageGenerationStatus.ImageNotReadable) ? ImageStatus.NotAvailable : ImageStatus.Missing;
                         ShowErrorFriendlyStateBasedOnFullSizeStatus();
                     }
                 });

@@ -18,8 +18,8 @@ namespace Connecter.ViewModels.Lightbox
             // construction.
             this.mPreviewThumbnail = mBitmap;
             this.mPreviewFullSize = mBitmap;
-            mPreviewThumbnailStatus = ImageStatus.Ready;
-            mPreviewFullSizeStatus = ImageStatus.Ready;
+            mPreviewThumbnailStatus = ImageStatus.Loaded;
+            mPreviewFullSizeStatus = ImageStatus.Loaded;
         }        
     }
 }

@@ -25,7 +25,7 @@ namespace Connecter.ViewModels.Lightbox
             PreviewThumbnailStatus = ImageStatus.Loading;
             this.mThumbnailTaskMonitor = new TaskMonitor<ImageResult>();
             var loadingTask = mPreviewsProvider.GetThumbnailAsync(FilePath, mThumbnailTaskMonitor.CancellationToken,
-                                        ThumbnailGenerationFlags.NoFallbackToShell);
+                                        ThumbnailGenerationFlags.Quality);
             // CaptureContext brings the callbacks back to the captured context, so the status
             // properties update there.
             this.mThumbnailTaskMonitor.AttachTo(loadingTask).CaptureContext().OnError((ex) =>
@@ -38,7 +38,7 @@ namespace Connecter.ViewModels.Lightbox
                 if (bitmap != null)
                 {
                     PreviewThumbnail = bitmap;
-                    PreviewThumbnailStatus = ImageStatus.Done;
+                    PreviewThumbnailStatus = ImageStatus.Loaded;
                 }
                 else
                 {
@@ -73,13 +73,13 @@ namespace Connecter.ViewModels.Lightbox
                     if (result.IsSuccessful)
                     {
                         PreviewFullSize = result.Bitmap;
-                        PreviewFullSizeStatus = ImageStatus.Done;
+                        PreviewFullSizeStatus = ImageStatus.Loaded;
                     }
                     else
                     {
                         // Only ImageFileMissing maps to Missing; every other failed status becomes
                         // Error.
-                        PreviewFullSizeStatus = result.Status == ImageGenerationStatus.ImageFileMissing ? ImageStatus.Missing : ImageStatus.Failed;
+                        PreviewFullSizeStatus = result.Status == ImageGenerationStatus.ImageMissing ? ImageStatus.Missing : ImageStatus.Failed;
                         this.ShowErrorFriendlyStateBasedOnFullSizeStatus();
                     }
                 });

@@ -149,7 +149,7 @@ namespace Connecter.ViewModels.Lightbox
         {
             if (mThumbnailTaskMonitor != null)
             {
-                mThumbnailTaskMonitor.CancelTask(TaskMonitorCancellationOptions.Standard);
+                mThumbnailTaskMonitor.CancelTask(TaskMonitorCancellationOptions.None);
                 mThumbnailTaskMonitor = null;
             }
         }
@@ -158,7 +158,7 @@ namespace Connecter.ViewModels.Lightbox
         {
             if (mFullSizeTaskMonitor != null)
             {
-                mFullSizeTaskMonitor.CancelTask(TaskMonitorCancellationOptions.Standard);
+                mFullSizeTaskMonitor.CancelTask(TaskMonitorCancellationOptions.None);
                 mFullSizeTaskMonitor = null;
             }
         }

@@ -27,7 +27,7 @@ namespace Connecter.ViewModels.Lightbox
         public ImageGenerationOptions ImageGenerationOptions { get; private set; }
         public bool UseTransparency
         {
-            get => ImageGenerationOptions.TransparencyOptions != ImageTransparencyOptions.DoNotUseTransparency;
+            get => ImageGenerationOptions.TransparencyOptions != ImageTransparencyOptions.UseSolidColorBackground;
             // Setting the value replaces the generation options and persists the value at once.
             private set
             {

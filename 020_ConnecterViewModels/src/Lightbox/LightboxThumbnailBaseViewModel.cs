@@ -125,9 +125,9 @@ namespace Connecter.ViewModels.Lightbox
                                      }
                                      else
                                      {
-                                         // A null image counts as Invalid when the file is
+                                         // A null image counts as NotAvailable when the file is
                                          // reported missing and as Error otherwise.
-                                         PreviewThumbnailStatus = result.IsImageMissing ? ImageStatus.Invalid : ImageStatus.Failed;
+                                         PreviewThumbnailStatus = result.IsImageMissing ? ImageStatus.NotAvailable : ImageStatus.Failed;
                                      }
                                  });
         }
@@ -144,7 +144,7 @@ namespace Connecter.ViewModels.Lightbox
             mFullSizeTaskMonitor = new TaskMonitor<GetPreviewImageResult>();
             Task<GetPreviewImageResult> task = mPreviewsManager.GetPreviewFullSizeAsync(
                 MainImagePreview, 
-                UnsupportedFullSizeResolutionStrategy.UseDefaultCacheResolution,
+                UnsupportedFullSizeResolutionStrategy.ProvideThumbnailInstead,
                 mContainingVM.LightboxSettings.ImageGenerationOptions, 
                 mFullSizeTaskMonitor.CancellationToken);
             mFullSizeTaskMonitor.AttachTo(task)
@@ -158,18 +158,16 @@ namespace Connecter.ViewModels.Lightbox
                                 {
                                     switch (result.Status)
                                     {
-                                        case GetPreviewImageStatus.Success:
+                                        case GetPreviewImageStatus.Sucess:
                                             PreviewFullSize = result.Image;
                                             PreviewFullSizeStatus = ImageStatus.Loaded;
                                             break;
-                                        // Missing or unavailable files end as Invalid, while any
+                                        // Missing or unavailable files end as NotAvailable, while any
                                         // other non-success status ends as Error. Both cases show
                                         // a friendly message.
-                                        case GetPreviewImageStatus.MissingOriginalFile:
-                                        case GetPreviewImageStatus.MissingPreviewFile:
-                                        case GetPreviewImageStatus.MissingTemporaryPreviewFile:
-                                        case GetPreviewImageStatus.UnavailableTemporaryFile:
-                                            PreviewFullSizeStatus = ImageStatus.Invalid;
+                                        case GetPreviewImageStatus.ImageMissing:
+                                        case GetPreviewImageStatus.FileContentNotAvailableOnDisk:
+                                            PreviewFullSizeStatus = ImageStatus.NotAvailable;
                                             ShowErrorFriendlyState(result.Status);
                                             break;
                                         default:
@@ -181,14 +179,14 @@ namespace Connecter.ViewModels.Lightbox
         }
 
         /// <summary>
-        /// DelegateWontBeInvoked means the error and done callbacks of the cancelled load never
+        /// CancelContinuations means the error and done callbacks of the cancelled load never
         /// run. The field is cleared so that a second cancel is a no-op.
         /// </summary>
         private void CancelAnyUnfinishedThumbnailLoading()
         {
             if (mThumbnailTaskMonitor != null)
             {
-                mThumbnailTaskMonitor.CancelTask(TaskMonitorCancellationOptions.DelegateWontBeInvoked);
+                mThumbnailTaskMonitor.CancelTask(TaskMonitorCancellationOptions.CancelContinuations);
                 mThumbnailTaskMonitor = null;
             }
         }
@@ -197,7 +195,7 @@ namespace Connecter.ViewModels.Lightbox
         {
             if (mFullSizeTaskMonitor != null)
             {
-                mFullSizeTaskMonitor.CancelTask(TaskMonitorCancellationOptions.DelegateWontBeInvoked);
+                mFullSizeTaskMonitor.CancelTask(TaskMonitorCancellationOptions.CancelContinuations);
                 mFullSizeTaskMonitor = null;
             }
         }
@@ -207,15 +205,13 @@ namespace Connecter.ViewModels.Lightbox
             String friendlyState = null;
             switch (status)
             {
-                case GetPreviewImageStatus.MissingOriginalFile:
-                case GetPreviewImageStatus.MissingPreviewFile:
-                case GetPreviewImageStatus.MissingTemporaryPreviewFile:
+                case GetPreviewImageStatus.ImageMissing:
                     friendlyState = "Preview is missing";
                     break;
-                case GetPreviewImageStatus.UnsupportedResolution:
+                case GetPreviewImageStatus.PreviewSizeNotSupported:
                     friendlyState = "Preview size is not available";
                     break;
-                case GetPreviewImageStatus.UnavailableTemporaryFile:
+                case GetPreviewImageStatus.FileContentNotAvailableOnDisk:
                     friendlyState = "The content of the preview is not available on disk";
                     break;
                 default:
@@ -245,7 +241,7 @@ namespace Connecter.ViewModels.Lightbox
             mContainingVM.Dispatcher.BeginInvoke(
                 new Action(() =>
                 {
-                    if (e.PropertyName == Reflection.PropertyInfo(() => mPreview.Index).PropertyName())
+                    if (e.PropertyName == nameof(mPreview.Index))
                     {
                         if (mContainingVM.IsInDropMode == false)
                         {

@@ -77,7 +77,7 @@ namespace Connecter.ViewModels.Lightbox
             if (thumbnailForItem != null)
             {
                 // Same as Remove Preview but also passes DeletePreview.
-                mLightboxViewModel.ContainingVM.RemovePreview(thumbnailForItem, RemovePreviewsFromItemOptions.DeletePreview);
+                mLightboxViewModel.ContainingVM.RemovePreview(thumbnailForItem, RemovePreviewsFromItemOptions.DeletePreviewFiles);
             }
         }
     }

@@ -377,7 +377,7 @@ namespace Connecter.ViewModels.Lightbox
 				LightboxImageViewModelBase image = null;
 				// GIFs get their own view model so they can animate; every other extension uses
 				// the plain image view model.
-				if (path.IsGIF())
+				if (path.FileExtension.IsGIF())
 				{
 					image = new LightboxGifImageFileViewModel(path, LightboxSettings, mPreviewsProvider);
 				}
@@ -506,7 +506,7 @@ namespace Connecter.ViewModels.Lightbox
 				IsLoading = true;
 				try
 				{
-					const NativePreviewLoadOptions nativePreviewLoadOptions = NativePreviewLoadOptions.DownloadPreviewsIfMissing;
+					const NativePreviewLoadOptions nativePreviewLoadOptions = NativePreviewLoadOptions.Initialize;
 
 					await mItemPreviewsManager.LoadItemPreviewsAsync(item, nativePreviewLoadOptions, System.Threading.CancellationToken.None);
 				}
@@ -786,7 +786,7 @@ namespace Connecter.ViewModels.Lightbox
 				var keyCombination = new KeyCombination(e.Key, e.KeyboardDevice.Modifiers);
 				try
 				{
-					var commandsData = GetContextMenuCommandsData(ItemsContextMenuCommandExecutionContext.KeyboardShortcut);
+					var commandsData = GetContextMenuCommandsData(ItemsContextMenuCommandExecutionContext.KeyPress);
 					if (commandsData != null)
 						handled = mItemsContextMenuCommandsManager.ExecuteCommandFromShortcut(keyCombination, commandsData);
 				}
@@ -1194,7 +1194,7 @@ namespace Connecter.ViewModels.Lightbox
 		{
 			Dispatcher.BeginInvoke(() =>
 			{
-				if (e.Action == ImagePreviewsChangeAction.Added)
+				if (e.Action == ImagePreviewsChangeAction.Add)
 				{
 					var vwModels = e.Previews.Select(img => 
 						new LightboxThumbnailForItemViewModel(img, Context.Item, this, mItemPreviewsManager));
@@ -1212,7 +1212,7 @@ namespace Connecter.ViewModels.Lightbox
 						mItemsCollectionView.MoveCurrentTo(defaultPreview);
       			}
 
-				else if (e.Action == ImagePreviewsChangeAction.Deleted)
+				else if (e.Action == ImagePreviewsChangeAction.Remove)
 				{
 					foreach (var preview in e.Previews)
 					{
