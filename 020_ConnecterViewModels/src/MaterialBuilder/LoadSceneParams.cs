@@ -14,7 +14,7 @@ namespace Connecter.ViewModels.MaterialBuilder
         /// </summary>
         public LoadSceneParams()
         {
-            WorkflowType = PbrWorkflowType.MetalnessWorkflow;
+            WorkflowType = PbrWorkflowType.MetallicRoughness;
             MaterialSource = MaterialSource.None;
         }
     }

@@ -188,7 +188,7 @@ namespace Connecter.ViewModels.MaterialBuilder
         /// </summary>
         public bool ProcessInputEvent(InputEvent evnt)
         {
-            if (evnt.Type == InputEventType.MouseWheelInput)
+            if (evnt.Type == InputEventType.MouseWheel)
             {
                 var mouseEvent = (MouseWheelInputEvent)evnt;
                 mEventHelper.AddRange(mouseEvent.Split(MouseWheelSlicesCount));
@@ -347,7 +347,7 @@ namespace Connecter.ViewModels.MaterialBuilder
             {
                 try
                 {
-                    this.MaterialVisualizer.Initialize(mEventHelper, viewportSize, LoadSceneOptions.WarmUpGpuResources | LoadSceneOptions.LoadEnvironment, ModelVisualizerFrameGenerationMode.OnRequest);
+                    this.MaterialVisualizer.Initialize(mEventHelper, viewportSize, LoadSceneOptions.None, ModelVisualizerFrameGenerationMode.OverwriteFrame);
 
                     // The caller is released once initialization succeeds, before the event loop
                     // starts. If Initialize throws, the OnError continuation completes the task
@@ -400,8 +400,8 @@ namespace Connecter.ViewModels.MaterialBuilder
             await this.MaterialVisualizer.InitializeAsync(
                 mEventHelper,
                 viewportSize,
-                LoadSceneOptions.WarmUpGpuResources | LoadSceneOptions.LoadEnvironment,
-                ModelVisualizerFrameGenerationMode.Background);
+                LoadSceneOptions.None,
+                ModelVisualizerFrameGenerationMode.Stream);
 
             HookToModelVisualizerEvents();
 

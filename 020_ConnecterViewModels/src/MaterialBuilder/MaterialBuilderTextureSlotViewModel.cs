@@ -253,10 +253,10 @@ namespace Connecter.ViewModels.MaterialBuilder {
                     LoadThumbnailFromBitmap(source.Bitmap);
                     return true;
                 }
-                case TextureSourceType.File: {
+                case TextureSourceType.FilePath: {
                     return await TryLoadThumbnailFromFileAsync(source.FilePath);
                 }
-                case TextureSourceType.Data: {
+                case TextureSourceType.BitmapData: {
                     return await TryLoadThumbnailFromDataAsync(source.BitmapData);
                 }
                 default: {
@@ -278,8 +278,8 @@ namespace Connecter.ViewModels.MaterialBuilder {
             ThumbnailStatus = ImageStatus.Loading;
             try {
                 var result = await mParent.PreviewsProvider.GetThumbnailAsync(filePath, cancellationToken,
-                    ThumbnailGenerationFlags.FavourPerformanceOverQuality);
-                if (result.HasImage) {
+                    ThumbnailGenerationFlags.Performance);
+                if (result.IsSuccessful) {
                     Thumbnail = result.Image;
                     ThumbnailStatus = ImageStatus.Loaded;
                 }
@@ -287,11 +287,11 @@ namespace Connecter.ViewModels.MaterialBuilder {
                     ThumbnailStatus = ImageStatus.Missing;
                 }
                 else {
-                    ThumbnailStatus = ImageStatus.Unloaded;
+                    ThumbnailStatus = ImageStatus.NotLoaded;
                 }
             }
             catch {
-                ThumbnailStatus = ImageStatus.Unloaded;
+                ThumbnailStatus = ImageStatus.NotLoaded;
             }
             // Success is read back from ThumbnailStatus, which only becomes Loaded once an image
             // has been assigned. A cancelled or failed call lands in the catch, sets Unloaded and
@@ -307,18 +307,18 @@ namespace Connecter.ViewModels.MaterialBuilder {
                 // returns. It is disposed only after that.
                 using (var stream = new System.IO.MemoryStream(bitmapData.Data)) {
                     var data = await mParent.PreviewsProvider.GetThumbnailAsync(stream,
-                        bitmapData.Format, cancellationToken, ThumbnailGenerationFlags.FavourPerformanceOverQuality);
+                        bitmapData.Format, cancellationToken, ThumbnailGenerationFlags.Performance);
                     if (data.Bitmap != null) {
                         Thumbnail = data.Bitmap;
                         ThumbnailStatus = ImageStatus.Loaded;
                     }
                     else {
-                        ThumbnailStatus = ImageStatus.Unloaded;
+                        ThumbnailStatus = ImageStatus.NotLoaded;
                     }
                 }
             }
             catch {
-                ThumbnailStatus = ImageStatus.Unloaded;
+                ThumbnailStatus = ImageStatus.NotLoaded;
             }
             return ThumbnailStatus == ImageStatus.Loaded;
         }

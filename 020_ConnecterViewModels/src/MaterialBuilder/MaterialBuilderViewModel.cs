@@ -25,7 +25,7 @@ namespace Connecter.ViewModels.MaterialBuilder
 {
     [PartCreationPolicy( CreationPolicy.NonShared )]
     [ExportViewModel( "MaterialBuilderViewModel" )]
-    internal class MaterialBuilderViewModel : BaseViewModel, IMaterialBuilderViewModel
+    internal class MaterialBuilderViewModel : BaseViewModel, IMaterialBuilderViewModel, IMaterialBuilderViewModelBase
     {
         #region Constractors And Initialization
 
@@ -141,7 +141,7 @@ namespace Connecter.ViewModels.MaterialBuilder
         private double mFirstPanelHeight;
         private double mSecondPanelHeight;
 
-        private PbrWorkflowType mCurrentWorkflow = PbrWorkflowType.MetalnessRoughness;
+        private PbrWorkflowType mCurrentWorkflow = PbrWorkflowType.MetallicRoughness;
 
         private MaterialBuilderInteractiveViewportViewModel mInteractiveViewportViewModel;
 
@@ -431,7 +431,7 @@ namespace Connecter.ViewModels.MaterialBuilder
 
         private RenderingQuality GetRenderingQuality()
         {
-            return RenderingQuality.Normal;
+            return RenderingQuality.Mid;
         }
 
         private void SyncMaterialVisualzerWorkflowWithCurrentWorkflow()
@@ -688,7 +688,7 @@ namespace Connecter.ViewModels.MaterialBuilder
 
             // On import, the slots keep their sources and are re-applied to the new workflow's
             // slots; for any other reason all slot textures are removed.
-            if( e.Value == WorkflowChangeReason.Import )
+            if( e.Value == WorkflowChangeReason.LoadingMaterial )
             {
                 var ignore = LoadTexturesFromViewModelsAsync();
             }
@@ -809,11 +809,10 @@ namespace Connecter.ViewModels.MaterialBuilder
         {
             switch( loadMaterialResult.Status )
             {
-                // These three statuses all share the same notification that no PBR textures were
+                // These statuses all share the same notification that no PBR textures were
                 // found; any other failure status shows the generic error with the result.
-                case PbrMaterialLoadStatus.MaterialListIncompleteError:
-                case PbrMaterialLoadStatus.MultipleMaterialError:
-                case PbrMaterialLoadStatus.NoMaterialFoundError:
+                case PbrMaterialLoadStatus.MissingMaps:
+                case PbrMaterialLoadStatus.MaterialNotFound:
                     PopupNotificationsQueue.PushNotPBRTexturesFound();
                     break;
 

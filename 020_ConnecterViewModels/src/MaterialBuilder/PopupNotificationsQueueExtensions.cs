@@ -50,11 +50,11 @@ namespace Connecter.ViewModels.MaterialBuilder
         {
             switch (result.Status)
             {
-                case PbrMaterialLoadStatus.InsufficientFiles:
+                case PbrMaterialLoadStatus.MissingMaps:
                     return "This file has missing maps";
-                case PbrMaterialLoadStatus.NoMaterialFound:
+                case PbrMaterialLoadStatus.MaterialNotFound:
                     return "No materials found";
-                case PbrMaterialLoadStatus.CannotDetermineWorkflowType:
+                case PbrMaterialLoadStatus.WorkflowNotRecognized:
                     return "Cannot determine workflow tye for this material";
                 default:
                     return "Unknown error occurred while loading material";
