@@ -53,10 +53,10 @@ namespace Connecter.ViewModels.PreviewsPanel
         public MaterialContextMenuViewModel(MaterialViewModel materialViewModel)
         {
             mMaterialViewModel = materialViewModel;
-            CutCommand = new ViewModelCommand(this, "Cut", mMaterialViewModel.Cut);
-            CopyCommand = new ViewModelCommand(this, "Copy", mMaterialViewModel.Copy);
-            RenameCommand = new ViewModelCommand(this, "Rename", mMaterialViewModel.Rename);
-            DeleteMaterialCommand = new ViewModelCommand(this, "Delete material", mMaterialViewModel.Delete);
+            CutCommand = new ViewModelCommand("Cut", mMaterialViewModel.Cut);
+            CopyCommand = new ViewModelCommand("Copy", mMaterialViewModel.Copy);
+            RenameCommand = new ViewModelCommand("Rename", mMaterialViewModel.Rename);
+            DeleteMaterialCommand = new ViewModelCommand("Delete material", mMaterialViewModel.Delete);
             // This order is the order the items appear in the menu.
             ContextMenuCommands = ImmutableArray.Create<IRefreshableViewModel>
             (

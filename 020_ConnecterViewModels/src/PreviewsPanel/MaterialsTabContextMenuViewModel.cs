@@ -118,7 +118,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                     );
                     // Only Cancel aborts; both "OK, copy" and "Don't copy" carry on to the same
                     // copy call, and how clashing names are treated is up to MatFilesManager.
-                    if (dialogResult == MessageDialogResult.Third)
+                    if (dialogResult == MessageDialogResult.Cancel)
                     {
                         return;
                     }
@@ -164,7 +164,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                         false,
                         "Cancel"
                     );
-                    if (dialogResult == MessageDialogResult.Third)
+                    if (dialogResult == MessageDialogResult.Cancel)
                     {
                         return;
                     }
@@ -223,8 +223,8 @@ namespace Connecter.ViewModels.PreviewsPanel
         public MaterialsTabContextMenuViewModel(MaterialsTabViewModel materialsTabViewModel)
         {
             mMaterialsTabViewModel = materialsTabViewModel;
-            PasteCommand = new ViewModelCommand(this, "Paste", PasteCommandAction, CanPaste);
-            RefreshCommand = new ViewModelCommand(this, "Refresh", RefreshCommandAction);
+            PasteCommand = new ViewModelCommand("Paste", PasteCommandAction, CanPaste);
+            RefreshCommand = new ViewModelCommand("Refresh", RefreshCommandAction);
             ContextMenuCommands = ImmutableArray.Create<IRefreshableViewModel>
             (
                 RefreshCommand,

@@ -174,10 +174,10 @@ namespace Connecter.ViewModels.PreviewsPanel
 
         protected override void OnEnabled()
         {            
-            // RespondToPublisher also delivers events this tab raised itself, e.g. through paste,
-            // so its own changes refresh the list.
-            MessageBus.RegisterEventHandler<MaterialsAddedToMatFile>(OnMaterialsAddedToMatFileDomainEventHandler, EventRegistrationOptions.RespondToPublisher);
-            MessageBus.RegisterEventHandler<MaterialsDeletedInMatFile>(OnMaterialsDeletedFromMatFileDomainEventHandler, EventRegistrationOptions.RespondToPublisher);
+            // Events this tab raised itself, e.g. through paste, are delivered too, so its own
+            // changes refresh the list.
+            MessageBus.RegisterEventHandler<MaterialsAddedToMatFile>(OnMaterialsAddedToMatFileDomainEventHandler, EventRegistrationOptions.None);
+            MessageBus.RegisterEventHandler<MaterialsDeletedInMatFile>(OnMaterialsDeletedFromMatFileDomainEventHandler, EventRegistrationOptions.None);
         }
 
         protected override void OnDisabled()
@@ -331,7 +331,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 
             try
             {
-                var cachingOption = ignoreCache ? ServiceCachingOptions.IgnoreCache : ServiceCachingOptions.UseExistingCachedData;
+                var cachingOption = ignoreCache ? ServiceCachingOptions.IgnoreCache : ServiceCachingOptions.None;
 
                 GetMaterialsResult getMatMaterialsResult = await MatFilesManager.GetMaterialsAsync(asset.FilePath, cachingOption, cancellation);
 
@@ -347,7 +347,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                 {
                     // An unsupported service shows the tab's own icon instead of the error icon,
                     // so it reads as a state rather than a failure.
-                    if(getMatMaterialsResult.ActionStatus == MatFileActionStatus.UnsupportedService)
+                    if(getMatMaterialsResult.ActionStatus == MatFileActionStatus.ServiceNotAvailable)
                         FriendlyStateViewModel.Show(IconID, getMatMaterialsResult.Error.Message);
                     else
                         FriendlyStateViewModel.Show("MessageDialogErrorIconGeometry", getMatMaterialsResult.Error.Message);
