@@ -94,8 +94,8 @@ namespace Connecter.Components.ModelsVisualizer
             var action = new LoadAssimpSceneAction(
                 mFileSystem,
                 new LoadAssimpSceneActionParams(
-                    assimpSceneSource: AssimpSceneSource.ForFilePath(mFilePath),
-                    cancellation: System.Threading.CancellationToken.None));
+                    source: AssimpSceneSource.ForFilePath(mFilePath),
+                    cancellationToken: System.Threading.CancellationToken.None));
 
             var result = await action.ExecuteAsync().ConfigureAwait(false);
             return result;
@@ -250,17 +250,17 @@ namespace Connecter.Components.ModelsVisualizer
             var filePath = directoryPath
                 .GetFilePath(
                     fileName: $"{materialName}_{slot.TextureType}",
-                    extension: FileExtensions.PNG);
+                    extensions: FileExtensions.PNG);
 
             // Get the next available file
-            mFileSystem.GetNextAvailableFilePath(filePath);
+            filePath = mFileSystem.GetNextAvailableFilePath(filePath);
 
             // Save the bitmap
             await bitmap.SaveAsync(
                 mFileSystem,
                 filePath,
                 BitmapSourceSaveFormat.Png,
-                BitmapSourceSaveQuality.Normal)
+                BitmapSourceSaveQuality.Mid)
                 .ConfigureAwait(false);
         }
 
@@ -275,7 +275,7 @@ namespace Connecter.Components.ModelsVisualizer
                 this.mFileSystem,
                 new GetTextureSourceForSlotActionParams(
                     scene: this.mScene,
-                    filePath: this.mFilePath,
+                    sceneFilePath: this.mFilePath,
                     textureSlot: slot));
 
             // Get the result

@@ -164,7 +164,7 @@ namespace Connecter.Components.ModelsVisualizer
         {
             WriteableBitmap renderedBitmap = null;
             // Renders only frame 0, one still image.
-            sceneRenderer.RenderFrame(sceneContext, 0, out renderedBitmap);
+            sceneRenderer.RenderFrame(sceneContext, 0, ref renderedBitmap);
 
             mCancellation.ThrowIfCancellationRequested();
 
