@@ -121,6 +121,27 @@ namespace Connecter.Tests.Components
             Assert.Empty(loader.LoadedTextures);
         }
 
+        [Fact]
+        public void TextureNamedByAModelIsLookedForInItsFolderAndOneLevelBelow()
+        {
+            Directory.CreateDirectory(Path.Combine(mDirectory, "textures"));
+            File.WriteAllText(Path.Combine(mDirectory, "textures", "wood.png"), "");
+            Directory.CreateDirectory(Path.Combine(mDirectory, "a", "b"));
+            File.WriteAllText(Path.Combine(mDirectory, "a", "b", "deep.png"), "");
+            var root = mDirectory.ToDirectoryPath();
+
+            var found = new Connecter.Components.ModelsVisualizer.Assimp.TexturePathResolver(new sybelio.IO.FileSystem(), new ResolveTexturePathParams("wood.png", root)).Resolve();
+            var tooDeep = new Connecter.Components.ModelsVisualizer.Assimp.TexturePathResolver(new sybelio.IO.FileSystem(), new ResolveTexturePathParams("deep.png", root)).Resolve();
+            var embedded = new Connecter.Components.ModelsVisualizer.Assimp.TexturePathResolver(new sybelio.IO.FileSystem(), new ResolveTexturePathParams("*2", root)).Resolve();
+
+            Assert.True(found.IsSuccessful);
+            Assert.Equal(Path.Combine(mDirectory, "textures", "wood.png"), found.TexturePath.ExternalFilePath.FullPath);
+            Assert.True(tooDeep.HasFailed);
+            Assert.IsType<TextureFileNotFoundException>(tooDeep.Exception);
+            Assert.True(embedded.TexturePath.IsEmbedded);
+            Assert.Equal(2, embedded.TexturePath.EmbeddedTextureIndex);
+        }
+
         private const string GltfJson = "{\"asset\":{\"version\":\"2.0\"},\"nodes\":[{\"mesh\":3}],\"materials\":[{\"name\":\"Coat\",\"extensions\":{\"KHR_materials_clearcoat\":{\"clearcoatFactor\":0.75}}}]}";
 
         [Theory]
