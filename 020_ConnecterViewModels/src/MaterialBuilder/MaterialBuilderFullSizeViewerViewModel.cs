@@ -124,7 +124,7 @@ namespace Connecter.ViewModels.MaterialBuilder
         /// </summary>
         private async void LoadScene(OpenMaterialBuilderParams prms)
         {
-            var materialVisualizer = mMaterialVisualizerFactory.Create(prms.WorkflowType);
+            var materialVisualizer = mMaterialVisualizerFactory.Create(prms.WorkflowType.ToModelsVisualizerType());
 
             // The viewport must exist before IsLoading is raised and before any await, because the
             // later steps all go through InteractiveViewportViewModel.
@@ -246,7 +246,7 @@ namespace Connecter.ViewModels.MaterialBuilder
         {
             var slot = mInteractiveViewportViewModel
                 .MaterialVisualizer
-                .TextureSlots.FirstOrDefault(s => s.SlotType == slotType);
+                .TextureSlots.FirstOrDefault(s => s.SlotType.ToConnecterType() == slotType);
             if (slot != null)
             {
                 action(slot);
@@ -257,7 +257,7 @@ namespace Connecter.ViewModels.MaterialBuilder
         {
             var slot = mInteractiveViewportViewModel
                 .MaterialVisualizer
-                .TextureSlots.FirstOrDefault(s => s.SlotType == slotType);
+                .TextureSlots.FirstOrDefault(s => s.SlotType.ToConnecterType() == slotType);
             if (slot != null)
             {
                 await action(slot);

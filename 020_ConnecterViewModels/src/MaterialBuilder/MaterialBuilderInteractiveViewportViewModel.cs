@@ -257,7 +257,7 @@ namespace Connecter.ViewModels.MaterialBuilder
 
         internal Task ChangeWorkflowAsync(PbrWorkflowType workflowType)
         {
-            return mEventHelper.AddAndWaitForConsumptionAsync(new ChangeWorkflowMessage(workflowType));
+            return mEventHelper.AddAndWaitForConsumptionAsync(new ChangeWorkflowMessage(workflowType.ToModelsVisualizerType()));
         }
 
         #region Rendering Settings Handling Methods

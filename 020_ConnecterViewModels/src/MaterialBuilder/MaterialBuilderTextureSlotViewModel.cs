@@ -186,7 +186,7 @@ namespace Connecter.ViewModels.MaterialBuilder {
         internal void TryAssosiateWitSlot(IReadOnlyList<IPbrTextureSlot> textureSlots) {
             // The first slot with the same SlotType is taken. If none matches, PbrSlot is null and
             // IsActive keeps its current value.
-            PbrSlot = textureSlots.FirstOrDefault(s => s.SlotType == SlotType);
+            PbrSlot = textureSlots.FirstOrDefault(s => s.SlotType.ToConnecterType() == SlotType);
             IsAssociatedWithPbrSlot = PbrSlot != null;
             // The setter fires the parent's status change only when the value actually differs
             // from the current one.

@@ -500,7 +500,7 @@ namespace Connecter.ViewModels.MaterialBuilder
 
             try
             {
-                var materialVisualizer = mMaterialVisualizerFactory.Create( loadSceneParams.WorkflowType );
+                var materialVisualizer = mMaterialVisualizerFactory.Create( loadSceneParams.WorkflowType.ToModelsVisualizerType() );
 
                 InteractiveViewportViewModel = new MaterialBuilderInteractiveViewportViewModel( this,
                                                                                                 PopupNotificationsQueue,
@@ -682,7 +682,7 @@ namespace Connecter.ViewModels.MaterialBuilder
         {
             // The visualizer's workflow is authoritative here; setting CurrentWorkflow also calls
             // ChangeWorkflowAsync back on the visualizer with the same value.
-            CurrentWorkflow = mInteractiveViewportViewModel.MaterialVisualizer.WorkflowType;
+            CurrentWorkflow = mInteractiveViewportViewModel.MaterialVisualizer.WorkflowType.ToConnecterType();
 
             SyncAvailableTextureSlots();
 

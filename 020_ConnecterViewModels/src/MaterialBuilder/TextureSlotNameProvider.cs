@@ -6,9 +6,9 @@ namespace Connecter.ViewModels.MaterialBuilder
     {
         public static string GetSlotName(PbrTextureSlotType slotType)
         {
-            // Occlusion is the only slot whose name differs from its enum member name; every other
+            // AmbientOcclusion is the only slot whose name differs from its enum member name; every other
             // value uses the enum name unchanged.
-            if (slotType == PbrTextureSlotType.Occlusion) return "A.Occlusion";
+            if (slotType == PbrTextureSlotType.AmbientOcclusion) return "A.Occlusion";
 
             return Enum.GetName(typeof(PbrTextureSlotType), slotType);
         }

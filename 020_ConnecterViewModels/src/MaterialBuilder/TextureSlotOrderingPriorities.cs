@@ -5,7 +5,7 @@ namespace Connecter.ViewModels.MaterialBuilder
         public static double Get(PbrTextureSlotType slotType)
         {
             // A lower value sorts earlier. The gaps between the values leave room to add new slots
-            // in between. Any slot not listed here sorts last, after Displacement.
+            // in between. Any slot not listed here sorts last, after Height.
             switch (slotType)
             {
                 case PbrTextureSlotType.BaseColor: return 1;
@@ -14,10 +14,9 @@ namespace Connecter.ViewModels.MaterialBuilder
                 case PbrTextureSlotType.Metallic: return 30;
                 case PbrTextureSlotType.Specular: return 40;
                 case PbrTextureSlotType.Opacity: return 50;
-                case PbrTextureSlotType.Emission: return 60;
-                case PbrTextureSlotType.Bump: return 70;
-                case PbrTextureSlotType.Occlusion: return 80;
-                case PbrTextureSlotType.Displacement: return 100;
+                case PbrTextureSlotType.Emissive: return 60;
+                case PbrTextureSlotType.AmbientOcclusion: return 80;
+                case PbrTextureSlotType.Height: return 100;
                 default: return double.MaxValue;
             }
         }
