@@ -58,7 +58,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
                 input.ID.ToString(),
                 input.Label,
                 paramType,
-                ParamUIMode.Input,
+                ParamUIMode.Update,
                 InputTypeMapper.MapUIControl(input, paramType),
                 group,
                 GetRange(input),

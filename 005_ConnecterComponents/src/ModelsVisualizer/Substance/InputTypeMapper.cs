@@ -30,7 +30,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
             if (input.IsString)
                 return ParamType.String;
             
-            return ParamType.Custom;
+            return ParamType.None;
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
                 case InputWidget.CheckBox:
                     return ParamUIControlType.Checkbox;
                 case InputWidget.Combo:
-                    return ParamUIControlType.Picker;
+                    return ParamUIControlType.ComboBox;
                 // Only the Default widget defers to the parameter type. Unknown widgets return
                 // Default directly.
                 case InputWidget.Default:
@@ -83,7 +83,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
                 case ParamType.Color:
                     return ParamUIControlType.ColorPicker;
                 case ParamType.Enum:
-                    return ParamUIControlType.Picker;
+                    return ParamUIControlType.ComboBox;
                 default:
                     return ParamUIControlType.None;
             }

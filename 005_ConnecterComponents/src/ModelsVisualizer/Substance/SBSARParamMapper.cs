@@ -88,7 +88,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 
 		private static object GetValue(IParameterSet paramSet, SBSMaterialInputMetadata inputMeta, ParameterDescriptor descriptor)
 		{
-			if (descriptor.Type == ParamType.CustomEnum)
+			if (descriptor.Type == ParamType.Enum)
 			{
 				SBSMaterialInputEnumValue inputValue = inputMeta.EnumValue;
 				SBSEnumTypeValue value = paramSet.GetValue<SBSEnumTypeValue>(descriptor);
