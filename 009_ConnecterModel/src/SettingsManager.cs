@@ -44,7 +44,7 @@ namespace Connecter.Model
                 // A personal local workspace stores images in the database, and every other
                 // workspace type uses UNC file paths. InitializeActiveWorkspace must have been
                 // called before this is read.
-                return (this.ActiveWorkspace.WorkspaceType == WorkspaceType.LocalPersonal) ? ImageStorageMode.Db : ImageStorageMode.FilesystemUNC;
+                return (this.ActiveWorkspace.WorkspaceType == WorkspaceType.Personal) ? ImageStorageMode.StoreFullSizePreview : ImageStorageMode.LinkOnly;
             }
         }
 
@@ -1069,10 +1069,10 @@ namespace Connecter.Model
                     retVal = String.Empty;
                     break;
                 case (UInt16)SettingKeys.TagsSortMode:
-                    retVal = TagsSortMode.MostUsedFirst;
+                    retVal = TagsSortMode.ByOrderingPriority;
                     break;
                 case (UInt16)SettingKeys.TagsTreeViewMode:
-                    retVal = TagsTreeViewMode.FlatList;
+                    retVal = TagsTreeViewMode.Normal;
                     break;
                 case (UInt16)SettingKeys.LastIntersectTagsValue:
                     retVal = false;

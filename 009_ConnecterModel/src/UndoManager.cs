@@ -102,7 +102,7 @@ namespace Connecter.Model
             mKeyboardService.RegisterHandler(Key.Z, ModifierKeys.Control, OnUndoKeyCombinationHandler);
             mKeyboardService.RegisterHandler(Key.Y, ModifierKeys.Control, OnRedoKeyCombinationHandler);
 
-            return AppComponentInitResult.Successful;
+            return AppComponentInitResult.Keep;
         }
 
         public Task UndoAsync()

@@ -19,7 +19,7 @@ namespace Connecter.Model
         {
             // True only when an active workspace exists and it is a server workspace; with no
             // active workspace it is false.
-            this.IsSupported = settingsManager.ActiveWorkspace != null && settingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.Server;
+            this.IsSupported = settingsManager.ActiveWorkspace != null && settingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork;
         }
     }
 }

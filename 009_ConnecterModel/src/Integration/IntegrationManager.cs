@@ -27,7 +27,7 @@ namespace Connecter.Model.Integration
 
         [ImportingConstructor]
         public IntegrationManager([ImportMany]IEnumerable<IMessageHandler> messageHandlers, ISettingsManager settingsManager, IFileSystem fileSystem)
-            : base("Integration Manager", "Provides integration with external application", BackgroundProcessStartupType.StartOnApplicationLoad)
+            : base("Integration Manager", "Provides integration with external application", BackgroundProcessStartupType.Automatic)
         {
             // Handlers are copied into an array once, so every message is offered to the same
             // fixed set in the same order.
@@ -36,7 +36,7 @@ namespace Connecter.Model.Integration
             mFileSystem = fileSystem;
             // Level 1 makes watcher-triggered messages get processed one at a time in arrival
             // order, so two files never read or delete concurrently.
-            mTaskFactory = new LimitedConcurrencyLevelTaskFactory(maximumConcurrancyLevel: 1);
+            mTaskFactory = new LimitedConcurrencyLevelTaskFactory(maxDegreeOfParallelism: 1);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Connecter.Model.Integration
             if (!mFileSystem.CreateDirectoryIfNotExists(integrationDir))
             {
                 Log.Error("could not create integration buffer directory");
-                Status = BackgroundProcessStatus.Error;
+                Status = BackgroundProcessStatus.Errored;
                 UpdateMessageWithDelay("Error while staring");
                 return;
             }
@@ -78,13 +78,13 @@ namespace Connecter.Model.Integration
             mWatcher.EnableRaisingEvents = true;
             mIsListening = true;
             UpdateMessageWithDelay("Waiting for messages...");
-            Status = BackgroundProcessStatus.Working;
+            Status = BackgroundProcessStatus.Running;
         }
 
         public void StopListening()
         {
             UpdateMessageWithDelay(string.Empty);
-            Status = BackgroundProcessStatus.Idle;
+            Status = BackgroundProcessStatus.Stopped;
             // Calling this before StartListening succeeded means the watcher is null here.
             mWatcher.Dispose();
             mWatcher = null;
@@ -122,7 +122,7 @@ namespace Connecter.Model.Integration
                             //nothing to do here - the xml is not a message
                             return;
                         }
-                        Message message = null;
+                        MessageMetadata message = null;
                         XmlNode contentBodyNode = null;
                         XmlNode responseToBodyNode = null;
                         if (!TryParseMessageXml(doc, out message, out contentBodyNode, out responseToBodyNode)) return;
@@ -236,7 +236,7 @@ namespace Connecter.Model.Integration
         /// Accepts only root attribute ver equal to 1, requires non-blank Type and Id, and requires
         /// Content/Version and Content/Body; Name is optional and defaults to an empty string.
         /// </summary>
-        private bool TryParseMessageXml(XmlDocument doc, out Message message, out XmlNode contentBodyNode, out XmlNode responseToBodyNode)
+        private bool TryParseMessageXml(XmlDocument doc, out MessageMetadata message, out XmlNode contentBodyNode, out XmlNode responseToBodyNode)
         {
             message = null;
             contentBodyNode = null;
@@ -287,7 +287,6 @@ namespace Connecter.Model.Integration
             #region parse the Name node - this is not required
             XmlNode nameNode = rootNode.SelectSingleNode("Name");
 
-            message = new Message(idNode.InnerText, typeNode.InnerText, nameNode != null ? nameNode.InnerText : string.Empty);
             #endregion
 
             #region parse the Content data
@@ -300,7 +299,7 @@ namespace Connecter.Model.Integration
                 Log.Error("malformatted dc message xml - content body version is missing or with incorrect value!");
                 return false;
             }
-            message.ContentBodyVersion = contentBodyVersion;
+            message = new MessageMetadata(idNode.InnerText, typeNode.InnerText, nameNode != null ? nameNode.InnerText : string.Empty, contentBodyVersion, null);
 
             contentBodyNode = rootNode.SelectSingleNode("Content/Body");
             if (contentBodyNode == null)
@@ -318,7 +317,6 @@ namespace Connecter.Model.Integration
                 if (!responseToNode.HasChildNodes)
                 {
                     //we have an empty response to node
-                    message.IsResponse = false;
                 }
                 else
                 {
@@ -333,8 +331,6 @@ namespace Connecter.Model.Integration
                         Log.Error("malformatted dc message xml - response to body version is missing or with incorrect value!");
                         return false;
                     }
-                    message.IsResponse = true;
-                    message.ResponseToBodyVersion = responseToBodyVersion;
                 }
             }
             #endregion
@@ -347,7 +343,7 @@ namespace Connecter.Model.Integration
         /// deserialized for that handler's expected type; handlers that return no type for this
         /// content version are skipped.
         /// </summary>
-        private void DispatchToHandlers(Message message, XmlNode contentBodyNode, XmlNode responseToBodyNode)
+        private void DispatchToHandlers(MessageMetadata message, XmlNode contentBodyNode, XmlNode responseToBodyNode)
         {
             var appropriateHanlders = mMessageHandlers.Where(h => h.CanHandle(message)).ToArray();
             if (appropriateHanlders.Length == 0)
@@ -359,9 +355,9 @@ namespace Connecter.Model.Integration
             }
             for (int i = 0; i < appropriateHanlders.Length; i++)
             {
-                var contentType = appropriateHanlders[i].ExpectedContentBodyType(message.ContentBodyVersion);
+                var contentType = appropriateHanlders[i].ExpectedContentBodyType(message);
                 if (contentType == null) continue;
-                var msgCopy = message.ShallowCopy();
+                object content;
 
                 using (var reader = new XmlNodeReader(contentBodyNode))
                 {
@@ -374,7 +370,7 @@ namespace Connecter.Model.Integration
                     var serializer = new XmlSerializer(contentType, bodyOverrides);
                     try
                     {
-                        msgCopy.Content = serializer.Deserialize(reader);
+                        content = serializer.Deserialize(reader);
                     }
                     catch (InvalidOperationException ex)
                     {
@@ -384,8 +380,7 @@ namespace Connecter.Model.Integration
                         continue;
                     }
                 }
-                appropriateHanlders[i].ExpectedResponseToBodyType(message.ResponseToBodyVersion);
-                appropriateHanlders[i].Handle(msgCopy);
+                appropriateHanlders[i].HandleAsync(new Message(message, content));
             }
         }
 
