@@ -1100,7 +1100,7 @@ namespace Connecter.Model
         /// <summary>
         /// Reads an int setting, or returns the built-in default when defaultIfNotFound is set and
         /// the provider has no stored value. The default is cast with (Int32), so its boxed value
-        /// must be an Int32. Boxed enum defaults such as TagsSortMode.MostUsedFirst also unbox this
+        /// must be an Int32. Boxed enum defaults such as TagsSortMode.ByOrderingPriority also unbox this
         /// way, because an enum boxed with an Int32 underlying type can be unboxed to Int32.
         /// </summary>
         private Int32 GetAppIntSettingValue(UInt16 settingkey, Boolean defaultIfNotFound)
