@@ -24,6 +24,15 @@ namespace Connecter
         }
 
         /// <summary>
+        /// Sets the custom error handling method of this task; the action runs on the default
+        /// (thread pool) scheduler, as StartNewWithErrorLogging's does.
+        /// </summary>
+        public static Task OnError(this Task task, Action<Exception> onError)
+        {
+            return task.OnError(onError, TaskScheduler.Default);
+        }
+
+        /// <summary>
         /// Sets the custom error handling method of this task with default cancellation token.
         /// </summary>
         /// <param name="task">The task for which the error action will be applied.</param>
