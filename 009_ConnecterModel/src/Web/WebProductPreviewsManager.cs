@@ -90,7 +90,7 @@ namespace Connecter.Model.Web
 		{
 			var dcProductImagePreview = (ProductPreview)preview;
 
-			return GetPreviewImageAsync(dcProductImagePreview, PreviewSize.Fullsize, cancellation);
+			return GetPreviewImageAsync(dcProductImagePreview, PreviewSize.FullSize, cancellation);
 		}
 
 		private Task<GetPreviewImageResult> GetPreviewImageAsync(ProductPreview preview, PreviewSize previewSize, CancellationToken ct)
@@ -195,7 +195,7 @@ namespace Connecter.Model.Web
 
 			public string GetPreviewFullPath(ProductPreview preview, PreviewSize previewSize)
 			{
-				if (previewSize == PreviewSize.Fullsize)
+				if (previewSize == PreviewSize.FullSize)
 				{
 					return GetFullSizePreviewFullPath(preview);
 				}
@@ -225,7 +225,7 @@ namespace Connecter.Model.Web
 			{
 				string downloadLink = string.Empty;
 
-				if (previewSize == PreviewSize.Fullsize)
+				if (previewSize == PreviewSize.FullSize)
 				{
 					// Mirrors GetFullSizePreviewFullPath, so the file written matches the path
 					// read later.

@@ -40,7 +40,7 @@ namespace Connecter.Model.WebProducts.DC
         /// Event-driven restarts happen only while not disposed, and either when startup is
         /// automatic or when a run is currently started.
         /// </summary>
-        private bool ShouldStartOnEvent => (Status != BackgroundProcessStatus.Disposed) && (mStartupType == BackgroundProcessStartupType.Automatic || Status == BackgroundProcessStatus.Started);
+        private bool ShouldStartOnEvent => (Status != BackgroundProcessStatus.NotRunning) && (mStartupType == BackgroundProcessStartupType.Automatic || Status == BackgroundProcessStatus.Running);
 
         private BackgroundProcessStatus Status => mAutomaticMatchHelper.Status;
 
@@ -113,7 +113,7 @@ namespace Connecter.Model.WebProducts.DC
             }
         }
 
-        public bool CanStop => Status == BackgroundProcessStatus.Started;
+        public bool CanStop => Status == BackgroundProcessStatus.Running;
 
         #endregion IBackgroundProcess
 
@@ -197,7 +197,7 @@ namespace Connecter.Model.WebProducts.DC
             {
                 // A started process is left alone so repeated start requests do not cancel the
                 // current scan.
-                if (Status == BackgroundProcessStatus.Started)
+                if (Status == BackgroundProcessStatus.Running)
                     return;
 
                 HookToEvents();
@@ -267,7 +267,7 @@ namespace Connecter.Model.WebProducts.DC
 
         private void OnUserLoggedInEventHandler(object sender, EventArgs e)
         {
-            if (Status == BackgroundProcessStatus.Disposed)
+            if (Status == BackgroundProcessStatus.NotRunning)
                 return;
 
             // With manual startup a login only clears the message; the scan must be started
@@ -283,7 +283,7 @@ namespace Connecter.Model.WebProducts.DC
 
         private void OnUserLoggedOutEventHandler(object sender, EventArgs e)
         {
-            if (Status == BackgroundProcessStatus.Disposed)
+            if (Status == BackgroundProcessStatus.NotRunning)
                 return;
 
             // Products are cleared on logout because they belong to the signed-out customer;
@@ -329,7 +329,7 @@ namespace Connecter.Model.WebProducts.DC
         {
             // Removing folders after a completed run does not start a new scan; the stale folders
             // stay in the set until the next restart.
-            if (Status == BackgroundProcessStatus.Completed || !ShouldStartOnEvent)
+            if (Status == BackgroundProcessStatus.Finished || !ShouldStartOnEvent)
                 return;
 
             mAutomaticMatchHelper.RemoveDirectoriesAndRestart(e.Value.Select(r => r.DirectoryPath).ToArray());
@@ -503,7 +503,7 @@ namespace Connecter.Model.WebProducts.DC
                     CancelRunninMatchNonLocking();
 
                     if (setStatupToStopped)
-                        Status = BackgroundProcessStatus.Disposed;
+                        Status = BackgroundProcessStatus.NotRunning;
                     else
                         Status = BackgroundProcessStatus.Stopped;
                 }
@@ -542,7 +542,7 @@ namespace Connecter.Model.WebProducts.DC
                 if (!mIsRunning)
                 {
                     mInfo = new Info();
-                    Status = BackgroundProcessStatus.Started;
+                    Status = BackgroundProcessStatus.Running;
                     UpdateMessage();
                     Errors = ImmutableList<ProcessActivity>.Empty;
                     mIsRunning = true;
@@ -579,7 +579,7 @@ namespace Connecter.Model.WebProducts.DC
                             }
                             else if (t.Status == TaskStatus.RanToCompletion)
                             {
-                                Status = BackgroundProcessStatus.Completed;
+                                Status = BackgroundProcessStatus.Finished;
                             }
 
                             UpdateMessage();

@@ -63,7 +63,7 @@ namespace Connecter.Model.WebProducts.DC
 			mAutomaticProductFilesMatcher.Initialize();
 			mProcessManager.RegisterProcess(mAutomaticProductFilesMatcher);
 
-			return AppComponentInitResult.Success;
+			return AppComponentInitResult.Keep;
 		}
 
 		public void MatchFilesFromFileSystem(SupplySubscription<ProductFilesMatchResult> subscription, IEnumerable<IWebProduct> products, DirectoryPath directoryPath)

@@ -147,17 +147,17 @@ namespace Connecter.Model.WebProducts.DC
 
                 if ( dbFile == null )
                 {
-                    return ProductFileStatus.NONE;
+                    return ProductFileStatus.None;
                 }
 
                 // A record with no product file was linked by the user; one with a product file
                 // matched a store file.
                 if ( dbFile.ProductFile == null )
                 {
-                    return ProductFileStatus.USER_ADDED;
+                    return ProductFileStatus.UserAdded;
                 }
 
-                return ProductFileStatus.IN_STORE;
+                return ProductFileStatus.Matched;
             }, cancellation );
         }
 
@@ -283,8 +283,8 @@ namespace Connecter.Model.WebProducts.DC
 
             return mWebProductsWorkspaceServiceProvider.StartWorkspaceCommandAsync( commandContext =>
             {
-                IDataProvider<Product> productsProvider = commandContext.GetDataProviderFor<Product>();
-                IDataProvider<Products_UserItems> filesProvider = commandContext.GetDataProviderFor<Products_UserItems>();
+                ICommonDataProvider<Product> productsProvider = commandContext.GetDataProviderFor<Product>();
+                ICommonDataProvider<Products_UserItems> filesProvider = commandContext.GetDataProviderFor<Products_UserItems>();
 
                 // Removed paths are grouped by product ID so that one event is published per
                 // product rather than per file.

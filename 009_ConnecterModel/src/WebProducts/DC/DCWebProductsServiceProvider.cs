@@ -979,8 +979,8 @@ namespace Connecter.Model.WebProducts.DC
             {
                 var pswProvider = queryContext.GetDataProviderFor<ProductFile>();
                 var ppProvider = queryContext.GetDataProviderFor<Products_UserItems>();
-                var productFiles = pswProvider.Find((pfile => pfile.Product.ID == product.ID));
-                var physicalProductFiles = ppProvider.Find(pfile => pfile.Product.ID == product.ID);
+                var productFiles = pswProvider.Find((pfile => pfile.Product.ID == product.ID)).ToList();
+                var physicalProductFiles = ppProvider.Find(pfile => pfile.Product.ID == product.ID).ToList();
                 // A collection that is already filled is replaced only when its count differs from
                 // the database. Equal counts with different items are left unchanged.
                 if (product.WrappedProduct.ProductFiles.Any())

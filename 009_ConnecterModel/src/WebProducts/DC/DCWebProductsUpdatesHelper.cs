@@ -10,6 +10,7 @@ using sybelio.Diagnostics;
 using Connecter.Model.WebProducts.DC.Utility;
 using System;
 using ProductFile = sybelio.api.Rest.Data.Items.ProductFile;
+using Category = Connecter.Model.BusinessObjects.WebProducts.Category;
 
 namespace Connecter.Model.WebProducts.DC
 {

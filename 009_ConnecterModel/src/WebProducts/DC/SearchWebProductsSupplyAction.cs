@@ -54,7 +54,7 @@ namespace Connecter.Model.WebProducts.DC
                         // finds nothing.
                         if (mUser == null && mShowSampleProducts)
                         {
-                            return SupplyResults<IWebProduct>.Empty();
+                            return SupplyResults.Create(Enumerable.Empty<SupplyResult<IWebProduct>>());
                         }
 
                         var products = GetProducts();
@@ -137,7 +137,7 @@ namespace Connecter.Model.WebProducts.DC
                 return results;
             }
 
-            return SupplyResults<IWebProduct>.Empty();
+            return SupplyResults.Create(Enumerable.Empty<SupplyResult<IWebProduct>>());
         }
 
         private SupplyResults<IWebProduct> CreateSupplyResultFromSearchResults(
