@@ -11,6 +11,8 @@ namespace Connecter
     {
         public static readonly AspectRatio Zero = new AspectRatio(0, 0);
         public static readonly AspectRatio One = new AspectRatio(1, 1);
+        public static readonly AspectRatio Portrait = new AspectRatio(3, 4);
+        public static readonly AspectRatio Landscape = new AspectRatio(4, 3);
 
         public static AspectRatio FromImageWidthAndHeight(int width, int height)
         {
@@ -56,6 +58,19 @@ namespace Connecter
         /// Width divided by height; 0 for Zero.
         /// </summary>
         public double Value { get { return Height == 0 ? 0 : (double)Width / Height; } }
+
+        /// <summary>
+        /// Taller than wide is portrait, wider than tall landscape, equal sides square; Zero (no
+        /// known ratio) has none.
+        /// </summary>
+        public ImageOrientation? Orientation
+        {
+            get
+            {
+                if (Width <= 0 || Height <= 0) return null;
+                return Width < Height ? ImageOrientation.Portrait : Width > Height ? ImageOrientation.Landscape : ImageOrientation.Square;
+            }
+        }
 
         private AspectRatio(int width, int height)
         {
