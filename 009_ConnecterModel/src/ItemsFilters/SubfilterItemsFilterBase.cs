@@ -62,9 +62,10 @@ namespace Connecter.Model.ItemsFilters
         /// <returns></returns>
         public bool IsSubfilterOf(IDynamicItemsFilterPlugin dynamicFilter)
         {
-            if (dynamicFilter is ByTypeItemsFilter byTypeFilter)
+            // The by-type filter of the Model type is ModelItemsFilter.
+            if (dynamicFilter is ModelItemsFilter)
             {
-                return byTypeFilter.ItemType.TypeID == ItemTypeID.Model;
+                return true;
             }
             return false;
         }

@@ -17,6 +17,10 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
     {
         public readonly bool IsFilterInverted;
         public int ItemsDelta;
+        /// <summary>
+        /// Set when the pass changed what the filter lets through, so the items are filtered again.
+        /// </summary>
+        public bool ItemsAvailableForFiltering;
 
         public AdditionalFilterContainerChange(bool isFilterInverted)
         {

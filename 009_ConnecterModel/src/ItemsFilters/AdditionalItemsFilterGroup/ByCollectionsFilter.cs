@@ -117,7 +117,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
             base.OnDetachFromContainer();
             // With no tracker there is no entry state to clear, so the set and entries are left as
             // they are.
-            if (ContainerTracker != null)
+            if (mContainerTracker != null)
             {
                 mCollectionsHashset = ImmutableHashSet<IItemsCollection>.Empty;
                 if (mEntityDictionary.Any())

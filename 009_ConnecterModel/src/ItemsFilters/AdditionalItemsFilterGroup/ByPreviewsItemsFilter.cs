@@ -91,7 +91,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
 			// The tracker is given mStates, so background processing writes into the states that
 			// existed at attach time, not later replacements.
-			mContainerTracker = new ItemsContainerTracker<UpdateInfo>( mDispatcher, container, OnProcessItems, OnUpdate, suspended: false, trackPropertyChanges: true, state: mStates );
+			mContainerTracker = new ItemsContainerTracker<UpdateInfo>( mDispatcher, container, OnProcessItems, OnUpdate, trackItemsChanging: false, trackItemsChange: true, state: mStates );
 		} // AttachToContainer	
 
 		public override void DetachFromContainer()

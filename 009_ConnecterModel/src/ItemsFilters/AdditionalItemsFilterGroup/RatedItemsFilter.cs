@@ -33,7 +33,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
       this.OrderingPriority = 62;
       // One fixed entry per rating except NA, built once; entries start invalid and inactive until
       // items with that rating are counted.
-      this.mRatingEntryMap = itemRatingDisplayDataProvider.DiplayDataList.Where(d => d.Rating != ItemRating.NA).Select(d => new RatedItemsFilterEntry(this, d, false, false)).ToImmutableDictionary(e => e.Rating);
+      this.mRatingEntryMap = itemRatingDisplayDataProvider.DiplayDataList.Where(d => d.Rating != ItemRating.None).Select(d => new RatedItemsFilterEntry(this, d, false, false)).ToImmutableDictionary(e => e.Rating);
     }
 
     /// <summary>
@@ -41,7 +41,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
     /// </summary>
     protected override bool TargetsItemCore(IBaseItem item)
     {
-      return item.ItemRating != ItemRating.NA;
+      return item.ItemRating != ItemRating.None;
     }
 
     public override ItemsFilter CreateFilter()
@@ -154,7 +154,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
     protected override void OnItemsAddedOnBackground(ItemsContainerTrackerContext<RatedItemsFilterContainerChange> ctx, IBaseItem item)
     {
-      if (item.ItemRating != ItemRating.NA)
+      if (item.ItemRating != ItemRating.None)
       {
         ctx.Result.IncrementCountDelta(item.ItemRating, 1);
       }
@@ -162,7 +162,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
     protected override void OnItemsRemovedOnBackground(ItemsContainerTrackerContext<RatedItemsFilterContainerChange> ctx, IBaseItem item)
     {
-      if (item.ItemRating != ItemRating.NA)
+      if (item.ItemRating != ItemRating.None)
       {
         ctx.Result.DecrementCountDelta(item.ItemRating, 1);
       }
@@ -176,7 +176,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
     {
       var result = ctx.Result;
       var itemRating = (ItemRating)changingEventArgs.PropertyValue;
-      if (itemRating != ItemRating.NA)
+      if (itemRating != ItemRating.None)
       {
         result.ItemsDelta -= 1;
         result.DecrementCountDelta(itemRating, 1);
@@ -187,7 +187,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
     {
       var result = ctx.Result;
       var itemRating = (ItemRating)changedEventArgs.PropertyValue;
-      if (itemRating != ItemRating.NA)
+      if (itemRating != ItemRating.None)
       {
         result.ItemsDelta += 1;
         result.IncrementCountDelta(itemRating, 1);

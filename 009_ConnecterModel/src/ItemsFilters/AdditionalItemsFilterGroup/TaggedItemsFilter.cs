@@ -642,7 +642,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
     /// </summary>
     internal class TaggedItemsFilterSessionState
     {
-        private readonly Dictionary<Int64, HashSet<Int64>> mItemIDTagIDsMap = new Dictionary<Int64, HashSet<Int64>>();
+        private readonly DictionaryOfHashSet<Int64, Int64> mItemIDTagIDsMap = new DictionaryOfHashSet<Int64, Int64>();
 
         public ImmutableDictionary<ITag, TagDynamicFilterEntry> TagEntryMap = ImmutableDictionary<ITag, TagDynamicFilterEntry>.Empty;
 

@@ -35,7 +35,7 @@ namespace Connecter.Model.ItemsFilters.ByMetadataFilters
 		public override void Activate()
 		{
 			IsActive = true;
-			mFilter.ActivateEntries(this);
+			mFilter.ActivateEntries(new IDynamicFilterPluginEntry[] { this });
 		}
 
 		/// <summary>
@@ -49,7 +49,7 @@ namespace Connecter.Model.ItemsFilters.ByMetadataFilters
 			if (IsActive)
 			{
 				IsActive = false;
-				mFilter.DeactivateEntries(this);
+				mFilter.DeactivateEntries(new IDynamicFilterPluginEntry[] { this });
 				return true;
 			}
 

@@ -106,7 +106,7 @@ namespace Connecter.Model.ItemsFilters.ByTypeFilters
             ItemType itemTypeID = null;
             if (TryChooseItemTypeToShow(itemIdItemCountDictionary, out itemTypeID))
             {
-                var id = ByTypeFilterInfoProvider.GetIDByItemTypeID(itemTypeID);
+                var id = ByTypeFilterInfoProvider.GetIDByItemType(itemTypeID);
                 return ByTypeFilterTooltipProcessResult.ShouldShowTooltip(this, id);
             }
 
