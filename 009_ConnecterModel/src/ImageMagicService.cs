@@ -89,7 +89,7 @@ namespace Connecter.Model
 
 		public static void Adjust(MagickImage magicImage, ImageTransparencyOptions transparencyOptions)
 		{
-			if (transparencyOptions == ImageTransparencyOptions.RemoveTransparency)
+			if (transparencyOptions == ImageTransparencyOptions.UseSolidColorBackground)
 			{
 				magicImage.Alpha(AlphaOption.Opaque);
 			}

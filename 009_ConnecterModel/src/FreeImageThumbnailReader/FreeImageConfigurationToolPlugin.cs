@@ -16,18 +16,18 @@ namespace Connecter.Model.FreeImageThumbnailReader
 
 		[ImportingConstructor]
 		public FreeImageConfigurationToolPlugin(IKeyboardService keyboardService, IMultiFieldTextInputDialog multiFieldTextInputDialog)
-			: base("(INT) EXR Configurator (Ctrl + E)", ToolPluginAvailability.Always, double.MaxValue)
+			: base("(INT) EXR Configurator (Ctrl + E)", PluginAvailability.Enabled, double.MaxValue)
 		{
 			mKeyboardService = keyboardService;
 			mMultiFieldTextInputDialog = multiFieldTextInputDialog;
 		}
 
-		public override ToolPluginInitResult Initialize()
+		public override PluginInitResult Initialize()
 		{
 			// Ctrl+E runs the same path as choosing the tool, so each press builds a new action
 			// that reads the live configuration.
 			mKeyboardService.RegisterHandler(Key.E, ModifierKeys.Control, OnShowKeyCombinationHandler);
-			return ToolPluginInitResult.Success;
+			return PluginInitResult.Keep;
 		}
 
 		public override void Run()

@@ -27,7 +27,7 @@ namespace Connecter.Model.PreviewsGeneration
 					continue;
 
 				// Transparency is always passed through AsIs; only size and flags vary per call.
-				var options = new ThumbnailGenerationOptions(this.mParams.PreviewThumbBigSide, this.mParams.Flags, ImageTransparencyOptions.AsIs);
+				var options = new ThumbnailGenerationOptions(this.mParams.PreviewThumbBigSide, this.mParams.Flags, ImageTransparencyOptions.Default);
 
 				return await previewReader.ReadImageThumbnailAsync(this.mParams.Stream, this.mParams.Format, options, this.mParams.Cancellation)
 					.ConfigureAwait(false);

@@ -83,7 +83,7 @@ namespace Connecter.Model.PreviewsGeneration
 				.ConfigureAwait(false);
 		}
 
-		public async Task<ThumbnailData> GenerateImageThumbnailPreviewAsync(Stream stream, FileExtension format, CancellationToken cancellation, ThumbnailGenerationFlags flags = ThumbnailGenerationFlags.FallbackToFullSizePreview)
+		public async Task<ThumbnailData> GenerateImageThumbnailPreviewAsync(Stream stream, FileExtension format, CancellationToken cancellation, ThumbnailGenerationFlags flags = ThumbnailGenerationFlags.Quality)
 		{
 			// The current cached size is captured here, so a setting change affects only requests
 			// started afterwards.

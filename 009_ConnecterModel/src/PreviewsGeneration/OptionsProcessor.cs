@@ -5,14 +5,14 @@ namespace Connecter.Model.PreviewsGeneration
     [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Reviewed. Suppression is OK here.")]
 	internal static class OptionsProcessor
 	{
-		public const ImageTransparencyOptions DefaultTransparencyOptions = ImageTransparencyOptions.PreserveOriginal;
+		public const ImageTransparencyOptions DefaultTransparencyOptions = ImageTransparencyOptions.UseTransparentBackgound;
 
 		/// <summary>
 		/// Only Undefined is rewritten; any other transparency value passes through unchanged.
 		/// </summary>
 		public static ImageGenerationOptions ProcessForImageReaders(ImageGenerationOptions options)
 		{
-			if (options.TransparencyOptions == ImageTransparencyOptions.Undefined)
+			if (options.TransparencyOptions == ImageTransparencyOptions.Default)
 			{
 				return options.WithTransparanceOptions(EnsureransparencyOptionsAreNotDefault(options.TransparencyOptions));
 			}
@@ -29,7 +29,7 @@ namespace Connecter.Model.PreviewsGeneration
 		{
 			if (options == null)
 			{
-				return new ThumbnailGenerationOptions(previewThumbBigSide, ThumbnailGenerationFlags.PerformLooseFormatCheck, ImageTransparencyOptions.PreserveOriginal);
+				return new ThumbnailGenerationOptions(previewThumbBigSide, ThumbnailGenerationFlags.Performance, ImageTransparencyOptions.UseTransparentBackgound);
 			}
 
 			if (options.PreviewThumbBigSide == 0)
@@ -45,7 +45,7 @@ namespace Connecter.Model.PreviewsGeneration
 		/// </summary>
 		private static ImageTransparencyOptions EnsureransparencyOptionsAreNotDefault(ImageTransparencyOptions transparencyOptions)
 		{
-			return transparencyOptions == ImageTransparencyOptions.Undefined ? ImageTransparencyOptions.PreserveOriginal : transparencyOptions;
+			return transparencyOptions == ImageTransparencyOptions.Default ? ImageTransparencyOptions.UseTransparentBackgound : transparencyOptions;
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace Connecter.Tools.ItemPreviewsMetadataVisualizer
 
 		[ImportingConstructor]
 		public ItemPreviewsMetadataVisualizer(IFileSystem fileSystem, IMessageMediator messageMediator, ICurrentStateService currentStateService)
-			: base("Previews Metadata Tool", ToolPluginAvailability.Global)
+			: base("Previews Metadata Tool", PluginAvailability.Enabled)
 		{
 			mFileSystem = fileSystem;
 			mMessageMediator = messageMediator;

@@ -19,7 +19,7 @@ namespace Connecter.Tools.RemoveItemsPreviews
         [ImportingConstructor]
         public RemoveItemPreviewsTool(ICurrentStateService currentStateService,
                                       IImagePreviewsApplicationService imagePreviewsApplicationService)
-            : base("Remove previews", ToolPluginAvailability.Always, ToolsOrdering.RemoveItemPreviewsTool)
+            : base("Remove previews", PluginAvailability.Enabled, ToolsOrdering.RemoveItemPreviewsTool)
         {
             mCurrentStateService = currentStateService;
             mImagePreviewsApplicationService = imagePreviewsApplicationService;

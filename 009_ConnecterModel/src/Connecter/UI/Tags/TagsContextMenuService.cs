@@ -13,8 +13,8 @@ namespace Connecter.UI.Tags
     /// menu sections.
     /// </summary>
     [PartCreationPolicy(CreationPolicy.Shared)]
-    [Export(typeof (ITagsContextMenuService))]
-    class TagsContextMenuService : ContextMenuCommandsRegistry<ITagsContextMenuCommand, ICheckableTagsContextMenuCommand, ITagsContextMenuCommandGroup, TagsContextMenuCommandContext>, ITagsContextMenuService
+    [Export(typeof (Connecter.Model.Tags.ITagsContextMenuService))]
+    class TagsContextMenuService : ContextMenuCommandsRegistry<ITagsContextMenuCommand, ICheckableTagsContextMenuCommand, ITagsContextMenuCommandGroup, TagsContextMenuCommandContext>, Connecter.Model.Tags.ITagsContextMenuService
     {
         [ImportingConstructor]
         public TagsContextMenuService( IDispatcherService dispatcherService,
@@ -32,6 +32,6 @@ namespace Connecter.UI.Tags
         /// <summary>
         /// Explicit implementation exposes the base Sections through the service interface.
         /// </summary>
-        IReadOnlyList<CommandSection<ICommonCommand>> ITagsContextMenuService.Sections => Sections;
+        IReadOnlyList<CommandSection<ICommonCommand>> Connecter.Model.Tags.ITagsContextMenuService.Sections => Sections;
     }
 }
