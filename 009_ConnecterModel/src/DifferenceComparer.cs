@@ -38,7 +38,7 @@ namespace Connecter.Model
                     mFirstNormalizedHistogram,
                     mSecondNormalizedHistogram,
                     threshold,
-                    TransformationType.NoChanges);
+                    TransformationType.Rotation0);
             });
         }
     }
@@ -46,7 +46,7 @@ namespace Connecter.Model
     /// <summary>
     /// Compares the first image against the second image rotated by 270 degrees clockwise. That
     /// turn undoes a 90-degree clockwise rotation of the first image, and the result is tagged
-    /// TransformationType.Rotation.
+    /// TransformationType.Rotation90.
     /// </summary>
     internal class DifferenceComparer90 : IDifferenceComparer
     {
@@ -81,7 +81,7 @@ namespace Connecter.Model
                     mFirstNormalizedHistogram,
                     mSecondNormalizedHistogram,
                     threshold,
-                    TransformationType.Rotation);
+                    TransformationType.Rotation90);
             });
         }
     }

@@ -60,7 +60,7 @@ namespace Connecter.Model
             // always has options.
             RefreshCurrentStateSearchSettings();
 
-            return AppComponentInitResult.Success;
+            return AppComponentInitResult.Keep;
         }
 
         private void RefreshCurrentStateSearchSettings()

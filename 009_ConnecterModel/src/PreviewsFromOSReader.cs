@@ -30,10 +30,10 @@ namespace Connecter.Model
 
 		public GetPreviewFromOSResult GetPreviewFromOS(Connecter.IO.FilePath filePath, CancellationToken cancellation)
 		{
-			var canRead = !mFileSystem.CanReadFile(filePath, cancellation);
-			if (canRead)
+			var canRead = mFileSystem.CanReadFile(filePath, cancellation);
+			if (!canRead)
 			{
-				return GetPreviewFromOSResult.Failed(GetPreviewFromOSStatus.ImageNotReadable);
+				return GetPreviewFromOSResult.Failed(GetPreviewFromOSStatus.FileNotReadable);
 			}
 
 			// Walks from the last enum value to the first and returns the first thumbnail the OS
@@ -56,7 +56,7 @@ namespace Connecter.Model
 				}
 			}
 
-			return GetPreviewFromOSResult.Failed(GetPreviewFromOSStatus.ImageNotAvailable);
+			return GetPreviewFromOSResult.Failed(GetPreviewFromOSStatus.PreviewNotAvailable);
 		}
 
 		public ThumbnailData GetThumbnailFromOS(Connecter.IO.FilePath filePath, int previewThumbBigSide, CancellationToken cancellation)
@@ -78,9 +78,9 @@ namespace Connecter.Model
 					// originalSize is the OS thumbnail's size before resizing, not the source
 					// file's pixel size.
 					return ThumbnailData.ForImage(bitmapSource, originalSize);
-				case GetPreviewFromOSStatus.ImageNotReadable:
+				case GetPreviewFromOSStatus.FileNotReadable:
 					return ThumbnailData.NotReadable;
-				case GetPreviewFromOSStatus.ImageNotAvailable:
+				case GetPreviewFromOSStatus.PreviewNotAvailable:
 					return ThumbnailData.ImageNotAvailable;
 				// Any status not handled above is reported as not readable.
 				default:

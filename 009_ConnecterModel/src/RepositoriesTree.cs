@@ -196,9 +196,9 @@ namespace Connecter.Model
 
                     if (conflicting != null)
                     {
-                        // With AbortChanging nothing is changed; the caller gets the conflicting
+                        // With DontChange nothing is changed; the caller gets the conflicting
                         // repository back.
-                        if (policy == ConflictResolucationPolicy.AbortChanging)
+                        if (policy == ConflictResolucationPolicy.DontChange)
                         {
                             return new ChangeRepositoryPathResult(conflicting);
                         }

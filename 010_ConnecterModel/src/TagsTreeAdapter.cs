@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel.Composition;
 using sybelio.Collections;
 using Connecter.Model;
@@ -26,12 +27,12 @@ namespace Connecter.Model
 
 		public int ChildrenCount(ITag node)
 		{
-			return ((Tag)node).Children.Count;
+			return ((Tag)node).Children.Count();
 		}
 
 		public ITag GetChild(ITag node, int index)
 		{
-			return ((Tag)node).Children[index];
+			return ((Tag)node).Children.ElementAt(index);
 		}
 	}
 }
