@@ -233,7 +233,7 @@ namespace Connecter.DataAccess
             {
                 itemEntities = itemEntities.Where(i =>
                 {
-                    DirectoryPath directoryPath = i.GetDirectoryFullPath();
+                    DirectoryPath directoryPath = DirectoryPath.Create(i.GetDirectoryFullPath());
                     return repositoryPath.Equals(directoryPath);
                 }).ToArray();
             }

@@ -61,7 +61,7 @@ namespace Connecter.DataAccess {
             this.mProvider.Add(preview);
             // Linked previews keep no local copy, so an empty name marks them to be skipped by
             // TransferImagePreviews.
-            if (storageMode == ImageStorageMode.LinkedToOriginalPath) {
+            if (storageMode == ImageStorageMode.LinkOnly) {
                 preview.LocalFileNameEnc = string.Empty;
             } else {
                 preview.LocalFileNameEnc = GenerateNewLocalFileNameEncForPreview(preview);

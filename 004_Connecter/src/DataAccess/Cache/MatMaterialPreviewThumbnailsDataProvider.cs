@@ -55,7 +55,7 @@ namespace Connecter.DataAccess.Cache
 						{
 							MaterialIndex = mi.Index,
 							MatFileFullPathEnc = mi.MaterialFilePath.FullPathEnc,
-							Data = thumb.GetImageData(BitmapSourceSaveQuality.Maximum),
+							Data = thumb.GetImageData(BitmapSourceSaveQuality.VeryHigh),
 						};
 
 						context.Add(thumbnail);
