@@ -78,7 +78,7 @@ namespace Connecter.DataAccess.Cache
             // loaded in one task are not tracked by another.
             mCacheDbTasksFactory = new DatabaseTaskFactory<CacheDatabaseContext>(
                 CacheDbThreadsCount,
-                TaskPriority.Max,
+                TaskPriority.High,
                 () => new CacheDatabaseContext(mWorkspace.CacheDatabasePath.FullPath));
             mCachePreviewsDataProvider = new CachePreviewsDataProvider(mWorkspace.CacheThumbnailsDatabasePath);
             mCachedRevitThumbnailsDataProvider = new CachedRevitThumbnailsDataProvider(
@@ -118,32 +118,32 @@ namespace Connecter.DataAccess.Cache
             // Important: We are passing false in the ConfigureAwait call because we want to resume on a threadpool
             //            thread. This is important because we don't want to access the main thread in the
             //            DetByFileFormat call, because on the main thread COM objects don't work.
-            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.Max, cancellation)
+            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.High, cancellation)
                 .ConfigureAwait(false) as CacheItem;
 
             // No cache entry at all: an identity of int.MinValue and DateTime.MinValue cannot
             // match a real file, so callers comparing identities treat it as stale.
             if (cachedItem == null)
             {
-                var fileIdentity = new FileIdentity(int.MinValue, DateTime.MinValue);
+                var fileIdentity = new FileIdentity(int.MinValue, DateTime.MinValue, null);
                 return new C4dCachedFileInfo(
-                    isCached: false,
+                    isValidCacheObject: false,
                     fileIdentity: fileIdentity,
-                    hasRenderer: false,
+                    hasCachedRenderer: false,
                     renderer: String.Empty);
             }
 
             cancellation.ThrowIfCancellationRequested();
-            var identity = new FileIdentity(cachedItem.FileSize, cachedItem.LastWriteTime);
+            var identity = new FileIdentity(cachedItem.FileSize, cachedItem.LastWriteTime, null);
             // Attribute 2 holds the renderer string as stored by UpdateC4dFileInfoAsync.
             var cacheItemAttribute = cachedItem.ItemAttributes.FirstOrDefault(attr => attr.Attribute == 2);
 
             if (cacheItemAttribute == null)
             {
-                return new C4dCachedFileInfo(isCached: true, fileIdentity: identity, hasRenderer: false, renderer: String.Empty);
+                return new C4dCachedFileInfo(isValidCacheObject: true, fileIdentity: identity, hasCachedRenderer: false, renderer: String.Empty);
             }
 
-            return new C4dCachedFileInfo(isCached: true, fileIdentity: identity, hasRenderer: true, renderer: cacheItemAttribute.Value);
+            return new C4dCachedFileInfo(isValidCacheObject: true, fileIdentity: identity, hasCachedRenderer: true, renderer: cacheItemAttribute.Value);
         }
 
         /// <summary>
@@ -159,19 +159,19 @@ namespace Connecter.DataAccess.Cache
             // Important: We are passing false in the ConfigureAwait call because we want to resume on a threadpool
             //            thread. This is important because we don't want to access the main thread in the
             //            DetByFileFormat call, because on the main thread COM objects don't work.
-            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.Max, cancellation)
+            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.High, cancellation)
                 .ConfigureAwait(false) as CacheItem;
 
             if (cachedItem == null)
             {
                 // Same impossible identity as for C4D files, so a missing entry never compares
                 // equal to a real file.
-                var fileIdentity = new FileIdentity(int.MinValue, DateTime.MinValue);
+                var fileIdentity = new FileIdentity(int.MinValue, DateTime.MinValue, null);
                 return new MaxCachedFileInfo(false, fileIdentity, false, false, String.Empty, String.Empty);
             }
 
             cancellation.ThrowIfCancellationRequested();
-            var identity = new FileIdentity(cachedItem.FileSize, cachedItem.LastWriteTime);
+            var identity = new FileIdentity(cachedItem.FileSize, cachedItem.LastWriteTime, null);
 
             // Attribute 0 is the Max version and attribute 2 the renderer, both written by
             // UpdateMaxFileInfoAsync.
@@ -201,7 +201,7 @@ namespace Connecter.DataAccess.Cache
         /// </returns>
         public async Task<CachedMatFileInfo> GetMatFileInfoAsync(FilePath filePath, CancellationToken cancellation)
         {
-            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.Max, cancellation)
+            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.High, cancellation)
                 .ConfigureAwait(false) as CacheItem;
 
             if (cachedItem == null)
@@ -229,7 +229,7 @@ namespace Connecter.DataAccess.Cache
 
             return new CachedMatFileInfo(
                 filePath,
-                new FileIdentity(cachedItem.FileSize, cachedItem.LastWriteTime),
+                new FileIdentity(cachedItem.FileSize, cachedItem.LastWriteTime, null),
                 materials);
         }
 
@@ -243,7 +243,7 @@ namespace Connecter.DataAccess.Cache
             FilePath filePath,
             CancellationToken cancellation)
         {
-            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.Max, cancellation)
+            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.High, cancellation)
                 .ConfigureAwait(false) as CacheItem;
             if (cachedItem == null)
             {
@@ -257,7 +257,7 @@ namespace Connecter.DataAccess.Cache
             if (contentHashAttr == null)
             {
                 // No content hash computed.
-                var identity = new FileIdentity(cachedItem.FileSize, cachedItem.LastWriteTime);
+                var identity = new FileIdentity(cachedItem.FileSize, cachedItem.LastWriteTime, null);
                 // The entry exists but no hash was stored, so the caller gets the entry's identity
                 // to compare against.
                 return ContentHashFileInfo.Invalid(identity);
@@ -289,7 +289,7 @@ namespace Connecter.DataAccess.Cache
             FilePath filePath,
             CancellationToken cancellation)
         {
-            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.Max, cancellation)
+            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.High, cancellation)
                 .ConfigureAwait(false) as CacheItem;
             if (cachedItem == null)
             {
@@ -314,7 +314,7 @@ namespace Connecter.DataAccess.Cache
             FilePath filePath,
             CancellationToken cancellation)
         {
-            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.Max, cancellation)
+            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.High, cancellation)
                 .ConfigureAwait(false) as CacheItem;
             if (cachedItem == null)
             {
@@ -342,7 +342,7 @@ namespace Connecter.DataAccess.Cache
         {
             RevitCachedFileInfo<RevitCachedFamilyTypesData> result = null;
 
-            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.Max, cancellation)
+            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.High, cancellation)
                 .ConfigureAwait(false) as CacheItem;
             if (cachedItem == null)
             {
@@ -371,7 +371,7 @@ namespace Connecter.DataAccess.Cache
             FilePath filePath,
             CancellationToken cancellation)
         {
-            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.Max, cancellation)
+            var cachedItem = await GetCacheItemByFilePathCoreAsync(filePath, TaskPriority.High, cancellation)
                 .ConfigureAwait(false) as CacheItem;
             if (cachedItem == null)
             {
@@ -419,12 +419,12 @@ namespace Connecter.DataAccess.Cache
         {
             // Commands run with CancellationToken.None, so once queued a write always runs.
             return mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
                     CacheItemAttribute rendererAttr = null;
                     // Attributes are not eagerly loaded; the ItemAttributes access below depends
                     // on the context loading them on demand.
-                    var cachedItem = context.GetCacheItem(filePath, loadAttributes: false);
+                    var cachedItem = context.GetCacheItem(filePath, includePreviews: true);
 
                     if (cachedItem != null)
                     {
@@ -489,11 +489,11 @@ namespace Connecter.DataAccess.Cache
         public Task UpdateMaxFileInfoAsync(FilePath filePath, FileIdentity identity, string maxVersion, string renderer)
         {
             return mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
                     CacheItemAttribute maxVersionAttr = null;
                     CacheItemAttribute rendererAttr = null;
-                    var cachedItem = context.GetCacheItem(filePath, loadAttributes: false);
+                    var cachedItem = context.GetCacheItem(filePath, includePreviews: true);
 
                     if (cachedItem != null)
                     {
@@ -598,7 +598,7 @@ namespace Connecter.DataAccess.Cache
         public Task UpdateMatFileInfoAsync(CachedMatFileInfo matFileInfo)
         {
             return mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
                     var filePath = matFileInfo.FilePath;
                     var fileIdentity = matFileInfo.FileIdentity;
@@ -606,7 +606,7 @@ namespace Connecter.DataAccess.Cache
                     // materialsAttr is never looked up, so a new materials attribute is always
                     // created after the old ones are deleted.
                     CacheItemAttribute materialsAttr = null;
-                    CacheItem item = context.GetCacheItem(filePath, loadAttributes: false);
+                    CacheItem item = context.GetCacheItem(filePath, includePreviews: true);
 
                     // A mat update always replaces everything, whether or not the file identity
                     // changed, including the material previews held in the separate thumbnails
@@ -715,7 +715,7 @@ namespace Connecter.DataAccess.Cache
                     mCachedRevitThumbnailsDataProvider.AddFamilyTypeThumbnails(
                         cacheItem.ID,
                         thubnailsData.Previews,
-                        replaceExisting: true);
+                        removePrevious: true);
                 });
         }
 
@@ -728,7 +728,7 @@ namespace Connecter.DataAccess.Cache
         public Task UpdateCacheItemFullPathAsync(FilePath oldItemPath, FilePath newItemPath)
         {
             return mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
                     var cacheItem = context.CacheItems.FirstOrDefault(citm => citm.FullPathEnc == oldItemPath.FullPathEnc);
                     if (cacheItem != null)
@@ -760,7 +760,7 @@ namespace Connecter.DataAccess.Cache
         public Task UpdateCacheItemsDirectoryAsync(DirectoryPath oldDirectoryPath, DirectoryPath newDirectoryPath)
         {
             return mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
                     // StartsWith prefix match: every entry whose encoded path begins with the old
                     // directory string is moved, including entries under a sibling whose name
@@ -815,9 +815,9 @@ namespace Connecter.DataAccess.Cache
         public Task DeleteMatFileInfoAsync(FilePath filePath)
         {
             return mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
-                    var cacheItem = context.GetCacheItem(filePath, loadAttributes: false);
+                    var cacheItem = context.GetCacheItem(filePath, includePreviews: true);
 
                     if (cacheItem != null)
                     {
@@ -854,7 +854,7 @@ namespace Connecter.DataAccess.Cache
             ICacheItem result = null;
 
             await mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
                     // Attributes and previews are loaded eagerly so the returned item can be used
                     // after this context is gone.
@@ -909,7 +909,7 @@ namespace Connecter.DataAccess.Cache
         public Task<bool> HasCachePreviewForFileWithPath(FilePath filePath, CancellationToken cancellation)
         {
             return mCacheDbTasksFactory.StartQuery<bool>(
-                func: (context) =>
+                work: (context) =>
                 {
                     // The context member's spelling is used as it stands.
                     return context.HasCachePreviewForFilrWithPath(filePath);
@@ -928,7 +928,7 @@ namespace Connecter.DataAccess.Cache
         public Task AddPreviewToCacheItemAsync(ICacheItem iCacheItem, Size previewSize, byte[] previewData)
         {
             return mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
                     var cacheItem = (CacheItem)iCacheItem;
                     // The item came from another context, so it is attached to this one before its
@@ -994,7 +994,7 @@ namespace Connecter.DataAccess.Cache
         public Task UpdateImagePreviewThumbnailAsync(IImagePreview preview, FileIdentity fileIdentity, Size previewSize, byte[] previewData)
         {
             return mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
                     CachePreview cachePreview;
                     var existingCachePreview = preview as CachePreview;
@@ -1119,7 +1119,7 @@ namespace Connecter.DataAccess.Cache
                 foreach (var extension in extensions)
                 {
                     await mCacheDbTasksFactory.StartCommand(
-                        commandAction: (ctx) =>
+                        work: (ctx) =>
                         {
                             // EndsWith match on the encoded path; only thumbnails are deleted, the
                             // items and their attributes stay.
@@ -1165,10 +1165,10 @@ namespace Connecter.DataAccess.Cache
             Action<CacheDatabaseContext, CacheItem> onChangesSaved = null)
         {
             return mCacheDbTasksFactory.StartCommand(
-                commandAction: (context) =>
+                work: (context) =>
                 {
                     CacheItemAttribute attribute = null;
-                    CacheItem cacheItem = context.GetCacheItem(filePath, loadAttributes: false);
+                    CacheItem cacheItem = context.GetCacheItem(filePath, includePreviews: false);
 
                     // Load the possibly cached item
                     if (cacheItem != null)
@@ -1340,10 +1340,10 @@ namespace Connecter.DataAccess.Cache
             CancellationToken cancellation)
         {
             return mCacheDbTasksFactory.StartQuery<ICacheItem>(
-                func: (context) =>
+                work: (context) =>
                 {
                     // Load the possibly cached item
-                    CacheItem cachedItem = context.GetCacheItem(filePath, loadAttributes: true);
+                    CacheItem cachedItem = context.GetCacheItem(filePath, includePreviews: false);
                     return cachedItem;
                 },
                 cancellation: cancellation,
@@ -1353,7 +1353,7 @@ namespace Connecter.DataAccess.Cache
         private Task<long> GetPreviewThumbnailIDAsync(string fileFullPathEnc, CancellationToken cancellation)
         {
             return mCacheDbTasksFactory.StartQuery<long>(
-                func: (context) =>
+                work: (context) =>
                 {
                     return context.GetPreviewThumbnailID(fileFullPathEnc);
                 },
