@@ -53,7 +53,7 @@ namespace Connecter.Workspaces {
             LogInUserResult logInUserResult = await AuthenticateUserAsync ();
             // A canceled login reports no login status, because the user never got signed in.
             if (logInUserResult.IsCancelled)
-                return ActivateHostedTeamworkWorkspaceResult.Canceled ();
+                return ActivateHostedTeamworkWorkspaceResult.Canceled (ActivateWorkspaceUserLoginStatus.NotLoggedIn);
 
             IHostedTeamworkWorkspaceUser user = logInUserResult.User;
             this.mUserLoginStatus = ActivateWorkspaceUserLoginStatus.LoggedIn;
@@ -79,20 +79,20 @@ namespace Connecter.Workspaces {
         async Task<LogInUserResult> AuthenticateUserAsync () {
             HostedTeamworkLogInWindowResult hostedTeamworkAccessInfoResult = mHostedTeamworkLogInPresenterService.Show ();
 
-            // Unknown means the login window was dismissed, so it counts as a cancel. Any other
+            // None means the login window was dismissed, so it counts as a cancel. Any other
             // value falls through to NotSupportedException, which ExecuteAsync reports as a
             // failure.
             switch (hostedTeamworkAccessInfoResult.AuthenticationType) {
-                case UserAuthenticationType.AzureAD:
+                case UserAuthenticationType.AzureID:
                     AuthenticateUserWithAzureADAccount azureADAuthentication = new AuthenticateUserWithAzureADAccount (mHostedTeamworkWorkspaceManager);
                     // ConfigureAwait(false) lets the rest of the flow resume off the UI thread,
                     // before the dialogs that follow are shown.
                     return await azureADAuthentication.ExecuteAsync ().ConfigureAwait (false);
 
-                case UserAuthenticationType.Unknown:
+                case UserAuthenticationType.None:
                     return LogInUserResult.Canceled ();
 
-                case UserAuthenticationType.CredentialsBased:
+                case UserAuthenticationType.UserCredentials:
                     var usernamePasswordCredential = new AuthenticateUserWithCredentialsActionParams (hostedTeamworkAccessInfoResult.Email, hostedTeamworkAccessInfoResult.Password);
                     AuthenticateUserWithCredentialsAction credentialsAuthentication = new AuthenticateUserWithCredentialsAction (mMessageDialog, mLoadingDialogPresenter, mHostedTeamworkWorkspaceManager, usernamePasswordCredential);
                     return await credentialsAuthentication.ExecuteAsync ().ConfigureAwait (false);

@@ -37,7 +37,7 @@ namespace Connecter.Workspaces
         #endregion Constructors
 
         /// <summary>
-        /// Never throws for a failed switch; any exception becomes WorkspaceActionResult.Error and
+        /// Never throws for a failed switch; any exception becomes WorkspaceActionResult.Failed and
         /// its readable message is shown in the loading dialog.
         /// </summary>
         public async Task<WorkspaceActionResult> ExecuteAsync()
@@ -55,14 +55,14 @@ namespace Connecter.Workspaces
                 // Sent only after the startup workspace was stored; if storing fails, no
                 // activation is announced.
                 mMessageMediator.SendMessage(new ActivateWorkspaceMessage(mWorkspace));
-                result = WorkspaceActionResult.Success;
+                result = WorkspaceActionResult.Successful;
             }
             catch (Exception ex)
             {
                 // The error message is passed to the dialog, which shows the failure in place of
                 // progress.
                 loadingDialog.StopLoading(WorkspacesActionMessages.GetErrorMessageFromException(ex));
-                result = WorkspaceActionResult.Error;
+                result = WorkspaceActionResult.Failed;
             }
             return result;
         }

@@ -92,7 +92,7 @@ namespace Connecter.Workspaces
                         mMessageMediator.SendMessage<String>("RestartApplicationMessage");
                     }
 
-                    return WorkspaceActionResult.Success;
+                    return WorkspaceActionResult.Successful;
                 }
                 return WorkspaceActionResult.Canceled;
 
@@ -100,7 +100,7 @@ namespace Connecter.Workspaces
             catch (Exception ex)
             {
                 Log.Error(ex, "Error when logout");
-                return WorkspaceActionResult.Error;
+                return WorkspaceActionResult.Failed;
             }
         }
 
@@ -122,10 +122,10 @@ namespace Connecter.Workspaces
                 ActivateHostedTeamworkWorkspaceResult teamWorkResult =
                     await ActivateHostedTeamworkWorkspaceAsync();
 
-                // A restart is requested only when activation did not report Success but the
+                // A restart is requested only when activation did not report Successful but the
                 // logged-in user id changed. The activation status is returned either way.
-                if (teamWorkResult.Status != WorkspaceActionResult.Success &&
-                    teamWorkResult.UserLoginStatus == ActivateWorkspaceUserLoginStatus.UserIdChanged)
+                if (teamWorkResult.Status != WorkspaceActionResult.Successful &&
+                    teamWorkResult.UserLoginStatus == ActivateWorkspaceUserLoginStatus.LoggedIn)
                 {
                     await mMessageDialog.ShowInfoAsync("You have switched the active " +
                         "account.\nConnecter will restart.");
