@@ -36,7 +36,7 @@ namespace Connecter.Serialization.JSON
 							return jo.ToObject<TagsDynamicSubsetSource>( serializer );
 						case DynamicSubsetType.Directory:
 							return jo.ToObject<DirectoryDynamicSubsetSource>( serializer );
-						case DynamicSubsetType.SearchInAllFolder:
+						case DynamicSubsetType.SearchInAllFolders:
 							return jo.ToObject<SearchInAllFoldersDynamicSubsetSource>( serializer );
 						case DynamicSubsetType.SearchInSelectedFolder:
 							return jo.ToObject<SearchInSelectedFolderDynamicSubsetSource>( serializer );
