@@ -91,7 +91,7 @@ namespace Connecter.Model
 		{
 			if (transparencyOptions == ImageTransparencyOptions.UseSolidColorBackground)
 			{
-				magicImage.Alpha(AlphaOption.Opaque);
+				magicImage.Alpha(AlphaAction.Opaque);
 			}
 		}
 
@@ -101,18 +101,18 @@ namespace Connecter.Model
 			// enlarged.
 			if ((magicImage.Width > previewThumbBigSide) || (magicImage.Height > previewThumbBigSide))
 			{
-				magicImage.Scale(previewThumbBigSide, previewThumbBigSide);
+				magicImage.Scale((uint)previewThumbBigSide, (uint)previewThumbBigSide);
 			}
 		}
 
 		public static System.Windows.Media.Imaging.BitmapSource CreateBitmapFromMagicImage(MagickImage magicImage, ImageGenerationOptions options)
 		{
 			// Depth is reduced only when above 8, so 8-bit and lower images are left as they are.
-			if (options.ImageConversionOptions == ImageConversionOptions.ConvertTo8BitColor)
+			if (options.ImageConversionOptions == ImageConversionOptions.LimitPixelDepthTo32Bpp)
 			{
 				if (magicImage.Depth > 8)
 				{
-					magicImage.BitDepth(8);
+					magicImage.SetBitDepth(8);
 				}
 			}
 

@@ -86,7 +86,7 @@ namespace Connecter.Model.FreeImageThumbnailReader
 			{
 				// Scales into a square box of PreviewThumbBigSide; the file path uses
 				// ScaleImageIfNecessary instead.
-				magicImage.Scale(options.PreviewThumbBigSide, options.PreviewThumbBigSide);
+				magicImage.Scale((uint)options.PreviewThumbBigSide, (uint)options.PreviewThumbBigSide);
 
 				var thumbnailBitmapSource = ImageMagicService.CreateBitmapFromMagicImage(magicImage, ImageGenerationOptions.None);
 				// BaseWidth and BaseHeight give the original dimensions, not the scaled

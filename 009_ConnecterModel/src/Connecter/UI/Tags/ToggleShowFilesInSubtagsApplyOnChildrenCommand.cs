@@ -26,7 +26,7 @@ namespace Connecter.UI.Tags
 
         public override double OrderingPriority => 80.0;
 
-        public override CheckableCommandFlags Flags => CheckableCommandFlags.ToggleBehavior;
+        public override CheckableCommandFlags Flags => CheckableCommandFlags.None;
 
         [ImportingConstructor]
         public ToggleShowFilesInSubtagsApplyOnChildrenCommand( ITagsManager tagsManager, IPopupNotificationsQueue popupNotificationQueue )
