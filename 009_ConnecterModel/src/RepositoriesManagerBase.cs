@@ -127,6 +127,19 @@ namespace Connecter.Model
             return mWorkspaceServiceProvider.StartWorkspaceQuery(ctx => RepositoriesHelper.ContainsPath(ctx, path));
         }
 
+        public Task<bool> ContainsPathAsync(DirectoryPath path)
+        {
+            return mWorkspaceServiceProvider.StartWorkspaceQueryAsync(ctx => RepositoriesHelper.ContainsPath(ctx, path));
+        }
+
+        /// <summary>
+        /// The interface's question, asked for a folder that is not the cloud folder.
+        /// </summary>
+        public bool IsPathSupported(string fullPath)
+        {
+            return IsPathSupported(fullPath, false);
+        }
+
         public Task<DirectoryPath> GetCloudRepositoryPathAsync()
         {
             return mWorkspaceServiceProvider.StartWorkspaceQueryAsync(ctx =>
@@ -193,7 +206,7 @@ namespace Connecter.Model
             });
         }
 
-        public Task<bool> HasCataloguedItemsInRepository(DirectoryPath path)
+        public Task<bool> HasCataloguedItemsInRepositoryAsync(DirectoryPath path)
         {
             // This runs on the thread pool because the container check may scan many items.
             return Task.Run(() => mCataloguedItemsContainer.HasItemsFromFolder(path));
@@ -466,7 +479,7 @@ namespace Connecter.Model
             }
         }
 
-        public async Task<IRepository> AddRootRepositoryAsync(DirectoryPath path)
+        public async Task<AddRootRepositoryResult> AddRootRepositoryAsync(DirectoryPath path)
         {
             mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
 
@@ -483,10 +496,10 @@ namespace Connecter.Model
                 mWorkspaceServiceProvider,
                 AddRootRepositoryActionParams.ForRepository(validatedPath));
 
-            return await addRootAction.ExecuteAsync().ConfigureAwait(false) as IRepository;
+            return await addRootAction.ExecuteAsync().ConfigureAwait(false);
         }
 
-        public async Task<IRepository> AddCloudRepositoryAsync(DirectoryPath path)
+        public async Task<AddRootRepositoryResult> AddCloudRepositoryAsync(DirectoryPath path)
         {
             mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
 
@@ -500,15 +513,15 @@ namespace Connecter.Model
                 mWorkspaceServiceProvider,
                 AddRootRepositoryActionParams.ForCloudRepository(validatedPath));
 
-            return await addRootAction.ExecuteAsync().ConfigureAwait(false) as IRepository;
+            return await addRootAction.ExecuteAsync().ConfigureAwait(false);
         }
 
-        public async Task ChangeStatusToCloudRepositoryAsync(IRepository repository)
+        public async Task<ChangeStatusToCloudRepositoryResult> ChangeStatusToCloudRepositoryAsync(IRepository repository)
         {
             mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
 
             ChangeStatusToCloudRepositoryAction action = new ChangeStatusToCloudRepositoryAction(mTransactionManager, mWorkspaceServiceProvider, new ChangeStatusToCloudRepositoryActionParams(repository));
-            await action.ExecuteAsync().ConfigureAwait(false);
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         public async Task RemoveRepositoryAsync(IRepository repo)
@@ -557,7 +570,7 @@ namespace Connecter.Model
             }
         }
 
-        public async Task RenameRepositoryInFSAsync(IRepository repo, DirectoryName newName)
+        public async Task<RenameRepositoryInFSResult> RenameRepositoryInFSAsync(IRepository repo, DirectoryName newName)
         {
             mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
 
@@ -572,16 +585,17 @@ namespace Connecter.Model
                                                                                                  mWorkspaceServiceProvider,
                                                                                                  new RenameRepositoryInFSActionParams((Repository)repo, newName));
 
-                await renameRepoInFSAction.ExecuteAsync().ConfigureAwait(false);
+                var result = await renameRepoInFSAction.ExecuteAsync().ConfigureAwait(false);
 
                 // Record the rename made here so the file system event it raises can be matched
                 // and dropped. The entry is stored for RenameOperationsStoreTime (20 seconds), so
                 // an event arriving later than that is handled as an outside rename.
                 await mRenameOperations.AddAsync(new RenameOperationInfo(beforeRenamePath, repo.DirectoryPath), RenameOperationsStoreTime).ConfigureAwait(false);
+                return result;
             }
         }
 
-        public async Task MoveRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath)
+        public async Task<MoveRepositoryInFsResult> MoveRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath)
         {
             mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
 
@@ -596,16 +610,17 @@ namespace Connecter.Model
                                                                                            mWorkspaceServiceProvider,
                                                                                            new MoveRepositoryInFSActionParams(repo, newPath));
 
-                await moveRepoInFSAction.ExecuteAsync().ConfigureAwait(false);
+                var result = await moveRepoInFSAction.ExecuteAsync().ConfigureAwait(false);
 
                 // This is not awaited, so the lock is released once the move itself is done. The
                 // follow-up sync of child folders runs later, and its errors are only logged.
                 SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.ChildRepositories).ContinueOnDefaultContext()
                     .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository"));
+                return result;
             }
         }
 
-        public async Task CopyRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath, CopyRepositoryOptions options)
+        public async Task<CopyRepositoryInFsResult> CopyRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath, CopyRepositoryOptions options)
         {
             mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
 
@@ -620,7 +635,7 @@ namespace Connecter.Model
                     mWorkspaceServiceProvider,
                     new CopyRepositoryInFSActionParams(repo, newParentPath, options));
 
-                await action.ExecuteAsync().ConfigureAwait(false);
+                return await action.ExecuteAsync().ConfigureAwait(false);
             }
         }
 
@@ -645,7 +660,7 @@ namespace Connecter.Model
             }
         }
 
-        public async Task RelocateRepositoryAsync(IRepository repo, DirectoryPath newPath)
+        public async Task<RelocateRepositoryResult> RelocateRepositoryAsync(IRepository repo, DirectoryPath newPath)
         {
             mPermissionsManager.VerifyPermissions("7f48f65a-1a79-410c-8d81-4f8474c8239c");
 
@@ -659,13 +674,14 @@ namespace Connecter.Model
                                                                          mWorkspaceServiceProvider,
                                                                          new RelocateRepositoryActionParams((Repository)repo, path));
 
-            await relocateAction.ExecuteAsync().ConfigureAwait(false);
+            var result = await relocateAction.ExecuteAsync().ConfigureAwait(false);
 
             SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.ChildRepositories).CaptureContext()
                 .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository"));
+            return result;
         }
 
-        public async Task MergeRepositoriesAsync(IRepository repo, DirectoryPath targetPath)
+        public async Task<MergeRepositoriesResult> MergeRepositoriesAsync(IRepository repo, DirectoryPath targetPath)
         {
             mPermissionsManager.VerifyPermissions("7f48f65a-1a79-410c-8d81-4f8474c8239c");
 
@@ -681,7 +697,7 @@ namespace Connecter.Model
                                                                                 mWorkspaceServiceProvider,
                                                                                 new MergeRepositoriesActionParams((Repository)repo, path));
 
-            await mergeAction.ExecuteAsync().ConfigureAwait(false);
+            var result = await mergeAction.ExecuteAsync().ConfigureAwait(false);
 
             // The merge target is known only once the action has run. The sync then runs on it,
             // not on the source repository.
@@ -689,6 +705,7 @@ namespace Connecter.Model
 
             SyncRepositoryWithFSAsync(mergeTarget, RepositorySyncOptions.ChildRepositories).ContinueOnDefaultContext()
                       .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository {0}", mergeTarget));
+            return result;
         }
 
         public Task StarRepositoryAsync(IRepository repository)
