@@ -38,7 +38,7 @@ namespace Connecter.Model {
 			IDispatcherService dispatcherService,
 			IItemsSelection itemsSelection
 		) : base(dispatcherService) {
-			mTagsTreeViewMode = TagsTreeViewMode.Full; // make sure to set before committing any changes
+			mTagsTreeViewMode = TagsTreeViewMode.Normal; // make sure to set before committing any changes
 			mSettingsManager = settingsManager;
 			mStateData = new StateData();
 			mAtomicChangeHelper = new AtomicChangeHelper(OnAtomicChangeHelperChangeStarted, OnAtomicChangeHelperChangeCommitted);
@@ -91,8 +91,8 @@ namespace Connecter.Model {
 				mSelectedRepository = value;
 				// A repository-scoped search cannot continue without a repository, so it is exited
 				// without restoring the saved state.
-				if (mSelectedRepository == null && ItemsMode == ItemsSupplyMode.Repository) {
-					ExitItemsSearchModeCore(ItemsSupplyMode.None, false);
+				if (mSelectedRepository == null && ItemsMode == ItemsSupplyMode.SearchInSelectedFolder) {
+					ExitItemsSearchModeCore(ItemsSupplyMode.Normal, false);
 				}
 				OnSelectedRepositoryChanged(oldvalue, mSelectedRepository);
 				mAtomicChangeHelper.Commit();
@@ -256,12 +256,12 @@ namespace Connecter.Model {
 		}
 
 		public void ExitRepositoriesSearchMode() {
-			if (RepositoriesMode == SupplyMode.Standard) {
+			if (RepositoriesMode == SupplyMode.Normal) {
 				return;
 			}
 
 			mRepositoriesSearchString = String.Empty;
-			RepositoriesMode = SupplyMode.Standard;
+			RepositoriesMode = SupplyMode.Normal;
 			OnRepositoriesSearchModeExited();
 		}
 
@@ -301,20 +301,20 @@ namespace Connecter.Model {
 		/// Returns true only when the paths or the mode actually changed.
 		/// </summary>
 		public bool EnterStackViewItemsMode(IEnumerable<FilePath> itemPaths) {
-			if (ItemsMode == ItemsSupplyMode.Stack) {
-				return SetCurrentItemPathsCore(itemPaths, ItemsSupplyMode.Stack);
+			if (ItemsMode == ItemsSupplyMode.StackView) {
+				return SetCurrentItemPathsCore(itemPaths, ItemsSupplyMode.StackView);
 			}
-			if (SetCurrentItemPathsCore(itemPaths, ItemsSupplyMode.Stack)) {
+			if (SetCurrentItemPathsCore(itemPaths, ItemsSupplyMode.StackView)) {
 				return true;
 			}
 			return false;
 		}
 
 		public void ExitStackViewItemsMode() {
-			if (ItemsMode != ItemsSupplyMode.Stack) {
+			if (ItemsMode != ItemsSupplyMode.StackView) {
 				return;
 			}
-			SetCurrentItemPathsCore(Enumerable.Empty<FilePath>(), ItemsSupplyMode.None);
+			SetCurrentItemPathsCore(Enumerable.Empty<FilePath>(), ItemsSupplyMode.Normal);
 		}
 
 		void OnStackingSettingsChanged(StackingSettings oldValue, StackingSettings newValue) {
@@ -326,20 +326,20 @@ namespace Connecter.Model {
 
 		#region References
 		public bool EnterReferencesViewItemsMode(IEnumerable<IBaseItem> items) {
-			if (ItemsMode == ItemsSupplyMode.References) {
-				return SetCurrentItemsCore(items, ItemsSupplyMode.References);
+			if (ItemsMode == ItemsSupplyMode.ReferencesView) {
+				return SetCurrentItemsCore(items, ItemsSupplyMode.ReferencesView);
 			}
-			if (SetCurrentItemsCore(items, ItemsSupplyMode.References)) {
+			if (SetCurrentItemsCore(items, ItemsSupplyMode.ReferencesView)) {
 				return true;
 			}
 			return false;
 		}
 
 		public void ExitReferencesViewItemsMode() {
-			if (ItemsMode != ItemsSupplyMode.References) {
+			if (ItemsMode != ItemsSupplyMode.ReferencesView) {
 				return;
 			}
-			SetCurrentItemsCore(Enumerable.Empty<IBaseItem>(), ItemsSupplyMode.None);
+			SetCurrentItemsCore(Enumerable.Empty<IBaseItem>(), ItemsSupplyMode.Normal);
 		}
 
 		/// <summary>
@@ -425,10 +425,10 @@ namespace Connecter.Model {
 			mAtomicChangeHelper.Begin();
 			// A repository-scoped search keeps its repository, and a tags-based search keeps its
 			// tags. Statuses and collections are always cleared.
-			if (seachMode != ItemsSupplyMode.Repository) {
+			if (seachMode != ItemsSupplyMode.SearchInSelectedFolder) {
 				SelectedRepository = null;
 			}
-			if (seachMode != ItemsSupplyMode.TagsBased) {
+			if (seachMode != ItemsSupplyMode.SearchInSelectedTags) {
 				TagsSelection.ClearSelectedTags();
 			}
 			ClearSelections(TagsSelection);
@@ -440,7 +440,7 @@ namespace Connecter.Model {
 
 
 		public void ExitItemsSearchMode() {
-			ExitItemsSearchModeCore(ItemsSupplyMode.None, true);
+			ExitItemsSearchModeCore(ItemsSupplyMode.Normal, true);
 		}
 
 
@@ -454,7 +454,7 @@ namespace Connecter.Model {
 				return false;
 			}
 
-			if (SelectedRepository == null && newSearchMode == ItemsSupplyMode.Repository) {
+			if (SelectedRepository == null && newSearchMode == ItemsSupplyMode.SearchInSelectedFolder) {
 				return false;
 			}
 
@@ -524,12 +524,12 @@ namespace Connecter.Model {
 		}
 
 		public void ExitWebProductsSearchMode() {
-			if (WebProductsMode == SupplyMode.Standard) {
+			if (WebProductsMode == SupplyMode.Normal) {
 				return;
 			}
 
 			mWebProductsSearchString = String.Empty;
-			WebProductsMode = SupplyMode.Standard;
+			WebProductsMode = SupplyMode.Normal;
 			OnWebProductdsSearchModeExited();
 		}
 
@@ -546,7 +546,7 @@ namespace Connecter.Model {
 
 		#region Tags
 
-		SupplyMode mTagsMode = SupplyMode.Standard;
+		SupplyMode mTagsMode = SupplyMode.Normal;
 
 		public SupplyMode TagsMode {
 			get {
@@ -638,12 +638,12 @@ namespace Connecter.Model {
 
 
 		public void ExitTagsSearchMode() {
-			if (TagsMode == SupplyMode.Standard) {
+			if (TagsMode == SupplyMode.Normal) {
 				return;
 			}
 
 			TagsSearchString = String.Empty;
-			TagsMode = SupplyMode.Standard;
+			TagsMode = SupplyMode.Normal;
 			OnTagsSearchModeExited();
 		}
 
@@ -731,31 +731,31 @@ namespace Connecter.Model {
 
 			// The current view mode is left before the snapshot's mode is entered, so a switch
 			// between isolate, stack and references starts from an empty item state.
-			if (ItemsMode == ItemsSupplyMode.Isolate) {
+			if (ItemsMode == ItemsSupplyMode.IsolatedView) {
 				ExitIsolateViewItemsMode();
 			}
 
-			else if (ItemsMode == ItemsSupplyMode.Stack) {
+			else if (ItemsMode == ItemsSupplyMode.StackView) {
 				ExitStackViewItemsMode();
 			}
 
-			else if (ItemsMode == ItemsSupplyMode.References) {
+			else if (ItemsMode == ItemsSupplyMode.ReferencesView) {
 				ExitReferencesViewItemsMode();
 			}
 
-			if (state.ItemsMode == ItemsSupplyMode.Isolate) {
+			if (state.ItemsMode == ItemsSupplyMode.IsolatedView) {
 				EnterIsolateViewItemsMode(state.CurrentItemPaths);
 			}
 
-			else if (state.ItemsMode == ItemsSupplyMode.Stack) {
+			else if (state.ItemsMode == ItemsSupplyMode.StackView) {
 				EnterStackViewItemsMode(state.CurrentItemPaths);
 			}
 
-			else if (state.ItemsMode == ItemsSupplyMode.References) {
+			else if (state.ItemsMode == ItemsSupplyMode.ReferencesView) {
 				EnterReferencesViewItemsMode(state.CurrentItems);
 			}
 
-			if (state.RepositoriesMode == SupplyMode.Standard) {
+			if (state.RepositoriesMode == SupplyMode.Normal) {
 				ExitRepositoriesSearchMode();
 			} else if (state.RepositoriesMode == SupplyMode.Search) {
 				// EnterRepositoriesSearchMode has no same-string check, so without this guard an
@@ -769,21 +769,21 @@ namespace Connecter.Model {
 			// tags-based search, that search keeps the restored repository or tags.
 			if (state.ItemsMode.IsSearchMode()) {
 				EnterItemsSearchMode(state.ItemsSearchString, state.ItemsMode);
-			} else if (state.ItemsMode == ItemsSupplyMode.None) {
+			} else if (state.ItemsMode == ItemsSupplyMode.Normal) {
 				// The snapshot already supplies the selections, so the state saved at search entry
 				// is not restored.
-				ExitItemsSearchModeCore(ItemsSupplyMode.None, false);
+				ExitItemsSearchModeCore(ItemsSupplyMode.Normal, false);
 			}
 
 			// EnterWebProductsSearchMode ignores an unchanged string itself, so no guard is needed
 			// here.
 			if (state.WebProductsMode == SupplyMode.Search) {
 				EnterWebProductsSearchMode(state.WebProductsSearchString);
-			} else if (state.WebProductsMode == SupplyMode.Standard) {
+			} else if (state.WebProductsMode == SupplyMode.Normal) {
 				ExitWebProductsSearchMode();
 			}
 
-			if (state.TagsMode == SupplyMode.Standard) {
+			if (state.TagsMode == SupplyMode.Normal) {
 				ExitTagsSearchMode();
 			} else if (state.TagsMode == SupplyMode.Search) {
 				// Same guard as the repository search above. EnterTagsSearchMode would otherwise
@@ -814,10 +814,10 @@ namespace Connecter.Model {
 
 
 			private CurrentStateServiceAtomicState() {
-				TagsMode = SupplyMode.Standard;
-				WebProductsMode = SupplyMode.Standard;
-				ItemsMode = ItemsSupplyMode.None;
-				RepositoriesMode = SupplyMode.Standard;
+				TagsMode = SupplyMode.Normal;
+				WebProductsMode = SupplyMode.Normal;
+				ItemsMode = ItemsSupplyMode.Normal;
+				RepositoriesMode = SupplyMode.Normal;
 				SelectedTags = Enumerable.Empty<ITag>();
 				SelectedStatuses = Enumerable.Empty<Status>();
 				CurrentItemPaths = Enumerable.Empty<FilePath>();
@@ -1121,7 +1121,7 @@ namespace Connecter.Model {
 			if (newvalue != null) {
 				SelectedRepository = null;
 				ClearSelections();
-				ExitItemsSearchModeCore(ItemsSupplyMode.None, false);
+				ExitItemsSearchModeCore(ItemsSupplyMode.Normal, false);
 				ExitIsolateViewItemsMode();
 				ExitStackViewItemsMode();
 				ExitReferencesViewItemsMode();
@@ -1158,7 +1158,7 @@ namespace Connecter.Model {
 			if (newvalue != null) {
 				SelectedWebProduct = null;
 				ClearSelections();
-				ExitItemsSearchModeCore(ItemsSupplyMode.None, false);
+				ExitItemsSearchModeCore(ItemsSupplyMode.Normal, false);
 				ExitStackViewItemsMode();
 				ExitIsolateViewItemsMode();
 				ExitReferencesViewItemsMode();
@@ -1176,7 +1176,7 @@ namespace Connecter.Model {
 			}
 
 			var repoPath = newRepository.DirectoryPath;
-			var index = mRecentRepositoriesPaths.IndexOf(repoPath, DirectoryPathEqualityComparer.Instance);
+			var index = mRecentRepositoriesPaths.IndexOf(repoPath, EqualityComparer<DirectoryPath>.Default);
 
 			// Remove & re-add to move to end if item is on the list
 			if (index > -1) {
@@ -1344,7 +1344,7 @@ namespace Connecter.Model {
 				// sender is skipped so that the selection which just changed keeps its new
 				// contents.
 				ClearSelections(sender);
-				ExitItemsSearchModeCore(ItemsSupplyMode.None, false);
+				ExitItemsSearchModeCore(ItemsSupplyMode.Normal, false);
 				ExitIsolateViewItemsMode();
 				ExitStackViewItemsMode();
 				ExitReferencesViewItemsMode();
@@ -1363,7 +1363,7 @@ namespace Connecter.Model {
 				SelectedRepository = null;
 				SelectedWebProduct = null;
 				ClearSelections(sender);
-				ExitItemsSearchModeCore(ItemsSupplyMode.None, false);
+				ExitItemsSearchModeCore(ItemsSupplyMode.Normal, false);
 				ExitIsolateViewItemsMode();
 				ExitStackViewItemsMode();
 				ExitReferencesViewItemsMode();
@@ -1382,7 +1382,7 @@ namespace Connecter.Model {
 				SelectedRepository = null;
 				SelectedWebProduct = null;
 				ClearSelections(sender);
-				ExitItemsSearchModeCore(ItemsSupplyMode.None, false);
+				ExitItemsSearchModeCore(ItemsSupplyMode.Normal, false);
 				ExitIsolateViewItemsMode();
 				ExitStackViewItemsMode();
 				ExitReferencesViewItemsMode();
@@ -1396,7 +1396,7 @@ namespace Connecter.Model {
 		#region Isolate
 		public bool EnterIsolateViewItemsMode(IEnumerable<FilePath> itemPaths) {
 			// Materialized once because the core method enumerates the paths several times.
-			return SetCurrentItemPathsCore(itemPaths.ToArray(), ItemsSupplyMode.Isolate);
+			return SetCurrentItemPathsCore(itemPaths.ToArray(), ItemsSupplyMode.IsolatedView);
 		}
 
 		/// <summary>
@@ -1415,8 +1415,8 @@ namespace Connecter.Model {
 		}
 
 		public void ExitIsolateViewItemsMode() {
-			if (ItemsMode == ItemsSupplyMode.Isolate) {
-				SetCurrentItemPathsCore(Enumerable.Empty<FilePath>(), ItemsSupplyMode.None);
+			if (ItemsMode == ItemsSupplyMode.IsolatedView) {
+				SetCurrentItemPathsCore(Enumerable.Empty<FilePath>(), ItemsSupplyMode.Normal);
 			}
 		}
 
@@ -1510,41 +1510,41 @@ namespace Connecter.Model {
 		/// both map to Stack.
 		/// </summary>
 		ItemsSupplyType GetItemsSupplyType() {
-			if (ItemsMode == ItemsSupplyMode.Global) {
-				return ItemsSupplyType.GlobalSearch;
+			if (ItemsMode == ItemsSupplyMode.SearchInAllFolders) {
+				return ItemsSupplyType.SearchInAllRepositories;
 			}
-			if (ItemsMode == ItemsSupplyMode.Repository) {
-				return ItemsSupplyType.RepositorySearch;
+			if (ItemsMode == ItemsSupplyMode.SearchInSelectedFolder) {
+				return ItemsSupplyType.SearchInSelectedRepository;
 			}
-			if (ItemsMode == ItemsSupplyMode.Search) {
+			if (ItemsMode == ItemsSupplyMode.SearchInAllTags) {
 				return ItemsSupplyType.Search;
 			}
-			if (ItemsMode == ItemsSupplyMode.TagsBased) {
-				return ItemsSupplyType.TagsSearch;
+			if (ItemsMode == ItemsSupplyMode.SearchInSelectedTags) {
+				return ItemsSupplyType.SearchInSelectedTags;
 			}
-			if (ItemsMode == ItemsSupplyMode.References) {
-				return ItemsSupplyType.References;
+			if (ItemsMode == ItemsSupplyMode.ReferencesView) {
+				return ItemsSupplyType.ExternalReferences;
 			}
 			if (SelectedRepository != null) {
 				// The repository decides whether its child repositories are supplied too.
-				return SelectedRepository.ShouldIncludeChildRepositoriesWhenSupplying() ? ItemsSupplyType.RepositoryTree : ItemsSupplyType.Repository;
+				return SelectedRepository.ShouldIncludeChildRepositoriesWhenSupplying() ? ItemsSupplyType.RepositoryAndSubrepositories : ItemsSupplyType.SingleRepository;
 			}
 			if (SelectedWebProduct != null) {
-				return ItemsSupplyType.ProductInstances;
+				return ItemsSupplyType.WebProduct;
 			}
 			if (TagsSelection.SelectedTags.Any()) {
-				return ItemsSupplyType.TagsSelection;
+				return ItemsSupplyType.Tags;
 			}
 			if (CurrentItemPaths.Any()) {
-				return ItemsSupplyType.Stack;
+				return ItemsSupplyType.ItemPaths;
 			}
 			if (StatusesSelection.HasItems) {
-				return ItemsSupplyType.StatusSelection;
+				return ItemsSupplyType.Statuses;
 			}
 			if (CollectionsSelection.HasItems) {
-				return ItemsSupplyType.CollectionsSelection;
+				return ItemsSupplyType.Collections;
 			}
-			return ItemsSupplyType.None;
+			return ItemsSupplyType.Undefined;
 		}
 		#endregion
 
