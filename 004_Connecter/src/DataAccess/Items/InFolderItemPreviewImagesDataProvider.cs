@@ -43,11 +43,11 @@ namespace Connecter.DataAccess.Items
         {
             if (StringUtil.IsNullOrEmpty(preview.LocalFileNameEnc))
             {
-                return ImageStorageType.InFolder;
+                return ImageStorageType.LinkedFromFS;
             }
             else
             {
-                return ImageStorageType.InApplicationDataFolder;
+                return ImageStorageType.StoredInWorkspace;
             }
         }
 
@@ -77,7 +77,7 @@ namespace Connecter.DataAccess.Items
                     .GenerateThumbnailPreviewForAsync(
                         this.GetStorageLocation(preview).ToFilePath(),
                         cancellation,
-                        ThumbnailGenerationFlags.ScaleThresholdToImageWidth);
+                        ThumbnailGenerationFlags.Quality);
 
                 return td.Bitmap;
             });
