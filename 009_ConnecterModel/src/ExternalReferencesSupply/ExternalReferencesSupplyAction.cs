@@ -47,7 +47,7 @@ namespace Connecter.Model.ExternalReferencesSupply
         {
             // Reusable only in external-references mode for exactly the same items: same count and
             // every current item is in mItems, so order does not matter.
-            return stateService.ItemsMode == ItemsSupplyMode.ExternalReferences
+            return stateService.ItemsMode == ItemsSupplyMode.ReferencesView
                 && stateService.CurrentItems.Any()
                 && stateService.CurrentItems.Count() == mItems.Count()
                 && stateService.CurrentItems.All(itemPath =>
@@ -89,9 +89,9 @@ namespace Connecter.Model.ExternalReferencesSupply
             // Handlers are registered only after the first supply ends, so asset events cannot
             // trigger a refresh before the list has been filled.
             MessageBus.RegisterEventHandler<MaxAssetsRemoved>(OnMaxAssetsRemovedDomainEventHandler,
-                EventRegistrationOptions.UiEvent);
+                EventRegistrationOptions.None);
             MessageBus.RegisterEventHandler<MaxAssetsUpdated>(OnMaxAssetsUpdatedDomainEventHandler,
-                EventRegistrationOptions.UiEvent);
+                EventRegistrationOptions.None);
         }
 
         protected override bool TryCreateResult(IBaseItem item, out ItemSupplyResult result)
