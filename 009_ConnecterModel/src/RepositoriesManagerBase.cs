@@ -109,10 +109,10 @@ namespace Connecter.Model
             mRepoChildrenLoadSemaphor = new SemaphoreSlim(MaxConcurrentLoadChildRepositoriesActionsCount);
             mRepositoryUpdatesSmaphor = new SemaphoreSlim(MaxConcurrentRepositoryUpdatesActionsCount);
 
-            // InvokeIfAlreadyPublished lets the handler run even when the items finished loading
+            // ReplayLastEvent lets the handler run even when the items finished loading
             // before this manager was built. Without it the wait in LoadRootRepositoriesAsync
             // could hang.
-            MessageBus.RegisterEventHandler<CataloguedItemsLoaded>(OnCataloguedItemsLoadedDomainEventHandler, EventRegistrationOptions.InvokeIfAlreadyPublished);
+            MessageBus.RegisterEventHandler<CataloguedItemsLoaded>(OnCataloguedItemsLoadedDomainEventHandler, EventRegistrationOptions.ReplayLastEvent);
             MessageBus.RegisterEventHandler<CataloguedItemsLoadingFailed>(OnCataloguedItemsLoadingFailedDomainEventHandler);
             MessageBus.RegisterEventHandler<RepositoryIsHiddenChanged>(OnRepositoryIsHiddenChangedDomainEventHandler);
             MessageBus.RegisterEventHandler<RepositoryRenamedInFS>(OnRepositoryRenamedInFSDomainEventHandler);
@@ -248,7 +248,7 @@ namespace Connecter.Model
         {
             try
             {
-                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Read).ConfigureAwait(false))
+                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false))
                 {
                     // Root repositories wait until catalogued items have either loaded or failed.
                     // Both handlers below complete this task, so a failed load never blocks this
@@ -266,7 +266,7 @@ namespace Connecter.Model
 
                         if (repositories.Any())
                         {
-                            var loadOptions = RepositoryLoadOptions.IncludeMissingRepositories | RepositoryLoadOptions.LoadChildren;
+                            var loadOptions = RepositoryLoadOptions.None;
                             rootRepositories = repositories.Select(e => mRepositoryFactory.GetOrCreateRootRepository(e.GetDirectoryPath(), false, loadOptions)).ToArray();
 
                             IEnumerable<RepositoryAttribute> repositoryAttributes = queryContext.GetDataProvider<IReadOnlyRepositoryAttributesDataProvider>().FindAttributes(rootRepositories);
@@ -291,7 +291,7 @@ namespace Connecter.Model
                         }
                     })
                     .CaptureContext()
-                    .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating missing status of repositories"));
+                    .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating missing status of repositories"));
 
                     tx.Commit();
                 }
@@ -356,7 +356,7 @@ namespace Connecter.Model
 
             try
             {
-                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Read).ConfigureAwait(false))
+                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false))
                 {
                     IEnumerable<RepositoryAttribute> repositoryAttributeEntities;
 
@@ -367,7 +367,7 @@ namespace Connecter.Model
                     }
                     catch (Exception ex)
                     {
-                        Diagnostics.Log.Error(ex, "Error while trying to get repository attributes while loading childred");
+                        sybelio.Diagnostics.Log.Error(ex, "Error while trying to get repository attributes while loading childred");
                         repositoryAttributeEntities = Enumerable.Empty<RepositoryAttribute>();
                     }
 
@@ -381,7 +381,7 @@ namespace Connecter.Model
                     // see half-loaded children.
                     lock (repository.SyncObject)
                     {
-                        LoadChildRepositoriesAction loadChildrenAction = new LoadChildRepositoriesAction(mFileSystem, mRepositoryFactory, mCataloguedItemsContainer, mWorkspaceServiceProvider, repoProxy, repositoryAttributeEntities);
+                        LoadChildRepositoriesAction loadChildrenAction = new LoadChildRepositoriesAction(mFileSystem, mRepositoryFactory, mCataloguedItemsContainer, repoProxy, repositoryAttributeEntities);
 
                         loadChildrenAction.Execute();
 
@@ -403,7 +403,7 @@ namespace Connecter.Model
 
             try
             {
-                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Read).ConfigureAwait(false))
+                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false))
                 {
                     IEnumerable<RepositoryAttribute> repositoryAttributeEntities;
 
@@ -415,7 +415,7 @@ namespace Connecter.Model
                     } 
                     catch (Exception ex)
                     {
-                        Diagnostics.Log.Error(ex, "Error while trying to get repository attributes while loading childred");
+                        sybelio.Diagnostics.Log.Error(ex, "Error while trying to get repository attributes while loading childred");
                         repositoryAttributeEntities = Enumerable.Empty<RepositoryAttribute>();
                     }
 
@@ -437,7 +437,7 @@ namespace Connecter.Model
                             // root stays locked for the whole walk.
                             lock (((Repository)current.Repository).SyncObject)
                             {
-                                LoadChildRepositoriesAction loadChildrenAction = new LoadChildRepositoriesAction(mFileSystem, mRepositoryFactory, mCataloguedItemsContainer, mWorkspaceServiceProvider, current, repositoryAttributeEntities);
+                                LoadChildRepositoriesAction loadChildrenAction = new LoadChildRepositoriesAction(mFileSystem, mRepositoryFactory, mCataloguedItemsContainer, current, repositoryAttributeEntities);
                                 loadChildrenAction.Execute();
 
                                 // The branch holds one more proxy than there are subpath names:
@@ -520,7 +520,7 @@ namespace Connecter.Model
         {
             mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
 
-            ChangeStatusToCloudRepositoryAction action = new ChangeStatusToCloudRepositoryAction(mTransactionManager, mWorkspaceServiceProvider, new ChangeStatusToCloudRepositoryActionParams(repository));
+            ChangeStatusToCloudRepositoryAction action = new ChangeStatusToCloudRepositoryAction(mTransactionManager, mWorkspaceServiceProvider, new ChangeStatusToCloudRepositoryActionParams((Repository)repository));
             return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
@@ -564,7 +564,7 @@ namespace Connecter.Model
                                                                                                        mRepositoriesTree,
                                                                                                        mTransactionManager,
                                                                                                        mWorkspaceServiceProvider,
-                                                                                                       new DeleteRepostioryFromFSActionParams(repo, moveToRecycleBin));
+                                                                                                       new DeleteRepostioryFromFSActionParams((Repository)repo, moveToRecycleBin));
 
                 await deleteRepoFromFSAction.ExecuteAsync().ConfigureAwait(false);
             }
@@ -608,14 +608,14 @@ namespace Connecter.Model
                                                                                            mRepositoriesTree,
                                                                                            mTransactionManager,
                                                                                            mWorkspaceServiceProvider,
-                                                                                           new MoveRepositoryInFSActionParams(repo, newPath));
+                                                                                           new MoveRepositoryInFSActionParams((Repository)repo, newPath));
 
                 var result = await moveRepoInFSAction.ExecuteAsync().ConfigureAwait(false);
 
                 // This is not awaited, so the lock is released once the move itself is done. The
                 // follow-up sync of child folders runs later, and its errors are only logged.
-                SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.ChildRepositories).ContinueOnDefaultContext()
-                    .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository"));
+                SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.UpdateTree).ContinueOnDefaultContext()
+                    .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating repository"));
                 return result;
             }
         }
@@ -633,7 +633,7 @@ namespace Connecter.Model
                     mRepositoriesTree,
                     mTransactionManager,
                     mWorkspaceServiceProvider,
-                    new CopyRepositoryInFSActionParams(repo, newParentPath, options));
+                    new CopyRepositoryInFSActionParams(repo.DirectoryPath, newParentPath, options));
 
                 return await action.ExecuteAsync().ConfigureAwait(false);
             }
@@ -651,11 +651,11 @@ namespace Connecter.Model
                 {
                     // Failures are logged and not rethrown, so callers that fire this and do not
                     // await it never see the exception.
-                    await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.ReadWrite, syncRepoAction).ConfigureAwait(false);
+                    await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, syncRepoAction).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
-                    Diagnostics.Log.Error(ex, "Error while updating repository {0}", repository.DirectoryPath);
+                    sybelio.Diagnostics.Log.Error(ex, "Error while updating repository {0}", repository.DirectoryPath);
                 }
             }
         }
@@ -676,8 +676,8 @@ namespace Connecter.Model
 
             var result = await relocateAction.ExecuteAsync().ConfigureAwait(false);
 
-            SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.ChildRepositories).CaptureContext()
-                .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository"));
+            SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.UpdateTree).CaptureContext()
+                .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating repository"));
             return result;
         }
 
@@ -703,8 +703,8 @@ namespace Connecter.Model
             // not on the source repository.
             var mergeTarget = mergeAction.MergeTarget;
 
-            SyncRepositoryWithFSAsync(mergeTarget, RepositorySyncOptions.ChildRepositories).ContinueOnDefaultContext()
-                      .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository {0}", mergeTarget));
+            SyncRepositoryWithFSAsync(mergeTarget, RepositorySyncOptions.UpdateTree).ContinueOnDefaultContext()
+                      .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating repository {0}", mergeTarget));
             return result;
         }
 
@@ -740,7 +740,7 @@ namespace Connecter.Model
                     mTransactionManager,
                     mWorkspaceServiceProvider,
                     mRepositoryAttributesHelper,
-                    new UpdateRepositoryColorActionParams(repo, color, clearColorsFromChildren));
+                    new UpdateRepositoryColorActionParams((Repository)repo, color, clearColorsFromChildren));
 
                 await updateRepositoryColorAction.ExecuteAsync().ConfigureAwait(false);
             }
@@ -778,12 +778,12 @@ namespace Connecter.Model
 
         public Task AddOrUpdateAttributeAsync(IRepository repo, int attributeKey, string value, RepositoryAttributeUpdateOptions options = RepositoryAttributeUpdateOptions.None)
         {
-            return mRepositoryAttributesHelper.AddOrUpdateAttributeAsync(repo, attributeKey, value, options);
+            return mRepositoryAttributesHelper.AddOrUpdateAttributeAsync(repo, attributeKey, value, options, null);
         }
 
         public Task DeleteAttributeAsync(IRepository repo, int attributeKey)
         {
-            return mRepositoryAttributesHelper.DeleteAttributeAsync(repo, attributeKey);
+            return mRepositoryAttributesHelper.DeleteAttributeAsync(repo, attributeKey, null);
         }
 
         #endregion
@@ -866,7 +866,7 @@ namespace Connecter.Model
                     {
                         repo.IsMissingInFS = true;
                     }
-                    else if (options.HasFlag(RepositorySyncOptions.ChildRepositories) && repo.Repository.ExternalProperties.Contains("AreChildrenLoadedExternalProperty"))
+                    else if (options.HasFlag(RepositorySyncOptions.UpdateTree) && repo.Repository.ExternalProperties.Contains("AreChildrenLoadedExternalProperty"))
                     {
                         repositoriesToLoadChildren.Add(repo.Repository);
                     }
@@ -914,7 +914,7 @@ namespace Connecter.Model
             }
             catch (Exception ex)
             {
-                Diagnostics.Log.Error(ex, "Error while handling OnRepositoryIsHiddenChangedDomainEvent");
+                sybelio.Diagnostics.Log.Error(ex, "Error while handling OnRepositoryIsHiddenChangedDomainEvent");
             }
         }
 
@@ -944,13 +944,13 @@ namespace Connecter.Model
                     // other is synced so its subfolders show up.
                     if (repository != null)
                     {
-                        SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.ChildRepositories).ContinueOnDefaultContext()
-                            .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository {0}", repository));
+                        SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.UpdateTree).ContinueOnDefaultContext()
+                            .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating repository {0}", repository));
                     }
                 }
                 catch (Exception ex)
                 {
-                    Diagnostics.Log.Error(ex, "Error while handling OnRepositoryCreatedInFSDomainEvent");
+                    sybelio.Diagnostics.Log.Error(ex, "Error while handling OnRepositoryCreatedInFSDomainEvent");
                 }
             }
         }
@@ -971,7 +971,7 @@ namespace Connecter.Model
                 }
                 catch (Exception ex)
                 {
-                    Diagnostics.Log.Error(ex, "Error while handling repository deleted in fs");
+                    sybelio.Diagnostics.Log.Error(ex, "Error while handling repository deleted in fs");
                 }
             }
         }
@@ -1003,12 +1003,12 @@ namespace Connecter.Model
                         DirectoryPath newRepositoryPath = repository.DirectoryPath.IsRoot ? StringUtil.ToDirectoryPath(evnt.NewName) : repository.DirectoryPath.ChangeName(evnt.NewName);
 
                         HandleRepositoryFullPathChangedInFSAsync(repository, newRepositoryPath).ContinueOnDefaultContext()
-                            .OnError((ex) => Diagnostics.Log.Error(ex, "Error while renaming repository"));
+                            .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while renaming repository"));
                     }
                 }
                 catch (Exception ex)
                 {
-                    Diagnostics.Log.Error(ex, "Error while handling repository renamed in fs");
+                    sybelio.Diagnostics.Log.Error(ex, "Error while handling repository renamed in fs");
                 }
             }
         }
@@ -1028,7 +1028,7 @@ namespace Connecter.Model
             }
             catch (Exception ex)
             {
-                Diagnostics.Log.Error(ex, "Error while changing repository path");
+                sybelio.Diagnostics.Log.Error(ex, "Error while changing repository path");
             }
         }
 
