@@ -184,7 +184,7 @@ namespace Connecter.Model
 
         public bool CanCreateAction(ItemsSupplyType supplyType)
         {
-            return supplyType == ItemsSupplyType.ItemCollections;
+            return supplyType == ItemsSupplyType.Collections;
         }
 
         public IItemsSupplyAction Create(ICurrentStateService state)

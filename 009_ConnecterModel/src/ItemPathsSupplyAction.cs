@@ -52,9 +52,9 @@ namespace Connecter.Model
             // Matches only when the current paths equal this set as a set: same count and every
             // current path contained. Duplicates in CurrentItemPaths make the count differ, so
             // such a state never matches.
-            if ((stateService.ItemsMode == ItemsSupplyMode.Folder ||
-                stateService.ItemsMode == ItemsSupplyMode.ItemPaths ||
-                stateService.ItemsMode == ItemsSupplyMode.BackupPackFiles) &&
+            if ((stateService.ItemsMode == ItemsSupplyMode.Normal ||
+                stateService.ItemsMode == ItemsSupplyMode.IsolatedView ||
+                stateService.ItemsMode == ItemsSupplyMode.StackView) &&
                 stateService.CurrentItemPaths.Any() && stateService.CurrentItemPaths.Count() == mItemPaths.Count)
             {
                 return stateService.CurrentItemPaths.All(itemPath => mItemPaths.Contains(itemPath));
@@ -127,7 +127,7 @@ namespace Connecter.Model
             // Registered only after the first supply finishes, so delete messages are not handled
             // while the container is still being filled.
             MessageBus.RegisterEventHandler<ItemDeletedFromFS>(OnItemDeletedInFSEventHandler,
-                EventRegistrationOptions.DefaultStrongReference);
+                EventRegistrationOptions.None);
         }
 
 

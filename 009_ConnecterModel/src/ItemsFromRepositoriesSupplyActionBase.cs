@@ -616,7 +616,7 @@ namespace Connecter.Model
             private void OnSupplyStartedEventHandler(object sender, EventArgs e)
             {
                 //Avoid potential asynchronous enumeration of all nested subfolders and files in case we already have all data saved in supply result
-                if (mSupplyAction.State == ItemsSupplyActionState.InitializedAndSupplyCompleted)
+                if (mSupplyAction.State == ItemsSupplyActionState.ReSupplying)
                 {
                     this.SyncContainerWithRepositories(false);
                 }

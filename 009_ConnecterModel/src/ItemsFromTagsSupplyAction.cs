@@ -80,7 +80,7 @@ namespace Connecter.Model
 			// The selection must match exactly: same count, same tags, same subtag settings; any
 			// difference means another action has to supply.
 			if (mSelectedTagEntries.Count == 0 ||
-				stateService.ItemsMode != ItemsSupplyMode.TagsBased ||
+				stateService.ItemsMode != ItemsSupplyMode.Normal ||
 				mSelectedTagEntries.Count != stateService.TagsSelection.SelectedTags.Count())
 			{
 				return false;

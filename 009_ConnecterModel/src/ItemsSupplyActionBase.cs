@@ -25,7 +25,7 @@ namespace Connecter.Model
             // rebuilt on the next SupplyItems call rather than while it is being shown.
             mTypeSystem = typeSystem;
             mSettingsManager = settingsManager;
-            State = ItemsSupplyActionState.Idle;
+            State = ItemsSupplyActionState.None;
             mItemsContainer = new ItemsContainer();
             // The tasks manager queues edits to the container; they are switched off during a
             // supply and back on in SupplyFinished, so live changes never interleave with a fresh
@@ -62,7 +62,7 @@ namespace Connecter.Model
                 // the cached path is skipped and Reset clears the flag.
                 if (!mHasChangesInGlobalFiltersChanged)
                 {
-                    State = ItemsSupplyActionState.Cached;
+                    State = ItemsSupplyActionState.ReSupplying;
                     RaiseSupplyStartedEvent();
                     subscription.OnStartSupply();
                     // The short delay runs the cached handover asynchronously, like a real supply,
@@ -231,7 +231,7 @@ namespace Connecter.Model
         /// </summary>
         protected void Reset()
         {
-            State = ItemsSupplyActionState.Idle;
+            State = ItemsSupplyActionState.None;
             mHasChangesInGlobalFiltersChanged = false;
             mItemsContainer.Clear();
             OnReset();

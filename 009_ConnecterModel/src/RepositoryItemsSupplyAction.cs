@@ -82,7 +82,7 @@ namespace Connecter.Model
         public override bool CanSupplyItems(ICurrentStateService stateService)
         {
             return
-                stateService.ItemsMode == ItemsSupplyMode.Folder &&
+                stateService.ItemsMode == ItemsSupplyMode.Normal &&
                 mRepository.Equals(stateService.SelectedRepository) &&
                 (IncludeChildRepositories == stateService.SelectedRepository.ShouldIncludeChildRepositoriesWhenSupplying());
         }
@@ -115,7 +115,7 @@ namespace Connecter.Model
                         {
                             // Not awaited: enumeration below proceeds on the possibly outdated
                             // repository while the sync runs, and sync errors are only logged.
-                            mRepositoriesManager.SyncRepositoryWithFSAsync(mRepository, RepositorySyncOptions.NoUIResults)
+                            mRepositoriesManager.SyncRepositoryWithFSAsync(mRepository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly)
                                 .ContinueOnDefaultContext()
                                 .OnError((Exception ex) =>
                                 {

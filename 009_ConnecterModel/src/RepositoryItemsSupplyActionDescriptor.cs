@@ -32,7 +32,7 @@ namespace Connecter.Model
 		{
 			// One descriptor answers both the whole-repository and single-folder views, since both
 			// are served by the same action type.
-			return supplyType == ItemsSupplyType.Repository || supplyType == ItemsSupplyType.RepositoryFolder;
+			return supplyType == ItemsSupplyType.SingleRepository || supplyType == ItemsSupplyType.RepositoryAndSubrepositories;
 		}
 
 		/// <summary>

@@ -42,7 +42,7 @@ namespace Connecter.Model
             // Reused only for the same search string, compared ordinally and case-sensitively, in
             // the same selected repository.
             return
-                stateService.ItemsMode == ItemsSupplyMode.Search &&
+                stateService.ItemsMode == ItemsSupplyMode.SearchInSelectedFolder &&
                 string.Equals(stateService.ItemsSearchString, mSearchString) &&
                 mRepository.Equals(stateService.SelectedRepository);
         }

@@ -40,7 +40,7 @@ namespace Connecter.Model
 
 		public bool CanCreateAction(ItemsSupplyType supplyType)
 		{
-			return supplyType == ItemsSupplyType.ItemsAllRepositoriesSearchOperation || supplyType == ItemsSupplyType.ItemsInRepositorySearchOperation;
+			return supplyType == ItemsSupplyType.SearchInAllRepositories || supplyType == ItemsSupplyType.SearchInSelectedRepository;
 		}
 
 		/// <summary>
@@ -49,12 +49,12 @@ namespace Connecter.Model
 		/// </summary>
 		public IItemsSupplyAction Create(ICurrentStateService state)
 		{
-			if (state.ItemsMode == ItemsSupplyMode.AllRepositories)
+			if (state.ItemsMode == ItemsSupplyMode.SearchInAllFolders)
 			{
 				return new SearchItemsInAllRepositoriesSupplyAction(mTypeSystem, mFileSystem, mItemsManager, mSettingsManager, mRepositoriesContainer, mImageFilesManager, state.ItemsSearchString, state.ItemsSearchOptions);
 			}
 
-			if (state.ItemsMode == ItemsSupplyMode.SelectedRepository)
+			if (state.ItemsMode == ItemsSupplyMode.SearchInSelectedFolder)
 			{
 				return new SearchItemsFromRepositorySupplyAction(mTypeSystem, mFileSystem, mItemsManager, mSettingsManager, state.SelectedRepository, mImageFilesManager, state.ItemsSearchString, state.ItemsSearchOptions);
 			}

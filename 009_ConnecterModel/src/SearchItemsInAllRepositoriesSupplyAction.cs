@@ -31,7 +31,7 @@ namespace Connecter.Model
 		{
 			// Only applies while search results are shown for exactly this search string; a
 			// changed string needs a new action.
-			return stateService.ItemsMode == ItemsSupplyMode.SearchResults
+			return stateService.ItemsMode == ItemsSupplyMode.SearchInAllFolders
 				   && string.Equals(stateService.ItemsSearchString, mSearchString);
 		}
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using Connecter.Model.BusinessObjects;
@@ -34,14 +35,14 @@ namespace Connecter.Model
 
 		public bool CanCreateAction(ItemsSupplyType supplyType)
 		{
-			return supplyType == ItemsSupplyType.ItemsFromAllTagsSearchOperation || supplyType == ItemsSupplyType.ItemsFromSelectedTagsSearchOperation;
+			return supplyType == ItemsSupplyType.SearchInTags || supplyType == ItemsSupplyType.SearchInSelectedTags;
 		}
 
 		public IItemsSupplyAction Create(ICurrentStateService state)
 		{
 			// The tags are copied into an array here, so later changes to the selection or the
 			// root container do not alter this action.
-			var tags = state.ItemsMode == ItemsSupplyMode.AllTags ? ((IEnumerable<ITag>)mRootTagsContainer).ToArray() : state.TagsSelection.SelectedTags.ToArray();
+			var tags = state.ItemsMode == ItemsSupplyMode.SearchInAllTags ? ((IEnumerable<ITag>)mRootTagsContainer).ToArray() : state.TagsSelection.SelectedTags.ToArray();
 			return new SearchItemsInTagsSupplyAction(mTypeSystem, mSettingsManager, mImageFilesManager, tags, state.ItemsSearchString, state.ItemsSearchOptions);
 		}
 	}

@@ -36,7 +36,7 @@ namespace Connecter.Model
         }
 
         public override bool CanSupplyItems(ICurrentStateService stateService) =>
-            stateService.ItemsSupplyType == ItemsSupplyType.WorkflowStatuses &&
+            stateService.ItemsSupplyType == ItemsSupplyType.Statuses &&
             stateService.StatusesSelection.HasItems;
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace Connecter.Model
                 else
                     AddItemIfHasMatchingStatuses(item, container);
 
-            }, message: "Error while modifying ItemsContainer!");
+            }, errorMessage: "Error while modifying ItemsContainer!");
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace Connecter.Model
                 if (container.Contains(item))
                     RemoveItemIfNecessary(item, container);
 
-            }, message: "Error while modifying ItemsContainer!");
+            }, errorMessage: "Error while modifying ItemsContainer!");
         }
 
         /// <summary>

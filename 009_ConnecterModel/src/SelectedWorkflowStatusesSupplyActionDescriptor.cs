@@ -28,7 +28,7 @@ namespace Connecter.Model
             mCataloguedItemsContainer = cataloguedItemsContainer;
         }
 
-        public bool CanCreateAction(ItemsSupplyType supplyType) => supplyType == ItemsSupplyType.WorkflowStatuses;
+        public bool CanCreateAction(ItemsSupplyType supplyType) => supplyType == ItemsSupplyType.Statuses;
 
         /// <summary>
         /// The statuses are read once at creation; a later selection change needs a new action.

@@ -35,7 +35,7 @@ namespace Connecter.Model
 		{
 			// Only supplies while the product items view is open and the selected product equals
 			// this one.
-			return stateService.ItemsMode == ItemsSupplyMode.OpenedWebProductItems
+			return stateService.ItemsMode == ItemsSupplyMode.Normal
 				   && mProduct.Equals(stateService.SelectedWebProduct);
 		}
 

@@ -30,7 +30,7 @@ namespace Connecter.Model
 
 		public bool CanCreateAction(ItemsSupplyType supplyType)
 		{
-			return supplyType == ItemsSupplyType.ItemsFromWebProductSearchOperation;
+			return supplyType == ItemsSupplyType.WebProduct;
 		}
 
 		public IItemsSupplyAction Create(ICurrentStateService state)

@@ -131,9 +131,9 @@ namespace Connecter.Model.Items {
                 fileFormatData.MaxVersion = maxCachedFileInfo.MaxVersion;
 
                 if (!maxCachedFileInfo.Renderer.IsNullOrEmpty()) {
-                    RendererInfo renderer = null;
-                    if (Model.Renderers.TryGetRendererInfoForInitials(maxCachedFileInfo.Renderer, out renderer)) {
-                        fileFormatData.Renderer = renderer;
+                    RendererInfo cachedRenderer = null;
+                    if (Model.Renderers.TryGetRendererInfoForInitials(maxCachedFileInfo.Renderer, out cachedRenderer)) {
+                        fileFormatData.Renderer = cachedRenderer;
                         cachedFileDataAvailable = true;
                     }
                 }

@@ -203,13 +203,13 @@ namespace Connecter.Model.Items
 
                     itemEntity = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync<ItemEntity>((queryCtx) =>
                     {
-                        return queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().FindByGuid(guid, ItemLoadOptions.Default);
+                        return queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().FindByGuid(guid, ItemLoadOptions.None);
                     })
                     .ConfigureAwait(continueOnCapturedContext: false);
 
                     if (itemEntity != null)
                     {
-                        await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Optimistic, (tx) =>
+                        await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, (tx) =>
                         {
                             item = mItemsFactory.CreateItemFromEntity(tx, itemEntity);
 

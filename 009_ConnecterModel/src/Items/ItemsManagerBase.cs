@@ -49,6 +49,7 @@ namespace Connecter.Model.Items
 		private readonly SemaphoreSlim mItemsHideUnhideSemaphore = new SemaphoreSlim(MaxActionConcurrencyCount);
 		private readonly SemaphoreSlim mItemDescriptionSemaphore = new SemaphoreSlim(MaxActionConcurrencyCount);
 		private readonly SemaphoreSlim mUpdateFileFormatDataSemaphore = new SemaphoreSlim(MaxUpdateFileDescriptionActionsCount);
+		private readonly SemaphoreSlim mUpdateFileDescriptionSemaphore = new SemaphoreSlim(1);
 		private readonly bool mCollectFileSystemEnumeratorStatistics;
 		private readonly bool mUseParallelItemsEnumerator = true;
 
@@ -135,6 +136,33 @@ namespace Connecter.Model.Items
 		{
 			// Linear scan of catalogued items on a worker thread; yields null when no ID matches.
 			return Task.Run(() => mCataloguedItemsContainer.EnumerateItems().FirstOrDefault(i => i.ID == id));
+		}
+
+		public Task<IBaseItem> GetItemByGuidAsync(Guid guid)
+		{
+			// The catalogued items are searched first; only when none matches is the entity loaded
+			// from the workspace store and the item built from it. Null when no entity is found.
+			return Task.Run(async () =>
+			{
+				IBaseItem item = mCataloguedItemsContainer.EnumerateItems().FirstOrDefault(i => i.Guid == guid);
+				if (item == null)
+				{
+					var itemEntity = await mWorkspaceServiceProvider
+						.StartWorkspaceQueryAsync(queryContext => queryContext
+							.GetDataProvider<IReadOnlyItemsDataProvider>()
+							.FindByGuid(guid, ItemLoadOptions.None))
+						.ConfigureAwait(false);
+
+					if (itemEntity != null)
+					{
+						await mTransactionManager
+							.ExecuteConcurrentTransactionAsync(TransactionOptions.None, tx => { item = mItemsFactory.CreateItemFromEntity(tx, itemEntity); })
+							.ConfigureAwait(false);
+					}
+				}
+
+				return item;
+			});
 		}
 
 		public IBaseItem GetItemFor(FilePath filePath)
@@ -339,7 +367,7 @@ namespace Connecter.Model.Items
 			}
 		}
 
-		public async Task MoveItemToRepositoryInFSAsync(IBaseItem item, DirectoryPath repositoryPath, MoveItemToRepositoryOptions options)
+		public async Task<ItemResult> MoveItemToRepositoryInFSAsync(IBaseItem item, DirectoryPath repositoryPath, MoveItemToRepositoryOptions options)
 		{
 			mPermissionsManager.VerifyPermissions("7a8fb4d0-0b23-4614-970e-bf4f4b3502de");
 
@@ -356,11 +384,11 @@ namespace Connecter.Model.Items
 					OnItemFullPathChanged,
 					new MoveItemToRepositoryInFSActionParams(item, repositoryPath, options));
 
-				await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
+				return await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
 			}
 		}
 
-		public async Task CopyItemToRepositoryInFSAsync(IBaseItem item, DirectoryPath repositoryPath, CopyItemToRepositoryOptions options)
+		public async Task<ItemResult> CopyItemToRepositoryInFSAsync(IBaseItem item, DirectoryPath repositoryPath, CopyItemToRepositoryOptions options)
 		{
 			mPermissionsManager.VerifyPermissions("7a8fb4d0-0b23-4614-970e-bf4f4b3502de");
 
@@ -374,7 +402,7 @@ namespace Connecter.Model.Items
 					mWorkspaceServiceProvider,
 					new CopyItemToRepositoryInFSActionParams(item, repositoryPath, options));
 
-				await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
+				return await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
 			}
 		}
 
@@ -669,6 +697,15 @@ namespace Connecter.Model.Items
 			finally
 			{
 				mUpdateFileFormatDataSemaphore.Release();
+			}
+		}
+
+		public async Task UpdateFileDescriptionAsync(IBaseItem item, CancellationToken cancellation)
+		{
+			// One file description refresh at a time, across all items.
+			using (await mUpdateFileDescriptionSemaphore.AcquireSlotAsync().ConfigureAwait(false))
+			{
+				item.FileDescription.Refresh();
 			}
 		}
 

@@ -33,7 +33,7 @@ namespace Connecter.Model.ItemsTypeSystem
 			var itemType = ResolveType(item);
 			// ResolveType returns the unknown type when nothing matches, so NotSet appears only if
 			// that fallback is null.
-			return itemType != null ? itemType.TypeID : ItemTypeID.NotSet;
+			return itemType != null ? itemType.TypeID : ItemTypeID.Unknown;
 		}
 
 		public ItemType ResolveType(FileExtension extension)

@@ -264,7 +264,7 @@ namespace Connecter.Model.ItemsTypeSystem
 
 		public override ItemTypeID TypeID
 		{
-			get { return ItemTypeID.Cad; }
+			get { return ItemTypeID.CAD; }
 		}
 
 		public override string TypeName

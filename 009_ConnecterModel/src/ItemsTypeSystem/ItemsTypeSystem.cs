@@ -72,6 +72,31 @@ namespace Connecter.Model.ItemsTypeSystem
 
         public ItemType ScriptItemType { get; private set; }
 
+        public IEnumerable<string> ModelFileExtensions
+        {
+            get { return ModelItemType.AllExtensions.Select(e => e.Value); }
+        }
+
+        public IEnumerable<string> MaterialFileExtensions
+        {
+            get { return MaterialItemType.AllExtensions.Select(e => e.Value); }
+        }
+
+        public IEnumerable<string> ImageFileExtensions
+        {
+            get { return ImageItemType.AllExtensions.Select(e => e.Value); }
+        }
+
+        public IEnumerable<string> VideoFileExtensions
+        {
+            get { return VideoItemType.AllExtensions.Select(e => e.Value); }
+        }
+
+        public IEnumerable<string> OtherFileExtensions
+        {
+            get { return OtherItemType.AllExtensions.Select(e => e.Value); }
+        }
+
         #endregion
 
         #region Events

@@ -1,7 +1,7 @@
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using System.ComponentModel.Composition;
-using User = Connecter.Model.BusinessObjects.User;
+using User = Connecter.Model.BusinessObjects.WebProducts.User;
 
 namespace Connecter.Model.Repositories
 {

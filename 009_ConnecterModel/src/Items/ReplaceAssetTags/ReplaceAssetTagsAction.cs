@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Connecter.Model.BusinessObjects;
 using sybelio.Diagnostics;
+using JetBrains.Annotations;
 
 namespace Connecter.Model.Items.ReplaceAssetTags
 {
