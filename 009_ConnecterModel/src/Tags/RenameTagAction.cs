@@ -82,7 +82,7 @@ namespace Connecter.Model.Tags
             await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
             {
                 // Attributes are included in the query along with the tag.
-                var tagToUpdate = cmdCtx.TagsProvider().FindByID(mTag.ID, TagQueryOptions.IncludeAttributes);
+                var tagToUpdate = cmdCtx.TagsProvider().FindByID(mTag.ID, TagQueryOptions.None);
                 if (tagToUpdate == null)
                 {
                     // A tag that exists in the store but not in the workspace is an error, not a

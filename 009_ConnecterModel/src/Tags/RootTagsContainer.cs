@@ -30,7 +30,7 @@ namespace Connecter.Model.Tags
 
         public RootTagsContainer()
         {
-            MessageBus.RegisterEventHandler<RootTagsLoaded>(OnRootTagsLoadedDomainEventHandler, EventRegistrationOptions.RestrictBySender);
+            MessageBus.RegisterEventHandler<RootTagsLoaded>(OnRootTagsLoadedDomainEventHandler, EventRegistrationOptions.None);
             MessageBus.RegisterEventHandler<TagAdded>(OnTagAddedDomainEventHandler);
             MessageBus.RegisterEventHandler<TagRemoved>(OnTagRemovedDomainEventHandler);
             MessageBus.RegisterEventHandler<TagMovedToRoots>(OnTagMovedToRootsDomainEventHandler);

@@ -28,14 +28,14 @@ namespace Connecter.Model.Tags {
             {
                 // Each attribute overwrites a single tag property. If one tag has several
                 // attributes of the same kind, the last one in the sequence wins.
-                case TagAttributeDescriptor.Color:
-                    tag.Color = TagAttributesSerializer.DeserializeColor(value);
+                case TagAttributeKeys.Color:
+                    tag.ChangeColor(null, TagAttributesSerializer.DeserializeColor(value), false);
                     break;
-                case TagAttributeDescriptor.Icon:
-                    tag.Icon = TagAttributesSerializer.DeserializeIcon(value);
+                case TagAttributeKeys.Icon:
+                    tag.ChangeIcon(null, TagAttributesSerializer.DeserializeIcon(value), false);
                     break;
-                case TagAttributeDescriptor.ShowFilesInSubtags:
-                    tag.ShowFilesInSubtags = TagAttributesSerializer.DeserializeShowFilesInSubtags(value);
+                case TagAttributeKeys.ShowFilesInSubtags:
+                    tag.SetShowFilesInSubtags(null, TagAttributesSerializer.DeserializeShowFilesInSubtags(value));
                     break;
                 default:
                     break;
@@ -53,14 +53,14 @@ namespace Connecter.Model.Tags {
         public static void RemoveFrom(this TagAttribute attribute, Tag tag) {
             switch (attribute.Attribute)
             {
-                case TagAttributeDescriptor.Color:
-                    tag.Color = null;
+                case TagAttributeKeys.Color:
+                    tag.ChangeColor(null, null, false);
                     break;
-                case TagAttributeDescriptor.Icon:
-                    tag.Icon = null;
+                case TagAttributeKeys.Icon:
+                    tag.ChangeIcon(null, null, false);
                     break;
-                case TagAttributeDescriptor.ShowFilesInSubtags:
-                    tag.ShowFilesInSubtags = ShowFilesInSubtagsData.Default;
+                case TagAttributeKeys.ShowFilesInSubtags:
+                    tag.SetShowFilesInSubtags(null, ShowFilesInSubtagsData.Default);
                     break;
                 default:
                     break;

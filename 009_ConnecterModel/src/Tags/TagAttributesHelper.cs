@@ -18,7 +18,7 @@ namespace Connecter.Model.Tags
 
                 // With forced inheritance, overrides of this attribute on descendant tags are
                 // deleted, so every descendant takes the value from this tag.
-                if (options.HasFlag(RepositoryAttributeUpdateOptions.ForceInheritance))
+                if (options.HasFlag(RepositoryAttributeUpdateOptions.RemoveAttributeFromSubtree))
                 {
                     overriddenInChildren =
                         tagAttributesDataProvider.DeleteAttributesFromChildren(tag, attributeKey);

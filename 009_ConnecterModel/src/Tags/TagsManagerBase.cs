@@ -70,7 +70,7 @@ namespace Connecter.Model.Tags
                     IEnumerable<ITag> rootTags = Enumerable.Empty<ITag>();
                     await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(queryContext =>
                     {                        
-                        var tags = queryContext.TagsProvider().GetAll(ItemIncludeOptions.Attributes);                        
+                        var tags = queryContext.TagsProvider().GetAll(ItemIncludeOptions.IncludeItems);                        
                         // With no tags in the database, rootTags stays empty and the tree is still
                         // loaded with an empty set.
                         if (tags.Any())
@@ -78,7 +78,7 @@ namespace Connecter.Model.Tags
                             var rootTagEntities = tags.Where(t => t.IsRoot).ToArray();
                             // Attributes are not applied here because OnTagsLoadedFromDatabase
                             // applies them to the roots and all their descendants.
-                            rootTags = mTagFactory.CreateTags(rootTagEntities, useAttributes: false).Select(r => r.Tag).ToArray();                            
+                            rootTags = mTagFactory.CreateTags(rootTagEntities, performFSChecks: false).Select(r => r.Tag).ToArray();                            
                             OnTagsLoadedFromDatabase(queryContext, rootTags);
                         }   
                     }).ConfigureAwait(false);
@@ -88,9 +88,8 @@ namespace Connecter.Model.Tags
 
             try
             {
-                // Joins the caller's transaction if there is one, rather than opening a separate
-                // one.
-                await mTransactionManager.ExecuteTransactionAsync(TransationType.SystemTransation, TransactionOptions.UseExistingTransaction, action).ConfigureAwait(false);
+                // Committed, so the loaded tree stays once the transaction ends.
+                await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, action).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -271,7 +270,7 @@ namespace Connecter.Model.Tags
                     var loadedTags  = getFromDb(queryContext.TagsProvider(), tagIDsToLoadFromDB);
                     if (loadedTags.Any())
                     {
-                        var creationResults = mTagFactory.CreateTags(loadedTags, useAttributes: true);
+                        var creationResults = mTagFactory.CreateTags(loadedTags, performFSChecks: false);
                         var tagsLoadedFromDb = new List<Tag>();
                         foreach (var creationResult in creationResults)
                         {
@@ -295,7 +294,7 @@ namespace Connecter.Model.Tags
                 // Errors are logged here while the query's result or failure still goes to the
                 // caller.
                 return await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(query)
-                    .OnError(ex => sybelio.Diagnostics.Log.Error(ex, "Error while trying to get tags from db"));
+                    .OnError(ex => sybelio.Diagnostics.Log.Error(ex, "Error while trying to get tags from db"), TaskScheduler.Default);
             }
         }
     }

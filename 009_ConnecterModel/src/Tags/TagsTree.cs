@@ -204,8 +204,8 @@ namespace Connecter.Model.Tags
                 // among its siblings if already there, or inserted otherwise.
                 if (!referenceTag.IsRoot) {
                     return tag.IsFromSameLevelAs(referenceTag)
-                        ? tag.Parent.ChangeChildPosition(transaction, tag, referenceTag, moveBefore)
-                        : referenceTag.Parent.InsertTagIntoHierarchy(transaction, tag, referenceTag, moveBefore);
+                        ? ((Tag)tag.Parent).ChangeChildPosition(transaction, tag, referenceTag, moveBefore)
+                        : ((Tag)referenceTag.Parent).InsertTagIntoHierarchy(transaction, tag, referenceTag, moveBefore);
                 }
 
                 if (!tag.IsRoot) {

@@ -79,12 +79,12 @@ namespace Connecter.Model.Tags
             // Equality with the default value decides whether the stored attribute is deleted.
             if (mValue.Equals(ShowFilesInSubtagsData.Default))
             {
-                await TagAttributesHelper.DeleteAttributeAsync(mWorkspaceServiceProvider, tx, mTag, TagAttributeType.ShowFilesInSubtags).ConfigureAwait(false);
+                await TagAttributesHelper.DeleteAttributeAsync(mWorkspaceServiceProvider, tx, mTag, TagAttributeKeys.ShowFilesInSubtags).ConfigureAwait(false);
             }
 
             // The value is serialized into the attribute data that the helper writes for the tag.
             var data = TagAttributesSerializer.Serialize(mValue);
-            await TagAttributesHelper.AddOrUpdateAttributeAsync(mWorkspaceServiceProvider, tx, mTag, TagAttributeType.ShowFilesInSubtags, data).ConfigureAwait(false);
+            await TagAttributesHelper.AddOrUpdateAttributeAsync(mWorkspaceServiceProvider, tx, mTag, TagAttributeKeys.ShowFilesInSubtags, data, RepositoryAttributeUpdateOptions.None).ConfigureAwait(false);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace Connecter.Model.Tags
             {
                 // Verify that no ancestor applies its color on its children, which
                 // would alter current color again
-                Tag current = mTag.Parent;
+                Tag current = (Tag)mTag.Parent;
                 
                 // Walks up to the root, so every ancestor is checked, not just the direct parent.
                 while (current != null)
@@ -110,7 +110,7 @@ namespace Connecter.Model.Tags
                             return false;
                     }
 
-                    current = current.Parent;
+                    current = (Tag)current.Parent;
                 }
                 
                 // Reached only when no ancestor has a colour applied on its children.

@@ -90,7 +90,7 @@ namespace Connecter.Model.Tags
             {
                 // Verify that no ancestor applies its attribute on its children, which
                 // would alter current icon again
-                Tag current = mTag.Parent;
+                Tag current = (Tag)mTag.Parent;
                 
                 // Walks every ancestor up to the root, not just the direct parent.
                 while (current != null)
@@ -109,7 +109,7 @@ namespace Connecter.Model.Tags
                             return false;
                     }
 
-                    current = current.Parent;
+                    current = (Tag)current.Parent;
                 }
                 
                 // Reached only when no ancestor's stored value was found applied on its children.

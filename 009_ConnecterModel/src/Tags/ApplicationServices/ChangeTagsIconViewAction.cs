@@ -137,9 +137,10 @@ namespace Connecter.Model.Tags.ApplicationServices
                 {
                     var result	= await mMessageDialog.ShowQuestionAsync(
                         "One or more subtags already have assigned icons.\nWould you like to override using the current icon?",
-                        yes:	"Override",
-                        no:		"Cancel",
-                        cancel:	"Cancel").ConfigureAwait(false);
+                        yesButtonCaption:	"Override",
+                        noButtonCaption:		"Cancel",
+                        showCancel:	true,
+                        cancelButtonCaption:	"Cancel").ConfigureAwait(false);
 
                     // Only an explicit No keeps existing subtag icons; the Cancel label maps to
                     // the cancel result, which leaves the override in place.
