@@ -75,8 +75,8 @@ namespace Connecter.Model.Items.ItemPreviews
 
 				// Previews may not be loaded yet; without loading them first the lookup below
 				// would find nothing to delete.
-				if(!item.PreviewsState.HasFlag(ItemPreviewsState.PreviewsLoaded))
-					await mPreviewsManager.LoadItemPreviewsAsync(item).ConfigureAwait(false);
+				if(!item.PreviewsState.HasFlag(ItemPreviewsState.CustomPreviewsLoaded))
+					await mPreviewsManager.LoadItemPreviewsAsync(item, NativePreviewLoadOptions.DoNotInitialize, System.Threading.CancellationToken.None).ConfigureAwait(false);
 
 				// Only custom image previews whose file path was recorded at execute time are
 				// removed, so previews the item already had, or ones added later from other paths,
@@ -122,7 +122,7 @@ namespace Connecter.Model.Items.ItemPreviews
 			{
 				// Items whose type does not support previews get no result at all, so the result
 				// list can be shorter than the item list.
-				if(!item.GetItemType(mItemTypeSystem).SupportsPreviews(item.Extension))
+				if(!mItemTypeSystem.GetItemType(item).SupportsPreviews(item.Extension))
 					continue;
 
 				var task = AddPreviewsToItemAsync_NoThrow(item, mParams.ImagePaths, hidePreviews, mParams.Position);
@@ -144,7 +144,7 @@ namespace Connecter.Model.Items.ItemPreviews
 				AddImagePreviewsResult result = null;
 				try
 				{
-					result = await mPreviewsManager.AddCustomImagePreviewsAsync(item, images, ImageStorageMode.Reference, hidePreviews, position).ConfigureAwait(false);
+					result = await mPreviewsManager.AddCustomImagePreviewsAsync(item, images, ImageStorageMode.LinkOnly, hidePreviews, position).ConfigureAwait(false);
 				}
 				catch(Exception e)
 				{
@@ -173,7 +173,7 @@ namespace Connecter.Model.Items.ItemPreviews
 			{
 				var failedPreviews = results.SelectMany(t => t.AddImagePreviewsResult.FailedPreviews).ToArray();
 
-				var message = failedPreviews.BuildErrorMessage(mParams.ImagePaths, FailedPreviewResultErrorMessageOptions.Default);
+				var message = failedPreviews.BuildErrorMessage(mParams.ImagePaths, FailedPreviewResultErrorMessageOptions.None);
 				if(message.IsNotNullOrEmpty())
 					await mMessageDialog.ShowErrorAsync(message).ConfigureAwait(false);
 			}

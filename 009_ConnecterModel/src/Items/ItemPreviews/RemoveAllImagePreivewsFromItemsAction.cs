@@ -26,10 +26,10 @@ namespace Connecter.Model.Items.ItemPreviews
             mCancellationToken       = mCancellationTokenSource.Token;
             // The caption follows the option: "Delete" for DeleteCustomPreviews, "Remove" for any
             // other option.
-            var reportermCaptionTitle = (mParams.Options == RemovePreviewsFromItemOptions.DeleteCustomPreviews ? "Delete Custom Previews" : "Remove Custom Previews");
+            var reportermCaptionTitle = (mParams.Options == RemovePreviewsFromItemOptions.DeletePreviewFiles ? "Delete Custom Previews" : "Remove Custom Previews");
             // CancelCurrentAction is the reporter's stop callback and is the only place the token
             // source is cancelled.
-            mBackgroundProcessReporter = new BackgroundProcessReporter( reportermCaptionTitle , "Removing previews...", BackgroundProcessStartupType.Default, false, true, false, 20, null, CancelCurrentAction);
+            mBackgroundProcessReporter = new BackgroundProcessReporter( reportermCaptionTitle , "Removing previews...", BackgroundProcessStartupType.Automatic, false, true, false, 20, null, CancelCurrentAction);
         }
 
         public async Task<RemovedItemPreviewsAppServiceResult> ExecuteAsync()
@@ -72,7 +72,7 @@ namespace Connecter.Model.Items.ItemPreviews
             if (await AskUserToRemovePreviewsAsync().ConfigureAwait(false))
             {
                 mPopupNotificationsQueue.PushNotification("PREVIEWS ARE BEING REMOVED NOW");
-                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Busy;
+                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Running;
                 mBackgroundProcessesManager.RegisterProcess(mBackgroundProcessReporter);
                 try
                 {
@@ -93,7 +93,7 @@ namespace Connecter.Model.Items.ItemPreviews
                 finally
                 {
                     this.mCancellationTokenSource.Dispose();
-                    this.mBackgroundProcessReporter.Status = BackgroundProcessStatus.Idle;
+                    this.mBackgroundProcessReporter.Status = BackgroundProcessStatus.Finished;
                     this.mBackgroundProcessesManager.UnregisterProcess(this.mBackgroundProcessReporter);
                 }
             }
@@ -105,9 +105,9 @@ namespace Connecter.Model.Items.ItemPreviews
             RemoveImagePreviewsFromItemResult fileSystem;
             // Previews are loaded first, so the removal policy below sees the item's full preview
             // list. This load uses CancellationToken.None and does not stop on cancel.
-            if (!item.PreviewsState.HasFlag(ItemPreviewsState.Loaded))
+            if (!item.PreviewsState.HasFlag(ItemPreviewsState.FullyLoaded))
             {
-                await this.mPreviewsManager.LoadItemPreviewsAsync(item, NativePreviewLoadOptions.Fast, CancellationToken.None).ConfigureAwait(false);
+                await this.mPreviewsManager.LoadItemPreviewsAsync(item, NativePreviewLoadOptions.DoNotInitialize, CancellationToken.None).ConfigureAwait(false);
             }
             // Only previews whose policy allows removal are taken. They are ordered by Index so
             // they are removed in a stable order.
@@ -143,7 +143,7 @@ namespace Connecter.Model.Items.ItemPreviews
         private async Task CancelCurrentAction()
         {
             this.mBackgroundProcessReporter.Message = "Canceling...";
-            this.mBackgroundProcessReporter.Status = BackgroundProcessStatus.Canceling;
+            this.mBackgroundProcessReporter.Status = BackgroundProcessStatus.Stopping;
             // Stop is disabled once cancellation starts, so the user cannot trigger it a second
             // time.
             this.mBackgroundProcessReporter.CanStop = false;

@@ -99,7 +99,7 @@ namespace Connecter.Model.Items.ItemPreviews
 
                 var deletedPreviewsDatas = new List<RemovedImagePreviewData>();
 
-                if (options.HasFlag(RemovePreviewsFromItemOptions.SavePreviewImageFile))
+                if (options.HasFlag(RemovePreviewsFromItemOptions.DeletePreviewFiles))
                 {
                     // Save deleted images to temp folder to allow undo action without original preview images
                     await SaveImageFilesForRestoreAsync(customImagePreviews, deletedPreviewsDatas).ConfigureAwait(false);
@@ -162,7 +162,7 @@ namespace Connecter.Model.Items.ItemPreviews
                 AddImagePreviewsResult result = null;
                 try
                 {
-                    result = await mPreviewsManager.AddCustomImagePreviewsAsync(item, images, ImageStorageMode.PreviewsFolder, hidePreviews, CustomPreviewInsertPosition.LastInSortOrder).ConfigureAwait(false);
+                    result = await mPreviewsManager.AddCustomImagePreviewsAsync(item, images, ImageStorageMode.StoreFullSizePreview, hidePreviews, CustomPreviewInsertPosition.Last).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {

@@ -138,7 +138,7 @@ namespace Connecter.Model.Items.Previews
          mCancellation.ThrowIfCancellationRequested();
          return fileThreadImage == null
                    ? (BitmapSource)null
-                   : fileThreadImage.ReadImage();
+                   : sybelio.Presentation.WPF.Media.BitmapUtil.ReadImage(fileThreadImage);
       }
 
       private async Task<ThumbnailData> GenerateThumbnailAsync()

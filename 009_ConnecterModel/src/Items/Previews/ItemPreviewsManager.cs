@@ -337,7 +337,7 @@ namespace Connecter.Model.Items.Previews
                 thumbnail = thumbnailResult;
             }
 
-            var previewResult = await this.GetPreviewFullSizeAsync(item.NativePreview!, fullSizePreviewResolutionStrategy, cancellation).ConfigureAwait(false);
+            var previewResult = await this.GetPreviewFullSizeAsync(item.NativePreview!, fullSizePreviewResolutionStrategy, ImageGenerationOptions.None, cancellation).ConfigureAwait(false);
 
             // Either a missing thumbnail or a failed full-size image reports the whole native
             // preview as Missing; a partial result is never returned.
@@ -353,7 +353,7 @@ namespace Connecter.Model.Items.Previews
         public async Task<GetPreviewImagesResult> GetPreviewImagesAsync(IImagePreview preview, UnsupportedFullSizeResolutionStrategy resolutionStrategy, CancellationToken cancellation)
         {
             var thumbnailImageResult = await this.GetPreviewThumbnailAsync(preview, cancellation).ConfigureAwait(false);
-            var previewImageResult = await this.GetPreviewFullSizeAsync(preview, resolutionStrategy, cancellation).ConfigureAwait(false);
+            var previewImageResult = await this.GetPreviewFullSizeAsync(preview, resolutionStrategy, ImageGenerationOptions.None, cancellation).ConfigureAwait(false);
 
             if(thumbnailImageResult!.IsImageMissing || previewImageResult.HasFailed)
             {
