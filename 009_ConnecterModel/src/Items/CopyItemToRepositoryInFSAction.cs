@@ -85,7 +85,7 @@ namespace Connecter.Model.Items
             var newFilePath = mRepositoryPath.GetFilePath(mItem.FileName);
 
             var destFileExists = mFileSystem.FileExists(newFilePath.FullPath);
-            var shouldRename = (currentFilePath == newFilePath) || (destFileExists && mOptions.FileExistsStrategy == FileExistsStrategy.Rename);
+            var shouldRename = (currentFilePath == newFilePath) || (destFileExists && mOptions.FileExistsStrategy == FileExistsStrategy.CopyButKeepBothFiles);
             if (shouldRename)
             {
                 if (currentFilePath == newFilePath)
@@ -114,7 +114,7 @@ namespace Connecter.Model.Items
             // than merged with the new entity.
             mNewFilePathItem.Uncatalogue(tx);
             mNewFilePathItem.Catalogue(tx, result.ItemEntity.ID, result.ItemEntity.Guid.ToGuid(), result.ItemEntity.Description, result.ItemEntity.Rating);
-            if (mNewFilePathItem.PreviewsState.HasFlag(ItemPreviewsState.CustomPreview))
+            if (mNewFilePathItem.PreviewsState.HasFlag(ItemPreviewsState.CustomPreviewsLoaded))
                 mNewFilePathItem.AddNewCustomPreviews(tx, result.PreviewEntities.ToPreviews());
             // Clearing before transfer keeps attributes from an overwritten destination item from
             // mixing with the source's.
@@ -136,19 +136,19 @@ namespace Connecter.Model.Items
         /// </summary>
         private Task<CopyCataloguedDataResult> CopyItemInWorkspaceAsync(FilePath srcFilePath, FilePath destFilePath)
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SkipDataTransfer, cmdCtx =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
             {
                 var itemsDataProvider = cmdCtx.GetDataProvider<IItemsDataProvider>();
                 if (!itemsDataProvider.ExistsWithPath(srcFilePath, true))
                     return CopyCataloguedDataResult.ItemNotAvailable;
 
-                if (mOptions.FileExistsStrategy != FileExistsStrategy.Overwrite && itemsDataProvider.ExistsWithPath(destFilePath, true))
+                if (mOptions.FileExistsStrategy != FileExistsStrategy.OverwriteIfExists && itemsDataProvider.ExistsWithPath(destFilePath, true))
                     throw new InvalidOperationException("Item already exists");
 
                 var previewsDataProvider = cmdCtx.GetDataProvider<IItemPreviewsDataProvider>();
 
-                var srcItemEntity = itemsDataProvider.FindByPath(srcFilePath, ItemLoadOptions.TagsAndTagGroups);
-                var dstItemEntity = itemsDataProvider.FindByPath(destFilePath, ItemLoadOptions.TagsAndTagGroups);
+                var srcItemEntity = itemsDataProvider.FindByPath(srcFilePath, ItemLoadOptions.None);
+                var dstItemEntity = itemsDataProvider.FindByPath(destFilePath, ItemLoadOptions.None);
                 if (dstItemEntity == null)
                 {
                     dstItemEntity = srcItemEntity.Clone(destFilePath);
@@ -186,7 +186,7 @@ namespace Connecter.Model.Items
         /// </summary>
         private void CopyFileInFileSystem(FilePath filePath, FilePath newFilePath)
         {
-            var overwriteDestinationFile = mOptions.FileExistsStrategy == FileExistsStrategy.Overwrite;
+            var overwriteDestinationFile = mOptions.FileExistsStrategy == FileExistsStrategy.OverwriteIfExists;
             mFileSystem.CopyFile(filePath.FullPath, newFilePath.FullPath, overwriteDestinationFile);
         }
 

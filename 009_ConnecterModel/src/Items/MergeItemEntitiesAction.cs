@@ -53,7 +53,7 @@ namespace Connecter.Model.Items
         {
             // Only an empty target rating is replaced; an existing target rating always wins over
             // the source.
-            if(TargetItemEntity.Rating == ItemRating.Empty)
+            if(TargetItemEntity.Rating == ItemRating.None)
             {
                 TargetItemEntity.ChangeRating(SourceItemEntity.Rating);
             }
@@ -98,7 +98,7 @@ namespace Connecter.Model.Items
                 var clonedPreview = itemPreviewLogic.ClonePreview(p);                
                 // Clones are inserted after the previous custom preview, keeping the source order
                 // among the added previews.
-                TargetItemEntity.AddPreview(clonedPreview, CustomPreviewInsertPosition.AfterPreviousCustomPreview);
+                TargetItemEntity.AddPreview(clonedPreview, CustomPreviewInsertPosition.Last);
                 addedPreviews.Add(clonedPreview);
             }
             return addedPreviews;
@@ -134,7 +134,7 @@ namespace Connecter.Model.Items
             // The target is tagged first, and only then are tags listed as having removed items
             // untagged from it.
             tagEntity.TagItem(TargetItemEntity);
-            foreach (TagItemsChange tagChange in tagItemResult.TagsWithRemovedItems)
+            foreach (TagItemsChange tagChange in tagItemResult.AffectedTagsInHierarchy)
             {
                 ITag tagWithRemovedItem = tagChange.Tag;
                 // Untagging only happens when the target actually carries a tag with that ID.

@@ -117,8 +117,8 @@ namespace Connecter.Model.Items
 			{
 				throw new InvalidOperationException("Cannot merge with non catalogued item");
 			}
-			var sourceItemEntity = itemsDataProvider.FindByID(mSourceItem.ID);
-			var targetItemEntity = itemsDataProvider.FindByID(mTargetItem.ID);			
+			var sourceItemEntity = itemsDataProvider.FindByID(mSourceItem.ID, ItemLoadOptions.None);
+			var targetItemEntity = itemsDataProvider.FindByID(mTargetItem.ID, ItemLoadOptions.None);			
 			var previewMergeResult = ItemEntityMerger.MergeItemEntities(cmdCtx, sourceItemEntity, targetItemEntity, tagItemResults);
 			var sourceFilePath = mSourceItem.FilePath;
 			// Attributes are read before the transfer so that the source's own records can still

@@ -68,7 +68,7 @@ namespace Connecter.Model.Items
 	        {
 		        // Any strategy other than KeepBoth takes the overwrite path, but
 		        // MoveFileInFileSystem passes overwrite only for Overwrite itself.
-		        if (mOptions.FileExistsStrategy != FileExistsStrategy.KeepBoth)
+		        if (mOptions.FileExistsStrategy != FileExistsStrategy.CopyButKeepBothFiles)
 		        {
 			        await OverwriteIfExistsAsync(tx, newFilePath).ConfigureAwait(false);
 		        }
@@ -117,7 +117,7 @@ namespace Connecter.Model.Items
         {
             FilePath newFilePath = mRepositoryPath.GetFilePath(mItem.FileName);
 
-            if (mOptions.FileExistsStrategy == FileExistsStrategy.KeepBoth)
+            if (mOptions.FileExistsStrategy == FileExistsStrategy.CopyButKeepBothFiles)
             {
                 newFilePath = mFileSystem.GetNextAvailableFilePath(newFilePath);
             }
@@ -128,7 +128,7 @@ namespace Connecter.Model.Items
 
         private async Task CopyButKeepBothFilesAsync(ITransaction tx, FilePath newFilePath)
         {
-            var changedItemResult = (await mWorkspaceServiceProvider.ChangeItemPathInWorkspaceAsync(mItem.FilePath, newFilePath).ConfigureAwait(false));
+            var changedItemResult = (await mWorkspaceServiceProvider.ChangeItemPathInWorkspaceAsync(mItem.FilePath, newFilePath, false).ConfigureAwait(false));
             mNewFilePathItem = mItemPathChangeService.ChangeItemPath(tx, mItem, newFilePath, changedItemResult.UpdatedAttributes).NewPathItem;
         }
 
@@ -152,7 +152,7 @@ namespace Connecter.Model.Items
 
         private void MoveFileInFileSystem(FilePath filePath, FilePath newFilePath)
         {
-            bool overwrite = (mOptions.FileExistsStrategy == FileExistsStrategy.Overwrite);
+            bool overwrite = (mOptions.FileExistsStrategy == FileExistsStrategy.OverwriteIfExists);
 
             mFileSystem.MoveFile(filePath.FullPath, newFilePath.FullPath, overwrite);
         }

@@ -52,7 +52,7 @@ namespace Connecter.Model.Items
             PerformValidations();
             try
             {
-                var result = await mWorkspaceServiceProvider.ChangeItemPathInWorkspaceAsync(mItem.FilePath, mNewFilePath).ConfigureAwait(false);
+                var result = await mWorkspaceServiceProvider.ChangeItemPathInWorkspaceAsync(mItem.FilePath, mNewFilePath, false).ConfigureAwait(false);
                 mItemPathChangeService.ChangeItemPath(tx, mItem, mNewFilePath, result.UpdatedAttributes);
             }
             finally

@@ -121,7 +121,7 @@ namespace Connecter.Model.Items
 
         private Task<ChangeItemPathInWorkspaceResult> RenameItemInWorkspaceAsync(FilePath newFilePath)
         {
-            return mWorkspaceServiceProvider.ChangeItemPathInWorkspaceAsync(mItem.FilePath, newFilePath);
+            return mWorkspaceServiceProvider.ChangeItemPathInWorkspaceAsync(mItem.FilePath, newFilePath, false);
         }
         #endregion
     }
