@@ -124,7 +124,7 @@ namespace Connecter.Model.Items
                 {
                     var canExecuteActionResult = policy.CanExecuteActionOn(item, permissions);
 
-                    if (canExecuteActionResult.Status == CanExecutionActionOnItemStatus.Denied)
+                    if (canExecuteActionResult.Status == CanExecutionActionOnItemStatus.CannotExecute)
                     {
                         // A policy's own message becomes a UserException; otherwise a generic
                         // InvalidOperationException names the item.
