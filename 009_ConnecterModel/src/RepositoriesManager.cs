@@ -420,7 +420,7 @@ namespace Connecter.Model {
 				result = await action.ExecuteAsync().ConfigureAwait(false);
 				// Not awaited, so the lock is released without waiting for the sync to finish.
 				// Sync errors are only logged and do not change the move result.
-				SyncRepositoryWithFSAsync((Repository)repository, RepositorySyncOptions.RepositoryOnly).ContinueOnDefaultContext().OnError((ex) => {
+				SyncRepositoryWithFSAsync((Repository)repository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly).ContinueOnDefaultContext().OnError((ex) => {
 					Log.Error(ex, "Error while updating repository");
 				});
 			}
@@ -470,7 +470,7 @@ namespace Connecter.Model {
 			var result = await action.ExecuteAsync().ConfigureAwait(false);
 			// Started after the relocation and not awaited; the result is returned before the sync
 			// finishes.
-			SyncRepositoryWithFSAsync((Repository)repository, RepositorySyncOptions.RepositoryOnly).CaptureContext().OnError((ex) => {
+			SyncRepositoryWithFSAsync((Repository)repository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly).CaptureContext().OnError((ex) => {
 				Log.Error(ex, "Error while updating repository");
 			});
 			return result;
@@ -483,7 +483,7 @@ namespace Connecter.Model {
 			// The merge target is synced only when the merge succeeds.
 			if (result.IsSuccessful) {
 				var mergeTarget = action.MergeTarget;
-				SyncRepositoryWithFSAsync(mergeTarget, RepositorySyncOptions.RepositoryOnly).ContinueOnDefaultContext().OnError((ex) => {
+				SyncRepositoryWithFSAsync(mergeTarget, RepositorySyncOptions.UpdateFirstLevelChildrenOnly).ContinueOnDefaultContext().OnError((ex) => {
 					Log.Error(ex, "Error while updating repository {0}", mergeTarget);
 				});
 			}
@@ -556,10 +556,10 @@ namespace Connecter.Model {
 			var policy = mRepositoriesPolicies.FolderFullPathChangedInFSPolicy;
 			// The configured policy decides between running the full path-change action and a
 			// lighter local update.
-			if (policy == FolderFullPathChangedInFSPolicy.HandleEvent) {
+			if (policy == FolderFullPathChangedInFSPolicy.TrySyncRepositoryPathWithFolder) {
 				var handleRepositoryPathChangedAction = new HandleRepositoryFullPathChangedInFSAction(mFileSystem, mRepositoriesTree, mTransactionManager, mWorkspaceServiceProvider, this, new HandleRepositoryFullPathChangedInFSActionParams(repository, newPath));
 				await handleRepositoryPathChangedAction.ExecuteAsync().ConfigureAwait(false);
-			} else if (policy == FolderFullPathChangedInFSPolicy.IgnoreEvent) {
+			} else if (policy == FolderFullPathChangedInFSPolicy.DoNotSyncRepositoryPathWithFolder) {
 				// An unchanged path means only the stored name needs refreshing.
 				if (repository.DirectoryPath == newPath) {
 					using (var tx = await mTransactionManager.StartTransationAsync(TransationType.ReadWrite).ConfigureAwait(false)) {
@@ -569,14 +569,14 @@ namespace Connecter.Model {
 				} else {
 					// The old location, any repository already at the new path, and the parent are
 					// each resynced, without awaiting, so each picks up the change from disk.
-					SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.RepositoryOnly);
+					SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly);
 					var repoForNewFSPath = mRepositoriesTree.TrGetRepository(newPath);
 					if (repoForNewFSPath != null) {
-						SyncRepositoryWithFSAsync(repoForNewFSPath, RepositorySyncOptions.RepositoryOnly);
+						SyncRepositoryWithFSAsync(repoForNewFSPath, RepositorySyncOptions.UpdateFirstLevelChildrenOnly);
 					}
 					var parentRepository = repository.Parent;
 					if (parentRepository != null) {
-						SyncRepositoryWithFSAsync(parentRepository, RepositorySyncOptions.RepositoryOnly);
+						SyncRepositoryWithFSAsync(parentRepository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly);
 					}
 				}
 			}
@@ -622,7 +622,7 @@ namespace Connecter.Model {
 						}
 					}
 					if (repository != null) {
-						SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.RepositoryOnly).ContinueOnDefaultContext().OnError((ex) => {
+						SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly).ContinueOnDefaultContext().OnError((ex) => {
 							Log.Error(ex, "Error while updating repository {0}", repository);
 						});
 					}

@@ -198,7 +198,7 @@ namespace Connecter.Model
                     {
                         // With AbortChanging nothing is changed; the caller gets the conflicting
                         // repository back.
-                        if (policy == ConflictResolucationPolicy.AbortChanging)
+                        if (policy == ConflictResolucationPolicy.DontChange)
                         {
                             return new ChangeRepositoryPathResult(conflicting);
                         }

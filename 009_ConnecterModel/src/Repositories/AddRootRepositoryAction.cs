@@ -59,7 +59,7 @@ namespace Connecter.Model.Repositories
         {
             if (!mFileSystem.DirectoryExists(mParams.RepositoryPath))
             {
-                return AddRootRepositoryStatus.FolderDoesNotExist;
+                return AddRootRepositoryStatus.RepositoryDoesntExistInFS;
             }
 
             return AddRootRepositoryStatus.Successful;
@@ -71,7 +71,7 @@ namespace Connecter.Model.Repositories
             // AlreadyContainsRootRepository even for a cloud folder.
             if (cmdCtx.AsQueryContext().RootRepositoryExistsinWorkspace(mParams.RepositoryPath))
             {
-                return AddRootRepositoryStatus.AlreadyContainsRootRepository;
+                return AddRootRepositoryStatus.RepositoryAlreadyExists;
             }
 
             // At most one cloud folder per workspace: a second one is refused whatever its path.
@@ -81,7 +81,7 @@ namespace Connecter.Model.Repositories
                     a.Attribute == RepositoryAttributeKeys.CloudFolder);
                 if (exists)
                 {
-                    return AddRootRepositoryStatus.AlreadyContainsCloudRepository;
+                    return AddRootRepositoryStatus.OnlyOneCloudFolderCanBeAdded;
                 }
             }
 
@@ -144,10 +144,10 @@ namespace Connecter.Model.Repositories
                             case AddRootRepositoryToWorkspaceStatus.Successful:
                                 status = AddRootRepositoryStatus.Successful;
                                 break;
-                            case AddRootRepositoryToWorkspaceStatus.AlreadyExists:
+                            case AddRootRepositoryToWorkspaceStatus.RepositoryAlreadyExists:
                                 // The workspace can still report a duplicate after validation
                                 // passed; it is mapped to the same status as the pre-check.
-                                status = AddRootRepositoryStatus.AlreadyContainsRootRepository;
+                                status = AddRootRepositoryStatus.RepositoryAlreadyExists;
                                 break;
                         }
                     }

@@ -25,7 +25,7 @@ namespace Connecter.Model.Repositories
             {
                 ChangeStatusToCloudRepositoryStatus changeStatus = await TryChangeRepositoryStatusInWorkspaceAsync().ConfigureAwait(false);
 
-                if (changeStatus == ChangeStatusToCloudRepositoryStatus.Success)
+                if (changeStatus == ChangeStatusToCloudRepositoryStatus.Successful)
                 {
                     // Skipped on AlreadyOnCloud, so the in-memory flag is set only when the
                     // attribute was newly written.
@@ -45,10 +45,10 @@ namespace Connecter.Model.Repositories
 
             if (!isRepositoryCloudAlready)
             {
-                return ChangeStatusToCloudRepositoryStatus.Success;
+                return ChangeStatusToCloudRepositoryStatus.Successful;
             }
 
-            return ChangeStatusToCloudRepositoryStatus.AlreadyOnCloud;
+            return ChangeStatusToCloudRepositoryStatus.CloudRepositoryAlreadyExists;
         }
 
         private Task<ChangeStatusToCloudRepositoryStatus> TryChangeRepositoryStatusInWorkspaceAsync()
@@ -59,7 +59,7 @@ namespace Connecter.Model.Repositories
                 {
                     ChangeStatusToCloudRepositoryStatus changeStatus = this.PerformValidationsAsync(ctx);
 
-                    if (changeStatus == ChangeStatusToCloudRepositoryStatus.Success)
+                    if (changeStatus == ChangeStatusToCloudRepositoryStatus.Successful)
                     {
                         // Stored as the text "True"; AddOrUpdateAttribute is used in place of a
                         // plain add.

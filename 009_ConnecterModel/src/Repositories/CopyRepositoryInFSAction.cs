@@ -90,7 +90,7 @@ namespace Connecter.Model.Repositories
 					CopyRepositoryInFsStatus performValidationsStatus = await PerformValidationsAsync().ConfigureAwait(false);
 					// Nothing is written to disk or to the catalogue unless every validation
 					// passed; a failed status is returned with the resolved destination path.
-					if (performValidationsStatus is CopyRepositoryInFsStatus.Success)
+					if (performValidationsStatus is CopyRepositoryInFsStatus.Successful)
 					{
 						// copy the F/S data...
 						mFileSystem.CopyDirectory(
@@ -135,7 +135,7 @@ namespace Connecter.Model.Repositories
 		private void ResolveDestinationRepositoryPath()
 		{
 			mDestinationRepositoryPath = mParams.NewParentRepositoryPath.GetChildDirectoryPath(mParams.SourceRepositoryPath.Name);
-			if (mParams.Options.ConflictingRepositoryResolveStrategy is RevolveConflictingRepositoryStrategy.AppendSuffix)
+			if (mParams.Options.ConflictingRepositoryResolveStrategy is RevolveConflictingRepositoryStrategy.AddSuffixToName)
 			{
 				ResolveRepositoryPathConflictsIfAny();
 			}
@@ -143,7 +143,7 @@ namespace Connecter.Model.Repositories
 
 		private void ResolveRepositoryPathConflictsIfAny()
 		{
-			if (mParams.Options.ConflictingRepositoryResolveStrategy is RevolveConflictingRepositoryStrategy.AppendSuffix)
+			if (mParams.Options.ConflictingRepositoryResolveStrategy is RevolveConflictingRepositoryStrategy.AddSuffixToName)
 			{
 				// Each pass appends the suffix again, so a taken "Assets" becomes "Assets - Copy",
 				// then "Assets - Copy - Copy", until a free name is found. Without this strategy
@@ -161,13 +161,13 @@ namespace Connecter.Model.Repositories
 			// we are in trouble - copy operation will 'never' end :)
 			if(mDestinationRepositoryPath.IsSubdirectoryOf(mParams.SourceRepositoryPath))
 			{
-				return CopyRepositoryInFsStatus.CopyOperationWillBecomeRecursive;
+				return CopyRepositoryInFsStatus.DestinationRepositoryIsSubfolderOfSourceRepository;
 			}
 
 			// if directory exists can't copy in it...
 			if (mFileSystem.DirectoryExists(mDestinationRepositoryPath.FullPath))
 			{
-				return CopyRepositoryInFsStatus.DestinationDirectoryAlreadyExists;
+				return CopyRepositoryInFsStatus.FolderWithSameNameAlreadyExists;
 			}
 
 			// if the new parent repository
@@ -185,7 +185,7 @@ namespace Connecter.Model.Repositories
 						.Exists(r => mDestinationRepositoryPath.FullPathEnc.StartsWith(r.FullPathEnc));
 					if (!managedTopRepositoryExists)
 					{
-						return CopyRepositoryInFsStatus.ParentRepositoryPathMustBeMananged;
+						return CopyRepositoryInFsStatus.RepositoryPathIsNotContained;
 					}
 
 					// Sub-repositories are included, so any catalogued item anywhere under the
@@ -193,10 +193,10 @@ namespace Connecter.Model.Repositories
 					bool itemsExistAtTheNewLocation = queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().HasItemsFromRepository(mDestinationRepositoryPath, returnFromSubRepositoriesToo: true);
 					if (itemsExistAtTheNewLocation)
 					{
-						return CopyRepositoryInFsStatus.ItemsExistInTheDestinationPath;
+						return CopyRepositoryInFsStatus.NewRepositoryContainsCtaloguedItems;
 					}
 
-					return CopyRepositoryInFsStatus.Success;
+					return CopyRepositoryInFsStatus.Successful;
 				}
 			).ConfigureAwait(false);
 

@@ -161,7 +161,7 @@ namespace Connecter.Model.Repositories
 
         private void ChangeRepositoryPath(ITransaction tx)
         {
-            ChangeRepositoryPathResult moveResult = this.mRepositoriesTree.ChangeRepositoryPath(tx, this.mRepository, this.mNewPath, ConflictResolucationPolicy.CloneData);
+            ChangeRepositoryPathResult moveResult = this.mRepositoriesTree.ChangeRepositoryPath(tx, this.mRepository, this.mNewPath, ConflictResolucationPolicy.RemoveConflictingRepository);
 
             // The tree may hand back a conflicting entry. Its missing-on-disk flag is refreshed
             // from the current disk state.

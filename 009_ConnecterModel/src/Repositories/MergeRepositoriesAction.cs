@@ -71,7 +71,7 @@ namespace Connecter.Model.Repositories
                 var validationState = await this.PerformValidationAsync().ConfigureAwait(false);
                 MergeRepositoriesResult mergeResult = null;
 
-                if (validationState == MergeRepositoriestStatus.Success)
+                if (validationState == MergeRepositoriestStatus.Successful)
                 {
                     // The merge target is resolved inside the command rather than during
                     // validation, so GetOrCreateRepository only runs once every validation check
@@ -109,13 +109,13 @@ namespace Connecter.Model.Repositories
             if (!this.VerifyTargetRepositoryAndSourceRepositoryAreNotFromTheSameTree())
             {
                 this.mErrorMessage = "Target repository cannot be from the same tree";
-                return MergeRepositoriestStatus.MergeToSelfOrAncestorOrSubdirectoryError;
+                return MergeRepositoriestStatus.SourceAndTargetAreFromTheSameTree;
             }
 
             if (!this.VerifyTargetRepositoryExistsInFS())
             {
                 this.mErrorMessage = ErrorMessages.TargetRepositoryIsMissingInFS(this.mTargetRepositoryPath);
-                return MergeRepositoriestStatus.TargetRepositoryIsMissingInFSError;
+                return MergeRepositoriestStatus.TargetRepositoryPathIsMissingInFS;
             }
 
             var sourceRepositoryContainedInWorkspace = await this.VerifyTargetRepositoryIsContainedInWorkspaceAsync().ConfigureAwait(false);
@@ -123,7 +123,7 @@ namespace Connecter.Model.Repositories
             if (!sourceRepositoryContainedInWorkspace)
             {
                 this.mErrorMessage = ErrorMessages.TargetRepositoryIsNotContained(this.mTargetRepositoryPath);
-                return MergeRepositoriestStatus.TargetRepositoryIsNotContainedInWorkspaceError;
+                return MergeRepositoriestStatus.TargetRepositoryIsNotContained;
             }
 
             var repositoryHasVersionedItems = await this.DoesSourceRepositoryHaveVersionedItemsAsync().ConfigureAwait(false);
@@ -131,7 +131,7 @@ namespace Connecter.Model.Repositories
             if (repositoryHasVersionedItems)
             {
                 this.mErrorMessage = "Cannot merge folders with versioned items";
-                return MergeRepositoriestStatus.RepositoryWithVersionedItemsError;
+                return MergeRepositoriestStatus.CannotMergeRepositoriesWithVersionedItems;
             }
 
             var repositoryHasItemsWithFeedback = await this.DoesSourceRepositoryHaveItemsWithFeedbackAsync().ConfigureAwait(false);
@@ -139,10 +139,10 @@ namespace Connecter.Model.Repositories
             if (repositoryHasItemsWithFeedback)
             {
                 this.mErrorMessage = "Cannot merge folders with items with feedback";
-                return MergeRepositoriestStatus.RepositoryWithItemFeedbackError;
+                return MergeRepositoriestStatus.CannotMergeRepositoriesWithItemsWithFeedback;
             }
 
-            return MergeRepositoriestStatus.Success;
+            return MergeRepositoriestStatus.Successful;
         }
 
         private bool VerifyTargetRepositoryExistsInFS()

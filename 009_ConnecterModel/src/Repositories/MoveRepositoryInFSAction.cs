@@ -70,20 +70,20 @@ namespace Connecter.Model.Repositories
         {
             if (mRepository.IsUserRoot)
             {
-                return MoveRepositoryInFsStatus.CannotMoveUserReposiotryDirectly;
+                return MoveRepositoryInFsStatus.CannotMoveRootRepository;
             }
 
             // Moving a folder into its own subtree cannot succeed, so it is rejected before
             // touching the disk.
             if (mNewRepositoryPath.IsSubdirectoryOf(mRepository.DirectoryPath))
             {
-                return MoveRepositoryInFsStatus.NewPathCantBeASubdirectoryTheRepository;
+                return MoveRepositoryInFsStatus.DestinationRepositoryIsSubfolderOfSourceRepository;
             }
 
             var directoryExists = mFileSystem.DirectoryExists(mNewRepositoryPath);
             if (directoryExists)
             {
-                return MoveRepositoryInFsStatus.NewPathWasAlreadyPresentInTheFileSystem;
+                return MoveRepositoryInFsStatus.FolderWithSameNameAlreadyExists;
             }
 
             // The disk-only checks run first; the workspace check runs last.
@@ -144,7 +144,7 @@ namespace Connecter.Model.Repositories
                 var changePathResult = mRepositoriesTree.ChangeRepositoryPath(tx,
                     mRepository,
                     mNewRepositoryPath,
-                    ConflictResolucationPolicy.TheOneWhichShareTheRepositoryDirectory); // By default prevails the repository just moved but the mark is var in case the client want to change that
+                    ConflictResolucationPolicy.RemoveConflictingRepository); // By default prevails the repository just moved but the mark is var in case the client want to change that
 
                 // The repository just moved wins the conflict; the other one sharing the directory
                 // is flagged as missing on disk.
@@ -182,14 +182,14 @@ namespace Connecter.Model.Repositories
 
             if (validRootPath == false)
             {
-                return MoveRepositoryInFsStatus.NewPathCantBeOutsideOfLibrary;
+                return MoveRepositoryInFsStatus.RepositoryPathIsNotContained;
             }
 
             // Existing items under the new path mean it already belongs to another repository.
             var hasTemplateItemsInNewPath = queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().HasItemsFromRepository(mNewRepositoryPath, true);
             if (hasTemplateItemsInNewPath)
             {
-                return MoveRepositoryInFsStatus.NewPathCantBeInsideOfAnotherRepostitory;
+                return MoveRepositoryInFsStatus.NewRepositoryContainsCtaloguedItems;
             }
 
             return MoveRepositoryInFsStatus.Successful;

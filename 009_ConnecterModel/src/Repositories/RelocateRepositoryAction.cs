@@ -35,7 +35,7 @@ namespace Connecter.Model.Repositories
             {
                 var status = await this.PerformValidationsAsync().ConfigureAwait(false);
                 RelocateRepositoryResult result = null;
-                if (status == RelocateRepositoryStatus.Ok)
+                if (status == RelocateRepositoryStatus.Successful)
                 {
                     result = await this.RelocateRepositoryAsync(tx).ConfigureAwait(false);
                 }
@@ -55,7 +55,7 @@ namespace Connecter.Model.Repositories
             // The target must already exist on disk. This check runs before any workspace query.
             if (!this.mFileSystem.DirectoryExists(this.mParams.NewRepositoryPath))
             {
-                return RelocateRepositoryStatus.DirectoryDoesNotExistOnFileSystem;
+                return RelocateRepositoryStatus.RepositoryDoesntExistInFS;
             }
 
             return await this.VerifyNewPathInNotContainedAsync().ConfigureAwait(false);
@@ -71,10 +71,10 @@ namespace Connecter.Model.Repositories
                 var containedInWorkspace = cmdCtx.RootRepositoriesProvider().Exists(r => this.mParams.NewRepositoryPath.FullPathEnc.StartsWith(r.FullPathEnc));
                 if (containedInWorkspace)
                 {
-                    return RelocateRepositoryStatus.ChildOfCurrentRoot;
+                    return RelocateRepositoryStatus.NewRepositoryPathIsAlreadyContained;
                 }
 
-                return RelocateRepositoryStatus.Ok;
+                return RelocateRepositoryStatus.Successful;
             });
         }
 
@@ -123,7 +123,7 @@ namespace Connecter.Model.Repositories
                 // A repository that was not a root is added as a root at its new path. If that add
                 // does not report Ok, the repository is still treated as a root.
                 var result = cmdCtx.AddRootRepository(this.mParams.NewRepositoryPath, this.mParams.Repository.IsCloudFolder);
-                if (result.Status != AddRootRepositoryToWorkspaceStatus.Ok)
+                if (result.Status != AddRootRepositoryToWorkspaceStatus.Successful)
                 {
                     this.mIsRootInWorkspace = true;
                 }
@@ -134,7 +134,7 @@ namespace Connecter.Model.Repositories
         {
             try
             {
-                var result = this.mRepositoriesTree.ChangeRepositoryPath(tx, this.mParams.Repository, this.mParams.NewRepositoryPath, ConflictResolucationPolicy.Merge);
+                var result = this.mRepositoriesTree.ChangeRepositoryPath(tx, this.mParams.Repository, this.mParams.NewRepositoryPath, ConflictResolucationPolicy.RemoveConflictingRepository);
                 // Keeps the stored user-root flag in line with what the workspace step decided.
                 if (this.mParams.Repository.IsUserRoot != this.mIsRootInWorkspace)
                 {

@@ -50,7 +50,7 @@ namespace Connecter.Model.Repositories
                     // Validation runs inside the exclusive transaction so nothing can claim the
                     // new name between the checks and the rename.
                     RenameRepositoryInFSStatus status = await PerformValidationsAsync().ConfigureAwait(false);
-                    if (status == RenameRepositoryInFSStatus.Success)
+                    if (status == RenameRepositoryInFSStatus.Successful)
                     {
                         try
                         {
@@ -85,18 +85,18 @@ namespace Connecter.Model.Repositories
             if (mRepository.DirectoryPath.IsRoot)
             {
                 mErrorMessage = "Cannot rename partition";
-                return RenameRepositoryInFSStatus.DestinationIsInvalid;
+                return RenameRepositoryInFSStatus.CannotRenamePartition;
             }
             if (mRepository.Name == mNewName)
             {
                 mErrorMessage = "This folder already has this name";
-                return RenameRepositoryInFSStatus.DestinationIsUnchanged;
+                return RenameRepositoryInFSStatus.FolderAlreadyHasThisName;
             }
             // Refuses to rename onto an existing directory rather than merging into it.
             if (mFileSystem.DirectoryExists(mNewPath))
             {
                 mErrorMessage = Connecter.ErrorMessages.FolderWithNameAlreadyExists(mNewName);
-                return RenameRepositoryInFSStatus.DestinationAlreadyExists;
+                return RenameRepositoryInFSStatus.FolderWithThisNameAlreadyExistsInFS;
             }
 
             // A path can be absent on disk yet still hold catalogued items; renaming onto it would
@@ -109,9 +109,9 @@ namespace Connecter.Model.Repositories
             if (hasEntityManagedData)
             {
                 mErrorMessage = Connecter.ErrorMessages.RenameFailedOtherRepositoryContainsCataloguedItems(mRepository.DirectoryPath, mNewName);
-                return RenameRepositoryInFSStatus.DestinationContainsCataloguedItems;
+                return RenameRepositoryInFSStatus.CataloguedDataExistsForTheNewFolder;
             }
-            return RenameRepositoryInFSStatus.Success;
+            return RenameRepositoryInFSStatus.Successful;
         }
 
         private void RenameRepositoryInFS()
@@ -136,7 +136,7 @@ namespace Connecter.Model.Repositories
             {
                 // Any repository already recorded at the new path is overwritten; it no longer
                 // matches a disk folder, so it is flagged missing below.
-                ChangeRepositoryPathResult result = mRepositoriesTree.ChangeRepositoryPath(tx, mRepository, mNewPath, ConflictResolucationPolicy.OverwriteConflicting);
+                ChangeRepositoryPathResult result = mRepositoriesTree.ChangeRepositoryPath(tx, mRepository, mNewPath, ConflictResolucationPolicy.RemoveConflictingRepository);
                 if (result.ConflictingRepository != null)
                 {
                     ((BusinessObjects.Repository)result.ConflictingRepository).IsMissingInFS = true;

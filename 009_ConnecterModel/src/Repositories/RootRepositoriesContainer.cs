@@ -23,7 +23,7 @@ public class RootRepositoriesContainer : ObjectsContainerBase<IRepository>, IRoo
     public RootRepositoriesContainer() {
         // Registered only once: the initial load is handled a single time and later load events
         // are not delivered here.
-        MessageBus.RegisterEventHandler<RootRepositoriesLoaded>(OnRootRepositoriesLoadedDomainEventHandler, EventRegistrationOptions.OnlyOnce);
+        MessageBus.RegisterEventHandler<RootRepositoriesLoaded>(OnRootRepositoriesLoadedDomainEventHandler, EventRegistrationOptions.OneTime);
         MessageBus.RegisterEventHandler<RootRepositoryAdded>(OnRootRepositoryAddedDomainEventHandler);
         MessageBus.RegisterEventHandler<RepositoriesRemoved>(OnRepositoriesRemovedDomainEventHandler);
     }

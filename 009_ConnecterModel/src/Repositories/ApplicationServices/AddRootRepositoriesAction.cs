@@ -52,7 +52,7 @@ namespace Connecter.Model.Repositories.ApplicationServices
             Task.Run(() => sybelio.Diagnostics.Log.Error("Error while trying to add new repository {0}", result));
             // A folder that already exists is not treated as a real error: the user is offered a
             // jump to it instead.
-            if (AddRootRepositoryStatus.AlreadyExists == result.Status)
+            if (AddRootRepositoryStatus.RepositoryAlreadyExists == result.Status)
             {
                 var hintDialogResult = mMessageDialog.ShowQuestion(
                     "Folder is already added",
@@ -86,7 +86,7 @@ namespace Connecter.Model.Repositories.ApplicationServices
         {
             // The message is sent without being awaited; selecting the folder happens whenever the
             // receiver handles it.
-            mMessageMediator.SendMessageAsync(new ExpandAndSelectFolderMessage(repoPath, true));
+            mMessageMediator.SendMessageAsync(new Connecter.UI.ExpandAndSelectFolderMessage(repoPath, true));
         }
     }
 

@@ -102,7 +102,7 @@ namespace Connecter.Model.Repositories.ApplicationServices
 
 			MessageDialogOptions confirmationDialogOptions = new MessageDialogOptions()
 			{
-				MessageType = MessageDialogType.Confirmation,
+				MessageType = MessageDialogType.Question,
 				ButtonOptions = MessageDialogButtonOption.YesNo,
 				YesButtonCaption = msgBuilder.YesButtonCaption,
 				NoButtonCaption = msgBuilder.NoButtonCaption,

@@ -179,7 +179,7 @@ namespace Connecter.Model.Repositories.ApplicationServices
       }
       else if (result == MessageDialogResult.No)
       {
-        var message2 = new ExpandAndSelectFolderMessage(newRepositoryPath, true);
+        var message2 = new Connecter.UI.ExpandAndSelectFolderMessage(newRepositoryPath, true);
 
         mMessageMediator.SendMessage(message2);
       }
