@@ -227,7 +227,7 @@ namespace Connecter.Model {
 		}
 
 		public Task<IRepository> GetRepositoryAsync(DirectoryPath path) {
-			return Task.Run(() => {
+			return Task.Run<IRepository>(() => {
 				return mRepositoryFactory.GetOrCreateRepository(path, RepositoryLoadOptions.None);
 			});
 		}
@@ -270,7 +270,7 @@ namespace Connecter.Model {
 			// behind the 8 slots.
 			await mRepoChildrenLoadSemaphor.WaitAsync().ConfigureAwait(false);
 			try {
-				using (var tx = await mTransactionManager.StartTransationAsync(TransationType.ReadOnly).ConfigureAwait(false)) {
+				using (var tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false)) {
 					IEnumerable<RepositoryAttribute> attributes = null;
 					try {
 						attributes = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync((queryContext) => {
@@ -301,7 +301,7 @@ namespace Connecter.Model {
 		public async Task LoadChildRepositoriesAsync(IRepository repository, string subpath) {
 			await mRepoChildrenLoadSemaphor.WaitAsync().ConfigureAwait(false);
 			try {
-				using (var tx = await mTransactionManager.StartTransationAsync(TransationType.ReadOnly).ConfigureAwait(false)) {
+				using (var tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false)) {
 					var branchRoot = (Repository)repository;
 					IEnumerable<RepositoryAttribute> attributes = null;
 					try {
@@ -441,7 +441,7 @@ namespace Connecter.Model {
 			// 8. Errors are logged, not rethrown, so fire-and-forget callers get no exceptions.
 			using (await mRepoChildrenLoadSemaphor.AcquireSlotAsync().ConfigureAwait(false)) {
 				try {
-					await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.ReadOnly, (tx) => {
+					await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, (tx) => {
 						SynchRepositoryWithFSCore(repository, options);
 					}).ConfigureAwait(false);
 				} catch (Exception ex) {
@@ -542,11 +542,11 @@ namespace Connecter.Model {
 		}
 
 		public Task AddOrUpdateAttributeAsync(IRepository repository, int attributeKey, string value, RepositoryAttributeUpdateOptions options = RepositoryAttributeUpdateOptions.None) {
-			return mRepositoryAttributesHelper.AddOrUpdateAttributeAsync(repository, attributeKey, value, options);
+			return mRepositoryAttributesHelper.AddOrUpdateAttributeAsync(repository, attributeKey, value, options, null);
 		}
 
 		public Task DeleteAttributeAsync(IRepository repository, int attributeKey) {
-			return mRepositoryAttributesHelper.DeleteAttributeAsync(repository, attributeKey);
+			return mRepositoryAttributesHelper.DeleteAttributeAsync(repository, attributeKey, null);
 		}
 		#endregion repository attributes
 
@@ -562,7 +562,7 @@ namespace Connecter.Model {
 			} else if (policy == FolderFullPathChangedInFSPolicy.DoNotSyncRepositoryPathWithFolder) {
 				// An unchanged path means only the stored name needs refreshing.
 				if (repository.DirectoryPath == newPath) {
-					using (var tx = await mTransactionManager.StartTransationAsync(TransationType.ReadWrite).ConfigureAwait(false)) {
+					using (var tx = await mTransactionManager.StartTransationAsync(TransationType.Exclusive).ConfigureAwait(false)) {
 						repository.ChangeName(tx, newPath.Name);
 						tx.Commit();
 					}

@@ -69,7 +69,7 @@ namespace Connecter.Model.Repositories
         {
             // A path already in the workspace is rejected before any cloud check, so it reports
             // AlreadyContainsRootRepository even for a cloud folder.
-            if (cmdCtx.AsQueryContext().RootRepositoryExistsinWorkspace(mParams.RepositoryPath))
+            if (RepositoriesHelper.RootRepositoryExistsinWorkspace(cmdCtx.AsQueryContext(), mParams.RepositoryPath))
             {
                 return AddRootRepositoryStatus.RepositoryAlreadyExists;
             }
@@ -100,7 +100,7 @@ namespace Connecter.Model.Repositories
                 var repo = mRepositoriesTree.TrGetRepository(mParams.RepositoryPath) as Repository; 
                 if (repo == null)
                 {
-                    var loadOptions = RepositoryLoadOptions.IncludeUserData | RepositoryLoadOptions.YieldWhileEachRepository;
+                    var loadOptions = RepositoryLoadOptions.None;
                     repo = mRepositoryFactory.GetOrCreateRootRepository(mParams.RepositoryPath, mParams.IsCloudFolder, loadOptions);
                     mRepositoriesTree.AddNewRootRepository(tx, repo);
                 }

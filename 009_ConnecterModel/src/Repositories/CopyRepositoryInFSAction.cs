@@ -94,9 +94,9 @@ namespace Connecter.Model.Repositories
 					{
 						// copy the F/S data...
 						mFileSystem.CopyDirectory(
-							sourcePath: mParams.SourceRepositoryPath,
-							destPath: mDestinationRepositoryPath,
-							overwrite: false // or overwrite does not seem to work...
+							sourceFullPath: mParams.SourceRepositoryPath.FullPath,
+							destFullPath: mDestinationRepositoryPath.FullPath,
+							overwriteIfExists: false // or overwrite does not seem to work...
 						);
 
 						// we will only copy the catalogued data if the option is set...
@@ -190,7 +190,7 @@ namespace Connecter.Model.Repositories
 
 					// Sub-repositories are included, so any catalogued item anywhere under the
 					// destination blocks the copy.
-					bool itemsExistAtTheNewLocation = queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().HasItemsFromRepository(mDestinationRepositoryPath, returnFromSubRepositoriesToo: true);
+					bool itemsExistAtTheNewLocation = queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().HasItemsFromRepository(mDestinationRepositoryPath, includeSubrepositories: true);
 					if (itemsExistAtTheNewLocation)
 					{
 						return CopyRepositoryInFsStatus.NewRepositoryContainsCtaloguedItems;
@@ -215,7 +215,7 @@ namespace Connecter.Model.Repositories
 		private Task CopyWorkspaceDataAsync()
 		{
 			return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-				WorkspaceCommandOptions.RunCommandInCsnShared,
+				WorkspaceCommandOptions.SaveChanges,
 				cmdCtx =>
 				{
 					// items and previews
@@ -237,9 +237,9 @@ namespace Connecter.Model.Repositories
 
 			IEnumerable<ItemEntity> sourceItemsEntities = itemsDataProvider.FindItemsFromRepository(
 				repositoryPath: mParams.SourceRepositoryPath,
-				returnFromSubRepositoriesToo: true,
-				loadOptions: ItemLoadOptions.LoadOnlyRequired,
-				filesFilter: null
+				includeSubfolders: true,
+				options: ItemLoadOptions.None,
+				itemsIncludeFilter: null
 			);
 
 			foreach (ItemEntity sourceItemEntity in sourceItemsEntities)
@@ -261,7 +261,7 @@ namespace Connecter.Model.Repositories
 				// clone custom preview entities...
 				IEnumerable<PreviewEntity> clonedPreviewEntities = previewsDataProvider.ClonePreviews(sourceItemEntity, clonedItemEntity);
 				// Cloned custom previews go at the beginning of the clone's preview list.
-				clonedItemEntity.AddPreviews(clonedPreviewEntities, insertPosition: CustomPreviewInsertPosition.Beginning);
+				clonedItemEntity.AddPreviews(clonedPreviewEntities, position: CustomPreviewInsertPosition.First);
 
 				//finally...
 				mClonedItemEntities.Add(clonedItemEntity);
@@ -274,12 +274,12 @@ namespace Connecter.Model.Repositories
 
 			Dictionary<FilePath, List<ItemAttribute>> existingSourceAttributes = dp.FindAttributesFromRepository(
 				  repositoryPath: mParams.SourceRepositoryPath,
-				  returnFromSubRepositoriesToo: true
+				  includeSubfolders: true
 			).ToDictionaryOfList(a => a.GetFilePath());
 
 			Dictionary<FilePath, List<ItemAttribute>> existingDestinationAttributes = dp.FindAttributesFromRepository(
 				  repositoryPath: mDestinationRepositoryPath,
-				  returnFromSubRepositoriesToo: true
+				  includeSubfolders: true
 			).ToDictionaryOfList(a => a.GetFilePath());
 
 			foreach (KeyValuePair<FilePath, List<ItemAttribute>> attributesForFilePair in existingSourceAttributes)
@@ -333,12 +333,12 @@ namespace Connecter.Model.Repositories
 
 			Dictionary<DirectoryPath, List<RepositoryAttribute>> existingSourceAttributes = dp.FindAttributes(
 				  repositoryPath: mParams.SourceRepositoryPath,
-				  returnFromSubDirsToo: true
+				  includeSubrepositories: true
 			).ToDictionaryOfList(a => a.GetDirectoryPath());
 
 			Dictionary<DirectoryPath, List<RepositoryAttribute>> existingDestinationAttributes = dp.FindAttributes(
 				  repositoryPath: mDestinationRepositoryPath,
-				  returnFromSubDirsToo: true
+				  includeSubrepositories: true
 			).ToDictionaryOfList(a => a.GetDirectoryPath());
 
 			foreach (KeyValuePair<DirectoryPath, List<RepositoryAttribute>> attributesForDirPair in existingSourceAttributes)
@@ -391,7 +391,7 @@ namespace Connecter.Model.Repositories
 					BaseItem item = mItemsFactory.CreateItemFromEntity(tx, clonedEntity);
 					// Only items flagged as having a custom preview get their cloned previews
 					// attached through the factory.
-					if (item.PreviewsState.HasFlag(ItemPreviewsState.HasCustomPreview))
+					if (item.PreviewsState.HasFlag(ItemPreviewsState.HasCustomPreviews))
 					{
 						// add custom image previews...
 						item.AddNewCustomPreviews(tx, mItemsFactory.CreatePreviews(clonedEntity.Previews));

@@ -141,7 +141,7 @@ namespace Connecter.Model.Repositories
                 // skip the other.
                 try
                 {
-                    this.mSynchronizer.SynchRepositoryWithFS(repo, RepositorySyncOptions.NoRemoveAndBubbleChildCounts);
+                    this.mSynchronizer.SynchRepositoryWithFS(repo, RepositorySyncOptions.UpdateFirstLevelChildrenOnly);
                 }
                 catch (Exception ex)
                 {
@@ -151,7 +151,7 @@ namespace Connecter.Model.Repositories
 
             try
             {
-                this.mSynchronizer.SynchRepositoryWithFS(this.mRepository, RepositorySyncOptions.NoRemoveAndBubbleChildCounts);
+                this.mSynchronizer.SynchRepositoryWithFS(this.mRepository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly);
             }
             catch (Exception ex)
             {
@@ -173,7 +173,7 @@ namespace Connecter.Model.Repositories
             // A failed sync is logged, not rethrown, so the path change in tx is not undone by it.
             try
             {
-                this.mSynchronizer.SynchRepositoryWithFS(this.mRepository, RepositorySyncOptions.NoRemoveAndBubbleChildCounts);
+                this.mSynchronizer.SynchRepositoryWithFS(this.mRepository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly);
             }
             catch (Exception ex)
             {

@@ -40,7 +40,7 @@ namespace Connecter.Model.Repositories
 
         private RepositoryLoadOptions RepositoryLoadOptions
         {
-            get { return RepositoryLoadOptions.ForActiveDataSource; }
+            get { return RepositoryLoadOptions.None; }
         }
 
         public void Execute()
@@ -58,7 +58,7 @@ namespace Connecter.Model.Repositories
         {
             // Includes items from deeper subfolders, so a folder several levels down still brings
             // back its direct child under this repository.
-            IEnumerable<IBaseItem> childItems = mCataloguedItemsContainer.GetItemsFromFolder(mRepositoryProxy.DirectoryPath, subfolders: true);
+            IEnumerable<IBaseItem> childItems = mCataloguedItemsContainer.GetItemsFromFolder(mRepositoryProxy.DirectoryPath, includeSubfolders: true);
             foreach (var item in childItems)
             {
                 // Items directly in this folder do not point to any child and are skipped.
@@ -75,7 +75,7 @@ namespace Connecter.Model.Repositories
             {
                 return;
             }
-            IEnumerable<IDirectoryInfo> directoryInfos = mFileSystem.EnumerateDirectoryInfos(mRepositoryProxy.DirectoryPath, SearchOption.TopDirectoryOnly);
+            IEnumerable<IDirectoryInfo> directoryInfos = mFileSystem.EnumerateDirectories(mRepositoryProxy.DirectoryPath.FullPath, SearchOption.TopDirectoryOnly).Select(mFileSystem.GetDirectoryInfo);
             foreach (var directoryInfo in directoryInfos)
             {
                 // System folders on disk are never listed as children.

@@ -81,7 +81,7 @@ namespace Connecter.Model.Repositories
             // ToArray materializes the repositories once, so attribute application, tree
             // registration and the background check all act on the same instances instead of
             // re-running the factory per enumeration.
-            var rootRepositories = rootEntities.Select(e => mRepositoryFactory.GetOrCreateRootRepository(e.GetDirectoryPath(), loadAttributes: false, loadOptions: loadOptions)).ToArray();
+            var rootRepositories = rootEntities.Select(e => mRepositoryFactory.GetOrCreateRootRepository(e.GetDirectoryPath(), isCloudFolder: false, loadOptions: loadOptions)).ToArray();
 
             // Attributes are applied here, after the repositories exist, because they were created
             // with loadAttributes: false; skipping this would leave every root without its stored

@@ -82,7 +82,7 @@ namespace Connecter.Model.Repositories
                         this.MergeRepositories(cmdCtx, tx);
                     };
 
-                    await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.DefaultWriteCommand, cmdAction).
+                    await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdAction).
                                                           ConfigureAwait(false);
 
                     // Runs after the workspace command completes, so attributes and previews
@@ -225,10 +225,10 @@ namespace Connecter.Model.Repositories
             var itemsDataProvider = cmdCtx.GetDataProvider<IItemsDataProvider>();
             // Items are grouped by their containing directory, including descendant folders, so
             // each directory level can be compared with its counterpart in the target.
-            var sourceRepositoryItems = itemsDataProvider.FindItemsFromRepository(this.mSourceRepository.DirectoryPath, includeDescendants: true).
+            var sourceRepositoryItems = itemsDataProvider.FindItemsFromRepository(this.mSourceRepository.DirectoryPath, includeSubfolders: true, options: ItemLoadOptions.None).
                                                           ToDictionaryOfList(i => i.GetFilePath().DirectoryPath);
 
-            var targetRepositoryItems = itemsDataProvider.FindItemsFromRepository(this.mMergeTarget.DirectoryPath, includeDescendants: true).
+            var targetRepositoryItems = itemsDataProvider.FindItemsFromRepository(this.mMergeTarget.DirectoryPath, includeSubfolders: true, options: ItemLoadOptions.None).
                                                           ToDictionaryOfList(i => i.GetFilePath().DirectoryPath);
 
             var itemEntitiesToTransfer = MergeItemsWithMatchingNames(cmdCtx, tx, sourceRepositoryItems, targetRepositoryItems);

@@ -67,11 +67,11 @@ namespace Connecter.Model.Repositories
        
         public async Task RelocateRepositoryAsync(IRepository repository, IActionProgress<IRepository> progress)
         {
-            var action = new RelocateRepositoryAction(
+            var action = new ApplicationServices.RelocateRepositoryAction(
                 mMessageDialog, mMessageMediator, mPermissionsManager,
                 mRepositoriesManager,
                 mFolderBrowserDialog, mLoadingDialogPresenter,
-                new RelocateRepositoryActionParams(repository, progress));
+                new ApplicationServices.RelocateRepositoryActionParams(repository, progress));
 
 			await action.ExecuteAsync().ConfigureAwait(false);
         }

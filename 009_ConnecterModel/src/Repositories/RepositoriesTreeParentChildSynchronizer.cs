@@ -53,7 +53,7 @@ namespace Connecter.Model.Repositories
             MessageBus.RegisterEventHandler<RepositoryBranchMissingStateChanged>(
                 OnRepositoryBranchMissingStateChangedEventHandler);
 
-            return AppComponentInitResult.NoConfigurationChanged;
+            return AppComponentInitResult.Keep;
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace Connecter.Model.Repositories
                     {
                         try
                         {
-                            var di = mFileSystem.GetDirectoryInfo(repo.DirectoryPath);
+                            var di = mFileSystem.GetDirectoryInfo(repo.DirectoryPath.FullPath);
                             repo.DateCreated = di.CreationTime;
                             repo.DateModified = di.LastWriteTime;
                         }

@@ -37,7 +37,7 @@ namespace Connecter.Model.Repositories
         {
             mActiveLocks = new List<RepositoryLock>();
             mPendingLocks = new Dictionary<RepositoryLock, TaskCompletionSource<IDisposable>>();
-            mTaskFactory = new Connecter.LimitedConcurrencyLevelTaskFactory(maxConcurrencyLevel: 1);
+            mTaskFactory = new Connecter.LimitedConcurrencyLevelTaskFactory(maxDegreeOfParallelism: 1);
         }
 
         #endregion

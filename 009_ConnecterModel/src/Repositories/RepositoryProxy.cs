@@ -160,14 +160,12 @@ namespace Connecter.Model.Repositories
         {
             if (mNewChildren.Count > 0)
             {
-                // The flag is added only once and saved immediately; its value is null, so only
-                // its presence matters.
+                // The flag is added only once; its value is null, so only its presence matters.
                 if (!Repository.ExternalProperties.Contains("AreChildrenLoadedExternalProperty"))
                 {
                     Repository.ExternalProperties.Add(
                         "AreChildrenLoadedExternalProperty",
-                        value: null,
-                        autoSave: true);
+                        value: null);
                 }
 
                 Repository.AddChildren(mNewChildren.Select(p => p.Repository));

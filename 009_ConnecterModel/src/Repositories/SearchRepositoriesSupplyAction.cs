@@ -254,7 +254,7 @@ namespace Connecter.Model.Repositories
         {
           // Show all directories that match the search string
           this.mFileSystem.SafelyEnumerateDirectories(
-            repository.DirectoryPath, 
+            repository.DirectoryPath.FullPath, 
             ctx.DirectoriesExcludeFilter, 
             System.IO.SearchOption.AllDirectories,
             directoryPath =>
@@ -265,7 +265,7 @@ namespace Connecter.Model.Repositories
 
                 // Every twenty paths trigger one call to SearchAndSupply, which rebuilds the index
                 // for that batch alone.
-                batchProcessor.Add(directoryPath);
+                batchProcessor.Add(DirectoryPath.Create(directoryPath));
               });
 
           // Also search for paths that already were in the database.

@@ -80,7 +80,9 @@ namespace Connecter.Model.Repositories
         {
             // Only the top level is enumerated; deeper levels are reached through
             // SynchChildRepository.
-            foreach (var childDirectoryPath in mFileSystem.SafelyEnumerateSubdirectories(repoProxy.DirectoryPath, System.IO.SearchOption.TopDirectoryOnly))
+            var childDirectoryPaths = new List<DirectoryPath>();
+            mFileSystem.SafelyEnumerateSubdirectories(repoProxy.DirectoryPath.FullPath, System.IO.SearchOption.TopDirectoryOnly, path => childDirectoryPaths.Add(DirectoryPath.Create(path)));
+            foreach (var childDirectoryPath in childDirectoryPaths)
             {
                 RepositoryProxy childRepoProxy;
                 childRepoProxy = repoProxy.AllChildren.FirstOrDefault(c => c.DirectoryPath.Equals(childDirectoryPath));
@@ -93,7 +95,7 @@ namespace Connecter.Model.Repositories
                     continue;
                 }
 
-                var childDirectoryInfo = mFileSystem.GetDirectoryInfo(childDirectoryPath);
+                var childDirectoryInfo = mFileSystem.GetDirectoryInfo(childDirectoryPath.FullPath);
                 // Folders with the System attribute are skipped only when not yet stored; a known
                 // child with that attribute is still kept and marked.
                 if (childDirectoryInfo.Attributes.HasFlag(System.IO.FileAttributes.System))
@@ -104,7 +106,7 @@ namespace Connecter.Model.Repositories
 
                 var child = mRepositoryFactory.GetOrCreateRepository(
                     childDirectoryPath,
-                    DataAccess.RepositoryLoadOptions.None
+                    RepositoryLoadOptions.None
                     );
 
                 childRepoProxy = repoProxy.AddChild(child);

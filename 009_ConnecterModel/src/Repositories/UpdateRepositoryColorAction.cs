@@ -1,6 +1,7 @@
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Connecter.Model.Repositories
@@ -63,7 +64,7 @@ namespace Connecter.Model.Repositories
                 var parentDirectory = mParams.Repository.DirectoryPath.Parent;
                 while (parentDirectory != null)
                 {
-                    var parentAttribute = ctx.RepositoryAttributesProvider().FindColorAttributeForDirectoryPath(parentDirectory);
+                    var parentAttribute = ctx.RepositoryAttributesProvider().FindAttributes(parentDirectory, RepositoryAttributeKeys.Color, false).FirstOrDefault();
                     if (parentAttribute != null)
                     {
                         // An attribute whose value cannot be parsed as a colour is ignored and the

@@ -25,7 +25,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override CheckableCommandFlags Flags
 		{
-			get { return CheckableCommandFlags.ApplyOnChildren; }
+			get { return CheckableCommandFlags.Subcommand; }
 		}
 
 		readonly ICurrentStateService mCurrentStateService;
