@@ -52,7 +52,7 @@ namespace Connecter.Model.Items
             // handled by the previews service, not filtered here.
             var availability = !ctx.SelectedItems.Any(
                 (ItemSupplyResult s) => this.IsAvailableFor(s.Result)) ?
-                CommandAvailability.NotConnectedOrFiltered :
+                CommandAvailability.NotAvailable :
                 CommandAvailability.Enabled;
 
             return new CommandStatus("Add Custom Previews", availability);
@@ -105,7 +105,7 @@ namespace Connecter.Model.Items
                     AddImagePreviewsToItemsParams.FromSupplyResults(
                         selectedItems,
                         result.FilePaths,
-                        CustomPreviewInsertPosition.RightmostOnList));
+                        CustomPreviewInsertPosition.Last));
             }
         }
 

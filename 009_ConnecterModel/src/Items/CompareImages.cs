@@ -39,7 +39,7 @@ namespace Connecter.Model.Items
             CommandAvailability availability = CommandAvailability.Enabled;
             if(!this.mImageComparerPresenterService.CanCompareImage(item))
             {
-                availability = CommandAvailability.NotConnectedOrFiltered;
+                availability = CommandAvailability.NotAvailable;
             }
             else if(item.IsFileMissingInFS)
             {

@@ -18,7 +18,7 @@ namespace Connecter.Model.Items
         {
             // Shown when at least one selected item has tags, hidden otherwise; the title stays
             // the same in both cases.
-            return ctx.SelectedItems.Any(i => i.Result.HasTags) ? new CommandStatus("Copy Tags", CommandAvailability.Enabled) : new CommandStatus("Copy Tags", CommandAvailability.Hidden);
+            return ctx.SelectedItems.Any(i => i.Result.HasTags) ? new CommandStatus("Copy Tags", CommandAvailability.Enabled) : new CommandStatus("Copy Tags", CommandAvailability.NotAvailable);
         }
 
         protected override void OnExecute(ItemsContextMenuCommandContext ctx)

@@ -217,7 +217,7 @@ namespace Connecter.Model.Items {
 
 		bool ExecuteCommandCore(IItemsContextMenuCommand cmd, ItemsContextMenuCommandContext ctx) {
 			var commandStatus = cmd.GetStatus(ctx);
-			if (commandStatus.Availability == CommandAvailability.Normal) {
+			if (commandStatus.Availability == CommandAvailability.Enabled) {
 				cmd.Execute(ctx);
 				return true;
 			}

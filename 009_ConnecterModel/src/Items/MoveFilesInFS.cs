@@ -50,19 +50,19 @@ namespace Connecter.Model.Items
         /// The title reflects whether one or several files are selected. A stack target shows the
         /// command but disables it.
         /// </summary>
-        public override ItemsContextMenuCommandStatus GetStatus(ItemsContextMenuCommandContext ctx)
+        public override CommandStatus GetStatus(ItemsContextMenuCommandContext ctx)
         {
             if (ctx.TargetsStack)
             {
-                return new ItemsContextMenuCommandStatus(MoveSingleFileTitle,
-                                                             ItemsContextMenuCommandAvailability.Disabled);
+                return new CommandStatus(MoveSingleFileTitle,
+                                                             CommandAvailability.Disabled);
             }
 
             // With zero or one selected item the singular title is used.
             return ctx.SelectedItems.Count() > 1
-                       ? new ItemsContextMenuCommandStatus(MoveFilesTittle, ItemsContextMenuCommandAvailability.Enabled)
-                       : new ItemsContextMenuCommandStatus(MoveSingleFileTitle,
-                                                               ItemsContextMenuCommandAvailability.Enabled);
+                       ? new CommandStatus(MoveFilesTittle, CommandAvailability.Enabled)
+                       : new CommandStatus(MoveSingleFileTitle,
+                                                               CommandAvailability.Enabled);
         }
 
         /// <summary>

@@ -37,11 +37,11 @@ namespace Connecter.Model.Items
             // reports VisualizerUnavailable, so this order decides which reason is shown.
             if (!this.mModelsVisualizerPresenterService.CanVisualize(itemToOpen))
             {
-                availability = CommandAvailability.VisualizerUnavailable;
+                availability = CommandAvailability.NotAvailable;
             }
             else if (itemToOpen.IsFileMissingInFS)
             {
-                availability = CommandAvailability.FileMissingInFS;
+                availability = CommandAvailability.Disabled;
             }
             return new CommandStatus("Interactive Preview", availability);
         }

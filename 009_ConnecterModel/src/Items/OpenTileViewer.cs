@@ -44,7 +44,7 @@ namespace Connecter.Model.Items
             }
             else
             {
-                availability = CommandAvailability.NotConnectedOrFiltered;
+                availability = CommandAvailability.NotAvailable;
             }
 
             return new CommandStatus("Tile Image", availability);

@@ -33,21 +33,21 @@ namespace Connecter.Model.Items
         /// Hidden when the target is not a single item or cannot animate. Disabled when the
         /// animation is playable but its file is missing on disk.
         /// </summary>
-        public override ItemsContextMenuCommandStatus GetStatus(ItemsContextMenuCommandContext ctx)
+        public override CommandStatus GetStatus(ItemsContextMenuCommandContext ctx)
         {
             if(!ctx.TargetsItem)
-                return new ItemsContextMenuCommandStatus(Title, ItemsContextMenuCommandAvailability.Hidden);
+                return new CommandStatus(Title, CommandAvailability.NotAvailable);
 
             var item = ctx.Target.Item;
 
-            var availability = ItemsContextMenuCommandAvailability.Enabled;
+            var availability = CommandAvailability.Enabled;
 
             if (!mModelsVisualizerPresenterService.CanPlayAnimation(item))
-                availability = ItemsContextMenuCommandAvailability.Hidden;
+                availability = CommandAvailability.NotAvailable;
             else if (item.IsFileMissingInFS)
-                availability = ItemsContextMenuCommandAvailability.Disabled;
+                availability = CommandAvailability.Disabled;
 
-            return new ItemsContextMenuCommandStatus(Title, availability);
+            return new CommandStatus(Title, availability);
         }
 
         protected override void OnExecute(ItemsContextMenuCommandContext ctx)

@@ -37,7 +37,7 @@ namespace Connecter.Model.Items
             if (!mVideoPlayerPresenterService.CanPlayAudio(item))
                 status = CommandAvailability.NotAvailable;
             else if (item.IsFileMissingInFS)
-                status = CommandAvailability.FileIsMissing;
+                status = CommandAvailability.Disabled;
 
             return new CommandStatus("Play Audio", status);
         }

@@ -36,11 +36,11 @@ namespace Connecter.Model.Items
             // unsupported items.
             if (!this.mVideoPlayerPresenterService.CanPlayVideo(itemToOpen))
             {
-                availability = CommandAvailability.VisualizerUnavailable;
+                availability = CommandAvailability.NotAvailable;
             }
             else if (itemToOpen.IsFileMissingInFS)
             {
-                availability = CommandAvailability.FileMissingInFS;
+                availability = CommandAvailability.Disabled;
             }
             return new CommandStatus("Play Video", availability);
         }

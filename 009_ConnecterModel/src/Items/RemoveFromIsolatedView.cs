@@ -37,7 +37,7 @@ namespace Connecter.Model.Items
 
         public override CommandStatus GetStatus(ItemsContextMenuCommandContext ctx)
         {
-            var availability = IsAvailableFor(ctx.SelectedItems) ? CommandAvailability.Enabled : CommandAvailability.NotAssigned;
+            var availability = IsAvailableFor(ctx.SelectedItems) ? CommandAvailability.Enabled : CommandAvailability.NotAvailable;
 
             return new CommandStatus("Remove from View", availability);
         }
@@ -57,7 +57,7 @@ namespace Connecter.Model.Items
         /// </summary>
         private bool IsAvailableFor(System.Collections.Generic.IEnumerable<ItemSupplyResult> itemResults)
         {
-            return this.mCurrentStateService.ItemsMode == ItemsSupplyMode.MatchingPaths 
+            return this.mCurrentStateService.ItemsMode == ItemsSupplyMode.IsolatedView 
                    && this.mCurrentStateService.CurrentItemsContainer.Count > 1 
                    && this.mCurrentStateService.CurrentItemsContainer.Count != itemResults.Count();
         }

@@ -44,7 +44,7 @@ namespace Connecter.Model.Items
 
             // Enabled only when every selected item is missing on disk; a single present file
             // disables the command for the whole selection.
-            var availability = ctx.SelectedItems.Any(r => !r.Result.IsFileMissingInFS) ? CommandAvailability.NotAssigned : CommandAvailability.Enabled;
+            var availability = ctx.SelectedItems.Any(r => !r.Result.IsFileMissingInFS) ? CommandAvailability.NotAvailable : CommandAvailability.Enabled;
             return new CommandStatus("Remove", availability);
         }
 

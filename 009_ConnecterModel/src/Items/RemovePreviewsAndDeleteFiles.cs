@@ -36,11 +36,11 @@ namespace Connecter.Model.Items {
 			// The singular label is used only for exactly one selected item holding exactly one
 			// custom preview. Any other case gets the plural label.
 			if (ctx.SelectedItems.Count() > 1) {
-				return new CommandStatus("Delete Custom Previews", CommandAvailability.Normal);
+				return new CommandStatus("Delete Custom Previews", CommandAvailability.Enabled);
 			} else if (ctx.SelectedItems.First().Result.CustomPreviewsCount == 1) {
-				return new CommandStatus("Delete Custom Preview", CommandAvailability.Normal);
+				return new CommandStatus("Delete Custom Preview", CommandAvailability.Enabled);
 			} else {
-				return new CommandStatus("Delete Custom Previews", CommandAvailability.Normal);
+				return new CommandStatus("Delete Custom Previews", CommandAvailability.Enabled);
 			}
 		}
 

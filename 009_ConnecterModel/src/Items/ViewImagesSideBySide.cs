@@ -39,7 +39,7 @@ namespace Connecter.Model.Items
             {
                 if (!this.mMultiImageViewerPresenterService.CanShow(item))
                 {
-                    availability = CommandAvailability.NotConnectedOrFiltered;
+                    availability = CommandAvailability.NotAvailable;
                 }
                 else if (item.IsFileMissingInFS)
                 {
@@ -48,7 +48,7 @@ namespace Connecter.Model.Items
             }
             else
             {
-                availability = CommandAvailability.NotConnectedOrFiltered;
+                availability = CommandAvailability.NotAvailable;
             }
 
             return new CommandStatus("Compare Images", availability);

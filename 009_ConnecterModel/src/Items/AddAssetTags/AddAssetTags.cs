@@ -38,7 +38,7 @@ namespace Connecter.Model.Items.AddAssetTags
             // command hidden when there is nothing to paste.
             if (DataBuffer.ContainsData("ConnecterAssetTagsData"))
             {
-                return new CommandStatus("Paste Tags", CommandAvailability.Available);
+                return new CommandStatus("Paste Tags", CommandAvailability.Enabled);
             }
 
             return CommandStatus.NotAvailable;

@@ -112,7 +112,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
 
             // If the user left isolated mode meanwhile, selecting all would act on the wrong view,
             // so the chain stops.
-            if (this.mCurrentStateService.ItemsMode != ItemsSupplyMode.Isolated)
+            if (this.mCurrentStateService.ItemsMode != ItemsSupplyMode.IsolatedView)
             {
                 return;
             }
@@ -140,7 +140,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
         {
             this.mItemsView.IsLoadingChanged -= this.OnItemsViewIsLoadingChangedEventHandler;
 
-            if (this.mCurrentStateService.ItemsMode != ItemsSupplyMode.Isolated)
+            if (this.mCurrentStateService.ItemsMode != ItemsSupplyMode.IsolatedView)
             {
                 return;
             }
@@ -162,7 +162,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
         {
             this.mItemsView.IsFilteringItemsChanged -= this.OnItemsViewIsFilteringItemsChangedEventHandler;
 
-            if (this.mCurrentStateService.ItemsMode != ItemsSupplyMode.Isolated)
+            if (this.mCurrentStateService.ItemsMode != ItemsSupplyMode.IsolatedView)
             {
                 return;
             }

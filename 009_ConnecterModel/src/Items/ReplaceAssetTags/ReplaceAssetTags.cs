@@ -35,7 +35,7 @@ namespace Connecter.Model.Items.ReplaceAssetTags
             // already has tags.
             if(DataBuffer.ContainsData("ConnecterAssetTagsData") && 
                ctx.SelectedItems.Any(r => r.Result.HasTags))
-                return new CommandStatus("Replace Tags", CommandAvailability.Available);
+                return new CommandStatus("Replace Tags", CommandAvailability.Enabled);
             return CommandStatus.NotAvailable;
         }
 
