@@ -109,7 +109,7 @@ namespace Connecter.Model.Items.Collections
                 WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
-                    var collection = ctx.ItemsCollectionsDataProvider.GetByID(mParams.Collection.ID);
+                    var collection = ctx.ItemsCollectionsDataProvider().GetByID(mParams.Collection.ID);
                     if (collection != null)
                     {
                         collection.AddItemsIfNotAlreadyAdded(mParams.Items.Select(i => i.ID));

@@ -69,11 +69,11 @@ namespace Connecter.Model.Items.Collections
                 WorkspaceCommandOptions.SaveChanges,
                 ctx =>
                 {
-                    var item = ctx.ItemsCollectionsDataProvider
+                    var item = ctx.ItemsCollectionsDataProvider()
                         .GetByID(ItemsCollection.ID);
                     if (item != null)
                     {
-                        ctx.ItemsCollectionsDataProvider.Delete(item);
+                        ctx.ItemsCollectionsDataProvider().Delete(item);
                     }
                 });
         }

@@ -47,7 +47,7 @@ namespace Connecter.Model.Items.DynamicSubsets
                                                                             foreach (DynamicSubsetsPositionChange change in changes)
                                                                             {
                                                                                 DynamicSubsetEntity downSubset
-                                                                                    = ctx.DynamicSubsetsDataProvider
+                                                                                    = ctx.DynamicSubsetsDataProvider()
                                                                                         .GetByID(change.DynamicSubset.ID);
 
                                                                                 // A subset that has no entity in the workspace is

@@ -63,7 +63,7 @@ namespace Connecter.Model.Items.DynamicSubsets
                                                                                      = new DynamicSubsetEntity(
                                                                                      serializedSubset);
 
-                                                                                 cmdCtx.DynamicSubsetsDataProvider
+                                                                                 cmdCtx.DynamicSubsetsDataProvider()
                                                                                      .Add(dynamicSubsetEntity);
 
                                                                                  // The entity is returned from inside the command so

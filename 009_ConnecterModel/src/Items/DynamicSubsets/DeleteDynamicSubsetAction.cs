@@ -45,7 +45,7 @@ namespace Connecter.Model.Items.DynamicSubsets
                                                                         {
                                                                             DynamicSubsetEntity dynamicSubsetEntity
                                                                                 = ctx
-                                                                                    .DynamicSubsetsDataProvider.GetByID
+                                                                                    .DynamicSubsetsDataProvider().GetByID
                                                                                     (DynamicSubset.ID);
 
                                                                             // A missing entity is not an error, so deleting a
@@ -53,7 +53,7 @@ namespace Connecter.Model.Items.DynamicSubsets
                                                                             // the container.
                                                                             if (dynamicSubsetEntity != null)
                                                                             {
-                                                                                ctx.DynamicSubsetsDataProvider.Delete
+                                                                                ctx.DynamicSubsetsDataProvider().Delete
                                                                                     (dynamicSubsetEntity);
                                                                             }
                                                                         });

@@ -136,7 +136,7 @@ namespace Connecter.Model.Items.DynamicSubsets
             GetNameFromTags(mCurrentStateService.TagsSelection.SelectedTags),
             new TagsDynamicSubsetSource(
               mCurrentStateService.TagsSelection.SelectedTags.Select(t => t.ID).ToArray(),
-              mCurrentStateService.IntersectTags ? IntersectTagsMode.IntersectTags : IntersectTagsMode.DontIntersectTags),
+              mCurrentStateService.IntersectTags ? IntersectTagsMode.InersectTags : IntersectTagsMode.Normal),
             mCurrentStateService.StackingSettings,
             mItemsSortersManager.GetState(),
             mItemsFiltersManager.ItemsFilters.GetStates().ToArray(),

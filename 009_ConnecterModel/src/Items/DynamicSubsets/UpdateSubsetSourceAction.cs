@@ -48,7 +48,7 @@ namespace Connecter.Model.Items.DynamicSubsets
           // Null means the current view has nothing a subset can be built from, so the subset is
           // left untouched.
           if (data == null)
-              return CreateUpdateDynamicSubsetFromCurrentStateStatus.Failed;
+              return CreateUpdateDynamicSubsetFromCurrentStateStatus.InvalidApplicationState;
 
           // Taken before Update so a failed save can restore exactly what was there.
           DynamicSubsetData oldData = DynamicSubset.GetDynamicSubsetData();
@@ -68,12 +68,12 @@ namespace Connecter.Model.Items.DynamicSubsets
               throw;
           }
 
-          return CreateUpdateDynamicSubsetFromCurrentStateStatus.Success;
+          return CreateUpdateDynamicSubsetFromCurrentStateStatus.Successful;
       }
 
       Task UpdateSourceInWorkspaceAsync()
       {
-          return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.RequireSave, ctx =>
+          return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, ctx =>
           {
               // A missing entity leaves the in-memory update in place without any write.
               DynamicSubsetEntity entity = ctx.DynamicSubsetsDataProvider().GetByID(DynamicSubset.ID);
