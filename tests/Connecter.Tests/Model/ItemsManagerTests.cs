@@ -143,7 +143,7 @@ namespace Connecter.Tests.Model
         }
 
         [Fact]
-        public async Task SearchingAFolderByNameSuppliesOnlyTheItemsWhoseNameMatches()
+        public async Task SearchingTheFoldersByNameSuppliesOnlyTheItemsWhoseNameMatches()
         {
             mItemsData.Setup(p => p.GetAll(It.IsAny<ItemLoadOptions>())).Returns(Enumerable.Empty<ItemEntity>());
             await mManager.LoadCataloguedItemsAsync();
@@ -153,8 +153,15 @@ namespace Connecter.Tests.Model
             var settings = new Mock<ISettingsManager> { DefaultValue = DefaultValue.Mock };
             settings.Setup(s => s.GlobalFolderNamesIgnoreList).Returns("");
 
-            var action = new SearchItemsFromRepositorySupplyAction(typeSystem.Object, new FileSystem(), mManager, settings.Object,
-                Repository.Create(mFolder.ToDirectoryPath()), new Mock<IImageFilesManager>().Object, "chair", new ItemsSearchOptions());
+            // the root folders as the folder panel holds them (interfaces only: the Repository class
+            // holds a WPF colour, which mono cannot load)
+            var folder = new Mock<IRepository>();
+            folder.Setup(r => r.DirectoryPath).Returns(mFolder.ToDirectoryPath());
+            var roots = new Mock<IRootRepositoriesContainer>();
+            roots.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { folder.Object }.GetEnumerator());
+
+            var action = new SearchItemsInAllRepositoriesSupplyAction(typeSystem.Object, new FileSystem(), mManager, settings.Object,
+                roots.Object, new Mock<IImageFilesManager>().Object, "chair", new ItemsSearchOptions());
             action.Initialize();
 
             IItemsContainer supplied = null;
