@@ -53,9 +53,9 @@ namespace Connecter.Model.Items {
 			try {
 				var selectedItems = mCurrentStateService.ItemsSelection.GetSelectedItems();
 				var param = new RemoveAllImagePreviewsFromItemsParams(selectedItems) {
-					DialogType = Services.MessageDialogType.OkCancel,
+					DialogType = Services.MessageDialogType.Question,
 					Message = "Remove previews?\n\nThis will delete all files from the file system",
-					Options = RemovePreviewsFromItemOptions.RemoveCustom
+					Options = RemovePreviewsFromItemOptions.DeletePreviewFiles
 				};
 				// With OkCancel the user confirms first, and only custom previews are removed,
 				// files included.
