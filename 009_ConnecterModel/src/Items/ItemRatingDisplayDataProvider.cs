@@ -84,7 +84,7 @@ namespace Connecter.Model.Items
                 new ItemRatingDisplayData(ItemRating.OneDownArrow, mOneDownArrowIconGeometry, Colors.White, mPurpleBackgroundColor, 600),
                 new ItemRatingDisplayData(ItemRating.TwoDownArrows, mTwoDownArrowsIconGeometry, Colors.White, mYellowBackgroundColor, 650),
                 new ItemRatingDisplayData(ItemRating.ThreeDownArrows, mThreeDownArrowsIconGeometry, Colors.White, mBlueBackgroundColor, 700),
-                new ItemRatingDisplayData(ItemRating.ThumbsUp, mThumbsUpIconGeometry, Colors.White, mGreenBackgroundColor, 750),
+                new ItemRatingDisplayData(ItemRating.ThumsbUp, mThumbsUpIconGeometry, Colors.White, mGreenBackgroundColor, 750),
                 new ItemRatingDisplayData(ItemRating.X, mXIconGeometry, Colors.White, mRedBackgroundColor, 800),
                 new ItemRatingDisplayData(ItemRating.Medal, mMedalIconGeometry, Colors.White, mGreenBackgroundColor, 850),
                 new ItemRatingDisplayData(ItemRating.Diamond, mDiamondIconGeometry, Colors.White, mGreenBackgroundColor, 900),
