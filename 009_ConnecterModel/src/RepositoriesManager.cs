@@ -227,7 +227,7 @@ namespace Connecter.Model {
 		}
 
 		public Task<IRepository> GetRepositoryAsync(DirectoryPath path) {
-			return Task.Run(() => {
+			return Task.Run<IRepository>(() => {
 				return mRepositoryFactory.GetOrCreateRepository(path, RepositoryLoadOptions.None);
 			});
 		}
@@ -270,7 +270,7 @@ namespace Connecter.Model {
 			// behind the 8 slots.
 			await mRepoChildrenLoadSemaphor.WaitAsync().ConfigureAwait(false);
 			try {
-				using (var tx = await mTransactionManager.StartTransationAsync(TransationType.ReadOnly).ConfigureAwait(false)) {
+				using (var tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false)) {
 					IEnumerable<RepositoryAttribute> attributes = null;
 					try {
 						attributes = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync((queryContext) => {
@@ -301,7 +301,7 @@ namespace Connecter.Model {
 		public async Task LoadChildRepositoriesAsync(IRepository repository, string subpath) {
 			await mRepoChildrenLoadSemaphor.WaitAsync().ConfigureAwait(false);
 			try {
-				using (var tx = await mTransactionManager.StartTransationAsync(TransationType.ReadOnly).ConfigureAwait(false)) {
+				using (var tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false)) {
 					var branchRoot = (Repository)repository;
 					IEnumerable<RepositoryAttribute> attributes = null;
 					try {
@@ -420,7 +420,7 @@ namespace Connecter.Model {
 				result = await action.ExecuteAsync().ConfigureAwait(false);
 				// Not awaited, so the lock is released without waiting for the sync to finish.
 				// Sync errors are only logged and do not change the move result.
-				SyncRepositoryWithFSAsync((Repository)repository, RepositorySyncOptions.RepositoryOnly).ContinueOnDefaultContext().OnError((ex) => {
+				SyncRepositoryWithFSAsync((Repository)repository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly).ContinueOnDefaultContext().OnError((ex) => {
 					Log.Error(ex, "Error while updating repository");
 				});
 			}
@@ -441,7 +441,7 @@ namespace Connecter.Model {
 			// 8. Errors are logged, not rethrown, so fire-and-forget callers get no exceptions.
 			using (await mRepoChildrenLoadSemaphor.AcquireSlotAsync().ConfigureAwait(false)) {
 				try {
-					await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.ReadOnly, (tx) => {
+					await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, (tx) => {
 						SynchRepositoryWithFSCore(repository, options);
 					}).ConfigureAwait(false);
 				} catch (Exception ex) {
@@ -470,7 +470,7 @@ namespace Connecter.Model {
 			var result = await action.ExecuteAsync().ConfigureAwait(false);
 			// Started after the relocation and not awaited; the result is returned before the sync
 			// finishes.
-			SyncRepositoryWithFSAsync((Repository)repository, RepositorySyncOptions.RepositoryOnly).CaptureContext().OnError((ex) => {
+			SyncRepositoryWithFSAsync((Repository)repository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly).CaptureContext().OnError((ex) => {
 				Log.Error(ex, "Error while updating repository");
 			});
 			return result;
@@ -483,7 +483,7 @@ namespace Connecter.Model {
 			// The merge target is synced only when the merge succeeds.
 			if (result.IsSuccessful) {
 				var mergeTarget = action.MergeTarget;
-				SyncRepositoryWithFSAsync(mergeTarget, RepositorySyncOptions.RepositoryOnly).ContinueOnDefaultContext().OnError((ex) => {
+				SyncRepositoryWithFSAsync(mergeTarget, RepositorySyncOptions.UpdateFirstLevelChildrenOnly).ContinueOnDefaultContext().OnError((ex) => {
 					Log.Error(ex, "Error while updating repository {0}", mergeTarget);
 				});
 			}
@@ -542,11 +542,11 @@ namespace Connecter.Model {
 		}
 
 		public Task AddOrUpdateAttributeAsync(IRepository repository, int attributeKey, string value, RepositoryAttributeUpdateOptions options = RepositoryAttributeUpdateOptions.None) {
-			return mRepositoryAttributesHelper.AddOrUpdateAttributeAsync(repository, attributeKey, value, options);
+			return mRepositoryAttributesHelper.AddOrUpdateAttributeAsync(repository, attributeKey, value, options, null);
 		}
 
 		public Task DeleteAttributeAsync(IRepository repository, int attributeKey) {
-			return mRepositoryAttributesHelper.DeleteAttributeAsync(repository, attributeKey);
+			return mRepositoryAttributesHelper.DeleteAttributeAsync(repository, attributeKey, null);
 		}
 		#endregion repository attributes
 
@@ -556,27 +556,27 @@ namespace Connecter.Model {
 			var policy = mRepositoriesPolicies.FolderFullPathChangedInFSPolicy;
 			// The configured policy decides between running the full path-change action and a
 			// lighter local update.
-			if (policy == FolderFullPathChangedInFSPolicy.HandleEvent) {
+			if (policy == FolderFullPathChangedInFSPolicy.TrySyncRepositoryPathWithFolder) {
 				var handleRepositoryPathChangedAction = new HandleRepositoryFullPathChangedInFSAction(mFileSystem, mRepositoriesTree, mTransactionManager, mWorkspaceServiceProvider, this, new HandleRepositoryFullPathChangedInFSActionParams(repository, newPath));
 				await handleRepositoryPathChangedAction.ExecuteAsync().ConfigureAwait(false);
-			} else if (policy == FolderFullPathChangedInFSPolicy.IgnoreEvent) {
+			} else if (policy == FolderFullPathChangedInFSPolicy.DoNotSyncRepositoryPathWithFolder) {
 				// An unchanged path means only the stored name needs refreshing.
 				if (repository.DirectoryPath == newPath) {
-					using (var tx = await mTransactionManager.StartTransationAsync(TransationType.ReadWrite).ConfigureAwait(false)) {
+					using (var tx = await mTransactionManager.StartTransationAsync(TransationType.Exclusive).ConfigureAwait(false)) {
 						repository.ChangeName(tx, newPath.Name);
 						tx.Commit();
 					}
 				} else {
 					// The old location, any repository already at the new path, and the parent are
 					// each resynced, without awaiting, so each picks up the change from disk.
-					SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.RepositoryOnly);
+					SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly);
 					var repoForNewFSPath = mRepositoriesTree.TrGetRepository(newPath);
 					if (repoForNewFSPath != null) {
-						SyncRepositoryWithFSAsync(repoForNewFSPath, RepositorySyncOptions.RepositoryOnly);
+						SyncRepositoryWithFSAsync(repoForNewFSPath, RepositorySyncOptions.UpdateFirstLevelChildrenOnly);
 					}
 					var parentRepository = repository.Parent;
 					if (parentRepository != null) {
-						SyncRepositoryWithFSAsync(parentRepository, RepositorySyncOptions.RepositoryOnly);
+						SyncRepositoryWithFSAsync(parentRepository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly);
 					}
 				}
 			}
@@ -622,7 +622,7 @@ namespace Connecter.Model {
 						}
 					}
 					if (repository != null) {
-						SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.RepositoryOnly).ContinueOnDefaultContext().OnError((ex) => {
+						SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly).ContinueOnDefaultContext().OnError((ex) => {
 							Log.Error(ex, "Error while updating repository {0}", repository);
 						});
 					}
