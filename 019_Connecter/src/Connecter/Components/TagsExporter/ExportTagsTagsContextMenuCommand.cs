@@ -30,7 +30,7 @@ namespace Connecter.Components.TagsExporter
         public override CommandStatus GetStatus(TagsContextMenuCommandContext ctx)
         {
             // Always offered as available, whatever tags the context holds.
-            return new CommandStatus("Export Tags", CommandAvailability.Available);
+            return new CommandStatus("Export Tags", CommandAvailability.Enabled);
         }
 
         public override void Execute(TagsContextMenuCommandContext ctx)

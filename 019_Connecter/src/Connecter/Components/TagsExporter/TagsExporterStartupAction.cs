@@ -176,9 +176,10 @@ namespace Connecter.Components.TagsExporter {
     private async void ShowADeactivateToolDialog() {
       var result = await mMessageDialog.ShowQuestionAsync(string.Format("Deactivate {0} tool?",
                                                                         "Export Tags"),
-                                                          yesButton: "Yes",
-                                                          noButton: "No",
-                                                          cancelButton: "Cancel")
+                                                          yesButtonCaption: "Yes",
+                                                          noButtonCaption: "No",
+                                                          showCancel: true,
+                                                          cancelButtonCaption: "Cancel")
                                        .ConfigureAwait(false);
 
       if (result == MessageDialogResult.Yes) {

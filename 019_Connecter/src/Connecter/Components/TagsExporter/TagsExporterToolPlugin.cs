@@ -37,7 +37,7 @@ namespace Connecter.Components.TagsExporter {
                                   ICurrentStateService currentStateService,
                                   ILoadingDialogPresenterService loadingDialogPresenter)
       : base("Export Tags",
-             Available,
+             Enabled,
              ToolPluginGroups.CustomTools,
              double.MaxValue) {
 
