@@ -9,13 +9,13 @@ using Connecter.IO;
 
 namespace Connecter.Teamwork.DataAccess
 {
-	internal abstract class ItemsDataProviderBase : CommonDataProviderBase<Model.BusinessObjects.ItemEntity>, IItemsDataProvider
+	internal abstract class ItemsDataProviderBase : CommonDataProviderBase<Connecter.Model.BusinessObjects.ItemEntity>, IItemsDataProvider
 	{
 		public ItemsDataProviderBase() : base(TargetResources.ItemsTagsRepositories)
 		{
 		}
 
-		public IEnumerable<Model.BusinessObjects.ItemEntity> GetAll(ItemLoadOptions options)
+		public IEnumerable<Connecter.Model.BusinessObjects.ItemEntity> GetAll(ItemLoadOptions options)
 		{
 			if (this.IsInReadOnlyMode)
 			{
@@ -36,12 +36,12 @@ namespace Connecter.Teamwork.DataAccess
 			return itemsTags;
 		}
 
-		public Model.BusinessObjects.ItemEntity FindByID(long id, ItemLoadOptions options)
+		public Connecter.Model.BusinessObjects.ItemEntity FindByID(long id, ItemLoadOptions options)
 		{
 			return this.FirstOrDefaultCore(this.GetQueryableSet(options), e => e.ID == id);
 		}
 
-		public Model.BusinessObjects.ItemEntity FindByGuid(Guid guid, ItemLoadOptions options)
+		public Connecter.Model.BusinessObjects.ItemEntity FindByGuid(Guid guid, ItemLoadOptions options)
 		{
 			// Guids are stored as strings, so the comparison relies on the default lower-case
 			// hyphenated format produced by ToString().
@@ -49,7 +49,7 @@ namespace Connecter.Teamwork.DataAccess
 			return this.FirstOrDefaultCore(this.GetQueryableSet(options), e => e.Guid == strGuid);
 		}
 		
-		public Model.BusinessObjects.ItemEntity FindByPath(FilePath filePath, ItemLoadOptions options)
+		public Connecter.Model.BusinessObjects.ItemEntity FindByPath(FilePath filePath, ItemLoadOptions options)
 		{
 			return this.FirstOrDefaultCore(this.GetQueryableSet(options), e => e.FullPathEnc == filePath.FullPathEnc);
 		}
@@ -61,31 +61,31 @@ namespace Connecter.Teamwork.DataAccess
 			return query.ToArray();
 		}
 
-		public System.Collections.Generic.IEnumerable<Model.BusinessObjects.ItemEntity> FindItemsByIDs(IEnumerable<long> itemIDs, ItemLoadOptions options)
+		public System.Collections.Generic.IEnumerable<Connecter.Model.BusinessObjects.ItemEntity> FindItemsByIDs(IEnumerable<long> itemIDs, ItemLoadOptions options)
 		{
-			return this.FindCore(this.GetQueryableSet(options), ExpressionUtils.GetWhereInIDsExpression<Model.BusinessObjects.ItemEntity>(itemIDs));
+			return this.FindCore(this.GetQueryableSet(options), ExpressionUtils.GetWhereInIDsExpression<Connecter.Model.BusinessObjects.ItemEntity>(itemIDs));
 		}
 
-		public System.Collections.Generic.IEnumerable<Model.BusinessObjects.ItemEntity> FindItemsByGuids(IEnumerable<Guid> itemGuids, ItemLoadOptions options)
+		public System.Collections.Generic.IEnumerable<Connecter.Model.BusinessObjects.ItemEntity> FindItemsByGuids(IEnumerable<Guid> itemGuids, ItemLoadOptions options)
 		{
 			var strGuids = itemGuids.Select(g => g.ToString());
-			var whereExp = sybelio.Linq.ExpressionsUtils.GetWhereInExpression<Model.BusinessObjects.ItemEntity, string>(i => i.Guid, strGuids);
+			var whereExp = sybelio.Linq.ExpressionsUtils.GetWhereInExpression<Connecter.Model.BusinessObjects.ItemEntity, string>(i => i.Guid, strGuids);
 			return this.FindCore(this.GetQueryableSet(options), whereExp);
 		}
 
-		public System.Collections.Generic.IEnumerable<Model.BusinessObjects.ItemEntity> FindItemsByPaths(System.Collections.Generic.IEnumerable<string> itemPaths, ItemLoadOptions options)
+		public System.Collections.Generic.IEnumerable<Connecter.Model.BusinessObjects.ItemEntity> FindItemsByPaths(System.Collections.Generic.IEnumerable<string> itemPaths, ItemLoadOptions options)
 		{
 			// Paths are encoded before matching so that they compare against FullPathEnc.
 			var strPaths = itemPaths.Select(p => PathUtil.GetEncodedFilePath(p));
-			var whereExp = sybelio.Linq.ExpressionsUtils.GetWhereInExpression<Model.BusinessObjects.ItemEntity, string>(i => i.FullPathEnc, strPaths);
+			var whereExp = sybelio.Linq.ExpressionsUtils.GetWhereInExpression<Connecter.Model.BusinessObjects.ItemEntity, string>(i => i.FullPathEnc, strPaths);
 			return this.FindCore(this.GetQueryableSet(options), whereExp);
 		}
 		
-		public IEnumerable<Model.BusinessObjects.ItemEntity> FindItemsFromRepository(DirectoryPath repositoryPath, bool includeSubrepositories, ItemLoadOptions options, sybelio.IO.FilesFilter itemsIncludeFilter = null)
+		public IEnumerable<Connecter.Model.BusinessObjects.ItemEntity> FindItemsFromRepository(DirectoryPath repositoryPath, bool includeSubrepositories, ItemLoadOptions options, sybelio.IO.FilesFilter itemsIncludeFilter = null)
 		{
 			// Prefix match on the encoded path also matches every nested folder; the
 			// direct-children case is narrowed afterwards in memory, after the query has run.
-			IEnumerable<Model.BusinessObjects.ItemEntity> items = this.FindCore(this.GetQueryableSet(options), (i => i.FullPathEnc.StartsWith(repositoryPath.FullPathEnc)));
+			IEnumerable<Connecter.Model.BusinessObjects.ItemEntity> items = this.FindCore(this.GetQueryableSet(options), (i => i.FullPathEnc.StartsWith(repositoryPath.FullPathEnc)));
 			if (!includeSubrepositories)
 			{
 				// Compares each item's containing folder with the repository path for equality, so
@@ -123,7 +123,7 @@ namespace Connecter.Teamwork.DataAccess
 			return this.FindItemsFromRepository(repositoryPath, false, ItemLoadOptions.None).Any();
 		}
 
-		private System.Linq.IQueryable<Model.BusinessObjects.ItemEntity> GetQueryableSet(ItemLoadOptions options)
+		private System.Linq.IQueryable<Connecter.Model.BusinessObjects.ItemEntity> GetQueryableSet(ItemLoadOptions options)
 		{
 			var result = this.QueryableSet.Include("Previews");
 			// HasFlag(None) is always true, since None has no bits set, so this branch never runs
@@ -135,7 +135,7 @@ namespace Connecter.Teamwork.DataAccess
 			return result;
 		}
 
-		private void AddEntityToItemsAddedEvent(Model.BusinessObjects.ItemEntity entity)
+		private void AddEntityToItemsAddedEvent(Connecter.Model.BusinessObjects.ItemEntity entity)
 		{
 			var workspaceEventItem = WorkspaceEventItemInfo.FromItem(entity);
 			// One added event is raised per provider instance; later additions are appended to it
@@ -153,7 +153,7 @@ namespace Connecter.Teamwork.DataAccess
 			}
 		}
 
-		private void AddEntitiesToItemsRemovedEvent(IEnumerable<Model.BusinessObjects.ItemEntity> entities)
+		private void AddEntitiesToItemsRemovedEvent(IEnumerable<Connecter.Model.BusinessObjects.ItemEntity> entities)
 		{
 			var workspaceEventItems = WorkspaceEventItemInfo.FromItems(entities).ToArray();
 			// Same accumulation as for added items: the first deletion registers the event and
@@ -169,13 +169,13 @@ namespace Connecter.Teamwork.DataAccess
 			}
 		}
 
-		protected override void OnAddingEntity(Model.BusinessObjects.ItemEntity entity)
+		protected override void OnAddingEntity(Connecter.Model.BusinessObjects.ItemEntity entity)
 		{
 			base.OnAddingEntity(entity);
 			this.AddEntityToItemsAddedEvent(entity);
 		}
 
-		protected override void OnDeletingEntities(IEnumerable<Model.BusinessObjects.ItemEntity> entities)
+		protected override void OnDeletingEntities(IEnumerable<Connecter.Model.BusinessObjects.ItemEntity> entities)
 		{
 			base.OnDeletingEntities(entities);
 			this.AddEntitiesToItemsRemovedEvent(entities);

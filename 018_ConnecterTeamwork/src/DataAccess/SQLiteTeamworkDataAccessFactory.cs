@@ -33,7 +33,7 @@ namespace Connecter.Teamwork.DataAccess
         public DatabaseContextBase CreateDatabaseContext(TargetResources targetResources, Connecter.Model.SharedResources sharedResources)
         {
             // Any TargetResources value not listed here throws ArgumentException.
-            if (targetResources == TargetResources.Main) return new MainDatabaseContext(mWorkspace, mFactory.CreateConnection(mWorkspace.MainDatabasePath.FullPath), sharedResources);
+            if (targetResources == TargetResources.ItemsTagsRepositories) return new MainDatabaseContext(mWorkspace, mFactory.CreateConnection(mWorkspace.MainDatabasePath.FullPath), sharedResources);
             if (targetResources == TargetResources.LocalDatabase) return new LocalDatabaseContext(mFactory.CreateConnection(mWorkspace.LocalDatabasePath.FullPath));
             if (targetResources == TargetResources.SharedAttributes) return new SharedAttibutesDatabaseContext(mWorkspace, mFactory.CreateConnection(mWorkspace.SharedAttributesDatabasePath.FullPath), sharedResources);
             if (targetResources == TargetResources.WorkspaceEvents) return new WorkspaceEventsDatabaseContext(mFactory.CreateConnection(mWorkspace.WorkspaceEventsDatabasePath.FullPath));

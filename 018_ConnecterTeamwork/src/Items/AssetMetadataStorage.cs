@@ -73,15 +73,15 @@ namespace Connecter.Teamwork.Items
                     var entry = ctx.MetadataEntities.Where(e => e.FullPath == filePath.FullPathEnc).Select(e => new { FileSize = e.FileSize, DateCreated = e.DateCreated, DateModified = e.DateModified, ThumbnailLocation = e.ThumbnailLocation }).FirstOrDefault();
                     if (entry != null)
                     {
-                        result = new Model.Items.GetMetadataTimestampResult(
-                            new Model.Items.AssetMetadataTimestamp(entry.FileSize, entry.DateCreated.ToDateTime(), entry.DateModified.ToDateTime()),
+                        result = new Connecter.Model.Items.GetMetadataTimestampResult(
+                            new Connecter.Model.Items.AssetMetadataTimestamp(entry.FileSize, entry.DateCreated.ToDateTime(), entry.DateModified.ToDateTime()),
                             entry.ThumbnailLocation);
                     }
                     else
                     {
                         // Callers get a non-null Empty result rather than null when the path has
                         // no entry.
-                        result = Model.Items.GetMetadataTimestampResult.Empty();
+                        result = Connecter.Model.Items.GetMetadataTimestampResult.Empty();
                     }
                 });
 
@@ -189,7 +189,7 @@ namespace Connecter.Teamwork.Items
                 // metadataEntity is always set here: the callback either found it or created it.
                 // For a new row, ID is read after OnDatabaseContext has called SaveChanges, which
                 // is when Entity Framework fills in the generated key.
-                return new Model.Items.AssetMetadataData(metadataEntity.ID, filePath, metadataEntity.GetTimestamp(), metadata);
+                return new Connecter.Model.Items.AssetMetadataData(metadataEntity.ID, filePath, metadataEntity.GetTimestamp(), metadata);
             }
         }
 
@@ -200,7 +200,7 @@ namespace Connecter.Teamwork.Items
             // column is the source of truth when the two differ.
             metadata.ThumbnailLocation = metadataEntity.ThumbnailLocation;
 
-            return new Model.Items.AssetMetadataData(
+            return new Connecter.Model.Items.AssetMetadataData(
                 metadataEntity.ID,
                 StringUtil.ToFilePath(metadataEntity.FullPath),
                 metadataEntity.GetTimestamp(),

@@ -19,7 +19,7 @@ namespace Connecter.Personal.Repositories
         /// </summary>
         public FolderFullPathChangedInFSPolicy FolderFullPathChangedInFSPolicy
         {
-            get { return FolderFullPathChangedInFSPolicy.LeaveRepositoryUnchanged; }
+            get { return FolderFullPathChangedInFSPolicy.DoNotSyncRepositoryPathWithFolder; }
         }
     }
 }

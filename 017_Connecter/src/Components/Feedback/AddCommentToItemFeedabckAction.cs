@@ -18,7 +18,7 @@ namespace Connecter.Components.Feedback
         private readonly Model.IWorkspaceServiceProvider mWorkspaceServiceProvider;
         private readonly AddCommentToItemFeedabckActionParams mParams;
 
-        private Model.BusinessObjects.BaseItem Item { get { return mParams.Item; } }
+        private Connecter.Model.BusinessObjects.BaseItem Item { get { return mParams.Item; } }
         private IFeedbackContext Context { get { return mParams.Context; } }
         private FeedbackComment Comment { get { return mParams.Comment; } }
 

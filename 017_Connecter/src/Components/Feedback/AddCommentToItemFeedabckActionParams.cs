@@ -10,7 +10,7 @@ namespace Connecter.Components.Feedback
     {
         #region Public properties
 
-        public Model.BusinessObjects.BaseItem Item { get; private set; }
+        public Connecter.Model.BusinessObjects.BaseItem Item { get; private set; }
         public IFeedbackContext Context { get; private set; }
         public FeedbackComment Comment { get; private set; }
 
@@ -18,7 +18,7 @@ namespace Connecter.Components.Feedback
 
         #region Constructor
 
-        public AddCommentToItemFeedabckActionParams(Model.BusinessObjects.BaseItem item, IFeedbackContext context, FeedbackComment comment)
+        public AddCommentToItemFeedabckActionParams(Connecter.Model.BusinessObjects.BaseItem item, IFeedbackContext context, FeedbackComment comment)
         {
             Item = item;
             Context = context;

@@ -17,7 +17,7 @@ namespace Connecter.Components.Feedback
         private readonly Model.IWorkspaceServiceProvider mWorkspaceServiceProvider;
         private readonly AddFeedbackContextToItemActionParams mParams;
 
-        private Model.BusinessObjects.BaseItem Item { get { return mParams.Item; } }
+        private Connecter.Model.BusinessObjects.BaseItem Item { get { return mParams.Item; } }
         private IFeedbackContext Context { get { return mParams.Context; } }
 
         #endregion

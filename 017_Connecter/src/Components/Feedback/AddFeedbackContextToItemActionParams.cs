@@ -10,14 +10,14 @@ namespace Connecter.Components.Feedback
     {
         #region Public properties
 
-        public Model.BusinessObjects.BaseItem Item { get; private set; }
+        public Connecter.Model.BusinessObjects.BaseItem Item { get; private set; }
         public IFeedbackContext Context { get; private set; }
 
         #endregion
 
         #region Constructor
 
-        public AddFeedbackContextToItemActionParams(Model.BusinessObjects.BaseItem item, IFeedbackContext context)
+        public AddFeedbackContextToItemActionParams(Connecter.Model.BusinessObjects.BaseItem item, IFeedbackContext context)
         {
             Item = item;
             Context = context;

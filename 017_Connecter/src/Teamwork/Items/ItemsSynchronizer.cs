@@ -318,14 +318,14 @@ namespace Connecter.Teamwork.Items {
                 if (entity != null) {
                     ICustomPropertyDefinition definition = null;
                     switch (entity.Type) {
-                        case Model.BusinessObjects.CustomPropertyDefinitionType.Shared:
+                        case Connecter.Model.BusinessObjects.CustomPropertyDefinitionType.Shared:
                         definition = new SharedCustomPropertyDefinition(entity.ID,
                                                                         entity.Guid.ToGuid(),
                                                                         entity.Name,
                                                                         entity.PropertyType,
                                                                         entity.Values);
                         break;
-                        case Model.BusinessObjects.CustomPropertyDefinitionType.Custom:
+                        case Connecter.Model.BusinessObjects.CustomPropertyDefinitionType.Custom:
                         definition = new CustomPropertyDefinition(entity.ID,
                                                                   entity.Guid.ToGuid(),
                                                                   entity.Name,

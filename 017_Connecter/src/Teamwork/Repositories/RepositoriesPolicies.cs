@@ -16,7 +16,7 @@ namespace Connecter.Teamwork.Repositories
       get 
       {
         // The change is only marked and not acted on.
-        return FolderFullPathChangedInFSPolicy.MarkOnly;
+        return FolderFullPathChangedInFSPolicy.DoNotSyncRepositoryPathWithFolder;
       }
     }
   }

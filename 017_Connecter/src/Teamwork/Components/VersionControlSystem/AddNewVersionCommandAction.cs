@@ -161,7 +161,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         private async Task<bool> HandleSingleItemAsync(IBaseItem item, CancellationToken cancellation)
         {
             bool addable;
-            FileContentStatusResult contentStatus = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, Model.Items.GetFileContentStatusOptions.Normal, cancellation).ConfigureAwait(continueOnCapturedContext: false);
+            FileContentStatusResult contentStatus = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, Connecter.Model.Items.GetFileContentStatusOptions.Normal, cancellation).ConfigureAwait(continueOnCapturedContext: false);
             // Only Changed and Untracked content can be added. Versioned, CheckedIn and Missing
             // show a warning. Any other status is refused without a message.
             switch (contentStatus.Status)
@@ -229,7 +229,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             var addableItems = new List<IBaseItem>();
             foreach (IBaseItem item in items)
             {
-                var contentStatus = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, Model.Items.GetFileContentStatusOptions.Normal, cancellation).ConfigureAwait(continueOnCapturedContext: false);
+                var contentStatus = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, Connecter.Model.Items.GetFileContentStatusOptions.Normal, cancellation).ConfigureAwait(continueOnCapturedContext: false);
                 switch (contentStatus.Status)
                 {
                     case FileContentStatus.Changed:

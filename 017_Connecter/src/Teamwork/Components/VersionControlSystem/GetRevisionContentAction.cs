@@ -19,7 +19,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         private readonly DownloadFileContentForVersionActionParams mParams;
 
         private FilePath RevisionFilePath => mParams.VersionFilePath;
-        private Model.BusinessObjects.IRevisionDetails RevisionDetails => mParams.Revision;
+        private Connecter.Model.BusinessObjects.IRevisionDetails RevisionDetails => mParams.Revision;
 
         public GetRevisionContentAction(sybelio.IO.IFileSystem fileSystem, IStorageProvider storageProvider, VersionControlActionsBatchExecutor batchExecutor, DownloadFileContentForVersionActionParams prms)
         {
@@ -66,7 +66,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         /// for example from a partial write or local edits, produces a different hash and causes a
         /// fresh download.
         /// </summary>
-        private async Task<bool> IsRevisionAlreadyDownloadedAsync(FilePath versionFilePath, Model.BusinessObjects.IRevisionDetails revisionDetails)
+        private async Task<bool> IsRevisionAlreadyDownloadedAsync(FilePath versionFilePath, Connecter.Model.BusinessObjects.IRevisionDetails revisionDetails)
         {
             var isRevisionAlreadyDownloaded = false;
             if (mFileSystem.FileExists(versionFilePath))
@@ -82,7 +82,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             return isRevisionAlreadyDownloaded;
         }
 
-        private async Task<DownloadVersionFileContentResult> DownloadRevisionContentAsync(FilePath versionFilePath, Model.BusinessObjects.IRevisionDetails revisionDetails)
+        private async Task<DownloadVersionFileContentResult> DownloadRevisionContentAsync(FilePath versionFilePath, Connecter.Model.BusinessObjects.IRevisionDetails revisionDetails)
         {
             // The params are rebuilt from the arguments but keep the original item, so the
             // download targets the same item, revision and path.

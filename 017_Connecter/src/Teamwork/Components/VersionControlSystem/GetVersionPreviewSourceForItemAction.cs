@@ -50,7 +50,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 case DefaultVersionPreviewType.CustomPreview:
                     // The policy chose CustomPreview, so the main image preview is expected to be
                     // a custom image; any other preview type makes this cast throw.
-                    var customPreview = (Model.BusinessObjects.ICustomImagePreview)mParams.Item.MainImagePreview;
+                    var customPreview = (Connecter.Model.BusinessObjects.ICustomImagePreview)mParams.Item.MainImagePreview;
 
                     // Only a custom preview held in the workspace is read through the previews
                     // manager; any other location, or a failed read there, falls through to
@@ -87,7 +87,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             return PreviewSourceService.CreateVersionPreviewSourceForItem(mParams.Item.FilePath.FileName, thumbnailData);
         }
 
-        private async Task<VersionPreviewSource> GetFromNativePreviewAsync(Model.BusinessObjects.INativeImagePreview nativePreview)
+        private async Task<VersionPreviewSource> GetFromNativePreviewAsync(Connecter.Model.BusinessObjects.INativeImagePreview nativePreview)
         {
             // Stays null when the native preview cannot be read, so callers receive null rather
             // than VersionPreviewSource.None.
@@ -111,9 +111,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
     internal class GetVersionPreviewSourceForItemActionParams
     {
-        public Model.BusinessObjects.IBaseItem Item { get; private set; }
+        public Connecter.Model.BusinessObjects.IBaseItem Item { get; private set; }
 
-        public GetVersionPreviewSourceForItemActionParams(Model.BusinessObjects.IBaseItem item)
+        public GetVersionPreviewSourceForItemActionParams(Connecter.Model.BusinessObjects.IBaseItem item)
         {
             Item = item;
         }

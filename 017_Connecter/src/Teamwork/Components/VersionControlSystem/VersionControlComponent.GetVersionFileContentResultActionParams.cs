@@ -24,7 +24,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
       private set;
     }
 
-    public Model.Items.StorageLocation StorageLocation
+    public Connecter.Model.Items.StorageLocation StorageLocation
     {
       get;
       private set;
@@ -37,7 +37,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
     }
     #endregion
 
-    public GetVersionFileContentResultActionParams(Guid itemGuid, SHA256Hash hash, Model.Items.StorageLocation storageLocation, CancellationToken cancellation)
+    public GetVersionFileContentResultActionParams(Guid itemGuid, SHA256Hash hash, Connecter.Model.Items.StorageLocation storageLocation, CancellationToken cancellation)
     {
       ItemGuid = itemGuid;
       ContentHash = hash;

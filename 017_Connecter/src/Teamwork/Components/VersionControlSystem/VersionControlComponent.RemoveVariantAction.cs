@@ -68,7 +68,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
       return mTransactionManager.ExecuteConcurrentTransactionAsync<IVersionControlActionResult>(TransactionOptions.ReadWrite, async tx =>
       {
         await MeasureAsync("Remove variant from version control", () => RemoveVariantDataAsync(tx)).ConfigureAwait(false);
-        return Model.Items.VersionControlActionResult.Successful;
+        return Connecter.Model.Items.VersionControlActionResult.Successful;
       });
     }
 

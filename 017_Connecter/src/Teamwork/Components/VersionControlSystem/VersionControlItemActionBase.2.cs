@@ -1,7 +1,7 @@
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     using Connecter.Model.Items;
-    using Model.BusinessObjects;
+    using Connecter.Model.BusinessObjects;
 
     /// <summary>
     /// Base for actions whose result is a TResult; the cast needs every non-cancelled result to be

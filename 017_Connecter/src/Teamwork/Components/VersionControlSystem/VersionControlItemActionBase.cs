@@ -1,7 +1,7 @@
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     using Connecter.Model.BusinessObjects;
-    using Model.Items;
+    using Connecter.Model.Items;
     using System;
 
     /// <summary>

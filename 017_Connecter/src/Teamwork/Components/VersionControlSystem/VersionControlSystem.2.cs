@@ -24,7 +24,7 @@ using Connecter.UI;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {
-    internal partial class VersionControlSystem : Model.Items.IVersionControlSystem, IActionsWithExuctionStatusManager<IVersionControlItemAction>
+    internal partial class VersionControlSystem : Connecter.Model.Items.IVersionControlSystem, IActionsWithExuctionStatusManager<IVersionControlItemAction>
     {
         public async Task<IEnumerable<AddNewVersionResult>> AddNewVersionAsync(
             IEnumerable<ItemNewVersionContentSourcePair> items,

@@ -31,7 +31,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
             this.mOneDriveApi = new OneDriveApi(hostedTeamworkWorkspace, new Authentication.AccessTokenData(accessToken, null), connecterAppApi.RefreshVersionControlAccessTokenAsync);
         }
 
-        public async Task<bool> IsContentAvailableAsync(Guid itemGuid, SHA256Hash hash, Model.Items.StorageLocation storageLocation)
+        public async Task<bool> IsContentAvailableAsync(Guid itemGuid, SHA256Hash hash, Connecter.Model.Items.StorageLocation storageLocation)
         {
             var filePath = this.GetStoragePath(itemGuid, hash, storageLocation);
             return await this.mOneDriveApi.FileExistsAsync(filePath)
@@ -46,7 +46,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 
-        public async Task<GetContentSizeResult> GetContentSizeAsync(Guid itemGuid, SHA256Hash hash, Model.Items.StorageLocation storageLocation)
+        public async Task<GetContentSizeResult> GetContentSizeAsync(Guid itemGuid, SHA256Hash hash, Connecter.Model.Items.StorageLocation storageLocation)
         {
             var filePath = this.GetStoragePath(itemGuid, hash, storageLocation);
             var itemInfo = await this.mOneDriveApi.GetItemInfoAsync(filePath)
@@ -74,14 +74,14 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 
-        public async Task<string> ShareContentAsync(Guid itemGuid, SHA256Hash hash, Model.Items.StorageLocation storageLocation)
+        public async Task<string> ShareContentAsync(Guid itemGuid, SHA256Hash hash, Connecter.Model.Items.StorageLocation storageLocation)
         {
             var storagePath = this.GetStoragePath(itemGuid, hash, storageLocation);
             return await this.mOneDriveApi.ShareFileAsync(storagePath)
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 
-        public async Task CopyContentAsync(Guid itemGuid, CopyContentSource sourceContentData, Model.Items.StorageLocation destinationLocation)
+        public async Task CopyContentAsync(Guid itemGuid, CopyContentSource sourceContentData, Connecter.Model.Items.StorageLocation destinationLocation)
         {
             var sourceStoragePath = this.GetStoragePath(itemGuid, sourceContentData.ContentHash, sourceContentData.StorageLocation);
             // The source hash is reused for the destination, so the copy lands at the same
@@ -95,11 +95,11 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
         {
             // The root folder path covers every storage location of the item, so deleting it
             // removes all of the item's stored content in a single call.
-            await this.DeleteFolderAsync(itemGuid, Model.Items.StorageLocation.RootFolder)
+            await this.DeleteFolderAsync(itemGuid, Connecter.Model.Items.StorageLocation.RootFolder)
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 
-        public async Task DeleteFolderAsync(Guid itemGuid, Model.Items.StorageLocation storageLocation)
+        public async Task DeleteFolderAsync(Guid itemGuid, Connecter.Model.Items.StorageLocation storageLocation)
         {
             // Deletes by folder path only, with no content hash, so the whole folder for this
             // location is removed along with every version stored under it.
@@ -111,7 +111,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
         /// <summary>
         /// Content paths include the hash, so each version of an item's content gets its own file.
         /// </summary>
-        private WebResourcePath GetStoragePath(Guid itemGuid, SHA256Hash hash, Model.Items.StorageLocation storageLocation)
+        private WebResourcePath GetStoragePath(Guid itemGuid, SHA256Hash hash, Connecter.Model.Items.StorageLocation storageLocation)
         {
             return WebResourcePath.Create(this.mStoragePathProvider.GetStoragePath(itemGuid, hash, storageLocation));
         }

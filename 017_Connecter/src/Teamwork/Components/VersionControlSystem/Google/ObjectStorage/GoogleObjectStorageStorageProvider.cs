@@ -19,7 +19,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
 			mApi = new GoogleObjectStorageApi(hostedTeamworkWorkspace, objectStorageData, connecterAppApi.RefreshVersionControlAccessTokenAsync);
 		}
 
-		public async Task<bool> IsContentAvailableAsync(Guid itemGuid, SHA256Hash hash, Model.Items.StorageLocation storageLocation)
+		public async Task<bool> IsContentAvailableAsync(Guid itemGuid, SHA256Hash hash, Connecter.Model.Items.StorageLocation storageLocation)
 		{
 			return await mApi.FileExistsAsync(GetStoragePath(itemGuid, hash, storageLocation)).ConfigureAwait(false);
 		}
@@ -30,7 +30,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
 			return await mApi.DownloadFileAsync(storePath, contentData.StorageOptions.ContentMode.GetCompressionService()).ConfigureAwait(false);
 		}
 
-		public async Task<GetContentSizeResult> GetContentSizeAsync(Guid itemGuid, SHA256Hash hash, Model.Items.StorageLocation storageLocation)
+		public async Task<GetContentSizeResult> GetContentSizeAsync(Guid itemGuid, SHA256Hash hash, Connecter.Model.Items.StorageLocation storageLocation)
 		{
 			var storePath = GetStoragePath(itemGuid, hash, storageLocation);
 			// Lists objects whose name begins with the full path rather than fetching one object,
@@ -61,7 +61,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
 		/// The destination keeps the item and content hash and changes only the location, so the
 		/// copied content is found by the same hash.
 		/// </summary>
-		public async Task CopyContentAsync(Guid itemGuid, CopyContentSource sourceContentData, Model.Items.StorageLocation destinationLocation)
+		public async Task CopyContentAsync(Guid itemGuid, CopyContentSource sourceContentData, Connecter.Model.Items.StorageLocation destinationLocation)
 		{
 			var sourceStorePath = GetStoragePath(itemGuid, sourceContentData.ContentHash, sourceContentData.StorageLocation);
 			var destinationStorePath = GetStoragePath(itemGuid, sourceContentData.ContentHash, destinationLocation);
@@ -69,7 +69,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
 			await mApi.CopyFileAsync(sourceStorePath, destinationStorePath).ConfigureAwait(false);
 		}
 
-		public async Task<string> ShareContentAsync(Guid itemGuid, SHA256Hash hash, Model.Items.StorageLocation storageLocation)
+		public async Task<string> ShareContentAsync(Guid itemGuid, SHA256Hash hash, Connecter.Model.Items.StorageLocation storageLocation)
 		{
 			var storePath = GetStoragePath(itemGuid, hash, storageLocation);
 			return await mApi.ShareFileAsync(storePath).ConfigureAwait(false);
@@ -78,10 +78,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
 		public async Task DeleteAllStoredContentForItemAsync(Guid itemGuid)
 		{
 			// Deleting the root folder removes every location and version stored for the item.
-			await DeleteFolderAsync(itemGuid, Model.Items.StorageLocation.RootFolder).ConfigureAwait(false);
+			await DeleteFolderAsync(itemGuid, Connecter.Model.Items.StorageLocation.RootFolder).ConfigureAwait(false);
 		}
 
-		public async Task DeleteFolderAsync(Guid itemGuid, Model.Items.StorageLocation storageLocation)
+		public async Task DeleteFolderAsync(Guid itemGuid, Connecter.Model.Items.StorageLocation storageLocation)
 		{
 			// This overload omits the hash and yields the folder for the location, not a single
 			// content file.
@@ -89,7 +89,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
 			await mApi.DeleteFolderAsync(WebDirectoryPath.Create(folderPath)).ConfigureAwait(false);
 		}
 
-		private WebFilePath GetStoragePath(Guid itemGuid, SHA256Hash hash, Model.Items.StorageLocation storageLocation)
+		private WebFilePath GetStoragePath(Guid itemGuid, SHA256Hash hash, Connecter.Model.Items.StorageLocation storageLocation)
 		{
 			var storagePath = mStoragePathProvider.GetStoragePath(itemGuid, hash, storageLocation);
 			return new WebFilePath(storagePath);
