@@ -1,6 +1,9 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using Connecter;
+using Connecter.DataAccess;
 using Connecter.IO;
 using Connecter.Teamwork;
 using Connecter.Teamwork.Serverless;
@@ -74,6 +77,55 @@ namespace Connecter.Tests.Teamwork
 
             Assert.Equal(localWorkspaces.GetChildDirectoryPath("11"), next);
             Assert.False(Directory.Exists(leftover));
+        }
+
+        private static string[] Columns(FilePath database, string table)
+        {
+            using (var connection = new SQLiteConnection(string.Format("Data Source={0};Version=3", database.FullPath)))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = string.Format("PRAGMA table_info([{0}])", table);
+                using (var reader = command.ExecuteReader())
+                    return Enumerable.Range(0, int.MaxValue).TakeWhile(_ => reader.Read()).Select(_ => reader.GetString(1)).ToArray();
+            }
+        }
+
+        [Fact]
+        public void ANewSharedFolderGetsTheWorkspaceDatabasesAndAnOlderEventsDatabaseIsUpdated()
+        {
+            var fileSystem = new FileSystem();
+            var settings = new Mock<IWorkspaceSettingsProvider>();
+            var shared = DirectoryPath.Create(Path.Combine(mRoot, "Shared"));
+            Directory.CreateDirectory(shared.FullPath);
+            var workspace = new ServerlessTeamworkWorkspace(settings.Object, new Mock<ISettingsProvider>().Object,
+                shared, DirectoryPath.Create(Path.Combine(mRoot, "Local", "1")), Guid.NewGuid().ToString());
+            var initializer = new TeamworkWorkspaceResourceInitializer(fileSystem);
+
+            Assert.False(initializer.CheckFolderForExistingSharedResources(shared));
+            initializer.InitializeResources(workspace);
+
+            Assert.True(initializer.CheckFolderForExistingSharedResources(shared));
+            Assert.True(Directory.Exists(workspace.FullSizePreviewsDirectoryPath.FullPath));
+            Assert.Contains("Item_ID", Columns(workspace.MainDatabasePath, "Previews"));
+            Assert.Contains("CategoryGUID", Columns(workspace.LocalDatabasePath, "TagAttributes"));
+            Assert.Equal(new[] { 3, 5, 3, 2, 3 }, new[] { workspace.WorkspaceEventsDatabasePath, workspace.LocalDatabasePath, workspace.CacheDatabasePath,
+                workspace.CacheThumbnailsDatabasePath, workspace.CacheRevitThumbnailsDatabasePath }.Select(p => SQLiteUtil.GetDBUserVersion(p.FullPath)));
+
+            // A workspace made by an older version: its events database has neither timestamps nor transactions.
+            var older = DirectoryPath.Create(Path.Combine(mRoot, "Older"));
+            Directory.CreateDirectory(older.FullPath);
+            var olderWorkspace = new ServerlessTeamworkWorkspace(settings.Object, new Mock<ISettingsProvider>().Object,
+                older, DirectoryPath.Create(Path.Combine(mRoot, "Local", "2")), Guid.NewGuid().ToString());
+            SQLiteUtil.ExecuteNonQuery(olderWorkspace.WorkspaceEventsDatabasePath.FullPath,
+                "CREATE TABLE [WorkspaceEvents] ([ID] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, [ApplicationGuid] TEXT NOT NULL, [Event] BLOB NOT NULL); " +
+                "INSERT INTO WorkspaceEvents (ApplicationGuid, Event) VALUES ('app', x'01'); PRAGMA user_version = 1;");
+
+            initializer.InitializeResources(olderWorkspace);
+
+            Assert.Equal(3, SQLiteUtil.GetDBUserVersion(olderWorkspace.WorkspaceEventsDatabasePath.FullPath));
+            Assert.Equal(new[] { "ID", "ApplicationGuid", "Timestamp", "Event", "TransactionGuid" }, Columns(olderWorkspace.WorkspaceEventsDatabasePath, "WorkspaceEvents"));
+            Assert.Equal(1L, SQLiteUtil.ExecuteScalar(olderWorkspace.WorkspaceEventsDatabasePath.FullPath, "SELECT COUNT(*) FROM WorkspaceEvents", 0L));
         }
     }
 }
