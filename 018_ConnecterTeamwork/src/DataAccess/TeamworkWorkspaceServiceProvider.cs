@@ -66,11 +66,11 @@ namespace Connecter.Teamwork.DataAccess
         // A value of 1 returns to the single-writer pair, the same kind the constructor creates.
         if (this.mMaxConcurrentCommandsCount == 1)
         {
-          this.mTaskSchedulers = new MultipleReadersSingleWriterTaskSchedulerPair(Environment.ProcessorCount);
+          this.mTaskSchedulers = new MultipleReadersSingleWriterTaskSchedulerPair(Environment.ProcessorCount, useDefaultThreadPool: false);
         }
         else
         {
-          this.mTaskSchedulers = new MultipleReadersAndWritersTaskSchedulerPair(Environment.ProcessorCount, this.mMaxConcurrentCommandsCount);
+          this.mTaskSchedulers = new MultipleReadersAndWritersTaskSchedulerPair(Environment.ProcessorCount, this.mMaxConcurrentCommandsCount, useDefaultThreadPool: false);
         }
       }
     }
@@ -78,7 +78,7 @@ namespace Connecter.Teamwork.DataAccess
     [ImportingConstructor]
     public TeamworkWorkspaceServiceProvider(IDispatcherService dispatcherService, ITeamworkModuleState teamworkModuleState)
       : this(new TeamworkWorkspaceAccessData(teamworkModuleState.ActiveUser, teamworkModuleState.ActiveWorkspace,
-        teamworkModuleState.ApplicationGUID, canWriteAttributes: true/* local user is always writer */),
+        teamworkModuleState.ApplicationGUID, saveEvents: true/* local user is always writer */),
         teamworkModuleState.RepositoryAttributesRoute,
         useMultipleWriters: teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
     {
@@ -116,7 +116,7 @@ namespace Connecter.Teamwork.DataAccess
       // Starts with exclusive writes. Only the MaxConcurrentCommandsCount setter switches to
       // multiple writers.
       this.mMaxConcurrentCommandsCount = 1;
-      this.mTaskSchedulers = new MultipleReadersSingleWriterTaskSchedulerPair(cpuCores);
+      this.mTaskSchedulers = new MultipleReadersSingleWriterTaskSchedulerPair(cpuCores, useDefaultThreadPool: false);
     }
 
     public TResult StartWorkspaceQuery<TResult>(Func<IWorkspaceQueryContext, TResult> action)
@@ -563,19 +563,19 @@ namespace Connecter.Teamwork.DataAccess
       {
         //  unique constraint
         case "23505":
-          return WorkspaceOperationError.UniqueConstraint;
+          return WorkspaceOperationError.UniqueViolation;
         // FK constraint
         case "23503":
-          return WorkspaceOperationError.ForeignKeyConstraint;
+          return WorkspaceOperationError.ForeignKeyViolation;
         //  NULL value constraint
         case "23502":
-          return WorkspaceOperationError.NotNullConstraint;
+          return WorkspaceOperationError.NotNullViolation;
         //  Insufficient privileges
         case "42501":
-          return WorkspaceOperationError.PermissionDenied;
+          return WorkspaceOperationError.InsufficientPrivilege;
         default:
           // Any SQLSTATE not listed here, including null, maps to Unknown.
-          return WorkspaceOperationError.Unknown;
+          return WorkspaceOperationError.Other;
       }
     }
 
