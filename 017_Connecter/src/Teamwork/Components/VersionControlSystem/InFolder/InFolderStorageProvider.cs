@@ -52,7 +52,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.InFolder
 
             if (fileExists)
             {
-                var fileInfo = await mFileSystem.GetFileInfoAsync(storagePath).ConfigureAwait(false);
+                var fileInfo = mFileSystem.GetFileInfo(storagePath.FullPath);
                 return GetContentSizeResult.Successful(fileInfo.Length);
             }
             else
@@ -99,7 +99,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.InFolder
                     var newFilename = GetStoragePath(itemGuid, sourceContentData.ContentHash, destinationLocation);
 
                     mFileSystem.CreateDirectoryIfNotExists(newFilename.DirectoryPath);
-                    mFileSystem.CopyFile(sourceFilename, newFilename);
+                    mFileSystem.CopyFile(sourceFilename.FullPath, newFilename.FullPath);
                 }
             });
         }
