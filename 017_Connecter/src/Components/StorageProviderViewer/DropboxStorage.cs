@@ -74,7 +74,7 @@ namespace Connecter.Components.StorageProviderViewer
 
         public async Task UploadFileAsync(WebFilePath filePath, System.IO.Stream stream)
         {
-			await mStorageApi.UploadFileAsync(filePath.FullPathStartingWithSlashPrefix, stream).ConfigureAwait(false);
+			await mStorageApi.UploadFileAsync(filePath.FullPathStartingWithSlashPrefix, stream, System.Threading.CancellationToken.None).ConfigureAwait(false);
         }
 
         private async Task<IEnumerable<StorageItem>> GetStorageItemsInFolderAndSubfoldersAsync(

@@ -14,7 +14,7 @@ namespace Connecter.Components.StorageProviderViewer {
     /// Adapts the Drive API wrapper to the storage abstraction, mapping paths to Drive items and
     /// bin state to listing options.
     /// </summary>
-    internal class GoogleDriveStorage : Connecter.IO.IStorage {
+    internal class GoogleDriveStorage : IStorage {
         #region fields
         private readonly Connecter.Teamwork.Components.VersionControlSystem.Google.Drive.GoogleDriveApi mStorageApi;
         #endregion

@@ -209,7 +209,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 var wc = result.Credentials;
                 // Only Azure credentials replace the bearer token; other types reach callers only
                 // through the update callback.
-                if (wc.Type == DataStorageCredentialsType.Azure)
+                if (wc.Type == DataStorageCredentialsType.AccessToken)
                 {
                     AccessTokenData = new AccessTokenData(wc.AccessToken, null);
                 }

@@ -1,6 +1,7 @@
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using System;
+using Connecter.Model.Items;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {

@@ -7,6 +7,7 @@ using Connecter.Cryptography;
 using sybelio.Diagnostics;
 using sybelio.IO;
 using Connecter.Model.BusinessObjects;
+using Connecter.Model.Items;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Connecter.Authentication;
 using sybelio.api.Rest.Web;
+using Connecter.Model.Items;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
 {

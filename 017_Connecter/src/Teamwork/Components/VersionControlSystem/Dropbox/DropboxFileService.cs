@@ -10,6 +10,7 @@ using Connecter.IO;
 using Dropbox.Api;
 using Dropbox.Api.Files;
 using Dropbox.Api.Sharing;
+using Connecter.Model.Items;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
 {

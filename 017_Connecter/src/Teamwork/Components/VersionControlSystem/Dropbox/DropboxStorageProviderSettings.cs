@@ -21,30 +21,30 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
 				// workspace member decrypts with the same pair.
 				if (mRijndaelKey == null)
 				{
-					var base64Key = mSettingsProvider.TryGetStringValue( DropboxSettingKeys.RijndaelKey );
+					var base64Key = mSettingsProvider.TryGetStringValue( DropboxStorageProviderSettingKeys.Key );
 					RijndaelEncryptionKey newGeneratedKey = null;
 
 					if (base64Key.IsNullOrEmpty())
 					{
 						// A new key always comes with an IV as well, and that IV is used below
 						// only when none is stored yet.
-						newGeneratedKey = Rijndael.GenerateEncryptionKey();
+						newGeneratedKey = Encryptors.Rijndael.GenerateEncryptionKey();
 						base64Key = newGeneratedKey.Key.ToBase64String();
-						mSettingsProvider.SetStringValue( DropboxSettingKeys.RijndaelKey, base64Key );
+						mSettingsProvider.SetStringValue( DropboxStorageProviderSettingKeys.Key, base64Key );
 					}
 
 
-					var iv = mSettingsProvider.TryGetStringValue( DropboxSettingKeys.RijndaelIV );
+					var iv = mSettingsProvider.TryGetStringValue( DropboxStorageProviderSettingKeys.IV );
 
 					if (iv.IsNullOrEmpty())
 					{
 						// When only the IV is missing, a throwaway key is generated just for its
 						// IV, and the stored key is still loaded further down.
 						if (newGeneratedKey == null)
-							newGeneratedKey = Rijndael.GenerateEncryptionKey();
+							newGeneratedKey = Encryptors.Rijndael.GenerateEncryptionKey();
 
 						iv = newGeneratedKey.IV.ToBase64String();
-						mSettingsProvider.SetStringValue( DropboxSettingKeys.RijndaelIV, iv );
+						mSettingsProvider.SetStringValue( DropboxStorageProviderSettingKeys.IV, iv );
 					}
 
 					// Either both values were just generated or at least one was loaded, so the
@@ -66,7 +66,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
 				// An empty cache causes a reread on each access, so a missing token keeps hitting
 				// the settings store.
 				if ( mOAuth2AccessToken.IsNullOrEmpty() )
-					mOAuth2AccessToken = mSettingsProvider.TryGetDecryptedRijndael_UTF16Encoded(DropboxSettingKeys.OAuth2AccessToken, RijndaelKey);
+					mOAuth2AccessToken = mSettingsProvider.TryGetDecryptedRijndael_UTF16Encoded(DropboxStorageProviderSettingKeys.Token, RijndaelKey);
 				
 				return mOAuth2AccessToken;
 			}
@@ -78,11 +78,11 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
 				// Null or empty clears the stored token, so it can't be decrypted later.
 				if ( value.IsNullOrEmpty() )
 				{
-					mSettingsProvider.DeleteSetting( DropboxSettingKeys.OAuth2AccessToken );
+					mSettingsProvider.DeleteSetting( DropboxStorageProviderSettingKeys.Token );
 					return;
 				}
 
-				mSettingsProvider.StoreEncryptedRijndael_UTF16Encoded( DropboxSettingKeys.OAuth2AccessToken, mOAuth2AccessToken, RijndaelKey );
+				mSettingsProvider.StoreEncryptedRijndael_UTF16Encoded( DropboxStorageProviderSettingKeys.Token, mOAuth2AccessToken, RijndaelKey );
 			}
 		}
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Connecter.Cryptography;
 using Connecter.Teamwork.Components.VersionControlSystem.OneDrive;
+using Connecter.Model.Items;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
 {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Connecter.Cryptography;
+using Connecter.Model.Items;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorage
 {
