@@ -2,6 +2,7 @@ using System;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration;
+using Connecter.DataAccess;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.DataAccess;
