@@ -14,8 +14,9 @@ using Xunit;
 namespace Connecter.Tests.Personal
 {
     // The manager's create and activate steps are not run here: creating hands the work to the
-    // separate ConnecterWorkspace.exe over a named pipe, and both extracting and activating read
-    // the bundled default database (no resx in the parts) through the SQLite native provider.
+    // separate ConnecterWorkspace.exe over a named pipe, and activating opens the workspace
+    // through Entity Framework, whose SQLite provider is not served at a usable version. The
+    // bundled databases themselves are checked in PersonalWorkspaceResourcesTests.
     public class PersonalWorkspaceManagerTests : IDisposable
     {
         private readonly string mRoot = Path.Combine(Path.GetTempPath(), "personal-manager-tests-" + Guid.NewGuid().ToString("N"));
