@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Connecter.Extensibility;
 using Connecter.Messaging;
-using Connecter.Model.Teamwork;
 using Connecter.Personal;
 using Connecter.Services;
 using sybelio.Diagnostics;
