@@ -1,18 +1,9 @@
 using System.ComponentModel.Composition;
 using Connecter.Model;
-using Connecter.Model.Actions;
-using Connecter.Model.Exceptions;
-using Connecter.DataAccess.Exceptions;
 using Connecter.Model.Items;
-using Connecter.DataAccess.Extensions;
-using Connecter.Model.Logging;
 using Connecter.DataAccess;
-using Connecter.Model.Resources;
-using Connecter.Model.Transactions;
-using Connecter.Properties;
 using sybelio;
 using sybelio.IO;
-using sybelio.Logging;
 
 namespace Connecter.Personal.Items
 {

@@ -1,11 +1,9 @@
 using System.ComponentModel.Composition;
 using sybelio;
 using sybelio.IO;
-using Connecter.Framework;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.Repositories;
-using ApplicationInfo = sybelio.ApplicationInfo;
 
 namespace Connecter.Personal.Repositories
 {
