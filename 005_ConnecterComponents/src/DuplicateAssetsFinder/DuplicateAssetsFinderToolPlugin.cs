@@ -35,7 +35,7 @@ namespace Connecter.Components.DuplicateAssetsFinder
 		}
 
 		[ImportingConstructor]
-		public DuplicateAssetsFinderToolPlugin(IDuplicateAssetsFinder finder, ISettingsDialog settingsDialog, ILoadingDialogPresenterService loadingDialogPresenterService) : base("Duplicate Assets Finder")
+		public DuplicateAssetsFinderToolPlugin(IDuplicateAssetsFinder finder, ISettingsDialog settingsDialog, ILoadingDialogPresenterService loadingDialogPresenterService) : base("Duplicate Assets Finder", PluginAvailability.Enabled)
 		{
 			mFinder = finder;
 			mSettingsDialog = settingsDialog;

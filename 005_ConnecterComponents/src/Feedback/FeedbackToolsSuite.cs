@@ -27,7 +27,7 @@ namespace Connecter.Components.Feedback
         public FeedbackToolsSuite(ISettingsManager settingsManager)
         {
             // Evaluated once at construction. Later workspace changes do not update it.
-            IsAvailable = settingsManager.ActiveWorkspace != null && settingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.Studio;
+            IsAvailable = settingsManager.ActiveWorkspace != null && settingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork;
         }
 
         public async Task OpenFeedbackAsync(FeedbackTarget target)

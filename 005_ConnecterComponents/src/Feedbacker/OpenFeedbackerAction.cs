@@ -93,7 +93,7 @@ namespace Connecter.Components.Feedbacker
 			{
 				switch (mTeamworkModuleState.ActiveWorkspace.WorkspaceType)
 				{
-					case WorkspaceType.ServerlessTeamwork:
+					case WorkspaceType.Teamwork:
 						userInfo = GetUserInfo((IServerlessTeamworkWorkspaceUser)mTeamworkModuleState.ActiveUser);
 						break;
 					case WorkspaceType.HostedTeamwork:

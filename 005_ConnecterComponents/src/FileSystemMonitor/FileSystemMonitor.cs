@@ -43,14 +43,14 @@ namespace Connecter.Components.FileSystemMonitor
 		{
 			mConfiguration.Initialize();
 
-			// Only the initial load is handled on the publisher's thread. The other three handlers
-			// use the default registration.
-			MessageBus.RegisterEventHandler<RootRepositoriesLoaded>(OnRootRepositoriesLoadedDomainEventHandler, EventRegistrationOptions.PublisherThread);
+			// The bus runs every handler on the publisher's thread; the initial load asks for no
+			// more than that.
+			MessageBus.RegisterEventHandler<RootRepositoriesLoaded>(OnRootRepositoriesLoadedDomainEventHandler, EventRegistrationOptions.None);
 			MessageBus.RegisterEventHandler<RootRepositoryAdded>(OnRootRepositoryAddedDomainEventHandler);
 			MessageBus.RegisterEventHandler<RepositoriesRemoved>(OnRepositoriesRemovedDomainEventHandler);
 			MessageBus.RegisterEventHandler<RepositoryFullPathChanged>(OnRepositoryFullPathChangedDomainEventHandler);
 
-			return AppComponentInitResult.Successful;
+			return AppComponentInitResult.Keep;
 		}
 
 		public override void ReleaseResources()
@@ -99,13 +99,10 @@ namespace Connecter.Components.FileSystemMonitor
 
 					IFileSystemEventListener listener = mFileSystemEventListenerFactory.CreateListener(repo.DirectoryPath.FullPath, true);
 
-					listener.Events = FileSystemEvents.FileCreated
-									| FileSystemEvents.FileDeleted
-									| FileSystemEvents.FileChanged
-									| FileSystemEvents.DirectoryCreated
-									| FileSystemEvents.DirectoryDeleted
-									| FileSystemEvents.DirectoryChanged;
-					listener.Changes = FileSystemItemChangeType.Name | FileSystemItemChangeType.FullPath;
+					listener.Events = FileSystemEvents.Created
+									| FileSystemEvents.Deleted
+									| FileSystemEvents.Changed;
+					listener.Changes = FileSystemItemChangeType.Name | FileSystemItemChangeType.ParentFolderName;
 
 					// Handlers are attached before Start so no event raised right after starting
 					// is missed.
@@ -155,7 +152,7 @@ namespace Connecter.Components.FileSystemMonitor
 
 			mTaskFactory.StartNewWithErrorLogging(() =>
 			{
-				if (itemType == FileSystemItemType.Directory)
+				if (itemType == FileSystemItemType.Folder)
 				{
 					PublishEvent(new DirectoryCreatedInFS(e.ItemFullPath));
 				}
@@ -194,9 +191,9 @@ namespace Connecter.Components.FileSystemMonitor
 		{
 			// Each change is queued separately, so events keep the order in which the listener
 			// raised them.
-			if (e.ItemType == FileSystemItemType.Directory)
+			if (e.ItemType == FileSystemItemType.Folder)
 			{
-				if (e.ItemChangeType == FileSystemItemChangeType.CreationTime)
+				if (e.ItemChangeType == FileSystemItemChangeType.LastWriteTime)
 				{
 					mTaskFactory.StartNewWithErrorLogging(() =>
 					{
@@ -212,7 +209,7 @@ namespace Connecter.Components.FileSystemMonitor
 						PublishEvent(item);
 					}, "error while handling folder name changed");
 				}
-				else if (e.ItemChangeType == FileSystemItemChangeType.FullPath)
+				else if (e.ItemChangeType == FileSystemItemChangeType.ParentFolderName)
 				{
 					mTaskFactory.StartNewWithErrorLogging(() =>
 					{
@@ -231,7 +228,7 @@ namespace Connecter.Components.FileSystemMonitor
 						PublishEvent(item);
 					}, "Error while handling LastWriteTimeChanged");
 				}
-				else if (e.ItemChangeType == FileSystemItemChangeType.CreationTime)
+				else if (e.ItemChangeType == FileSystemItemChangeType.LastWriteTime)
 				{
 					mTaskFactory.StartNewWithErrorLogging(() =>
 					{

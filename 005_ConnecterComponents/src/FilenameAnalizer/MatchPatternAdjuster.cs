@@ -60,7 +60,7 @@ namespace Connecter.Components.FilenameAnalizer
         {
             // Existence only ever relaxes from Mandatory to Optional. Nothing here makes an
             // Optional entry Mandatory again.
-            if (previewPatternEntry.ExistenceMode == ExistenceMode.Mandatory) {
+            if (previewPatternEntry.ExistenceMode == ExistenceMode.Required) {
                 AdjustExistenceModeToOptionalIfNoMatchingTokenIsFound(previewPatternEntry, filenameTokenSequence);
             }
         }
@@ -69,8 +69,8 @@ namespace Connecter.Components.FilenameAnalizer
         {
             // Only CollectionSequential entries are relaxed, and only other CollectionSequential
             // tokens count as a match for them.
-            if (previewPatternEntry.ClassifierType.Type == ClassifierTypeID.CollectionSequential) {
-                var matching = filenameTokenSequence.Where(t => t.ClassifierType.Type == ClassifierTypeID.CollectionSequential).Any(t => previewPatternEntry.MatchesToken(t));
+            if (previewPatternEntry.ClassifierType.Type == ClassifierTypeID.SequentialNumber) {
+                var matching = filenameTokenSequence.Where(t => t.ClassifierType.Type == ClassifierTypeID.SequentialNumber).Any(t => previewPatternEntry.MatchesToken(t));
                 if (!matching) {
                     previewPatternEntry.ExistenceMode = ExistenceMode.Optional;
                 }

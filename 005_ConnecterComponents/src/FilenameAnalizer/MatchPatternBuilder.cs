@@ -14,7 +14,7 @@ namespace Connecter.Components.FilenameAnalizer
         {
             List<MatchPatternEntry> matchPatternEntries = new List<MatchPatternEntry>();
             foreach (var token in filenameTokens) {
-                var entry = new MatchPatternEntry(token, ExistenceMode.Mandatory, ComparisonMode.Loose);
+                var entry = new MatchPatternEntry(token, ExistenceMode.Required, ComparisonMode.Loose);
                 matchPatternEntries.Add(entry);
             }
             return new MatchPatternBuilderResult() {
@@ -94,9 +94,9 @@ namespace Connecter.Components.FilenameAnalizer
             // Entries take the filename token. Equal names make the entry Strict, and differing
             // names under the same type make it Loose.
             if (filenameToken.Name == otherFilenameToken.Name) {
-                entry = new MatchPatternEntry(filenameToken, ExistenceMode.Mandatory, ComparisonMode.Strict);
+                entry = new MatchPatternEntry(filenameToken, ExistenceMode.Required, ComparisonMode.Strict);
             } else {
-                entry = new MatchPatternEntry(filenameToken, ExistenceMode.Mandatory, ComparisonMode.Loose);
+                entry = new MatchPatternEntry(filenameToken, ExistenceMode.Required, ComparisonMode.Loose);
             }
             patternEntries.Add(entry);
             filenameTokens.RemoveFirst<Token>();
@@ -152,9 +152,9 @@ namespace Connecter.Components.FilenameAnalizer
             MatchPatternEntry entryi;
             var otherFilenameToken = otherFilenameTokens.First();
             if (otherFilenameToken.Name == filenameTokens[matchIndex].Name) {
-                entryi = new MatchPatternEntry(filenameTokens[matchIndex], ExistenceMode.Mandatory, ComparisonMode.Strict);
+                entryi = new MatchPatternEntry(filenameTokens[matchIndex], ExistenceMode.Required, ComparisonMode.Strict);
             } else {
-                entryi = new MatchPatternEntry(filenameTokens[matchIndex], ExistenceMode.Mandatory, ComparisonMode.Loose);
+                entryi = new MatchPatternEntry(filenameTokens[matchIndex], ExistenceMode.Required, ComparisonMode.Loose);
             }
             patternEntries.Add(entryi);
             tokensAlreadyProcessed.Add(filenameTokens[matchIndex]);
@@ -186,9 +186,9 @@ namespace Connecter.Components.FilenameAnalizer
             MatchPatternEntry entryi;
             var filenameToken = filenameTokens.First();
             if (filenameToken.Name == otherFilenameTokens[matchIndex].Name) {
-                entryi = new MatchPatternEntry(otherFilenameTokens[matchIndex], ExistenceMode.Mandatory, ComparisonMode.Strict);
+                entryi = new MatchPatternEntry(otherFilenameTokens[matchIndex], ExistenceMode.Required, ComparisonMode.Strict);
             } else {
-                entryi = new MatchPatternEntry(otherFilenameTokens[matchIndex], ExistenceMode.Mandatory, ComparisonMode.Loose);
+                entryi = new MatchPatternEntry(otherFilenameTokens[matchIndex], ExistenceMode.Required, ComparisonMode.Loose);
             }
             patternEntries.Add(entryi);
             tokensAlreadyProcessed.Add(otherFilenameTokens[matchIndex]);

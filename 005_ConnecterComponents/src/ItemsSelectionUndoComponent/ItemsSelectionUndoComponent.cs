@@ -40,7 +40,7 @@ namespace Connecter.Components.ItemsSelectionUndoComponent
 			mKeyboardService.RegisterHandler(
 				Key.Z, ModifierKeys.Control | ModifierKeys.Shift, OnUndoItemsSelectionKeyCombinationHandler);
 
-			return AppComponentInitResult.Ok;
+			return AppComponentInitResult.Keep;
 		}
 
 		private void ClearHistory()

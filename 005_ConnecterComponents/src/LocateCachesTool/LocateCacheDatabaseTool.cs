@@ -9,7 +9,7 @@ namespace Connecter.Components.LocateCachesTool
 
 		[ImportingConstructor]
 		public LocateCacheDatabaseTool(ISettingsManager settingsManager)
-			: base("(INT) Locate cache database")
+			: base("(INT) Locate cache database", PluginAvailability.Enabled)
 		{
 			mSettingsManager = settingsManager;
 		}

@@ -43,7 +43,7 @@ namespace Connecter.Components.Navigation
         {
             // Both the mode and the string must match, because a different search in the same mode
             // is a different state.
-            return mCurrentStateService.RepositoriesMode == SupplyMode.Searching && string.Equals(mSearchString, mCurrentStateService.RepositoriesSearchString);
+            return mCurrentStateService.RepositoriesMode == SupplyMode.Search && string.Equals(mSearchString, mCurrentStateService.RepositoriesSearchString);
         }
 
         #endregion

@@ -14,7 +14,7 @@ namespace Connecter.Components.Navigation
             get 
             {
                 // There is nothing to exit when repository search is not active.
-                return mCurrentStateService.RepositoriesMode != SupplyMode.Searching;
+                return mCurrentStateService.RepositoriesMode != SupplyMode.Search;
             }
         }
 
@@ -33,7 +33,7 @@ namespace Connecter.Components.Navigation
 
         public override bool IsStateServiceInThisActionState()
         {
-            return mCurrentStateService.RepositoriesMode != SupplyMode.Searching;
+            return mCurrentStateService.RepositoriesMode != SupplyMode.Search;
         }
 
         #endregion

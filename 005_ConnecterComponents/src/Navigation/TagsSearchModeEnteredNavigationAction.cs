@@ -45,7 +45,7 @@ namespace Connecter.Components.Navigation
 
         public override bool IsStateServiceInThisActionState()
         {
-            return mCurrentStateService.TagsMode == SupplyMode.Searching && string.Equals(mSearchString, mCurrentStateService.TagsSearchString);
+            return mCurrentStateService.TagsMode == SupplyMode.Search && string.Equals(mSearchString, mCurrentStateService.TagsSearchString);
         }
 
         #endregion

@@ -14,7 +14,7 @@ namespace Connecter.Components.Navigation
             get 
             {
                 // There is nothing to leave while tag search is not active.
-                return mCurrentStateService.TagsMode != SupplyMode.Searching;
+                return mCurrentStateService.TagsMode != SupplyMode.Search;
             }
         }
 
@@ -33,7 +33,7 @@ namespace Connecter.Components.Navigation
 
         public override bool IsStateServiceInThisActionState()
         {
-            return mCurrentStateService.TagsMode != SupplyMode.Searching;
+            return mCurrentStateService.TagsMode != SupplyMode.Search;
         }
 
         #endregion

@@ -44,7 +44,7 @@ namespace Connecter.Components.Navigation
 
         public override bool IsStateServiceInThisActionState()
         {
-            return mCurrentStateService.WebProductsMode == SupplyMode.Searching && string.Equals(mSearchString, mCurrentStateService.WebProductsSearchString);
+            return mCurrentStateService.WebProductsMode == SupplyMode.Search && string.Equals(mSearchString, mCurrentStateService.WebProductsSearchString);
         }
 
         #endregion

@@ -14,7 +14,7 @@ namespace Connecter.Components.Navigation
             get 
             {
                 // Leaving is a no-op while web product search is not active.
-                return mCurrentStateService.WebProductsMode != SupplyMode.Searching;
+                return mCurrentStateService.WebProductsMode != SupplyMode.Search;
             }
         }
 
@@ -33,7 +33,7 @@ namespace Connecter.Components.Navigation
 
         public override bool IsStateServiceInThisActionState()
         {
-            return mCurrentStateService.WebProductsMode != SupplyMode.Searching;
+            return mCurrentStateService.WebProductsMode != SupplyMode.Search;
         }
 
         #endregion

@@ -39,7 +39,7 @@ namespace Connecter.Components.PluginManagerComponent
             base.Initialize();
             // Ctrl+Alt+P opens the MANAGE PLUGINS menu built in OnKeyCombinationHandler.
             mKeyboardService.RegisterHandler(Key.P, ModifierKeys.Alt | ModifierKeys.Control, OnKeyCombinationHandler);
-            return AppComponentInitResult.Success;
+            return AppComponentInitResult.Keep;
         }
 
 
@@ -149,23 +149,23 @@ namespace Connecter.Components.PluginManagerComponent
               {
                   // Any result not named in this chain, including success, falls through to the
                   // restart prompt.
-                  if (result == PluginInstallCommandResult.Failed)
+                  if (result == PluginInstallCommandResult.Fail)
                   {
                       mMessageDialog.ShowError("Installation failed");
                   }
-                  else if (result == PluginInstallCommandResult.Corrupted)
+                  else if (result == PluginInstallCommandResult.PluginCorrupted)
                   {
                       mMessageDialog.ShowError("Installation failed. This Plugin is corrupted");
                   }
-                  else if (result == PluginInstallCommandResult.InvalidVersion)
+                  else if (result == PluginInstallCommandResult.PluginNotCompatible)
                   {
                       mMessageDialog.ShowError("Plugin is not compatible with this version of Connecter");
                   }
-                  else if (result == PluginInstallCommandResult.AlreadyInstalled)
+                  else if (result == PluginInstallCommandResult.PluginAlreadyInstalled)
                   {
                       mMessageDialog.ShowError("Plugin is already installed");
                   }
-                  else if (result == PluginInstallCommandResult.NotFound)
+                  else if (result == PluginInstallCommandResult.PluginNotFound)
                   {
                       mMessageDialog.ShowError("Plugin not found");
                   }
@@ -197,7 +197,7 @@ namespace Connecter.Components.PluginManagerComponent
                   {
                       // Only Failed is treated as an error. Every other result is reported as
                       // success and offers a restart.
-                      if (result == PluginUninstallCommandResult.Failed)
+                      if (result == PluginUninstallCommandResult.PluginNotInstalled)
                       {
                           mMessageDialog.ShowError("Uninstall failed. Plugin is not installed");
                       }

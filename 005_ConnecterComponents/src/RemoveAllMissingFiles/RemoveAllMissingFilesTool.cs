@@ -24,10 +24,10 @@ namespace Connecter.Components.RemoveAllMissingFiles
             IMessageDialog messageDialog,
             ILoadingDialogPresenterService loadingDialogPresenterService)
             : base(
-                name: "Remove missing files",
+                displayname: "Remove missing files",
                 availability: PluginAvailability.Enabled, 
                 group: ToolPluginGroups.Group4,
-                order: 10)
+                orderingpriority: 10)
         {
             mItemsManager = itemsManager;
             mMessageDialog = messageDialog;
@@ -37,9 +37,9 @@ namespace Connecter.Components.RemoveAllMissingFiles
         public override void Run()
         {
             var result = mMessageDialog.ShowQuestion("This will remove ALL missing files from ALL folders in Connecter", 
-                positiveAction: "Remove",
-                negativeAction: "Don't remove",
-                neutralAction: "Cancel");
+                yesButtonCaption: "Remove",
+                noButtonCaption: "Don't remove",
+                cancelButtonCaption: "Cancel");
             if (result == MessageDialogResult.No)
             {
                 return;

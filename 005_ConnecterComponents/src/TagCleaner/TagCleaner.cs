@@ -22,7 +22,7 @@ namespace Connecter.Components.TagCleaner
 
     [ImportingConstructor]
     public TagCleaner(ITagsManager tagsManger, IRootTagsContainer tagsContainer, IMessageDialog messageDialog, ILoadingDialogPresenterService loadingDialogPresenter)
-      : base("(DEV) Tag Cleaner")
+      : base("(DEV) Tag Cleaner", PluginAvailability.Enabled)
     {
       mTagsManager = tagsManger;
       mTagsContainer = tagsContainer;

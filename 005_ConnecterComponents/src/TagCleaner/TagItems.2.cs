@@ -25,7 +25,7 @@ namespace Connecter.Components.TagCleaner
             IMessageDialog messageDialog,
             ILoadingDialogPresenterService loadingDialogPresenter
             )
-            : base("(DEV) Category Items Cleaner", default(ToolPluginAvailability), double.MaxValue)
+            : base("(DEV) Category Items Cleaner", default(PluginAvailability), double.MaxValue)
         {
             mItemsManager = itemsManager;
             mTagsContainer = tagsContainer;

@@ -48,9 +48,9 @@ namespace Connecter.Components.WorkspaceValidation
             // The tool is offered only for Personal and Teamwork workspaces. Any other type fails
             // initialization, so Run is not reached for it.
             if (mSettingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.Personal || mSettingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork)
-                return PluginInitResult.Success;
+                return PluginInitResult.Keep;
             else
-                return PluginInitResult.Failed;
+                return PluginInitResult.Discard;
         }
 
         public override async void Run()
