@@ -19,6 +19,8 @@ namespace Connecter.Model
         StackView = 6,
         ReferencesView = 7,
         // Selected tags, items in all of them (SearchInSelectedTags is in any of them).
-        InSelectedTagsIntersection = 8
+        InSelectedTagsIntersection = 8,
+        // The items of the selected web product.
+        Product = 9
     }
 }

@@ -23,11 +23,13 @@ namespace Connecter.Model
     public delegate void StateServiceItemsModeChangedEventHandler(object sender, StateServiceItemsModeChangedEventArgs e);
 
     /// <summary>
-    /// Whether items are supplied normally or from a search.
+    /// Whether items are supplied normally or from a search; User: the web products of the
+    /// logged-in user.
     /// </summary>
     public enum SupplyMode
     {
         Normal,
-        Search
+        Search,
+        User
     }
 }
