@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Connecter.IO;
 using Connecter.UI;
+using ExpandAndSelectFolderMessage = Connecter.UI.ExpandAndSelectFolderMessage;
 using sybelio.Diagnostics;
 using sybelio.IO;
 

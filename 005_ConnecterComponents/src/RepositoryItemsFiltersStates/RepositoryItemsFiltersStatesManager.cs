@@ -43,7 +43,7 @@ namespace Connecter.Components.RepositoryItemsFiltersStates
         var repositoryHasFilters =
           await
             mRepositoriesManager.HasChildrenWithAttributeAsync(mParams.Repository,
-              RepositoryAttributeKeys.ItemsFiltersStates).ConfigureAwait(false);
+              RepositoryAttributeKeys.ItemsFiltersStates, false).ConfigureAwait(false);
 
         // Checked between the child query and the dialog, so a folder change during the query
         // never shows the question.
@@ -74,7 +74,7 @@ namespace Connecter.Components.RepositoryItemsFiltersStates
       var itemsFilterStates = new ItemsFilterStates(mParams.ApplyOnSubfolders, mParams.ItemsFiltersStates);
       var attributeValue = ItemsFilterStatesSerializer.Serialize(itemsFilterStates);
       var options = mParams.ApplyOnSubfolders ?
-        RepositoryAttributeUpdateOptions.ApplyOnChildren : RepositoryAttributeUpdateOptions.Default;
+        RepositoryAttributeUpdateOptions.RemoveAttributeFromSubtree : RepositoryAttributeUpdateOptions.None;
       await
         mRepositoriesManager.AddOrUpdateAttributeAsync(mParams.Repository, RepositoryAttributeKeys.ItemsFiltersStates,
           attributeValue, options).ConfigureAwait(false);
@@ -156,7 +156,7 @@ namespace Connecter.Components.RepositoryItemsFiltersStates
         pluginGroup.ActiveFiltersChanged += OnActiveFiltersChangedEventHandler;
       }
 
-      return AppComponentInitResult.Ok;
+      return AppComponentInitResult.Keep;
     }
 
     /// <summary>
@@ -248,7 +248,7 @@ namespace Connecter.Components.RepositoryItemsFiltersStates
           repository.SetItemsFiltersStates(filtersStates);
           var attributeValue = ItemsFilterStatesSerializer.Serialize(filtersStates);
           await mRepositoriesManager.AddOrUpdateAttributeAsync(repository, RepositoryAttributeKeys.ItemsFiltersStates,
-            attributeValue, RepositoryAttributeUpdateOptions.Default).ConfigureAwait(false);
+            attributeValue, RepositoryAttributeUpdateOptions.None).ConfigureAwait(false);
         });
     }
 

@@ -3,6 +3,7 @@ using Connecter.Extensibility;
 using Connecter.Services;
 using Connecter.Messaging;
 using Connecter.UI;
+using ExpandAndSelectFolderMessage = Connecter.UI.ExpandAndSelectFolderMessage;
 
 namespace Connecter.Components.SelectAssetsMessagesHandler
 {
