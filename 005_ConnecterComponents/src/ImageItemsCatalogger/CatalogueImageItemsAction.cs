@@ -231,7 +231,7 @@ namespace Connecter.Components.ImageItemsCatalogger
       if (tagPath.Count == 0)
         return null;
       string name;
-      ITag parent = mRootTagsContainer.FindTagByName(name = tagPath.First(), true);
+      ITag parent = Model.TagsExtensions.FindTagByName(mRootTagsContainer, name = tagPath.First(), true);
       if (parent != null)
       {
         if (tagPath.Count > 1)
@@ -261,7 +261,7 @@ namespace Connecter.Components.ImageItemsCatalogger
       // "Animals/Cat" becomes "Imported keywords/Animals/Cat", so index 1 below is the original
       // first segment.
       tagPath = tagPath.InsertRootTag(ParentTagName);
-      parent = mRootTagsContainer.FindTagByName(name = tagPath.First(), true);
+      parent = Model.TagsExtensions.FindTagByName(mRootTagsContainer, name = tagPath.First(), true);
       // A null parent here creates the imported-keywords tag at the root level.
       if (parent == null)
         parent = await AddTagAsync(name, parent).ConfigureAwait(false);

@@ -8,10 +8,10 @@ namespace Connecter.Components.ImageItemsCatalogger
     using System.Threading.Tasks;
     using System.Text.RegularExpressions;
 
-    using Connecter;
     using Connecter.IO;
     using Connecter.Model;
     using Connecter.Model.BusinessObjects;
+    using Connecter.Components.ItemsCatalogger;
     using sybelio.IO;
     using sybelio.Diagnostics;
 
@@ -82,11 +82,11 @@ namespace Connecter.Components.ImageItemsCatalogger
                 await this.EnsureParentTag().ConfigureAwait(false);
             }
 
-            if (this.mParams.Options.Mode == ItemsCatalogueMode.Structured)
+            if (this.mParams.Options.Mode == ItemsCatalogueMode.MatchByPattern)
             {
                 this.GetTagFilesPairsPatternMatching();
             }
-            else if (this.mParams.Options.Mode == ItemsCatalogueMode.Unstructured)
+            else if (this.mParams.Options.Mode == ItemsCatalogueMode.TagsFromSubfolders)
             {
                 this.GetTagFilesFromSubfolders();
             }
@@ -107,7 +107,7 @@ namespace Connecter.Components.ImageItemsCatalogger
         {
             // A parent tag that already exists is reused and not recorded, so undo never deletes a
             // tag this run did not create.
-            this.mParentTag = this.mTagsContainer.FindTagByName(this.mParams.ParentTagName, true);
+            this.mParentTag = Model.TagsExtensions.FindTagByName(this.mTagsContainer, this.mParams.ParentTagName, true);
             if (this.mParentTag == null)
             {
                 string tagName = this.mParams.ParentTagName;
@@ -118,8 +118,8 @@ namespace Connecter.Components.ImageItemsCatalogger
 
                 var tag = await this.mTagsManager.AddTagAsync(tagName, null).ConfigureAwait(false);
                 this.mParentTag = tag;
-                // Recorded with Restored set, so undo can remove the parent tag this run created.
-                this.mOperationsFile.AddOperation(OperationData.Create(this.mParentTag, Restored: true));
+                // Recorded as added by the tool, so undo can remove the parent tag this run created.
+                this.mOperationsFile.AddOperation(OperationData.Create(this.mParentTag, tagAddedFromTool: true));
             }
         }
 
@@ -406,7 +406,7 @@ namespace Connecter.Components.ImageItemsCatalogger
                         if (this.mParams.Options.CreateTagsFromFoldersWithoutItems)
                         {
                             tag = await this.mTagsManager.AddTagAsync(tagName, this.mParentTag).ConfigureAwait(false);
-                            this.mOperationsFile.AddOperation(OperationData.Create(tag, Restored: true));
+                            this.mOperationsFile.AddOperation(OperationData.Create(tag, tagAddedFromTool: true));
 
                             this.mInfo.AddedCategoriesCount += 1;
                             this.mProgress.Report(this.mInfo);

@@ -7,7 +7,8 @@ using Connecter.IO;
 
 using sybelio.IO;
 
-using IProgress = System.IProgress<Connecter.Components.IItemsCataloggerProgressInfo>;
+using Connecter.Components.ItemsCatalogger;
+using IProgress = System.IProgress<Connecter.Components.ImageItemsCatalogger.IItemsCataloggerProgressInfo>;
 
 namespace Connecter.Components.ImageItemsCatalogger
 {
