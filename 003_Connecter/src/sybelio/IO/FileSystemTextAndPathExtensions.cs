@@ -109,9 +109,9 @@ namespace sybelio.IO
 
         /// <summary>
         /// Reports the files passing the filter in the folder (and, with AllDirectories, in its
-        /// subfolders). Folders that cannot be listed are skipped.
+        /// subfolders) until the callback answers Stop. Folders that cannot be listed are skipped.
         /// </summary>
-        public static void SafelyEnumerateFilePaths(this IFileSystem fileSystem, DirectoryPath directoryPath, FilesFilter filesFilter, SearchOption searchOption, Action<FilePath> onFileEnumerated)
+        public static void SafelyEnumerateFilePaths(this IFileSystem fileSystem, DirectoryPath directoryPath, FilesFilter filesFilter, SearchOption searchOption, Func<FilePath, EnumerationAction> onFileEnumerated)
         {
             var directories = new List<string> { directoryPath.FullPath };
             if (searchOption == SearchOption.AllDirectories)
@@ -133,7 +133,10 @@ namespace sybelio.IO
 
                 foreach (string file in files)
                 {
-                    onFileEnumerated(FilePath.Create(file));
+                    if (onFileEnumerated(FilePath.Create(file)) == EnumerationAction.Stop)
+                    {
+                        return;
+                    }
                 }
             }
         }
