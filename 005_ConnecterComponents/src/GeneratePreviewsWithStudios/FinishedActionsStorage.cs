@@ -60,7 +60,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                 {                    
                     // Creates the file from the bundled resource only when missing, so existing
                     // history survives.
-                    mFileSystem.CreateFileIfNotExists(mDbFilePath, Resources.ActionsStorage);
+                    mFileSystem.CreateFileIfNotExists(mDbFilePath.ToFilePath(), Resources.ActionsStorage);
                 }
                 catch (Exception e)
                 {
@@ -201,7 +201,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         /// </summary>
         private string GetWorkspaceID()
         {
-            if (mSettingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamworkProject)
+            if (mSettingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 var teamworkWorkspaceGuid = ((IHostedTeamworkWorkspace)mSettingsManager.ActiveWorkspace).Guid.ToString();
                 return teamworkWorkspaceGuid;

@@ -323,12 +323,9 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                         return $"Finished with warnings";
                     else
                         return $"Finished";
-                case GenerateItemPreviewsWithStudioStatus.Cancelled:
-                case GenerateItemPreviewsWithStudioStatus.StudioFileMissingOrNotAccessible:
-                case GenerateItemPreviewsWithStudioStatus.StudioFileNotAvailable:
                 case GenerateItemPreviewsWithStudioStatus.Failed:
                     return result.Error.Message;
-                case GenerateItemPreviewsWithStudioStatus.FileContentNotAvailable:
+                case GenerateItemPreviewsWithStudioStatus.FileContentNotAvailableOnDisk:
                     return $"The content of the asset is not available on disk";
                 default:
                     return string.Empty;
@@ -349,10 +346,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                     if (result.Error.Message == "Cancelled")
                         return ActionExecutionStatus.Cancelled;
                     return ActionExecutionStatus.Failed;
-                case GenerateItemPreviewsWithStudioStatus.Cancelled:
-                case GenerateItemPreviewsWithStudioStatus.FileContentNotAvailable:
-                case GenerateItemPreviewsWithStudioStatus.StudioFileMissingOrNotAccessible:
-                case GenerateItemPreviewsWithStudioStatus.StudioFileNotAvailable:
+                case GenerateItemPreviewsWithStudioStatus.FileContentNotAvailableOnDisk:
                     // All of these end as Failed, as does any status not listed.
                     return ActionExecutionStatus.Failed;
                 default:

@@ -171,11 +171,11 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
             var action = (GeneratePreviewWithStudioAction) sender;
             switch (action.Status)
             {
-                case ActionExecutionStatus.Started:
+                case ActionExecutionStatus.Running:
                     RaiseActionStarted(action);
                     break;
 
-                case ActionExecutionStatus.Canceled:
+                case ActionExecutionStatus.Cancelled:
                     // Unsubscribed first so later status changes of this action are not handled
                     // again.
                     action.StatusChanged -= OnActionStatusChangedEventHandler;
@@ -191,8 +191,8 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                     RemoveActionFromRunningActionsAsync(action);
                     break;
 
-                case ActionExecutionStatus.Completed:
-                case ActionExecutionStatus.CompletedWithErrors:
+                case ActionExecutionStatus.Successful:
+                case ActionExecutionStatus.Failed:
                     action.StatusChanged -= OnActionStatusChangedEventHandler;
 
                     RaiseActionFinished(action);

@@ -124,8 +124,8 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
             
             // Saved actions are resumed only after workspace data has loaded, because resuming
             // looks items up through the items manager.
-            MessageBus.RegisterEventHandler<LoadWorkspaceDataFinished>(OnLoadWorkspaceDataFinishedEventHandler, EventRegistrationOptions.Instance);
-            return AppComponentInitResult.OK;
+            MessageBus.RegisterEventHandler<LoadWorkspaceDataFinished>(OnLoadWorkspaceDataFinishedEventHandler, EventRegistrationOptions.None);
+            return AppComponentInitResult.Keep;
         }
 
         public override void BeforeShutDown()
@@ -567,7 +567,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                 new PackageStudioActionParams(
                     studioFilePath,
                     destDirectoryPath,
-                    askForDirectoryPathIfNull: false,
+                    skipExternalFiles: false,
                     details: details));
 
             return await action.ExecuteAsync().ConfigureAwait(continueOnCapturedContext: false);
@@ -785,11 +785,11 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 
             if (mStudiosInFileSystemService.StudiosLibraryRootDirectoryPath.IsNullOrEmpty())
             {
-                status = StudiosActionStatus.ChooseFolderError;
+                status = StudiosActionStatus.StudiosDirectoryNotSet;
             }
             else if (!mFileSystem.DirectoryExists(mStudiosInFileSystemService.StudiosLibraryRootDirectoryPath))
             {
-                status = StudiosActionStatus.StudiosFolderNoLongerExistsError;
+                status = StudiosActionStatus.StudiosDirectoryMissingFromFS;
             }
 
             return status;

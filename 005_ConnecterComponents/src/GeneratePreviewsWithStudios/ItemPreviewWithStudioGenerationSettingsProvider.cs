@@ -105,11 +105,11 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                 // null, so StudiosDirectoryPath must not be used then.
                 switch (teamworkModuleState.ActiveWorkspace.WorkspaceType)
                 {
-                    case WorkspaceType.Serverless:
-                        mSharedSettingsProvider = serverlessTeamworkSharedSettingsProviderFactory.CreateSettingsProvider(teamworkModuleState.ActiveWorkspace, SectionID);
+                    case WorkspaceType.Teamwork:
+                        mSharedSettingsProvider = serverlessTeamworkSharedSettingsProviderFactory.CreateSettingsProvider((IServerlessTeamworkWorkspace)teamworkModuleState.ActiveWorkspace, SectionID);
                         break;
-                    case WorkspaceType.Hosted:
-                        mSharedSettingsProvider = hostedTeamworkSharedSettingsProviderFactory.CreateSettingsProvider(teamworkModuleState.ActiveWorkspace, SectionID);
+                    case WorkspaceType.HostedTeamwork:
+                        mSharedSettingsProvider = hostedTeamworkSharedSettingsProviderFactory.CreateSettingsProvider((IHostedTeamworkWorkspace)teamworkModuleState.ActiveWorkspace, SectionID);
                         break;
                 }
             }

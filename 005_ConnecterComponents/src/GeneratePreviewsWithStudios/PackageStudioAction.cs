@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using sybelio.IO;
 using Connecter;
+using Connecter.Model;
 using FileStorage = sybelio.IO;
 
 namespace Connecter.Components.GeneratePreviewsWithStudios
@@ -260,7 +261,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
             SaveThumbnailToDirectory(packageDirectoryPath, thumbnailBitmap);
 
             this.mFileSystem.CopyFile(Details.PreviewFilePath, packageDirectoryPath,
-                overwriteIfExists: true);
+                true);
         }
 
         private void CreateManifestForWeb(PreviewStudioManifest studioManifest)
@@ -286,7 +287,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         {
             var thumbnailFileName = GetThumbnailFileName();
             thumbnailBitmap.Save(this.mFileSystem, destPreviewsDirectory.GetFilePath(thumbnailFileName),
-                 BitmapSourceSaveFormat.JPG, BitmapSourceSaveQuality.High);
+                 BitmapSourceSaveFormat.Jpeg, BitmapSourceSaveQuality.High);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 
 				var dialogResult = await mSettingsDialog.ShowDialogAsync(addStudioSettingsOptions).ConfigureAwait(false);
 				// Only an explicit cancel stops here; every other choice goes on to add.
-				if (dialogResult.UserChoice == DialogUserChoice.Cancelled)
+				if (dialogResult.UserChoice == DialogUserChoice.Cancel)
 				{
 					return;
 				}
@@ -84,7 +84,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 				};
 
 				var dialogResult = await mSettingsDialog.ShowDialogAsync(editStudioSettingsOptions).ConfigureAwait(false);
-				if (dialogResult.UserChoice == DialogUserChoice.Cancelled)
+				if (dialogResult.UserChoice == DialogUserChoice.Cancel)
 				{
 					return;
 				}
@@ -92,7 +92,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 				mPopupNotificationsQueue.PushNotification("Updating studio");
 				var result = await mItemPreviewWithStudioGenerationManager.UpdateStudioAsync(studio, editStudioDetails).ConfigureAwait(false);
 				PushNotificationsForEditStudio(result);
-				if (result == StudiosActionStatus.Success)
+				if (result == StudiosActionStatus.Successful)
 				{
 					// Opens the folder of the existing studio's path, not a path from the edited
 					// details.
@@ -132,11 +132,11 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 					// Statuses not listed add no result and count as neither success nor failure.
 					switch (studioRemoveResult)
 					{
-						case StudiosActionStatus.Success:
+						case StudiosActionStatus.Successful:
 							actionResults.Add(ActionResult.Successful(studio));
 							break;
-						case StudiosActionStatus.LibraryDirectoryNotAvailable:
-						case StudiosActionStatus.StudioFolderNotAvailable:
+						case StudiosActionStatus.StudiosDirectoryNotSet:
+						case StudiosActionStatus.StudiosDirectoryMissingFromFS:
 							actionResults.Add(ActionResult<IPreviewRenderingStudio>.Failed("Failed"));
 							break;
 					}
@@ -164,13 +164,13 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 			// Statuses other than these three push no notice.
 			switch (result)
 			{
-				case StudiosActionStatus.Success:
+				case StudiosActionStatus.Successful:
 					mPopupNotificationsQueue.PushNotification("Updating studio successful");
 					break;
-				case StudiosActionStatus.LibraryDirectoryNotAvailable:
+				case StudiosActionStatus.StudiosDirectoryNotSet:
 					mPopupNotificationsQueue.PushWarnNotification("Studios library directory is not set!");
 					break;
-				case StudiosActionStatus.StudioFolderNotAvailable:
+				case StudiosActionStatus.StudiosDirectoryMissingFromFS:
 					mPopupNotificationsQueue.PushWarnNotification(
 						"Preview studios folder is missing or not accessible!\n" +
 						"Click on the \"SETTINGS\" button to manage.");
@@ -182,13 +182,13 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 		{
 			switch (addStudioResult.Status)
 			{
-				case StudiosActionStatus.Success:
+				case StudiosActionStatus.Successful:
 					mPopupNotificationsQueue.PushNotification("Adding studio successful");
 					break;
-				case StudiosActionStatus.LibraryDirectoryNotAvailable:
+				case StudiosActionStatus.StudiosDirectoryNotSet:
 					mPopupNotificationsQueue.PushWarnNotification("Studios library directory is not set!");
 					break;
-				case StudiosActionStatus.StudioFolderNotAvailable:
+				case StudiosActionStatus.StudiosDirectoryMissingFromFS:
 					mPopupNotificationsQueue.PushWarnNotification(
 						"Preview studios folder is missing or not accessible!\n" +
 						"Click on the \"SETTINGS\" button to manage.");

@@ -55,7 +55,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 
                 if (studio != null)
                 {
-                    mFileSystem.MoveDirectory(directoryPath, StudiosDirectoryPath.GetChildDirectoryPath(directoryPath.Name), overwrite: true);
+                    mFileSystem.MoveDirectory(directoryPath, StudiosDirectoryPath.GetChildDirectoryPath(directoryPath.Name), overwriteIfExists: true);
                 }
             });
         }
@@ -120,7 +120,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
             // match.
             studioPackageData.ReadAsArchive(delegate (System.IO.Compression.ZipArchive zipArchive)
             {
-                zipArchive.ExtractToDirectory(mFileSystem, StudiosDirectoryPath, overwrite: true);
+                zipArchive.ExtractToDirectory(mFileSystem, StudiosDirectoryPath, overwriteExistingFiles: true);
             });
 
             // The flag is written after extraction, because extracting with overwrite would

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Connecter.Web;
 
 namespace Connecter.Components.GeneratePreviewsWithStudios
 {

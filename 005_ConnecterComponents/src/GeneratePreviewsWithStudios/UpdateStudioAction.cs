@@ -102,7 +102,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                 new PackageStudioActionParams(
                     Details.StudioFilePath,
                     destDirectoryPath,
-                    validateStudioContentAfterPackaging: true,
+                    skipExternalFiles: false,
                     details: CreatePackageStudioDetails()));
 
             return await packageStudioAction.ExecuteAsync().ConfigureAwait(false);

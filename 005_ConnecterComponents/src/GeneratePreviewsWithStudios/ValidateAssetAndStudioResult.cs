@@ -11,27 +11,27 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         public static ValidateAssetAndStudioResult Successful()
         {
             // A successful result carries no message, so ErrorMessage stays null.
-            return new ValidateAssetAndStudioResult(GenerateItemPreviewsWithStudioStatus.Success);
+            return new ValidateAssetAndStudioResult(GenerateItemPreviewsWithStudioStatus.Successful);
         }
 
         public static ValidateAssetAndStudioResult CannotAccessFile()
         {
             return new ValidateAssetAndStudioResult(
-                GenerateItemPreviewsWithStudioStatus.OperationFailed, 
+                GenerateItemPreviewsWithStudioStatus.Failed, 
                 "Error while reading asset content!");
         }
 
         public static ValidateAssetAndStudioResult CannotAccessStudioFile()
         {
             return new ValidateAssetAndStudioResult(
-                GenerateItemPreviewsWithStudioStatus.OperationFailed,
+                GenerateItemPreviewsWithStudioStatus.Failed,
                 "Error while reading preview studio content!");
         }
 
         public static ValidateAssetAndStudioResult FileContentMissingOrNotAccessible()
         {
             return new ValidateAssetAndStudioResult(
-                GenerateItemPreviewsWithStudioStatus.OperationFailed,
+                GenerateItemPreviewsWithStudioStatus.Failed,
                 "Asset content is missing or not accessible!");
         }
 
@@ -42,21 +42,21 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         public static ValidateAssetAndStudioResult FileContentNotAvailableOnDisk()
         {
             return new ValidateAssetAndStudioResult(
-                GenerateItemPreviewsWithStudioStatus.ContentNotAvailableOnDisk, 
+                GenerateItemPreviewsWithStudioStatus.FileContentNotAvailableOnDisk, 
                 "The content of the asset is not available on disk");
         }
 
         public static ValidateAssetAndStudioResult StudioContentMissingOrNotAccessible()
         {
             return new ValidateAssetAndStudioResult(
-                GenerateItemPreviewsWithStudioStatus.OperationFailed,
+                GenerateItemPreviewsWithStudioStatus.Failed,
                 "Preview studio content is missing or not accessible!");
         }
 
         public static ValidateAssetAndStudioResult StudioContentNotAvailableOnDisk()
         {
             return new ValidateAssetAndStudioResult(
-                GenerateItemPreviewsWithStudioStatus.ContentNotAvailableOnDisk,
+                GenerateItemPreviewsWithStudioStatus.FileContentNotAvailableOnDisk,
                 "The content of the asset is not available on disk");
         }
 
@@ -66,7 +66,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         {
             // Success depends on Status alone. Every other status counts as a failure, including
             // ContentNotAvailableOnDisk.
-            get { return Status == GenerateItemPreviewsWithStudioStatus.Success; }
+            get { return Status == GenerateItemPreviewsWithStudioStatus.Successful; }
         }
 
         public string ErrorMessage { get; private set; }
