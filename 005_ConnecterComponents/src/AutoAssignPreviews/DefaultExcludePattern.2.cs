@@ -7,7 +7,7 @@ namespace Connecter.Components.AutoAssignPreviews
     /// </summary>
     internal class DefaultExcludePattern: MatchPattern
     {
-        public DefaultExcludePattern(): base(new[] { PatternEntryType.Undefined })
+        public DefaultExcludePattern(): base(new[] { PatternEntryType.None })
         {
             IsActive = false;
         }

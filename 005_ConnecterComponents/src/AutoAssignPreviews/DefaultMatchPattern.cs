@@ -8,11 +8,11 @@ namespace Connecter.Components.AutoAssignPreviews
 		/// Matches any name through one WordChar entry; nothing more can be appended.
 		/// </summary>
 		public DefaultMatchPattern()
-			: base(new PatternEntryType[] { PatternEntryType.WordChar })
+			: base(new PatternEntryType[] { PatternEntryType.WordChars })
 		{
 			var descr =
 				PatternEntryDescriptors.Descriptors.First(
-					d => d.EntryType == PatternEntryType.WordChar);
+					d => d.EntryType == PatternEntryType.WordChars);
 
 			Append(descr, string.Empty);
 		}

@@ -7,7 +7,7 @@ namespace Connecter.Components.AutoAssignPreviews
     /// </summary>
     internal class EmptyMatchPattern : MatchPattern
     {
-        public EmptyMatchPattern():base(new[] { PatternEntryType.Undefined })
+        public EmptyMatchPattern():base(new[] { PatternEntryType.None })
         {
             IsActive = false;
         }

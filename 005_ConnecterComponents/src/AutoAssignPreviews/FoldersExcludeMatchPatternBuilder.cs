@@ -25,7 +25,7 @@ namespace Connecter.Components.AutoAssignPreviews
                 // pattern.
                 return !MatchPattern.IsEmpty &&
                        !MatchPattern.Equals(MatchPatternInternal) &&  
-                       !(MatchPattern.PatternEntries.Count() == 1 && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.Any);
+                       !(MatchPattern.PatternEntries.Count() == 1 && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.WordChars);
             }
         }
 

@@ -15,9 +15,9 @@ namespace Connecter.Components.AutoAssignPreviews
         public override IEnumerable<IMatchPatternEntryDescriptor> ItemDescriptors
         {
             get { return PatternEntryDescriptors.Descriptors.Where
-                                                       (desc => desc.EntryType != PatternEntryType.ItemFilename    && 
-                                                                desc.EntryType != PatternEntryType.ImagesDirectory && 
-                                                                desc.EntryType != PatternEntryType.ItemDirectory); }
+                                                       (desc => desc.EntryType != PatternEntryType.ItemName    && 
+                                                                desc.EntryType != PatternEntryType.ImageFolderName && 
+                                                                desc.EntryType != PatternEntryType.ItemFolderName); }
         }
 
         public IFoldersMatchPattern Pattern

@@ -24,7 +24,7 @@ namespace Connecter.Components.AutoAssignPreviews
                 // entry, which matches any name.
                 return !MatchPattern.IsEmpty &&
                        !MatchPattern.Equals(MatchPatternInternal) &&
-                       !(MatchPattern.PatternEntries.Count() == 1 && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.Any);
+                       !(MatchPattern.PatternEntries.Count() == 1 && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.WordChars);
             }
         }
 

@@ -15,8 +15,8 @@ namespace Connecter.Components.AutoAssignPreviews
         public override IEnumerable<IMatchPatternEntryDescriptor> ItemDescriptors
         {
             get { return PatternEntryDescriptors.Descriptors.Where
-                                                       (desc => desc.EntryType != PatternEntryType.ItemFilename &&
-                                                                desc.EntryType != PatternEntryType.ImagesDirectory); }
+                                                       (desc => desc.EntryType != PatternEntryType.ItemName &&
+                                                                desc.EntryType != PatternEntryType.ImageFolderName); }
         }
 
         public IItemsMatchPattern Pattern

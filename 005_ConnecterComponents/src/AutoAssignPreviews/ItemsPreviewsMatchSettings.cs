@@ -1,6 +1,5 @@
 namespace Connecter.Components.AutoAssignPreviews {
     using Connecter.Extensibility;
-    using Connecter.Globalization;
     using Connecter.Model;
     using sybelio.IO;
     using System;

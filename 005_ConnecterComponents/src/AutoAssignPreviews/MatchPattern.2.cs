@@ -88,7 +88,7 @@ namespace Connecter.Components.AutoAssignPreviews
             mAllPatternTypes = allowedEntryTypes;
             // Undefined stands for "no entry yet", so on an empty pattern nothing but Undefined
             // itself is left out of AllowedEntryTypes.
-            CurrentPatternEntryType = PatternEntryType.Undefined;
+            CurrentPatternEntryType = PatternEntryType.None;
         }
 
         public bool CanAppend(IMatchPatternEntryDescriptor desc)
@@ -114,9 +114,9 @@ namespace Connecter.Components.AutoAssignPreviews
                 return AppendWordChars(desc);
             if (type == PatternEntryType.AlphabetChars)
                 return AppendAlphabetChars(desc);
-            if (type == PatternEntryType.Digit)
+            if (type == PatternEntryType.Digits)
                 return AppendDigits(desc);
-            if (type == PatternEntryType.Special)
+            if (type == PatternEntryType.SpecialChars)
                 return AppendSpecialChars(desc);
             if (type == PatternEntryType.ExactString)
                 return AppendExactString(desc, pattern);
@@ -152,7 +152,7 @@ namespace Connecter.Components.AutoAssignPreviews
                 mPatternEntries.Remove(lastEntry);
 
                 // Falls back to Undefined once empty, which allows every type again.
-                CurrentPatternEntryType = mPatternEntries.Count > 0 ? mPatternEntries.Last().Descriptor.EntryType : PatternEntryType.Undefined;
+                CurrentPatternEntryType = mPatternEntries.Count > 0 ? mPatternEntries.Last().Descriptor.EntryType : PatternEntryType.None;
                 return true;
             }
             return false;

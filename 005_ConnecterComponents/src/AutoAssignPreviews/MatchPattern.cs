@@ -92,19 +92,19 @@ namespace Connecter.Components.AutoAssignPreviews
 			var entryType = desc.EntryType;
 			CurrentPatternEntryType = entryType;
 
-			if (entryType == PatternEntryType.WordChar)
+			if (entryType == PatternEntryType.WordChars)
 			{
 				return AppendWordChars(desc);
 			}
-			else if (entryType == PatternEntryType.AlphabetChar)
+			else if (entryType == PatternEntryType.AlphabetChars)
 			{
 				return AppendAlphabetChars(desc);
 			}
-			else if (entryType == PatternEntryType.Digit)
+			else if (entryType == PatternEntryType.Digits)
 			{
 				return AppendDigits(desc);
 			}
-			else if (entryType == PatternEntryType.SpecialChar)
+			else if (entryType == PatternEntryType.SpecialChars)
 			{
 				return AppendSpecialChars(desc);
 			}

@@ -41,14 +41,14 @@ namespace Connecter.Components.AutoAssignPreviews
         /// </summary>
         public static readonly IEnumerable<IMatchPatternEntryDescriptor> Descriptors = new MatchPatternEntryDescriptor[]
         {
-            new MatchPatternEntryDescriptor(PatternEntryType.AlphabetChar, "alphabetChar", "(e.g. car, Tree, ABC)", "something", 1),
+            new MatchPatternEntryDescriptor(PatternEntryType.AlphabetChars, "alphabetChar", "(e.g. car, Tree, ABC)", "something", 1),
             new MatchPatternEntryDescriptor(PatternEntryType.Digits, "digits", "(e.g. 01, 123, 1000, 5669)", "123", 2),
-            new MatchPatternEntryDescriptor(PatternEntryType.ExactChar, "exactChar", "(e.g. preview, WIP, new)", "Connecter", 3, true),
-            new MatchPatternEntryDescriptor(PatternEntryType.ItemFilename, "3d file’s name", "(e.g. scene.max)", "3d file’s name", 4),
-            new MatchPatternEntryDescriptor(PatternEntryType.SpecialChar, "specialSymbol", "(e.g. / , ? , - , | , ~ )", "_", 5),
-            new MatchPatternEntryDescriptor(PatternEntryType.Any, "anyChar", "(just anything)", "s0meth1ng", 6),
-            new MatchPatternEntryDescriptor(PatternEntryType.ItemDirectory, "3d file folder name", "(e.g. 3dFiles)", "3d file's folder", 7),
-            new MatchPatternEntryDescriptor(PatternEntryType.ImagesDirectory, "image folder name", "(e.g. previews, images)", "Image file's folder", 7),
+            new MatchPatternEntryDescriptor(PatternEntryType.ExactString, "exactChar", "(e.g. preview, WIP, new)", "Connecter", 3, true),
+            new MatchPatternEntryDescriptor(PatternEntryType.ItemName, "3d file’s name", "(e.g. scene.max)", "3d file’s name", 4),
+            new MatchPatternEntryDescriptor(PatternEntryType.SpecialChars, "specialSymbol", "(e.g. / , ? , - , | , ~ )", "_", 5),
+            new MatchPatternEntryDescriptor(PatternEntryType.WordChars, "anyChar", "(just anything)", "s0meth1ng", 6),
+            new MatchPatternEntryDescriptor(PatternEntryType.ItemFolderName, "3d file folder name", "(e.g. 3dFiles)", "3d file's folder", 7),
+            new MatchPatternEntryDescriptor(PatternEntryType.ImageFolderName, "image folder name", "(e.g. previews, images)", "Image file's folder", 7),
         };        
     }
 }

@@ -16,7 +16,7 @@ namespace Connecter.Components.AutoAssignPreviews
             new[]
             {
                 new MatchPatternEntryDescriptor(
-                    PatternEntryType.AlphabetChar, 
+                    PatternEntryType.AlphabetChars, 
                     "alphabetChar", 
                     "(e.g. car, Tree, ABC)",
                     "something",
@@ -31,7 +31,7 @@ namespace Connecter.Components.AutoAssignPreviews
                     false),
 
                 new MatchPatternEntryDescriptor(
-                    PatternEntryType.ExactChar, 
+                    PatternEntryType.ExactString, 
                     "exactChar",
                     "(e.g. preview, WIP, new)",
                     "Connecter",
@@ -39,7 +39,7 @@ namespace Connecter.Components.AutoAssignPreviews
                     true),
 
                 new MatchPatternEntryDescriptor(
-                    PatternEntryType.File3dName,
+                    PatternEntryType.ItemName,
                     "3d file’s name",
                     "(e.g. scene.max)",
                     "3d file’s name",
@@ -47,7 +47,7 @@ namespace Connecter.Components.AutoAssignPreviews
                     false),
 
                 new MatchPatternEntryDescriptor(
-                    PatternEntryType.SpecialSymbol,
+                    PatternEntryType.SpecialChars,
                     "specialSymbol",
                     "(e.g. / , ? , - , | , ~ )",
                     "_",
@@ -55,7 +55,7 @@ namespace Connecter.Components.AutoAssignPreviews
                     false),
 
                 new MatchPatternEntryDescriptor(
-                    PatternEntryType.AnyChar, 
+                    PatternEntryType.WordChars, 
                     "anyChar",
                     "(just anything)",
                     "s0meth1ng",
@@ -63,7 +63,7 @@ namespace Connecter.Components.AutoAssignPreviews
                     false),
                     
                 new MatchPatternEntryDescriptor(
-                    PatternEntryType.File3dFolderName, 
+                    PatternEntryType.ItemFolderName, 
                     "3d file folder name",
                     "(e.g. 3dFiles)",
                     "3d file's folder",
