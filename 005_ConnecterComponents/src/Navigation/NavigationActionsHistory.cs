@@ -212,7 +212,9 @@ namespace Connecter.Components.Navigation
                             break;
                         }
 
-                        index -= removedActionsCount;
+                        // One above the entry below the removed ones, so the decrement at the
+                        // loop top lands on it (as MoveForward steps back after a removal).
+                        index -= removedActionsCount - 1;
                         // The removed entries all sit below the cursor, so the cursor shifts down
                         // by the same count.
                         mCurrentNavigationCommandIndex -= removedActionsCount;
