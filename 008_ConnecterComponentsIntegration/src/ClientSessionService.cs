@@ -68,7 +68,7 @@ namespace Connecter.Components.Integration
          // Only files created after this point are announced. Sessions already present are reached
          // through GetAllAsync.
          mWatcher.EnableRaisingEvents = true;
-         return AppComponentInitResult.Success;
+         return AppComponentInitResult.Keep;
       }
 
       public override void ShutDown()

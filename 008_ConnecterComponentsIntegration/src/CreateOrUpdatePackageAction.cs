@@ -78,8 +78,8 @@ namespace Connecter.Components.Integration {
 		}
 		
 		private bool ShouldReplacePackage( PackageManifestComparisonResult manifestComparisonResult ) {
-			return manifestComparisonResult == PackageManifestComparisonResult.ArchiveHasNewerVersion ||
-				   manifestComparisonResult == PackageManifestComparisonResult.ArchiveHasNewerContent;
+			return manifestComparisonResult == PackageManifestComparisonResult.NewerVersion ||
+				   manifestComparisonResult == PackageManifestComparisonResult.NewerContent;
 		}
 
 		/// <summary>
@@ -89,9 +89,9 @@ namespace Connecter.Components.Integration {
 		private CreateOrUpdatePackageStatus GetStatusFromComparison( PackageManifestComparisonResult comparisonResult )
 		{
 			switch ( comparisonResult ) {
-				case PackageManifestComparisonResult.ArchiveHasNewerVersion:
+				case PackageManifestComparisonResult.NewerVersion:
 					return CreateOrUpdatePackageStatus.UpdatedFromNewVersion;
-				case PackageManifestComparisonResult.ArchiveHasNewerContent:
+				case PackageManifestComparisonResult.NewerContent:
 					return CreateOrUpdatePackageStatus.UpdatedWithNewContent;
 				default:
 					return CreateOrUpdatePackageStatus.NotUpdated;

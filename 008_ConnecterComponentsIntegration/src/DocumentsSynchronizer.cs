@@ -90,7 +90,7 @@ namespace Connecter.Components.Integration
 
             //Legacy
             if (mUseCompatibilityMode)
-                SettingsDoc.WorkspaceType = workspaceType == WorkspaceType.Serverless ? "ServerlessTeamwork" : workspaceType.ToString();
+                SettingsDoc.WorkspaceType = workspaceType == WorkspaceType.Teamwork ? "ServerlessTeamwork" : workspaceType.ToString();
             else
                 SettingsDoc.WorkspaceType = WorkspaceTypeNameProvider.GetTypeName(workspaceType);
 

@@ -105,7 +105,7 @@ namespace Connecter.Components.Integration
             // Messaging starts only after every synchronizer has initialized.
             mMessagingManager.Initialize(mBackgroundProcessesManager);
 
-            return AppComponentInitResult.Success;
+            return AppComponentInitResult.Keep;
         }
 
         /// <summary>
@@ -260,7 +260,7 @@ namespace Connecter.Integration
         public override AppComponentInitResult Initialize()
         {
             mBackgroundProcessesManager.RegisterProcess(mBackgroundProcessReporter);
-            return AppComponentInitResult.Success;
+            return AppComponentInitResult.Keep;
         }
 
         public override async void Start()

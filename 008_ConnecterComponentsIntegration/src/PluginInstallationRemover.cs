@@ -138,7 +138,7 @@ namespace Connecter.Components.Integration
                     // Skips files that have disappeared since the installation was read.
                     if (mFileSystem.FileExists(installedFile.FullPath))
                     {
-                        mFileSystem.DeleteFile(installedFile.FullPath, recursive: false);
+                        mFileSystem.DeleteFile(installedFile.FullPath, false);
                     }
                 }
             }

@@ -44,7 +44,7 @@ namespace Connecter.Components.Integration.Blender
 			// Version reads and writes go through the provider scoped here by component name, so
 			// they belong after Initialize.
 			mSettingsProvider.Initialize(BlenderIntegrationSettings.ComponentName);
-			return AppComponentInitResult.Ok;
+			return AppComponentInitResult.Keep;
 		}
 	}
 }

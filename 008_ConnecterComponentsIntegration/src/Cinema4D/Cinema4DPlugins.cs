@@ -31,7 +31,7 @@ namespace Connecter.Components.Integration.Cinema4D {
     /// </summary>
     public override PluginInitResult Initialize() {
       CheckForExistingInstallations();
-      return PluginInitResult.CanRun;
+      return PluginInitResult.Keep;
     }
 
     public override void Run() {
@@ -66,7 +66,7 @@ namespace Connecter.Components.Integration.Cinema4D {
     }
 
     public override PluginInitResult Initialize() {
-      return PluginInitResult.CanRun;
+      return PluginInitResult.Keep;
     }
 
     /// <summary>

@@ -148,9 +148,9 @@ namespace Connecter.Components.Integration.InstallerActions
             PluginInstallerResult ret = null;
 
             // Only the Cancelled result counts as a cancellation here.
-            var result = PluginInstallerTool.Update(packageFilePath, appPluginsFolderPath);
+            var result = PluginInstallerTool.Update(packageFilePath, new[] { appPluginsFolderPath });
 
-            if (result == PluginInstallerToolResult.Cancelled)
+            if (result == PluginInstallerToolResult.Canceled)
             {
                 ret = PluginInstallerResult.Canceled();
             }

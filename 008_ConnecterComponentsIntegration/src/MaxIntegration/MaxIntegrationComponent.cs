@@ -65,7 +65,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 			// after the synchronizer has run, so it cannot be created in the constructor.
 			mDropScriptFactory = new DropScriptFactory(mDocumentsSynchronizer.TagsDoc.FullPath, mDocumentsSynchronizer.RootFoldersDoc.FullPath);
 
-			return AppComponentInitResult.Ok;
+			return AppComponentInitResult.Keep;
 		}
 
 		/// <summary>

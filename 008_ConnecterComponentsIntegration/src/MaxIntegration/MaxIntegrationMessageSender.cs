@@ -122,7 +122,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 
 			this.mBackgroundProcessesManager.RegisterProcess(this.mBackgroundProcessReporter);
 
-			return AppComponentInitResult.Success;
+			return AppComponentInitResult.Keep;
 		}
 
 		public override void ShutDown()

@@ -38,7 +38,7 @@ namespace Connecter.Components.Integration.Revit
             // We don't want to wait for this work to complete before returning from Initialize().
             _ = CheckForExistingInstallations();
 
-            return PluginInitResult.Success;
+            return PluginInitResult.Keep;
         }
 
         public override void Run()

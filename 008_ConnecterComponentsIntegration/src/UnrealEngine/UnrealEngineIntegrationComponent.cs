@@ -53,7 +53,7 @@ namespace Connecter.Components.Integration.UnrealEngine
 		{
 			RegisterCommands();
 
-			return PluginInitResult.Success;
+			return PluginInitResult.Keep;
 		}
 
 		/// <summary>

@@ -8,7 +8,7 @@ namespace Connecter.Integration
         /// <summary>
         /// Carries an empty plugin list, so the list-based members never see null for a failure.
         /// </summary>
-        public static readonly UpdatePluginsResult Failed = new UpdatePluginsResult(CommonStatus.Failure);
+        public static readonly UpdatePluginsResult Failed = new UpdatePluginsResult(CommonStatus.Failed);
 
         /// <summary>
         /// The list must not be null, because the properties below call LINQ on it. It is stored as
@@ -16,17 +16,17 @@ namespace Connecter.Integration
         /// </summary>
         public static UpdatePluginsResult Successful(IEnumerable<UpdatePluginResult> pluginStatusList)
         {
-            return new UpdatePluginsResult(CommonStatus.Success, pluginStatusList);
+            return new UpdatePluginsResult(CommonStatus.Successful, pluginStatusList);
         }
 
         public bool IsSuccessful
         {
-            get { return Status == CommonStatus.Success; }
+            get { return Status == CommonStatus.Successful; }
         }
 
         public bool HasFailed
         {
-            get { return Status == CommonStatus.Failure; }
+            get { return Status == CommonStatus.Failed; }
         }
 
         public bool HasUpdates

@@ -50,7 +50,7 @@ namespace Connecter.Model.Components.Rhino
             mFileSystem.CreateDirectoryIfNotExists(RhinoIntegrationSettings.ComponentDirectory);
             mFileSystem.CreateDirectoryIfNotExists(RhinoIntegrationSettings.PackageDirectory);
 
-            return PluginInitResult.Success;
+            return PluginInitResult.Keep;
         }
 
         /// <summary>
