@@ -56,7 +56,7 @@ namespace Connecter.Components.Integration
         /// </summary>
         public async Task ExecuteAsync()
         {
-            if (mParams.InstallMode == PluginInstallMode.Automatic)
+            if (mParams.InstallMode == PluginInstallMode.Auto)
             {
                 await AutoInstallAsync().ConfigureAwait(false);
             }
@@ -97,7 +97,7 @@ namespace Connecter.Components.Integration
             var cancelText = "Cancel";
             var message = mNotificationsProvider.MultipleInstallationFoundMessage;
 
-            var result = await mMessageDialog.ShowQuestionAsync(message, yesText, noText, cancelText: cancelText).ConfigureAwait(false);
+            var result = await mMessageDialog.ShowQuestionAsync(message, yesText, noText, showCancel: true, cancelButtonCaption: cancelText).ConfigureAwait(false);
 
             // Any answer other than Yes, including Cancel, opens the folder picker rather than
             // ending the action.
@@ -134,7 +134,7 @@ namespace Connecter.Components.Integration
                     var message = "This doesn’t appear to be a valid plugins folder.\n\nInstall anyway?";
 
                     // Both No and Cancel skip the install.
-                    var result = await mMessageDialog.ShowQuestionAsync(message, yesText, noText, cancelText: cancelText).ConfigureAwait(false);
+                    var result = await mMessageDialog.ShowQuestionAsync(message, yesText, noText, showCancel: true, cancelButtonCaption: cancelText).ConfigureAwait(false);
                     if (result == MessageDialogResult.Yes)
                     {
                         installToFolder = true;
@@ -247,7 +247,7 @@ namespace Connecter.Components.Integration
                 var result = await mMessageDialog.ShowQuestionAsync("Connecter was unable to install the plugin.\n\nDo you want to install is manually?",
                                                                                 "Yes",
                                                                                 "No",
-                                                                                cancelText: "Cancel").ConfigureAwait(false);
+                                                                                showCancel: true, cancelButtonCaption: "Cancel").ConfigureAwait(false);
 
                 if (result == MessageDialogResult.Yes)
                 {
