@@ -20,9 +20,9 @@ namespace Connecter.Components.Integration.UnrealEngine
     public override IPopupNotification InstallSuccessful()
     {
       return new PopupNotification(
-        title: String.Format("{0} plugin installed successfully", ApplicationName),
-        message: "Restart Unreal Editor if it's running and go to\nEdit -> Plugins and enable the 'Connecter Integration' plugin",
-        delay: TimeSpan.FromSeconds(SuccessPopupNotificationDelayInSeconds));
+        message: String.Format("{0} plugin installed successfully", ApplicationName),
+        shortDescription: "Restart Unreal Editor if it's running and go to\nEdit -> Plugins and enable the 'Connecter Integration' plugin",
+        duration: TimeSpan.FromSeconds(SuccessPopupNotificationDelayInSeconds));
     }
   }
 }
