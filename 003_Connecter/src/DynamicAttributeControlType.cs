@@ -1,7 +1,7 @@
 namespace Connecter
 {
     /// <summary>
-    /// The numbers are explicit and contiguous, 0 to 36; keep existing values when adding new ones,
+    /// The numbers are explicit and contiguous, 0 to 50; keep existing values when adding new ones,
     /// since they may be stored.
     /// </summary>
     public enum DynamicAttributeControlType
@@ -42,6 +42,20 @@ namespace Connecter
         FileFormatSelectorWithActivationList = 33,
         SharedCustomPropertyValueSeletor = 34,
         PasswordBox = 35,
-        Object = 36
+        Object = 36,
+        AdjustableList = 37,
+        Label = 38,
+        TextWithSuggestions = 39,
+        IntegerOrPlusInfinity = 40,
+        FixedList = 41,
+        SystemColor = 42,
+        HighQualityColor = 43,
+        Vector = 44,
+        MultiColoredSlider = 45,
+        CustomControl = 46,
+        DoubleSlider = 47,
+        ComboAndShow = 48,
+        FileFormatSelectorBatchMore = 49,
+        FPath = 50
     }
 }

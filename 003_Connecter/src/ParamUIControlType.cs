@@ -81,5 +81,11 @@ namespace Connecter
         /// The param displays on a checklist of file formats + a CheckBox for activation
         /// </summary>
         FileFormatSelectorWithActivationList,
+        Custom,
+        DoubleSlider,
+        DoubleTextBox,
+        ComboAndShow,
+        BatchMoreSelector,
+        FPath,
     }
 }
