@@ -62,7 +62,7 @@ namespace Connecter.ViewModels
             "",
             10,
             GroupCollapseOptions.None,
-            DynamicAttributeControlType.MultiEditTextBox, "FolderIconGeometry", 
+            DynamicAttributeControlType.TextEntryList, "FolderIconGeometry", 
             "Enter folder name")]
         public IEnumerable<string> IgnoredFolders
         {

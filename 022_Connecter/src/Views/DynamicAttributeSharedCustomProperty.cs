@@ -57,8 +57,8 @@ namespace Connecter.Views
     protected override void UpdateValueCore()
     {
       // UpdateOnChange has already written each pick through CurrentChanged, so writing here only
-      // in UpdateManual mode avoids a second write.
-      if (UpdateMode != DynamicAttributesControlUpdateMode.UpdateManual)
+      // in Deferred mode avoids a second write.
+      if (UpdateMode != DynamicAttributesControlUpdateMode.Deferred)
       {
         return;
       }

@@ -52,7 +52,7 @@ namespace Connecter.Views
 
             // With Automatic, the control type is inferred from the property's CLR type. An
             // unmatched or missing property gives None, and no attribute is created.
-            var type = attributeDescriptor.ControlType == DynamicAttributeControlType.Automatic
+            var type = attributeDescriptor.ControlType == DynamicAttributeControlType.Default
                 ? TryGetDefaultControlTypeForPropertyInfo(propertyInfo)
                 : attributeDescriptor.ControlType;
 
@@ -83,20 +83,20 @@ namespace Connecter.Views
         {
             switch (controlType)
             {
-                case DynamicAttributeControlType.Boolean:
+                case DynamicAttributeControlType.CheckBox:
                     return new DynamicAttribute<bool>(args);
                 case DynamicAttributeControlType.FixedList:
                 case DynamicAttributeControlType.AdjustableList:
-                case DynamicAttributeControlType.Text:
-                case DynamicAttributeControlType.MultilineText:
-                case DynamicAttributeControlType.Password:
-                case DynamicAttributeControlType.ReadOnlyText:
+                case DynamicAttributeControlType.TextBox:
+                case DynamicAttributeControlType.TextArea:
+                case DynamicAttributeControlType.PasswordBox:
+                case DynamicAttributeControlType.TextBlock:
                 case DynamicAttributeControlType.Label:
                 case DynamicAttributeControlType.TextWithSuggestions:
                     return new DynamicAttribute<string>(args);
-                case DynamicAttributeControlType.CustomDateRange:
+                case DynamicAttributeControlType.DatePicker:
                     return new DynamicAttribute<DateTime>(args);
-                case DynamicAttributeControlType.Number:
+                case DynamicAttributeControlType.DoubleInput:
                     return new DynamicAttribute<double>(args);
                 // An int property gets a scalar field. Int, float or double sequences get a vector
                 // field, and any other type gives null.
@@ -114,37 +114,37 @@ namespace Connecter.Views
                         return Activator.CreateInstance(vectorType, new[] { args }) as DynamicAttribute;
                     }
                     return null;
-                case DynamicAttributeControlType.Integer:
+                case DynamicAttributeControlType.IntegerInput:
                     return new DynamicAttribute<int>(args);
-                case DynamicAttributeControlType.Enum:
+                case DynamicAttributeControlType.ComboBox:
                     if (typeof(ICollectionAttribute).IsAssignableFrom(propertyInfo.PropertyType))
                         return DynamicAttributeComboBoxCollection.CreateIfNotEmpty(args);
                     return new DynamicAttribute<object>(args); 
-                case DynamicAttributeControlType.Folder:
+                case DynamicAttributeControlType.FolderSelector:
                     return new DynamicAttributeFolder(FolderBrowserDialogPresenter.Instance, args);
-                case DynamicAttributeControlType.File:
+                case DynamicAttributeControlType.FileSelector:
                     return new DynamicAttributeFilePath(FileBrowserDialog.Instance, args);
-                case DynamicAttributeControlType.FixedOption:
+                case DynamicAttributeControlType.Option:
                     return new DynamicAttributeOption(args, options);
-                case DynamicAttributeControlType.AutomaticMutexGroup:
+                case DynamicAttributeControlType.MutexGroup:
                     return new DynamicAttributeMutexGroup(args);
                 case DynamicAttributeControlType.DateRange:
                     return new DynamicAttributeDateRange(args);
-                case DynamicAttributeControlType.FileFormats:
-                case DynamicAttributeControlType.FileFormatsWithActivation:
+                case DynamicAttributeControlType.FileFormatSelector:
+                case DynamicAttributeControlType.FileFormatSelectorWithActivation:
                     return new DynamicAttributeFileFormatsSeletor(args);
-                case DynamicAttributeControlType.FileFormatsList:
-                case DynamicAttributeControlType.FileFormatsWithActivationList:
+                case DynamicAttributeControlType.FileFormatSelectorList:
+                case DynamicAttributeControlType.FileFormatSelectorWithActivationList:
                     return new DynamicAttributeFileFormatsSeletorsList(args);
-                case DynamicAttributeControlType.Character:
+                case DynamicAttributeControlType.CharacterInput:
                     return new DynamicAttributeCharacterInput(args);
-                case DynamicAttributeControlType.StringCollection:
+                case DynamicAttributeControlType.TextEntryList:
                     return new DynamicAttributeTextEntryList(args);
-                case DynamicAttributeControlType.SharedCustomProperty:
+                case DynamicAttributeControlType.SharedCustomPropertyValueSeletor:
                     return new DynamicAttributeSharedCustomProperty(args);
                 case DynamicAttributeControlType.RendererSelector:
                     return new DynamicAttributeRenderer(args);
-                case DynamicAttributeControlType.Color:
+                case DynamicAttributeControlType.ColorPicker:
                 case DynamicAttributeControlType.SystemColor:
                 case DynamicAttributeControlType.HighQualityColor:
                     return new DynamicAttributeColor(args);
@@ -182,39 +182,39 @@ namespace Connecter.Views
             if (propertyInfo != null)
             {
                 if (propertyInfo.PropertyType == typeof(int))
-                    return DynamicAttributeControlType.Integer;
+                    return DynamicAttributeControlType.IntegerInput;
                 // Plain string properties default to a fixed list rather than free text. Use an
                 // explicit ControlType to get a text box.
                 if (propertyInfo.PropertyType == typeof(string))
                     return DynamicAttributeControlType.FixedList;
                 if (propertyInfo.PropertyType == typeof(bool))
-                    return DynamicAttributeControlType.Boolean;
+                    return DynamicAttributeControlType.CheckBox;
                 if (propertyInfo.PropertyType == typeof(RendererInfo))
                     return DynamicAttributeControlType.RendererSelector;
                 if (propertyInfo.PropertyType == typeof(FilePath))
-                    return DynamicAttributeControlType.File;
+                    return DynamicAttributeControlType.FileSelector;
                 if (propertyInfo.PropertyType == typeof(DirectoryPath))
-                    return DynamicAttributeControlType.Folder;
+                    return DynamicAttributeControlType.FolderSelector;
                 if (propertyInfo.PropertyType == typeof(FileFormatsSetting))
-                    return DynamicAttributeControlType.FileFormats;
+                    return DynamicAttributeControlType.FileFormatSelector;
                 if (propertyInfo.PropertyType == typeof(FileFormatsSettingWithActivation))
-                    return DynamicAttributeControlType.FileFormatsWithActivation;
+                    return DynamicAttributeControlType.FileFormatSelectorWithActivation;
                 if (propertyInfo.PropertyType == typeof(System.Windows.Media.Color))
-                    return DynamicAttributeControlType.Color;
+                    return DynamicAttributeControlType.ColorPicker;
                 if (propertyInfo.PropertyType.IsEnum)
-                    return DynamicAttributeControlType.Enum;
+                    return DynamicAttributeControlType.ComboBox;
                 if (typeof(Option).IsAssignableFrom(propertyInfo.PropertyType))
-                    return DynamicAttributeControlType.FixedOption;
-                if (typeof(IRange).IsAssignableFrom(propertyInfo.PropertyType))
+                    return DynamicAttributeControlType.Option;
+                if (typeof(DateTimeRange).IsAssignableFrom(propertyInfo.PropertyType))
                     return DynamicAttributeControlType.DateRange;
                 // This comes after the enum check and maps collection attributes to the same Enum
                 // control, which then picks the combo box collection.
                 if (typeof(ICollectionAttribute).IsAssignableFrom(propertyInfo.PropertyType))
-                    return DynamicAttributeControlType.Enum;
+                    return DynamicAttributeControlType.ComboBox;
                 if (typeof(System.Collections.IEnumerable).IsAssignableFrom(propertyInfo.PropertyType)
                     && propertyInfo.PropertyType.IsGenericType
                     && propertyInfo.PropertyType.GenericTypeArguments.First() == typeof(FileFormatsSetting))
-                    return DynamicAttributeControlType.FileFormatsList;
+                    return DynamicAttributeControlType.FileFormatSelectorList;
                 // The && operators bind tighter than ||, so this matches either the named list
                 // type exactly or any generic enumerable whose first type argument is
                 // FileFormatsSettingWithActivation.
@@ -222,11 +222,11 @@ namespace Connecter.Views
                      || typeof(System.Collections.IEnumerable).IsAssignableFrom(propertyInfo.PropertyType)
                             && propertyInfo.PropertyType.IsGenericType
                             && propertyInfo.PropertyType.GenericTypeArguments.First() == typeof(FileFormatsSettingWithActivation))
-                    return DynamicAttributeControlType.FileFormatsWithActivationList;
+                    return DynamicAttributeControlType.FileFormatSelectorWithActivationList;
                 if (propertyInfo.PropertyType == typeof(char))
-                    return DynamicAttributeControlType.Character;
+                    return DynamicAttributeControlType.CharacterInput;
                 if (typeof(IEnumerable<string>).IsAssignableFrom(propertyInfo.PropertyType))
-                    return DynamicAttributeControlType.StringCollection;
+                    return DynamicAttributeControlType.TextEntryList;
                 if (typeof(IEnumerable<int>).IsAssignableFrom(propertyInfo.PropertyType) ||
                         typeof(IEnumerable<float>).IsAssignableFrom(propertyInfo.PropertyType) ||
                         typeof(IEnumerable<double>).IsAssignableFrom(propertyInfo.PropertyType))
@@ -271,7 +271,7 @@ namespace Connecter.Views
 
             // A GroupedLayout property is expanded recursively into its value's own fields, and
             // those fields are put in the property's group. A null value yields no fields.
-            if (attributeDescriptor.ControlType == DynamicAttributeControlType.GroupedLayout)
+            if (attributeDescriptor.ControlType == DynamicAttributeControlType.SettingsGroup)
             {
                 var objectValue = propertyInfo.GetValue(obj);
                 if (objectValue != null)

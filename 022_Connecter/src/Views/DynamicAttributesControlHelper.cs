@@ -71,17 +71,17 @@ namespace Connecter.Views
             // Shared definitions are checked first and win over their PropertyType.
             if (definition is ISharedCustomPropertyDefinition)
             {
-                return DynamicAttributeControlType.CustomProperty_Shared;
+                return DynamicAttributeControlType.SharedCustomPropertyValueSeletor;
             }
 
             // Unknown property types map to None, which makes TryCreateForProperty return null.
             switch (definition.PropertyType)
             {
-                case CustomPropertyType.Text: return DynamicAttributeControlType.CustomProperty_String;
-                case CustomPropertyType.UserDefinedProperty: return DynamicAttributeControlType.CustomProperty_UserDefined;
-                case CustomPropertyType.Boolean: return DynamicAttributeControlType.Checkbox;
-                case CustomPropertyType.Numeric: return DynamicAttributeControlType.CustomProperty_Double;
-                case CustomPropertyType.DateTime: return DynamicAttributeControlType.CustomProperty_DateTime;
+                case CustomPropertyType.ShortText: return DynamicAttributeControlType.TextBox;
+                case CustomPropertyType.LongText: return DynamicAttributeControlType.TextArea;
+                case CustomPropertyType.Boolean: return DynamicAttributeControlType.CheckBox;
+                case CustomPropertyType.Double: return DynamicAttributeControlType.DoubleInput;
+                case CustomPropertyType.Date: return DynamicAttributeControlType.DatePicker;
                 default: return DynamicAttributeControlType.None;
             }
         }
@@ -95,12 +95,12 @@ namespace Connecter.Views
 
             switch (property.Definition.PropertyType)
             {
-                case CustomPropertyType.Text:
+                case CustomPropertyType.ShortText:
                 // Text and user-defined properties both hold a string value.
-                case CustomPropertyType.UserDefinedProperty: return new DynamicAttribute<string>(args);
+                case CustomPropertyType.LongText: return new DynamicAttribute<string>(args);
                 case CustomPropertyType.Boolean: return new DynamicAttribute<bool>(args);
-                case CustomPropertyType.DateTime: return new DynamicAttribute<System.DateTime>(args);
-                case CustomPropertyType.Numeric: return new DynamicAttribute<double>(args);
+                case CustomPropertyType.Date: return new DynamicAttribute<System.DateTime>(args);
+                case CustomPropertyType.Double: return new DynamicAttribute<double>(args);
                 default: return null;
             }
         }
@@ -154,22 +154,22 @@ namespace Connecter.Views
         {
             switch (uiControlType)
             {
-                case ParamUIControlType.Checkbox: return DynamicAttributeControlType.Checkbox;
-                case ParamUIControlType.Color:    return DynamicAttributeControlType.ColorSelector;
-                case ParamUIControlType.Combobox: return DynamicAttributeControlType.ComboboxWithPossibleValue;
+                case ParamUIControlType.Checkbox: return DynamicAttributeControlType.CheckBox;
+                case ParamUIControlType.ColorPicker:    return DynamicAttributeControlType.ColorPicker;
+                case ParamUIControlType.ComboBox: return DynamicAttributeControlType.ComboBox;
                 case ParamUIControlType.Custom:   return DynamicAttributeControlType.CustomControl;
-                case ParamUIControlType.Default:  return DynamicAttributeControlType.Textbox;
-                case ParamUIControlType.FilePath: return DynamicAttributeControlType.FilePath;
-                case ParamUIControlType.Folder:   return DynamicAttributeControlType.Folder;
-                case ParamUIControlType.IntSlider: return DynamicAttributeControlType.IntSlider;
+                case ParamUIControlType.None:  return DynamicAttributeControlType.TextBox;
+                case ParamUIControlType.FileSelector: return DynamicAttributeControlType.FileSelector;
+                case ParamUIControlType.FolderSelector:   return DynamicAttributeControlType.FolderSelector;
+                case ParamUIControlType.Slider: return DynamicAttributeControlType.Slider;
                 case ParamUIControlType.DoubleSlider: return DynamicAttributeControlType.DoubleSlider;
-                case ParamUIControlType.Text: return DynamicAttributeControlType.Text;
-                case ParamUIControlType.DoubleTextBox: return DynamicAttributeControlType.DoubleTextBox;
-                case ParamUIControlType.FileFormatSelector: return DynamicAttributeControlType.StatusSelector;
-                case ParamUIControlType.DisturbanceCurvedFormatSelector: return DynamicAttributeControlType.DisturbanceCurvedFormatSelector;
-                case ParamUIControlType.BatchConvertSelector: return DynamicAttributeControlType.BatchConvertSelector;
+                case ParamUIControlType.Textbox: return DynamicAttributeControlType.TextBox;
+                case ParamUIControlType.DoubleTextBox: return DynamicAttributeControlType.DoubleInput;
+                case ParamUIControlType.FileFormatSeletor: return DynamicAttributeControlType.StatusSelector;
+                case ParamUIControlType.FileFormatSelectorWithActivation: return DynamicAttributeControlType.FileFormatSelectorWithActivation;
+                case ParamUIControlType.FileFormatSelectorWithActivationList: return DynamicAttributeControlType.FileFormatSelectorWithActivationList;
                 case ParamUIControlType.ComboAndShow: return DynamicAttributeControlType.ComboAndShow;
-                case ParamUIControlType.FileFormatSelectorList: return DynamicAttributeControlType.FileFormatSelectorList;
+                case ParamUIControlType.FileFormatSeletorList: return DynamicAttributeControlType.FileFormatSelectorList;
                 case ParamUIControlType.BatchMoreSelector: return DynamicAttributeControlType.FileFormatSelectorBatchMore;
                 case ParamUIControlType.FPath:    return DynamicAttributeControlType.FPath;
                 default: return DynamicAttributeControlType.None;
@@ -186,16 +186,16 @@ namespace Connecter.Views
                 case ParamType.Float:  return new DynamicAttribute<float>(args);
                 case ParamType.Long:   return new DynamicAttribute<long>(args);
                 case ParamType.Int:    return new DynamicAttribute<int>(args);
-                case ParamType.Object: return new DynamicAttribute<object>(args);
+                case ParamType.Enum: return new DynamicAttribute<object>(args);
                 case ParamType.Color:  return new DynamicAttributeColor(args);
                 // Vector2 is edited with int components and Vector3 with float components.
-                case ParamType.Vector2: return new DynamicAttributeVector<int>(args);
-                case ParamType.Vector3: return new DynamicAttributeVector<float>(args);
+                case ParamType.IntVector: return new DynamicAttributeVector<int>(args);
+                case ParamType.FloatVector: return new DynamicAttributeVector<float>(args);
                 case ParamType.FilePath: return new DynamicAttributeFilePath(FileBrowserDialog.Instance, args);
-                case ParamType.Folder: return new DynamicAttributeFolder(FolderBrowserDialogPresenter.Instance, args);
-                case ParamType.StatusSelector: return new DynamicAttributesStatusSelector(args);
-                case ParamType.DisturbanceCurvedFormatSelector: return new DynamicAttributeFileFormatsSeletor(args);
-                case ParamType.BatchConvertSelector: return new DynamicAttributeFileFormatsSeletorsList(args);
+                case ParamType.FolderPath: return new DynamicAttributeFolder(FolderBrowserDialogPresenter.Instance, args);
+                case ParamType.Status: return new DynamicAttributesStatusSelector(args);
+                case ParamType.FileFormats: return new DynamicAttributeFileFormatsSeletor(args);
+                case ParamType.FileFormatsList: return new DynamicAttributeFileFormatsSeletorsList(args);
                 default: return null;
             }
         }
