@@ -8,6 +8,8 @@ using System.Windows;
 using System.Windows.Data;
 using Connecter.Composition;
 using Connecter.Model;
+using Connecter.Model.BusinessObjects;
+using Connecter.Services;
 using sybelio.Collections;
 using sybelio.Diagnostics;
 using sybelio.Linq;
@@ -97,7 +99,7 @@ namespace Connecter.ViewModels
     .GetImageFileInfoAsync(Item, ct)
     .CaptureContext(ct)
     .OnError(ex => Log.Error(ex, "Error while getting image file info for {0}", Item.FilePath))
-    .WhenDone(imageFileInfo => ShowProperties(imageFileInfo));
+    .WhenDone(result => { if (result.IsSuccessful) ShowProperties(result.ImageFileInfo); });
   }
 
   protected override void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -118,7 +120,7 @@ namespace Connecter.ViewModels
    ShowItemProperties();
   }
 
-  private void ShowProperties(IImageFileInfo imageFileInfo)
+  private void ShowProperties(ImageInfo imageFileInfo)
   {
    ShowProperties(imageFileInfo.Width, imageFileInfo.Height, imageFileInfo.HorizontalResolution, imageFileInfo.VerticalResolution, imageFileInfo.BitsPerPixel, imageFileInfo.Keywords);
   }
@@ -192,7 +194,7 @@ namespace Connecter.ViewModels
 
   private void SelectKeywordAction()
   {
-   mParent.CurrentStateService.EnterItemsSearchMode(Keyword, ItemsSupplyMode.NameSearch);
+   mParent.CurrentStateService.EnterItemsSearchMode(Keyword, ItemsSupplyMode.SearchInAllFolders);
   }
 
   private bool CanSelectKeyword()

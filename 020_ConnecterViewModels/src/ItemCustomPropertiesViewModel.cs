@@ -221,7 +221,7 @@ namespace Connecter.ViewModels
    IsItemStarred = false;
    IsItemTagged = false;
    ItemDescription = string.Empty;
-   ItemDescriptionMode = ItemDescriptionMode.None;
+   ItemDescriptionMode = ItemDescriptionMode.Add;
    ItemRatingIconInfo = ItemRatingIconInfo.Empty;
    ClearTagViewModels();
   }
@@ -311,12 +311,12 @@ namespace Connecter.ViewModels
   {
    if (string.IsNullOrEmpty(item.Description))
    {
-    ItemDescriptionMode = ItemDescriptionMode.None;
+    ItemDescriptionMode = ItemDescriptionMode.Add;
     ItemDescription = string.Empty;
    }
    else
    {
-    ItemDescriptionMode = ItemDescriptionMode.Normal;
+    ItemDescriptionMode = ItemDescriptionMode.Display;
     ItemDescription = item.Description;
    }
   }
@@ -338,11 +338,11 @@ namespace Connecter.ViewModels
   private void ShowPartOfAProductFileProperty(ProductFileStatus status)
   {
    string fileStatusStr = "NO";
-   if (status == ProductFileStatus.IsPartOfAWebProductFile)
+   if (status == ProductFileStatus.Matched)
    {
     fileStatusStr = "YES";
    }
-   else if (status == ProductFileStatus.IsPartOfACustomProductFile)
+   else if (status == ProductFileStatus.UserAdded)
    {
     fileStatusStr = "YES (Custom added)";
    }
@@ -361,7 +361,7 @@ namespace Connecter.ViewModels
   {
    if (mItemWebProductFileStatusMonitor != null)
    {
-    mItemWebProductFileStatusMonitor.CancelTask(TaskMonitorCancellationOptions.Silent);
+    mItemWebProductFileStatusMonitor.CancelTask(TaskMonitorCancellationOptions.CancelContinuations);
     mItemWebProductFileStatusMonitor = null;
    }
   }
@@ -372,11 +372,11 @@ namespace Connecter.ViewModels
    // save is still pending.
    if (string.IsNullOrEmpty(ItemDescription))
    {
-    ItemDescriptionMode = ItemDescriptionMode.None;
+    ItemDescriptionMode = ItemDescriptionMode.Add;
    }
    else
    {
-    ItemDescriptionMode = ItemDescriptionMode.Normal;
+    ItemDescriptionMode = ItemDescriptionMode.Display;
    }
 
    mItemsManager.SetItemDescriptionAsync(item, ItemDescription)

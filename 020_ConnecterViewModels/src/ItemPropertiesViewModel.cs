@@ -14,6 +14,7 @@ using Connecter.Model.BusinessObjects;
 using Connecter.IO;
 using Connecter.Messaging;
 using Connecter.Services;
+using Connecter.UI;
 
 namespace Connecter.ViewModels
 {
@@ -191,7 +192,7 @@ namespace Connecter.ViewModels
 
             if (!string.IsNullOrEmpty(DirectoryFullPath))
             {
-                mMessageMediator.SendMessage(new ExpandAndSelectFolderMessage(DirectoryFullPath));
+                mMessageMediator.SendMessage(new ExpandAndSelectFolderMessage(DirectoryFullPath, true));
             }
         }
 

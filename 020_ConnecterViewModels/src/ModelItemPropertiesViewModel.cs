@@ -82,7 +82,7 @@ namespace Connecter.ViewModels
                 {
                     mGetSceneInfoCancellation = null;
 
-                    ShowProperties(Item, sceneInfo);
+                    ShowProperties(Item, sceneInfo.Value);
                 });
         }
 

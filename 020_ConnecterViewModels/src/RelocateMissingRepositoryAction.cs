@@ -7,6 +7,7 @@ using Connecter.Messaging;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
+using Connecter.UI;
 
 using sybelio.IO;
 
@@ -140,7 +141,7 @@ namespace Connecter.ViewModels
 
                 if (result == MessageDialogResult.LeftButton)
                 {
-                    mMessageMediator.SendMessage(new ExpandAndSelectFolderMessage(newRepositoryPath));
+                    mMessageMediator.SendMessage(new ExpandAndSelectFolderMessage(newRepositoryPath, true));
                     return;
                 }
             }

@@ -122,7 +122,7 @@ namespace Connecter.ViewModels.ItemDetails
 
 			// This registers the handler a second time when the panel was visible at construction,
 			// since HandleFileDetailsPanelShown also registers it.
-			MessageBus.RegisterEventHandler<ItemExtensionChanged>(OnItemExtensionChangedDomainEventHandler, EventRegistrationOptions.Weak);
+			MessageBus.RegisterEventHandler<ItemExtensionChanged>(OnItemExtensionChangedDomainEventHandler, EventRegistrationOptions.None);
 		}
 
 		#endregion
@@ -195,7 +195,7 @@ namespace Connecter.ViewModels.ItemDetails
 			mStateService.ItemsSelection.ItemsSelectionChanged += OnItemsSelectionChangedEventHandler;
 
 			//register for item extension changed events
-			MessageBus.RegisterEventHandler<ItemExtensionChanged>(OnItemExtensionChangedDomainEventHandler, EventRegistrationOptions.Weak);
+			MessageBus.RegisterEventHandler<ItemExtensionChanged>(OnItemExtensionChangedDomainEventHandler, EventRegistrationOptions.None);
 		}
 
 		#endregion

@@ -181,20 +181,20 @@ namespace Connecter.ViewModels.ItemDetails
 
 					switch (mFileContentStatusResult.Status)
 					{
-						case FileContentStatus.NoTracking:
+						case FileContentStatus.NotVersioned:
 							MessageDialog.ShowWarnAsync("The asset is not versioned", "OK");
 							break;
 
-						case FileContentStatus.VersionedLatest:
-						case FileContentStatus.VersionedOlder:
+						case FileContentStatus.LatestVersion:
+						case FileContentStatus.OlderVersion:
 							VersionWorkflowsPresenterService.ShowAsync(mItem, mFileContentStatusResult.Version);
 							break;
 
-						case FileContentStatus.NonVersioned:
+						case FileContentStatus.ContentModified:
 							MessageDialog.ShowWarnAsync("The content of the asset is not versioned", "OK");
 							break;
 
-						case FileContentStatus.Missing:
+						case FileContentStatus.MissingContent:
 							MessageDialog.ShowWarnAsync("The content of the asset is missing", "OK");
 							break;
 					}
@@ -258,7 +258,7 @@ namespace Connecter.ViewModels.ItemDetails
 				// between history, add-version, or a message.
 				switch (VersionControlSystem.Status)
 				{
-					case VersionControlSystemStatus.Enabled:
+					case VersionControlSystemStatus.Available:
 						if (mItem.HasVersions())
 						{
 							VersionHistoryPresenterService.ShowAsync(mItem);
@@ -269,11 +269,11 @@ namespace Connecter.ViewModels.ItemDetails
 						}
 						break;
 
-					case VersionControlSystemStatus.Disabled:
+					case VersionControlSystemStatus.NotAvailable:
 						MessageDialog.ShowInfoWithGotItButtonAsync("Version Control is not activated for this workspace", "Got it");
 						break;
 
-					case VersionControlSystemStatus.NotSupported:
+					case VersionControlSystemStatus.NoPermissions:
 						MessageDialog.ShowInsufficientPermissionsAync();
 						break;
 				}
@@ -397,26 +397,26 @@ namespace Connecter.ViewModels.ItemDetails
 
 				switch (statusResult.Status)
 				{
-					case FileContentStatus.NoTracking:
+					case FileContentStatus.NotVersioned:
 						VersionControlStatusText = "Not versioned";
 						break;
 
-					case FileContentStatus.VersionedLatest:
+					case FileContentStatus.LatestVersion:
 						VersionControlStatusText = string.Format("Asset version: {0} (latest)", statusResult.Version.VersionNumber);
 						// Only versioned contents carry a Version; the other cases never read it.
 						RefreshWorkflows(statusResult.Version, cancellation);
 						break;
 
-					case FileContentStatus.VersionedOlder:
+					case FileContentStatus.OlderVersion:
 						VersionControlStatusText = string.Format("Asset version: {0}", statusResult.Version.VersionNumber);
 						RefreshWorkflows(statusResult.Version, cancellation);
 						break;
 
-					case FileContentStatus.NonVersioned:
+					case FileContentStatus.ContentModified:
 						VersionControlStatusText = "Content modified";
 						break;
 
-					case FileContentStatus.Missing:
+					case FileContentStatus.MissingContent:
 						VersionControlStatusText = "Missing content";
 						break;
 				}
@@ -480,7 +480,7 @@ namespace Connecter.ViewModels.ItemDetails
 		{
 			// Only changes to versions or version statuses trigger a full reset and refresh; other
 			// item properties are ignored here.
-			if (e.PropertyName == nameof(IBaseItem.Versions) || e.PropertyName == nameof(IBaseItem.VersionStatuses))
+			if (e.PropertyName == nameof(IBaseItem.Versions) || e.PropertyName == "VersionStatuses")
 			{
 				ResetVersionControlStatus();
 				RefreshStatus();

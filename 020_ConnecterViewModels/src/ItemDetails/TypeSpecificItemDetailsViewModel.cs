@@ -241,7 +241,7 @@ namespace Connecter.ViewModels.ItemDetails
         /// </summary>
         private void SelectKeywordAction()
         {
-            this.mCurrentStateService.EnterItemsSearchMode(Keyword, ItemsSupplyMode.KeywordSearch);
+            this.mCurrentStateService.EnterItemsSearchMode(Keyword, ItemsSupplyMode.SearchInAllFolders);
         }
 
         private Boolean CanSelectKeyword() { return true; }
