@@ -211,7 +211,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
         private string GetTitle()
         {
             // The 3D asset type gets a fixed title instead of one built from its display name.
-            if (mItemType.TypeID == ItemTypeID.Asset3DFile)
+            if (mItemType.TypeID == ItemTypeID.Model)
                 return "3D ASSET FORMATS";
 
             return string.Format("{0} ASSET FORMATS", mItemType.DisplayName.ToUpper());
@@ -222,10 +222,10 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
         /// </summary>
         private string GetNameFromType()
         {
-            if (mItemType.TypeID == ItemTypeID.Asset3DFile)
+            if (mItemType.TypeID == ItemTypeID.Model)
                 return "3d Assets";
 
-            if (mItemType.TypeID == ItemTypeID.OtherAsset)
+            if (mItemType.TypeID == ItemTypeID.Other)
                 return "Other Assets";
 
             return mItemType.DisplayNamePlural;

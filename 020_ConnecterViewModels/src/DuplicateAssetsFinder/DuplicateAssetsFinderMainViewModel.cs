@@ -189,7 +189,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
 
             // In selected-repository mode, an error is reported only when nothing is selected. In
             // every other mode, at least one root repository must exist.
-            if (SettingsViewModel.RepositoryMode == DuplicateAssetsFinderRepositoryMode.SelectedRepositoty)
+            if (SettingsViewModel.RepositoryMode == DuplicateAssetsFinderRepositoryMode.SelectedFolder)
             {
                 IRepository currentRepo = mCurrentStateService.SelectedRepository;
 

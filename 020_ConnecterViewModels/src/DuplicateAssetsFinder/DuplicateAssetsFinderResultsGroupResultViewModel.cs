@@ -43,7 +43,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
         /// </summary>
         private readonly DelegateCommand mOpenDirectoryInExplorerCommand;
 
-        private ImageStatus mThumbnailStatus = ImageStatus.NotRequested;
+        private ImageStatus mThumbnailStatus = ImageStatus.NotLoaded;
         private bool mIsSelected;
         private BitmapSource mThumbnail;
         private string mWidth;
@@ -340,8 +340,8 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
             // Only NotRequested starts a load, so a row in any other state (LoadingStarted,
             // finished, aborted or failed) is never loaded again. The second condition adds
             // nothing to the first.
-            if (this.ThumbnailStatus == ImageStatus.NotRequested && 
-                this.ThumbnailStatus != ImageStatus.LoadingStarted)
+            if (this.ThumbnailStatus == ImageStatus.NotLoaded && 
+                this.ThumbnailStatus != ImageStatus.Loading)
             {
                 this.ReloadThumbnail();
             }
@@ -357,13 +357,13 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
             if (this.FilePath.IsNullOrEmpty())
             {
                 this.Thumbnail = null;
-                this.ThumbnailStatus = ImageStatus.LoadingAborted;
+                this.ThumbnailStatus = ImageStatus.Unknown;
                 return;
             }
 
             // The status is set before the first await so that a second trigger arriving during
             // the await sees LoadingStarted and does not start a duplicate load.
-            this.ThumbnailStatus = ImageStatus.LoadingStarted;
+            this.ThumbnailStatus = ImageStatus.Loading;
             try
             {
                 ThumbnailData thumbnailPreviewResult = await this.mPreviewsGenerator.GenerateThumbnailPreviewForAsync(this.FilePath, default);
@@ -374,7 +374,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
                 {
                     case true:
                         this.Thumbnail = thumbnailPreviewResult.Bitmap;
-                        this.ThumbnailStatus = ImageStatus.LoadingFinisedSuccessfully;
+                        this.ThumbnailStatus = ImageStatus.Loaded;
                         // The real image size from the generator replaces the size taken from the
                         // scan result. An empty size falls back to the size from the scan result.
                         this.RefreshWidthAndHeight(thumbnailPreviewResult.OriginalImageSize);
@@ -382,7 +382,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
                     case false:
                         // Doesnt make sense to show it overall in this case. Should just not show that
                         this.Thumbnail = null;
-                        this.ThumbnailStatus = ImageStatus.LoadingFinishedWithSilentError;
+                        this.ThumbnailStatus = ImageStatus.Failed;
                         return;
                 }
             }
@@ -394,7 +394,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
                 // Any failure is turned into a silent status instead of an exception. This matters
                 // because an exception thrown from async void would reach the dispatcher and could
                 // crash the application.
-                this.ThumbnailStatus = ImageStatus.LoadingFinishedWithSilentError;
+                this.ThumbnailStatus = ImageStatus.Failed;
             } 
         }
 #pragma warning restore RECS0165 // Asynchronous methods should return a Task instead of void

@@ -158,7 +158,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
 
         private void RefreshIsIncludeSubrepositoriesEnabled()
         {
-            IsIncludeSubrepositoriesOptionEnabled = Settings.RepositoryMode == DuplicateAssetsFinderRepositoryMode.MultipleRepositories;
+            IsIncludeSubrepositoriesOptionEnabled = Settings.RepositoryMode == DuplicateAssetsFinderRepositoryMode.AllFolders;
         }
     }
 }

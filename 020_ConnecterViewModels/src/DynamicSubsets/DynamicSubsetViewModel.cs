@@ -187,11 +187,11 @@ namespace Connecter.ViewModels.DynamicSubsets
             {
                 switch (await DynamicSubsetsManager.UpdateSubsetSourceAsync(DynamicSubset))
                 {
-                    case CreateUpdateDynamicSubsetFromCurrentStateStatus.Succeeded:
+                    case CreateUpdateDynamicSubsetFromCurrentStateStatus.Successful:
                         PopupNotificationsQueue.PushNotification("Successfully updated from the current state.");
                         break;
 
-                    case CreateUpdateDynamicSubsetFromCurrentStateStatus.NotEnoughUnambigousInformation:
+                    case CreateUpdateDynamicSubsetFromCurrentStateStatus.InvalidApplicationState:
                         PopupNotificationsQueue.PushWarnNotification("To add new “Dynamic subsets”, first browse a folder,\nselect one or more tags or do a search.");
                         break;
                 }

@@ -108,9 +108,9 @@ namespace Connecter.ViewModels.DynamicSubsets
 		{
 			mDynamicSubsets.Add(new DynamicSubsetViewModel(this, "Doors, Sliding doors, folding doors", DynamicSubsetType.Tags, 0));
 			mDynamicSubsets.Add(new DynamicSubsetViewModel(this, "Favorite tags (interiors)", DynamicSubsetType.Tags, 1));
-			mDynamicSubsets.Add(new DynamicSubsetViewModel(this, "Leather and felt", DynamicSubsetType.Search, 2));
-			mDynamicSubsets.Add(new DynamicSubsetViewModel(this, "decays (Zbrush)", DynamicSubsetType.InFolder, 3));
-			mDynamicSubsets.Add(new DynamicSubsetViewModel(this, "rocks and branches (LOD1)", DynamicSubsetType.InFolder, 4));
+			mDynamicSubsets.Add(new DynamicSubsetViewModel(this, "Leather and felt", DynamicSubsetType.SearchInAllFolders, 2));
+			mDynamicSubsets.Add(new DynamicSubsetViewModel(this, "decays (Zbrush)", DynamicSubsetType.Directory, 3));
+			mDynamicSubsets.Add(new DynamicSubsetViewModel(this, "rocks and branches (LOD1)", DynamicSubsetType.Directory, 4));
 		}
 
 		public bool ShowDisabledFeatureState
@@ -147,8 +147,7 @@ namespace Connecter.ViewModels.DynamicSubsets
 				var createResult = await DynamicSubsetsManager.CreateFromCurrentStateAsync();
 				if(createResult.Status == 
 					(
-						CreateUpdateDynamicSubsetFromCurrentStateStatus.FailedNoParameter |
-						CreateUpdateDynamicSubsetFromCurrentStateStatus.FailedParameterNotValid
+						CreateUpdateDynamicSubsetFromCurrentStateStatus.InvalidApplicationState
 					))
 				{
 					PopupNotificationsQueue.PushWarnNotification(

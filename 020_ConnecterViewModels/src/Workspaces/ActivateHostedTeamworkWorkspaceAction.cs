@@ -110,12 +110,12 @@ namespace Connecter.ViewModels.Workspaces
                 // user", falls through to the login loop below.
                 MessageDialogResult dialogResult = this.mMessageDialog.ShowQuestion(string.Format("Active user:\n\n{0}", user.Email),
                                                                                     "Use active", "Use different user", true, "Cancel");
-                if (dialogResult == MessageDialogResult.DoThis1Button)
+                if (dialogResult == MessageDialogResult.Yes)
                 {
                     result = UserResult.Successful(user);
                     return result;
                 }
-                else if (dialogResult == MessageDialogResult.CancelButton)
+                else if (dialogResult == MessageDialogResult.Cancel)
                 {
                     result = UserResult.Canceled();
                     return result;
@@ -257,14 +257,14 @@ namespace Connecter.ViewModels.Workspaces
                 Log.Error(ex, "Error while getting workspaces for user");
 
                 // An invalid password is handled apart from other errors because the user can
-                // re-enter it. Only "No" (DoThis2Button) ends the flow; both "Yes" and "Cancel"
+                // re-enter it. Only "No" ends the flow; both "Yes" and "Cancel"
                 // set reauthenticate, so cancelling the question still leads to the login dialog.
                 if (ex is InvalidPasswordExeption)
                 {
                     loadingDialog.StopLoading();
                     MessageDialogResult messageResult = this.mMessageDialog.ShowQuestion(string.Format("{0}\n\nEnter new password?", ex.Message), "Yes", "No", false, "Cancel");
 
-                    if (messageResult == MessageDialogResult.DoThis2Button)
+                    if (messageResult == MessageDialogResult.No)
                     {
                         taskCS.SetResult(GetWorkspacesResult.Canceled());
                     }

@@ -271,7 +271,7 @@ namespace Connecter.ViewModels.Workspaces
                 // The error is shown in the loading dialog instead of the outer message dialog,
                 // and it is not rethrown, so the outer handler never sees it.
                 loadingDialog.StopLoading(
-                    WorkspacesActionMessages.GetErrorMessageFromException(exc));
+                    ActionMessages.GetErrorMessageFromException(exc));
                 result = WorkspaceActionResult.Error;
             }
             return result;

@@ -42,7 +42,7 @@ namespace Connecter.ViewModels.Workspaces
 
             if (!mFolderBrowserDialog.BrowseForFolder("Choose a location for the new workspace", out workspaceDirectory))
             {
-                return WorkspaceActionResult.Cancelled;
+                return WorkspaceActionResult.Canceled;
             }         
             else if (!ValidateWorkspaceFolder(workspaceDirectory.FullPath))
             {
@@ -100,7 +100,7 @@ namespace Connecter.ViewModels.Workspaces
                 // here. It is logged with the path and shown to the user, so the caller only sees
                 // a Failed result and must not show a second message.
                 Log.Error(e, "Error while creating new personal workspace in  {0}", workspaceFullPath);
-                var message = WorkspacesActionMessages.GetErrorMessageFromException(e);
+                var message = ActionMessages.GetErrorMessageFromException(e);
                 mMessageDialog.ShowError(message, "OK");
 
                 // Workspace folder already validated above, so if we got here it must be an unexpected error
@@ -112,7 +112,7 @@ namespace Connecter.ViewModels.Workspaces
 
         private async Task<WorkspaceActionResult> ActivateWorkspaceAsync(IWorkspace workspace)
         {
-            WorkspaceActionResult result = WorkspaceActionResult.Unset; // Set in warious states inside method below
+            WorkspaceActionResult result = WorkspaceActionResult.None; // Set in warious states inside method below
             try
             {
                 // The workspace becomes the startup workspace before activation is broadcast. If
@@ -122,12 +122,12 @@ namespace Connecter.ViewModels.Workspaces
                 // SendMessage is inside the try block, so an exception thrown while the message is
                 // sent also turns the result into Failed.
                 mMessageMediator.SendMessage(new ActivateWorkspaceMessage(workspace));
-                result = WorkspaceActionResult.Completed;
+                result = WorkspaceActionResult.Successful;
             }
             catch (Exception e)
             {
                 Log.Error(e, "Error while activating new personal workspace");
-                var message = WorkspacesActionMessages.GetErrorMessageFromException(e);
+                var message = ActionMessages.GetErrorMessageFromException(e);
                 mMessageDialog.ShowError(message, "OK");
                 result = WorkspaceActionResult.Failed;
             }

@@ -33,7 +33,7 @@ namespace Connecter.ViewModels.Workspaces
 
             switch (loginWindowResult.AuthenticationType)
             {
-                case UserAuthenticationType.AzureAD:
+                case UserAuthenticationType.AzureID:
                 {
                     var azureADAuthenticationAction = new AuthenticateUserWithAzureADAccount(mHostedTeamworkWorkspaceManager);
 
@@ -43,7 +43,7 @@ namespace Connecter.ViewModels.Workspaces
 
                     break;
                 }
-                case UserAuthenticationType.Credentials:
+                case UserAuthenticationType.UserCredentials:
                 {
                     var authenticateUserWithCredentialsParams = new AuthenticateUserWithCredentialsActionParams(loginWindowResult.Email, loginWindowResult.Password);
 
@@ -53,7 +53,7 @@ namespace Connecter.ViewModels.Workspaces
 
                     break;
                 }
-                case UserAuthenticationType.Cancel:
+                case UserAuthenticationType.None:
                 {
                     result = LogInUserResult.Canceled();
 

@@ -28,7 +28,7 @@ namespace Connecter.ViewModels.Workspaces
         {
             return new SetCloudFolderActionResult()
             {
-                Status = WorkspaceActionResult.Completed,
+                Status = WorkspaceActionResult.Successful,
                 CloudRepository = repository
             };
         }
