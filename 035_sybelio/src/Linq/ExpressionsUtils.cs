@@ -25,5 +25,20 @@ namespace sybelio.Linq
 
             return Expression.Lambda<Func<TElement, bool>>(body, parameter);
         }
+
+        /// <summary>
+        /// The name of the property a "() => obj.Property" expression reads (written from its
+        /// callers, which compare it with PropertyChanged names). A boxed value-type property
+        /// arrives wrapped in a conversion, which is looked through.
+        /// </summary>
+        public static string GetPropertyName<T>(Expression<Func<T>> propertyExpression)
+        {
+            var body = propertyExpression.Body;
+            var unary = body as UnaryExpression;
+            if (unary != null && unary.NodeType == ExpressionType.Convert)
+                body = unary.Operand;
+
+            return ((MemberExpression)body).Member.Name;
+        }
     }
 }
