@@ -191,8 +191,8 @@ namespace Connecter.ViewModels
         {
             if (mFilesMatchingSubscription != null)
             {
-                if (mFilesMatchingSubscription.State==SubscriptionState.pending ||
-                    mFilesMatchingSubscription.State==SubscriptionState.inProcess)
+                if (mFilesMatchingSubscription.State==SubscriptionState.NotStarted ||
+                    mFilesMatchingSubscription.State==SubscriptionState.Working)
                     mFilesMatchingSubscription.Cancel();
             }
         }

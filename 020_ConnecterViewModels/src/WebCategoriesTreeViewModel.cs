@@ -312,7 +312,7 @@ namespace Connecter.ViewModels
         {
             if (mCategoriesSupplyTaskMonitor != null)
             {
-                mCategoriesSupplyTaskMonitor.CancelTask(TaskMonitorCancellationOptions.IgnoreCallbacks);
+                mCategoriesSupplyTaskMonitor.CancelTask(TaskMonitorCancellationOptions.CancelContinuations);
                 mCategoriesSupplyTaskMonitor = null;
             }
             mCategoriesSupplyTaskMonitor = new TaskMonitor<IEnumerable<IWebCategory>>();
@@ -460,7 +460,7 @@ namespace Connecter.ViewModels
         {
             if (mCategoriesSupplyTaskMonitor != null)
             {
-                mCategoriesSupplyTaskMonitor.CancelTask(TaskMonitorCancellationOptions.IgnoreCallbacks);
+                mCategoriesSupplyTaskMonitor.CancelTask(TaskMonitorCancellationOptions.CancelContinuations);
                 mCategoriesSupplyTaskMonitor = null;
             }
 

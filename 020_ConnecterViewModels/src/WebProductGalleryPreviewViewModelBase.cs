@@ -54,7 +54,7 @@ namespace Connecter.ViewModels
             // newer thumbnail.
             CancelAnyUnfinishedThumbnailLoading();
 
-            PreviewThumbnailStatus = Connecter.ImageStatus.loading;
+            PreviewThumbnailStatus = Connecter.ImageStatus.Loading;
 
             mThumbnailTaskMonitor = new Connecter.TaskMonitor<ImageResult>();
 

@@ -189,7 +189,7 @@ namespace Connecter.ViewModels
     {
       if(mWebProduct.ImagePreviewsCount == 0)
       {
-        this.PreviewThumbnailStatus = ImageStatus.NoImage;
+        this.PreviewThumbnailStatus = ImageStatus.NotAvailable;
       }
       else
       {

@@ -416,7 +416,7 @@ namespace Connecter.ViewModels
                     CancellationToken token = mProductsSupplyCTS.Token;
                     SupplyResults<Interfaces.WebProducts.IWebProduct> results = null;
 
-                    if (mCurrentStateService.WebProductsMode == SupplyMode.None)
+                    if (mCurrentStateService.WebProductsMode == SupplyMode.Normal)
                     {
                         results = await mDCWebProductsManager.SupplyProductsAsync(token);
                     }

@@ -212,16 +212,16 @@ namespace Connecter.ViewModels.Collections
             mItems.Add(new ItemCollectionViewModel(this, "Misc plants (V-ray)", "(24)"));
 
             // a group with one collection
-            mItems.Add(new ItemCollectionsGroupViewModel(this, "Project_Mike 07.21", new ItemCollectionViewModel(this, "Misc plants (V-ray)", "(24)")));
+            mItems.Add(new ItemCollectionsGroupViewModel(this, "Project_Mike 07.21", new[] { new ItemCollectionViewModel(this, "Misc plants (V-ray)", "(24)") }));
 
             // a group with one collection
-            mItems.Add(new ItemCollectionsGroupViewModel(this, "Project_London 06.22", new ItemCollectionViewModel(this, "Misc plants (V-ray)", "(24)")));
+            mItems.Add(new ItemCollectionsGroupViewModel(this, "Project_London 06.22", new[] { new ItemCollectionViewModel(this, "Misc plants (V-ray)", "(24)") }));
 
             // a group with multiple collections
-            mItems.Add(new ItemCollectionsGroupViewModel(this, "Project_Mike 07.21", false,
+            mItems.Add(new ItemCollectionsGroupViewModel(this, "Project_Mike 07.21", false, new[] {
                                                          new ItemCollectionViewModel(this, "Furnishing", "(18)"),
                                                          new ItemCollectionViewModel(this, "Textiles", "(2)"),
-                                                         new ItemCollectionViewModel(this, "z_TEMP", string.Empty)));
+                                                         new ItemCollectionViewModel(this, "z_TEMP", string.Empty) }));
 
             // collection only
             mItems.Add(new ItemCollectionViewModel(this, "R_Collection", "(56)"));
@@ -765,7 +765,7 @@ namespace Connecter.ViewModels.Collections
 
                 MessageBus.RegisterEventHandler<ItemsCollectionAddedToGroup>(OnItemsCollectionAddedToGroupEventHandler);
                 MessageBus.RegisterEventHandler<ItemsCollectionRemovedFromGroup>(OnItemsCollectionRemovedFromGroupEventHandler);
-                MessageBus.RegisterEventHandler<ItemsCollectionsAndGroupsLoadingFinished>(OnItemsCollectionsAndGroupsLoadingFinishedEventHandler, EventRegistrationOptions.SubscriberReceivesEventsDispatchedUsingCurrentDispatcher);
+                MessageBus.RegisterEventHandler<ItemsCollectionsAndGroupsLoadingFinished>(OnItemsCollectionsAndGroupsLoadingFinishedEventHandler, EventRegistrationOptions.None);
 
                 // Stays true until ItemsCollectionsAndGroupsLoadingFinished arrives.
                 IsLoading = true;
@@ -800,7 +800,7 @@ namespace Connecter.ViewModels.Collections
             // The guard keeps the model selection update from re-entering
             // OnCollectionSelectionChangedEventHandler, which would clear and reapply the flags
             // the user just set.
-            mSelectionGuard.GuardAndActivate(doAction: () => 
+            mSelectionGuard.GuardAndActivate(action: () => 
             { 
                 CollectionsSelection.SetSelection(EnumerateAllCollections().Where(i => i.IsSelected)
                                                                             .Select(i => i.Collection)
@@ -873,7 +873,7 @@ namespace Connecter.ViewModels.Collections
             // Clearing every flag before setting the new ones makes the view match the model
             // exactly. Collections in the new selection that have no view model are skipped, and a
             // selected collection inside a group expands that group.
-            mSelectionGuard.GuardAndActivate(doAction: () => 
+            mSelectionGuard.GuardAndActivate(action: () => 
             {
                 DeselectAllCollections();
 

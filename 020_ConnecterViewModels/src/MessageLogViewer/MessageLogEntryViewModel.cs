@@ -45,8 +45,8 @@ namespace Connecter.ViewModels.MessageLogViewer
         private void ViewMessageTextCommandAction()
         {
             // Not awaited; the dialog opens while the command returns at once. The entry's Type is
-            // used as the title and the full text is shown in monospaced form.
-            mTextInputDialog.ShowDialogAsync(Type, MessageText, TextInputMode.Monospaced);
+            // used as the title and the full text is shown in a multi-line box.
+            mTextInputDialog.ShowDialogAsync(Type, MessageText, TextInputMode.MultiLine);
         }
 
 
