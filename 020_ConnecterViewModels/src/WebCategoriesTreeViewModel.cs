@@ -485,7 +485,7 @@ namespace Connecter.ViewModels
         void OnSettingsManagerSettingChanged(object sender, SettingChangedEventArgs e)
         {
 #pragma warning disable 618
-            if (e.Value == Setting.ShowSampleProducts)
+            if (e.Value == SettingsKeys.ShowSampleProducts)
 #pragma warning restore 618
             {
                 mShowSampleProductsCommand.RaiseCanExecuteChanged();

@@ -54,7 +54,7 @@ namespace Connecter.ViewModels
             // newer thumbnail.
             CancelAnyUnfinishedThumbnailLoading();
 
-            PreviewThumbnailStatus = Connecter.ImageStatus.Loading;
+            PreviewThumbnailStatus = ImageStatus.Loading;
 
             mThumbnailTaskMonitor = new Connecter.TaskMonitor<ImageResult>();
 
@@ -62,19 +62,19 @@ namespace Connecter.ViewModels
 
             mThumbnailTaskMonitor.AttachTo(task)
                .CaptureContext()
-               .OnError(ex => { PreviewThumbnailStatus = Connecter.ImageStatus.failed; })
+               .OnError(ex => { PreviewThumbnailStatus = ImageStatus.Failed; })
                .WhenDone(result =>
                {
                    var img = result.Image;
 
                    if (img == null)
                    {
-                       PreviewThumbnailStatus = Connecter.ImageStatus.failed;
+                       PreviewThumbnailStatus = ImageStatus.Failed;
                        return;
                    }
 
                    PreviewThumbnail = img;
-                   PreviewThumbnailStatus = Connecter.ImageStatus.loaded;
+                   PreviewThumbnailStatus = ImageStatus.Loaded;
                });
         }
         void CancelAnyUnfinishedThumbnailLoading()

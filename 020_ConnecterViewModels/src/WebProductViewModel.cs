@@ -411,7 +411,7 @@ namespace Connecter.ViewModels
     {
       if(mThumbnailSupplyTaskMonitor != null)
       {
-        mThumbnailSupplyTaskMonitor.CancelTask(TaskMonitorCancellationOptions.KeepRaisingStateChangedEvents);
+        mThumbnailSupplyTaskMonitor.CancelTask(TaskMonitorCancellationOptions.None);
         mThumbnailSupplyTaskMonitor = null;
       }
     }
