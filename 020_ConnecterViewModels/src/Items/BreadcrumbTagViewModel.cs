@@ -194,13 +194,13 @@ namespace Connecter.ViewModels.Items
                 // in place.
                 switch (CurrentStateService.TagsSortMode)
                 {
-                    case TagsSortMode.ByName:
+                    case TagsSortMode.ByNameAscending:
                         mChildTagsCollectionView.CustomSort = ViewModels.IContainNameComparer.Instance;
                         break;
                     case TagsSortMode.ByNameDescending:
                         mChildTagsCollectionView.CustomSort = ViewModels.IContainNameDescendingComparer.Instance;
                         break;
-                    case TagsSortMode.Custom:
+                    case TagsSortMode.ByOrderingPriority:
                         mChildTagsCollectionView.CustomSort = ViewModels.OrderableComparer.Instance;
                         break;
                 }

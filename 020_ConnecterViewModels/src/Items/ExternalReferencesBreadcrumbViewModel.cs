@@ -62,7 +62,7 @@ namespace Connecter.ViewModels.Items
         public ViewModelCommand BitmapsCommand { get; private set; }
         private void ShowBitmapsAction()
         {
-            EnterIsolateViewWithAssets(s => s.ExternalReferenceType == ExternalReferenceType.Image);
+            EnterIsolateViewWithAssets(s => s.ExternalReferenceType == ExternalReferenceType.Bitmap);
         }
 
         public ViewModelCommand ProxiesCommand { get; private set; }
@@ -241,7 +241,7 @@ namespace Connecter.ViewModels.Items
                         {
                             proxiesCount++;
                         }
-                        else if (externalReference.ExternalReferenceType == ExternalReferenceType.Image)
+                        else if (externalReference.ExternalReferenceType == ExternalReferenceType.Bitmap)
                         {
                             bitmapsCount++;
                         }

@@ -264,11 +264,11 @@ internal class RepositoryBreadcrumbViewModel : BaseViewModel
             if (!mRepositoriesView.IsRepositoryPathContained(repositoryPath)) { mPopupNotificationsQueue.PushErrorNotification("The path is not exist in Connecter", "Check your path and try again"); }
             else
             {
-                var result = await mRepositoriesView.ExpandRepositoryAsync(repositoryPath, new ExpandRepositoryOptions(true));
+                var result = await mRepositoriesView.ExpandRepositoryAsync(repositoryPath, ExpandRepositoryOptions.Default);
 
                 switch (result)
                 {
-                    case ExpandRepositoryResult.Success:
+                    case ExpandRepositoryResult.Successful:
                     {
                         // Only a successful expand closes the recent drop-down and leaves edit
                         // mode. On failure the typed text stays so the user can correct it.
@@ -276,17 +276,17 @@ internal class RepositoryBreadcrumbViewModel : BaseViewModel
                         IsInEditMode = false;
                         break;
                     }
-                    case ExpandRepositoryResult.Fail_NotFoundInTree:
+                    case ExpandRepositoryResult.NotFound:
                     {
                         mPopupNotificationsQueue.PushErrorNotification("The path can not be found in the repository three", "Check your path and try again");
                         break;
                     }
-                    case ExpandRepositoryResult.Fail_NotVisible:
+                    case ExpandRepositoryResult.NotVisibleInView:
                     {
                         mPopupNotificationsQueue.PushErrorNotification("The repository that you try to open is not visible in repository tree", "Make it visible and try again");
                         break;
                     }
-                    case ExpandRepositoryResult.Fail_RepositoryExpandingFailed:
+                    case ExpandRepositoryResult.FailedWithUnexpectedError:
                     {
                         mPopupNotificationsQueue.PushErrorNotification("Something went wrong while trying to open the folder", null);
                         break;
