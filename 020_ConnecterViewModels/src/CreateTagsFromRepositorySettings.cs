@@ -18,7 +18,7 @@ namespace Connecter.ViewModels
 			// dialog bound to it.
 			SettingDescriptors = new SettingsDialogSettingDescriptor[]
 			{
-				new SettingsDialogSettingDescriptor(nameof(IncludeFilesFromSubrepositories), "Include files from subfolders", SettingsDialogControlType.Toggle)
+				new SettingsDialogSettingDescriptor(nameof(IncludeFilesFromSubrepositories), "Include files from subfolders", SettingsDialogControlType.CheckBox)
 			};
 		}
     }

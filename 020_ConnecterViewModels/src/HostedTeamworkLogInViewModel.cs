@@ -41,7 +41,7 @@ namespace Connecter.ViewModels
             }
             // Set only after both fields pass the empty checks, so None stays in place if
             // validation fails and the window stays open.
-            AuthenticationType = UserAuthenticationType.ConnecterServerAccount;
+            AuthenticationType = UserAuthenticationType.UserCredentials;
             CloseWindow();
         }
 
@@ -54,7 +54,7 @@ namespace Connecter.ViewModels
         {
             // No credentials are checked for directory login; closing with this type is the only
             // signal to the caller.
-            AuthenticationType = UserAuthenticationType.AzureActiveDirectory;
+            AuthenticationType = UserAuthenticationType.AzureID;
             CloseWindow();
         }
 

@@ -66,11 +66,11 @@ namespace Connecter.ViewModels
                     {
                         // The copy happens at idle, outside the guard; the setter's equality check
                         // then stops a loop when the value already matches.
-                        DispatcherService.OnApplicationIdle(
+                        DispatcherService.BeginInvoke(
                             () =>
                                 {
                                     IsActive = Entry.IsActive;
-                                });
+                                }, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
                         return;
                     }
                 });

@@ -254,7 +254,7 @@ namespace Connecter.ViewModels.Components.PersonalWorkspaceBackup
       mSaveAndCloseCommand = new DelegateCommand(SaveAndCloseAction);
 
       // Assigned to the field directly, so no change notification is raised during construction.
-      mBackupsDirectoryStatus = DirectoryStatus.Unknown;
+      mBackupsDirectoryStatus = DirectoryStatus.None;
     }
 
     #endregion
@@ -362,7 +362,7 @@ namespace Connecter.ViewModels.Components.PersonalWorkspaceBackup
         // An empty path is never passed to the file system; its status is Unknown.
         if (BackupsDirectoryFullPath.IsNullOrEmpty())
         {
-          BackupsDirectoryStatus = DirectoryStatus.Unknown;
+          BackupsDirectoryStatus = DirectoryStatus.None;
         }
         else
         {
@@ -376,7 +376,7 @@ namespace Connecter.ViewModels.Components.PersonalWorkspaceBackup
       catch (Exception e)
       {
         // On failure the status falls back to Unknown, and the last backup info is not refreshed.
-        BackupsDirectoryStatus = DirectoryStatus.Unknown;
+        BackupsDirectoryStatus = DirectoryStatus.None;
         Log.Error(e, "Error while cheking status");
       }
     }
