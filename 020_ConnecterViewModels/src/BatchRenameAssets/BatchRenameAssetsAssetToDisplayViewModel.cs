@@ -545,7 +545,7 @@ namespace Connecter.ViewModels.BatchRenameAssets
         // Thumbnail
         private Task<BitmapSource> GetThumbnailAsync()
         {
-            return this.mItemPreviewsManager.GetMainPreviewThumbnailAsync(this.Asset);
+            return this.mItemPreviewsManager.GetMainPreviewThumbnailAsync(this.Asset, System.Threading.CancellationToken.None);
         }
 
         public void SyncWithAsset()
@@ -556,13 +556,13 @@ namespace Connecter.ViewModels.BatchRenameAssets
         private void OpenPreviewInLightbox()
         {
             // The lightbox steps through the rows currently visible in the parent's filtered view,
-            // in view order, and starts at this row. It wraps at both ends.
+            // in view order, and starts at this row. It wraps at both ends (every lightbox sequence does).
             ImmutableArray<FilePath> filesPathList = this.mParent.AssetsToDisplayCollectionView
                                                                  .Cast<IBatchRenameAssetsAssetToDisplayViewModel>()
                                                                  .Select(vm => vm.FilePath)
                                                                  .ToImmutableArray();
 
-            var lightboxFiles = new LightboxFilesSequence(filesPathList, this.FilePath, isBehaviorCircular: true);
+            var lightboxFiles = new LightboxFilesSequence(filesPathList, this.FilePath);
 
             this.mParent.LightBoxPresenterService.Show(lightboxFiles);
         }
