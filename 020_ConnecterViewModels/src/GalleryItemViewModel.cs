@@ -102,7 +102,7 @@ namespace Connecter.ViewModels
             get { return mGalleryPreviewModeCurrentPreview != null ? mGalleryPreviewModeCurrentPreview : Item.MainImagePreview; }
         }
         public override bool ShowSubstanceLogo { get { return mShowSubstanceLogo; } }
-        public override GalleryItemViewType ViewType => GalleryItemViewType.Normal;
+        public override GalleryItemViewType ViewType => GalleryItemViewType.Item;
         /// <summary>
         /// Dragging is disabled while a media preview is playing, and while a drag-select over
         /// several items is in progress.
@@ -335,7 +335,7 @@ namespace Connecter.ViewModels
         {
             try
             {
-                AddImagePreviewsToItemsParams addImagePreviewsParms = new AddImagePreviewsToItemsParams(Item, imageFilePaths.ToFilePaths(), CustomPreviewInsertPosition.AfterMainPreview);
+                AddImagePreviewsToItemsParams addImagePreviewsParms = new AddImagePreviewsToItemsParams(Item, imageFilePaths.ToFilePaths(), CustomPreviewInsertPosition.First);
                 IsProcessing = true;
 
                 try
@@ -391,8 +391,8 @@ namespace Connecter.ViewModels
         public override void Initialize()
         {
             IsInitialized = true;
-            if (Item.PreviewsState == ItemPreviewsState.ThumbnailOnly)
-                PreviewThumbnailStatus = ImageStatus.NoPreview;
+            if (Item.PreviewsState == ItemPreviewsState.NoPreviews)
+                PreviewThumbnailStatus = ImageStatus.NotAvailable;
             SetFileRenderer();
             SetFileFormat();
             RefreshVersionControStatus();
@@ -706,7 +706,7 @@ namespace Connecter.ViewModels
             mPreviewsLoader.Dispose();
             CancelFileInfoUpdate();
             PreviewThumbnail = null;
-            PreviewThumbnailStatus = ImageStatus.Unloaded;
+            PreviewThumbnailStatus = ImageStatus.NotLoaded;
         }
 
         public override string ToString()

@@ -35,7 +35,7 @@ namespace Connecter.ViewModels
             mItemTypeId = (UInt16)mContainingVM.TypeSystem.GetItemTypeID(mFirstItem);
             // Empty makes CheckFoxMixedTypes take the type of the first result as the reference
             // type.
-            mOneContainedItemType = ItemTypeID.Empty;
+            mOneContainedItemType = ItemTypeID.Unknown;
             CheckFoxMixedTypes(stack.Items);
             // The loader receives mFirstItem, so it has to be created after mFirstItem is set.
             CreatePreviewsLoader();
@@ -180,10 +180,10 @@ namespace Connecter.ViewModels
         {
             get
             {
-                // Returns Undefined rather than throwing when the stack is empty.
+                // Returns Other rather than throwing when the stack is empty.
                 if (!Stack.Items.Any())
                 {
-                    return ExternalReferenceType.Undefined;
+                    return ExternalReferenceType.Other;
                 }
 
                 return Stack.Items.First().ExternalReferenceType;
@@ -400,9 +400,9 @@ namespace Connecter.ViewModels
                 // thumbnail and mixed-type state are cleared.
                 itemTypeChanged = true;
                 PreviewThumbnail = null;
-                PreviewThumbnailStatus = ImageStatus.Unloaded;
+                PreviewThumbnailStatus = ImageStatus.NotLoaded;
                 mContainsMixedItemTypes = false;
-                mOneContainedItemType = ItemTypeID.Empty;
+                mOneContainedItemType = ItemTypeID.Unknown;
             }
             else if (mFirstItem != firstResult.Result)
             {
@@ -423,7 +423,7 @@ namespace Connecter.ViewModels
                 // shows only the first item's details.
                 ItemTypeId = (UInt16)mContainingVM.TypeSystem.GetItemTypeID(mFirstItem);
                 PreviewThumbnail = null;
-                PreviewThumbnailStatus = ImageStatus.Unloaded;
+                PreviewThumbnailStatus = ImageStatus.NotLoaded;
 
                 RefreshVersionControStatus();
             }
@@ -462,7 +462,7 @@ namespace Connecter.ViewModels
         {
             // A reference type is chosen only when none is recorded. On an Add, only the new items
             // are then compared against the type of the items already in the stack.
-            if (mOneContainedItemType == ItemTypeID.Empty)
+            if (mOneContainedItemType == ItemTypeID.Unknown)
             {
                 mOneContainedItemType = mContainingVM.TypeSystem.GetItemTypeID(supplyResults.First().Result);
             }
@@ -474,7 +474,7 @@ namespace Connecter.ViewModels
             mContainsMixedItemTypes = supplyResults.Any(r => mContainingVM.TypeSystem.GetItemTypeID(r.Result) != mOneContainedItemType);
             if (mContainsMixedItemTypes)
             {
-                mOneContainedItemType = ItemTypeID.Empty;
+                mOneContainedItemType = ItemTypeID.Unknown;
             }
         }
 
@@ -510,7 +510,7 @@ namespace Connecter.ViewModels
         {
             // File format and renderer data are shown only for stacks grouped by file format.
             // Other stack types leave those properties unset.
-            return StackType == ItemsStackType.FileFormatGroup;
+            return StackType == ItemsStackType.ItemName;
         }
 
         // ####################################################################################
@@ -681,7 +681,7 @@ namespace Connecter.ViewModels
             CancelFileInfoUpdate();
 
             PreviewThumbnail = null;
-            PreviewThumbnailStatus = ImageStatus.Disposed;
+            PreviewThumbnailStatus = ImageStatus.NotLoaded;
         }
 
         #endregion
@@ -690,7 +690,7 @@ namespace Connecter.ViewModels
         // ####################################################################################
         private void OnStackItemsChangedEventHandler(Object sender, ItemsStackChangedEventArgs e)
         {
-            if (e.Action == ItemsStackChangeAction.Add)
+            if (e.Action == ItemsStackChangeAction.ItemsAdded)
             {
                 // Adding items can never turn a mixed stack back into a single-type stack, so the
                 // scan is skipped once the flag is true.
@@ -705,7 +705,7 @@ namespace Connecter.ViewModels
                 if (Stack.Items.Count == 0)
                 {
                     mContainsMixedItemTypes = false;
-                    mOneContainedItemType = ItemTypeID.Empty;
+                    mOneContainedItemType = ItemTypeID.Unknown;
                 }
                 else
                 {

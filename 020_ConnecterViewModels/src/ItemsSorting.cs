@@ -449,7 +449,7 @@ namespace Connecter.ViewModels
 
         int GetTypeIndex(GalleryItemViewModelBase item)
         {
-            if (item.ViewType == GalleryItemViewType.Expanded)
+            if (item.ViewType == GalleryItemViewType.Stack)
             {
                 // This is an expanded item (e.g. an archive) so 
                 // it will be treated as a folder.

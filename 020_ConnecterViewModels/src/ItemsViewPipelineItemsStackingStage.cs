@@ -120,7 +120,7 @@ namespace Connecter.ViewModels
 		{
 			// In AllItems mode items are still grouped by external references even though stacking
 			// is disabled.
-			if (mCurrentStateService.ItemsMode == ItemsSupplyMode.AllItems)
+			if (mCurrentStateService.ItemsMode == ItemsSupplyMode.ReferencesView)
 			{
 				ImmutableArray<ItemSupplyResult> oldItems = mItems;
 				ImmutableArray<ItemSupplyResult> itemsToProcess = mItems.AddRange(previousStageChange.AddedItems);
@@ -351,7 +351,7 @@ namespace Connecter.ViewModels
 		{
 			// In AllItems mode the stacking settings are ignored and grouping always goes by
 			// external references.
-			if (mCurrentStateService.ItemsMode == ItemsSupplyMode.AllItems)
+			if (mCurrentStateService.ItemsMode == ItemsSupplyMode.ReferencesView)
 			{
 				return StackItemsForReferencesView(availableStacks, supplyResults, cancellation);
 			}

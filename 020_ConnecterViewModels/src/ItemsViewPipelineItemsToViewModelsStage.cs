@@ -91,7 +91,7 @@ namespace Connecter.ViewModels
                     {
                         cancellation.ThrowIfCancellationRequested();
 
-                        if (viewModel.PreviewThumbnailStatus == ImageStatus.Loadable)
+                        if (viewModel.PreviewThumbnailStatus == ImageStatus.NotLoaded)
                         {
                             viewModel.LoadThumbnail();
                         }
@@ -194,7 +194,7 @@ namespace Connecter.ViewModels
                     cancellation.ThrowIfCancellationRequested();
                     // Only thumbnails in the Loadable state are reloaded; view models in any other
                     // status are skipped.
-                    if (viewModel.PreviewThumbnailStatus == ImageStatus.Loadable)
+                    if (viewModel.PreviewThumbnailStatus == ImageStatus.NotLoaded)
                     {
                         viewModel.LoadThumbnail();
                     }

@@ -17,15 +17,15 @@ namespace Connecter.ViewModels
         public IEnumerable<ItemsStack> RemovedStacks { get; private set; }
 
         public StackingStateChange(
-            IEnumerable<ItemSupplyResult> addedItems,
-            IEnumerable<ItemSupplyResult> removedItems,
-            IEnumerable<ItemsStack> addedStacks,
-            IEnumerable<ItemsStack> removedStacks)
+            IEnumerable<ItemSupplyResult> itemsToAdd,
+            IEnumerable<ItemSupplyResult> itemsToRemove,
+            IEnumerable<ItemsStack> stacksToAdd,
+            IEnumerable<ItemsStack> stacksToRemove)
         {
-            AddedItems = addedItems;
-            RemovedItems = removedItems;
-            AddedStacks = addedStacks;
-            RemovedStacks = removedStacks;
+            AddedItems = itemsToAdd;
+            RemovedItems = itemsToRemove;
+            AddedStacks = stacksToAdd;
+            RemovedStacks = stacksToRemove;
         }
     }
     
@@ -39,12 +39,12 @@ namespace Connecter.ViewModels
         public readonly IEnumerable<ItemSupplyResult> ItemsToRemove;
         public readonly IEnumerable<ItemSupplyResult> ItemsFromDisasembledStacksToAdd;
 
-        public RemoveItemsResult(IEnumerable<ItemsStack> stacksToRemove, IEnumerable<ItemSupplyResult> itemsToRemove, IEnumerable<ItemSupplyResult> itemsFromDisasembledStacksToAdd)
+        public RemoveItemsResult(IEnumerable<ItemsStack> stacksToRemove, IEnumerable<ItemSupplyResult> itemsToRemove, IEnumerable<ItemSupplyResult> itemsFromKilledStacksToAdd)
         {
             // Sequences are stored by reference; readonly fixes only the field, not the contents.
             this.StacksToRemove = stacksToRemove;
             this.ItemsToRemove = itemsToRemove;
-            this.ItemsFromDisasembledStacksToAdd = itemsFromDisasembledStacksToAdd;
+            this.ItemsFromDisasembledStacksToAdd = itemsFromKilledStacksToAdd;
         }
     }
 }
