@@ -41,7 +41,7 @@ namespace Connecter.ViewModels.Gallery
         /// </value>
         public override ItemsStackType StackType
         {
-            get { return ItemsStackType.ByImageResolution; }
+            get { return ItemsStackType.ImageResolution; }
         }
 
         #endregion Properties
@@ -72,7 +72,7 @@ namespace Connecter.ViewModels.Gallery
         /// </summary>
         protected override ExistenceMode GetExistenceModeForToken(Token token)
         {
-            return ExistenceMode.DontCare;
+            return ExistenceMode.Optional;
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Connecter.ViewModels.Gallery
         /// </summary>
         protected override MatchPatternEntry CreateEntryForClassifier(ClassifierTypeID classifierTypeID, IReadOnlyList<Token> itemTokenSequence)
         {
-            return new MatchPatternEntry(Token.EmptyWithClassifier(ResolutionClassifier.Empty()), ExistenceMode.DontCare, ComparisonMode.ExactValue);
+            return new MatchPatternEntry(Token.EmptyWithClassifier(ResolutionClassifier.Empty()), ExistenceMode.Optional, ComparisonMode.Strict);
         }
 
         #endregion Matching patterns methods

@@ -20,7 +20,7 @@ namespace Connecter.ViewModels.Gallery
 
         public string ID { get { return _ID; } }
 
-        public ItemsStackType StackType { get { return ItemsStackType.ByName; } }
+        public ItemsStackType StackType { get { return ItemsStackType.ItemName; } }
 
         public ByNameItemsStacker(StackingSettings stackingSettings)
         {

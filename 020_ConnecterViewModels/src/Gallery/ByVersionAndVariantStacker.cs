@@ -26,7 +26,7 @@ namespace Connecter.ViewModels.Gallery
         /// </summary>
         /// <param name="filenameAnalizer">The filename analyzer.</param>
         public ByVersionAndVariantStacker(IFilenameAnalizer filenameAnalizer)
-            : base(_ID, filenameAnalizer, ClassifierTypeID.VariantSequential, ClassifierTypeID.Version)
+            : base(_ID, filenameAnalizer, ClassifierTypeID.Variant, ClassifierTypeID.Version)
         { }
 
         #endregion Constructors
@@ -41,7 +41,7 @@ namespace Connecter.ViewModels.Gallery
         /// </value>
         public override ItemsStackType StackType
         {
-            get { return ItemsStackType.ByVersion; }
+            get { return ItemsStackType.VersionsAndVariants; }
         }
 
         #endregion Properties
@@ -69,12 +69,12 @@ namespace Connecter.ViewModels.Gallery
         #region Matching pattern methods
 
         /// <summary>
-        /// Any type other than VariantSequential gets a version entry, which with the two types
+        /// Any type other than Variant gets a version entry, which with the two types
         /// this stacker passes means Version.
         /// </summary>
         protected override MatchPatternEntry CreateEntryForClassifier(ClassifierTypeID classifierTypeID, IReadOnlyList<Token> itemTokenSequence)
         {
-            if (classifierTypeID == ClassifierTypeID.VariantSequential)
+            if (classifierTypeID == ClassifierTypeID.Variant)
                 return CreateVarianEntryForClassifier();
             
             return CreateVersionEntryForClassifier();
@@ -91,7 +91,7 @@ namespace Connecter.ViewModels.Gallery
             var versionToken = new Token("var1");
             versionToken.AssignClassifier(ClassifierTypes.Version);
 
-            return new MatchPatternEntry(versionToken, ExistenceMode.MustExist, ComparisonMode.ExactValue);
+            return new MatchPatternEntry(versionToken, ExistenceMode.Required, ComparisonMode.Strict);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Connecter.ViewModels.Gallery
             var variantToken = new Token("01a");
             variantToken.AssignClassifier(ClassifierTypes.VariantSequential);
 
-            return new MatchPatternEntry(variantToken, ExistenceMode.MustExist, ComparisonMode.ExactValue);
+            return new MatchPatternEntry(variantToken, ExistenceMode.Required, ComparisonMode.Strict);
         } 
 
         #endregion Matching pattern methods

@@ -133,7 +133,7 @@ namespace Connecter.ViewModels.Gallery
             var matchPattern = currentStackedItem.GetOrGenerateCachedMatchPattern(mFilenameAnalizer, 
                                                                                   ID,
                                                                                   GenerateMatchPattern);
-            return matchPattern.IsMatch(itemTokenSequence, MatchPatternMode.ExactToken);
+            return matchPattern.IsMatch(itemTokenSequence, MatchPatternMode.AllTokensShouldMatch);
         }
 
         /// <summary>
@@ -194,9 +194,9 @@ namespace Connecter.ViewModels.Gallery
         protected virtual ComparisonMode GetComparisonModeForToken(Token token)
         {
             if (mClassifierTypes.Contains(token.ClassifierType.Type))
-                return ComparisonMode.ExactValue;
+                return ComparisonMode.Strict;
 
-            return ComparisonMode.ClassifierOnly;
+            return ComparisonMode.Loose;
         }
 
         /// <summary>
@@ -206,9 +206,9 @@ namespace Connecter.ViewModels.Gallery
         protected virtual ExistenceMode GetExistenceModeForToken(Token token)
         {
             if (mClassifierTypes.Contains(token.ClassifierType.Type))
-                return ExistenceMode.MustExist;
+                return ExistenceMode.Required;
 
-            return ExistenceMode.DontCare;
+            return ExistenceMode.Optional;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace Connecter.ViewModels.Gallery
         /// </summary>
         /// <param name="filenameAnalizer">The filename analyzer.</param>
         public PbrMapsItemsStacker(IFilenameAnalizer filenameAnalizer)
-            : base(_ID, filenameAnalizer, ClassifierTypeID.UsageDomain)
+            : base(_ID, filenameAnalizer, ClassifierTypeID.Texture)
         { }
 
         #endregion Constructors
@@ -41,7 +41,7 @@ namespace Connecter.ViewModels.Gallery
         /// </value>
         public override ItemsStackType StackType
         {
-            get { return ItemsStackType.ByPbrMaps; }
+            get { return ItemsStackType.PBRTextures; }
         }
 
         #endregion Properties
@@ -56,8 +56,8 @@ namespace Connecter.ViewModels.Gallery
         protected override ItemsStack CreateStackCore(ItemSupplyResult supplyResult)
         {
             var itemTokenSequence = supplyResult.Result.GetOrCreateCachedTokenSequence(mFilenameAnalizer);
-            // This token is of the UsageDomain classifier; its text is removed to form the title.
-            var resolutionToken = itemTokenSequence.Where(t => t.IsClassified && t.ClassifierType.Type == ClassifierTypeID.UsageDomain).FirstOrDefault();
+            // This token is of the Texture classifier; its text is removed to form the title.
+            var resolutionToken = itemTokenSequence.Where(t => t.IsClassified && t.ClassifierType.Type == ClassifierTypeID.Texture).FirstOrDefault();
 
             if (resolutionToken == null)
                 return new ItemsStack(StackType, supplyResult);
@@ -73,7 +73,7 @@ namespace Connecter.ViewModels.Gallery
         /// </summary>
         protected override ExistenceMode GetExistenceModeForToken(Token token)
         {
-            return ExistenceMode.DontCare;
+            return ExistenceMode.Optional;
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Connecter.ViewModels.Gallery
         /// </summary>
         protected override MatchPatternEntry CreateEntryForClassifier(ClassifierTypeID classifierTypeID, IReadOnlyList<Token> itemTokenSequence)
         {
-            return new MatchPatternEntry(Token.EmptyWithClassifier(TextureClassifier.Empty()), ExistenceMode.DontCare, ComparisonMode.ExactValue);
+            return new MatchPatternEntry(Token.EmptyWithClassifier(TextureClassifier.Empty()), ExistenceMode.Optional, ComparisonMode.Strict);
         }
 
         /// <summary>
@@ -96,8 +96,8 @@ namespace Connecter.ViewModels.Gallery
 
             if (resolutionPatternEntry != null)
             {
-                resolutionPatternEntry.ExistenceMode = ExistenceMode.MustExist;
-                resolutionPatternEntry.ComparisonMode = ComparisonMode.ExactValue;
+                resolutionPatternEntry.ExistenceMode = ExistenceMode.Required;
+                resolutionPatternEntry.ComparisonMode = ComparisonMode.Strict;
             }
         }
 
