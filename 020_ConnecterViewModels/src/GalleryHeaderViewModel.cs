@@ -128,7 +128,7 @@ namespace Connecter.ViewModels
         }
 
         mCurrentMode = value;
-        this.OnPropertyChanged(PropertyName.CurrentMode);
+        this.OnPropertyChanged(nameof(CurrentMode));
         OnCurrentModeChanged(value);
       }
     }
@@ -150,13 +150,13 @@ namespace Connecter.ViewModels
         }
 
         mSelectedWebProductName = value;
-        this.OnPropertyChanged(PropertyName.SelectedWebProductName);
+        this.OnPropertyChanged(nameof(SelectedWebProductName));
       }
     }
 
     public bool IsShowingFilesInSubfoldersOfSelectedRepository
     {
-      get { return mCurrentMode == ItemsSupplyType.LocalRepositoryWithChildren; }
+      get { return mCurrentMode == ItemsSupplyType.RepositoryAndSubrepositories; }
       // The setter does nothing, because the value comes only from CurrentMode. It exists so a
       // two-way binding does not fail.
       set { }
@@ -173,7 +173,7 @@ namespace Connecter.ViewModels
         }
 
         mShowToggleFilesInSubfoldersButton = value;
-        this.OnPropertyChanged(PropertyName.ShowToggleFilesInSubfoldersButton);
+        this.OnPropertyChanged(nameof(ShowToggleFilesInSubfoldersButton));
       }
     }
 
@@ -188,7 +188,7 @@ namespace Connecter.ViewModels
       set
       {
         mHiddenSelectedTags = value;
-        OnPropertyChanged(PropertyName.HiddenSelectedTags);
+        OnPropertyChanged(nameof(HiddenSelectedTags));
       }
     }
 
@@ -204,7 +204,7 @@ namespace Connecter.ViewModels
 
         mIsHiddenSelectedTagsDropDownOpened = value;
 
-        this.OnPropertyChanged(PropertyName.IsHiddenSelectedTagsDropDownOpened);
+        this.OnPropertyChanged(nameof(IsHiddenSelectedTagsDropDownOpened));
         OnIsHiddenSelectedTagsDropDownOpenedChanged();
       }
     }
@@ -238,7 +238,7 @@ namespace Connecter.ViewModels
         }
 
         UIState.Instance.GroupByTypeWhenArranging = value;
-        this.OnPropertyChanged(PropertyName.GroupByTypeWhenArranging);
+        this.OnPropertyChanged(nameof(GroupByTypeWhenArranging));
       }
     }
 
@@ -279,7 +279,7 @@ namespace Connecter.ViewModels
         }
 
         mCanRefreshItems = value;
-        this.OnPropertyChanged(PropertyName.CanRefreshItems);
+        this.OnPropertyChanged(nameof(CanRefreshItems));
       }
     }
 
@@ -294,7 +294,7 @@ namespace Connecter.ViewModels
         }
 
         mIsRefreshCommandVisible = value;
-        this.OnPropertyChanged(PropertyName.IsRefreshCommandVisible);
+        this.OnPropertyChanged(nameof(IsRefreshCommandVisible));
       }
     }
 
@@ -371,7 +371,7 @@ namespace Connecter.ViewModels
         }
         else
         {
-          await mRepositoriesManager.EnableShowFilesInSubfoldersAsync(selectedRepository).ConfigureAwait(false);
+          await mRepositoriesManager.EnableShowFilesInSubfoldersAsync(selectedRepository, applyOnChildren: false).ConfigureAwait(false);
         }
       }
       catch (Exception ex)
@@ -420,11 +420,11 @@ namespace Connecter.ViewModels
       {
         // CurrentMode can be overwritten here from repository state, for example when the
         // subfolder option is toggled. The atomic-state value is not the only source.
-        CurrentMode = ItemsSupplyType.LocalRepositoryWithChildren;
+        CurrentMode = ItemsSupplyType.RepositoryAndSubrepositories;
       }
       else
       {
-        CurrentMode = ItemsSupplyType.LocalRepositorySingle;
+        CurrentMode = ItemsSupplyType.SingleRepository;
       }
 
       CanRefreshItems = true;
@@ -569,7 +569,7 @@ namespace Connecter.ViewModels
       // Teardown keys on the old state, before the new one is applied. Refresh is hidden when
       // leaving external references, and each breadcrumb is reset only if the mode it shows was
       // active.
-      if (e.OldAtomicState.ItemsMode == ItemsSupplyMode.ExternalReferences)
+      if (e.OldAtomicState.ItemsMode == ItemsSupplyMode.ReferencesView)
       {
         CanRefreshItems = false;
         IsRefreshCommandVisible = false;
@@ -626,14 +626,14 @@ namespace Connecter.ViewModels
 
     private void OnIntersectTagsChangedEventHandler(object _, EventArgs e)
     {
-      OnPropertyChanged(PropertyName.IntersectTags);
+      OnPropertyChanged(nameof(IntersectTags));
     }
 
     private void OnSelectedTagsChangedEventHandler(object _, SelectedTagsChangedEventArgs e)
     {
       // Derived from the selection count, so it has to be raised by hand whenever the selection
       // changes.
-      OnPropertyChanged(PropertyName.HasMultipleSelectedTags);
+      OnPropertyChanged(nameof(HasMultipleSelectedTags));
       RefreshTagsRelatedState();
     }
 
@@ -651,14 +651,14 @@ namespace Connecter.ViewModels
     {
       // The only dependant of CurrentMode that needs notification, because its getter derives from
       // mCurrentMode.
-      this.OnPropertyChanged(PropertyName.IsShowingFilesInSubfoldersOfSelectedRepository);
+      this.OnPropertyChanged(nameof(IsShowingFilesInSubfoldersOfSelectedRepository));
     }
 
     private void OnUIStatePropertyChangedEvetnHandler(object _, PropertyChangedEventArgs e)
     {
       // Reacts to a UIState property with the CanRefreshItems name and sends "RefreshItems", a
       // different message name from the "RefreshItemsMessage" sent by the refresh command.
-      if (e.PropertyName == PropertyName.CanRefreshItems)
+      if (e.PropertyName == nameof(CanRefreshItems))
       {
         mMessageMediator.SendMessageAsync("RefreshItems");
       }

@@ -221,12 +221,12 @@ namespace Connecter.ViewModels
         }
 
         /// <summary>
-        /// The panel is shown in every items mode except the two command modes.
+        /// The panel is shown in every items mode except the stack view and the references view (stacking settings do not apply there).
         /// </summary>
         private void RefreshIsVisible(StateServiceItemsModeChangedEventArgs e)
         {
-            IsVisible = e.NewValue != ItemsSupplyMode.CommandsLin &&
-                        e.NewValue != ItemsSupplyMode.CommandsLinPortals;
+            IsVisible = e.NewValue != ItemsSupplyMode.StackView &&
+                        e.NewValue != ItemsSupplyMode.ReferencesView;
         }
 
         /// <summary>

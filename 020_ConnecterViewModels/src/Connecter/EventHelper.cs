@@ -7,7 +7,7 @@ namespace Connecter
     /// </summary>
     internal static class EventHelper
     {
-        public static void Raise(EventHandler handler, object sender)
+        public static void Raise(this EventHandler handler, object sender)
         {
             if (handler != null)
             {
