@@ -209,7 +209,7 @@ namespace Connecter.ViewModels
                 else
                 {
                     var newVariantPairs = dropList.FilePaths.Select(f => ItemNewVariantContentSourcePair.WithFileAsContentSource(Item, Item.GetLastVersion(), f)).ToArray();
-                    vm = AddNewVersionDialogOptions.ForNewVariant(newVariantPairs);
+                    vm = AddNewVersionDialogOptions.ForNewVariant(newVariantPairs, AddNewVersionDialogNavigationOptions.None);
                 }
 
                 mContainingVM.AddNewVersionDialogPresenterService.ShowAsync(vm);
@@ -246,8 +246,8 @@ namespace Connecter.ViewModels
         private AddNewVersionDialogOptions GetAddNewDialogOptionsForSingleItem(FilePath filePath, RevisionType revisionType)
         {
             if (revisionType == RevisionType.Variant)
-                return AddNewVersionDialogOptions.ForNewVariant(Item, Item.GetLastVersion(), AddNewVersionContentSource.FromFile(filePath));
-            return AddNewVersionDialogOptions.ForNewVersion(ItemNewVersionContentSourcePair.WithFileAsContentSource(Item, filePath));
+                return AddNewVersionDialogOptions.ForNewVariant(Item, Item.GetLastVersion(), AddNewVersionContentSource.FromFile(filePath), AddNewVersionDialogNavigationOptions.None);
+            return AddNewVersionDialogOptions.ForNewVersion(ItemNewVersionContentSourcePair.WithFileAsContentSource(Item, filePath), AddNewVersionDialogNavigationOptions.None);
         }
 
         private void CompleteImagesDrop(DataObject data)
