@@ -13,6 +13,8 @@ namespace Connecter.Model
 		// filters built at run time from the items (by type, by previews, sub-filters); 020 lists these
 		Dynamic,
 		// the max-file filters
-		Runtime
+		Runtime,
+		// filters the items view pipeline applies in its final stage, after stacking
+		Output
 	}
 }
