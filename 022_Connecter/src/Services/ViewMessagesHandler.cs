@@ -43,6 +43,8 @@ namespace Connecter.Services
             mMessageMediator.RegisterHandler(ViewMessages.ShowWhatsNew, () => ShowDialog(new WhatsNewWindow()));
             mMessageMediator.RegisterHandler(ViewMessages.ShowAboutView, () => ShowDialog(new AboutWindow()));
             mMessageMediator.RegisterHandler(ViewMessages.ShowPreferencesView, () => ShowDialog(new ApplicationSettingsWindow(SettingsWindowMode.Normal)));
+            mMessageMediator.RegisterHandler(ViewMessages.ShowAssetTypesView, () => ShowDialog(new CommonWindow(new ManageFileTypesView())));
+            mMessageMediator.RegisterHandler(ViewMessages.ShowManageCustomPropertiesView, () => ShowDialog(new CommonWindow(new ManageCustomPropertiesView())));
         }
 
         private static void ShowDialog(Window window)

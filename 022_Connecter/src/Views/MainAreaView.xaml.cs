@@ -16,7 +16,7 @@ namespace Connecter.Views
 			// Handlers are registered after InitializeComponent because they use named elements of
 			// this view.
 			MessageBus.RegistedMessageHandler<UpdatePreviewsPanelSettingsMessage>(OnUpdatePreviewsPanelSettingsMessageHandler);
-			MessageBus.RegisterEventHandler<PreviewsPanelSettingsLoaded>(OnPreviewsPanelSettingsLoadedEventHandler, EventRegistrationOptions.Cached);
+			MessageBus.RegisterEventHandler<PreviewsPanelSettingsLoaded>(OnPreviewsPanelSettingsLoadedEventHandler, EventRegistrationOptions.ReplayLastEvent);
 		}
 
 		void OnItemsGridMouseEnterEventHandler(object sender, MouseEventArgs e)
