@@ -128,7 +128,7 @@ namespace Connecter.Views
 			{
 				// Only items exposing an image view model get a context menu; other right-clicks
 				// are ignored.
-				ItemsContextMenu.Open(element, imageViewModel.CreateContext(ItemsContextMenuCommandExecutionContext.MultiImageViewer));
+				ItemsContextMenu.Open(element, imageViewModel.CreateContext(ItemsContextMenuCommandExecutionContext.ContextMenu));
 			}
 		}
 

@@ -152,7 +152,7 @@ namespace Connecter.Views
 
             Loaded += OnLoaded;
 
-            mNavigationBehavior = new LightboxNavigationBehaviorv(this);
+            mNavigationBehavior = new LightboxNavigationBehavior(this);
             if (DataContext != null)
             {
                 mViewModel = DataContext as ILightboxViewModel;
@@ -283,7 +283,7 @@ namespace Connecter.Views
             ILightboxViewModel viewModel = DataContext as ILightboxViewModel;
             if (viewModel != null && viewModel.CanOpenAssetContextMenu)
             {
-                ItemsContextMenuCommandsData data = viewModel.GetContextMenuCommandsData(ItemsContextMenuCommandExecutionContext.Lightbox);
+                ItemsContextMenuCommandsData data = viewModel.GetContextMenuCommandsData(ItemsContextMenuCommandExecutionContext.ContextMenu);
                 if (data != null)
                 {
                     ItemsContextMenu.Open(this, data);

@@ -57,7 +57,7 @@ namespace Connecter.Views
 			var imageViewModel = element.DataContext as IMultiImageViewerImageItemViewModel;
 			if (imageViewModel != null)
 			{
-				ItemsContextMenu.Open(element, imageViewModel.CreateContext(ItemsContextMenuCommandExecutionContext.MultiImageViewer));
+				ItemsContextMenu.Open(element, imageViewModel.CreateContext(ItemsContextMenuCommandExecutionContext.ContextMenu));
 			}
 		}
 	}

@@ -33,11 +33,11 @@ namespace Connecter.Components.MultiImageViewer
         {
             OpenMultiImageViewerResult result = null;
 
-            // With fewer than two files nothing opens and a Canceled result is returned;
+            // With fewer than two files nothing opens and a NotOpened result is returned;
             // MaxImagesCount is not checked here.
             if (source.Count < MinImagesCount)
             {
-                result = OpenMultiImageViewerResult.Failed(OpenMultiImageViewerStatus.Canceled, OpenMultiImageViewerErrorCodes.NotEnougnImages);
+                result = OpenMultiImageViewerResult.Failed(OpenMultiImageViewerStatus.NotOpened, OpenMultiImageViewerErrorCodes.LessThanMinImages);
             }
             else
             {
