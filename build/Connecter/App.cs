@@ -76,6 +76,10 @@ namespace Connecter
                 integrationManager.StartListening();
 
                 InitializeAnalytics();
+                // The window manager imports the main window, which so becomes the application's
+                // MainWindow before the components initialize: the keyboard service hooks its key
+                // events on it there. ShowMainWindow shows it afterwards.
+                mWindowManager = CompositionCore.Get<IWindowManager>();
                 AppComponentsManager.Initialize();
                 AppComponentsManager.Start();
 

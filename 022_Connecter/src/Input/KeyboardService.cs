@@ -62,7 +62,7 @@ namespace Connecter.Input
             Application.Current.MainWindow.PreviewGotKeyboardFocus += OnMainWindowGotKeyboardFocusEventHandler;
             Application.Current.MainWindow.PreviewLostKeyboardFocus += OnMainWindowLostKeyboardFocusEventHandler;
 
-            return Extensibility.AppComponentInitResult.Running;
+            return Extensibility.AppComponentInitResult.Keep;
         }
 
         #endregion

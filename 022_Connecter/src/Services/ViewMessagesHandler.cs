@@ -1,5 +1,7 @@
+using System;
 using System.ComponentModel.Composition;
 using System.Windows;
+using Connecter.Components.ManageExternalFiles;
 using Connecter.Components.WhatsNew;
 using Connecter.Extensibility;
 using Connecter.Messaging;
@@ -8,9 +10,10 @@ using Connecter.Views;
 namespace Connecter.Services
 {
     /// <summary>
-    /// Opens the views that the view messages (<see cref="ViewMessages"/>) name when the main
-    /// area and the workspace managers send them through the message mediator. Set up as a core
-    /// initialization step, so messages sent while the workspace opens are already heard.
+    /// Opens the views that the view messages (<see cref="ViewMessages"/>, and the rating message)
+    /// name when the main area and the workspace managers send them through the message mediator.
+    /// Set up as a core initialization step, so messages sent while the workspace opens are
+    /// already heard.
     /// Views come up modal, owned by the main window when there is one.
     /// </summary>
     [Export(typeof(IViewMessagesHandler))]
@@ -19,12 +22,14 @@ namespace Connecter.Services
     internal class ViewMessagesHandler : IViewMessagesHandler, ICoreInitializationAction
     {
         private readonly IMessageMediator mMessageMediator;
+        private readonly Lazy<IManageExternalFilesPresenterService> mManageExternalFilesPresenterService;
         private bool mIsInitialized;
 
         [ImportingConstructor]
-        public ViewMessagesHandler(IMessageMediator messageMediator)
+        public ViewMessagesHandler(IMessageMediator messageMediator, Lazy<IManageExternalFilesPresenterService> manageExternalFilesPresenterService)
         {
             mMessageMediator = messageMediator;
+            mManageExternalFilesPresenterService = manageExternalFilesPresenterService;
         }
 
         public double OrderingPriority => 0;
@@ -45,6 +50,8 @@ namespace Connecter.Services
             mMessageMediator.RegisterHandler(ViewMessages.ShowPreferencesView, () => ShowDialog(new ApplicationSettingsWindow(SettingsWindowMode.Normal)));
             mMessageMediator.RegisterHandler(ViewMessages.ShowAssetTypesView, () => ShowDialog(new CommonWindow(new ManageFileTypesView())));
             mMessageMediator.RegisterHandler(ViewMessages.ShowManageCustomPropertiesView, () => ShowDialog(new CommonWindow(new ManageCustomPropertiesView())));
+            mMessageMediator.RegisterHandler<ShowRatingMessage>(message => ShowDialog(new RatingWindow(message.IsNeverShowAgainVisible)));
+            mMessageMediator.RegisterHandler<ShowManageExternalFilesWindow>(message => mManageExternalFilesPresenterService.Value.Show(message.Params));
         }
 
         private static void ShowDialog(Window window)
