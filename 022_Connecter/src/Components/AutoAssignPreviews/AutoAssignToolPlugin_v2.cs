@@ -46,7 +46,7 @@ namespace Connecter.Components.AutoAssignPreviews
             // The setting is read once here. Later changes are only picked up through
             // ShowInfoDialogIfNecessaryAsync.
             mShowInfoDialogWhenStartingTool = mSettingsProvider.ShowInfoDialogWhenStartingTool;
-            return PluginInitResult.Success;
+            return PluginInitResult.Keep;
         }
 
         public override async void Run()
