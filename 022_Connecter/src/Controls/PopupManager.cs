@@ -35,7 +35,7 @@ namespace Connecter.Controls
     private static readonly Dictionary<IPopup, Window> mPopupWindowMap = new Dictionary<IPopup, Window>();
 
     private static readonly DictionaryOfList<Window, IPopup> mWindowOpnenedPopupsMap =
-      new DictionaryOfList<Window, IPopup>(useInsertFirstMode: false);
+      new DictionaryOfList<Window, IPopup>(skipDuplicateValues: false);
 
     private static Window GetWindow(IPopup popup)
     {
