@@ -109,10 +109,10 @@ namespace Connecter.Model
             mRepoChildrenLoadSemaphor = new SemaphoreSlim(MaxConcurrentLoadChildRepositoriesActionsCount);
             mRepositoryUpdatesSmaphor = new SemaphoreSlim(MaxConcurrentRepositoryUpdatesActionsCount);
 
-            // InvokeIfAlreadyPublished lets the handler run even when the items finished loading
+            // ReplayLastEvent lets the handler run even when the items finished loading
             // before this manager was built. Without it the wait in LoadRootRepositoriesAsync
             // could hang.
-            MessageBus.RegisterEventHandler<CataloguedItemsLoaded>(OnCataloguedItemsLoadedDomainEventHandler, EventRegistrationOptions.InvokeIfAlreadyPublished);
+            MessageBus.RegisterEventHandler<CataloguedItemsLoaded>(OnCataloguedItemsLoadedDomainEventHandler, EventRegistrationOptions.ReplayLastEvent);
             MessageBus.RegisterEventHandler<CataloguedItemsLoadingFailed>(OnCataloguedItemsLoadingFailedDomainEventHandler);
             MessageBus.RegisterEventHandler<RepositoryIsHiddenChanged>(OnRepositoryIsHiddenChangedDomainEventHandler);
             MessageBus.RegisterEventHandler<RepositoryRenamedInFS>(OnRepositoryRenamedInFSDomainEventHandler);
@@ -125,6 +125,19 @@ namespace Connecter.Model
         public bool ContainsPath(DirectoryPath path)
         {
             return mWorkspaceServiceProvider.StartWorkspaceQuery(ctx => RepositoriesHelper.ContainsPath(ctx, path));
+        }
+
+        public Task<bool> ContainsPathAsync(DirectoryPath path)
+        {
+            return mWorkspaceServiceProvider.StartWorkspaceQueryAsync(ctx => RepositoriesHelper.ContainsPath(ctx, path));
+        }
+
+        /// <summary>
+        /// The interface's question, asked for a folder that is not the cloud folder.
+        /// </summary>
+        public bool IsPathSupported(string fullPath)
+        {
+            return IsPathSupported(fullPath, false);
         }
 
         public Task<DirectoryPath> GetCloudRepositoryPathAsync()
@@ -193,7 +206,7 @@ namespace Connecter.Model
             });
         }
 
-        public Task<bool> HasCataloguedItemsInRepository(DirectoryPath path)
+        public Task<bool> HasCataloguedItemsInRepositoryAsync(DirectoryPath path)
         {
             // This runs on the thread pool because the container check may scan many items.
             return Task.Run(() => mCataloguedItemsContainer.HasItemsFromFolder(path));
@@ -235,7 +248,7 @@ namespace Connecter.Model
         {
             try
             {
-                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Read).ConfigureAwait(false))
+                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false))
                 {
                     // Root repositories wait until catalogued items have either loaded or failed.
                     // Both handlers below complete this task, so a failed load never blocks this
@@ -253,7 +266,7 @@ namespace Connecter.Model
 
                         if (repositories.Any())
                         {
-                            var loadOptions = RepositoryLoadOptions.IncludeMissingRepositories | RepositoryLoadOptions.LoadChildren;
+                            var loadOptions = RepositoryLoadOptions.None;
                             rootRepositories = repositories.Select(e => mRepositoryFactory.GetOrCreateRootRepository(e.GetDirectoryPath(), false, loadOptions)).ToArray();
 
                             IEnumerable<RepositoryAttribute> repositoryAttributes = queryContext.GetDataProvider<IReadOnlyRepositoryAttributesDataProvider>().FindAttributes(rootRepositories);
@@ -278,7 +291,7 @@ namespace Connecter.Model
                         }
                     })
                     .CaptureContext()
-                    .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating missing status of repositories"));
+                    .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating missing status of repositories"));
 
                     tx.Commit();
                 }
@@ -343,7 +356,7 @@ namespace Connecter.Model
 
             try
             {
-                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Read).ConfigureAwait(false))
+                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false))
                 {
                     IEnumerable<RepositoryAttribute> repositoryAttributeEntities;
 
@@ -354,7 +367,7 @@ namespace Connecter.Model
                     }
                     catch (Exception ex)
                     {
-                        Diagnostics.Log.Error(ex, "Error while trying to get repository attributes while loading childred");
+                        sybelio.Diagnostics.Log.Error(ex, "Error while trying to get repository attributes while loading childred");
                         repositoryAttributeEntities = Enumerable.Empty<RepositoryAttribute>();
                     }
 
@@ -368,7 +381,7 @@ namespace Connecter.Model
                     // see half-loaded children.
                     lock (repository.SyncObject)
                     {
-                        LoadChildRepositoriesAction loadChildrenAction = new LoadChildRepositoriesAction(mFileSystem, mRepositoryFactory, mCataloguedItemsContainer, mWorkspaceServiceProvider, repoProxy, repositoryAttributeEntities);
+                        LoadChildRepositoriesAction loadChildrenAction = new LoadChildRepositoriesAction(mFileSystem, mRepositoryFactory, mCataloguedItemsContainer, repoProxy, repositoryAttributeEntities);
 
                         loadChildrenAction.Execute();
 
@@ -390,7 +403,7 @@ namespace Connecter.Model
 
             try
             {
-                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Read).ConfigureAwait(false))
+                using (ITransaction tx = await mTransactionManager.StartTransationAsync(TransationType.Concurrent).ConfigureAwait(false))
                 {
                     IEnumerable<RepositoryAttribute> repositoryAttributeEntities;
 
@@ -402,7 +415,7 @@ namespace Connecter.Model
                     } 
                     catch (Exception ex)
                     {
-                        Diagnostics.Log.Error(ex, "Error while trying to get repository attributes while loading childred");
+                        sybelio.Diagnostics.Log.Error(ex, "Error while trying to get repository attributes while loading childred");
                         repositoryAttributeEntities = Enumerable.Empty<RepositoryAttribute>();
                     }
 
@@ -424,7 +437,7 @@ namespace Connecter.Model
                             // root stays locked for the whole walk.
                             lock (((Repository)current.Repository).SyncObject)
                             {
-                                LoadChildRepositoriesAction loadChildrenAction = new LoadChildRepositoriesAction(mFileSystem, mRepositoryFactory, mCataloguedItemsContainer, mWorkspaceServiceProvider, current, repositoryAttributeEntities);
+                                LoadChildRepositoriesAction loadChildrenAction = new LoadChildRepositoriesAction(mFileSystem, mRepositoryFactory, mCataloguedItemsContainer, current, repositoryAttributeEntities);
                                 loadChildrenAction.Execute();
 
                                 // The branch holds one more proxy than there are subpath names:
@@ -466,7 +479,7 @@ namespace Connecter.Model
             }
         }
 
-        public async Task<IRepository> AddRootRepositoryAsync(DirectoryPath path)
+        public async Task<AddRootRepositoryResult> AddRootRepositoryAsync(DirectoryPath path)
         {
             mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
 
@@ -483,10 +496,10 @@ namespace Connecter.Model
                 mWorkspaceServiceProvider,
                 AddRootRepositoryActionParams.ForRepository(validatedPath));
 
-            return await addRootAction.ExecuteAsync().ConfigureAwait(false) as IRepository;
+            return await addRootAction.ExecuteAsync().ConfigureAwait(false);
         }
 
-        public async Task<IRepository> AddCloudRepositoryAsync(DirectoryPath path)
+        public async Task<AddRootRepositoryResult> AddCloudRepositoryAsync(DirectoryPath path)
         {
             mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
 
@@ -500,15 +513,15 @@ namespace Connecter.Model
                 mWorkspaceServiceProvider,
                 AddRootRepositoryActionParams.ForCloudRepository(validatedPath));
 
-            return await addRootAction.ExecuteAsync().ConfigureAwait(false) as IRepository;
+            return await addRootAction.ExecuteAsync().ConfigureAwait(false);
         }
 
-        public async Task ChangeStatusToCloudRepositoryAsync(IRepository repository)
+        public async Task<ChangeStatusToCloudRepositoryResult> ChangeStatusToCloudRepositoryAsync(IRepository repository)
         {
             mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
 
-            ChangeStatusToCloudRepositoryAction action = new ChangeStatusToCloudRepositoryAction(mTransactionManager, mWorkspaceServiceProvider, new ChangeStatusToCloudRepositoryActionParams(repository));
-            await action.ExecuteAsync().ConfigureAwait(false);
+            ChangeStatusToCloudRepositoryAction action = new ChangeStatusToCloudRepositoryAction(mTransactionManager, mWorkspaceServiceProvider, new ChangeStatusToCloudRepositoryActionParams((Repository)repository));
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         public async Task RemoveRepositoryAsync(IRepository repo)
@@ -551,13 +564,13 @@ namespace Connecter.Model
                                                                                                        mRepositoriesTree,
                                                                                                        mTransactionManager,
                                                                                                        mWorkspaceServiceProvider,
-                                                                                                       new DeleteRepostioryFromFSActionParams(repo, moveToRecycleBin));
+                                                                                                       new DeleteRepostioryFromFSActionParams((Repository)repo, moveToRecycleBin));
 
                 await deleteRepoFromFSAction.ExecuteAsync().ConfigureAwait(false);
             }
         }
 
-        public async Task RenameRepositoryInFSAsync(IRepository repo, DirectoryName newName)
+        public async Task<RenameRepositoryInFSResult> RenameRepositoryInFSAsync(IRepository repo, DirectoryName newName)
         {
             mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
 
@@ -572,16 +585,17 @@ namespace Connecter.Model
                                                                                                  mWorkspaceServiceProvider,
                                                                                                  new RenameRepositoryInFSActionParams((Repository)repo, newName));
 
-                await renameRepoInFSAction.ExecuteAsync().ConfigureAwait(false);
+                var result = await renameRepoInFSAction.ExecuteAsync().ConfigureAwait(false);
 
                 // Record the rename made here so the file system event it raises can be matched
                 // and dropped. The entry is stored for RenameOperationsStoreTime (20 seconds), so
                 // an event arriving later than that is handled as an outside rename.
                 await mRenameOperations.AddAsync(new RenameOperationInfo(beforeRenamePath, repo.DirectoryPath), RenameOperationsStoreTime).ConfigureAwait(false);
+                return result;
             }
         }
 
-        public async Task MoveRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath)
+        public async Task<MoveRepositoryInFsResult> MoveRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath)
         {
             mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
 
@@ -594,18 +608,19 @@ namespace Connecter.Model
                                                                                            mRepositoriesTree,
                                                                                            mTransactionManager,
                                                                                            mWorkspaceServiceProvider,
-                                                                                           new MoveRepositoryInFSActionParams(repo, newPath));
+                                                                                           new MoveRepositoryInFSActionParams((Repository)repo, newPath));
 
-                await moveRepoInFSAction.ExecuteAsync().ConfigureAwait(false);
+                var result = await moveRepoInFSAction.ExecuteAsync().ConfigureAwait(false);
 
                 // This is not awaited, so the lock is released once the move itself is done. The
                 // follow-up sync of child folders runs later, and its errors are only logged.
-                SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.ChildRepositories).ContinueOnDefaultContext()
-                    .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository"));
+                SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.UpdateTree).ContinueOnDefaultContext()
+                    .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating repository"));
+                return result;
             }
         }
 
-        public async Task CopyRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath, CopyRepositoryOptions options)
+        public async Task<CopyRepositoryInFsResult> CopyRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath, CopyRepositoryOptions options)
         {
             mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
 
@@ -618,9 +633,9 @@ namespace Connecter.Model
                     mRepositoriesTree,
                     mTransactionManager,
                     mWorkspaceServiceProvider,
-                    new CopyRepositoryInFSActionParams(repo, newParentPath, options));
+                    new CopyRepositoryInFSActionParams(repo.DirectoryPath, newParentPath, options));
 
-                await action.ExecuteAsync().ConfigureAwait(false);
+                return await action.ExecuteAsync().ConfigureAwait(false);
             }
         }
 
@@ -636,16 +651,16 @@ namespace Connecter.Model
                 {
                     // Failures are logged and not rethrown, so callers that fire this and do not
                     // await it never see the exception.
-                    await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.ReadWrite, syncRepoAction).ConfigureAwait(false);
+                    await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, syncRepoAction).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
-                    Diagnostics.Log.Error(ex, "Error while updating repository {0}", repository.DirectoryPath);
+                    sybelio.Diagnostics.Log.Error(ex, "Error while updating repository {0}", repository.DirectoryPath);
                 }
             }
         }
 
-        public async Task RelocateRepositoryAsync(IRepository repo, DirectoryPath newPath)
+        public async Task<RelocateRepositoryResult> RelocateRepositoryAsync(IRepository repo, DirectoryPath newPath)
         {
             mPermissionsManager.VerifyPermissions("7f48f65a-1a79-410c-8d81-4f8474c8239c");
 
@@ -659,13 +674,14 @@ namespace Connecter.Model
                                                                          mWorkspaceServiceProvider,
                                                                          new RelocateRepositoryActionParams((Repository)repo, path));
 
-            await relocateAction.ExecuteAsync().ConfigureAwait(false);
+            var result = await relocateAction.ExecuteAsync().ConfigureAwait(false);
 
-            SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.ChildRepositories).CaptureContext()
-                .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository"));
+            SyncRepositoryWithFSAsync((Repository)repo, RepositorySyncOptions.UpdateTree).CaptureContext()
+                .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating repository"));
+            return result;
         }
 
-        public async Task MergeRepositoriesAsync(IRepository repo, DirectoryPath targetPath)
+        public async Task<MergeRepositoriesResult> MergeRepositoriesAsync(IRepository repo, DirectoryPath targetPath)
         {
             mPermissionsManager.VerifyPermissions("7f48f65a-1a79-410c-8d81-4f8474c8239c");
 
@@ -681,14 +697,15 @@ namespace Connecter.Model
                                                                                 mWorkspaceServiceProvider,
                                                                                 new MergeRepositoriesActionParams((Repository)repo, path));
 
-            await mergeAction.ExecuteAsync().ConfigureAwait(false);
+            var result = await mergeAction.ExecuteAsync().ConfigureAwait(false);
 
             // The merge target is known only once the action has run. The sync then runs on it,
             // not on the source repository.
             var mergeTarget = mergeAction.MergeTarget;
 
-            SyncRepositoryWithFSAsync(mergeTarget, RepositorySyncOptions.ChildRepositories).ContinueOnDefaultContext()
-                      .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository {0}", mergeTarget));
+            SyncRepositoryWithFSAsync(mergeTarget, RepositorySyncOptions.UpdateTree).ContinueOnDefaultContext()
+                      .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating repository {0}", mergeTarget));
+            return result;
         }
 
         public Task StarRepositoryAsync(IRepository repository)
@@ -723,7 +740,7 @@ namespace Connecter.Model
                     mTransactionManager,
                     mWorkspaceServiceProvider,
                     mRepositoryAttributesHelper,
-                    new UpdateRepositoryColorActionParams(repo, color, clearColorsFromChildren));
+                    new UpdateRepositoryColorActionParams((Repository)repo, color, clearColorsFromChildren));
 
                 await updateRepositoryColorAction.ExecuteAsync().ConfigureAwait(false);
             }
@@ -761,12 +778,12 @@ namespace Connecter.Model
 
         public Task AddOrUpdateAttributeAsync(IRepository repo, int attributeKey, string value, RepositoryAttributeUpdateOptions options = RepositoryAttributeUpdateOptions.None)
         {
-            return mRepositoryAttributesHelper.AddOrUpdateAttributeAsync(repo, attributeKey, value, options);
+            return mRepositoryAttributesHelper.AddOrUpdateAttributeAsync(repo, attributeKey, value, options, null);
         }
 
         public Task DeleteAttributeAsync(IRepository repo, int attributeKey)
         {
-            return mRepositoryAttributesHelper.DeleteAttributeAsync(repo, attributeKey);
+            return mRepositoryAttributesHelper.DeleteAttributeAsync(repo, attributeKey, null);
         }
 
         #endregion
@@ -849,7 +866,7 @@ namespace Connecter.Model
                     {
                         repo.IsMissingInFS = true;
                     }
-                    else if (options.HasFlag(RepositorySyncOptions.ChildRepositories) && repo.Repository.ExternalProperties.Contains("AreChildrenLoadedExternalProperty"))
+                    else if (options.HasFlag(RepositorySyncOptions.UpdateTree) && repo.Repository.ExternalProperties.Contains("AreChildrenLoadedExternalProperty"))
                     {
                         repositoriesToLoadChildren.Add(repo.Repository);
                     }
@@ -897,7 +914,7 @@ namespace Connecter.Model
             }
             catch (Exception ex)
             {
-                Diagnostics.Log.Error(ex, "Error while handling OnRepositoryIsHiddenChangedDomainEvent");
+                sybelio.Diagnostics.Log.Error(ex, "Error while handling OnRepositoryIsHiddenChangedDomainEvent");
             }
         }
 
@@ -927,13 +944,13 @@ namespace Connecter.Model
                     // other is synced so its subfolders show up.
                     if (repository != null)
                     {
-                        SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.ChildRepositories).ContinueOnDefaultContext()
-                            .OnError((ex) => Diagnostics.Log.Error(ex, "Error while updating repository {0}", repository));
+                        SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.UpdateTree).ContinueOnDefaultContext()
+                            .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while updating repository {0}", repository));
                     }
                 }
                 catch (Exception ex)
                 {
-                    Diagnostics.Log.Error(ex, "Error while handling OnRepositoryCreatedInFSDomainEvent");
+                    sybelio.Diagnostics.Log.Error(ex, "Error while handling OnRepositoryCreatedInFSDomainEvent");
                 }
             }
         }
@@ -954,7 +971,7 @@ namespace Connecter.Model
                 }
                 catch (Exception ex)
                 {
-                    Diagnostics.Log.Error(ex, "Error while handling repository deleted in fs");
+                    sybelio.Diagnostics.Log.Error(ex, "Error while handling repository deleted in fs");
                 }
             }
         }
@@ -986,12 +1003,12 @@ namespace Connecter.Model
                         DirectoryPath newRepositoryPath = repository.DirectoryPath.IsRoot ? StringUtil.ToDirectoryPath(evnt.NewName) : repository.DirectoryPath.ChangeName(evnt.NewName);
 
                         HandleRepositoryFullPathChangedInFSAsync(repository, newRepositoryPath).ContinueOnDefaultContext()
-                            .OnError((ex) => Diagnostics.Log.Error(ex, "Error while renaming repository"));
+                            .OnError((ex) => sybelio.Diagnostics.Log.Error(ex, "Error while renaming repository"));
                     }
                 }
                 catch (Exception ex)
                 {
-                    Diagnostics.Log.Error(ex, "Error while handling repository renamed in fs");
+                    sybelio.Diagnostics.Log.Error(ex, "Error while handling repository renamed in fs");
                 }
             }
         }
@@ -1011,7 +1028,7 @@ namespace Connecter.Model
             }
             catch (Exception ex)
             {
-                Diagnostics.Log.Error(ex, "Error while changing repository path");
+                sybelio.Diagnostics.Log.Error(ex, "Error while changing repository path");
             }
         }
 
