@@ -71,7 +71,7 @@ namespace Connecter.Model.Repositories
                 var validationState = await this.PerformValidationAsync().ConfigureAwait(false);
                 MergeRepositoriesResult mergeResult = null;
 
-                if (validationState == MergeRepositoriestStatus.Success)
+                if (validationState == MergeRepositoriestStatus.Successful)
                 {
                     // The merge target is resolved inside the command rather than during
                     // validation, so GetOrCreateRepository only runs once every validation check
@@ -82,7 +82,7 @@ namespace Connecter.Model.Repositories
                         this.MergeRepositories(cmdCtx, tx);
                     };
 
-                    await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.DefaultWriteCommand, cmdAction).
+                    await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdAction).
                                                           ConfigureAwait(false);
 
                     // Runs after the workspace command completes, so attributes and previews
@@ -109,13 +109,13 @@ namespace Connecter.Model.Repositories
             if (!this.VerifyTargetRepositoryAndSourceRepositoryAreNotFromTheSameTree())
             {
                 this.mErrorMessage = "Target repository cannot be from the same tree";
-                return MergeRepositoriestStatus.MergeToSelfOrAncestorOrSubdirectoryError;
+                return MergeRepositoriestStatus.SourceAndTargetAreFromTheSameTree;
             }
 
             if (!this.VerifyTargetRepositoryExistsInFS())
             {
                 this.mErrorMessage = ErrorMessages.TargetRepositoryIsMissingInFS(this.mTargetRepositoryPath);
-                return MergeRepositoriestStatus.TargetRepositoryIsMissingInFSError;
+                return MergeRepositoriestStatus.TargetRepositoryPathIsMissingInFS;
             }
 
             var sourceRepositoryContainedInWorkspace = await this.VerifyTargetRepositoryIsContainedInWorkspaceAsync().ConfigureAwait(false);
@@ -123,7 +123,7 @@ namespace Connecter.Model.Repositories
             if (!sourceRepositoryContainedInWorkspace)
             {
                 this.mErrorMessage = ErrorMessages.TargetRepositoryIsNotContained(this.mTargetRepositoryPath);
-                return MergeRepositoriestStatus.TargetRepositoryIsNotContainedInWorkspaceError;
+                return MergeRepositoriestStatus.TargetRepositoryIsNotContained;
             }
 
             var repositoryHasVersionedItems = await this.DoesSourceRepositoryHaveVersionedItemsAsync().ConfigureAwait(false);
@@ -131,7 +131,7 @@ namespace Connecter.Model.Repositories
             if (repositoryHasVersionedItems)
             {
                 this.mErrorMessage = "Cannot merge folders with versioned items";
-                return MergeRepositoriestStatus.RepositoryWithVersionedItemsError;
+                return MergeRepositoriestStatus.CannotMergeRepositoriesWithVersionedItems;
             }
 
             var repositoryHasItemsWithFeedback = await this.DoesSourceRepositoryHaveItemsWithFeedbackAsync().ConfigureAwait(false);
@@ -139,10 +139,10 @@ namespace Connecter.Model.Repositories
             if (repositoryHasItemsWithFeedback)
             {
                 this.mErrorMessage = "Cannot merge folders with items with feedback";
-                return MergeRepositoriestStatus.RepositoryWithItemFeedbackError;
+                return MergeRepositoriestStatus.CannotMergeRepositoriesWithItemsWithFeedback;
             }
 
-            return MergeRepositoriestStatus.Success;
+            return MergeRepositoriestStatus.Successful;
         }
 
         private bool VerifyTargetRepositoryExistsInFS()
@@ -225,10 +225,10 @@ namespace Connecter.Model.Repositories
             var itemsDataProvider = cmdCtx.GetDataProvider<IItemsDataProvider>();
             // Items are grouped by their containing directory, including descendant folders, so
             // each directory level can be compared with its counterpart in the target.
-            var sourceRepositoryItems = itemsDataProvider.FindItemsFromRepository(this.mSourceRepository.DirectoryPath, includeDescendants: true).
+            var sourceRepositoryItems = itemsDataProvider.FindItemsFromRepository(this.mSourceRepository.DirectoryPath, includeSubfolders: true, options: ItemLoadOptions.None).
                                                           ToDictionaryOfList(i => i.GetFilePath().DirectoryPath);
 
-            var targetRepositoryItems = itemsDataProvider.FindItemsFromRepository(this.mMergeTarget.DirectoryPath, includeDescendants: true).
+            var targetRepositoryItems = itemsDataProvider.FindItemsFromRepository(this.mMergeTarget.DirectoryPath, includeSubfolders: true, options: ItemLoadOptions.None).
                                                           ToDictionaryOfList(i => i.GetFilePath().DirectoryPath);
 
             var itemEntitiesToTransfer = MergeItemsWithMatchingNames(cmdCtx, tx, sourceRepositoryItems, targetRepositoryItems);
