@@ -92,7 +92,7 @@ namespace Connecter.ViewModels
             // An empty match list skips the question entirely.
             if (matchingMaterialsDetailsList.Count > 0)
             {
-                var dialogResult = await mMessageDialog.ShowQuestionAsync(GetAlreadyContainsMaterialsWithSameNameMessage(Item, matchingMaterialsDetailsList), "OK, copy", "Don't copy", cancelButtonText: "Cancel");
+                var dialogResult = await mMessageDialog.ShowQuestionAsync(GetAlreadyContainsMaterialsWithSameNameMessage(Item, matchingMaterialsDetailsList), "OK, copy", "Don't copy", showCancel: true, cancelButtonCaption: "Cancel");
                 if (dialogResult == MessageDialogResult.No) return;
             }
 
@@ -117,7 +117,7 @@ namespace Connecter.ViewModels
             var matchingMaterialsDetailsList = GetMatchingMaterialsByName(matDetailsList, dropTargetMatDetailsList);
             if (matchingMaterialsDetailsList.Count > 0)
             {
-                var dialogResult = await mMessageDialog.ShowQuestionAsync(GetAlreadyContainsMaterialsWithSameNameMessage(Item, matchingMaterialsDetailsList), "OK, move", "Don't move", cancelButtonText: "Cancel");
+                var dialogResult = await mMessageDialog.ShowQuestionAsync(GetAlreadyContainsMaterialsWithSameNameMessage(Item, matchingMaterialsDetailsList), "OK, move", "Don't move", showCancel: true, cancelButtonCaption: "Cancel");
                 if (dialogResult == MessageDialogResult.No) return;
             }
 

@@ -70,7 +70,7 @@ namespace Connecter.ViewModels
         /// </summary>
         public void Initialize()
         {
-            if (this.mSettingsManager.ImageStorageMode == ImageStorageMode.Repository)
+            if (this.mSettingsManager.ImageStorageMode == ImageStorageMode.LinkOnly)
             {
                 MessageBus.RegisterEventHandler<DirectoryCreatedInFS>(OnRepositoryCreatedInFSDomainEventHandler);
                 MessageBus.RegisterEventHandler<FileCreatedInFS>(OnItemCreatedInFSDomainEventHandler);
@@ -459,7 +459,7 @@ namespace Connecter.ViewModels
         {
             // The event arguments are cast to a ushort-valued event to read the setting key; a
             // SettingChangedEventArgs of another shape would throw here.
-            if ((Setting)((sybelio.SingleValueEventArgs<ushort>)e).Value == Setting.ItemMainThumbnailSizeInPixels)
+            if (((sybelio.SingleValueEventArgs<ushort>)e).Value == SettingsKeys.ItemThumbnailsMaxSize)
             {
                 this.ReloadAllPreviewThumbnails();
             }
@@ -506,7 +506,7 @@ namespace Connecter.ViewModels
                 viewModel.Dispose();
             }
 
-            if (this.mSettingsManager.ImageStorageMode == ImageStorageMode.Repository)
+            if (this.mSettingsManager.ImageStorageMode == ImageStorageMode.LinkOnly)
             {
                 MessageBus.UnregisterEventHandler<DirectoryCreatedInFS>(OnRepositoryCreatedInFSDomainEventHandler);
                 MessageBus.UnregisterEventHandler<FileCreatedInFS>(OnItemCreatedInFSDomainEventHandler);
