@@ -23,7 +23,7 @@ namespace Connecter.ViewModels
 
             // Only shortcuts marked Global are kept; other handling modes are ignored here.
             KeyCombinations = command.ShortcutConfigurations
-                .Where(s => s.ShortcutHandling == ItemsContextMenuCommandShortcutHandling.Global)
+                .Where(s => s.ShortcutHandling == ItemsContextMenuCommandShortcutHandling.HandleGlobalShortcuts)
                 .Select(s => s.Shortcut)
                 .ToArray();
         }
@@ -41,7 +41,7 @@ namespace Connecter.ViewModels
                     // the shortcut does nothing.
                     var lastSelectedVM = mGalleryViewModel.SelectedItems.OfType<GalleryItemViewModel>().FirstOrDefault(s => s.ContainsItem(lastSelectedResult.Result));
                     if (lastSelectedVM != null)
-                        mGalleryViewModel.ExecuteContextMenuCommandOnItemsSelection(mCommand.ID, lastSelectedVM, ItemsContextMenuCommandExecutionContext.ReferenceContext);
+                        mGalleryViewModel.ExecuteContextMenuCommandOnItemsSelection(mCommand.ID, lastSelectedVM, ItemsContextMenuCommandExecutionContext.KeyPress);
                 }
             }
         }

@@ -54,12 +54,12 @@ namespace Connecter.ViewModels
                 var commandStatus = this.mCommand.GetStatus(this.mContainigVM.CommandContext);
                 // Any other availability keeps the command hidden, but the tooltip is still
                 // applied.
-                if (commandStatus.Availability == ItemsContextMenuVisualCommandAvailability.Enabled)
+                if (commandStatus.Availability == ItemsContextMenuVisualCommandAvailability.Active)
                 {
                     this.mIsVisible = true;
                     this.mIsActive = true;
                 }
-                else if (commandStatus.Availability == ItemsContextMenuVisualCommandAvailability.Disabled)
+                else if (commandStatus.Availability == ItemsContextMenuVisualCommandAvailability.Inactive)
                 {
                     this.mIsVisible = true;
                     this.mIsActive = false;
