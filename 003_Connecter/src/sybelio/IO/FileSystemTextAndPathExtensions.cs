@@ -243,13 +243,6 @@ namespace sybelio.IO
             });
         }
 
-        public static TResult OpenZipArchiveForReading<TResult>(this IFileSystem fileSystem, FilePath filePath, Func<ZipArchive, TResult> action)
-        {
-            using (var fileStream = fileSystem.OpenFileStreamForReading(filePath))
-            using (var archive = new ZipArchive(fileStream, ZipArchiveMode.Read))
-                return action(archive);
-        }
-
         /// <summary>
         /// The root folder of every drive of this machine.
         /// </summary>
