@@ -43,7 +43,7 @@ namespace Connecter.Tools.ImageItemsCatalogger
 
         [ImportingConstructor]
         public ImageItemsCataloggerToolPlugin(IMessageDialog messageDialog, IPermissionsManager permissionsManager, IImageItemsCataloggerSettingsProvider settingsProvider)
-            : base(title: "Tags from Keywords", availability: PluginAvailability.Enabled, group: ToolPluginGroups.Group2, order: 30)
+            : base(displayname: "Tags from Keywords", availability: PluginAvailability.Enabled, group: ToolPluginGroups.Group2, orderingpriority: 30)
         {
             mMessageDialog = messageDialog;
             mPermissionsManager = permissionsManager;
@@ -71,7 +71,7 @@ namespace Connecter.Tools.ImageItemsCatalogger
             // provider.
             mShowInfoDialogWhenStartingTool = mSettingsProvider.ShowInfoDialogWhenStartingTool;
 
-            return PluginInitResult.Success;
+            return PluginInitResult.Keep;
         }
 
         async public override void Run()
