@@ -3,6 +3,7 @@ using Sybelio.OpenGL.PBR;
 
 namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
 {
+    using PbrTextureSlotType = Connecter.PbrTextureSlotType;
     internal static class MaterialBuilder
     {
         /// <summary>

@@ -46,7 +46,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
 
         private bool            mIsRunningInAsyncMode;
         private ModelVisualizerFrameGenerationMode
-                                mFrameGenerationMode = ModelVisualizerFrameGenerationMode.New;
+                                mFrameGenerationMode = ModelVisualizerFrameGenerationMode.Stream;
         private MaterialVisualizerSceneRenderer mSceneRenderer;
         private LoadSceneOptions                mLoadOptions;
 
@@ -358,10 +358,10 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
         {
             try
             {
-                // Reused renders into the same bitmap every time. New makes a fresh bitmap per
+                // OverwriteFrame renders into the same bitmap every time. Stream makes a fresh bitmap per
                 // frame and freezes it, so the frame handed to listeners is never written to again
                 // and can be read from other threads.
-                if (mFrameGenerationMode == ModelVisualizerFrameGenerationMode.Reused)
+                if (mFrameGenerationMode == ModelVisualizerFrameGenerationMode.OverwriteFrame)
                     mSceneRenderer.Render(timeValue, ref mCurrentFrame);
                 else
                 {

@@ -24,8 +24,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
         static readonly GLPbrTextureSlotType[] UnsupportedSlots = new[]
         {
             GLPbrTextureSlotType.AmbientOcclusion,
-            GLPbrTextureSlotType.Height,
-            GLPbrTextureSlotType.Detail
+            GLPbrTextureSlotType.Height
         };
 
         readonly TextureLoader mTextureLoader;
@@ -59,7 +58,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
             IActivityLogger modelsVisualizerLogger, IPopupNotificationsQueue popupNotificationsQueue, IModelVisualizerSettingsProvider settingsProvider,
             TextureLoadOptions textureLoadOptions, PbrWorkflowType workflowType)
             : base(fileSystem, dispatcher, modelsVisualizerLogger, previewsGenerator, popupNotificationsQueue, settingsProvider,
-                ModelRenderingSettingsParams.MaterialRendererParamSetGuid, displayTrackball: false)
+                ModelRenderingSettingsParams.MaterialRendererParamSetGuid)
         {
             mTextureLoader = new TextureLoader(previewsGenerator, textureLoadOptions);
             // Goes through the property so the first slot set exists. The material itself comes
@@ -78,7 +77,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
             WorkflowType = workflowType;
             RebuildMaterial();
             RaiseRequiresRefresh();
-            RaiseWorkflowChanged(WorkflowChangeReason.UserInteraction);
+            RaiseWorkflowChanged(WorkflowChangeReason.RequestedByClient);
         }
 
         public void RemoveTexture(PbrTextureSlotType slotType)
@@ -105,7 +104,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
         {
             // Slot types with no slot in the current workflow are ignored. What activation changes
             // is handled in OnSlotPropertyChangedEventHandler.
-            var slot = mTextureSlots.FirstOrDefault(s => s.SlotType == slotType);
+            var slot = mTextureSlots.FirstOrDefault(s => s.SlotType == slotType.ToConnecterType());
             if (slot != null)
                 slot.IsActive = isActive;
         }
@@ -116,12 +115,12 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
         public void ChangeMaterial(IGLPbrMaterial material, IEnumerable<PbrTextureSlotSource> textureSlotSources)
         {
             // The slots must match the incoming material, so its workflow is applied first. The
-            // reason is Unknown because this path is not a user toggle.
-            var workflowType = material.GetPbrWorkflowType();
+            // reason is LoadingMaterial because this path is not a user toggle.
+            var workflowType = material.GetPbrWorkflowType().ToModelsVisualizerType();
             if (workflowType != WorkflowType)
             {
                 WorkflowType = workflowType;
-                RaiseWorkflowChanged(WorkflowChangeReason.Unknown);
+                RaiseWorkflowChanged(WorkflowChangeReason.LoadingMaterial);
             }
 
             Material = material;
@@ -182,7 +181,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
 
         private void FillTextureSlot(PbrTextureSlotType slotType, TextureSource textureSource, GlTexture2D texture)
         {
-            var slot = mTextureSlots.FirstOrDefault(s => s.SlotType == slotType);
+            var slot = mTextureSlots.FirstOrDefault(s => s.SlotType == slotType.ToConnecterType());
             if (slot != null)
             {
                 slot.TextureSource = textureSource;
@@ -193,7 +192,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
 
         private void ClearTextureSlot(PbrTextureSlotType slotType)
         {
-            var slot = mTextureSlots.FirstOrDefault(s => s.SlotType == slotType);
+            var slot = mTextureSlots.FirstOrDefault(s => s.SlotType == slotType.ToConnecterType());
             if (slot != null)
             {
                 slot.TextureSource = TextureSource.None;
@@ -231,7 +230,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
             var slots = new List<PbrTextureSlot>();
             foreach (var slotType in GetSupportedSlotsForCurrentWorkflow())
             {
-                var slot = new PbrTextureSlot(slotType.ToPbrSlotType(), usePlaceholderTexture: true);
+                var slot = new PbrTextureSlot(slotType.ToPbrSlotType(), isActive: true);
                 slot.PropertyChanged += OnSlotPropertyChangedEventHandler;
                 slots.Add(slot);
             }
@@ -246,7 +245,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
             else
                 slots = GLPbrSpecularGlossinessMaterial.SupportedSlots;
 
-            // Except drops AmbientOcclusion, Height and Detail even where the workflow supports
+            // Except drops AmbientOcclusion and Height even where the workflow supports
             // them, and also removes any duplicates.
             return slots.Except(UnsupportedSlots).ToArray();
         }

@@ -13,9 +13,9 @@ namespace Connecter.Components.ModelsVisualizer.PBR
             switch (loadMaterialResult.Status)
             {
                 case PbrMaterialLoadStatus.MissingMaps:
-                    // Each missing map is cast one to one into a slot type, so both enums must
-                    // keep the same numeric values.
-                    return LoadPbrMaterialFromSourceResult.WithMissingMaps(materialSource, loadMaterialResult.MissingMaps.Select(t => (PbrTextureSlotType)t).ToArray());
+                    // Each missing map goes through Connecter.PbrTextureSlotType (same order as the
+                    // GL set) and on to the visualizer slot type by name.
+                    return LoadPbrMaterialFromSourceResult.WithMissingMaps(materialSource, loadMaterialResult.MissingMaps.Select(t => t.ToPbrSlotType().ToModelsVisualizerType()).ToArray());
                 case PbrMaterialLoadStatus.MaterialNotFound:
                     return LoadPbrMaterialFromSourceResult.MaterialNotFound(materialSource);
                 case PbrMaterialLoadStatus.WorkflowNotRecognized:
