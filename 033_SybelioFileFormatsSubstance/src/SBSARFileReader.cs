@@ -104,6 +104,60 @@ namespace Sybelio.FileFormats.Substance
             }
         }
 
+        /// <summary>
+        /// Renders the outputs of prms.Material from the archive at filePath: the given inputs and
+        /// preset are applied, images come in prms.ImageFormat, and the inputs after rendering are
+        /// read back only when prms.ReturnModifiedInputs is set.
+        /// </summary>
+        public GetOutputImagesResult GetOutputImages(string filePath, GetOutputImagesParams prms)
+        {
+            if (!File.Exists(filePath))
+                throw new FileNotFoundException("Cannot render outputs of " + filePath + ". File doesn't exist!", filePath);
+
+            var side = (int)prms.Size;
+            var randomSeed = prms.Material.Inputs.FirstOrDefault(i => i.IsRandomSeed);
+            var inputs = (prms.Inputs ?? Enumerable.Empty<SBSMaterialInput>())
+                .Select(i => new SBSMaterialInputNative { ID = i.Metadata.ID, Value = i.ValueAsString })
+                .ToArray();
+
+            var result = ManagedWrapper.GetOutputImages(
+                filePath,
+                prms.Material.PackageUrl,
+                prms.ImageFormat,
+                side,
+                side,
+                prms.RequestedWorkflowType,
+                GetCoresCount(prms.ImageOptions),
+                prms.Preset != null ? prms.Preset.Label : null,
+                randomSeed != null ? randomSeed.ValueAsInt : 0,
+                inputs.Length,
+                inputs,
+                true);
+
+            try
+            {
+                var images = ReadOutputImages(result.OutputImages, prms.Material, prms.ImageFormat);
+                var modifiedInputs = prms.ReturnModifiedInputs
+                    ? ReadArray<SBSInputMetadataNative>(result.Inputs, result.InputsCount).Select(ReadInput).ToArray()
+                    : new SBSMaterialInputMetadata[0];
+                return new GetOutputImagesResult(images, modifiedInputs);
+            }
+            finally
+            {
+                ManagedWrapper.ReleaseOutputImages(result);
+            }
+        }
+
+        public Task<GetOutputImagesResult> GetOutputImagesAsync(string filePath, GetOutputImagesParams prms)
+        {
+            return GetOutputImagesAsync(filePath, prms, CancellationToken.None);
+        }
+
+        public Task<GetOutputImagesResult> GetOutputImagesAsync(string filePath, GetOutputImagesParams prms, CancellationToken cancellation)
+        {
+            return Task.Run(() => GetOutputImages(filePath, prms), cancellation);
+        }
+
         public Task<IEnumerable<SBSOutputImage>> GetOutputImagesAsync(SBSMaterialMetadata material, SBSImageSize size, SBSWorkflowType workflowType, SBSImageGenerationOptions options, CancellationToken cancellation)
         {
             return Task.Run(() => GetOutputImages(material, size, null, workflowType, options), cancellation);

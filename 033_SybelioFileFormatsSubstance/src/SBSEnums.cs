@@ -2,6 +2,7 @@ namespace Sybelio.FileFormats.Substance
 {
     /// <summary>
     /// Values are bit flags; IgnoreInputsAndPresets equals IgnoreInputs | IgnorePresets.
+    /// Every flag is handed to the native library unchanged.
     /// </summary>
     public enum SBSMaterialOptions
     {
@@ -10,6 +11,12 @@ namespace Sybelio.FileFormats.Substance
         IgnoreOutputs = 0b010,
         IgnorePresets = 0b100,
         IgnoreInputsAndPresets = 0b101,
+        GenerateIcon = 1 << 3,
+        GenerateParamsMetadata = 1 << 4,
+        IncludeAllValues = 1 << 5,
+        DDSCompression = 1 << 6,
+        DisableVerticalFlip = 1 << 7,
+        DisableSegmentationProcessImageHSL = 1 << 8,
     }
 
     public  enum SubstanceIOType
@@ -49,13 +56,20 @@ namespace Sybelio.FileFormats.Substance
         SpecularGlossiness
     }
 
+    /// <summary>
+    /// The resource-usage flags decide the processor cores a rendering takes; None and the other
+    /// flags leave all cores to it.
+    /// </summary>
     public enum SBSImageGenerationOptions
     {
+        None = 0,
         LowResourceUsage = 1 << 0,
         MidResourceUsage = 1 << 1,
         /// <summary>
         /// Combines both lower flags, value 3.
         /// </summary>
         FullResourceUsage = 1 << 0 | 1 << 1,
+        Images = 1 << 2,
+        DDSCompression = 1 << 3,
     }
 }
