@@ -111,9 +111,9 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
                   Sybelio.FileFormats.Substance.SBSMaterialOptions.DisableVerticalFlip |
                   Sybelio.FileFormats.Substance.SBSMaterialOptions.DisableSegmentationProcessImageHSL,   
                 new SBSARMaterialLoadParams(
-                    textureSize: SBSRenderingQualityService.GetTextureSize(this.mRenderingQuality),
-                    materialWorkflow: Sybelio.FileFormats.Substance.SBSWorkflowType.PbrMetallicRoughness,
-                    sbsImageGenerationOption: Sybelio.FileFormats.Substance.SBSImageGenerationOptions.DDSCompression
+                    size: SBSRenderingQualityService.GetTextureSize(this.mRenderingQuality),
+                    workflowType: Sybelio.FileFormats.Substance.SBSWorkflowType.MetallicRoughness,
+                    imageGenerationOptions: Sybelio.FileFormats.Substance.SBSImageGenerationOptions.DDSCompression
                     ),
                 CancellationToken.None);
 
@@ -204,7 +204,7 @@ namespace Connecter.Components.ModelsVisualizer.MaterialVisualizer
                 this.mPreviewsGenerator,
                 this.mDefaultTextureProvider,
                 new PbrMaterialFromZipLoaderParams(
-                    archiveFilePath: archiveFilePath,
+                    zipFilePath: archiveFilePath,
                     archiveEntryPaths: archiveEntryPaths,
                     this.mLoadOptions,
                     CancellationToken.None)

@@ -5,6 +5,7 @@ using Connecter.IO;
 using Sybelio;
 using Sybelio.FileFormats.Substance;
 using sybelio.IO;
+using Connecter.Services;
 
 namespace Connecter.Components.ModelsVisualizer.Substance
 {

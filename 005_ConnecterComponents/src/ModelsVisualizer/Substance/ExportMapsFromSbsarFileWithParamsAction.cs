@@ -68,7 +68,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 		private async Task<SBSMaterialMetadata> GetMaterialAsync()
 		{
             var reader = new SBSARFileReader();
-            var mats = await reader.GetMaterialsAsync( mParams.FilePath.FullPath, SBSMaterialOptions.IncludeAllValues ).ConfigureAwait( false );
+            var mats = await reader.GetMaterialsAsync( mParams.FilePath.FullPath, SBSMaterialOptions.IncludeAllValues, System.Threading.CancellationToken.None ).ConfigureAwait( false );
             // Only the first material is exported; an empty archive yields null.
             return mats.FirstOrDefault();
         }

@@ -111,7 +111,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 					imageSource = BitmapSourceFactory.FromRgba16bppPixels(image.Pixels, image.Width, image.Height);
 					break;
 			}
-			imageSource.Save(this.mFileSystem, imageFilePath, this.Settings.Format, BitmapSourceSaveQuality.Perfect);
+			imageSource.Save(this.mFileSystem, imageFilePath, this.Settings.Format, BitmapSourceSaveQuality.VeryHigh);
 		}
 
 		private string GetFileName(SBSOutputImage image)

@@ -56,7 +56,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance {
             // The initializer runs after the constructor, so RequestedWorkflowType, ImageOptions,
             // Inputs and ReturnModifiedInputs end up with this object's settings whatever the
             // constructor set for them.
-            var getImagesParams = new GetOutputImagesParams(material, Size, null, SBSPixelFormat.ByteRGBA, SBSWorkflowType.SpecularGlossiness, SBSImageGenerationOptions.None) {
+            var getImagesParams = new GetOutputImagesParams(material, Size, null, SBSPixelFormat.RGBA8, SBSWorkflowType.SpecularGlossiness, SBSImageGenerationOptions.None) {
                 RequestedWorkflowType = WorkflowType,
                 ImageOptions = ImageGenerationOptions,
                 Inputs = Inputs,

@@ -111,7 +111,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 
             // Returns before any output image is rendered, so an unrecognized workflow costs no
             // rendering.
-            if (workflowType == SBSWorkflowType.Undefined)
+            if (workflowType == SBSWorkflowType.None)
                 return SBSARMaterialLoadResult.WorkflowNotRecognized;
 
             var outputParam = loadParams.ToGetOutputImagesParams(material);
@@ -124,7 +124,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
         {
             var workflowType = SBSPbrWorkflowTypeSelector.Select(material);
 
-            if (workflowType == SBSWorkflowType.Undefined)
+            if (workflowType == SBSWorkflowType.None)
                 return SBSARMaterialLoadResult.WorkflowNotRecognized;
 
             var outputParam = loadParams.ToGetOutputImagesParams(material);
@@ -158,7 +158,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
                         // The slot copy takes outputImage.Pixels directly, so it is never flipped,
                         // unlike the GL map.
                         if(mLoadOptions.LoadTexturesIntoSlots)
-                            mLoadedTextures.Add(PbrTextureSlotSource.FromBitmap(slotType
+                            mLoadedTextures.Add(PbrTextureSlotSource.FromBitmap(slotType.ToPbrSlotType()
                                 ,BitmapSourceFactory.FromRgba8bppPixels(outputImage.Pixels, outputImage.Width, outputImage.Height)));
                     }
                 }

@@ -13,7 +13,6 @@ namespace Connecter.Components.ModelsVisualizer.Substance
   using sybelio.IO;
   using IO;
   using Services;
-  using Models;
   using PBR;
 
   /// <summary>
@@ -467,7 +466,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
     {
       // The first load always asks for the Specular workflow. Rebuilds reuse the workflow of the
       // current Material.
-      var loadParams = new SBSARMaterialLoadParams(mSceneSettings.SBSOutputSize, SBSWorkflowType.Specular, SBSImageGenerationOptions.Images);
+      var loadParams = new SBSARMaterialLoadParams(mSceneSettings.SBSOutputSize, SBSWorkflowType.SpecularGlossiness, SBSImageGenerationOptions.Images);
 
       if (sceneState is SBSARSceneState sbsarSceneState)
       {

@@ -68,7 +68,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
                     material,
                     size.GetOutputSize())
             {
-                ImageFormat = pixelFormat
+                ImageFormat = (SBSPixelFormat)pixelFormat
             };
             // Without an inputs set, args.Inputs is left unset.
             if (inputs != null)
