@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Linq;
 using Connecter.Extensibility;
 using sybelio.Diagnostics;
 
@@ -16,6 +18,34 @@ namespace Connecter.Components.ModelsVisualizer
     private readonly IPluginSettingsProvider mSettingsProvider;
     private readonly ParameterSetSettingsProvider mParameterSetSettingsProvider;
     private bool mIsInitialized;
+
+    /// <summary>
+    /// Stored values of these keys are read and written through ModelVisualizerSettingsKeys.
+    /// </summary>
+    private enum SettingsKeys : ushort
+    {
+      AssimpVisualizerVersionKey = ModelVisualizerSettingsKeys.AssimpVisualizerVersion,
+      ShowNavigationInfoValueKey = ModelVisualizerSettingsKeys.ShowNavigationInfoPanel,
+      CameraFovKey = ModelVisualizerSettingsKeys.CameraFOV,
+      WireframeColorKey = ModelVisualizerSettingsKeys.WireframeColor,
+      BackgroundColorKey = ModelVisualizerSettingsKeys.BackgroundColor,
+      AmbientColorKey = ModelVisualizerSettingsKeys.AmbientColor,
+      ShadingModeKey = ModelVisualizerSettingsKeys.ShadingMode,
+      FlipYZAxesKey = ModelVisualizerSettingsKeys.FlipYZAxes,
+      SubstanceVisualizerVersionKey = ModelVisualizerSettingsKeys.SubstanceVisualizerVersion,
+      HdrLoadModeKey = ModelVisualizerSettingsKeys.HdrLoadMode,
+      EnvironmentLightingModeKey = ModelVisualizerSettingsKeys.EnvironmentLightingMode
+    }
+
+    /// <summary>
+    /// The parameter sets of the renderers now showing, per parameter-set Guid. A set registered
+    /// while another of its Guid is active takes that one's values.
+    /// </summary>
+    private readonly Dictionary<Guid, List<IParameterSet>> mActiveParamSets = new Dictionary<Guid, List<IParameterSet>>();
+
+    public event EventHandler HdrLoadModeChanged;
+
+    public event ParameterSetChangedEventHandler ParameterSetChanged;
 
     public int AssimpVisualizerVersion
     {
@@ -55,11 +85,48 @@ namespace Connecter.Components.ModelsVisualizer
 
 
 
+    /// <summary>
+    /// Stored as the enum name; setting another value raises HdrLoadModeChanged.
+    /// </summary>
+    public HdrLoadMode HdrLoadMode
+    {
+      get
+      {
+        return mSettingsProvider.TryGetEnumValue<HdrLoadMode>((ushort)SettingsKeys.HdrLoadModeKey);
+      }
+      set
+      {
+        if (HdrLoadMode == value)
+        {
+          return;
+        }
+        mSettingsProvider.SetStringValue((ushort)SettingsKeys.HdrLoadModeKey, value.ToString());
+        HdrLoadModeChanged?.Invoke(this, EventArgs.Empty);
+      }
+    }
+
+    public EnvironmentLightingMode EnvironmentLightingMode
+    {
+      get
+      {
+        return mSettingsProvider.TryGetEnumValue<EnvironmentLightingMode>((ushort)SettingsKeys.EnvironmentLightingModeKey);
+      }
+      set
+      {
+        mSettingsProvider.SetStringValue((ushort)SettingsKeys.EnvironmentLightingModeKey, value.ToString());
+      }
+    }
+
+    /// <summary>
+    /// The settings store is initialized here, since the provider's contract has no Initialize
+    /// call for its users.
+    /// </summary>
     [ImportingConstructor]
     public ModelVisualizerSettingsProvider(IPluginSettingsProvider settingsProvider)
     {
       mSettingsProvider = settingsProvider;
       mParameterSetSettingsProvider = new ParameterSetSettingsProvider(mSettingsProvider);
+      Initialize();
     }
 
     public void Initialize()
@@ -95,14 +162,14 @@ namespace Connecter.Components.ModelsVisualizer
       // If one write fails, the writes after it are skipped and the error is only logged.
       try
       {
-        mSettingsProvider.SetDoubleValue((ushort)SettingsKeys.CameraFovKey, renderingSettings.CameraFOV);
-        mSettingsProvider.SetColorValue((ushort)SettingsKeys.WireframeColorKey, renderingSettings.WireframeColor);
-        mSettingsProvider.SetColorValue((ushort)SettingsKeys.BackgroundColorKey, renderingSettings.BackgroundColor);
-        mSettingsProvider.SetColorValue((ushort)SettingsKeys.AmbientColorKey, renderingSettings.AmbientColor);
+        mSettingsProvider.SetDoubleValue((ushort)SettingsKeys.CameraFovKey, renderingSettings.CameraFOV());
+        mSettingsProvider.SetColorValue((ushort)SettingsKeys.WireframeColorKey, renderingSettings.WireframeColor());
+        mSettingsProvider.SetColorValue((ushort)SettingsKeys.BackgroundColorKey, renderingSettings.BackgroundColor());
+        mSettingsProvider.SetColorValue((ushort)SettingsKeys.AmbientColorKey, renderingSettings.AmbientColor());
         // The shading mode is stored as its enum name so that TryGetEnumValue can parse it back on
         // load.
-        mSettingsProvider.SetStringValue((ushort)SettingsKeys.ShadingModeKey, renderingSettings.ShadingMode.ToString());
-        mSettingsProvider.SetBoolValue((ushort)SettingsKeys.FlipYZAxesKey, renderingSettings.FlipYZAxes);
+        mSettingsProvider.SetStringValue((ushort)SettingsKeys.ShadingModeKey, renderingSettings.ShadingMode().ToString());
+        mSettingsProvider.SetBoolValue((ushort)SettingsKeys.FlipYZAxesKey, renderingSettings.FlipYZAxes());
       }
       catch (Exception exc)
       {
@@ -119,7 +186,7 @@ namespace Connecter.Components.ModelsVisualizer
         {
           // The field of view is saved as a double and read back as a float.
           var res = mSettingsProvider.GetFloatValue((ushort)SettingsKeys.CameraFovKey);
-          renderingSettings.CameraFOV = res;
+          renderingSettings.SetCameraFOV(res);
         }
         if (mSettingsProvider.Exists((ushort)SettingsKeys.WireframeColorKey))
         {
@@ -130,7 +197,7 @@ namespace Connecter.Components.ModelsVisualizer
             // If TryGetColorValue returns null, .Value throws; the error is logged and the color
             // keeps its current value.
             var res = mSettingsProvider.TryGetColorValue((ushort)SettingsKeys.WireframeColorKey).Value;
-            renderingSettings.WireframeColor = res;
+            renderingSettings.SetWireframeColor(res);
           }
           catch (Exception exc)
           {
@@ -142,7 +209,7 @@ namespace Connecter.Components.ModelsVisualizer
           try
           {
             var res = mSettingsProvider.TryGetColorValue((ushort)SettingsKeys.BackgroundColorKey).Value;
-            renderingSettings.BackgroundColor = res;
+            renderingSettings.SetBackgroundColor(res);
           }
           catch (Exception exc)
           {
@@ -154,7 +221,7 @@ namespace Connecter.Components.ModelsVisualizer
           try
           {
             var res = mSettingsProvider.TryGetColorValue((ushort)SettingsKeys.AmbientColorKey).Value;
-            renderingSettings.AmbientColor = res;
+            renderingSettings.SetAmbientColor(res);
           }
           catch (Exception exc)
           {
@@ -166,7 +233,7 @@ namespace Connecter.Components.ModelsVisualizer
           try
           {
             var res = mSettingsProvider.TryGetEnumValue<ShadingMode>((ushort)SettingsKeys.ShadingModeKey);
-            renderingSettings.ShadingMode = res;
+            renderingSettings.SetShadingMode(res);
           }
           catch (Exception exc)
           {
@@ -176,7 +243,7 @@ namespace Connecter.Components.ModelsVisualizer
         if (mSettingsProvider.Exists((ushort)SettingsKeys.FlipYZAxesKey))
         {
           var flipValue = mSettingsProvider.TryGetBoolValue((ushort)SettingsKeys.FlipYZAxesKey);
-          renderingSettings.FlipYZAxes = flipValue;
+          renderingSettings.SetFlipYZAxes(flipValue);
         }
       }
       catch (Exception exc)
@@ -187,7 +254,7 @@ namespace Connecter.Components.ModelsVisualizer
 
     public bool ExistParameterSet(Guid guid)
     {
-      return mParameterSetSettingsProvider.ExistParameterSet(guid);
+      return mParameterSetSettingsProvider.GetParameterSet(guid) != null;
     }
 
     public DataSet GetParameterSet(Guid guid)
@@ -198,6 +265,85 @@ namespace Connecter.Components.ModelsVisualizer
     public void SaveParameterSet(Guid guid, DataSet parameterSet)
     {
       mParameterSetSettingsProvider.SaveParameterSet(guid, parameterSet);
+    }
+
+    public void LoadRenderingSettings(Guid paramSetGuid, IModelRenderingSettings renderingSettings)
+    {
+      LoadSettingsInParamSet(paramSetGuid, renderingSettings.Parameters);
+    }
+
+    public void SaveRenderingSettings(Guid paramSetGuid, IModelRenderingSettings renderingSettings)
+    {
+      SaveParameterSet(paramSetGuid, renderingSettings.Parameters);
+    }
+
+    /// <summary>
+    /// False when nothing is stored for the Guid; the parameter set is then left as it is.
+    /// </summary>
+    public bool LoadSettingsInParamSet(Guid paramSetGuid, IParameterSet parameterSet)
+    {
+      var dataSet = GetParameterSet(paramSetGuid);
+      if (dataSet == null)
+      {
+        return false;
+      }
+      parameterSet.UpdateFromDataSet(dataSet);
+      return true;
+    }
+
+    /// <summary>
+    /// Only persistable parameters are stored.
+    /// </summary>
+    public void SaveParameterSet(Guid paramSetGuid, IParameterSet parameterSetWithData)
+    {
+      SaveParameterSet(paramSetGuid, parameterSetWithData.ToDataSet(true));
+    }
+
+    /// <summary>
+    /// Tells the other renderers of the same Guid (through ParameterSetChanged) that a value of
+    /// their rendering settings changed.
+    /// </summary>
+    public void OnRenderingSettingsParamValueChanged(Guid paramSetGuid, ParamValueChangedEventArgs paramValueChangedEventArgs)
+    {
+      ParameterSetChanged?.Invoke(this, new ParameterSetChangedEventArgs(paramSetGuid, paramValueChangedEventArgs));
+    }
+
+    public void RegisterOrSyncActiveParamSet(Guid paramSetGuid, IParameterSet parameterSet)
+    {
+      lock (mActiveParamSets)
+      {
+        List<IParameterSet> activeSets;
+        if (!mActiveParamSets.TryGetValue(paramSetGuid, out activeSets))
+        {
+          activeSets = new List<IParameterSet>();
+          mActiveParamSets.Add(paramSetGuid, activeSets);
+        }
+        var activeSet = activeSets.FirstOrDefault(s => s != parameterSet);
+        if (activeSet != null)
+        {
+          parameterSet.SyncWith(activeSet);
+        }
+        if (!activeSets.Contains(parameterSet))
+        {
+          activeSets.Add(parameterSet);
+        }
+      }
+    }
+
+    public void UnregisterActiveParamSet(Guid paramSetGuid, IParameterSet parameterSet)
+    {
+      lock (mActiveParamSets)
+      {
+        List<IParameterSet> activeSets;
+        if (mActiveParamSets.TryGetValue(paramSetGuid, out activeSets))
+        {
+          activeSets.Remove(parameterSet);
+          if (activeSets.Count == 0)
+          {
+            mActiveParamSets.Remove(paramSetGuid);
+          }
+        }
+      }
     }
   }
 }
