@@ -4,9 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Connecter.IO;
+using Connecter.Model.Assets;
 using sybelio;
 using sybelio.Diagnostics;
 using Sybelio.FileFormats;
+using Sybelio.FileFormats.Max;
 using sybelio.IO;
 
 namespace Connecter.Model

@@ -1,5 +1,6 @@
 using Connecter.Common;
 using Connecter.IO;
+using Connecter.Model.Assets;
 using Sybelio.FileFormats.Max;
 using sybelio.IO;
 using System;
@@ -189,7 +190,7 @@ namespace Connecter.Model
                         // The delete and the in-memory Remove both run inside the callback, so the
                         // MaxAssets object is only changed after DeleteAssetsFromFile has returned
                         // without throwing.
-                        helper.UpdateAssets(maxAssets.ContainigFilePath,
+                        helper.PerformUpdate(maxAssets,
                             (assetsReader) =>
                             {
                                 assetsReader.DeleteAssetsFromFile(maxAssets.ContainigFilePath.FullPath, assetsToRemove);
@@ -201,7 +202,7 @@ namespace Connecter.Model
                     }
                     catch (Exception ex)
                     {
-                        results.Add(UpdateMaxAssetsResult.Failed(maxAssets, metadataToRemove, ex));
+                        results.Add(UpdateMaxAssetsResult.Failed(maxAssets, ex));
                     }
                 }
 
