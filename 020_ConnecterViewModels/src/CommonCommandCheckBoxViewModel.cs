@@ -6,12 +6,13 @@ namespace Connecter.ViewModels
 	/// Check box that mirrors a command's availability; toggling it by the user runs the command,
 	/// while updates pushed from SetContext do not.
 	/// </summary>
-	internal class CommonCommandCheckBoxViewModel<TCommandContext> : CommonCommandCheckBoxViewModelBase, ICommonCommandViewModel<TCommandContext> where TCommandContext : class
+	internal class CommonCommandCheckBoxViewModel<TCommandContext> : CheckableCommandViewModel, ICommonCommandViewModel<TCommandContext> where TCommandContext : class
 	{
 
 		#region Constructors
 
-		public CommonCommandCheckBoxViewModel(ICommonCommand<TCommandContext> command)
+		public CommonCommandCheckBoxViewModel(ICheckableCommand<TCommandContext> command)
+			: base(command.CommandType)
 		{
 			mCommand = command;
 			mIsEnabled = true;
@@ -36,17 +37,17 @@ namespace Connecter.ViewModels
 					var commandStatus = mCommand.GetStatus(context);
 					Title = commandStatus.Title;
 
-					// ReadonlyVisible shows the box unchecked and EnabledVisible shows it checked;
-					// any other availability hides it.
-					if (commandStatus.Availability == CommonCommandAvailability.ReadonlyVisible)
+					// Enabled and Disabled show the box with the command's checked state; any other
+					// availability hides it.
+					if (commandStatus.Availability == CommandAvailability.Disabled)
 					{
 						IsVisible = true;
-						IsChecked = false;
+						IsChecked = commandStatus.IsChecked;
 					}
-					else if (commandStatus.Availability == CommonCommandAvailability.EnabledVisible)
+					else if (commandStatus.Availability == CommandAvailability.Enabled)
 					{
 						IsVisible = true;
-						IsChecked = true;
+						IsChecked = commandStatus.IsChecked;
 					}
 					else
 					{
@@ -61,6 +62,12 @@ namespace Connecter.ViewModels
 				}
 			}, null);
 		}
+
+		public void RefreshWithCurrentContext() => SetContext(mContext);
+
+		public ICommonCommand CommonCommand => mCommand;
+
+		public double OrderingPriority => mCommand.OrderingPriority;
 
 		#endregion
 
@@ -79,7 +86,7 @@ namespace Connecter.ViewModels
 
 		#region Fields
 
-		private readonly ICommonCommand<TCommandContext> mCommand;
+		private readonly ICheckableCommand<TCommandContext> mCommand;
 		private TCommandContext mContext;
 
 		readonly EventCascadeGuard mOnIsCheckedChangedGuard;

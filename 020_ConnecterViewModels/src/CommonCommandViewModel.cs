@@ -13,7 +13,8 @@ namespace Connecter.ViewModels
 
 		#region Constructor
 
-		public CommonCommandViewModel(ICommonCommand<TCommandContext> command)
+		public CommonCommandViewModel(ICommand<TCommandContext> command)
+			: base(command.CommandType)
 		{
 			mCommand = command;
 			// The command executes against whatever context was last set, which may be null.
@@ -25,6 +26,10 @@ namespace Connecter.ViewModels
 		#region Properties
 
 		public DelegateCommand Command { get; private set; }
+
+		public ICommonCommand CommonCommand => mCommand;
+
+		public double OrderingPriority => mCommand.OrderingPriority;
 
 		#endregion
 
@@ -47,12 +52,12 @@ namespace Connecter.ViewModels
 				var commandStatus = mCommand.GetStatus(context);
 				Title = commandStatus.Title;
 
-				if (commandStatus.Availability == CommonCommandAvailability.ReadonlyVisible)
+				if (commandStatus.Availability == CommandAvailability.Disabled)
 				{
 					IsEnabled = false;
 					IsVisible = true;
 				}
-				else if (commandStatus.Availability == CommonCommandAvailability.EnabledVisible)
+				else if (commandStatus.Availability == CommandAvailability.Enabled)
 				{
 					IsVisible = true;
 					IsEnabled = true;
@@ -73,11 +78,13 @@ namespace Connecter.ViewModels
 			}
 		}
 
+		public void RefreshWithCurrentContext() => SetContext(mContext);
+
 		#endregion
 
 		#region Fields
 
-		readonly ICommonCommand<TCommandContext> mCommand;
+		readonly ICommand<TCommandContext> mCommand;
 		TCommandContext mContext;
 
 		#endregion

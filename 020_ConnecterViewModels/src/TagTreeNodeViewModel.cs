@@ -422,7 +422,7 @@ namespace Connecter.ViewModels
             {
                 // Managing mode never shows the checkbox. In the other modes it appears only when
                 // some files are selected.
-                if (this.ContainerTree.StateService.TagsTreeViewMode == TagsTreeViewMode.Managing)
+                if (this.ContainerTree.StateService.TagsTreeViewMode == TagsTreeViewMode.Normal)
                 {
                     this.ShowTagUntagCheckbox = false;
                     return;
@@ -907,7 +907,7 @@ namespace Connecter.ViewModels
         protected virtual void CompleteDropAction(DataObject data)
         {
             // immediate vm update
-            this.ContainerTree.ProcessSelectionTaggedState(this, SelectionTaggedState.Tagged);
+            this.ContainerTree.ProcessSelectionTaggedState(this, SelectionTaggedState.All);
         }
 
         /// <summary>

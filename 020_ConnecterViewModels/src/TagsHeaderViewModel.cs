@@ -122,7 +122,7 @@ namespace Connecter.ViewModels
 			if (IsCustomOrdering)
 			{
 				IsSortingAccordingToName = null;
-				mCurrentStateService.TagsSortMode = TagsSortMode.Unordered;
+				mCurrentStateService.TagsSortMode = TagsSortMode.ByOrderingPriority;
 			}
 		}
 
@@ -130,7 +130,7 @@ namespace Connecter.ViewModels
 
 		private void ToggleTagsTreeViewModeCommandAction()
 		{
-			TagsTreeViewMode = TagsTreeViewMode == TagsTreeViewMode.Tree ? TagsTreeViewMode.Search : TagsTreeViewMode.Tree;
+			TagsTreeViewMode = TagsTreeViewMode == TagsTreeViewMode.Normal ? TagsTreeViewMode.Pinned : TagsTreeViewMode.Normal;
 			// Copied to the state service so the choice is saved at shutdown.
 			mCurrentStateService.TagsTreeViewMode = TagsTreeViewMode;
 		}
@@ -172,7 +172,7 @@ namespace Connecter.ViewModels
 
 			// Set before the name sort flag, so a stored name sort ends with custom ordering
 			// false.
-			IsCustomOrdering = mCurrentStateService.TagsSortMode == TagsSortMode.Unordered;
+			IsCustomOrdering = mCurrentStateService.TagsSortMode == TagsSortMode.ByOrderingPriority;
 
 			if (mCurrentStateService.TagsSortMode == TagsSortMode.ByNameAscending)
 			{

@@ -21,12 +21,12 @@ namespace Connecter.ViewModels
             var node1 = (TagTreeNodeViewModel)x;
             var node2 = (TagTreeNodeViewModel)y;
 
-            if (mCurrentStateService.TagsSortMode == TagsSortMode.Alphabetical)
+            if (mCurrentStateService.TagsSortMode == TagsSortMode.ByNameAscending)
             {
                 // Natural order, so "Tag2" sorts before "Tag10".
                 return NaturalSortOrder.StrCmpLogicalW(node1.WrappedObject.Name, node2.WrappedObject.Name);
             }
-            else if (mCurrentStateService.TagsSortMode == TagsSortMode.ReverseAlphabetical)
+            else if (mCurrentStateService.TagsSortMode == TagsSortMode.ByNameDescending)
             {
                 // Arguments swapped to reverse the natural order.
                 return NaturalSortOrder.StrCmpLogicalW(node2.WrappedObject.Name, node1.WrappedObject.Name);

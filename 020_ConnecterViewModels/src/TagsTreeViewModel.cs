@@ -248,7 +248,7 @@ namespace Connecter.ViewModels
 			// while the mouse is over the tags panel and not in search mode.
 			keyboardService.RegisterHandler(Key.A, ModifierKeys.Control, () =>
 			                                                                 {
-																				if(UIState.Instance.IsMouseOverTagsPanel && StateService.TagsMode != SupplyMode.FromSearch)
+																				if(UIState.Instance.IsMouseOverTagsPanel && StateService.TagsMode != SupplyMode.Search)
 				                                                                    SelectAllRootTags();
 			                                                                 });
 
@@ -274,7 +274,7 @@ namespace Connecter.ViewModels
 			MessageBus.RegisterEventHandler<ChildTagPositionChanged>(OnChildTagPositionChangedDomainEventHandler);
 			MessageBus.RegisterEventHandler<NewIconsLoaded>(OnNewIconsLoadedDomainEventHandler);
 			MessageBus.RegisterEventHandler<IconsUnloaded>(OnNewIconsUnloadedDomainEventHandler);
-			MessageBus.RegisterEventHandler<LoadWorkspaceDataFinished>(OnLoadWorkspaceDataFinishedDomainEventHandler, EventRegistrationOptions.Synchronous);
+			MessageBus.RegisterEventHandler<LoadWorkspaceDataFinished>(OnLoadWorkspaceDataFinishedDomainEventHandler, EventRegistrationOptions.None);
 		}
 
 		#endregion
@@ -619,7 +619,7 @@ namespace Connecter.ViewModels
 		{
 			try
 			{
-				if(StateService.TagsMode == SupplyMode.FromSearch)
+				if(StateService.TagsMode == SupplyMode.Search)
 					return;
 
 				SetFirstLevelTagsFromRootTagsContainer();
@@ -802,9 +802,9 @@ namespace Connecter.ViewModels
 
 			mLastTagsState = StateService.GetTagsState();
 
-			if(StateService.TagsMode == SupplyMode.FromTagContainer)
+			if(StateService.TagsMode == SupplyMode.Normal)
 				SetFirstLevelTagsFromRootTagsContainer();
-			else if(StateService.TagsMode == SupplyMode.FromSearch)
+			else if(StateService.TagsMode == SupplyMode.Search)
 				SearchInTags();
 		}
 
@@ -866,7 +866,7 @@ namespace Connecter.ViewModels
 		/// </summary>
 		private void OnApplicationFullyInitializedMessageHandler()
 		{
-			if(StateService.TagsTreeViewMode == TagsTreeViewMode.ForLibrary)
+			if(StateService.TagsTreeViewMode == TagsTreeViewMode.Pinned)
 			{
 				StateService.ItemsSelection.ItemsSelectionChanged -= OnItemsSelectionChangedEventHandler;
 				StateService.ItemsSelection.ItemsSelectionChanged += OnItemsSelectionChangedEventHandler;
@@ -919,7 +919,7 @@ namespace Connecter.ViewModels
 		{
 			StateService.ItemsSelection.ItemsSelectionChanged -= OnItemsSelectionChangedEventHandler;
 
-			if(e.NewValue == TagsTreeViewMode.ForLibrary)
+			if(e.NewValue == TagsTreeViewMode.Pinned)
 				StateService.ItemsSelection.ItemsSelectionChanged += OnItemsSelectionChangedEventHandler;
 
 			RefreshShowTagUntagCheckbox();
@@ -961,7 +961,7 @@ namespace Connecter.ViewModels
 		{
 			Dispatcher.QueueWorkAsync(() =>
 					 {
-						 if(StateService.TagsMode == SupplyMode.FromSearch)
+						 if(StateService.TagsMode == SupplyMode.Search)
 							 return;
 
 						 foreach(ITag t in e.Value)
@@ -977,13 +977,13 @@ namespace Connecter.ViewModels
 		#region MessageBus Event Handlers
 
 		/// <summary>
-		/// In popularity sort a name change does not move the tag, so no re-sort is needed.
+		/// In ordering-priority sort a name change does not move the tag, so no re-sort is needed.
 		/// </summary>
 		private void OnTagNameChangedDomainEventHandler(TagNameChanged evnt)
 		{
 			            Dispatcher.BeginInvoke(() =>
 			            						   {
-													 		if(StateService.TagsSortMode != TagsSortMode.Popularity)
+													 		if(StateService.TagsSortMode != TagsSortMode.ByOrderingPriority)
 															{
 																TagTreeNodeViewModel vm = FindNodeByWrappedObject(evnt.Tag) as TagTreeNodeViewModel;
 

@@ -1,6 +1,7 @@
 using System.Linq;
 using Connecter.Messaging;
 using Connecter.Model;
+using Connecter.Model.Tags;
 using Connecter.Services;
 
 namespace Connecter.ViewModels.Tags
@@ -8,9 +9,11 @@ namespace Connecter.ViewModels.Tags
     /// <summary>
     /// Context-menu entry that opens the colour picker for every selected tag.
     /// </summary>
-    internal class ChangeColorTagsContextMenuCommand : ICommonCommand<TagsViewContextMenuCommandContext>
+    internal class ChangeColorTagsContextMenuCommand : CommonCommandBase, ICommand<TagsViewContextMenuCommandContext>
     {
         private const string Title = "Change color";
+        public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
+        public override double OrderingPriority => 30;
         private readonly ITagsManager mTagsManager;
         private readonly IMessageDialog mMessageDialog;
         private readonly IMessageMediator mMessageMediator;

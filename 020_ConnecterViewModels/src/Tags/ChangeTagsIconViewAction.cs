@@ -147,8 +147,7 @@ namespace Connecter.ViewModels.Tags
             var actions = tags
                 .Select(t =>
                         mTagsManager.UpdateTagIconAsync(t, tagIcon, removeIconsFromChildren));
-            var exceptions = await actions
-                .SafeAwaitTasks()
+            var exceptions = await TaskHelper.SafeAwaitTasks(actions)
                 .ConfigureAwait(false);
 
             if (exceptions.Any())

@@ -96,7 +96,7 @@ namespace Connecter.ViewModels.Tags
                 "Create tag from folder?",
                 new MessageDialogFlagOptions(
                     "Include files from subfolders",
-                    UIControlHorizontalAlignment.Stretch));
+                    UIControlHorizontalAlignment.Center));
 
             return await mMessageDialog.ShowDialogAsync(options).ConfigureAwait(false);
         }
@@ -146,7 +146,7 @@ namespace Connecter.ViewModels.Tags
                     await mTagsManager.MoveTagAsync(
                         addTagResult.Tag,
                         tagAtTarget,
-                        executeBefore: (mParams.TargetInsertPosition == InsertionPosition.Before));
+                        moveBefore: (mParams.TargetInsertPosition == InsertionPosition.Before));
                 }
             }
 

@@ -1,12 +1,15 @@
 using System.Linq;
 using Connecter.Model;
+using Connecter.Model.Tags;
 using Connecter.UI;
 
 namespace Connecter.ViewModels.Tags
 {
-    internal class CreateNewSubtagTagsContextMenuCommand : ICommonCommand<TagsViewContextMenuCommandContext>
+    internal class CreateNewSubtagTagsContextMenuCommand : CommonCommandBase, ICommand<TagsViewContextMenuCommandContext>
     {
         private const string Title = "Create new subtag";
+        public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
+        public override double OrderingPriority => 50;
 
         public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
         {

@@ -1,11 +1,14 @@
 using System.Linq;
 using Connecter.Model;
+using Connecter.Model.Tags;
 
 namespace Connecter.ViewModels.Tags
 {
-    internal class DeleteSelectedTagsContextMenuCommand : ICommonCommand<TagsViewContextMenuCommandContext>
+    internal class DeleteSelectedTagsContextMenuCommand : CommonCommandBase, ICommand<TagsViewContextMenuCommandContext>
     {
         private const string Title = "Delete";
+        public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
+        public override double OrderingPriority => 20;
         /// <summary>
         /// Built once and returned for every context, so Delete is always offered regardless of
         /// selection.

@@ -1,12 +1,15 @@
 using System.Linq;
 using Connecter.Model;
+using Connecter.Model.Tags;
 using Connecter.UI;
 
 namespace Connecter.ViewModels.Tags
 {
-    internal class RenameTagTagsContextMenuCommand : ICommonCommand<TagsViewContextMenuCommandContext>
+    internal class RenameTagTagsContextMenuCommand : CommonCommandBase, ICommand<TagsViewContextMenuCommandContext>
     {
         private const string Title = "Rename";
+        public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
+        public override double OrderingPriority => 10;
 
         public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
         {

@@ -92,7 +92,7 @@ namespace Connecter.ViewModels.Tags
 			{
 				mSearchHelper.CancelDelayedSearch();
 
-				if (mCurrentStateService.TagsMode == SupplyMode.SearchResult)
+				if (mCurrentStateService.TagsMode == SupplyMode.Search)
 				{
 					mCurrentStateService.ExitTagsSearchMode();
 				}
@@ -195,7 +195,7 @@ namespace Connecter.ViewModels.Tags
 		{
 			// Leaving search results triggers the exited event, whose handler clears the text and
 			// closes the box.
-			if (mCurrentStateService.TagsMode == SupplyMode.SearchResult)
+			if (mCurrentStateService.TagsMode == SupplyMode.Search)
 			{
 				mCurrentStateService.ExitTagsSearchMode();
 			}
@@ -228,7 +228,7 @@ namespace Connecter.ViewModels.Tags
 				() =>
 					{
 						// The box stays open while repositories show search results.
-						if (mCurrentStateService.RepositoriesMode != SupplyMode.SearchResult)
+						if (mCurrentStateService.RepositoriesMode != SupplyMode.Search)
 						{
 							SetIsUserSearchActiveCore(false, sendCloseSearchBoxesMessage: false);
 						}

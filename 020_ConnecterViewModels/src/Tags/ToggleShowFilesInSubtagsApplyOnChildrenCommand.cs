@@ -1,4 +1,5 @@
 using Connecter.Model;
+using Connecter.Model.Tags;
 using Connecter.Model.BusinessObjects;
 using Connecter.UI;
 using sybelio.Diagnostics;
@@ -13,9 +14,11 @@ namespace Connecter.ViewModels.Tags
 	/// Menu checkbox that flips ApplyOnChildren of ShowFilesInSubtags on every tag in the context;
 	/// each tag is toggled from its own current value, so a mixed selection stays mixed.
 	/// </summary>
-	internal class ToggleShowFilesInSubtagsApplyOnChildrenCommand : ICommonCommand<TagsViewContextMenuCommandContext>
+	internal class ToggleShowFilesInSubtagsApplyOnChildrenCommand : CheckableCommandBase, ICheckableCommand<TagsViewContextMenuCommandContext>
 	{
 		private const string Title = "Apply on subtags";
+		public override ElementType CommandType => TagsContxtMenuCommandTypes.Group2;
+		public override double OrderingPriority => 20;
 
 		private readonly ITagsManager mTagsManager;
 		private readonly IPopupNotificationsQueue mPopupNotificationQueue;
@@ -26,16 +29,16 @@ namespace Connecter.ViewModels.Tags
 			mPopupNotificationQueue = popupNotificationQueue;
 		}
 
-		public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+		public CheckableCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
 		{
 			// Shown checked only when every selected tag already applies to children; one
 			// unchecked tag leaves the box unchecked.
 			if (ctx.TagViews.Any(v => !v.Tag.ShowFilesInSubtags.ApplyOnChildren))
 			{
-				return new CommandStatus(Title, CommonCommandAvailability.Visible);
+				return CheckableCommandStatus.Enabled(Title, false);
 			}
 
-			return new CommandStatus(Title, CommonCommandAvailability.IsChecked);
+			return CheckableCommandStatus.Enabled(Title, true);
 		}
 
 		public async void Execute(TagsViewContextMenuCommandContext ctx)

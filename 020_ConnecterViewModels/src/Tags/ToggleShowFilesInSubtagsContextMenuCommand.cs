@@ -1,4 +1,5 @@
 using Connecter.Model;
+using Connecter.Model.Tags;
 using Connecter.Model.BusinessObjects;
 using Connecter.UI;
 using sybelio.Diagnostics;
@@ -14,9 +15,11 @@ namespace Connecter.ViewModels.Tags
 	/// Menu checkbox that flips IsEnabled of ShowFilesInSubtags on every tag in the context, with
 	/// the same failure reporting as the apply-on-subtags command.
 	/// </summary>
-	internal class ToggleShowFilesInSubtagsContextMenuCommand : ICommonCommand<TagsViewContextMenuCommandContext>
+	internal class ToggleShowFilesInSubtagsContextMenuCommand : CheckableCommandBase, ICheckableCommand<TagsViewContextMenuCommandContext>
 	{
 		private const string Title = "Show files in subtags";
+		public override ElementType CommandType => TagsContxtMenuCommandTypes.Group2;
+		public override double OrderingPriority => 10;
 
 		private readonly ITagsManager mTagsManager;
 		private readonly IPopupNotificationsQueue mPopupNotificationQueue;
@@ -27,16 +30,16 @@ namespace Connecter.ViewModels.Tags
 			mPopupNotificationQueue = popupNotificationQueue;
 		}
 
-		public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
+		public CheckableCommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
 		{
 			// Checked only when all selected tags have it enabled; any disabled tag shows it
 			// unchecked.
 			if (ctx.TagViews.Any(v => !v.Tag.ShowFilesInSubtags.IsEnabled))
 			{
-				return new CommandStatus(Title, CommonCommandAvailability.Visible);
+				return CheckableCommandStatus.Enabled(Title, false);
 			}
 
-			return new CommandStatus(Title, CommonCommandAvailability.IsChecked);
+			return CheckableCommandStatus.Enabled(Title, true);
 		}
 
 		public async void Execute(TagsViewContextMenuCommandContext ctx)
