@@ -62,7 +62,7 @@ namespace Connecter.Components.Integration.UnrealEngine
 
 		private static string ParseEngineVersionText(string text, out UnrealEngineReleaseType releaseType)
 		{
-			releaseType = text.EndsWith(EarlyAccessSuffix) ? UnrealEngineReleaseType.EarlyAccess : UnrealEngineReleaseType.Release;
+			releaseType = text.EndsWith(EarlyAccessSuffix) ? UnrealEngineReleaseType.EarlyAccess : UnrealEngineReleaseType.Official;
 
 			return text.Replace(EarlyAccessSuffix, string.Empty);
 		}
