@@ -108,6 +108,17 @@ namespace sybelio.IO
         }
 
         /// <summary>
+        /// The subfolders the safe walk reports (folders that cannot be listed are skipped), in
+        /// the order it reports them.
+        /// </summary>
+        public static IEnumerable<DirectoryPath> SafelyEnumerateSubdirectories(this IFileSystem fileSystem, DirectoryPath directoryPath, SearchOption searchOption)
+        {
+            var directories = new List<DirectoryPath>();
+            fileSystem.SafelyEnumerateSubdirectories(directoryPath, searchOption, directories.Add);
+            return directories;
+        }
+
+        /// <summary>
         /// Reports the files passing the filter in the folder (and, with AllDirectories, in its
         /// subfolders) until the callback answers Stop. Folders that cannot be listed are skipped.
         /// </summary>
