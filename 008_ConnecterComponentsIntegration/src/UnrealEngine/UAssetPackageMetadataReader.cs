@@ -58,7 +58,7 @@ namespace Connecter.Components.Integration.UnrealEngine
                     }
                     else
                     {
-                        result = ReadUAssetPackageMetadataResult.Failed(ReadUAssetPackageMetadataStatus.MetadataNotFound);
+                        result = ReadUAssetPackageMetadataResult.Failed(ReadUAssetPackageMetadataStatus.PackageIsCorrupted);
                     }
                 }
 
@@ -93,13 +93,13 @@ namespace Connecter.Components.Integration.UnrealEngine
                         }
                         else
                         {
-                            result = ReadUAssetPackageMetadataResult.Failed(ReadUAssetPackageMetadataStatus.MetadataNotFound);
+                            result = ReadUAssetPackageMetadataResult.Failed(ReadUAssetPackageMetadataStatus.PackageIsCorrupted);
                         }
                     });
                 }
                 else
                 {
-                    result = ReadUAssetPackageMetadataResult.Failed(ReadUAssetPackageMetadataStatus.FileNotFound);
+                    result = ReadUAssetPackageMetadataResult.Failed(ReadUAssetPackageMetadataStatus.ContentNotAvailableOnDisk);
                 }
 
                 return result;
