@@ -30,7 +30,7 @@ namespace Connecter.Components.Integration.Cinema4D {
 
       // Only HKLM\Maxon is scanned. Each subkey whose name contains "Cinema 4D" counts as one
       // installed version.
-      WindowsRegistryService.OnKey(RegistryRoot.HKEY_LOCAL_MACHINE, RegistrySubKey, maxonRegKey => {
+      WindowsRegistryService.OnKey(RegistryRoot.LocalMachine, RegistrySubKey, maxonRegKey => {
         var subKeysNames = maxonRegKey.GetSubKeyNames();
         foreach (var subKeyName in subKeysNames.Where(k => IsCinema4DVersionSubKey(k))) {
           using (var versionKey = maxonRegKey.OpenSubKey(subKeyName)) {

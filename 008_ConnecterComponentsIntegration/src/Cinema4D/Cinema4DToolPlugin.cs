@@ -200,7 +200,7 @@ namespace Connecter.Components.Integration.Cinema4D
 			FolderBrowserDialogResult result = await mFolderBrowserDialog.ShowDialogAsync(options)
 				.ConfigureAwait(false);
 
-			if (result.UserChoice == DialogUserChoice.Accepted)
+			if (result.UserChoice == DialogUserChoice.OK)
 			{
 				dir_path = result.DirectoryPath;
 			}
