@@ -153,7 +153,7 @@ namespace Connecter.Components.Integration.Cinema4D
                      this.mFileSystem,
                      this.mNotificationsQueue,
                      this,
-                     new CreateOrUpdatePackageActionParams(this.PluginName, packageBytes, GetPackageFilePath(), createBackupFile: false));
+                     new CreateOrUpdatePackageActionParams(this.PluginName, packageBytes, GetPackageFilePath()));
 
                 var createOrUpdatePackageResult = await action.ExecuteAsync().ConfigureAwait(continueOnCapturedContext: false);
 

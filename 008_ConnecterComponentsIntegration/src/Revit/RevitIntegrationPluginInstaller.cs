@@ -194,7 +194,7 @@ namespace Connecter.Components.Integration.Revit
 					mFileSystem,
 					mNotificationsQueue,
 					this,
-					new CreateOrUpdatePackageActionParams(PluginName, packageBytes, GetPackageFilePath(), allowUpdatesFromOlderVersion: false));
+					new CreateOrUpdatePackageActionParams(PluginName, packageBytes, GetPackageFilePath()));
 				CreateOrUpdatePackageResult updatePackageResult = await action.ExecuteAsync().ConfigureAwait(false);
 
 				// The version is saved only when the package was actually replaced; otherwise the
