@@ -183,15 +183,15 @@ namespace Connecter.Components.Integration.Revit
             {
                 var subPath = filePath.GetSubPath(tempDirectoryPath);
                 var resultingFilePath = mParams.RevitAddInsDirectoryPath.GetFilePath(subPath);
-                mInstalledItems.Add(new PluginFileSystemItem(resultingFilePath.FullPath, FileSystemItemType.File, isEmptyDirectory: false));
+                mInstalledItems.Add(new PluginFileSystemItem(resultingFilePath.FullPath, FileSystemItemType.File, isRootFolder: false));
             }
             // Files are listed recursively, but only top-level folders are recorded. Each folder
-            // is flagged as an empty directory.
+            // is flagged as a root folder of the add-in.
             foreach (var directoryPath in mFileSystem.EnumerateDirectoryPaths(tempDirectoryPath, SearchOption.TopDirectoryOnly))
             {
                 var childSubPath = tempDirectoryPath.GetChildSubPath(directoryPath);
                 var resultingDirPath = mParams.RevitAddInsDirectoryPath.GetChildDirectoryPath(childSubPath);
-                mInstalledItems.Add(new PluginFileSystemItem(resultingDirPath.FullPath, FileSystemItemType.Folder, isEmptyDirectory: true));
+                mInstalledItems.Add(new PluginFileSystemItem(resultingDirPath.FullPath, FileSystemItemType.Folder, isRootFolder: true));
             }
         }
 
@@ -219,7 +219,7 @@ namespace Connecter.Components.Integration.Revit
             {
                 // Other exception types propagate. If the copy fails part way, any files already
                 // copied are left in the add-ins folder.
-                mFileSystem.CopyDirectory(tempDirectoryPath, mParams.RevitAddInsDirectoryPath, overwrite: true);
+                mFileSystem.CopyDirectory(tempDirectoryPath, mParams.RevitAddInsDirectoryPath, overwriteEnabled: true);
                 success = true;
             }
             catch (IOException)
