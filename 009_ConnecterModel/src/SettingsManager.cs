@@ -44,7 +44,7 @@ namespace Connecter.Model
                 // A personal local workspace stores images in the database, and every other
                 // workspace type uses UNC file paths. InitializeActiveWorkspace must have been
                 // called before this is read.
-                return (this.ActiveWorkspace.WorkspaceType == WorkspaceType.LocalPersonal) ? ImageStorageMode.Db : ImageStorageMode.FilesystemUNC;
+                return (this.ActiveWorkspace.WorkspaceType == WorkspaceType.Personal) ? ImageStorageMode.StoreFullSizePreview : ImageStorageMode.LinkOnly;
             }
         }
 
@@ -1069,10 +1069,10 @@ namespace Connecter.Model
                     retVal = String.Empty;
                     break;
                 case (UInt16)SettingKeys.TagsSortMode:
-                    retVal = TagsSortMode.MostUsedFirst;
+                    retVal = TagsSortMode.ByOrderingPriority;
                     break;
                 case (UInt16)SettingKeys.TagsTreeViewMode:
-                    retVal = TagsTreeViewMode.FlatList;
+                    retVal = TagsTreeViewMode.Normal;
                     break;
                 case (UInt16)SettingKeys.LastIntersectTagsValue:
                     retVal = false;
@@ -1100,7 +1100,7 @@ namespace Connecter.Model
         /// <summary>
         /// Reads an int setting, or returns the built-in default when defaultIfNotFound is set and
         /// the provider has no stored value. The default is cast with (Int32), so its boxed value
-        /// must be an Int32. Boxed enum defaults such as TagsSortMode.MostUsedFirst also unbox this
+        /// must be an Int32. Boxed enum defaults such as TagsSortMode.ByOrderingPriority also unbox this
         /// way, because an enum boxed with an Int32 underlying type can be unboxed to Int32.
         /// </summary>
         private Int32 GetAppIntSettingValue(UInt16 settingkey, Boolean defaultIfNotFound)

@@ -55,7 +55,7 @@ internal class _3mfSceneLoader
 	/// Clear() on success stops these objects from being disposed. Dispose() on any failure
 	/// releases everything created so far.
 	/// </summary>
-	private readonly ObjectHolder mObjectDisposerInCaseOfError = new ObjectHolder(ObjectHolderDisposeSequenceMode.ReverseOrderOfAddition);
+	private readonly ObjectHolder mObjectDisposerInCaseOfError = new ObjectHolder(ObjectHolderDisposeSequenceMode.Reverse);
 
 	public Load3mfSceneResult Run()
 	{
@@ -110,7 +110,7 @@ internal class _3mfSceneLoader
 		{
 			// This path makes no cancellation checks of its own; only LoadModelAction receives the
 			// token.
-			return await mFileSystem.OpenZipArchiveForReadingAsync(mParams.FilePath, keepOpen: true, async (zipArchive) =>
+			return await mFileSystem.OpenZipArchiveForReadingAsync(mParams.FilePath, async (zipArchive) =>
 			{
 				var modelEntry = zipArchive.Entries.FirstOrDefault(e => e.FullName == EntryModelPath);
 				if (modelEntry == null)
