@@ -7,6 +7,7 @@ namespace Connecter.Model.Items
   {
     KeyPress = 0,
     MouseDoubleClick,
-    ContextMenu
+    ContextMenu,
+    AssetDetail
   }
 }
