@@ -41,7 +41,8 @@ namespace Connecter.Model.Items
             // 3. clone and attach missing client previews
             foreach (var previewToAdd in missingTargetPreviews)
             {
-                var clonedPreview = itemPreviewsDataProvider.ClonePreviewForItem(targetItemEntity, previewToAdd);
+                var clonedPreview = itemPreviewsDataProvider.ClonePreview(previewToAdd);
+                targetItemEntity.AddPreview(clonedPreview, CustomPreviewInsertPosition.Last);
 
                 clonedPreview.Index = ++maxTargetPreviewIndex;
 
@@ -93,9 +94,9 @@ namespace Connecter.Model.Items
 
                     // Tagging may detach the target from other tags; those removals are mirrored
                     // on the target entity's tags and reported.
-                    foreach (var tagWithRemovedItem in tagResult.TagsWithRemovedItems)
+                    foreach (var tagWithRemovedItem in tagResult.AffectedTagsInHierarchy)
                     {
-                        var t = targetItemEntity.Tags.FirstOrDefault(tt => tt.ID == tagWithRemovedItem.ID);
+                        var t = targetItemEntity.Tags.FirstOrDefault(tt => tt.ID == tagWithRemovedItem.Tag.ID);
                         if (t != null && t.TaggedItems.Remove(targetItemEntity))
                             tagsWithRemovedItems.Add(t);
                     }

@@ -48,11 +48,11 @@ namespace Connecter.Model.Items
         {
             // Rating is offered only in this one workspace type; in any other it is not shown at
             // all.
-            if (mSettingsManager.ActiveWorkspace.WorkspaceType != WorkspaceType.SybeLio) return ItemsContextMenuVisualCommandStatus.NotAvailable;
+            if (mSettingsManager.ActiveWorkspace.WorkspaceType != WorkspaceType.HostedTeamwork) return ItemsContextMenuVisualCommandStatus.NotAvailable;
 
             // Edit is active only when no selected file is unrated; a single unrated file turns it
             // into Add.
-            if (!ctx.SelectedItems.Any(r => r.Result.ItemRating == BusinessObjects.ItemRating.Unrated))
+            if (!ctx.SelectedItems.Any(r => r.Result.ItemRating == BusinessObjects.ItemRating.None))
                 return ItemsContextMenuVisualCommandStatus.Active(EditRatingTooltip);
             return ItemsContextMenuVisualCommandStatus.Inactive(AddRatingTooltip);
         }

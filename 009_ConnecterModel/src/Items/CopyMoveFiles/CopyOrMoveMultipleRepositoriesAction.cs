@@ -135,7 +135,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
         {
             var dialogResult = await mMessageDialog.ShowQuestionAsync(
                 "Copy workspace data (previews, description, tags)?",
-                cancelButtonText: "Cancel").ConfigureAwait(false);
+                showCancel: true, cancelButtonCaption: "Cancel").ConfigureAwait(false);
             // Any answer other than Yes, including Cancel, means no catalogue data is copied; the
             // folders are still copied or moved.
             return dialogResult == MessageDialogResult.Yes;

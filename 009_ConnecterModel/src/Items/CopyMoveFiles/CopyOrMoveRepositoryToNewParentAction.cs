@@ -88,13 +88,13 @@ namespace Connecter.Model.Items.CopyMoveFiles
         {
             var message = mParams.Options.Action == CopyMoveAction.Copy ? "Copy folder?" : "Move folder?";
 
-            var result = await mMessageDialog.ShowQuestionAsync(message: message, yes: "Yes", no: "No", disableStopAsking: false, cancel: "Cancel").ConfigureAwait(continueOnCapturedContext: false);
+            var result = await mMessageDialog.ShowQuestionAsync(message: message, yesButtonCaption: "Yes", noButtonCaption: "No", showCancel: true, cancelButtonCaption: "Cancel").ConfigureAwait(continueOnCapturedContext: false);
             return result == MessageDialogResult.Yes;
         }
 
         private async Task<bool> AskUserToCopyCataloguedDataForRepositoriesAsync()
         {
-            var result = await mMessageDialog.ShowQuestionAsync(message: "Copy workspace data (previews, description, tags)?", yes: "Yes", no: "No", disableStopAsking: false, cancel: "Cancel").ConfigureAwait(continueOnCapturedContext: false);
+            var result = await mMessageDialog.ShowQuestionAsync(message: "Copy workspace data (previews, description, tags)?", yesButtonCaption: "Yes", noButtonCaption: "No", showCancel: true, cancelButtonCaption: "Cancel").ConfigureAwait(continueOnCapturedContext: false);
             return result == MessageDialogResult.Yes;
         }
         
@@ -104,7 +104,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
             // question dialog and the loading dialog are never shown together.
             var copyItemData = await ShouldCopyItemsDataAsync().ConfigureAwait(continueOnCapturedContext: false);
 
-            var dialog = await mLoadingDialogService.CreateLoadingDialogAsync(LoadingMessages.GetCopyMoveRepositoriesLoadingMessage(mParams.Options.Action, mParams.Repository), allowCancel: false).ConfigureAwait(continueOnCapturedContext: false);
+            var dialog = await mLoadingDialogService.CreateLoadingDialogAsync(LoadingMessages.GetCopyMoveRepositoriesLoadingMessage(mParams.Options.Action, new[] { mParams.Repository })).ConfigureAwait(continueOnCapturedContext: false);
             try
             {
                 // Not awaited: the dialog only appears if the operation is still running after
@@ -139,7 +139,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
 
         private async Task MoveRepositoryAsync()
         {
-            var result = await mRepositoriesManager.MoveRepositoryInFSAsync(repository: mParams.Repository, newParentRepositoryPath: mParams.NewParentRepositoryPath).ConfigureAwait(continueOnCapturedContext: false);
+            var result = await mRepositoriesManager.MoveRepositoryInFSAsync(repository: mParams.Repository, newParentPath: mParams.NewParentRepositoryPath).ConfigureAwait(continueOnCapturedContext: false);
 
             if (result.HasFailed)
             {
@@ -151,8 +151,8 @@ namespace Connecter.Model.Items.CopyMoveFiles
         {
             // The conflict strategy is handed to the copy only; MoveRepositoryAsync passes no
             // options.
-            var options = new CopyRepositoryOptions(copyCataloguedData: copyItemData, conflictResolveStrategyStrategy: mParams.Options.ConflictingRepositoryResolveStrategy);
-            var result = await mRepositoriesManager.CopyRepositoryInFSAsync(repository: mParams.Repository, newParentRepositoryPath: mParams.NewParentRepositoryPath, copyOptions: options).ConfigureAwait(continueOnCapturedContext: false);
+            var options = new CopyRepositoryOptions(copyCataloguedData: copyItemData, conflictingRepositoryResolveStrategy: mParams.Options.ConflictingRepositoryResolveStrategy);
+            var result = await mRepositoriesManager.CopyRepositoryInFSAsync(repository: mParams.Repository, newParentPath: mParams.NewParentRepositoryPath, options: options).ConfigureAwait(continueOnCapturedContext: false);
 
             if (result.HasFailed)
             {
@@ -172,16 +172,16 @@ namespace Connecter.Model.Items.CopyMoveFiles
         {
             switch (result.Status)
             {
-                case MoveRepositoryInFsStatus.RootRepositoryCannotBeMoved:
+                case MoveRepositoryInFsStatus.CannotMoveRootRepository:
                     return "Cannot move root repositories";
 
                 case MoveRepositoryInFsStatus.RepositoryPathIsNotContained:
                     return ErrorMessages.RepositoryPathIsNotContained(result.RepositoryPath, result.NewRepositoryPath);
 
-                case MoveRepositoryInFsStatus.NameOverlapsWithExistingRepositoryOnPath:
+                case MoveRepositoryInFsStatus.FolderWithSameNameAlreadyExists:
                     return "A folder with the same name already exists in this location";
 
-                case MoveRepositoryInFsStatus.NewRepositoryContainsCataloguedItems:
+                case MoveRepositoryInFsStatus.NewRepositoryContainsCtaloguedItems:
                     return ErrorMessages.NewRepositoryContainsCataloguedItems(result.RepositoryPath, result.NewRepositoryPath);
                 
                 case MoveRepositoryInFsStatus.DestinationRepositoryIsSubfolderOfSourceRepository:
@@ -203,10 +203,10 @@ namespace Connecter.Model.Items.CopyMoveFiles
                 case CopyRepositoryInFsStatus.RepositoryPathIsNotContained:
                     return ErrorMessages.RepositoryPathIsNotContained(result.RepositoryPath, result.NewRepositoryPath);
                 
-                case CopyRepositoryInFsStatus.NameOverlapsWithExistingRepositoryOnPath:
+                case CopyRepositoryInFsStatus.FolderWithSameNameAlreadyExists:
                     return "A folder with the same name already exists in this location";
 
-                case CopyRepositoryInFsStatus.NewRepositoryContainsCataloguedItems:
+                case CopyRepositoryInFsStatus.NewRepositoryContainsCtaloguedItems:
                     return ErrorMessages.NewRepositoryContainsCataloguedItems(result.RepositoryPath, result.NewRepositoryPath);
                     
                 case CopyRepositoryInFsStatus.DestinationRepositoryIsSubfolderOfSourceRepository:

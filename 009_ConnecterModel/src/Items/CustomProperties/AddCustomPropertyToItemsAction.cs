@@ -27,7 +27,7 @@ namespace Connecter.Model.Items.CustomProperties
 
         public async Task ExecuteAsync()
         {
-            await mTransactionManager.ExecuteExclusiveTransactionAsync( async tx =>
+            await mTransactionManager.ExecuteExclusiveTransactionAsync( TransactionOptions.Commit, async tx =>
             {
                 // Cataloguing must come first so each item has an entity ID before property
                 // instances are created against it.
@@ -62,7 +62,7 @@ namespace Connecter.Model.Items.CustomProperties
         {
             // Instances are collected into the caller's list, so the list is only complete once
             // this command has finished.
-            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync( WorkspaceCommandOptions.CreateEntitiesIfNotFound, ctx =>
+            await mWorkspaceServiceProvider.StartWorkspaceCommandAsync( WorkspaceCommandOptions.SaveChanges, ctx =>
             {
                 foreach ( BaseItem item in mParams.Items )
                 {
@@ -80,7 +80,7 @@ namespace Connecter.Model.Items.CustomProperties
             if ( nonCataloguedItems.IsEmpty() )
                 return;
 
-            List<Tuple<BaseItem, ItemEntity>> items = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync( WorkspaceCommandOptions.CreateEntitiesIfNotFound, ctx =>
+            List<Tuple<BaseItem, ItemEntity>> items = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync( WorkspaceCommandOptions.SaveChanges, ctx =>
             {
                 var itemsWithEntities = new List<Tuple<BaseItem, ItemEntity>>();
                 foreach ( BaseItem item in nonCataloguedItems )

@@ -51,7 +51,7 @@ namespace Connecter.Model.Items.CustomProperties {
     }
 
     private void RevmoePropertiesFromItems(ITransaction tx) {
-      foreach (var baseItem in mCataloguedItemsContainer.EnumerateItems()) {
+      foreach (BaseItem baseItem in mCataloguedItemsContainer.EnumerateItems()) {
         // Matching compares definition references, not IDs. ToArray copies the matches so removal
         // does not alter the sequence being enumerated.
         var itemCustomProperties =

@@ -55,10 +55,10 @@ namespace Connecter.Model.Items.CustomProperties
             mCataloguedItemsContainer = cataloguedItemsContainer;
             mWorkspaceServiceProvider = workspaceServiceProvider;
             mCustomPropertyDefinitionsContainer = customPropertyDefinitionsContainer;
-            // Available only when a workspace is active and its type equals the ProjectLibrary
-            // subtype cast to WorkspaceType; with no active workspace the manager reports
+            // Available only when a workspace is active and it is a hosted (server) workspace, the
+            // only one whose data providers store custom properties; with no active workspace the manager reports
             // unavailable and the null check keeps the type lookup from running.
-            IsAvailable = settingsManager.ActiveWorkspace != null && settingsManager.ActiveWorkspace.WorkspaceType == (WorkspaceType)WorkspaceSubtype.ProjectLibrary;
+            IsAvailable = settingsManager.ActiveWorkspace != null && settingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork;
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace Connecter.Model.Items.DynamicSubsets
 
             switch (source.Type)
             {
-                case DynamicSubsetType.ClassicSearch:
+                case DynamicSubsetType.Tags:
 
                     // Tags are looked up off the UI thread (ConfigureAwait(false)); only the state
                     // changes below are marshalled through SendWorkAsync.
@@ -63,9 +63,9 @@ namespace Connecter.Model.Items.DynamicSubsets
                             // The tag selection is set before entering search mode, so the
                             // matching-tags search starts from the restored tags.
                             mCurrentStateService.TagsSelection.SetSelectedTags(selectedTags);
-                            mCurrentStateService.EnterItemsSearchMode(source.SearchString(), ItemsSupplyMode.MachingTags);
+                            mCurrentStateService.EnterItemsSearchMode(source.SearchString(), source.SupplyMode());
                             mCurrentStateService.StackingSettings = DynamicSubset.StackingSettings;
-                            // Applies only to this classic search case; the other cases leave
+                            // Applies only to this tags case; the other cases leave
                             // IntersectTags as it was.
                             mCurrentStateService.IntersectTags = source.IntersectTags();
 
@@ -79,11 +79,11 @@ namespace Connecter.Model.Items.DynamicSubsets
 
                     return true;
 
-                case DynamicSubsetType.ByDate:
+                case DynamicSubsetType.SearchInAllTags:
 
                     await mCurrentStateService.SendWorkAsync(() =>
                     {
-                        mCurrentStateService.EnterItemsSearchMode(source.SearchString(), ItemsSupplyMode.ByDate);
+                        mCurrentStateService.EnterItemsSearchMode(source.SearchString(), source.SupplyMode());
                         mCurrentStateService.StackingSettings = DynamicSubset.StackingSettings;
 
                         mItemsFiltersManager.ItemsFilters.SetStates(DynamicSubset.ItemsFilterStates);
@@ -94,7 +94,7 @@ namespace Connecter.Model.Items.DynamicSubsets
 
                     return true;
 
-                case DynamicSubsetType.Directory:
+                case DynamicSubsetType.SearchInSelectedFolder:
 
                     // The repository is resolved from the stored directory path before the UI
                     // work, so the UI thread never waits on this lookup.
@@ -104,7 +104,7 @@ namespace Connecter.Model.Items.DynamicSubsets
                         // The repository is selected before entering directory mode, so the search
                         // runs against it.
                         mCurrentStateService.SelectedRepository = repository;
-                        mCurrentStateService.EnterItemsSearchMode(source.SearchString(), ItemsSupplyMode.Directory);
+                        mCurrentStateService.EnterItemsSearchMode(source.SearchString(), source.SupplyMode());
                         mCurrentStateService.StackingSettings = DynamicSubset.StackingSettings;
 
                         mItemsFiltersManager.ItemsFilters.SetStates(DynamicSubset.ItemsFilterStates);
@@ -115,9 +115,9 @@ namespace Connecter.Model.Items.DynamicSubsets
 
                     return true;
 
-                // Unlike Directory, this case selects the repository without entering a search
-                // mode, so the current mode stays as it was.
-                case DynamicSubsetType.Repository:
+                // Unlike SearchInSelectedFolder, this case selects the repository without entering a
+                // search mode, so the current mode stays as it was.
+                case DynamicSubsetType.Directory:
 
                     var subsetRepository = await mRepositoriesManager.GetRepositoryAsync(source.DirectoryPath()).ConfigureAwait(false);
                     await mCurrentStateService.SendWorkAsync(() =>
@@ -133,11 +133,11 @@ namespace Connecter.Model.Items.DynamicSubsets
 
                     return true;
 
-                case DynamicSubsetType.RichSearch:
+                case DynamicSubsetType.SearchInAllFolders:
 
                     await mCurrentStateService.SendWorkAsync(() =>
                     {
-                        mCurrentStateService.EnterItemsSearchMode(source.SearchString(), ItemsSupplyMode.Lucene);
+                        mCurrentStateService.EnterItemsSearchMode(source.SearchString(), source.SupplyMode());
                         mCurrentStateService.StackingSettings = DynamicSubset.StackingSettings;
 
                         mItemsFiltersManager.ItemsFilters.SetStates(DynamicSubset.ItemsFilterStates);
@@ -148,17 +148,17 @@ namespace Connecter.Model.Items.DynamicSubsets
 
                     return true;
 
-                case DynamicSubsetType.TagSet:
+                case DynamicSubsetType.SearchInSelectedTags:
 
                     var selTags = await mRootTagsContainer.GetTagsByIDsAsync(source.TagIDs()).ConfigureAwait(false);
 
-                    // Same rule as classic search: with no resolvable tags nothing is restored,
+                    // Same rule as the tags case: with no resolvable tags nothing is restored,
                     // but true is still returned.
                     if (selTags.Any())
                         await mCurrentStateService.SendWorkAsync(() =>
                         {
                             mCurrentStateService.TagsSelection.SetSelectedTags(selTags);
-                            mCurrentStateService.EnterItemsSearchMode(source.SearchString(), ItemsSupplyMode.TagSet);
+                            mCurrentStateService.EnterItemsSearchMode(source.SearchString(), source.SupplyMode());
                             mCurrentStateService.StackingSettings = DynamicSubset.StackingSettings;
 
                             mItemsFiltersManager.ItemsFilters.SetStates(DynamicSubset.ItemsFilterStates);
