@@ -80,6 +80,7 @@ namespace Connecter.Model.Tags
             if (mValue.Equals(ShowFilesInSubtagsData.Default))
             {
                 await TagAttributesHelper.DeleteAttributeAsync(mWorkspaceServiceProvider, tx, mTag, TagAttributeKeys.ShowFilesInSubtags).ConfigureAwait(false);
+                return;
             }
 
             // The value is serialized into the attribute data that the helper writes for the tag.
