@@ -127,5 +127,29 @@ namespace Connecter.Tests.Teamwork
             Assert.Equal(new[] { "ID", "ApplicationGuid", "Timestamp", "Event", "TransactionGuid" }, Columns(olderWorkspace.WorkspaceEventsDatabasePath, "WorkspaceEvents"));
             Assert.Equal(1L, SQLiteUtil.ExecuteScalar(olderWorkspace.WorkspaceEventsDatabasePath.FullPath, "SELECT COUNT(*) FROM WorkspaceEvents", 0L));
         }
+
+        [Fact]
+        public void ReadersOfASharedWorkspaceWaitWhileAnotherInstanceWrites()
+        {
+            var shared = DirectoryPath.Create(Path.Combine(mRoot, "Shared"));
+            Directory.CreateDirectory(shared.FullPath);
+            var settings = new Mock<IWorkspaceSettingsProvider>();
+            var writerSide = new ServerlessTeamworkWorkspace(settings.Object, new Mock<ISettingsProvider>().Object,
+                shared, DirectoryPath.Create(Path.Combine(mRoot, "Local", "1")), Guid.NewGuid().ToString());
+            var readerSide = new ServerlessTeamworkWorkspace(settings.Object, new Mock<ISettingsProvider>().Object,
+                shared, DirectoryPath.Create(Path.Combine(mRoot, "Local", "2")), Guid.NewGuid().ToString());
+
+            // Readers share the workspace; a reserved (not yet writing) writer does not stop them.
+            var writeLock = (IWriteLock)writerSide.AcquireWriteLock();
+            readerSide.AcquireReadLock().Dispose();
+            writerSide.AcquireReadLock().Dispose();
+
+            writeLock.AcquireWrite();
+            var reading = System.Threading.Tasks.Task.Run(() => readerSide.AcquireReadLock().Dispose());
+            Assert.False(reading.Wait(1500));
+            writeLock.Dispose();
+            Assert.True(reading.Wait(5000));
+            Assert.True(File.Exists(Path.Combine(shared.FullPath, "workspace_writeLock.lck")));
+        }
     }
 }
