@@ -88,7 +88,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 
 		private static object GetValue(IParameterSet paramSet, SBSMaterialInputMetadata inputMeta, ParameterDescriptor descriptor)
 		{
-			if (descriptor.Type == ParamType.CustomEnum)
+			if (descriptor.Type == ParamType.Enum)
 			{
 				SBSMaterialInputEnumValue inputValue = inputMeta.EnumValue;
 				SBSEnumTypeValue value = paramSet.GetValue<SBSEnumTypeValue>(descriptor);
@@ -166,7 +166,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 			ParamType paramType = InputTypeMapper.MapToParamType(input);
 			// Invalid types and combinations that cannot be fixed are skipped without an error
 			// entry.
-			if (paramType == ParamType.Invalid)
+			if (paramType == ParamType.None)
 			{
 				return;
 			}
