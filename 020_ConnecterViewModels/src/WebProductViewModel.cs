@@ -189,7 +189,7 @@ namespace Connecter.ViewModels
     {
       if(mWebProduct.ImagePreviewsCount == 0)
       {
-        this.PreviewThumbnailStatus = ImageStatus.NoImage;
+        this.PreviewThumbnailStatus = ImageStatus.NotAvailable;
       }
       else
       {
@@ -411,7 +411,7 @@ namespace Connecter.ViewModels
     {
       if(mThumbnailSupplyTaskMonitor != null)
       {
-        mThumbnailSupplyTaskMonitor.CancelTask(TaskMonitorCancellationOptions.KeepRaisingStateChangedEvents);
+        mThumbnailSupplyTaskMonitor.CancelTask(TaskMonitorCancellationOptions.None);
         mThumbnailSupplyTaskMonitor = null;
       }
     }
