@@ -58,7 +58,7 @@ namespace Connecter.Teamwork.Tags
                         // With no roots in the tree yet, the stored root attributes give the
                         // starting point instead.
                         var ids = queryContext.TagsProvider().GetRootTagsGuids();
-                        var attributes = queryContext.TagAttributesProvider().FindAttributesByTagGuids(ids).Where(a => a.Attribute == TagAttributes.OrderingPriority).ToArray();
+                        var attributes = queryContext.TagAttributesProvider().FindAttributesByTagGuids(ids).Where(a => a.Attribute == TagAttributeKeys.OrderingPriority).ToArray();
 
                         if (attributes.Any())
                         {
@@ -110,10 +110,10 @@ namespace Connecter.Teamwork.Tags
             {
                 // Reuses the tag's stored attribute when there is one, so a tag never gets a
                 // second OrderingPriority row.
-                var attribute = attributesProvider.FindAttribute(tag.ID, TagAttributes.OrderingPriority);
+                var attribute = attributesProvider.FindAttribute(tag.ID, TagAttributeKeys.OrderingPriority);
                 if (attribute == null)
                 {
-                    attribute = TagAttribute.Create(tag, TagAttributes.OrderingPriority);
+                    attribute = TagAttribute.Create(tag, TagAttributeKeys.OrderingPriority);
                     attributesProvider.Add(attribute);;
                 }
 
@@ -162,7 +162,7 @@ namespace Connecter.Teamwork.Tags
             hasOrderingPriority = false;
             foreach (var attributeg in attributes)
             {
-                if (attributeg.Attribute == TagAttributes.OrderingPriority)
+                if (attributeg.Attribute == TagAttributeKeys.OrderingPriority)
                 {
                     // Set as soon as the attribute exists, even when its value fails to parse, so
                     // such a tag is not regenerated and keeps its current priority.
