@@ -61,7 +61,7 @@ namespace Connecter.Teamwork.DataAccess
 		/// </summary>
 		public IEnumerable<TagEntity> GetAll(ItemIncludeOptions options)
 		{
-			if (options == ItemIncludeOptions.IncludeParent)
+			if (options == ItemIncludeOptions.SkipItems)
 				return GetAllCore(base.QueryableSet.Include(t => t.Parent));
 			else
 				return GetAll();

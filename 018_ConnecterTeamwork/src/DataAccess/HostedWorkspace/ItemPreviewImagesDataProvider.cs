@@ -56,9 +56,9 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             // An encrypted local file name marks an external file; without one the image is taken
             // to be in the database.
             if (!preview.LocalFileNameEnc.IsNullOrEmpty())
-                return ImageStorageType.ExternalFile;
+                return ImageStorageType.LinkedFromFS;
 
-            return ImageStorageType.Database;
+            return ImageStorageType.StoredInWorkspace;
         }
 
         public string GetStorageLocation(ICustomImagePreview preview)
@@ -122,7 +122,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
                 string[] imagesHashes = null;
                 // A new connection and context per call keeps contexts from being shared across
                 // queued tasks.
-                using (var context = new Connecter.Teamwork.DataAccess.HostedWorkspace.HostedWorkspaceMainDatabaseContext(this.CreateConnection()))
+                using (var context = new Connecter.Teamwork.DataAccess.HostedWorkspaceMainDatabaseContext(this.CreateConnection()))
                 {
                     imagesHashes = context.Set<FullSizePreviewImage>()
                                                  .Where(i => i.Preview.Item.ID == item.ID)
