@@ -166,7 +166,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
 
             // Attributes routed as Global are stamped with the active user, keeping them private
             // to that user instead of shared with UserID 0.
-            if( TagAttributesRoute.Instance.GetDestinationFor( entity.Attribute ) == AttributesDestination.Global )
+            if( TagAttributesRoute.Instance.GetDestinationFor( entity.Attribute ) == AttributesDestination.Local )
             {
                 entity.UserID = mActiveUser.ID;
             }
