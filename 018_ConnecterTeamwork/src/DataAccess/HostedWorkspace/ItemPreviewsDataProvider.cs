@@ -178,12 +178,12 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             // The clone keeps the source's storage mode, so a workspace-stored preview yields
             // another workspace-stored preview with its own image row.
             ImageStorageMode causeStorageMode = preview.IsImageStoredInWorkspace()
-                ? ImageStorageMode.AsExternalFileInWorkspace
-                : ImageStorageMode.AsExternalFile;
+                ? ImageStorageMode.StoreFullSizePreview
+                : ImageStorageMode.LinkOnly;
 
             // Get the preview image data
             FullSizePreviewStorageData imageDataWrapper = null;
-            if (causeStorageMode == ImageStorageMode.AsExternalFileInWorkspace)
+            if (causeStorageMode == ImageStorageMode.StoreFullSizePreview)
             {
                 // The existing bytes and hash are copied into the clone, so saving does not need
                 // the original file on disk; if no row is found, the bytes are read from the file
@@ -213,7 +213,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             // OnAddingEntity has just registered this exact instance, so the lookup by reference
             // finds it; matching by ID would not work because new entities have no ID yet.
             PreviewStorageData previewStorageData = this.CmdData.AddedPreviewDataList.FirstOrDefault(d => ReferenceEquals(d.Preview, preview));
-            if (storageMode == ImageStorageMode.AsExternalFileInWorkspace)
+            if (storageMode == ImageStorageMode.StoreFullSizePreview)
             {
                 // Setting a local file name is what marks this preview for database storage in
                 // StorePreviewImagesInDb; previews added as AsExternalFile get no image row.
