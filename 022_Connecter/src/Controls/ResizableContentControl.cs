@@ -89,6 +89,16 @@ namespace Connecter.Controls
             Height = desiredRect.Height;
         }
 
+        /// <summary>
+        /// Applies the width and height of the rect, as the resize step above does; its left and
+        /// top are not used.
+        /// </summary>
+        public void UpdateRect(Rect rect)
+        {
+            Width = rect.Width;
+            Height = rect.Height;
+        }
+
         #endregion
 
         #region private methods
