@@ -37,22 +37,22 @@ namespace Connecter.Views
         {
             switch (Context.Type)
             {
-                // Snapshot contexts read the file from Context.Item; the other two cases read
+                // Item contexts read the file from Context.Item; the other two cases read
                 // Context.FilePath.
-                case FeedbackSupportingToolContextType.SnapshotBrowserWithSuggestions:
+                case FeedbackSupportingToolContextType.Item:
                     var snapshot = Context.Item;
                     itemInfoViewModel.ShowInfo(mItemTypeSystem, snapshot);
                     // The Uri constructor throws if FullPath is not an absolute path or URI.
                     mediaElement.Source = new Uri(snapshot.FilePath.FullPath);
                     break;
 
-                case FeedbackSupportingToolContextType.FileBrowser:
+                case FeedbackSupportingToolContextType.File:
                     var fileBrowserContextFilePath = Context.FilePath;
                     itemInfoViewModel.ShowInfo(mItemTypeSystem, fileBrowserContextFilePath.FileName);
                     mediaElement.Source = new Uri(fileBrowserContextFilePath.FullPath);
                     break;
 
-                case FeedbackSupportingToolContextType.LinkCheck:
+                case FeedbackSupportingToolContextType.ItemVersion:
                     var filePath = Context.FilePath;
                     itemInfoViewModel.ShowInfo(mItemTypeSystem, filePath.FileName);
                     mediaElement.Source = new Uri(filePath.FullPath);

@@ -34,7 +34,7 @@ namespace Connecter.Components.VideoPlayer
 
         public FeedbackToolType Type
         {
-            get { return FeedbackToolType.View; }
+            get { return FeedbackToolType.Additional; }
         }
 
         public RelativePriority Priority
@@ -123,10 +123,10 @@ namespace Connecter.Components.VideoPlayer
 
         bool IFeedbackTool.Supports(FeedbackState feedbackState)
         {
-            // Previous-run contexts are accepted for any file type; material-run contexts only
+            // Video-frame contexts are accepted for any file type; entity contexts only
             // when the target file resolves to a video extension.
-            return feedbackState.CurrentContext.Type == FeedbackContextType.PreviousRun ||
-                   (feedbackState.CurrentContext.Type == FeedbackContextType.MaterialRun &&
+            return feedbackState.CurrentContext.Type == FeedbackContextType.VideoFrame ||
+                   (feedbackState.CurrentContext.Type == FeedbackContextType.Entity &&
                     mItemTypeSystem.IsVideo(feedbackState.CurrentContext.ContextSource.GetTargetFileName(feedbackState.Target).Extension));
         }
 
@@ -188,9 +188,9 @@ namespace Connecter.Components.VideoPlayer
             {
                 case FeedbackSupportingToolContextType.Item:
                     return mFileContentService.IsContentAvailableOnDisk(context.Item.FilePath);
-                case FeedbackSupportingToolContextType.SandboxFile:
+                case FeedbackSupportingToolContextType.File:
                     return mFileContentService.IsContentAvailableOnDisk(context.FilePath);
-                case FeedbackSupportingToolContextType.BuildFile:
+                case FeedbackSupportingToolContextType.ItemVersion:
                     return mFileContentService.IsContentAvailableOnDisk(context.FilePath);
                 // Context types without a disk location are not checked and always count as
                 // available.
