@@ -13,18 +13,18 @@ namespace Connecter.Components.AutoAssignPreviews {
     class AutoAssignPreviewsPresenterService : IAutoAssignPreviewsPresenterService {
 
         /// <summary>
-        /// Strips opens the main window. The other listed modes open the details window in that
+        /// Main opens the main window. The other listed modes open the details window in that
         /// mode, and any other value opens nothing. ShowDialog blocks until the window closes.
         /// </summary>
         public void Show(AutoAssignPreviewsDetailsWindowMode mode) {
             Window w;
             switch (mode) {
-                case AutoAssignPreviewsDetailsWindowMode.Strips: w = CreateAutoAssignPreviewsMainWindow(); break;
-                case AutoAssignPreviewsDetailsWindowMode.Lines: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.Lines); break;
-                case AutoAssignPreviewsDetailsWindowMode.Vessels: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.Vessels); break;
-                case AutoAssignPreviewsDetailsWindowMode.VesselsAdapters: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.VesselsAdapters); break;
-                case AutoAssignPreviewsDetailsWindowMode.Adapters: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.Adapters); break;
-                case AutoAssignPreviewsDetailsWindowMode.Components: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.Components); break;
+                case AutoAssignPreviewsDetailsWindowMode.Main: w = CreateAutoAssignPreviewsMainWindow(); break;
+                case AutoAssignPreviewsDetailsWindowMode.ImageFiles: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.ImageFiles); break;
+                case AutoAssignPreviewsDetailsWindowMode.ModelFiles: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.ModelFiles); break;
+                case AutoAssignPreviewsDetailsWindowMode.Folders: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.Folders); break;
+                case AutoAssignPreviewsDetailsWindowMode.Previews: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.Previews); break;
+                case AutoAssignPreviewsDetailsWindowMode.Processing: w = CreateAutoAssignPreviewsDetailsWindow(AutoAssignPreviewsDetailsWindowMode.Processing); break;
                 default: w = null; break;
             }
             w?.ShowDialog();

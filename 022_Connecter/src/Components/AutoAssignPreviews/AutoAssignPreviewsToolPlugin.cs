@@ -19,9 +19,9 @@ namespace Connecter.Components.AutoAssignPreviews {
         }
 
         public override void Run() {
-            // This tool always opens the Strips view, which is the main window rather than a
+            // This tool always opens the Main view, which is the main window rather than a
             // details window.
-            mAutoAssignPreviewsService.Show(AutoAssignPreviewsDetailsWindowMode.Strips);
+            mAutoAssignPreviewsService.Show(AutoAssignPreviewsDetailsWindowMode.Main);
         }
     }
 }

@@ -27,13 +27,13 @@ namespace Connecter.Views.Tools
 			object  subviewModel = null;
 
 			// A mode matching no branch adds no view and hooks no close request.
-			if (AutoAssignPreviewsFilesWindowState == AutoAssignPreviewsDetailsWindowMode.Files3DFolder)
+			if (AutoAssignPreviewsFilesWindowState == AutoAssignPreviewsDetailsWindowMode.ModelFiles)
 			{
 				var filesView = new AutoAssignPreviewsFilesView("AutoAssignPreviews3DFilesSettingsViewModel");
 				rootGrid.Children.Add(filesView);
 				subviewModel = filesView.DataContext;
 			}
-			else if (AutoAssignPreviewsFilesWindowState == AutoAssignPreviewsDetailsWindowMode.FilesImages)
+			else if (AutoAssignPreviewsFilesWindowState == AutoAssignPreviewsDetailsWindowMode.ImageFiles)
 			{
 				var filesView = new AutoAssignPreviewsFilesView("AutoAssignPreviewsImageFilesSettingsViewModel");
 				rootGrid.Children.Add(filesView);
@@ -47,13 +47,13 @@ namespace Connecter.Views.Tools
 				rootGrid.Children.Add(filesView);
 				subviewModel = filesView.DataContext;
 			}
-			else if (AutoAssignPreviewsFilesWindowState == AutoAssignPreviewsDetailsWindowMode.PreviewsToAssign)
+			else if (AutoAssignPreviewsFilesWindowState == AutoAssignPreviewsDetailsWindowMode.Previews)
 			{
 				var filesView = new AutoAssignPreviewsPreviewsView();
 				rootGrid.Children.Add(filesView);
 				subviewModel = filesView.DataContext;
 			}
-			else if (AutoAssignPreviewsFilesWindowState == AutoAssignPreviewsDetailsWindowMode.ProcessingControl)
+			else if (AutoAssignPreviewsFilesWindowState == AutoAssignPreviewsDetailsWindowMode.Processing)
 			{
 				var processingView = new AutoAssignPreviewsProcessingView();
 				rootGrid.Children.Add(processingView);
