@@ -28,7 +28,7 @@ namespace Connecter.Components.BatchRenameAssets
         /// </summary>
         [ImportingConstructor]
         public BatchRenameAssetsItemsContextMenuCommand(IBatchRenameAssetsPresenterService batchRenameAssetsPresenterService)
-            : base(new ItemsContextMenuCommandShortcutConfiguration(CommandShortcuts.BatchRenameAssets, ItemsContextMenuCommandShortcutHandling.ExecuteWhenMenuItemIsEnabled))
+            : base(new ItemsContextMenuCommandShortcutConfiguration(CommandShortcuts.BatchRenameAssets, ItemsContextMenuCommandShortcutHandling.Normal))
         {
             mBatchRenameAssetsPresenterService = batchRenameAssetsPresenterService;
         }
