@@ -55,7 +55,7 @@ namespace Connecter.Views {
 
       var labelPanel = new Border {
 
-        Background = ItemStylingProvider.GetBrushForFileType(ItemTypeID.Photo),
+        Background = ItemStylingProvider.GetBrushForFileType(ItemTypeID.Image),
 
         HorizontalAlignment = HorizontalAlignment.Right,
 

@@ -23,9 +23,9 @@ namespace Connecter.Markup.Converters
 
 			var supportSupplyMode = (ItemsSupplyType)parameter;
 
-			// None has to be caught here because HasFlag(None) is true for every set, which would
+			// Undefined has to be caught here because HasFlag(Undefined) is true for every set, which would
 			// always show the element.
-			if (gallerySupplyMode == ItemsSupplyType.None)
+			if (gallerySupplyMode == ItemsSupplyType.Undefined)
 			{
 				return Visibility.Collapsed;
 			}

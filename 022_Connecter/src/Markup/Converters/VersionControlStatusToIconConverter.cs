@@ -16,8 +16,8 @@ namespace Connecter.Markup.Converters
         protected override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             GalleryItemVersionControlStatus versionControlStatus = (GalleryItemVersionControlStatus) value;
-            // None yields no icon. Every other status gets an icon from the factory.
-            if (versionControlStatus == GalleryItemVersionControlStatus.None)
+            // NotVersioned yields no icon. Every other status gets an icon from the factory.
+            if (versionControlStatus == GalleryItemVersionControlStatus.NotVersioned)
                 return null;
             return Connecter.Views.GalleryItemView.IconFactory.CreateVersionControlStatusIcon(versionControlStatus);
         }
