@@ -86,7 +86,7 @@ namespace Connecter.UI.Items
                 groupDescriptionActivity,
                 mVersionControlSystem.Publisher,
                 mVersionControlSystem.CommentsUpdateInterval,
-                addShowAllActivityParameter: true
+                showSeparator: true
             );
         }
 
