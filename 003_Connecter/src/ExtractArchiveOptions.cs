@@ -3,6 +3,7 @@ namespace Connecter
     public enum ExtractArchiveOptions
     {
         None,
-        ExtractToRootDirectory
+        ExtractToRootDirectory,
+        WithLongPath
     }
 }

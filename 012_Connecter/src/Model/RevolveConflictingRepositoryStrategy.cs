@@ -6,6 +6,7 @@ namespace Connecter.Model
     public enum RevolveConflictingRepositoryStrategy
     {
         None,
-        AddSuffixToName
+        AddSuffixToName,
+        OverwriteContent
     }
 }
