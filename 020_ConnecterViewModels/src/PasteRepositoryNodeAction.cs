@@ -36,7 +36,7 @@ namespace Connecter.ViewModels
                 if (!effects)
                     return false;
 
-                if (ClipboardService.TryGetFilesDropList(out var dropList))
+                if (ClipboardService.TryGetFilesDropList(out IDropList dropList))
                     ExecutePaste(dropList, extractedEffect);
             }
             catch (Exception ex)

@@ -97,14 +97,12 @@ namespace Connecter.ViewModels
 	    }
 
         /// <summary>
-        /// A folder counts as cloud if it or any ancestor is, and the manager checks the new path
-        /// under that rule.
+        /// The manager checks the new path (IRepositoriesManager.IsPathSupported takes the path
+        /// only).
         /// </summary>
         private bool VerifyPathIsSupported(DirectoryPath newRepositoryPath)
         {
-            bool isCloudFolder = mRepository.AncestorsAndSelf().Any(r => r.IsCloudFolder == true);
-
-            if (mRepositoriesManager.IsPathSupported(newRepositoryPath.FullPath, isCloudFolder) == false)
+            if (mRepositoriesManager.IsPathSupported(newRepositoryPath.FullPath) == false)
             {
                 mMessageDialog.ShowError("This folder is not supported", "OK");
                 return false;
@@ -125,28 +123,28 @@ namespace Connecter.ViewModels
         }
 
         /// <summary>
-        /// Shows a three-button question: Cancel (right) stops, Go to folder (left) selects the
-        /// existing folder, and Merge folder (middle) falls through to the merge.
+        /// Shows a three-button question: Cancel stops, Go to folder (No) selects the existing
+        /// folder, and Merge folder (Yes) falls through to the merge.
         /// </summary>
         private async Task PathAlreadyContainedAsync(DirectoryPath newRepositoryPath, bool isRoot)
         {
             string msg = isRoot ? "This folder is already added to Connecter as a Root folder" : "This folder is already added to Connecter";
             MessageDialogResult result = mMessageDialog.ShowQuestion(msg, "Merge folder", "Go to folder", true, "Cancel");
             {
-                if (result == MessageDialogResult.RightButton)
+                if (result == MessageDialogResult.Cancel)
                 {
                     //user cancel
                     return;
                 }
 
-                if (result == MessageDialogResult.LeftButton)
+                if (result == MessageDialogResult.No)
                 {
                     mMessageMediator.SendMessage(new ExpandAndSelectFolderMessage(newRepositoryPath, true));
                     return;
                 }
             }
 
-            //user wants to merge : result == MessageDialogResult.MiddleButton
+            //user wants to merge : result == MessageDialogResult.Yes
             //target folder is still contained by another repository
             await mRepositoriesManager.MergeRepositoriesAsync(mRepository, newRepositoryPath);
         }

@@ -432,7 +432,7 @@ namespace Connecter.ViewModels
   /// </summary>
   void OnSettingsManagerSettingChangedEventHandler(object sender,SettingChangedEventArgs e)
   {
-   if(e.Value == Setting.ShowHiddenFolders || e.Value == Setting.ExludeFoldersFilter)
+   if(e.Value == SettingsKeys.ShowHiddenFolders || e.Value == SettingsKeys.GlobalFolderNamesIgnoreList)
    {
     RefreshHasChildrenValue();
     if(AreChildrenLoaded)
@@ -500,7 +500,7 @@ namespace Connecter.ViewModels
   /// </summary>
   public IReadOnlyList<IRepositoriesTreeNodeViewModel> GetContextCommandCommandTargets()
   {
-   if(ContainerTree.SelectionMode == SelectionHolderSelectionMode.Normal)
+   if(ContainerTree.SelectionMode == SelectionHolderSelectionMode.Select)
     return new RepositoriesTreeNodeViewModelBase[] {this};
    return ContainerTree.MarkedNodes;
   }
@@ -684,7 +684,7 @@ namespace Connecter.ViewModels
     {
     break;
     }
-    result = IO.Path.Combine(result,subpaths1[i]);
+    result = System.IO.Path.Combine(result,subpaths1[i]);
    }
    if(!currentRoot.Repository.DirectoryPath.Equals(result))
    {
@@ -838,7 +838,7 @@ namespace Connecter.ViewModels
   /// </summary>
   protected override void OnIsExpandedChanged()
   {
-   RepositoriesManager.SyncRepositoryWithFSAsync(mWrappedObject,RepositorySyncOptions.IncludeChildren);
+   RepositoriesManager.SyncRepositoryWithFSAsync(mWrappedObject,RepositorySyncOptions.UpdateTree);
 
    if(mIsExpanded)//true == Expanded... obviously the ckecker was lazy :-)
    {
@@ -1323,7 +1323,7 @@ namespace Connecter.ViewModels
   {
    get
    {
-    return ContainerTree.SelectionMode == SelectionHolderSelectionMode.Mark;
+    return ContainerTree.SelectionMode == SelectionHolderSelectionMode.MarkOnly;
    }
   }
 

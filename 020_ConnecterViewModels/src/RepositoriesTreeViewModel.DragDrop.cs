@@ -119,7 +119,7 @@ namespace Connecter.ViewModels
 			{
 				// Ctrl copies instead of moving; holding Shift as well flips the second option to
 				// false.
-				options = new CopyMoveOptions(CopyMoveAction.CopyWithRenameCurrentDefault, !Keyboard.Modifiers.HasFlag(ModifierKeys.Shift), false);
+				options = new CopyMoveOptions(CopyMoveAction.Copy, !Keyboard.Modifiers.HasFlag(ModifierKeys.Shift), false);
 			}
 			else
 			{
@@ -136,7 +136,7 @@ namespace Connecter.ViewModels
 			{
 				// A copied folder that clashes with an existing repository has its content
 				// overwritten.
-				repositoryOptions = new CopyMoveRepositoryOptions(CopyMoveAction.CopyWithRenameCurrentDefault, !Keyboard.Modifiers.HasFlag(ModifierKeys.Shift), false, true, RevolveConflictingRepositoryStrategy.OverwriteContent);
+				repositoryOptions = new CopyMoveRepositoryOptions(CopyMoveAction.Copy, !Keyboard.Modifiers.HasFlag(ModifierKeys.Shift), false, true, RevolveConflictingRepositoryStrategy.OverwriteContent);
 			}
 			else
 			{
