@@ -594,7 +594,9 @@ namespace Connecter.ViewModels
 
 		/// <summary>
 		/// A node selected in the view makes its repository the current one; the state service
-		/// then reports the change back and the other nodes are deselected.
+		/// then reports the change back and the other nodes are deselected. A deselected node
+		/// leaves the current repository alone (the view deselects the old node around selecting
+		/// the new one).
 		/// </summary>
 		protected override void OnNodeIsSelectedChanged(TreeNodeBaseViewModel<IRepository> nodevm, bool newValue)
 		{
@@ -605,10 +607,6 @@ namespace Connecter.ViewModels
 				{
 					CurrentStateService.SelectedRepository = node.WrappedObject;
 					node.RefreshAfterSelection();
-				}
-				else if (node.WrappedObject.Equals(CurrentStateService.SelectedRepository))
-				{
-					CurrentStateService.SelectedRepository = null;
 				}
 			});
 		}
