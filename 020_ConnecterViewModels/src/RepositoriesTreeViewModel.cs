@@ -85,10 +85,20 @@ namespace Connecter.ViewModels
 			get { return SettingsManager.ShowHiddenFolders; }
 		}
 
+		/// <summary>
+		/// The global folder names ignore list, read again when that setting changes.
+		/// </summary>
 		internal FilesFilter ExludeFoldersFilter
 		{
-			get { return FilesFilter.FromString(SettingsManager.GlobalFolderNamesIgnoreList); }
+			get
+			{
+				if (mExludeFoldersFilter == null)
+					mExludeFoldersFilter = FilesFilter.FromString(SettingsManager.GlobalFolderNamesIgnoreList);
+				return mExludeFoldersFilter;
+			}
 		}
+
+		private FilesFilter mExludeFoldersFilter;
 
 		/// <summary>
 		/// Set by the node being renamed; keys are not forwarded to the nodes meanwhile.
@@ -536,10 +546,18 @@ namespace Connecter.ViewModels
 			if (mFirstLevel.Any(n => n.WrappedObject.Equals(root)))
 				return;
 
-			var node = new RepositoriesTreeRootNodeViewModel(this, root, mWrappedObjectTreeAdapter);
-			AddFirstLevelNode(node);
-			if (mTreeState.IsExpanded(root))
-				node.IsExpanded = true;
+			AddFirstLevelNode(new RepositoriesTreeRootNodeViewModel(this, root, mWrappedObjectTreeAdapter));
+		}
+
+		/// <summary>
+		/// Outside search mode a folder that was expanded before its node was rebuilt (search mode
+		/// left, root re-added) comes back expanded.
+		/// </summary>
+		protected override void ConnectNode(TreeNodeBaseViewModel<IRepository> nodevm)
+		{
+			base.ConnectNode(nodevm);
+			if (!IsInSearchMode && !nodevm.IsExpanded && mTreeState.IsExpanded(nodevm.WrappedObject))
+				nodevm.IsExpanded = true;
 		}
 
 		/// <summary>
@@ -680,6 +698,9 @@ namespace Connecter.ViewModels
 
 		private void OnSettingsManagerSettingChangedEventHandler(object sender, SettingChangedEventArgs e)
 		{
+			// The nodes refresh their own children for both settings.
+			if (e.Value == SettingsKeys.GlobalFolderNamesIgnoreList)
+				mExludeFoldersFilter = null;
 			if (e.Value == SettingsKeys.ShowHiddenFolders)
 				Dispatcher.BeginInvoke(() => mFirstLevelCollectionView.Refresh());
 		}
