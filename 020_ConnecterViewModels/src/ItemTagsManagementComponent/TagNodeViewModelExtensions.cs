@@ -21,7 +21,7 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
 				// expanded.
 				yield return node = queue.Dequeue();
 
-				foreach (var child in node.Children)
+				foreach (var child in node.Children.OfType<TagTreeNodeViewModelBase>())
 				{
 					queue.Enqueue(child);
 				}
@@ -46,7 +46,7 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
 				var current = queue.Dequeue();
 				yield return current;
 
-				foreach (var child in current.Children)
+				foreach (var child in current.Children.OfType<TagTreeNodeViewModelBase>())
 				{
 					queue.Enqueue(child);
 				}

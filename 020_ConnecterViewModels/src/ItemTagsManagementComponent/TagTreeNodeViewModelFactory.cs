@@ -85,7 +85,7 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
 
             // A tag whose name does not contain the search text still gets an explicit empty range
             // rather than null.
-            return TextSelectionRange.None();
+            return TextSelectionRange.None;
         }
     }
 }

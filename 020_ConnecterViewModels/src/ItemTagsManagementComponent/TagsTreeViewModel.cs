@@ -312,7 +312,7 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
 
         void RefreshItemsCount(IEnumerable<IBaseItem> items)
         {
-            var tagitems = new Dictionary<ITag, HashSet<IBaseItem>>();
+            var tagitems = new DictionaryOfHashSet<ITag, IBaseItem>();
 
             foreach (var item in items)
             {
