@@ -437,7 +437,7 @@ namespace Connecter.ViewModels
         /// </summary>
         private void OnDCWebUserLoggedOut(object sender, EventArgs e)
         {
-            mLastLoginStatus = LoginInitialStatus.Normal;
+            mLastLoginStatus = LoginInitialStatus.None;
 
             if (!IsSybelioAccountSigningOut)
             {
@@ -517,20 +517,20 @@ namespace Connecter.ViewModels
             switch (e.Status)
             {
                 case LoginProcessStatus.Captcha:
-                    mLastLoginStatus = LoginInitialStatus.Captcha;
+                    mLastLoginStatus = LoginInitialStatus.Failed;
                     SignInUser();
                     break;
 
                 case LoginProcessStatus.Recovered:
-                    mLastLoginStatus = LoginInitialStatus.Recovered;
+                    mLastLoginStatus = LoginInitialStatus.None;
                     SignInUser();
                     break;
 
                 // Any status not listed is treated like Ok and resets the dialog to its normal
                 // state.
-                case LoginProcessStatus.Ok:
+                case LoginProcessStatus.Success:
                 default:
-                    mLastLoginStatus = LoginInitialStatus.Normal;
+                    mLastLoginStatus = LoginInitialStatus.None;
                     break;
             }
         }
