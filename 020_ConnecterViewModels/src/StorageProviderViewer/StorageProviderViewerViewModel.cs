@@ -19,6 +19,8 @@ namespace Connecter.ViewModels.StorageProviderViewer
   /// <summary>
   /// Main viewmodel for storage provider viewer.
   /// </summary>
+  [PartCreationPolicy(CreationPolicy.NonShared)]
+  [Connecter.Composition.ExportViewModel("StorageProviderViewerViewModel")]
   internal class StorageProviderViewerViewModel : BaseViewModel, IInitializableViewModel
   {
     #region Private constants
