@@ -226,24 +226,23 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
             // Changes go through the guard so that setting the state from inside here does not
             // fire TaggedState handling again and start another tag or untag; the active flag is
             // not reset when the task completes.
-            mTaggedStateChangeGuard.GuardAndActivateAsync(
+            mTaggedStateChangeGuard.GuardAndActivate(
                 async () => {
                     // With no items nothing is sent and the node's state is left untouched.
                     if(mItems.Any())
                     {
-                        nodevm.TrySetTaggedStateInternal(SelectionTaggedState.Tagged);
+                        nodevm.TrySetTaggedStateInternal(SelectionTaggedState.All);
                         try
                         {
                             var opResult = await mServices.ItemsTaggingApplicationService.TagItemsAsync(mItems, nodevm.WrappedObject);
-                            if(opResult.HasFailed) nodevm.TrySetTaggedStateInternal(SelectionTaggedState.NotTagged);
+                            if(opResult.HasFailed) nodevm.TrySetTaggedStateInternal(SelectionTaggedState.None);
                         }
                         catch(Exception)
                         {
-                            nodevm.TrySetTaggedStateInternal(SelectionTaggedState.NotTagged);
+                            nodevm.TrySetTaggedStateInternal(SelectionTaggedState.None);
                         }
                     }
-                },
-                resetsActiveFlagOnCompletion: false);
+                });
         }
 
         /// <summary>
@@ -252,22 +251,21 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
         /// </summary>
         public void RemoveSelectedItemsFromTag(TagTreeNodeViewModel nodevm)
         {
-            mTaggedStateChangeGuard.GuardAndActivateAsync(
+            mTaggedStateChangeGuard.GuardAndActivate(
                 async () => {
                     if(mItems.Any())
                     {
                         try
                         {
                             var opResult = await mServices.ItemsTaggingApplicationService.UntagItemsAsync(mItems, nodevm.WrappedObject);
-                            if(opResult.HasFailed) nodevm.TrySetTaggedStateInternal(SelectionTaggedState.Tagged);
+                            if(opResult.HasFailed) nodevm.TrySetTaggedStateInternal(SelectionTaggedState.All);
                         }
                         catch(Exception)
                         {
-                            nodevm.TrySetTaggedStateInternal(SelectionTaggedState.Tagged);
+                            nodevm.TrySetTaggedStateInternal(SelectionTaggedState.All);
                         }
                     }
-                },
-                resetsActiveFlagOnCompletion: false);
+                });
         }
 
         #pragma warning restore 4014
@@ -363,7 +361,7 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
                     {
                         // TaggedStateInternal has already changed when this fires, so Tagged means
                         // the user ticked the tag and anything else means untick.
-                        if(nodevm.TaggedStateInternal == SelectionTaggedState.Tagged) AddSelectedItemsToTag(nodevm);
+                        if(nodevm.TaggedStateInternal == SelectionTaggedState.All) AddSelectedItemsToTag(nodevm);
                         else RemoveSelectedItemsFromTag(nodevm);
                     }
                     break;
