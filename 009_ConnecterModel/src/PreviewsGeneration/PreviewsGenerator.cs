@@ -87,7 +87,7 @@ namespace Connecter.Model.PreviewsGeneration
 			// item and deletes them.
 			return Task.Run(() =>
 			{
-				var context = mApplicationContext.Value;
+				_ = mApplicationContext.Value;
 				var destinationDirectory = mSettingsManager.GetRandomTempDataDirectory().FullPath;
 				mFileSystem.CreateDirectory(destinationDirectory);
 				var previews = generator.GeneratePreviews(filePath.FullPath, destinationDirectory).ToList();
@@ -264,7 +264,7 @@ namespace Connecter.Model.PreviewsGeneration
 
 		private ThumbnailData ReadThumbnail(IThumbnailReader reader, FilePath filePath, int previewThumbBigSide)
 		{
-			var context = mApplicationContext.Value;
+			_ = mApplicationContext.Value;
 			BitmapSource bitmapSource;
 			if (!reader.ReadThumbnail(filePath.FullPath, ThumbnailSize.ExtraLarge, out bitmapSource) || bitmapSource == null)
 			{
