@@ -2,7 +2,6 @@ namespace Connecter.Model.Items
 {
 	using sybelio.Diagnostics;
 	using sybelio.IO;
-	using Connecter;
 	using Connecter.DataAccess;
 	using Connecter.IO;
 	using Connecter.Model;
@@ -224,7 +223,7 @@ namespace Connecter.Model.Items
 				mCollectFileSystemEnumeratorStatistics,
 				mCollectFileSystemEnumeratorStatistics);
 
-			RepositoryItemsEnumerator enumerator = null;
+			IRepositoryItemsEnumerator enumerator = null;
 
 			if (mUseParallelItemsEnumerator)
 			{
@@ -269,12 +268,10 @@ namespace Connecter.Model.Items
 			var action = new RelocateItemAction(
 				mFileSystem,
 				mItemsCache,
-				mItemsFactory,
 				mTransactionManager,
 				mPermissionsManager,
 				mItemPathChangeService,
 				mWorkspaceServiceProvider,
-				OnItemFullPathChanged,
 				actionParams);
 
 			await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
@@ -292,7 +289,6 @@ namespace Connecter.Model.Items
 				mPermissionsManager,
 				mTransactionManager,
 				mWorkspaceServiceProvider,
-				OnItemsTagged,
 				new MergeItemsActionParams(source, target));
 
 			await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
@@ -319,7 +315,6 @@ namespace Connecter.Model.Items
 				mTransactionManager,
 				mPermissionsManager, 
 				mWorkspaceServiceProvider, 
-				OnItemRatingChanged,
 				new RateItemActionParams(item, rating));
 
 			await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
@@ -338,12 +333,10 @@ namespace Connecter.Model.Items
 				var action = new RenameItemInFSAction(
 					mFileSystem,
 					mItemsCache,
-					mItemsFactory,
 					mTransactionManager,
 					mPermissionsManager,
 					mItemPathChangeService,
 					mWorkspaceServiceProvider,
-					OnItemFullPathChanged,
 					actionParams);
 
 				await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
@@ -376,12 +369,10 @@ namespace Connecter.Model.Items
 				var action = new MoveItemToRepositoryInFSAction(
 					mFileSystem,
 					mItemsCache,
-					mItemsFactory,
 					mTransactionManager,
 					mPermissionsManager,
 					mItemPathChangeService,
 					mWorkspaceServiceProvider,
-					OnItemFullPathChanged,
 					new MoveItemToRepositoryInFSActionParams(item, repositoryPath, options));
 
 				return await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
@@ -542,7 +533,6 @@ namespace Connecter.Model.Items
 						mTransactionManager,
 						mPermissionsManager,
 						mWorkspaceServiceProvider,
-						OnItemDescriptionChanged,
 						actionParams);
 
 					await mActionExecutionManager.
@@ -568,7 +558,6 @@ namespace Connecter.Model.Items
 					mTransactionManager,
 					mPermissionsManager,
 					mWorkspaceServiceProvider,
-					OnItemsTagged,
 					new TagItemsActionParams(items, tag));
 
 				return await mActionExecutionManager.
@@ -587,7 +576,6 @@ namespace Connecter.Model.Items
 					mPermissionsManager,
 					mTransactionManager,
 					mWorkspaceServiceProvider,
-					OnItemsUntagged,
 					new UntagItemsActionParams(items, tag));
 
 				await mActionExecutionManager.
@@ -606,7 +594,6 @@ namespace Connecter.Model.Items
 					mPermissionsManager, 
 					mTransactionManager, 
 					mWorkspaceServiceProvider,
-					OnItemsUntagged,
 					new UntagItemFromAllTagsActionParams(item));
 
 				await mActionExecutionManager.
@@ -631,7 +618,7 @@ namespace Connecter.Model.Items
 			try
 			{
 				var cacheObj = await mCachedFileInfoProvider
-					.GetMaxFileInfoAsync(item, cancellation)
+					.GetMaxFileInfoAsync(item.FilePath, cancellation)
 					.ConfigureAwait(false);
 
 				// The cast relies on every item that passes IsMaxFile carrying MaxFileFormatData;
@@ -639,8 +626,8 @@ namespace Connecter.Model.Items
 				var formatData = (MaxFileFormatData)item.FileFormatData;
 				if (cacheObj.IsValidCacheObject)
 				{
-					formatData.MaxFileVersion = cacheObj.MaxFileVersion;
-					formatData.MaxFileRenderer = cacheObj.MaxFileRenderer;
+					formatData.MaxVersion = cacheObj.MaxVersion;
+					if (Model.Renderers.TryGetRendererInfoForInitials(cacheObj.Renderer, out var cachedRenderer)) formatData.Renderer = cachedRenderer;
 				}
 
 				// Cancellation is checked between each slow step, so an abandoned request stops
@@ -657,39 +644,43 @@ namespace Connecter.Model.Items
 				// belongs to a different file identity, or lacks either the version or the
 				// renderer.
 				if (!cacheObj.IsValidCacheObject || 
-					!cacheObj.FileIdentyty.Equals(fileIdentity) ||
-					!cacheObj.HasCachedMaxFileRenderer ||
-					!cacheObj.HasCachedMaxFileVersion)
+					!cacheObj.FileIdentity.Equals(fileIdentity) ||
+					!cacheObj.HasCachedRenderer ||
+					!cacheObj.HasCachedMaxVersion)
 				{
 					cancellation.ThrowIfCancellationRequested();
 
 					var maxVersion = String.Empty;
-					var maxRenderer = String.Empty;
+					RendererInfo maxRenderer = null;
 
 					// If the version cannot be read, the method returns without changing the
 					// format data or the cache. If only the renderer fails, it logs and goes on,
 					// storing whatever the call left in maxRenderer.
-					if (!mMaxFilesManager.GetMaxFileVersion(item.FilePath, out maxVersion))
+					var versionResult = await mMaxFilesManager.GetMaxFileVersionAsync(item.FilePath, cancellation).ConfigureAwait(false);
+					if (!versionResult.IsSuccessful)
 					{
 						Log.Error("can't get max file version for " + item.FilePath);
 						return;
 					}
 
-					if (!mMaxFilesManager.GetMaxFileRenderer(item.FilePath, false, out maxRenderer))
+					maxVersion = versionResult.Value;
+					var rendererResult = await mMaxFilesManager.GetMaxFileRendererAsync(item.FilePath, cancellation).ConfigureAwait(false);
+					if (rendererResult.IsSuccessful) maxRenderer = rendererResult.Value;
+					else
 					{
 						Log.Error("can't get max file renderer for " + item.FilePath);
 					}
 
 					cancellation.ThrowIfCancellationRequested();
 
-					formatData.MaxFileVersion = maxVersion;
-					formatData.MaxFileRenderer = maxRenderer;
+					formatData.MaxVersion = maxVersion;
+					formatData.Renderer = maxRenderer;
 
 					mCachedFileInfoProvider.UpdateMaxFileInfoAsync(
-						item,
+						item.FilePath,
 						fileIdentity,
 						maxVersion,
-						maxRenderer);
+						maxRenderer?.Initials);
 				}
 
 				cancellation.ThrowIfCancellationRequested();
@@ -716,10 +707,10 @@ namespace Connecter.Model.Items
 			Action<ITransaction> txAction = null;
 			if (item.FileName.Equals(newFileName))
 			{
-				txAction = tx => item.ChangeFileName(tx, newFileName);
+				txAction = tx => item.ChangeFileName(tx, FileName.Create(newFileName));
 
 				await mTransactionManager.ExecuteTransactionAsync(
-					TransationType.WorkspaceItems, TransactionOptions.ReadWrite, txAction)
+					Connecter.Model.TransationType.Exclusive, TransactionOptions.Commit, txAction)
 					.ConfigureAwait(false);
 				return;
 			}
@@ -730,12 +721,10 @@ namespace Connecter.Model.Items
 			var action = new RelocateItemAction(
 				mFileSystem,
 				mItemsCache,
-				mItemsFactory,
 				mTransactionManager,
 				mPermissionsManager,
 				mItemPathChangeService,
 				mWorkspaceServiceProvider,
-				OnItemFullPathChanged,
 				actionParams);
 
 			// Runs the action directly, not through the action execution manager. Callers reach
@@ -744,8 +733,9 @@ namespace Connecter.Model.Items
 		}
 
 		/// <summary>
-		/// Hook for subclasses. It is called with the command context when a relocate, rename or
-		/// move changes an item's path. The base does nothing.
+		/// Hook for subclasses, for a relocate, rename or move that changes an item's path. The
+		/// current actions take no such callback (the item and tag entities add these workspace
+		/// events themselves), so none of these hooks is called. The base does nothing.
 		/// </summary>
 		protected virtual void OnItemFullPathChanged(IWorkspaceCommandContext commandContext, ItemPathChange change)
 		{
@@ -832,7 +822,7 @@ namespace Connecter.Model.Items
 				using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false))
 				{
 					var newItem = mItemsFactory.GetItemFor(evnt.ItemPath);
-					await HandleItemRenamedInFSAsnc(newItem, evnt.NewName).ConfigureAwait(false);
+					await HandleItemRenamedInFSAsnc(newItem, evnt.NewName.Value).ConfigureAwait(false);
 				}
 			}
 			catch (Exception ex)
