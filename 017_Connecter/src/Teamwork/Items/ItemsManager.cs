@@ -54,14 +54,14 @@ namespace Connecter.Teamwork.Items
             // Tags that lost items in this tagging are recorded too, so the event describes both
             // where items went and where they came from.
             var categoriesInfo = tagItemsResult.TagsWithRemovedItems.Select(t => WorkspaceEventCategoryInfo.FromTag(t)).ToArray();
-            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new ItemsAddedToCategoryWorkspaceEvent(tagItemsResult.Tag.Guid, taggedItemsFullPaths, itemsInfo, categoriesInfo));
+            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new[] { new ItemsAddedToCategoryWorkspaceEvent(tagItemsResult.Tag.Guid, taggedItemsFullPaths, itemsInfo, categoriesInfo) });
         }
 
         protected override void OnItemsUntagged(IWorkspaceCommandContext commandContext, System.Collections.Generic.IEnumerable<ItemEntity> items, TagEntity tagEntity)
         {
             string?[] fullPaths = items.Select(i => i.FullPath).ToArray();
             var itemsInfo = items.Select(i => WorkspaceEventItemInfo.FromItem(i)).ToArray();
-            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new ItemsRemovedFromCategoryWorkspaceEvent(tagEntity.Guid, fullPaths, itemsInfo));
+            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new[] { new ItemsRemovedFromCategoryWorkspaceEvent(tagEntity.Guid, fullPaths, itemsInfo) });
         }
 
         protected override void OnItemFullPathChanged(IWorkspaceCommandContext commandContext, ItemPathChange change)
@@ -69,7 +69,7 @@ namespace Connecter.Teamwork.Items
             // For a path change the old full path appears twice: once as the item's path and once
             // as the property's old value.
             var workspaceEvt = new ItemChangedWorkspaceEvent(change.ItemGuid, change.OldItemPath.FullPath, nameof(ItemEntity.FullPath), change.NewItemPath.FullPath, change.OldItemPath.FullPath);
-            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(workspaceEvt);
+            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new[] { workspaceEvt });
         }
 
         protected override void OnItemDescriptionChanged(IWorkspaceCommandContext commandContext, ItemDescriptionChange change)
@@ -77,13 +77,13 @@ namespace Connecter.Teamwork.Items
             // The item path is taken from the change, not the entity, so the event records the
             // path the change itself carries.
             ItemChangedWorkspaceEvent workspaceEvt = new ItemChangedWorkspaceEvent(change.ItemGuid, change.ItemPath.FullPath, nameof(ItemEntity.Description), change.NewDescription, change.OldDescription);
-            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(workspaceEvt);
+            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new[] { workspaceEvt });
         }
 
         protected override void OnItemRatingChanged(IWorkspaceCommandContext commandContext, ItemEntity entity, ItemRatingChange change)
         {
             var workspaceEvt = new ItemRatingChangedWorkspaceEvent(entity.FullPath, entity.Guid, change.OldRating, change.NewRating);
-            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(workspaceEvt);
+            commandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new[] { workspaceEvt });
         }
 
         private void OnItemsMergedInWorkspaceMessageHandler(ItemsMergedInWorkspaceMessage message)
@@ -95,7 +95,7 @@ namespace Connecter.Teamwork.Items
             var targetItem = message.TargetItem;
             var targetItemInfo = new ItemsMergedWorkspaceEventItemInfo(targetItem.ID, targetItem.Guid, targetItem.FullPath, targetItem.Description);
 
-            message.CommandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new ItemsMergedWorkspaceEvent(srcItemInfo, targetItemInfo));
+            message.CommandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new[] { new ItemsMergedWorkspaceEvent(srcItemInfo, targetItemInfo) });
         }
 
         private void OnItemPreviewsOrderingChangedMessageHandler(ItemPreviewsOrderingChangedMessage message)
@@ -104,14 +104,14 @@ namespace Connecter.Teamwork.Items
             // Index, so the preview must already hold its new position when the message is
             // handled.
             var changes = message.Changes.Select(c => new PreviewPositionChange(c.Preview.ID, c.Preview.Guid, c.OldPosition, c.Preview.Index)).ToArray();
-            message.CommandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new ItemPreviewsOrderingChangedWorkspaceEvent(message.Item.Guid, message.Item.FilePath.FullPath, changes));
+            message.CommandContext.GetDataProvider<IWorkspaceEventsDataProvider>().Add(new[] { new ItemPreviewsOrderingChangedWorkspaceEvent(message.Item.Guid, message.Item.FilePath.FullPath, changes) });
         }
         
         protected override async Task HandleItemRenamedInFSAsnc(BaseItem item, string newFileName)
         {
             // The transaction is disposed on every exit; Commit is reached only when no exception
             // was thrown.
-            using var transaction = await mTransactionManager.StartTransationAsync(TransationType.Plain).ConfigureAwait(false);
+            using var transaction = await mTransactionManager.StartTransationAsync(Connecter.Model.TransationType.Concurrent).ConfigureAwait(false);
             
             BaseItem? decendentItem = null;
             try
@@ -120,7 +120,7 @@ namespace Connecter.Teamwork.Items
                 // the new path is resolved.
                 if (item.FileName.Equals(newFileName))
                 {
-                    item.ChangeFileName(transaction, newFileName);
+                    item.ChangeFileName(transaction, FileName.Create(newFileName));
                 }
                 else
                 {
