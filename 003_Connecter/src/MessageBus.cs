@@ -219,15 +219,29 @@ namespace Connecter
 				{
 					// MethodInfo.Invoke wraps handler exceptions in TargetInvocationException,
 					// which is what gets logged.
-					MethodInfo.Invoke(null, new[] { evnt });
+					Invoke(null, evnt);
 					return true;
 				}
 				if (TargetReference.IsAlive)
 				{
-					MethodInfo.Invoke(TargetReference.Target, new[] { evnt });
+					Invoke(TargetReference.Target, evnt);
 					return true;
 				}
 				return false;
+			}
+
+			private void Invoke(object target, object evnt)
+			{
+				if (Options.HasFlag(EventRegistrationOptions.ExecuteOnUIThread))
+				{
+					var dispatcher = Composition.CompositionCore.Get<Services.IDispatcherService>();
+					if (!dispatcher.IsApplicationDispatcherThread())
+					{
+						dispatcher.BeginInvoke(() => MethodInfo.Invoke(target, new[] { evnt }));
+						return;
+					}
+				}
+				MethodInfo.Invoke(target, new[] { evnt });
 			}
 		}
 	}
