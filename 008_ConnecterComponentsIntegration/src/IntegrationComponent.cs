@@ -74,7 +74,8 @@ namespace Connecter.Components.Integration
                 fileSystem,
                 settingsManager,
                 itemPreviewWithStudioGenerationManager,
-                integrationSettings.ComponentDirectory);
+                integrationSettings.ComponentDirectory,
+                useCompatibilityMode: false);
 
             // This array fixes the order of the Initialize and Run calls. The shared documents
             // synchronizer always comes before the integration settings synchronizer.
@@ -241,17 +242,15 @@ namespace Connecter.Integration
 
             // The process is registered to run on every application startup. canStart starts
             // false, and it only becomes true when an update pass finishes.
-            var startupBehaviour = BackgroundProcessStartupType.EveryApplicationStartup;
+            var startupBehaviour = BackgroundProcessStartupType.Automatic;
             mBackgroundProcessReporter = new BackgroundProcessReporter(
                 "Integration Updates Checker",
                 "Performs checks for integration updates",
                 startupBehaviour,
-                isCancelable: false,
-                isProgressIndeterminate: false,
                 canStart: false,
-                priority: 20,
-                process: StartAsync,
-                cancel: null);
+                canStop: false,
+                startAction: StartAsync,
+                stopAction: null);
             // The process shows as Running from construction until the first pass records a
             // result.
             mBackgroundProcessReporter.Status = BackgroundProcessStatus.Running;
@@ -355,7 +354,7 @@ namespace Connecter.Integration
             if (result.HasFailed || result.HaveAllUpdatesFailed)
             {
                 mBackgroundProcessReporter.Message = "Updating plugins failed";
-                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Failed;
+                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Errored;
             }
             else
             {
@@ -396,7 +395,7 @@ namespace Connecter.Integration
         readonly IntegrationsUpdateManager mUpdateManager;
 
         public IntegrationsUpdateManagerIntegrationPlugin(
-            IntegrationsUpdateManager updateManager) : base(ToolName)
+            IntegrationsUpdateManager updateManager) : base(ToolName, PluginAvailability.Enabled)
         {
             this.mUpdateManager = updateManager;
             MessageBus.RegistedMessageHandler<HideInternalFeaturesMessage>(OnHideInternalFeaturesMessageHandler);

@@ -1,6 +1,7 @@
 using System;
 using Connecter;
 using Connecter.Components.GeneratePreviewsWithStudios;
+using Connecter.Integration;
 using Connecter.IO;
 using sybelio;
 using sybelio.Diagnostics;
