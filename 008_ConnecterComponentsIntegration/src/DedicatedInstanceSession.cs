@@ -150,7 +150,7 @@ namespace Connecter.Components.Integration
             ResponseWaitingOptions responseWaitingOptions,
             CancellationToken cancellation)
         {
-            using (await mLock.AcquireLockAsync(AsyncLockPriority.High, cancellation).ConfigureAwait(continueOnCapturedContext:false))
+            using (await mLock.AcquireLockAsync(AsyncLockPriority.Hight, cancellation).ConfigureAwait(continueOnCapturedContext:false))
             {
                 try
                 {

@@ -14,7 +14,7 @@ namespace Connecter.Components.Integration
         {
             // Fixes retryCount at 1, so callers of this overload cannot choose a retry count. The
             // cancellation token is passed through unchanged.
-            return sender.SendMessageAsync<TResponse>(message, serviceMode, responseWaitingOptions, retryCount: 1, cancellation: cancellation);
+            return sender.SendMessageAsync<TResponse>(message, serviceMode, responseWaitingOptions, retriesCount: 1, cancellation: cancellation);
         }
     }
 }

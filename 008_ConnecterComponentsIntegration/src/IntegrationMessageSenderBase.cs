@@ -110,7 +110,7 @@ namespace Connecter.Components.Integration
                     StringUtil.IsNotNullOrEmpty(backgroundProcessDescription)
                         ? backgroundProcessDescription
                         : UserNotificationMessages.RunsDedicatedAppInstance(mDedicatedInstanceInfo.ApplicationName),
-                    BackgroundProcessStartupType.OnRequest,
+                    BackgroundProcessStartupType.Manual,
                     false,
                     false,
                     false,
@@ -144,11 +144,11 @@ namespace Connecter.Components.Integration
             if (Status == MessageSenderStatus.Available)
             {
                 mBackgroundProcessReporter.CanStart = true;
-                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Idle;
+                mBackgroundProcessReporter.Status = BackgroundProcessStatus.NotRunning;
             }
             else
             {
-                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Disabled;
+                mBackgroundProcessReporter.Status = BackgroundProcessStatus.NotSupported;
             }
 
             mBackgroundProcessesManager.RegisterProcess(mBackgroundProcessReporter);
@@ -355,7 +355,7 @@ namespace Connecter.Components.Integration
                     {
                         SetCurrentProxy(new DedicatedInstanceProxy(mDedicatedInstanceStarter, mRequestResponseLogger, mBackgroundProcessReporter, savedExeFilePath, mDedicatedInstanceInfo, mKeepAliveSettings, mAutoStopSettings));
 
-                        await mProxy.StartAsync().ConfigureAwait(false);
+                        await mProxy.StartAsync(null).ConfigureAwait(false);
                     }
                 }
                 catch (Exception ex)
@@ -509,7 +509,7 @@ namespace Connecter.Components.Integration
             if (mProxy == null)
             {
                 Status = MessageSenderStatus.Stopped;
-                mBackgroundProcessReporter.Status = BackgroundProcessStatus.Idle;
+                mBackgroundProcessReporter.Status = BackgroundProcessStatus.NotRunning;
                 mBackgroundProcessReporter.Message = string.Empty;
             }
             else

@@ -86,7 +86,7 @@ namespace Connecter.Components.Integration
 
                 var dlgResult = await mMultiButtonDialog.ShowDialogAsync(@params).ConfigureAwait(false);
 
-                if (dlgResult == MultiButtonDialogResult.Cancel)
+                if (dlgResult == MultiButtonDialogResult.ClosedByUser)
                 {
                     result = CanceledByUser();
                     return result;
@@ -219,7 +219,7 @@ namespace Connecter.Components.Integration
             var dlgResult = await mMultiButtonDialog.ShowDialogAsync(@params).ConfigureAwait(false);
 
             // if cancelled, then close the initial dialog as well
-            if (dlgResult == MultiButtonDialogResult.Cancel)
+            if (dlgResult == MultiButtonDialogResult.ClosedByUser)
             {
                 // Cancelling the version list cancels the whole action, not just this dialog.
                 mStartAppTCS.SetCanceled();

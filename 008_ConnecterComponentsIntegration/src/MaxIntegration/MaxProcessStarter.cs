@@ -163,12 +163,12 @@ namespace Connecter.Components.Integration.MaxIntegration
         private async Task<MaxStartupSettings> GetMaxStartupSettingsForDevsAsync()
         {
             var dialogResult = await ShowSettingsDialogForDevsAsync().ConfigureAwait(false);
-            if (dialogResult.UserChoice == DialogUserChoice.Cancelled)
+            if (dialogResult.UserChoice == DialogUserChoice.Cancel)
             {
                 return null;
             }
 
-            return dialogResult.GetSettings<MaxStartupSettings>();
+            return SettingsDialogPresenterServiceExtensions.GetSettings<MaxStartupSettings>(dialogResult);
         }
 
         private async Task<SettingsDialogResult> ShowSettingsDialogForDevsAsync()

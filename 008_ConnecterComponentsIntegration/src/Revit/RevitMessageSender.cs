@@ -48,7 +48,7 @@ namespace Connecter.Components.Integration.Revit
         /// Every StartNewRevit message starts another dedicated instance, and repeated messages are
         /// not filtered here.
         /// </summary>
-        void OnStartNewRevitMessageHandler(StartNewRevit message) => StartNewInstance();
+        void OnStartNewRevitMessageHandler(StartNewRevit message) => StartNewInstance(null);
 
         void OnRevitPluginInstalledDomainEventHandler(RevitPluginInstalled evnt)
         {
