@@ -37,7 +37,7 @@ namespace Connecter.Tests.Components
             WIndowsRegistryIntegrationService.SaveJsonPortToRegistry(0);
 
             var fileSystem = new sybelio.IO.FileSystem();
-            var dispatcher = new MessageDispatcher(new IMessageHandler[] { new PingMessageHandler() });
+            var dispatcher = new MessageDispatcher(new IMessageHandler[] { new PingMessageHandler(), new StartTcpCommunicationMessageHandler(), new CommonResponseReceivedMessageHandler() });
             var responseSender = new ResponseSender(fileSystem);
 
             mListener = new MessageListener(fileSystem, new NoLoggingIntegrationMessageLogger(), DirectoryPathOf(mMessagesDirectory));
@@ -131,6 +131,76 @@ namespace Connecter.Tests.Components
             Assert.Contains("ErrorResponse", reply);
             Assert.Contains("m-7", reply);
             Assert.Contains("<ErrorCode>" + CommonErrorCodes.HandlerNotFound + "</ErrorCode>", reply);
+        }
+
+        // A host program's dedicated instance as the message senders drive it: the instance
+        // announces its channel to the host, the proxy sends a request to it and gets the reply
+        // the instance sends back to the host.
+        [Fact]
+        public async Task Dedicated_instance_proxy_request_reaches_the_instance_and_its_reply_comes_back()
+        {
+            var hostPort = await StartHostAsync(json: true);
+            var info = new DedicatedInstanceInfo("Test host", "Test instance", "test-requester", MessageFormat.JSON);
+            var reporter = new Connecter.Extensibility.BackgroundProcessReporter("Test", "Test", Connecter.Extensibility.BackgroundProcessStartupType.Manual);
+
+            using (var proxy = new DedicatedInstanceProxy(new SleepProcessStarter(), NoLoggingRequestResponseLogger.Instance, reporter,
+                Connecter.IO.FilePath.Create("/bin/sleep"), info, DedicatedInstanceKeepAliveSettings.Disabled, null))
+            {
+                var start = proxy.StartAsync(null);
+                // The started instance announces its channel (process ID 0: from any process).
+                await Task.Delay(TimeSpan.FromSeconds(1));
+                await SendAsync(hostPort, "{\"Guid\":\"s-1\",\"Version\":1,\"Type\":\"StartTcpCommunication\",\"Payload\":" +
+                    "{\"RequesterID\":\"test-requester\",\"RequestingProcessID\":0,\"ID\":\"i-1\",\"Address\":\"127.0.0.1\",\"Port\":" + ReplyPort + "}," +
+                    "\"ResponseEndpoint\":{\"ChannelType\":\"tcp\",\"Address\":\"127.0.0.1:" + ReplyPort + "\"}}");
+                var started = await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(30)));
+                Assert.True(started == start && start.Result.IsSuccessful, "the dedicated instance session did not start");
+
+                var send = proxy.SendRequestResponseMessageAsync<GenericResponse>(new IntegrationMessage("TestRequest", new { Value = 7 }),
+                    ResponseWaitingOptions.ForTimeout(TimeSpan.FromSeconds(30)), new RetryOptions(1), System.Threading.CancellationToken.None);
+
+                // The instance reads the request (skipping the host's approval) and replies to the host.
+                Newtonsoft.Json.Linq.JObject request;
+                do
+                    request = Newtonsoft.Json.Linq.JObject.Parse(await AcceptAsync());
+                while ((string)request["Type"] != "TestRequest");
+                Assert.Equal(7, (int)request["Payload"]["Value"]);
+                await SendAsync(hostPort, "{\"Guid\":\"r-1\",\"Version\":1,\"Type\":\"GenericResponse\",\"CorrelationID\":\"" +
+                    (string)request["Guid"] + "\",\"Payload\":{\"Status\":\"Done\"}}");
+
+                var done = await Task.WhenAny(send, Task.Delay(TimeSpan.FromSeconds(30)));
+                Assert.True(done == send, "no reply reached the proxy");
+                Assert.True(send.Result.IsSuccessful);
+                Assert.Equal("Done", send.Result.Response.Status);
+            }
+        }
+
+        private static async Task SendAsync(int port, string message)
+        {
+            using (var client = new TcpClient())
+            {
+                await client.ConnectAsync(IPAddress.Loopback, port);
+                var bytes = Encoding.UTF8.GetBytes(message);
+                await client.GetStream().WriteAsync(bytes, 0, bytes.Length);
+            }
+        }
+
+        private async Task<string> AcceptAsync()
+        {
+            var accept = mReplyListener.AcceptTcpClientAsync();
+            var done = await Task.WhenAny(accept, Task.Delay(TimeSpan.FromSeconds(30)));
+            Assert.True(done == accept, "nothing reached the instance's channel");
+            using (var client = accept.Result)
+            using (var reader = new StreamReader(client.GetStream(), Encoding.UTF8))
+                return await reader.ReadToEndAsync();
+        }
+
+        // Stands in for launching the host program: a process that just waits.
+        private class SleepProcessStarter : IDedicatedInstanceStarter
+        {
+            public Task<StartDedicatedInstanceResult> StartAsync(Connecter.IO.FilePath exeFilePath, IDedicatedInstanceStarterAdditionalData additionalData)
+            {
+                return Task.FromResult(StartDedicatedInstanceResult.Successful(System.Diagnostics.Process.Start("sleep", "60")));
+            }
         }
     }
 }
