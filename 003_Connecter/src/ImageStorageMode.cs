@@ -18,7 +18,13 @@ namespace Connecter
         /// <summary>
         /// Store the full size preview on the user's machine.
         /// </summary>
-        StoreFullSizePreview = 2
+        StoreFullSizePreview = 2,
+
+        /// <summary>
+        /// Store the preview image in the program's database (no setting selects it; integration
+        /// previews from the buffer are refused in it).
+        /// </summary>
+        Database = 3
 
     }
 }
