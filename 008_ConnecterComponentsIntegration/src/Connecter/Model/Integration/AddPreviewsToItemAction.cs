@@ -129,7 +129,7 @@ namespace Connecter.Model.Integration
 			// Iterates over a snapshot because the loop replaces entries in the list it reads.
 			foreach (FilePath originalPath in result.PreviewsInIntegrationBuffer.ToArray())
 			{
-				string extension = originalPath.FileExtension;
+				string extension = originalPath.FileExtension.Value;
 
 				var newFileName = $"MaxGenerated_{GuidGenerator.NewStringGuid(true)}{extension}";
 				newPreviewPath = Path.Combine(originalPath.DirectoryPath.FullPath, newFileName);
@@ -152,13 +152,13 @@ namespace Connecter.Model.Integration
 
 		private async Task ProcessPreviewsNotInIntegrationBuffer(IReadOnlyList<FilePath> previews)
 		{
-			await this.AddPreviews(previews, ImageStorageMode.File)
+			await this.AddPreviews(previews, ImageStorageMode.LinkOnly)
 				      .ConfigureAwait(false);
 		}
 
 		private async Task ProcessPreviewsInIntegrationBuffer(IReadOnlyList<FilePath> previewsInIntegrationBuffer)
 		{
-			await this.AddPreviews(previewsInIntegrationBuffer, ImageStorageMode.Buffer)
+			await this.AddPreviews(previewsInIntegrationBuffer, ImageStorageMode.StoreFullSizePreview)
 				      .ConfigureAwait(false);
 
 			//
