@@ -203,6 +203,30 @@ namespace sybelio.IO
         }
 
         /// <summary>
+        /// Copies the whole file into memory. A file another process still holds locked (an
+        /// IOException) is tried again after 500 ms, up to retriesCount more times; any other
+        /// failure ends at once. Failures come back in the result, not as exceptions.
+        /// </summary>
+        public static async Task<ReadDataToStreamResult> TryReadDataToStreamAsync(this IFileSystem fileSystem, string fileFullPath, int retriesCount)
+        {
+            for (var attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    return ReadDataToStreamResult.Successful(new MemoryStream(await ReadFileBytesAsync(fileSystem, fileFullPath).ConfigureAwait(false)));
+                }
+                catch (IOException ex) when (attempt < retriesCount && !(ex is FileNotFoundException) && !(ex is DirectoryNotFoundException))
+                {
+                    await Task.Delay(500).ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    return ReadDataToStreamResult.Failed(ex);
+                }
+            }
+        }
+
+        /// <summary>
         /// Task.Run moves the blocking existence check onto a thread-pool thread. The result is the
         /// same as calling FileExists directly.
         /// </summary>
