@@ -7,8 +7,6 @@ namespace Connecter.Components.Integration.MaxIntegration
     using Connecter.Extensibility;
     using Connecter.IO;
     using Connecter.Services;
-    using Connecter.Services.Settings;
-    using Connecter.Settings;
 
     /// <summary>
     /// Shared policy gives one factory per container, so one list tracks every sender and each gets
