@@ -50,20 +50,20 @@ namespace Connecter.ViewModels.Workspaces
 
         public async Task<WorkspaceActionResult> ExecuteAsync()
         {
-            var result = WorkspaceActionResult.Continue;
+            var result = WorkspaceActionResult.None;
             try
             {
                 DirectoryPath directoryPath;
                 if (!mFolderBrowserDialog.BrowseForFolder(
-                    title: "Select workspace folder to connect to",
-                    selectedFolder: out directoryPath))
+                    message: "Select workspace folder to connect to",
+                    folderPath: out directoryPath))
                 {
-                    result = WorkspaceActionResult.Cancel;
+                    result = WorkspaceActionResult.Canceled;
                 }
                 else
                 {
                     // Any exception thrown below that is not caught further down ends here and is
-                    // reported as Error, so the caller always receives a result rather than an
+                    // reported as Failed, so the caller always receives a result rather than an
                     // exception.
                     result = await ActivateWorkspaceFromFolderAsync(folderFullPath: directoryPath.FullPath);
                 }
@@ -71,27 +71,27 @@ namespace Connecter.ViewModels.Workspaces
             catch (Exception exc)
             {
                 mMessageDialog.ShowError(
-                    error: exc,
-                    summary: "Error occured while connecting to workspace");
-                result = WorkspaceActionResult.Error;
+                    ex: exc,
+                    replacementMessage: "Error occured while connecting to workspace");
+                result = WorkspaceActionResult.Failed;
             }
             return result;
         }
 
         private async Task<WorkspaceActionResult> ActivateWorkspaceFromFolderAsync(string folderFullPath)
         {
-            var result = WorkspaceActionResult.Continue;
+            var result = WorkspaceActionResult.None;
 
             // Order matters: personal first, then shared. A folder valid for neither is reported
             // as an error without a loading dialog being shown.
             if (mPersonalWorkspaceManager.FolderContainsValidWorkspace(
-                folderFullPath: folderFullPath))
+                workspaceFullPath: folderFullPath))
             {
                 result = await ActivatePersonalWorkspaceAsync(
                     workspaceFullPath: folderFullPath);
             }
             else if (mServerlessTeamworkWorkspaceManager.FolderContainsValidWorkspace(
-                folderFullPath: folderFullPath))
+                workspaceFullPath: folderFullPath))
             {
                 // A shared workspace already connected on this machine is only activated;
                 // otherwise a new connection is set up, which checks the user limit and asks for a
@@ -112,25 +112,25 @@ namespace Connecter.ViewModels.Workspaces
             {
                 var summary = "This folder doesn't contain a valid workspace";
                 mMessageDialog.ShowError(
-                    error: summary,
-                    summary: "OK");
-                result = WorkspaceActionResult.Error;
+                    message: summary,
+                    okButtonCaption: "OK");
+                result = WorkspaceActionResult.Failed;
             }
             return result;
         }
 
         private async Task<WorkspaceActionResult> ActivatePersonalWorkspaceAsync(string workspaceFullPath)
         {
-            var result = WorkspaceActionResult.Continue;
+            var result = WorkspaceActionResult.None;
 
             // The workspace is loaded before the loading dialog appears, so a failure here reaches
             // the outer handler with no dialog left open.
             var workspace = await mPersonalWorkspaceManager.GetWorkspaceAsync(
-                projectFullPath: workspaceFullPath);
+                workspaceFullPath: workspaceFullPath);
 
             var loadingDialog = await this.mLoadingDialogPresenter.ShowLoadingDialogAsync(
-                message: "Activating workspace...",
-                canCancel: false);
+                loadingMessage: "Activating workspace...",
+                false);
 
             result = await this.ActivateWorkspaceAsync(
                 workspace: workspace,
@@ -141,14 +141,14 @@ namespace Connecter.ViewModels.Workspaces
 
         private async Task<WorkspaceActionResult> ActivateServerlessTeamworkWorkspaceAsync(string workspaceFullPath)
         {
-            var result = WorkspaceActionResult.Continue;
+            var result = WorkspaceActionResult.None;
 
             var workspace = await this.mServerlessTeamworkWorkspaceManager.GetWorkspaceAsync(
                 workspaceFullPath: workspaceFullPath);
 
             var loadingDialog = await this.mLoadingDialogPresenter.ShowLoadingDialogAsync(
-                message: "Activating workspace...",
-                canCancel: false);
+                loadingMessage: "Activating workspace...",
+                false);
 
             result = await this.ActivateWorkspaceAsync(
                 workspace: workspace,
@@ -159,7 +159,7 @@ namespace Connecter.ViewModels.Workspaces
 
         private async Task<WorkspaceActionResult> ConnectToServerlessTeamworkWorkspaceAsync(string workspaceFullPath)
         {
-            var result = WorkspaceActionResult.Continue;
+            var result = WorkspaceActionResult.None;
 
             // The limit is checked before the name dialog so the user is not asked for a name that
             // could not be used. The message asks for at most MaxUsersCount - 1 existing
@@ -170,15 +170,15 @@ namespace Connecter.ViewModels.Workspaces
             {
                 string summary = $"{ErrorMessages.MaxWorkspaceEonnectionLimit(this.mServerlessTeamworkWorkspaceManager.MaxUsersCount)}\n\nTo connect now you need to limit your team's existing connections to maximum {(this.mServerlessTeamworkWorkspaceManager.MaxUsersCount - 1)}.\n\nGo to Workspaces > Team Management to manage your connections." ;
                 this.mMessageDialog.ShowError(
-                    error: summary,
-                    summary: "OK");
-                return WorkspaceActionResult.Error;
+                    message: summary,
+                    okButtonCaption: "OK");
+                return WorkspaceActionResult.Failed;
             }
            
             var teamworkUserDialogResult = this.mTeamworkManagementPresenter.ShowSetupTeamworkUserDialog();
             if (teamworkUserDialogResult.IsCanceled)
             {
-                return WorkspaceActionResult.Cancel;
+                return WorkspaceActionResult.Canceled;
             }
 
             var userName = teamworkUserDialogResult.UserName;
@@ -187,29 +187,29 @@ namespace Connecter.ViewModels.Workspaces
             if (StringUtil.IsNullOrEmpty(userName))
             {
                 this.mMessageDialog.ShowError(
-                    error: "Unable to connect to a Workspace. Did you enter a connection name?",
-                    summary: "Close");
-                return WorkspaceActionResult.Error;
+                    message: "Unable to connect to a Workspace. Did you enter a connection name?",
+                    okButtonCaption: "Close");
+                return WorkspaceActionResult.Failed;
             }
 
             // Connection names must be unique within the workspace; an existing name is reported
             // as an error, not reused.
             var isUserExists = await this.mServerlessTeamworkWorkspaceManager.UserExistsAsync(
                 workspaceFullPath: workspaceFullPath,
-                userName: userName);
+                Username: userName);
             if(isUserExists)
             {
                 this.mMessageDialog.ShowError(
-                    error: $"User '{userName}' already exists",
-                    summary: "OK");
-                return WorkspaceActionResult.Error;
+                    message: $"User '{userName}' already exists",
+                    okButtonCaption: "OK");
+                return WorkspaceActionResult.Failed;
             }
 
             // Every path after this line must stop the dialog. The connect failure below stops it
             // itself, and ActivateWorkspaceAsync stops it on both success and error.
             var loadingDialog = await this.mLoadingDialogPresenter.ShowLoadingDialogAsync(
-                message: "Connecting to shared workspace...",
-                canCancel: false);
+                loadingMessage: "Connecting to shared workspace...",
+                false);
 
             IWorkspace workspace = null;
             try
@@ -224,9 +224,9 @@ namespace Connecter.ViewModels.Workspaces
                 // startup workspace.
                 sybelio.Diagnostics.Log.Error(exc, "Error while connecting to workspace {0}", workspaceFullPath);
                 loadingDialog.StopLoading(
-                    error: exc,
-                    summary: "Error occured while connecting to workspace");
-                return WorkspaceActionResult.Error;
+                    ex: exc,
+                    replacementMessage: "Error occured while connecting to workspace");
+                return WorkspaceActionResult.Failed;
             }
 
             result = await this.ActivateWorkspaceAsync(
@@ -238,7 +238,7 @@ namespace Connecter.ViewModels.Workspaces
 
         private async Task<WorkspaceActionResult> ActivateWorkspaceAsync(IWorkspace workspace, ILoadingDialog loadingDialog)
         {
-            var result = WorkspaceActionResult.Continue;
+            var result = WorkspaceActionResult.None;
             try
             {
                 // Setting the startup workspace runs off the UI thread so the loading dialog stays
@@ -264,7 +264,7 @@ namespace Connecter.ViewModels.Workspaces
                 await loadingDialog.StopLoadingAsync();
                 this.mMessageMediator.SendMessage(new ActivateWorkspaceMessage(
                     workspace: workspace));
-                result = WorkspaceActionResult.Success;
+                result = WorkspaceActionResult.Successful;
             }
             catch (Exception exc)
             {
@@ -272,7 +272,7 @@ namespace Connecter.ViewModels.Workspaces
                 // and it is not rethrown, so the outer handler never sees it.
                 loadingDialog.StopLoading(
                     ActionMessages.GetErrorMessageFromException(exc));
-                result = WorkspaceActionResult.Error;
+                result = WorkspaceActionResult.Failed;
             }
             return result;
         }

@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using Connecter.Components.ManageExternalFiles;
 using Connecter.Components.WhatsNew;
+using Connecter.Controls;
 using Connecter.Extensibility;
 using Connecter.Messaging;
 using Connecter.Views;
@@ -50,8 +51,40 @@ namespace Connecter.Services
             mMessageMediator.RegisterHandler(ViewMessages.ShowPreferencesView, () => ShowDialog(new ApplicationSettingsWindow(SettingsWindowMode.Normal)));
             mMessageMediator.RegisterHandler(ViewMessages.ShowAssetTypesView, () => ShowDialog(new CommonWindow(new ManageFileTypesView())));
             mMessageMediator.RegisterHandler(ViewMessages.ShowManageCustomPropertiesView, () => ShowDialog(new CommonWindow(new ManageCustomPropertiesView())));
+            // No workspace connection yet (first run) and a last workspace that fails to open both
+            // land on the one workspaces screen: it creates, browses for and activates workspaces.
+            mMessageMediator.RegisterHandler(ViewMessages.ShowWorkspaceManagementView, ShowWorkspacesView);
+            mMessageMediator.RegisterHandler(ViewMessages.ShowCreateBrowseWorkspacesView, ShowWorkspacesView);
             mMessageMediator.RegisterHandler<ShowRatingMessage>(message => ShowDialog(new RatingWindow(message.IsNeverShowAgainVisible)));
             mMessageMediator.RegisterHandler<ShowManageExternalFilesWindow>(message => mManageExternalFilesPresenterService.Value.Show(message.Params));
+        }
+
+        /// <summary>
+        /// While the program starts (the start sends the workspace messages) there is no main
+        /// window yet, and the first window made becomes the application's main window: a
+        /// CommonWindow would then own itself. The view opens in a window of its own there, which
+        /// gives the main window role back when it closes.
+        /// </summary>
+        private static void ShowWorkspacesView()
+        {
+            if (Application.Current.MainWindow != null)
+            {
+                ShowDialog(new CommonWindow(new WorkspacesManagementView()));
+                return;
+            }
+
+            var view = new WorkspacesManagementView();
+            var window = new WindowBase
+            {
+                Title = "Workspaces",
+                Content = view,
+                DataContext = view.DataContext,
+                SizeToContent = SizeToContent.WidthAndHeight,
+                WindowStartupLocation = WindowStartupLocation.CenterScreen
+            };
+            window.ShowDialog();
+            if (Application.Current.MainWindow == window)
+                Application.Current.MainWindow = null;
         }
 
         private static void ShowDialog(Window window)
