@@ -36,7 +36,9 @@ namespace Connecter.ViewModels
         private readonly ISettingsManager mSettingsManager;
         private readonly IFolderBrowserDialog mFolderBrowserDialog;
         private readonly IWindowLifetimeService mWindowLifetimeService;
-        private readonly IRepositoriesManager mRepositoriesManager;
+        // Made when the cloud folder is set: it belongs to the active workspace, and the screen also
+        // opens while no workspace is active.
+        private readonly Lazy<IRepositoriesManager> mRepositoriesManager;
         private readonly ILoadingDialogPresenterService mLoadingDialogPresenter;
         private readonly ITeamworkManagementPresenterService mTeamworkManagementPresenter;
         private readonly IHostedTeamworkLogInPresenterService mHostedTeamworkLogInPresenter;
@@ -86,7 +88,7 @@ namespace Connecter.ViewModels
                                              ISettingsManager settingsManager,
                                              IFolderBrowserDialog folderBrowserDialog,
                                              IWindowLifetimeService windowLifetimeService,
-                                             IRepositoriesManager repositoriesManager,
+                                             Lazy<IRepositoriesManager> repositoriesManager,
                                              ILoadingDialogPresenterService loadingDialogPresenter,
                                              [Import(AllowDefault = true)] ITeamworkManagementPresenterService teamworkManagementPresenter,
                                              IHostedTeamworkLogInPresenterService hostedTeamworkLogInPresenter,
@@ -185,8 +187,16 @@ namespace Connecter.ViewModels
 
         private async void SetCloudRepositoryAction()
         {
-            var action = new SetCloudRepositoryAction(mMessageDialog, mFolderBrowserDialog, mRepositoriesManager, mLoadingDialogPresenter);
-            await action.ExecuteAsync();
+            try
+            {
+                var action = new SetCloudRepositoryAction(mMessageDialog, mFolderBrowserDialog, mRepositoriesManager.Value, mLoadingDialogPresenter);
+                await action.ExecuteAsync();
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error while setting the cloud folder");
+                mMessageDialog.ShowError(ex, "Could not update cloud folder.");
+            }
         }
 
         private async void LogInAction()
