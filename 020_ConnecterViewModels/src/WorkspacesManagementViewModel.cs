@@ -140,7 +140,7 @@ namespace Connecter.ViewModels
         {
             WorkspaceActionResult result;
             var hostedWorkspace = workspace as IHostedTeamworkWorkspace;
-            if (hostedWorkspace != null && workspace.WorkspaceType == WorkspaceType.HostedTeamwork)
+            if (hostedWorkspace != null)
             {
                 result = (WorkspaceActionResult)await mWorkspacesApplicationService.ActivateHostedTeamworkWorkspaceAsync(hostedWorkspace, mHostedUser);
             }
