@@ -56,6 +56,9 @@ namespace Connecter
                 mMediator = CompositionCore.Get<IMessageMediator>();
                 mMediator.RegisterHandler(MediatorActionMessages.ShutdownApplication, OnShutdownApplicationMessage);
                 mMediator.RegisterHandler(MediatorActionMessages.RestartApplication, RestartApplication);
+                // The workspace actions make the chosen workspace the startup one and then send
+                // this message: the start activates the startup workspace, so a restart opens it.
+                mMediator.RegisterHandler<ActivateWorkspaceMessage>(message => RestartApplication());
 
                 InitializeSettings(folders.ApplicationDataDirectory, folders.DefaultUserDataDirectory, folders.PluginsDataDirectory, folders.LogsDirectory, folders.LibDirectory);
                 InitializeUpdater(ResourceAssembly.Location);
