@@ -99,9 +99,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             get
             {
                 if (mParams.Target.Type == AddNewVersionTargetType.Version)
-                    return VersionControlActionType.AddVariant;
+                    return VersionControlActionType.AddNewVariant;
 
-                return VersionControlActionType.AddItem;
+                return VersionControlActionType.AddNewVersion;
             }
         }
 

@@ -22,7 +22,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             get
             {
-                return VersionControlActionType.Copy;
+                return VersionControlActionType.RollbackToVersion;
             }
         }
 

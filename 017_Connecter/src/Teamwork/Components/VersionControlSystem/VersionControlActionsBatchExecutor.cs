@@ -76,7 +76,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 {
                     // Items are compared by reference, so a different instance that stands for the
                     // same item does not count as a match.
-                    return this.mActions.Where(a => a.Status == ActionExecutionStatus.Pending || a.Status == ActionExecutionStatus.Running).
+                    return this.mActions.Where(a => a.Status == ActionExecutionStatus.NotRunning || a.Status == ActionExecutionStatus.Running).
                         Any(a => ReferenceEquals(a.Item, item));
                 }
             }, cancellation);
@@ -316,9 +316,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             switch (actionType)
             {
-                case VersionControlActionType.Download:
-                case VersionControlActionType.RecentVersion:
-                    // Downloads and latest-version fetches share one lock, and all other action
+                case VersionControlActionType.DownloadVersionForReview:
+                case VersionControlActionType.DownloadVariantForReview:
+                    // Version and variant downloads share one lock, and all other action
                     // types share another. A long download therefore does not block other kinds of
                     // jobs, and the reverse.
                     return this.mDownloadsAsyncLock;

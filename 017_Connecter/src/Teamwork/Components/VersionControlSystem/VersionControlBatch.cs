@@ -36,18 +36,18 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             switch (type)
             {
                 // Both download kinds share one message.
-                case VersionControlActionType.DownloadReview:
-                case VersionControlActionType.DownloadReviewAndPreview:
+                case VersionControlActionType.DownloadVersionForReview:
+                case VersionControlActionType.DownloadVariantForReview:
                     return "downloading content for review.";
-                case VersionControlActionType.AddToVersionControl:
+                case VersionControlActionType.AddNewVersion:
                     return "adding to the version control.";
                 case VersionControlActionType.RemoveFromVersionControl:
                     return "removing from the version control.";
-                case VersionControlActionType.UpdateContentToVersion:
+                case VersionControlActionType.UpdateFileContentToVersion:
                     return "updating content to version.";
-                case VersionControlActionType.RollbackContentToVersion:
+                case VersionControlActionType.RollbackToVersion:
                     return "rolling back to a previous version.";
-                case VersionControlActionType.AddVariant:
+                case VersionControlActionType.AddNewVariant:
                     return "adding new variant to the version control.";
                 case VersionControlActionType.RemoveVariant:
                     return "removing variant from the version control.";
@@ -60,18 +60,18 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             switch (type)
             {
-                case VersionControlActionType.DownloadReview:
-                case VersionControlActionType.DownloadReviewAndPreview:
+                case VersionControlActionType.DownloadVersionForReview:
+                case VersionControlActionType.DownloadVariantForReview:
                     return "downloaded content for review.";
-                case VersionControlActionType.AddToVersionControl:
+                case VersionControlActionType.AddNewVersion:
                     return "added to the version control.";
                 case VersionControlActionType.RemoveFromVersionControl:
                     return "removed from the version control.";
-                case VersionControlActionType.UpdateContentToVersion:
+                case VersionControlActionType.UpdateFileContentToVersion:
                     return "updated content to version.";
-                case VersionControlActionType.RollbackContentToVersion:
+                case VersionControlActionType.RollbackToVersion:
                     return "rolled back to a previous version.";
-                case VersionControlActionType.AddVariant:
+                case VersionControlActionType.AddNewVariant:
                     return "variant added to the version control.";
                 case VersionControlActionType.RemoveVariant:
                     return "variant removed from the version control.";
@@ -197,16 +197,16 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private void PushActionFinishedNotification(VersionControlItemAction action)
         {
-            // Only Executed and Warning produce a notice. Any other status finishes silently.
+            // Only Successful and Failed produce a notice. Any other status finishes silently.
             switch (action.Status)
             {
-                case ActionExecutionStatus.Executed:
+                case ActionExecutionStatus.Successful:
                     mPopupNotificationsQueue.PushNotification(
                         VersionControlBatchNotifications.GetSuccessfulNotification(action.Type));
                     break;
-                // A Warning status is shown as an error notice, with the action's StatusMessage as
+                // A Failed status is shown as an error notice, with the action's StatusMessage as
                 // the detail.
-                case ActionExecutionStatus.Warning:
+                case ActionExecutionStatus.Failed:
                     mPopupNotificationsQueue.PushErrorNotification(
                         VersionControlBatchNotifications.GetErrorNotification(action.Type),
                         action.StatusMessage);

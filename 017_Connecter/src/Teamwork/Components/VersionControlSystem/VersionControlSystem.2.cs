@@ -687,42 +687,6 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             await RemoveStoredContentAsync(storageProvider, eventsToProcess);
         }
 
-        private async Task RemoveStoredContentAsync(IStorageProvider storageProvider, ItemsRemovedWorkspaceEvent[] eventsToProcess)
-        {
-            // Items are processed one at a time, in event order.
-            foreach (var item in eventsToProcess.SelectMany(e => e.Items))
-                await RemoveDataForItemAsync(storageProvider, item);
-        }
-
-        private async Task RemoveDataForItemAsync(IStorageProvider storageProvider, WorkspaceEventItemInfo item)
-        {
-            // Reference IDs for both revisions and previews are collected inside the context. The
-            // files are deleted only after the context is disposed. Any failure stops the
-            // remaining deletes for this item and is swallowed, so cleanup is best effort.
-            var versionReferenceIDs = new List<ReferenceId>();
-            try
-            {
-                using (var ctx = mWorkspaceServiceProvider.CreateWorkspaceCommandContext())
-                {
-                    var versionProvider = ctx.ItemVersionsProvider();
-
-                    var versions = await versionProvider.FindVersionsForItemAsync(item.ID);
-
-                    foreach (var version in versions)
-                    {
-                        versionReferenceIDs.AddRange(version.Revisions.Select(r => r.ReferenceId));
-                        versionReferenceIDs.AddRange(version.Previews.Select(r => r.ReferenceId));
-                    }
-                }
-
-                foreach (var refId in versionReferenceIDs)
-                    await storageProvider.DeleteFileAsync(refId);
-            }
-            catch (Exception)
-            {
-            }
-        }
-
         private void RaiseIsEnabledChanged()
         {
             // The delegate is copied first so that a concurrent unsubscribe cannot null it between

@@ -14,7 +14,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     internal partial class VersionControlSystem : IVersionControlSystem, IActionsWithExuctionStatusManager<IVersionControlItemAction>, IActionsWithExuctionStatusManager
     {
-        async Task<IEnumerable<AddNewVersionResult>> IVersionControlSystem.AddNewVersionsAsync(
+        async Task<IEnumerable<AddNewVersionResult>> AddNewVersionsAsync(
             IEnumerable<ItemNewVariantContentSourcePair> items,
             string description,
             IEnumerable<CustomVersionPreviewSource> customPreviewSource,
@@ -42,7 +42,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             return actionExecutionResult;
         }
 
-        async Task<IEnumerable<RollbackToVersionResult>> IVersionControlSystem.RollbackToVersionsAsync(
+        async Task<IEnumerable<RollbackToVersionResult>> RollbackToVersionsAsync(
             IEnumerable<ItemRollbackToRevisionData> items, 
             string description,
             IProgress<StoreFileContentProgressData> uploadProgress)
@@ -153,7 +153,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             return cancelledUpdateStateResults;
         }
 
-        async Task<DownloadVersionFileContentResult> IVersionControlSystem.DownloadAsync(
+        async Task<DownloadVersionFileContentResult> DownloadAsync(
             IBaseItem item,
             IRevisionDetails revisionDetails)
         {
@@ -178,7 +178,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         /// <summary>
         /// Builds a preview source from a local file so it can be passed to AddNewVersionsAsync.
         /// </summary>
-        async Task<CustomVersionPreviewSource> IVersionControlSystem.CreateCustomVersionPreviewSourceAsync(FilePath customPreviewFilePath)
+        async Task<CustomVersionPreviewSource> CreateCustomVersionPreviewSourceAsync(FilePath customPreviewFilePath)
         {
             var action = new GetCustomVersionPreviewSourceAction(mFileSystem, mStorageProvider, new GetCustomVersionPreviewSourceActionParams(customPreviewFilePath));
             var actionResult = await mBatchExecutor.ExecuteAsync<CustomVersionPreviewSource>(action).ConfigureAwait(false);

@@ -12,9 +12,6 @@ using Connecter.Model;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {
-  [PartCreationPolicy(CreationPolicy.Shared)]
-  [Export(typeof(VersionControlSystem))]
-  [Export(typeof(IVersionControlSystem))]
   internal partial class VersionControlSystem : IVersionControlSystem, IActionsWithExuctionStatusManager<IVersionControlItemAction>, IActionsWithExuctionStatusManager
   {
     private async Task<CustomVersionPreviewSource> GetCustomVersionPreviewSourceAsync(FilePath customPreviewFilePath)

@@ -307,18 +307,6 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 }, cancellation);
         }
 
-        public async Task<FileContentStatusResult> GetFileContentStatusForItemAsync(IBaseItem item, GetFileContentStatusOptions options, CancellationToken cancellation)
-        {
-            FilePath revisionContent;
-            // The item's current revision is checked; remote location availability is checked only
-            // when the options ask for it.
-            var status = await TryGetContentForRevisionAsync(item, item.Revision, options.CheckRemoteFileLocationAvailability, cancellation, out revisionContent);
-            // Only the Downloaded status counts as success; every other status still returns its
-            // message.
-            bool success = status == FileContentStatuses.Downloaded;
-            return new FileContentStatusResult(info: revisionContent, success: success, statusMessage: status.GetMessage());
-        }
-
         public async Task<IEnumerable<IComment>> GetCommentsAsync(IVersionDetails version)
         {
             return await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(
