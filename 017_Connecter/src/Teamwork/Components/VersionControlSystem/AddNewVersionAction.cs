@@ -84,9 +84,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             {
                 switch (mParams.ContentSource.Type)
                 {
-                    case AddNewVersionContentSourceType.File:
+                    case AddNewVersionContentSourceType.Item:
                         return mParams.Item.FilePath;
-                    case AddNewVersionContentSourceType.FilePath:
+                    case AddNewVersionContentSourceType.File:
                         return mParams.ContentSource.FilePath;
                     default:
                         return FilePath.Empty;
@@ -131,7 +131,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // A missing content file is a normal failed result, not an exception, so the caller
             // gets the ContentIsMissing status message.
             if (!IsContentAvailable())
-                return AddNewVersionResult.Failed(mParams.Item.Guid, AddNewVersionStatus.ContentIsMissing);
+                return AddNewVersionResult.Failed(mParams.Item.Guid, AddNewVersionStatus.ItemIsMissingInFS);
 
             // Unlike missing content, an empty description throws, so it ends up in
             // GetFailedResult and is reported as UnexpectedError.
@@ -146,7 +146,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // Everything from storing content to recording the version runs inside one
             // item-version-history transaction; the preview and cataloguing work before it stays
             // outside so slow disk or image work does not hold the transaction open.
-            return await mTransactionManager.ExecuteConcurrentTransactionAsync<IVersionControlActionResult>(TransactionOptions.ItemVersionHistory, async tx =>
+            return await mTransactionManager.ExecuteConcurrentTransactionAsync<IVersionControlActionResult>(TransactionOptions.Commit, async tx =>
             {
                 return await AddNewVersionAsync(tx).ConfigureAwait(false);
             }).ConfigureAwait(false);
@@ -176,8 +176,8 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             {
                 foreach (var customPreviewSource in mParams.CustomPreviewSources)
                 {
-                    var previewSource = VersionPreviewSource.FromImageData(customPreviewSource.PreviewFileName, customPreviewSource.ImageData, customPreviewSource.ThumbnailData);
-                    mPreviewDataList.Add(new PreviewData(previewSource));
+                    var customSource = VersionPreviewSource.FromImageData(customPreviewSource.PreviewFileName, customPreviewSource.ImageData, customPreviewSource.ThumbnailData);
+                    mPreviewDataList.Add(new PreviewData(customSource));
                 }
 
                 return;
@@ -195,15 +195,15 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             
             switch (mParams.ContentSource.Type)
             {
-                case AddNewVersionContentSourceType.File:
+                case AddNewVersionContentSourceType.Item:
                 {
                     await MeasureAsync("Generate preview", generatePreviewSourceAsync).ConfigureAwait(false);
                     break;
                 }
-                case AddNewVersionContentSourceType.FilePath:
+                case AddNewVersionContentSourceType.File:
                     previewSource = VersionPreviewSource.FromFilePath(mParams.ContentSource.FilePath);
                     break;
-                case AddNewVersionContentSourceType.VersionVariant:
+                case AddNewVersionContentSourceType.Variant:
                 {
                     // Load preview from the variant
                     var variantPreview = mParams.ContentSource.Variant.Previews.First();
@@ -288,10 +288,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             switch (mParams.ContentSource.Type)
             {
+                case AddNewVersionContentSourceType.Item:
                 case AddNewVersionContentSourceType.File:
-                case AddNewVersionContentSourceType.FilePath:
                     return await ValidateAndStoreItemContentFromItemOrFileAsync().ConfigureAwait(false);
-                case AddNewVersionContentSourceType.VersionVariant:
+                case AddNewVersionContentSourceType.Variant:
                 {
                     return await ValidateAndStoreItemContentFromVariantAsync().ConfigureAwait(false);
                 }
@@ -318,7 +318,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 // may repeat the last version's content. With no previous version the check never
                 // fails.
                 if (mParams.Target.Type == AddNewVersionTargetType.Item && IsLastVersionWithSameContent())
-                    return AddNewVersionStatus.ItemWithSameContentAlreadyExists;
+                    return AddNewVersionStatus.FileContentSameAsLastVersion;
 
                 // Rewind because hashing read the stream to its end; without this the store step
                 // would read from the end and store empty content under a hash of the full file.
@@ -346,7 +346,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // Compares with the last version's hash; GetLastVersion is not checked for null here,
             // unlike IsLastVersionWithSameContent.
             if (variant.Hash == mParams.Item.GetLastVersion().Hash)
-                return AddNewVersionStatus.ItemVariantWithSameContentAlreadyExists;
+                return AddNewVersionStatus.VariantContentSameAsLastVersion;
 
             // Variant content is copied into the root folder because the new version is an item
             // version, which lives there; hash and size are reused from the variant instead of
@@ -372,10 +372,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                         case VersionPreviewSourceType.ImageData:
                             await StorePreviewFromImageDataAsync(previewData).ConfigureAwait(false);
                             break;
-                        case VersionPreviewSourceType.PreviewFilePath:
+                        case VersionPreviewSourceType.FilePath:
                             await TryStorePreviewFromFileAsync(previewData, previewSource.PreviewFilePath).ConfigureAwait(false);
                             break;
-                        case VersionPreviewSourceType.ItemContent:
+                        case VersionPreviewSourceType.Item:
                             await HandleUseItemAsItsOwnPreviewAsync(previewData).ConfigureAwait(false);
                             break;
                         default:
@@ -437,7 +437,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 return;
             }
 
-            if (previewData.PreviewSource.Type != VersionPreviewSourceType.PreviewFilePath)
+            if (previewData.PreviewSource.Type != VersionPreviewSourceType.FilePath)
                 return;
 
             var thumbResult = await mPreviewsGenerator.GenerateThumbnailPreviewForAsync(previewData.PreviewSource.PreviewFilePath).ConfigureAwait(false);
@@ -466,7 +466,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private async Task TryStorePreviewFromFileAsync(PreviewData previewData, FilePath filePath)
         {
-            var previewResult = await mPreviewsGenerator.GenerateFullSizePreviewForAsync(filePath, UnsupportedFullSizeResolutionStrategy.ReturnMissing).ConfigureAwait(false);
+            var previewResult = await mPreviewsGenerator.GenerateFullSizePreviewForAsync(filePath, UnsupportedFullSizeResolutionStrategy.None).ConfigureAwait(false);
             if (!previewResult.IsSuccessful)
                 return;
 
@@ -520,7 +520,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             {
                 // The target version must already exist in the workspace; otherwise the command
                 // throws and the action fails.
-                var version = ctx.ItemVersionProvider.GetVersionByID(mParams.Target.VersionDetails.ID);
+                var version = ctx.ItemVersionProvider().GetVersionByID(mParams.Target.VersionDetails.ID);
                 if (version == null)
                 {
                     throw new InvalidOperationException("Version cannot be found");
@@ -562,13 +562,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                     version.UpdateStatus(status, mParams.Publisher);
                 }
 
-                ctx.ItemVersionProvider.Add(version);
+                ctx.ItemVersionProvider().Add(version);
                 // A comment is created only when non-empty, and after the version is added so it
                 // attaches to a stored version.
                 if (mParams.Comment.IsNotNullOrEmpty())
                 {
                     var comment = version.CreateComment(mParams.Publisher, mParams.Comment);
-                    ctx.ItemVersionCommentsProvider.Add(comment);
+                    ctx.ItemVersionCommentsProvider().Add(comment);
                 }
                 
                 return version;
@@ -602,7 +602,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             // Preview-file sources were re-encoded, so their format comes from the encoder; other
             // sources keep their supplied format or file extension.
-            if (previewData.PreviewSource.Type == VersionPreviewSourceType.PreviewFilePath)
+            if (previewData.PreviewSource.Type == VersionPreviewSourceType.FilePath)
             {
                 var extension = previewData.ThumbEncodedImageFormat.GetAssociatedExtension();
                 if (extension.IsNullOrEmpty())
@@ -621,7 +621,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private string GetPreviewFormat(PreviewData previewData)
         {
-            if (previewData.PreviewSource.Type == VersionPreviewSourceType.PreviewFilePath)
+            if (previewData.PreviewSource.Type == VersionPreviewSourceType.FilePath)
             {
                 var extension = previewData.PreviewEncodedImageFormat.GetAssociatedExtension();
                 if (extension.IsNullOrEmpty())
@@ -635,7 +635,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private string GetStoringAssetOperation(ContentStorageOptions storageOptions)
         {
-            if (storageOptions.ContentMode == ContentStorageMode.Compressed)
+            if (storageOptions.ContentMode == ContentMode.Compressed)
                 return "Compress and store asset content";
 
             return "Store asset content";
@@ -668,22 +668,22 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         protected override IVersionControlActionResult GetFailedResult(Exception ex)
         {
-            return AddNewVersionResult.Failed(mParams.Item.Guid, AddNewVersionStatus.UnexpectedError);
+            return AddNewVersionResult.Failed(mParams.Item.Guid, AddNewVersionStatus.FailedWithUnexpectedError);
         }
 
         protected override string GetStatusMessage(AddNewVersionResult result)
         {
             switch (result.Status)
             {
-                case AddNewVersionStatus.UnexpectedError:
+                case AddNewVersionStatus.FailedWithUnexpectedError:
                     return "Unexpected error occured";
-                case AddNewVersionStatus.ContentIsMissing:
+                case AddNewVersionStatus.ItemIsMissingInFS:
                     return "Asset is missing";
-                case AddNewVersionStatus.ItemVariantContentIsMissing:
+                case AddNewVersionStatus.VariantContentIsMissingInStorage:
                     return "Variant content is missing";
-                case AddNewVersionStatus.ItemWithSameContentAlreadyExists:
+                case AddNewVersionStatus.FileContentSameAsLastVersion:
                     return "File content is same as in the latest version";
-                case AddNewVersionStatus.ItemVariantWithSameContentAlreadyExists:
+                case AddNewVersionStatus.VariantContentSameAsLastVersion:
                     return "Variant content is same as in the latest version";
                 default:
                     return null;
@@ -699,7 +699,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 var wex = ex as WorkspaceOperationException;
                 // On an out-of-sync workspace the item's versions are resynchronised; the call is
                 // not awaited, so this method returns before it finishes.
-                if (wex.Error == WorkspaceOperationError.WorkspaceOutOfSync)
+                if (wex.Error == WorkspaceOperationError.UniqueViolation)
                 {
                     // in case if item version conflict exception thrown
                     var synchronizer = new ItemVersionsSynchronizer(mTransactionManager, mWorkspaceServiceProvider, Item);

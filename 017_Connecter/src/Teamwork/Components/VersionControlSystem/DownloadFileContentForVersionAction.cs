@@ -17,15 +17,15 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             get
             {
-                // The action type depends on the revision: master revisions map to
-                // DownloadResolveFilePath and versions to DownloadVersionFilePath; any other
+                // The action type depends on the revision: variant revisions map to
+                // DownloadVariantForReview and versions to DownloadVersionForReview; any other
                 // RevisionType throws when Type is read.
                 switch (this.Params.Revision.RevisionType)
                 {
-                    case RevisionType.Master:
-                        return VersionControlActionType.DownloadResolveFilePath;
+                    case RevisionType.Variant:
+                        return VersionControlActionType.DownloadVariantForReview;
                     case RevisionType.Version:
-                        return VersionControlActionType.DownloadVersionFilePath;
+                        return VersionControlActionType.DownloadVersionForReview;
                     default:
                         throw new NotSupportedException("RevisionType is not supported");
                 }
@@ -124,15 +124,15 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
             switch (result.Status)
             {
-                case DownloadVersionFileContentStatus.MissingContent:
+                case DownloadVersionFileContentStatus.MissingFileContent:
                     errorMessage = "Content is missing";
                     break;
-                case DownloadVersionFileContentStatus.DirectoryNotSet:
+                case DownloadVersionFileContentStatus.VersionDownloadsDirectoryNotSet:
                     errorMessage = "Version directory is not set";
                     break;
-                // AccessToContentDenied deliberately gets a generic message instead of a specific
+                // FailedWithUnexpectedError deliberately gets a generic message instead of a specific
                 // one.
-                case DownloadVersionFileContentStatus.AccessToContentDenied:
+                case DownloadVersionFileContentStatus.FailedWithUnexpectedError:
                     errorMessage = "Unexpected error occured";
                     break;
             }

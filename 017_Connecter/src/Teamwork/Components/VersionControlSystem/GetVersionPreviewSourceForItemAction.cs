@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Connecter.Model;
+using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using sybelio.IO;
 
@@ -37,7 +38,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             // Loads thumbnails only; full-size images are fetched later, and only for the chosen
             // preview.
-            return mItemPreviewsManager.LoadItemPreviewsAsync(mParams.Item, NativePreviewLoadOptions.ThumbnailOnly);
+            return mItemPreviewsManager.LoadItemPreviewsAsync(mParams.Item, NativePreviewLoadOptions.DoNotInitialize);
         }
 
         private async Task<VersionPreviewSource> GetSourceAsync(DefaultVersionPreviewType type)
@@ -59,7 +60,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                     {
                         var customPreviewResult =
                             await mItemPreviewsManager.GetPreviewFullSizeAsync(customPreview,
-                                UnsupportedFullSizeResolutionStrategy.NoUpgrade).ConfigureAwait(false);
+                                UnsupportedFullSizeResolutionStrategy.None, ImageGenerationOptions.None, System.Threading.CancellationToken.None).ConfigureAwait(false);
 
                         if (customPreviewResult.IsSuccessful)
                             return PreviewSourceService.GetPreviewSourceFromImage(customPreview.FilePath.FileName, customPreviewResult.Image);
@@ -93,11 +94,11 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // than VersionPreviewSource.None.
             VersionPreviewSource result = null;
 
-            // NoUpgrade takes the full-size image only as it stands; an unsuccessful result leaves
+            // None takes the full-size image only as it stands; an unsuccessful result leaves
             // the source null rather than falling back to another picture.
             var previewResult =
                 await mItemPreviewsManager.GetPreviewFullSizeAsync(nativePreview,
-                    UnsupportedFullSizeResolutionStrategy.NoUpgrade).ConfigureAwait(false);
+                    UnsupportedFullSizeResolutionStrategy.None, ImageGenerationOptions.None, System.Threading.CancellationToken.None).ConfigureAwait(false);
 
             if (previewResult.IsSuccessful)
             {

@@ -47,7 +47,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         private async Task SyncVersionsAsync()
         {
             await mTransactionManager
-                    .ExecuteTransactionAsync(TransationType.Local, TransactionOptions.CallTransactionCallback, tx =>
+                    .ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, tx =>
                     {
                         return SyncVersionsInternalAsync(tx);
                     }).ConfigureAwait(false);

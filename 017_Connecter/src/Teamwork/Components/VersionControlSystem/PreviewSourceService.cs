@@ -32,8 +32,8 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             // Thumbnails are 128 pixels, kept in memory only and with no alpha channel, because
             // JPEG cannot store transparency.
-            var options = new ThumbnailGenerationOptions(128, ThumbnailGenerationFlags.DoNotSaveToDisk, ImageTransparencyOptions.NoAlpha);
-            return await previewsGenerator.GenerateThumbnailPreviewForAsync(filePath, options).ConfigureAwait(false);
+            var options = new ThumbnailGenerationOptions(128, ThumbnailGenerationFlags.Quality, ImageTransparencyOptions.UseSolidColorBackground);
+            return await previewsGenerator.GenerateThumbnailPreviewForAsync(filePath, System.Threading.CancellationToken.None, options).ConfigureAwait(false);
         }
 
         public static async Task<VersionPreviewSource> GetPreviewSourceFromFileAsync(IFileSystem fileSystem, IPreviewsGenerator previewsGenerator, FilePath previewFilePath)

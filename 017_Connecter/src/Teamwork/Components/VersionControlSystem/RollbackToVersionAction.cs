@@ -141,7 +141,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         protected override IVersionControlActionResult GetFailedResult(Exception ex)
         {
-            return RollbackToVersionResult.Failed(RollbackToVersionStatus.UnexpectedErrorOccured);
+            return RollbackToVersionResult.Failed(RollbackToVersionStatus.FailedWithUnexpectedError);
         }
 
         protected override string GetStatusMessage(RollbackToVersionResult result)
@@ -151,7 +151,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 				case RollbackToVersionStatus.CannotRollbackToLastVersion:
 					return "Cannot rollback to last version";
 				
-				case RollbackToVersionStatus.UnexpectedErrorOccured:
+				case RollbackToVersionStatus.FailedWithUnexpectedError:
 					return "Unexpected error occured";
 				
 				default:

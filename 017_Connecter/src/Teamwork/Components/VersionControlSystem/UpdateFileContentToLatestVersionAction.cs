@@ -37,7 +37,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             get
             {
-                return VersionControlActionType.RevertTo;
+                return VersionControlActionType.UpdateFileContentToVersion;
             }
         }
 
@@ -164,13 +164,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 		{
 			switch (result.Status)
 			{
-                case RevertFileContentToVersionStatus.MissingContent:
+                case RevertFileContentToVersionStatus.ContentNotFound:
                 return "Content not found";
 
-                case RevertFileContentToVersionStatus.UnexpectedError:
+                case RevertFileContentToVersionStatus.FailedWithUnexpectedError:
                 return "Unexpected error occured";
 
-                case RevertFileContentToVersionStatus.ContentIsAlreadyLatestVersion:
+                case RevertFileContentToVersionStatus.ContentIsSameAsVersion:
                 // Compares version objects, not numbers, so an equal but separate details object
                 // reads as "this version".
                 if (this.Item.GetLastVersion() == this.Version)

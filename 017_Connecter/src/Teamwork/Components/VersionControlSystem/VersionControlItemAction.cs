@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using sybelio.Diagnostics;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 
@@ -20,7 +23,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
     /// A queued version-control job on one item, run by the batch executor. Its status follows the
     /// result: cancelled, failed or successful.
     /// </summary>
-    internal abstract class VersionControlItemAction : VersionControlItemActionStatusBase, IVersionControlItemAction
+    internal abstract class VersionControlItemAction : VersionControlItemActionStatusBase, IVersionControlItemAction, IActivityLogger
     {
         private long mFileSize;
 
@@ -60,6 +63,52 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 return ActionExecutionStatus.Failed;
             return ActionExecutionStatus.Successful;
         }
+
+        /// <summary>
+        /// A measured step that yields a value: it becomes the current activity and its duration is
+        /// logged.
+        /// </summary>
+        protected Task<TStepResult> MeasureAsync<TStepResult>(string operationName, Func<Task<TStepResult>> action)
+        {
+            return MeasureWithResultAsync(operationName, action);
+        }
+
+        /// <summary>
+        /// The synchronous form of a measured step.
+        /// </summary>
+        protected void Measure(string operationName, Action action)
+        {
+            Measure(operationName, () => { action(); return true; });
+        }
+
+        protected TStepResult Measure<TStepResult>(string operationName, Func<TStepResult> action)
+        {
+            AddActivity(operationName);
+            var stopwatch = Stopwatch.StartNew();
+            try
+            {
+                var result = action();
+                Log.Debug("{0} finished in {1} ms", operationName, stopwatch.ElapsedMilliseconds);
+                return result;
+            }
+            catch (Exception)
+            {
+                Log.Debug("{0} failed after {1} ms", operationName, stopwatch.ElapsedMilliseconds);
+                throw;
+            }
+        }
+
+        // The action logs the steps of the helpers it runs (they take it as their activity logger).
+        void IActivityLogger.AddActivity(string message) { AddActivity(message); }
+        void IActivityLogger.AddActivity(string format, params object[] args) { AddActivity(string.Format(format, args)); }
+        Task IActivityLogger.AddActivityAsync(string message) { AddActivity(message); return Task.CompletedTask; }
+        Task IActivityLogger.AddActivityAsync(string format, params object[] args) { AddActivity(string.Format(format, args)); return Task.CompletedTask; }
+        void IActivityLogger.AddOperationStarted(string operationName) { AddActivity(operationName); }
+        void IActivityLogger.AddOperationFinished(string operationName, Stopwatch stopwatch) { Log.Debug("{0} finished in {1} ms", operationName, stopwatch.ElapsedMilliseconds); }
+        void IActivityLogger.Measure(string operationName, Action action) { Measure(operationName, action); }
+        TResult IActivityLogger.Measure<TResult>(string operationName, Func<TResult> action) { return Measure(operationName, action); }
+        Task IActivityLogger.MeasureAsync(string operationName, Func<Task> action) { return MeasureAsync(operationName, action); }
+        Task<TResult> IActivityLogger.MeasureAsync<TResult>(string operationName, Func<Task<TResult>> action) { return MeasureWithResultAsync(operationName, action); }
 
         protected sealed override void OnExecutionFinished(IVersionControlActionResult result)
         {
