@@ -93,13 +93,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private async Task<SHA256Hash> GenerateFileHashAsync()
         {
-            // Cached consults the cache first. CacheOnly always hashes the file and then refreshes
+            // None consults the cache first. ForceRefresh always hashes the file and then refreshes
             // the cache. Any other value throws.
             switch (Options)
             {
-                case GetFileContentStatusOptions.Cached:
+                case GetFileContentStatusOptions.None:
                     return await GetFileContentWithCachingAsync().ConfigureAwait(false);
-                case GetFileContentStatusOptions.CacheOnly:
+                case GetFileContentStatusOptions.ForceRefresh:
                     return await GetFileContentWithoutCachingAsync().ConfigureAwait(false);
                 default:
                     throw new NotSupportedException("GetFileContentStatusOptions not supported");
@@ -145,7 +145,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             try
             {
-                var fileIdentity = await mFileSystem.GetFileIdentityAsync(Item.FilePath).ConfigureAwait(false);
+                var fileIdentity = await Task.Run(() => mFileSystem.GetFileIdentity(Item.FilePath)).ConfigureAwait(false);
                 mCachedFileInfoDataProvider.UpdateContentHashFileInfoAsync(Item.FilePath, fileIdentity, hash);
             }
             catch (Exception)

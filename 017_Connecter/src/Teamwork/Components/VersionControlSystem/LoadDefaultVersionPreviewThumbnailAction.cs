@@ -26,7 +26,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             // Previews are loaded before the policy resolves, so the resolved type and the
             // NativePreview and custom preview lookups below see the item's loaded previews.
-            await this.mItemPreviewsManager.LoadItemPreviewsAsync(this.mParams.Item).ConfigureAwait(false);
+            await this.mItemPreviewsManager.LoadItemPreviewsAsync(this.mParams.Item, NativePreviewLoadOptions.DoNotInitialize).ConfigureAwait(false);
 
             var defaultPreviewType = DefaultPreviewTypePolicy.Resolve(this.mParams.Item);
 

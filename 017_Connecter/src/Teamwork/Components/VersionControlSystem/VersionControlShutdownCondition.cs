@@ -40,10 +40,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             
             if (result == MessageDialogResult.Yes)
             {
-               return ShutdownAction.Abort;
+               return ShutdownAction.StopShutdown;
             }
          }
-         return ShutdownAction.Allow;
+         return ShutdownAction.ContinueShutdown;
       }
    }
 }
