@@ -70,11 +70,11 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
       switch (fileContent.Status)
       {
-        case DownloadFileContentStatus.Normal:
+        case DownloadFileContentStatus.Successful:
           return GetVersionFileContentResult.Successful(fileContent.FileContent);
-        case DownloadFileContentStatus.MissingOrUnknown:
+        case DownloadFileContentStatus.ContentNotFound:
           return GetVersionFileContentResult.WithMissingContent();
-        // Any status other than Normal or MissingOrUnknown is reported as Failed.
+        // Any status other than Successful or ContentNotFound is reported as Failed.
         default:
           return GetVersionFileContentResult.Failed();
       }

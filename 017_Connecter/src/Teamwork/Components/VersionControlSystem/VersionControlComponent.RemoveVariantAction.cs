@@ -65,7 +65,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
     protected override Task<IVersionControlActionResult> ExecuteCoreAsync()
     {
-      return mTransactionManager.ExecuteConcurrentTransactionAsync<IVersionControlActionResult>(TransactionOptions.ReadWrite, async tx =>
+      return mTransactionManager.ExecuteConcurrentTransactionAsync<IVersionControlActionResult>(TransactionOptions.Commit, async tx =>
       {
         await MeasureAsync("Remove variant from version control", () => RemoveVariantDataAsync(tx)).ConfigureAwait(false);
         return Connecter.Model.Items.VersionControlActionResult.Successful;
