@@ -151,21 +151,20 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         ReviewVersionResult ProcessDownloadResult(DownloadVersionFileContentResult downloadResult)
         {
             ReviewVersionResult result = null;
-            // Failed and MaxVersionSizeExceeded both map to a plain failure, and any other status
+            // FailedWithUnexpectedError maps to a plain failure, and any other status
             // throws, which ExecuteAsync reports as an unexpected error.
             switch (downloadResult.Status)
             {
-                case DownloadVersionFileContentStatus.Succeeded:
+                case DownloadVersionFileContentStatus.Successful:
                     result = ReviewVersionResult.Succesful(downloadResult.FilePath);
                     break;
                 case DownloadVersionFileContentStatus.Cancelled:
                     result = ReviewVersionResult.Cancelled();
                     break;
-                case DownloadVersionFileContentStatus.MissingContent:
+                case DownloadVersionFileContentStatus.MissingFileContent:
                     result = ReviewVersionResult.WithMissingContent();
                     break;
-                case DownloadVersionFileContentStatus.Failed:
-                case DownloadVersionFileContentStatus.MaxVersionSizeExceeded:
+                case DownloadVersionFileContentStatus.FailedWithUnexpectedError:
                     result = ReviewVersionResult.Failed();
                     break;
                 default:
