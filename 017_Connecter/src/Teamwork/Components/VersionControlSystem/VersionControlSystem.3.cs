@@ -25,9 +25,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 		/// Forwards batch executor events with this service as sender; nothing is raised when no
 		/// handler is attached.
 		/// </summary>
-		private void OnBatchExecutorActionFinishedEventHandler(object sender, SingleValueEventArgs<IVersionControlItemAction> e) => this.ath?.Invoke(this, e);
-		private void OnBatchExecutorActionAvailableEventHandler(object sender, SingleValueEventArgs<IEnumerable<IVersionControlItemAction>> e) => this.ate?.Invoke(this, e);
-		private void OnBatchExecutorActionsRemovedEventHandler(object sender, SingleValueEventArgs<IEnumerable<Guid>> e) => this.atf?.Invoke(this, e);
+		private void OnBatchExecutorActionFinishedEventHandler(object sender, SingleValueEventArgs<IVersionControlItemAction> e) => this.ActionFinished?.Invoke(this, e);
+		private void OnBatchExecutorActionAvailableEventHandler(object sender, SingleValueEventArgs<IEnumerable<IVersionControlItemAction>> e) => this.ActionsAvailable?.Invoke(this, e);
+		private void OnBatchExecutorActionsRemovedEventHandler(object sender, SingleValueEventArgs<IEnumerable<Guid>> e) => this.ActionsRemoved?.Invoke(this, e);
 
 		#region - Update to latest warnings -
 
