@@ -320,14 +320,14 @@ namespace Connecter.ViewModels.TileViewer
 		{
 			switch (contentSource.Type)
 			{
-				case FileContentSourceType.BaseItem:
+				case FileContentSourceType.Item:
 					this.mItem	= contentSource.Item;
 					LoadImage(this.mItem.FilePath);
 					break;
 				case FileContentSourceType.FilePath:
 					LoadImage(contentSource.FilePath);
 					break;
-				case FileContentSourceType.BitmapData:
+				case FileContentSourceType.Bitmap:
 					LoadImage(contentSource.BitmapData);
 					break;
 				case FileContentSourceType.ArchiveEntry:
@@ -390,7 +390,7 @@ namespace Connecter.ViewModels.TileViewer
 			{
 				// Null when the content did not come from an item, as with a file path, bitmap
 				// data or an archive entry.
-				var	context			= this.TryGetContextMenuCommandContext(ItemsContextMenuCommandExecutionContext.ItemViewer);
+				var	context			= this.TryGetContextMenuCommandContext(ItemsContextMenuCommandExecutionContext.KeyPress);
 				var	keyCombination	= new KeyCombination(e.Key, e.KeyboardDevice.Modifiers);
 
 				if (mItemsContextMenuCommandsManager.ExecuteCommandFromShortcut(keyCombination, context))
@@ -568,15 +568,13 @@ namespace Connecter.ViewModels.TileViewer
 			// message, and any other status falls through to a generic one.
 			switch (status)
 			{
-				case ImageGenerationStatus.FileTypeNotSupported:
-				case ImageGenerationStatus.ImageDataUnreadable:
-				case ImageGenerationStatus.ImageWareImageNotReadable:
-				case ImageGenerationStatus.NoPreviewsGeneratorFound:
-				case ImageGenerationStatus.UnreadableData:
+				case ImageGenerationStatus.ImageNotSupported:
+				case ImageGenerationStatus.ImageNotReadable:
 				this.FriendlyStateViewModel.Show("ImageItemTypeIcon", "The image is not readable");
 				break;
 
-				case ImageGenerationStatus.FilePathNotFound:
+				case ImageGenerationStatus.ImageMissing:
+				case ImageGenerationStatus.FileContentNotAvailableOnDisk:
 				this.FriendlyStateViewModel.Show("ImageItemTypeIcon", "The content of the asset is not available on disk");
 				break;
 
