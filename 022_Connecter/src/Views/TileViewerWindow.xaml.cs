@@ -11,7 +11,7 @@ namespace Connecter.Views
 {
 	/// <summary>
 	/// Shows one image repeated in rows and columns, through the view model exported as
-	/// "TileViewerViewModel". Closes when the view model asks for it.
+	/// "TileViewerViewModel"; WindowBase closes it on the view model's close request.
 	/// </summary>
 	public partial class TileViewerWindow : FullScreenWindowBase
 	{
@@ -23,12 +23,6 @@ namespace Connecter.Views
 		public TileViewerWindow()
 		{
 			InitializeComponent();
-
-			var closeRequestViewModel = DataContext as ICloseRequestViewModel;
-			if (closeRequestViewModel != null)
-			{
-				closeRequestViewModel.CloseRequest.Raised += (o, e) => Close();
-			}
 		}
 
 		internal void Initialize(FileContentSource contentSource)
@@ -44,12 +38,6 @@ namespace Connecter.Views
 				return;
 			}
 			base.OnKeyDown(e);
-		}
-
-		protected override void OnClosed(EventArgs e)
-		{
-			base.OnClosed(e);
-			(DataContext as IDisposable)?.Dispose();
 		}
 
 		private void OnImageMouseRightButtonUpEventHandler(object sender, MouseButtonEventArgs e)

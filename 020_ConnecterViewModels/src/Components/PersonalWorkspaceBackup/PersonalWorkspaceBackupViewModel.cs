@@ -334,7 +334,7 @@ namespace Connecter.ViewModels.Components.PersonalWorkspaceBackup
 
         if (lastBackup != null)
         {
-          long lastBackupSize = await mFileSystem.GetFileSizeAsync(lastBackup.BackupFilePath);
+          long lastBackupSize = await mFileSystem.GetFileSizeAsync(lastBackup.BackupFilePath.FullPath);
 
           LastBackupInfo = new LastBackupInfo(
               $"Last Backup: {lastBackup.BackupFilePath.FileName.NameWithoutExtension}",
