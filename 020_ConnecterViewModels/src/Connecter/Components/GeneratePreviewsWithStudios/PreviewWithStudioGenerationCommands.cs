@@ -46,7 +46,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 		/// here.
 		/// </summary>
 		public GeneratePreviewsCommand (PreviewWithStudioGenerationViewModel parent, double orderingPriodiry)
-			: base ("GENERATE", isLongRunning: true)
+			: base ("GENERATE")
 		{
 			mParent = parent;
 			mOrderingPriority = orderingPriodiry;
@@ -176,7 +176,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 		#region Construction
 
 		public GetStudiosCommand (PreviewWithStudioGenerationViewModel parent, double orderingPriodiry)
-			: base ("GET STUDIOS", isLongRunning: true)
+			: base ("GET STUDIOS")
 		{
 			mParent = parent;
 			mOrderingPriority = orderingPriodiry;
@@ -263,7 +263,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 		#region Construction
 
 		public ManageSettingsCommand (PreviewWithStudioGenerationViewModel parent, double orderingPriority)
-			: base ("SETTINGS", isLongRunning: true)
+			: base ("SETTINGS")
 		{
 			mParent = parent;
 			mOrderingPriority = orderingPriority;
@@ -392,7 +392,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 		#region Construction
 
 		public RemoveStudiosCommand (PreviewWithStudioGenerationViewModel parent, double orderingPriodiry)
-			: base ("REMOVE", isLongRunning: true)
+			: base ("REMOVE")
 		{
 			mParent = parent;
 			mOrderingPriority = orderingPriodiry;

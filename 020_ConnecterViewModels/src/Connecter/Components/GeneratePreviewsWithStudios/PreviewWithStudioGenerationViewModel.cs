@@ -259,11 +259,11 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 
             switch (status)
             {
-                case StudiosActionStatus.StudiosLibraryDirectoryNotSet:
+                case StudiosActionStatus.StudiosDirectoryNotSet:
                     message = "Studios library directory is not set!";
                     break;
 
-                case StudiosActionStatus.StudiosDirectoryNotFoundOrAccessible:
+                case StudiosActionStatus.StudiosDirectoryMissingFromFS:
                     message = "Preview studios folder is missing or not accessible!\nClick on the \"SETTINGS\" button to manage.";
                     break;
                 default:

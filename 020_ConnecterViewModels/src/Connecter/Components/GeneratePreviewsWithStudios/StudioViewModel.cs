@@ -1,7 +1,9 @@
 using Connecter.ViewModels;
 using Connecter.ViewModels.Previews;
 
+using Connecter.Components.Lightbox;
 using sybelio.Diagnostics;
+using sybelio.IO;
 
 using System;
 using System.IO;
@@ -154,18 +156,18 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 				// notification.
 				switch (result)
 				{
-					case StudiosActionStatus.Success:
+					case StudiosActionStatus.Successful:
 						StudioStatus = StudioStatus.Downloaded;
 						PopupNotificationsQueue.PushNotification("Preview studio successfully downloaded.");
 						break;
-					case StudiosActionStatus.MissingRepository:
+					case StudiosActionStatus.StudiosDirectoryNotSet:
 						StudioStatus = StudioStatus.Failed;
 						// Set after StudioStatus so it replaces the generic failure message
 						// written by OnStudioStatusChanged.
 						StatusMessage = "Studios library directory is not set!";
 						PopupNotificationsQueue.PushWarnNotification("Studios library directory is not set!");
 						break;
-					case StudiosActionStatus.InvalidRepository:
+					case StudiosActionStatus.StudiosDirectoryMissingFromFS:
 						StudioStatus = StudioStatus.Failed;
 						StatusMessage = "Preview studios folder is missing or not accessible!\nClick on the \"SETTINGS\" button to manage.";
 						PopupNotificationsQueue.PushWarnNotification("Preview studios folder is missing or not accessible!\nClick on the \"SETTINGS\" button to manage.");
@@ -265,7 +267,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 				case RenderingStudioPreviewSourceType.Url:
 					var bytes = await WebClient.DownloadDataAsync(Studio.PreviewSource.ThumbnailUrl).ConfigureAwait(false);
 					return BitmapSourceFactory.FromBytes(bytes);
-				case RenderingStudioPreviewSourceType.File:
+				case RenderingStudioPreviewSourceType.FilePath:
 					//Prioritize the thumbnail if it exists
 					var filePath = Studio.PreviewSource.ThumbnailFilePath;
 					var thumbnailExists = await FileSystem.FileExistsAsync(filePath).ConfigureAwait(false);
@@ -297,7 +299,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 						var bitmap = BitmapSourceFactory.FromBytes(bytes);
 						await LightboxPresenterService.ShowAsync(new BitmapFromFileData(bitmap, Studio.PreviewFileName)).ConfigureAwait(false);
 						break;
-					case RenderingStudioPreviewSourceType.File:
+					case RenderingStudioPreviewSourceType.FilePath:
 						await LightboxPresenterService.ShowAsync(Studio.PreviewSource.FullSizeFilePath).ConfigureAwait(false);
 						break;
 				}

@@ -1,0 +1,26 @@
+using System.Windows;
+using Connecter.Controls;
+using Connecter.ViewModels;
+
+namespace Connecter.Views
+{
+    /// <summary>
+    /// Lists the preview studios offered on the web for download, over
+    /// GetPreviewStudiosFromWebViewModel.
+    /// </summary>
+    public partial class GetPreviewStudiosFromWebWindow : WindowBase
+    {
+        public GetPreviewStudiosFromWebWindow()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnLoaded(RoutedEventArgs e)
+        {
+            base.OnLoaded(e);
+
+            var viewModel = DataContext as IInitializableViewModel;
+            viewModel?.Initialize();
+        }
+    }
+}
