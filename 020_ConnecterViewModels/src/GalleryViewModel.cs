@@ -27,8 +27,9 @@ namespace Connecter.ViewModels
     /// tooltips and shortcut view models, and the gallery view).
     /// </summary>
     [ExportViewModel("GalleryViewModel")]
+    [Export(typeof(ICanRunPdfGeneratorTool))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    internal class GalleryViewModel : BaseViewModel, IGalleryViewModel
+    internal class GalleryViewModel : BaseViewModel, IGalleryViewModel, ICanRunPdfGeneratorTool
     {
         private const double DefaultThumbWidth = 160;
 
@@ -142,6 +143,12 @@ namespace Connecter.ViewModels
         /// The tiles the gallery view shows: the last stage of the current pipeline.
         /// </summary>
         public IEnumerable<GalleryItemViewModelBase> Items => CurrentPipeline?.ItemsToViewModelsStage.Items;
+
+        /// <summary>
+        /// The PDF catalogue exports the gallery's items (or only the selected ones), so it can run
+        /// while the gallery shows any.
+        /// </summary>
+        public bool CanRun => Items != null && Items.Any();
 
         /// <summary>
         /// Asked by a tile before it lets a version or a variant be dropped on it; the user can
