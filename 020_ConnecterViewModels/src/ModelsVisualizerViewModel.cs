@@ -32,8 +32,7 @@ namespace Connecter.ViewModels
 	[ExportViewModel("ModelsVisualizerViewModel")]
 	internal class ModelsVisualizerViewModel : WindowAwareViewModelBase, IModelsVisualizerViewModel
 	{
-		private const LoadSceneOptions LoadOptions =
-			LoadSceneOptions.UseAmbientLighting | LoadSceneOptions.AutoNavigateOnCameraMovings;
+		private const LoadSceneOptions LoadOptions = LoadSceneOptions.None;
 
 		private readonly AsyncLock mGeneratePreviewsLock = new AsyncLock();
 
@@ -151,13 +150,13 @@ namespace Connecter.ViewModels
 
 			switch (Context.Type)
 			{
-				case FeedbackSupportingToolContextType.FileAsset:
+				case FeedbackSupportingToolContextType.Item:
 					ItemInfoViewModel.ShowInfo(mItemTypeSystem, Context.Item);
 					break;
-				case FeedbackSupportingToolContextType.ExternalAsset:
+				case FeedbackSupportingToolContextType.File:
 					ItemInfoViewModel.ShowInfo(mItemTypeSystem, Context.FilePath.FileName);
 					break;
-				case FeedbackSupportingToolContextType.ExternalItem:
+				case FeedbackSupportingToolContextType.ItemVersion:
 					ItemInfoViewModel.ShowInfo(mItemTypeSystem, Context.FilePath.FileName);
 					break;
 			}
@@ -378,11 +377,11 @@ namespace Connecter.ViewModels
 			Context = context;
 
 			switch (context.Type) {
-				case FeedbackSupportingToolContextType.FileAsset:
+				case FeedbackSupportingToolContextType.Item:
 					await LoadCoreAsync(context.Item.FilePath, navigationState, sceneState);
 					break;
-				case FeedbackSupportingToolContextType.ExternalAsset:
-				case FeedbackSupportingToolContextType.ExternalItem:
+				case FeedbackSupportingToolContextType.File:
+				case FeedbackSupportingToolContextType.ItemVersion:
 					await LoadCoreAsync(context.FilePath, navigationState, sceneState);
 					break;
 				default:
@@ -421,7 +420,7 @@ namespace Connecter.ViewModels
 			return mModelVisualizer.HasSceneLoadingFailed
 				? null
 				: SceneStateFeedbackContext.Entity(
-					mModelVisualizer.RenderingSettings.Parameters.ToDataSet(),
+					mModelVisualizer.RenderingSettings.Parameters.ToDataSet(false),
 					mModelVisualizer.NavigationState);
 		}
 
@@ -445,7 +444,6 @@ namespace Connecter.ViewModels
 					task = request.TaskCompletionSource.Task;
 					request.Execute();
 					break;
-				case FeedbackContextType.Markup:
 				default:
 					task = Task.FromResult<BitmapSource>(null);
 					break;
@@ -497,7 +495,7 @@ namespace Connecter.ViewModels
 		{
 			mLastKnownEntityNavigationState = mModelVisualizer.NavigationState;
 			mLastKnownEntityRenderingParameters =
-				mModelVisualizer.RenderingSettings.Parameters.ToDataSet();
+				mModelVisualizer.RenderingSettings.Parameters.ToDataSet(false);
 		}
 
 		/// <summary>
@@ -856,9 +854,9 @@ namespace Connecter.ViewModels
 					.AddCustomImagePreviewsAsync(
 						Context.Item,
 						new[] { filePath },
-						ImageStorageMode.Copy,
-						HidePreviewsOptions.All,
-						CustomPreviewInsertPosition.Front)
+						ImageStorageMode.StoreFullSizePreview,
+						HidePreviewsOptions.Hide,
+						CustomPreviewInsertPosition.First)
 					.ConfigureAwait(false);
 
 				if (result.FailedPreviews.Any())
@@ -1029,7 +1027,7 @@ namespace Connecter.ViewModels
 			mModelVisualizer.Initialize(
 				DefaultModelRenderingSettings.ViewportSize,
 				mDispatcherService,
-				ModelVisualizerFrameGenerationMode.OnDemand);
+				ModelVisualizerFrameGenerationMode.OverwriteFrame);
 		}
 
 		public bool KeyDown(KeyInputEvent keyInputEvent)
@@ -1154,7 +1152,7 @@ namespace Connecter.ViewModels
 
 		private void OnModelVisualizerShowNotificationEventHandler(
 			object sender,
-			ShowNotificationEventArgs e)
+			Connecter.Components.ModelsVisualizer.ShowNotificationEventArgs e)
 		{
 			NotificationText = e.NotificationText;
 			ShowNotification = true;
