@@ -26,6 +26,36 @@ namespace sybelio.IO
         }
 
         /// <summary>
+        /// Reads the whole file into a memory stream (positioned at its start). A file another
+        /// process still holds open is tried again, up to retriesCount times, 100 ms apart; the
+        /// last error is returned in a failed result instead of thrown.
+        /// </summary>
+        public static async Task<ReadDataToStreamResult> TryReadDataToStreamAsync(this IFileSystem fileSystem, string fileFullPath, int retriesCount)
+        {
+            Exception lastException = null;
+            for (int attempt = 0; attempt <= retriesCount; attempt++)
+            {
+                if (attempt > 0)
+                    await Task.Delay(100).ConfigureAwait(false);
+                try
+                {
+                    using (var fileStream = fileSystem.OpenFileStream(fileFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        var memoryStream = new MemoryStream();
+                        await fileStream.CopyToAsync(memoryStream).ConfigureAwait(false);
+                        memoryStream.Position = 0;
+                        return ReadDataToStreamResult.Successful(memoryStream);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    lastException = ex;
+                }
+            }
+            return ReadDataToStreamResult.Failed(lastException);
+        }
+
+        /// <summary>
         /// Creates the file, or empties it when it exists, for writing.
         /// </summary>
         public static FileStream OpenFileStreamForWriting(this IFileSystem fileSystem, FilePath filePath)
