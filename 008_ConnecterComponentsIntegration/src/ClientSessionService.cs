@@ -115,7 +115,7 @@ namespace Connecter.Components.Integration
       {
          var activeSessions = await GetAllAsync(cancellation).ConfigureAwait(false);
          var sessions = activeSessions.Where(s => s.ClientGuid == clientGuid);
-         if (options == GetClientSessionsOptions.OnlyValidSession)
+         if (options == GetClientSessionsOptions.None)
          {
             return sessions.ToArray();
          }
