@@ -44,7 +44,7 @@ namespace Connecter.Components.Integration.MaxIntegration
             this.mCachedMaterialsDataProvider = cachedMaterialsDataProvider;
 
             this.mFilePath = prms.FilePath;
-            this.mServiceMode = prms.ServiceMode;
+            this.mServiceMode = prms.ServiceMode.ToSenderServiceMode();
             this.mCachingOptions = prms.CachingOptions;
             this.mCancellation = prms.Cancellation;
         }
@@ -70,7 +70,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 
             // Refresh and Disabled both skip the cache lookup. Refresh still writes the new result
             // back, but Disabled never touches the cache.
-            if (this.mCachingOptions != ServiceCachingOptions.Refresh && this.mCachingOptions != ServiceCachingOptions.Disabled)
+            if (this.mCachingOptions != ServiceCachingOptions.IgnoreCache && this.mCachingOptions != ServiceCachingOptions.DoNotCache)
             {
                 var cachedMatFileInfo = await this.mCachedMaterialsDataProvider.GetMatFileInfoAsync(
                     this.mFilePath, this.mCancellation).ConfigureAwait(false);
@@ -212,7 +212,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 
         private Task CacheMaterialAsync(IEnumerable<MaxMaterialInfo> materials)
         {
-            if (this.mCachingOptions == ServiceCachingOptions.Disabled)
+            if (this.mCachingOptions == ServiceCachingOptions.DoNotCache)
                 return Task.FromResult(true);
 
             return Task.Run(async () =>

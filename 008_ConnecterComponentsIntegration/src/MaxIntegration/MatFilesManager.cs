@@ -41,7 +41,7 @@ namespace Connecter.Components.Integration.MaxIntegration
             mMaxIntegrationMessageSender.StatusChanged += OnMaxIntegrationMessageSenderStatusChangedEventHandler;
         }
 
-        public async Task<GetMaterialsResult> GetMaterialsAsync(FilePath filePath, ServiceMode serviceMode, ServiceCachingOptions cachingOptions, CancellationToken cancellation)
+        public async Task<GetMaterialsResult> GetMaterialsAsync(FilePath filePath, Connecter.ServiceMode serviceMode, ServiceCachingOptions cachingOptions, CancellationToken cancellation)
         {
             // A new action object is built for each call, so concurrent queries share no per-call
             // state.
@@ -52,19 +52,19 @@ namespace Connecter.Components.Integration.MaxIntegration
             return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
-        public async Task<GetMaterialsDetailsListResult> GetMaterialDetailsListAsync(FilePath filePath, ServiceMode serviceMode, CancellationToken cancellation)
+        public async Task<GetMaterialsDetailsListResult> GetMaterialDetailsListAsync(FilePath filePath, Connecter.ServiceMode serviceMode, CancellationToken cancellation)
         {
-            var action = new GetMaterialsDetailsListAction(mFileSystem, mFileContentService, mMaxIntegrationMessageSender, new GetMaterialsDataListActionParams(filePath, serviceMode, cancellation));
+            var action = new GetMaterialsDetailsListAction(mFileSystem, mFileContentService, mMaxIntegrationMessageSender, new GetMaterialsDataListActionParams(filePath, serviceMode.ToSenderServiceMode(), cancellation));
             return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
-        public async Task<GeneratePreviewsResult> GeneratePreviewsAsync(FilePath filePath, DirectoryPath destDirectoryPath, ServiceMode serviceMode, CancellationToken cancellation)
+        public async Task<GeneratePreviewsResult> GeneratePreviewsAsync(FilePath filePath, DirectoryPath destDirectoryPath, Connecter.ServiceMode serviceMode, CancellationToken cancellation)
         {
-            var action = new GenerateMatFilePreviewsAction(mFileSystem, mFileContentService, mMaxIntegrationMessageSender, new GenerateMatFilePreviewsActionParams(filePath, destDirectoryPath, serviceMode, cancellation));
+            var action = new GenerateMatFilePreviewsAction(mFileSystem, mFileContentService, mMaxIntegrationMessageSender, new GenerateMatFilePreviewsActionParams(filePath, destDirectoryPath, serviceMode.ToSenderServiceMode(), cancellation));
             return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
-        public async Task<MatFileActionResult> DeleteMaterialAsync(FilePath filePath, IEnumerable<MaxMaterialDetails> materialDetailsList, ServiceMode serviceMode)
+        public async Task<MatFileActionResult> DeleteMaterialAsync(FilePath filePath, IEnumerable<MaxMaterialDetails> materialDetailsList, Connecter.ServiceMode serviceMode)
         {
             // The existence check only rejects the obvious case early. The file can still
             // disappear before the service handles the message, and that failure then comes back
@@ -76,7 +76,7 @@ namespace Connecter.Components.Integration.MaxIntegration
             var integrationMessage = new IntegrationMessage("DeleteMaterials", MaterialsMessagesPayloadFactory.CreateDeletePayload(filePath, materialDetailsList));
             // No cancellation token is passed. Once the request is sent, a delete cannot be
             // cancelled from here.
-            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(integrationMessage, serviceMode, CancellationToken.None).ConfigureAwait(false);
+            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(integrationMessage, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
 
             if (sendIntegrationMessageResult.IsSuccessful)
             {
@@ -99,14 +99,14 @@ namespace Connecter.Components.Integration.MaxIntegration
             }
         }
 
-        public async Task<MatFileActionResult> RenameMaterialAsync(MaxMaterialDetails materialDetails, string newName, ServiceMode serviceMode)
+        public async Task<MatFileActionResult> RenameMaterialAsync(MaxMaterialDetails materialDetails, string newName, Connecter.ServiceMode serviceMode)
         {
             bool materialFileExists = await mFileSystem.FileExistsAsync(materialDetails.FilePath).ConfigureAwait(false);
             if (!materialFileExists)
                 return MatFileActionResult.Failed("Cannot rename material in missing file");
 
             var message = new IntegrationMessage("RenameMaterial", new RenameMaterialMessagePayload(materialDetails.FilePath.FullPath, materialDetails.Index, materialDetails.Name, newName));
-            var sendIntegrationMessageResponse = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(message, serviceMode, CancellationToken.None).ConfigureAwait(false);
+            var sendIntegrationMessageResponse = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(message, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
 
             if (sendIntegrationMessageResponse.IsSuccessful)
             {
@@ -124,7 +124,7 @@ namespace Connecter.Components.Integration.MaxIntegration
             }
         }
         
-        public async Task<MatFileActionResult> CopyMaterialAsync(FilePath sourceFilePath, IEnumerable<MaxMaterialDetails> sourceMaterialDetailsList, FilePath destinationFilePath, ServiceMode serviceMode)
+        public async Task<MatFileActionResult> CopyMaterialAsync(FilePath sourceFilePath, IEnumerable<MaxMaterialDetails> sourceMaterialDetailsList, FilePath destinationFilePath, Connecter.ServiceMode serviceMode)
         {
             bool sourceMaterialFileExists = await mFileSystem.FileExistsAsync(sourceFilePath).ConfigureAwait(false);
             if (!sourceMaterialFileExists)
@@ -136,7 +136,7 @@ namespace Connecter.Components.Integration.MaxIntegration
                 return MatFileActionResult.Failed("Cannot copy material to missing file");
 
             var integratiomMessage = new IntegrationMessage("CopyMaterials", MaterialsMessagesPayloadFactory.CreateCopyPayload(sourceFilePath, sourceMaterialDetailsList, destinationFilePath));
-            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(integratiomMessage, serviceMode, CancellationToken.None).ConfigureAwait(false);
+            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(integratiomMessage, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
            
             if (sendIntegrationMessageResult.IsSuccessful)
             {
@@ -154,7 +154,7 @@ namespace Connecter.Components.Integration.MaxIntegration
             }
         }
 
-        public async Task<MatFileActionResult> MoveMaterialAsync(FilePath sourceFilePath, IEnumerable<MaxMaterialDetails> sourceMaterialDetailsList, FilePath destinationFilePath, ServiceMode serviceMode)
+        public async Task<MatFileActionResult> MoveMaterialAsync(FilePath sourceFilePath, IEnumerable<MaxMaterialDetails> sourceMaterialDetailsList, FilePath destinationFilePath, Connecter.ServiceMode serviceMode)
         {
             bool sourceMaterialFileExists = await mFileSystem.FileExistsAsync(sourceFilePath).ConfigureAwait(false);
             if (!sourceMaterialFileExists)
@@ -165,7 +165,7 @@ namespace Connecter.Components.Integration.MaxIntegration
                 return MatFileActionResult.Failed("Cannot move material to missing file");
 
             var integrationMessage = new IntegrationMessage("MoveMaterials", MaterialsMessagesPayloadFactory.CreateMovePayload(sourceFilePath, sourceMaterialDetailsList, destinationFilePath));
-            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(integrationMessage, serviceMode, CancellationToken.None).ConfigureAwait(false);
+            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(integrationMessage, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
 
             if (sendIntegrationMessageResult.IsSuccessful)
             {

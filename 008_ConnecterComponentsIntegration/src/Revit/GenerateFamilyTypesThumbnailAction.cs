@@ -63,7 +63,7 @@ namespace Connecter.Components.Integration.Revit
             // rendered fresh.
             var useCachedResults = true;
 
-            if (mCachingOptions != ServiceCachingOptions.DontCache)
+            if (mCachingOptions != ServiceCachingOptions.DoNotCache)
             {
                 GetPreviewsFromCacheResult<FamilyPreviewData> previewsFromCache =
                     await GetPreviewsFromCacheAsync().ConfigureAwait(false);
@@ -303,11 +303,11 @@ namespace Connecter.Components.Integration.Revit
                 switch (thumbnailData.Status)
                 {
                     // A missing image gets the same message as an unreadable one.
-                    case GetThumbnailStatus.ImageNotFound:
-                    case GetThumbnailStatus.ImageNotReadable:
+                    case GetThumbnailStatus.ImageNotAvailable:
+                    case GetThumbnailStatus.NotReadableFromFile:
                         return new GetPreviewResult {ErrorMessage = "Image not readable"};
 
-                    case GetThumbnailStatus.IncorrectMode:
+                    case GetThumbnailStatus.FileContentNotAvailableOnDisk:
                         return new GetPreviewResult {ErrorMessage = "The content of the asset is not available on disk"};
 
                     // Any status not listed above, including a new one, is reported as an

@@ -63,7 +63,7 @@ namespace Connecter.Components.Integration.Revit
 
             //try get types from cache.
             var fromCacheSuccess = false;
-            if (mCachingOptions != ServiceCachingOptions.OnlyCache && mCachingOptions != ServiceCachingOptions.OnlyCacheQuick)
+            if (mCachingOptions != ServiceCachingOptions.IgnoreCache && mCachingOptions != ServiceCachingOptions.DoNotCache)
             {
                 var cachedFileInfo = await mCachedRevitFileInfoDataProvider.GetRevitCachedFamilyTypesDataAsync(mFilePath, mCancellation).ConfigureAwait(false);
                 // An invalid cache object leaves fromCacheSuccess false, so the code falls through
@@ -142,7 +142,7 @@ namespace Connecter.Components.Integration.Revit
         {
             // With OnlyCacheQuick nothing is written, and a completed task is returned so the
             // signature stays the same.
-            return mCachingOptions == ServiceCachingOptions.OnlyCacheQuick
+            return mCachingOptions == ServiceCachingOptions.DoNotCache
                 ? Task.FromResult(true)
                 : Task.Run(async () =>
                 {

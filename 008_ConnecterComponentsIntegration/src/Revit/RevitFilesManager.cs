@@ -12,7 +12,6 @@ namespace Connecter.Components.Integration.Revit
     using Connecter.Model;
     using sybelio.IO;
     using Sybelio.FileFormats.Revit;
-    using Messages;
 
     /// <summary>
     /// Shared policy means one instance serves both exported interfaces, so both see the same
@@ -114,21 +113,21 @@ namespace Connecter.Components.Integration.Revit
                 this.mRevitMessageSender,
                 this.mFileContentService,
                 this.mCachedRevitFileInfoDataProvider,
-                new GetFamilyDetailsActionParams(filePath, ServiceMode.AlwaysUseMultiProcess, cancellation));
+                new GetFamilyDetailsActionParams(filePath, ServiceMode.Dedicated, cancellation));
 
             var result = await action.ExecuteAsync().ConfigureAwait(false);
 
             return result;
         }
 
-        public async Task<GetRevitFamilyTypesResult> GetFamilyTypesAsync(FilePath filePath, ServiceMode serviceMode, ServiceCachingOptions cachingOptions, CancellationToken cancellation)
+        public async Task<GetRevitFamilyTypesResult> GetFamilyTypesAsync(FilePath filePath, Connecter.ServiceMode serviceMode, ServiceCachingOptions cachingOptions, CancellationToken cancellation)
         {
             var action = new GetRevitFamilyTypesAction(
                 this.mFileSystem,
                 this.mRevitMessageSender,
                 this.mFileContentService,
                 this.mCachedRevitFileInfoDataProvider,
-                new GetRevitFamilyTypesActionParams(filePath, serviceMode, cachingOptions, cancellation));
+                new GetRevitFamilyTypesActionParams(filePath, serviceMode.ToSenderServiceMode(), cachingOptions, cancellation));
 
             var result = await action.ExecuteAsync().ConfigureAwait(false);
 
@@ -142,7 +141,7 @@ namespace Connecter.Components.Integration.Revit
             // by the caller.
             var sendResult = await this.mRevitMessageSender.SendMessageAsync<ChangeRfaFilePreviewResponse>(
                 IntegrationMessage.FromObject(message),
-                ServiceMode.AlwaysUseMultiProcess,
+                ServiceMode.Dedicated,
                 CancellationToken.None).ConfigureAwait(false);
 
             // Stays null unless the status matches one of the cases below.
@@ -168,7 +167,7 @@ namespace Connecter.Components.Integration.Revit
             return revitActionResult;
         }
 
-        public async Task<GenerateRevitPreviewsInFolderResult> GenerateFamilyPreviewsAsync(FilePath filePath, DirectoryPath destDirectoryPath, ServiceMode serviceMode, CancellationToken cancellation)
+        public async Task<GenerateRevitPreviewsInFolderResult> GenerateFamilyPreviewsAsync(FilePath filePath, DirectoryPath destDirectoryPath, Connecter.ServiceMode serviceMode, CancellationToken cancellation)
         {
             // The 1200 here and the 256 for thumbnails are fixed by this service; callers cannot
             // choose them.
@@ -177,14 +176,14 @@ namespace Connecter.Components.Integration.Revit
                 this.mSettingsManager,
                 this.mRevitMessageSender,
                 this.mFileContentService,
-                new GenerateRevitFamilyPreviewsActionParams(filePath, destDirectoryPath, serviceMode, 1200, cancellation));
+                new GenerateRevitFamilyPreviewsActionParams(filePath, destDirectoryPath, serviceMode.ToSenderServiceMode(), 1200, cancellation));
 
             var result = await action.ExecuteAsync().ConfigureAwait(false);
 
             return result;
         }
 
-        public async Task<GenerateRevitFamilyTypesPreviewsResult> GenerateFamilyTypesThumbnailAsync(FilePath filePath, ServiceMode serviceMode, ServiceCachingOptions cachingOptions, CancellationToken cancellation)
+        public async Task<GenerateRevitFamilyTypesPreviewsResult> GenerateFamilyTypesThumbnailAsync(FilePath filePath, Connecter.ServiceMode serviceMode, ServiceCachingOptions cachingOptions, CancellationToken cancellation)
         {
             var action = new GenerateFamilyTypesThumbnailAction(
                 this.mFileSystem,
@@ -193,7 +192,7 @@ namespace Connecter.Components.Integration.Revit
                 this.mPreviewsGenerator,
                 this.mFileContentService,
                 this.mCachedRevitFileInfoDataProvider,
-                new GenerateFamilyTypesThumbnailActionParams(filePath, serviceMode, 256, cachingOptions, cancellation));
+                new GenerateFamilyTypesThumbnailActionParams(filePath, serviceMode.ToSenderServiceMode(), 256, cachingOptions, cancellation));
 
             var result = await action.ExecuteAsync().ConfigureAwait(false);
 
@@ -207,7 +206,7 @@ namespace Connecter.Components.Integration.Revit
             var message = new CreateMaterial(materialLibraryFilePath.FullPath, materialParametersList.ToArray());
             var sendResult = await this.mRevitMessageSender.SendMessageAsync<CreateMaterialResponse>(
                 IntegrationMessage.FromObject(message),
-                ServiceMode.AlwaysUseMultiProcess,
+                ServiceMode.Dedicated,
                 CancellationToken.None).ConfigureAwait(false);
 
             // Unlike the preview and conversion methods, this maps every status, so it never
@@ -234,7 +233,7 @@ namespace Connecter.Components.Integration.Revit
             var message = new ConvertAssetsToFamily(assetFilePathsToConvert.Select(p => p.FullPath).ToArray(), familyFilePath.FullPath);
             var sendResult = await this.mRevitMessageSender.SendMessageAsync<ConvertAssetsToFamilyResponse>(
                 IntegrationMessage.FromObject(message),
-                ServiceMode.AlwaysUseMultiProcess,
+                ServiceMode.Dedicated,
                 CancellationToken.None).ConfigureAwait(false);
 
             RevitActionResult revitActionResult = null;
