@@ -44,7 +44,7 @@ namespace Connecter.Model.ItemsViewFilters
             mSettingsManager.SettingChanged += OnSettingsManagerSettingChangedEventHandler;
             // Both subscriptions are undone in ShutDown; keep the two lists matched.
             MessageBus.RegisterEventHandler<RepositoryIsHiddenChanged>(OnRepositoryIsHiddenChangedDomainEventHandler);
-            return AppComponentInitResult.Continue;
+            return AppComponentInitResult.Keep;
         }
 
         public override void Start()
