@@ -8,6 +8,7 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Services;
+using Connecter.UI;
 using Connecter.UI.Items;
 using Connecter.ViewModels.Gallery;
 using sybelio;
@@ -27,8 +28,9 @@ namespace Connecter.ViewModels
     /// tooltips and shortcut view models, and the gallery view).
     /// </summary>
     [ExportViewModel("GalleryViewModel")]
+    [Export(typeof(IItemsView))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    internal class GalleryViewModel : BaseViewModel, IGalleryViewModel
+    internal partial class GalleryViewModel : BaseViewModel, IGalleryViewModel, IItemsView
     {
         private const double DefaultThumbWidth = 160;
 
@@ -91,6 +93,8 @@ namespace Connecter.ViewModels
 
             ItemsSelection = new ItemsSelection();
             SelectionViewModel = new GallerySelectionViewModel(ItemsSelection);
+            ItemsSelection.ItemsSelectionChanging += OnItemsSelectionChangingEventHandler;
+            ItemsSelection.ItemsSelectionChanged += OnItemsSelectionChangedEventHandler;
 
             mSelectAllItemsRequest = new ViewModelRequest(this);
             mFocusItemRequest = new ViewModelRequest<IGalleryItemViewModel>(this);
@@ -158,6 +162,7 @@ namespace Connecter.ViewModels
                     return;
                 mIsLoading = value;
                 OnPropertyChanged(nameof(IsLoading));
+                IsLoadingChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -223,9 +228,11 @@ namespace Connecter.ViewModels
         private void CreatePipeline(IItemsContainer itemsContainer)
         {
             var selectionToRestore = SelectionViewModel.GetSelectionState();
+            var wasFilteringItems = IsFilteringItems;
             if (CurrentPipeline != null)
             {
                 CurrentPipeline.OperationsFinished -= OnPipelineOperationsFinishedEventHandler;
+                UnsubscribeFromPipelineStages(CurrentPipeline);
             }
 
             CurrentPipeline = itemsContainer == null
@@ -235,12 +242,14 @@ namespace Connecter.ViewModels
             if (CurrentPipeline != null)
             {
                 CurrentPipeline.OperationsFinished += OnPipelineOperationsFinishedEventHandler;
+                SubscribeToPipelineStages(CurrentPipeline);
             }
 
             IsLoading = CurrentPipeline != null && CurrentPipeline.HasRunningOperations;
             OnPropertyChanged(nameof(CurrentPipeline));
             OnPropertyChanged(nameof(Items));
             MessageMediator.SendMessage("ItemsViewPipelineChanged", CurrentPipeline);
+            OnPipelineCreated(wasFilteringItems);
         }
 
         private void OnPipelineOperationsFinishedEventHandler(object sender, EventArgs e)
