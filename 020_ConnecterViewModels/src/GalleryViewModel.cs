@@ -34,7 +34,11 @@ namespace Connecter.ViewModels
     {
         private const double DefaultThumbWidth = 160;
 
-        private readonly IItemsContextMenuCommandsManager mItemsContextMenuCommandsManager;
+        /// <summary>
+        /// Lazy: the manager imports every items command, and IsolateView among them imports this
+        /// view model as the items view, so a direct import would be a constructor cycle.
+        /// </summary>
+        private readonly Lazy<IItemsContextMenuCommandsManager> mItemsContextMenuCommandsManager;
         private readonly ViewModelRequest mSelectAllItemsRequest;
         private readonly ViewModelRequest<IGalleryItemViewModel> mFocusItemRequest;
         private readonly ViewModelRequest<CanShowTooltipRequest> mCanShowTooltip;
@@ -66,7 +70,8 @@ namespace Connecter.ViewModels
                                 IDragDropDataObjectManager dragDropDataObjectManager,
                                 IMatFilesDragDropObjectManager matFilesDragObjectManager,
                                 IFilenameAnalizer filenameAnalizer,
-                                IItemsContextMenuCommandsManager itemsContextMenuCommandsManager)
+                                Lazy<IItemsContextMenuCommandsManager> itemsContextMenuCommandsManager,
+                                ItemsSelection itemsSelection)
         {
             Dispatcher = dispatcher;
             SettingsManager = settingsManager;
@@ -91,7 +96,7 @@ namespace Connecter.ViewModels
             FilenameAnalizer = filenameAnalizer;
             mItemsContextMenuCommandsManager = itemsContextMenuCommandsManager;
 
-            ItemsSelection = new ItemsSelection();
+            ItemsSelection = itemsSelection;
             SelectionViewModel = new GallerySelectionViewModel(ItemsSelection);
             ItemsSelection.ItemsSelectionChanging += OnItemsSelectionChangingEventHandler;
             ItemsSelection.ItemsSelectionChanged += OnItemsSelectionChangedEventHandler;
@@ -287,7 +292,7 @@ namespace Connecter.ViewModels
         public bool ExecuteContextMenuCommandOnItemsSelection(string commandID, GalleryItemViewModelBase viewModel, ItemsContextMenuCommandExecutionContext executionContext)
         {
             var context = GetContextMenuCommandContext(viewModel, executionContext);
-            return context != null && mItemsContextMenuCommandsManager.ExecuteCommandByID(commandID, context);
+            return context != null && mItemsContextMenuCommandsManager.Value.ExecuteCommandByID(commandID, context);
         }
 
         public void HandleMouseLeftButtonDoubleClickOnItem(GalleryItemViewModelBase viewModel)
@@ -295,7 +300,7 @@ namespace Connecter.ViewModels
             var context = GetContextMenuCommandContext(viewModel, ItemsContextMenuCommandExecutionContext.MouseDoubleClick);
             if (context != null)
             {
-                mItemsContextMenuCommandsManager.ExecuteCommandFromMouseDoubleClick(context);
+                mItemsContextMenuCommandsManager.Value.ExecuteCommandFromMouseDoubleClick(context);
             }
         }
 
