@@ -8,6 +8,7 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Services;
+using Connecter.UI;
 using Connecter.UI.Items;
 using Connecter.ViewModels.Gallery;
 using sybelio;
@@ -27,13 +28,23 @@ namespace Connecter.ViewModels
     /// tooltips and shortcut view models, and the gallery view).
     /// </summary>
     [ExportViewModel("GalleryViewModel")]
+<<<<<<< HEAD
     [Export(typeof(ICanRunPdfGeneratorTool))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     internal class GalleryViewModel : BaseViewModel, IGalleryViewModel, ICanRunPdfGeneratorTool
+=======
+    [Export(typeof(IItemsView))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    internal partial class GalleryViewModel : BaseViewModel, IGalleryViewModel, IItemsView
+>>>>>>> h/iview
     {
         private const double DefaultThumbWidth = 160;
 
-        private readonly IItemsContextMenuCommandsManager mItemsContextMenuCommandsManager;
+        /// <summary>
+        /// Lazy: the manager imports every items command, and IsolateView among them imports this
+        /// view model as the items view, so a direct import would be a constructor cycle.
+        /// </summary>
+        private readonly Lazy<IItemsContextMenuCommandsManager> mItemsContextMenuCommandsManager;
         private readonly ViewModelRequest mSelectAllItemsRequest;
         private readonly ViewModelRequest<IGalleryItemViewModel> mFocusItemRequest;
         private readonly ViewModelRequest<CanShowTooltipRequest> mCanShowTooltip;
@@ -65,7 +76,8 @@ namespace Connecter.ViewModels
                                 IDragDropDataObjectManager dragDropDataObjectManager,
                                 IMatFilesDragDropObjectManager matFilesDragObjectManager,
                                 IFilenameAnalizer filenameAnalizer,
-                                IItemsContextMenuCommandsManager itemsContextMenuCommandsManager)
+                                Lazy<IItemsContextMenuCommandsManager> itemsContextMenuCommandsManager,
+                                ItemsSelection itemsSelection)
         {
             Dispatcher = dispatcher;
             SettingsManager = settingsManager;
@@ -90,8 +102,10 @@ namespace Connecter.ViewModels
             FilenameAnalizer = filenameAnalizer;
             mItemsContextMenuCommandsManager = itemsContextMenuCommandsManager;
 
-            ItemsSelection = new ItemsSelection();
+            ItemsSelection = itemsSelection;
             SelectionViewModel = new GallerySelectionViewModel(ItemsSelection);
+            ItemsSelection.ItemsSelectionChanging += OnItemsSelectionChangingEventHandler;
+            ItemsSelection.ItemsSelectionChanged += OnItemsSelectionChangedEventHandler;
 
             mSelectAllItemsRequest = new ViewModelRequest(this);
             mFocusItemRequest = new ViewModelRequest<IGalleryItemViewModel>(this);
@@ -165,6 +179,7 @@ namespace Connecter.ViewModels
                     return;
                 mIsLoading = value;
                 OnPropertyChanged(nameof(IsLoading));
+                IsLoadingChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -230,9 +245,11 @@ namespace Connecter.ViewModels
         private void CreatePipeline(IItemsContainer itemsContainer)
         {
             var selectionToRestore = SelectionViewModel.GetSelectionState();
+            var wasFilteringItems = IsFilteringItems;
             if (CurrentPipeline != null)
             {
                 CurrentPipeline.OperationsFinished -= OnPipelineOperationsFinishedEventHandler;
+                UnsubscribeFromPipelineStages(CurrentPipeline);
             }
 
             CurrentPipeline = itemsContainer == null
@@ -242,12 +259,14 @@ namespace Connecter.ViewModels
             if (CurrentPipeline != null)
             {
                 CurrentPipeline.OperationsFinished += OnPipelineOperationsFinishedEventHandler;
+                SubscribeToPipelineStages(CurrentPipeline);
             }
 
             IsLoading = CurrentPipeline != null && CurrentPipeline.HasRunningOperations;
             OnPropertyChanged(nameof(CurrentPipeline));
             OnPropertyChanged(nameof(Items));
             MessageMediator.SendMessage("ItemsViewPipelineChanged", CurrentPipeline);
+            OnPipelineCreated(wasFilteringItems);
         }
 
         private void OnPipelineOperationsFinishedEventHandler(object sender, EventArgs e)
@@ -285,7 +304,7 @@ namespace Connecter.ViewModels
         public bool ExecuteContextMenuCommandOnItemsSelection(string commandID, GalleryItemViewModelBase viewModel, ItemsContextMenuCommandExecutionContext executionContext)
         {
             var context = GetContextMenuCommandContext(viewModel, executionContext);
-            return context != null && mItemsContextMenuCommandsManager.ExecuteCommandByID(commandID, context);
+            return context != null && mItemsContextMenuCommandsManager.Value.ExecuteCommandByID(commandID, context);
         }
 
         public void HandleMouseLeftButtonDoubleClickOnItem(GalleryItemViewModelBase viewModel)
@@ -293,7 +312,7 @@ namespace Connecter.ViewModels
             var context = GetContextMenuCommandContext(viewModel, ItemsContextMenuCommandExecutionContext.MouseDoubleClick);
             if (context != null)
             {
-                mItemsContextMenuCommandsManager.ExecuteCommandFromMouseDoubleClick(context);
+                mItemsContextMenuCommandsManager.Value.ExecuteCommandFromMouseDoubleClick(context);
             }
         }
 
