@@ -34,5 +34,6 @@ namespace Connecter.Model
         BIM = 7,            // BIM
         CAD = 8,            // CAD
         Script = 9,         // Script
+        Colors = 10,        // Colors (the file types settings draw a colour border around this type)
     }
 }
