@@ -28,15 +28,10 @@ namespace Connecter.ViewModels
     /// tooltips and shortcut view models, and the gallery view).
     /// </summary>
     [ExportViewModel("GalleryViewModel")]
-<<<<<<< HEAD
     [Export(typeof(ICanRunPdfGeneratorTool))]
-    [PartCreationPolicy(CreationPolicy.Shared)]
-    internal class GalleryViewModel : BaseViewModel, IGalleryViewModel, ICanRunPdfGeneratorTool
-=======
     [Export(typeof(IItemsView))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    internal partial class GalleryViewModel : BaseViewModel, IGalleryViewModel, IItemsView
->>>>>>> h/iview
+    internal partial class GalleryViewModel : BaseViewModel, IGalleryViewModel, ICanRunPdfGeneratorTool, IItemsView
     {
         private const double DefaultThumbWidth = 160;
 
