@@ -18,7 +18,7 @@ namespace Connecter.Services
         [ImportingConstructor]
         public TeamworkManagementPresenterService(IDispatcherService dispatcher,
                                                   ITextInputDialog textInputDialog,
-                                                  [Import(AllowDefault = true)] IMultiFieldTextInputDialog multiFieldTextInputDialog)
+                                                  IMultiFieldTextInputDialog multiFieldTextInputDialog)
         {
             mDispatcher = dispatcher;
             mTextInputDialog = textInputDialog;
