@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Threading;
 using Connecter.Model;
+using Connecter.Model.BusinessObjects;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 {

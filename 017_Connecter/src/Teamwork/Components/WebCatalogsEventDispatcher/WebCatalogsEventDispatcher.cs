@@ -159,7 +159,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
             // Dispatch starts from the fully loaded catalogue event rather than from Start, so
             // discovery waits until catalogue data is available.
-            MessageBus.RegisterEventHandler<CataloguedDataFullyLoadedDomainEvent>(this.OnCataloguedDataFullyLoadedDomainEventHandler, EventRegistrationOptions.MainThread);
+            MessageBus.RegisterEventHandler<CataloguedDataFullyLoadedDomainEvent>(this.OnCataloguedDataFullyLoadedDomainEventHandler, EventRegistrationOptions.ExecuteOnUIThread);
 
             this.mWebCatalogsSyncProgressProvider.Initialize(this);
 
@@ -345,7 +345,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                 // The whole discovery runs only while WebCatalogGuid is still empty; once a
                 // catalog guid has been found, later calls (each fully loaded catalogue event)
                 // return at once without contacting the service again.
-                if (!this.WebCatalogGuid.IsNotNullOrEmpty())
+                if (this.WebCatalogGuid.IsNullOrEmpty())
                 {
                     //start webcatalog
                     for (int index = 0; index < StartDispatchingRetriesCount; index++)
@@ -356,7 +356,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                         {
                             await this.TryGetWebCatalogGuidForActiveWorkspaceAsync().ConfigureAwait(false);                                                                                                
 
-                            if (this.WebCatalogGuid.IsNotNullOrEmpty())
+                            if (!this.WebCatalogGuid.IsNullOrEmpty())
                             {
                                 //must have been synced for at least one time.. these will be outside of progress                                  
                                 await this.InitializePreviewsStorageAsync().ConfigureAwait(false);
@@ -471,7 +471,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                                     workspaceStorageInfo.GoogleDriveStorgeData);
                             break;
 
-                        case WorkspaceDataStoreType.AzureBlob:
+                        case WorkspaceDataStoreType.AzureBlobStore:
                             storageProvider =
                                 new AzureBlobStorage.AzureBlobStorageProvider(
                                     ConnecterAppApi,
@@ -479,7 +479,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                                     workspaceStorageInfo.AzureBlobStorageData);
                             break;
 
-                        case WorkspaceDataStoreType.GoogleObject:
+                        case WorkspaceDataStoreType.GoogleObjectStore:
                             storageProvider =
                                 new GoogleObjectStorage.GoogleObjectStorageProvider(
                                     ConnecterAppApi,
@@ -487,7 +487,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                                     workspaceStorageInfo.GoogleObjectStorageData);
                             break;
 
-                        case WorkspaceDataStoreType.AWS:
+                        case WorkspaceDataStoreType.AmazonS3:
                             storageProvider =
                                 new AmazonS3.AmazonS3StorageProvider(
                                     ConnecterAppApi,
