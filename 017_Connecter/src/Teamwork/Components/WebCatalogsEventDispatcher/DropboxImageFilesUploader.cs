@@ -60,9 +60,9 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             // The download result is treated as possibly null, so a preview with no stored
             // metadata file yields null from this method.
             byte[] metadataFileBytes = 
-                await DropboxFileService
+                (await DropboxFileService
                     .DownloadFileAsync(AccessToken, dropboxPaths.MetadataFilePath)
-                    .ConfigureAwait(false);
+                    .ConfigureAwait(false))?.FileContent;
 
             // Null bytes map to a null ImageMetadata rather than ImageMetadata.Empty.
             return metadataFileBytes == null ? null : JSON.DeserializeFromBytes<ImageMetadata>(metadataFileBytes);
@@ -79,7 +79,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
             // Upload thumbnail bytes
             FileMetadata thumbnailFile = await DropboxFileService
-                .UploadFileAsync(AccessToken, dropboxPaths.ThumbnailPath, thumbnail.ConvertToBytes(), System.Threading.CancellationToken.None).ConfigureAwait(false);
+                .UploadFileAsync(AccessToken, dropboxPaths.ThumbnailPath, thumbnail.GetImageData(), System.Threading.CancellationToken.None).ConfigureAwait(false);
 
             // Metadata is uploaded after the thumbnail; if the thumbnail upload throws, no
             // metadata file is written for this call.

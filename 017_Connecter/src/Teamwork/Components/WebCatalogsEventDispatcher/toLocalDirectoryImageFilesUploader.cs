@@ -20,7 +20,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             mFileSystem = fileSystem;
             // The storage root is the desktop folder WebCatalogsWorkingDir, then Previews.
-            mPreviewsStorageDirectory = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory).ToDirectoryPath().GetChildDirectoryPath(new List<string> { "WebCatalogsWorkingDir", "Previews" });
+            mPreviewsStorageDirectory = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory).ToDirectoryPath().GetChildDirectoryPath(new[] { "WebCatalogsWorkingDir", "Previews" });
             // Any previews from an earlier run are wiped when this object is constructed, so
             // metadata from before this instance is never found.
             if (mFileSystem.DirectoryExists(mPreviewsStorageDirectory)) mFileSystem.DeleteDirectory(mPreviewsStorageDirectory.FullPath, false, false);
@@ -45,10 +45,10 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             // Files are written without an extension; the format is whatever ConvertToBytes
             // produces.
             var thumbnailFilePath = previewDirectoryPath.GetFilePath("thumbnail");
-            await mFileSystem.WriteDataToFileAsync(thumbnailFilePath, thumbnail.ConvertToBytes()).ConfigureAwait(false);
+            await mFileSystem.WriteDataToFileAsync(thumbnailFilePath, thumbnail.GetImageData()).ConfigureAwait(false);
 
             var fullSizeImageFilePath = previewDirectoryPath.GetFilePath("fullsize");
-            await mFileSystem.WriteDataToFileAsync(fullSizeImageFilePath, fullSizeImage.ConvertToBytes()).ConfigureAwait(false);
+            await mFileSystem.WriteDataToFileAsync(fullSizeImageFilePath, fullSizeImage.GetImageData()).ConfigureAwait(false);
 
             // Metadata is written last, so its presence in GetMetadataAsync implies both image
             // writes finished.
@@ -64,7 +64,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         /// </summary>
         private DirectoryPath GetPreviewDirectoryPath(IBaseItem item, IItemPreview itemPreview)
         {
-            return mPreviewsStorageDirectory.GetChildDirectoryPath(new List<string>()
+            return mPreviewsStorageDirectory.GetChildDirectoryPath(new[]
                         {
                             item.Guid.ToString(),
                             itemPreview is ICustomImagePreview? ((ICustomImagePreview)itemPreview).Guid.ToString() : "Native"
