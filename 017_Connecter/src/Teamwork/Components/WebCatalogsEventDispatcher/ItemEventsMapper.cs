@@ -141,7 +141,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             ItemPreviewsRemovedWorkspaceEvent previewsRemovedEvent = (ItemPreviewsRemovedWorkspaceEvent)evnt;
             AssetPreviewsRemovedIntegrationEvent integrationEvent = AssetPreviewsRemovedIntegrationEvent.FromEvent(mWebCatalogGuid, previewsRemovedEvent);
             Guid assetGuid = previewsRemovedEvent.ItemGuid.ToGuid();
-            string fileName = previewsRemovedEvent.ItemFullPath.ToFilePath().FileName;
+            string fileName = previewsRemovedEvent.ItemFullPath.ToFilePath().FileName.Value;
 
             foreach (PreviewInfo previewInfo in previewsRemovedEvent.Previews)
             {
