@@ -47,26 +47,26 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         internal void Initialize( WebCatalogsEventDispatcher webCatalogsEventDispatcher )
         {
             mWebCatalogsEventsDispatcher = webCatalogsEventDispatcher;
-            ServiceState = ServiceState.NotInitialized;
+            ServiceState = ServiceState.Initializing;
             mStorage = mWebCatalogsEventsDispatcher.ProgressStorage;
             mDedicatedSyncerStorage = mWebCatalogsEventsDispatcher.DedicatedSyncerStorage;
         }
 
         internal void WebCatalogIsActive( WebCatalogDetails webCatalogDetails, SyncerInfo thisInstanceSyncer )
         {
-            ServiceState = ServiceState.Active;
+            ServiceState = ServiceState.Available;
             WebCatalog = webCatalogDetails;
             ThisInstanceSyncer = thisInstanceSyncer;
         }
 
         internal void WebCatalogIsNotActive()
         {
-            ServiceState = ServiceState.NoWebCatalog;
+            ServiceState = ServiceState.NotAvailable;
         }
 
         internal void ComponentNotSupported()
         {
-            ServiceState = ServiceState.ComponentNotSupported;
+            ServiceState = ServiceState.NotSupported;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         /// </summary>
         public async Task RefreshStatusAsync()
         {
-            if( ServiceState == ServiceState.NoWebCatalog )
+            if( ServiceState == ServiceState.NotAvailable )
                 await mWebCatalogsEventsDispatcher.CheckIfWebCatalogIsActiveAsync()
                                                   .ConfigureAwait( false );
         }
@@ -131,7 +131,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             ValidateServiceState();
 
-            if( ServiceState == ServiceState.Active )
+            if( ServiceState == ServiceState.Available )
             {
                 var progress = await mStorage.GetSyncProgressAsync().ConfigureAwait( false ); 
                 // Storage can hold no progress yet, which is reported as a result rather than an
@@ -161,10 +161,10 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
         void ValidateServiceState()
         {
-            if( ServiceState == ServiceState.NotInitialized )
+            if( ServiceState == ServiceState.Initializing )
                 throw new InvalidOperationException( "Service is still initializing" );
 
-            if( ServiceState == ServiceState.ComponentNotSupported )
+            if( ServiceState == ServiceState.NotSupported )
                 throw new NotSupportedException( "Service is not supported" );
         }
 
