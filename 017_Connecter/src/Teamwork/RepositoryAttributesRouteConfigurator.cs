@@ -34,7 +34,7 @@ namespace Connecter.Teamwork
         {
           var route = mTeamworkModuleState.RepositoryAttributesRoute
                                           .GetDestinationFor(RepositoryAttributeKeys.Color);
-          useSharedSettings = route == Connecter.Teamwork.DataAccess.AttributesDestination.Catalogue;
+          useSharedSettings = route == Connecter.Teamwork.DataAccess.AttributesDestination.Shared;
         }
         catch (Exception e)
         {

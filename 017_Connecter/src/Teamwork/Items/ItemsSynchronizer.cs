@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading.Tasks;
+using TransationType = Connecter.Model.TransationType;
 
 namespace Connecter.Teamwork.Items {
 
@@ -325,7 +326,7 @@ namespace Connecter.Teamwork.Items {
                                                                         entity.PropertyType,
                                                                         entity.Values);
                         break;
-                        case Connecter.Model.BusinessObjects.CustomPropertyDefinitionType.Custom:
+                        case Connecter.Model.BusinessObjects.CustomPropertyDefinitionType.NonShared:
                         definition = new CustomPropertyDefinition(entity.ID,
                                                                   entity.Guid.ToGuid(),
                                                                   entity.Name,
@@ -630,7 +631,7 @@ namespace Connecter.Teamwork.Items {
         /// catalogued are loaded from the workspace so they can be tagged.
         /// </summary>
         private Task TagItemsAsync(Guid tagGuid, IEnumerable<Guid> itemGuids) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
                 var tag = mTagsTree.TryGetTagByGuid(tagGuid) as Tag;
                 if (tag == null) {
                     Log.Error("Adding items to tag failed. Cannot find tag with guid {0}", tagGuid);
@@ -647,14 +648,14 @@ namespace Connecter.Teamwork.Items {
         /// and an empty match makes no call.
         /// </summary>
         private Task UntagItemsAsync(Guid tagGuid, IEnumerable<Guid> itemGuids) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, tx => {
                 var tag = mTagsTree.TryGetTagByGuid(tagGuid) as Tag;
                 if (tag == null) {
                     Log.Error("Removing items from tag failed. Cannot find tag with guid {0}", tagGuid);
                     return;
                 }
 
-                var itemsToUntag = tag.TaggedItems.Where(i => itemGuids.Contains(i.Guid)).ToArray();
+                var itemsToUntag = tag.TaggedItems.Where(i => itemGuids.Contains(i.Guid)).Cast<BaseItem>().ToArray();
                 if (itemsToUntag.Any()) {
                     tag.UntagItems(tx, itemsToUntag);
                 }
@@ -666,12 +667,12 @@ namespace Connecter.Teamwork.Items {
         /// transaction, so they appear together.
         /// </summary>
         private Task LoadCataloguedItemsAsync(IEnumerable<Guid> itemGuids) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
 
                 var items = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(queryContext => {
-                    return queryContext.ItemsProvider().FindItemsByGuids(itemGuids);
+                    return queryContext.ItemsProvider().FindItemsByGuids(itemGuids, ItemLoadOptions.None);
                 }).ConfigureAwait(false);
-                var itemsToCatalogue = mItemsFactory.CreateItemsFromEntities(tx, items);
+                var itemsToCatalogue = mItemsFactory.CreateItemsFromEntities(tx, items, true, true);
                 mCataloguedItemsContainer.AddItems(tx, itemsToCatalogue);
             });
         }
@@ -682,7 +683,7 @@ namespace Connecter.Teamwork.Items {
         /// the storage deletes start.
         /// </summary>
         private Task UncatalogueItemsAsync(IEnumerable<Guid> itemGuids) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
                 var itemsToUncatalogue = mCataloguedItemsContainer.GetItemsByGuids(itemGuids);
                 foreach (BaseItem item in itemsToUncatalogue) {
                     item.Uncatalogue(tx);
@@ -700,7 +701,7 @@ namespace Connecter.Teamwork.Items {
         }
 
         private Task ChangeItemDescriptionAsync(Guid itemGuid, string description) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
 
                 var item = await GetItemByGuidAsync(tx, itemGuid).ConfigureAwait(false);
                 if (item != null) {
@@ -716,7 +717,7 @@ namespace Connecter.Teamwork.Items {
         /// returns normally.
         /// </summary>
         private Task OnItemAsync(Guid itemGuid, Func<ITransaction, BaseItem, Task> action) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
                 try {
                     var item = await GetItemByGuidAsync(tx, itemGuid).ConfigureAwait(false);
                     if (item != null) {
@@ -730,7 +731,7 @@ namespace Connecter.Teamwork.Items {
         }
 
         private Task ChangeItemRatingAsync(Guid itemGuid, ItemRating rating) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
 
                 var item = await GetItemByGuidAsync(tx, itemGuid).ConfigureAwait(false);
                 if (item != null) {
@@ -744,11 +745,11 @@ namespace Connecter.Teamwork.Items {
         /// replaced by those read from the workspace.
         /// </summary>
         private Task SyncItemPreviewsAsync(Guid itemGuid) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
 
                 var result = await GetItemAndPreviewsAsync(tx, itemGuid).ConfigureAwait(false);
                 var item = result.Item;
-                if (item.PreviewsState == ItemPreviewsState.None) {
+                if (item.PreviewsState == ItemPreviewsState.NotLoaded) {
                     return;
                 }
                 item.SynchronizeCustomPreviews(tx, result.PreviewsFromDb);
@@ -775,7 +776,7 @@ namespace Connecter.Teamwork.Items {
         /// follow the new path.
         /// </summary>
         private Task ChangeItemFullPathAsync(FilePath itemPath, FilePath newItemPath) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
                 var item = mItemsFactory.GetItemFor(itemPath);
                 BaseItem newItem = null;
                 try {
@@ -791,11 +792,11 @@ namespace Connecter.Teamwork.Items {
                         }
                         else {
                             var entity = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(queryContext => {
-                                return queryContext.GetDataProvider<IReadOnlyItemsDataProvider>().FindByPath(newItemPath, ItemLoadOptions.IncludeVersionData);
+                                return queryContext.GetDataProvider<IReadOnlyItemsDataProvider>().FindByPath(newItemPath, ItemLoadOptions.None);
                             }).ConfigureAwait(false);
 
                             if (entity != null) {
-                                newItem.Catalogue(tx, entity);
+                                newItem.Catalogue(tx, entity.ID, entity.GetGuid(), entity.Description, entity.Rating);
                             }
                         }
 
@@ -832,7 +833,7 @@ namespace Connecter.Teamwork.Items {
         /// the cache, and each is handled on its own.
         /// </summary>
         private Task MergeItemAttributesAsync(FilePath sourceItemPath, FilePath targetItemPath) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.ItemsSynchronizer, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
                 var itemAttributes = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, commandContext => {
                     return commandContext.GetDataProvider<IItemAttributesDataProvider>().TransferAttributes(sourceItemPath, targetItemPath);
                 }).ConfigureAwait(false);
@@ -861,7 +862,7 @@ namespace Connecter.Teamwork.Items {
                 return;
             }
 
-            using (var tx = await mTransactionManager.StartTransationAsync(TransationType.ItemsSynchronizer).ConfigureAwait(false)) {
+            using (var tx = await mTransactionManager.StartTransationAsync(TransationType.Exclusive).ConfigureAwait(false)) {
                 var itemAttributes = await UpdateItemAttributesAsync(tx, itemPath, newItemPath).ConfigureAwait(false);
                 BaseItem item = null;
                 mItemsCache.TryGetItem(newItemPath, out item);
@@ -950,7 +951,7 @@ namespace Connecter.Teamwork.Items {
         private async Task<ItemPreviewData> GetItemAndPreviewsAsync(ITransaction tx, Guid itemGuid) {
             var item = await GetItemByGuidAsync(tx, itemGuid).ConfigureAwait(false);
 
-            if (item.PreviewsState == ItemPreviewsState.None) {
+            if (item.PreviewsState == ItemPreviewsState.NotLoaded) {
                 return ItemPreviewData.Empty(item);
             }
 
@@ -958,7 +959,7 @@ namespace Connecter.Teamwork.Items {
 
                 if (!item.IsCatalogued) {
                     var itemsProvider = queryContext.GetDataProvider<IReadOnlyItemsDataProvider>();
-                    var dbItem = itemsProvider.FindByPath(item.FilePath, ItemLoadOptions.IncludeVersionData);
+                    var dbItem = itemsProvider.FindByPath(item.FilePath, ItemLoadOptions.None);
                     item.Catalogue(tx, dbItem.ID, dbItem.GetGuid(), dbItem.Description, dbItem.Rating);
                 }
 
@@ -990,7 +991,7 @@ namespace Connecter.Teamwork.Items {
                 }).ConfigureAwait(false);
 
                 if (dbItemEntity != null) {
-                    item.Catalogue(tx, dbItemEntity);
+                    item = mItemsFactory.CreateItemFromEntity(tx, dbItemEntity);
                 }
             }
 
@@ -1015,7 +1016,7 @@ namespace Connecter.Teamwork.Items {
                 var itemGuidToLoadFromDb = itemGuids.Except(itemsToTag.Select(i => i.Guid));
 
                 var items = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(queryCtx => {
-                    return queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().FindItemsByGuids(itemGuidToLoadFromDb);
+                    return queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().FindItemsByGuids(itemGuidToLoadFromDb, ItemLoadOptions.None);
                 });
 
                 foreach (var item in items) {

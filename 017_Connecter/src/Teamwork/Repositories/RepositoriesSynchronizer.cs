@@ -186,7 +186,7 @@ namespace Connecter.Teamwork.Repositories
         private Task OnRepositoryColorChangedEventHandler(RepositoryColorChangedWorkspaceEvent evnt)
         {
             var route = this.mTeamworkModuleState.RepositoryAttributesRoute;
-            if (route.GetDestinationFor(RepositoryAttributeKeys.Color) == AttributesDestination.Repositories)
+            if (route.GetDestinationFor(RepositoryAttributeKeys.Color) == AttributesDestination.Shared)
             {
                 return this.ChangeRepositoryColorAsync(evnt.RepositoryFullPath.ToDirectoryPath(), evnt.Color).OnError((ex) =>
                 {
@@ -240,7 +240,7 @@ namespace Connecter.Teamwork.Repositories
 
         private Task AddRootRepositoryAsync(DirectoryPath repositoryPath)
         {
-            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.WorkspaceChange, TransactionOptions.Silent, async tx =>
+            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx =>
             {
                 var repository = await this.mRepositoriesManager.GetRepositoryAsync(repositoryPath).ConfigureAwait(false);
                 // A path that the manager cannot resolve is ignored.
@@ -253,7 +253,7 @@ namespace Connecter.Teamwork.Repositories
 
         private async Task RemoveRootRpositoryAsync(DirectoryPath repositoryPath)
         {
-            await this.mTransactionManager.ExecuteTransactionAsync(TransationType.WorkspaceChange, TransactionOptions.Silent, tx =>
+            await this.mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, tx =>
             {
                 var repo = this.mRepositoriesTree.TrGetRepository(repositoryPath);
                 if (repo != null)
@@ -279,7 +279,7 @@ namespace Connecter.Teamwork.Repositories
 
         private Task ChangeRepositoryFullPathAsync(DirectoryPath oldRepositoryPath, DirectoryPath newRepositoryPath)
         {
-            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.WorkspaceChange, TransactionOptions.Silent, async tx =>
+            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx =>
             {
                 // The cast expects a Repository, and there is no null check before
                 // ChangeDirectoryPath.
@@ -292,7 +292,7 @@ namespace Connecter.Teamwork.Repositories
 
                 // The filesystem sync is started without being awaited, so the transaction does
                 // not wait for it and its errors are only logged.
-                this.mRepositoriesManager.SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.UpdateVisibility).ContinueOnDefaultContext().OnError((ex) =>
+                this.mRepositoriesManager.SyncRepositoryWithFSAsync(repository, RepositorySyncOptions.UpdateFirstLevelChildrenOnly).ContinueOnDefaultContext().OnError((ex) =>
                 {
                     Log.Error(ex, "Error while updating repository");
                 });
@@ -308,7 +308,7 @@ namespace Connecter.Teamwork.Repositories
 
         private Task MergeRepositoriesAsync(DirectoryPath repositoryPath, DirectoryPath targetRepositoryPath)
         {
-            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.WorkspaceChange, TransactionOptions.Silent, async tx =>
+            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx =>
             {
                 var repository = await this.mRepositoriesManager.GetRepositoryAsync(repositoryPath).ConfigureAwait(false) as Repository;
                 var targetRepository = await this.mRepositoriesManager.GetRepositoryAsync(targetRepositoryPath).ConfigureAwait(false) as Repository;
@@ -324,7 +324,7 @@ namespace Connecter.Teamwork.Repositories
 
         private Task ChangeRepositoryColorAsync(DirectoryPath repositoryPath, String colorValue)
         {
-            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.WorkspaceChange, TransactionOptions.Silent, tx =>
+            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, tx =>
             {
                 // A folder that is not present in the tree is ignored.
                 var repository = this.mRepositoriesTree.TrGetRepository(repositoryPath) as Repository;
@@ -354,7 +354,7 @@ namespace Connecter.Teamwork.Repositories
 
         private Task SyncRepositoriesColorsAsync()
         {
-            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.WorkspaceChange, TransactionOptions.Silent, async tx =>
+            return this.mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx =>
             {
                 var attributes = await this.mWorkspaceServiceProvider.StartWorkspaceQueryAsync(queryContext =>
                     queryContext.GetDataProvider<IReadOnlyRepositoryAttributesDataProvider>().Find(a => a.Attribute == RepositoryAttributeKeys.Color)).ConfigureAwait(false);
@@ -401,7 +401,7 @@ namespace Connecter.Teamwork.Repositories
             await this.mWorkspaceServiceProvider.StartWorkspaceQueryAsync(queryContext =>
             {
                 var previewsProvider = queryContext.GetDataProvider<IItemPreviewsDataProvider>();
-                var itemsEntites = queryContext.GetDataProvider<IItemsDataProvider>().FindItemsFromRepository(repositoryPath);
+                var itemsEntites = queryContext.GetDataProvider<IItemsDataProvider>().FindItemsFromRepository(repositoryPath, true, ItemLoadOptions.None);
                 foreach (var itemEntity in itemsEntites)
                 {
                     var previews = previewsProvider.FindImagePreviews(itemEntity.ID);
@@ -428,7 +428,7 @@ namespace Connecter.Teamwork.Repositories
 
                 // Custom previews are synced only for items that own their previews. When no
                 // previews are stored, the item's current previews are left alone.
-                if (previews.Any() && item.PreviewsState.HasFlag(ItemPreviewsState.Own))
+                if (previews.Any() && item.PreviewsState.HasFlag(ItemPreviewsState.CustomPreviewsLoaded))
                 {
                     item.SynchronizeCustomPreviews(transaction, this.mItemsFactory.CreatePreviews(previews));
                 }
@@ -453,7 +453,7 @@ namespace Connecter.Teamwork.Repositories
 
             /* update repository */
             var repositoryAttributes = t.Item1;
-            targetRepository.SetValuesToRepositoryAndChildren(repositoryAttributes, transaction);
+            repositoryAttributes.SetValuesToRepositoryAndChildren(targetRepository, transaction);
 
             /* update items*/
             var itemAttributes = t.Item2;
@@ -468,7 +468,7 @@ namespace Connecter.Teamwork.Repositories
         {
             if (this.mTeamworkModuleState.ActiveWorkspace.WorkspaceType != WorkspaceType.HostedTeamwork)
             {
-                await this.mTransactionManager.ExecuteTransactionAsync(TransationType.WorkspaceChange, TransactionOptions.Silent, async tx =>
+                await this.mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx =>
                 {
                     //attributes
                     var t = await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(commandContext =>
@@ -551,10 +551,10 @@ namespace Connecter.Teamwork.Repositories
                 await this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, commandContext =>
                 {
                     /* Item Attributes */
-                    commandContext.GetDataProvider<IItemAttributesDataProvider>().DeleteAttributesFromRepository(repositoryPath, recursive: true);
+                    commandContext.GetDataProvider<IItemAttributesDataProvider>().DeleteAttributesFromRepository(repositoryPath, includeSubrepositories: true);
 
                     /* Repository Attributes */
-                    commandContext.GetDataProvider<ILocalRepositoryAttributesDataProvider>().DeleteAttributes(repositoryPath, recursive: true);
+                    commandContext.GetDataProvider<ILocalRepositoryAttributesDataProvider>().DeleteAttributes(repositoryPath, includeSubrepositories: true);
                 }).ConfigureAwait(false);
             }
         }

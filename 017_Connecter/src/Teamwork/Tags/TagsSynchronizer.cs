@@ -139,7 +139,7 @@ namespace Connecter.Teamwork.Tags
 
         private async Task AddTagAsync(Guid tagGuid, Guid parentGuid)
         {
-            await mTransactionManager.ExecuteTransactionAsync(TransationType.NoEvents, TransactionOptions.NoNotification, async (tx) =>
+            await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async (tx) =>
             {
                 // An add for a GUID already in the tree is ignored, so a repeated add event cannot
                 // create a duplicate node.
@@ -183,7 +183,7 @@ namespace Connecter.Teamwork.Tags
 
         private async Task RemoveTagAsync(Guid tagGuid)
         {
-            await mTransactionManager.ExecuteTransactionAsync(TransationType.NoEvents, TransactionOptions.NoNotification, (tx) =>
+            await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, (tx) =>
             {
                 var tag = mTagsTree.TryGetTagByGuid(tagGuid);
                 // An unknown GUID returns here, before the attribute cleanup further down. Stored
@@ -225,8 +225,8 @@ namespace Connecter.Teamwork.Tags
 
             using (await mConcurrencyManager.AcquireLockForTagAsync(tag).ConfigureAwait(false))
             {
-                await mTransactionManager.ExecuteTransactionAsync(TransationType.RequireNew,
-                    TransactionOptions.NoNotification, (tx) =>
+                await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive,
+                    TransactionOptions.Commit, (tx) =>
                     {
                         tag.ChangeName(tx, newName);
                     }).ConfigureAwait(false);
@@ -235,8 +235,8 @@ namespace Connecter.Teamwork.Tags
 
         private async Task ChangeTagColorAsync(Guid tagGuid, string colorValue)
         {
-            await mTransactionManager.ExecuteTransactionAsync(TransationType.NoEvents,
-                TransactionOptions.NoNotification, (tx) =>
+            await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive,
+                TransactionOptions.Commit, (tx) =>
                 {
                     var tag = mTagsTree.TryGetTagByGuid(tagGuid) as Tag;
                     if (tag == null)
@@ -246,13 +246,13 @@ namespace Connecter.Teamwork.Tags
                     // logged, and the previous colour stays.
                     if (colorValue.IsNullOrEmpty())
                     {
-                        tag.Color = null;
+                        tag.ChangeColor(tx, null, false);
                         return;
                     }
 
                     try
                     {
-                        tag.Color = TagAttributesSerializer.DeserializeColor(colorValue);
+                        tag.ChangeColor(tx, TagAttributesSerializer.DeserializeColor(colorValue), false);
                     }
                     catch (Exception ex)
                     {
@@ -263,8 +263,8 @@ namespace Connecter.Teamwork.Tags
 
         private async Task ChangeTagIconAsync(Guid tagGuid, string iconValue)
         {
-            await mTransactionManager.ExecuteTransactionAsync(TransationType.NoEvents,
-                TransactionOptions.NoNotification, (tx) =>
+            await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive,
+                TransactionOptions.Commit, (tx) =>
                 {
                     var tag = mTagsTree.TryGetTagByGuid(tagGuid) as Tag;
                     if (tag == null)
@@ -274,13 +274,13 @@ namespace Connecter.Teamwork.Tags
                     // logged, and the previous icon stays.
                     if (iconValue.IsNullOrEmpty())
                     {
-                        tag.Icon = null;
+                        tag.ChangeIcon(tx, null, false);
                         return;
                     }
 
                     try
                     {
-                        tag.Icon = TagAttributesSerializer.DeserializeIcon(iconValue);
+                        tag.ChangeIcon(tx, TagAttributesSerializer.DeserializeIcon(iconValue), false);
                     }
                     catch (Exception ex)
                     {
@@ -291,8 +291,8 @@ namespace Connecter.Teamwork.Tags
 
         private async Task MoveTagAsync(Guid tagGuid, Guid parentGuid)
         {
-            await mTransactionManager.ExecuteTransactionAsync(TransationType.NoEvents,
-                TransactionOptions.NoNotification, async (tx) =>
+            await mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive,
+                TransactionOptions.Commit, async (tx) =>
                 {
                     var tag = mTagsTree.TryGetTagByGuid(tagGuid) as Tag;
                     if (tag == null)
@@ -347,7 +347,7 @@ namespace Connecter.Teamwork.Tags
                 // The priority is read when the command runs, so it reflects the tag's position in
                 // the tree at that moment, after the add or move.
                 cmdContext.GetDataProvider<ITagAttributesDataProvider>().AddOrUpdateAttribute(tag, 
-                    TagAttributesTypes.OrderingPriority, tag.OrderingPriority.ToString());
+                    TagAttributeKeys.OrderingPriority, tag.OrderingPriority.ToString());
             });
         }
 

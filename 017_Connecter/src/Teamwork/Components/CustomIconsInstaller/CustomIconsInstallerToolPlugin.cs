@@ -26,7 +26,7 @@ namespace Connecter.Teamwork.Components.CustomIconsInstaller
         [ImportingConstructor]
         public CustomIconsInstallerToolPlugin(IMessageDialog messageDialog, ITeamworkModuleState teamworkModuleState, ICustomIconsManager customIconsManager,
             IPopupNotificationsQueue popupNotificationsQueue, IMultiButtonDialog multiButtonDialog, ILoadingDialogPresenterService loadingDialogPresenterService)
-            : base(Title, teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.INT ? PluginAvailability.Enabled : PluginAvailability.NotAvailable, double.MaxValue)
+            : base(Title, teamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork ? PluginAvailability.Enabled : PluginAvailability.NotAvailable, double.MaxValue)
         {
             mMessageDialog = messageDialog;
             mMultiButtonDialog = multiButtonDialog;

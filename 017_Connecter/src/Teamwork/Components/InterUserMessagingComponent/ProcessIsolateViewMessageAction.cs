@@ -80,12 +80,12 @@ namespace Connecter.Teamwork.Components.InterUserMessagingComponent
                         // shorter than the message's item count.
                         switch (reference.Type)
                         {
-                            case IsolateViewItemReferenceType.InRepository:
+                            case IsolateViewItemReferenceType.ByID:
                                 // Assumes ID has a value for repository references; a null ID
                                 // throws here.
                                 items.Add(await mItemsManager.GetItemByIDAsync(reference.ID.Value).ConfigureAwait(false));
                                 break;
-                            case IsolateViewItemReferenceType.WithPath:
+                            case IsolateViewItemReferenceType.ByPath:
                                 items.Add(await mItemsManager.GetItemForAsync(reference.Path).ConfigureAwait(false));
                                 break;
                         }
