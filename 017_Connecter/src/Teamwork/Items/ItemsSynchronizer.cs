@@ -309,7 +309,7 @@ namespace Connecter.Teamwork.Items {
         /// inside the exclusive transaction. A guid the workspace no longer knows adds nothing.
         /// </summary>
         private Task OnCustomPropertyDefinitionAddedWorkspaceEventHandler(CustomPropertyDefinitionAddedWorkspaceEvent evnt) {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async (tx) => {
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async (tx) => {
 
                 var entity = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(ctx => {
 
@@ -342,7 +342,7 @@ namespace Connecter.Teamwork.Items {
         }
 
         private Task OnCustomPropertyDefinitionRemovedWorkspaceEventHandler(CustomPropertyDefinitionRemovedWorkspaceEvent evnt) {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, (tx) => {
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, (tx) => {
 
                 var definition = mCustomPropertyDefinitionsContainer.GetByGuid(evnt.Guid.ToGuid());
 
@@ -363,7 +363,7 @@ namespace Connecter.Teamwork.Items {
         }
 
         private Task OnCustomPropertyDefinitionRenamedWorkspaceEventHandler(CustomPropertyDefinitionRenamedWorkspaceEvent evnt) {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, (tx) => {
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, (tx) => {
 
                 var definition = mCustomPropertyDefinitionsContainer.GetByGuid(evnt.Guid.ToGuid());
 
@@ -377,7 +377,7 @@ namespace Connecter.Teamwork.Items {
 
 
         private Task OnSharedCustomPropertyValueAddedWorkspaceEventHandler(SharedCustomPropertyValueAddedWorkspaceEvent evnt) {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async (tx) => {
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async (tx) => {
 
                 var definitionEntity = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(ctx => {
 
@@ -408,7 +408,7 @@ namespace Connecter.Teamwork.Items {
         }
 
         private Task OnSharedCustomPropertyValueRemovedWorkspaceEventHandler(SharedCustomPropertyValueRemovedWorkspaceEvent evnt) {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async (tx) => {
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async (tx) => {
 
                 var value = mCustomPropertyDefinitionsContainer.GetValueByGuid(evnt.Guid.ToGuid()) as SharedCustomPropertyValue;
 
@@ -421,7 +421,7 @@ namespace Connecter.Teamwork.Items {
         }
 
         private Task OnSharedCustomPropertyValueUpdatedWorkspaceEventHandler(SharedCustomPropertyValueUpdatedWorkspaceEvent evnt) {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async (tx) => {
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async (tx) => {
 
                 var value = mCustomPropertyDefinitionsContainer.GetValueByGuid(evnt.Guid.ToGuid()) as SharedCustomPropertyValue;
 
@@ -517,7 +517,7 @@ namespace Connecter.Teamwork.Items {
         /// CustomPropertyInstance, are ignored.
         /// </summary>
         private Task OnCustomItemPropertyInstanceValueUpdatedWorkspaceEventHandler(CustomItemPropertyInstanceValueUpdatedWorkspaceEvent evnt) {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async (tx) => {
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async (tx) => {
 
                 var instance = mCataloguedItemsContainer.GetItemPropertyInstanceByGuid(evnt.Guid.ToGuid()) as CustomPropertyInstance;
 
@@ -529,7 +529,7 @@ namespace Connecter.Teamwork.Items {
         }
 
         private Task OnCustomItemPropertyInstanceSharedValueUpdatedWorkspaceEventHandler(CustomItemPropertyInstanceSharedValueUpdatedWorkspaceEvent evnt) {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async (tx) => {
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async (tx) => {
 
                 var instance = mCataloguedItemsContainer.GetItemPropertyInstanceByGuid(evnt.Guid.ToGuid()) as CustomPropertyInstance;
                 if (instance != null) {
@@ -549,7 +549,7 @@ namespace Connecter.Teamwork.Items {
         /// feedback manager, because other contexts may still exist.
         /// </summary>
         private Task OnItemFeedbackContextAddedWorkspaceEventEventHandler(ItemFeedbackContextAddedWorkspaceEvent evnt) {
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async (tx) => {
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async (tx) => {
 
                 var item = mCataloguedItemsContainer.GetItemByGuid(evnt.ItemGuid) as BaseItem;
                 if (item != null) {
@@ -631,7 +631,7 @@ namespace Connecter.Teamwork.Items {
         /// catalogued are loaded from the workspace so they can be tagged.
         /// </summary>
         private Task TagItemsAsync(Guid tagGuid, IEnumerable<Guid> itemGuids) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx => {
                 var tag = mTagsTree.TryGetTagByGuid(tagGuid) as Tag;
                 if (tag == null) {
                     Log.Error("Adding items to tag failed. Cannot find tag with guid {0}", tagGuid);
@@ -648,7 +648,7 @@ namespace Connecter.Teamwork.Items {
         /// and an empty match makes no call.
         /// </summary>
         private Task UntagItemsAsync(Guid tagGuid, IEnumerable<Guid> itemGuids) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, tx => {
                 var tag = mTagsTree.TryGetTagByGuid(tagGuid) as Tag;
                 if (tag == null) {
                     Log.Error("Removing items from tag failed. Cannot find tag with guid {0}", tagGuid);
@@ -667,7 +667,7 @@ namespace Connecter.Teamwork.Items {
         /// transaction, so they appear together.
         /// </summary>
         private Task LoadCataloguedItemsAsync(IEnumerable<Guid> itemGuids) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx => {
 
                 var items = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(queryContext => {
                     return queryContext.ItemsProvider().FindItemsByGuids(itemGuids, ItemLoadOptions.None);
@@ -683,7 +683,7 @@ namespace Connecter.Teamwork.Items {
         /// the storage deletes start.
         /// </summary>
         private Task UncatalogueItemsAsync(IEnumerable<Guid> itemGuids) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx => {
                 var itemsToUncatalogue = mCataloguedItemsContainer.GetItemsByGuids(itemGuids);
                 foreach (BaseItem item in itemsToUncatalogue) {
                     item.Uncatalogue(tx);
@@ -701,7 +701,7 @@ namespace Connecter.Teamwork.Items {
         }
 
         private Task ChangeItemDescriptionAsync(Guid itemGuid, string description) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx => {
 
                 var item = await GetItemByGuidAsync(tx, itemGuid).ConfigureAwait(false);
                 if (item != null) {
@@ -717,7 +717,7 @@ namespace Connecter.Teamwork.Items {
         /// returns normally.
         /// </summary>
         private Task OnItemAsync(Guid itemGuid, Func<ITransaction, BaseItem, Task> action) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx => {
                 try {
                     var item = await GetItemByGuidAsync(tx, itemGuid).ConfigureAwait(false);
                     if (item != null) {
@@ -731,7 +731,7 @@ namespace Connecter.Teamwork.Items {
         }
 
         private Task ChangeItemRatingAsync(Guid itemGuid, ItemRating rating) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx => {
 
                 var item = await GetItemByGuidAsync(tx, itemGuid).ConfigureAwait(false);
                 if (item != null) {
@@ -745,7 +745,7 @@ namespace Connecter.Teamwork.Items {
         /// replaced by those read from the workspace.
         /// </summary>
         private Task SyncItemPreviewsAsync(Guid itemGuid) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx => {
 
                 var result = await GetItemAndPreviewsAsync(tx, itemGuid).ConfigureAwait(false);
                 var item = result.Item;
@@ -776,7 +776,7 @@ namespace Connecter.Teamwork.Items {
         /// follow the new path.
         /// </summary>
         private Task ChangeItemFullPathAsync(FilePath itemPath, FilePath newItemPath) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx => {
                 var item = mItemsFactory.GetItemFor(itemPath);
                 BaseItem newItem = null;
                 try {
@@ -833,7 +833,7 @@ namespace Connecter.Teamwork.Items {
         /// the cache, and each is handled on its own.
         /// </summary>
         private Task MergeItemAttributesAsync(FilePath sourceItemPath, FilePath targetItemPath) {
-            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.None, async tx => {
+            return mTransactionManager.ExecuteTransactionAsync(TransationType.Exclusive, TransactionOptions.Commit, async tx => {
                 var itemAttributes = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, commandContext => {
                     return commandContext.GetDataProvider<IItemAttributesDataProvider>().TransferAttributes(sourceItemPath, targetItemPath);
                 }).ConfigureAwait(false);

@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Connecter.Components.Feedback;
+using Connecter.DataAccess;
+using Connecter.IO;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects;
+using Connecter.Model.Items;
+using Connecter.Teamwork;
+using Connecter.Teamwork.Items;
+using Moq;
+using sybelio.IO;
+using Xunit;
+using TransationType = Connecter.Model.TransationType;
+
+namespace Connecter.Tests.Teamwork
+{
+    /// <summary>
+    /// Another user's rating and tagging of a catalogued asset, applied by the ItemsSynchronizer
+    /// to this instance's catalogue.
+    /// </summary>
+    public class SyncItemsTests : IDisposable
+    {
+        private readonly string mFolder = Path.Combine(Path.GetTempPath(), "sync-items-" + Guid.NewGuid().ToString("N"));
+
+        public SyncItemsTests()
+        {
+            Directory.CreateDirectory(mFolder);
+            File.WriteAllText(Path.Combine(mFolder, "chair.obj"), "v 0 0 0");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(mFolder, true);
+        }
+
+        [Fact]
+        public async Task AnotherUsersRatingAndTaggingOfACataloguedAssetAreApplied()
+        {
+            var fileSystem = new FileSystem();
+            var workspace = new Mock<IWorkspaceServiceProvider>();
+            var cache = new ItemsCache();
+            var typeSystem = new Mock<IItemTypeSystem> { DefaultValue = DefaultValue.Mock };
+            var factory = new ItemsFactory(cache, fileSystem, typeSystem.Object, new ItemAttributesContainer(), workspace.Object);
+            var transactions = new TransactionManager();
+            var container = new CataloguedItemsContainer();
+            var tree = new Connecter.Model.Tags.TagsTree();
+            var wood = new Tag(1, Guid.NewGuid(), "wood", 1);
+            var chair = new BaseItemFactory(fileSystem).CreateBaseItemFor(Path.Combine(mFolder, "chair.obj").ToFilePath());
+            cache.TryAddItem(chair);
+            var chairGuid = Guid.NewGuid();
+            using (var tx = await transactions.StartTransationAsync(TransationType.Exclusive))
+            {
+                chair.Catalogue(tx, 7, chairGuid, "a chair", ItemRating.OneStar);
+                container.AddItems(tx, new[] { chair });
+                tree.AddNewTag(tx, wood, null);
+                tx.Commit();
+            }
+            var moduleState = new Mock<ITeamworkModuleState>();
+            moduleState.Setup(s => s.ActiveWorkspace).Returns(new Mock<IServerlessTeamworkWorkspace>().Object);
+            var synchronizer = new ItemsSynchronizer(tree, fileSystem, cache, factory, moduleState.Object, transactions,
+                new Mock<IItemsFeedbackManager>().Object, container, workspace.Object, new Mock<ICachedFileInfoDataProvider>().Object,
+                new Mock<ICustomPropertyDefinitionsContainer>().Object);
+            var ann = WorkspaceEventOriginator.User(2, "Ann");
+            var chairInfo = new Connecter.Teamwork.Items.WorkspaceEventItemInfo { Guid = chairGuid.ToString(), FullPath = chair.FilePath.FullPath };
+
+            await synchronizer.HandleEventAsync(new WorkspaceEventData(ann, false,
+                new Connecter.Teamwork.Items.ItemRatingChangedWorkspaceEvent(chair.FilePath.FullPath, chairGuid, ItemRating.OneStar, ItemRating.ThreeStars)));
+            await synchronizer.HandleEventAsync(new WorkspaceEventData(ann, false,
+                new Connecter.Teamwork.Items.ItemsAddedToCategoryWorkspaceEvent(wood.Guid.ToString(), new[] { chair.FilePath.FullPath }, new[] { chairInfo }, new Connecter.Teamwork.Items.WorkspaceEventCategoryInfo[0])));
+
+            Assert.Equal(ItemRating.ThreeStars, chair.ItemRating);
+            Assert.Contains(chair, wood.TaggedItems);
+        }
+    }
+}
