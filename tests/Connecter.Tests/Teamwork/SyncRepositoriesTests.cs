@@ -1,23 +1,21 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using Connecter.DataAccess;
 using Connecter.IO;
 using Connecter.Model;
-using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork;
 using Connecter.Teamwork.DataAccess;
 using Connecter.Teamwork.Repositories;
 using Moq;
 using Xunit;
-using TransationType = Connecter.Model.TransationType;
 
 namespace Connecter.Tests.Teamwork
 {
     /// <summary>
-    /// A library folder another user removed from a shared-folder workspace, taken out of this
-    /// instance's folder tree by the RepositoriesSynchronizer, with its local attributes.
+    /// Folders another user removed from a shared-folder workspace while this instance was not
+    /// watching: the RepositoriesSynchronizer clears their locally kept attributes, unless the
+    /// folder is still a library root in the workspace.
     /// </summary>
     public class SyncRepositoriesTests : IDisposable
     {
@@ -26,6 +24,7 @@ namespace Connecter.Tests.Teamwork
         public SyncRepositoriesTests()
         {
             Directory.CreateDirectory(Path.Combine(mFolder, "Models"));
+            Directory.CreateDirectory(Path.Combine(mFolder, "Textures"));
         }
 
         public void Dispose()
@@ -34,11 +33,13 @@ namespace Connecter.Tests.Teamwork
         }
 
         [Fact]
-        public async Task AFolderAnotherUserRemovedLeavesTheTreeAndItsLocalAttributesAreCleared()
+        public async Task AMissedRemovalClearsTheFoldersLocalAttributesUnlessItIsStillARoot()
         {
             var models = DirectoryPath.Create(Path.Combine(mFolder, "Models"));
+            var textures = DirectoryPath.Create(Path.Combine(mFolder, "Textures"));
             var roots = new Mock<IReadOnlyRootRepositoriesDataProvider>();
             roots.Setup(r => r.ExistsWithPath(models)).Returns(false);
+            roots.Setup(r => r.ExistsWithPath(textures)).Returns(true);
             var query = new Mock<IWorkspaceQueryContext>();
             query.Setup(q => q.GetDataProvider<IReadOnlyRootRepositoriesDataProvider>()).Returns(roots.Object);
             var itemAttributes = new Mock<IItemAttributesDataProvider>();
@@ -55,24 +56,17 @@ namespace Connecter.Tests.Teamwork
             serverless.Setup(w => w.WorkspaceType).Returns(WorkspaceType.Teamwork);
             var moduleState = new Mock<ITeamworkModuleState>();
             moduleState.Setup(s => s.ActiveWorkspace).Returns(serverless.Object);
+            // the folder tree, items and repositories manager are not reached on this path
+            var synchronizer = new RepositoriesSynchronizer(null, null, null, null, moduleState.Object,
+                null, workspace.Object, new TransactionManager(), new Mock<ICachedFileInfoDataProvider>().Object);
 
-            var transactions = new TransactionManager();
-            var tree = new RepositoriesTree();
-            using (var tx = await transactions.StartTransationAsync(TransationType.Exclusive))
-            {
-                tree.AddNewRootRepository(tx, Repository.CreateRoot(models, false));
-                tx.Commit();
-            }
-            var synchronizer = new RepositoriesSynchronizer(new Connecter.Model.Tags.TagsTree(), new ItemsCache(), null, tree, moduleState.Object,
-                null, workspace.Object, transactions, new Mock<ICachedFileInfoDataProvider>().Object);
+            await synchronizer.HandleUnobservedEventAsync(new RepositoryRemovedWorkspaceEvent(true, models.FullPath));
+            await synchronizer.HandleUnobservedEventAsync(new RepositoryRemovedWorkspaceEvent(true, textures.FullPath));
 
-            await synchronizer.HandleEventAsync(new WorkspaceEventData(WorkspaceEventOriginator.User(2, "Ann"), false,
-                new RepositoryRemovedWorkspaceEvent(true, models.FullPath)));
-
-            Assert.Null(tree.TrGetRepository(models));
-            Assert.Empty(tree.GetRootRepositories());
             repositoryAttributes.Verify(a => a.DeleteAttributes(models, true), Times.Once());
             itemAttributes.Verify(a => a.DeleteAttributesFromRepository(models, true), Times.Once());
+            repositoryAttributes.Verify(a => a.DeleteAttributes(textures, It.IsAny<bool>()), Times.Never());
+            itemAttributes.Verify(a => a.DeleteAttributesFromRepository(textures, It.IsAny<bool>()), Times.Never());
         }
     }
 }
