@@ -2,6 +2,7 @@ using System;
 using System.Collections.Immutable;
 using System.IO;
 using System.Threading.Tasks;
+using System.Net;
 using Connecter.Compression;
 using sybelio.api.Rest.Web;
 using sybelio.api.Rest.Web.XML;

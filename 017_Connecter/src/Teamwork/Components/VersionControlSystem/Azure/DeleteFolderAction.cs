@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using System.Net;
 using sybelio.api.Rest.Web;
 using Connecter.Authentication;
 

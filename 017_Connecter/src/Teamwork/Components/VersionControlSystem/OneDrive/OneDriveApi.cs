@@ -8,7 +8,6 @@ using Connecter.AzureAD;
 using Connecter.Compression;
 using sybelio.api.Rest.Web;
 using sybelio.api.Rest.Web.JSON;
-using Microsoft.Samples.OneDriveExplorerCS.Models;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
 {
@@ -298,7 +297,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
 
                 // Only the id is taken from the item metadata; a 404 here is not mapped and
                 // propagates as an error.
-                return (string)responseObject.id;
+                return (string)((dynamic)responseObject).id;
             });
         }
 

@@ -5,6 +5,7 @@ using sybelio.api.Rest.Web;
 using sybelio.api.Rest.Web.JSON;
 using System;
 using System.IO;
+using System.Net;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;

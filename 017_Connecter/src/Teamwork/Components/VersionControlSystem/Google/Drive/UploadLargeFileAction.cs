@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Threading.Tasks;
 using sybelio.api.Rest.Utility;
+using sybelio.api.Rest.Web;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem.Google.Drive
 {

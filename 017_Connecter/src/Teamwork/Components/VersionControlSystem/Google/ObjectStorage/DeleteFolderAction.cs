@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Threading.Tasks;
 using Connecter.Teamwork.Components;
 using sybelio.api.Rest.Web;

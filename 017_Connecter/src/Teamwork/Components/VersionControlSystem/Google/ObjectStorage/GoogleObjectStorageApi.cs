@@ -2,6 +2,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
 {
     using System;
     using System.IO;
+    using System.Net;
     using System.Threading.Tasks;
     using Connecter;
     using Connecter.Authentication;
