@@ -60,7 +60,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             // Everything below runs inside this write transaction, so the item's version removal
             // shares one transactional scope.
-            return this.mTransactionManager.ExecuteConcurrentTransactionAsync<IVersionControlActionResult>(TransactionOptions.IsWrite, async tx =>
+            return this.mTransactionManager.ExecuteConcurrentTransactionAsync<IVersionControlActionResult>(TransactionOptions.Commit, async tx =>
             {
                 // Item data is removed before RemoveAllVersions runs; an exception here skips the
                 // version removal and faults the transaction task.

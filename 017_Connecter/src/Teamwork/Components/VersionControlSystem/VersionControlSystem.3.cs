@@ -43,15 +43,15 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 			// still follows the storage provider.
 			switch (result.Status)
 			{
-				case GetVersionControlStatus.Success:
-					this.Status = VersionControlSystemStatus.Enabled;
+				case GetVersionControlStatus.Available:
+					this.Status = VersionControlSystemStatus.Available;
 					this.InitializeStorageProvider(result.VersionControlGuid, result.DataStoreInfo);
 					break;
-				case GetVersionControlStatus.NotExists:
-					this.Status = VersionControlSystemStatus.Disabled;
+				case GetVersionControlStatus.NotAvailable:
+					this.Status = VersionControlSystemStatus.NotAvailable;
 					break;
-				case GetVersionControlStatus.OperationFailed:
-					this.Status = VersionControlSystemStatus.Error;
+				case GetVersionControlStatus.NoPermissions:
+					this.Status = VersionControlSystemStatus.NoPermissions;
 					break;
 			}
 
@@ -107,7 +107,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
 		#endregion
 
-		public async Task<IEnumerable<IComment>> GetCommentsForVersionAsync(IVersionDetails version)
+		public async Task<IEnumerable<IComment>> GetCommentsAsync(IVersionDetails version)
 		{
 			var comments = await this.mWorkspaceServiceProvider.StartWorkspaceQueryAsync(
 				ctx => ctx.ItemVersionCommentsProvider().GetCommentsForVersionWithID(version.ID)).ConfigureAwait(false);
@@ -121,7 +121,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 		/// Builds one action per item with the same statuses, comment, description, custom previews
 		/// and progress sink, then runs them as one batch; an empty item list gives an empty batch.
 		/// </summary>
-		public async Task<IEnumerable<AddNewVersionResult>> AddNewVersionsForItemsAsync(IEnumerable<ItemNewVersionContentSourcePair> items, string description, IEnumerable<Status> statuses,
+		public async Task<IEnumerable<AddNewVersionResult>> AddNewVersionAsync(IEnumerable<ItemNewVersionContentSourcePair> items, string description, IEnumerable<Status> statuses,
 			string comment, IEnumerable<CustomVersionPreviewSource> customPreviewSource, IProgress<StoreFileContentProgressData> uploadProgress)
 		{
 			// ToArray creates every action before the batch starts, so the items sequence is

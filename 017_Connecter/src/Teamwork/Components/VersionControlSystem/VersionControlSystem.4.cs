@@ -14,7 +14,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     internal partial class VersionControlSystem : IVersionControlSystem, IActionsWithExuctionStatusManager<IVersionControlItemAction>, IActionsWithExuctionStatusManager
     {
-        async Task<IEnumerable<AddNewVersionResult>> AddNewVersionsAsync(
+        public async Task<IEnumerable<AddNewVersionResult>> AddNewVariantAsync(
             IEnumerable<ItemNewVariantContentSourcePair> items,
             string description,
             IEnumerable<CustomVersionPreviewSource> customPreviewSource,
@@ -28,9 +28,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                             AddNewVersionTarget.ForVersion(i.Item, i.Version),
                             i.ContentSource,
                             Enumerable.Empty<Status>(),
-                            overallChangesDescription: string.Empty,
+                            comment: string.Empty,
                             customPreviewSource: customPreviewSource,
-                            versionDescription: description,
+                            description: description,
                             uploadProgress: uploadProgress));
 
             // Materialized so the lazy Select runs once, before the batch starts, rather than on
@@ -42,7 +42,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             return actionExecutionResult;
         }
 
-        async Task<IEnumerable<RollbackToVersionResult>> RollbackToVersionsAsync(
+        public async Task<IEnumerable<RollbackToVersionResult>> RollbackToVersionAsync(
             IEnumerable<ItemRollbackToRevisionData> items, 
             string description,
             IProgress<StoreFileContentProgressData> uploadProgress)
@@ -56,7 +56,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                     "Cancel")
                 .ConfigureAwait(false);
 
-            if (confirmationResult.UserChoice == MessageDialogUserChoice.Primary)
+            if (confirmationResult.UserChoice == MessageDialogUserChoice.Yes)
             {
                 // Materialized so the batch executor sees a fixed set of actions and the Select
                 // lambda runs only once per item.
@@ -86,7 +86,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             // Returns false when the user declines the warning; the item then gets a Cancelled
             // result and no file is touched.
-            var isContinue = await ShowUpdateFileContentWarningIfNecessaryAsync(new IBaseItem[] { item }).ConfigureAwait(false);
+            var isContinue = await ShowUpdateToLatestVersionWarningAsync(new IBaseItem[] { item }).ConfigureAwait(false);
 
             if (isContinue)
             {
@@ -118,7 +118,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         /// </summary>
         async Task<IEnumerable<RevertFileContentToVersionResult>> IVersionControlSystem.RevertFileContentToLatestVersionAsync(IEnumerable<IBaseItem> items)
         {
-            var isContinue = await ShowUpdateFileContentWarningIfNecessaryAsync(items).ConfigureAwait(false);
+            var isContinue = await ShowUpdateToLatestVersionWarningAsync(items).ConfigureAwait(false);
 
             if (isContinue)
             {
@@ -153,13 +153,14 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             return cancelledUpdateStateResults;
         }
 
-        async Task<DownloadVersionFileContentResult> DownloadAsync(
+        public async Task<DownloadVersionFileContentResult> GetRevisionContentAsync(
             IBaseItem item,
-            IRevisionDetails revisionDetails)
+            IRevisionDetails revisionDetails,
+            System.Threading.CancellationToken cancellation)
         {
             // Downloads need a target directory; without one, a dedicated result is returned
             // before any path is built or content fetched.
-            if (mPreviewDownloadsDirectoryPath.IsNullOrEmpty())
+            if (VersionDownloadsDirectoryPath.IsNullOrEmpty())
             {
                 return DownloadVersionFileContentResult.VersionDownloadsDirectoryNotSet();
             }
@@ -171,17 +172,6 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // Runs the action directly rather than through the batch executor, which the action
             // receives to run its own steps.
             var actionResult = await action.ExecuteAsync().ConfigureAwait(false);
-
-            return actionResult;
-        }
-
-        /// <summary>
-        /// Builds a preview source from a local file so it can be passed to AddNewVersionsAsync.
-        /// </summary>
-        async Task<CustomVersionPreviewSource> CreateCustomVersionPreviewSourceAsync(FilePath customPreviewFilePath)
-        {
-            var action = new GetCustomVersionPreviewSourceAction(mFileSystem, mStorageProvider, new GetCustomVersionPreviewSourceActionParams(customPreviewFilePath));
-            var actionResult = await mBatchExecutor.ExecuteAsync<CustomVersionPreviewSource>(action).ConfigureAwait(false);
 
             return actionResult;
         }

@@ -14,12 +14,12 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 {
   internal partial class VersionControlSystem : IVersionControlSystem, IActionsWithExuctionStatusManager<IVersionControlItemAction>, IActionsWithExuctionStatusManager
   {
-    private async Task<CustomVersionPreviewSource> GetCustomVersionPreviewSourceAsync(FilePath customPreviewFilePath)
+    public async Task<CustomVersionPreviewSource> GetCustomVersionPreviewSourceAsync(FilePath customPreviewFilePath, CancellationToken cancellation)
     {
       return await new GetCustomVersionPreviewSourceAction(mFileSystem, mPreviewsGenerator, new GetCustomVersionPreviewSourceActionParams(customPreviewFilePath)).ExecuteAsync().ConfigureAwait(false);
     }
 
-    public async Task<GetVersionFileContentResult> GetVersionFileContentResult(IBaseItem item, IRevisionPreview preview, CancellationToken cancellation)
+    public async Task<GetVersionFileContentResult> GetPreviewContentBytesAsync(IBaseItem item, IRevisionPreview preview, CancellationToken cancellation)
     {
       var getContentAction = new GetVersionFileContentResultAction(mStorageProvider,
         new GetVersionFileContentResultActionParams(item.Guid, preview.Hash, preview.StorageLocation, cancellation));
@@ -27,21 +27,18 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
       return await getContentAction.ExecuteAsync().ConfigureAwait(false);
     }
 
-    public async Task<DownloadVersionFileContentResult> DownloadVersionFileContentResult(IBaseItem item, IRevisionPreview preview,
+    public async Task<DownloadVersionFileContentResult> GetPreviewContentAsync(IBaseItem item, IRevisionPreview preview,
       CancellationToken cancellation)
     {
       // Fails early when no downloads directory is configured, before any action is built.
       if (mPreviewDownloadsDirectoryPath.IsNullOrEmpty())
         return Connecter.Model.Items.DownloadVersionFileContentResult.VersionDownloadsDirectoryNotSet();
 
-      var getContentAction = new DownloadPreviewContentAction(mFileSystem, mStorageProvider,
-        new DownloadPreviewContentActionParams(item.Guid, preview.Hash, preview.PreviewFormat.IsNotNullOrEmpty() ? preview.PreviewFormat : preview.FileName.Extension, preview.StorageLocation,
-          mPreviewDownloadsDirectoryPath, cancellation));
-
-      return await getContentAction.ExecuteAsync().ConfigureAwait(false);
+      return await DownloadPreviewContentAsync(item.Guid, preview.Hash, preview.PreviewFormat.IsNotNullOrEmpty() ? preview.PreviewFormat : preview.FileName.Extension, preview.StorageLocation,
+          mPreviewDownloadsDirectoryPath, cancellation).ConfigureAwait(false);
     }
 
-    public async Task<GetVersionFileContentResult> GetThumbnailContentResult(IBaseItem item, IRevisionPreview preview, CancellationToken cancellation)
+    public async Task<GetVersionFileContentResult> GetPreviewThumbnailContentBytesAsync(IBaseItem item, IRevisionPreview preview, CancellationToken cancellation)
     {
       var getContentAction = new GetVersionFileContentResultAction(mStorageProvider,
          new GetVersionFileContentResultActionParams(item.Guid, preview.ThumbnailHash, preview.StorageLocation, cancellation));
@@ -49,7 +46,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
       return await getContentAction.ExecuteAsync().ConfigureAwait(false);
     }
 
-    public async Task<DownloadVersionFileContentResult> DownloadThumbnailContentResult(IBaseItem item, IRevisionPreview preview, CancellationToken cancellation)
+    public async Task<DownloadVersionFileContentResult> GetPreviewThumbnailContentAsync(IBaseItem item, IRevisionPreview preview, CancellationToken cancellation)
     {
       if (mPreviewDownloadsDirectoryPath.IsNullOrEmpty())
         return Connecter.Model.Items.DownloadVersionFileContentResult.VersionDownloadsDirectoryNotSet();
@@ -59,17 +56,14 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
       if (preview.ThumbnailHash == null || preview.ThumbnailFormat.IsNullOrEmpty())
         return Connecter.Model.Items.DownloadVersionFileContentResult.Failed();
 
-      var getContentAction = new DownloadPreviewContentAction(mFileSystem, mStorageProvider,
-        new DownloadPreviewContentActionParams(item.Guid, preview.ThumbnailHash, preview.ThumbnailFormat, preview.StorageLocation, mPreviewDownloadsDirectoryPath, cancellation));
-
-      return await getContentAction.ExecuteAsync().ConfigureAwait(false);
+      return await DownloadPreviewContentAsync(item.Guid, preview.ThumbnailHash, preview.ThumbnailFormat, preview.StorageLocation, mPreviewDownloadsDirectoryPath, cancellation).ConfigureAwait(false);
     }
 
     /// <summary>
     /// Reviewing needs the version downloads directory, because the main preview is downloaded
     /// there.
     /// </summary>
-    public async Task<ReviewVersionsResult> ReviewVersion(IBaseItem item, IEnumerable<IRevisionDetails> revisions)
+    public async Task<ReviewVersionsResult> ReviewRevisionsAsync(IBaseItem item, IEnumerable<IRevisionDetails> revisions)
     {
       if (VersionDownloadsDirectoryPath.IsNullOrEmpty())
         return ReviewVersionsResult.VersionDownloadsDirectoryNotSet();
@@ -82,7 +76,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
     /// One removal action per item, all run as a single batch; an empty sequence runs an empty
     /// batch.
     /// </summary>
-    public async Task RemovedFromVersionControl(IEnumerable<IBaseItem> items)
+    public async Task RemoveFromVersionControlAsync(IEnumerable<IBaseItem> items)
     {
       var actions = new List<VersionControlItemAction>();
 
@@ -97,25 +91,12 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
       await mBatchExecutor.ExecuteAsync(actions).ConfigureAwait(false);
     }
 
-    public async Task RemoveVariant(IBaseItem item, IVersionVariant variant)
+    public async Task RemoveVariantAsync(IBaseItem item, IVersionVariant variant)
     {
       var removeVariantAction = new RemoveVariantAction(mStorageProvider, mTransactionManager,
           mWorkspaceServiceProvider, new RemoveVariantActionParams(item, variant));
 
       await mBatchExecutor.ExecuteAsync(removeVariantAction).ConfigureAwait(false);
-    }
-
-    /// <summary>
-    /// Looks up the version by item ID and version number, then adds a comment published under the
-    /// current user's Guid and name, all within one workspace command.
-    /// </summary>
-    public async Task AddCommentToVersion(IBaseItem item, IVersionDetails versionDetails, string text)
-    {
-      await ((IWorkspaceRelatedDataAccessFactory)mWorkspaceServiceProvider.DataAccessFactory()).ExecuteCommandAsync((Action<IWorkspaceCommandContext>)(cmdCtx =>
-      {
-        VersionEntity version = cmdCtx.ItemVersionProvider().GetVersion(item.ID, versionDetails.VersionNumber);
-        cmdCtx.ItemVersionCommentsProvider().Add(version.CreateComment(new VersionPublisher(this.User.Guid, this.User.Name), text));
-      })).ConfigureAwait(false);
     }
   }
 }

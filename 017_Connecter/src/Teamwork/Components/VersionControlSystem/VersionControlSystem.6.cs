@@ -11,7 +11,7 @@ using Connecter.Model.Items;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem {
     internal partial class VersionControlSystem : IVersionControlSystem {
-        public async Task TruncateItemAsync(IBaseItem item, IVersionDetails versionDetails,
+        public async Task AddCommentToVersionAsync(IBaseItem item, IVersionDetails versionDetails,
                                             string text) {
             // The permission check runs before the workspace is opened, so a denied caller writes
             // nothing.
@@ -23,7 +23,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             }).ConfigureAwait(false);
             
         }
-        public async Task EditCommentAsync(IComment comment, string text) {
+        public async Task UpdateCommentAsync(IComment comment, string text) {
             // Empty text is rejected before the store is touched.
             if(StringUtil.IsNullOrEmpty(text)) {
                 throw new ArgumentException("Comment text cannot be empty");
@@ -44,7 +44,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
         }
 
 
-        async Task setStatusAsync(IBaseItem item, IVersionDetails version, Status status) {
+        public async Task AddStatusToVersionAsync(IBaseItem item, IVersionDetails version, Status status) {
             mPermissionsManager.VerifyPermissions("bbb9dfb5-51ea-4a94-b8b6-3e76f584b346");
             // The workspace write runs inside the transaction and comes before the item update, so
             // the item's statuses change only after the stored version has accepted them.
@@ -62,7 +62,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             }).ConfigureAwait(false);
         }
         
-        async Task updateVersionInfoAsync(IBaseItem item, IVersionDetails version,
+        public async Task UpdateStatusesAsync(IBaseItem item, IVersionDetails version,
                                           IEnumerable<Status> statuses, string commentText) {
             // Each permission is checked only for the part that was asked for, so a status-only
             // call does not need comment rights and the reverse.
@@ -100,7 +100,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
                 }
             }).ConfigureAwait(false);
         }
-        public async Task<IEnumerable<VersionActivity>> GetHistoryAsync(IVersionDetails version) {
+        public async Task<IEnumerable<VersionActivity>> GetActivityHistoryAsync(IVersionDetails version) {
             var comments = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync((ctx) => {
                 return ctx.ItemVersionsProvider().GetActivityHistory(version.ID);
             }).ConfigureAwait(false);
@@ -108,7 +108,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             // context after it closes.
             return comments.Select((e) => e.CreateActivity()).ToArray();
         }
-        public async Task<ValidateForNewVersionResult> ValidateForNewDesignVersion(ItemNewVersionContentSourcePair item,
+        public async Task<ValidateForNewVersionResult> ValidateForNewVersionAsync(ItemNewVersionContentSourcePair item,
                                                                                    CancellationToken cancellation) {
             // The cancellation token goes into the action's parameters, so the validation itself
             // can stop partway through.

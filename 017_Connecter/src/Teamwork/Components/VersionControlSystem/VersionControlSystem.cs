@@ -14,6 +14,7 @@ using Connecter.Model.Items;
 using Connecter.Services;
 
 using sybelio;
+using sybelio.IO;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {
@@ -93,7 +94,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // the component is created, separate from the user-chosen version downloads folder.
             mPreviewDownloadsDirectoryPath = settingsManager.GetRandomTempDataDirectory();
 
-            Status = VersionControlSystemStatus.Disabled;
+            Status = VersionControlSystemStatus.NotAvailable;
 
             // The batch executor owns the action queue; its events are forwarded through this
             // component's handlers so that callers only subscribe here.
@@ -104,7 +105,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             mBatchExecutor.ActionFinished += OnBatchExecutorActionFinishedEventHandler;
 
             // The catalogued-items handler is registered to run on the UI thread.
-            MessageBus.RegisterEventHandler<CataloguedItemsLoaded>(OnCataloguedItemsLoadedEventHandler, EventRegistrationOptions.OnUIThread);
+            MessageBus.RegisterEventHandler<CataloguedItemsLoaded>(OnCataloguedItemsLoadedEventHandler, EventRegistrationOptions.ExecuteOnUIThread);
             mFileSystem.CreateDirectoryIfNotExistsAsync(mPreviewDownloadsDirectoryPath);
             // The shutdown message is handled by name, so the string must match the name the
             // sender uses.
@@ -115,7 +116,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             // The enabled state is determined asynchronously after construction; until this
             // completes IsEnabled keeps its default of false and Status stays Disabled.
-            IsEnabled = await GetIsEnabledFlagAsync();
+            await InitializeInternalAsync();
         }
 
         public bool IsEnabled
@@ -164,7 +165,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             }
             // Assignment goes through UpdateDirectoryPath rather than the field, so the setter
             // does not simply store the value.
-            set { UpdateDirectoryPath(value); }
+            set { OnNewDirectoryPathChanged(value); }
         }
 
         public event SingleValueArgsEventHandler<IEnumerable<IVersionControlItemAction>> ActionsAvailable;
@@ -185,15 +186,6 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 // active user to be a hosted teamwork user.
                 return new VersionPublisher(User.Guid, User.Name);
             }
-        }
-
-        internal async Task<string> SharePreviewContentAsync(IBaseItem item, IVersionDetails version)
-        {
-            // Shared previews are written under the configured preview sharing folder, and links
-            // are produced by WebLinksGenerator.Generate.
-            DirectoryPath sharePreviewsDirectory = mSettingsProvider.PreviewSharingDirectory;
-            return await WebHelper.SharePreviewContentAsync(
-                sharePreviewsDirectory, mItemPreviewsManager, mFileSystem, item.RootRepositoryID, mStorageSchema, WebLinksGenerator.Generate, version);
         }
 
         public Task<IEnumerable<IVersionControlItemAction>> GetAllActionsAsync(CancellationToken cancellation)
@@ -305,18 +297,6 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                     var versionEntity = ctx.ItemVersionsProvider().GetVersionByID(version.ID);
                     return versionEntity.Variants;
                 }, cancellation);
-        }
-
-        public async Task<IEnumerable<IComment>> GetCommentsAsync(IVersionDetails version)
-        {
-            return await mWorkspaceServiceProvider.StartWorkspaceQueryAsync(
-                ctx =>
-                {
-                    // Comments are queried by both version ID and version number, then converted
-                    // to model objects.
-                    var comments = ctx.VersionCommentsProvider().GetComments(version.ID, version.VersionNumber);
-                    return comments.Select(entity => entity.ToModelObject());
-                });
         }
     }
 }
