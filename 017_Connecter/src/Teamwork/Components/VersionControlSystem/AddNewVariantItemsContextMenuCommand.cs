@@ -43,7 +43,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             // The new variant is based on the item's last version; the returned task is not
             // awaited, so its errors never reach this method.
-            mAddNewVersionDialogPresenterService.ShowForAddNewVariantAsync(ctx.Target.Item, ctx.Target.Item.GetLastVersion(), AddNewVersionContentSource.Item);
+            mAddNewVersionDialogPresenterService.ShowForAddNewVariantAsync(ctx.Target.Item, ctx.Target.Item.GetLastVersion(), AddNewVersionContentSource.Item, AddNewVersionDialogNavigationOptions.None);
         }
 
         /// <summary>

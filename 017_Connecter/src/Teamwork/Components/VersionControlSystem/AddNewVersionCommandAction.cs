@@ -103,9 +103,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             IEnumerable<IBaseItem> processableItems;
             // Only Manual mode shows the cancellable progress dialog. In other modes the check
             // runs without a dialog and loadingDialog stays null.
-            if (Mode == AddNewVersionCommandActionMode.Manual)
+            if (Mode == AddNewVersionCommandActionMode.Normal)
             {
-                loadingDialog = await mLoadingDialogPresenterService.ShowLoadingDialogWithCancelButtonAsync("Verifying content...", linkCancellationTokenSource, isIndeterminate: false).ConfigureAwait(continueOnCapturedContext: false);
+                loadingDialog = await mLoadingDialogPresenterService.ShowLoadingDialogWithCancelButtonAsync("Verifying content...", linkCancellationTokenSource).ConfigureAwait(continueOnCapturedContext: false);
             }
             processableItems = null;
 
@@ -132,7 +132,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // The add-version dialog opens only when at least one item passed the content check.
             if (processableItems.Any())
             {
-                await mAddNewVersionDialogPresenterService.ShowForAddNewVersionAsync(processableItems).ConfigureAwait(continueOnCapturedContext: false);
+                await mAddNewVersionDialogPresenterService.ShowForAddNewVersionAsync(processableItems, AddNewVersionDialogNavigationOptions.None).ConfigureAwait(continueOnCapturedContext: false);
             }
         }
 
@@ -161,23 +161,23 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         private async Task<bool> HandleSingleItemAsync(IBaseItem item, CancellationToken cancellation)
         {
             bool addable;
-            FileContentStatusResult contentStatus = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, Connecter.Model.Items.GetFileContentStatusOptions.Normal, cancellation).ConfigureAwait(continueOnCapturedContext: false);
+            FileContentStatusResult contentStatus = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, Connecter.Model.Items.GetFileContentStatusOptions.None, cancellation).ConfigureAwait(continueOnCapturedContext: false);
             // Only Changed and Untracked content can be added. Versioned, CheckedIn and Missing
             // show a warning. Any other status is refused without a message.
             switch (contentStatus.Status)
             {
-                case FileContentStatus.Changed:
-                case FileContentStatus.Untracked:
+                case FileContentStatus.ContentModified:
+                case FileContentStatus.NotVersioned:
                     addable = true;
                     break;
-                case FileContentStatus.Versioned:
-                case FileContentStatus.CheckedIn:
+                case FileContentStatus.LatestVersion:
+                case FileContentStatus.OlderVersion:
                 {
                     await mMessageDialog.ShowWarnAsync("The local content is already versioned. You can't add it as a new version.", "Got it").ConfigureAwait(continueOnCapturedContext: false);
                     addable = false;
                     break;
                 }
-                case FileContentStatus.Missing:
+                case FileContentStatus.MissingContent:
                 {
                     await mMessageDialog.ShowWarnAsync("The local content is missing. You can't add it as a new version.", "OK").ConfigureAwait(continueOnCapturedContext: false);
                     addable = false;
@@ -198,7 +198,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             IEnumerable<IBaseItem> addableItems = await GetModifiedAssetsAsync(items, cancellation).ConfigureAwait(continueOnCapturedContext: false);
             // Only Manual mode warns or asks. In other modes the filtered list is returned as it
             // is, even when it is empty.
-            if (this.Mode == AddNewVersionCommandActionMode.Manual)
+            if (this.Mode == AddNewVersionCommandActionMode.Normal)
             {
                 // Count() runs on the materialised list from GetModifiedAssetsAsync, so calling it
                 // twice does not repeat the status queries.
@@ -229,11 +229,11 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             var addableItems = new List<IBaseItem>();
             foreach (IBaseItem item in items)
             {
-                var contentStatus = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, Connecter.Model.Items.GetFileContentStatusOptions.Normal, cancellation).ConfigureAwait(continueOnCapturedContext: false);
+                var contentStatus = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, Connecter.Model.Items.GetFileContentStatusOptions.None, cancellation).ConfigureAwait(continueOnCapturedContext: false);
                 switch (contentStatus.Status)
                 {
-                    case FileContentStatus.Changed:
-                    case FileContentStatus.Untracked:
+                    case FileContentStatus.ContentModified:
+                    case FileContentStatus.NotVersioned:
                         addableItems.Add(item);
                         break;
                 }

@@ -81,28 +81,28 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 // leaves that to the finally block.
                 switch (result.Status)
                 {
-                    case FileContentStatus.NoCurrentVersion:
+                    case FileContentStatus.NotVersioned:
                         loading.StopLoadingAsync("File is not versioned");
                         break;
-                    case FileContentStatus.Modified:
+                    case FileContentStatus.ContentModified:
                         loading.StopLoadingAsync("File is modified");
                         break;
-                    case FileContentStatus.Current:
+                    case FileContentStatus.LatestVersion:
                     {
                         var version = result.Version;
                         
-                        // For Current, the number shown is the version the file is at.
+                        // For LatestVersion, the number shown is the version the file is at.
                         loading.StopLoadingAsync($"Rev: {version.VersionNumber}");
                         break;
                     }
 
-                    case FileContentStatus.MissingFiles:
+                    case FileContentStatus.MissingContent:
                         loading.StopLoadingAsync("Missing content");
                         break;
-                    case FileContentStatus.OutOfDate:
+                    case FileContentStatus.OlderVersion:
                     {
                         var version = result.Version;
-                        // For OutOfDate, the number is the latest version, not the one on disk.
+                        // For OlderVersion, the number is the latest version, not the one on disk.
                         loading.StopLoadingAsync($"Latest Rev: {version.VersionNumber}");
                         break;
                     }

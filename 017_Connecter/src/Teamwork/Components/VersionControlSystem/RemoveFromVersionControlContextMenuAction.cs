@@ -38,7 +38,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
                 var confirmationResult = await mMessageDialog.ShowQuestionWithWarningAsync("This will permanently remove all versioned content and its metadata.\nThere’s no undo!", "Remove", "Cancel").ConfigureAwait(false);
                 // Any answer other than YES, including closing the dialog, leaves the items under
                 // version control.
-                if (confirmationResult.UserChoice != MessageDialogUserChoice.YES) {
+                if (confirmationResult.UserChoice != MessageDialogUserChoice.Yes) {
                     return;
                 }
                 await mVersionControlSystem.RemoveFromVersionControlAsync(mParams.Items).ConfigureAwait(false);

@@ -63,7 +63,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 // ConfigureAwait(false) means the code after this await may run off the thread
                 // that invoked the command.
                 var link = await mVersionControlSystem
-                    .SharePreviewContentAsync(item, item.GetLastVersion())
+                    .ShareContentAsync(item, item.GetLastVersion())
                     .ConfigureAwait(false);
 
                 var dialogOptions = new TextInputDialogOptions("Link")

@@ -86,17 +86,17 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 // other status gets its own warning, and any status not listed shows nothing.
                 switch (versionFileContentStatusResult.Status)
                 {
-                    case FileContentStatus.UnknownItem:
+                    case FileContentStatus.NotVersioned:
                         mMessageDialog.ShowWarnAsync("The asset is not versioned", "OK");
                         break;
-                    case FileContentStatus.NoFileChange:
-                    case FileContentStatus.FileContentChanged:
+                    case FileContentStatus.LatestVersion:
+                    case FileContentStatus.OlderVersion:
                         mVersionWorkflowsPresenterService.ShowAsync(item, versionFileContentStatusResult.Version);
                         break;
-                    case FileContentStatus.NoFileVersion:
+                    case FileContentStatus.ContentModified:
                         mMessageDialog.ShowWarnAsync("The content of the asset is not versioned", "OK");
                         break;
-                    case FileContentStatus.MissingFileContent:
+                    case FileContentStatus.MissingContent:
                         mMessageDialog.ShowWarnAsync("The content of the asset is missing", "OK");
                         break;
                 }

@@ -143,10 +143,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             // The remote content is not fetched, so the status comes from the data already held
             // locally.
-            var fileContent = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, GetFileContentStatusOptions.SkipFetchRemoteContent, cancellation).ConfigureAwait(false);
+            var fileContent = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, GetFileContentStatusOptions.None, cancellation).ConfigureAwait(false);
 
             // Any status other than UpToDate counts as needing a revert.
-            if (FileContentStatus.UpToDate == fileContent.Status)
+            if (FileContentStatus.LatestVersion == fileContent.Status)
             {
                 await mMessageDialog.ShowWarnAsync("The selected assets are already the latest version.\nUse the \"Version Control Details\" for more information.", "Got it").ConfigureAwait(false);
 
@@ -214,9 +214,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             {
                 // Each status request gets the token, so cancelling stops the loop at the next
                 // request. The items already collected are then thrown away by the caller.
-                var fileContent = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, GetFileContentStatusOptions.SkipFetchRemoteContent, cancellation).ConfigureAwait(false);
+                var fileContent = await mVersionControlSystem.GetFileContentStatusForItemAsync(item, GetFileContentStatusOptions.None, cancellation).ConfigureAwait(false);
 
-                if (FileContentStatus.UpToDate != fileContent.Status)
+                if (FileContentStatus.LatestVersion != fileContent.Status)
                 {
                     added.Add(item);
                 }

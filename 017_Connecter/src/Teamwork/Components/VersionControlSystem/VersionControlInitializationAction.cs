@@ -134,14 +134,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 				{
 					// Both statuses get the same registration. Inside it, IsEnabled decides
 					// between the full command set and the setup command.
-					case VersionControlSystemStatus.AccessTokenFound:
-					case VersionControlSystemStatus.ConfiguredWithoutAccessToken:
+					case VersionControlSystemStatus.Available:
 						RegisterContextMenuCommands();
 						break;
 
 					// Users without push permission get a notice command in place of the version
 					// control commands.
-					case VersionControlSystemStatus.ConfiguredWithNoPermissionsToPush:				
+					case VersionControlSystemStatus.NoPermissions:				
 						RegisterContextMenuCommandsForNoPermissions();
 						break;
 				}
