@@ -104,5 +104,26 @@ namespace Connecter.Tests.Teamwork
             Assert.Equal(ActionExecutionStatus.NotRunning, action.Status);
             Assert.False(File.Exists(target.FullPath));
         }
+
+        /// <summary>
+        /// The version-control system's permission check before an action (HasPermissionsForAction)
+        /// asks for the same permission the action itself verifies when it runs.
+        /// </summary>
+        [Fact]
+        public void ThePermissionCheckedForAnActionTypeIsTheOneTheActionVerifies()
+        {
+            var download = DownloadAction(false, out _, out _);
+            var item = (BaseItem)download.Item;
+            var actions = new VersionControlItemAction[]
+            {
+                download,
+                new RemoveFromVersionControlAction(mFileSystem, null, null, null, new RemoveFromVersionControlActionParams(item, DirectoryPath.Create(mRoot))),
+                new RollbackToVersionAction(null, null, new RollbackToVersionActionParams(item, null, "", null)),
+                new UpdateFileContentToLatestVersionAction(mFileSystem, null, new UpdateFileContentToLatestVersionActionParams(item, null)),
+            };
+
+            foreach (var action in actions)
+                Assert.Equal(action.Permissions, VersionControlActionPermissionsResolver.GetPermissionsForActionType(action.Type));
+        }
     }
 }

@@ -1,13 +1,20 @@
 using System;
 using System.IO;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
+using System.Xml.Linq;
 using Connecter.Cryptography;
 using Connecter.IO;
 using Connecter.Model.Items;
 using Connecter.Teamwork.Components.VersionControlSystem;
+using Connecter.Teamwork.Components.VersionControlSystem.Azure;
 using Connecter.Teamwork.Components.VersionControlSystem.InFolder;
 using sybelio.IO;
+using sybelio.api.Rest.Web.XML;
 using Xunit;
 
 namespace Connecter.Tests.Teamwork
@@ -60,6 +67,60 @@ namespace Connecter.Tests.Teamwork
             provider.DeleteAllStoredContentForItemAsync(asset).Wait();
             Assert.False(provider.IsContentAvailableAsync(asset, hash, StorageLocation.Subfolder(variant)).Result);
             Assert.False(provider.GetContentAsync(ItemContentData.InRootFolder(asset, hash, ContentStorageOptions.Compressed)).Result.IsSuccessful);
+        }
+
+        /// <summary>
+        /// Content above 4 MB goes to an Azure blob container as blocks, then one block list commits
+        /// them in order; a listener on 127.0.0.1 answers the REST calls as the service would.
+        /// </summary>
+        [Fact]
+        public void ALargeContentIsUploadedToAzureAsBlocksAndCommittedInOrder()
+        {
+            var freePort = new TcpListener(IPAddress.Loopback, 0);
+            freePort.Start();
+            var port = ((IPEndPoint)freePort.LocalEndpoint).Port;
+            freePort.Stop();
+            var blocks = new ConcurrentDictionary<string, byte[]>();
+            byte[] committed = null;
+            string authorization = null;
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var server = Task.Run(() =>
+            {
+                while (committed == null)
+                {
+                    var ctx = listener.GetContext();
+                    var body = new MemoryStream();
+                    ctx.Request.InputStream.CopyTo(body);
+                    authorization = ctx.Request.Headers["Authorization"];
+                    if (ctx.Request.HttpMethod == "PUT" && ctx.Request.Url.AbsolutePath == "/vcs/asset/4f1a2b" && ctx.Request.QueryString["comp"] == "block")
+                        blocks[ctx.Request.QueryString["blockid"]] = body.ToArray();
+                    else if (ctx.Request.HttpMethod == "PUT" && ctx.Request.QueryString["comp"] == "blocklist")
+                        committed = XElement.Parse(Encoding.UTF8.GetString(body.ToArray())).Elements("Latest").SelectMany(e => blocks[e.Value]).ToArray();
+                    ctx.Response.StatusCode = 201;
+                    ctx.Response.Close();
+                }
+            });
+            var content = new byte[5 * 1024 * 1024 + 17];
+            new Random(7).NextBytes(content);
+            var stream = new MemoryStream();
+            stream.Write(content, 0, content.Length);
+
+            try
+            {
+                new UploadBlobInBlocksAction(HttpWebRequestFactoryXML.Instance, new AzureBlobStoreUrlProvider($"http://127.0.0.1:{port}/vcs"),
+                    new AzureBlobStoreRequestService(null, "sas-token", null), new UploadBlobActionParams(new WebFilePath("asset/4f1a2b"), stream)).ExecuteAsync().Wait();
+                Assert.True(server.Wait(5000));
+            }
+            finally
+            {
+                listener.Close();
+            }
+
+            Assert.Equal(2, blocks.Count);
+            Assert.Equal(content, committed);
+            Assert.Equal("Bearer sas-token", authorization);
         }
     }
 }
