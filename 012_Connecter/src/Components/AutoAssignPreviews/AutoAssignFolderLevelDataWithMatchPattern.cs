@@ -12,7 +12,7 @@ namespace Connecter.Components.AutoAssignPreviews
             get;
             private set;
         }
-        public IMatchPattern AdjustedFolderTempPattern
+        public FilenameAnalizer.IMatchPattern AdjustedFolderTempPattern
         {
             get;
             private set;
@@ -20,7 +20,7 @@ namespace Connecter.Components.AutoAssignPreviews
 
         public AutoAssignFolderLevelDataWithMatchPattern(
             int level,
-            IMatchPattern adjustedFolderTempPattern)
+            FilenameAnalizer.IMatchPattern adjustedFolderTempPattern)
         {
             Level = level;
             AdjustedFolderTempPattern = adjustedFolderTempPattern;

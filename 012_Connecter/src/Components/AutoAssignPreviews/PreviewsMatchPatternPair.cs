@@ -9,19 +9,19 @@ namespace Connecter.Components.AutoAssignPreviews
     /// </summary>
     public class PreviewsMatchPatternPair
     {
-        public IMatchPattern ItemsMatchPattern
+        public FilenameAnalizer.IMatchPattern ItemsMatchPattern
         {
             get;
             private set;
         }
 
-        public IMatchPattern AdjustedImagesTempPattern
+        public FilenameAnalizer.IMatchPattern AdjustedImagesTempPattern
         {
             get;
             private set;
         }
 
-        public IMatchPattern ItemsForFolderMatchPattern
+        public FilenameAnalizer.IMatchPattern ItemsForFolderMatchPattern
         {
             get;
             private set;
@@ -50,9 +50,9 @@ namespace Connecter.Components.AutoAssignPreviews
         /// folder-item pattern second and the adjusted images pattern third.
         /// </summary>
         public PreviewsMatchPatternPair(
-            IMatchPattern itemsMatchPattern,
-            IMatchPattern itemsForFolderMatchPattern,
-            IMatchPattern adjustedImagesTempPattern,
+            FilenameAnalizer.IMatchPattern itemsMatchPattern,
+            FilenameAnalizer.IMatchPattern itemsForFolderMatchPattern,
+            FilenameAnalizer.IMatchPattern adjustedImagesTempPattern,
             IReadOnlyList<AutoAssignFolderLevelDataWithMatchPattern> folderLevelDataList,
             AutoAssignFilenameAnalizerOptions autoAssignFilenameAnalizerOptions,
             AutoAssignFilenameAnalizerOptions autoAssignFilenameAnalizerOptionsForFolder)
