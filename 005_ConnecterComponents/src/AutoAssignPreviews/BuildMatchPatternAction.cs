@@ -49,7 +49,7 @@ namespace Connecter.Components.AutoAssignPreviews {
             
             // Must run before number classification is disabled below, because the numbering
             // adjustment needs the number entries that are still present here.
-            IMatchPattern imagePattern = GenerateImagePattern(itemPatternBuildResult, imagePatternBuildResult);
+            FilenameAnalizer.IMatchPattern imagePattern = GenerateImagePattern(itemPatternBuildResult, imagePatternBuildResult);
 
             // These flags travel into the result with the patterns. Later name analysis with these
             // options then yields tokens shaped like the converted patterns.
@@ -122,7 +122,7 @@ namespace Connecter.Components.AutoAssignPreviews {
             for (int i = 0; i < imageFolderPatternBuildResults.Count; i++)
             {
                 var imageFolderPatternBuildResult = imageFolderPatternBuildResults[i];
-                IMatchPattern adjustedFolderTempPattern = GenerateImageFolderPattern(itemForImageFolderPatternBuildResult, imageFolderPatternBuildResult);
+                FilenameAnalizer.IMatchPattern adjustedFolderTempPattern = GenerateImageFolderPattern(itemForImageFolderPatternBuildResult, imageFolderPatternBuildResult);
 
                 adjustedFolderTempPattern = HandleEdgeCase(itemTokenSequence, adjustedFolderTempPattern, true);
                 // Levels are numbered from 1, in the order of the folder names.
@@ -132,10 +132,10 @@ namespace Connecter.Components.AutoAssignPreviews {
             return folderPatterns;
         }
 
-        private IMatchPattern GenerateImageFolderPattern(MatchPatternBuilderResult itemPatternBuildResult, MatchPatternBuilderResult imageFolderPatternBuildResult)
+        private FilenameAnalizer.IMatchPattern GenerateImageFolderPattern(MatchPatternBuilderResult itemPatternBuildResult, MatchPatternBuilderResult imageFolderPatternBuildResult)
         {
             // A folder name that gave no pattern produces a pattern that accepts everything.
-            IMatchPattern adjustedFolderTempPattern = AlwaysPassingMatchPattern.Instance;
+            FilenameAnalizer.IMatchPattern adjustedFolderTempPattern = AlwaysPassingMatchPattern.Instance;
 
             if (imageFolderPatternBuildResult.Status == PatternBuilderResultStatus.OK)
             {
@@ -149,10 +149,10 @@ namespace Connecter.Components.AutoAssignPreviews {
             return adjustedFolderTempPattern;
         }
 
-        private IMatchPattern GenerateImagePattern(MatchPatternBuilderResult itemPatternBuildResult, MatchPatternBuilderResult imagePatternBuildResult)
+        private FilenameAnalizer.IMatchPattern GenerateImagePattern(MatchPatternBuilderResult itemPatternBuildResult, MatchPatternBuilderResult imagePatternBuildResult)
         {
             // A failed image build leaves a pattern that accepts everything.
-            IMatchPattern result = AlwaysPassingMatchPattern.Instance;
+            FilenameAnalizer.IMatchPattern result = AlwaysPassingMatchPattern.Instance;
             if (imagePatternBuildResult.Status == PatternBuilderResultStatus.OK)
             {
                 // this is necessary, because items and image files/ folders might have a sequential numbers which are not in use
@@ -164,7 +164,7 @@ namespace Connecter.Components.AutoAssignPreviews {
             return result;
         }
         
-        private void AdjustNumbering(IReadOnlyList<MatchPatternEntry> itemMatchPatternEntries, IReadOnlyList<MatchPatternEntry> imageMatchPatternEntries)
+        private void AdjustNumbering(IReadOnlyList<FilenameAnalizer.MatchPatternEntry> itemMatchPatternEntries, IReadOnlyList<FilenameAnalizer.MatchPatternEntry> imageMatchPatternEntries)
         {
             ProcessPotentialSequentialNumbers(itemMatchPatternEntries, imageMatchPatternEntries);
         }
@@ -222,8 +222,8 @@ namespace Connecter.Components.AutoAssignPreviews {
             FilePath itemFilePath = mFileWithImagesPair.FilePath;
             RelativeDirectoryPosition position = itemFilePath.GetRelativeDirectoryPositionOf(imageFilePath);
             // These positions yield no folder names, and so no folder patterns.
-            if (position == RelativeDirectoryPosition.SubDirectory
-                || position == RelativeDirectoryPosition.Unrelated)
+            if (position == RelativeDirectoryPosition.SameLevel
+                || position == RelativeDirectoryPosition.DifferentHierarchy)
             {
                 return ImmutableArray<string>.Empty;
             }
@@ -231,13 +231,13 @@ namespace Connecter.Components.AutoAssignPreviews {
             IReadOnlyList<string> folderNames = ImmutableArray<string>.Empty;
             switch (position)
             {
-                case RelativeDirectoryPosition.ParentDirectory:
+                case RelativeDirectoryPosition.Subdirectory:
                     folderNames = itemFilePath.DirectoryPath.GetDirectoryNamesInChildSubPath(imageFilePath.DirectoryPath);
                     break;
                 case RelativeDirectoryPosition.SameDirectory:
                     folderNames = imageFilePath.DirectoryPath.Name.Value.ToArrayWithSingleElement();
                     break;
-                case RelativeDirectoryPosition.ChildDirectory:
+                case RelativeDirectoryPosition.ParentDirectory:
                     DirectoryPath parentDirectoryPath = itemFilePath.DirectoryPath;
                     DirectoryPath childDirectoryPath = imageFilePath.DirectoryPath;
                     folderNames = childDirectoryPath.GetDirectoryNamesInSubPathToChildIncludingThisDirectoryName(parentDirectoryPath);
@@ -258,18 +258,18 @@ namespace Connecter.Components.AutoAssignPreviews {
         }
 
         // only a single number must be in a pair, the other ones must have either string or a logic equal to placeholder
-        private PatternsNumberedStatus ProcessPotentialSequentialNumbers(IReadOnlyList<MatchPatternEntry> itemMatchPatternEntries, IReadOnlyList<MatchPatternEntry> otherMatchPatternEntries)
+        private PatternsNumberedStatus ProcessPotentialSequentialNumbers(IReadOnlyList<FilenameAnalizer.MatchPatternEntry> itemMatchPatternEntries, IReadOnlyList<FilenameAnalizer.MatchPatternEntry> otherMatchPatternEntries)
         {
             PatternsNumberedStatus result;
 
-            MatchPatternEntry itemMatchPatternEntry = itemMatchPatternEntries.FindPotentialSequentialNumber();
-            MatchPatternEntry otherMatchPatternEntry = otherMatchPatternEntries.FindPotentialSequentialNumber();
+            FilenameAnalizer.MatchPatternEntry itemMatchPatternEntry = itemMatchPatternEntries.FindPotentialSequentialNumber();
+            FilenameAnalizer.MatchPatternEntry otherMatchPatternEntry = otherMatchPatternEntries.FindPotentialSequentialNumber();
             // The comparison is driven by the position of the potential sequential number in each
             // list.
             if (itemMatchPatternEntry != null && otherMatchPatternEntry != null)
             {
-                int itemMatchPatternEntryIndex = itemMatchPatternEntries.IndexOf(itemMatchPatternEntry);
-                int otherMatchPatternEntryIndex = otherMatchPatternEntries.IndexOf(otherMatchPatternEntry);
+                int itemMatchPatternEntryIndex = itemMatchPatternEntries.ToList().IndexOf(itemMatchPatternEntry);
+                int otherMatchPatternEntryIndex = otherMatchPatternEntries.ToList().IndexOf(otherMatchPatternEntry);
 
                 // they are adjacent
                 if (itemMatchPatternEntryIndex == otherMatchPatternEntryIndex)
@@ -288,7 +288,7 @@ namespace Connecter.Components.AutoAssignPreviews {
                 }
                 else if (itemMatchPatternEntryIndex > otherMatchPatternEntryIndex)
                 {
-                    if (itemMatchPatternEntries[otherMatchPatternEntryIndex].ClassifierType.Type == ClassifierTypeID.NumberPlaceholder
+                    if (itemMatchPatternEntries[otherMatchPatternEntryIndex].ClassifierType.Type == ClassifierTypeID.SequentialNumber
                         && itemMatchPatternEntries[otherMatchPatternEntryIndex].TokenName == otherMatchPatternEntry.TokenName)
                     {
                         // other is a placeholder, and item is a number - this is okay, let them be as they are
@@ -312,7 +312,7 @@ namespace Connecter.Components.AutoAssignPreviews {
                 else
                 {
                     // otherMatchPatternEntryIndex can not be less than 0
-                    if (otherMatchPatternEntries[itemMatchPatternEntryIndex].ClassifierType.Type == ClassifierTypeID.NumberPlaceholder
+                    if (otherMatchPatternEntries[itemMatchPatternEntryIndex].ClassifierType.Type == ClassifierTypeID.SequentialNumber
                         && otherMatchPatternEntries[itemMatchPatternEntryIndex].TokenName == itemMatchPatternEntry.TokenName)
                     {
                         otherMatchPatternEntry.TryChangeClassifierTypeToSequentialNumber();
@@ -390,7 +390,7 @@ namespace Connecter.Components.AutoAssignPreviews {
             return imagePatternBuildResult;
         }
 
-        private IMatchPattern HandleEdgeCase(IReadOnlyList<Components.FilenameAnalizer.Token> itemTokenSequence, IMatchPattern imagePattern, bool isForFolder)
+        private FilenameAnalizer.IMatchPattern HandleEdgeCase(IReadOnlyList<Components.FilenameAnalizer.Token> itemTokenSequence, FilenameAnalizer.IMatchPattern imagePattern, bool isForFolder)
         {
             // A pattern made only of loose unclassified entries narrows nothing, so it is treated
             // as accepting everything.
@@ -403,23 +403,23 @@ namespace Connecter.Components.AutoAssignPreviews {
             ItemToPreviewTokenSequenceComparer comparer = new ItemToPreviewTokenSequenceComparer(imagePattern.CreateTokenSequenceFilter());
             ItemNamePreviewNameCompareResult compareResult = comparer.Compare(itemTokenSequence, imagePatternTokenSequence);
             // Names that do not match cannot give a usable pattern.
-            if (compareResult == ItemNamePreviewNameCompareResult.Different)
+            if (compareResult == ItemNamePreviewNameCompareResult.NoMatch)
             {
                 return AlwaysPassingMatchPattern.Instance;
             }
             // very special case
-            if (isForFolder && compareResult == ItemNamePreviewNameCompareResult.PreviewNameMatch)
+            if (isForFolder && compareResult == ItemNamePreviewNameCompareResult.PartialMatch)
             {
                 if (imagePatternTokenSequence.ContainsPreviewTokens())
                 {
-                    imagePattern.ItemNameToPreviewNameMatch = ItemNameToPreviewNameMatch.ItemAndPreviewWithPreviewToken;
+                    imagePattern.ItemNameToPreviewNameMatch = ItemNameToPreviewNameMatch.Partial;
                     return imagePattern;
                 }
                 return AlwaysPassingMatchPattern.Instance;
 
             }
 
-            if (compareResult == ItemNamePreviewNameCompareResult.Equal)
+            if (compareResult == ItemNamePreviewNameCompareResult.FullMatch)
             {
                 if (!isForFolder && imagePattern.HasNumberEntries() && imagePattern.HasOnlySingleMatchPatternEntry())
                 {
@@ -431,30 +431,30 @@ namespace Connecter.Components.AutoAssignPreviews {
                     // pattern.
                     mFilenameAnalizerOptions.PreviewFilenameOptions.DisableNumberClassification = true;
                 }
-                imagePattern.ItemNameToPreviewNameMatch = ItemNameToPreviewNameMatch.BothNamesAreEqual;
+                imagePattern.ItemNameToPreviewNameMatch = ItemNameToPreviewNameMatch.Full;
             }
-            else if (compareResult == ItemNamePreviewNameCompareResult.PreviewNameMatch)
+            else if (compareResult == ItemNamePreviewNameCompareResult.PartialMatch)
             {
-                imagePattern.ItemNameToPreviewNameMatch = ItemNameToPreviewNameMatch.ItemAndPreviewNamesAreOverlapping;
+                imagePattern.ItemNameToPreviewNameMatch = ItemNameToPreviewNameMatch.Partial;
             }
             else
             {
-                imagePattern.ItemNameToPreviewNameMatch = ItemNameToPreviewNameMatch.ItemAndPreviewNamesAreEqualButWithPreview;
+                imagePattern.ItemNameToPreviewNameMatch = ItemNameToPreviewNameMatch.NoPreviewName;
             }
 
             // Every kept pattern ends with a preview entry. A new one is optional, while one found
             // in the name becomes required.
-            MatchPatternEntry previewEntry = imagePattern.GetPreviewEntry();
+            FilenameAnalizer.MatchPatternEntry previewEntry = imagePattern.GetPreviewEntry();
             if (previewEntry == null)
             {
-                previewEntry = new MatchPatternEntry("preview", ClassifierTypes.Preview, ExistenceMode.Any, ComparisonMode.NotImportant);
+                previewEntry = new FilenameAnalizer.MatchPatternEntry("preview", ClassifierTypes.Preview, ExistenceMode.Optional, ComparisonMode.Loose);
                 imagePattern.AppendEntry(previewEntry);
             }
             else
             {
                 // it does not matter if it was Any, because how it would already pass the result, instead
                 previewEntry.ExistenceMode = ExistenceMode.Required;
-                previewEntry.ComparisonMode = ComparisonMode.NotImportant;
+                previewEntry.ComparisonMode = ComparisonMode.Loose;
             }
             return imagePattern;
         }

@@ -12,10 +12,10 @@ namespace Connecter.Components.AutoAssignPreviews
             {
                 switch (mMatchSettings.DirectoryMode)
                 {
-                    case ItemPreviewMatchDirectoryMode.Both:
-                    // Both and All look one folder level deeper; every other mode keeps to the
-                    // current folder.
-                    case ItemPreviewMatchDirectoryMode.All: return ImagesEnumerationOptions.OneLevel;
+                    // (Both and All, which looked one folder level deeper, are no longer modes of
+                    // ItemPreviewMatchDirectoryMode: every mode now keeps to the folder it reads.)
+                    // case ItemPreviewMatchDirectoryMode.Both:
+                    // case ItemPreviewMatchDirectoryMode.All: return ImagesEnumerationOptions.OneLevel;
                     default: return ImagesEnumerationOptions.CurrentLevelOnly;
                 }
             }

@@ -43,8 +43,8 @@ namespace Connecter.Components.AutoAssignPreviews
 			{
 				switch (mMatchSettings.DirectoryMode)
 				{
-					case ItemPreviewMatchDirectoryMode.IterationsOfParentDirectory:
-					case ItemPreviewMatchDirectoryMode.IterationsOfSubdirectories:
+					case ItemPreviewMatchDirectoryMode.Subdirectories:
+					case ItemPreviewMatchDirectoryMode.ParentDirectory:
 						var folderLevelDatas =
 							mMatchSettings.MatchPatternPairs.SelectMany(p => p.FolderLevelDataList);
 						if (folderLevelDatas.Any())
@@ -54,7 +54,7 @@ namespace Connecter.Components.AutoAssignPreviews
 						}
 						return ImagesEnumerationOptions.OneLevel;
 
-					case ItemPreviewMatchDirectoryMode.MatchParentDirectoryOnly:
+					case ItemPreviewMatchDirectoryMode.SameLevelDirectories:
 						return ImagesEnumerationOptions.OneLevel;
 
 					default:
@@ -148,7 +148,7 @@ namespace Connecter.Components.AutoAssignPreviews
 				case ItemPreviewMatchDirectoryMode.SameDirectory:
 					return !itemFilePath.IsFromSameDirectoryAs(imageFilePath);
 
-				case ItemPreviewMatchDirectoryMode.IterationsOfParentDirectory:
+				case ItemPreviewMatchDirectoryMode.Subdirectories:
 					var parentDir = itemFilePath.GetCommonParentDirectoryWith(imageFilePath);
 					// Images that share no parent directory with the item are rejected.
 					if (parentDir.IsNullOrEmpty())
@@ -160,7 +160,7 @@ namespace Connecter.Components.AutoAssignPreviews
 
 					return IsImageFilteredByFolder(namesInSubPath);
 
-				case ItemPreviewMatchDirectoryMode.MatchParentDirectoryOnly:
+				case ItemPreviewMatchDirectoryMode.SameLevelDirectories:
 					var itemParentPath = itemFilePath.DirectoryPath.Parent;
 					var imageParentPath = imageFilePath.DirectoryPath.Parent;
 					// Both folders need a parent, and the parents must be the same path. Only the
@@ -187,7 +187,7 @@ namespace Connecter.Components.AutoAssignPreviews
 
 					return !success;
 
-				case ItemPreviewMatchDirectoryMode.IterationsOfSubdirectories:
+				case ItemPreviewMatchDirectoryMode.ParentDirectory:
 					var itemPath = itemFilePath.DirectoryPath;
 					var imagePath = imageFilePath.DirectoryPath;
 					var allNamesInSubPath =

@@ -85,7 +85,7 @@ namespace Connecter.Components.AutoAssignPreviews
         /// </summary>
         private IMatchStrategy GetMatchStrategy()
         {
-            if (this.mMatchSettings.DirectoryMode == ItemPreviewMatchDirectoryMode.CurrentDirectory)
+            if (this.mMatchSettings.DirectoryMode == ItemPreviewMatchDirectoryMode.SameDirectory)
             {
                 return new SameDirectoryMatchStrategy(
                     this.mImageFilesToItemMatchStrategy);
@@ -144,7 +144,7 @@ namespace Connecter.Components.AutoAssignPreviews
                 // Replace clears custom previews only when the item has some and at least one
                 // image matched, so items without matches keep theirs.
                 if (match.Item.CustomPreviewsCount > 0
-                    && this.mMatchSettings.ExistingPreviewsMode == ExistingPreviewsMode.Replace)
+                    && this.mMatchSettings.ExistingPreviewsMode == ExistingPreviewsMode.RemoveExistingPreviews)
                 {
                     await this.RemoveItemPreviewsAsync(match).ConfigureAwait(false);
                 }
@@ -161,7 +161,7 @@ namespace Connecter.Components.AutoAssignPreviews
             // New previews go first only when merging and AddNewPreviewsAsLast is false; Replace
             // mode always appends after clearing.
             var insertAsFirst = !this.mMatchSettings.AddNewPreviewsAsLast
-                && this.mMatchSettings.ExistingPreviewsMode == ExistingPreviewsMode.Merge;
+                && this.mMatchSettings.ExistingPreviewsMode == ExistingPreviewsMode.KeepExistingPreviews;
 
             try
             {
@@ -169,7 +169,7 @@ namespace Connecter.Components.AutoAssignPreviews
                     .AddCustomImagePreviewsAsync(
                     match.Item,
                     match.MatchedImagesFullPaths,
-                    ImageStorageMode.Local,
+                    ImageStorageMode.LinkOnly,
                     this.mMatchSettings.AutoHideImageFilesAfterAutoAssignedAsPreviews,
                     insertAsFirst ? CustomPreviewInsertPosition.First : CustomPreviewInsertPosition.Last)
                     .ConfigureAwait(false);

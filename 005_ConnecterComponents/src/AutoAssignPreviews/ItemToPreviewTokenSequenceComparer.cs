@@ -24,7 +24,7 @@ namespace Connecter.Components.AutoAssignPreviews
             if (!TokenSequenceFilter.PassesFilter(previewTokenSequence))
                 return false;
 
-            if (TokenSequenceFilter.ItemNameToPreviewNameMatch == ItemNameToPreviewNameMatch.IgnoreItemName)
+            if (TokenSequenceFilter.ItemNameToPreviewNameMatch == ItemNameToPreviewNameMatch.Always)
                 return true;
             else if (!IsPreviewSequenceMatchToItemSequence(itemTokenSequence, previewTokenSequence))
                 return false;
@@ -46,17 +46,17 @@ namespace Connecter.Components.AutoAssignPreviews
             var compareResult = Compare(itemTokenSequence, previewTokenSequence);
             // A preview name that cleans down to nothing is accepted only in AllowEmptyPreviewName
             // mode, whatever the other modes would allow.
-            if (compareResult == ItemNamePreviewNameCompareResult.EmptyPreviewName)
+            if (compareResult == ItemNamePreviewNameCompareResult.NoPreviewName)
             {
-                if (TokenSequenceFilter.ItemNameToPreviewNameMatch == ItemNameToPreviewNameMatch.AllowEmptyPreviewName)
+                if (TokenSequenceFilter.ItemNameToPreviewNameMatch == ItemNameToPreviewNameMatch.NoPreviewName)
                     return true;
                 else
                     return false;
             }
 
-            if (TokenSequenceFilter.ItemNameToPreviewNameMatch == ItemNameToPreviewNameMatch.ExactMatch)
+            if (TokenSequenceFilter.ItemNameToPreviewNameMatch == ItemNameToPreviewNameMatch.Full)
             {
-                return compareResult == ItemNamePreviewNameCompareResult.ExactMatch;
+                return compareResult == ItemNamePreviewNameCompareResult.FullMatch;
             }
             else
             {
@@ -79,13 +79,13 @@ namespace Connecter.Components.AutoAssignPreviews
             // EmptyPreviewName and never reaches the prefix test.
             var previewName = previewTokenSequence.ConcatenateTokensToString();
             if(previewName.IsNullOrEmpty())
-                return ItemNamePreviewNameCompareResult.EmptyPreviewName;
+                return ItemNamePreviewNameCompareResult.NoPreviewName;
 
             var itemName = itemTokenSequence.ConcatenateTokensToString();
             var result = StringMatcher.ExactMatchNoCase(previewName, itemName);
             if (result)
             {
-                return ItemNamePreviewNameCompareResult.ExactMatch;
+                return ItemNamePreviewNameCompareResult.FullMatch;
             }
             else if(previewName.StartsWith(itemName, StringComparison.OrdinalIgnoreCase) ||
                     itemName.StartsWith(previewName, StringComparison.OrdinalIgnoreCase))

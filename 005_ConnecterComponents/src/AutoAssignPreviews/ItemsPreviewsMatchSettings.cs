@@ -103,7 +103,7 @@ namespace Connecter.Components.AutoAssignPreviews {
                     }
                     else {
                         // With nothing stored, the default repository is used.
-                        mRepositoryMode = AutoAssignPreviewsRepositoryMode.DefaultRepository;
+                        mRepositoryMode = AutoAssignPreviewsRepositoryMode.SelectedFolder;
                     }
                 }
                 return mRepositoryMode.Value;
@@ -137,11 +137,11 @@ namespace Connecter.Components.AutoAssignPreviews {
                         // fresh load. The setter can still store and cache None for the current
                         // session.
                         if (mDirectoryMode == ItemPreviewMatchDirectoryMode.None) {
-                            mDirectoryMode = ItemPreviewMatchDirectoryMode.AnyDirectory;
+                            mDirectoryMode = ItemPreviewMatchDirectoryMode.SameDirectory;
                         }
                     }
                     else {
-                        mDirectoryMode = ItemPreviewMatchDirectoryMode.AnyDirectory;
+                        mDirectoryMode = ItemPreviewMatchDirectoryMode.SameDirectory;
                     }
 
                 }
@@ -407,7 +407,7 @@ namespace Connecter.Components.AutoAssignPreviews {
                     }
                     else {
                         // With nothing stored, existing previews are replaced.
-                        mExistingPreviewsMode = ExistingPreviewsMode.Replace;
+                        mExistingPreviewsMode = ExistingPreviewsMode.RemoveExistingPreviews;
                     }
                 }
                 return mExistingPreviewsMode.Value;

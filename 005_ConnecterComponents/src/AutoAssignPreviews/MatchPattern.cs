@@ -38,7 +38,7 @@ namespace Connecter.Components.AutoAssignPreviews
 				nonAllowedList.Add(CurrentPatternEntryType);
 				if (mHasFileFolderNameAppended)
 				{
-					nonAllowedList.Add(PatternEntryType.Folder);
+					nonAllowedList.Add(PatternEntryType.ItemFolderName);
 				}
 				if (mHasImageFolderNameAppended)
 				{
@@ -116,7 +116,7 @@ namespace Connecter.Components.AutoAssignPreviews
 			{
 				return AppendItemName(desc);
 			}
-			else if (entryType == PatternEntryType.Folder)
+			else if (entryType == PatternEntryType.ItemFolderName)
 			{
 				return AppendItemFolderName(desc);
 			}
@@ -144,7 +144,7 @@ namespace Connecter.Components.AutoAssignPreviews
 				{
 					mHasImageFolderNameAppended = false;
 				}
-				if (last.Descriptor.EntryType == PatternEntryType.Folder)
+				if (last.Descriptor.EntryType == PatternEntryType.ItemFolderName)
 				{
 					mHasFileFolderNameAppended = false;
 				}
@@ -292,7 +292,7 @@ namespace Connecter.Components.AutoAssignPreviews
 				{
 					builder.Append(EscapeRegExEntryValue(itemPathForPreviewMatch.FileName.NameWithoutExtension));
 				}
-				else if (entry.Descriptor.EntryType == PatternEntryType.Folder)
+				else if (entry.Descriptor.EntryType == PatternEntryType.ItemFolderName)
 				{
 					if (!itemPathForPreviewMatch.IsNullOrEmpty())
 					{

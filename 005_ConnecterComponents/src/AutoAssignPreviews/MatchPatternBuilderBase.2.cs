@@ -174,14 +174,14 @@ namespace Connecter.Components.AutoAssignPreviews
         public void ResetBuild()
         {
             MatchPattern = null;
-            RaisePatternChanged(MatchPatternAction.Changed);
+            RaisePatternChanged(MatchPatternAction.Reset);
             mStartEntries.Clear();
         }
 
         public void StartBuild()
         {
             MatchPattern = null;
-            RaisePatternChanged(MatchPatternAction.Changed);
+            RaisePatternChanged(MatchPatternAction.Reset);
 
             OnStartBuild();
         }
@@ -218,7 +218,7 @@ namespace Connecter.Components.AutoAssignPreviews
             {
                 if (MatchPattern.Append(descr, value))
                 {
-                    RaisePatternChanged(MatchPatternAction.New);
+                    RaisePatternChanged(MatchPatternAction.EntryAdded);
                     return true;
                 }
             }
@@ -239,7 +239,7 @@ namespace Connecter.Components.AutoAssignPreviews
         {
             if (MatchPattern.RemoveLastEntry())
             {
-                RaisePatternChanged(MatchPatternAction.Removed);
+                RaisePatternChanged(MatchPatternAction.EntryRemoved);
                 return true;
             }
             return false;

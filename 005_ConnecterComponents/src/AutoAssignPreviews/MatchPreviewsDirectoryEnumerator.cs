@@ -41,9 +41,9 @@ namespace Connecter.Components.AutoAssignPreviews
             try
             {
                 var fileInfoList = mFileSystem.EnumerateFileInfos(
-                    path: DirectoryPath.FullPath,
+                    directoryPath: DirectoryPath.FullPath,
                     filter: mItemsFilter,
-                    includeDirectories: false,
+                    isExcludeFilter: false,
                     searchOption: SearchOption.TopDirectoryOnly);
 
                 // Filter by latest version check, if enabled.
@@ -72,7 +72,7 @@ namespace Connecter.Components.AutoAssignPreviews
                         }
 
                         var item = mItemsManager.GetItemFor(file);
-                        if (item.IsCatalogued && !item.PreviewsState.HasFlag(ItemPreviewsState.Unavailable))
+                        if (item.IsCatalogued && !item.PreviewsState.HasFlag(ItemPreviewsState.NotAvailable))
                         {
                             // This is important to ensure
                             // that UnifiedItemPreviews are loaded
@@ -85,7 +85,7 @@ namespace Connecter.Components.AutoAssignPreviews
 
                         // Unified or custom previews already catalogued
                         // in the settings?
-                        if (mMatchSettings.ExistingPreviewsMode == ExistingPreviewsMode.ReplaceUnifiedOnly
+                        if (mMatchSettings.ExistingPreviewsMode == ExistingPreviewsMode.IgnoreItemsWithExistingPreviews
                             && item.CustomPreviewsCount > 0)
                         {
                             // Item already has custom previews, stop any further processing
@@ -341,9 +341,9 @@ namespace Connecter.Components.AutoAssignPreviews
                 try
                 {
                     var fileInfoList = mFileSystem.EnumerateFileInfos(
-                        path: this.DirectoryPath.FullPath,
+                        directoryPath: this.DirectoryPath.FullPath,
                         filter: mImagesFilter,
-                        includeDirectories: false,
+                        isExcludeFilter: false,
                         searchOption: SearchOption.TopDirectoryOnly);
 
                     // If requested, only include files whose version
@@ -380,7 +380,7 @@ namespace Connecter.Components.AutoAssignPreviews
             //
             // So, if we normalize the filenames by stripping both the versioning and the path, we can group
             // each image name and know which is the latest revision...
-            var allFilesByNormalizedFilenameOrderedByVersion = new DictionaryOfList<string, FileVersionData>(StringComparer.OrdinalIgnoreCase, assertKeysExistence: false);
+            var allFilesByNormalizedFilenameOrderedByVersion = new DictionaryOfList<string, FileVersionData>(StringComparer.OrdinalIgnoreCase, skipDuplicateValues: false);
 
             foreach (var file in fileInfoList)
             {
