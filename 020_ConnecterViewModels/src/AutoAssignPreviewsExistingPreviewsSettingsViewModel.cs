@@ -54,7 +54,7 @@ namespace Connecter.ViewModels
                 // the enabled flag changes. Setting the same mode again returns early and leaves
                 // the flag alone.
                 IsAddPreviewsAsLastEnabled =
-                  mExistingImagePreviewsMode == ExistingImagePreviewsMode.AddToExistingPreviews;
+                  mExistingImagePreviewsMode == ExistingImagePreviewsMode.KeepExistingPreviews;
             }
         }
 
@@ -140,17 +140,17 @@ namespace Connecter.ViewModels
         {
             switch (dirMode)
             {
-                case Components.AutoAssignPreviews.ExistingPreviewsMode.Ignore:
+                case Connecter.Components.AutoAssignPreviews.ExistingPreviewsMode.IgnoreItemsWithExistingPreviews:
                     {
-                        return Connecter.ViewModels.ExistingImagePreviewsMode.Ignore;
+                        return Connecter.ViewModels.ExistingImagePreviewsMode.IgnoreItemsWithExistingPreviews;
                     }
-                case Components.AutoAssignPreviews.ExistingPreviewsMode.AddToExistingPreviews:
+                case Connecter.Components.AutoAssignPreviews.ExistingPreviewsMode.KeepExistingPreviews:
                     {
-                        return Connecter.ViewModels.ExistingImagePreviewsMode.AddToExistingPreviews;
+                        return Connecter.ViewModels.ExistingImagePreviewsMode.KeepExistingPreviews;
                     }
                 default:
                     {
-                        return Connecter.ViewModels.ExistingImagePreviewsMode.Replace;
+                        return Connecter.ViewModels.ExistingImagePreviewsMode.RemoveExistingPreviews;
                     }
             }
         }
@@ -163,17 +163,17 @@ namespace Connecter.ViewModels
         {
             switch (folderMode)
             {
-                case Connecter.ViewModels.ExistingImagePreviewsMode.Ignore:
+                case Connecter.ViewModels.ExistingImagePreviewsMode.IgnoreItemsWithExistingPreviews:
                     {
-                        return Components.AutoAssignPreviews.ExistingPreviewsMode.Ignore;
+                        return Connecter.Components.AutoAssignPreviews.ExistingPreviewsMode.IgnoreItemsWithExistingPreviews;
                     }
-                case Connecter.ViewModels.ExistingImagePreviewsMode.AddToExistingPreviews:
+                case Connecter.ViewModels.ExistingImagePreviewsMode.KeepExistingPreviews:
                     {
-                        return Components.AutoAssignPreviews.ExistingPreviewsMode.AddToExistingPreviews;
+                        return Connecter.Components.AutoAssignPreviews.ExistingPreviewsMode.KeepExistingPreviews;
                     }
                 default:
                     {
-                        return Components.AutoAssignPreviews.ExistingPreviewsMode.Replace;
+                        return Connecter.Components.AutoAssignPreviews.ExistingPreviewsMode.RemoveExistingPreviews;
                     }
             }
         }

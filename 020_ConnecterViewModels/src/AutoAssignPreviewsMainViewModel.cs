@@ -105,7 +105,7 @@ namespace Connecter.ViewModels
                 mRepositoryMode = value;
                 // The subrepository checkbox is only meaningful for a single repository; in the
                 // all-repositories mode every root child is matched with subrepositories included.
-                IsIncludeSubrepositoriesOptionEnabled = mRepositoryMode == AutoAssignPreviewsRepositoryMode.ActiveRepository;
+                IsIncludeSubrepositoriesOptionEnabled = mRepositoryMode == AutoAssignPreviewsRepositoryMode.SelectedFolder;
                 OnPropertyChanged(nameof(RepositoryMode));
             }
         }
@@ -150,7 +150,7 @@ namespace Connecter.ViewModels
         {
             // The editor is shown through the presenter while this window is hidden; see
             // OpenWindow.
-            OpenWindow(AutoAssignPreviewsDetailsWindowMode.MatchPattern3DFiles);
+            OpenWindow(AutoAssignPreviewsDetailsWindowMode.ModelFiles);
             // Formats are recomputed after the editor closes because the presenter call returns
             // only then, and the format summary may not be refreshed by a change notification
             // alone.
@@ -161,7 +161,7 @@ namespace Connecter.ViewModels
         public ICommand ShowImagesSettingsCommand { get { return mShowImagesSettingsCommand; } }
         private void ShowImagesSettingsAction()
         {
-            OpenWindow(AutoAssignPreviewsDetailsWindowMode.MatchPatternImageFiles);
+            OpenWindow(AutoAssignPreviewsDetailsWindowMode.ImageFiles);
             SetImageFileFormats();
         }
         
@@ -170,14 +170,14 @@ namespace Connecter.ViewModels
         public ICommand ShowFoldersSettingsCommand { get { return mShowFoldersSettingsCommand;  } }
         private void ShowFoldersSettingsAction()
         {
-            OpenWindow(AutoAssignPreviewsDetailsWindowMode.ImageFolders);
+            OpenWindow(AutoAssignPreviewsDetailsWindowMode.Folders);
         }
 
         private readonly DelegateCommand mShowItemPreviewsSettingsCommand;
         public ICommand ShowItemPreviewsSettingsCommand { get { return mShowItemPreviewsSettingsCommand; } }
         private void ShowItemPreviewsSettingsAction()
         {
-            OpenWindow(AutoAssignPreviewsDetailsWindowMode.AutoAssignPreviewsSettings);
+            OpenWindow(AutoAssignPreviewsDetailsWindowMode.Previews);
         }
 
         private readonly DelegateCommand mRunFindItemPreviewsCommand;
@@ -193,9 +193,9 @@ namespace Connecter.ViewModels
             // Settings are written before the selected repository is checked, so a failed check
             // still leaves ActiveRepository and the subrepository choice stored in the shared
             // settings.
-            if (RepositoryMode == AutoAssignPreviewsRepositoryMode.ActiveRepository)
+            if (RepositoryMode == AutoAssignPreviewsRepositoryMode.SelectedFolder)
             {
-                mMatchSettings.RepositoryMode = Components.AutoAssignPreviews.AutoAssignPreviewsRepositoryMode.ActiveRepository;
+                mMatchSettings.RepositoryMode = Connecter.Components.AutoAssignPreviews.AutoAssignPreviewsRepositoryMode.SelectedFolder;
                 mMatchSettings.IncludeSubrepositories = IsIncludeSubrepositoriesSelected;
                 var repository = mCurrentStateService.SelectedRepository;
                 if (repository == null)
@@ -212,7 +212,7 @@ namespace Connecter.ViewModels
                     return;
                 }
                 
-                mMatchSettings.RepositoryMode = Components.AutoAssignPreviews.AutoAssignPreviewsRepositoryMode.All;
+                mMatchSettings.RepositoryMode = Connecter.Components.AutoAssignPreviews.AutoAssignPreviewsRepositoryMode.AllFolders;
                 // Each root child repository is matched as a whole, so subrepositories are always
                 // included here.
                 mMatchSettings.IncludeSubrepositories = true; // root child repositories cannot be subrepositories anyway
@@ -221,7 +221,7 @@ namespace Connecter.ViewModels
             // The settings object is shared, so this branch reads the mode just written above
             // rather than the dialog's RepositoryMode; both branches returned early on missing
             // input, so the null and empty checks below never skip a run in practice.
-            if (mMatchSettings.RepositoryMode == Components.AutoAssignPreviews.AutoAssignPreviewsRepositoryMode.All)
+            if (mMatchSettings.RepositoryMode == Connecter.Components.AutoAssignPreviews.AutoAssignPreviewsRepositoryMode.AllFolders)
             {
                 var directories = mRepositoriesContainer.Select(r => r.DirectoryPath).ToArray();
                 if (directories.Any())
@@ -325,9 +325,9 @@ namespace Connecter.ViewModels
             // Any stored mode other than ActiveRepository maps to RootRepositoryAndChildren, and
             // setting RepositoryMode here also updates IsIncludeSubrepositoriesOptionEnabled
             // through its setter.
-            RepositoryMode = mMatchSettings.RepositoryMode == Components.AutoAssignPreviews.AutoAssignPreviewsRepositoryMode.ActiveRepository ? 
-                AutoAssignPreviewsRepositoryMode.ActiveRepository : 
-                AutoAssignPreviewsRepositoryMode.RootRepositoryAndChildren;
+            RepositoryMode = mMatchSettings.RepositoryMode == Connecter.Components.AutoAssignPreviews.AutoAssignPreviewsRepositoryMode.SelectedFolder ? 
+                AutoAssignPreviewsRepositoryMode.SelectedFolder : 
+                AutoAssignPreviewsRepositoryMode.AllFolders;
             IsIncludeSubrepositoriesSelected = mMatchSettings.IncludeSubrepositories;
         }
 
@@ -382,7 +382,7 @@ namespace Connecter.ViewModels
         {
             ItemPreviewMatchDirectoryMode directoryMode = this.mMatchSettings.DirectoryMode;
             // Any directory mode other than the two named ones is shown as "a subfolder".
-            ImageFoldersMode = (directoryMode == ItemPreviewMatchDirectoryMode.ItemFileSameLevel) ? "a folder on the same level" :
+            ImageFoldersMode = (directoryMode == ItemPreviewMatchDirectoryMode.SameLevelDirectories) ? "a folder on the same level" :
                 (directoryMode == ItemPreviewMatchDirectoryMode.SameDirectory) ? "the same folder" : 
                 "a subfolder";
         }

@@ -288,7 +288,7 @@ namespace Connecter.ViewModels
             
             // The new entry is taken as the builder's last one. The previous last entry loses its
             // remove button so that removal stays in order.
-            if (args.Action == MatchPatternAction.Add)
+            if (args.Action == MatchPatternAction.EntryAdded)
             {
                 var entry = mBuilder.PatternEntries.LastOrDefault();
                 if (entry != null)
@@ -315,7 +315,7 @@ namespace Connecter.ViewModels
                     }
                 }
             }
-            else if (args.Action == MatchPatternAction.Remove)
+            else if (args.Action == MatchPatternAction.EntryRemoved)
             {
                 // last entry can now be removed
                 if (mPatternEntries.Count > 0)
@@ -346,7 +346,7 @@ namespace Connecter.ViewModels
 
             // A clear empties both lists but keeps the selection: the builder's first item
             // descriptor when nothing was selected, otherwise the view's current item.
-            if (args.Action == MatchPatternAction.Clear)
+            if (args.Action == MatchPatternAction.Reset)
             {
                 // resfresh selected descriptor
                 if (SelectedDescriptor == null)

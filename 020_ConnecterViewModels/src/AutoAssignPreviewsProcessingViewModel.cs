@@ -172,7 +172,7 @@ namespace Connecter.ViewModels
             }
         }
 
-        private bool HasStarted => AutoAssignPreviewsState != AutoAssignPreviewsState.NotStarted;
+        private bool HasStarted => AutoAssignPreviewsState != AutoAssignPreviewsState.None;
 
         #endregion
         
@@ -286,7 +286,7 @@ namespace Connecter.ViewModels
             mTimer.Start();
             mStopwatch.Start();
             mMatchProgress = new PreviewsMatchProgress(match => { });
-            AutoAssignPreviewsState = AutoAssignPreviewsState.NotStarted;
+            AutoAssignPreviewsState = AutoAssignPreviewsState.None;
             mMatchSettings = matchSettings;
             mRepositoriesContainer = repositoriesContainer;
             mItemPreviewsMatchManager = itemPreviewsMatchManager;
@@ -309,7 +309,7 @@ namespace Connecter.ViewModels
             string[] directories;
             // In Root mode every root repository is scanned, otherwise only the selected one. No
             // directories, or no selected repository, finishes at once with zero counts.
-            if (mMatchSettings.RepositoryMode == AutoAssignPreviewsRepositoryMode.Root)
+            if (mMatchSettings.RepositoryMode == Connecter.Components.AutoAssignPreviews.AutoAssignPreviewsRepositoryMode.AllFolders)
             {
                 directories = mRepositoriesContainer.Select(r => r.DirectoryPath.FullPath).ToArray();
                 if (!directories.Any())

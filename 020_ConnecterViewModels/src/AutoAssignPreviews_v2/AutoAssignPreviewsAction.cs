@@ -19,7 +19,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
         private readonly AutoAssignPreviewsActionParams mParams;
         private readonly BackgroundProcessReporter mBackgroundProcessReporter;
 
-        private PreviewsMatchProgress mMatchProgress;
+        private Connecter.Components.AutoAssignPreviews.PreviewsMatchProgress mMatchProgress;
 
         private int mProcessedItemsCount;
         private int mMatchedImagesCount;
@@ -41,9 +41,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
             mBackgroundProcessReporter = new BackgroundProcessReporter(
                 mParams.ToolName, "Assignes previews to assets",
                 BackgroundProcessStartupType.Automatic,
-                executionControlAvailable: false, cancelationAvailable: true,
-                priority: BackgroundProcessPriority.Low, 
-                pauseAction: null,
+                canStart: false, canStop: true,
                 stopAction: StopAction);
         }
                 
@@ -60,7 +58,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
             // The callback runs once per matched item, so the reporter message is rebuilt after
             // every match; the counters are only written here, so the text always reflects the
             // latest totals.
-            mMatchProgress = new PreviewsMatchProgress(e =>
+            mMatchProgress = new Connecter.Components.AutoAssignPreviews.PreviewsMatchProgress(e =>
             {
                 OnMatch(e);
                 mBackgroundProcessReporter.Message = BuildProgressText();
@@ -107,7 +105,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
 
         private void OnExecutionStarted()
         {
-            mBackgroundProcessReporter.Status = BackgroundProcessStatus.Started;
+            mBackgroundProcessReporter.Status = BackgroundProcessStatus.Running;
 
             mBackgroundProcessesManager.RegisterProcess(mBackgroundProcessReporter);
 
@@ -120,7 +118,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
 
         private void OnFinishedSuccessfully()
         {
-            mBackgroundProcessReporter.Status = BackgroundProcessStatus.DoneSuccessfully;
+            mBackgroundProcessReporter.Status = BackgroundProcessStatus.Finished;
 
             PushFinishedNotification();
         }

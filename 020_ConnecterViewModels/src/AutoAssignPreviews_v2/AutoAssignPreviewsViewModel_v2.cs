@@ -206,7 +206,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
                 // repositories.
                 if (repositories.IsEmpty())
                 {
-                    if (Settings.RepositoryMode == UseRepositoriesOption.Selected || Settings.RepositoryMode == UseRepositoriesOption.SelectedWithSubFolder)
+                    if (Settings.RepositoryMode == UseRepositoriesOption.SelectedFolder || Settings.RepositoryMode == UseRepositoriesOption.SelectedFolderAndSubfodlers)
                     {
                         // The window is closed before the warning, so the user returns to the main
                         // view to pick a folder.
@@ -234,7 +234,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
             {
                 var buildResult = mPatternBuilderService.Build(new FileWithImagesPair[] { filenameWithImagesPair });
 
-                if (buildResult.Status == PatternBuilderServiceResultStatus.Success)
+                if (buildResult.Status == PatternBuilderServiceResultStatus.OK)
                 {
                     // MatchPatternPairs is replaced only when the build succeeds. On failure, or
                     // an exception, the previous pairs stay in Settings.
@@ -274,7 +274,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
         /// </summary>
         private IEnumerable<DirectoryPath> GetRepositories()
         {
-            if (Settings.RepositoryMode == UseRepositoriesOption.AllFilesAndSubFolders)
+            if (Settings.RepositoryMode == UseRepositoriesOption.AllFolders)
             {
                 return mRootRepositoriesContainer.Select(r => r.DirectoryPath).ToArray();
             }
@@ -563,15 +563,15 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
             var relativePosition = fileDirectoryPath.GetRelativePositionOf(imageDirectoryPath);
             switch (relativePosition)
             {
-                case RelativeDirectoryPosition.Equal:
-                    return ItemPreviewMatchDirectoryMode.Same;
-                case RelativeDirectoryPosition.IsParent:
-                    return ItemPreviewMatchDirectoryMode.Parent;
-                case RelativeDirectoryPosition.IsChild:
-                    return ItemPreviewMatchDirectoryMode.SubFolder;
-                case RelativeDirectoryPosition.Sibling:
-                    return ItemPreviewMatchDirectoryMode.Neighbour;
-                case RelativeDirectoryPosition.Unrelated:
+                case RelativeDirectoryPosition.SameDirectory:
+                    return ItemPreviewMatchDirectoryMode.SameDirectory;
+                case RelativeDirectoryPosition.Subdirectory:
+                    return ItemPreviewMatchDirectoryMode.Subdirectories;
+                case RelativeDirectoryPosition.ParentDirectory:
+                    return ItemPreviewMatchDirectoryMode.ParentDirectory;
+                case RelativeDirectoryPosition.SameLevel:
+                    return ItemPreviewMatchDirectoryMode.SameLevelDirectories;
+                case RelativeDirectoryPosition.DifferentHierarchy:
                     return ItemPreviewMatchDirectoryMode.None;
                 default:
                     return ItemPreviewMatchDirectoryMode.None;
@@ -592,15 +592,15 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
             }
             else if (fileDirectoryPath == imageDirectoryPath1 && fileDirectoryPath == imageDirectoryPath2)
             {
-                return ItemPreviewMatchDirectoryMode.Same;
+                return ItemPreviewMatchDirectoryMode.SameDirectory;
             }
             else if (fileDirectoryPath.IsParentOf(imageDirectoryPath1) && fileDirectoryPath.IsParentOf(imageDirectoryPath2))
             {
-                return ItemPreviewMatchDirectoryMode.Parent;
+                return ItemPreviewMatchDirectoryMode.Subdirectories;
             }
             else if (fileDirectoryPath.Parent == imageDirectoryPath1.Parent && fileDirectoryPath.Parent == imageDirectoryPath2.Parent)
             {
-                return ItemPreviewMatchDirectoryMode.Neighbour;
+                return ItemPreviewMatchDirectoryMode.SameLevelDirectories;
             }
 
             return ItemPreviewMatchDirectoryMode.None;

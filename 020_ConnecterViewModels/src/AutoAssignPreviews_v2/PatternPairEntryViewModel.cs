@@ -198,7 +198,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
         {
             if (mPatternPairEntryType == PatternPairEntryType.Item)
                 return
-                    mItemTypeSystem.ItemTypes.Where(t => t.TypeID != ItemTypeID.None && t.TypeID != ItemTypeID.Image)
+                    mItemTypeSystem.ItemTypes.Where(t => t.TypeID != ItemTypeID.Unknown && t.TypeID != ItemTypeID.Image)
                         .SelectMany(t => t.AllExtensions)
                         .Concat(new[]
                         {

@@ -115,7 +115,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
         {
             // Only the detailed mode hides empty slots. In the other modes IsVisible is never
             // changed here, so it stays at whatever was last set, true at creation.
-            if (mViewMode == PatternPairMode.Detailed)
+            if (mViewMode == PatternPairMode.Existing)
             {
                 PatternPairEntryItemViewModel.IsVisible = FilenameWithImagesPair.FilePath.IsNotNullOrEmpty();
                 PatternPairEntryPreview1ViewModel.IsVisible =
