@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Connecter.Components.AutoAssignPreviews;
+using Connecter.Components.FilenameAnalizer;
+using Connecter.IO;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects;
+using Connecter.Model.ItemsTypeSystem;
+using Moq;
+using sybelio.IO;
+using Xunit;
+
+namespace Connecter.Tests.Components
+{
+    // Auto-assign previews as the v2 window runs it: the pattern service learns from one example
+    // (a 3D file and its preview image), the learned pair is turned into filters as the window's
+    // view model does, and the folder is walked item by item the way the match action walks it
+    // (the strategy the directory mode picks, the v2 image strategy judging each image). The
+    // previews manager that finally attaches the images touches WPF, so the test stops at the
+    // match each item collected.
+    public class AutoAssignPreviewsTests : IDisposable
+    {
+        private readonly string mRoot = Path.Combine(Path.GetTempPath(), "autoassign-" + Guid.NewGuid().ToString("N"));
+        private readonly FilenameAnalizer mAnalizer = new FilenameAnalizer();
+
+        public AutoAssignPreviewsTests()
+        {
+            Directory.CreateDirectory(Path.Combine(mRoot, "flat", "models"));
+            Directory.CreateDirectory(Path.Combine(mRoot, "lib", "models"));
+            foreach (var name in new[] { "flat/chair.obj", "flat/chair_preview.jpg", "flat/table.obj", "flat/table_preview.jpg", "flat/lamp.jpg", "flat/models/sofa.obj",
+                "lib/models/sofa.obj", "lib/models/bed.obj", "lib/models/bed_preview.jpg", "lib/sofa_preview.jpg", "lib/bed_preview.jpg" })
+            {
+                File.WriteAllText(Path.Combine(mRoot, name), "x");
+            }
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(mRoot, true);
+        }
+
+        private FilePath PathOf(string name)
+        {
+            return Path.Combine(mRoot, name).ToFilePath();
+        }
+
+        // The items manager hands out the model's own items for the files the enumerator finds.
+        private static IItemsManager ItemsManager()
+        {
+            var factory = new BaseItemFactory(new FileSystem());
+            var manager = new Mock<IItemsManager>();
+            manager.Setup(m => m.GetItemFor(It.IsAny<IFileInfo>())).Returns((IFileInfo f) => factory.CreateBaseItemFor(f.FullName.ToFilePath()));
+            return manager.Object;
+        }
+
+        private static IItemTypeSystem TypeSystem()
+        {
+            var typeSystem = new Mock<IItemTypeSystem>();
+            typeSystem.Setup(t => t.ItemTypes).Returns(new ItemType[] { new ModelItemType() });
+            return typeSystem.Object;
+        }
+
+        private ItemPreviewsMatchSettings_v2 Learn(FileWithImagesPair example, ItemPreviewMatchDirectoryMode directoryMode)
+        {
+            var result = new PatternBuilderService(mAnalizer).Build(new[] { example });
+            Assert.Equal(PatternBuilderServiceResultStatus.OK, result.Status);
+
+            return new ItemPreviewsMatchSettings_v2
+            {
+                ItemsFileFormats = new[] { ".obj" },
+                ImagesFileFormats = new[] { ".jpg" },
+                DirectoryMode = directoryMode,
+                RepositoryMode = UseRepositoriesOption.SelectedFolderAndSubfodlers,
+                MatchPatternPairs = result.PatternPairs.Select(p => new PreviewsMatchPatternPair_v2(
+                    p.ItemsMatchPattern.CreateTokenSequenceFilter(),
+                    p.AdjustedImagesTempPattern.CreateTokenSequenceFilter(),
+                    p.FolderLevelDataList.Select(d => new AutoAssignFolderLevelData(d.Level, d.AdjustedFolderTempPattern.CreateTokenSequenceFilter())).ToArray(),
+                    p.AutoAssignFilenameAnalizerOptions, p.AutoAssignFilenameAnalizerOptionsForFolder)).ToArray()
+            };
+        }
+
+        // item file name -> the images matched to it (paths under the test folder)
+        private async Task<Dictionary<string, string[]>> MatchAsync(string folder, IItemPreviewsMatchSettings_v2 settings, Func<IImageFilesToItemMatchStrategy, IMatchStrategy> matchStrategy)
+        {
+            var strategy = new ImageFilesToItemMatchStrategy_v2(mAnalizer, settings);
+            var enumerator = new MatchPreviewsDirectoryEnumerator(new FileSystem(), ItemsManager(), TypeSystem(), null, settings, strategy, Path.Combine(mRoot, folder).ToDirectoryPath());
+            var matches = new Dictionary<string, string[]>();
+            await enumerator.EnumerateItemsAsync(CancellationToken.None, (item, itemDirectory) =>
+            {
+                var match = new ItemPreviewsMatch(item);
+                strategy.MatchForItemStarted(item);
+                matchStrategy(strategy).Match(match, itemDirectory);
+                matches.Add(item.FilePath.FileName.Value, match.MatchedImagesFullPaths.Select(p => p.FullPath.Substring(mRoot.Length + 1).Replace('\\', '/')).OrderBy(n => n).ToArray());
+                return Task.CompletedTask;
+            });
+            return matches;
+        }
+
+        [Fact]
+        public async Task One_example_beside_its_3D_file_pairs_every_asset_with_its_own_preview_in_the_same_folder()
+        {
+            var settings = Learn(new FileWithImagesPair(PathOf("flat/chair.obj"), PathOf("flat/chair_preview.jpg"), null), ItemPreviewMatchDirectoryMode.SameDirectory);
+
+            var matches = await MatchAsync("flat", settings, s => new SameDirectoryMatchStrategy(s));
+
+            Assert.Equal(new[] { "flat/chair_preview.jpg" }, matches["chair.obj"]);
+            Assert.Equal(new[] { "flat/table_preview.jpg" }, matches["table.obj"]);
+            // the sofa's folder holds no image of it; lamp.jpg belongs to no asset
+            Assert.Empty(matches["sofa.obj"]);
+        }
+
+        [Fact]
+        public async Task Previews_in_the_folder_above_the_assets_are_found_by_the_parent_directory_strategy()
+        {
+            // the example's preview sits one folder above its 3D file, which makes the window
+            // pick the parent-directory mode
+            var settings = Learn(new FileWithImagesPair(PathOf("lib/models/sofa.obj"), PathOf("lib/sofa_preview.jpg"), null), ItemPreviewMatchDirectoryMode.ParentDirectory);
+
+            var matches = await MatchAsync("lib/models", settings, s => new ParentDirectoryMatchStrategy(s));
+
+            Assert.Equal(new[] { "lib/sofa_preview.jpg" }, matches["sofa.obj"]);
+            // the bed's image beside it is not looked at; the one above it is
+            Assert.Equal(new[] { "lib/bed_preview.jpg" }, matches["bed.obj"]);
+        }
+    }
+}
