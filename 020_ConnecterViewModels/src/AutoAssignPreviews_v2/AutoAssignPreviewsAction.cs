@@ -125,8 +125,8 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
 
         private void OnCanceled()
         {
-            // Cancelled runs end with Finished rather than DoneSuccessfully, which separates them
-            // from completed runs in the process list.
+            // Cancelled runs end with Finished, as completed runs do: the process statuses have no
+            // separate done-successfully state.
             mBackgroundProcessReporter.Status = BackgroundProcessStatus.Finished;
 
             PushFinishedNotification();

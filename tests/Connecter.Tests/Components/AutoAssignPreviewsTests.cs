@@ -31,7 +31,7 @@ namespace Connecter.Tests.Components
         {
             Directory.CreateDirectory(Path.Combine(mRoot, "flat", "models"));
             Directory.CreateDirectory(Path.Combine(mRoot, "lib", "models"));
-            foreach (var name in new[] { "flat/chair.obj", "flat/chair_preview.jpg", "flat/table.obj", "flat/table_preview.jpg", "flat/lamp.jpg", "flat/models/sofa.obj",
+            foreach (var name in new[] { "flat/chair.obj", "flat/chair_preview.jpg", "flat/table.obj", "flat/table_preview.jpg", "flat/lamp.jpg", "flat/chair_wire.jpg", "flat/models/sofa.obj",
                 "lib/models/sofa.obj", "lib/models/bed.obj", "lib/models/bed_preview.jpg", "lib/sofa_preview.jpg", "lib/bed_preview.jpg" })
             {
                 File.WriteAllText(Path.Combine(mRoot, name), "x");
@@ -84,9 +84,13 @@ namespace Connecter.Tests.Components
         }
 
         // item file name -> the images matched to it (paths under the test folder)
-        private async Task<Dictionary<string, string[]>> MatchAsync(string folder, IItemPreviewsMatchSettings_v2 settings, Func<IImageFilesToItemMatchStrategy, IMatchStrategy> matchStrategy)
+        private Task<Dictionary<string, string[]>> MatchAsync(string folder, IItemPreviewsMatchSettings_v2 settings, Func<IImageFilesToItemMatchStrategy, IMatchStrategy> matchStrategy)
         {
-            var strategy = new ImageFilesToItemMatchStrategy_v2(mAnalizer, settings);
+            return MatchAsync(folder, settings, new ImageFilesToItemMatchStrategy_v2(mAnalizer, settings), matchStrategy);
+        }
+
+        private async Task<Dictionary<string, string[]>> MatchAsync(string folder, IItemPreviewsMatchSettingsBase settings, IImageFilesToItemMatchStrategy strategy, Func<IImageFilesToItemMatchStrategy, IMatchStrategy> matchStrategy)
+        {
             var enumerator = new MatchPreviewsDirectoryEnumerator(new FileSystem(), ItemsManager(), TypeSystem(), null, settings, strategy, Path.Combine(mRoot, folder).ToDirectoryPath());
             var matches = new Dictionary<string, string[]>();
             await enumerator.EnumerateItemsAsync(CancellationToken.None, (item, itemDirectory) =>
@@ -125,6 +129,40 @@ namespace Connecter.Tests.Components
             Assert.Equal(new[] { "lib/sofa_preview.jpg" }, matches["sofa.obj"]);
             // the bed's image beside it is not looked at; the one above it is
             Assert.Equal(new[] { "lib/bed_preview.jpg" }, matches["bed.obj"]);
+        }
+
+        [Fact]
+        public async Task An_image_exclude_pattern_of_the_legacy_tool_keeps_matching_images_off_their_asset()
+        {
+            // as the image files window of the legacy tool builds them: images named
+            // "<asset name><anything>", except "<asset name>_wire"
+            var matchBuilder = new ImagesMatchPatternBuilder();
+            matchBuilder.StartBuild();
+            matchBuilder.AddPatternEntry(PatternEntryType.ItemName);
+            matchBuilder.AddPatternEntry(PatternEntryType.WordChars);
+            var excludeBuilder = new ImagesExcludePatternBuilder();
+            excludeBuilder.SetMatchPatternBuilder(matchBuilder);
+            excludeBuilder.StartBuild();
+            excludeBuilder.AddPatternEntry(PatternEntryType.ItemName);
+            excludeBuilder.AddPatternEntry(PatternEntryType.ExactString, "_wire");
+            Assert.True(excludeBuilder.IsPatternValid);
+
+            var settings = new Mock<IItemPreviewsMatchSettings>();
+            settings.SetupAllProperties();
+            settings.Setup(s => s.ItemsFileFormats).Returns(new[] { ".obj" });
+            settings.Setup(s => s.ImagesFileFormats).Returns(new[] { ".jpg" });
+            settings.Object.DirectoryMode = ItemPreviewMatchDirectoryMode.SameDirectory;
+            settings.Object.ItemsMatchPattern = new EmptyMatchPattern();
+            settings.Object.ItemsExcludePattern = new EmptyMatchPattern();
+            settings.Object.FoldersMatchPattern = new EmptyMatchPattern();
+            settings.Object.FoldersExcludePattern = new EmptyMatchPattern();
+            settings.Object.ImageFilesMatchPattern = matchBuilder.Pattern;
+            settings.Object.ImageFilesExcludePattern = excludeBuilder.Pattern;
+
+            var matches = await MatchAsync("flat", settings.Object, new ImageFilesToItemMatchStrategy_v1(settings.Object), s => new SameDirectoryMatchStrategy(s));
+
+            Assert.Equal(new[] { "flat/chair_preview.jpg" }, matches["chair.obj"]);
+            Assert.Equal(new[] { "flat/table_preview.jpg" }, matches["table.obj"]);
         }
     }
 }
