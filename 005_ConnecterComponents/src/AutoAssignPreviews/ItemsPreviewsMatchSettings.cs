@@ -102,7 +102,7 @@ namespace Connecter.Components.AutoAssignPreviews {
                         mRepositoryMode = (AutoAssignPreviewsRepositoryMode)Enum.Parse(typeof(AutoAssignPreviewsRepositoryMode), repoMode);
                     }
                     else {
-                        // With nothing stored, the default repository is used.
+                        // With nothing stored, the selected folder (the older DefaultRepository) is used.
                         mRepositoryMode = AutoAssignPreviewsRepositoryMode.SelectedFolder;
                     }
                 }
@@ -133,7 +133,7 @@ namespace Connecter.Components.AutoAssignPreviews {
                     var directoryMode = mSettingsProvider.TryGetStringValue(MatchSettingsKeys.DirectoryMode);
                     if (!String.IsNullOrEmpty(directoryMode)) {
                         mDirectoryMode = (ItemPreviewMatchDirectoryMode)Enum.Parse(typeof(ItemPreviewMatchDirectoryMode), directoryMode);
-                        // A stored None is read back as AnyDirectory, so None never comes out of a
+                        // A stored None is read back as SameDirectory (the older AnyDirectory), so None never comes out of a
                         // fresh load. The setter can still store and cache None for the current
                         // session.
                         if (mDirectoryMode == ItemPreviewMatchDirectoryMode.None) {
