@@ -26,7 +26,7 @@ namespace Connecter.ViewModels
         ISharedCustomPropertyDefinition mDefinition;
         string mTitle = "Add new shared property";
         string mName;
-        SupportedSharedCustomPropertyType mCustomPropertyType = SupportedSharedCustomPropertyType.Text;
+        SupportedSharedCustomPropertyType mCustomPropertyType = SupportedSharedCustomPropertyType.ShortText;
         bool mCanChangePropertyType = true;
         SharedCustomDefinitionValueViewModel mNewValueViewModel;
         string mSaveButtonCaption = "ADD";
@@ -163,7 +163,7 @@ namespace Connecter.ViewModels
             // checked only for null.
             if (NewValueViewModel.Value != null)
             {
-                if (NewValueViewModel.PropertyType == SupportedSharedCustomPropertyType.Text && ((string)NewValueViewModel.Value).IsNullOrEmpty())
+                if (NewValueViewModel.PropertyType == SupportedSharedCustomPropertyType.ShortText && ((string)NewValueViewModel.Value).IsNullOrEmpty())
                     return;
 
                 mValues.Add(new SharedCustomDefinitionValueEntryViewModel(this, NewValueViewModel));
@@ -296,7 +296,7 @@ namespace Connecter.ViewModels
             // Type is locked in edit mode. It is set before the values are loaded because changing
             // CustomPropertyType clears the value list.
             CanChangePropertyType = false;
-            CustomPropertyType = definition.PropertyType;
+            CustomPropertyType = (SupportedSharedCustomPropertyType)definition.PropertyType;
             Name = definition.Name;
             // Built explicitly because the CustomPropertyType setter returns early when the type
             // equals the current one (Text by default), and then it would not rebuild the editor.

@@ -298,11 +298,11 @@ namespace Connecter.ViewModels
         private void ApplyAction()
         {
             bool hasChanges = false;
-            var modelChanges = CheckForAddedRemovedExt(mCustomModelTypes, mItemTypeSystem.CustomModelExtensions, ext => mItemTypeSystem.SetCustomModelExtensions(ext));
-            var materialChanges = CheckForAddedRemovedExt(mCustomMaterialTypes, mItemTypeSystem.CustomMaterialExtensions, ext => mItemTypeSystem.SetCustomMaterialExtensions(ext));
-            var imageChanges = CheckForAddedRemovedExt(mCustomImageTypes, mItemTypeSystem.CustomImageExtensions, ext => mItemTypeSystem.SetCustomImageExtensions(ext));
-            var videoChanges = CheckForAddedRemovedExt(mCustomVideoTypes, mItemTypeSystem.CustomVideoExtensions, ext => mItemTypeSystem.SetCustomVideoExtensions(ext));
-            var otherChanges = CheckForAddedRemovedExt(mOtherTypes, mItemTypeSystem.OtherFileExtensions, ext => mItemTypeSystem.SetOtherExtensions(ext));
+            var modelChanges = CheckForAddedRemovedExt(mCustomModelTypes, mItemTypeSystem.ModelItemType.CustomExtensions.Select(e => e.Value), ext => mItemTypeSystem.SetCustomExtensions(mItemTypeSystem.ModelItemType, ext.ToFileExtensions()));
+            var materialChanges = CheckForAddedRemovedExt(mCustomMaterialTypes, mItemTypeSystem.MaterialItemType.CustomExtensions.Select(e => e.Value), ext => mItemTypeSystem.SetCustomExtensions(mItemTypeSystem.MaterialItemType, ext.ToFileExtensions()));
+            var imageChanges = CheckForAddedRemovedExt(mCustomImageTypes, mItemTypeSystem.ImageItemType.CustomExtensions.Select(e => e.Value), ext => mItemTypeSystem.SetCustomExtensions(mItemTypeSystem.ImageItemType, ext.ToFileExtensions()));
+            var videoChanges = CheckForAddedRemovedExt(mCustomVideoTypes, mItemTypeSystem.VideoItemType.CustomExtensions.Select(e => e.Value), ext => mItemTypeSystem.SetCustomExtensions(mItemTypeSystem.VideoItemType, ext.ToFileExtensions()));
+            var otherChanges = CheckForAddedRemovedExt(mOtherTypes, mItemTypeSystem.OtherFileExtensions, ext => mItemTypeSystem.SetCustomExtensions(mItemTypeSystem.OtherItemType, ext.ToFileExtensions()));
             // Collects extensions removed from any category so CheckForEnabledDisabledExt can drop
             // them from the global filter.
             var removedHs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -445,7 +445,7 @@ namespace Connecter.ViewModels
             {
                 // The filter is re-read instead of reusing the set above, so FilesFilter builds
                 // the final string from the stored value.
-                var currentFilter = FilesFilter.FromString(mItemTypeSystem.GlobalFileTypesList);
+                var currentFilter = FilesFilter.AddExtensionsToFilter(new FilesFilter(), mItemTypeSystem.ActiveExtensions.Select(e => e.Value));
 
                 if (enableExts.Count > 0)
                 {
@@ -458,7 +458,7 @@ namespace Connecter.ViewModels
                 }
                 try
                 {
-                    mItemTypeSystem.GlobalFileTypesList = currentFilter.FilterString;
+                    mItemTypeSystem.SetActiveExtensions(currentFilter.Extensions.ToFileExtensions());
                 }
                 catch(Exception ex)
                 {
@@ -519,7 +519,7 @@ namespace Connecter.ViewModels
             var enabledExtensionsCsv = mItemTypeSystem.GlobalFileTypesList;
             var enabledExts = new HashSet<string>(FilesFilter.FromString(enabledExtensionsCsv).Extensions, StringComparer.OrdinalIgnoreCase);
 
-            var defaultModelExtensions = mItemTypeSystem.DefaultModelExtensions;
+            var defaultModelExtensions = mItemTypeSystem.ModelItemType.DefaultExtensions.Select(e => e.Value);
             foreach(var dme in defaultModelExtensions)
             {
                 var vm = new FiletypeViewModel(dme, this);
@@ -527,7 +527,7 @@ namespace Connecter.ViewModels
                 mModelTypes.Add(vm);
             }
 
-            var customModelExtensions = mItemTypeSystem.CustomModelExtensions;
+            var customModelExtensions = mItemTypeSystem.ModelItemType.CustomExtensions.Select(e => e.Value);
             foreach (var cme in customModelExtensions)
             {
                 var vm = new CustomModelFileTypeViewModel(cme, this);
@@ -535,7 +535,7 @@ namespace Connecter.ViewModels
                 mCustomModelTypes.Add(vm);
             }
 
-            var defaultMaterialExtensions = mItemTypeSystem.DefaultMaterialExtensions;
+            var defaultMaterialExtensions = mItemTypeSystem.MaterialItemType.DefaultExtensions.Select(e => e.Value);
             foreach (var dme in defaultMaterialExtensions)
             {
                 var vm = new FiletypeViewModel(dme, this);
@@ -543,7 +543,7 @@ namespace Connecter.ViewModels
                 mMaterialTypes.Add(vm);
             }
 
-            var customMaterialExtensions = mItemTypeSystem.CustomMaterialExtensions;
+            var customMaterialExtensions = mItemTypeSystem.MaterialItemType.CustomExtensions.Select(e => e.Value);
             foreach (var cme in customMaterialExtensions)
             {
                 var vm = new CustomMaterialFileTypeViewModel(cme, this);
@@ -551,7 +551,7 @@ namespace Connecter.ViewModels
                 mCustomMaterialTypes.Add(vm);
             }
 
-            var defaultImageExtensions = mItemTypeSystem.DefaultImageExtensions;
+            var defaultImageExtensions = mItemTypeSystem.ImageItemType.DefaultExtensions.Select(e => e.Value);
             foreach (var dme in defaultImageExtensions)
             {
                 var vm = new FiletypeViewModel(dme, this);
@@ -559,7 +559,7 @@ namespace Connecter.ViewModels
                 mImageTypes.Add(vm);
             }
 
-            var customImageExtensions = mItemTypeSystem.CustomImageExtensions;
+            var customImageExtensions = mItemTypeSystem.ImageItemType.CustomExtensions.Select(e => e.Value);
             foreach (var cme in customImageExtensions)
             {
                 var vm = new CustomImageFileTypeViewModel(cme, this);
@@ -567,7 +567,7 @@ namespace Connecter.ViewModels
                 mCustomImageTypes.Add(vm);
             }
 
-            var defaultVideoExtensions = mItemTypeSystem.DefaultVideoExtensions;
+            var defaultVideoExtensions = mItemTypeSystem.VideoItemType.DefaultExtensions.Select(e => e.Value);
             foreach (var dve in defaultVideoExtensions)
             {
                 var vm = new FiletypeViewModel(dve, this);
@@ -575,7 +575,7 @@ namespace Connecter.ViewModels
                 mVideoTypes.Add(vm);
             }
 
-            var customVideoExtensions = mItemTypeSystem.CustomVideoExtensions;
+            var customVideoExtensions = mItemTypeSystem.VideoItemType.CustomExtensions.Select(e => e.Value);
             foreach (var cve in customVideoExtensions)
             {
                 var vm = new CustomVideoFileTypeViewModel(cve, this);

@@ -55,7 +55,7 @@ namespace Connecter.ViewModels.ImageItemsCatalogger
             (
                 "Tags from Keywords",
                 "Tags images from embedded keywords",
-                BackgroundProcessStartupType.OnApplicationStart,
+                BackgroundProcessStartupType.Automatic,
                 false,
                 true,
                 false,
@@ -101,7 +101,7 @@ namespace Connecter.ViewModels.ImageItemsCatalogger
 
         private void OnExecutionStarted()
         {
-            this.mBackgroundProcessReporter.Status = BackgroundProcessStatus.Executing;
+            this.mBackgroundProcessReporter.Status = BackgroundProcessStatus.Running;
             // Registration must precede the start event so the process is visible before anyone is
             // told cataloguing began.
             this.mBackgroundProcessesManager.RegisterProcess(this.mBackgroundProcessReporter);
@@ -204,8 +204,8 @@ namespace Connecter.ViewModels.ImageItemsCatalogger
             // Any other repository mode, including future enum values, turns the separate
             // hierarchy off.
             bool preferSeparateTagHierarchy =
-                this.Settings.RepositoryMode == UseRepositoriesOption.IfPossible ||
-                this.Settings.RepositoryMode == UseRepositoriesOption.ForBetterPerformance;
+                this.Settings.RepositoryMode == UseRepositoriesOption.AllFolders ||
+                this.Settings.RepositoryMode == UseRepositoriesOption.SelectedFolderAndSubfodlers;
 
             bool ignoreWhitespaceInNames = this.Settings.IgnoreWhitespaceInNames;
 

@@ -59,7 +59,7 @@ namespace Connecter.ViewModels.ImageItemsCatalogger {
             var repositoryPaths = System.Collections.Immutable.ImmutableArray<DirectoryPath>.Empty;
 
             // Any mode other than AllRepositories falls through to the single selected folder.
-            if (Settings.RepositoryMode == UseRepositoriesOption.AllRepositories) {
+            if (Settings.RepositoryMode == UseRepositoriesOption.AllFolders) {
                 if (!mRepositoriesContainer.Any()) {
                     mMessageDialog.ShowInfo("There aren't any folders present");
                     return;

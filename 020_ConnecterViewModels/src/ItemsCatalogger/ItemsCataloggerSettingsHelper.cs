@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Connecter.Components.ImageItemsCatalogger;
+using Connecter.Components.ItemsCatalogger;
 using Connecter.Composition;
 using System.ComponentModel.Composition;
 using Connecter.IO;
@@ -43,8 +44,8 @@ namespace Connecter.ViewModels.ItemsCatalogger {
             // If no mode was ever stored, pattern matching is the default. If the stored value is
             // stored but unreadable, TryGetEnumValue falls back to PatternMatching.
             if (this.mSettingsProvider.Exists(CatalogueModeEnumValue)) {
-                var catalogueMode = this.mSettingsProvider.TryGetEnumValue(CatalogueModeEnumValue, ItemsCatalogueMode.PatternMatching);
-                mViewModel.UsePatternMatching = catalogueMode == ItemsCatalogueMode.PatternMatching;
+                var catalogueMode = this.mSettingsProvider.TryGetEnumValue(CatalogueModeEnumValue, ItemsCatalogueMode.MatchByPattern);
+                mViewModel.UsePatternMatching = catalogueMode == ItemsCatalogueMode.MatchByPattern;
             } else {
                 mViewModel.UsePatternMatching = true;
             }
@@ -114,7 +115,7 @@ namespace Connecter.ViewModels.ItemsCatalogger {
 
         public bool TrySaveSettings() {
             try {
-                var catalogMode = mViewModel.UsePatternMatching ? ItemsCatalogueMode.PatternMatching : ItemsCatalogueMode.Directories;
+                var catalogMode = mViewModel.UsePatternMatching ? ItemsCatalogueMode.MatchByPattern : ItemsCatalogueMode.TagsFromSubfolders;
                 // The mode is written as its enum name, which is the form the enum read in
                 // InitializeSettings parses.
                 this.mSettingsProvider.SetStringValue(CatalogueModeEnumValue, catalogMode.ToString());

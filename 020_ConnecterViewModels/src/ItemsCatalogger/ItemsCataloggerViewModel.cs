@@ -8,6 +8,7 @@ using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using System.Threading.Tasks;
 using Connecter.Components.ImageItemsCatalogger;
+using Connecter.Components.ItemsCatalogger;
 using Connecter.IO;
 using Connecter.Model.Items;
 using Connecter.Model;
@@ -271,7 +272,7 @@ namespace Connecter.ViewModels.ItemsCatalogger
             {
                 // Answering No leaves the dialog open so the user can correct the name; any other
                 // result proceeds and adds the category as a root.
-                var exists = mTagsContainer.ExistsTagWithName(categoryName, true);
+                var exists = Model.BusinessObjects.ITagExtensions.ExistsTagWithName(mTagsContainer, categoryName, true);
                 if (!exists)
                 {
                     var result = mMessageDialog.ShowQuestion("Category doesn't exist. Add it as root?", "Yes", "No");
@@ -337,7 +338,7 @@ namespace Connecter.ViewModels.ItemsCatalogger
         {
             var modeExtensionsArray = mModelExtensions.Where(vm => vm.IsChecked).Select(vm => vm.Extension).ToImmutableArray();
             var imageExtensionsArray = mImageExtensions.Where(vm => vm.IsChecked).Select(vm => vm.Extension).ToImmutableArray();
-            return new ItemsCatalogueOptions(UsePatternMatching ? ItemsCatalogueMode.PatterMatching : ItemsCatalogueMode.ProcessEveryFile, IgnoreWhitespaceInNames, UppercaseFirstLetterInTagNames, CreateTagsFromFoldersWithoutItems, modeExtensionsArray, imageExtensionsArray);
+            return new ItemsCatalogueOptions(UsePatternMatching ? ItemsCatalogueMode.MatchByPattern : ItemsCatalogueMode.TagsFromSubfolders, IgnoreWhitespaceInNames, UppercaseFirstLetterInTagNames, CreateTagsFromFoldersWithoutItems, modeExtensionsArray, imageExtensionsArray);
         }
 
         #endregion

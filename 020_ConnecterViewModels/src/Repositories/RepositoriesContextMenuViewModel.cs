@@ -21,6 +21,15 @@ namespace Connecter.ViewModels.Repositories
         }
 
         /// <summary>
+        /// The older entry point of the menu: setting a target opens the menu on it (null clears the
+        /// context of every section).
+        /// </summary>
+        public void SetTarget(IRepositoriesTreeNodeViewModel viewModel)
+        {
+            ContextMenuOpened(viewModel);
+        }
+
+        /// <summary>
         /// Each opening of the menu gets a fresh context holding the clicked node and the command
         /// targets it exposes.
         /// </summary>

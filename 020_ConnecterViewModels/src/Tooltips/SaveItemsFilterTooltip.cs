@@ -78,7 +78,7 @@ namespace Connecter.ViewModels.Tooltips {
                 var firstPlugin = filterGroup.AllFilters.FirstOrDefault();
                 
                 if (firstPlugin != null
-                    && firstPlugin.FilterPluginType == FilterPluginType.ByType)
+                    && firstPlugin.FilterPluginType == FilterPluginType.Main)
                 {
                     mByTypeItemFiltersGroup = filterGroup;
                     mByTypeItemFiltersGroup.ActiveFiltersChanged += OnByTypeFilterGroupActiveFiltersChangedEventHandler;

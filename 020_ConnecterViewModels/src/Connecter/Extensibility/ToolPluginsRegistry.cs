@@ -68,7 +68,7 @@ namespace Connecter.Extensibility
 				return false;
 
 			mPlugins = mPlugins.Add(toolPlugin);
-			// Added before initializing so that a RemovePlugin result can take it straight back
+			// Added before initializing so that a Discard result can take it straight back
 			// out; the method still returns true in that case.
 			InitializeToolPlugin(toolPlugin);
 
@@ -107,7 +107,7 @@ namespace Connecter.Extensibility
 				// Initialize may ask to be dropped; removal only swaps the registry's list, so
 				// callers holding an earlier Plugins snapshot still see the plugin.
 				var initResult = plugin.Initialize();
-				if (initResult == ToolPluginInitResult.RemovePlugin)
+				if (initResult == PluginInitResult.Discard)
 					mPlugins = mPlugins.Remove(plugin);
 			}
 			catch (Exception ex)
