@@ -24,12 +24,12 @@ namespace Connecter {
 
         public static void RegisterHandler(Action<MouseButtonInputEvent> handler) {
             try {
-                if (mDispatcher.RegisterHandler(handler)) {
+                if (mDispatcher.RegisterHandler(handler, EventRegistrationOptions.None)) {
                     // Only the registration that brings the count to one installs the hook. Later
                     // registrations reuse it.
                     if (mDispatcher.EntriesCount == 1) {
                         mHook = new User32NativeMethods.HookProc(OnMouseEventHandler);
-                        mHookPointer = User32NativeMethods.SetWindowsHookEx(User32NativeMethods.HookType.MOUSE_LL, mHook, IntPtr.Zero, 0 /* All threads */);
+                        mHookPointer = User32NativeMethods.SetWindowsHookEx(User32NativeMethods.HookType.WH_MOUSE_LL, mHook, IntPtr.Zero, 0 /* All threads */);
                         // On failure the handler stays registered without a hook. No new install
                         // is tried until the count drops to zero and rises to one again.
                         if (mHookPointer == IntPtr.Zero) {
@@ -69,25 +69,25 @@ namespace Connecter {
                 case 514:
                 if (!mIsLeftMouseButtonDown) {
                     mIsLeftMouseButtonDown = true;
-                    mDispatcher.Dispatch(MouseButtonInputEvent.MouseDown(MouseButton.Left, new Point()));
+                    mDispatcher.Dispatch(MouseButtonInputEvent.MouseDown(MouseButton.Left, new Point(), 1));
                 }
                 break;
                 case 513:
                 if (mIsLeftMouseButtonDown) {
                     mIsLeftMouseButtonDown = false;
-                    mDispatcher.Dispatch(MouseButtonInputEvent.MouseUp(MouseButton.Left, new Point()));
+                    mDispatcher.Dispatch(MouseButtonInputEvent.MouseUp(MouseButton.Left, new Point(), 1));
                 }
                 break;
                 case 517:
                 if (!mIsRightMouseButtonDown) {
                     mIsRightMouseButtonDown = true;
-                    mDispatcher.Dispatch(MouseButtonInputEvent.MouseDown(MouseButton.Right, new Point()));
+                    mDispatcher.Dispatch(MouseButtonInputEvent.MouseDown(MouseButton.Right, new Point(), 1));
                 }
                 break;
                 case 516:
                 if (mIsRightMouseButtonDown) {
                     mIsRightMouseButtonDown = false;
-                    mDispatcher.Dispatch(MouseButtonInputEvent.MouseUp(MouseButton.Right, new Point()));
+                    mDispatcher.Dispatch(MouseButtonInputEvent.MouseUp(MouseButton.Right, new Point(), 1));
                 }
                 break;
             }

@@ -30,17 +30,17 @@ namespace Connecter.Components.WebCatogsEventsDispatcher
             mTeamworkModuleState = teamworkModuleState;
             mWebCatalogsProgressDialogPresenterService = webCatalogsProgressDialogPresenterService;
 
-            // A strong registration keeps this plugin reachable from the message bus, so the
-            // handler keeps firing even when nothing else holds the plugin.
-            MessageBus.RegisterEventHandler<WebCatalogsAvailabilityChecked>(OnWebCatalogAvailabitliChecked, EventRegistrationOptions.StrongReference);
+            // The message bus holds handlers weakly; the plugins registry of the tools menu holds
+            // this plugin, so the handler keeps firing while the tool is listed.
+            MessageBus.RegisterEventHandler<WebCatalogsAvailabilityChecked>(OnWebCatalogAvailabitliChecked, EventRegistrationOptions.None);
         }
 
         public override PluginInitResult Initialize()
         {
             // Only hosted teamwork workspaces support the tool. Any other workspace, or none,
-            // reports NotSupported.
+            // discards it.
             var isHosted = mTeamworkModuleState.ActiveWorkspace is IHostedTeamworkWorkspace;
-            return isHosted ? PluginInitResult.Success : PluginInitResult.NotSupported;
+            return isHosted ? PluginInitResult.Keep : PluginInitResult.Discard;
         }
 
         public override void Run()
