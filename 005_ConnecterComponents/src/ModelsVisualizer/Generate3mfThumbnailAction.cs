@@ -12,7 +12,7 @@ namespace Connecter.Components.ModelsVisualizer
 {
     /// <summary>
     /// Builds a 3MF thumbnail: the OS thumbnail is used when available, and the model is rendered
-    /// only when the OS reports NotSupported.
+    /// only when the OS reports ImageNotAvailable.
     /// </summary>
     internal class Generate3mfThumbnailAction
     {
@@ -54,15 +54,14 @@ namespace Connecter.Components.ModelsVisualizer
                         return new ThumbnailData(thumbnailFromOs.Bitmap, mParams.OriginalImageSize.ToSystemWindowSize(), thumbnailFromOs.Status);
                     }
 
-                case GetThumbnailStatus.NotSupported:
+                case GetThumbnailStatus.ImageNotAvailable:
                     {
                         return GeneratePreview();
                     }
 
-                case GetThumbnailStatus.Cancelled:
-                // Cancelled and Failed are passed back unchanged; only NotSupported falls back to
+                // A failed read is passed back unchanged; only ImageNotAvailable falls back to
                 // rendering.
-                case GetThumbnailStatus.Failed:
+                case GetThumbnailStatus.NotReadableFromFile:
                     {
                         return thumbnailFromOs;
                     }
@@ -121,7 +120,7 @@ namespace Connecter.Components.ModelsVisualizer
             {
                 this.Cancellation.ThrowIfCancellationRequested();
                 var sceneContext = CreateSceneContext(renderer);
-                renderer.Render(sceneContext, 0, out bitmap);
+                renderer.Render(sceneContext, 0, ref bitmap);
             }
             catch (OperationCanceledException)
             {

@@ -41,7 +41,7 @@ namespace Connecter.Components.ModelsVisualizer
         #region IPreviewImageReader
 
         public event SingleValueArgsEventHandler<IEnumerable<FileExtension>> PreviewsGenerationChanged;        
-        public PreviewReaderPriority Priority => PreviewReaderPriority.VerySpecialized;
+        public PreviewReaderPriority Priority => PreviewReaderPriority.High;
         public IEnumerable<FileExtension> AllSupportedExtensions => mExtensions;
         public IEnumerable<FileExtension> SupportedImageExtensions { get; private set; }
         public bool SupportsFullSizePreview => false;
@@ -75,7 +75,7 @@ namespace Connecter.Components.ModelsVisualizer
                 // Runs on the bus's sequential dispatch. The handler only queues work, so it
                 // returns quickly.
                 OnModelVisualizerInitializedDomainEventHandler(evnt);
-            }, EventRegistrationOptions.Sequential);
+            }, EventRegistrationOptions.None);
         }
 
         public bool CanRead(FileExtension ext)

@@ -59,9 +59,9 @@ namespace Connecter.Components.Integration.Blender
 
       // The dialog closes on any button click. Each of the first two buttons starts one install
       // path and hands back its task.
-      options.AddButtons(new ButtonInfo("Get plugin", () => GetPluginAsync()))
-             .AddButtons(new ButtonInfo("Install from package", () => InstallFromPackageAsync()))
-             .AddButton("Exit");
+      options.AddButtons(new ButtonInfo("Get plugin", () => GetPluginAsync()));
+      options.AddButtons(new ButtonInfo("Install from package", () => InstallFromPackageAsync()));
+      options.AddButton("Exit");
 
       await mMultiButtonDialog.ShowDialogAsync(options).ConfigureAwait(false);
     }

@@ -85,7 +85,7 @@ namespace Connecter.Components.Integration.Blender
                 CreateOrUpdatePackageAction createOrUpdatePackagePackageAction =
                     new CreateOrUpdatePackageAction(mFileSystem,
                         mNotificationsQueue,
-                        new DelegatedPluginInstallationsUpdater(true, InstallAsync),
+                        new DelegatedPluginInstallationsUpdater(v => Task.FromResult(true), InstallAsync),
                         new CreateOrUpdatePackageActionParams(PluginName,
                             packageBytes,
                             BlenderIntegrationSettings.PackageFilePath,

@@ -91,7 +91,7 @@ namespace Connecter.Components.Integration.Blender
 			return new PopupNotification("Blender plugin uninstalled successfully");
 		}
 
-		public IPopupNotification UninstallFailed()
+		public IPopupNotification UninstallFailed(PluginInstallStatus status)
 		{
 			return new PopupNotification("Uninstalling Blender plugin failed", string.Empty,
 				ErrorIconResourceKey,

@@ -32,8 +32,8 @@ namespace Connecter.Components.Integration.Blender
 			);
 
 			return new ConfigFileData(
-				fileName: IO.FileName.Create(BlenderIntegrationSettings.ConfigFileName),
-				data: JSONSerializer.Instance.SerializeToBytes(blenderConfig, Newtonsoft.Json.Formatting.Indented)
+				configFileName: IO.FileName.Create(BlenderIntegrationSettings.ConfigFileName),
+				content: JSONSerializer.Instance.SerializeToBytes(blenderConfig, Newtonsoft.Json.Formatting.Indented)
 			);
 		}
 	}

@@ -10,7 +10,6 @@ namespace Connecter.Components.Integration.MaxIntegration
   using Connecter.Model;
   using Connecter.Model.BusinessObjects;
   using Connecter.Model.Items;
-  using Connecter.Presentation;
   using Connecter.Services;
   using sybelio.Diagnostics;
 
@@ -129,7 +128,7 @@ namespace Connecter.Components.Integration.MaxIntegration
           return;
         }
 
-        await this.mItemPreviewsManager.AddCustomImagePreviewsAsync(materialItem, result.PreviewPaths, ImageStorageMode.Embedded, HidePreviewsOptions.HideDefaultPreview)
+        await this.mItemPreviewsManager.AddCustomImagePreviewsAsync(materialItem, result.PreviewPaths, ImageStorageMode.StoreFullSizePreview, HidePreviewsOptions.Hide)
                                 .ConfigureAwait(false);
       }
       catch (Exception e)

@@ -12,7 +12,6 @@ namespace Connecter.Components.Integration.MaxIntegration
   using Connecter.Model;
   using Connecter.Model.BusinessObjects;
   using Connecter.Model.Items;
-  using Connecter.Presentation;
   using Connecter.Services;
   using sybelio.Diagnostics;
 

@@ -2,13 +2,11 @@ namespace Connecter.Components.Integration.MaxIntegration
 {
     using Connecter.Extensibility.Integration;
     using Connecter.Services;
-    using Connecter.Settings;
     using System;
     using System.ComponentModel.Composition;
     using System.IO.Compression;
     using Connecter.Extensibility;
     using Connecter.IO;
-    using Settings;
     using sybelio.Diagnostics;
 
     /// <summary>

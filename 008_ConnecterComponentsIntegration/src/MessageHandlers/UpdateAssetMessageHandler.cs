@@ -12,7 +12,6 @@ namespace Connecter.Components.Integration.MessageHandlers
     using sybelio.Diagnostics;
     using Model;
     using Model.BusinessObjects;
-    using Model.Facades;
     using Model.Integration;
     using Services;
 
@@ -129,13 +128,13 @@ namespace Connecter.Components.Integration.MessageHandlers
                 }
                 else
                 {
-                    response = new ErrorResponse((int) Error.FolderNotSupported, "This folder is not supported");
+                    response = new ErrorResponse(CommonErrorCodes.Folders.FolderNotSupported, "This folder is not supported");
                 }
             }
             catch (Exception e)
             {
                 Log.Error(e, "Error while processing message");
-                response = new ErrorResponse((int)Error.Unknown, "Sorry... something went wrong");
+                response = new ErrorResponse(CommonErrorCodes.UnexcpectedError, "Sorry... something went wrong");
             }
 
             return HandleMessageResult.WithResponse(response);

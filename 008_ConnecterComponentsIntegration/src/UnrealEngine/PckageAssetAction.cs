@@ -125,7 +125,7 @@ namespace Connecter.Components.Integration.UnrealEngine
                     var destinationFilePath = filePath.ChangeExtension(FileExtensions.PNG);
                     destinationFilePath = destinationFilePath.ChangeFileName(destinationFilePath.FileName.TrimDigitsFromEnd());
 
-                    bitmapSource.Save(mFileSystem, destinationFilePath, BitmapSourceSaveFormat.PNG);
+                    bitmapSource.Save(mFileSystem, destinationFilePath, BitmapSourceSaveFormat.Png);
                 }
 
                 // delete original file.
@@ -154,7 +154,7 @@ namespace Connecter.Components.Integration.UnrealEngine
         private async Task AssignPreviewsAsync(IBaseItem item)
         {
             var previewsFilePath = CopyPreviewsToItemFolder(item);
-            await mItemPreviewsManager.AddCustomImagePreviewsAsync(item, previewsFilePath, ImageStorageMode.OriginalImage).ConfigureAwait(false);
+            await mItemPreviewsManager.AddCustomImagePreviewsAsync(item, previewsFilePath, ImageStorageMode.LinkOnly, HidePreviewsOptions.Default).ConfigureAwait(false);
         }
 
         private IEnumerable<FilePath> CopyPreviewsToItemFolder(IBaseItem item)
@@ -195,7 +195,7 @@ namespace Connecter.Components.Integration.UnrealEngine
             {
                 // Failures here are swallowed, so they cannot replace the result or the
                 // notification from ExecuteAsync.
-                mFileSystem.DeleteDirectory(mFolderPackage.DirectoryPath, deleteContents: false);
+                mFileSystem.DeleteDirectory(mFolderPackage.DirectoryPath.FullPath, moveToRecycleBin: false);
             }
             catch (Exception)
             {

@@ -51,7 +51,7 @@ namespace Connecter.Components.Integration.UnrealEngine
 					if (readResult.IsSuccessful)
 					{
 						// An existing entry under this key is kept rather than replaced.
-						this.mItem.ExternalProperties.Add(PackageMetadataExternalProperty, metadata, replaceIfExists: false);
+						if (!this.mItem.ExternalProperties.Contains(PackageMetadataExternalProperty)) this.mItem.ExternalProperties.Add(PackageMetadataExternalProperty, metadata);
 					}
 				}
 

@@ -136,7 +136,7 @@ namespace Connecter.Components.Integration.UnrealEngine
 				string text = $"{installation.Version.ToString()}: {installation.PluginRootFolderFullPath}";
 				// C# 5 gives each foreach iteration its own variable, so every button opens the
 				// folder of its own installation.
-				options.AddButton(text, () => installation.PluginRootFolderFullPath.OpenDirectoryInExplorer());
+				options.AddButton(text, () => WindowsUtils.OpenDirectoryInExplorer(installation.PluginRootFolderFullPath));
 			}
 
 			mMultiButtonDialog.ShowDialogAsync(options);

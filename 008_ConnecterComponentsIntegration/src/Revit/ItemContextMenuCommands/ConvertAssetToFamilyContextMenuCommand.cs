@@ -74,7 +74,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
                 // With ConfigureAwait(false), the steps after each await, including the
                 // notifications, may run off the calling thread.
                 var result =
-                    await mTextInputDialog.ShowDialogAsync("Enter family name", TextInputMode.AllCharacters).ConfigureAwait(false);
+                    await mTextInputDialog.ShowDialogAsync("Enter family name", TextInputMode.Normal).ConfigureAwait(false);
 
                 // An empty name, as when the dialog is cancelled, ends silently without any
                 // notification.
@@ -103,12 +103,10 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
         {
             switch (result.ActionStatus)
             {
-                case RevitFileActionStatus.OperationSucceeded:
+                case RevitFileActionStatus.Successful:
                     mPopupNotificationsQueue.PushNotification("Asset converted successfully");
                     return;
-                case RevitFileActionStatus.Error:
-                case RevitFileActionStatus.UnexpectedError:
-                case RevitFileActionStatus.UserRejectedTermsAndConditions:
+                case RevitFileActionStatus.Failed:
                     // Falls back to the generic message when no error text is given. Statuses not
                     // listed here push nothing.
                     if (result.Error.Message.IsNotNullOrEmpty())

@@ -116,7 +116,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
         var pbrService = new PbrWorkflowService(pbrCandidates);
 
         var selectRes = pbrService.SelectCandidatesForSlots(
-          PbrTextureSlotType.BaseColor, PbrTextureSlotType.HeightMap);
+          PbrTextureSlotType.BaseColor, PbrTextureSlotType.Height);
     
         var dict = selectRes.Candidates;
 
@@ -159,7 +159,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
       
         //heightmap
         
-        candidates = dict[PbrTextureSlotType.HeightMap]; 
+        candidates = dict[PbrTextureSlotType.Height]; 
         foreach(var candidate in candidates)
         {
           var createName = "My New Shiny Custom Material";
@@ -236,13 +236,11 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
         // Statuses not listed here show no notification.
         switch (opRes.ActionStatus)
         {
-          case RevitFileActionStatus.ActionCompletedSuccessfuly:
+          case RevitFileActionStatus.Successful:
             mPopupNotificationsQueue.PushNotification("Materials created");
             break;
 
-          case RevitFileActionStatus.DocumentAlreadyOpen:
-          case RevitFileActionStatus.ImportError:
-          case RevitFileActionStatus.UnsavedDocumentOpen:
+          case RevitFileActionStatus.Failed:
             mPopupNotificationsQueue.PushErrorNotification(opRes.Error.Message);
             break;
         }

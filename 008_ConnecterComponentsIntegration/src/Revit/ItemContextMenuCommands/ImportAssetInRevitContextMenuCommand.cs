@@ -79,7 +79,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
             {
                 // ConfigureAwait(false) means the code after each await may run on a thread-pool
                 // thread, including the notification calls.
-                GetActiveRevitDocumentsResult result = await mRevitService.GetActiveDocumentsAsync().ConfigureAwait(false);
+                GetActiveRevitDocumentsResult result = await mRevitService.GetActiveDocumentsAsync(System.Threading.CancellationToken.None).ConfigureAwait(false);
                 if (result.ActiveDocuments.Any())
                 {
                     RevitDocumentDetails targetProject = null;

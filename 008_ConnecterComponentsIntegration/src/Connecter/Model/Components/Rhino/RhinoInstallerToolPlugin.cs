@@ -64,8 +64,8 @@ namespace Connecter.Model.Components.Rhino
                 Caption             = "Rhino Integration Installer",
                 CloseOnButtonClick  = true,
             };
-            options.AddButtons(new ButtonInfo("Automatic install",      AutoInstall,        updateImage: false),
-                               new ButtonInfo("Generate install file",  GenerateInstallFile, updateImage: false));
+            options.AddButtons(new ButtonInfo("Automatic install",      AutoInstall),
+                               new ButtonInfo("Generate install file",  GenerateInstallFile));
 
             mMultiButtonDialog.ShowDialogAsync(options);
         }

@@ -172,7 +172,7 @@ namespace Connecter.Model.Components.Rhino
                 // The updater is handed AutoInstallAsync as its install step for after the package
                 // has been written.
                 var updateAction = new CreateOrUpdatePackageAction(mFileSystem, mNotificationsQueue,
-                    new DelegatedPluginInstallationsUpdater(true, AutoInstallAsync),
+                    new DelegatedPluginInstallationsUpdater(v => Task.FromResult(true), AutoInstallAsync),
                     new CreateOrUpdatePackageActionParams(PluginName, packageBytes,
                         RhinoIntegrationSettings.PackageFilePath));
                 CreateOrUpdatePackageResult createPackageResult =
