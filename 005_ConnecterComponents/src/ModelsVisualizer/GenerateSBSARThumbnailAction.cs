@@ -57,7 +57,7 @@ namespace Connecter.Components.ModelsVisualizer
 
             // The same settings supply the SBS output size for LoadMaterial and configure the
             // scene, so both stay consistent.
-            PBRSceneSettings sceneSettings = PBRSceneSettings.ForQuality(RenderingQuality.Low, 45f);
+            PBR.PBRSceneSettings sceneSettings = PBR.PBRSceneSettings.ForQuality(RenderingQuality.Low, 45f);
             
             // The using block disposes the helper even when a cancellation check throws midway.
             using (PBRSceneRenderingHelper sceneRenderingHelper = CreateRenderingHelper())
@@ -96,9 +96,9 @@ namespace Connecter.Components.ModelsVisualizer
                         0d, 0d);
 
                     sceneRenderingHelper.Render(
-                        out renderedBitmap, sceneContext,
+                        ref renderedBitmap, sceneContext,
                         WinMediaColorExtensions.ToDrawingColor(PBRDefaultRenderingSettings.BackgroundColor),
-                        false, true, Angle.Zero);
+                        false, true, new Angle(0f, AngleUnit.Radians));
                 }
             }
 
@@ -110,20 +110,20 @@ namespace Connecter.Components.ModelsVisualizer
             return new PBRSceneRenderingHelper(mViewport);
         }
 
-        private SBSARMaterialLoadResult LoadMaterial(PBRSceneSettings sceneSettings)
+        private SBSARMaterialLoadResult LoadMaterial(PBR.PBRSceneSettings sceneSettings)
         {
             var materialLoader = new SBSARMaterialLoader(
                 MaterialLoadOptions.WithFlipImagesVertically());
 
-            // Bake with DoNotEmbedImages loads the material and its images at the output size
-            // chosen by the scene settings.
+            // The loader loads the material and renders its images at the output size chosen by
+            // the scene settings, without embedding them.
             SBSARMaterialLoadResult loadResult = materialLoader.Load(
                 mFilePath, 
-                SBSMaterialOptions.LoadMaterial | SBSMaterialOptions.Bake,
+                SBSMaterialOptions.None,
                 new SBSARMaterialLoadParams(
                     sceneSettings.SBSOutputSize,
-                    SBSWorkflowType.Specular,
-                    SBSImageGenerationOptions.DoNotEmbedImages), 
+                    SBSWorkflowType.SpecularGlossiness,
+                    SBSImageGenerationOptions.None), 
                 mCancellation);
 
             return loadResult;
@@ -133,7 +133,7 @@ namespace Connecter.Components.ModelsVisualizer
         {   
             // The studio environment map is read from disk again for every thumbnail.
             HDRReadPixelsResult readPixelsResult = new HDRFileReader().ReadPixels(
-                PBRDefaultRenderingSettings.StudioEnvironmentMapFilePath.FullPath);
+                PBR.PBRDefaultRenderingSettings.StudioEnvironmentMapFilePath.FullPath);
 
             return new HDRData(
                 readPixelsResult.Width, readPixelsResult.Height, readPixelsResult.Pixels);
