@@ -19,8 +19,10 @@ namespace Connecter.Teamwork.DataAccess
   /// One shared instance per composition container, so every importer goes through the same
   /// schedulers and active-thread maps. Exclusive writes only hold within this one instance.
   /// </summary>
+  // Not exported: all parts share one container, where 015's PersonalWorkspaceServiceProvider
+  // is the IWorkspaceServiceProvider export (a second one makes MEF drop every importer); the
+  // teamwork tools construct this class with the workspace they work on.
   [PartCreationPolicy(CreationPolicy.Shared)]
-  [Export(typeof(IWorkspaceServiceProvider))]
   public class TeamworkWorkspaceServiceProvider : IWorkspaceServiceProvider
   {
     private bool mIsDisposed;

@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using Connecter;
 using System.Threading.Tasks;
+using Connecter.DataAccess;
+using Connecter.Model;
 
 namespace Connecter.Components.Feedback
 {
@@ -64,7 +66,7 @@ namespace Connecter.Components.Feedback
         {
             // HasFeedback is set inside the same workspace transaction as the comment, so the flag
             // and the stored comment go through together.
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(Model.TransactionOptions.IncludesWorkspace, async tx =>
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(Model.TransactionOptions.Commit, async tx =>
             {
                 var result = await AddCommentToWorkspaceAsync().ConfigureAwait(false);
                 // Item has feedbck now only if Comment is added successfully
@@ -98,7 +100,7 @@ namespace Connecter.Components.Feedback
                     // this IS the main origin context, then see whether we can find one for the item we want to place 
                     // the comment on. We won't need to create one.
                     //
-                    if (contextEntity == null && Context.Type == FeedbackContextType.DesignOrigin)
+                    if (contextEntity == null && Context.Type == FeedbackContextType.Entity)
                     {
                         // Get the first main origin context for this item so we will merge comments.
                         var contextEntities = ctx.ItemFeedbackContextsDataProvider().GetForItem(Item.ID, Context.Type);
@@ -112,7 +114,7 @@ namespace Connecter.Components.Feedback
                     {
                         // Only design-origin contexts can be created here. Other types must
                         // already exist in the workspace.
-                        if (Context.Type == FeedbackContextType.DesignOrigin)
+                        if (Context.Type == FeedbackContextType.Entity)
                         {
                             contextEntity = ItemFeedbackContextEntity.CreateNewForFeedbackContext(Item.ID, Item.Guid, Context);
                             ctx.ItemFeedbackContextsDataProvider().Add(contextEntity);

@@ -49,7 +49,7 @@ namespace Connecter.Components.Feedback
 						// A Whole context may arrive without a stored ID, so fall back to the
 						// first Whole context already stored for this version instead of creating
 						// a second one.
-						if (contextEntity == null && Context.Type == FeedbackContextType.Whole)
+						if (contextEntity == null && Context.Type == FeedbackContextType.Entity)
 						{
 							var contexts = ctx.VersionFeedbackContextsDataProvider()
 								.GetForVersion(VersionDetails.ID, Context.Type);
@@ -60,7 +60,7 @@ namespace Connecter.Components.Feedback
 						// already exist, else the action reports ActionTargetEntityNotFound and nothing is written.
 						if (contextEntity == null)
 						{
-							if (Context.Type == FeedbackContextType.Whole)
+							if (Context.Type == FeedbackContextType.Entity)
 							{
 								contextEntity = VersionFeedbackContextEntity.FromFeedbackContext(VersionDetails, Context);
 								ctx.VersionFeedbackContextsDataProvider().Add(contextEntity);
@@ -78,7 +78,7 @@ namespace Connecter.Components.Feedback
 							// event is logged on that registry so the change shows as version
 							// activity.
 							commentEntity = VersionFeedbackCommentEntity.FromComment(registry.Guid, contextEntity, Comment);
-							var ev = commentEntity.GetEvent<ItemVersionFeedbackCommentAddedWorkspaceEvent>();
+							var ev = WorkspaceEventsRegistry.GetEvents().OfType<ItemVersionFeedbackCommentAddedWorkspaceEvent>().Last();
 							registry.AddFeedbackCommentAddedEvent(ev);
 							contextEntity.Comments.Add(commentEntity);
 						}

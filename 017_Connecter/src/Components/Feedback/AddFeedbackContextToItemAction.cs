@@ -1,6 +1,8 @@
 using System;
 using Connecter.Model.BusinessObjects;
 using System.Threading.Tasks;
+using Connecter.DataAccess;
+using Connecter.Model;
 
 namespace Connecter.Components.Feedback
 {
@@ -58,7 +60,7 @@ namespace Connecter.Components.Feedback
 
         private Task AddFeedbackContextAsync()
         {
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(Model.TransactionOptions.IncludesWorkspace, async tx =>
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(Model.TransactionOptions.Commit, async tx =>
             {
                 var contextEntity = await AddContextToWorkspaceAsync().ConfigureAwait(false);
                 // The entity's ID and Guid are copied back only after the workspace command has

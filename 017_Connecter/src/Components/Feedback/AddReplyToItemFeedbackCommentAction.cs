@@ -41,7 +41,7 @@ namespace Connecter.Components.Feedback
         {
             // The whole workspace command runs inside one concurrent transaction, so the lookup
             // and the added reply commit or fail together.
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.ComponentTask,
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                 async tx =>
                 {
                     var result = await AddReplyToCommentAsync().ConfigureAwait(false);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Connecter.Model;
 using Connecter.DataAccess;
@@ -51,7 +52,7 @@ namespace Connecter.Components.Feedback
 						if (commentEntity != null)
 						{
 							replyEntity = commentEntity.AddReply(VersionGuid, Reply);
-							var replyAddedEvent = replyEntity.GetEvent<ItemVersionFeedbackCommentReplyAddedWorkspaceEvent>();
+							var replyAddedEvent = WorkspaceEventsRegistry.GetEvents().OfType<ItemVersionFeedbackCommentReplyAddedWorkspaceEvent>().Last();
 							var registry = ctx.ItemVersionProvider().GetRegistryByVersionGuid(VersionGuid);
 							// The reply-added event is logged on the registry of the version being
 							// replied on, looked up by the same Guid passed to AddReply.

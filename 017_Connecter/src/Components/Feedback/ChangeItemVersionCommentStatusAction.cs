@@ -1,5 +1,6 @@
 using Connecter.Model;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Connecter.Teamwork;
 using Connecter.DataAccess;
@@ -65,7 +66,7 @@ namespace Connecter.Components.Feedback
 						commentEntity.ChangeStatus(VersionGuid, Status, GetCurrentUserInfo());
 						
 						var statusChangedEvents =
-							commentEntity.GetEvents<ItemVersionFeedbackCommentStatusChangedWorkspaceEvent>();
+							WorkspaceEventsRegistry.GetEvents().OfType<ItemVersionFeedbackCommentStatusChangedWorkspaceEvent>().ToArray();
 						
 						var registry = ctx.ItemVersionProvider().GetRegistryByVersionGuid(VersionGuid);
 						// ChangeStatus may produce several status-changed events; each one is

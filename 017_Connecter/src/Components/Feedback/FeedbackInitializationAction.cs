@@ -67,7 +67,7 @@ namespace Connecter.Components.Feedback
         private void RegisterContextMenuCommand()
         {
             // ActiveWorkspace may be null at this point, and then no command is added.
-            if (mTeamworkModuleState.ActiveWorkspace != null && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.AdminPortal)
+            if (mTeamworkModuleState.ActiveWorkspace != null && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 // The returned task is not awaited, so Execute can return before the command is
                 // registered.

@@ -48,10 +48,9 @@ namespace Connecter.Components.Feedback
             // instance, which this class creates itself.
             mActionExecutionsManager = new ActionExecutionsManager();
 
-            // The handler is registered with the option to run in the background, so the flag
-            // loading for all catalogued items does not hold up whoever publishes the fully-loaded
-            // event.
-            MessageBus.RegisterEventHandler<CataloguedDataFullyLoadedDomainEvent>(OnCataloguedDataFullyLoadedDomainEvent, EventRegistrationOptions.RunInBackground);
+            // The handler only starts the flag loading for all catalogued items without awaiting
+            // it, so it does not hold up whoever publishes the fully-loaded event.
+            MessageBus.RegisterEventHandler<CataloguedDataFullyLoadedDomainEvent>(OnCataloguedDataFullyLoadedDomainEvent, EventRegistrationOptions.None);
         }
 
         public Task<bool> HasCommentsForContextAsync(IFeedbackContext feedbackContext)

@@ -37,7 +37,7 @@ namespace Connecter.Components.Feedback
         {
             // The workspace command runs inside this concurrent transaction; its result is passed
             // back unchanged.
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.ReadOnly, async (ITransaction tx) =>
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, async (ITransaction tx) =>
             {
                 return await RemoveContextFromWorkspaceAsync().ConfigureAwait(false);
             } );

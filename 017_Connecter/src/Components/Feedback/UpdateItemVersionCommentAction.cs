@@ -81,7 +81,7 @@ namespace Connecter.Components.Feedback
 
                         // Reply-added events raised by the update are forwarded to the version's
                         // registry so that new replies are recorded against the version.
-                        var events = entity.GetEvents<ItemVersionFeedbackCommentReplyAddedWorkspaceEvent>();
+                        var events = Connecter.DataAccess.WorkspaceEventsRegistry.GetEvents().OfType<ItemVersionFeedbackCommentReplyAddedWorkspaceEvent>().ToArray();
                         var registry = DataProvider.ItemVersionProvider(ctx).GetRegistryByVersionGuid(VersionGuid);
 
                         foreach (ItemVersionFeedbackCommentReplyAddedWorkspaceEvent feedbackEvent in events)

@@ -236,9 +236,9 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
 		    // reply's paths, and in both cases only paths of type Revision count.
 		    return (from e in QueryableSet
                     where 
-                    (e.Type == FeedbackContextType.Revision && e.Context.ToLower().Contains(strFilePath)) || 
-                    e.Comments.Any(c => c.ConnecterPaths.Any(p => p.Type == FeedbackContextType.Revision && p.ConnecterPath.ToLower().Contains(strFilePath))) ||
-                    e.Comments.Any(c => c.Replies.Any(r => r.ConnecterPaths.Any(p => p.Type == FeedbackContextType.Revision && p.ConnecterPath.ToLower().Contains(strFilePath))))
+                    (e.Type == FeedbackContextType.ExternalImage && e.Context.ToLower().Contains(strFilePath)) || 
+                    e.Comments.Any(c => c.ConnecterPaths.Any(p => p.Type == Connecter.Components.InterUserMessaging.ConnecterPathMessageType.IsolateViewMessage && p.ConnecterPath.ToLower().Contains(strFilePath))) ||
+                    e.Comments.Any(c => c.Replies.Any(r => r.ConnecterPaths.Any(p => p.Type == Connecter.Components.InterUserMessaging.ConnecterPathMessageType.IsolateViewMessage && p.ConnecterPath.ToLower().Contains(strFilePath))))
                     select e).ToArray();
 		}
 
@@ -255,7 +255,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
 		    // their Type is. Only the context's own text is limited to Revision.
 		    return (from e in QueryableSet
                     where
-                    (e.Type == FeedbackContextType.Revision && e.Context.ToLower().Contains(strDirectoryPathEnc)) ||
+                    (e.Type == FeedbackContextType.ExternalImage && e.Context.ToLower().Contains(strDirectoryPathEnc)) ||
                     e.Comments.Any(c => c.ConnecterPaths.Any(p => p.ConnecterPath.ToLower().Contains(strDirectoryPathEnc))) ||
                     e.Comments.Any(c => c.Replies.Any(r => r.ConnecterPaths.Any(p => p.ConnecterPath.ToLower().Contains(strDirectoryPathEnc))))
                     select e).ToArray();

@@ -171,16 +171,16 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             return
                 QueryableSet
                     .Where(e =>
-                        e.Type == FeedbackContextType.File &&
+                        e.Type == FeedbackContextType.ExternalImage &&
                         e.Context.ToLower().Contains(strFilePath) ||
                         e.Comments.Any(c =>
                             c.ConnecterPaths.Any(p =>
-                                p.Type == FeedbackConnecterPathType.Context &&
+                                p.Type == Connecter.Components.InterUserMessaging.ConnecterPathMessageType.IsolateViewMessage &&
                                 p.ConnecterPath.ToLower().Contains(strFilePath))) ||
                         e.Comments.Any(c =>
                             c.Replies.Any(r =>
                                 r.ConnecterPaths.Any(p =>
-                                    p.Type == FeedbackConnecterPathType.Context &&
+                                    p.Type == Connecter.Components.InterUserMessaging.ConnecterPathMessageType.IsolateViewMessage &&
                                     p.ConnecterPath.ToLower().Contains(strFilePath)))))
                     .ToArray();
         }
@@ -199,7 +199,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             return
                 QueryableSet
                     .Where(e =>
-                        (e.Type == FeedbackContextType.File &&
+                        (e.Type == FeedbackContextType.ExternalImage &&
                          e.Context.ToLower().Contains(strDirectoryPathEnc)) ||
                         e.Comments.Any(c =>
                             c.ConnecterPaths.Any(p =>

@@ -135,12 +135,12 @@ namespace Connecter.Teamwork.Tools.RestorePreviewsTool
         private void FindMissingPreviews(IWorkspaceServiceProvider sourceWorkspaceServiceProvider, IWorkspaceCommandContext destCmdCtx)
         {
             mBackgroundProcessReporter.UpdateMessageWithDelay("Discovering missing previews...");
-            var sourceItems = sourceWorkspaceServiceProvider.StartWorkspaceQuery(queryCtx => queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().GetAll(ItemLoadOptions.IncludePreviews));
+            var sourceItems = sourceWorkspaceServiceProvider.StartWorkspaceQuery(queryCtx => queryCtx.GetDataProvider<IReadOnlyItemsDataProvider>().GetAll(ItemLoadOptions.None));
             // Source items are matched to destination items by file path; ToDictionary throws if
             // two source items share a path.
             var sourceitemsMap = sourceItems.ToDictionary(e => e.GetFilePath());
             // Items without previews cannot contribute anything and are skipped.
-            var destitemsEntities = destCmdCtx.GetDataProvider<IItemsDataProvider>().GetAll(ItemLoadOptions.IncludePreviews).Where(i => i.Previews.Count > 0);
+            var destitemsEntities = destCmdCtx.GetDataProvider<IItemsDataProvider>().GetAll(ItemLoadOptions.None).Where(i => i.Previews.Count > 0);
             foreach(var itemToCheck in destitemsEntities)
             {
                 ItemEntity matchingSourceItem=null;

@@ -76,9 +76,9 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
                     {
                         var previewData = new PreviewData(personalWorkspacePreview.GetFilePath(), personalWorkspacePreview.Width, personalWorkspacePreview.Height);
 
-                        // Every preview goes to cloud storage with a cache field, whether or not
-                        // its image is stored inside the workspace.
-                        var imageStorageMode = ImageStorageMode.CloudAndCacheField;
+                        // Every preview gets its full-size copy stored in the destination
+                        // workspace, whether or not its image is stored inside the workspace.
+                        var imageStorageMode = ImageStorageMode.StoreFullSizePreview;
                         if (personalWorkspacePreview.IsImageStoredInWorkspace())
                         {
                             // For images stored in the workspace, the full-size copy in the
@@ -88,7 +88,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
                         }
 
                         var teamworkPreview = teamworkItemPreviewsDataProvider.Add(previewData, imageStorageMode);
-                        teamworkItem.AddPreview(teamworkPreview, CustomPreviewInsertPosition.End);
+                        teamworkItem.AddPreview(teamworkPreview, CustomPreviewInsertPosition.Last);
                     }
                     // Here batchCount is only a running total for the message below. Nothing is
                     // saved until the end, so all previews are written in one SaveChanges.

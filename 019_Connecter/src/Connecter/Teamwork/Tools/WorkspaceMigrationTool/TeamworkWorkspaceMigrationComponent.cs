@@ -72,7 +72,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
             {
                 var messageResult = mMessageDialog.ShowQuestion("Do you want the data from the Personal workspace to be\n\n" +
                                                                 "copied to the Shared Workspace?",
-                                                                yesButtonText: "Yes, Copy");
+                                                                yesButtonCaption: "Yes, Copy");
                 if (messageResult == MessageDialogResult.Yes)
                 {
                     var accessData = new TeamworkWorkspaceAccessData(user, workspace, mTeamworkModuleState.ApplicationGUID, false);

@@ -167,8 +167,8 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
                         // The destination preview refers to the original file path with filesystem
                         // storage, so the file must be reachable at that path from the server
                         // side.
-                        var destPreview = destPreviewsDataProvider.Add(previewData, ImageStorageMode.Filesystem);
-                        destinationItemEntity.AddPreview(destPreview, CustomPreviewInsertPosition.End);
+                        var destPreview = destPreviewsDataProvider.Add(previewData, ImageStorageMode.LinkOnly);
+                        destinationItemEntity.AddPreview(destPreview, CustomPreviewInsertPosition.Last);
 
                         //Preview without original because the user was supposed to copy them manually NOT KNWOING
                         //that Connecter requires originals on the server
@@ -212,10 +212,10 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
             var messageResult = mMessageDialog.ShowQuestionAsync("Some previews were not found in their original location.\n\n" +
                                                                  "Do you want Connecter to extract them to a folder\n" +
                                                                  "accessbile to all users?",
-                                                                 yesButtonText: "Yes",
-                                                                 noButtonText: "No",
-                                                                 hasCancelButton: false,
-                                                                 cancelButtonText: "Cancel")
+                                                                 yesButtonCaption: "Yes",
+                                                                 noButtonCaption: "No",
+                                                                 showCancel: false,
+                                                                 cancelButtonCaption: "Cancel")
                                         .Result;
 
             if (messageResult == MessageDialogResult.Yes)

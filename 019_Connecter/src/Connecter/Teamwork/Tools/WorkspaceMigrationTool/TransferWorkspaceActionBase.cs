@@ -135,7 +135,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
         protected virtual void TransferItems(IWorkspaceCommandContext destinationWorkspaceCommandContext, IWorkspaceServiceProvider sourceWorkspaceServiceProvider)
         {
             var destinationItemsProvider = destinationWorkspaceCommandContext.ItemsProvider();
-            var sourceItems = sourceWorkspaceServiceProvider.StartWorkspaceQuery(queryContext => queryContext.ItemsProvider().GetAll());
+            var sourceItems = sourceWorkspaceServiceProvider.StartWorkspaceQuery(queryContext => queryContext.ItemsProvider().GetAll(ItemLoadOptions.None));
             int batch = 0;
             foreach (var sourceItem in sourceItems)
             {

@@ -187,7 +187,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
         {
             // Loads all source assets at once; an empty source ends the step before the target is
             // read.
-            var sourceItems = sourceWorkspaceServiceProvider.StartWorkspaceQuery(queryContext => queryContext.ItemsProvider().GetAll(ItemLoadOptions.Default));
+            var sourceItems = sourceWorkspaceServiceProvider.StartWorkspaceQuery(queryContext => queryContext.ItemsProvider().GetAll(ItemLoadOptions.None));
             if (sourceItems.IsEmpty())
             {
                 Log.Info("Migration Tool: no items to transfer");
@@ -223,7 +223,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
             // ToDictionary throws if two destination assets share a file path, so the target must
             // hold at most one asset per path before a rerun; a duplicate stops the whole item
             // transfer here.
-            var currentItemFilePathItemMap = destinationItemsDataProvider.GetAll(ItemLoadOptions.Default).ToDictionary(i => i.GetFilePath());
+            var currentItemFilePathItemMap = destinationItemsDataProvider.GetAll(ItemLoadOptions.None).ToDictionary(i => i.GetFilePath());
             if (currentItemFilePathItemMap.Any())
             {
                 var itemsToAdd = new List<ItemEntity>();
