@@ -232,8 +232,8 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             string strFilePath = PathUtil.EscapeDirectorySeparator(filePath.ToString()).ToLower();
 
 		    // A context matches through any of three places. The first is its own Context text,
-		    // but only for Revision contexts. The second is a comment's paths, and the third is a
-		    // reply's paths, and in both cases only paths of type Revision count.
+		    // but only for ExternalImage contexts. The second is a comment's paths, and the third is a
+		    // reply's paths, and in both cases only IsolateViewMessage paths count.
 		    return (from e in QueryableSet
                     where 
                     (e.Type == FeedbackContextType.ExternalImage && e.Context.ToLower().Contains(strFilePath)) || 
@@ -252,7 +252,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             string strDirectoryPathEnc = PathUtil.EscapeDirectorySeparator(directoryPath.FullPathEnc).ToLower();
 
 		    // Same shape as the file lookup, except that comment and reply paths match whatever
-		    // their Type is. Only the context's own text is limited to Revision.
+		    // their Type is. Only the context's own text is limited to ExternalImage.
 		    return (from e in QueryableSet
                     where
                     (e.Type == FeedbackContextType.ExternalImage && e.Context.ToLower().Contains(strDirectoryPathEnc)) ||

@@ -165,9 +165,9 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             // The search text is escaped and lower-cased. Each stored value is lower-cased inside
             // the query, so the substring match ignores case on both sides.
             var strFilePath = PathUtil.EscapeDirectorySeparator(filePath.ToString()).ToLower();
-            // && binds tighter than ||, so the File-type check applies only to the context's own
-            // path. Comment and reply links match for any context type, but only links of type
-            // Context count.
+            // && binds tighter than ||, so the ExternalImage check applies only to the context's own
+            // path. Comment and reply links match for any context type, but only IsolateViewMessage
+            // links count.
             return
                 QueryableSet
                     .Where(e =>
@@ -187,7 +187,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
 
         /// <summary>
         /// Unlike GetContextContainingFilePath, this matches comment and reply links of every link
-        /// type, not only Context links. It compares against the encoded full path of the
+        /// type, not only IsolateViewMessage links. It compares against the encoded full path of the
         /// directory.
         /// </summary>
         public IEnumerable<VersionFeedbackContextEntity> GetContextWithElementsFromDirectory(
