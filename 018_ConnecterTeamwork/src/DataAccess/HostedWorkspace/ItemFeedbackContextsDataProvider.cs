@@ -232,13 +232,13 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             string strFilePath = PathUtil.EscapeDirectorySeparator(filePath.ToString()).ToLower();
 
 		    // A context matches through any of three places. The first is its own Context text,
-		    // but only for Revision contexts. The second is a comment's paths, and the third is a
-		    // reply's paths, and in both cases only paths of type Revision count.
+		    // but only for ExternalImage contexts. The second is a comment's paths, and the third is a
+		    // reply's paths, and in both cases only IsolateViewMessage paths count.
 		    return (from e in QueryableSet
                     where 
-                    (e.Type == FeedbackContextType.Revision && e.Context.ToLower().Contains(strFilePath)) || 
-                    e.Comments.Any(c => c.ConnecterPaths.Any(p => p.Type == FeedbackContextType.Revision && p.ConnecterPath.ToLower().Contains(strFilePath))) ||
-                    e.Comments.Any(c => c.Replies.Any(r => r.ConnecterPaths.Any(p => p.Type == FeedbackContextType.Revision && p.ConnecterPath.ToLower().Contains(strFilePath))))
+                    (e.Type == FeedbackContextType.ExternalImage && e.Context.ToLower().Contains(strFilePath)) || 
+                    e.Comments.Any(c => c.ConnecterPaths.Any(p => p.Type == Connecter.Components.InterUserMessaging.ConnecterPathMessageType.IsolateViewMessage && p.ConnecterPath.ToLower().Contains(strFilePath))) ||
+                    e.Comments.Any(c => c.Replies.Any(r => r.ConnecterPaths.Any(p => p.Type == Connecter.Components.InterUserMessaging.ConnecterPathMessageType.IsolateViewMessage && p.ConnecterPath.ToLower().Contains(strFilePath))))
                     select e).ToArray();
 		}
 
@@ -252,10 +252,10 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             string strDirectoryPathEnc = PathUtil.EscapeDirectorySeparator(directoryPath.FullPathEnc).ToLower();
 
 		    // Same shape as the file lookup, except that comment and reply paths match whatever
-		    // their Type is. Only the context's own text is limited to Revision.
+		    // their Type is. Only the context's own text is limited to ExternalImage.
 		    return (from e in QueryableSet
                     where
-                    (e.Type == FeedbackContextType.Revision && e.Context.ToLower().Contains(strDirectoryPathEnc)) ||
+                    (e.Type == FeedbackContextType.ExternalImage && e.Context.ToLower().Contains(strDirectoryPathEnc)) ||
                     e.Comments.Any(c => c.ConnecterPaths.Any(p => p.ConnecterPath.ToLower().Contains(strDirectoryPathEnc))) ||
                     e.Comments.Any(c => c.Replies.Any(r => r.ConnecterPaths.Any(p => p.ConnecterPath.ToLower().Contains(strDirectoryPathEnc))))
                     select e).ToArray();
