@@ -1,3 +1,4 @@
+using System;
 using Connecter.Model.Items;
 
 namespace Connecter.Teamwork.DataAccess
@@ -46,6 +47,17 @@ namespace Connecter.Teamwork.DataAccess
         public AssetMetadataTimestamp GetTimestamp()
         {
             return new AssetMetadataTimestamp(FileSize, DateCreated.ToDateTime(), DateModified.ToDateTime());
+        }
+    }
+
+    /// <summary>
+    /// The entity keeps its dates as DateTime.Ticks (see AssetMetadataStorage.StoreAsync).
+    /// </summary>
+    internal static class MetadataEntityTicksExtensions
+    {
+        public static DateTime ToDateTime(this long ticks)
+        {
+            return new DateTime(ticks);
         }
     }
 }

@@ -56,9 +56,9 @@ namespace Connecter.Components.StorageProviderViewer
                 storageItems = CreateStorageItems(directoryPath, result.Blobs, options.GetFilesOnly());
             }
 
-            // The bin filter is skipped only when the options equal IncludeBinFolder exactly, so
-            // IncludeBinFolder combined with other flags still hides items in the bin.
-            if (options != GetStorageItemsOptions.IncludeBinFolder)
+            // The bin filter is skipped only when the options equal IncludeDeletedItems exactly, so
+            // IncludeDeletedItems combined with other flags still hides items in the bin.
+            if (options != GetStorageItemsOptions.IncludeDeletedItems)
             {
                 storageItems = storageItems.Where (i => !i.IsInBin).ToArray();
             }

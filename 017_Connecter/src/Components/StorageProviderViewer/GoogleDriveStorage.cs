@@ -45,7 +45,7 @@ namespace Connecter.Components.StorageProviderViewer {
         public Task UploadFileAsync(Connecter.WebFilePath filePath, Stream stream) {
             return mStorageApi.UploadFileAsync(
                 filePath: filePath.ToWebResourcePath(),
-                stream: stream,
+                contentStream: stream,
                 options: Connecter.Teamwork.Components.VersionControlSystem.Google.Drive.ListDriveItemsOptions.None
             );
         }
@@ -56,7 +56,7 @@ namespace Connecter.Components.StorageProviderViewer {
         /// <summary>Downloads the specified <paramref name="file" />.</summary>
         public Task<Connecter.DownloadFileContentResult> DownloadFileContentAsync(Connecter.IO.StorageFile file) {
             return mStorageApi.DownloadFileAsync(
-                webFilePath: file.Path,
+                filePath: file.Path,
                 options: GetListItemsOptions(file)
             );
         }
@@ -65,7 +65,7 @@ namespace Connecter.Components.StorageProviderViewer {
             // Same as the plain download, but the content passes through the given compression
             // service.
             return mStorageApi.DownloadFileAsync(
-                webFilePath: file.Path,
+                filePath: file.Path,
                 compressionService: compressionService,
                 options: GetListItemsOptions(file)
             );
@@ -102,7 +102,7 @@ namespace Connecter.Components.StorageProviderViewer {
             return new IO.StorageFile(
                 filePath: CreateFilePath(driveItem, parentStorageFolder),
                 isInBin: driveItem.Trashed || driveItem.ExplicitlyTrashed,
-                createdDate: driveItem.CreatedTime,
+                createdAt: driveItem.CreatedTime,
                 size: driveItem.Size
             );
         }
@@ -110,14 +110,14 @@ namespace Connecter.Components.StorageProviderViewer {
             return new IO.StorageFolder(
                 directoryPath: CreateFolderPath(driveItem, parentStorageFolder),
                 isInBin: driveItem.Trashed || driveItem.ExplicitlyTrashed,
-                createdDate: driveItem.CreatedTime
+                createdAt: driveItem.CreatedTime
             );
         }
         private WebFilePath CreateFilePath(Teamwork.Components.VersionControlSystem.Google.Drive.DriveItem driveItem, WebDirectoryPath parentStorageFolder) {
             return parentStorageFolder.GetFilePath(fileName: driveItem.Name);
         }
         private WebDirectoryPath CreateFolderPath(Teamwork.Components.VersionControlSystem.Google.Drive.DriveItem driveItem, WebDirectoryPath parentStorageFolder) {
-            return parentStorageFolder.GetChildPath(subDirectoryName: driveItem.Name);
+            return parentStorageFolder.GetChildPath(childName: driveItem.Name);
         }
         private async Task<IEnumerable<Connecter.IO.StorageItem>> GetStorageItemsInFolderCoreAsync(Connecter.WebDirectoryPath directoryPath, Connecter.IO.GetStorageItemsOptions options) {
             var directoryContent = default(ListDriveItemsResult);
@@ -131,7 +131,7 @@ namespace Connecter.Components.StorageProviderViewer {
                     break;
                 default:
                     directoryContent = await mStorageApi.ListItemsAsync(
-                        webDirectoryPath: directoryPath.ToWebResourcePath(),
+                        folderPath: directoryPath.ToWebResourcePath(),
                         options: GetListItemOptions(options)
                     ).ConfigureAwait(false);
                     break;

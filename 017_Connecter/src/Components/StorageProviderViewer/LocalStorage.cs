@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Connecter.Compression;
 using Connecter.IO;
@@ -43,7 +44,7 @@ namespace Connecter.Components.StorageProviderViewer
         public async Task DeleteItemAsync( StorageItem storageItem )
         {
             FilePath filePath = GetFilePath( storageItem );
-            await mFileSystem.DeleteFileAsync( path:filePath ).ConfigureAwait( continueOnCapturedContext:false );
+            await mFileSystem.DeleteFileAsync( filePath:filePath ).ConfigureAwait( continueOnCapturedContext:false );
         }
         
         public async Task<DownloadFileContentResult> DownloadFileContentAsync( StorageFile storageFile )
@@ -55,7 +56,7 @@ namespace Connecter.Components.StorageProviderViewer
             bool fileExists = await mFileSystem.FileExistsAsync( filePath:filePath ).ConfigureAwait( continueOnCapturedContext:false );
             if( fileExists )
             {
-                byte[] content = await mFileSystem.ReadFileBytesAsync( path: filePath ).ConfigureAwait( continueOnCapturedContext:false );
+                byte[] content = await mFileSystem.ReadFileBytesAsync( filePath: filePath ).ConfigureAwait( continueOnCapturedContext:false );
                 byte[] returnedContent = content;
                 return DownloadFileContentResult.Successful( returnedContent );
             }
@@ -70,10 +71,10 @@ namespace Connecter.Components.StorageProviderViewer
             bool fileExists = await mFileSystem.FileExistsAsync( filePath:filePath ).ConfigureAwait( continueOnCapturedContext:false );
             if( fileExists )
             {
-                byte[] content = await mFileSystem.ReadFileBytesAsync( path: filePath ).ConfigureAwait( continueOnCapturedContext:false );
+                byte[] content = await mFileSystem.ReadFileBytesAsync( filePath: filePath ).ConfigureAwait( continueOnCapturedContext:false );
                 // The bytes on disk are treated as compressed, and only the decompressed result is
                 // returned.
-                byte[] returnedContent = await compressionService.DecompressAsync( input:content ).ConfigureAwait( continueOnCapturedContext:false );
+                byte[] returnedContent = await compressionService.DecompressAsync( bytes:content ).ConfigureAwait( continueOnCapturedContext:false );
                 return DownloadFileContentResult.Successful( returnedContent );
             }
             
@@ -93,12 +94,15 @@ namespace Connecter.Components.StorageProviderViewer
             // The parent folder is created first so that an upload into a folder that does not
             // exist yet can still be written.
             await mFileSystem.CreateDirectoryIfNotExistsAsync( directoryPath:path.DirectoryPath ).ConfigureAwait( continueOnCapturedContext:false );
-            await mFileSystem.WriteDataToFileAsync( path:path, stream:stream ).ConfigureAwait( continueOnCapturedContext:false );
+            using( Stream fileStream = mFileSystem.OpenFileStream( path.FullPath, FileMode.Create, FileAccess.Write, FileShare.Read ) )
+            {
+                await stream.CopyToAsync( fileStream ).ConfigureAwait( continueOnCapturedContext:false );
+            }
         }
         
         private DirectoryPath GetDirectoryPath( WebDirectoryPath directoryPath )
         {
-            return directoryPath.GetDirectoryPath( root: mDirectoryPath );
+            return directoryPath.GetDirectoryPath( parent: mDirectoryPath );
         }
         
         private FilePath GetFilePath( StorageItem storageItem )
@@ -112,7 +116,7 @@ namespace Connecter.Components.StorageProviderViewer
         /// </summary>
         private FilePath GetFilePath( WebResourcePath filePath )
         {
-            return filePath.GetFilePath( root: mDirectoryPath );
+            return filePath.GetFilePath( parent: mDirectoryPath );
         }
 
         /// <summary>
@@ -126,12 +130,12 @@ namespace Connecter.Components.StorageProviderViewer
 
             if( getFilesOnly == false )
             {
-                foreach( IDirectoryInfo directoryInfo in mFileSystem.EnumerateDirectoryInfos( path: GetDirectoryPath( directoryPath ), searchOption:SearchOption.TopDirectoryOnly ) )
+                foreach( IDirectoryInfo directoryInfo in mFileSystem.EnumerateDirectories( path: GetDirectoryPath( directoryPath ).FullPath, searchOption:SearchOption.TopDirectoryOnly ).Select( mFileSystem.GetDirectoryInfo ) )
                 {
                     String childSubPath = mDirectoryPath.GetChildSubPath( directoryInfo.FullName.ToDirectoryPath() );
                     String child        = childSubPath.ToWebResourcePath();
-                    // The creation time is what is reported as the modified date.
-                    items.Add( new StorageFolder( new WebDirectoryPath( child ), readOnly:false, modifiedDate:directoryInfo.CreationTime ) );
+                    // The creation time is what is reported as the date.
+                    items.Add( new StorageFolder( new WebDirectoryPath( child ), isInBin:false, createdAt:directoryInfo.CreationTime ) );
                 }
             }
 
@@ -142,7 +146,7 @@ namespace Connecter.Components.StorageProviderViewer
                 // converted to web form.
                 String childSubPath = mDirectoryPath.GetChildSubPath( fileInfo.FullName.ToDirectoryPath() );
                 String child        = childSubPath.ToWebResourcePath();
-                items.Add( new StorageFile( new WebFilePath( child ), readOnly:false, modifiedDate:fileInfo.CreationTime, fileInfo.Length ) );
+                items.Add( new StorageFile( new WebFilePath( child ), isInBin:false, createdAt:fileInfo.CreationTime, fileInfo.Length ) );
             }
             return items;
         }

@@ -101,7 +101,7 @@ namespace Connecter.Components.StorageProviderViewer
 		{
             if (!mIsInitialized)
 			{
-				var result = await mTeamworkModuleState.GetVersionControlAsync().ConfigureAwait(false);
+				var result = await mConnecterAppApi.GetVersionControlAsync((Teamwork.IHostedTeamworkWorkspace)mTeamworkModuleState.ActiveWorkspace).ConfigureAwait(false);
 			}
 		}
 		#region Raise Events

@@ -31,7 +31,7 @@ namespace Connecter.Components.StorageProviderViewer
         {
             // Initialization fails unless a workspace is open and that workspace is
             // version-controlled.
-            return (mTeamworkModuleState.ActiveWorkspace != null && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.VersionControl) ?
+            return (mTeamworkModuleState.ActiveWorkspace != null && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork) ?
                 PluginInitResult.Keep :
                 PluginInitResult.Discard;
         }

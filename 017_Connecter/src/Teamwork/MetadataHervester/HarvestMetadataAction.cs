@@ -232,7 +232,7 @@ namespace Connecter.Teamwork.MetadataHervester
                 foreach(var repository in rootRepositories)
                 {
                 var fileFilter = FilesFilter.FromString(mItemTypeSystem.GlobalFileTypesList);
-                mFileSystem.SafelyEnumerateFiles(repository.DirectoryPath, fileFilter, SearchOption.AllDirectories, fileInfo =>
+                mFileSystem.SafelyEnumerateFiles(repository.DirectoryPath.FullPath, fileFilter, new FilesFilter(), SearchOption.AllDirectories, fileInfo =>
                 {
                     var filePath = fileInfo.FullName.ToFilePath();
                     // Every enumerated file's folder is recorded, including files whose extension
@@ -247,8 +247,6 @@ namespace Connecter.Teamwork.MetadataHervester
                         // OperationCanceledException.
                         files.Add(fileInfo, mCancellation);
                     }
-
-                    return EnumerationAction.Continue;
                 });
             }
             }

@@ -237,7 +237,7 @@ namespace Connecter.Teamwork.MetadataHervester
                 case FileContentLocationType.File:
                     matResult = await this.mMatFilesManager.GetMaterialsAsync(
                             this.ContentSource.FilePath,
-                            ServiceCachingOptions.Enabled,
+                            ServiceCachingOptions.None,
                             this.Cancellation)
                         .ConfigureAwait(false);
                     break;
@@ -252,7 +252,7 @@ namespace Connecter.Teamwork.MetadataHervester
                             this.mFileSystem.WriteDataToFile(tempFilePath, this.Stream.GetData());
                             matResult = await this.mMatFilesManager.GetMaterialsAsync(
                                     tempFilePath,
-                                    ServiceCachingOptions.Enabled,
+                                    ServiceCachingOptions.None,
                                     this.Cancellation)
                                 .ConfigureAwait(false);
                         }
@@ -305,8 +305,8 @@ namespace Connecter.Teamwork.MetadataHervester
 
             var imageAssetMetadata = new ImageAssetMetadata();
 
-            imageAssetMetadata.ImageInfo = imageInfoTask.Data;
-            imageAssetMetadata.MetadataList = imageMetadataTask.Data.ToArray();
+            imageAssetMetadata.ImageInfo = imageInfoTask.Value;
+            imageAssetMetadata.MetadataList = imageMetadataTask.Value.ToArray();
             return imageAssetMetadata;
         }
 
@@ -314,7 +314,7 @@ namespace Connecter.Teamwork.MetadataHervester
         {
             var meta = await this.mVideoFilesManager.GetMetadataAsync(this.Stream, this.Cancellation).ConfigureAwait(false);
             var assetMetadata = new VideoAssetMetadata();
-            assetMetadata.MetadataList = meta.Data.ToArray();
+            assetMetadata.MetadataList = meta.Value.ToArray();
             return assetMetadata;
         }
 
@@ -327,7 +327,7 @@ namespace Connecter.Teamwork.MetadataHervester
             {
                 var meta = await this.mAudioFilesManager.GetMetadataAsync(this.Stream, this.Cancellation).ConfigureAwait(false);
                 var assetMetadata = new AudioAssetMetadata();
-                assetMetadata.MetadataList = meta.Data.ToArray();
+                assetMetadata.MetadataList = meta.Value.ToArray();
                 return assetMetadata;
             }
 
@@ -360,8 +360,8 @@ namespace Connecter.Teamwork.MetadataHervester
                 case FileContentLocationType.File:
                     familiesResult = await this.mRevitFamiliesManager.GetFamilyTypesAsync(
                             this.ContentSource.FilePath,
-                            ServiceMode.Live,
-                            ServiceCachingOptions.Enabled,
+                            ServiceMode.Normal,
+                            ServiceCachingOptions.None,
                             this.Cancellation)
                         .ConfigureAwait(false);
                     break;
@@ -376,8 +376,8 @@ namespace Connecter.Teamwork.MetadataHervester
                             this.mFileSystem.WriteDataToFile(tempFilePath, this.Stream.GetData());
                             familiesResult = await this.mRevitFamiliesManager.GetFamilyTypesAsync(
                                     tempFilePath,
-                                    ServiceMode.Live,
-                                    ServiceCachingOptions.Enabled,
+                                    ServiceMode.Normal,
+                                    ServiceCachingOptions.None,
                                     this.Cancellation)
                                 .ConfigureAwait(false);
                         }
@@ -540,8 +540,8 @@ namespace Connecter.Teamwork.MetadataHervester
                 var result = await this.mPreviewsStorage.StoreAsync(
                         thumbnailFileName,
                         bitmap.GetImageData(
-                            BitmapSourceSaveFormat.Jpg,
-                            BitmapSourceSaveQuality.Optimal))
+                            BitmapSourceSaveFormat.Jpeg,
+                            BitmapSourceSaveQuality.High))
                     .ConfigureAwait(false);
                 // The location is recorded only when storage reports success. A failed store
                 // leaves the metadata without a thumbnail rather than pointing at a missing file.

@@ -15,11 +15,11 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
             switch (itemType.TypeID)
             {
-                case ItemTypeID.P3DModel:
+                case ItemTypeID.Model:
                     apiType = "3d";
                     break;
 
-                case ItemTypeID.ExchangeableP3DMaterial:
+                case ItemTypeID.Material:
                     apiType = "material";
                     break;
 
@@ -33,7 +33,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
                 // Common files share the "other" label with unknown types; the service gets no
                 // separate label for them.
-                case ItemTypeID.CommonFiles:
+                case ItemTypeID.Other:
                     apiType = "other";
                     break;
 

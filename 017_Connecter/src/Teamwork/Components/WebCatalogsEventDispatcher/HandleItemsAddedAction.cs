@@ -82,7 +82,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 				var assetType = mTypeSystem.GetItemType(asset);
 				var actionResult = await SyncAssetAsync(asset, assetType, syncAssetsData).ConfigureAwait(false);
 				// The first failed preview upload ends the loop. Assets after it stay unprocessed
-				// and the result is PartiallyFailed; assets synced before it keep their saved
+				// and the result is Failed; assets synced before it keep their saved
 				// entries.
 				if (actionResult == ActionResult.Failed)
 				{
@@ -96,7 +96,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 				return ActionResult.Stop;
 			}
 
-			return anyAssetsFailedToSync ? ActionResult.PartiallyFailed : ActionResult.Success;
+			return anyAssetsFailedToSync ? ActionResult.Failed : ActionResult.Success;
 		}
 
 		private async Task GetAlreadySyncedAssetsAndAssetsToSyncAsync(Guid[] assetGuids, List<IBaseItem> assetsToSync, List<SyncedAssetData> syncedAssets)

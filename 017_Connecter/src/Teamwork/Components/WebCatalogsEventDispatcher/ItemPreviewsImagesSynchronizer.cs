@@ -95,12 +95,12 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                 name: "Web Catalog Previews Updater",
                 description: "Updates changes to the preview images to the web catalog",
                 startupType: BackgroundProcessStartupType.Automatic,
-                cancelStartup: false,
-                supportsCancellation: true,
-                suspendOnExit: false,
-                progressUpdateInterval: 20,
-                onSuspend: null,
-                onCancel: async () => Stop()
+                canStart: false,
+                canStop: true,
+                canChangeStartupType: false,
+                maxActivitiesCount: 20,
+                startAction: null,
+                stopAction: async () => Stop()
             );
         }
 

@@ -60,11 +60,11 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             // Custom previews are loaded on demand so that GetCustomImagePreviews below sees the
             // asset's current list; the native preview is not requested here.
-            if (!item.PreviewsState.HasFlag(ItemPreviewsState.CustomImagesLoaded))
+            if (!item.PreviewsState.HasFlag(ItemPreviewsState.CustomPreviewsLoaded))
             {
                 await mItemPreviewsManager.LoadItemPreviewsAsync(
                     item,
-                    NativePreviewLoadOptions.None,
+                    NativePreviewLoadOptions.DoNotInitialize,
                     cancellation).ConfigureAwait(false);
             }
 
@@ -83,22 +83,22 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             UnavailableImagesStrategy unavailableImagesStrategy,
             CancellationToken cancellation)
         {
-            // Full-size resolutions the reader cannot handle are turned into the unavailable-image
-            // picture by the reader itself, so only a Missing status still depends on the caller's
+            // Full-size resolutions the reader cannot handle are replaced by the
+            // thumbnail by the reader itself, so only a Missing status still depends on the caller's
             // strategy.
             var readPreviewResult = await mItemPreviewsManager.ReadNativePreviewAsync(
                 item,
-                UnsupportedFullSizeResolutionStrategy.CreateUnavailableImageReplacement,
+                UnsupportedFullSizeResolutionStrategy.ProvideThumbnailInstead,
                 cancellation).ConfigureAwait(false);
 
             // Unsupported types and empty previews count as skipped rather than failed, whatever
             // strategy was chosen.
-            if(readPreviewResult.Status == ReadNativePreviewStatus.TypeNotSupported)
+            if(readPreviewResult.Status == ReadNativePreviewStatus.NotAvailable)
             {
                 return NativePreviewUploadResult.Skipped(item.Guid);
             }
 
-            if(readPreviewResult.Status == ReadNativePreviewStatus.Empty)
+            if(readPreviewResult.Status == ReadNativePreviewStatus.FileContentNotAvailableOnDisk)
             {
                 return NativePreviewUploadResult.Skipped(item.Guid);
             }
@@ -213,11 +213,11 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                     }
                     else
                     {
-                        // Any unavailable status other than Missing is reported as InvalidPreview,
+                        // Any unavailable status other than Missing is reported as PreviewNotReadable,
                         // together with the generator's exception.
                         var errorCode = generateMetadataResult.ImageStatus == PreviewImageStatus.Missing
                             ? ErrorCode.MissingPreview
-                            : ErrorCode.InvalidPreview;
+                            : ErrorCode.PreviewNotReadable;
 
                         customResults.Add(
                             CustomPreviewUploadResult.Failed(assetGuid, customImagePreview, errorCode, generateMetadataResult.Exception));
@@ -245,12 +245,12 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             GetPreviewImagesResult images = null;
             try
             {
-                // UnsupportedFullSizeResolutionStrategy.Fail is used here, unlike the native path,
+                // UnsupportedFullSizeResolutionStrategy.None is used here, unlike the native path,
                 // so unsupported sizes surface as failures that the ReplaceImage branch below can
                 // still turn into a placeholder.
                 images = await mItemPreviewsManager.GetPreviewImagesAsync(
                     preview,
-                    UnsupportedFullSizeResolutionStrategy.Fail,
+                    UnsupportedFullSizeResolutionStrategy.None,
                     cancellation).ConfigureAwait(false);
             }
             catch (Exception e)

@@ -121,6 +121,14 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             NativePreviewData = nativePreviewData;
             CustomPreviewDataList = customPreviewDataList;
         }
+
+        /// <summary>
+        /// Only the native preview, with the given links, and no custom previews.
+        /// </summary>
+        public static ItemPreviewsData ForNativePreview(ImageFileContentLinks nativePreviewLinks)
+        {
+            return new ItemPreviewsData(new NativePreviewData(nativePreviewLinks), Enumerable.Empty<CustomPreviewData>());
+        }
     }
 
     internal class NativePreviewData

@@ -40,7 +40,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 		/// </summary>
 		private static string GetImageRootPath(string imagesRootPath, ItemPreviewDetails previewDetails)
 		{
-			if (previewDetails.Type == ItemPreviewType.Generated)
+			if (previewDetails.Type == ItemPreviewType.Custom)
 			{
 				return string.Format("{0}/CustomPreviews/{1}", imagesRootPath, previewDetails.Guid);
 			}

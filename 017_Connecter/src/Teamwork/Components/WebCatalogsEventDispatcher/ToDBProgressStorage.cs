@@ -37,7 +37,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                 WebCatalogSyncProgressDTO syncProgressDTO = null;
                 try
                 {
-                    syncProgressDTO = mSettingsProvider.TryGetSettingValueJSON<WebCatalogSyncProgressDTO>((IntegrationSettingID)ESettingsID.Sync_Progress);
+                    syncProgressDTO = mSettingsProvider.TryGetSettingValueJSON<WebCatalogSyncProgressDTO>(StorageSettingKeys.Progress);
                 }
                 catch (JsonSerializationException ex)
                 {
@@ -55,7 +55,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             return Task.Run(() =>
             {
-                mSettingsProvider.SetSettingValueJSON((IntegrationSettingID)ESettingsID.Sync_Progress, WebCatalogSyncProgressDTO.FromSyncProgress(progress));
+                mSettingsProvider.SetSettingValueJSON(StorageSettingKeys.Progress, WebCatalogSyncProgressDTO.FromSyncProgress(progress));
             });
         }
 
@@ -69,7 +69,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                 PreviewsSyncProgress syncProgress = null;
                 try
                 {
-                    syncProgress = mSettingsProvider.TryGetSettingValueJSON<PreviewsSyncProgress>((IntegrationSettingID)ESettingsID.Previews_Progress);
+                    syncProgress = mSettingsProvider.TryGetSettingValueJSON<PreviewsSyncProgress>(StorageSettingKeys.PreviewsSyncProgress);
                 }
                 catch (JsonSerializationException ex)
                 {
@@ -87,7 +87,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             return Task.Run(() =>
             {
-                return mSettingsProvider.TryGetIntValue((IntegrationSettingID)ESettingsID.Sync_FixVersion);
+                return mSettingsProvider.TryGetIntValue(StorageSettingKeys.FixVersion);
             });
         }
 
@@ -95,7 +95,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             return Task.Run(() =>
             {
-                mSettingsProvider.SetIntValue((IntegrationSettingID)ESettingsID.Sync_FixVersion, version);
+                mSettingsProvider.SetIntValue(StorageSettingKeys.FixVersion, version);
             });
         }
 
@@ -103,7 +103,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             return Task.Run(() =>
             {
-                mSettingsProvider.SetSettingValueJSON((IntegrationSettingID)ESettingsID.Previews_Progress, progress);
+                mSettingsProvider.SetSettingValueJSON(StorageSettingKeys.PreviewsSyncProgress, progress);
             });
         }
 
@@ -115,8 +115,8 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             return Task.Run(() =>
             {
-                mSettingsProvider.DeleteSetting((IntegrationSettingID)ESettingsID.Sync_Progress);
-                mSettingsProvider.DeleteSetting((IntegrationSettingID)ESettingsID.Previews_Progress);
+                mSettingsProvider.DeleteSetting(StorageSettingKeys.Progress);
+                mSettingsProvider.DeleteSetting(StorageSettingKeys.PreviewsSyncProgress);
             });
         }
 
@@ -135,7 +135,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                 DedicatedSyncerInfo exportStatus = null;
                 try
                 {
-                    exportStatus = mSettingsProvider.TryGetSettingValueJSON<DedicatedSyncerInfo>((IntegrationSettingID)ESettingsID.Sync_Syncer);
+                    exportStatus = mSettingsProvider.TryGetSettingValueJSON<DedicatedSyncerInfo>(StorageSettingKeys.DedicatedSyncer);
                 }
                 catch (JsonSerializationException ex)
                 {
@@ -149,7 +149,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             return Task.Run(() =>
             {
-                mSettingsProvider.SetSettingValueJSON((IntegrationSettingID)ESettingsID.Sync_Syncer, dedicatedSyncer);
+                mSettingsProvider.SetSettingValueJSON(StorageSettingKeys.DedicatedSyncer, dedicatedSyncer);
             });
         }
 
@@ -157,7 +157,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         {
             return Task.Run(() =>
             {
-                mSettingsProvider.DeleteSetting((IntegrationSettingID)ESettingsID.Sync_Syncer);
+                mSettingsProvider.DeleteSetting(StorageSettingKeys.DedicatedSyncer);
             });
         }
 

@@ -7,6 +7,8 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
     {
         None,
 
+        Fail,
+
         ReplaceImage
     }
 }

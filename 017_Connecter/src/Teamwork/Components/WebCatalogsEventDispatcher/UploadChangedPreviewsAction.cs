@@ -49,10 +49,10 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
     {
       // When the item is known to have no previews, loading is skipped. The native step then takes
       // the Missing branch, or the reader reports the state.
-      if (mItem.PreviewsState != ItemPreviewsState.MissingAllPreviews)
+      if (mItem.PreviewsState != ItemPreviewsState.NotAvailable)
       {
         await mItemPreviewsManager
-          .LoadItemPreviewsAsync(mItem, NativePreviewLoadOptions.None, mCancellation)
+          .LoadItemPreviewsAsync(mItem, NativePreviewLoadOptions.DoNotInitialize, mCancellation)
           .ConfigureAwait(false);
       }
 
@@ -68,27 +68,26 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
       // update, which means the stored copy is current.
       var result = NativePreviewUploadResult.Skipped(mItem.Guid);
 
-      if (mItem.NativePreviewState == NativePreviewState.Missing)
+      if (mItem.NativePreviewState == NativePreviewState.NotAvailable)
       {
         result =  NativePreviewUploadResult.Failed(mItem.Guid, ErrorCode.MissingPreview);
       }
       else
       {
         var readResult =  await mItemPreviewsManager
-          .ReadNativePreviewAsync(mItem, UnsupportedFullSizeResolutionStrategy.Recompute, mCancellation)
+          .ReadNativePreviewAsync(mItem, UnsupportedFullSizeResolutionStrategy.None, mCancellation)
           .ConfigureAwait(false);
 
-        if (readResult.Status == ReadNativePreviewStatus.Skipped)
+        if (readResult.Status == ReadNativePreviewStatus.NotAvailable)
         {
           result = NativePreviewUploadResult.Skipped(mItem.Guid);
         }
-        else if (readResult.Status == ReadNativePreviewStatus.Cancelled)
+        else if (readResult.Status == ReadNativePreviewStatus.FileContentNotAvailableOnDisk)
         {
-          // A cancelled read is reported as skipped rather than thrown, unlike the custom-preview
-          // loop.
+          // A file whose content is not on disk is reported as skipped; a cancelled read throws.
           result = NativePreviewUploadResult.Skipped(mItem.Guid);
         }
-        else if (readResult.Status == ReadNativePreviewStatus.Failure)
+        else if (readResult.Status == ReadNativePreviewStatus.Missing)
         {
           result = NativePreviewUploadResult.Failed(mItem.Guid, ErrorCode.MissingPreview);
         }
@@ -172,12 +171,12 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
       }
       else
       {
-        // Every non-Ok status other than Missing is recorded as InvalidPreview.
+        // Every non-Ok status other than Missing is recorded as PreviewNotReadable.
         results.Add(
           CustomPreviewUploadResult.Failed(
             mItem.Guid,
             customPreview,
-            generateMetadataResult.ImageStatus == PreviewImageStatus.Missing ? ErrorCode.MissingPreview : ErrorCode.InvalidPreview));
+            generateMetadataResult.ImageStatus == PreviewImageStatus.Missing ? ErrorCode.MissingPreview : ErrorCode.PreviewNotReadable));
       }
     }
 

@@ -1,4 +1,5 @@
 using Connecter.Teamwork.DataAccess;
+using System.Collections.Generic;
 using System.Collections.Immutable;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
@@ -27,6 +28,28 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         public WorkspaceTransaction(ImmutableArray<WorkspaceEventEntry> events)
         {
             EventEntries = events;
+        }
+
+        /// <summary>
+        /// Consecutive entries with the same TransationGuid form one transaction; the entries keep
+        /// their order (by ID) within and across the transactions.
+        /// </summary>
+        public static IEnumerable<WorkspaceTransaction> CreateTransactionsFromEntries(IEnumerable<WorkspaceEventEntry> entries)
+        {
+            var transactions = new List<WorkspaceTransaction>();
+            var current = ImmutableArray.CreateBuilder<WorkspaceEventEntry>();
+            foreach (var entry in entries)
+            {
+                if (current.Count > 0 && current[current.Count - 1].TransationGuid != entry.TransationGuid)
+                {
+                    transactions.Add(new WorkspaceTransaction(current.ToImmutable()));
+                    current.Clear();
+                }
+                current.Add(entry);
+            }
+            if (current.Count > 0)
+                transactions.Add(new WorkspaceTransaction(current.ToImmutable()));
+            return transactions;
         }
     }
 }

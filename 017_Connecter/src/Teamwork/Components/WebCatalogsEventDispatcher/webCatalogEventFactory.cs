@@ -265,7 +265,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 			string itemName = null;
 			switch (itemType.TypeID)
 			{
-				case Connecter.Model.ItemTypeID.T3DSurface:
+				case Connecter.Model.ItemTypeID.Model:
 					itemName = "3d";
 					break;
 				case Connecter.Model.ItemTypeID.Material:
@@ -278,9 +278,6 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
                     itemName = "video";
                     break;
                 case Connecter.Model.ItemTypeID.Other:
-					itemName = "other";
-					break;
-				case Connecter.Model.ItemTypeID.Documentation:
 					itemName = "other";
 					break;
 				default:
