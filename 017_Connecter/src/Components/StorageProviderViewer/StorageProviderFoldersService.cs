@@ -9,6 +9,7 @@ using sybelio.IO;
 
 namespace Connecter.Components.StorageProviderViewer
 {
+	[Export(typeof(IStorageProviderFoldersService))]
 	internal class StorageProviderFoldersService : IStorageProviderFoldersService
 	{
 		readonly IFileSystem mFileSystem;
