@@ -10,7 +10,7 @@ namespace Connecter.Personal.DataAccess
 	/// Shared, so the composition container hands out one instance.
 	/// </summary>
 	[PartCreationPolicy(CreationPolicy.Shared)]
-	[Export(typeof(Connecter.Model.IWorkspaceServiceProvider))]
+	[Export(typeof(PersonalWorkspaceServiceProvider))]
 	public class PersonalWorkspaceServiceProvider : PersonalWorkspaceServiceProviderBase
 	{
 		#region Constructor

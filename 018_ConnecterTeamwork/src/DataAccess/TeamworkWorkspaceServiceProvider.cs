@@ -19,10 +19,12 @@ namespace Connecter.Teamwork.DataAccess
   /// One shared instance per composition container, so every importer goes through the same
   /// schedulers and active-thread maps. Exclusive writes only hold within this one instance.
   /// </summary>
-  // Not exported: all parts share one container, where 015's PersonalWorkspaceServiceProvider
-  // is the IWorkspaceServiceProvider export (a second one makes MEF drop every importer); the
-  // teamwork tools construct this class with the workspace they work on.
+  // Exported as its own type, not as IWorkspaceServiceProvider: all parts share one container,
+  // where a second export of that contract makes MEF drop every importer. ActiveWorkspaceServiceProvider
+  // is the one export and takes this part when a team workspace is active; the teamwork tools
+  // construct this class with the workspace they work on.
   [PartCreationPolicy(CreationPolicy.Shared)]
+  [Export(typeof(TeamworkWorkspaceServiceProvider))]
   public class TeamworkWorkspaceServiceProvider : IWorkspaceServiceProvider
   {
     private bool mIsDisposed;
