@@ -209,7 +209,7 @@ namespace Connecter.Model.Items
 
                     if (itemEntity != null)
                     {
-                        await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, (tx) =>
+                        await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, (tx) =>
                         {
                             item = mItemsFactory.CreateItemFromEntity(tx, itemEntity);
 

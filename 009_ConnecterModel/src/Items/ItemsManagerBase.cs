@@ -155,7 +155,7 @@ namespace Connecter.Model.Items
 					if (itemEntity != null)
 					{
 						await mTransactionManager
-							.ExecuteConcurrentTransactionAsync(TransactionOptions.None, tx => { item = mItemsFactory.CreateItemFromEntity(tx, itemEntity); })
+							.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, tx => { item = mItemsFactory.CreateItemFromEntity(tx, itemEntity); })
 							.ConfigureAwait(false);
 					}
 				}

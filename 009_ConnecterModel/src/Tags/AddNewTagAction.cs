@@ -44,7 +44,7 @@ namespace Connecter.Model.Tags
             // Store write, tree insert and callback all run inside one exclusive transaction, so
             // no other tag action interleaves between them.
             var tag = await mTransactionManager.ExecuteExclusiveTransactionAsync(
-                TransactionOptions.None,
+                TransactionOptions.Commit,
                 async tx =>
                 {
                     var dataAccessTag = await AddTagToWorkspaceAsync().ConfigureAwait(false);

@@ -32,7 +32,7 @@ namespace Connecter.Model.Tags
         public Task ExecuteAsync()
         {
             return mTransactionManager.ExecuteExclusiveTransactionAsync(
-                TransactionOptions.None,
+                TransactionOptions.Commit,
                 async tx =>
                 {
                     // The subtree is copied to arrays before anything is removed, so the tree

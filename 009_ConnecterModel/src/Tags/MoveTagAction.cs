@@ -83,7 +83,7 @@ namespace Connecter.Model.Tags
         {
             // Runs as an exclusive transaction, so a hierarchy move never overlaps other
             // transactions. Rename and show-files updates use concurrent transactions instead.
-            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async tx =>
+            return mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 // This is evaluated before MoveTag changes the tree, so it describes where the tag
                 // sat before the move.

@@ -60,7 +60,7 @@ namespace Connecter.Model.Tags
         {
             // A concurrent transaction suffices here, because a rename does not touch sibling
             // order or parents.
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, async tx =>
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 // The name is changed in the store first and then in the workspace. If the
                 // workspace step throws, the transaction callback fails with it.

@@ -58,7 +58,7 @@ namespace Connecter.Model.Tags
         {
             // The whole update, store and workspace attribute, runs inside one concurrent
             // transaction.
-            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, async tx =>
+            return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 await UpdateTagColorAsync(tx).ConfigureAwait(false);
             });

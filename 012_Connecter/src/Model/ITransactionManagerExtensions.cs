@@ -14,7 +14,7 @@ namespace Connecter.Model
         /// <summary>
         /// Executes the given action in a asynchronous exclusive transaction context.
         /// <para>
-        /// The return values indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return values indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -32,7 +32,7 @@ namespace Connecter.Model
         /// <summary>
         /// Executes the given action in a asynchronous exclusive transaction context.
         /// <para>
-        /// The return values indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return values indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -49,7 +49,7 @@ namespace Connecter.Model
         /// <summary>
         /// Executes the given action in a synchronous exclusive transaction context.
         /// <para>
-        /// The return value indicates whether the transac tion was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return value indicates whether the transac tion was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -68,7 +68,7 @@ namespace Connecter.Model
         /// <summary>
         /// Executes the given asynchronous action in an exclusive transaction context.
         /// <para>
-        /// The return value indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return value indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -93,7 +93,7 @@ namespace Connecter.Model
         /// On exit, any uncommitted changes are automatically rolleded back by discarding the concurrently created copy of the data.
         /// </para>
         /// <para>
-        /// The return value indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return value indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -116,7 +116,7 @@ namespace Connecter.Model
         /// On exit, any uncommitted changes are automatically rolleded back by discarding the concurrently created copy of the data.
         /// </para>
         /// <para>
-        /// The return value indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return value indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -139,7 +139,7 @@ namespace Connecter.Model
         /// On exit, any uncommitted changes are automatically rolleded back by discarding the concurrently created copy of the data.
         /// </para>
         /// <para>
-        /// The return values indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return values indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -159,7 +159,7 @@ namespace Connecter.Model
         /// <summary>
         /// Executes the given action in a transaction context.
         /// <para>
-        /// The return values indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return values indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -176,7 +176,7 @@ namespace Connecter.Model
         /// <summary>
         /// Executes the given action in a synchronous transaction context.
         /// <para>
-        /// The return values indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return values indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -231,7 +231,7 @@ namespace Connecter.Model
         /// <summary>
         /// Executes the given action in a transaction context.
         /// <para>
-        /// The return values indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return values indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>
@@ -246,7 +246,7 @@ namespace Connecter.Model
         /// <summary>
         /// Executes the given action in a synchronous transaction context.
         /// <para>
-        /// The return values indicates whether the transaction was successfully (autocommit behavior enabled) or if an error occured.
+        /// The return values indicates whether the transaction was successfully (it is committed only when TransactionOptions.Commit is given) or if an error occured.
         /// In the latter case the exception is stored inside of the task object, if any.
         /// </para>
         /// </summary>

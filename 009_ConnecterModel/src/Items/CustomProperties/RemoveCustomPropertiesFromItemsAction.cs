@@ -30,7 +30,7 @@ namespace Connecter.Model.Items.CustomProperties
             // will not be fired: the order is important, because the CustomPropertyValue uses the property instance
             // definition id and this one needs to exist when the CustomPropertyInstance is removed. Otherwise 
             // the CustomPropertyValue will fail as it will miss the definition. 
-            await mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.None, async tx =>
+            await mTransactionManager.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 // Update workspace first.
                 await this.RemovePropertiesFromItemsInWorkspaceAsync().ConfigureAwait(false);

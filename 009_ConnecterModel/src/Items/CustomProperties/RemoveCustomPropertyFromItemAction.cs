@@ -24,7 +24,7 @@ namespace Connecter.Model.Items.CustomProperties
 
         public async Task ExecuteAsync()
         {
-            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, async tx =>
+            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 // We should update the Workspace first, because otherwise the ItemRemoved event on the BaseItem
                 // will not be fired: the order is important, because the CustomPropertyValue uses the property instance

@@ -23,7 +23,7 @@ namespace Connecter.Model.Items.CustomProperties
 
         public Task ExecueAsync()
         {
-            return this.mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, async tx =>
+            return this.mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, async tx =>
             {
                 // Equal values end the action before any workspace command starts, so an unchanged
                 // value writes nothing.

@@ -53,7 +53,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         protected override Task<IVersionControlActionResult> ExecuteCoreAsync()
         {
             // The workspace insert and the item's AddVersion share this transaction scope.
-            return this.mTransactionManager.ExecuteConcurrentTransactionAsync<IVersionControlActionResult>(TransactionOptions.None, async tx =>
+            return this.mTransactionManager.ExecuteConcurrentTransactionAsync<IVersionControlActionResult>(TransactionOptions.Commit, async tx =>
             {
                 return await this.RollbackToVersionAsync(tx).ConfigureAwait(false);
             });

@@ -48,7 +48,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             mPermissionsManager.VerifyPermissions("bbb9dfb5-51ea-4a94-b8b6-3e76f584b346");
             // The workspace write runs inside the transaction and comes before the item update, so
             // the item's statuses change only after the stored version has accepted them.
-            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, async (tx) => {
+            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, async (tx) => {
                 await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (cmdCtx) => {
                     var entity = cmdCtx.ItemVersionProvider().GetVersionByID(version.ID);
                    // A result with WasRemoved set means the status was taken off, so its status
@@ -75,7 +75,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
 
             // Statuses and the comment are written in one command inside one transaction. If
             // neither is given, the transaction still runs but changes nothing.
-            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.None, async (tx) => {
+            await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, async (tx) => {
                 await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (cmdCtx) => {
                    var entity = cmdCtx.ItemVersionProvider().GetVersionByID(version.ID);
                    // The statuses sequence is enumerated more than once, so it must give the same
