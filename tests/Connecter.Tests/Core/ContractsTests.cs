@@ -7,6 +7,7 @@ using Connecter.DataAccess;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
+using Connecter.Teamwork.Items;
 using Connecter.UndoRedo;
 using Xunit;
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Connecter.Components.Feedback;
 using Connecter.DataAccess;
@@ -63,12 +64,19 @@ namespace Connecter.Tests.Teamwork
                 new Mock<IItemsFeedbackManager>().Object, container, workspace.Object, new Mock<ICachedFileInfoDataProvider>().Object,
                 new Mock<ICustomPropertyDefinitionsContainer>().Object);
             var ann = WorkspaceEventOriginator.User(2, "Ann");
-            var chairInfo = new Connecter.Teamwork.Items.WorkspaceEventItemInfo { Guid = chairGuid.ToString(), FullPath = chair.FilePath.FullPath };
+            // the stored asset and tag record the events the workspace stores with the change
+            var storedChair = new ItemEntity(chair.FilePath, "a chair", ItemRating.OneStar);
+            typeof(ItemEntity).GetProperty("Guid").SetValue(storedChair, chairGuid.ToString());
+            var storedWood = new TagEntity(wood.Guid.ToString(), "wood", null, 1);
+            WorkspaceEventsRegistry.ClearEvents();
+            storedChair.ChangeRating(ItemRating.ThreeStars);
+            storedWood.TagItem(storedChair);
+            var rated = WorkspaceEventsRegistry.GetEvents().OfType<ItemRatingChangedWorkspaceEvent>().Single();
+            var tagged = WorkspaceEventsRegistry.GetEvents().OfType<ItemsAddedToCategoryWorkspaceEvent>().Single();
+            WorkspaceEventsRegistry.ClearEvents();
 
-            await synchronizer.HandleEventAsync(new WorkspaceEventData(ann, false,
-                new Connecter.Teamwork.Items.ItemRatingChangedWorkspaceEvent(chair.FilePath.FullPath, chairGuid, ItemRating.OneStar, ItemRating.ThreeStars)));
-            await synchronizer.HandleEventAsync(new WorkspaceEventData(ann, false,
-                new Connecter.Teamwork.Items.ItemsAddedToCategoryWorkspaceEvent(wood.Guid.ToString(), new[] { chair.FilePath.FullPath }, new[] { chairInfo }, new Connecter.Teamwork.Items.WorkspaceEventCategoryInfo[0])));
+            await synchronizer.HandleEventAsync(new WorkspaceEventData(ann, false, rated));
+            await synchronizer.HandleEventAsync(new WorkspaceEventData(ann, false, tagged));
 
             Assert.Equal(ItemRating.ThreeStars, chair.ItemRating);
             Assert.Contains(chair, wood.TaggedItems);

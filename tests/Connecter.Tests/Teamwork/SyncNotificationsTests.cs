@@ -45,9 +45,9 @@ namespace Connecter.Tests.Teamwork
             var ann = WorkspaceEventOriginator.User(2, "Ann");
 
             Assert.Equal(WorkspaceEventsHandlerInitResult.Keep, listener.Initialize());
-            await listener.HandleEventAsync(new WorkspaceEventData(ann, false, new Connecter.Teamwork.CategoryAddedWorkspaceEvent(Guid.NewGuid().ToString(), logos.Guid.ToString(), "Brand")));
+            await listener.HandleEventAsync(new WorkspaceEventData(ann, false, new CategoryAddedWorkspaceEvent(Guid.NewGuid().ToString(), logos.Guid.ToString(), "Brand")));
             // a subtag of a tag this instance no longer has is skipped
-            await listener.HandleEventAsync(new WorkspaceEventData(ann, false, new Connecter.Teamwork.CategoryAddedWorkspaceEvent(Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), "Lost")));
+            await listener.HandleEventAsync(new WorkspaceEventData(ann, false, new CategoryAddedWorkspaceEvent(Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), "Lost")));
 
             Assert.True(queue.IsSupported);
             var notification = queue.DequeuNotifications().Single();

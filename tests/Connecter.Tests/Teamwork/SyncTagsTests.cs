@@ -31,6 +31,14 @@ namespace Connecter.Tests.Teamwork
             return new WorkspaceEventData(WorkspaceEventOriginator.User(2, "Ann"), false, evnt);
         }
 
+        // the event the stored tag just recorded, as the workspace stores it with the change
+        private static T Raised<T>() where T : IWorkspaceEvent
+        {
+            var evnt = WorkspaceEventsRegistry.GetEvents().OfType<T>().Last();
+            WorkspaceEventsRegistry.ClearEvents();
+            return evnt;
+        }
+
         [Fact]
         public async Task AnotherUsersNewChildTagIsAddedRenamedGivenAnIconAndRemoved()
         {
@@ -38,6 +46,7 @@ namespace Connecter.Tests.Teamwork
             var brandGuid = Guid.NewGuid();
             var storedLogos = StoredTag(logosGuid, 1, "Logos", null);
             var storedBrand = StoredTag(brandGuid, 2, "Brand", storedLogos);
+            var brandAdded = Raised<CategoryAddedWorkspaceEvent>();
 
             var tags = new Mock<ITagsDataProvider>();
             tags.Setup(t => t.FindByGuid(brandGuid, It.IsAny<TagQueryOptions>())).Returns(storedBrand);
@@ -63,9 +72,11 @@ namespace Connecter.Tests.Teamwork
             var factory = new ItemsFactory(new ItemsCache(), new FileSystem(), null, new ItemAttributesContainer(), workspace.Object);
             var synchronizer = new TagsSynchronizer(tree, factory, new ConcurrencyManager(), transactions, workspace.Object);
 
-            await synchronizer.HandleEventAsync(FromAnotherUser(new Connecter.Teamwork.CategoryAddedWorkspaceEvent(brandGuid.ToString(), logosGuid.ToString(), "Brand")));
-            await synchronizer.HandleEventAsync(FromAnotherUser(new Connecter.Teamwork.CategoryChangedWorkspaceEvent(brandGuid.ToString(), "Name", "Brands")));
-            await synchronizer.HandleEventAsync(FromAnotherUser(new Connecter.Teamwork.CategoryChangedWorkspaceEvent(brandGuid.ToString(), "Icon", "{\"IconID\":\"star\",\"ApplyOnChildren\":false}")));
+            await synchronizer.HandleEventAsync(FromAnotherUser(brandAdded));
+            storedBrand.ChangeName("Brands");
+            await synchronizer.HandleEventAsync(FromAnotherUser(Raised<CategoryChangedWorkspaceEvent>()));
+            // as the tag-attribute providers write an icon change
+            await synchronizer.HandleEventAsync(FromAnotherUser(new CategoryChangedWorkspaceEvent(brandGuid.ToString(), "Icon", "{\"IconID\":\"star\",\"ApplyOnChildren\":false}")));
 
             var brand = tree.TryGetTagByGuid(brandGuid);
             Assert.Same(logos, brand.Parent);
@@ -74,7 +85,7 @@ namespace Connecter.Tests.Teamwork
             Assert.Equal("Brands", brand.Name);
             Assert.Equal("star", brand.Icon.IconID);
 
-            await synchronizer.HandleEventAsync(FromAnotherUser(new Connecter.Teamwork.CategoryRemovedWorkspaceEvent(brandGuid.ToString(), "Brands")));
+            await synchronizer.HandleEventAsync(FromAnotherUser(new CategoryRemovedWorkspaceEvent(brandGuid.ToString(), "Brands")));
 
             Assert.Null(tree.TryGetTagByGuid(brandGuid));
             Assert.Empty(logos.Children);

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using Connecter.IO;
+using Connecter.Teamwork.Items;
 using System.Linq;
 using IOPath = System.IO.Path;
 
@@ -126,7 +127,7 @@ namespace Connecter.Model.BusinessObjects
 			// ordering event. For new previews the old Index is -1, and FixupIndices leaves them
 			// out of the report.
 			if ( position == CustomPreviewInsertPosition.First && positionChanges.Any () )
-				AddEvent (new ItemPreviewsOrderingChangedWorkspaceEvent (Guid, FullPath, positionChanges.Select (c => new PreviewPositionChange (c.Preview.Guid, c.OldPosition, c.Preview.Index)).ToArray ()));
+				AddEvent (new ItemPreviewsOrderingChangedWorkspaceEvent (Guid, FullPath, positionChanges.Select (c => new PreviewPositionChange (c.Preview.ID, c.Preview.Guid, c.OldPosition, c.Preview.Index)).ToArray ()));
 		}
 
 		/// <summary>
@@ -151,7 +152,7 @@ namespace Connecter.Model.BusinessObjects
 				.Select (p => new PreviewInfo (p.ID, p.Guid, p.GetFullPath ())).ToArray ()));
 
 				if ( positionChanges.Any () )
-					AddEvent (new ItemPreviewsOrderingChangedWorkspaceEvent (Guid, FullPath, positionChanges.Select (c => new PreviewPositionChange (c.Preview.Guid, c.OldPosition, c.Preview.Index)).ToArray ()));
+					AddEvent (new ItemPreviewsOrderingChangedWorkspaceEvent (Guid, FullPath, positionChanges.Select (c => new PreviewPositionChange (c.Preview.ID, c.Preview.Guid, c.OldPosition, c.Preview.Index)).ToArray ()));
 
 				return entitiesToRemove;
 			}
@@ -168,7 +169,7 @@ namespace Connecter.Model.BusinessObjects
 			var previews = new PreviewEntitiesSequence (Previews);
 			var neighborsChanges = previews.ChangePreviewPosition (preview, newPosition);
 			if ( neighborsChanges.Any () ) {
-				AddEvent (new ItemPreviewsOrderingChangedWorkspaceEvent (Guid, FullPath, neighborsChanges.Select (c => new PreviewPositionChange (c.Preview.Guid, c.OldPosition, c.Preview.Index)).ToArray ()));
+				AddEvent (new ItemPreviewsOrderingChangedWorkspaceEvent (Guid, FullPath, neighborsChanges.Select (c => new PreviewPositionChange (c.Preview.ID, c.Preview.Guid, c.OldPosition, c.Preview.Index)).ToArray ()));
 				return true;
 			}
 			return false;

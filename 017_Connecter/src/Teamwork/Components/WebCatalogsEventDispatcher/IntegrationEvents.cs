@@ -1,6 +1,7 @@
 using System;
 using Connecter.Model.BusinessObjects;
 using Connecter;
+using Connecter.Teamwork.Items;
 using System.Linq;
 using System.Collections.Generic;
 
