@@ -9,6 +9,7 @@ using sybelio.IO;
 
 namespace Connecter.Components.StorageProviderViewer
 {
+	[Export(typeof(IStorageProviderFoldersService))]
 	internal class StorageProviderFoldersService : IStorageProviderFoldersService
 	{
 		readonly IFileSystem mFileSystem;
@@ -101,7 +102,7 @@ namespace Connecter.Components.StorageProviderViewer
 		{
             if (!mIsInitialized)
 			{
-				var result = await mTeamworkModuleState.GetVersionControlAsync().ConfigureAwait(false);
+				var result = await mConnecterAppApi.GetVersionControlAsync((Teamwork.IHostedTeamworkWorkspace)mTeamworkModuleState.ActiveWorkspace).ConfigureAwait(false);
 			}
 		}
 		#region Raise Events

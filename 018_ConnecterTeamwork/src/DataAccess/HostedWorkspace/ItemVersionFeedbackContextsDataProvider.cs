@@ -165,29 +165,29 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             // The search text is escaped and lower-cased. Each stored value is lower-cased inside
             // the query, so the substring match ignores case on both sides.
             var strFilePath = PathUtil.EscapeDirectorySeparator(filePath.ToString()).ToLower();
-            // && binds tighter than ||, so the File-type check applies only to the context's own
-            // path. Comment and reply links match for any context type, but only links of type
-            // Context count.
+            // && binds tighter than ||, so the ExternalImage check applies only to the context's own
+            // path. Comment and reply links match for any context type, but only IsolateViewMessage
+            // links count.
             return
                 QueryableSet
                     .Where(e =>
-                        e.Type == FeedbackContextType.File &&
+                        e.Type == FeedbackContextType.ExternalImage &&
                         e.Context.ToLower().Contains(strFilePath) ||
                         e.Comments.Any(c =>
                             c.ConnecterPaths.Any(p =>
-                                p.Type == FeedbackConnecterPathType.Context &&
+                                p.Type == Connecter.Components.InterUserMessaging.ConnecterPathMessageType.IsolateViewMessage &&
                                 p.ConnecterPath.ToLower().Contains(strFilePath))) ||
                         e.Comments.Any(c =>
                             c.Replies.Any(r =>
                                 r.ConnecterPaths.Any(p =>
-                                    p.Type == FeedbackConnecterPathType.Context &&
+                                    p.Type == Connecter.Components.InterUserMessaging.ConnecterPathMessageType.IsolateViewMessage &&
                                     p.ConnecterPath.ToLower().Contains(strFilePath)))))
                     .ToArray();
         }
 
         /// <summary>
         /// Unlike GetContextContainingFilePath, this matches comment and reply links of every link
-        /// type, not only Context links. It compares against the encoded full path of the
+        /// type, not only IsolateViewMessage links. It compares against the encoded full path of the
         /// directory.
         /// </summary>
         public IEnumerable<VersionFeedbackContextEntity> GetContextWithElementsFromDirectory(
@@ -199,7 +199,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
             return
                 QueryableSet
                     .Where(e =>
-                        (e.Type == FeedbackContextType.File &&
+                        (e.Type == FeedbackContextType.ExternalImage &&
                          e.Context.ToLower().Contains(strDirectoryPathEnc)) ||
                         e.Comments.Any(c =>
                             c.ConnecterPaths.Any(p =>
