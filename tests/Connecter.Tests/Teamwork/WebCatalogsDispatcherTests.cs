@@ -41,13 +41,13 @@ namespace Connecter.Tests.Teamwork
             progress.OperationInfo = new OperationInfo("All synced for now");
             var mapper = new TagEventsMapper(api.Object, progressStorage, webCatalogGuid);
 
-            // The mapper handles the Connecter.Teamwork event types (those the 018 data providers write).
+            // The mapper handles the workspace event types the entities and the 018 data providers write.
             var furniture = Guid.NewGuid().ToString();
             var events = new IWorkspaceEvent[]
             {
-                new Connecter.Teamwork.CategoryAddedWorkspaceEvent(furniture, string.Empty, "Furniture"),
-                new Connecter.Teamwork.CategoryChangedWorkspaceEvent(furniture, "Color", "#ff0000"),
-                new Connecter.Teamwork.CategoryChangedWorkspaceEvent(furniture, "Name", "Chairs"),
+                new CategoryAddedWorkspaceEvent(furniture, string.Empty, "Furniture"),
+                new CategoryChangedWorkspaceEvent(furniture, "Color", "#ff0000"),
+                new CategoryChangedWorkspaceEvent(furniture, "Name", "Chairs"),
             };
             foreach (var evnt in events.Where(mapper.CanHandle))
             {

@@ -8,6 +8,7 @@ using sybelio;
 using Connecter;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
+using Connecter.Teamwork.Items;
 using sybelio.Diagnostics;
 
 namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
