@@ -14,6 +14,7 @@ namespace Connecter.Teamwork.DataAccess
     using Connecter.Model;
     using Connecter.Teamwork;
     using Connecter.Model.BusinessObjects;
+    using Connecter.Personal;
     using sybelio.IO;
 
     #endregion
@@ -35,14 +36,19 @@ namespace Connecter.Teamwork.DataAccess
         [ImportingConstructor]
         public ItemPreviewImagesDataProvider
             (IFileSystem fileSystem, ITeamworkModuleState teamworkModuleState, ISettingsManager settingsManager,
-             IPreviewsGenerator previewsGenerator)
+             IPreviewsGenerator previewsGenerator, IPersonalModuleState personalModuleState)
         {
             ITeamworkWorkspace workspace = teamworkModuleState.ActiveWorkspace;
 
+            // No team workspace is active in a personal session: its previews folder is used, as
+            // 015's provider (left out, all parts share one container) did.
+            if (workspace == null)
+                mProvider = new InFolderItemPreviewImagesDataProvider(fileSystem, previewsGenerator,
+                                                                      personalModuleState.ActiveWorkspace.FullSizePreviewsDirectoryPath);
             // Any workspace type other than the hosted client is cast to the serverless interface,
             // so a new workspace kind that implements neither would fail here with an
             // InvalidCastException.
-            if (workspace.WorkspaceType == WorkspaceType.HostedTeamwork)
+            else if (workspace.WorkspaceType == WorkspaceType.HostedTeamwork)
                 mProvider = new HostedWorkspace.ItemPreviewImagesDataProvider
                     (settingsManager, previewsGenerator, (IHostedTeamworkWorkspace)workspace);
             else
