@@ -20,7 +20,7 @@ namespace Connecter.Model.Teamwork
   /// created, and never changes it afterwards.
   /// </summary>
   [PartCreationPolicy(CreationPolicy.Shared)]
-  [Export(typeof(IPermissionsManager))]
+  [Export(typeof(PermissionsManager))] // taken by ActiveWorkspacePermissionsManager (the one IPermissionsManager export) in a team session
   class PermissionsManager : IPermissionsManager
   {
     /// <summary>
@@ -91,7 +91,7 @@ namespace Connecter.Model.Teamwork
         {
           // The active user is read again on every call instead of using the cached
           // mWorkspaceUser, so the check follows whoever is active at that moment.
-          return ((IServerlessTeamworkWorkspaceUser)mTeamworkModuleState.ActiveUser).UserRights == TeamworkWorkspaceUserRights.Administrator;
+          return ((IServerlessTeamworkWorkspaceUser)mTeamworkModuleState.ActiveUser).UserRights == TeamworkWorkspaceUserRights.ReadWrite;
         }
       }
 
@@ -112,7 +112,7 @@ namespace Connecter.Model.Teamwork
           && mTeamworkModuleState.RepositoryAttributesRoute.GetDestinationFor(RepositoryAttributeKeys.Color) == AttributesDestination.Local)
           return true;
 
-        return ((IServerlessTeamworkWorkspaceUser)mTeamworkModuleState.ActiveUser).UserRights == TeamworkWorkspaceUserRights.Administrator;
+        return ((IServerlessTeamworkWorkspaceUser)mTeamworkModuleState.ActiveUser).UserRights == TeamworkWorkspaceUserRights.ReadWrite;
       }
 
       public void VerifyPermissions(string permissions)
@@ -152,7 +152,7 @@ namespace Connecter.Model.Teamwork
       {
         get
         {
-          return mTeamworkModuleState.HostedWorkspaceConfiguration.Permissions == WorkspaceAccessPermissions.All;
+          return mTeamworkModuleState.HostedWorkspaceConfiguration.Permissions == WorkspaceAccessPermissions.ReadWrite;
         }
       }
 
@@ -162,7 +162,7 @@ namespace Connecter.Model.Teamwork
         mPermissions = ImmutableHashSet<string>.Empty;
         // With full access every request succeeds, so the manager never subscribes to route
         // changes and never raises PermissionsChanged.
-        if (mTeamworkModuleState.HostedWorkspaceConfiguration.Permissions == WorkspaceAccessPermissions.All)
+        if (mTeamworkModuleState.HostedWorkspaceConfiguration.Permissions == WorkspaceAccessPermissions.ReadWrite)
         {
           mStrategy = ReturnTrue_Strategy;
           return;

@@ -11,7 +11,7 @@ using sybelio.Diagnostics;
 
 namespace Connecter.Teamwork.Tags
 {
-    [PartCreationPolicy(CreationPolicy.Shared), Export(typeof(ITagsManager))]
+    [PartCreationPolicy(CreationPolicy.Shared), Export(typeof(TagsManager))] // taken by ActiveWorkspaceTagsManager (the one ITagsManager export) in a team session
     internal class TagsManager : TagsManagerBase
     {
         [ImportingConstructor]
@@ -89,7 +89,7 @@ namespace Connecter.Teamwork.Tags
                         //end of migration code
                     }
 
-                    tag.OrderingPriority = max;
+                    tag.ChangeOrderingPriority(null, max);
                 }
                 else
                 {
@@ -97,7 +97,7 @@ namespace Connecter.Teamwork.Tags
                     // Child priorities come from the parent, which must already be set; this holds
                     // in the load loop when DescendantsAndSelf visits parents before their
                     // children.
-                    tag.OrderingPriority = parent.GetNextChildOrderingPriority();
+                    tag.ChangeOrderingPriority(null, parent.Children.Any() ? parent.Children.Max(c => c.OrderingPriority) + 1d : 1d); // as Model's internal GetNextChildOrderingPriority
                 }
             }
         }
@@ -169,7 +169,7 @@ namespace Connecter.Teamwork.Tags
                     hasOrderingPriority = true;
                     var priority = 0.0;
                     if (double.TryParse(attributeg.Value, out priority))
-                        t.OrderingPriority = priority;
+                        t.ChangeOrderingPriority(null, priority);
                 }
                 else
                 {
