@@ -66,7 +66,7 @@ namespace Connecter.Components.Properties {
         internal static System.Drawing.Bitmap DefaultVideoPreview {
             get {
                 object obj = ResourceManager.GetObject("DefaultVideoPreview", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -126,7 +126,7 @@ namespace Connecter.Components.Properties {
         internal static System.Drawing.Bitmap ImgFileDefaultPreview {
             get {
                 object obj = ResourceManager.GetObject("ImgFileDefaultPreview", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -136,7 +136,7 @@ namespace Connecter.Components.Properties {
         internal static System.Drawing.Bitmap MatFileDefaultPreview {
             get {
                 object obj = ResourceManager.GetObject("MatFileDefaultPreview", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -146,7 +146,7 @@ namespace Connecter.Components.Properties {
         internal static System.Drawing.Bitmap ModelFileDefaultPreview {
             get {
                 object obj = ResourceManager.GetObject("ModelFileDefaultPreview", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -156,7 +156,7 @@ namespace Connecter.Components.Properties {
         internal static System.Drawing.Bitmap OtherFileDefaultPreview {
             get {
                 object obj = ResourceManager.GetObject("OtherFileDefaultPreview", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
