@@ -116,12 +116,12 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         }
 
         /// <summary>
-        /// Teamwork workspaces are identified by their Guid, others by lower-cased location, so
+        /// Hosted team workspaces are identified by their Guid, others by lower-cased location, so
         /// paths differing only in case match.
         /// </summary>
         string GetWorkspaceID()
         {
-            if (mSettingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork)
+            if (mSettingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 return ((IHostedTeamworkWorkspace)mSettingsManager.ActiveWorkspace).Guid.ToString();
             }
