@@ -56,7 +56,7 @@ namespace Connecter.IO
             {
                 // Folders are matched by their encoded form so that differently spelled paths to
                 // the same folder share one FolderData.
-                string encodedFolderPath = PathUtil.EncodeDirectoryPath(listener.Folder);
+                string encodedFolderPath = PathUtil.GetEncodedDirectoryPath(listener.Folder);
                 var folderInfo = mWatchedFolders.FirstOrDefault(f => f.FolderFullPathEnc == encodedFolderPath);
 
                 if (folderInfo == null)
@@ -98,7 +98,7 @@ namespace Connecter.IO
         {
             lock (mLock)
             {
-                string folderFullPathEnc = PathUtil.EncodeDirectoryPath(listener.Folder);
+                string folderFullPathEnc = PathUtil.GetEncodedDirectoryPath(listener.Folder);
                 var folderInfo = mWatchedFolders.FirstOrDefault(f => f.FolderFullPathEnc == folderFullPathEnc);
 
                 if (folderInfo == null)
@@ -165,7 +165,7 @@ namespace Connecter.IO
             // A move without both old and new paths cannot be mapped to new listener folders, so
             // it is ignored.
             if (args.ItemType == FileSystemItemType.Unknown
-                || (args.ItemChangeType == FileSystemItemChangeType.Location
+                || (args.ItemChangeType == FileSystemItemChangeType.Name
                     && (string.IsNullOrEmpty(args.NewFullPath) || string.IsNullOrEmpty(args.ItemFullPath))))
             {
                 return;
@@ -185,7 +185,7 @@ namespace Connecter.IO
         {
             ExecuteEventForFolderAndParents(args);
 
-            if (args.ItemType == FileSystemItemType.Directory)
+            if (args.ItemType == FileSystemItemType.Folder)
             {
                 // A newly created directory can make a watched subfolder exist again, so only
                 // listeners whose folder now exists are told.
@@ -206,8 +206,8 @@ namespace Connecter.IO
             var itemChangedArgs = (FileSystemItemChangedEventArgs)args;
             ExecuteEventForFolderAndParents((FileSystemItemChangedEventArgs)args);
 
-            if (itemChangedArgs.ItemType != FileSystemItemType.Directory
-                || itemChangedArgs.ItemChangeType != FileSystemItemChangeType.Location)
+            if (itemChangedArgs.ItemType != FileSystemItemType.Folder
+                || itemChangedArgs.ItemChangeType != FileSystemItemChangeType.Name)
             {
                 return;
             }
@@ -216,7 +216,7 @@ namespace Connecter.IO
             foreach (var folderData in mWatchedFolders)
             {
                 // Only directory moves reach this point; monitored folders beneath the moved one
-                // are told through a Contents change that carries their computed new path.
+                // are told through a ParentFolderName change that carries their computed new path.
                 if (PathUtil.IsSubdirectoryOf(folderData.FolderFullPath, itemChangedArgs.ItemFullPath))
                 {
                     foreach (var listener in folderData.Listeners)
@@ -236,8 +236,8 @@ namespace Connecter.IO
                                 folderOldPath,
                                 newPath,
                                 folderOldPath,
-                                FileSystemItemType.Directory,
-                                FileSystemItemChangeType.Contents);
+                                FileSystemItemType.Folder,
+                                FileSystemItemChangeType.ParentFolderName);
 
                             listener.OnItemChanged(newArgs);
                         }
@@ -249,7 +249,7 @@ namespace Connecter.IO
             // paths, so the rebasing happens after them under the factory lock.
             lock (mLock)
             {
-                string encodedFolderPath = PathUtil.EncodeDirectoryPath(itemChangedArgs.ItemFullPath);
+                string encodedFolderPath = PathUtil.GetEncodedDirectoryPath(itemChangedArgs.ItemFullPath);
                 // StartsWith on the encoded path also matches the renamed folder itself; each
                 // match is rebased onto NewFullPath, and the FolderFullPath setter pushes the new
                 // path to every listener in that entry.
@@ -285,7 +285,7 @@ namespace Connecter.IO
 
             while (true)
             {
-                string thisFolderPathEnc = PathUtil.EncodeDirectoryPath(di.FullName);
+                string thisFolderPathEnc = PathUtil.GetEncodedDirectoryPath(di.FullName);
                 var folderData = mWatchedFolders.FirstOrDefault(f => f.FolderFullPathEnc == thisFolderPathEnc);
 
                 if (folderData != null)
@@ -370,7 +370,7 @@ namespace Connecter.IO
                 set
                 {
                     mFolderFullPath = value;
-                    FolderFullPathEnc = PathUtil.EncodeDirectoryPath(mFolderFullPath);
+                    FolderFullPathEnc = PathUtil.GetEncodedDirectoryPath(mFolderFullPath);
 
                     foreach (var listener in mListeners)
                     {
@@ -491,8 +491,8 @@ namespace Connecter.IO
                 IncludeSubfolders = includeSubfolders;
 
                 mFilter = "*";
-                mEvents = (FileSystemEvents.Added | FileSystemEvents.Updated | FileSystemEvents.Removed | FileSystemEvents.Renamed);
-                mChanges = (FileSystemItemChangeType.Location | FileSystemItemChangeType.Contents);
+                mEvents = (FileSystemEvents.Created | FileSystemEvents.Changed | FileSystemEvents.Deleted);
+                mChanges = (FileSystemItemChangeType.Name | FileSystemItemChangeType.ParentFolderName);
             }
 
             public void Start()
@@ -567,14 +567,14 @@ namespace Connecter.IO
             {
                 switch (args.EventType)
                 {
-                    case FileSystemEvents.Added:
+                    case FileSystemEvents.Created:
                         OnItemCreated(args);
                         break;
-                    case FileSystemEvents.Removed:
+                    case FileSystemEvents.Deleted:
                         OnItemDeleted(args);
                         break;
                     default:
-                        // Any event other than Added or Removed is expected to carry
+                        // Any event other than Created or Deleted is expected to carry
                         // FileSystemItemChangedEventArgs.
                         OnItemChanged((FileSystemItemChangedEventArgs)args);
                         break;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Immutable;
 using System.IO;
-using Connecter.Diagnostics.Extensions;
 using sybelio.Diagnostics;
 using sybelio.IO;
 
@@ -50,7 +49,7 @@ namespace Connecter.IO
             // listeners after the new set is in place.
             DisposeWatchers();
 
-            var dirWatcher = CreateWatcherWrapper(FileSystemItemType.Directory);
+            var dirWatcher = CreateWatcherWrapper(FileSystemItemType.Folder);
             var fileWatcher = CreateWatcherWrapper(FileSystemItemType.File);
 
             mWatchers = ImmutableArray.CreateRange(new[]
@@ -216,7 +215,7 @@ namespace Connecter.IO
                 var handler = ItemChanged;
                 // Names are reduced to their last segment, since with subfolders included the raw
                 // names are relative paths such as "sub\a.txt".
-                handler?.Invoke(this, new FileSystemItemChangedEventArgs(e.OldFullPath, Path.GetFileName(e.OldName), e.FullPath, Path.GetFileName(e.Name), mItemType, FileSystemItemChangeType.Renamed));
+                handler?.Invoke(this, new FileSystemItemChangedEventArgs(e.OldFullPath, Path.GetFileName(e.OldName), e.FullPath, Path.GetFileName(e.Name), mItemType, FileSystemItemChangeType.Name));
             }
             private void OnLastWriteTimeWatcherChangedEventHandler(object sender, FileSystemEventArgs e)
             {
@@ -226,7 +225,7 @@ namespace Connecter.IO
                     // The last-write watcher does not know the item type, so it is looked up on
                     // disk; if the item is already gone it is reported as a file.
                     var isDirectory = mFileSystem.DirectoryExists(e.FullPath);
-                    handler(this, new FileSystemItemChangedEventArgs(e.FullPath, Path.GetFileName(e.Name), isDirectory ? FileSystemItemType.Directory : FileSystemItemType.File, FileSystemItemChangeType.ModifiedData));
+                    handler(this, new FileSystemItemChangedEventArgs(e.FullPath, Path.GetFileName(e.Name), isDirectory ? FileSystemItemType.Folder : FileSystemItemType.File, FileSystemItemChangeType.LastWriteTime));
                 }
             }
             private void OnWatcherErrorEventHandler(object sender, ErrorEventArgs e)
