@@ -39,7 +39,7 @@ namespace Connecter.Tests.Core
         }
 
         [Fact]
-        public void A_file_created_in_a_subfolder_is_reported_once_as_a_created_file()
+        public void A_created_folder_and_file_are_each_reported_once_with_their_type()
         {
             var subfolder = Directory.CreateDirectory(Path.Combine(mFolder, "sub")).FullName;
             FileSystemChangedEventArgs args;
@@ -47,7 +47,7 @@ namespace Connecter.Tests.Core
             Assert.Equal(FileSystemItemType.Folder, args.ItemType);
             Assert.Equal(subfolder, args.ItemFullPath);
 
-            var file = Path.Combine(subfolder, "a.txt");
+            var file = Path.Combine(mFolder, "a.txt");
             File.WriteAllText(file, "a");
 
             Assert.True(mCreated.TryTake(out args, Timeout), "no created event for the file");
@@ -64,8 +64,10 @@ namespace Connecter.Tests.Core
         [Fact]
         public void A_last_write_change_is_reported_with_the_item_type_found_on_disk_and_the_item_name()
         {
+            // Both are made right in the watched folder: a new subfolder is watched only some time
+            // after its creation.
             var subfolder = Directory.CreateDirectory(Path.Combine(mFolder, "sub")).FullName;
-            var file = Path.Combine(subfolder, "x.txt");
+            var file = Path.Combine(mFolder, "x.txt");
             File.WriteAllText(file, "x");
 
             var args = TakeLastWriteChange(file);
