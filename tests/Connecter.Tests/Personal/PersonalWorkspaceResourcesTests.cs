@@ -20,7 +20,9 @@ namespace Connecter.Tests.Personal
 
         public void Dispose()
         {
-            Directory.Delete(mRoot, true);
+            // SQLite may still be releasing a journal file here ("Directory not empty"); the temp
+            // folder is then left behind rather than failing the test.
+            try { Directory.Delete(mRoot, true); } catch (IOException) { }
         }
 
         [Fact]
