@@ -10,9 +10,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 {
     /// <summary>
     /// Written from its callers (GetPreviewContentAsync and GetPreviewThumbnailContentAsync, .5) in
-    /// place of DownloadPreviewContentAction, which belongs to the other action family (left out):
-    /// fetches the stored preview or thumbnail content through GetVersionFileContentResultAction and
-    /// writes it into the download directory, named after its hash and format.
+    /// place of DownloadPreviewContentAction (left out: written against a storage provider that
+    /// downloads into a folder itself, which no built provider does): fetches the stored preview or
+    /// thumbnail content through GetVersionFileContentResultAction and writes it into the download
+    /// directory, named after its hash and format.
     /// </summary>
     internal partial class VersionControlSystem
     {
