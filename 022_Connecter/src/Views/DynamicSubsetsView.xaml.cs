@@ -13,7 +13,7 @@ namespace Connecter.Views
         /// </summary>
         public DynamicSubsetsView()
         {
-            // Loads the XAML. The markup declares no content, so the control shows nothing.
+            // Loads the XAML.
             InitializeComponent();
         }
     }

@@ -13,7 +13,7 @@ namespace Connecter.Views
         /// </summary>
         public ItemCollectionsView()
         {
-            // Loads the XAML. The markup declares no content, so the control shows nothing.
+            // Loads the XAML.
             InitializeComponent();
         }
     }
