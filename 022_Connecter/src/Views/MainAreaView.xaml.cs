@@ -29,6 +29,28 @@ namespace Connecter.Views
 			UIState.Instance.IsMouseOverItemsArea = false;
 		}
 
+		// The tags tree's Ctrl+A/Ctrl+F and the inter-user messages read these, as the gallery
+		// reads IsMouseOverItemsArea.
+		void OnRepositoriesTreeMouseEnterEventHandler(object sender, MouseEventArgs e)
+		{
+			UIState.Instance.IsMouseOverRepositoriesPanel = true;
+		}
+
+		void OnRepositoriesTreeMouseLeaveEventHandler(object sender, MouseEventArgs e)
+		{
+			UIState.Instance.IsMouseOverRepositoriesPanel = false;
+		}
+
+		void OnTagsTreeMouseEnterEventHandler(object sender, MouseEventArgs e)
+		{
+			UIState.Instance.IsMouseOverTagsPanel = true;
+		}
+
+		void OnTagsTreeMouseLeaveEventHandler(object sender, MouseEventArgs e)
+		{
+			UIState.Instance.IsMouseOverTagsPanel = false;
+		}
+
 		/// <summary>
 		/// The row height is always applied in pixels. A null layout leaves the panel's current
 		/// layout in place.
