@@ -32,7 +32,6 @@ namespace Connecter.ViewModels.PDFCatalogueGnerator
         private readonly IItemsView mItemsView;
         private readonly IPdfCatalogueGenerator mPdfCatalogueGenerator;
         private readonly IFileBrowserDialog mFileBrowserDialog;
-        private readonly IMessageDialog mMessageDialog;
         private readonly IPopupNotificationsQueue mPopupNotificationsQueue;
         private readonly IBackgroundProcessesManager mBackgroundProcessesManager;
 
@@ -44,7 +43,7 @@ namespace Connecter.ViewModels.PDFCatalogueGnerator
 
         [ImportingConstructor]
         public PDFCatalogueGeneratorViewModel(IComponentSettingsProvider settingsProvider, IItemsView itemsView,
-            IPdfCatalogueGenerator pdfCatalogueGenerator, IFileBrowserDialog fileBrowserDialog, IMessageDialog messageDialog,
+            IPdfCatalogueGenerator pdfCatalogueGenerator, IFileBrowserDialog fileBrowserDialog,
             IPopupNotificationsQueue popupNotificationsQueue, IBackgroundProcessesManager backgroundProcessesManager)
         {
             mSettingsProvider = settingsProvider;
@@ -52,7 +51,6 @@ namespace Connecter.ViewModels.PDFCatalogueGnerator
             mItemsView = itemsView;
             mPdfCatalogueGenerator = pdfCatalogueGenerator;
             mFileBrowserDialog = fileBrowserDialog;
-            mMessageDialog = messageDialog;
             mPopupNotificationsQueue = popupNotificationsQueue;
             mBackgroundProcessesManager = backgroundProcessesManager;
             ExportCommand = new DelegateCommand(ExportCommandAction);
@@ -136,12 +134,6 @@ namespace Connecter.ViewModels.PDFCatalogueGnerator
             TrySaveSettings();
 
             var items = (ExportSelectedFilesOnly ? mItemsView.GetSelectedItems() : mItemsView.GetVisibleItems()).ToArray();
-            if (!items.Any())
-            {
-                mMessageDialog.ShowInfo(ExportSelectedFilesOnly ? "Select files first" : "There aren't any files to export");
-                return;
-            }
-
             var options = new FileBrowserDialogOptions("Save catalog as")
             {
                 Filter = DialogFilesFilter.ForExtension(".pdf"),

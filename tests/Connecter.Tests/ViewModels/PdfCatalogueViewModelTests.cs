@@ -25,7 +25,7 @@ namespace Connecter.Tests.ViewModels
         public void Options_SavedOnDispose_AreReadBackByTheNextWindow()
         {
             var store = new Dictionary<ushort, bool>();
-            var first = new PDFCatalogueGeneratorViewModel(CreateProvider(store), null, null, null, null, null, null);
+            var first = new PDFCatalogueGeneratorViewModel(CreateProvider(store), null, null, null, null, null);
             Assert.True(first.ShowFileNames);
             Assert.True(first.ShowCatalogueName);
             Assert.False(first.ReplaceFileNamesWithNumbers);
@@ -41,7 +41,7 @@ namespace Connecter.Tests.ViewModels
             Assert.True(store[PDFCatalogueGeneratorSettingsKeys.ExportSelectedFilesOnly]);
             Assert.True(store[PDFCatalogueGeneratorSettingsKeys.ShowCatalogueName]);
 
-            var next = new PDFCatalogueGeneratorViewModel(CreateProvider(store), null, null, null, null, null, null);
+            var next = new PDFCatalogueGeneratorViewModel(CreateProvider(store), null, null, null, null, null);
             Assert.False(next.ShowFileNames);
             Assert.True(next.ReplaceFileNamesWithNumbers);
             Assert.True(next.ExportSelectedFilesOnly);
