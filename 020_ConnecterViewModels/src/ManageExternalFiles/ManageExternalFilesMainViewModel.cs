@@ -132,8 +132,18 @@ namespace Connecter.ViewModels.ManageExternalFiles
                     return;
                 mActiveMenu = value;
                 OnPropertyChanged("ActiveMenu");
+                OnPropertyChanged("IsRemoveMenuActive");
+                OnPropertyChanged("IsCopyMenuActive");
+                OnPropertyChanged("IsSearchMenuActive");
             }
         }
+
+        /// <summary>
+        /// The toolbar toggles of the pages: checking one makes its page the active one, unchecking it leaves none.
+        /// </summary>
+        public bool IsRemoveMenuActive { get { return ActiveMenu == ExternalFilesMenu.Remove; } set { ActiveMenu = value ? ExternalFilesMenu.Remove : ExternalFilesMenu.None; } }
+        public bool IsCopyMenuActive { get { return ActiveMenu == ExternalFilesMenu.Copy; } set { ActiveMenu = value ? ExternalFilesMenu.Copy : ExternalFilesMenu.None; } }
+        public bool IsSearchMenuActive { get { return ActiveMenu == ExternalFilesMenu.Search; } set { ActiveMenu = value ? ExternalFilesMenu.Search : ExternalFilesMenu.None; } }
 
         public bool IsInRenameMode
         {
