@@ -13,6 +13,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
         ComparisonResultAssetContentType ContentType { get; }
         string FileName { get; }
         FilePath FilePath { get; }
+        bool IsViewLoaded { get; set; }
 
         /// <summary>
         /// Returns whether the row is shown.
