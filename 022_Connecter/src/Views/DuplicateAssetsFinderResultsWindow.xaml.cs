@@ -144,6 +144,17 @@ namespace Connecter.Views
 			DeselectAllItems();
 		}
 
+		/// <summary>
+		/// A row's thumbnail loads once its view is loaded (the row view model's IsViewLoaded).
+		/// </summary>
+		private void OnMainDataGridLoadingRowEventHandler(object sender, DataGridRowEventArgs e)
+		{
+			var duplicateGroupResult = e.Row.Item as IDuplicateAssetsFinderResultsGroupResultViewModel;
+			if (duplicateGroupResult != null) {
+				duplicateGroupResult.IsViewLoaded = true;
+			}
+		}
+
 		private void OnMainDataGridSelectionChangedEventHandler(object sender, SelectionChangedEventArgs e)
 		{
 			// Rows leaving the selection are unmarked, then all selected rows are marked again, so
