@@ -126,9 +126,8 @@ namespace Connecter.Teamwork.DataAccess
 		private System.Linq.IQueryable<Connecter.Model.BusinessObjects.ItemEntity> GetQueryableSet(ItemLoadOptions options)
 		{
 			var result = this.QueryableSet.Include("Previews");
-			// HasFlag(None) is always true, since None has no bits set, so this branch never runs
-			// and Tags are never included here; Previews are always included.
-			if (!options.HasFlag(ItemLoadOptions.None))
+			// Tags are included unless the caller asks to skip them; Previews are always included.
+			if (!options.HasFlag(ItemLoadOptions.SkipTags))
 			{
 				result = result.Include("Tags");
 			}
