@@ -281,18 +281,16 @@ namespace Connecter.Model
         /// </summary>
         public virtual void RefreshSettings()
         {
-            var settingsExtracted = false;
+            var settingsExtracted = !mFileSystem.FileExists(mSettingsFileFullPath);
 
-            if (!mFileSystem.FileExists(mSettingsFileFullPath))
+            if (settingsExtracted)
                 ExtractDefaultSettingsFile();
 
             try
             {
                 mSettingsDocument = XDocument.Load(mSettingsFileFullPath);
 
-                // settingsExtracted is always false here. A freshly extracted default file
-                // therefore still runs UpdateSettingsFile and reports "loaded" unless updates were
-                // applied.
+                // A freshly extracted default file is current, so only an existing file is updated.
                 if (!settingsExtracted)
                     settingsExtracted = UpdateSettingsFile();
             }
