@@ -245,7 +245,14 @@ namespace Connecter.Components.Integration
          {
             using (var stream = readStreamResult.Stream)
             {
-               sessionData = ActiveSessionDataSerializer.DeserializerFromStream(readStreamResult.Stream);
+               try
+               {
+                  sessionData = ActiveSessionDataSerializer.DeserializerFromStream(readStreamResult.Stream);
+               }
+               catch (Exception ex)
+               {
+                  Log.Error(ex, "Error while reading session file {0}", filePath);
+               }
             }
          }
          else
