@@ -226,7 +226,7 @@ namespace Connecter.Components.AutoAssignPreviews
 						parentMatcher.CanUseAsPreview(
 							mItemTokenSequence,
 							tokenSequence);
-					return !success;
+					if (!success) return true;
 				}
 			}
 			return false;
