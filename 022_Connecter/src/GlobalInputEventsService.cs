@@ -66,25 +66,25 @@ namespace Connecter {
             // The flags force down and up to alternate per button, so repeated messages of one
             // kind dispatch once. The point is always empty, so subscribers get no position.
             switch (wParam.ToInt32()) {
-                case 514:
+                case 513:
                 if (!mIsLeftMouseButtonDown) {
                     mIsLeftMouseButtonDown = true;
                     mDispatcher.Dispatch(MouseButtonInputEvent.MouseDown(MouseButton.Left, new Point(), 1));
                 }
                 break;
-                case 513:
+                case 514:
                 if (mIsLeftMouseButtonDown) {
                     mIsLeftMouseButtonDown = false;
                     mDispatcher.Dispatch(MouseButtonInputEvent.MouseUp(MouseButton.Left, new Point(), 1));
                 }
                 break;
-                case 517:
+                case 516:
                 if (!mIsRightMouseButtonDown) {
                     mIsRightMouseButtonDown = true;
                     mDispatcher.Dispatch(MouseButtonInputEvent.MouseDown(MouseButton.Right, new Point(), 1));
                 }
                 break;
-                case 516:
+                case 517:
                 if (mIsRightMouseButtonDown) {
                     mIsRightMouseButtonDown = false;
                     mDispatcher.Dispatch(MouseButtonInputEvent.MouseUp(MouseButton.Right, new Point(), 1));
