@@ -223,8 +223,10 @@ namespace Connecter.IO
                 if (handler != null)
                 {
                     // The last-write watcher does not know the item type, so it is looked up on
-                    // disk; if the item is already gone it is reported as a file.
+                    // disk; if the item is already gone it is reported as a file. Both wrappers
+                    // watch last writes, so each reports only its own item type.
                     var isDirectory = mFileSystem.DirectoryExists(e.FullPath);
+                    if (isDirectory != (mItemType == FileSystemItemType.Folder)) return;
                     handler(this, new FileSystemItemChangedEventArgs(e.FullPath, Path.GetFileName(e.Name), isDirectory ? FileSystemItemType.Folder : FileSystemItemType.File, FileSystemItemChangeType.LastWriteTime));
                 }
             }
