@@ -76,7 +76,7 @@ namespace Connecter.Components.Integration.MaxIntegration
             var integrationMessage = new IntegrationMessage("DeleteMaterials", MaterialsMessagesPayloadFactory.CreateDeletePayload(filePath, materialDetailsList));
             // No cancellation token is passed. Once the request is sent, a delete cannot be
             // cancelled from here.
-            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(integrationMessage, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
+            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<Integration.GenericResponse>(integrationMessage, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
 
             if (sendIntegrationMessageResult.IsSuccessful)
             {
@@ -106,7 +106,7 @@ namespace Connecter.Components.Integration.MaxIntegration
                 return MatFileActionResult.Failed("Cannot rename material in missing file");
 
             var message = new IntegrationMessage("RenameMaterial", new RenameMaterialMessagePayload(materialDetails.FilePath.FullPath, materialDetails.Index, materialDetails.Name, newName));
-            var sendIntegrationMessageResponse = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(message, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
+            var sendIntegrationMessageResponse = await mMaxIntegrationMessageSender.SendMessageAsync<Integration.GenericResponse>(message, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
 
             if (sendIntegrationMessageResponse.IsSuccessful)
             {
@@ -136,7 +136,7 @@ namespace Connecter.Components.Integration.MaxIntegration
                 return MatFileActionResult.Failed("Cannot copy material to missing file");
 
             var integratiomMessage = new IntegrationMessage("CopyMaterials", MaterialsMessagesPayloadFactory.CreateCopyPayload(sourceFilePath, sourceMaterialDetailsList, destinationFilePath));
-            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(integratiomMessage, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
+            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<Integration.GenericResponse>(integratiomMessage, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
            
             if (sendIntegrationMessageResult.IsSuccessful)
             {
@@ -165,7 +165,7 @@ namespace Connecter.Components.Integration.MaxIntegration
                 return MatFileActionResult.Failed("Cannot move material to missing file");
 
             var integrationMessage = new IntegrationMessage("MoveMaterials", MaterialsMessagesPayloadFactory.CreateMovePayload(sourceFilePath, sourceMaterialDetailsList, destinationFilePath));
-            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<GenericResponse>(integrationMessage, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
+            var sendIntegrationMessageResult = await mMaxIntegrationMessageSender.SendMessageAsync<Integration.GenericResponse>(integrationMessage, serviceMode.ToSenderServiceMode(), CancellationToken.None).ConfigureAwait(false);
 
             if (sendIntegrationMessageResult.IsSuccessful)
             {
