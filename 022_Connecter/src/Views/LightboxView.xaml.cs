@@ -5,6 +5,7 @@ using System.Windows.Media.Animation;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
 using Connecter.ViewModels;
+using ILightboxViewModel = Connecter.ViewModels.Lightbox.ILightboxViewModel;
 using Connecter.Components.Lightbox;
 using sybelio.Presentation.WPF;
 
