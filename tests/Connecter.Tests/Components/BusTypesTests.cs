@@ -1,12 +1,16 @@
 using System;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Connecter.Components.GeneratePreviewsWithStudios;
 using Connecter.Components.Integration;
 using Connecter.Components.Integration.MaxIntegration;
 using Connecter.Components.Integration.MessageHandlers;
 using Connecter.Integration;
 using Connecter.Model;
+using Connecter.Services;
 using Xunit;
 
 namespace Connecter.Tests.Components
@@ -34,6 +38,20 @@ namespace Connecter.Tests.Components
             {
                 File.Delete(matFile);
             }
+        }
+
+        [Fact]
+        public void The_studios_service_the_view_models_import_is_the_one_the_components_export()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(PreviewStudiosApplicationService)));
+            var batch = new CompositionBatch();
+            batch.AddExportedValue<IMessageDialog>(null);
+            batch.AddExportedValue<ISettingsDialog>(null);
+            batch.AddExportedValue<IPopupNotificationsQueue>(null);
+            batch.AddExportedValue<IItemPreviewWithStudioGenerationManager>(null);
+            container.Compose(batch);
+
+            Assert.IsType<PreviewStudiosApplicationService>(container.GetExportedValue<IPreviewStudiosApplicationService>());
         }
 
         private class RecordingMaxSender : IMaxIntegrationMessageSender
