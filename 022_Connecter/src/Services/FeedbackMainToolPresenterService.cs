@@ -8,6 +8,7 @@ namespace Connecter.Services
     using Connecter.Components.Feedback;
     using Connecter.IO;
     using Connecter.Model;
+    using Connecter.Model.BusinessObjects;
     using Connecter.Views;
 
     /// <summary>
@@ -54,7 +55,7 @@ namespace Connecter.Services
         public FeedbackToolType Type
         {
             // Marks this tool as the main feedback tool in the suite.
-            get { return FeedbackToolType.MainTool; }
+            get { return FeedbackToolType.Main; }
         }
 
         /// <summary>
@@ -62,7 +63,7 @@ namespace Connecter.Services
         /// </summary>
         public RelativePriority Priority
         {
-            get { return RelativePriority.DefaultWhenAvailable; }
+            get { return RelativePriority.Mid; }
         }
 
         /// <summary>
@@ -105,10 +106,10 @@ namespace Connecter.Services
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes", Justification = "This is a private interface member.")]
         bool IFeedbackTool.Supports(FeedbackState feedbackState)
         {
-            // Any state whose context is Original is accepted regardless of format. A Processor
+            // Any state whose context is Entity is accepted regardless of format. An ExternalImage
             // context is accepted only when the file it produces for the target has an image
             // extension. Any other context type is rejected.
-            return feedbackState.CurrentContext.Type == FeedbackContextType.Original || (feedbackState.CurrentContext.Type == FeedbackContextType.Processor && this.mItemTypeSystem.IsImage(feedbackState.CurrentContext.ContextSource.GetTargetFileName(feedbackState.Target).Extension));
+            return feedbackState.CurrentContext.Type == FeedbackContextType.Entity || (feedbackState.CurrentContext.Type == FeedbackContextType.ExternalImage && this.mItemTypeSystem.IsImage(feedbackState.CurrentContext.ContextSource.GetTargetFileName(feedbackState.Target).Extension));
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes", Justification = "This is a private interface member.")]

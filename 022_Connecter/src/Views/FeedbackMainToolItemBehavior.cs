@@ -100,14 +100,14 @@ namespace Connecter.Views
 
 		public void HandleCurrentContextChanged(IFeedbackContext feedbackContext)
 		{
-			// SourceAndVersion always reloads. Source reloads only when the target's file there is
+			// Entity always reloads. ExternalImage reloads only when the target's file there is
 			// an image. Every other type switches tool.
-			if (Equals(feedbackContext.Type, FeedbackContextType.SourceAndVersion)) {
+			if (Equals(feedbackContext.Type, FeedbackContextType.Entity)) {
 				mToolWindow.LoadImage();
 				return;
 			}
 
-			if (Equals(feedbackContext.Type, FeedbackContextType.Source)) {
+			if (Equals(feedbackContext.Type, FeedbackContextType.ExternalImage)) {
 				if (ItemTypeSystem.IsImage(feedbackContext.ContextSource.GetTargetFileName(Target).Extension) == false) {
 					mToolWindow.TrySwitchTool();
 					return;
