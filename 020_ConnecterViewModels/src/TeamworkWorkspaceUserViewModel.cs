@@ -69,7 +69,7 @@ namespace Connecter.ViewModels
             TextInputDialogResult result = mTextInputService.ShowDialog(options);
             // A cancelled dialog or an empty name leaves the member unchanged and makes no server
             // call.
-            if (result.UserChoice == DialogUserChoice.CANCEL || StringUtil.IsNullOrEmpty(result.Text))
+            if (result.UserChoice == DialogUserChoice.Cancel || StringUtil.IsNullOrEmpty(result.Text))
                 return;
             try
             {
@@ -134,9 +134,9 @@ namespace Connecter.ViewModels
 
         public void SyncWithUser()
         {
-            // Write access is read from the WriteOnly flag alone; other rights flags do not affect
-            // it.
-            HasWriteAccess = User.UserRights.HasFlag(TeamworkWorkspaceUserRights.WriteOnly);
+            // Write access is read from the ReadWrite rights (the write bit with read); Read alone does
+            // not give it.
+            HasWriteAccess = User.UserRights.HasFlag(TeamworkWorkspaceUserRights.ReadWrite);
             // Setting HasWriteAccess above marks HasUpdates whenever the value changes, so it is
             // cleared afterwards; a freshly synced row has no pending edits.
             HasUpdates = false;
