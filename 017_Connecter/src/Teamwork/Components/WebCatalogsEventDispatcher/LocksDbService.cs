@@ -140,7 +140,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher {
                 var expires = DateTime.UtcNow.Add(LockerSettings.LOCK_PERIOD);
 
                 // Пытаемся захватить лок
-                command.CommandText = "UPDATE Locks SET LockerID=@LockerID, Expires=@Expires, Type=@Type, LockID=@LockID WHERE EXISTS(SELECT 1 FROM Locks WHERE Type=@Type AND Expires=@LastLockTime)";
+                command.CommandText = "UPDATE Locks SET LockerID=@LockerID, Expires=@Expires, Type=@Type, LockID=@LockID WHERE Type=@Type AND EXISTS(SELECT 1 FROM Locks WHERE Type=@Type AND Expires=@LastLockTime)";
                 command.CommandType = CommandType.Text;
                 ParamsHelper.AddLockTypeParam(command, lockType);
                 ParamsHelper.AddLockIDParam(command, lockID);
