@@ -35,6 +35,7 @@ namespace Connecter.Tests.Teamwork
         private readonly AppWorkspace mWorkspace;
         private readonly string mDatabase = "connecter_test_" + Guid.NewGuid().ToString("N");
         private readonly string mRoot = Path.Combine(Path.GetTempPath(), "hosted-postgresql-tests-" + Guid.NewGuid().ToString("N"));
+        private string mRole;
 
         public HostedPostgreSqlTests()
         {
@@ -60,12 +61,19 @@ namespace Connecter.Tests.Teamwork
                 return;
 
             NpgsqlConnection.ClearAllPools();
+            AsServerAdmin("DROP DATABASE IF EXISTS " + mDatabase + " WITH (FORCE)");
+            if (mRole != null)
+                AsServerAdmin("DROP ROLE " + mRole);
+        }
+
+        private void AsServerAdmin(string sql)
+        {
             using (var connection = new NpgsqlConnection(msServer + ";Database=postgres"))
             {
                 connection.Open();
                 using (var command = connection.CreateCommand())
                 {
-                    command.CommandText = "DROP DATABASE IF EXISTS " + mDatabase + " WITH (FORCE)";
+                    command.CommandText = sql;
                     command.ExecuteNonQuery();
                 }
             }
@@ -143,6 +151,35 @@ namespace Connecter.Tests.Teamwork
                 "workspaceevents", "itemversions", "itemfeedbackcontexts", "itemversionfeedbackreplyconnecterpaths" });
             Assert.Equal(new[] { "GUID=" + mWorkspace.guid, "Version=" + Connecter.Teamwork.HostedWorkspace.WorkspaceUpdates.GetWorkspaceUpdates().Max(u => u.Version) },
                 Query("SELECT key, value FROM workspacemetadata ORDER BY key").Select(r => r[0] + "=" + r[1]));
+            Assert.True(PostgresDbService.IsWorkspaceAccessible(signedIn.Item2));
+            signedIn.Item2.ChangeDatabaseName(mDatabase + "_gone");
+            Assert.False(PostgresDbService.IsWorkspaceAccessible(signedIn.Item2));
+        }
+
+        /// <summary>
+        /// Starting a new workspace whose database account may not create its database is refused as
+        /// an access problem; a server that does not answer, as a connection problem.
+        /// </summary>
+        [PostgreSqlFact]
+        public async Task AStartTheDatabaseAccountCannotCarryOutIsRefusedAsAnAccessOrConnectionProblem()
+        {
+            mRole = "connecter_test_" + Guid.NewGuid().ToString("N");
+            AsServerAdmin("CREATE ROLE " + mRole + " LOGIN PASSWORD 'plain-user'");
+            mWorkspace.database_user = mRole;
+            mWorkspace.password = "plain-user";
+            var signedIn = await SignInAsync();
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int closedPort = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var creds = signedIn.Item2.LoginCredentials;
+
+            var refused = await Assert.ThrowsAsync<WorkspaceAccessException>(() => new SetStartupWorkspaceAction("app", null, signedIn.Item2, signedIn.Item1).ExecuteAsync());
+            signedIn.Item2.ChangeCredentials(new TeamworkServerLoginCredentials(creds.Server, closedPort, creds.DatabaseUser, creds.Password, false));
+            await Assert.ThrowsAsync<WorkspaceConnectionException>(() => new SetStartupWorkspaceAction("app", null, signedIn.Item2, signedIn.Item1).ExecuteAsync());
+
+            Assert.Equal("42501", Assert.IsType<PostgresException>(refused.InnerException).SqlState);
+            Assert.Equal(new[] { "m1" }, mWorkspace.messages.Select(m => m.id));
         }
 
         /// <summary>
