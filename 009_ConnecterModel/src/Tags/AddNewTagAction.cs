@@ -73,7 +73,7 @@ namespace Connecter.Model.Tags
             var orderingPriority = GetOrderingPriority();
 
             var newTag = await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.None,
+                WorkspaceCommandOptions.SaveChanges,
                 cmdCtx =>
                 {
                     TagEntity parentTag = null;

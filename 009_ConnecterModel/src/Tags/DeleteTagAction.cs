@@ -54,7 +54,7 @@ namespace Connecter.Model.Tags
             System.Collections.Generic.IEnumerable<long> allDeleteTagIDs)
         {
             await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(
-                WorkspaceCommandOptions.None,
+                WorkspaceCommandOptions.SaveChanges,
                 cmdCtx =>
                 {
                     var allDeletedDataAccessTags = cmdCtx.TagsProvider().FindByIDs(allDeleteTagIDs, TagQueryOptions.None);

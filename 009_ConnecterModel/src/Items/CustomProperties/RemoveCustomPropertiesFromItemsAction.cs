@@ -48,7 +48,7 @@ namespace Connecter.Model.Items.CustomProperties
         /// </summary>
         private Task RemovePropertiesFromItemsInWorkspaceAsync()
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.None, (ctx) =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (ctx) =>
             {
                 foreach (var item in this.mParams.Items)
                 {

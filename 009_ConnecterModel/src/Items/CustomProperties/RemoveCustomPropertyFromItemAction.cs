@@ -40,7 +40,7 @@ namespace Connecter.Model.Items.CustomProperties
 
         private Task RemovePropertyFromItemInWorkspaceAsync()
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.None, (ctx) =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (ctx) =>
             {
                 // Looked up by the in-memory instance's ID; if no stored record exists, nothing is
                 // deleted but the in-memory removal still happens.

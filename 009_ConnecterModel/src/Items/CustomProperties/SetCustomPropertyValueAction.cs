@@ -37,7 +37,7 @@ namespace Connecter.Model.Items.CustomProperties
 
         private Task UpdatePropertyInWorkspaceAsync()
         {
-            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.None, (ctx) =>
+            return mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (ctx) =>
             {
                 // The stored record shares the in-memory instance's ID; if it is missing, only the
                 // in-memory value changes.

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Connecter.DataAccess;
+using sybelio.IO;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects;
+using Connecter.Model.Tags;
+using Moq;
+using Xunit;
+
+namespace Connecter.Tests.Model
+{
+    /// <summary>
+    /// Jobs of the model core followed through the built code (audit).
+    /// </summary>
+    public class ModelAuditTests
+    {
+        /// <summary>
+        /// A workspace whose commands keep their writes pending until SaveChanges, as the
+        /// workspace's object contexts do (the store gives a new row its ID on save).
+        /// </summary>
+        private class Store
+        {
+            public readonly List<TagEntity> Rows = new List<TagEntity>();
+            private readonly List<TagEntity> mAdded = new List<TagEntity>();
+            private readonly List<TagEntity> mDeleted = new List<TagEntity>();
+            public readonly Mock<IWorkspaceServiceProvider> Workspace = new Mock<IWorkspaceServiceProvider>();
+
+            public Store()
+            {
+                var tags = new Mock<ITagsDataProvider>();
+                tags.Setup(t => t.Add(It.IsAny<TagEntity>())).Callback((TagEntity e) => mAdded.Add(e));
+                tags.Setup(t => t.Delete(It.IsAny<IEnumerable<TagEntity>>())).Callback((IEnumerable<TagEntity> e) => mDeleted.AddRange(e));
+                tags.Setup(t => t.FindByIDs(It.IsAny<IEnumerable<long>>(), It.IsAny<TagQueryOptions>()))
+                    .Returns((IEnumerable<long> ids, TagQueryOptions o) => Rows.Where(r => ids.Contains(r.ID)).ToArray());
+                var command = new Mock<IWorkspaceCommandContext>();
+                command.Setup(c => c.GetDataProvider<ITagsDataProvider>()).Returns(tags.Object);
+                command.Setup(c => c.GetDataProvider<ITagAttributesDataProvider>()).Returns(new Mock<ITagAttributesDataProvider>().Object);
+                command.Setup(c => c.SaveChanges()).Callback(Save);
+
+                Workspace.Setup(w => w.StartWorkspaceCommandAsync(It.IsAny<WorkspaceCommandOptions>(), It.IsAny<Func<IWorkspaceCommandContext, TagEntity>>()))
+                    .Returns((WorkspaceCommandOptions o, Func<IWorkspaceCommandContext, TagEntity> f) =>
+                    {
+                        var result = f(command.Object);
+                        if (o.HasFlag(WorkspaceCommandOptions.SaveChanges)) command.Object.SaveChanges();
+                        return Task.FromResult(result);
+                    });
+                Workspace.Setup(w => w.StartWorkspaceCommandAsync(It.IsAny<WorkspaceCommandOptions>(), It.IsAny<Action<IWorkspaceCommandContext>>()))
+                    .Returns((WorkspaceCommandOptions o, Action<IWorkspaceCommandContext> a) =>
+                    {
+                        a(command.Object);
+                        if (o.HasFlag(WorkspaceCommandOptions.SaveChanges)) command.Object.SaveChanges();
+                        return Task.CompletedTask;
+                    });
+            }
+
+            private void Save()
+            {
+                foreach (var row in mAdded)
+                {
+                    typeof(TagEntity).GetProperty("ID").SetValue(row, (long)Rows.Count + 1);
+                    Rows.Add(row);
+                }
+                Rows.RemoveAll(mDeleted.Contains);
+                mAdded.Clear();
+                mDeleted.Clear();
+            }
+        }
+
+        [Fact]
+        public async Task NewTagsAreStoredWithTheirOwnIDs_AndADeletedTagLeavesTheStore()
+        {
+            var store = new Store();
+            var tree = new TagsTree();
+            var factory = new ItemsFactory(new ItemsCache(), new FileSystem(), null, new ItemAttributesContainer(), store.Workspace.Object);
+            var transactions = new TransactionManager();
+            Func<string, Task<ITag>> add = name => new AddNewTagAction(tree, factory, transactions, store.Workspace.Object, null,
+                new AddNewTagActionParams(Guid.NewGuid(), name, null)).ExecuteAsync();
+
+            var wood = await add("wood");
+            var metal = await add("metal");
+
+            Assert.NotSame(wood, metal);
+            Assert.Equal(new[] { "wood", "metal" }, store.Rows.Select(r => r.Name));
+            Assert.Equal(store.Rows.Select(r => r.ID), new[] { wood.ID, metal.ID });
+            Assert.Equal(2, tree.GetRootTags().Count());
+
+            await new DeleteTagAction(tree, transactions, store.Workspace.Object, new DeleteTagActionParams((Tag)wood)).ExecuteAsync();
+
+            Assert.Equal(new[] { "metal" }, store.Rows.Select(r => r.Name));
+            Assert.Equal(new[] { metal }, tree.GetRootTags());
+        }
+    }
+}
