@@ -6,6 +6,9 @@ using Connecter.DataAccess;
 using sybelio.IO;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
+using Connecter.Model.Items;
+using Connecter.Model.Items.DynamicSubsets;
+using Connecter.Serialization.JSON;
 using Connecter.Model.Tags;
 using Moq;
 using Xunit;
@@ -91,6 +94,26 @@ namespace Connecter.Tests.Model
 
             Assert.Equal(new[] { "metal" }, store.Rows.Select(r => r.Name));
             Assert.Equal(new[] { metal }, tree.GetRootTags());
+        }
+            [Fact]
+        public async Task SavedSearchInSelectedTags_KeepsItsTagsWhenLoadedBack()
+        {
+            new InitializeCustomSerializersInitialiationAction(null).Execute();
+            var saved = new DynamicSubsetData("w", new SearchInSelectedTagsDynamicSubsetSource("w", new long[] { 3, 4 }),
+                StackingSettings.Disabled, new ItemSortingState(false, new SorterState("name", SortMode.Ascending)),
+                new ItemsFilterState[0], new AdditionalItemsFiltersSettingsState());
+            var entity = new DynamicSubsetEntity(JSONSerializer.Instance.SerializeToString(saved));
+            var workspace = new Mock<IWorkspaceServiceProvider>();
+            workspace.Setup(w => w.StartWorkspaceQueryAsync(It.IsAny<Func<IWorkspaceQueryContext, IEnumerable<DynamicSubsetEntity>>>()))
+                .Returns(Task.FromResult<IEnumerable<DynamicSubsetEntity>>(new[] { entity }));
+            var container = new DynamicSubsetsContainer();
+            IDynamicSubset loaded = null;
+            container.EntitiesLoaded += (s, e) => loaded = e.Value.Single();
+
+            await new LoadDynamicSubsetsAction(container, workspace.Object).ExecuteAsync();
+
+            Assert.Equal("w", loaded.Source.SearchString());
+            Assert.Equal(new long[] { 3, 4 }, loaded.Source.TagIDs());
         }
     }
 }

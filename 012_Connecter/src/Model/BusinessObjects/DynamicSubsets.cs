@@ -73,10 +73,10 @@ namespace Connecter.Model.BusinessObjects
         public string SearchString { get; private set; }
         public IEnumerable<long> TagsIDs { get; private set; }
 
-        public SearchInSelectedTagsDynamicSubsetSource(string searchString, IEnumerable<long> tagIDs)
+        public SearchInSelectedTagsDynamicSubsetSource(string searchString, IEnumerable<long> tagsIDs)
         {
             SearchString = searchString;
-            TagsIDs = tagIDs;
+            TagsIDs = tagsIDs;
         }
 
         /// <summary>
