@@ -102,10 +102,10 @@ namespace Connecter.Model.Tags
                         TagAttributeKeys.Icon);
                     if (attr != null)
                     {
-                        TagColor clr = TagAttributesSerializer.DeserializeColor(attr.Value);
+                        TagIcon icon = TagAttributesSerializer.DeserializeIcon(attr.Value);
                         // A value that yields null, or that is not applied on children, does not
                         // block deletion.
-                        if (clr != null && clr.ApplyOnChildren)
+                        if (icon != null && icon.ApplyOnChildren)
                             return false;
                     }
 

@@ -115,5 +115,38 @@ namespace Connecter.Tests.Model
             Assert.Equal("w", loaded.Source.SearchString());
             Assert.Equal(new long[] { 3, 4 }, loaded.Source.TagIDs());
         }
+            [Fact]
+        public async Task DefaultIconOnASubtag_IsKeptStoredWhileAParentAppliesItsIconToSubtags()
+        {
+            var child = new Tag(2, Guid.NewGuid(), "chairs", 1);
+            var parent = new Tag(1, Guid.NewGuid(), "furniture", 1, new BaseItem[0], new[] { child });
+            var parentIcon = TagAttribute.Create(parent, TagAttributeKeys.Icon);
+            parentIcon.Value = TagAttributesSerializer.Serialize(new TagIcon("StarIconGeometry", true));
+            var stored = new Mock<ITagAttributesDataProvider>();
+            stored.Setup(a => a.FindAttribute(1, TagAttributeKeys.Icon)).Returns(parentIcon);
+            stored.Setup(a => a.AddOrUpdateAttribute(child, TagAttributeKeys.Icon, It.IsAny<string>()))
+                .Returns((ITag t, int k, string v) => { var a = TagAttribute.Create(t, k); a.Value = v; return a; });
+            stored.Setup(a => a.DeleteAttributes(child, TagAttributeKeys.Icon)).Returns(new TagAttribute[0]);
+            var query = new Mock<IWorkspaceQueryContext>();
+            query.Setup(q => q.GetDataProvider<IReadOnlyTagAttributesDataProvider>()).Returns(stored.Object);
+            var command = new Mock<IWorkspaceCommandContext>();
+            command.Setup(c => c.GetDataProvider<ITagAttributesDataProvider>()).Returns(stored.Object);
+            var workspace = new Mock<IWorkspaceServiceProvider>();
+            workspace.Setup(w => w.StartWorkspaceQueryAsync(It.IsAny<Func<IWorkspaceQueryContext, bool>>()))
+                .Returns((Func<IWorkspaceQueryContext, bool> f) => Task.FromResult(f(query.Object)));
+            workspace.Setup(w => w.StartWorkspaceCommandAsync(It.IsAny<Func<IWorkspaceCommandContext, It.IsAnyType>>()))
+                .Returns(new InvocationFunc(call =>
+                {
+                    var result = ((Delegate)call.Arguments[0]).DynamicInvoke(command.Object);
+                    return typeof(Task).GetMethod("FromResult").MakeGenericMethod(call.Method.ReturnType.GetGenericArguments()[0]).Invoke(null, new[] { result });
+                }));
+
+            await new UpdateTagIconAction(new TransactionManager(), workspace.Object,
+                new UpdateTagIconActionParams(child, new TagIcon(TagsSettings.DefaultIconID, false), false)).ExecuteAsync();
+
+            stored.Verify(a => a.DeleteAttributes(child, TagAttributeKeys.Icon), Times.Never());
+            stored.Verify(a => a.AddOrUpdateAttribute(child, TagAttributeKeys.Icon, It.IsAny<string>()));
+            Assert.Equal(TagsSettings.DefaultIconID, child.Icon.IconID);
+        }
     }
 }
