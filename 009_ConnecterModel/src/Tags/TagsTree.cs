@@ -215,7 +215,7 @@ namespace Connecter.Model.Tags
                 // The root list is read after detaching, so a tag that was a child is not in it
                 // yet; the ordering helper places it next to the reference tag.
                 var rootTags = mTags.Values.Where(t => t.IsRoot).ToArray();
-                if (referenceTag.IsRoot) {
+                if (previousParent != null) {
                     transaction.AddDomainEvent(new TagMovedToRoots(tag, previousParent));
                 }
                 return TagsOrderingHelper.ChangeTagPositionInCollection(transaction, rootTags, tag, referenceTag,

@@ -148,5 +148,25 @@ namespace Connecter.Tests.Model
             stored.Verify(a => a.AddOrUpdateAttribute(child, TagAttributeKeys.Icon, It.IsAny<string>()));
             Assert.Equal(TagsSettings.DefaultIconID, child.Icon.IconID);
         }
+            [Fact]
+        public async Task ReorderingRootTags_KeepsEachOnceInTheRootTags_AndASubtagMovedToTheRootsJoinsThem()
+        {
+            var transactions = new TransactionManager();
+            var tree = new TagsTree();
+            var roots = new RootTagsContainer();
+            var child = new Tag(13, Guid.NewGuid(), "chairs", 1);
+            var wood = new Tag(11, Guid.NewGuid(), "wood", 1, new BaseItem[0], new[] { child });
+            var metal = new Tag(12, Guid.NewGuid(), "metal", 2);
+            await transactions.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, tx => tree.LoadRootTags(tx, new ITag[] { wood, metal }));
+
+            await transactions.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, tx => { tree.MoveTag(tx, metal, wood, true); });
+
+            Assert.Equal(new ITag[] { metal, wood }, tree.GetRootTags().OrderBy(t => t.OrderingPriority));
+            Assert.Equal(2, roots.Count);
+
+            await transactions.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, tx => { tree.MoveTag(tx, child, wood, false); });
+
+            Assert.Equal(new ITag[] { metal, wood, child }, roots.OrderBy(t => t.OrderingPriority));
+        }
     }
 }
