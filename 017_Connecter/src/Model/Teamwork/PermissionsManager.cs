@@ -101,6 +101,8 @@ namespace Connecter.Model.Teamwork
         mWorkspaceUser = (IServerlessTeamworkWorkspaceUser)teamworkModuleState.ActiveUser;
         // Only the user captured here is watched, so a change to a different user raises no event.
         mWorkspaceUser.PropertyChanged += OnUserPropertyChangedEventHandler;
+        // The route is the module state's property, not the user's.
+        mTeamworkModuleState.PropertyChanged += OnUserPropertyChangedEventHandler;
       }
 
       public bool HasPermissionsFor(string permissions)
