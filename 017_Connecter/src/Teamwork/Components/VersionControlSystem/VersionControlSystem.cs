@@ -136,9 +136,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         }
         public bool IsSupportedForCurrentWorkspace
         {
-            // Version control applies only when a workspace is open and it is a Teamwork
-            // workspace.
-            get { return mTeamworkModuleState.ActiveWorkspace != null && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork; }
+            // Version control applies only when a workspace is open and it is a hosted team
+            // workspace (its settings and storage come from the server: InitializeInternalAsync).
+            get { return mTeamworkModuleState.ActiveWorkspace != null && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork; }
         }
         public VersionControlSystemStatus Status { get; private set; }
         public IEnumerable<IVersionControlItemAction> Actions { get { return mBatchExecutor.Actions; } }
