@@ -25,17 +25,17 @@ namespace Connecter.Teamwork
         public override async Task HandleEventAsync(WorkspaceEventData eventData)
         {
             var evnt = eventData.Event;
-            // Events of both icon kinds in non-team workspaces are dropped without publishing
-            // anything.
+            // Events of both icon kinds in non-hosted workspaces are dropped without publishing
+            // anything (custom icons live in the hosted workspace's database).
             if (evnt is CustomIconsPackageInstalledWorkspaceEvent
-                && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork)
+                && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 // The publish task is not awaited, so this handler completes before subscribers
                 // run and their failures do not reach the caller.
                 MessageBus.PublishEventAsync(new CustomIconsPackageInstalled());
             }
             else if (evnt is CustomIconsPackageUninstalledWorkspaceEvent
-                && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.Teamwork)
+                && mTeamworkModuleState.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
                 MessageBus.PublishEventAsync(new CustomIconsPackageUninstalled());
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Connecter.IO;
 using Connecter.Model;
 using Connecter.Model.Teamwork;
@@ -40,6 +41,34 @@ namespace Connecter.Tests.Teamwork
 
             Assert.False(permissions.HasPermissionsFor(changeFolderColours));
             Assert.Equal(1, changes);
+        }
+
+        /// <summary>
+        /// A custom icons package installed by another member of a hosted workspace (the only kind
+        /// whose database keeps custom icons) reaches this instance as a workspace event, and the
+        /// icons provider is told to reload.
+        /// </summary>
+        [Fact]
+        public void APackageInstalledByAnotherMemberOfAHostedWorkspaceReloadsTheCustomIcons()
+        {
+            var workspace = new Mock<IHostedTeamworkWorkspace>();
+            workspace.Setup(w => w.WorkspaceType).Returns(WorkspaceType.HostedTeamwork);
+            var state = new TeamworkModuleState(null);
+            state.Initialize(null, workspace.Object, null);
+            var installed = new ManualResetEventSlim();
+            Action<CustomIconsPackageInstalled> onInstalled = e => installed.Set();
+            MessageBus.RegisterEventHandler(onInstalled);
+            try
+            {
+                new CommonSynchronizer(state).HandleEventAsync(new WorkspaceEventData(WorkspaceEventOriginator.User(2, "Anna"), false,
+                    new CustomIconsPackageInstalledWorkspaceEvent { Guid = Guid.NewGuid().ToString(), Name = "Plants", Version = "1.0.0" })).Wait();
+
+                Assert.True(installed.Wait(5000));
+            }
+            finally
+            {
+                MessageBus.UnregisterEventHandler(onInstalled);
+            }
         }
     }
 }
