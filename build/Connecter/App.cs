@@ -57,8 +57,13 @@ namespace Connecter
                 mMediator.RegisterHandler(MediatorActionMessages.ShutdownApplication, OnShutdownApplicationMessage);
                 mMediator.RegisterHandler(MediatorActionMessages.RestartApplication, RestartApplication);
                 // The workspace actions make the chosen workspace the startup one and then send
-                // this message: the start activates the startup workspace, so a restart opens it.
-                mMediator.RegisterHandler<ActivateWorkspaceMessage>(message => RestartApplication());
+                // this message: the start activates the startup workspace of the stored type, so a
+                // restart opens it.
+                mMediator.RegisterHandler<ActivateWorkspaceMessage>(message =>
+                {
+                    ApplicationConfiguration.SetActiveWorkspaceType(message.Workspace.WorkspaceType);
+                    RestartApplication();
+                });
 
                 InitializeSettings(folders.ApplicationDataDirectory, folders.DefaultUserDataDirectory, folders.PluginsDataDirectory, folders.LogsDirectory, folders.LibDirectory);
                 InitializeUpdater(ResourceAssembly.Location);
