@@ -1517,7 +1517,7 @@ namespace Connecter.Model {
 				return ItemsSupplyType.SearchInSelectedRepository;
 			}
 			if (ItemsMode == ItemsSupplyMode.SearchInAllTags) {
-				return ItemsSupplyType.Search;
+				return ItemsSupplyType.SearchInTags;
 			}
 			if (ItemsMode == ItemsSupplyMode.SearchInSelectedTags) {
 				return ItemsSupplyType.SearchInSelectedTags;
