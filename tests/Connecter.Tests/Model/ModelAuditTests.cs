@@ -4,11 +4,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using Connecter.DataAccess;
 using sybelio.IO;
+using Connecter.Messaging;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Model.Items.DynamicSubsets;
 using Connecter.Serialization.JSON;
+using Connecter.Services;
 using Connecter.Model.Tags;
 using Moq;
 using Xunit;
@@ -167,6 +169,28 @@ namespace Connecter.Tests.Model
             await transactions.ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, tx => { tree.MoveTag(tx, child, wood, false); });
 
             Assert.Equal(new ITag[] { metal, wood, child }, roots.OrderBy(t => t.OrderingPriority));
+        }
+            [Fact]
+        public async Task SearchInAllTags_IsSuppliedToTheGalleryThroughTheTagsSearchAction()
+        {
+            var mediator = new Mock<IMessageMediator>();
+            var ended = new TaskCompletionSource<bool>();
+            mediator.Setup(m => m.SendMessage(MediatorNotificationMessages.ItemsSupplyEnded)).Callback(() => ended.TrySetResult(true)).Returns(true);
+            var settings = new Mock<ISettingsManager> { DefaultValue = DefaultValue.Mock };
+            var state = new Mock<ICurrentStateService> { DefaultValue = DefaultValue.Mock };
+            state.SetupProperty(s => s.CurrentItemsContainer);
+            state.Setup(s => s.ItemsMode).Returns(ItemsSupplyMode.SearchInAllTags);
+            state.Setup(s => s.ItemsSupplyType).Returns(ItemsSupplyType.SearchInTags);
+            state.Setup(s => s.ItemsSearchString).Returns("chair");
+            var typeSystem = new Mock<IItemTypeSystem> { DefaultValue = DefaultValue.Mock };
+            var tagsSearch = new SearchItemsInTagsSupplyActionDescriptor(typeSystem.Object, settings.Object, new RootTagsContainer(), new Mock<IImageFilesManager>().Object);
+            new ItemsSupplyManager(new IItemsSupplyActionDescriptor[] { tagsSearch }, state.Object, mediator.Object).Initialize();
+
+            state.Raise(s => s.CurrentAtomicStateChanged += null, state.Object, new AtomicStateChangedEventArgs(false, null, null));
+            await ended.Task;
+
+            Assert.NotNull(state.Object.CurrentItemsContainer);
+            mediator.Verify(m => m.SendMessage(MediatorNotificationMessages.ItemsSupplyStarted));
         }
     }
 }
