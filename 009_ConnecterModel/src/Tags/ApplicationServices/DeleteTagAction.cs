@@ -19,7 +19,7 @@ namespace Connecter.Model.Tags.ApplicationServices
 
 		private readonly ITagsManager mTagsManager;
 		private readonly IItemsManager mItemsManager;
-		private readonly ITag mTag;
+		private ITag mTag;
 		private IEnumerable<TagData> mUndoData = Enumerable.Empty<TagData>();
 
 		public DeleteTagAction(ITagsManager tagsManager, IItemsManager itemsManager, DeleteTagActionParams prms)
@@ -39,6 +39,8 @@ namespace Connecter.Model.Tags.ApplicationServices
 
 		async Task IUndoAction.RedoAsync()
 		{
+			// Undo re-created the tag under the same Guid (a new object and ID): that one is deleted.
+			mTag = await this.mTagsManager.GetTagByGuidAsync(mTag.Guid).ConfigureAwait(false) ?? mTag;
 			await ExecuteAsync().ConfigureAwait(false);
 		}
 
