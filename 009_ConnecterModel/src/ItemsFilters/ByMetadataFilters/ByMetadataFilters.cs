@@ -7,6 +7,7 @@ namespace Connecter.Model.ItemsFilters.ByMetadataFilters
     /// Holds every metadata filter plugin; only the active ones take part in the group test built
     /// by CreateFilterGroup.
     /// </summary>
+    [Export(typeof(IItemsFiltersPluginGroup)), PartCreationPolicy(CreationPolicy.Shared)]
     internal class ByMetadataFiltersGroup : ItemsFiltersPluginGroupBase
     {
         public override FilterPluginType FilterPluginType
