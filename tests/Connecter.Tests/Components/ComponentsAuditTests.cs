@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using Connecter.Components.GeneratePreviewsWithStudios;
 using Connecter.DataAccess;
 using Connecter.IO;
 using Moq;
+using Sybelio.FileFormats.Images.HDR;
 using sybelio.IO;
 using Xunit;
 
@@ -38,6 +40,25 @@ namespace Connecter.Tests.Components
             SQLiteUtil.Insert(dbPath, "Actions", SqlFieldValuePair.Guid("Guid", guid), SqlFieldValuePair.String("WorkspaceID", "w"),
                 SqlFieldValuePair.String("Action", "{}"), SqlFieldValuePair.Date("Date", DateTime.Today));
             Assert.Equal(guid, (await storage.GetGuidsAsync()).Single());
+        }
+
+        [Fact]
+        public void The_rendering_resources_extracted_at_start_hold_every_file_named_and_the_studio_map_reads()
+        {
+            using (var archive = new ZipArchive(new MemoryStream(Connecter.Components.Properties.Resources.rendering_resources)))
+            {
+                foreach (var name in new[] { "studio.hdr", "ballroom_xs.exr", "greenwich_park_02_xs.exr", "modern_buildings_night_xs.exr",
+                    "piazza_san_marco_xs.exr", "connecter_shaderball.obj" })
+                    Assert.NotNull(archive.GetEntry(name));
+
+                var data = new MemoryStream();
+                using (var entry = archive.GetEntry("studio.hdr").Open())
+                    entry.CopyTo(data);
+                data.Position = 0;
+                var studio = new HDRFileReader().ReadPixels(data);
+                Assert.Equal(16, studio.Width);
+                Assert.Equal(8, studio.Height);
+            }
         }
     }
 }
