@@ -327,8 +327,6 @@ namespace Connecter.Components.ImageItemsCatalogger
             if (tagPath2.EqualsCaseInsensitive(other))
               return true;
           }
-          else
-            return this.IsTagIgnored(tagPath.Name);
         }
       }
       return this.IsTagIgnored(tagPath.Name);

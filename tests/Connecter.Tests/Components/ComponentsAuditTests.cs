@@ -2,10 +2,15 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Collections.Immutable;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Components.GeneratePreviewsWithStudios;
+using Connecter.Components.ImageItemsCatalogger;
 using Connecter.DataAccess;
 using Connecter.IO;
+using Connecter.Model.BusinessObjects;
 using Moq;
 using Sybelio.FileFormats.Images.HDR;
 using sybelio.IO;
@@ -59,6 +64,20 @@ namespace Connecter.Tests.Components
                 Assert.Equal(16, studio.Width);
                 Assert.Equal(8, studio.Height);
             }
+        }
+
+        [Theory]
+        [InlineData("Dog", "Animals/Cat")]
+        [InlineData("Animals/Cat", "Dog")]
+        public void A_keyword_path_on_the_ignore_list_is_ignored_whatever_entry_comes_first(string first, string second)
+        {
+            var options = new ImageItemsCatalogueOptions(false, false, false, '/', ImmutableArray<FileExtension>.Empty, ImmutableArray.Create(first, second));
+            var action = new CatalogueImageItemsAction(null, null, null, null, null, null, null,
+                new CatalogueImageItemsActionParams(ImmutableArray<DirectoryPath>.Empty, null, CancellationToken.None, options));
+            var isTagIgnored = typeof(CatalogueImageItemsAction).GetMethod("IsTagIgnored", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(TagPath) }, null);
+
+            Assert.True((bool)isTagIgnored.Invoke(action, new object[] { new TagPath(new[] { "Imported keywords", "Animals", "Cat" }) }));
+            Assert.False((bool)isTagIgnored.Invoke(action, new object[] { new TagPath(new[] { "Imported keywords", "Animals" }) }));
         }
     }
 }
