@@ -36,7 +36,7 @@ namespace Connecter.Components.Integration.UnrealEngine
 			UnrealIntegrationMessageSender messageSender, IItemsContextMenuService itemsContextMenuService, IMultiButtonDialog multiButtonDialog,
 			UnrealEngineSettingsProvider settingsProvider, IUnrealEngineIntegrationInstaller integrationInstaller,
 			IPopupNotificationsQueue popupNotificationsQueue, UAssetPackageExtractor packageExtractor) : base("Unreal Engine Integration Installer",
-			PluginAvailability.NotAvailable, IntegrationPluginGroups.UnrealEngine, 135)
+			PluginAvailability.Enabled, IntegrationPluginGroups.UnrealEngine, 135)
 		{
 			mMessageDialog = messageDialog;
 			mFolderBrowserDialog = folderBrowserDialog;

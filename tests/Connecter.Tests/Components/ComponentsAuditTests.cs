@@ -8,6 +8,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Components.GeneratePreviewsWithStudios;
 using Connecter.Components.ImageItemsCatalogger;
+using Connecter.Components.Integration.UnrealEngine;
+using Connecter.Extensibility;
 using Connecter.DataAccess;
 using Connecter.IO;
 using Connecter.Model.BusinessObjects;
@@ -78,6 +80,14 @@ namespace Connecter.Tests.Components
 
             Assert.True((bool)isTagIgnored.Invoke(action, new object[] { new TagPath(new[] { "Imported keywords", "Animals", "Cat" }) }));
             Assert.False((bool)isTagIgnored.Invoke(action, new object[] { new TagPath(new[] { "Imported keywords", "Animals" }) }));
+        }
+
+        [Fact]
+        public void The_Unreal_Engine_integration_installer_is_offered_like_the_other_installers()
+        {
+            var installer = new UnrealEngineIntegrationComponent(null, null, null, null, null, null, null, null, null);
+
+            Assert.Equal(PluginAvailability.Enabled, installer.Availability);
         }
     }
 }
