@@ -6,6 +6,7 @@ using Connecter.Components.GeneratePreviewsWithStudios;
 using Connecter.IO;
 
 namespace Connecter.Components.Integration.Cinema4D {
+  [Export(typeof(IItemPreviewWithStudioGenerator))]
   internal class C4DItemPreviewWithStudioGenerator : IItemPreviewWithStudioGenerator {
     private readonly ICinema4DMessageSender mMessageSender;
 

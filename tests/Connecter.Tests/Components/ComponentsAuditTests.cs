@@ -3,11 +3,14 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Collections.Immutable;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Components.GeneratePreviewsWithStudios;
 using Connecter.Components.ImageItemsCatalogger;
+using Connecter.Components.Integration.Cinema4D;
 using Connecter.Components.Integration.UnrealEngine;
 using Connecter.Extensibility;
 using Connecter.DataAccess;
@@ -88,6 +91,17 @@ namespace Connecter.Tests.Components
             var installer = new UnrealEngineIntegrationComponent(null, null, null, null, null, null, null, null, null);
 
             Assert.Equal(PluginAvailability.Enabled, installer.Availability);
+        }
+
+        [Fact]
+        public void The_studios_manager_is_handed_the_Cinema_4D_preview_generator()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(C4DItemPreviewWithStudioGenerator)));
+            var batch = new CompositionBatch();
+            batch.AddExportedValue<ICinema4DMessageSender>(null);
+            container.Compose(batch);
+
+            Assert.IsType<C4DItemPreviewWithStudioGenerator>(Assert.Single(container.GetExportedValues<IItemPreviewWithStudioGenerator>()));
         }
     }
 }
