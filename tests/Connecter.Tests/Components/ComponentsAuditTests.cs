@@ -6,10 +6,13 @@ using System.Collections.Immutable;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Components.GeneratePreviewsWithStudios;
 using Connecter.Components.ImageItemsCatalogger;
+using Connecter.Components.ModelsVisualizer.PBR;
 using Connecter.Components.Integration.Cinema4D;
 using Connecter.Components.Integration.UnrealEngine;
 using Connecter.Extensibility;
@@ -102,6 +105,16 @@ namespace Connecter.Tests.Components
             container.Compose(batch);
 
             Assert.IsType<C4DItemPreviewWithStudioGenerator>(Assert.Single(container.GetExportedValues<IItemPreviewWithStudioGenerator>()));
+        }
+
+        [Fact]
+        public void The_PBR_program_sources_declare_every_uniform_the_program_sets()
+        {
+            var source = Encoding.ASCII.GetString(Connecter.Components.Properties.Resources.VertextShader) +
+                Encoding.ASCII.GetString(Connecter.Components.Properties.Resources.FragmentShader);
+
+            foreach (var field in typeof(PbrShaderProgramParameters).GetFields())
+                Assert.Matches(@"uniform \w+ " + (string)field.GetValue(null) + @"\b", source);
         }
     }
 }
