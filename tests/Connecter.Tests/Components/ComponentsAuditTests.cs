@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Collections.Immutable;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Connecter.Components.GeneratePreviewsWithStudios;
+using Connecter.Components.ImageItemsCatalogger;
+using Connecter.Components.ModelsVisualizer.PBR;
+using Connecter.Components.Integration.Cinema4D;
+using Connecter.Components.Integration.UnrealEngine;
+using Connecter.Extensibility;
+using Connecter.DataAccess;
+using Connecter.IO;
+using Connecter.Model.BusinessObjects;
+using Moq;
+using Sybelio.FileFormats.Images.HDR;
+using sybelio.IO;
+using Xunit;
+
+namespace Connecter.Tests.Components
+{
+    /// <summary>
+    /// Faults found following the components' jobs.
+    /// </summary>
+    public class ComponentsAuditTests : IDisposable
+    {
+        private readonly string mRoot = Path.Combine(Path.GetTempPath(), "components-audit-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            try { Directory.Delete(mRoot, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public async Task The_studios_queue_history_database_is_created_with_the_table_it_reads()
+        {
+            var settings = new Mock<ISettingsManager>();
+            settings.Setup(s => s.ComponentsDataDirectory).Returns(DirectoryPath.Create(mRoot));
+            var sqlite = new SQLiteUtil();
+            var storage = new FinishedActionsStorage(new FileSystem(), sqlite, settings.Object);
+
+            storage.Initialize();
+
+            var guid = Guid.NewGuid();
+            var dbPath = Path.Combine(mRoot, "GeneratePreviewsWithStudios", "FinishedActionsStore.dcdb");
+            SQLiteUtil.Insert(dbPath, "Actions", SqlFieldValuePair.Guid("Guid", guid), SqlFieldValuePair.String("WorkspaceID", "w"),
+                SqlFieldValuePair.String("Action", "{}"), SqlFieldValuePair.Date("Date", DateTime.Today));
+            Assert.Equal(guid, (await storage.GetGuidsAsync()).Single());
+        }
+
+        [Fact]
+        public void The_rendering_resources_extracted_at_start_hold_every_file_named_and_the_studio_map_reads()
+        {
+            using (var archive = new ZipArchive(new MemoryStream(Connecter.Components.Properties.Resources.rendering_resources)))
+            {
+                foreach (var name in new[] { "studio.hdr", "ballroom_xs.exr", "greenwich_park_02_xs.exr", "modern_buildings_night_xs.exr",
+                    "piazza_san_marco_xs.exr", "connecter_shaderball.obj" })
+                    Assert.NotNull(archive.GetEntry(name));
+
+                var data = new MemoryStream();
+                using (var entry = archive.GetEntry("studio.hdr").Open())
+                    entry.CopyTo(data);
+                data.Position = 0;
+                var studio = new HDRFileReader().ReadPixels(data);
+                Assert.Equal(16, studio.Width);
+                Assert.Equal(8, studio.Height);
+            }
+        }
+
+        [Theory]
+        [InlineData("Dog", "Animals/Cat")]
+        [InlineData("Animals/Cat", "Dog")]
+        public void A_keyword_path_on_the_ignore_list_is_ignored_whatever_entry_comes_first(string first, string second)
+        {
+            var options = new ImageItemsCatalogueOptions(false, false, false, '/', ImmutableArray<FileExtension>.Empty, ImmutableArray.Create(first, second));
+            var action = new CatalogueImageItemsAction(null, null, null, null, null, null, null,
+                new CatalogueImageItemsActionParams(ImmutableArray<DirectoryPath>.Empty, null, CancellationToken.None, options));
+            var isTagIgnored = typeof(CatalogueImageItemsAction).GetMethod("IsTagIgnored", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(TagPath) }, null);
+
+            Assert.True((bool)isTagIgnored.Invoke(action, new object[] { new TagPath(new[] { "Imported keywords", "Animals", "Cat" }) }));
+            Assert.False((bool)isTagIgnored.Invoke(action, new object[] { new TagPath(new[] { "Imported keywords", "Animals" }) }));
+        }
+
+        [Fact]
+        public void The_Unreal_Engine_integration_installer_is_offered_like_the_other_installers()
+        {
+            var installer = new UnrealEngineIntegrationComponent(null, null, null, null, null, null, null, null, null);
+
+            Assert.Equal(PluginAvailability.Enabled, installer.Availability);
+        }
+
+        [Fact]
+        public void The_studios_manager_is_handed_the_Cinema_4D_preview_generator()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(C4DItemPreviewWithStudioGenerator)));
+            var batch = new CompositionBatch();
+            batch.AddExportedValue<ICinema4DMessageSender>(null);
+            container.Compose(batch);
+
+            Assert.IsType<C4DItemPreviewWithStudioGenerator>(Assert.Single(container.GetExportedValues<IItemPreviewWithStudioGenerator>()));
+        }
+
+        [Fact]
+        public void The_PBR_program_sources_declare_every_uniform_the_program_sets()
+        {
+            var source = Encoding.ASCII.GetString(Connecter.Components.Properties.Resources.VertextShader) +
+                Encoding.ASCII.GetString(Connecter.Components.Properties.Resources.FragmentShader);
+
+            foreach (var field in typeof(PbrShaderProgramParameters).GetFields())
+                Assert.Matches(@"uniform \w+ " + (string)field.GetValue(null) + @"\b", source);
+        }
+    }
+}
