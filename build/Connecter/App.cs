@@ -56,6 +56,8 @@ namespace Connecter
                 mMediator = CompositionCore.Get<IMessageMediator>();
                 mMediator.RegisterHandler(MediatorActionMessages.ShutdownApplication, OnShutdownApplicationMessage);
                 mMediator.RegisterHandler(MediatorActionMessages.RestartApplication, RestartApplication);
+                // Sent by the preview tools when the last open tool closes.
+                mMediator.RegisterHandler(MediatorActionMessages.ActivateMainWindow, () => MainWindow?.Activate());
                 // The workspace actions make the chosen workspace the startup one and then send
                 // this message: the start activates the startup workspace of the stored type, so a
                 // restart opens it.
@@ -90,12 +92,18 @@ namespace Connecter
                 mWindowManager = CompositionCore.Get<IWindowManager>();
                 AppComponentsManager.Initialize();
                 AppComponentsManager.Start();
+                // The view models made with the main window wait for these: the tool and
+                // integration plug-ins are initialized, then the settings read before the window shows.
+                mMediator.SendMessage<string>(MediatorNotificationMessages.ApplicationInitializing);
+                mMediator.SendMessage<string>(MediatorNotificationMessages.BeforeApplicationFullyInitialized);
 
                 ShowMainWindow();
                 mWindowManager.MainWindow.Closing += OnMainWindowClosing;
             }
 
             AppActions.ExecuteInitializationActions(CompositionCore.GetMany<IInitializationAction>());
+            // Plug-ins join their drop-downs, saved view settings and notifications load.
+            mMediator.SendMessage<string>(MediatorNotificationMessages.ApplicationFullyInitialized);
             await AppActions.ExecuteStartupActionsAsync(CompositionCore.GetMany<IStartupAction>());
         }
 
