@@ -5,7 +5,6 @@ using System.Windows;
 using Connecter.Composition;
 using Connecter.Diagnostics;
 using Connecter.Extensibility;
-using Connecter.Integration;
 using Connecter.Messaging;
 using sybelio.Diagnostics;
 
@@ -78,12 +77,6 @@ namespace Connecter
                     Shutdown();
                     return;
                 }
-
-                // EvleVolication keeps no init helper for integration: messages queued in the
-                // integration buffer before listening begins are handled first.
-                var integrationManager = CompositionCore.Get<IIntegrationManager>();
-                integrationManager.ProcessPendingMessages();
-                integrationManager.StartListening();
 
                 InitializeAnalytics();
                 // The window manager imports the main window, which so becomes the application's
