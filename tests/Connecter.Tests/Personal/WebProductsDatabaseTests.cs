@@ -1,4 +1,5 @@
 using System;
+using System.Data.Entity;
 using System.Data.Entity.Core.EntityClient;
 using System.Data.Entity.Core.Objects;
 using System.IO;
@@ -60,6 +61,9 @@ namespace Connecter.Tests.Personal
             Assert.Equal(database, ((IPersonalWebProductsWorkspace)settingsManager.Object.ActiveWebProductsWorkspace).WebProductsDatabasePath.FullPath);
             Assert.Equal(2, SQLiteUtil.GetDBUserVersion(database));
 
+            // Entity Framework 6 takes the program's configuration (SQLiteDbConfiguration) as its
+            // database contexts do, not the default one that would then hold for the whole run.
+            DbConfiguration.LoadConfiguration(typeof(Product).Assembly);
             using (var context = new WebProductsContext(database))
             {
                 var product = new Product { Guid = "p-1", Name = "Chair", IDOnWeb = 12 };
