@@ -5,7 +5,6 @@ using System.Windows;
 using Connecter.Composition;
 using Connecter.Diagnostics;
 using Connecter.Extensibility;
-using Connecter.Integration;
 using Connecter.Messaging;
 using sybelio.Diagnostics;
 
@@ -56,6 +55,8 @@ namespace Connecter
                 mMediator = CompositionCore.Get<IMessageMediator>();
                 mMediator.RegisterHandler(MediatorActionMessages.ShutdownApplication, OnShutdownApplicationMessage);
                 mMediator.RegisterHandler(MediatorActionMessages.RestartApplication, RestartApplication);
+                // Sent by the preview tools when the last open tool closes.
+                mMediator.RegisterHandler(MediatorActionMessages.ActivateMainWindow, () => MainWindow?.Activate());
                 // The workspace actions make the chosen workspace the startup one and then send
                 // this message: the start activates the startup workspace of the stored type, so a
                 // restart opens it.
@@ -77,12 +78,6 @@ namespace Connecter
                     return;
                 }
 
-                // EvleVolication keeps no init helper for integration: messages queued in the
-                // integration buffer before listening begins are handled first.
-                var integrationManager = CompositionCore.Get<IIntegrationManager>();
-                integrationManager.ProcessPendingMessages();
-                integrationManager.StartListening();
-
                 InitializeAnalytics();
                 // The window manager imports the main window, which so becomes the application's
                 // MainWindow before the components initialize: the keyboard service hooks its key
@@ -90,12 +85,18 @@ namespace Connecter
                 mWindowManager = CompositionCore.Get<IWindowManager>();
                 AppComponentsManager.Initialize();
                 AppComponentsManager.Start();
+                // The view models made with the main window wait for these: the tool and
+                // integration plug-ins are initialized, then the settings read before the window shows.
+                mMediator.SendMessage<string>(MediatorNotificationMessages.ApplicationInitializing);
+                mMediator.SendMessage<string>(MediatorNotificationMessages.BeforeApplicationFullyInitialized);
 
                 ShowMainWindow();
                 mWindowManager.MainWindow.Closing += OnMainWindowClosing;
             }
 
             AppActions.ExecuteInitializationActions(CompositionCore.GetMany<IInitializationAction>());
+            // Plug-ins join their drop-downs, saved view settings and notifications load.
+            mMediator.SendMessage<string>(MediatorNotificationMessages.ApplicationFullyInitialized);
             await AppActions.ExecuteStartupActionsAsync(CompositionCore.GetMany<IStartupAction>());
         }
 
