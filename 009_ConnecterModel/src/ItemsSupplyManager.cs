@@ -14,7 +14,8 @@ namespace Connecter.Model
     /// On every committed state change it asks the exported supply action descriptors for the
     /// state's ItemsSupplyType, runs the action and makes the container it supplies the state's
     /// CurrentItemsContainer (GalleryViewModel builds its pipeline from it). Actions of cachable
-    /// descriptors are kept and reused while they can still supply the state; "RefreshItemsMessage"
+    /// descriptors are kept and reused while they can still supply the state (CanSupplyItems);
+    /// the others are created anew for each state; "RefreshItemsMessage"
     /// supplies the current state anew. The supply is announced with the mediator's
     /// "ItemsSupplyStartedMessage" and "ItemsSupplyEndedMessage".
     /// </summary>
@@ -71,9 +72,10 @@ namespace Connecter.Model
         {
             try
             {
-                // The running action still serves the state (e.g. a change that does not touch
-                // the items shown): its container stays.
-                if (!refresh && mCurrentAction != null && mCurrentAction.CanSupplyItems(mCurrentStateService))
+                // A running cachable action that still serves the state keeps its container (a
+                // change that does not touch the items shown). Other actions hold what they were
+                // created for (the selected collections, statuses, tags...) and are made anew.
+                if (!refresh && mCurrentAction != null && mCachedActions.Contains(mCurrentAction) && mCurrentAction.CanSupplyItems(mCurrentStateService))
                     return;
 
                 mSubscription?.Cancel();
