@@ -12,8 +12,9 @@ namespace Connecter.WorkspaceBackup
 
 	/// <summary>
 	/// Backs the workspace up when the settings' backup mode says one is due: a day, a week or a
-	/// month after the last backup attempt (or at once when there was none), or at every run for
-	/// NextExit. With no backup mode nothing is done.
+	/// month after the last backup attempt (or at once when there was none), or at the next exit
+	/// for NextExit, which then turns to None. The user is asked first and may skip this time;
+	/// without a writable backups folder one is asked for. With no backup mode nothing is done.
 	/// </summary>
 	internal class ExecuteScheduledBackupAction
 	{
@@ -48,26 +49,67 @@ namespace Connecter.WorkspaceBackup
 				return new ExecuteScheduledBackupActionResult(ExecuteScheduledBackupActionStatus.None);
 			}
 
-			if (!IsBackupDue(settings.BackupMode, mSettingsProvider.LastBackupAttemptData, DateTime.UtcNow))
+			var shouldPerformBackup = await ShouldPerformBackupAsync(settings.BackupMode).ConfigureAwait(false);
+			if (shouldPerformBackup == ShouldPerformBackupResult.TooEarlyForBackup)
 			{
 				return new ExecuteScheduledBackupActionResult(ExecuteScheduledBackupActionStatus.TooEarlyForBackup);
 			}
 
-			DirectoryPath backupsDirectoryPath = settings.BackupsDirectoryPath;
-			if (backupsDirectoryPath == null || string.IsNullOrEmpty(backupsDirectoryPath.FullPath)
-				|| !await new BackupFolderValidator(mFileSystem, backupsDirectoryPath).RunAsync().ConfigureAwait(false))
+			var status = shouldPerformBackup == ShouldPerformBackupResult.CancelledByUser
+				? ExecuteScheduledBackupActionStatus.Cancelled
+				: await PerformBackupAsync(settings).ConfigureAwait(false);
+
+			// A skipped run counts as an attempt too, so the user is not asked again until the next backup is due.
+			mSettingsProvider.LastBackupAttemptData = new LastBackupAttemptData(DateTime.UtcNow, status == ExecuteScheduledBackupActionStatus.Successful);
+			if (settings.BackupMode == BackupMode.NextExit)
 			{
-				mSettingsProvider.LastBackupAttemptData = new LastBackupAttemptData(DateTime.UtcNow, false);
-				await mMessageDialog.ShowErrorAsync("The scheduled workspace backup was not made: the backup folder is not set or cannot be written to").ConfigureAwait(false);
-				return new ExecuteScheduledBackupActionResult(ExecuteScheduledBackupActionStatus.FailedWidthInvalidDirectory);
+				// NextExit means that one exit only.
+				settings.BackupMode = BackupMode.None;
+				mSettingsProvider.Settings = settings;
+			}
+			return new ExecuteScheduledBackupActionResult(status);
+		}
+
+		private async Task<ShouldPerformBackupResult> ShouldPerformBackupAsync(BackupMode backupMode)
+		{
+			if (!IsBackupDue(backupMode, mSettingsProvider.LastBackupAttemptData, DateTime.UtcNow))
+			{
+				return ShouldPerformBackupResult.TooEarlyForBackup;
+			}
+
+			var answer = await mMessageDialog.ShowQuestionAsync(BackupPresentationTexts.AutomaticBackup.AutomaticBackupIsScheduled(backupMode),
+				BackupPresentationTexts.AutomaticBackup.YesDialogButtonCaption, BackupPresentationTexts.AutomaticBackup.NotDialogButtonCaption).ConfigureAwait(false);
+			return answer == MessageDialogResult.Yes ? ShouldPerformBackupResult.Yes : ShouldPerformBackupResult.CancelledByUser;
+		}
+
+		private async Task<ExecuteScheduledBackupActionStatus> PerformBackupAsync(PersonalWorkspaceBackupSettings settings)
+		{
+			DirectoryPath backupsDirectoryPath = settings.BackupsDirectoryPath;
+			if (!await IsValidBackupsDirectoryAsync(backupsDirectoryPath).ConfigureAwait(false))
+			{
+				backupsDirectoryPath = await mFolderBrowserDialog.BrowseForFolderAsync(BackupPresentationTexts.SelectBackupsFolder).ConfigureAwait(false);
+				if (backupsDirectoryPath == null || string.IsNullOrEmpty(backupsDirectoryPath.FullPath))
+				{
+					return ExecuteScheduledBackupActionStatus.Cancelled;
+				}
+
+				if (!await IsValidBackupsDirectoryAsync(backupsDirectoryPath).ConfigureAwait(false))
+				{
+					await mMessageDialog.ShowErrorAsync(BackupPresentationTexts.CannotAccessBackupsFolder).ConfigureAwait(false);
+					return ExecuteScheduledBackupActionStatus.FailedWidthInvalidDirectory;
+				}
+
+				settings.BackupsDirectoryPath = backupsDirectoryPath;
+				mSettingsProvider.Settings = settings;
 			}
 
 			FilePath backupFilePath = mBackupStorage.CreateBackupFilePath(mParams.Workspace, backupsDirectoryPath, DateTime.Now);
-			ILoadingDialog loadingDialog = await mLoadingDialogPresenterService.ShowLoadingDialogAsync("Backing up the workspace...").ConfigureAwait(false);
+			var cancellationTokenSource = new CancellationTokenSource();
+			ILoadingDialog loadingDialog = await mLoadingDialogPresenterService.GetCreatingBackupDialog(cancellationTokenSource).ConfigureAwait(false);
 			ExecuteScheduledBackupActionStatus status;
 			try
 			{
-				var result = await mWorkspaceBackupper.BackupWorkspaceAsync(mParams.Workspace, backupFilePath, CancellationToken.None).ConfigureAwait(false);
+				var result = await mWorkspaceBackupper.BackupWorkspaceAsync(mParams.Workspace, backupFilePath, cancellationTokenSource.Token).ConfigureAwait(false);
 				status = result.IsSuccessful
 					? ExecuteScheduledBackupActionStatus.Successful
 					: result.Errors.Any(e => e.Type == WorkspaceBackupErrorType.ValidationError)
@@ -85,11 +127,23 @@ namespace Connecter.WorkspaceBackup
 			}
 			finally
 			{
-				loadingDialog.StopLoading();
+				await loadingDialog.StopLoadingAsync().ConfigureAwait(false);
 			}
 
-			mSettingsProvider.LastBackupAttemptData = new LastBackupAttemptData(DateTime.UtcNow, status == ExecuteScheduledBackupActionStatus.Successful);
-			return new ExecuteScheduledBackupActionResult(status);
+			if (status == ExecuteScheduledBackupActionStatus.FailedWithValidationErrors || status == ExecuteScheduledBackupActionStatus.FailedWithUnexpectedError)
+			{
+				await mMessageDialog.ShowErrorAsync(BackupPresentationTexts.BackupFailed).ConfigureAwait(false);
+			}
+			return status;
+		}
+
+		private Task<bool> IsValidBackupsDirectoryAsync(DirectoryPath directoryPath)
+		{
+			if (directoryPath == null || string.IsNullOrEmpty(directoryPath.FullPath))
+			{
+				return Task.FromResult(false);
+			}
+			return new BackupFolderValidator(mFileSystem, directoryPath).RunAsync();
 		}
 
 		internal static bool IsBackupDue(BackupMode backupMode, LastBackupAttemptData lastAttempt, DateTime utcNow)
