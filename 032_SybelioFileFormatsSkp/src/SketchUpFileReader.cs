@@ -106,7 +106,7 @@ namespace Sybelio.FileFormats.Skp
                         // began in that chunk. Its position is the kept-aside index from one chunk
                         // back. For example, with a partial match at 4090 in chunk 1, completed in
                         // chunk 2, the position is (2-2)*4096+4090 = 4090.
-                        if (startPNGSearchOffset != -1 && startPNGFoundPosition != -1)
+                        if (startPNGSearchOffset != -1 && startPNGFoundPosition == 0)
                         {
                             startPNGFoundPosition = startPNGFoundPartPosition;
                             startPNGSearchOffset = -1;
@@ -133,7 +133,7 @@ namespace Sybelio.FileFormats.Skp
                             endPNGSearchOffset = foundPartEnd;
                         }
 
-                        if (endPNGSearchOffset != -1 && endPNGFoundPosition != -1)
+                        if (endPNGSearchOffset != -1 && endPNGFoundPosition == 0)
                         {
                             endPNGFoundPosition = endPNGFoundPartPosition;
                             endPNGSearchOffset = -1;
