@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -12,6 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Components.GeneratePreviewsWithStudios;
 using Connecter.Components.ImageItemsCatalogger;
+using Connecter.Components.ModelsVisualizer.Gltf;
 using Connecter.Components.ModelsVisualizer.PBR;
 using Connecter.Components.Integration.Cinema4D;
 using Connecter.Components.Integration.UnrealEngine;
@@ -115,6 +117,43 @@ namespace Connecter.Tests.Components
 
             foreach (var field in typeof(PbrShaderProgramParameters).GetFields())
                 Assert.Matches(@"uniform \w+ " + (string)field.GetValue(null) + @"\b", source);
+        }
+
+        [Fact]
+        public void The_glTF_PBR_program_sources_declare_every_uniform_the_program_sets_and_read_the_attributes_where_the_glTF_loader_lays_them()
+        {
+            var source = Encoding.ASCII.GetString(Connecter.Components.Properties.Resources.GltVertextShader) +
+                Encoding.ASCII.GetString(Connecter.Components.Properties.Resources.GltfFragmentShader);
+            var shared = new[] { PbrShaderProgramParameters.AlbedoMap, PbrShaderProgramParameters.NormalMap, PbrShaderProgramParameters.AmbientOcclussion,
+                PbrShaderProgramParameters.IrradianceMap, PbrShaderProgramParameters.PrefilterMap, PbrShaderProgramParameters.BrdfIntegrationMap,
+                PbrShaderProgramParameters.MetallicWorkflow, PbrShaderProgramParameters.UseIBL, PbrShaderProgramParameters.LightsCount,
+                PbrShaderProgramParameters.LightPositions, PbrShaderProgramParameters.LightAttenuations, PbrShaderProgramParameters.LightColors,
+                PbrShaderProgramParameters.lightIntensities, PbrShaderProgramParameters.EnvRotation, PbrShaderProgramParameters.ModelToWorld,
+                PbrShaderProgramParameters.WorldToView, PbrShaderProgramParameters.Projection, PbrShaderProgramParameters.NormalModelToWorld,
+                PbrShaderProgramParameters.CameraPosition };
+
+            foreach (var name in typeof(GLtfPbrShaderProgramParameter).GetFields().Select(f => (string)f.GetValue(null)).Concat(shared))
+                Assert.Matches(@"uniform \w+ " + name + @"\b", source);
+
+            var slots = GltfPbrShaderAttributeLocations.SlotsConfiguration;
+            var locations = AttributeLocations(Connecter.Components.Properties.Resources.GltVertextShader);
+            Assert.Equal(new[] { slots.Position, slots.Normal, slots.Colors, slots.TexCoords0, slots.TexCoords1 },
+                new[] { locations["position"], locations["normal"], locations["color"], locations["texCoords0"], locations["texCoords1"] });
+        }
+
+        [Fact]
+        public void The_glTF_single_texture_program_reads_the_texture_coordinates_where_the_glTF_loader_lays_them()
+        {
+            var slots = GltfPbrShaderAttributeLocations.SlotsConfiguration;
+            var locations = AttributeLocations(Connecter.Components.Properties.Resources.GltfSingleTextureVertexShader);
+
+            Assert.Equal(new[] { slots.Position, slots.TexCoords0 }, new[] { locations["position"], locations["texCoords0"] });
+        }
+
+        private static Dictionary<string, int> AttributeLocations(byte[] vertexShader)
+        {
+            return Regex.Matches(Encoding.ASCII.GetString(vertexShader), @"layout \(location = (\d+)\) in \w+ (\w+);").Cast<System.Text.RegularExpressions.Match>()
+                .ToDictionary(m => m.Groups[2].Value, m => int.Parse(m.Groups[1].Value));
         }
     }
 }
