@@ -415,7 +415,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                     result.Slots
                 );
 
-                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.Other);
+                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.TextureCoords);
                 mesh.AddChunk(new GltfMeshChunk(material, buffer, result.Vertices, usesMorphTargets));
             }
 
@@ -446,7 +446,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                     result.Slots
                 );
 
-                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.Other);
+                Boolean usesMorphTargets = result.Slots.Any(s => s.SlotType == GLVertexBufferSlotType.TextureCoords);
                 mesh.AddChunk(new GltfMeshChunk(material, buffer, result.Vertices, usesMorphTargets));
             }
 
