@@ -245,6 +245,7 @@ namespace Connecter.ViewModels
             {
                 CurrentPipeline.OperationsFinished -= OnPipelineOperationsFinishedEventHandler;
                 UnsubscribeFromPipelineStages(CurrentPipeline);
+                CurrentPipeline.Dispose();
             }
 
             CurrentPipeline = itemsContainer == null
