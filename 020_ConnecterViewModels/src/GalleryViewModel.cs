@@ -247,6 +247,7 @@ namespace Connecter.ViewModels
                 UnsubscribeFromPipelineStages(CurrentPipeline);
                 CurrentPipeline.Dispose();
             }
+            SelectionViewModel.ResetSelection();
 
             CurrentPipeline = itemsContainer == null
                 ? null
