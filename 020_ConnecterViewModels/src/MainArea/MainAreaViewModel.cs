@@ -717,7 +717,7 @@ namespace Connecter.ViewModels.MainArea
             NotificationsViewModel.Initialize();
             WorkspaceNotificationsViewModel.Initialize();
 
-            mMessageMediator.UnregisterHandler("ApplicationInitializing", OnAppFullyInitializedMessageHandler);
+            mMessageMediator.UnregisterHandler("ApplicationFullyInitializedMessage", OnAppFullyInitializedMessageHandler);
         }
 
         private void OnCloseSearchFieldsMessageHandler()
