@@ -83,13 +83,13 @@ namespace Connecter.Model.BusinessObjects
         public TagIcon Icon
         {
             get { return mIcon; }
-            private set { SetValue(ref mIcon, value, TagProperties.Icon); }
+            private set { SetValue(ref mIcon, value, TagProperties.Icon); OnPropertyChanged(nameof(DisplayData)); }
         }
 
         public TagColor Color
         {
             get { return mColor; }
-            private set { SetValue(ref mColor, value, TagProperties.Color); }
+            private set { SetValue(ref mColor, value, TagProperties.Color); OnPropertyChanged(nameof(DisplayData)); }
         }
 
         public TagDisplayData DisplayData { get { return new TagDisplayData(Color, Icon); } }
@@ -523,6 +523,9 @@ namespace Connecter.Model.BusinessObjects
 
             OnPropertyChanged(TagProperties.TaggedItems);
             OnPropertyChanged(nameof(ItemsCount));
+            // The tree's counts cover the descendants, so this tag's ancestors change too.
+            for (var tag = this; tag != null; tag = tag.mParent)
+                tag.OnPropertyChanged(nameof(ItemsCountInHierarchy));
             ItemsChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, added));
 
             return added;
@@ -543,6 +546,9 @@ namespace Connecter.Model.BusinessObjects
 
             OnPropertyChanged(TagProperties.TaggedItems);
             OnPropertyChanged(nameof(ItemsCount));
+            // The tree's counts cover the descendants, so this tag's ancestors change too.
+            for (var tag = this; tag != null; tag = tag.mParent)
+                tag.OnPropertyChanged(nameof(ItemsCountInHierarchy));
             ItemsChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removed));
 
             return removed;

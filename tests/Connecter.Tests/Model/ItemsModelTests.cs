@@ -146,6 +146,8 @@ namespace Connecter.Tests.Model
             Assert.False(item.HasTags);
             Assert.Empty(parent.TaggedItems);
 
+            var parentChanges = new List<string>();
+            parent.PropertyChanged += (s, e) => parentChanges.Add(e.PropertyName);
             using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
             {
                 parent.TagItem(tx, item);
@@ -155,6 +157,8 @@ namespace Connecter.Tests.Model
             }
 
             Assert.Equal(new ITag[] { child }, item.GetTags());
+            // The tree's count of the parent covers its child's items.
+            Assert.Contains(nameof(ITag.ItemsCountInHierarchy), parentChanges);
         }
 
         [Fact]
