@@ -157,11 +157,11 @@ namespace Connecter.Model
         {
             return Task.Run(() =>
             {
-                // Only successful updates are returned, each wrapped as MaxAssetsUpdated, so the
-                // caller cannot see which files failed to update.
-                var results = UpdateAssets(assetsCollection, (r) => r.IsSuccessful)
-                                .Select(r => new MaxAssetsUpdated(r.MaxFileAssets, r.AffectedAssetsMetadata));
-                return results.Cast<UpdateMaxAssetsResult>();
+                // Only successful updates are returned, each also published as MaxAssetsUpdated, so
+                // the caller cannot see which files failed to update.
+                var results = UpdateAssets(assetsCollection, (r) => r.IsSuccessful);
+                MessageBus.PublishEventsAsync(results.Select(r => new MaxAssetsUpdated(r.MaxFileAssets, r.AffectedAssetsMetadata)).ToArray());
+                return results;
             });
         }
 
@@ -208,10 +208,9 @@ namespace Connecter.Model
 
                 // Only successful entries are returned, so a group whose delete threw is left out
                 // of the result entirely, and its Failed entry never reaches the caller.
-                return results
-                    .Where(r => r.IsSuccessful)
-                    .Select(r => new MaxAssetsRemoved(r.MaxFileAssets, r.AffectedAssetsMetadata))
-                    .Cast<UpdateMaxAssetsResult>();
+                var successful = results.Where(r => r.IsSuccessful).ToArray();
+                MessageBus.PublishEventsAsync(successful.Select(r => new MaxAssetsRemoved(r.MaxFileAssets, r.AffectedAssetsMetadata)).ToArray());
+                return (IEnumerable<UpdateMaxAssetsResult>)successful;
             });
         }
 
