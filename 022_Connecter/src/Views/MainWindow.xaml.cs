@@ -3,6 +3,8 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Connecter.Controls;
+using Connecter.Messaging;
+using Connecter.UI;
 using Connecter.ViewModels;
 
 namespace Connecter.Views
@@ -17,6 +19,9 @@ namespace Connecter.Views
     [PartCreationPolicy(CreationPolicy.Shared)]
     public partial class MainWindow : WindowBase, IDCMainWindow
     {
+        [Import]
+        private IMessageMediator mMessageMediator = null;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -40,6 +45,19 @@ namespace Connecter.Views
             {
                 DragMove();
             }
+        }
+
+        /// <summary>
+        /// The mouse's back and forward buttons, released anywhere in the window, reach the
+        /// gallery's navigate backward/forward commands.
+        /// </summary>
+        protected override void OnPreviewMouseUp(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseUp(e);
+            if (e.ChangedButton == MouseButton.XButton1)
+                mMessageMediator.SendMessage(new MouseXButton1ReleasedMessage(e.Timestamp));
+            else if (e.ChangedButton == MouseButton.XButton2)
+                mMessageMediator.SendMessage(new MouseXButton2ReleasedMessage(e.Timestamp));
         }
 
         private void OnMinimizeButtonClickEventHandler(object sender, RoutedEventArgs e)
