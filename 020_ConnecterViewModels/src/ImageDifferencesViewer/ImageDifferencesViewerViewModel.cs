@@ -379,16 +379,16 @@ namespace Connecter.ViewModels.ImageDifferencesViewer
                         break;
                 }
 
-                // For archive entries, items stays null, so the method returns here and never
-                // reaches LoadSettings or RefreshOpacity; only the FilePaths and Items sources
-                // load saved settings.
-                if (mIsDisposed || items == null)
+                // For archive entries, items stays null (their images are already in), and they
+                // go on to load saved settings like the FilePaths and Items sources.
+                if (mIsDisposed || (items == null && source.Type != FileContentSourceType.ArchiveEntry))
                 {
                     //Disposed or invalid source => do nothing
                     return;
                 }
 
-                InitializeWithItems(items);
+                if (items != null)
+                    InitializeWithItems(items);
 
                 // Settings are loaded after the images exist. Setting ShowDifferences then raises
                 // PropertyChanged, which schedules the first diff refresh when it is turned on.
