@@ -105,7 +105,9 @@ namespace Connecter.Components.DuplicateAssetsFinder
         {
             token.ThrowIfCancellationRequested();
             files.AddRange(enumerator.EnumerateFiles());
-            if (!mSettings.IncludeSubrepositories)
+            // "All folders" is every folder under the roots; the sub-folders option narrows a
+            // search in the selected folder only.
+            if (mSettings.RepositoryMode == DuplicateAssetsFinderRepositoryMode.SelectedFolder && !mSettings.IncludeSubrepositories)
             {
                 return;
             }

@@ -44,7 +44,6 @@ namespace Connecter.Tests.Components
             var typeSystem = new Mock<IItemTypeSystem>();
             typeSystem.Setup(t => t.CreateTypeResolver()).Returns(resolver.Object);
 
-            settings.IncludeSubrepositories = true;
             settings.FileFormatEntries.Add(new FileFormatsSettingEntry(ItemTypeID.Other, true, new[] { FileExtension.Create(".txt") }));
 
             var finder = new DuplicateAssetsFinder(new sybelio.IO.FileSystem(), new Mock<IItemsManager>().Object, typeSystem.Object, repositories.Object);
