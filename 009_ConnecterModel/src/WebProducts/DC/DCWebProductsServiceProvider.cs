@@ -312,12 +312,13 @@ namespace Connecter.Model.WebProducts.DC
                     new ProductFiles(productId, files)));
             }
 
-            // The samples are attached to the first market whose name contains "sybelio".
-            // If there is none, nothing is saved and an empty list is returned.
+            // The samples are attached to the store's market (named WebServers.DC, as where the
+            // login and the categories are kept). If there is none, nothing is saved and an empty
+            // list is returned.
             var market = await mWebProductsWorkspaceServiceProvider.StartWorkspaceQueryAsync<Market>(
                 queryContext =>
                     queryContext.GetDataProviderFor<Market>()
-                        .FirstOrDefault(m => m.Name.Contains("sybelio")))
+                        .FirstOrDefault(m => string.Equals(m.Name, WebServers.DC)))
                 .ConfigureAwait(false);
 
             if (market == null)
