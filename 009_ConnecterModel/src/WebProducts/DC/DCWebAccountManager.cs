@@ -24,6 +24,7 @@ namespace Connecter.Model.WebProducts.DC
     {
         private readonly IDcRestAPI mDcRestApi;
         private readonly IWebProductsWorkspaceServiceProvider mWebProductsWorkspaceServiceProvider;
+        private readonly IDCWebMarketManager mWebMarketManager;
         private readonly object mLock = new object();
         private User mLoggedInUser;
         private string mPendingLoginName;
@@ -35,10 +36,12 @@ namespace Connecter.Model.WebProducts.DC
         public event EventHandler<LoginProcessFinishedEventArgs> LoginProcessFinished;
 
         [ImportingConstructor]
-        public DCWebAccountManager(IDcRestAPI dcRestApi, IWebProductsWorkspaceServiceProvider webProductsWorkspaceServiceProvider)
+        public DCWebAccountManager(IDcRestAPI dcRestApi, IWebProductsWorkspaceServiceProvider webProductsWorkspaceServiceProvider,
+            IDCWebMarketManager webMarketManager = null)
         {
             mDcRestApi = dcRestApi;
             mWebProductsWorkspaceServiceProvider = webProductsWorkspaceServiceProvider;
+            mWebMarketManager = webMarketManager;
 
             Session.WebAuthorizationRequestedEvent += OnWebAuthorizationRequestedEventHandler;
             Session.WebAuthorizationAcquiredEvent += OnWebAuthorizationAcquiredEventHandler;
@@ -148,12 +151,15 @@ namespace Connecter.Model.WebProducts.DC
 
         /// <summary>
         /// Keeps the new token on the row of the store market named after the login, made at the
-        /// first login with that name, and hands the row's ID to the session as its user ID.
+        /// first login with that name (the market itself is made by the market manager when it is
+        /// missing), and hands the row's ID to the session as its user ID.
         /// </summary>
         private void OnWebAuthorizationAcquiredEventHandler(object sender, WebAuthorizationAcquiredEventArgs args)
         {
             var token = (AccessToken)args.Params[OAuthLoginParams.ACCESS_TOKEN];
             var loginName = mPendingLoginName ?? string.Empty;
+            IMarket storeMarket;
+            mWebMarketManager.GetOrCreateMarket(out storeMarket);
 
             var userID = mWebProductsWorkspaceServiceProvider.StartWorkspaceCommand(commandContext =>
             {

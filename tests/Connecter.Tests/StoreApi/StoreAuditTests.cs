@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using Connecter.DataAccess;
+using Connecter.DataAccess.WebProducts;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects.WebProducts;
+using Connecter.Model.WebProducts.DC;
+using Moq;
+using sybelio.api.Rest;
+using sybelio.api.Rest.DC;
+using sybelio.api.Rest.Web;
+using StoreServer;
+using Xunit;
+
+namespace Connecter.Tests.StoreApi
+{
+    /// <summary>
+    /// The store account's sign-in as the program joins it: the account manager over the store
+    /// client (against the store server stand-in), the login kept through the program's own
+    /// credentials provider in the web products rows (held in lists here).
+    /// </summary>
+    public class StoreAuditTests : IDisposable
+    {
+        readonly StoreRestServer mServer = new StoreRestServer("key", "secret");
+        readonly List<Market> mMarkets = new List<Market>();
+        readonly List<User> mUsers = new List<User>();
+        readonly Mock<IWebProductsWorkspaceServiceProvider> mWorkspace = new Mock<IWebProductsWorkspaceServiceProvider>();
+
+        public StoreAuditTests()
+        {
+            WebRequesDefaultSettings.DefaultTimeoutCount = 10000;
+            mServer.Users.Add(new StoreUser { userID = 7, name = "Ada", username = "ada", password = "pw" });
+
+            var command = new Mock<IWorkspaceCommandContext>();
+            command.Setup(c => c.GetDataProviderFor<Market>()).Returns(Rows(mMarkets).Object);
+            command.Setup(c => c.GetDataProviderFor<User>()).Returns(Rows(mUsers).Object);
+            command.Setup(c => c.SaveChanges()).Callback(() =>
+            {
+                foreach (var market in mMarkets.Where(m => m.ID == 0)) market.ID = mMarkets.Max(m => m.ID) + 1;
+                foreach (var user in mUsers.Where(u => u.ID == 0)) user.ID = mUsers.Max(u => u.ID) + 1;
+            });
+            var query = new Mock<IWorkspaceQueryContext>();
+            query.Setup(q => q.GetDataProviderFor<User>()).Returns(() => Rows(mUsers).As<IReadOnlyDataProvider<User>>().Object);
+
+            mWorkspace.Setup(w => w.StartWorkspaceCommand(It.IsAny<Action<IWorkspaceCommandContext>>()))
+                .Callback((Action<IWorkspaceCommandContext> a) => a(command.Object));
+            mWorkspace.Setup(w => w.StartWorkspaceCommand(It.IsAny<Func<IWorkspaceCommandContext, It.IsAnyType>>()))
+                .Returns(new InvocationFunc(call => ((Delegate)call.Arguments[0]).DynamicInvoke(command.Object)));
+            mWorkspace.Setup(w => w.StartWorkspaceQuery(It.IsAny<Func<IWorkspaceQueryContext, It.IsAnyType>>()))
+                .Returns(new InvocationFunc(call => ((Delegate)call.Arguments[0]).DynamicInvoke(query.Object)));
+        }
+
+        public void Dispose()
+        {
+            mServer.Dispose();
+        }
+
+        static Mock<ICommonDataProvider<T>> Rows<T>(List<T> rows) where T : class
+        {
+            var provider = new Mock<ICommonDataProvider<T>>();
+            provider.Setup(p => p.FirstOrDefault(It.IsAny<Expression<Func<T, bool>>>())).Returns((Expression<Func<T, bool>> w) => rows.FirstOrDefault(w.Compile()));
+            provider.Setup(p => p.Find(It.IsAny<Expression<Func<T, bool>>>())).Returns((Expression<Func<T, bool>> w) => rows.Where(w.Compile()).ToArray());
+            provider.Setup(p => p.Add(It.IsAny<T>())).Callback((T row) => rows.Add(row));
+            provider.As<IReadOnlyDataProvider<T>>().Setup(p => p.FirstOrDefault(It.IsAny<Expression<Func<T, bool>>>())).Returns((Expression<Func<T, bool>> w) => rows.FirstOrDefault(w.Compile()));
+            provider.As<IReadOnlyDataProvider<T>>().Setup(p => p.Find(It.IsAny<Expression<Func<T, bool>>>())).Returns((Expression<Func<T, bool>> w) => rows.Where(w.Compile()).ToArray());
+            return provider;
+        }
+
+        [Fact]
+        public async Task SigningIn_KeepsTheLoginOnTheStoreMarketItMakes_AndSigningInAgainReusesBoth()
+        {
+            var api = new DcRestAPI(new DcUrlProviderBase(mServer.RestUrl, mServer.OAuthUrl), new LoginCredentialsDataProvider(mWorkspace.Object));
+            var account = new DCWebAccountManager(api, mWorkspace.Object, new DCWebMarketManager(mWorkspace.Object));
+            account.WebAuthorizationRequired += (s, e) => e.UserCredentials = new UserCredentials("ada", "pw");
+
+            Assert.True(await account.SignInNewUserAsync());
+
+            var market = Assert.Single(mMarkets);
+            Assert.Equal(WebServers.DC, market.Name);
+            Assert.Single(market.Sellers);
+            var user = Assert.Single(mUsers);
+            Assert.Same(user, account.LoggedInUser);
+            Assert.Same(market, user.Market);
+            Assert.Equal("ada", user.Name);
+            Assert.False(string.IsNullOrEmpty(user.OauthToken));
+
+            await account.LogOutUserAsync();
+            Assert.Equal(string.Empty, user.OauthToken);
+            Assert.True(await account.SignInNewUserAsync());
+
+            Assert.Single(mMarkets);
+            Assert.Same(user, Assert.Single(mUsers));
+            Assert.False(string.IsNullOrEmpty(user.OauthToken));
+        }
+    }
+}
