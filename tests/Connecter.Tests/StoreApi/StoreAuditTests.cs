@@ -8,6 +8,7 @@ using Connecter.DataAccess.WebProducts;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Model.WebProducts.DC;
+using Connecter.Services;
 using Moq;
 using sybelio.api.Rest;
 using sybelio.api.Rest.DC;
@@ -73,8 +74,16 @@ namespace Connecter.Tests.StoreApi
         public async Task SigningIn_KeepsTheLoginOnTheStoreMarketItMakes_AndSigningInAgainReusesBoth()
         {
             var api = new DcRestAPI(new DcUrlProviderBase(mServer.RestUrl, mServer.OAuthUrl), new LoginCredentialsDataProvider(mWorkspace.Object));
-            var account = new DCWebAccountManager(api, mWorkspace.Object, new DCWebMarketManager(mWorkspace.Object));
-            account.WebAuthorizationRequired += (s, e) => e.UserCredentials = new UserCredentials("ada", "pw");
+            // The handlers (login dialog, bound lists) are reached on the dispatcher thread.
+            bool onDispatcher = false;
+            var raised = new List<string>();
+            var dispatcher = new Mock<IDispatcherService>();
+            dispatcher.Setup(d => d.Invoke(It.IsAny<Action>())).Callback((Action a) => { onDispatcher = true; a(); onDispatcher = false; });
+            var account = new DCWebAccountManager(api, mWorkspace.Object, new DCWebMarketManager(mWorkspace.Object), dispatcher.Object);
+            account.WebAuthorizationRequired += (s, e) => { raised.Add("asked " + onDispatcher); e.UserCredentials = new UserCredentials("ada", "pw"); };
+            account.LoginProcessFinished += (s, e) => raised.Add(e.Status + " " + onDispatcher);
+            account.UserLoggedIn += (s, e) => raised.Add("in " + onDispatcher);
+            account.UserLoggedOut += (s, e) => raised.Add("out " + onDispatcher);
 
             Assert.True(await account.SignInNewUserAsync());
 
@@ -94,6 +103,7 @@ namespace Connecter.Tests.StoreApi
             Assert.Single(mMarkets);
             Assert.Same(user, Assert.Single(mUsers));
             Assert.False(string.IsNullOrEmpty(user.OauthToken));
+            Assert.Equal(new[] { "asked True", "Success True", "in True", "out True", "asked True", "Success True", "in True" }, raised);
         }
     }
 }

@@ -2,6 +2,7 @@ using Connecter.Composition;
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Model.Web;
+using Connecter.Services;
 using sybelio.api.Rest;
 using sybelio.api.Rest.DC;
 using sybelio.api.Rest.Web;
@@ -25,6 +26,7 @@ namespace Connecter.Model.WebProducts.DC
         private readonly IDcRestAPI mDcRestApi;
         private readonly IWebProductsWorkspaceServiceProvider mWebProductsWorkspaceServiceProvider;
         private readonly IDCWebMarketManager mWebMarketManager;
+        private readonly IDispatcherService mDispatcher;
         private readonly object mLock = new object();
         private User mLoggedInUser;
         private string mPendingLoginName;
@@ -37,11 +39,12 @@ namespace Connecter.Model.WebProducts.DC
 
         [ImportingConstructor]
         public DCWebAccountManager(IDcRestAPI dcRestApi, IWebProductsWorkspaceServiceProvider webProductsWorkspaceServiceProvider,
-            IDCWebMarketManager webMarketManager = null)
+            IDCWebMarketManager webMarketManager = null, IDispatcherService dispatcher = null)
         {
             mDcRestApi = dcRestApi;
             mWebProductsWorkspaceServiceProvider = webProductsWorkspaceServiceProvider;
             mWebMarketManager = webMarketManager;
+            mDispatcher = dispatcher;
 
             Session.WebAuthorizationRequestedEvent += OnWebAuthorizationRequestedEventHandler;
             Session.WebAuthorizationAcquiredEvent += OnWebAuthorizationAcquiredEventHandler;
@@ -136,7 +139,7 @@ namespace Connecter.Model.WebProducts.DC
 
             var handler = WebAuthorizationRequired;
             if (handler != null)
-                handler(this, e);
+                OnDispatcher(() => handler(this, e));
             else
                 e.CancelAuthorization = true;
 
@@ -207,7 +210,7 @@ namespace Connecter.Model.WebProducts.DC
                 }
             }
 
-            LoginProcessFinished?.Invoke(this, new LoginProcessFinishedEventArgs(status));
+            OnDispatcher(() => LoginProcessFinished?.Invoke(this, new LoginProcessFinishedEventArgs(status)));
         }
 
         /// <summary>
@@ -258,7 +261,20 @@ namespace Connecter.Model.WebProducts.DC
 
         private void RaiseEvent(EventHandler handler)
         {
-            handler?.Invoke(this, EventArgs.Empty);
+            OnDispatcher(() => handler?.Invoke(this, EventArgs.Empty));
+        }
+
+        /// <summary>
+        /// The work above runs on pool threads, and the handlers show the login dialog and change
+        /// bound collections and commands, so the events are raised on the dispatcher thread,
+        /// waited for as a direct call is.
+        /// </summary>
+        private void OnDispatcher(Action action)
+        {
+            if (mDispatcher != null)
+                mDispatcher.Invoke(action);
+            else
+                action();
         }
     }
 }
