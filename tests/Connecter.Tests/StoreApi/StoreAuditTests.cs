@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Connecter.DataAccess;
 using Connecter.DataAccess.WebProducts;
@@ -29,6 +30,7 @@ namespace Connecter.Tests.StoreApi
         readonly List<Market> mMarkets = new List<Market>();
         readonly List<User> mUsers = new List<User>();
         readonly Mock<IWebProductsWorkspaceServiceProvider> mWorkspace = new Mock<IWebProductsWorkspaceServiceProvider>();
+        readonly Mock<IWorkspaceQueryContext> mQuery = new Mock<IWorkspaceQueryContext>();
 
         public StoreAuditTests()
         {
@@ -43,7 +45,7 @@ namespace Connecter.Tests.StoreApi
                 foreach (var market in mMarkets.Where(m => m.ID == 0)) market.ID = mMarkets.Max(m => m.ID) + 1;
                 foreach (var user in mUsers.Where(u => u.ID == 0)) user.ID = mUsers.Max(u => u.ID) + 1;
             });
-            var query = new Mock<IWorkspaceQueryContext>();
+            var query = mQuery;
             query.Setup(q => q.GetDataProviderFor<User>()).Returns(() => Rows(mUsers).As<IReadOnlyDataProvider<User>>().Object);
 
             mWorkspace.Setup(w => w.StartWorkspaceCommand(It.IsAny<Action<IWorkspaceCommandContext>>()))
@@ -104,6 +106,56 @@ namespace Connecter.Tests.StoreApi
             Assert.Same(user, Assert.Single(mUsers));
             Assert.False(string.IsNullOrEmpty(user.OauthToken));
             Assert.Equal(new[] { "asked True", "Success True", "in True", "out True", "asked True", "Success True", "in True" }, raised);
+        }
+
+        [Fact]
+        public void ProductUpdates_UnlinkTheResourcePackageTheStoreNoLongerLists()
+        {
+            var storeUser = mServer.Users[0];
+            var chair = new StoreProduct { productID = 11, productGUID = "g11" };
+            chair.texts["En"] = new[] { "Chair", "A chair" };
+            chair.files.Add(new StoreFile { productID = 11, productGUID = "g11", fileName = "chair.max", fileSize = 100, resourcePackageID = 3 });
+            mServer.Products.Add(chair);
+            mServer.Tokens["tok"] = Tuple.Create(storeUser, "sec");
+            var api = new DcRestAPI(new DcUrlProviderBase(mServer.RestUrl, mServer.OAuthUrl), new LoginCredentialsDataProvider(mWorkspace.Object));
+            api.Session.Initialize(new sybelio.api.Rest.Web.OAuth.LoginCredentials("7", WebServers.DC, null, "tok", "sec"));
+
+            // Local package IDs and store IDs cross: the kept package (store 3) has local ID 1,
+            // the dropped one (store 1) local ID 2.
+            var kept = new DCResourcePackage { ID = 1, IDOnWeb = 3 };
+            var dropped = new DCResourcePackage { ID = 2, IDOnWeb = 1 };
+            var product = new Product { ID = 5, IDOnWeb = 11, Guid = "g11" };
+            product.DCResourcePackages.Add(new Products_DCResourcePackages { DCResourcePackage = kept });
+            product.DCResourcePackages.Add(new Products_DCResourcePackages { DCResourcePackage = dropped });
+            product.ProductFiles.Add(new ProductFile { FileName = "chair.max", DCResourcePackage = kept });
+            var command = new Mock<IWorkspaceCommandContext>();
+            command.Setup(c => c.GetDataProviderFor<Product>()).Returns(Rows(new List<Product>()).Object);
+            mWorkspace.Setup(w => w.StartWorkspaceCommandAsync(It.IsAny<Action<IWorkspaceCommandContext>>()))
+                .Returns((Action<IWorkspaceCommandContext> a) => { a(command.Object); return Task.CompletedTask; });
+            var packages = new Mock<IReadOnlyDcResourcePackagesDataProvider<DCResourcePackage>>();
+            packages.Setup(p => p.GetAll()).Returns(new[] { kept, dropped });
+            mQuery.Setup(q => q.GetDataProvider<IReadOnlyDcResourcePackagesDataProvider<DCResourcePackage>>()).Returns(packages.Object);
+
+            new DCWebProductsUpdatesHelper(api, null, new StoreLocale(), mWorkspace.Object)
+                .UpdateProductsResources(new WebProduct[] { new DCWebProduct(product, null) }, CancellationToken.None);
+
+            Assert.Same(kept, product.DCResourcePackages.Single().DCResourcePackage);
+        }
+
+        /// <summary>
+        /// The service provider's store locale; the helper calls nothing else of it here.
+        /// </summary>
+        class StoreLocale : IDCWebProductsServiceProvider
+        {
+            public string DCRestApiLocale { get { return "En"; } }
+            public DCWebProduct CreateWebProduct(Product product) { throw new NotSupportedException(); }
+            public IEnumerable<IWebProduct> CreateWebProducts(IEnumerable<Product> products) { throw new NotSupportedException(); }
+            public Task<IEnumerable<IWebProduct>> SaveWebProductsToDBAsync(User user, IEnumerable<DCWebProductPartsHolder> webProductsInfo) { throw new NotSupportedException(); }
+            public IEnumerable<IWebProduct> SaveWebProductsToDB(IWorkspaceCommandContext commandContext, User user, IEnumerable<DCWebProductPartsHolder> products) { throw new NotSupportedException(); }
+            public Task<IEnumerable<IWebProduct>> GetSampleProductsAsync() { throw new NotSupportedException(); }
+            public Task<IEnumerable<IWebProduct>> GetOrDownloadUserProductsAsync(User user) { throw new NotSupportedException(); }
+            public Task<IEnumerable<IWebProduct>> GetOrDownloadUserProductsAsync(User user, CancellationToken cancellation) { throw new NotSupportedException(); }
+            public IEnumerable<DCWebProductPartsHolder> DownloadProductsData(IEnumerable<sybelio.api.Rest.Data.Items.ProductInfo> purchasedProducts, CancellationToken cancellation) { throw new NotSupportedException(); }
         }
     }
 }

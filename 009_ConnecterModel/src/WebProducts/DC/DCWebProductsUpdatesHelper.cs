@@ -247,10 +247,10 @@ namespace Connecter.Model.WebProducts.DC
 
                         foreach (var packageID in removedResourcePackagesIDs)
                         {
-                            // Removal matches on DCResourcePackage_ID, while the diff above was
-                            // computed from DCResourcePackage.IDOnWeb.
+                            // Removal matches on DCResourcePackage.IDOnWeb, as the diff above was
+                            // computed.
                             var productDCResourcePackage = product.DCResourcePackages
-                                .FirstOrDefault(p => p.DCResourcePackage_ID == packageID);
+                                .FirstOrDefault(p => p.DCResourcePackage.IDOnWeb == packageID);
 
                             product.DCResourcePackages.Remove(productDCResourcePackage);
                         }
