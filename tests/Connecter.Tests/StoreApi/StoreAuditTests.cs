@@ -136,19 +136,35 @@ namespace Connecter.Tests.StoreApi
             packages.Setup(p => p.GetAll()).Returns(new[] { kept, dropped });
             mQuery.Setup(q => q.GetDataProvider<IReadOnlyDcResourcePackagesDataProvider<DCResourcePackage>>()).Returns(packages.Object);
 
-            new DCWebProductsUpdatesHelper(api, null, new StoreLocale(), mWorkspace.Object)
+            new DCWebProductsUpdatesHelper(api, null, new StoreServiceProvider(), mWorkspace.Object)
                 .UpdateProductsResources(new WebProduct[] { new DCWebProduct(product, null) }, CancellationToken.None);
 
             Assert.Same(kept, product.DCResourcePackages.Single().DCResourcePackage);
         }
 
+        [Fact]
+        public async Task SearchingWithoutASignedInUser_FindsTheSampleProducts_UnlessSamplesAreHidden()
+        {
+            var sample = new Product { ID = 3, IDOnWeb = 30, Name = "Oak chair" };
+            sample.ProductAttributes.Add(new ProductAttribute { Attribute = WebProductAttributes.Sample, Value = bool.TrueString });
+            var cache = new DCWebProductsCache();
+            cache.UpdateCache(new[] { new DCWebProduct(sample, null) });
+
+            var shown = await new SearchWebProductsSupplyAction(null, true, "chair", cache, mWorkspace.Object, new StoreServiceProvider()).SupplyAsync(CancellationToken.None);
+            var hidden = await new SearchWebProductsSupplyAction(null, false, "chair", cache, mWorkspace.Object, new StoreServiceProvider()).SupplyAsync(CancellationToken.None);
+
+            Assert.Equal("Oak chair", Assert.Single(shown.Results).Result.Name);
+            Assert.Empty(hidden.Results);
+        }
+
         /// <summary>
-        /// The service provider's store locale; the helper calls nothing else of it here.
+        /// The service provider's store locale and product wrapping (as DCWebProductsServiceProvider
+        /// wraps them, without the lazy file checks); the tests call nothing else of it.
         /// </summary>
-        class StoreLocale : IDCWebProductsServiceProvider
+        class StoreServiceProvider : IDCWebProductsServiceProvider
         {
             public string DCRestApiLocale { get { return "En"; } }
-            public DCWebProduct CreateWebProduct(Product product) { throw new NotSupportedException(); }
+            public DCWebProduct CreateWebProduct(Product product) { return new DCWebProduct(product, null); }
             public IEnumerable<IWebProduct> CreateWebProducts(IEnumerable<Product> products) { throw new NotSupportedException(); }
             public Task<IEnumerable<IWebProduct>> SaveWebProductsToDBAsync(User user, IEnumerable<DCWebProductPartsHolder> webProductsInfo) { throw new NotSupportedException(); }
             public IEnumerable<IWebProduct> SaveWebProductsToDB(IWorkspaceCommandContext commandContext, User user, IEnumerable<DCWebProductPartsHolder> products) { throw new NotSupportedException(); }

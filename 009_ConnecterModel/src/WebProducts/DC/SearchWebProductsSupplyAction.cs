@@ -49,10 +49,9 @@ namespace Connecter.Model.WebProducts.DC
             return Task.Run(
                 () =>
                     {
-                        // With no signed-in user and samples requested, nothing is searched, so
-                        // the result is empty; with samples off and no user, the query below also
-                        // finds nothing.
-                        if (mUser == null && mShowSampleProducts)
+                        // With no signed-in user and samples off there is nothing to search, so
+                        // the result is empty.
+                        if (mUser == null && !mShowSampleProducts)
                         {
                             return SupplyResults.Create(Enumerable.Empty<SupplyResult<IWebProduct>>());
                         }
