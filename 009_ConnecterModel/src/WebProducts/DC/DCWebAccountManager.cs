@@ -2,6 +2,7 @@ using Connecter.Composition;
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects.WebProducts;
 using Connecter.Model.Web;
+using Connecter.Services;
 using sybelio.api.Rest;
 using sybelio.api.Rest.DC;
 using sybelio.api.Rest.Web;
@@ -24,6 +25,8 @@ namespace Connecter.Model.WebProducts.DC
     {
         private readonly IDcRestAPI mDcRestApi;
         private readonly IWebProductsWorkspaceServiceProvider mWebProductsWorkspaceServiceProvider;
+        private readonly IDCWebMarketManager mWebMarketManager;
+        private readonly IDispatcherService mDispatcher;
         private readonly object mLock = new object();
         private User mLoggedInUser;
         private string mPendingLoginName;
@@ -35,10 +38,13 @@ namespace Connecter.Model.WebProducts.DC
         public event EventHandler<LoginProcessFinishedEventArgs> LoginProcessFinished;
 
         [ImportingConstructor]
-        public DCWebAccountManager(IDcRestAPI dcRestApi, IWebProductsWorkspaceServiceProvider webProductsWorkspaceServiceProvider)
+        public DCWebAccountManager(IDcRestAPI dcRestApi, IWebProductsWorkspaceServiceProvider webProductsWorkspaceServiceProvider,
+            IDCWebMarketManager webMarketManager = null, IDispatcherService dispatcher = null)
         {
             mDcRestApi = dcRestApi;
             mWebProductsWorkspaceServiceProvider = webProductsWorkspaceServiceProvider;
+            mWebMarketManager = webMarketManager;
+            mDispatcher = dispatcher;
 
             Session.WebAuthorizationRequestedEvent += OnWebAuthorizationRequestedEventHandler;
             Session.WebAuthorizationAcquiredEvent += OnWebAuthorizationAcquiredEventHandler;
@@ -133,7 +139,7 @@ namespace Connecter.Model.WebProducts.DC
 
             var handler = WebAuthorizationRequired;
             if (handler != null)
-                handler(this, e);
+                OnDispatcher(() => handler(this, e));
             else
                 e.CancelAuthorization = true;
 
@@ -148,12 +154,15 @@ namespace Connecter.Model.WebProducts.DC
 
         /// <summary>
         /// Keeps the new token on the row of the store market named after the login, made at the
-        /// first login with that name, and hands the row's ID to the session as its user ID.
+        /// first login with that name (the market itself is made by the market manager when it is
+        /// missing), and hands the row's ID to the session as its user ID.
         /// </summary>
         private void OnWebAuthorizationAcquiredEventHandler(object sender, WebAuthorizationAcquiredEventArgs args)
         {
             var token = (AccessToken)args.Params[OAuthLoginParams.ACCESS_TOKEN];
             var loginName = mPendingLoginName ?? string.Empty;
+            IMarket storeMarket;
+            mWebMarketManager.GetOrCreateMarket(out storeMarket);
 
             var userID = mWebProductsWorkspaceServiceProvider.StartWorkspaceCommand(commandContext =>
             {
@@ -201,7 +210,7 @@ namespace Connecter.Model.WebProducts.DC
                 }
             }
 
-            LoginProcessFinished?.Invoke(this, new LoginProcessFinishedEventArgs(status));
+            OnDispatcher(() => LoginProcessFinished?.Invoke(this, new LoginProcessFinishedEventArgs(status)));
         }
 
         /// <summary>
@@ -252,7 +261,20 @@ namespace Connecter.Model.WebProducts.DC
 
         private void RaiseEvent(EventHandler handler)
         {
-            handler?.Invoke(this, EventArgs.Empty);
+            OnDispatcher(() => handler?.Invoke(this, EventArgs.Empty));
+        }
+
+        /// <summary>
+        /// The work above runs on pool threads, and the handlers show the login dialog and change
+        /// bound collections and commands, so the events are raised on the dispatcher thread,
+        /// waited for as a direct call is.
+        /// </summary>
+        private void OnDispatcher(Action action)
+        {
+            if (mDispatcher != null)
+                mDispatcher.Invoke(action);
+            else
+                action();
         }
     }
 }
