@@ -27,10 +27,13 @@ namespace Connecter.Composition
 
             var providers = (composer.GetCustomExportProviders() ?? Enumerable.Empty<ExportProvider>()).ToArray();
 
-            Container = new CompositionContainer(catalog, providers);
+            // The catalog's parts are served through the provider that hands IContextAware
+            // services the element their view model is created for.
+            var catalogProvider = new MEFedMVVMExportProvider(catalog);
+            Container = new CompositionContainer(new ExportProvider[] { catalogProvider }.Concat(providers).ToArray());
 
             // Providers that compose from the container itself are pointed back at it.
-            mContextAwareProviders = providers.OfType<IMEFedMVVMExportProvider>().ToArray();
+            mContextAwareProviders = new IMEFedMVVMExportProvider[] { catalogProvider }.Concat(providers.OfType<IMEFedMVVMExportProvider>()).ToArray();
             foreach (var provider in mContextAwareProviders)
                 provider.SourceProvider = Container;
         }
