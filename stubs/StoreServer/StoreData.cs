@@ -23,7 +23,7 @@ namespace StoreServer
         public string dimensions = string.Empty;
         public List<long> categoryIDs = new List<long>();
         /// <summary>locale to (name, description)</summary>
-        public Dictionary<string, string[]> texts = new Dictionary<string, string[]>();
+        public Dictionary<string, string[]> texts = new Dictionary<string, string[]>(System.StringComparer.OrdinalIgnoreCase);
         public List<StoreFile> files = new List<StoreFile>();
         public List<StoreImage> gallery = new List<StoreImage>();
         /// <summary>What changed at each timestamp, for the update replies.</summary>

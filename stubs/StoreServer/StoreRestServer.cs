@@ -195,8 +195,8 @@ namespace StoreServer
             else if (parts.Length == 3 && parts[0] == "rest" && parts[1] == "common")
             {
                 string locale = query.ContainsKey("locale") ? query["locale"] : null;
-                if (parts[2] == "categories") reply = Categories.Where(c => c.locale == locale).ToList();
-                if (parts[2] == "resourcePackages") reply = ResourcePackages.Where(c => c.locale == locale).ToList();
+                if (parts[2] == "categories") reply = Categories.Where(c => string.Equals(c.locale, locale, StringComparison.OrdinalIgnoreCase)).ToList();
+                if (parts[2] == "resourcePackages") reply = ResourcePackages.Where(c => string.Equals(c.locale, locale, StringComparison.OrdinalIgnoreCase)).ToList();
             }
 
             if (reply == null)
