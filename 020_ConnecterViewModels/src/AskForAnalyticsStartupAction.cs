@@ -9,6 +9,7 @@ namespace Connecter.ViewModels
 	/// <summary>
 	/// Runs once at startup, alongside other startup actions ordered by OrderingPriority.
 	/// </summary>
+	[System.ComponentModel.Composition.Export(typeof(IStartupAction))]
 	internal class AskForAnalyticsStartupAction : IStartupAction, IOrderable
 	{
 		public double OrderingPriority
