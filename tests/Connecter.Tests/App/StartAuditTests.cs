@@ -1,26 +1,55 @@
+using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using System.Linq;
 using Connecter.Extensibility;
+using Connecter.Model;
+using sybelio.IO;
 using Xunit;
 
 namespace Connecter.Tests.App
 {
     /// <summary>
-    /// What the start on a fresh machine runs. Parts are read from a catalog of their own type
-    /// only (no part is created, no WPF type touched).
+    /// What the start (App.OnStartup) runs on a fresh machine, over folders the test makes and
+    /// leaves empty, in the start's order. Parts are read from a catalog of their own type only
+    /// (no part is created, no WPF type touched).
     /// </summary>
-    public class StartAuditTests
+    public class StartAuditTests : IDisposable
     {
+        private readonly string mDirectory = Path.Combine(Path.GetTempPath(), "StartAudit_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(mDirectory))
+                Directory.Delete(mDirectory, true);
+        }
+
         /// <summary>
-        /// The start runs CompositionCore.GetMany&lt;IStartupAction&gt;(): on the first run the
-        /// analytics question (StartupActionPriorities.AskForAnalytics) is among them.
+        /// No app configuration, no add-on, no settings file: the start finds no stored workspace
+        /// type (so it falls back by the managers' priorities), no add-on assembly, and a settings
+        /// file without the analytics answer, so the analytics question (one of the startup
+        /// actions composition hands the start) is asked.
         /// </summary>
         [Fact]
-        public void The_analytics_question_is_a_startup_action_the_start_finds()
+        public void A_first_start_over_empty_folders_finds_nothing_stored_and_asks_the_analytics_question()
         {
-            var part = new TypeCatalog(typeof(Connecter.ViewModels.AskForAnalyticsStartupAction)).Parts.Single();
+            var folders = new StartFolders(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(mDirectory, "appdata"), Path.Combine(mDirectory, "documents"));
+            Directory.CreateDirectory(folders.ApplicationDataDirectory);
 
+            ApplicationConfiguration.Initialize(folders.ApplicationDataDirectory);
+            Assert.Equal(WorkspaceType.Unknown, ApplicationConfiguration.GetActiveWorkspaceType());
+
+            PluginManager.Initialize(folders.PluginsDataDirectory, folders.ApplicationDataDirectory);
+            Assert.Empty(PluginManager.GetPluginAssemblyPaths());
+            Assert.True(File.Exists(Path.Combine(folders.PluginsDataDirectory, "plugins.config")));
+
+            var settings = new SettingsManager(null, new ApplicationSettingsProvider(new FileSystem()));
+            settings.Initialize(folders.ApplicationDataDirectory, folders.DefaultUserDataDirectory, folders.PluginsDataDirectory, folders.LogsDirectory, folders.LibDirectory);
+            Assert.False(settings.SettingExists(SettingsKeys.AllowAnalytics));
+            Assert.False(settings.AllowAnalytics);
+
+            var part = new TypeCatalog(typeof(Connecter.ViewModels.AskForAnalyticsStartupAction)).Parts.Single();
             Assert.Contains(part.ExportDefinitions, e => e.ContractName == AttributedModelServices.GetContractName(typeof(IStartupAction)));
         }
     }
