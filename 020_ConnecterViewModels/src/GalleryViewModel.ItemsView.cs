@@ -218,10 +218,13 @@ namespace Connecter.ViewModels
         /// </summary>
         private void OnFilteringStageOperationsFinishedEventHandler(object sender, EventArgs e)
         {
-            if (!IsFilteringItems)
+            Dispatcher.BeginInvoke(() =>
             {
-                IsFilteringItemsChanged?.Invoke(this, EventArgs.Empty);
-            }
+                if (!IsFilteringItems)
+                {
+                    IsFilteringItemsChanged?.Invoke(this, EventArgs.Empty);
+                }
+            });
         }
 
         private void RaiseVisibleItemsChanged()

@@ -268,8 +268,13 @@ namespace Connecter.ViewModels
 
         private void OnPipelineOperationsFinishedEventHandler(object sender, EventArgs e)
         {
-            IsLoading = false;
-            SupplyEnded?.Invoke(this, EventArgs.Empty);
+            Dispatcher.BeginInvoke(() =>
+            {
+                if (!ReferenceEquals(CurrentPipeline, sender))
+                    return;
+                IsLoading = false;
+                SupplyEnded?.Invoke(this, EventArgs.Empty);
+            });
         }
 
         #endregion
