@@ -49,7 +49,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
         {
             var itemsData = await GetItemsDataAsync().ConfigureAwait(false);
 
-            if (AskAboutConflictingFiles(itemsData) == UserAction.Cancel)
+            if (await AskAboutConflictingFilesAsync(itemsData).ConfigureAwait(false) == UserAction.Cancel)
                 return Enumerable.Empty<IBaseItem>();
 
             itemsData.RemoveAll(d => d.Options == ConflictingFileOptions.DontCopy);
@@ -99,7 +99,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
         /// <summary>
         /// Closing a question without choosing counts as Cancel.
         /// </summary>
-        private UserAction AskAboutConflictingFiles(IEnumerable<CopyMoveItemData> itemsData)
+        private async Task<UserAction> AskAboutConflictingFilesAsync(IEnumerable<CopyMoveItemData> itemsData)
         {
             var action = mParams.Options.Action;
 
@@ -127,7 +127,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
                     }, true),
                     new ButtonInfo("Cancel", () => userAction = UserAction.Cancel, true));
 
-                mMultiButtonDialog.ShowDialog(options);
+                await mMultiButtonDialog.ShowDialogAsync(options).ConfigureAwait(false);
 
                 if (userAction == UserAction.Cancel)
                     return UserAction.Cancel;
@@ -186,11 +186,11 @@ namespace Connecter.Model.Items.CopyMoveFiles
             {
                 var verb = action == CopyMoveAction.Copy ? "Copying" : "Moving";
                 if (failed == 0)
-                    loadingDialog.StopLoading();
+                    loadingDialog.StopLoadingAsync();
                 else if (failed == itemsData.Count)
-                    loadingDialog.StopLoading(verb + " files failed", LoadingDialogStatusMessage.Error);
+                    loadingDialog.StopLoadingAsync(verb + " files failed", LoadingDialogStatusMessage.Error);
                 else
-                    loadingDialog.StopLoading(string.Format("{0} {1} files failed", verb, failed), LoadingDialogStatusMessage.Error);
+                    loadingDialog.StopLoadingAsync(string.Format("{0} {1} files failed", verb, failed), LoadingDialogStatusMessage.Error);
             }
 
             if (failed == 0 && !cancelSource.IsCancellationRequested)
