@@ -78,7 +78,7 @@ namespace Connecter.WorkspaceBackup
 			}
 			finally
 			{
-				loadingDialog.StopLoading();
+				await loadingDialog.StopLoadingAsync().ConfigureAwait(false);
 			}
 
 			mSettingsProvider.LastBackupAttemptData = new LastBackupAttemptData(DateTime.UtcNow, result.IsSuccessful);
