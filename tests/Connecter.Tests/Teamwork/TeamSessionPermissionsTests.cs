@@ -1,5 +1,6 @@
 using System;
 using Connecter.IO;
+using Connecter.Model;
 using Connecter.Model.Teamwork;
 using Connecter.Teamwork;
 using Connecter.Teamwork.Serverless;
@@ -14,30 +15,54 @@ namespace Connecter.Tests.Teamwork
     /// </summary>
     public class TeamSessionPermissionsTests
     {
-        [Fact]
-        public void AReadOnlyServerlessMemberIsRefusedUntilGrantedReadWrite()
+        private readonly ServerlessTeamworkWorkspaceUser mMember = new ServerlessTeamworkWorkspaceUser(DirectoryPath.Create("/tmp/Team"), Guid.NewGuid(), "Ben", TeamworkWorkspaceUserRights.Read);
+        private readonly TeamworkModuleState mState = new TeamworkModuleState(null);
+        private readonly PermissionsManager mPermissions;
+        private int mChanges;
+
+        public TeamSessionPermissionsTests()
         {
             var workspace = new Mock<IServerlessTeamworkWorkspace>();
             workspace.Setup(w => w.WorkspaceType).Returns(WorkspaceType.Teamwork);
             var settings = new Mock<ISettingsManager>();
             settings.Setup(s => s.ActiveWorkspace).Returns(workspace.Object);
-            var member = new ServerlessTeamworkWorkspaceUser(DirectoryPath.Create("/tmp/Team"), Guid.NewGuid(), "Ben", TeamworkWorkspaceUserRights.Read);
-            var state = new TeamworkModuleState(null);
-            state.Initialize(member, workspace.Object, null);
-            var permissions = new PermissionsManager(settings.Object, state);
-            var changes = 0;
-            permissions.PermissionsChanged += (s, e) => changes++;
+            mState.Initialize(mMember, workspace.Object, null);
+            mPermissions = new PermissionsManager(settings.Object, mState);
+            mPermissions.PermissionsChanged += (s, e) => mChanges++;
+        }
+
+        [Fact]
+        public void AReadOnlyServerlessMemberIsRefusedUntilGrantedReadWrite()
+        {
             const string generatePreviews = "a5073a98-d5df-4b76-94c2-8353d4c96f98";
 
-            Assert.False(permissions.HasFullPermissions);
-            Assert.True(permissions.HasPermissionsFor("None"));
-            Assert.Throws<InsufficientPermissionsWorkspaceAccessException>(() => permissions.VerifyPermissions(generatePreviews));
+            Assert.False(mPermissions.HasFullPermissions);
+            Assert.True(mPermissions.HasPermissionsFor("None"));
+            Assert.Throws<InsufficientPermissionsWorkspaceAccessException>(() => mPermissions.VerifyPermissions(generatePreviews));
 
-            member.UserRights = TeamworkWorkspaceUserRights.ReadWrite;
+            mMember.UserRights = TeamworkWorkspaceUserRights.ReadWrite;
 
-            Assert.Equal(1, changes);
-            Assert.True(permissions.HasFullPermissions);
-            permissions.VerifyPermissions(generatePreviews);
+            Assert.Equal(1, mChanges);
+            Assert.True(mPermissions.HasFullPermissions);
+            mPermissions.VerifyPermissions(generatePreviews);
+        }
+
+        /// <summary>
+        /// A read-only member may change folder colours only while they are kept locally; when the
+        /// route configurator moves colours to the shared store, the permissions manager of the
+        /// session tells its listeners (the colour commands refresh on PermissionsChanged).
+        /// </summary>
+        [Fact]
+        public void MovingFolderColoursToTheSharedStoreTakesTheColourPermissionFromAReadOnlyMemberAndSaysSo()
+        {
+            const string changeFolderColours = "b8e86f7d-23ba-4b05-8f5e-a26a8ed619c5";
+
+            Assert.True(mPermissions.HasPermissionsFor(changeFolderColours));
+
+            mState.RepositoryAttributesRoute = mState.RepositoryAttributesRoute.RouteToSharedAttributes(RepositoryAttributeKeys.Color);
+
+            Assert.False(mPermissions.HasPermissionsFor(changeFolderColours));
+            Assert.Equal(1, mChanges);
         }
     }
 }
