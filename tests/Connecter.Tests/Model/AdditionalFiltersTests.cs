@@ -49,7 +49,7 @@ namespace Connecter.Tests.Model
             group.Add(new MissingItemsFilter(group, null));
             group.Add(starredFilter);
             var settings = new AdditionalItemsFiltersSettings();
-            System.Func<IItemsFilterGroup> build = () => new AdditionalItemsFilterGroupFilter(group,
+            System.Func<IItemsFilterGroup> build = () => AdditionalItemsFilterGroup.CreateFilterGroup(group,
                 group.ActiveFilters.Cast<ItemsFilterPluginBase>().Select(f => f.CreateFilter()).ToArray(), settings.ToOptions());
 
             var plain = Item(false, false, false);

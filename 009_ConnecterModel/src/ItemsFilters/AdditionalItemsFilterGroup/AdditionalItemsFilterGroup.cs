@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Services;
 
@@ -55,43 +54,23 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
         public override IItemsFilterGroup CreateFilterGroup()
         {
-            return new AdditionalItemsFilterGroupFilter(
-                this,
-                mActiveFilters.Select(f => f.CreateFilter()).ToArray(),
-                mSettings.ToOptions());
-        }
-    }
-
-    /// <summary>
-    /// The additional filters as they were when built: an item passes when it passes every active
-    /// filter, and a hidden (missing) item only when the options show hidden (missing) items or
-    /// the hidden (missing) filter is among the active ones.
-    /// </summary>
-    internal class AdditionalItemsFilterGroupFilter : IItemsFilterGroup
-    {
-        private readonly IEnumerable<ItemsFilter> mActiveFilters;
-        private readonly AdditionalItemsFiltersOptions mOptions;
-
-        public IItemsFiltersPluginGroup ItemsFiltersPluginGroup { get; private set; }
-
-        public AdditionalItemsFilterGroupFilter(IItemsFiltersPluginGroup itemsFiltersPluginGroup, IEnumerable<ItemsFilter> activeFilters, AdditionalItemsFiltersOptions options)
-        {
-            ItemsFiltersPluginGroup = itemsFiltersPluginGroup;
-            mActiveFilters = activeFilters;
-            mOptions = options;
+            return CreateFilterGroup(this, mActiveFilters.Select(f => f.CreateFilter()), mSettings.ToOptions());
         }
 
-        public bool PassesGroup(IBaseItem item)
+        /// <summary>
+        /// The additional filters as they are when built: an item passes when it passes every
+        /// active filter, and a hidden (missing) item only when the options show hidden (missing)
+        /// items or the hidden (missing) filter is among the active ones.
+        /// </summary>
+        internal static FiltersGroup CreateFilterGroup(IItemsFiltersPluginGroup group, IEnumerable<ItemsFilter> activeFilters, AdditionalItemsFiltersOptions options)
         {
-            if (item.IsHidden && !mOptions.HasFlag(AdditionalItemsFiltersOptions.ShowHiddenItems)
-                && !mActiveFilters.Any(f => f.FilterPlugin is HiddenItemsFilter))
-                return false;
-
-            if (item.IsFileMissingInFS && !mOptions.HasFlag(AdditionalItemsFiltersOptions.ShowMissingItems)
-                && !mActiveFilters.Any(f => f.FilterPlugin is MissingItemsFilter))
-                return false;
-
-            return mActiveFilters.All(f => f.PassesFilter(item));
+            var filterGroup = new FiltersGroup(group, (filters, item) =>
+                (!item.IsHidden || options.HasFlag(AdditionalItemsFiltersOptions.ShowHiddenItems) || filters.Any(f => f.FilterPlugin is HiddenItemsFilter))
+                && (!item.IsFileMissingInFS || options.HasFlag(AdditionalItemsFiltersOptions.ShowMissingItems) || filters.Any(f => f.FilterPlugin is MissingItemsFilter))
+                && filters.All(f => f.PassesFilter(item)));
+            foreach (var filter in activeFilters)
+                filterGroup.Add(filter);
+            return filterGroup;
         }
     }
 }
