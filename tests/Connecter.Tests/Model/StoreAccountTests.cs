@@ -1,3 +1,5 @@
+using System;
+using Connecter.Services;
 using Connecter.Model;
 using Connecter.Model.Web;
 using Connecter.Model.WebProducts.DC;
@@ -22,7 +24,9 @@ namespace Connecter.Tests.Model
             var session = new Mock<ISession>();
             var api = new Mock<IDcRestAPI>();
             api.Setup(a => a.Session).Returns(session.Object);
-            var manager = new DCWebAccountManager(api.Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object);
+            var dispatcher = new Mock<IDispatcherService>();
+            dispatcher.Setup(d => d.Invoke(It.IsAny<Action>())).Callback((Action a) => a());
+            var manager = new DCWebAccountManager(api.Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new Mock<IDCWebMarketManager>().Object, dispatcher.Object);
 
             var unanswered = new WebAuthorizationRequestedEventArgs();
             session.Raise(s => s.WebAuthorizationRequestedEvent += null, session.Object, unanswered);

@@ -39,7 +39,7 @@ namespace Connecter.Model.WebProducts.DC
 
         [ImportingConstructor]
         public DCWebAccountManager(IDcRestAPI dcRestApi, IWebProductsWorkspaceServiceProvider webProductsWorkspaceServiceProvider,
-            IDCWebMarketManager webMarketManager = null, IDispatcherService dispatcher = null)
+            IDCWebMarketManager webMarketManager, IDispatcherService dispatcher)
         {
             mDcRestApi = dcRestApi;
             mWebProductsWorkspaceServiceProvider = webProductsWorkspaceServiceProvider;
@@ -271,10 +271,7 @@ namespace Connecter.Model.WebProducts.DC
         /// </summary>
         private void OnDispatcher(Action action)
         {
-            if (mDispatcher != null)
-                mDispatcher.Invoke(action);
-            else
-                action();
+            mDispatcher.Invoke(action);
         }
     }
 }
