@@ -382,13 +382,13 @@ namespace Connecter.ViewModels.MainArea
                 mWorkspaceViewModel = new MainAreaWorkspaceViewModel(mMessageMediator, mSettingsManager.ActiveWorkspace);
             }
 
-            EditMenuViewModel = new DropDownMenuViewModel(new List<object> {
+            EditMenuViewModel = new DropDownMenuViewModel(new object[] {
                 new Connecter.ViewModels.MainArea.EditDropdown.UndoCommand(undoManager),
                 new Connecter.ViewModels.MainArea.EditDropdown.RedoCommand(undoManager),
             });
 
 
-            SettingsViewModel = new DropDownMenuViewModel(new List<object> {
+            SettingsViewModel = new DropDownMenuViewModel(new object[] {
                 new ViewModelCommand("Preferences", 
                                     () => mMessageMediator.SendMessage(ViewMessages.ShowPreferencesView), 
                                     initialIsEnabled:true),
@@ -403,7 +403,7 @@ namespace Connecter.ViewModels.MainArea
             });
 
 
-            HelpMenuViewModel = new DropDownMenuViewModel(new List<object> {
+            HelpMenuViewModel = new DropDownMenuViewModel(new object[] {
                 new OpenUrlViewModelCommand("Guide", @"https://www.connecter.example/guide/"),
                 new OpenUrlViewModelCommand("Videos", @"https://www.youtube.com/channel/CHANNEL_ID"),
                 new ViewModelCommand("What's New",
