@@ -238,6 +238,7 @@ namespace Connecter.ViewModels
         }
 
         UIState.Instance.GroupByTypeWhenArranging = value;
+        mItemsComparer.GroupByType = value;
         this.OnPropertyChanged(nameof(GroupByTypeWhenArranging));
       }
     }

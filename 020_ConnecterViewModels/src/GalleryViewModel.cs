@@ -72,7 +72,8 @@ namespace Connecter.ViewModels
                                 IMatFilesDragDropObjectManager matFilesDragObjectManager,
                                 IFilenameAnalizer filenameAnalizer,
                                 Lazy<IItemsContextMenuCommandsManager> itemsContextMenuCommandsManager,
-                                ItemsSelection itemsSelection)
+                                ItemsSelection itemsSelection,
+                                ItemsComparer itemsComparer)
         {
             Dispatcher = dispatcher;
             SettingsManager = settingsManager;
@@ -96,6 +97,7 @@ namespace Connecter.ViewModels
             MatFilesDragObjectManager = matFilesDragObjectManager;
             FilenameAnalizer = filenameAnalizer;
             mItemsContextMenuCommandsManager = itemsContextMenuCommandsManager;
+            ItemsComparer = itemsComparer;
 
             ItemsSelection = itemsSelection;
             SelectionViewModel = new GallerySelectionViewModel(ItemsSelection);
@@ -137,6 +139,12 @@ namespace Connecter.ViewModels
         public IDragDropDataObjectManager DragDropDataObjectManager { get; private set; }
         public IMatFilesDragDropObjectManager MatFilesDragObjectManager { get; private set; }
         public IFilenameAnalizer FilenameAnalizer { get; private set; }
+
+        /// <summary>
+        /// Orders the tiles (the pipeline's last stage keeps them in its order); the header's
+        /// sorters and grouping by type set it.
+        /// </summary>
+        public ItemsComparer ItemsComparer { get; private set; }
 
         #endregion
 
@@ -257,6 +265,11 @@ namespace Connecter.ViewModels
             {
                 CurrentPipeline.OperationsFinished += OnPipelineOperationsFinishedEventHandler;
                 SubscribeToPipelineStages(CurrentPipeline);
+                // Search results offer (and start with) the relevance sorter, as the web products'
+                // comparer follows their search mode; on the dispatcher, as the sorters' view is
+                // bound.
+                var isInSearchMode = CurrentStateService.ItemsSupplyType.IsSearchMode();
+                Dispatcher.BeginInvoke(() => ItemsComparer.IsInSearchMode = isInSearchMode);
             }
 
             IsLoading = CurrentPipeline != null && CurrentPipeline.HasRunningOperations;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Collections.ObjectModel;
@@ -11,6 +12,7 @@ using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using Connecter.Services;
 using JetBrains.Annotations;
+using sybelio.Collections;
 
 namespace Connecter.ViewModels
 {
@@ -25,6 +27,7 @@ namespace Connecter.ViewModels
         private readonly ISettingsManager mSettingsManager;
         private readonly GalleryViewModel mGalleryViewModel;
         private readonly ItemsViewPipelineItemsStackingStage mStackingStage;
+        private readonly ItemsComparer mItemsComparer;
 
         public ItemsViewPipelineItemsToViewModelsStage(
             [NotNull] GalleryViewModel galleryViewModel,
@@ -53,10 +56,15 @@ namespace Connecter.ViewModels
             // unsubscribes in OnDispose.
             this.mStackingStage.Changed += OnStackingStageChangedEventHandler;
 
-            this.Items = new ObservableCollection<GalleryItemViewModelBase>();
+            // The tiles are kept in the order of the gallery's comparer (the sorter chosen in the
+            // header, grouped by type when asked); a new sorter or direction sorts them again.
+            this.mItemsComparer = galleryViewModel.ItemsComparer;
+            this.mItemsComparer.RefreshNeeded += OnItemsComparerRefreshNeededEventHandler;
+
+            this.Items = new ObservableCollectionEx<GalleryItemViewModelBase>();
         }
 
-        public ObservableCollection<GalleryItemViewModelBase> Items { get; private set; }
+        public ObservableCollectionEx<GalleryItemViewModelBase> Items { get; private set; }
 
         /// <summary>
         /// Occurs when the content of the Items collection has changed.
@@ -236,7 +244,7 @@ namespace Connecter.ViewModels
 
                         foreach (var viewModel in viewModelsToAdd)
                         {
-                            this.Items.Add(viewModel);
+                            this.InsertSorted(viewModel);
                         }
 
                         // Selection is restored only when the operation was not cancelled, but the
@@ -252,6 +260,58 @@ namespace Connecter.ViewModels
                     }, cancellation).ConfigureAwait(false);
                 }
             });
+        }
+
+        /// <summary>
+        /// Inserts the tile after the last one that does not sort after it, so tiles that compare
+        /// equal stay in the order they arrived.
+        /// </summary>
+        private void InsertSorted(GalleryItemViewModelBase viewModel)
+        {
+            IComparer comparer = this.mItemsComparer;
+            int low = 0;
+            int high = this.Items.Count;
+            while (low < high)
+            {
+                int middle = (low + high) / 2;
+                if (comparer.Compare(this.Items[middle], viewModel) <= 0)
+                {
+                    low = middle + 1;
+                }
+                else
+                {
+                    high = middle;
+                }
+            }
+
+            this.Items.Insert(low, viewModel);
+        }
+
+        /// <summary>
+        /// Sorts the tiles again with one Reset, as a collection view's Refresh does; the tiles and
+        /// their selection stay. Runs as an operation of the stage, so it never falls between the
+        /// two halves of a change.
+        /// </summary>
+        private void SortItems()
+        {
+            this.ExecuteOperationAsync(async cancellation =>
+            {
+                await this.mDispatcher.SendWorkAsync(() =>
+                {
+                    IComparer comparer = this.mItemsComparer;
+                    var sorted = this.Items.OrderBy(vm => vm, Comparer<GalleryItemViewModelBase>.Create(comparer.Compare)).ToList();
+                    if (!sorted.SequenceEqual(this.Items))
+                    {
+                        this.Items.AddRemoveRange(sorted, this.Items);
+                        this.RaiseItemsChangedEvent();
+                    }
+                }, cancellation).ConfigureAwait(false);
+            });
+        }
+
+        private void OnItemsComparerRefreshNeededEventHandler(object sender, EventArgs e)
+        {
+            this.SortItems();
         }
 
         private Tuple<List<GalleryItemViewModelBase>, HashSet<IBaseItem>> ProcessAddedItems(StackingStateChange change, CancellationToken cancellation)
@@ -500,6 +560,7 @@ namespace Connecter.ViewModels
             // view models are disposed below.
             base.OnDispose();
             this.mStackingStage.Changed -= OnStackingStageChangedEventHandler;
+            this.mItemsComparer.RefreshNeeded -= OnItemsComparerRefreshNeededEventHandler;
 
             foreach (var viewModel in this.Items)
             {
