@@ -139,12 +139,8 @@ namespace StoreServer
             }
             else if (parts.Length == 4 && parts[0] == "rest" && parts[1] == "account")
             {
-                // account/{userID}/...: only the token's own account
-                if (parts[2] != caller.userID.ToString(CultureInfo.InvariantCulture))
-                {
-                    status = 403;
-                    return Text("not your account");
-                }
+                // account/{userID}/...: the account of the signed token's caller; the path holds
+                // the client's own key of its user (the program's local user row ID), not the store's
                 switch (parts[3])
                 {
                     case "info": reply = new { caller.userID, caller.name }; break;

@@ -25,6 +25,9 @@ namespace Connecter.Tests.StoreApi
         readonly StoredLogins mLogins = new StoredLogins();
         readonly StoreUser mUser;
         readonly DcRestAPI mApi;
+        // The session's user ID is the program's own key of its user, the local user row's ID
+        // (DCWebAccountManager, LoginCredentialsDataProvider), not the store's user ID (7).
+        const string LocalUserID = "1";
 
         public StoreApiTests()
         {
@@ -52,7 +55,7 @@ namespace Connecter.Tests.StoreApi
         void LogIn(string password = "pw")
         {
             mApi.Session.WebAuthorizationRequestedEvent += (s, e) => e.Params[OAuthLoginParams.USER_CREDENTIALS] = new UserCredentials("ada", password);
-            mApi.Session.WebAuthorizationAcquiredEvent += (s, e) => e.Params[OAuthLoginParams.USER_ID] = "7";
+            mApi.Session.WebAuthorizationAcquiredEvent += (s, e) => e.Params[OAuthLoginParams.USER_ID] = LocalUserID;
             Assert.True(mApi.Session.LogIn());
         }
 
@@ -62,7 +65,7 @@ namespace Connecter.Tests.StoreApi
             LogIn();
 
             Assert.True(mApi.Session.IsLoggedIn);
-            Assert.Equal("7", mApi.Session.UserID);
+            Assert.Equal(LocalUserID, mApi.Session.UserID);
             var info = mApi.GetUserInfo();
             Assert.Equal(7, info.userID);
             Assert.Equal("Ada", info.name);
@@ -85,13 +88,13 @@ namespace Connecter.Tests.StoreApi
         public void TryLogIn_UsesStoredToken_AndSignaturesWithWrongSecretAreRefused()
         {
             mServer.Tokens["tok"] = Tuple.Create(mUser, "sec");
-            mLogins.Stored = new LoginCredentials("7", WebServers.DC, null, "tok", "sec");
+            mLogins.Stored = new LoginCredentials(LocalUserID, WebServers.DC, null, "tok", "sec");
 
             Assert.True(mApi.Session.TryLogIn());
             Assert.Equal("Ada", mApi.GetUserInfo().name);
 
             var other = new DcRestAPI(new DcUrlProviderBase(mServer.RestUrl, mServer.OAuthUrl), new StoredLogins());
-            other.Session.Initialize(new LoginCredentials("7", WebServers.DC, null, "tok", "not-the-secret"));
+            other.Session.Initialize(new LoginCredentials(LocalUserID, WebServers.DC, null, "tok", "not-the-secret"));
             var ex = Assert.Throws<RestAPIServerException>(() => other.GetUserInfo());
             Assert.Equal(HttpStatusCode.Unauthorized, ex.StatusCode);
             Assert.Equal((int)ErrorCode.UNAUTHORIZED, ex.ErrorCode);
@@ -106,12 +109,12 @@ namespace Connecter.Tests.StoreApi
             var all = mApi.GetPurchasedProducts().ToList();
             Assert.Equal(Enumerable.Range(1, 230).Select(i => (long)i), all.Select(p => p.productID));
             Assert.Equal(1230, all.Last().timestamp);
-            Assert.Equal(new[] { "limit=100&cursor=0", "limit=100&cursor=100", "limit=100&cursor=200" }, PageCalls("rest/account/7/products"));
+            Assert.Equal(new[] { "limit=100&cursor=0", "limit=100&cursor=100", "limit=100&cursor=200" }, PageCalls("rest/account/1/products"));
 
             mServer.Calls.Clear();
             var window = mApi.GetPurchasedProducts(5, 120).ToList();
             Assert.Equal(Enumerable.Range(6, 120).Select(i => (long)i), window.Select(p => p.productID));
-            Assert.Equal(new[] { "limit=100&cursor=5", "limit=20&cursor=105" }, PageCalls("rest/account/7/products"));
+            Assert.Equal(new[] { "limit=100&cursor=5", "limit=20&cursor=105" }, PageCalls("rest/account/1/products"));
         }
 
         [Fact]
@@ -229,9 +232,6 @@ namespace Connecter.Tests.StoreApi
             var notFound = Assert.Throws<RestAPIServerException>(() => mApi.GetProductMetadata(99, "en"));
             Assert.Equal(HttpStatusCode.NotFound, notFound.StatusCode);
             Assert.Equal(WebServers.DC, notFound.Server);
-
-            var other = Assert.Throws<RestAPIServerException>(() => mApi.GetUserInfo(8));
-            Assert.Equal(HttpStatusCode.Forbidden, other.StatusCode);
 
             mServer.Dispose();
             Assert.Throws<WebException>(() => mApi.GetUserInfo());

@@ -97,6 +97,8 @@ namespace Connecter.Tests.StoreApi
             Assert.Same(market, user.Market);
             Assert.Equal("ada", user.Name);
             Assert.False(string.IsNullOrEmpty(user.OauthToken));
+            // The store account is read under the session's user ID, the row's own key.
+            Assert.Equal(7, user.IDOnWeb);
 
             await account.LogOutUserAsync();
             Assert.Equal(string.Empty, user.OauthToken);
@@ -118,7 +120,7 @@ namespace Connecter.Tests.StoreApi
             mServer.Products.Add(chair);
             mServer.Tokens["tok"] = Tuple.Create(storeUser, "sec");
             var api = new DcRestAPI(new DcUrlProviderBase(mServer.RestUrl, mServer.OAuthUrl), new LoginCredentialsDataProvider(mWorkspace.Object));
-            api.Session.Initialize(new sybelio.api.Rest.Web.OAuth.LoginCredentials("7", WebServers.DC, null, "tok", "sec"));
+            api.Session.Initialize(new sybelio.api.Rest.Web.OAuth.LoginCredentials("1", WebServers.DC, null, "tok", "sec"));
 
             // Local package IDs and store IDs cross: the kept package (store 3) has local ID 1,
             // the dropped one (store 1) local ID 2.
