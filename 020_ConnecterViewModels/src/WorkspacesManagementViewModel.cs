@@ -21,8 +21,8 @@ namespace Connecter.ViewModels
     /// <summary>
     /// The workspaces screen (ShowWorkspaceManagementView, ShowCreateBrowseWorkspacesView): the
     /// known personal and shared workspaces, the hosted workspaces of the signed-in user, and the
-    /// commands that create a personal workspace, open one from a folder, set the cloud folder and
-    /// sign in to hosted teamwork. Each entry (RecentWorkspaceViewModel, HostedWorkspaceViewModel)
+    /// commands that create a personal or a shared workspace, open one from a folder, set the cloud
+    /// folder and sign in to hosted teamwork. Each entry (RecentWorkspaceViewModel, HostedWorkspaceViewModel)
     /// hands activation and removal back to this view model. The window closes once a workspace
     /// has been activated.
     /// </summary>
@@ -77,6 +77,7 @@ namespace Connecter.ViewModels
         }
 
         public ICommand CreatePersonalWorkspaceCommand { get; private set; }
+        public ICommand CreateSharedWorkspaceCommand { get; private set; }
         public ICommand ActivateWorkspaceFromFolderCommand { get; private set; }
         public ICommand SetCloudRepositoryCommand { get; private set; }
         public ICommand LogInCommand { get; private set; }
@@ -116,6 +117,7 @@ namespace Connecter.ViewModels
             HostedWorkspaces = new ObservableCollection<HostedWorkspaceViewModel>();
 
             CreatePersonalWorkspaceCommand = new DelegateCommand(CreatePersonalWorkspaceAction);
+            CreateSharedWorkspaceCommand = new DelegateCommand(CreateSharedWorkspaceAction);
             ActivateWorkspaceFromFolderCommand = new DelegateCommand(ActivateWorkspaceFromFolderAction);
             SetCloudRepositoryCommand = new DelegateCommand(SetCloudRepositoryAction);
             LogInCommand = new DelegateCommand(LogInAction);
@@ -176,6 +178,12 @@ namespace Connecter.ViewModels
         private async void CreatePersonalWorkspaceAction()
         {
             var action = new CreatePersonalWorkspaceAction(mMessageDialog, mMessageMediator, mFolderBrowserDialog, mWindowLifetimeService, mPersonalWorkspaceManager, mServerlessTeamworkWorkspaceManager);
+            OnWorkspaceActionCompleted(await action.ExecuteAsync());
+        }
+
+        private async void CreateSharedWorkspaceAction()
+        {
+            var action = new CreateServerlessTeamworkWorkspaceAction(mMessageDialog, mMessageMediator, mFolderBrowserDialog, mTeamworkManagementPresenter, mPersonalWorkspaceManager, mServerlessTeamworkWorkspaceManager);
             OnWorkspaceActionCompleted(await action.ExecuteAsync());
         }
 
