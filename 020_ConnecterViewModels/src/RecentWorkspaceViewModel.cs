@@ -35,6 +35,12 @@ class RecentWorkspaceViewModel : BaseViewModel
 	private void ActivateWorkspaceAction() { mContainingVM.ActivateWorkspace(Workspace); }
 	private bool CanActivateWorkspace() { return (true); }
 
+	/// <summary>
+	/// A shared (serverless teamwork) workspace has connections (users) to manage.
+	/// </summary>
+	public bool IsSharedWorkspace { get { return Workspace is Connecter.Teamwork.IServerlessTeamworkWorkspace; } }
+	public ICommand ManageUsersCommand { get; private set; }
+
 	public RecentWorkspaceViewModel(IWorkspace workspace, WorkspacesManagementViewModel containingVM)
 	{
 		Workspace = workspace; 
@@ -47,6 +53,7 @@ class RecentWorkspaceViewModel : BaseViewModel
 		mContainingVM = containingVM;
 		mRemoveRecentWorkspaceCommand = new DelegateCommand(RemoveRecentWorkspaceAction, CanRemoveRecentWorkspace);
 		mActivateWorkspaceCommand = new DelegateCommand(ActivateWorkspaceAction, CanActivateWorkspace);
+		ManageUsersCommand = new DelegateCommand(() => mContainingVM.ManageWorkspaceUsers(Workspace), () => IsSharedWorkspace);
 	}
 }
 }

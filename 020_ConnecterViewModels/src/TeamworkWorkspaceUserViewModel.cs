@@ -11,7 +11,7 @@ namespace Connecter.ViewModels
     /// One row in the workspace member list, wrapping a single IServerlessTeamworkWorkspaceUser and
     /// tracking unsaved write-access edits through HasUpdates.
     /// </summary>
-    internal class TeamworkWorkspaceUserViewModel : BaseViewModel
+    public class TeamworkWorkspaceUserViewModel : BaseViewModel
     {
         private readonly TeamworkUsersManagementViewModel mContainingVM;
         private readonly IMessageDialog mMessageDialog;

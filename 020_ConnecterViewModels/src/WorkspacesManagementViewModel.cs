@@ -22,7 +22,7 @@ namespace Connecter.ViewModels
     /// The workspaces screen (ShowWorkspaceManagementView, ShowCreateBrowseWorkspacesView): the
     /// known personal and shared workspaces, the hosted workspaces of the signed-in user, and the
     /// commands that create a personal or a shared workspace, open one from a folder, set the cloud
-    /// folder and sign in to hosted teamwork. Each entry (RecentWorkspaceViewModel, HostedWorkspaceViewModel)
+    /// folder and sign in to hosted teamwork; a shared workspace's entry opens its users window. Each entry (RecentWorkspaceViewModel, HostedWorkspaceViewModel)
     /// hands activation and removal back to this view model. The window closes once a workspace
     /// has been activated.
     /// </summary>
@@ -152,6 +152,14 @@ namespace Connecter.ViewModels
                 result = await action.ExecuteAsync();
             }
             OnWorkspaceActionCompleted(result);
+        }
+
+        /// <summary>
+        /// Opens the users (connections) window of a shared workspace.
+        /// </summary>
+        public void ManageWorkspaceUsers(IWorkspace workspace)
+        {
+            mTeamworkManagementPresenter.ShowWorkspaceUsersManagementDialog(workspace);
         }
 
         /// <summary>
