@@ -115,6 +115,10 @@ namespace Connecter.Components.PdfCatalogueGenerator
 
         void InitializeFonts()
         {
+            // The PDFsharp Core build finds no font without a resolver unless it is told to use
+            // the Windows fonts; it may only be set before the first font, and setting the same
+            // value again is allowed, so every catalogue sets it here.
+            PdfSharp.Fonts.GlobalFontSettings.UseWindowsFontsUnderWindows = true;
             var fontFamily = PdfCatalogueSettings.DefaultFontName;
             var fontOptions = new PdfSharp.Drawing.XPdfFontOptions(PdfSharp.Pdf.PdfFontEncoding.Unicode);
             mItemNamesFont = new PdfSharp.Drawing.XFont(fontFamily, PdfCatalogueSettings.ItemNameFontSize, PdfSharp.Drawing.XFontStyleEx.Regular, fontOptions);
