@@ -20,18 +20,21 @@ namespace Connecter.Components.DuplicateAssetsFinder
         readonly IItemsManager mAssetsManager;
         readonly IItemTypeSystem mAssetTypeSystem;
         readonly IRootRepositoriesContainer mRootRepositoriesContainer;
+        readonly ICurrentStateService mCurrentStateService;
 
         [ImportingConstructor]
         public DuplicateAssetsFinder(
             IFileSystem fileSystem,
             IItemsManager assetsManager,
             IItemTypeSystem assetTypeSystem,
-            IRootRepositoriesContainer rootRepositoriesContainer)
+            IRootRepositoriesContainer rootRepositoriesContainer,
+            ICurrentStateService currentStateService)
         {
             mFileSystem = fileSystem;
             mAssetsManager = assetsManager;
             mAssetTypeSystem = assetTypeSystem;
             mRootRepositoriesContainer = rootRepositoriesContainer;
+            mCurrentStateService = currentStateService;
         }
 
         public Task<List<DuplicateAssetsFinderResultsGroup>> FindDuplicateAssetsAsync(
@@ -48,7 +51,12 @@ namespace Connecter.Components.DuplicateAssetsFinder
                     mAssetsManager, 
                     mRootRepositoriesContainer, 
                     progress);
-            return match.ExecuteAsync();
+            // The selected folder is read here, on the caller's (UI) thread: the finder's window
+            // checks that one is selected before it starts a selected-folder search.
+            var selectedFolder = settings.RepositoryMode == DuplicateAssetsFinderRepositoryMode.SelectedFolder
+                ? mCurrentStateService.SelectedRepository.DirectoryPath
+                : null;
+            return match.ExecuteAsync(selectedFolder);
         }
     }
 }

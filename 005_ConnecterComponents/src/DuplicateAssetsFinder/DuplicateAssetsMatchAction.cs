@@ -12,7 +12,8 @@ namespace Connecter.Components.DuplicateAssetsFinder
 {
     /// <summary>
     /// One search for duplicates (written from DuplicateAssetsFinder, its only caller): walks the
-    /// root repositories' folders, keeps the files the settings' filters accept, and groups files
+    /// root repositories' folders (the selected folder in selected-folder mode), keeps the files
+    /// the settings' filters accept, and groups files
     /// that agree on every matching option chosen (and on content when content is compared).
     /// The first file of a group is the original, the rest are its duplicates.
     /// </summary>
@@ -41,18 +42,24 @@ namespace Connecter.Components.DuplicateAssetsFinder
             mProgress = progress;
         }
 
-        public Task<List<DuplicateAssetsFinderResultsGroup>> ExecuteAsync()
+        /// <summary>
+        /// selectedFolder is the folder a selected-folder search starts at, null for all folders.
+        /// </summary>
+        public Task<List<DuplicateAssetsFinderResultsGroup>> ExecuteAsync(DirectoryPath selectedFolder)
         {
             var token = mProgress.CancellationToken;
-            return Task.Run(() => Execute(token), token);
+            return Task.Run(() => Execute(selectedFolder, token), token);
         }
 
-        List<DuplicateAssetsFinderResultsGroup> Execute(CancellationToken token)
+        List<DuplicateAssetsFinderResultsGroup> Execute(DirectoryPath selectedFolder, CancellationToken token)
         {
+            var startFolders = selectedFolder != null
+                ? new[] { selectedFolder }
+                : mRootRepositoriesContainer.Select(r => r.DirectoryPath).ToArray();
             var files = new List<IFileInfo>();
-            foreach (var repository in mRootRepositoriesContainer)
+            foreach (var folder in startFolders)
             {
-                var enumerator = new FindDuplicateAssetsDirectoryEnumerator(mFileSystem, mAssetsManager, mSettings, repository.DirectoryPath);
+                var enumerator = new FindDuplicateAssetsDirectoryEnumerator(mFileSystem, mAssetsManager, mSettings, folder);
                 CollectFiles(enumerator, files, token);
             }
 

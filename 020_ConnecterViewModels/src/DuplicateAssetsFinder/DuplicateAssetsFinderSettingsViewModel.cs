@@ -158,7 +158,9 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
 
         private void RefreshIsIncludeSubrepositoriesEnabled()
         {
-            IsIncludeSubrepositoriesOptionEnabled = Settings.RepositoryMode == DuplicateAssetsFinderRepositoryMode.AllFolders;
+            // The sub-folders option belongs to the selected folder (as in the auto-assign window and
+            // UseRepositoriesOption's "Selected folder and subfolders"); all folders are searched whole.
+            IsIncludeSubrepositoriesOptionEnabled = Settings.RepositoryMode == DuplicateAssetsFinderRepositoryMode.SelectedFolder;
         }
     }
 }

@@ -34,19 +34,27 @@ namespace Connecter.Tests.Components
             Directory.Delete(mRoot, true);
         }
 
-        private Task<List<DuplicateAssetsFinderResultsGroup>> FindAsync(DuplicateAssetsFinderSettings settings)
+        private static IRepository Repository(string path)
         {
             var repository = new Mock<IRepository>();
-            repository.Setup(r => r.DirectoryPath).Returns(mRoot.ToDirectoryPath());
+            repository.Setup(r => r.DirectoryPath).Returns(path.ToDirectoryPath());
+            return repository.Object;
+        }
+
+        // The folder selected in the main window is "sub" (read only in selected-folder mode).
+        private Task<List<DuplicateAssetsFinderResultsGroup>> FindAsync(DuplicateAssetsFinderSettings settings)
+        {
             var repositories = new Mock<IRootRepositoriesContainer>();
-            repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { repository.Object }.GetEnumerator());
+            repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { Repository(mRoot) }.GetEnumerator());
+            var currentState = new Mock<ICurrentStateService>();
+            currentState.Setup(c => c.SelectedRepository).Returns(Repository(Path.Combine(mRoot, "sub")));
             var resolver = new Mock<IItemTypeResolver>();
             var typeSystem = new Mock<IItemTypeSystem>();
             typeSystem.Setup(t => t.CreateTypeResolver()).Returns(resolver.Object);
 
             settings.FileFormatEntries.Add(new FileFormatsSettingEntry(ItemTypeID.Other, true, new[] { FileExtension.Create(".txt") }));
 
-            var finder = new DuplicateAssetsFinder(new sybelio.IO.FileSystem(), new Mock<IItemsManager>().Object, typeSystem.Object, repositories.Object);
+            var finder = new DuplicateAssetsFinder(new sybelio.IO.FileSystem(), new Mock<IItemsManager>().Object, typeSystem.Object, repositories.Object, currentState.Object);
             return finder.FindDuplicateAssetsAsync(settings, Progress(CancellationToken.None));
         }
 
@@ -95,11 +103,26 @@ namespace Connecter.Tests.Components
         }
 
         [Fact]
+        public async Task The_selected_folder_search_groups_the_duplicates_under_that_folder_and_none_outside_it()
+        {
+            var groups = await FindAsync(new DuplicateAssetsFinderSettings
+            {
+                ContentMode = DuplicateAssetsFinderContentMode.CompareContent,
+                RepositoryMode = DuplicateAssetsFinderRepositoryMode.SelectedFolder,
+                IncludeSubrepositories = true
+            });
+
+            var group = Assert.Single(groups);
+            Assert.Equal(new[] { "chair.txt", "table.txt" }, Names(group).OrderBy(n => n));
+            Assert.All(group.Results, r => Assert.Equal(Path.Combine(mRoot, "sub"), Path.GetDirectoryName(r.FilePath.FullPath)));
+        }
+
+        [Fact]
         public async Task A_cancelled_search_throws_instead_of_returning_partial_groups()
         {
             var repositories = new Mock<IRootRepositoriesContainer>();
             var progress = Progress(new CancellationToken(true));
-            var finder = new DuplicateAssetsFinder(new sybelio.IO.FileSystem(), new Mock<IItemsManager>().Object, new Mock<IItemTypeSystem>().Object, repositories.Object);
+            var finder = new DuplicateAssetsFinder(new sybelio.IO.FileSystem(), new Mock<IItemsManager>().Object, new Mock<IItemTypeSystem>().Object, repositories.Object, new Mock<ICurrentStateService>().Object);
 
             await Assert.ThrowsAnyAsync<OperationCanceledException>(() => finder.FindDuplicateAssetsAsync(new DuplicateAssetsFinderSettings { SameFileName = true }, progress));
         }
