@@ -1,3 +1,5 @@
+using Connecter.Extensibility;
+
 namespace Connecter.ViewModels
 {
     /// <summary>
@@ -5,5 +7,10 @@ namespace Connecter.ViewModels
     /// </summary>
     public interface IProcessDetailsViewModel
     {
+        string Name { get; }
+        string Description { get; }
+        BackgroundProcessStartupType StartupType { get; }
+        BackgroundProcessStatus Status { get; }
+        string Message { get; }
     }
 }

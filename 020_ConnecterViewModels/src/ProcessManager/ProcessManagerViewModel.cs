@@ -19,6 +19,7 @@ namespace Connecter.ViewModels.ProcessManager
     {
         private readonly IBackgroundProcessesManager mProcessesManager;
         private readonly IDispatcherService mDispatcher;
+        private readonly IMessageDialog mMessageDialog;
         private readonly ProcessesComparer mComparer = new ProcessesComparer();
         private readonly ViewModelRequest<IProcessDetailsViewModel> mShowProcessDetailsRequest;
         private readonly ViewModelRequest<IProcessActivityHistoryViewModel> mShowProcessErrorsRequest;
@@ -41,11 +42,17 @@ namespace Connecter.ViewModels.ProcessManager
             get { return mShowProcessActivityHistroryRequest; }
         }
 
+        internal IMessageDialog MessageDialog
+        {
+            get { return mMessageDialog; }
+        }
+
         [ImportingConstructor]
-        public ProcessManagerViewModel(IBackgroundProcessesManager processesManager, IDispatcherService dispatcher)
+        public ProcessManagerViewModel(IBackgroundProcessesManager processesManager, IDispatcherService dispatcher, IMessageDialog messageDialog)
         {
             mProcessesManager = processesManager;
             mDispatcher = dispatcher;
+            mMessageDialog = messageDialog;
             mShowProcessDetailsRequest = new ViewModelRequest<IProcessDetailsViewModel>(this);
             mShowProcessErrorsRequest = new ViewModelRequest<IProcessActivityHistoryViewModel>(this);
             mShowProcessActivityHistroryRequest = new ViewModelRequest<IProcessActivityHistoryViewModel>(this);
@@ -63,6 +70,21 @@ namespace Connecter.ViewModels.ProcessManager
         {
             mProcessesManager.ProcessRegistered -= OnProcessRegistered;
             mProcessesManager.ProcessUnregistered -= OnProcessUnregistered;
+        }
+
+        internal void ShowProcessDetails(IProcessDetailsViewModel detailsViewModel)
+        {
+            mShowProcessDetailsRequest.Raise(detailsViewModel);
+        }
+
+        internal void ShowProcessErrors(IProcessActivityHistoryViewModel errorsViewModel)
+        {
+            mShowProcessErrorsRequest.Raise(errorsViewModel);
+        }
+
+        internal void ShowProcessActivityHistory(IProcessActivityHistoryViewModel activityHistoryViewModel)
+        {
+            mShowProcessActivityHistroryRequest.Raise(activityHistoryViewModel);
         }
 
         // The manager raises its events on the registering thread (under its lock), so the list
@@ -87,7 +109,7 @@ namespace Connecter.ViewModels.ProcessManager
             if (Processes.Any(p => p.Process == process))
                 return;
 
-            var processViewModel = new ProcessViewModel(process);
+            var processViewModel = new ProcessViewModel(process, this);
             var index = 0;
             while (index < Processes.Count && mComparer.Compare(Processes[index], processViewModel) <= 0)
                 index++;

@@ -1,3 +1,4 @@
+using System.Windows.Input;
 using Connecter.Controls;
 using Connecter.ViewModels;
 
@@ -12,7 +13,13 @@ namespace Connecter.Views
         public ProcessDetailsWindow(IProcessDetailsViewModel viewModel)
         {
             DataContext = viewModel;
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Close, CloseCommandExecute));
             InitializeComponent();
+        }
+
+        void CloseCommandExecute(object sender, ExecutedRoutedEventArgs e)
+        {
+            Close();
         }
     }
 }
