@@ -26,6 +26,7 @@ namespace Connecter.Views
         {
             mLayoutManager = new PreviewsPanelHorizontalLayoutManager();
             DataContextChanged += OnDataContextChangedEventHandler;
+            IsVisibleChanged += OnIsVisibleChangedEventHandler;
 
             InitializeComponent();
 
@@ -62,6 +63,15 @@ namespace Connecter.Views
             base.OnRenderSizeChanged(sizeInfo);
 
             mLayoutManager.SizeChanged(sizeInfo);
+        }
+
+        /// <summary>
+        /// The previews panel view model (horizontal, IsVertical false) starts its sessions only
+        /// while UIState says the horizontal panel is shown.
+        /// </summary>
+        private void OnIsVisibleChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            UIState.Instance.IsHrizontalPreviewsPanelVisible = (bool)e.NewValue;
         }
 
         private void OnDataContextChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e)
