@@ -11,7 +11,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 	/// One gallery tile for a single preview of an asset; it is sized for the fluid layout from its
 	/// thumbnail and opens the lightbox on double-click or Enter.
 	/// </summary>
-	internal class AssetPreviewViewModel : BaseViewModel, IPreviewsPanelGalleryPreviewViewModel, IFluidPreviewsPanelElement, IPreviewInfo
+	internal class AssetPreviewViewModel : BaseViewModel, IPreviewsPanelGalleryPreviewViewModel, IFluidPreviewsPanelElement, IPreviewInfo, IContextMenuSupportingViewModel
 	{
 		private readonly double mWidth;
 
@@ -97,6 +97,8 @@ namespace Connecter.ViewModels.PreviewsPanel
 				return mContextMenuViewModel;
 			}
 		}
+
+		ICommonContextMenuViewModel IContextMenuSupportingViewModel.ContextMenuViewModel => ContextMenuViewModel;
 
 		public bool IsPreviewMissing
 		{

@@ -15,7 +15,7 @@ namespace Connecter.ViewModels.PreviewsPanel {
     /// the value actually differs, except PreviewThumbnail and VersionStatuses, which notify on
     /// every assignment.
     /// </summary>
-    internal abstract class AssetViewModelBase : InputEventHandlingViewModelBase, IPreviewInfo, IDataObjectProvider, IContainVersionControlStatusViewModel, IPreviewSourceAsyncImageDataProvider, ISelectable {
+    internal abstract class AssetViewModelBase : InputEventHandlingViewModelBase, IPreviewInfo, IDataObjectProvider, IContainVersionControlStatusViewModel, IPreviewSourceAsyncImageDataProvider, ISelectable, IPreviewsPanelAssetViewModel {
 		internal FileName FileName { get; private set; }
         public IBaseItem Asset { get; private set; }
 

@@ -20,7 +20,7 @@ namespace Connecter.ViewModels.PreviewsPanel
     /// </summary>
     [Export(typeof(IPreviewsPanelExternalFileViewModel))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    class ExternalFileViewModel : BaseViewModel, IPreviewInfo, IFluidPreviewsPanelElement, IPreviewsPanelExternalFileViewModel
+    class ExternalFileViewModel : BaseViewModel, IPreviewInfo, IFluidPreviewsPanelElement, IPreviewsPanelExternalFileViewModel, IContextMenuSupportingViewModel
     {
         private string mName;
         private bool mIsSelected;
@@ -88,6 +88,8 @@ namespace Connecter.ViewModels.PreviewsPanel
                 this.OnPropertyChanged("PreviewThumbnail");
             }
         }
+
+        ICommonContextMenuViewModel IContextMenuSupportingViewModel.ContextMenuViewModel => ContextMenuViewModel;
 
         public ExternalFileContextMenuViewModel ContextMenuViewModel
         {

@@ -1,15 +1,18 @@
+using System.Collections;
 using System.Collections.Immutable;
 using Connecter.Model.BusinessObjects;
 
 namespace Connecter.ViewModels.PreviewsPanel
 {
-    internal class MaterialContextMenuViewModel : BaseViewModel
+    internal class MaterialContextMenuViewModel : BaseViewModel, ICommonContextMenuViewModel
     {
         private readonly MaterialViewModel mMaterialViewModel;
 
         private bool mIsContextMenuOpened;
         
         public ImmutableArray<IRefreshableViewModel> ContextMenuCommands { get; private set; }
+
+        IEnumerable ICommonContextMenuViewModel.ContextMenuCommands => ContextMenuCommands;
 
         public bool IsContextMenuOpened
         {

@@ -21,7 +21,7 @@ namespace Connecter.ViewModels.PreviewsPanel
     /// View model for one material in a material file; edit actions (cut, copy, rename, delete,
     /// drag) act on the parent's whole selection, not just this item.
     /// </summary>
-    internal class MaterialViewModel : BaseViewModel, IPreviewsPanelMaterialViewModel
+    internal class MaterialViewModel : BaseViewModel, IPreviewsPanelMaterialViewModel, IContextMenuSupportingViewModel
     {
         readonly MaterialsTabViewModel mParent;
 
@@ -108,6 +108,8 @@ namespace Connecter.ViewModels.PreviewsPanel
                 OnPropertyChanged(nameof(IsLoading));
             }
         }
+
+        ICommonContextMenuViewModel IContextMenuSupportingViewModel.ContextMenuViewModel => ContextMenuViewModel;
 
         public MaterialContextMenuViewModel ContextMenuViewModel
         {

@@ -3,19 +3,22 @@ using Connecter.Model.BusinessObjects;
 using Connecter.Model;
 using Connecter.Services;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections.Immutable;
 
 namespace Connecter.ViewModels.PreviewsPanel
 {
-    internal class MaterialsTabContextMenuViewModel : BaseViewModel
+    internal class MaterialsTabContextMenuViewModel : BaseViewModel, ICommonContextMenuViewModel
     {
         private readonly MaterialsTabViewModel mMaterialsTabViewModel;
 
         private bool mIsContextMenuOpened; 
         
         public ImmutableArray<IRefreshableViewModel> ContextMenuCommands { get; private set; }
+
+        IEnumerable ICommonContextMenuViewModel.ContextMenuCommands => ContextMenuCommands;
 
         public bool IsContextMenuOpened
         {

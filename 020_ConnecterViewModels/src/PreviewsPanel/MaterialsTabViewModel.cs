@@ -16,7 +16,7 @@ using System.Windows.Threading;
 
 namespace Connecter.ViewModels.PreviewsPanel
 {
-    internal class MaterialsTabViewModel : PreviewsPanelTabViewModel, IPreviewsPanelMaterialsTabViewModel
+    internal class MaterialsTabViewModel : PreviewsPanelTabViewModel, IPreviewsPanelMaterialsTabViewModel, IContextMenuSupportingViewModel
     {
         #region Private members
 
@@ -74,6 +74,8 @@ namespace Connecter.ViewModels.PreviewsPanel
         }
                         
         public ObservableCollectionEx<MaterialViewModel> SelectedMaterials { get; private set; }
+
+        ICommonContextMenuViewModel IContextMenuSupportingViewModel.ContextMenuViewModel => ContextMenuViewModel;
 
         public MaterialsTabContextMenuViewModel ContextMenuViewModel
         {

@@ -20,7 +20,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 	/// selected on load, and selection changes are announced on the message bus for the parameters
 	/// tab.
 	/// </summary>
-	internal class RevitFamiliesTabViewModel : PreviewsPanelTabViewModel, IPreviewsPanelRevitFamiliesTabViewModel
+	internal class RevitFamiliesTabViewModel : PreviewsPanelTabViewModel, IPreviewsPanelRevitFamiliesTabViewModel, IContextMenuSupportingViewModel
 	{
 		/// <summary>
 		/// Passed to the loading helper so quick loads finish without ever flashing the loading
@@ -81,6 +81,8 @@ namespace Connecter.ViewModels.PreviewsPanel
 		private ListCollectionView mFamiliesCollectionView;
 
 		internal IEnumerable<RevitFamilyViewModel> FamiliesInternal { get { return mFamilies; } }
+
+		ICommonContextMenuViewModel IContextMenuSupportingViewModel.ContextMenuViewModel => ContextMenuViewModel;
 
 		public RevitFamiliesTabContextMenuViewModel ContextMenuViewModel
 		{

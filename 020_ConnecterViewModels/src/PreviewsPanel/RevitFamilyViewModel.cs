@@ -9,7 +9,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 	/// One family type in the preview list. It holds its parent tab so that selection changes reach
 	/// the tab's selection tracking.
 	/// </summary>
-	internal class RevitFamilyViewModel : BaseViewModel
+	internal class RevitFamilyViewModel : BaseViewModel, IContextMenuSupportingViewModel
 	{
 		public static RevitFamilyViewModel FromFamilyData( RevitFamiliesTabViewModel parent, IBaseItem asset, RevitFamilyData familyData )
 		{
@@ -77,6 +77,8 @@ namespace Connecter.ViewModels.PreviewsPanel
 				OnPropertyChanged( "PreviewThumbnail" );
 			}
 		}
+
+		ICommonContextMenuViewModel IContextMenuSupportingViewModel.ContextMenuViewModel => ContextMenuViewModel;
 
 		public RevitFamilyContextMenuViewModel ContextMenuViewModel
 		{

@@ -21,7 +21,7 @@ namespace Connecter.ViewModels.PreviewsPanel.InteractiveTab
     /// Drives one model visualizer: loads the scene on a background thread, queues input for it and
     /// publishes rendered frames to the UI.
     /// </summary>
-    internal class InteractiveViewportViewModel : BaseViewModel, IPreviewsPanelInputHandlingViewModel
+    internal class InteractiveViewportViewModel : BaseViewModel, IPreviewsPanelInputHandlingViewModel, IInputEventProcessor
     {
         /// <summary>
         /// Each mouse wheel event is split into this many smaller events so zooming is applied in
