@@ -1,6 +1,14 @@
+using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Interactivity;
+using Connecter.Controls;
+using Connecter.Input;
+using Connecter.Interactivity;
+using Connecter.Model.Items;
 using Connecter.ViewModels;
 
 namespace Connecter.Views
@@ -8,7 +16,10 @@ namespace Connecter.Views
     /// <summary>
     /// The previews panel under the items area: its single-previews and multi-previews panes are
     /// split along the width by a <see cref="PreviewsPanelHorizontalLayoutManager"/>, whose
-    /// layout the main area saves and restores with the previews panel settings.
+    /// layout the main area saves and restores with the previews panel settings. Each pane is a
+    /// tab control over the view model's tabs; a tab's view is picked by
+    /// <see cref="PreviewsPanelTabTemplateSelector"/> from this view's resources, and the handlers
+    /// below pass the tabs' mouse and keys to their view models and open their context menus.
     /// </summary>
     public partial class HorizontalPreviewsPanelView : UserControl
     {
@@ -82,5 +93,196 @@ namespace Connecter.Views
 
             mLayoutManager.SetViewModel(viewModel);
         }
+
+        #region Tabs
+
+        /// <summary>
+        /// Mouse and keys over the interactive viewport go to its view model (the border's
+        /// DataContext), as the material builder's viewport does; positions are taken relative to
+        /// the border.
+        /// </summary>
+        private static void OnInteractiveViewport(object sender, Action<IInputEventProcessor> action)
+        {
+            var viewModel = ((FrameworkElement)sender).DataContext as IInputEventProcessor;
+            if (viewModel != null)
+                action(viewModel);
+        }
+
+        private void OnInteractiveViewportBorderMouseDownEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+            // The border takes the keyboard focus, so the key handlers below receive the keys.
+            ((UIElement)sender).Focus();
+            OnInteractiveViewport(sender, vm => vm.ProcessInputEvent(MouseButtonInputEvent.MouseDown(e.ChangedButton, e.GetPosition((IInputElement)sender), e.ClickCount)));
+        }
+
+        private void OnInteractiveViewportBorderMouseUpEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+            OnInteractiveViewport(sender, vm => vm.ProcessInputEvent(MouseButtonInputEvent.MouseUp(e.ChangedButton, e.GetPosition((IInputElement)sender), e.ClickCount)));
+        }
+
+        private void OnInteractiveViewportBorderMouseMoveEventHandler(object sender, MouseEventArgs e)
+        {
+            e.Handled = true;
+            OnInteractiveViewport(sender, vm =>
+            {
+                var position = e.GetPosition((IInputElement)sender);
+                vm.ProcessInputEvent(MouseMoveInputEvent.Create(position.X, position.Y));
+            });
+        }
+
+        private void OnInteractiveViewportBorderMouseWheelEventHandler(object sender, MouseWheelEventArgs e)
+        {
+            e.Handled = true;
+            OnInteractiveViewport(sender, vm => vm.ProcessInputEvent(MouseWheelInputEvent.Create(e.Delta)));
+        }
+
+        private void OnInteractiveViewportBorderKeyDownEventHandler(object sender, KeyEventArgs e)
+        {
+            e.Handled = true;
+            OnInteractiveViewport(sender, vm => vm.ProcessInputEvent(KeyInputEvent.KeyDown(e)));
+        }
+
+        private void OnInteractiveViewportBorderKeyUpEventHandler(object sender, KeyEventArgs e)
+        {
+            e.Handled = true;
+            OnInteractiveViewport(sender, vm => vm.ProcessInputEvent(KeyInputEvent.KeyUp(e)));
+        }
+
+        /// <summary>
+        /// The items context menu of the asset whose preview the full size tab shows.
+        /// </summary>
+        private void OnFullSizePreviewMouseRightButtonUpEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            var viewModel = ((FrameworkElement)sender).DataContext as IPreviewsPanelFullSizePreviewViewModel;
+            var context = viewModel?.GetContextMenuCommandContext(ItemsContextMenuCommandExecutionContext.ContextMenu);
+            if (context != null)
+            {
+                ItemsContextMenu.Open((UIElement)sender, new ItemsContextMenuCommandsData(context, ItemsContextSpecificCommands.Create()));
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>
+        /// A click on an entry of a tab (a double click opens it) goes to the entry's view model
+        /// before the list selects it.
+        /// </summary>
+        private void OnTabItemPreviewMouseDownEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            var element = (FrameworkElement)sender;
+            var dataContext = element.DataContext;
+            if (dataContext is IPreviewsPanelGalleryPreviewViewModel)
+            {
+                e.Handled = ((IPreviewsPanelGalleryPreviewViewModel)dataContext).OnMouseDown(e);
+            }
+            else if (dataContext is IPreviewsPanelExternalFileViewModel)
+            {
+                e.Handled = ((IPreviewsPanelExternalFileViewModel)dataContext).OnMouseDown(e);
+            }
+            else if (dataContext is IInputEventProcessor)
+            {
+                ((IInputEventProcessor)dataContext).ProcessInputEvent(MouseButtonInputEvent.MouseDown(e.ChangedButton, e.GetPosition(element), e.ClickCount));
+            }
+        }
+
+        private void OnTabItemKeyDownEventHandler(object sender, KeyEventArgs e)
+        {
+            var dataContext = ((FrameworkElement)sender).DataContext;
+            if (dataContext is IPreviewsPanelGalleryPreviewViewModel)
+            {
+                e.Handled = ((IPreviewsPanelGalleryPreviewViewModel)dataContext).OnKeyDown(e);
+            }
+            else if (dataContext is IPreviewsPanelExternalFileViewModel)
+            {
+                e.Handled = ((IPreviewsPanelExternalFileViewModel)dataContext).OnKeyDown(e);
+            }
+            else if (dataContext is IPreviewsPanelMaterialViewModel)
+            {
+                e.Handled = ((IPreviewsPanelMaterialViewModel)dataContext).OnKeyDown(e);
+            }
+        }
+
+        /// <summary>
+        /// Keys no material took (Ctrl+V pastes the copied or cut materials).
+        /// </summary>
+        private void OnMaterialsListBoxKeyDownEventHandler(object sender, KeyEventArgs e)
+        {
+            var viewModel = ((FrameworkElement)sender).DataContext as IPreviewsPanelMaterialsTabViewModel;
+            if (viewModel != null && viewModel.OnKeyDown(e))
+            {
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>
+        /// Opens the context menu of the entry or of the tab under the mouse: its own commands, or
+        /// the items context menu for an asset.
+        /// </summary>
+        private void OnContextMenuOwnerMouseRightButtonUpEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            var element = (FrameworkElement)sender;
+            var dataContext = element.DataContext;
+            if (dataContext is IContextMenuSupportingViewModel)
+            {
+                var menu = new CommonContextMenu(element, ((IContextMenuSupportingViewModel)dataContext).ContextMenuViewModel);
+                menu.ItemContainerStyle = (Style)FindResource("ContextMenuItemStyle");
+                menu.IsOpen = true;
+                e.Handled = true;
+            }
+            else if (dataContext is IItemsContextMenuSupportingViewModel)
+            {
+                var context = ((IItemsContextMenuSupportingViewModel)dataContext).CreateItemsContextMenuCommandContext(ItemsContextMenuCommandExecutionContext.ContextMenu);
+                ItemsContextMenu.Open(element, new ItemsContextMenuCommandsData(context, ItemsContextSpecificCommands.Create()));
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>
+        /// An asset entry reads its thumbnail and details once its view is loaded.
+        /// </summary>
+        private void OnAssetItemLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            var viewModel = ((FrameworkElement)sender).DataContext as IPreviewsPanelAssetViewModel;
+            if (viewModel != null)
+                viewModel.IsViewLoaded = true;
+        }
+
+        private void OnAssetItemUnloadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            var viewModel = ((FrameworkElement)sender).DataContext as IPreviewsPanelAssetViewModel;
+            if (viewModel != null)
+                viewModel.IsViewLoaded = false;
+        }
+
+        /// <summary>
+        /// The stacks, archive and package tabs keep the selected entries in their SelectedItems.
+        /// </summary>
+        private void OnAssetsListBoxLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            AttachMultiSelectBehavior((ListBox)sender, new ListBoxMultiSelectBehaviorForBaseViewModel(), "SelectedItems");
+        }
+
+        /// <summary>
+        /// The materials tab keeps the selected materials (which copy, cut and delete act on) in
+        /// its SelectedMaterials.
+        /// </summary>
+        private void OnMaterialsListBoxLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            AttachMultiSelectBehavior((ListBox)sender, new ListBoxMultiSelectBehavior(), "SelectedMaterials");
+        }
+
+        private static void AttachMultiSelectBehavior(ListBox listBox, ListBoxMultiSelectBehavior behavior, string selectedItemsPath)
+        {
+            var behaviors = Interaction.GetBehaviors(listBox);
+            // Loaded comes again each time the tab is shown again.
+            if (behaviors.OfType<ListBoxMultiSelectBehavior>().Any())
+                return;
+
+            BindingOperations.SetBinding(behavior, ListBoxMultiSelectBehavior.SelectedItemsProperty, new Binding("DataContext." + selectedItemsPath) { Source = listBox });
+            behaviors.Add(behavior);
+        }
+
+        #endregion // Tabs
     }
 }
