@@ -107,6 +107,8 @@ namespace Connecter.ViewModels
             mCanShowTooltip = new ViewModelRequest<CanShowTooltipRequest>(this);
             mEnsureItemIsVisibleRequest = new ViewModelRequest<EnsureItemIsVisibleRequest>(this);
 
+            MessageMediator.RegisterHandler("ApplicationFullyInitializedMessage", OnApplicationFullyInitializedMessageHandler);
+
             CurrentStateService.CurrentItemsContainerChanged += OnCurrentItemsContainerChangedEventHandler;
             if (CurrentStateService.CurrentItemsContainer != null)
             {
@@ -320,7 +322,41 @@ namespace Connecter.ViewModels
 
         public bool HandleKeyDownOnItem(GalleryItemViewModelBase viewModel, KeyEventArgs e)
         {
-            return OnKeyDown(e);
+            return HandleKeyDown(viewModel, new KeyCombination(e.Key, e.KeyboardDevice.Modifiers));
+        }
+
+        /// <summary>
+        /// Ctrl+A selects all tiles; any other key combination runs the items command whose
+        /// shortcut it is on the given tile and the selection, as the lightbox and the tile viewer
+        /// do for their item.
+        /// </summary>
+        internal bool HandleKeyDown(GalleryItemViewModelBase viewModel, KeyCombination keyCombination)
+        {
+            if (keyCombination.Equals(KeyCombination.ControlAnd(Key.A)))
+            {
+                mSelectAllItemsRequest.Raise();
+                return true;
+            }
+            if (viewModel == null)
+                return false;
+            var context = GetContextMenuCommandContext(viewModel, ItemsContextMenuCommandExecutionContext.KeyPress);
+            return context != null && mItemsContextMenuCommandsManager.Value.ExecuteCommandFromShortcut(keyCombination, context);
+        }
+
+        /// <summary>
+        /// The commands with global shortcuts (Ctrl+T) also run on the last selected item while the
+        /// gallery has no focus. Registered once the application has started, as the commands
+        /// manager can't be created while this view model is.
+        /// </summary>
+        private void OnApplicationFullyInitializedMessageHandler()
+        {
+            MessageMediator.UnregisterHandler("ApplicationFullyInitializedMessage", OnApplicationFullyInitializedMessageHandler);
+            foreach (var command in mItemsContextMenuCommandsManager.Value.AllCommands)
+            {
+                var handler = new ItemsContextMenuCommandGlobalShortcutHandler(this, command);
+                if (handler.KeyCombinations.Any())
+                    KeyboardService.RegisterHandler(handler);
+            }
         }
 
         /// <summary>
@@ -374,14 +410,13 @@ namespace Connecter.ViewModels
             return true;
         }
 
+        /// <summary>
+        /// Keys the gallery itself gets (no tile has the focus) act on the last selected tile.
+        /// </summary>
         public bool OnKeyDown(KeyEventArgs e)
         {
-            if (e.Key == Key.A && Keyboard.Modifiers == ModifierKeys.Control)
-            {
-                mSelectAllItemsRequest.Raise();
-                return true;
-            }
-            return false;
+            var lastSelected = SelectedItems.LastOrDefault(i => i.IsLastSelected) ?? SelectedItems.LastOrDefault();
+            return HandleKeyDown(lastSelected as GalleryItemViewModelBase, new KeyCombination(e.Key, e.KeyboardDevice.Modifiers));
         }
 
         /// <summary>
