@@ -47,6 +47,9 @@ namespace Connecter.ViewModels
 
             this.mSettingsManager = galleryViewModel.SettingsManager;
             this.mDispatcher = galleryViewModel.Dispatcher;
+            // The tiles made here post their item's changes to the UI through it.
+            GalleryItemViewModel.Dispatcher = this.mDispatcher;
+            GalleryItemsStackViewModel.Dispatcher = this.mDispatcher;
             this.mGalleryViewModel = galleryViewModel;
             this.mStackingStage = stackingStage;
             // The stage subscribes to stacking changes at construction, before Initialize, and
