@@ -77,4 +77,11 @@ namespace Connecter.Interactivity
     public class ListBoxMultiSelectBehaviorForBaseViewModel : ListBoxMultiSelectBehavior<BaseViewModel>
     {
     }
+    /// <summary>
+    /// The gallery's list box selection, mirrored into IGalleryViewModel.SelectedItems, from which
+    /// GallerySelectionViewModel updates the items selection.
+    /// </summary>
+    public class ListBoxMultiSelectBehaviorForGalleryItemViewModel : ListBoxMultiSelectBehavior<IGalleryItemViewModel>
+    {
+    }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Connecter.Controls;
+using Connecter.Interactivity;
 using Connecter.ViewModels;
 using sybelio;
 using sybelio.Diagnostics;
@@ -45,6 +46,10 @@ namespace Connecter.Views
       if(viewModel != null)
       {
         mListBox = FindName("itemsListBox") as GalleryListBox;
+
+        // The list box selection goes into the view model's SelectedItems (and from there into the
+        // items selection the items commands act on)
+        new ListBoxMultiSelectBehaviorForGalleryItemViewModel { SelectedItems = viewModel.SelectedItems }.Attach(mListBox);
 
         // Assign event handler that select all items
         viewModel.SelectAllItemsRequest.Raised += delegate
@@ -392,6 +397,28 @@ namespace Connecter.Views
             e.Handled = true;
           }
         }
+      }
+    }
+
+    // A tile has the focus: its keys go to its view model first (Return opens a stack, the items
+    // commands' shortcuts run on it and the selection)
+    private void OnListBoxItemKeyDownEventHandler(object sender, KeyEventArgs e)
+    {
+      IGalleryItemViewModel itemViewModel = ((ListBoxItem)sender).DataContext as IGalleryItemViewModel;
+
+      if(itemViewModel != null && itemViewModel.OnKeyDown(e))
+      {
+        e.Handled = true;
+      }
+    }
+
+    private void OnListBoxItemKeyUpEventHandler(object sender, KeyEventArgs e)
+    {
+      IGalleryItemViewModel itemViewModel = ((ListBoxItem)sender).DataContext as IGalleryItemViewModel;
+
+      if(itemViewModel != null && itemViewModel.OnKeyUp(e))
+      {
+        e.Handled = true;
       }
     }
 
