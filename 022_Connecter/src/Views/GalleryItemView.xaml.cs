@@ -23,6 +23,7 @@ namespace Connecter.Views
         private readonly ICommand mEnterDropModeCommand;
         private readonly ICommand mLeaveDropModeCommand;
         private DragDropBehavior mDragDropBehavior;
+        private bool mSelectAloneOnMouseUp;
 
         public GalleryItemView()
         {
@@ -94,18 +95,35 @@ namespace Connecter.Views
         }
 
         /// <summary>
-        /// A double click opens the item (its double-click command) or the stack.
+        /// A double click opens the item (its double-click command) or the stack. A press on a
+        /// tile of a selection of several keeps the selection (the list box would select the tile
+        /// alone), so that all of it can be dragged; the release selects the tile alone.
         /// </summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
-            ViewModel?.OnMouseLeftButtonDown(e);
+            var viewModel = ViewModel;
+            if (viewModel == null)
+                return;
+
+            viewModel.OnMouseLeftButtonDown(e);
+            mSelectAloneOnMouseUp = !e.Handled && e.ClickCount == 1 && Keyboard.Modifiers == ModifierKeys.None && viewModel.IsSelected && viewModel.SelectedItemsCount > 1;
+            if (mSelectAloneOnMouseUp)
+                e.Handled = true;
         }
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
             ViewModel?.OnMouseLeftButtonUp(e);
+
+            if (mSelectAloneOnMouseUp)
+            {
+                mSelectAloneOnMouseUp = false;
+                var listBox = ItemsControl.ItemsControlFromItemContainer(ItemsControl.ContainerFromElement(null, this)) as ListBox;
+                if (listBox != null)
+                    listBox.SelectedItem = DataContext;
+            }
         }
 
         protected override void OnMouseDown(MouseButtonEventArgs e)
