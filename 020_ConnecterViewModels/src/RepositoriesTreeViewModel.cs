@@ -5,12 +5,14 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Input;
 using sybelio;
 using sybelio.Collections;
 using sybelio.Diagnostics;
 using sybelio.IO;
 using sybelio.Linq;
+using sybelio.Presentation.WPF.Commands;
 using Connecter.Composition;
 using Connecter.IO;
 using Connecter.Messaging;
@@ -56,6 +58,7 @@ namespace Connecter.ViewModels
 		internal IDragDropDataObjectManager DragDropDataObjectManager { get; private set; }
 		internal IArchivesApplicationService ArchivesApplicationService { get; private set; }
 		internal ICopyMoveFilesApplicationService CopyMoveFilesApplicationService { get; private set; }
+		internal IRepositoriesApplicationService RepositoriesApplicationService { get; private set; }
 
 		#endregion
 
@@ -180,7 +183,8 @@ namespace Connecter.ViewModels
 		                                 [Import(AllowDefault = true)] ITreeAdapter<IRepository> wrappedObjectTreeAdapter,
 		                                 [Import(AllowDefault = true)] IDragDropDataObjectManager dragDropDataObjectManager,
 		                                 [Import(AllowDefault = true)] IArchivesApplicationService archivesApplicationService,
-		                                 [Import(AllowDefault = true)] ICopyMoveFilesApplicationService copyMoveFilesApplicationService)
+		                                 [Import(AllowDefault = true)] ICopyMoveFilesApplicationService copyMoveFilesApplicationService,
+		                                 [Import(AllowDefault = true)] IRepositoriesApplicationService repositoriesApplicationService)
 		{
 			RepositoriesManager = repositoriesManager;
 			mRootRepositoriesContainer = rootRepositoriesContainer;
@@ -194,6 +198,7 @@ namespace Connecter.ViewModels
 			DragDropDataObjectManager = dragDropDataObjectManager;
 			ArchivesApplicationService = archivesApplicationService;
 			CopyMoveFilesApplicationService = copyMoveFilesApplicationService;
+			RepositoriesApplicationService = repositoriesApplicationService;
 
 			// The dispatcher is set on a static member, so every repository node shares this one.
 			RepositoriesTreeNodeViewModelBase.DispatcherService = dispatcher;
@@ -217,6 +222,7 @@ namespace Connecter.ViewModels
 			MessageMediator.RegisterHandler(MediatorActionMessages.RefreshRepositories, () => RefreshTreeView(true));
 
 			Search = new RepositoriesTreeSearchViewModel(this, messageMediator);
+			CompleteDropCommand = new DelegateCommand<DataObject>(CompleteDropAction, CanCompleteDrop);
 
 			if (mRootRepositoriesContainer.AreRootRepositoriesLoaded)
 				InitializeCollection();
@@ -314,6 +320,39 @@ namespace Connecter.ViewModels
 			{
 				Task.Run(() => Log.Error(ex, "Error while expanding repository {0}", repositoryPath));
 				return ExpandRepositoryResult.FailedWithUnexpectedError;
+			}
+		}
+
+		#endregion
+
+		#region Drop on the tree
+
+		/// <summary>
+		/// Folders dropped from outside the program (Explorer) onto the tree itself, not onto one of
+		/// its folders, become new root folders. A drop on a folder goes to that folder's node.
+		/// </summary>
+		public ICommand CompleteDropCommand { get; private set; }
+
+		private bool CanCompleteDrop(DataObject data)
+		{
+			IDropList dropList;
+			return !DataObjectService.ContainsRepository(data)
+			       && !DragDropDataObjectManager.IsDataObjectFromThisApplication(data)
+			       && DragDropDataObjectManager.TryGetDropList(data, out dropList)
+			       && dropList.ContainsDirectories;
+		}
+
+		private async void CompleteDropAction(DataObject data)
+		{
+			try
+			{
+				IDropList dropList;
+				if (CanCompleteDrop(data) && DragDropDataObjectManager.TryGetDropList(data, out dropList))
+					await RepositoriesApplicationService.AddRootRepositoriesAsync(dropList.Directories.ToArray());
+			}
+			catch (Exception ex)
+			{
+				Task.Run(() => Log.Error(ex, "Error while adding dropped root folders"));
 			}
 		}
 

@@ -8,7 +8,7 @@ namespace Connecter.Views
   public partial class RepositoriesPanelHeaderView : UserControl
   {
     /// <summary>
-    /// Only initializes the XAML; the header has no logic of its own.
+    /// Only initializes the XAML; the add-folder command is the header view model's.
     /// </summary>
     public RepositoriesPanelHeaderView()
     {

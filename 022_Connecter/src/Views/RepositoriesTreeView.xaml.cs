@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
+using Connecter.Interactivity;
 using Connecter.ViewModels;
 
 namespace Connecter.Views
@@ -23,9 +25,25 @@ namespace Connecter.Views
     public RepositoriesTreeView()
     {
       InitializeComponent();
+      AttachTreeDragDropBehavior();
     }
 
     #endregion
+
+    /// <summary>
+    /// Drops on the tree itself (not on one of its folders, whose items handle their own drops)
+    /// go to the view model's CompleteDropCommand, which adds dropped folders as root folders.
+    /// </summary>
+    private void AttachTreeDragDropBehavior()
+    {
+      var dropTargetAdvisor = new DropTargetAdvisor();
+      BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty,
+                                   new Binding("DataContext.CompleteDropCommand") { Source = this, Mode = BindingMode.OneWay });
+
+      var dragDropBehavior = new RepositoriesTreeViewDragDropBehavior();
+      dragDropBehavior.DropTargetAdvisor = dropTargetAdvisor;
+      dragDropBehavior.Attach(reposTree);
+    }
 
     #region Event handlers
 

@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
+using Connecter.Interactivity;
 using Connecter.ViewModels;
 
 namespace Connecter.Views
@@ -10,6 +12,31 @@ namespace Connecter.Views
         public TagsTreeView()
         {
             InitializeComponent();
+            AttachTreeDragDropBehavior();
+        }
+
+        /// <summary>
+        /// Tags and folders dragged over the tree are placed by the tree's behavior: the hovered
+        /// tag and the insert position go to the view model's DropTarget and TargetInsertPosition,
+        /// which its CompleteDropCommand reads (tags are moved there, a folder becomes tags).
+        /// </summary>
+        private void AttachTreeDragDropBehavior()
+        {
+            var dropTargetAdvisor = new DropTargetAdvisor();
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty,
+                                         new Binding("DataContext.CompleteDropCommand") { Source = this, Mode = BindingMode.OneWay });
+
+            var dragDropBehavior = new TagsTreeViewDragDropBehavior
+            {
+                IsItemInserter = true,
+                TargetItemsControl = categoriesTree
+            };
+            BindingOperations.SetBinding(dragDropBehavior, TagsTreeViewDragDropBehavior.DropTargetItemDataContextProperty,
+                                         new Binding("DataContext.DropTarget") { Source = this, Mode = BindingMode.OneWayToSource });
+            BindingOperations.SetBinding(dragDropBehavior, TagsTreeViewDragDropBehavior.InsertPositionProperty,
+                                         new Binding("DataContext.TargetInsertPosition") { Source = this, Mode = BindingMode.OneWayToSource });
+            dragDropBehavior.DropTargetAdvisor = dropTargetAdvisor;
+            dragDropBehavior.Attach(categoriesTree);
         }
 
         #region Private method
