@@ -19,7 +19,8 @@ namespace Connecter.ViewModels
     /// </summary>
     internal abstract class ContextMenuWithCommandsViewModelBase<TViewModel, TCommandContext>:
 		BaseViewModel,
-                                                                                                ICommandViewModelsParent<TCommandContext>
+                                                                                                ICommandViewModelsParent<TCommandContext>,
+                                                                                                IContextMenuViewModel<TViewModel>
         where TViewModel : class
         where TCommandContext : class
     {
