@@ -43,6 +43,24 @@ namespace Connecter.Views
       var dragDropBehavior = new RepositoriesTreeViewDragDropBehavior();
       dragDropBehavior.DropTargetAdvisor = dropTargetAdvisor;
       dragDropBehavior.Attach(reposTree);
+
+      reposTree.AddHandler(System.Windows.DragDrop.DragEnterEvent, new DragEventHandler(OnReposTreeDragEventHandler), true);
+      reposTree.AddHandler(System.Windows.DragDrop.DragOverEvent, new DragEventHandler(OnReposTreeDragEventHandler), true);
+      reposTree.AddHandler(System.Windows.DragDrop.DropEvent, new DragEventHandler(OnReposTreeDragEventHandler), true);
+    }
+
+    /// <summary>
+    /// A folder added as root folder stays where it is, so a drop on the tree itself (not on a
+    /// folder item) reports Copy to the drag source rather than the behavior's Move: Explorer is
+    /// not told that the folder was moved away.
+    /// </summary>
+    private void OnReposTreeDragEventHandler(object sender, DragEventArgs e)
+    {
+      if ( e.Effects != DragDropEffects.None
+           && ItemsControl.ContainerFromElement(reposTree, e.OriginalSource as DependencyObject) == null )
+      {
+        e.Effects = DragDropEffects.Copy;
+      }
     }
 
     #region Event handlers
