@@ -51,6 +51,7 @@ namespace Connecter.Controls
                 textBox.PreviewKeyDown += OnTextBoxPreviewKeyDownEventHandler;
                 textBox.LostKeyboardFocus += OnTextBoxLostKeyboardFocusEventHandler;
                 textBox.IsVisibleChanged += OnTextBoxIsVisibleChangedEventHandler;
+                textBox.GotFocus += OnTextBoxGotFocusEventHandler;
             }
 
             textBox.Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed;
@@ -74,6 +75,16 @@ namespace Connecter.Controls
                 Keyboard.Focus(textBox);
                 textBox.SelectAll();
             }));
+        }
+
+        /// <summary>
+        /// A tree item selects itself when something inside it gets the focus; a node in edit mode
+        /// (a new folder or tag placeholder among them) is not to be selected, so the box's focus
+        /// goes no further.
+        /// </summary>
+        private static void OnTextBoxGotFocusEventHandler(object sender, RoutedEventArgs e)
+        {
+            e.Handled = true;
         }
 
         private static void OnTextBoxPreviewKeyDownEventHandler(object sender, KeyEventArgs e)
