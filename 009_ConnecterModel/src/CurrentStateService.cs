@@ -428,7 +428,7 @@ namespace Connecter.Model {
 			if (seachMode != ItemsSupplyMode.SearchInSelectedFolder) {
 				SelectedRepository = null;
 			}
-			if (seachMode != ItemsSupplyMode.SearchInSelectedTags) {
+			if (seachMode != ItemsSupplyMode.SearchInSelectedTags && seachMode != ItemsSupplyMode.InSelectedTagsIntersection) {
 				TagsSelection.ClearSelectedTags();
 			}
 			ClearSelections(TagsSelection);
@@ -1519,7 +1519,7 @@ namespace Connecter.Model {
 			if (ItemsMode == ItemsSupplyMode.SearchInAllTags) {
 				return ItemsSupplyType.SearchInTags;
 			}
-			if (ItemsMode == ItemsSupplyMode.SearchInSelectedTags) {
+			if (ItemsMode == ItemsSupplyMode.SearchInSelectedTags || ItemsMode == ItemsSupplyMode.InSelectedTagsIntersection) {
 				return ItemsSupplyType.SearchInSelectedTags;
 			}
 			if (ItemsMode == ItemsSupplyMode.ReferencesView) {

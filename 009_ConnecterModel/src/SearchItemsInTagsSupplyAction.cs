@@ -16,6 +16,7 @@ namespace Connecter.Model
 	internal class SearchItemsInTagsSupplyAction : ItemsSupplyActionBase
 	{
 		private readonly IEnumerable<ITag> mTags;
+		private readonly bool mIntersectTags;
 		private readonly ItemsSearchService mSearchService;
 		/// <summary>
 		/// Holds every item this action has put in the container, so each item is searched and
@@ -23,9 +24,10 @@ namespace Connecter.Model
 		/// </summary>
 		private readonly HashSet<IBaseItem> mSuppliedItems;
 		
-		public SearchItemsInTagsSupplyAction(IItemTypeSystem typeSystem, ISettingsManager settingsManager, IImageFilesManager imageFilesManager, IEnumerable<ITag> tags, string searchString, ItemsSearchOptions searchOptions) : base(typeSystem, settingsManager)
+		public SearchItemsInTagsSupplyAction(IItemTypeSystem typeSystem, ISettingsManager settingsManager, IImageFilesManager imageFilesManager, IEnumerable<ITag> tags, string searchString, ItemsSearchOptions searchOptions, bool intersectTags) : base(typeSystem, settingsManager)
 		{
 			mTags = tags;
+			mIntersectTags = intersectTags;
 			mSuppliedItems = new HashSet<IBaseItem>();
 			mSearchService = new ItemsSearchService(imageFilesManager, searchString, searchOptions);
 		}
@@ -114,7 +116,7 @@ namespace Connecter.Model
 
 		private void ResupplyItemsFromTag(ITag tag, CancellationToken cancellation)
 		{
-			var items = tag.GetTaggedItems().Where(i => !mSuppliedItems.Contains(i)).ToArray();
+			var items = tag.GetTaggedItems().Where(i => !mSuppliedItems.Contains(i) && IsInAllTags(i)).ToArray();
 
 			if (items.Any())
 			{
@@ -138,7 +140,7 @@ namespace Connecter.Model
 		
 		private void SupplyItemsFromTag(ITag tag, CancellationToken cancellation)
 		{
-			var items = tag.GetTaggedItems().Where(i => !mSuppliedItems.Contains(i)).ToArray();
+			var items = tag.GetTaggedItems().Where(i => !mSuppliedItems.Contains(i) && IsInAllTags(i)).ToArray();
 
 			if (items.Any())
 			{
@@ -150,6 +152,15 @@ namespace Connecter.Model
 					mItemsContainer.AddRange(search);
 				}
 			}
+		}
+
+		/// <summary>
+		/// In the intersection an item carries each of the tags, itself or through one of its subtags.
+		/// </summary>
+		private bool IsInAllTags(IBaseItem item)
+		{
+			var itemTags = item.GetTags().ToArray();
+			return !mIntersectTags || mTags.All(t => t.DescendantsAndSelf().Any(itemTags.Contains));
 		}
 
 		private void AttachToDomainEvents()
@@ -175,7 +186,7 @@ namespace Connecter.Model
 					{
 						// Only items carrying at least one of this action's tags are searched;
 						// tagging with an unrelated tag changes nothing.
-						if (mTags.ContainsAnyElementsFrom(item.GetTags()))
+						if (mTags.ContainsAnyElementsFrom(item.GetTags()) && IsInAllTags(item))
 						{
 							items.Add(item);
 						}
@@ -205,7 +216,7 @@ namespace Connecter.Model
 					{
 						// An item stays while any of its remaining tags is still one of this
 						// action's tags.
-						if (!mTags.ContainsAnyElementsFrom(item.GetTags()))
+						if (!mTags.ContainsAnyElementsFrom(item.GetTags()) || !IsInAllTags(item))
 						{
 							items.Add(item);
 						}

@@ -17,7 +17,7 @@ namespace Connecter.Model
 		/// </summary>
 		public static bool IsSearchMode(this ItemsSupplyMode mode)
 		{
-			return mode == ItemsSupplyMode.SearchInAllFolders || mode == ItemsSupplyMode.SearchInSelectedFolder || mode == ItemsSupplyMode.SearchInAllTags || mode == ItemsSupplyMode.SearchInSelectedTags;
+			return mode == ItemsSupplyMode.SearchInAllFolders || mode == ItemsSupplyMode.SearchInSelectedFolder || mode == ItemsSupplyMode.SearchInAllTags || mode == ItemsSupplyMode.SearchInSelectedTags || mode == ItemsSupplyMode.InSelectedTagsIntersection;
 		}
 	}
 	
