@@ -4,6 +4,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using Connecter.Controls;
 using Connecter.Messaging;
+using Connecter.Services;
 using Connecter.UI;
 using Connecter.ViewModels;
 
@@ -13,7 +14,8 @@ namespace Connecter.Views
     /// The application's main window: hosts the main area and gives the adorner layer above it
     /// to overlays. Exported as the one <see cref="IDCMainWindow"/> the window manager imports.
     /// Its view model (exported as "MainWindowViewModel") toggles it between maximised and
-    /// normal, on a double click on the title area or the maximise button.
+    /// normal, on a double click on the title area or the maximise button. It shows the popup
+    /// notifications.
     /// </summary>
     [Export(typeof(IDCMainWindow))]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -22,9 +24,33 @@ namespace Connecter.Views
         [Import]
         private IMessageMediator mMessageMediator = null;
 
+        [Import]
+        private IPopupNotificationsQueue mPopupNotificationsQueue = null;
+
+        [Import]
+        private IDispatcherService mDispatcherService = null;
+
         public MainWindow()
         {
             InitializeComponent();
+            Loaded += OnLoadedEventHandler;
+        }
+
+        /// <summary>
+        /// From here on the notifications pushed to the popup notifications queue show in the
+        /// window's popup notifications panel.
+        /// </summary>
+        private void OnLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            Loaded -= OnLoadedEventHandler;
+            new PopupNotificationsPresenter(mPopupNotificationsQueue, mDispatcherService, ShowPopupNotification).Start();
+        }
+
+        private IPopupNotificationViewModel ShowPopupNotification()
+        {
+            var view = new PopupNotificationView();
+            PopupNotificationsPanel.Children.Add(view);
+            return view.ViewModel;
         }
 
         public AdornerLayer GetAdornerLayer()
