@@ -29,6 +29,11 @@ namespace sybelio.Feedback
 		/// Relative name, combined with a directory passed to StoredSettingsProvider.
 		/// </summary>
 		public const string StoredSettingsFilePath = "feedbacker_settings.json";
+		/// <summary>
+		/// The feedback web service that ConnecterAppFeedbackAPI posts the reports to; the feedback
+		/// program sets it from its FeedbackServiceUrl setting (ConnecterFeedback.exe.config).
+		/// </summary>
+		public static string FeedbackServiceUrl;
 		public const string CrashReportMailSubject = "Crash report";
 		public const string ProblemReportMailSubject = "Problem report";
 	}

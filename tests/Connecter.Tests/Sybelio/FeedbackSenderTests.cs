@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using FeedbackServer;
+using Newtonsoft.Json;
 using sybelio.Feedback;
 using sybelio.Feedback.Services;
 using Xunit;
@@ -11,7 +13,8 @@ namespace Connecter.Tests.Sybelio
 {
     /// <summary>
     /// The problem reporter's sender: it collects the app's and the integration's logs, builds the
-    /// report and hands it to the feedback API, then removes every copy it made.
+    /// report and hands it to the feedback API, then removes every copy it made; and the start of the
+    /// feedback program (ConnecterFeedback.exe) that reads what Connecter hands over and sends through it.
     /// </summary>
     public class FeedbackSenderTests : IDisposable
     {
@@ -157,6 +160,61 @@ namespace Connecter.Tests.Sybelio
             finally
             {
                 Directory.Delete(result.TempDirPath, true);
+            }
+        }
+
+        [Fact]
+        public void The_program_reads_the_data_Connecter_hands_over_and_removes_its_file()
+        {
+            // 005 OpenFeedbackerAction writes the data file into the feedbacker's folder and starts the
+            // program with /deldatafile /workingdir="""folder""", which the command line hands on as below.
+            var handed = new Connecter.Components.Feedbacker.FeedbackerData
+            {
+                UserInfo = new Connecter.Components.Feedbacker.UserInfo { Name = "Ann", Email = "ann@example.com" },
+                WorkspaceInfo = new Connecter.Components.Feedbacker.WorkspaceInfo { Type = "Hosted", Name = "Studio" },
+                LogsDirectoryFullPath = Path.Combine(mRoot, "logs"),
+                FeedbackType = Connecter.Components.Feedbacker.FeedbackType.IssueReport,
+                Integrations = new[] { new Connecter.Components.Feedbacker.IntegrationInfo { DisplayName = "3ds Max", DisplayOrderingPriority = 2,
+                    Logs = new[] { new Connecter.Components.Feedbacker.IntegrationLogInfo { FileFullPath = Path.Combine(mRoot, "max", "render.log") } } } }
+            };
+            string dataFile = Path.Combine(mRoot, Connecter.Components.Feedbacker.FeedbackerSettings.DataFileName.Value);
+            File.WriteAllBytes(dataFile, Connecter.JSONSerializer.Instance.SerializeToBytes(handed, Formatting.Indented));
+
+            var data = sybelio.Feedback.Program.ReadHandedOverData(new[] { "/deldatafile", "/workingdir=\"" + mRoot + "\"" });
+
+            Assert.Equal(mRoot, data.WorkingDirectory);
+            Assert.Equal(new[] { "Ann", "ann@example.com", "Hosted", "Studio" }, new[] { data.UserInfo.Name, data.UserInfo.Email, data.WorkspaceInfo.Type, data.WorkspaceInfo.Name });
+            Assert.Equal(Path.Combine(mRoot, "logs"), data.LogsDirectoryFullPath);
+            Assert.Equal(FeedbackType.IssueReport, data.FeedbackType);
+            Assert.Equal(Path.Combine(mRoot, "max", "render.log"), Assert.Single(Assert.Single(data.Integrations).Logs).FileFullPath);
+            Assert.False(File.Exists(dataFile));
+
+            // 003 Feedbacker.OpenForBugReport hands over only the logs folder: /crashmode /logsdir="""folder"""
+            var crash = sybelio.Feedback.Program.ReadHandedOverData(new[] { "/crashmode", "/logsdir=\"" + Path.Combine(mRoot, "logs") + "\"" });
+            Assert.Equal(FeedbackType.Crash, crash.FeedbackType);
+            Assert.Equal(Path.Combine(mRoot, "logs"), crash.LogsDirectoryFullPath);
+        }
+
+        [WindowsOnlyFact]
+        public void The_program_sends_the_report_to_the_feedback_service_and_remembers_the_email()
+        {
+            using (var service = new FeedbackRestServer())
+            {
+                // the program's FeedbackServiceUrl setting
+                Settings.FeedbackServiceUrl = service.FeedbackUrl;
+                var max = new IntegrationInfo { DisplayName = "3ds Max", Logs = new[] { new IntegrationLogInfo { FileFullPath = Path.Combine(mRoot, "max", "render.log") } } };
+                var data = new FeedbackerData { WorkingDirectory = mRoot, LogsDirectoryFullPath = Path.Combine(mRoot, "logs"), FeedbackType = FeedbackType.IssueReport, Integrations = new[] { max } };
+
+                sybelio.Feedback.Program.SendAsync(data, "It stopped.", "ann@example.com", new IntegrationData { Integration = max, Version = "2024" }).Wait();
+
+                var report = Assert.Single(service.Reports);
+                Assert.Equal("Problem report", report.Subject);
+                Assert.Contains("user email: ann@example.com", report.Message);
+                Assert.Contains("Integration 3ds Max version 2024", report.Message);
+                Assert.Equal(new[] { "3dsMaxLogs.zip", "connecter_log_01.tx1", "connecter_log_03.tx1" }, report.Logs.Select(l => l.FileName));
+                Assert.Equal("newest", System.Text.Encoding.UTF8.GetString(report.Logs[2].Content));
+                var stored = StoredSettingsProvider.TryReadSettings(mRoot);
+                Assert.Equal(new[] { "ann@example.com", "3ds Max", "2024" }, new[] { stored.UserEmail, stored.IntegrationUserInput.DisplayName, stored.IntegrationUserInput.Version });
             }
         }
 

@@ -6,12 +6,11 @@ using Newtonsoft.Json;
 namespace sybelio.Feedback.Services
 {
     /// <summary>
-    /// Posts the feedback as JSON to the support web service and maps the reply body to a Response.
+    /// Posts the feedback as JSON to the support web service (Settings.FeedbackServiceUrl) and maps
+    /// the reply body to a Response.
     /// </summary>
     internal class ConnecterAppFeedbackAPI : IFeedbackAPI
     {
-        private const string URL = "https://feedback.example/v1/feedback";
-
         public Response Send(Feedback feedback)
         {
             HttpWebRequest request = CreateRequest();
@@ -22,7 +21,7 @@ namespace sybelio.Feedback.Services
 
         private HttpWebRequest CreateRequest()
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URL);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Settings.FeedbackServiceUrl);
             request.Method = "POST";
             request.ContentType = "application/json";
             request.Headers["authorization"] = "YOUR_API_KEY";
