@@ -97,7 +97,7 @@ namespace Connecter.Tests.Sybelio
 
             Assert.Equal("quota exceeded", error.InnerException.Message);
             Assert.Equal(new[] { "3dsMaxLogs.zip", "connecter_log_01.tx1", "connecter_log_03.tx1" }, api.Sent.logs.Select(l => l.filename));
-            Assert.Equal("newest", api.Sent.logs[2].content);
+            Assert.Equal("newest", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(api.Sent.logs[2].content)));
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "3dsMaxLogs.zip")));
             // The originals are left as they were.
             Assert.Equal(4, Directory.GetFiles(Path.Combine(mRoot, "logs")).Length);
