@@ -15,7 +15,7 @@ namespace Connecter.Model.Items {
 	[Export(typeof(IItemsContextMenuCommandsManager))]
 	[Export(typeof(IItemsContextMenuService))]
 	[PartCreationPolicy(CreationPolicy.Shared)]
-	class ItemsContextMenuCommandsManager : IItemsContextMenuCommandsManager {
+	class ItemsContextMenuCommandsManager : IItemsContextMenuCommandsManager, IItemsContextMenuService {
 
 		public IEnumerable<IItemsContextMenuCommandSection> Sections { get; private set; }
 		public IEnumerable<IItemsContextMenuCommandBase> AllCommands { get { return mAllCommands; } }
