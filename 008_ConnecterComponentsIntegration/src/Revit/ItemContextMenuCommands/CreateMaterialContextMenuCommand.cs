@@ -21,6 +21,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
   /// Context-menu command that groups selected texture images into materials and writes them to a
   /// new library file.
   /// </summary>
+  [Export(typeof(IItemsContextMenuCommand))]
   internal class CreateMaterialContextMenuCommand : ItemsContextMenuCommandBase
   {
     #region MEF constructor
