@@ -163,14 +163,16 @@ namespace Connecter.Components.Integration.UnrealEngine
 		}
 
 		/// <summary>
-		/// Both commands share the same notification queue and package extractor instances.
+		/// The commands share the same notification queue, message sender and package extractor
+		/// instances.
 		/// </summary>
 		private void RegisterCommands()
 		{
 			mItemsContextMenuService.RegisterCommands(new ExtractAssetPakItemsContextMenuCommand(mFolderBrowserDialog, mPopupNotificationsQueue,
 				mPackageExtractor),
 				new ExtractAssetPakToActiveProjectItemsContextMenuCommand(mMultiButtonDialog, mPopupNotificationsQueue, mMessageSender,
-					mPackageExtractor));
+					mPackageExtractor),
+				new LocateAssetInUnrealItemsContextMenuCommand(mPopupNotificationsQueue, mMessageSender));
 		}
 	}
 }
