@@ -1,8 +1,13 @@
 namespace Sybelio.FileFormats.Max
 {
     using OpenMcdf;
+    using Sybelio.FileFormats.Core;
+    using Sybelio.FileFormats.Core.Utils;
+    using Sybelio.FileFormats.Thumbnails;
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel.Composition;
+    using System.Drawing;
     using System.IO;
     using System.Linq;
     using System.Windows.Media.Imaging;
@@ -10,9 +15,11 @@ namespace Sybelio.FileFormats.Max
     /// <summary>
     /// Reads a compound-storage scene file either from a path or from a stream. Each path overload
     /// opens and disposes its own CompoundFile, while the stream overloads hand the work to
-    /// CompoundFileReader.OpenCompoundFileForReading.
+    /// CompoundFileReader.OpenCompoundFileForReading. Exported as IThumbnailReader, so the
+    /// previews generator reads the thumbnails of ".max" files through it.
     /// </summary>
-    public class MaxFileReader : IMaxFileReader
+    [Export(typeof(IThumbnailReader))]
+    public class MaxFileReader : IMaxFileReader, IThumbnailReader
     {
         #region Ctor...
         public MaxFileReader()
@@ -81,6 +88,44 @@ namespace Sybelio.FileFormats.Max
             return true;
         }
 
+        #endregion
+
+        #region IThumbnailReader...
+        public bool CanReadFromStream
+        {
+            get { return true; }
+        }
+
+        public void Initialize(IApplicationContext context)
+        {
+        }
+
+        /// <summary>
+        /// The scene keeps one thumbnail, so the requested size is not used.
+        /// </summary>
+        public bool ReadThumbnail(string filePath, ThumbnailSize size, out BitmapSource thumbnail)
+        {
+            return ReadThumbnail(filePath, out thumbnail);
+        }
+
+        public bool ReadThumbnail(Stream stream, ThumbnailSize size, out BitmapSource thumbnail)
+        {
+            return ReadThumbnail(stream, out thumbnail);
+        }
+
+        public bool ReadThumbnail(string filePath, ThumbnailSize size, out Bitmap thumbnail)
+        {
+            BitmapSource bitmapSource;
+            thumbnail = ReadThumbnail(filePath, out bitmapSource) ? bitmapSource.ToBitmap() : null;
+            return thumbnail != null;
+        }
+
+        public bool ReadThumbnail(Stream stream, ThumbnailSize size, out Bitmap thumbnail)
+        {
+            BitmapSource bitmapSource;
+            thumbnail = ReadThumbnail(stream, out bitmapSource) ? bitmapSource.ToBitmap() : null;
+            return thumbnail != null;
+        }
         #endregion
 
         #region File Version...
