@@ -15,8 +15,13 @@ using Connecter.Components.GeneratePreviewsWithStudios;
 using Connecter.Components.ImageItemsCatalogger;
 using Connecter.Components.ModelsVisualizer.Gltf;
 using Connecter.Components.ModelsVisualizer.PBR;
+using Connecter.Components.FilenameAnalizer;
 using Connecter.Components.Integration.Cinema4D;
+using Connecter.Components.Integration.Revit.ItemContextMenuCommands;
 using Connecter.Components.Integration.UnrealEngine;
+using Connecter.Model;
+using Connecter.Model.Items;
+using Connecter.Services;
 using Connecter.Extensibility;
 using Connecter.DataAccess;
 using Connecter.IO;
@@ -96,6 +101,31 @@ namespace Connecter.Tests.Components
             var installer = new UnrealEngineIntegrationComponent(null, null, null, null, null, null, null, null, null);
 
             Assert.Equal(PluginAvailability.Enabled, installer.Availability);
+        }
+
+        /// <summary>
+        /// The items context menu holds the commands composed into its manager and those the
+        /// integration components register with it when they are initialized.
+        /// </summary>
+        [Fact]
+        public void The_items_context_menu_offers_Revit_Create_Material_and_Unreal_Locate_Asset()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(ItemsContextMenuCommandsManager), typeof(CreateMaterialContextMenuCommand)));
+            var batch = new CompositionBatch();
+            batch.AddExportedValue<IDispatcherService>(null);
+            batch.AddExportedValue<IFileSystem>(null);
+            batch.AddExportedValue<ISettingsDialog>(null);
+            batch.AddExportedValue<ITextInputDialog>(null);
+            batch.AddExportedValue<IFilenameAnalizer>(null);
+            batch.AddExportedValue<IRevitFamiliesManager>(null);
+            batch.AddExportedValue<IPopupNotificationsQueue>(null);
+            container.Compose(batch);
+            var menu = container.GetExportedValue<IItemsContextMenuCommandsManager>();
+
+            new UnrealEngineIntegrationComponent(null, null, null, container.GetExportedValue<IItemsContextMenuService>(), null, null, null, null, null).Initialize();
+
+            Assert.Contains(menu.AllCommands, c => c is CreateMaterialContextMenuCommand);
+            Assert.Contains(menu.AllCommands, c => c.ID == LocateAssetInUnrealItemsContextMenuCommand.CommandID);
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using OpenMcdf;
+using Sybelio.FileFormats.Core;
 using Sybelio.FileFormats.Max;
 using Xunit;
 
@@ -67,6 +69,19 @@ namespace Connecter.Tests.FileFormats
                 stream.Position = 0;
                 Assert.Equal(0xD0, stream.ReadByte());
             }
+        }
+
+        /// <summary>
+        /// The previews generator imports every IThumbnailReader export. A reader can't be created
+        /// under Mono (the interface has WPF signatures), so the export is read from the type.
+        /// </summary>
+        [Fact]
+        public void TheMaxReaderIsExportedToThePreviewsGeneratorAsAThumbnailReader()
+        {
+            var export = (ExportAttribute)Assert.Single(typeof(MaxFileReader).GetCustomAttributes(typeof(ExportAttribute), false));
+
+            Assert.Equal(typeof(IThumbnailReader), export.ContractType);
+            Assert.True(typeof(IThumbnailReader).IsAssignableFrom(typeof(MaxFileReader)));
         }
 
         [Fact]
