@@ -114,11 +114,17 @@ namespace Connecter.Views
             mLoadImageCancellation = cancellation;
 
             Image.Source = null;
+            Drawing.ContentSize = Size.Empty;
             FriendlyStateViewModel.Hide();
 
             try
             {
                 await mBehavior.LoadImageAsync(Drawing.FeedbackContextsMainViewModel.CurrentContext.FeedbackContext, cancellation.Token);
+                // The markups are kept in the units of the shown preview.
+                if (Image.Source != null)
+                {
+                    Drawing.ContentSize = new Size(Image.Source.Width, Image.Source.Height);
+                }
             }
             catch (OperationCanceledException)
             {
@@ -143,7 +149,21 @@ namespace Connecter.Views
             }
 
             Image.Source = null;
+            Drawing.ContentSize = Size.Empty;
             FriendlyStateViewModel.Show("Preview is not available");
+        }
+
+        /// <summary>
+        /// The markup buttons carry their markup type; the behaviour decides whether markups can
+        /// be drawn on the current context.
+        /// </summary>
+        private async void OnMarkupTypeButtonClickEventHandler(object sender, RoutedEventArgs e)
+        {
+            var markupType = (MarkupType)((FrameworkElement)e.OriginalSource).Tag;
+            if (markupType == MarkupType.None || await mBehavior.CanChangeMarkupTypeAsync())
+            {
+                Drawing.MarkupType = markupType;
+            }
         }
 
         protected override void OnClosed(EventArgs e)
