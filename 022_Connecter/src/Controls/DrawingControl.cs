@@ -286,12 +286,13 @@ namespace Connecter.Controls
         }
 
         /// <summary>
-        /// A markup too small to keep is dropped.
+        /// A markup too small to keep is dropped. The square marker reports one on every release,
+        /// with none when no press started it (the second click of a double click).
         /// </summary>
         private void OnMarkupCreatedEventHandler(object sender, MarkupCreatedEventArgs e)
         {
             FinishOperation();
-            if (mFeedbackContextsMainViewModel != null && e.VisualMarkup.IsAvailableToSave())
+            if (mFeedbackContextsMainViewModel != null && e.VisualMarkup != null && e.VisualMarkup.IsAvailableToSave())
             {
                 Comments.NewComment.AddMarkup(e.VisualMarkup);
             }
