@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using Connecter.Common;
 using Connecter.Controls;
@@ -20,6 +21,19 @@ namespace Connecter.Views
         }
         
         
+        /// <summary>
+        /// The search box keeps the keyboard focus while its options are clicked, and a list box
+        /// item selects itself only when it takes the focus: the clicked scope is selected here.
+        /// </summary>
+        private void OnSearchModesPreviewMouseLeftButtonDownEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            var item = ItemsControl.ContainerFromElement((ListBox)sender, (DependencyObject)e.OriginalSource) as ListBoxItem;
+            if (item != null)
+            {
+                item.IsSelected = true;
+            }
+        }
+
         private void OnLoadedEventHandler(object sender, RoutedEventArgs e)
         {
             // If the DataContext is not an IMainAreaViewModel, no focus requests are wired and the
