@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -257,8 +256,11 @@ namespace Connecter.Views
 
         /// <summary>
         /// The stacks, archive and package tabs keep the selected entries in their SelectedItems.
+        /// The behavior is attached before the list box makes its items (an entry the view model
+        /// has selected is selected as its item is made): a selection it missed would be out of
+        /// step with the list, whose in-place replace on the next click then throws.
         /// </summary>
-        private void OnAssetsListBoxLoadedEventHandler(object sender, RoutedEventArgs e)
+        private void OnAssetsListBoxInitializedEventHandler(object sender, EventArgs e)
         {
             AttachMultiSelectBehavior((ListBox)sender, new ListBoxMultiSelectBehaviorForBaseViewModel(), "SelectedItems");
         }
@@ -267,20 +269,15 @@ namespace Connecter.Views
         /// The materials tab keeps the selected materials (which copy, cut and delete act on) in
         /// its SelectedMaterials.
         /// </summary>
-        private void OnMaterialsListBoxLoadedEventHandler(object sender, RoutedEventArgs e)
+        private void OnMaterialsListBoxInitializedEventHandler(object sender, EventArgs e)
         {
             AttachMultiSelectBehavior((ListBox)sender, new ListBoxMultiSelectBehavior(), "SelectedMaterials");
         }
 
         private static void AttachMultiSelectBehavior(ListBox listBox, ListBoxMultiSelectBehavior behavior, string selectedItemsPath)
         {
-            var behaviors = Interaction.GetBehaviors(listBox);
-            // Loaded comes again each time the tab is shown again.
-            if (behaviors.OfType<ListBoxMultiSelectBehavior>().Any())
-                return;
-
             BindingOperations.SetBinding(behavior, ListBoxMultiSelectBehavior.SelectedItemsProperty, new Binding("DataContext." + selectedItemsPath) { Source = listBox });
-            behaviors.Add(behavior);
+            Interaction.GetBehaviors(listBox).Add(behavior);
         }
 
         #endregion // Tabs
