@@ -198,7 +198,9 @@ namespace Connecter.Teamwork
                     if (newLastEventID > this.mLastEventID)
                     {
                         var events = this.GetLatestEvents(this.mLastEventID);
-                        this.mLastEventID = newLastEventID;
+                        // Events inserted after the latest ID was read are fetched too, so the ID
+                        // moves past the last fetched one and they are not dispatched again.
+                        this.mLastEventID = events.Any() ? Math.Max(newLastEventID, events.Last().ID) : newLastEventID;
                         if (events.Any())
                         {
                             hasEvents = true;

@@ -68,7 +68,7 @@ namespace Connecter.Teamwork
                             if (newLastEventID > lastEventID)
                             {
                                 var events = this.GetLatestEvents(lastEventID);
-                                lastEventID = newLastEventID;
+                                lastEventID = events.Any() ? Math.Max(newLastEventID, events.Last().ID) : newLastEventID;
                                 if (events.Any())
                                 {
                                     // Don't wait for the returned task as this will stop polling
