@@ -9,7 +9,12 @@ using sybelio.ComponentModel;
 using sybelio.Diagnostics;
 using TextBox = System.Windows.Controls.TextBox;
 using Connecter.Components.Feedback;
+using Connecter.Components.Lightbox;
 using Connecter.Components.ModelsVisualizer;
+using Connecter.Composition;
+using Connecter.Model;
+using Connecter.Services;
+using Connecter.Teamwork;
 
 namespace Connecter.Views
 {
@@ -54,10 +59,82 @@ namespace Connecter.Views
 
             this.ViewModel.Initialize(this.mContext, navigationState, sceneState);
 
+            if (showFeedback)
+            {
+                this.EnableFeedback();
+            }
+
             this.ShowDialog();
         }
 
+        /// <summary>
+        /// The feedback session is held by the drawing surface over the 3D frame; the view model
+        /// adds the current 3D view as a context and restores the view of a selected one. The
+        /// feedback view model needs more services than the presenter has; the rest come from the
+        /// application's container, as in the other feedback tools.
+        /// </summary>
+        private void EnableFeedback()
+        {
+            this.mDrawingControl = (DrawingControl)this.FindName(DrawingControlName);
+
+            var feedbackContextsMainViewModel = new FeedbackContextsMainViewModel(
+                CompositionCore.Get<IItemsManager>(),
+                CompositionCore.Get<IMessageDialog>(),
+                CompositionCore.Get<IItemTypeSystem>(),
+                CompositionCore.Get<IPreviewsGenerator>(),
+                CompositionCore.Get<IDispatcherService>(),
+                CompositionCore.Get<IFileBrowserDialog>(),
+                CompositionCore.Get<IFeedbackLocalStorage>(),
+                CompositionCore.Get<ITeamworkModuleState>(),
+                CompositionCore.Get<IPopupNotificationsQueue>(),
+                CompositionCore.Get<ICataloguedItemsContainer>(),
+                CompositionCore.Get<IItemsFeedbackManager>(),
+                CompositionCore.Get<IItemVersionsFeedbackManager>(),
+                CompositionCore.Get<ILightboxPresenterService>());
+            this.mDrawingControl.FeedbackContextsMainViewModel = feedbackContextsMainViewModel;
+            this.FeedbackPanel.DataContext = feedbackContextsMainViewModel;
+            this.FeedbackPanel.Visibility = Visibility.Visible;
+            feedbackContextsMainViewModel.PropertyChanged += OnFeedbackContextsMainViewModelPropertyChangedEventHandler;
+            ((INotifyPropertyChanged)this.ViewModel).PropertyChanged += OnViewModelPropertyChangedEventHandler;
+
+            this.ViewModel.EnableFeedback(feedbackContextsMainViewModel, () => feedbackContextsMainViewModel.FeedbackCommentsViewModel.GetFeedbackState());
+
+            this.mToolbarWindow = new FeedbackToolbarWindow(this.mDrawingControl, this.ViewModel.CanChangeMarkupTypeAsync)
+            {
+                Owner = this
+            };
+        }
+
         #region overrides
+
+        /// <summary>
+        /// The session is loaded once the window is shown, so a hand-over to another tool on the
+        /// first context closes a window that is open: a state restores the session another tool
+        /// handed over, none starts one on the shown asset.
+        /// </summary>
+        protected override void OnLoaded(RoutedEventArgs e)
+        {
+            base.OnLoaded(e);
+
+            if (this.mDrawingControl == null)
+            {
+                return;
+            }
+
+            this.mToolbarWindow.Left = this.Left + 10;
+            this.mToolbarWindow.Top = this.Top + 60;
+            this.mToolbarWindow.Show();
+
+            var feedbackCommentsViewModel = this.mDrawingControl.FeedbackContextsMainViewModel.FeedbackCommentsViewModel;
+            if (this.mFeedbackState != null)
+            {
+                feedbackCommentsViewModel.SetState(this.mFeedbackState);
+            }
+            else
+            {
+                feedbackCommentsViewModel.SetContext(this.mContext.ToFeedbackTarget());
+            }
+        }
 
         protected override void OnClosed(EventArgs e)
         {
@@ -69,6 +146,7 @@ namespace Connecter.Views
 
             if (mDrawingControl != null)
             {
+                ((INotifyPropertyChanged)this.ViewModel).PropertyChanged -= OnViewModelPropertyChangedEventHandler;
                 mDrawingControl.FeedbackContextsMainViewModel.PropertyChanged -= OnFeedbackContextsMainViewModelPropertyChangedEventHandler;
 
                 mDrawingControl.Dispose();
@@ -97,6 +175,20 @@ namespace Connecter.Views
         }
 
         #endregion
+
+        /// <summary>
+        /// Markups are drawn on a 3D view only, in the units of its frame (the viewport the view
+        /// model renders).
+        /// </summary>
+        private void OnViewModelPropertyChangedEventHandler(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "CanDrawMarkups")
+            {
+                this.mDrawingControl.ContentSize = this.ViewModel.CanDrawMarkups
+                    ? new Size(DefaultModelRenderingSettings.ViewportSize.Width, DefaultModelRenderingSettings.ViewportSize.Height)
+                    : Size.Empty;
+            }
+        }
 
         private void OnFeedbackContextsMainViewModelPropertyChangedEventHandler(object sender, PropertyChangedEventArgs e)
         {
