@@ -25,6 +25,12 @@ namespace Connecter.ViewModels
     {
         bool CanDrawMarkups { get; }
 
+        /// <summary>
+        /// Set by the view while the mouse is over the rendered frame; presses elsewhere do not
+        /// start navigating.
+        /// </summary>
+        bool IsMouseOverViewport { get; set; }
+
         void Initialize();
 
         /// <summary>

@@ -190,6 +190,16 @@ namespace Connecter.Views
             }
         }
 
+        private void OnViewportMouseEnterEventHandler(object sender, MouseEventArgs e)
+        {
+            this.ViewModel.IsMouseOverViewport = true;
+        }
+
+        private void OnViewportMouseLeaveEventHandler(object sender, MouseEventArgs e)
+        {
+            this.ViewModel.IsMouseOverViewport = false;
+        }
+
         private void OnFeedbackContextsMainViewModelPropertyChangedEventHandler(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "IsPanelCollapsed")
