@@ -128,6 +128,23 @@ namespace Connecter.Tests.Components
             Assert.Contains(menu.AllCommands, c => c.ID == LocateAssetInUnrealItemsContextMenuCommand.CommandID);
         }
 
+        /// <summary>
+        /// The feedback tools suite opens a session in the tools registered with it. The 3D viewer's
+        /// presenter is created by the preview tools manager (which imports every preview tool) and
+        /// registers itself through the suite it imports. It can't be created under Mono (its base
+        /// holds a WPF Window), so the join is read from the type.
+        /// </summary>
+        [Fact]
+        public void The_3D_viewer_is_a_feedback_tool_that_registers_with_the_suite()
+        {
+            var presenter = Type.GetType("Connecter.Components.ModelsVisualizer.ModelsVisualizerPresenterService, Connecter.Views", true);
+
+            Assert.Contains(typeof(Connecter.Components.Feedback.IFeedbackTool), presenter.GetInterfaces());
+            Assert.Contains(presenter.GetCustomAttributes<ExportAttribute>(false), e => e.ContractType == typeof(IPreviewToolPresenterService));
+            var constructor = presenter.GetConstructors().Single(c => c.IsDefined(typeof(ImportingConstructorAttribute), false));
+            Assert.Contains(constructor.GetParameters(), p => p.ParameterType == typeof(Connecter.Components.Feedback.IFeedbackToolsSuite));
+        }
+
         [Fact]
         public void The_studios_manager_is_handed_the_Cinema_4D_preview_generator()
         {
