@@ -99,10 +99,7 @@ namespace Connecter.Views
 
             this.ViewModel.EnableFeedback(feedbackContextsMainViewModel, () => feedbackContextsMainViewModel.FeedbackCommentsViewModel.GetFeedbackState());
 
-            this.mToolbarWindow = new FeedbackToolbarWindow(this.mDrawingControl, this.ViewModel.CanChangeMarkupTypeAsync)
-            {
-                Owner = this
-            };
+            this.mToolbarWindow = new FeedbackToolbarWindow(this.mDrawingControl, this.ViewModel.CanChangeMarkupTypeAsync);
         }
 
         #region overrides
@@ -121,6 +118,8 @@ namespace Connecter.Views
                 return;
             }
 
+            // Owned once this window is shown: WPF refuses an owner whose window is not created yet.
+            this.mToolbarWindow.Owner = this;
             this.mToolbarWindow.Left = this.Left + 10;
             this.mToolbarWindow.Top = this.Top + 60;
             this.mToolbarWindow.Show();
