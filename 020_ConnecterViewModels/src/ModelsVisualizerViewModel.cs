@@ -339,8 +339,9 @@ namespace Connecter.ViewModels
 			mModelVisualizer.LongRunningOperationFinished -= OnModelVisualizerLongRunningOperationFinishedEventHandler;
 
 			// On leaving a scene-state context, the visualizer stops with the last entity view and
-			// rendering settings. This assumes CurrentContext is set whenever feedback mode is on.
-			if (IsInFeedbackMode && mFeedbackContextsMainViewModel.CurrentContext.FeedbackContext.Type != FeedbackContextType.Entity)
+			// rendering settings. No context is current yet while the session is still loading.
+			if (IsInFeedbackMode && mFeedbackContextsMainViewModel.CurrentContext != null &&
+			    mFeedbackContextsMainViewModel.CurrentContext.FeedbackContext.Type != FeedbackContextType.Entity)
 				mModelVisualizer.Stop(mLastKnownEntityNavigationState, mLastKnownEntityRenderingParameters);
 
 			mModelVisualizer.Dispose();
