@@ -176,6 +176,9 @@ namespace Connecter.ViewModels.ItemDetails
 			{
 				viewModel.PanelDeactivated();
 			}
+
+			// The hidden panel shows nothing (its view shows the details while HasItemsToShow).
+			HasItemsToShow = false;
 		}
 
 		void HandleFileDetailsPanelShown()
