@@ -50,11 +50,11 @@ namespace Connecter.Components.WebCatogsEventsDispatcher
 
         private void OnWebCatalogAvailabitliChecked(WebCatalogsAvailabilityChecked evnt)
         {
-            // Availability is changed on the dispatcher rather than on the raising thread. Every
-            // availability check result disables the tool, whatever the event carries.
+            // Availability is changed on the dispatcher rather than on the raising thread. The
+            // tool is listed while the workspace has an active web catalog.
             mDispatcherService.BeginInvoke(() =>
             {
-                Availability = PluginAvailability.NotAvailable;
+                Availability = evnt.IsActive ? PluginAvailability.Enabled : PluginAvailability.NotAvailable;
             });
         }
     }
