@@ -44,7 +44,7 @@ namespace Connecter.ViewModels.Workspaces
             {
                 return WorkspaceActionResult.Canceled;
             }         
-            else if (!ValidateWorkspaceFolder(workspaceDirectory.FullPath))
+            else if (!ValidateWorkspaceFolder(workspaceDirectory.FullPath, mMessageDialog, mPersonalWorkspaceManager, mServerlessTeamworkWorkspaceManager))
             {
                 return WorkspaceActionResult.Failed;
             }
@@ -59,22 +59,25 @@ namespace Connecter.ViewModels.Workspaces
             return WorkspaceActionResult.Failed;            
         }
 
-        private bool ValidateWorkspaceFolder(string workspaceFullPath)
+        /// <summary>
+        /// Also checks the folder of a new shared workspace (CreateServerlessTeamworkWorkspaceAction).
+        /// </summary>
+        internal static bool ValidateWorkspaceFolder(string workspaceFullPath, IMessageDialog messageDialog, IPersonalWorkspaceManager personalWorkspaceManager, IServerlessTeamworkWorkspaceManager serverlessTeamworkWorkspaceManager)
         {
-            if (mPersonalWorkspaceManager.FolderContainsValidWorkspace(workspaceFullPath))
+            if (personalWorkspaceManager.FolderContainsValidWorkspace(workspaceFullPath))
             {
                 // ShowErrorAsync is not awaited, so the check returns false while the dialog may
                 // still be open. The caller's Failed result does not wait for the user to dismiss
                 // it.
-                mMessageDialog.ShowErrorAsync("This folder already contains a personal workspace");
+                messageDialog.ShowErrorAsync("This folder already contains a personal workspace");
                 return false;
             }
             // A folder holding a shared workspace is rejected as well, so the two kinds never
             // share one folder. The personal check runs first and decides the message when both
             // are present.
-            if (mServerlessTeamworkWorkspaceManager.FolderContainsValidWorkspace(workspaceFullPath))
+            if (serverlessTeamworkWorkspaceManager.FolderContainsValidWorkspace(workspaceFullPath))
             {
-                mMessageDialog.ShowErrorAsync("This folder already contains a shared workspace");
+                messageDialog.ShowErrorAsync("This folder already contains a shared workspace");
                 return false;
             }
             return true;

@@ -46,7 +46,7 @@ namespace Connecter.ViewModels.Workspaces
             if (!mFolderBrowserDialog.BrowseForFolder("Choose a shared folder for the new workspace", out workspaceDirectory))
                 return WorkspaceActionResult.Canceled;
 
-            if (!ValidateWorkspaceFolder(workspaceDirectory.FullPath))
+            if (!CreatePersonalWorkspaceAction.ValidateWorkspaceFolder(workspaceDirectory.FullPath, mMessageDialog, mPersonalWorkspaceManager, mServerlessTeamworkWorkspaceManager))
                 return WorkspaceActionResult.Failed;
 
             var setup = mTeamworkManagementPresenter.ShowSetupNewWorkspaceDialog();
@@ -83,25 +83,6 @@ namespace Connecter.ViewModels.Workspaces
                 mMessageDialog.ShowError(ActionMessages.GetErrorMessageFromException(e), "OK");
                 return WorkspaceActionResult.Failed;
             }
-        }
-
-        /// <summary>
-        /// The same checks as for a new personal workspace: a folder holding either kind is not
-        /// used again.
-        /// </summary>
-        private bool ValidateWorkspaceFolder(string workspaceFullPath)
-        {
-            if (mPersonalWorkspaceManager.FolderContainsValidWorkspace(workspaceFullPath))
-            {
-                mMessageDialog.ShowErrorAsync("This folder already contains a personal workspace");
-                return false;
-            }
-            if (mServerlessTeamworkWorkspaceManager.FolderContainsValidWorkspace(workspaceFullPath))
-            {
-                mMessageDialog.ShowErrorAsync("This folder already contains a shared workspace");
-                return false;
-            }
-            return true;
         }
     }
 }

@@ -8,7 +8,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Connecter.Components.Feedback;
+using Connecter.Components.Lightbox;
 using Connecter.Composition;
+using Connecter.Model;
+using Connecter.Services;
+using Connecter.Teamwork;
 using Connecter.ViewModels;
 
 namespace Connecter.Controls
@@ -35,6 +39,30 @@ namespace Connecter.Controls
             // A background makes the whole surface take the mouse.
             Background = Brushes.Transparent;
             ClipToBounds = true;
+        }
+
+        /// <summary>
+        /// Starts the feedback session this surface draws for a feedback tool (image, video, 3D):
+        /// the feedback view model takes the services the tool has, the rest come from the
+        /// application's container.
+        /// </summary>
+        public FeedbackContextsMainViewModel StartFeedbackSession(IMessageDialog messageDialog, IItemTypeSystem itemTypeSystem, IPreviewsGenerator previewsGenerator)
+        {
+            FeedbackContextsMainViewModel = new FeedbackContextsMainViewModel(
+                CompositionCore.Get<IItemsManager>(),
+                messageDialog,
+                itemTypeSystem,
+                previewsGenerator,
+                CompositionCore.Get<IDispatcherService>(),
+                CompositionCore.Get<IFileBrowserDialog>(),
+                CompositionCore.Get<IFeedbackLocalStorage>(),
+                CompositionCore.Get<ITeamworkModuleState>(),
+                CompositionCore.Get<IPopupNotificationsQueue>(),
+                CompositionCore.Get<ICataloguedItemsContainer>(),
+                CompositionCore.Get<IItemsFeedbackManager>(),
+                CompositionCore.Get<IItemVersionsFeedbackManager>(),
+                CompositionCore.Get<ILightboxPresenterService>());
+            return FeedbackContextsMainViewModel;
         }
 
         public FeedbackContextsMainViewModel FeedbackContextsMainViewModel

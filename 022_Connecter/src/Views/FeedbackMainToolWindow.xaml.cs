@@ -51,22 +51,7 @@ namespace Connecter.Views
 
             InitializeComponent();
 
-            // The feedback view model needs more services than the presenter hands over; the rest
-            // come from the application's container.
-            Drawing.FeedbackContextsMainViewModel = new FeedbackContextsMainViewModel(
-                CompositionCore.Get<IItemsManager>(),
-                messageDialog,
-                itemTypeSystem,
-                previewsGenerator,
-                CompositionCore.Get<IDispatcherService>(),
-                CompositionCore.Get<IFileBrowserDialog>(),
-                CompositionCore.Get<IFeedbackLocalStorage>(),
-                CompositionCore.Get<ITeamworkModuleState>(),
-                CompositionCore.Get<IPopupNotificationsQueue>(),
-                CompositionCore.Get<ICataloguedItemsContainer>(),
-                CompositionCore.Get<IItemsFeedbackManager>(),
-                CompositionCore.Get<IItemVersionsFeedbackManager>(),
-                CompositionCore.Get<ILightboxPresenterService>());
+            Drawing.StartFeedbackSession(messageDialog, itemTypeSystem, previewsGenerator);
             FeedbackPanel.DataContext = Drawing.FeedbackContextsMainViewModel;
 
             if (target.IsItemVersion)

@@ -77,21 +77,7 @@ namespace Connecter.Views
         {
             this.mDrawingControl = (DrawingControl)this.FindName(DrawingControlName);
 
-            var feedbackContextsMainViewModel = new FeedbackContextsMainViewModel(
-                CompositionCore.Get<IItemsManager>(),
-                CompositionCore.Get<IMessageDialog>(),
-                CompositionCore.Get<IItemTypeSystem>(),
-                CompositionCore.Get<IPreviewsGenerator>(),
-                CompositionCore.Get<IDispatcherService>(),
-                CompositionCore.Get<IFileBrowserDialog>(),
-                CompositionCore.Get<IFeedbackLocalStorage>(),
-                CompositionCore.Get<ITeamworkModuleState>(),
-                CompositionCore.Get<IPopupNotificationsQueue>(),
-                CompositionCore.Get<ICataloguedItemsContainer>(),
-                CompositionCore.Get<IItemsFeedbackManager>(),
-                CompositionCore.Get<IItemVersionsFeedbackManager>(),
-                CompositionCore.Get<ILightboxPresenterService>());
-            this.mDrawingControl.FeedbackContextsMainViewModel = feedbackContextsMainViewModel;
+            var feedbackContextsMainViewModel = this.mDrawingControl.StartFeedbackSession(CompositionCore.Get<IMessageDialog>(), CompositionCore.Get<IItemTypeSystem>(), CompositionCore.Get<IPreviewsGenerator>());
             this.FeedbackPanel.DataContext = feedbackContextsMainViewModel;
             this.FeedbackPanel.Visibility = Visibility.Visible;
             feedbackContextsMainViewModel.PropertyChanged += OnFeedbackContextsMainViewModelPropertyChangedEventHandler;

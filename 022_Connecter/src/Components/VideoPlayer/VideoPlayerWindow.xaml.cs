@@ -167,23 +167,9 @@ namespace Connecter.Components.VideoPlayer
         /// </summary>
         private void StartFeedback(FeedbackTarget target, FeedbackState feedbackState)
         {
-            var feedbackContextsMainViewModel = new FeedbackContextsMainViewModel(
-                CompositionCore.Get<IItemsManager>(),
-                mMessageDialog,
-                mItemTypeSystem,
-                CompositionCore.Get<IPreviewsGenerator>(),
-                CompositionCore.Get<IDispatcherService>(),
-                CompositionCore.Get<IFileBrowserDialog>(),
-                CompositionCore.Get<IFeedbackLocalStorage>(),
-                CompositionCore.Get<ITeamworkModuleState>(),
-                CompositionCore.Get<IPopupNotificationsQueue>(),
-                CompositionCore.Get<ICataloguedItemsContainer>(),
-                CompositionCore.Get<IItemsFeedbackManager>(),
-                CompositionCore.Get<IItemVersionsFeedbackManager>(),
-                CompositionCore.Get<ILightboxPresenterService>());
+            var feedbackContextsMainViewModel = Drawing.StartFeedbackSession(mMessageDialog, mItemTypeSystem, CompositionCore.Get<IPreviewsGenerator>());
             feedbackContextsMainViewModel.EnableAddContextFromCurrentPreviewState(() => VideoFrameFeedbackContext.Entity(MediaPlayer.Position), null);
             feedbackContextsMainViewModel.PropertyChanged += OnFeedbackContextsMainViewModelPropertyChangedEventHandler;
-            Drawing.FeedbackContextsMainViewModel = feedbackContextsMainViewModel;
             FeedbackPanel.DataContext = feedbackContextsMainViewModel;
 
             if (feedbackState != null)
