@@ -10,8 +10,8 @@ namespace Connecter.Model
 		Additional,
 		Search,
 		Metadata,
-		// filters built at run time from the items (by type, by previews, sub-filters); 020 lists these
-		Dynamic,
+		// 020's name for Metadata: ItemMetadataFiltersMainViewModel lists the groups of this type
+		Dynamic = Metadata,
 		// the max-file filters
 		Runtime,
 		// filters the items view pipeline applies in its final stage, after stacking
