@@ -38,7 +38,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
 		public event NotifyCollectionChangedEventHandler ActiveEntriesChanged;
 
-		public override FilterPluginType FilterPluginType => FilterPluginType.Dynamic;
+		public override FilterPluginType FilterPluginType => FilterPluginType.Additional;
 
 		public override string IconResourceName => "ByPreviewsFilterIconGeometry";
 
