@@ -33,7 +33,7 @@ namespace Connecter.Views
             if (attribute is DynamicAttributeCharacterInput)
                 return "DynamicAttributeCharacterInputTemplate";
             if (attribute is DynamicAttributeColor)
-                return "DynamicAttributeColorTemplate";
+                return attribute.ControlType == DynamicAttributeControlType.ColorLabel ? "DynamicAttributeColorLabelTemplate" : "DynamicAttributeColorTemplate";
             if (attribute is DynamicAttributeComboBoxCollection)
                 return "DynamicAttributeComboBoxCollectionTemplate";
             if (attribute is DynamicAttributeDateRange)
@@ -67,6 +67,7 @@ namespace Connecter.Views
                     var flag = attribute as DynamicAttribute<bool>;
                     return flag != null && !string.IsNullOrEmpty(flag.AttributesGroupName) ? "DynamicAttributeRadioButtonTemplate" : "DynamicAttributeCheckBoxTemplate";
                 case DynamicAttributeControlType.TextArea:
+                case DynamicAttributeControlType.CommentBox:
                     return "DynamicAttributeTextAreaTemplate";
                 case DynamicAttributeControlType.TextBlock:
                 case DynamicAttributeControlType.Label:
@@ -74,6 +75,7 @@ namespace Connecter.Views
                 case DynamicAttributeControlType.DatePicker:
                     return "DynamicAttributeDatePickerTemplate";
                 case DynamicAttributeControlType.DoubleInput:
+                case DynamicAttributeControlType.Spinner:
                     return "DynamicAttributeDoubleInputTemplate";
                 case DynamicAttributeControlType.IntegerInput:
                 case DynamicAttributeControlType.IntegerOrPlusInfinity:

@@ -172,6 +172,12 @@ namespace Connecter.Views
                 case ParamUIControlType.FileFormatSeletorList: return DynamicAttributeControlType.FileFormatSelectorList;
                 case ParamUIControlType.BatchMoreSelector: return DynamicAttributeControlType.FileFormatSelectorBatchMore;
                 case ParamUIControlType.FPath:    return DynamicAttributeControlType.FPath;
+                // The parameters the workflows, activity history and Substance parameters ask for.
+                case ParamUIControlType.TextBlock: return DynamicAttributeControlType.TextBlock;
+                case ParamUIControlType.CommentBox: return DynamicAttributeControlType.CommentBox;
+                case ParamUIControlType.ColorLabel: return DynamicAttributeControlType.ColorLabel;
+                case ParamUIControlType.Spinner: return DynamicAttributeControlType.Spinner;
+                case ParamUIControlType.StatusSelector: return DynamicAttributeControlType.StatusSelector;
                 default: return DynamicAttributeControlType.None;
             }
         }
