@@ -164,9 +164,7 @@ namespace Connecter.Views
         {
             // Both sizes go through LayoutData setters, which write collapsed flags to the view
             // model, so SetViewModel must be called first.
-            this.mLayoutData.MultiPreviewsPanelSize = layoutData.MultiPreviewsPanelSize;
-
-            this.mLayoutData.SinglePreviewsPanelSize = layoutData.SinglePreviewsPanelSize;
+            this.mLayoutData.Restore(layoutData.SinglePreviewsPanelSize, layoutData.MultiPreviewsPanelSize);
 
             this.mIsSinglePreviewsPanelCollapsed = layoutData.IsSinglePreviewsPanelCollapsed;
         }
@@ -194,8 +192,8 @@ namespace Connecter.Views
         {
             mPanelSize = newSize;
 
-            // A previous size of zero means the first real layout pass, so the default split is
-            // applied instead of adjusting the restored or previous sizes.
+            // A previous size of zero means the first real layout pass: Initialize applies the
+            // default split there, or adjusts the sizes restored before it.
             if (DoubleUtil.IsZero(oldSize))
             {
                 mLayoutData.Initialize(mPanelSize);
@@ -322,9 +320,26 @@ namespace Connecter.Views
                 this.UpdatePanelsCollapsedProperties();
             }
 
+            /// <summary>
+            /// Sizes saved from a panel they filled beside the splitter, restored before the panel's
+            /// first layout (the settings are published before the main window shows).
+            /// </summary>
+            public void Restore(double singlePreviewsPanelSize, double multiPreviewsPanelSize)
+            {
+                this.MultiPreviewsPanelSize = multiPreviewsPanelSize;
+                this.SinglePreviewsPanelSize = singlePreviewsPanelSize;
+                this.PanelSize = singlePreviewsPanelSize + multiPreviewsPanelSize + DefaultGridSplitterSize;
+            }
+
+            /// <summary>
+            /// The panel's first size: the default split, or the restored sizes adjusted to it.
+            /// </summary>
             public void Initialize(double panelSize)
             {
-                this.Update(panelSize, InitialSinglePreviewsPanelSizePercentage);
+                if (DoubleUtil.IsZero(this.PanelSize))
+                    this.Update(panelSize, InitialSinglePreviewsPanelSizePercentage);
+                else
+                    this.Adjust(panelSize);
             }
 
             public void Adjust(double newPanelSize)
