@@ -34,6 +34,18 @@ namespace Connecter.Views {
             if (item is IViewModelCommand) {
                 return Application.Current.TryFindResource("ViewModelCommandDataTemplate") as DataTemplate;
             }
+            // The items context menu's elements (their classes are internal to the view models)
+            // tell their kind by ElementType.
+            if (item is IItemsContextMenuElementViewModel) {
+                switch (((IItemsContextMenuElementViewModel)item).ElementType) {
+                    case ItemsContextMenuElementType.Command:
+                        return Application.Current.TryFindResource("ItemsContextMenuCommandDataTemplate") as DataTemplate;
+                    case ItemsContextMenuElementType.CommandGroup:
+                        return Application.Current.TryFindResource("ItemsContextMenuCommandGroupDataTemplate") as DataTemplate;
+                    case ItemsContextMenuElementType.VisualCommand:
+                        return Application.Current.TryFindResource("ItemsContextMenuVisualCommandDataTemplate") as DataTemplate;
+                }
+            }
             return null;
         }
     }
