@@ -6,11 +6,16 @@ namespace Connecter.Components.ModelsVisualizer
 {
     class ExportMpasFromSbsarSettings
     {
+        [DynamicAttributeDescriptor("Pixel format", 1d)]
         public ExportPixelFormat PixelFormat { get; set; }
+        [DynamicAttributeDescriptor("Size", 2d)]
         public SbsOutputSize Size { get; set; }
+        [DynamicAttributeDescriptor("Format", 3d)]
         public BitmapSourceSaveFormat Format { get; set; }
+        [DynamicAttributeDescriptor("Export folder", 4d)]
         public DirectoryPath DirectoryPath { get; set; }
         public ParameterSet Parameters { get; set; }
+        [DynamicAttributeDescriptor("Channels", 5d)]
         public ParameterSet Channels { get; set; }
 
         /// <summary>
