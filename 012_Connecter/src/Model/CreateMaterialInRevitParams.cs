@@ -36,28 +36,40 @@ namespace Connecter.Model
         private const float ValueStep = 0.01f;
         private const double ValueModifier = 100d;
 
+        [DynamicAttributeDescriptor("Name", 10d, InformationGroupID, InformationGroup, InformationGroupOrdering, controlType: DynamicAttributeControlType.TextBox)]
         public string Name { get; set; }
 
+        [DynamicAttributeDescriptor("Use render appearance", 20d, GraphicsGroupID, GraphicsGroup, GraphicsGroupOrdering)]
         public bool UseRenderApperance { get; set; }
 
+        [DynamicAttributeDescriptor("Color", 30d, GraphicsGroupID, GraphicsGroup, GraphicsGroupOrdering)]
         public Color Color { get; set; }
 
+        [DynamicAttributeDescriptor("Transparency", 40d, GraphicsGroupID, GraphicsGroup, GraphicsGroupOrdering, controlType: DynamicAttributeControlType.DoubleInput)]
         public double Transparency { get; set; }
 
+        [DynamicAttributeDescriptor("Glossiness", 50d, GenericGrouppID, GenericGroup, GenericGroupOrdering, controlType: DynamicAttributeControlType.DoubleInput)]
         public double Glossiness { get; set; }
 
+        [DynamicAttributeDescriptor("Diffuse map", 60d, GenericGrouppID, GenericGroup, GenericGroupOrdering, controlType: DynamicAttributeControlType.SettingsGroup)]
         public RevitMaterialTextureParams DiffuseMapParams { get; set; }
 
+        [DynamicAttributeDescriptor("Image fade", 70d, GenericGrouppID, GenericGroup, GenericGroupOrdering, controlType: DynamicAttributeControlType.DoubleInput)]
         public double DiffuseImageFade { get; set; }
 
+        [DynamicAttributeDescriptor("Highlights", 80d, GenericGrouppID, GenericGroup, GenericGroupOrdering)]
         public MaterialHightlights MaterialHightlights { get; set; }
 
+        [DynamicAttributeDescriptor("Direct", 90d, ReflectivityGroupID, ReflectivityGroup, ReflectivityGroupOrdering, ReflectibityCollapseOptions, controlType: DynamicAttributeControlType.DoubleInput)]
         public double DirectReflectivity { get; set; }
 
+        [DynamicAttributeDescriptor("Oblique", 100d, ReflectivityGroupID, ReflectivityGroup, ReflectivityGroupOrdering, ReflectibityCollapseOptions, controlType: DynamicAttributeControlType.DoubleInput)]
         public double ObliqueReflectivity { get; set; }
 
+        [DynamicAttributeDescriptor("Bump map", 110d, BumpGroupID, BumpGroup, BumpGroupOrdering, ButmpGroupCollapseOptions, controlType: DynamicAttributeControlType.SettingsGroup)]
         public RevitMaterialTextureParams BumpMapParams { get; set; }
 
+        [DynamicAttributeDescriptor("Amount", 120d, BumpGroupID, BumpGroup, BumpGroupOrdering, ButmpGroupCollapseOptions, controlType: DynamicAttributeControlType.DoubleInput)]
         public double BumpAmount { get; set; }
 
         public CreateMaterialInRevitParams()

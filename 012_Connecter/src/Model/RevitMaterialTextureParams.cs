@@ -28,12 +28,19 @@ namespace Connecter.Model
     /// </summary>
     private const float ValueStep = 0.01f;
     private const double ValueModifier = 100;
+    [DynamicAttributeDescriptor("Image", 1d, -1)]
     public IO.FilePath TextureFilePath { get; set; }
+    [DynamicAttributeDescriptor("Brightness", 2d, -1, controlType: DynamicAttributeControlType.DoubleInput)]
     public double Brightness { get; set; }
+    [DynamicAttributeDescriptor("Invert image", 3d, -1)]
     public bool InvertImage { get; set; }
+    [DynamicAttributeDescriptor("Link texture transforms", 4d, -1)]
     public bool LinkTextureTransforms { get; set; }
+    [DynamicAttributeDescriptor("Rotation", 5d, -1, controlType: DynamicAttributeControlType.DoubleInput)]
     public double Rotation { get; set; }
+    [DynamicAttributeDescriptor("Horizontal repeat", 6d, -1)]
     public RevitTextureRepeat HorizontalRepeat { get; set; }
+    [DynamicAttributeDescriptor("Vertical repeat", 7d, -1)]
     public RevitTextureRepeat VerticalRepeat { get; set; }
 
     /// <summary>
