@@ -40,16 +40,22 @@ namespace Connecter.Components.GeneratePreviewsWithStudios {
             };
         }
 
+        [DynamicAttributeDescriptor("Name", 1d, controlType: DynamicAttributeControlType.TextBox)]
         public string Name { get; set; }
 
+        [DynamicAttributeDescriptor("Studio file", 2d)]
         public FilePath StudioFilePath { get; set; }
 
+        [DynamicAttributeDescriptor("Preview image", 3d)]
         public FilePath PreviewFilePath { get; set; }
 
+        [DynamicAttributeDescriptor("Description", 4d, controlType: DynamicAttributeControlType.TextArea)]
         public string Description { get; set; }
 
+        [DynamicAttributeDescriptor("Author", 5d, controlType: DynamicAttributeControlType.TextBox)]
         public string Author { get; set; }
 
+        [DynamicAttributeDescriptor("Renderer", 6d)]
         public RendererInfo Renderer { get; set; }
 
         /// <summary>

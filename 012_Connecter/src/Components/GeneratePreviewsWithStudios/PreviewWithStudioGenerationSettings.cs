@@ -11,10 +11,13 @@ namespace Connecter.Components.GeneratePreviewsWithStudios {
         /// </summary>
         public const int DefaultTimeoutIntervalInMinutes = 20;
 
+        [DynamicAttributeDescriptor("Ignore missing external files warnings", 1d)]
         public bool IgnoreMissingExternalFilesWarnings { get; set; }
 
+        [DynamicAttributeDescriptor("Ignore missing plugins warnings", 2d)]
         public bool IgnoreMissingPluginsWarnings { get; set; }
 
+        [DynamicAttributeDescriptor("Timeout (minutes)", 3d)]
         public int TimeoutIntervalInMinutes { get; set; }
 
         #region IPreviewWithStudioGenerationSettings Implementation

@@ -357,6 +357,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 	/// </summary>
 	internal class StudioLibraryDirectorySetting : IObjectWithSettings
 	{
+		[DynamicAttributeDescriptor("Studios folder", 1d)]
 		public DirectoryPath StudioLibraryDirectory
 		{
 			get;
