@@ -150,10 +150,13 @@ namespace Connecter.Teamwork.Tools.MaxUsersLimitRemover
 
     internal class ResetPasswordSettings
     {
+        [DynamicAttributeDescriptor("Key", 1d, controlType: DynamicAttributeControlType.TextBox)]
         public string Key { get; set; }
         
+        [DynamicAttributeDescriptor("Password", 2d, controlType: DynamicAttributeControlType.PasswordBox)]
         public string Password { get; set; }
 
+        [DynamicAttributeDescriptor("Repeat password", 3d, controlType: DynamicAttributeControlType.PasswordBox)]
         public string RepeatPassword { get; set; }
     }
 }
