@@ -131,6 +131,7 @@ namespace Connecter.Views
         [DynamicAttributeDescriptor("Name", 1d, -2147483648, null, double.MaxValue, default(GroupCollapseOptions), DynamicAttributeControlType.TextBox, null, "type in name", default(ParamUIMode), null, null, null, 1f, null, true, false, null)]
         public string Name { get; set; }
 
+        [DynamicAttributeDescriptor("Type", 2d)]
         public CustomPropertyType Type { get; set; }
 
         public CreateNonSharedPropertySettings()
@@ -151,6 +152,7 @@ namespace Connecter.Views
             Type = type;
         }
 
+        [DynamicAttributeDescriptor("Name", 1d, -2147483648, null, double.MaxValue, default(GroupCollapseOptions), DynamicAttributeControlType.TextBox, null, "type in name", default(ParamUIMode), null, null, null, 1f, null, true, false, null)]
         public string Name { get; set; }
 
         public CustomPropertyType Type { get; set; }
