@@ -63,15 +63,16 @@ namespace Connecter.Views
 
             if (UpdateMode == DynamicAttributesControlUpdateMode.UpdateOnChange)
             {
-                // Live write-back is only hooked up in update-on-change mode; otherwise no update
-                // writes anything.
+                // Live write-back is only hooked up in update-on-change mode; otherwise the pick is
+                // written when UpdateValue is called (a dialog's OK).
                 mItemsCollectionView.CurrentChanged += OnItemsCollectionViewCurrentChangedEventHandler;
             }
         }
 
         protected override void UpdateValueCore()
         {
-            if (UpdateMode == DynamicAttributesControlUpdateMode.UpdateOnChange)
+            // UpdateOnChange has already written each pick through CurrentChanged.
+            if (UpdateMode == DynamicAttributesControlUpdateMode.Deferred)
             {
                 UpdatePropertyValueFromSelectedItems();
             }
