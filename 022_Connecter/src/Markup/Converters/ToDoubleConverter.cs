@@ -6,7 +6,8 @@ namespace Connecter.Markup.Converters
 {
 	/// <summary>
 	/// Turns a boxed number of any type into a double, e.g. a slider's limits held as object (a
-	/// float range's MinValue), which a binding's default conversion refuses.
+	/// float range's MinValue), which a binding's default conversion refuses; no number (no range)
+	/// leaves the target's default.
 	/// </summary>
 	internal class ToDoubleConverter : MarkupConverter
 	{
@@ -17,7 +18,7 @@ namespace Connecter.Markup.Converters
 
 		protected override object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			return System.Convert.ToDouble(value);
+			return value == null ? System.Windows.DependencyProperty.UnsetValue : System.Convert.ToDouble(value);
 		}
 
 		protected override object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
