@@ -1,5 +1,6 @@
 using Connecter.Components.Lightbox;
 using Connecter.Controls;
+using Connecter.Interactivity;
 using Connecter.IO;
 using Connecter.Model.Items;
 using Connecter.Model.BusinessObjects;
@@ -11,6 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Interactivity;
 
 namespace Connecter.Views
 {
@@ -149,6 +151,7 @@ namespace Connecter.Views
         public LightboxWindow()
         {
             InitializeComponent();
+            AttachThumbnailsDragDropBehavior();
 
             Loaded += OnLoaded;
 
@@ -472,6 +475,39 @@ namespace Connecter.Views
         private void OnThumbnailContextMenuClosingEventHandler(object sender, System.Windows.Controls.ContextMenuEventArgs e)
         {
             mHasItemWithOpenedContextMenu = false;
+        }
+
+        /// <summary>
+        /// The strip takes the thumbnails dragged along it: over another thumbnail the view
+        /// model's DragOverCommand swaps the two (ItemsControlDragDropBehavior hands it the
+        /// thumbnail under the mouse), the drop stores the dragged preview's new index.
+        /// </summary>
+        private void AttachThumbnailsDragDropBehavior()
+        {
+            var dropTargetAdvisor = new DropTargetAdvisor();
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.EnterDropModeProperty, new Binding("DataContext.EnterDropModeCommand") { Source = ThumbnailsList });
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.LeaveDropModeProperty, new Binding("DataContext.LeaveDropModeCommand") { Source = ThumbnailsList });
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty, new Binding("DataContext.CompleteDropCommand") { Source = ThumbnailsList });
+
+            var dragDropBehavior = new ItemsControlDragDropBehavior { ItemsControl = ThumbnailsList, DropTargetAdvisor = dropTargetAdvisor };
+            BindingOperations.SetBinding(dragDropBehavior, ItemsControlDragDropBehavior.DragOverProperty, new Binding("DataContext.DragOverCommand") { Source = ThumbnailsList });
+            Interaction.GetBehaviors(ThumbnailsList).Add(dragDropBehavior);
+        }
+
+        /// <summary>
+        /// A thumbnail drags its DragData (null where its preview can't be moved, and then no drag
+        /// starts).
+        /// </summary>
+        private void OnThumbnailLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            var element = (FrameworkElement)sender;
+            var behaviors = Interaction.GetBehaviors(element);
+            if (behaviors.OfType<DragDropBehavior>().Any())
+                return;
+
+            var dragSourceAdvisor = new DragSourceAdvisor();
+            BindingOperations.SetBinding(dragSourceAdvisor, DragSourceAdvisor.DragDataProperty, new Binding("DataContext.DragData") { Source = element });
+            behaviors.Add(new DragDropBehavior(() => dragSourceAdvisor.DragData != null, DropEventsPropagationMode.Default) { DragSourceAdvisor = dragSourceAdvisor });
         }
 
         public override void OnApplyTemplate()
