@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -7,6 +8,7 @@ using System.Windows.Interactivity;
 using Connecter.Controls;
 using Connecter.Input;
 using Connecter.Interactivity;
+using Connecter.Model;
 using Connecter.Model.Items;
 using Connecter.ViewModels;
 
@@ -238,13 +240,36 @@ namespace Connecter.Views
         }
 
         /// <summary>
-        /// An asset entry reads its thumbnail and details once its view is loaded.
+        /// An asset entry reads its thumbnail and details once its view is loaded; it drags out
+        /// its view model's data object (the selected stacked items, the archive entry).
         /// </summary>
         private void OnAssetItemLoadedEventHandler(object sender, RoutedEventArgs e)
         {
-            var viewModel = ((FrameworkElement)sender).DataContext as IPreviewsPanelAssetViewModel;
+            var element = (FrameworkElement)sender;
+            var viewModel = element.DataContext as IPreviewsPanelAssetViewModel;
             if (viewModel != null)
                 viewModel.IsViewLoaded = true;
+            if (element.DataContext is IDataObjectProvider)
+                AttachDragSource(element, new LazyDragSourceAdvisor());
+        }
+
+        /// <summary>
+        /// A material drags the selected materials out (DragData: into a 3D program, onto a .mat
+        /// tile of the gallery).
+        /// </summary>
+        private void OnMaterialItemLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            AttachDragSource((FrameworkElement)sender, new PreviewsPanelMaterialDragSourceAdvisor());
+        }
+
+        /// <summary>
+        /// Once per entry: an entry is loaded again each time its tab is shown.
+        /// </summary>
+        private static void AttachDragSource(FrameworkElement element, IDragSourceAdvisor dragSourceAdvisor)
+        {
+            var behaviors = Interaction.GetBehaviors(element);
+            if (!behaviors.OfType<DragDropBehavior>().Any())
+                behaviors.Add(new DragDropBehavior { DragSourceAdvisor = dragSourceAdvisor });
         }
 
         private void OnAssetItemUnloadedEventHandler(object sender, RoutedEventArgs e)
