@@ -64,6 +64,10 @@ namespace Connecter.Services.SettingsDialog
 
         private void OnOKButtonClickEventHandler(object sender, RoutedEventArgs e)
         {
+            // Enter runs OK with the focus still in an editor, which writes its value only when it
+            // loses the focus: taking the focus writes it before the values are read.
+            ((UIElement)sender).Focus();
+
             var check = SettingsControl.CheckRequiredAttributes();
             if (check.HasRequiredAttributesWithoutValues)
             {
