@@ -80,8 +80,10 @@ namespace Connecter.Views
                 case DynamicAttributeControlType.IntegerInput:
                 case DynamicAttributeControlType.IntegerOrPlusInfinity:
                     return "DynamicAttributeIntegerInputTemplate";
+                // An integer (a Substance drop-down that lists no values) holds no enum value to
+                // list: it gets the integer editor.
                 case DynamicAttributeControlType.ComboBox:
-                    return "DynamicAttributeComboBoxTemplate";
+                    return attribute is DynamicAttribute<int> ? "DynamicAttributeIntegerInputTemplate" : "DynamicAttributeComboBoxTemplate";
                 case DynamicAttributeControlType.Slider:
                 case DynamicAttributeControlType.DoubleSlider:
                     return "DynamicAttributeSliderTemplate";
