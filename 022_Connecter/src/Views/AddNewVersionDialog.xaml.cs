@@ -1,6 +1,8 @@
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Input;
 using Connecter.Controls;
+using Connecter.Interactivity;
 using Connecter.UI.Items;
 using Connecter.ViewModels;
 
@@ -14,6 +16,25 @@ namespace Connecter.Views
         {
             mOptions = options;
             InitializeComponent();
+            AttachPreviewsDropBehavior();
+        }
+
+        /// <summary>
+        /// Files dropped on the previews become the version's custom previews: the drop commands of
+        /// the panel's view model (VersionPreviewsViewModel), followed through the panel.
+        /// </summary>
+        private void AttachPreviewsDropBehavior()
+        {
+            var dropTargetAdvisor = new DropTargetAdvisor();
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.EnterDropModeProperty,
+                                         new Binding("DataContext.EnterDropModeCommand") { Source = PreviewsPanel, Mode = BindingMode.OneWay });
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.LeaveDropModeProperty,
+                                         new Binding("DataContext.LeaveDropModeCommand") { Source = PreviewsPanel, Mode = BindingMode.OneWay });
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty,
+                                         new Binding("DataContext.CompleteDropCommand") { Source = PreviewsPanel, Mode = BindingMode.OneWay });
+            var dragDropBehavior = new DragDropBehavior();
+            dragDropBehavior.DropTargetAdvisor = dropTargetAdvisor;
+            dragDropBehavior.Attach(PreviewsPanel);
         }
 
         /// <summary>
