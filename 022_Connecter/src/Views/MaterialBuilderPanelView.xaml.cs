@@ -31,6 +31,11 @@ namespace Connecter.Views
             vm?.Initialize(ViewportSide, ViewportSide);
         }
 
+        private void OnHideButtonClickEventHandler(object sender, RoutedEventArgs e)
+        {
+            UIState.Instance.ShowMaterialBuilder = false;
+        }
+
         /// <summary>
         /// Every input handler goes through here, so events are forwarded only when the sender's
         /// DataContext implements IInputEventProcessor and are otherwise dropped.
