@@ -12,6 +12,7 @@ namespace Connecter.ViewModels.BatchRenameAssets
     {
         IBaseItem Asset { get; }
         bool IsSelected { get; set; }
+        bool IsViewLoaded { get; set; }
         bool IsInEditMode { get; }
         bool CanUndo { get; }
 

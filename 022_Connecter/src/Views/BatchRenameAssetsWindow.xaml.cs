@@ -110,6 +110,18 @@ namespace Connecter.Views
             this.ForceSelectSelectedItems((DataGrid)sender);
         }
 
+        /// <summary>
+        /// A row's thumbnail loads once its view is loaded (the row view model's IsViewLoaded).
+        /// </summary>
+        private void OnMainDataGridLoadingRowEventHandler(object sender, DataGridRowEventArgs e)
+        {
+            var vm = e.Row.Item as IBatchRenameAssetsAssetToDisplayViewModel;
+            if (vm != null)
+            {
+                vm.IsViewLoaded = true;
+            }
+        }
+
         private void OnEditFileNameTextBoxIsVisibleChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e)
         {
             TextBox r = (TextBox)sender;

@@ -111,6 +111,25 @@ namespace Connecter.Tests.Components
             Assert.Equal("Old Tree model 02", context.TransformedFileName);
         }
 
+        [Theory]
+        [InlineData(Direction.LeftToRight, "chairX_final_v02")]
+        // Right to left the first "_" met is the last one, and "before" it is on its right.
+        [InlineData(Direction.RightToLeft, "chair_final_Xv02")]
+        public async Task Insert_before_a_text_goes_at_the_first_one_met_in_the_direction(Direction direction, string expected)
+        {
+            var settings = new BatchRenameAssetsTransformationSettings
+            {
+                InsertTransformationInsertString = "X",
+                InsertTransformationAtOption = InsertAtOptions.Before,
+                InsertTransformationBeforeString = "_",
+                InsertTransformationDirection = direction
+            };
+
+            var context = await RenameAsync("chair_final_v02.fbx", 1, settings);
+
+            Assert.Equal(expected, context.TransformedFileName);
+        }
+
         [Fact]
         public async Task Insert_outside_the_name_leaves_it_as_it_was()
         {
