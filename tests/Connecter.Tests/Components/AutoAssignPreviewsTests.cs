@@ -118,6 +118,18 @@ namespace Connecter.Tests.Components
         }
 
         [Fact]
+        public async Task Searching_the_selected_folder_only_leaves_its_subfolders_out()
+        {
+            var settings = Learn(new FileWithImagesPair(PathOf("flat/chair.obj"), PathOf("flat/chair_preview.jpg"), null), ItemPreviewMatchDirectoryMode.SameDirectory);
+            // "Search in: Selected folder" in the window
+            settings.RepositoryMode = UseRepositoriesOption.SelectedFolder;
+
+            var matches = await MatchAsync("flat", settings, s => new SameDirectoryMatchStrategy(s));
+
+            Assert.Equal(new[] { "chair.obj", "table.obj" }, matches.Keys.OrderBy(n => n));
+        }
+
+        [Fact]
         public async Task Previews_in_the_folder_above_the_assets_are_found_by_the_parent_directory_strategy()
         {
             // the example's preview sits one folder above its 3D file, which makes the window
