@@ -6,6 +6,7 @@ using Connecter.Components.ImageItemsCatalogger;
 using Connecter.Extensibility;
 using Connecter.IO;
 using Connecter.Model;
+using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using Connecter.ViewModels.ImageItemsCatalogger;
 using Moq;
@@ -15,7 +16,8 @@ namespace Connecter.Tests.ViewModels
 {
     /// <summary>
     /// The tags-from-keywords run hands the catalogger its options: subfolders are scanned for all
-    /// folders and for a selected folder with subfolders, not for a selected folder alone.
+    /// folders and for a selected folder with subfolders, not for a selected folder alone; the
+    /// window's Start hands it the folders its "Search in" names.
     /// </summary>
     public class CatalogueItemsActionTests
     {
@@ -29,6 +31,35 @@ namespace Connecter.Tests.ViewModels
                 return Task.CompletedTask;
             }
             public Task UndoLastOperationsAsync() => Task.CompletedTask;
+        }
+
+        [Fact]
+        public void Start_with_the_selected_folder_chosen_tags_only_that_folder()
+        {
+            var types = new Connecter.Model.ItemsTypeSystem.ItemsTypeSystem(ApplicationSettingsFiletypesViewModelTests.CreateProvider(new Dictionary<ushort, string>()));
+            var settingsManager = new Mock<ISettingsManager>();
+            settingsManager.Setup(m => m.GlobalFolderNamesIgnoreList).Returns(string.Empty);
+            var roots = new Mock<IRootRepositoriesContainer>();
+            roots.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { Repository("/photos"), Repository("/renders") }.GetEnumerator());
+            var currentState = new Mock<ICurrentStateService>();
+            currentState.Setup(c => c.SelectedRepository).Returns(Repository("/photos/trip"));
+            var catalogger = new RecordingCatalogger();
+
+            var viewModel = new ImageItemsCataloggerViewModel(types, settingsManager.Object, new Mock<IMessageDialog>().Object, null, catalogger, currentState.Object, null, roots.Object, null,
+                new Mock<IImageItemsCataloggerSettingsProvider>().Object, new Mock<IPopupNotificationsQueue>().Object, new Mock<IBackgroundProcessesManager>().Object);
+            // "Search in: Selected folder" in the window
+            viewModel.Settings.RepositoryMode = UseRepositoriesOption.SelectedFolder;
+            viewModel.StartCommand.Execute(null);
+
+            Assert.Equal(new[] { DirectoryPath.Create("/photos/trip") }, catalogger.Params.RepositoryPaths);
+            Assert.False(catalogger.Params.Options.IncludeSubfolders);
+        }
+
+        private static IRepository Repository(string path)
+        {
+            var repository = new Mock<IRepository>();
+            repository.Setup(r => r.DirectoryPath).Returns(DirectoryPath.Create(path));
+            return repository.Object;
         }
 
         [Theory]
