@@ -25,6 +25,9 @@ namespace Connecter.Views
     // Scrollview hookin
     private ScrollViewer mScrollViewer;
 
+    // The menu of the gallery where no tile is
+    private readonly GalleryViewContextMenu mContextMenu = new GalleryViewContextMenu();
+
     #endregion
 
     #region Constructors
@@ -429,6 +432,18 @@ namespace Connecter.Views
       if(mListBox.IsFocused == false)
       {
         mListBox.Focus();
+      }
+    }
+
+    // A right-click where no tile is (a tile opens the items context menu) opens the gallery's
+    // menu: open the folder in Explorer, copy its path, paste files
+    private void OnItemsListBoxMouseRightButtonUpEventHandler(object sender, MouseButtonEventArgs e)
+    {
+      if(ItemsControl.ContainerFromElement(itemsListBox, (System.Windows.DependencyObject)e.OriginalSource) == null)
+      {
+        mContextMenu.PlacementTarget = itemsListBox;
+        mContextMenu.IsOpen = true;
+        e.Handled = true;
       }
     }
 
