@@ -111,6 +111,9 @@ namespace Connecter.ViewModels
 
             MessageMediator.RegisterHandler("ApplicationFullyInitializedMessage", OnApplicationFullyInitializedMessageHandler);
 
+            // Before the first pipeline, whose ItemsViewPipelineChanged it follows
+            FriendlyStatesViewModel = new GalleryViewFriendlyStatesViewModel(this);
+
             CurrentStateService.CurrentItemsContainerChanged += OnCurrentItemsContainerChangedEventHandler;
             if (CurrentStateService.CurrentItemsContainer != null)
             {
@@ -157,6 +160,12 @@ namespace Connecter.ViewModels
         public ObservableCollectionEx<IGalleryItemViewModel> SelectedItems => SelectionViewModel.SelectedItems;
 
         public ItemsViewPipeline CurrentPipeline { get; private set; }
+
+        /// <summary>
+        /// The hints the gallery shows over its tiles: a missing folder, a store product with no
+        /// matched files, every file hidden by the filters.
+        /// </summary>
+        public GalleryViewFriendlyStatesViewModel FriendlyStatesViewModel { get; private set; }
 
         /// <summary>
         /// The tiles the gallery view shows: the last stage of the current pipeline.
