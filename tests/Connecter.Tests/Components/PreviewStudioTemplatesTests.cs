@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Connecter.Components.GeneratePreviewsWithStudios;
 using Connecter.IO;
+using Moq;
 using sybelio.IO;
 using Xunit;
 
@@ -40,6 +42,33 @@ namespace Connecter.Tests.Components
 
             service.RemoveTemplate(listed);
             Assert.Empty(service.GetTemplates(CancellationToken.None));
+        }
+
+        // "Add new template" in the window (StudioTemplatesViewModel.AddNewTemplateCommand) hands
+        // the manager the selected studios; the template it lists back names those studios, which
+        // is what the Templates drop-down's filter (PassesFilter) matches the studios against.
+        // The services the template calls never reach stay null (several name WPF types, which
+        // Moq can't proxy under Mono).
+        [Fact]
+        public async Task A_template_added_from_the_selected_studios_is_listed_with_those_studios()
+        {
+            Directory.CreateDirectory(mRoot);
+            var settingsManager = new Mock<Connecter.ISettingsManager>();
+            settingsManager.Setup(m => m.ComponentsDataDirectory).Returns(DirectoryPath.Create(Path.Combine(mRoot, "data")));
+            var settingsProvider = new Mock<IItemPreviewWithStudioGenerationSettingsProvider>();
+            settingsProvider.Setup(p => p.StudiosDirectoryPath).Returns(DirectoryPath.Create(mRoot));
+            var manager = new ItemPreviewWithStudioGenerationManager(
+                new Mock<Connecter.Web.IWebClient>().Object, new Mock<Connecter.DataAccess.ISQLiteUtil>().Object, new FileSystem(),
+                null, settingsManager.Object, null, null, null, null, null, new Mock<Connecter.IPermissionsManager>().Object, null,
+                settingsProvider.Object, new IItemPreviewWithStudioGenerator[0]);
+            var studios = new[] { Guid.NewGuid(), Guid.NewGuid() }.Select(g => Mock.Of<IPreviewRenderingStudio>(s => s.Guid == g)).ToArray();
+
+            await manager.AddTemplateAsync("Turntable", studios);
+            var result = await manager.GetTemplatesAsync(CancellationToken.None);
+
+            var template = Assert.Single(result.Templates);
+            Assert.Equal("Turntable", template.Name);
+            Assert.Equal(studios.Select(s => s.Guid), template.StudioGuids);
         }
 
         [Fact]
