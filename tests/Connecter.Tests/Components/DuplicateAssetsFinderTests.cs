@@ -44,6 +44,12 @@ namespace Connecter.Tests.Components
         // The folder selected in the main window is "sub" (read only in selected-folder mode).
         private Task<List<DuplicateAssetsFinderResultsGroup>> FindAsync(DuplicateAssetsFinderSettings settings)
         {
+            settings.FileFormatEntries.Add(new FileFormatsSettingEntry(ItemTypeID.Other, true, new[] { FileExtension.Create(".txt") }));
+            return RunAsync(settings);
+        }
+
+        private Task<List<DuplicateAssetsFinderResultsGroup>> RunAsync(DuplicateAssetsFinderSettings settings)
+        {
             var repositories = new Mock<IRootRepositoriesContainer>();
             repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { Repository(mRoot) }.GetEnumerator());
             var currentState = new Mock<ICurrentStateService>();
@@ -51,8 +57,6 @@ namespace Connecter.Tests.Components
             var resolver = new Mock<IItemTypeResolver>();
             var typeSystem = new Mock<IItemTypeSystem>();
             typeSystem.Setup(t => t.CreateTypeResolver()).Returns(resolver.Object);
-
-            settings.FileFormatEntries.Add(new FileFormatsSettingEntry(ItemTypeID.Other, true, new[] { FileExtension.Create(".txt") }));
 
             var finder = new DuplicateAssetsFinder(new sybelio.IO.FileSystem(), new Mock<IItemsManager>().Object, typeSystem.Object, repositories.Object, currentState.Object);
             return finder.FindDuplicateAssetsAsync(settings, Progress(CancellationToken.None));
@@ -115,6 +119,26 @@ namespace Connecter.Tests.Components
             var group = Assert.Single(groups);
             Assert.Equal(new[] { "chair.txt", "table.txt" }, Names(group).OrderBy(n => n));
             Assert.All(group.Results, r => Assert.Equal(Path.Combine(mRoot, "sub"), Path.GetDirectoryName(r.FilePath.FullPath)));
+        }
+
+        // The main window's format drop-down: unticking one extension of the 3D type
+        // (DuplicateAssetsFinderFileFormatsViewModel.FileFormatChanged) removes it from the
+        // settings, and the search leaves those files out while the type's other formats stay.
+        [Fact]
+        public async Task An_extension_unticked_in_the_formats_drop_down_is_left_out_of_the_search()
+        {
+            File.WriteAllText(Path.Combine(mRoot, "vase.obj"), "obj");
+            File.WriteAllText(Path.Combine(mRoot, "sub", "vase.obj"), "obj");
+            File.WriteAllText(Path.Combine(mRoot, "vase.fbx"), "fbx");
+            File.WriteAllText(Path.Combine(mRoot, "sub", "vase.fbx"), "fbx");
+            var modelType = new Connecter.Model.ItemsTypeSystem.ModelItemType();
+            var settings = new DuplicateAssetsFinderSettings { SameFileName = true };
+            settings.Initialize(new ItemType[] { modelType });
+
+            settings.RemoveExtension(modelType, FileExtension.Create(".fbx"));
+            var groups = await RunAsync(settings);
+
+            Assert.Equal(new[] { "vase.obj", "vase.obj" }, Names(Assert.Single(groups)));
         }
 
         [Fact]
