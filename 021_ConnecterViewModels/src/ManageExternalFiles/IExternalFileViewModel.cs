@@ -6,5 +6,6 @@ namespace Connecter.ViewModels.ManageExternalFiles
 	public interface IExternalFileViewModel
 	{
     bool          IsSelected        { get; set; }
+    bool          IsViewLoaded      { get; set; }
 	}
 }

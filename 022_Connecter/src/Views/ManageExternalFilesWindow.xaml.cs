@@ -222,6 +222,18 @@ namespace Connecter.Views {
 		}
 
 		/// <summary>
+		///     A row's thumbnail loads once its view is loaded (the row view model's IsViewLoaded).
+		/// </summary>
+		/// <param name="sender">The data grid.</param>
+		/// <param name="e">Row event argument.</param>
+		private void OnMainDataGridLoadingRowEventHandler(object sender, DataGridRowEventArgs e) {
+			var externalFile = e.Row.Item as IExternalFileViewModel;
+			if (externalFile != null) {
+				externalFile.IsViewLoaded = true;
+			}
+		}
+
+		/// <summary>
 		///     Store selected file before sorting.
 		/// </summary>
 		/// <param name="sender">From.</param>
