@@ -19,7 +19,6 @@ namespace Connecter.Controls
     public class TreeViewSelectionBehavior : Behavior<TreeView>
     {
         private readonly TreeView mTreeView;
-        private readonly List<TreeViewItem> mSelectedItems = new List<TreeViewItem>();
 
         public TreeViewSelectionBehavior(TreeView treeView)
         {
@@ -98,9 +97,14 @@ namespace Connecter.Controls
             return false;
         }
 
+        /// <summary>
+        /// Every item of the tree that is selected, whether by a click or by its view model
+        /// (through the item's IsSelected binding: a selection restored at start or made in
+        /// another view), is deselected.
+        /// </summary>
         private void DeselectAll(TreeViewItem except)
         {
-            foreach (var selected in mSelectedItems.ToList())
+            foreach (var selected in GetItems(mTreeView).Where(TreeViewSelection.GetIsSelected).ToList())
             {
                 if (selected != except)
                 {
@@ -109,20 +113,28 @@ namespace Connecter.Controls
             }
         }
 
-        private void SetSelected(TreeViewItem item, bool isSelected)
+        private static IEnumerable<TreeViewItem> GetItems(ItemsControl parent)
         {
-            TreeViewSelection.SetIsSelected(item, isSelected);
-            if (isSelected)
+            for (int i = 0; i < parent.Items.Count; i++)
             {
-                if (!mSelectedItems.Contains(item))
+                if (parent.ItemContainerGenerator.ContainerFromIndex(i) is TreeViewItem item)
                 {
-                    mSelectedItems.Add(item);
+                    yield return item;
+                    foreach (var child in GetItems(item))
+                    {
+                        yield return child;
+                    }
                 }
             }
-            else
-            {
-                mSelectedItems.Remove(item);
-            }
+        }
+
+        /// <summary>
+        /// Set as the item's current value, so the IsSelected binding its style gives it stays and
+        /// carries the change to the view model (a local value would replace the binding).
+        /// </summary>
+        private void SetSelected(TreeViewItem item, bool isSelected)
+        {
+            item.SetCurrentValue(TreeViewSelection.IsSelectedProperty, isSelected);
         }
 
         private void RunAtomically(System.Action action)
