@@ -13,8 +13,9 @@ namespace Connecter.Controls
     /// (so the tree's SelectedItems list follows): a click selects the clicked item alone, a
     /// Ctrl+click adds or removes it when multi-select is on, and a click on no item clears the
     /// selection when deselect-all is on. Items whose CanBeSelected is false are skipped, and
-    /// when the tree names a selectable part only clicks within that part of an item count. A
-    /// change of several items runs as one atomic selection of the tree's AtomicSelectionHelper.
+    /// when the tree names a selectable part only clicks within that part of an item count. Each
+    /// click's change runs as one atomic selection of the tree's AtomicSelectionHelper, whose end
+    /// is where view models such as the collections' take the selection.
     /// </summary>
     public class TreeViewSelectionBehavior : Behavior<TreeView>
     {
@@ -61,7 +62,7 @@ namespace Connecter.Controls
 
             if (isMultiSelect)
             {
-                SetSelected(item, !TreeViewSelection.GetIsSelected(item));
+                RunAtomically(() => SetSelected(item, !TreeViewSelection.GetIsSelected(item)));
             }
             else
             {
