@@ -7,12 +7,15 @@ namespace Connecter.Controls
     using System.Windows.Input;
     using System.Windows.Interactivity;
     using System.Windows.Media;
+    using Connecter.ViewModels;
 
     /// <summary>
     /// Selection of a tree's items by mouse, kept in the TreeViewSelection attached properties
     /// (so the tree's SelectedItems list follows): a click selects the clicked item alone, a
-    /// Ctrl+click adds or removes it when multi-select is on, and a click on no item clears the
-    /// selection when deselect-all is on. Items whose CanBeSelected is false are skipped, and
+    /// Ctrl+click adds or removes it when multi-select is on, a Shift+click then selects the
+    /// items from the first selected one to it when the tree's view model selects in ranges
+    /// (ISupportSelectionInRange), and a click on no item clears the selection when deselect-all
+    /// is on. Items whose CanBeSelected is false are skipped, and
     /// when the tree names a selectable part only clicks within that part of an item count. Each
     /// click's change runs as one atomic selection of the tree's AtomicSelectionHelper, whose end
     /// is where view models such as the collections' take the selection.
@@ -59,8 +62,14 @@ namespace Connecter.Controls
 
             bool isMultiSelect = TreeViewSelection.GetIsMultiSelectEnabled(mTreeView)
                 && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+            bool isRangeSelect = TreeViewSelection.GetIsMultiSelectEnabled(mTreeView)
+                && (Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift;
 
-            if (isMultiSelect)
+            if (isRangeSelect && mTreeView.DataContext is ISupportSelectionInRange selectionInRange)
+            {
+                RunAtomically(() => selectionInRange.SelectInRange(selectionInRange.SelectedItems.FirstOrDefault(), item.DataContext));
+            }
+            else if (isMultiSelect)
             {
                 RunAtomically(() => SetSelected(item, !TreeViewSelection.GetIsSelected(item)));
             }

@@ -1,7 +1,11 @@
 namespace Connecter.Views
 {
+    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
+    using System.Windows.Data;
+    using System.Windows.Interactivity;
+    using Connecter.Interactivity;
 
     /// <summary>
     /// Interaction logic for WorkflowsView.xaml
@@ -12,6 +16,29 @@ namespace Connecter.Views
         {
             // Loads the markup of WorkflowsView.xaml; named elements are null until this runs.
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Every status row becomes a drop target for its view model (a WorkflowStatusViewModel):
+        /// assets dragged from the gallery onto a status get that status. The drop commands are
+        /// followed through the row, so they follow a DataContext change.
+        /// </summary>
+        private void OnStatusLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            var element = (FrameworkElement)sender;
+            var behaviors = Interaction.GetBehaviors(element);
+            if (behaviors.OfType<DragDropBehavior>().Any())
+                return;
+
+            var dropTargetAdvisor = new DropTargetAdvisor();
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.EnterDropModeProperty,
+                                         new Binding("DataContext.EnterDropModeCommand") { Source = element, Mode = BindingMode.OneWay });
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.LeaveDropModeProperty,
+                                         new Binding("DataContext.LeaveDropModeCommand") { Source = element, Mode = BindingMode.OneWay });
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty,
+                                         new Binding("DataContext.CompleteDropCommand") { Source = element, Mode = BindingMode.OneWay });
+
+            behaviors.Add(new DragDropBehavior { DropTargetAdvisor = dropTargetAdvisor });
         }
     }
 }
