@@ -1,5 +1,16 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Interactivity;
+using System.Windows.Threading;
+using Connecter.Controls;
+using Connecter.Interactivity;
+using Connecter.ViewModels;
 
 namespace Connecter.Views
 {
@@ -15,6 +26,71 @@ namespace Connecter.Views
         {
             // Loads the XAML.
             InitializeComponent();
+            AttachListDragDropBehavior();
+        }
+
+        /// <summary>
+        /// The list takes the subsets dragged in it: while a subset is dragged over another, the
+        /// hovered one goes with the drag data to the view model's DragOverCommand, which swaps
+        /// their places, and the drop stores the dragged subset's new place (CompleteDropCommand).
+        /// </summary>
+        private void AttachListDragDropBehavior()
+        {
+            var dropTargetAdvisor = new DropTargetAdvisor();
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.EnterDropModeProperty,
+                                         new Binding("DataContext.EnterDropModeCommand") { Source = this, Mode = BindingMode.OneWay });
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.LeaveDropModeProperty,
+                                         new Binding("DataContext.LeaveDropModeCommand") { Source = this, Mode = BindingMode.OneWay });
+            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty,
+                                         new Binding("DataContext.CompleteDropCommand") { Source = this, Mode = BindingMode.OneWay });
+
+            var dragDropBehavior = new ItemsControlDragDropBehavior { ItemsControl = SubsetsList };
+            BindingOperations.SetBinding(dragDropBehavior, ItemsControlDragDropBehavior.DragOverProperty,
+                                         new Binding("DataContext.DragOverCommand") { Source = this, Mode = BindingMode.OneWay });
+            dragDropBehavior.DropTargetAdvisor = dropTargetAdvisor;
+            dragDropBehavior.Attach(SubsetsList);
+        }
+
+        /// <summary>
+        /// Every subset row is a drag source for its subset (its view model provides the data),
+        /// except while its name is being edited.
+        /// </summary>
+        private void OnSubsetLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            var element = (FrameworkElement)sender;
+            var behaviors = Interaction.GetBehaviors(element);
+            if (behaviors.OfType<DragDropBehavior>().Any())
+                return;
+
+            behaviors.Add(new DragDropBehavior(() => !element.IsKeyboardFocusWithin, DropEventsPropagationMode.Default)
+            {
+                DragSourceAdvisor = new LazyDragSourceAdvisor()
+            });
+        }
+
+        /// <summary>
+        /// Opens the subsets' context menu on the clicked row, as the collections panel does: the
+        /// row's view model becomes the menu's target, which the commands act on. The menu closes
+        /// once a command has run.
+        /// </summary>
+        private void OnSubsetMouseRightButtonUpEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            var element = (FrameworkElement)sender;
+            var subsetViewModel = element.DataContext;
+            if (subsetViewModel == null)
+                return;
+
+            var contextMenuViewModel = TypeDescriptor.GetProperties(subsetViewModel)["ContextMenuViewModel"]?.GetValue(subsetViewModel) as ICommonContextMenuViewModel;
+            if (contextMenuViewModel == null)
+                return;
+
+            TypeDescriptor.GetProperties(contextMenuViewModel)["Target"]?.SetValue(contextMenuViewModel, subsetViewModel);
+
+            var contextMenu = new CommonContextMenu(element, contextMenuViewModel) { Placement = PlacementMode.MousePoint };
+            contextMenu.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, args) =>
+                contextMenu.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => contextMenu.IsOpen = false))));
+            contextMenu.IsOpen = true;
+            e.Handled = true;
         }
     }
 }
