@@ -7,19 +7,22 @@ namespace Connecter.Controls
     using System.Windows.Input;
     using System.Windows.Interactivity;
     using System.Windows.Media;
+    using Connecter.ViewModels;
 
     /// <summary>
     /// Selection of a tree's items by mouse, kept in the TreeViewSelection attached properties
     /// (so the tree's SelectedItems list follows): a click selects the clicked item alone, a
-    /// Ctrl+click adds or removes it when multi-select is on, and a click on no item clears the
-    /// selection when deselect-all is on. Items whose CanBeSelected is false are skipped, and
-    /// when the tree names a selectable part only clicks within that part of an item count. A
-    /// change of several items runs as one atomic selection of the tree's AtomicSelectionHelper.
+    /// Ctrl+click adds or removes it when multi-select is on, a Shift+click then selects the
+    /// items from the first selected one to it when the tree's view model selects in ranges
+    /// (ISupportSelectionInRange), and a click on no item clears the selection when deselect-all
+    /// is on. Items whose CanBeSelected is false are skipped, and
+    /// when the tree names a selectable part only clicks within that part of an item count. Each
+    /// click's change runs as one atomic selection of the tree's AtomicSelectionHelper, whose end
+    /// is where view models such as the collections' take the selection.
     /// </summary>
     public class TreeViewSelectionBehavior : Behavior<TreeView>
     {
         private readonly TreeView mTreeView;
-        private readonly List<TreeViewItem> mSelectedItems = new List<TreeViewItem>();
 
         public TreeViewSelectionBehavior(TreeView treeView)
         {
@@ -59,10 +62,16 @@ namespace Connecter.Controls
 
             bool isMultiSelect = TreeViewSelection.GetIsMultiSelectEnabled(mTreeView)
                 && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+            bool isRangeSelect = TreeViewSelection.GetIsMultiSelectEnabled(mTreeView)
+                && (Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift;
 
-            if (isMultiSelect)
+            if (isRangeSelect && mTreeView.DataContext is ISupportSelectionInRange selectionInRange)
             {
-                SetSelected(item, !TreeViewSelection.GetIsSelected(item));
+                RunAtomically(() => selectionInRange.SelectInRange(selectionInRange.SelectedItems.FirstOrDefault(), item.DataContext));
+            }
+            else if (isMultiSelect)
+            {
+                RunAtomically(() => SetSelected(item, !TreeViewSelection.GetIsSelected(item)));
             }
             else
             {
@@ -98,9 +107,14 @@ namespace Connecter.Controls
             return false;
         }
 
+        /// <summary>
+        /// Every item of the tree that is selected, whether by a click or by its view model
+        /// (through the item's IsSelected binding: a selection restored at start or made in
+        /// another view), is deselected.
+        /// </summary>
         private void DeselectAll(TreeViewItem except)
         {
-            foreach (var selected in mSelectedItems.ToList())
+            foreach (var selected in GetItems(mTreeView).Where(TreeViewSelection.GetIsSelected).ToList())
             {
                 if (selected != except)
                 {
@@ -109,20 +123,28 @@ namespace Connecter.Controls
             }
         }
 
-        private void SetSelected(TreeViewItem item, bool isSelected)
+        private static IEnumerable<TreeViewItem> GetItems(ItemsControl parent)
         {
-            TreeViewSelection.SetIsSelected(item, isSelected);
-            if (isSelected)
+            for (int i = 0; i < parent.Items.Count; i++)
             {
-                if (!mSelectedItems.Contains(item))
+                if (parent.ItemContainerGenerator.ContainerFromIndex(i) is TreeViewItem item)
                 {
-                    mSelectedItems.Add(item);
+                    yield return item;
+                    foreach (var child in GetItems(item))
+                    {
+                        yield return child;
+                    }
                 }
             }
-            else
-            {
-                mSelectedItems.Remove(item);
-            }
+        }
+
+        /// <summary>
+        /// Set as the item's current value, so the IsSelected binding its style gives it stays and
+        /// carries the change to the view model (a local value would replace the binding).
+        /// </summary>
+        private void SetSelected(TreeViewItem item, bool isSelected)
+        {
+            item.SetCurrentValue(TreeViewSelection.IsSelectedProperty, isSelected);
         }
 
         private void RunAtomically(System.Action action)
