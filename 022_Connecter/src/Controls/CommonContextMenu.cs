@@ -1,6 +1,10 @@
 using Connecter.ViewModels;
+using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Threading;
 
 namespace Connecter.Controls
 {
@@ -20,6 +24,30 @@ namespace Connecter.Controls
             // TryFindResource returns null when the key is missing, so the menu then keeps its
             // default style.
             Style = Application.Current.TryFindResource("GeneralContextMenuStyle") as Style;
+        }
+
+        /// <summary>
+        /// Opens the menu of a row's view model (its ContextMenuViewModel) on the row, at the mouse:
+        /// the row's view model becomes the menu's target, which the commands act on. The menu
+        /// closes once a command has run. False when the row has no such menu.
+        /// </summary>
+        public static bool OpenOnRow(FrameworkElement row)
+        {
+            var rowViewModel = row.DataContext;
+            if (rowViewModel == null)
+                return false;
+
+            var contextMenuViewModel = TypeDescriptor.GetProperties(rowViewModel)["ContextMenuViewModel"]?.GetValue(rowViewModel) as ICommonContextMenuViewModel;
+            if (contextMenuViewModel == null)
+                return false;
+
+            TypeDescriptor.GetProperties(contextMenuViewModel)["Target"]?.SetValue(contextMenuViewModel, rowViewModel);
+
+            var contextMenu = new CommonContextMenu(row, contextMenuViewModel) { Placement = PlacementMode.MousePoint };
+            contextMenu.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, args) =>
+                contextMenu.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => contextMenu.IsOpen = false))));
+            contextMenu.IsOpen = true;
+            return true;
         }
 
         protected override void OnOpened(RoutedEventArgs e)

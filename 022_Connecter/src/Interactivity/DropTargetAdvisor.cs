@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace Connecter.Interactivity
@@ -15,6 +16,23 @@ namespace Connecter.Interactivity
         /// skips the callback when the new value equals the old one.
         /// </summary>
         public static readonly DependencyProperty DropTargetProperty = DependencyProperty.Register("DropTarget", typeof(FrameworkElement), typeof(DropTargetAdvisor), new PropertyMetadata(OnDropTargetChanged));
+
+        /// <summary>
+        /// An advisor running the drop commands (EnterDropModeCommand, LeaveDropModeCommand,
+        /// CompleteDropCommand) of the element's data context, followed through the element, so
+        /// they follow a DataContext change.
+        /// </summary>
+        public static DropTargetAdvisor ForDataContextOf(FrameworkElement element)
+        {
+            var dropTargetAdvisor = new DropTargetAdvisor();
+            BindingOperations.SetBinding(dropTargetAdvisor, EnterDropModeProperty,
+                                         new Binding("DataContext.EnterDropModeCommand") { Source = element, Mode = BindingMode.OneWay });
+            BindingOperations.SetBinding(dropTargetAdvisor, LeaveDropModeProperty,
+                                         new Binding("DataContext.LeaveDropModeCommand") { Source = element, Mode = BindingMode.OneWay });
+            BindingOperations.SetBinding(dropTargetAdvisor, CompleteDropProperty,
+                                         new Binding("DataContext.CompleteDropCommand") { Source = element, Mode = BindingMode.OneWay });
+            return dropTargetAdvisor;
+        }
 
         public FrameworkElement DropTarget
         {

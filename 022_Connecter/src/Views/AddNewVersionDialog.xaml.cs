@@ -25,13 +25,7 @@ namespace Connecter.Views
         /// </summary>
         private void AttachPreviewsDropBehavior()
         {
-            var dropTargetAdvisor = new DropTargetAdvisor();
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.EnterDropModeProperty,
-                                         new Binding("DataContext.EnterDropModeCommand") { Source = PreviewsPanel, Mode = BindingMode.OneWay });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.LeaveDropModeProperty,
-                                         new Binding("DataContext.LeaveDropModeCommand") { Source = PreviewsPanel, Mode = BindingMode.OneWay });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty,
-                                         new Binding("DataContext.CompleteDropCommand") { Source = PreviewsPanel, Mode = BindingMode.OneWay });
+            var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(PreviewsPanel);
             var dragDropBehavior = new DragDropBehavior();
             dragDropBehavior.DropTargetAdvisor = dropTargetAdvisor;
             dragDropBehavior.Attach(PreviewsPanel);

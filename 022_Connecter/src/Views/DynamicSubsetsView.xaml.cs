@@ -1,13 +1,9 @@
-using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Interactivity;
-using System.Windows.Threading;
 using Connecter.Controls;
 using Connecter.Interactivity;
 using Connecter.ViewModels;
@@ -36,13 +32,7 @@ namespace Connecter.Views
         /// </summary>
         private void AttachListDragDropBehavior()
         {
-            var dropTargetAdvisor = new DropTargetAdvisor();
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.EnterDropModeProperty,
-                                         new Binding("DataContext.EnterDropModeCommand") { Source = this, Mode = BindingMode.OneWay });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.LeaveDropModeProperty,
-                                         new Binding("DataContext.LeaveDropModeCommand") { Source = this, Mode = BindingMode.OneWay });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty,
-                                         new Binding("DataContext.CompleteDropCommand") { Source = this, Mode = BindingMode.OneWay });
+            var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(this);
 
             var dragDropBehavior = new ItemsControlDragDropBehavior { ItemsControl = SubsetsList };
             BindingOperations.SetBinding(dragDropBehavior, ItemsControlDragDropBehavior.DragOverProperty,
@@ -75,22 +65,8 @@ namespace Connecter.Views
         /// </summary>
         private void OnSubsetMouseRightButtonUpEventHandler(object sender, MouseButtonEventArgs e)
         {
-            var element = (FrameworkElement)sender;
-            var subsetViewModel = element.DataContext;
-            if (subsetViewModel == null)
-                return;
-
-            var contextMenuViewModel = TypeDescriptor.GetProperties(subsetViewModel)["ContextMenuViewModel"]?.GetValue(subsetViewModel) as ICommonContextMenuViewModel;
-            if (contextMenuViewModel == null)
-                return;
-
-            TypeDescriptor.GetProperties(contextMenuViewModel)["Target"]?.SetValue(contextMenuViewModel, subsetViewModel);
-
-            var contextMenu = new CommonContextMenu(element, contextMenuViewModel) { Placement = PlacementMode.MousePoint };
-            contextMenu.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, args) =>
-                contextMenu.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => contextMenu.IsOpen = false))));
-            contextMenu.IsOpen = true;
-            e.Handled = true;
+            if (CommonContextMenu.OpenOnRow((FrameworkElement)sender))
+                e.Handled = true;
         }
     }
 }

@@ -38,24 +38,8 @@ namespace Connecter.Views
         private void AttachPanelDragDropBehavior()
         {
             var dragDropBehavior = new TreeViewDragDropBehavior();
-            dragDropBehavior.DropTargetAdvisor = CreateDropTargetAdvisor(this);
+            dragDropBehavior.DropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(this);
             dragDropBehavior.Attach(CollectionsTree);
-        }
-
-        /// <summary>
-        /// The drop commands of the element's data context (a DropHandlingViewModelBase), followed
-        /// through the element, so they follow a DataContext change.
-        /// </summary>
-        private static DropTargetAdvisor CreateDropTargetAdvisor(FrameworkElement element)
-        {
-            var dropTargetAdvisor = new DropTargetAdvisor();
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.EnterDropModeProperty,
-                                         new Binding("DataContext.EnterDropModeCommand") { Source = element, Mode = BindingMode.OneWay });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.LeaveDropModeProperty,
-                                         new Binding("DataContext.LeaveDropModeCommand") { Source = element, Mode = BindingMode.OneWay });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty,
-                                         new Binding("DataContext.CompleteDropCommand") { Source = element, Mode = BindingMode.OneWay });
-            return dropTargetAdvisor;
         }
 
         /// <summary>
@@ -74,7 +58,7 @@ namespace Connecter.Views
             var dragDropBehavior = new DragDropBehavior(() => !element.IsKeyboardFocusWithin, DropEventsPropagationMode.Default);
             if (element.DataContext is IDataObjectProvider)
                 dragDropBehavior.DragSourceAdvisor = new LazyDragSourceAdvisor();
-            dragDropBehavior.DropTargetAdvisor = CreateDropTargetAdvisor(element);
+            dragDropBehavior.DropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(element);
             behaviors.Add(dragDropBehavior);
         }
 
@@ -85,22 +69,8 @@ namespace Connecter.Views
         /// </summary>
         private void OnElementMouseRightButtonUpEventHandler(object sender, MouseButtonEventArgs e)
         {
-            var element = (FrameworkElement)sender;
-            var elementViewModel = element.DataContext;
-            if (elementViewModel == null)
-                return;
-
-            var contextMenuViewModel = TypeDescriptor.GetProperties(elementViewModel)["ContextMenuViewModel"]?.GetValue(elementViewModel) as ICommonContextMenuViewModel;
-            if (contextMenuViewModel == null)
-                return;
-
-            TypeDescriptor.GetProperties(contextMenuViewModel)["Target"]?.SetValue(contextMenuViewModel, elementViewModel);
-
-            var contextMenu = new CommonContextMenu(element, contextMenuViewModel) { Placement = PlacementMode.MousePoint };
-            contextMenu.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, args) =>
-                contextMenu.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => contextMenu.IsOpen = false))));
-            contextMenu.IsOpen = true;
-            e.Handled = true;
+            if (CommonContextMenu.OpenOnRow((FrameworkElement)sender))
+                e.Handled = true;
         }
     }
 }

@@ -484,10 +484,7 @@ namespace Connecter.Views
         /// </summary>
         private void AttachThumbnailsDragDropBehavior()
         {
-            var dropTargetAdvisor = new DropTargetAdvisor();
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.EnterDropModeProperty, new Binding("DataContext.EnterDropModeCommand") { Source = ThumbnailsList });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.LeaveDropModeProperty, new Binding("DataContext.LeaveDropModeCommand") { Source = ThumbnailsList });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty, new Binding("DataContext.CompleteDropCommand") { Source = ThumbnailsList });
+            var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(ThumbnailsList);
 
             var dragDropBehavior = new ItemsControlDragDropBehavior { ItemsControl = ThumbnailsList, DropTargetAdvisor = dropTargetAdvisor };
             BindingOperations.SetBinding(dragDropBehavior, ItemsControlDragDropBehavior.DragOverProperty, new Binding("DataContext.DragOverCommand") { Source = ThumbnailsList });

@@ -30,13 +30,7 @@ namespace Connecter.Views
             if (behaviors.OfType<DragDropBehavior>().Any())
                 return;
 
-            var dropTargetAdvisor = new DropTargetAdvisor();
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.EnterDropModeProperty,
-                                         new Binding("DataContext.EnterDropModeCommand") { Source = element, Mode = BindingMode.OneWay });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.LeaveDropModeProperty,
-                                         new Binding("DataContext.LeaveDropModeCommand") { Source = element, Mode = BindingMode.OneWay });
-            BindingOperations.SetBinding(dropTargetAdvisor, DropTargetAdvisor.CompleteDropProperty,
-                                         new Binding("DataContext.CompleteDropCommand") { Source = element, Mode = BindingMode.OneWay });
+            var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(element);
 
             behaviors.Add(new DragDropBehavior { DropTargetAdvisor = dropTargetAdvisor });
         }
