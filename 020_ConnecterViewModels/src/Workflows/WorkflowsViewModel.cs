@@ -480,6 +480,9 @@ namespace Connecter.ViewModels.Workflows
                         // FirstOrDefault return null, and the next line then throws.
                         var status = Workflows.SelectMany( w => w.Statuses ).FirstOrDefault( s => s.Status == item );
                         status.IsSelected = true;
+                        // Expanded so that the status's row is built and a click in the tree
+                        // (TreeViewSelectionBehavior.DeselectAll) can deselect it.
+                        status.Parent.IsCollapsed = false;
                     }
 
                     MessageMediator.SendMessage( "ActivateWorkflowsPanel" );
