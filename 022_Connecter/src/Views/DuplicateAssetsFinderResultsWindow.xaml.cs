@@ -131,6 +131,12 @@ namespace Connecter.Views
 		{
 			string originalSourceElementName = ((FrameworkElement)e.OriginalSource).Name;
 
+			// A click inside a button (a result's Preview or Path) keeps the selection too, also on
+			// the button's own border, which the names below don't leave alone.
+			if (sybelio.Presentation.WPF.VisualTreeUtil.FindParent<ButtonBase>((DependencyObject)e.OriginalSource) != null) {
+				return;
+			}
+
 			// Header, scroll, text, unnamed border or rectangle, "DGR_Border" and "thmb" clicks
 			// and Ctrl-clicks keep the selection. Any other click clears it before the grid
 			// selects.
