@@ -4,7 +4,7 @@ namespace Connecter.ViewModels
 	/// Base for data-grid rows. Selection and view-loaded changes are raised once per real change
 	/// and then passed to the virtual hooks.
 	/// </summary>
-	internal class VirtualizedDataGridRowViewModelBase : BaseViewModel
+	internal class VirtualizedDataGridRowViewModelBase : BaseViewModel, IVirtualizedDataGridRowViewModel
 	{
 		public bool IsSelected
 		{

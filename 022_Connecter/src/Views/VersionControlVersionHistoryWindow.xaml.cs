@@ -1,3 +1,4 @@
+using System.Windows.Controls;
 using System.Windows.Input;
 using Connecter.Controls;
 using Connecter.Model.BusinessObjects;
@@ -30,6 +31,19 @@ namespace Connecter.Views
             // A left press anywhere not handled by a child drags the window; DragMove requires the
             // left button to be down.
             DragMove();
+        }
+
+        /// <summary>
+        /// A row's thumbnail, review status, content status and variants count load once its view
+        /// is loaded (the row view model's IsViewLoaded); Variants is enabled by that count.
+        /// </summary>
+        private void OnVersionsDataGridLoadingRowEventHandler(object sender, DataGridRowEventArgs e)
+        {
+            var version = e.Row.Item as IVirtualizedDataGridRowViewModel;
+            if (version != null)
+            {
+                version.IsViewLoaded = true;
+            }
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using Connecter.Controls;
 using Connecter.ViewModels;
@@ -31,6 +33,32 @@ namespace Connecter.Views
         {
             base.OnMouseLeftButtonDown(e);
             DragMove();
+        }
+
+        /// <summary>
+        /// The version's thumbnail loads once its view is loaded (its IsViewLoaded); the version
+        /// reaches the image when the view model has loaded it.
+        /// </summary>
+        private void OnVersionImageDataContextChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var version = e.NewValue as IVirtualizedDataGridRowViewModel;
+            if (version != null)
+            {
+                version.IsViewLoaded = true;
+            }
+        }
+
+        /// <summary>
+        /// A row's thumbnail and review status load once its view is loaded (the row view model's
+        /// IsViewLoaded).
+        /// </summary>
+        private void OnVariantsDataGridLoadingRowEventHandler(object sender, DataGridRowEventArgs e)
+        {
+            var variant = e.Row.Item as IVirtualizedDataGridRowViewModel;
+            if (variant != null)
+            {
+                variant.IsViewLoaded = true;
+            }
         }
     }
 }
