@@ -31,5 +31,16 @@ namespace Connecter.Views
             var viewModel = DataContext as IInitializableViewModel<IEnumerable<IBaseItem>>;
             viewModel?.Initialize(mItems);
         }
+
+        /// <summary>
+        /// A studio's picture (and its downloaded status) loads once its view is loaded (the row
+        /// view model's IsViewLoaded).
+        /// </summary>
+        private void OnStudioItemLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            var studio = ((FrameworkElement)sender).DataContext as IVirtualizedDataGridRowViewModel;
+            if (studio != null)
+                studio.IsViewLoaded = true;
+        }
     }
 }
