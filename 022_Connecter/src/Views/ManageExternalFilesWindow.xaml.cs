@@ -274,6 +274,17 @@ namespace Connecter.Views {
 			this.MainDataGrid.ScrollIntoView(item);
 			this.mSelectedExternalFileBeforeSort = null;
 		}
+
+		/// <summary>
+		///     Opens the row's file menu (its ContextMenuViewModel) on the row, as the collections panel does.
+		/// </summary>
+		/// <param name="sender">The data grid row.</param>
+		/// <param name="e">Event argument.</param>
+		private void OnMainDataGridRowMouseRightButtonUpEventHandler(object sender, MouseButtonEventArgs e) {
+			if (CommonContextMenu.OpenOnRow((FrameworkElement)sender)) {
+				e.Handled = true;
+			}
+		}
 		#endregion
 
 		#region Main Window Event Handler
@@ -356,6 +367,15 @@ namespace Connecter.Views {
 
 				this.mViewModel.EnterRenameMode();
 			}
+		}
+
+		/// <summary>
+		///     Rename button click event handler: enters rename mode as F2 does.
+		/// </summary>
+		/// <param name="sender">The rename button.</param>
+		/// <param name="e">Routed event argument.</param>
+		private void OnRenameButtonClickEventHandler(object sender, RoutedEventArgs e) {
+			this.mViewModel.EnterRenameMode();
 		}
 
 		/// <summary>
