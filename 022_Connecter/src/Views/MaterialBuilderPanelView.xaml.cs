@@ -1,9 +1,12 @@
 using Connecter.Input;
+using Connecter.Interactivity;
 using Connecter.ViewModels.MaterialBuilder;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Interactivity;
 
 namespace Connecter.Views
 {
@@ -29,6 +32,22 @@ namespace Connecter.Views
             var vm = DataContext as IMaterialBuilderViewModel;
 
             vm?.Initialize(ViewportSide, ViewportSide);
+        }
+
+        /// <summary>
+        /// The viewport and every texture slot row become drop targets for their view models: an
+        /// image from the gallery dropped on a slot becomes its map (MaterialBuilderTextureSlotViewModel),
+        /// a folder, material, model or environment map dropped on the viewport is loaded
+        /// (MaterialBuilderInteractiveViewportViewModel).
+        /// </summary>
+        private void OnDropTargetLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            var element = (FrameworkElement)sender;
+            var behaviors = Interaction.GetBehaviors(element);
+            if (behaviors.OfType<DragDropBehavior>().Any())
+                return;
+
+            behaviors.Add(new DragDropBehavior { DropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(element) });
         }
 
         private void OnHideButtonClickEventHandler(object sender, RoutedEventArgs e)
