@@ -130,6 +130,22 @@ namespace Connecter.Tests.Components
         }
 
         [Fact]
+        public async Task Latest_versions_of_assets_only_leaves_the_older_versions_out()
+        {
+            Directory.CreateDirectory(Path.Combine(mRoot, "versions"));
+            foreach (var name in new[] { "chair01.obj", "chair02.obj", "chair02_preview.jpg", "table01.obj" })
+            {
+                File.WriteAllText(Path.Combine(mRoot, "versions", name), "x");
+            }
+            var settings = Learn(new FileWithImagesPair(PathOf("versions/chair02.obj"), PathOf("versions/chair02_preview.jpg"), null), ItemPreviewMatchDirectoryMode.SameDirectory);
+            settings.IncludeLatestVersionItemsOnly = true;
+
+            var matches = await MatchAsync("versions", settings, s => new SameDirectoryMatchStrategy(s));
+
+            Assert.Equal(new[] { "chair02.obj", "table01.obj" }, matches.Keys.OrderBy(n => n));
+        }
+
+        [Fact]
         public async Task Previews_in_the_folder_above_the_assets_are_found_by_the_parent_directory_strategy()
         {
             // the example's preview sits one folder above its 3D file, which makes the window
