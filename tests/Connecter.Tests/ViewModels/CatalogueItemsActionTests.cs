@@ -17,7 +17,8 @@ namespace Connecter.Tests.ViewModels
     /// <summary>
     /// The tags-from-keywords run hands the catalogger its options: subfolders are scanned for all
     /// folders and for a selected folder with subfolders, not for a selected folder alone; the
-    /// window's Start hands it the folders its "Search in" names.
+    /// window's Start hands it the folders its "Search in" names; the keywords left on the window's
+    /// ignore list (as its editor writes them) are the ones the run skips.
     /// </summary>
     public class CatalogueItemsActionTests
     {
@@ -69,7 +70,7 @@ namespace Connecter.Tests.ViewModels
         public async Task Run_PassesTheRepositoryModeAsIncludeSubfolders(UseRepositoriesOption mode, bool includeSubfolders)
         {
             var types = new Connecter.Model.ItemsTypeSystem.ItemsTypeSystem(ApplicationSettingsFiletypesViewModelTests.CreateProvider(new Dictionary<ushort, string>()));
-            var settings = new ImageItemsCataloggerSettings(types.ImageItemType) { RepositoryMode = mode };
+            var settings = new ImageItemsCataloggerSettings(types.ImageItemType) { RepositoryMode = mode, IgnoredTags = new List<string> { "Dog" } };
             var settingsManager = new Mock<ISettingsManager>();
             settingsManager.Setup(m => m.GlobalFolderNamesIgnoreList).Returns(string.Empty);
             var processes = new Mock<IBackgroundProcessesManager>();
@@ -81,6 +82,7 @@ namespace Connecter.Tests.ViewModels
 
             Assert.Equal(includeSubfolders, catalogger.Params.Options.IncludeSubfolders);
             Assert.Equal('_', catalogger.Params.Options.TagPathSeparator);
+            Assert.Equal(new[] { "Dog" }, catalogger.Params.Options.IgnoredTags);
             processes.Verify(p => p.RegisterProcess(It.IsAny<IBackgroundProcess>()), Times.Once);
             processes.Verify(p => p.UnregisterProcess(It.IsAny<IBackgroundProcess>()), Times.Once);
         }
