@@ -113,6 +113,8 @@ namespace Connecter.ViewModels
 
             // Before the first pipeline, whose ItemsViewPipelineChanged it follows
             FriendlyStatesViewModel = new GalleryViewFriendlyStatesViewModel(this);
+            // Shows the getting-started hints on the tiles; the mediator keeps its handlers
+            new GalleryTooltipsViewModel(this);
 
             CurrentStateService.CurrentItemsContainerChanged += OnCurrentItemsContainerChangedEventHandler;
             if (CurrentStateService.CurrentItemsContainer != null)
