@@ -71,6 +71,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
             CopyViewModel = new CopyExternalFilesViewModel(this, mExternalFilesUpdater);
 
             UndoChangesCommand = new DelegateCommand(UndoChangesAction);
+            SetNewFilePathCommand = new DelegateCommand<ExternalFileViewModel>(SetNewFilePathAction);
             CloseCommand = new DelegateCommand(() => CloseRequest.Raise());
         }
 
@@ -94,6 +95,11 @@ namespace Connecter.ViewModels.ManageExternalFiles
         IViewModelRequest IManageExternalFilesMainViewModel.CloseRequest { get { return CloseRequest; } }
 
         public ICommand UndoChangesCommand { get; private set; }
+
+        /// <summary>
+        /// Points a file's scenes at the folder where a search found it (its FoundInDirectoryFullPath).
+        /// </summary>
+        public ICommand SetNewFilePathCommand { get; private set; }
         public ICommand CloseCommand { get; private set; }
 
         /// <summary>
@@ -273,6 +279,13 @@ namespace Connecter.ViewModels.ManageExternalFiles
             }
             mExternalFilesView.Refresh();
             return action;
+        }
+
+        private async void SetNewFilePathAction(ExternalFileViewModel file)
+        {
+            var pair = new ExternalFileNewDirectoryPathPair(file, file.FoundInDirectoryFullPath.FullPath);
+            await ExecuteActionAsync(new SetNewExternalFileDirectoryPathAction(mExternalFilesUpdater,
+                new SetNewExternalFileDirectoryPathActionParams(new[] { pair })));
         }
 
         private async void UndoChangesAction()

@@ -342,7 +342,7 @@ namespace Connecter.Views {
 			if (e.Key == Key.Up || e.Key == Key.Down ||
 				e.Key == Key.PageDown || e.Key == Key.PageUp ||
 				e.Key == Key.Home || e.Key == Key.End ||
-				e.Key == Key.Return) {
+				(e.Key == Key.Return && !this.mViewModel.IsInRenameMode)) {
 
 				// While the remove panel is open, navigation keys are swallowed so the selection
 				// about to be removed cannot move.
