@@ -208,6 +208,8 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 			DownloadCommand = new sybelio.Presentation.WPF.Commands.DelegateCommand(DownloadCommandAction);
 			CancelActionCommand = new sybelio.Presentation.WPF.Commands.DelegateCommand(CancelCommandAction);
 			OpenStudioLocationCommand = new sybelio.Presentation.WPF.Commands.DelegateCommand(OpenStudioLocationCommandAction);
+			// Known before the row is shown, so the download status filter sees it.
+			RefreshStatusBasedOnStudio();
 		}
 
 		/// <summary>
