@@ -307,12 +307,14 @@ namespace Connecter.Views {
 		private void OnMainDataGridPreviewMouseLeftButtonDownEventHandler(object sender, MouseButtonEventArgs e) {
 			var originalSourceName = ((FrameworkElement)e.OriginalSource).Name;
 
-			// Clicks on these targets, or any click with Ctrl held, keep the current selection.
+			// Clicks on these targets, inside a row's buttons, or any click with Ctrl held, keep the
+			// current selection.
 			// Any other click clears it before the grid handles the click.
 			if (e.OriginalSource is DataGridHeaderBorder ||
 				e.OriginalSource is ScrollViewer ||
 				e.OriginalSource is TextBlock ||
 				Keyboard.Modifiers == ModifierKeys.Control ||
+				sybelio.Presentation.WPF.VisualTreeUtil.FindParent<ButtonBase>((DependencyObject)e.OriginalSource) != null ||
 				(originalSourceName != null && e.OriginalSource is Border && string.IsNullOrEmpty(originalSourceName)) ||
 				(e.OriginalSource is System.Windows.Shapes.Rectangle && string.IsNullOrEmpty(originalSourceName)) ||
 				string.Equals(originalSourceName, "DGR_Border") ||
