@@ -112,6 +112,11 @@ namespace Connecter.ViewModels.Tooltips {
 			    return;
 			}
 
+		    // A hint shown on another item closes there, so it shows on the new one and its X ends it.
+		    if (IsVisible && !Equals(currentItem, CurrentItem)) {
+		        Hide();
+		    }
+
 		    // CurrentItem is assigned only when the delay elapses, so until then CanShow still
 		    // sees the previous value.
 		    SetIsVisibleWithDelay(() => {
