@@ -197,6 +197,67 @@ namespace Connecter.ViewModels.VersionControl
 		}
 		#endregion
 
+		#region construction
+
+		/// <summary>
+		/// The services the constructor itself uses (the commands read permissions from
+		/// VersionControlSystem when created) come in here; MEF sets the other imports afterwards.
+		/// </summary>
+		[ImportingConstructor]
+		public VersionVariantsWindowViewModel ( IVersionControlSystem versionControlSystem, IAddNewVersionDialogPresenterService addNewVersionDialogPresenterService, IVersionControlSyncQueuePresenterService versionControlSyncQueuePresenterService, IVersionControlSettingsProvider versionControlSettingsProvider )
+		{
+			mCancellationTokenSource = new CancellationTokenSource ();
+			mCancellation = mCancellationTokenSource.Token;
+
+			VersionControlSystem = versionControlSystem;
+			AddNewVersionDialogPresenterService = addNewVersionDialogPresenterService;
+			VersionControlSyncQueuePresenterService = versionControlSyncQueuePresenterService;
+			VersionControlSettingsProvider = versionControlSettingsProvider;
+
+			SelectedVariants = new ObservableCollectionEx<VariantViewModel> ();
+
+			mVersions = new ObservableCollectionEx<VersionViewModel> ();
+			mVersionsViewModel = new ListCollectionView ( mVersions );
+
+			mVariants = new ObservableCollectionEx<VariantViewModel> ();
+			mVariantsCollectionView = new ListCollectionView ( mVariants );
+			mVariantsCollectionView.CustomSort = OrderableComparerByDescending.Instance;
+
+			// Version commands act on the window's single version, variant commands on SelectedVariants.
+			VersionCommands = new ViewModelCommand[]
+			{
+				new VersionVariants.ViewActivityCommand ( this ),
+				new VersionVariants.ViewWorkflowsCommand ( this )
+			};
+			VariantCommands = new ViewModelCommand[]
+			{
+				new VersionVariants.ReviewVariantCommand ( this ),
+				new VersionVariants.AddVariantAsNewVersionCommand ( this ),
+				new VersionVariants.RemoveVariantCommand ( this )
+			};
+			HeaderCommandGroups = new ViewModelCommandGroup[]
+			{
+				new ViewModelCommandGroup ( new OpenSyncQueueCommand ( this, VersionControlSyncQueuePresenterService ) )
+			};
+			foreach ( IViewModelCommand command in VersionCommands.Concat ( VariantCommands ).Concat ( HeaderCommandGroups.SelectMany ( g => g.Commands ) ) )
+			{
+				command.CommandExecuted += OnCommandExecutedEventHandler;
+			}
+
+			SelectedVariants.CollectionChanged += OnSelectedVariantsCollectionChangedEventHandler;
+			VersionControlSystem.ActionFinished += OnVersionControlSystemActionFinishedEventHandler;
+			AddNewVersionDialogPresenterService.DialogOpened += OnAddNewVersionDialogPresenterServiceDialogOpenedEventHandler;
+			AddNewVersionDialogPresenterService.DialogClosed += OnAddNewVersionDialogPresenterServiceDialogClosedEventHandler;
+
+			// Handed back to the provider in OnDispose.
+			WindowSettings = VersionControlSettingsProvider.VersionVariantsWindowSettings;
+
+			// Unregistered in OnDispose, or the bus would keep this instance alive.
+			MessageBus.RegisterEventHandler<RevisionReviewModeEntered> ( OnRevisionReviewModeEnteredDomainEventHandler );
+		}
+
+		#endregion
+
 		#region public functions
 
 		public async void Initialize( ShowVersionVariantsOptions options )
