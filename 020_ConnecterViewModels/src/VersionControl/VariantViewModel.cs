@@ -59,7 +59,7 @@ namespace Connecter.ViewModels.VersionControl
 
             this.Variant = variant;
             // Variants with equal timestamps get equal ordering priority.
-            this.mOrderingPriority = this.Variant.Timestamp.GetHashCode();
+            this.mOrderingPriority = this.Variant.Timestamp.Ticks;
 
             this.ThumbnailViewModel = new PreviewThumbnailViewModel(this.GetThumbnailAsync, this.OpenPreviewInLightbox); 
         }
