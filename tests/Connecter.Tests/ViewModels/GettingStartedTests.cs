@@ -1,10 +1,17 @@
+using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Threading;
 using Connecter.Components.ModelsVisualizer;
 using Connecter.Messaging;
 using Connecter.Model;
+using Connecter.Model.BusinessObjects;
+using Connecter.Services;
 using Connecter.Tooltips;
 using Connecter.ViewModels;
+using Connecter.ViewModels.Tooltips;
 using Moq;
 using Xunit;
 
@@ -13,7 +20,8 @@ namespace Connecter.Tests.ViewModels
     /// <summary>
     /// The getting-started hints (GettingStartedViewModel, created with the main window): a hint
     /// closed with its X is stored as viewed, and Help → Reset Tooltips (the "ResetTooltips"
-    /// message MainAreaViewModel sends) stores every hint as not viewed again.
+    /// message MainAreaViewModel sends) stores every hint as not viewed again; a tile's hint
+    /// follows the selection to another file and its X then ends it.
     /// </summary>
     public class GettingStartedTests
     {
@@ -43,6 +51,47 @@ namespace Connecter.Tests.ViewModels
 
             var keys = typeof(GettingStartedSettingKeys).GetFields().Select(f => (ushort)f.GetValue(null)).ToArray();
             Assert.All(keys, key => Assert.True(store[key]));
+        }
+
+        [Fact]
+        public void TileHint_FollowsTheSelection_AndItsXEndsIt()
+        {
+            // The hint's Show/Close messages go out through SendMessageAsync, i.e. the dispatcher's
+            // SendWorkAsync<bool>; with a null dispatcher they would fault unseen and never arrive.
+            var dispatcher = new Mock<IDispatcherService>();
+            dispatcher.Setup(d => d.SendWorkAsync(It.IsAny<Func<bool>>(), It.IsAny<DispatcherPriority>()))
+                      .Returns((Func<bool> work, DispatcherPriority p) => Task.FromResult(work()));
+            var mediator = new MessageMediator(dispatcher.Object);
+            var sent = new BlockingCollection<object>();
+            mediator.RegisterHandler<CanShowItemTooltipMessage>(m => m.CanShow = true);
+            mediator.RegisterHandler<ShowItemTooltipMessage>(m => sent.Add(m.Item));
+            mediator.RegisterHandler<CloseItemTooltipMessage>(m => sent.Add("close"));
+            var selection = new Mock<IItemsSelection>();
+            var visualizer = new Mock<IModelsVisualizerPresenterService>();
+            visualizer.Setup(v => v.CanVisualize(It.IsAny<Connecter.IO.FileExtension>())).Returns(true);
+            var tooltip = new Open3dFileInConneterTooltip(Mock.Of<ICurrentStateService>(s => s.ItemsSelection == selection.Object), mediator, visualizer.Object);
+            var finished = false;
+            tooltip.Finished += (s, e) => finished = true;
+            tooltip.Start();
+            Func<object> next = () => sent.TryTake(out var m, TimeSpan.FromSeconds(3)) ? m : null;
+            Func<IBaseItem> file = () =>
+            {
+                var item = new Mock<IBaseItem>();
+                item.Setup(i => i.Equals(It.IsAny<IBaseItem>())).Returns((IBaseItem other) => ReferenceEquals(other, item.Object));
+                return item.Object;
+            };
+            IBaseItem a = file(), b = file();
+
+            selection.Setup(s => s.SelectedItems).Returns(new[] { new ItemSupplyResult(a) });
+            selection.Raise(s => s.ItemsSelectionChanged += null, new ItemsSelectionChangedEventArgs(null));
+            Assert.Same(a, next());
+            selection.Setup(s => s.SelectedItems).Returns(new[] { new ItemSupplyResult(b) });
+            selection.Raise(s => s.ItemsSelectionChanged += null, new ItemsSelectionChangedEventArgs(null));
+            Assert.Equal("close", next());
+            Assert.Same(b, next());
+
+            mediator.SendMessage(new ItemTooltipClosedMessage(b));
+            Assert.True(finished);
         }
     }
 }
