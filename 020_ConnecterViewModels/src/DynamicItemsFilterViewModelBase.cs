@@ -61,7 +61,7 @@ namespace Connecter.ViewModels
         private void RefreshAvailableEntries()
         {
             // Closes an open drop-down once no visible entry is left to show in it.
-            if (IsDropDownOpen && !IsDropDownButtonVisible)
+            if (IsDropDownOpen && !mDynamicEntries.Any(e => e.IsVisible))
                 IsDropDownOpen = false;
             DropDownVisibilityChanged();
         }
