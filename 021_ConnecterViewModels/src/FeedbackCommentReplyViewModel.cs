@@ -142,5 +142,11 @@ namespace Connecter.ViewModels
       base.OnPublishingStatusChanged(oldStatus, newStatus);
       RefreshConnecterPaths();
     }
+
+    protected override void OnConnecterPathsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+    {
+      base.OnConnecterPathsChanged(e);
+      RefreshConnecterPaths();
+    }
   }
 }

@@ -1045,6 +1045,7 @@ namespace Connecter.ViewModels
         {
             base.OnConnecterPathsChanged(e);
             RefreshHasMarkupsOrText();
+            RefreshConnecterPaths();
         }
 
         private void OnMarkupPropertyChangedEventHandler(object sender, PropertyChangedEventArgs e)
