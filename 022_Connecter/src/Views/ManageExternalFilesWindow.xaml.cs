@@ -341,10 +341,11 @@ namespace Connecter.Views {
 			}
 
 			// Disable <UP> and <DOWN> key
-			if (e.Key == Key.Up || e.Key == Key.Down ||
+			if (!this.mViewModel.IsInRenameMode &&
+				(e.Key == Key.Up || e.Key == Key.Down ||
 				e.Key == Key.PageDown || e.Key == Key.PageUp ||
 				e.Key == Key.Home || e.Key == Key.End ||
-				(e.Key == Key.Return && !this.mViewModel.IsInRenameMode)) {
+				e.Key == Key.Return)) {
 
 				// While the remove panel is open, navigation keys are swallowed so the selection
 				// about to be removed cannot move.
