@@ -16,6 +16,13 @@ namespace Connecter.Controls
 
         public static readonly DependencyProperty HasTextProperty = HasTextPropertyKey.DependencyProperty;
 
+        static WatermarkTextBox()
+        {
+            // Uses the default style keyed by this type, which shows WatermarkText; the derived
+            // text boxes inherit it.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(WatermarkTextBox), new FrameworkPropertyMetadata(typeof(WatermarkTextBox)));
+        }
+
         public string   WatermarkText
         {
             get { return (string) GetValue(WatermarkTextProperty); }
