@@ -11,6 +11,20 @@ namespace Connecter.Controls
     /// </summary>
     public class ColorSpectrumSlider : Slider
     {
+        private static readonly DependencyPropertyKey SelectedColorPropertyKey =
+            DependencyProperty.RegisterReadOnly("SelectedColor", typeof(Color), typeof(ColorSpectrumSlider), new PropertyMetadata(Colors.Red));
+
+        public static readonly DependencyProperty SelectedColorProperty = SelectedColorPropertyKey.DependencyProperty;
+
+        /// <summary>
+        /// The pure colour of the hue at the current value, so the picker's template can paint
+        /// its saturation/value area. Value 0 (the default) is hue 360, red.
+        /// </summary>
+        public Color SelectedColor
+        {
+            get { return (Color)GetValue(SelectedColorProperty); }
+        }
+
         public ColorSpectrumSlider()
         {
             Minimum = 0d;
@@ -25,6 +39,12 @@ namespace Connecter.Controls
             {
                 Background = CreateSpectrumBrush(Orientation);
             }
+        }
+
+        protected override void OnValueChanged(double oldValue, double newValue)
+        {
+            base.OnValueChanged(oldValue, newValue);
+            SetValue(SelectedColorPropertyKey, HueToColor(360d - newValue));
         }
 
         /// <summary>
