@@ -17,7 +17,7 @@ namespace Connecter.IO
 			(new[] { '/', '*', '?', '<', '>', '|', '"' }));
 
 		private static readonly HashSet<Char> InvalidItemNameChars = new HashSet<Char>(Path.GetInvalidPathChars().Concat
-			(new[] { '/', ':', '*', '?', '<', '>', '|', '"' }));
+			(new[] { '/', '\\', ':', '*', '?', '<', '>', '|', '"' }));
 
 
 

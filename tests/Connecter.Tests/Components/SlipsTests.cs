@@ -48,6 +48,15 @@ namespace Connecter.Tests.Components
         }
 
         [Fact]
+        public void AFileOrFolderName_RefusesTheDirectorySeparators()
+        {
+            // the rename dialogs' validator and the folder rename read this rule
+            Assert.False(TextValidators.FileSystemItemNameTextValidator.IsValid("chair\\renders.max"));
+            Assert.False(TextValidators.FileSystemItemNameTextValidator.IsValid("chair/renders.max"));
+            Assert.True(TextValidators.FileSystemItemNameTextValidator.IsValid("chair (1).max"));
+        }
+
+        [Fact]
         public async Task AutoAssignPreviewsV2_ChecksEveryFolderLevel()
         {
             // learned from chair.obj and chair/renders/chair.jpg: the images sit in
