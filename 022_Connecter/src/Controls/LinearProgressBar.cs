@@ -58,8 +58,8 @@ namespace Connecter.Controls
                 // The frame rate is capped at 30 to limit rendering work for a decorative effect.
                 Timeline.SetDesiredFrameRate(animation, 30);
                 var beforeKeyFrame = new LinearThicknessKeyFrame { KeyTime = TimeSpan.FromSeconds(0), Value = new Thickness(-150, 0, 0, 0) };
-                // The width is captured when the animation starts; later resizes don't change the
-                // distance.
+                // The width is captured when the animation starts; OnRenderSizeChanged starts it
+                // again with the new width.
                 var endKeyFrame = new LinearThicknessKeyFrame { KeyTime = offscreenTime, Value = new Thickness(ActualWidth, 0, 0, 0) };
                 animation.KeyFrames.Add(beforeKeyFrame);
                 animation.KeyFrames.Add(endKeyFrame);
@@ -86,6 +86,20 @@ namespace Connecter.Controls
             }
 
             return base.ArrangeOverride(arrangeBounds);
+        }
+
+        /// <summary>
+        /// The first arrange and a bar shown from collapsed start the glow while the width is
+        /// still 0; the new size restarts it across the whole bar.
+        /// </summary>
+        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
+        {
+            base.OnRenderSizeChanged(sizeInfo);
+
+            if (this.IsIndeterminate)
+            {
+                StartStopIndeterminateGlowAnimation(true);
+            }
         }
     }
 }
