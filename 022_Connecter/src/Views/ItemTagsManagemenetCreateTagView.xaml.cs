@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
+using Connecter.Controls;
 using Connecter.ViewModels.ItemTagsManagementComponent;
 
 namespace Connecter.Views
@@ -75,6 +76,17 @@ namespace Connecter.Views
             if (e.Key == Key.Return && CrateNewTagButton.Command != null)
             {
                 CrateNewTagButton.Command.Execute(CrateNewTagButton.CommandParameter);
+            }
+        }
+
+        /// <summary>
+        /// Opens the tag's own menu (rename, delete, new subtag) on the clicked tag.
+        /// </summary>
+        void OnTagMouseRightButtonUpEventHandler(object sender, MouseButtonEventArgs e)
+        {
+            if (CommonContextMenu.OpenOnRow((FrameworkElement)sender))
+            {
+                e.Handled = true;
             }
         }
     }
