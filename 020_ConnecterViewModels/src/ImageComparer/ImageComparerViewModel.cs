@@ -847,9 +847,10 @@ namespace Connecter.ViewModels.ImageComparer
                     return;
                 }
                 mIsComparing = value;
-                // CanExecuteComparison depends on this flag too, but only the image setters raise
-                // a change for it.
                 OnPropertyChanged(nameof(IsComparing));
+                // CanExecuteComparison depends on this flag too, so the Compare button is disabled
+                // while a comparison runs.
+                OnPropertyChanged(nameof(CanExecuteComparison));
             }
         }
 
