@@ -1,6 +1,7 @@
 using Connecter.ViewModels.BatchRenameAssets;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -120,6 +121,28 @@ namespace Connecter.Views
             {
                 vm.IsViewLoaded = true;
             }
+        }
+
+        /// <summary>
+        /// Hovering a row's file name sets the row's IsMouseOverFileName, which loads its thumbnail
+        /// if it has none yet. The row view model is internal to Connecter.ViewModels and the flag
+        /// is not on its interface, so it is set through its property descriptor, as
+        /// CommonContextMenu does.
+        /// </summary>
+        private void OnFileNameCellMouseEnterEventHandler(object sender, MouseEventArgs e)
+        {
+            SetIsMouseOverFileName(sender, true);
+        }
+
+        private void OnFileNameCellMouseLeaveEventHandler(object sender, MouseEventArgs e)
+        {
+            SetIsMouseOverFileName(sender, false);
+        }
+
+        private static void SetIsMouseOverFileName(object sender, bool isMouseOver)
+        {
+            var vm = ((FrameworkElement)sender).DataContext;
+            TypeDescriptor.GetProperties(vm)["IsMouseOverFileName"]?.SetValue(vm, isMouseOver);
         }
 
         private void OnEditFileNameTextBoxIsVisibleChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e)
