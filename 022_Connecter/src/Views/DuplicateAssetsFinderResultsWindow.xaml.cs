@@ -175,6 +175,30 @@ namespace Connecter.Views
 			ForceSelectSelectedItems((DataGrid)sender);
 		}
 
+		/// <summary>
+		/// Hovering the file name sets the row's IsMouseOverFileName, which loads its preview.
+		/// </summary>
+		private void OnFileNameMouseEnterEventHandler(object sender, MouseEventArgs e)
+		{
+			SetIsMouseOverFileName(sender, true);
+		}
+
+		private void OnFileNameMouseLeaveEventHandler(object sender, MouseEventArgs e)
+		{
+			SetIsMouseOverFileName(sender, false);
+		}
+
+		/// <summary>
+		/// The row view model is internal to the view models and
+		/// IDuplicateAssetsFinderResultsGroupResultViewModel has no IsMouseOverFileName, so the flag
+		/// is set by name, as a binding would.
+		/// </summary>
+		private static void SetIsMouseOverFileName(object sender, bool value)
+		{
+			object row = ((FrameworkElement)sender).DataContext;
+			row?.GetType().GetProperty("IsMouseOverFileName")?.SetValue(row, value);
+		}
+
 		#endregion Event Handling
 	}
 

@@ -396,6 +396,37 @@ namespace Connecter.Views {
 		}
 		#endregion
 
+		#region File Name Column Event Handler
+		/// <summary>
+		///     Hovering the file name sets the row's IsMouseOverFileName, which loads its preview.
+		/// </summary>
+		/// <param name="sender">The file name text block.</param>
+		/// <param name="e">Mouse event argument.</param>
+		private void OnFileNameMouseEnterEventHandler(object sender, MouseEventArgs e) {
+			SetIsMouseOverFileName(sender, true);
+		}
+
+		/// <summary>
+		///     Leaving the file name clears the row's IsMouseOverFileName.
+		/// </summary>
+		/// <param name="sender">The file name text block.</param>
+		/// <param name="e">Mouse event argument.</param>
+		private void OnFileNameMouseLeaveEventHandler(object sender, MouseEventArgs e) {
+			SetIsMouseOverFileName(sender, false);
+		}
+
+		/// <summary>
+		///     The row view model is internal to the view models and IExternalFileViewModel has no
+		///     IsMouseOverFileName, so the flag is set by name, as a binding would.
+		/// </summary>
+		/// <param name="sender">The file name text block.</param>
+		/// <param name="value">Whether the mouse is over the file name.</param>
+		private static void SetIsMouseOverFileName(object sender, bool value) {
+			var row = ((FrameworkElement)sender).DataContext;
+			row?.GetType().GetProperty("IsMouseOverFileName")?.SetValue(row, value);
+		}
+		#endregion
+
 		#region Rename Column Event Handler
 		/// <summary>
 		///     File Name textbox visible change event handler.
