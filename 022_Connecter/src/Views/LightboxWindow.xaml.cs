@@ -152,6 +152,7 @@ namespace Connecter.Views
         {
             InitializeComponent();
             AttachThumbnailsDragDropBehavior();
+            AttachCustomPreviewsDropBehavior();
 
             Loaded += OnLoaded;
 
@@ -489,6 +490,18 @@ namespace Connecter.Views
             var dragDropBehavior = new ItemsControlDragDropBehavior { ItemsControl = ThumbnailsList, DropTargetAdvisor = dropTargetAdvisor };
             BindingOperations.SetBinding(dragDropBehavior, ItemsControlDragDropBehavior.DragOverProperty, new Binding("DataContext.DragOverCommand") { Source = ThumbnailsList });
             Interaction.GetBehaviors(ThumbnailsList).Add(dragDropBehavior);
+        }
+
+        /// <summary>
+        /// Images dropped anywhere on the lightbox become the item's custom previews: the drop
+        /// commands of AddCustomPreviewsCommand (the Add Custom Preview button's DataContext), which
+        /// take only image files while the item accepts previews. Other drags, such as a thumbnail
+        /// moved along the strip, pass on to the strip's own drop target.
+        /// </summary>
+        private void AttachCustomPreviewsDropBehavior()
+        {
+            var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(AddCustomPreviewsButton);
+            Interaction.GetBehaviors(wholewindow).Add(new DragDropBehavior { DropTargetAdvisor = dropTargetAdvisor });
         }
 
         /// <summary>
