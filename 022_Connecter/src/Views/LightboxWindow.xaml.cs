@@ -151,6 +151,9 @@ namespace Connecter.Views
         public LightboxWindow()
         {
             InitializeComponent();
+            // The strip (FooterArea) is one row of thumbnails with their spacing and margins and the
+            // scroll bar below; its height is also the zone near the bottom that shows it.
+            ThumbnailsAreaMaxHeight = ThumbnailHeight + 2 * (ThumbnailSpacing + ThumbnailsAreaMargin) + SystemParameters.HorizontalScrollBarHeight;
             AttachThumbnailsDragDropBehavior();
             AttachCustomPreviewsDropBehavior();
 
