@@ -496,15 +496,15 @@ namespace Connecter.Views
         }
 
         /// <summary>
-        /// Images dropped anywhere on the lightbox become the item's custom previews: the drop
-        /// commands of AddCustomPreviewsCommand (the Add Custom Preview button's DataContext), which
-        /// take only image files while the item accepts previews. Other drags, such as a thumbnail
-        /// moved along the strip, pass on to the strip's own drop target.
+        /// Images dropped on the shown preview become the item's custom previews: the drop commands
+        /// of AddCustomPreviewsCommand (the Add Custom Preview button's DataContext), which take only
+        /// image files while the item accepts previews. The target leaves out the strip, whose own
+        /// drop target moves thumbnails (an outer one would take the strip's drag-leave).
         /// </summary>
         private void AttachCustomPreviewsDropBehavior()
         {
             var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(AddCustomPreviewsButton);
-            Interaction.GetBehaviors(wholewindow).Add(new DragDropBehavior { DropTargetAdvisor = dropTargetAdvisor });
+            Interaction.GetBehaviors(LightboxContent).Add(new DragDropBehavior { DropTargetAdvisor = dropTargetAdvisor });
         }
 
         /// <summary>
