@@ -6,21 +6,13 @@ namespace Connecter.Views
 {
     /// <summary>
     /// Lists the preview studios offered on the web for download, over
-    /// GetPreviewStudiosFromWebViewModel.
+    /// GetPreviewStudiosFromWebViewModel (which WindowBase initializes once loaded).
     /// </summary>
     public partial class GetPreviewStudiosFromWebWindow : WindowBase
     {
         public GetPreviewStudiosFromWebWindow()
         {
             InitializeComponent();
-        }
-
-        protected override void OnLoaded(RoutedEventArgs e)
-        {
-            base.OnLoaded(e);
-
-            var viewModel = DataContext as IInitializableViewModel;
-            viewModel?.Initialize();
         }
 
         /// <summary>
