@@ -1,5 +1,7 @@
+using System.Windows;
 using System.Windows.Input;
 using Connecter.Controls;
+using Connecter.ViewModels;
 
 namespace Connecter.Views
 {
@@ -16,6 +18,17 @@ namespace Connecter.Views
             // DragMove only works while the left button is down, so it must run inside this
             // handler.
             DragMove();
+        }
+
+        /// <summary>
+        /// An action's thumbnail loads once its view is loaded (the row view model's
+        /// IsViewLoaded).
+        /// </summary>
+        private void OnActionItemLoadedEventHandler(object sender, RoutedEventArgs e)
+        {
+            var action = ((FrameworkElement)sender).DataContext as IVirtualizedDataGridRowViewModel;
+            if (action != null)
+                action.IsViewLoaded = true;
         }
     }
 }
