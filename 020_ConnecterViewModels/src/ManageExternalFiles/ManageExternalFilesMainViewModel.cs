@@ -62,6 +62,8 @@ namespace Connecter.ViewModels.ManageExternalFiles
             SettingsProvider = new ExternalFilesSettingsProvider(componentSettingsProvider);
             StateViewModel = new ExternalFilesStateViewModel(SettingsProvider);
             StateViewModel.PropertyChanged += OnStatePropertyChangedEventHandler;
+            SizeViewModel = new DataGridSizeViewModel();
+            SizeViewModel.Initialize(SettingsProvider.MEFWindowSettings ?? MEFWindowSettings.Default());
             CloseRequest = new ViewModelRequest(this);
 
             mExternalFilesUpdater = new ExternalFilesUpdater(messageDialog, dispatcher, messageMediator, maxAssetsManager, loadingDialogPresenterService);
@@ -90,6 +92,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
         public ExternalFilesStateViewModel StateViewModel { get; private set; }
         public SearchExternalFilesViewModel SearchViewModel { get; private set; }
         public CopyExternalFilesViewModel CopyViewModel { get; private set; }
+        public DataGridSizeViewModel SizeViewModel { get; private set; }
 
         public ViewModelRequest CloseRequest { get; private set; }
         IViewModelRequest IManageExternalFilesMainViewModel.CloseRequest { get { return CloseRequest; } }
@@ -384,6 +387,7 @@ namespace Connecter.ViewModels.ManageExternalFiles
                 file.PropertyChanged -= OnExternalFilePropertyChangedEventHandler;
                 file.Dispose();
             }
+            SettingsProvider.MEFWindowSettings = SizeViewModel.GetMEFWindowSettings();
             base.OnDispose();
         }
     }
