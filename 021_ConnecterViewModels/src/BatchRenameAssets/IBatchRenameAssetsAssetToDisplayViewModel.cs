@@ -13,6 +13,7 @@ namespace Connecter.ViewModels.BatchRenameAssets
         IBaseItem Asset { get; }
         bool IsSelected { get; set; }
         bool IsViewLoaded { get; set; }
+        bool IsMouseOverFileName { get; set; }
         bool IsInEditMode { get; }
         bool CanUndo { get; }
 

@@ -14,6 +14,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
         string FileName { get; }
         FilePath FilePath { get; }
         bool IsViewLoaded { get; set; }
+        bool IsMouseOverFileName { get; set; }
 
         /// <summary>
         /// Returns whether the row is shown.

@@ -7,5 +7,6 @@ namespace Connecter.ViewModels.ManageExternalFiles
 	{
     bool          IsSelected        { get; set; }
     bool          IsViewLoaded      { get; set; }
+    bool          IsMouseOverFileName { get; set; }
 	}
 }

@@ -125,24 +125,16 @@ namespace Connecter.Views
 
         /// <summary>
         /// Hovering a row's file name sets the row's IsMouseOverFileName, which loads its thumbnail
-        /// if it has none yet. The row view model is internal to Connecter.ViewModels and the flag
-        /// is not on its interface, so it is set through its property descriptor, as
-        /// CommonContextMenu does.
+        /// if it has none yet.
         /// </summary>
         private void OnFileNameCellMouseEnterEventHandler(object sender, MouseEventArgs e)
         {
-            SetIsMouseOverFileName(sender, true);
+            ((IBatchRenameAssetsAssetToDisplayViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = true;
         }
 
         private void OnFileNameCellMouseLeaveEventHandler(object sender, MouseEventArgs e)
         {
-            SetIsMouseOverFileName(sender, false);
-        }
-
-        private static void SetIsMouseOverFileName(object sender, bool isMouseOver)
-        {
-            var vm = ((FrameworkElement)sender).DataContext;
-            TypeDescriptor.GetProperties(vm)["IsMouseOverFileName"]?.SetValue(vm, isMouseOver);
+            ((IBatchRenameAssetsAssetToDisplayViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = false;
         }
 
         private void OnEditFileNameTextBoxIsVisibleChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e)

@@ -180,23 +180,12 @@ namespace Connecter.Views
 		/// </summary>
 		private void OnFileNameMouseEnterEventHandler(object sender, MouseEventArgs e)
 		{
-			SetIsMouseOverFileName(sender, true);
+			((IDuplicateAssetsFinderResultsGroupResultViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = true;
 		}
 
 		private void OnFileNameMouseLeaveEventHandler(object sender, MouseEventArgs e)
 		{
-			SetIsMouseOverFileName(sender, false);
-		}
-
-		/// <summary>
-		/// The row view model is internal to the view models and
-		/// IDuplicateAssetsFinderResultsGroupResultViewModel has no IsMouseOverFileName, so the flag
-		/// is set by name, as a binding would.
-		/// </summary>
-		private static void SetIsMouseOverFileName(object sender, bool value)
-		{
-			object row = ((FrameworkElement)sender).DataContext;
-			row?.GetType().GetProperty("IsMouseOverFileName")?.SetValue(row, value);
+			((IDuplicateAssetsFinderResultsGroupResultViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = false;
 		}
 
 		#endregion Event Handling

@@ -403,7 +403,7 @@ namespace Connecter.Views {
 		/// <param name="sender">The file name text block.</param>
 		/// <param name="e">Mouse event argument.</param>
 		private void OnFileNameMouseEnterEventHandler(object sender, MouseEventArgs e) {
-			SetIsMouseOverFileName(sender, true);
+			((IExternalFileViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = true;
 		}
 
 		/// <summary>
@@ -412,18 +412,7 @@ namespace Connecter.Views {
 		/// <param name="sender">The file name text block.</param>
 		/// <param name="e">Mouse event argument.</param>
 		private void OnFileNameMouseLeaveEventHandler(object sender, MouseEventArgs e) {
-			SetIsMouseOverFileName(sender, false);
-		}
-
-		/// <summary>
-		///     The row view model is internal to the view models and IExternalFileViewModel has no
-		///     IsMouseOverFileName, so the flag is set by name, as a binding would.
-		/// </summary>
-		/// <param name="sender">The file name text block.</param>
-		/// <param name="value">Whether the mouse is over the file name.</param>
-		private static void SetIsMouseOverFileName(object sender, bool value) {
-			var row = ((FrameworkElement)sender).DataContext;
-			row?.GetType().GetProperty("IsMouseOverFileName")?.SetValue(row, value);
+			((IExternalFileViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = false;
 		}
 		#endregion
 
