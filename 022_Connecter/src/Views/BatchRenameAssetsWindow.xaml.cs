@@ -1,7 +1,6 @@
 using Connecter.ViewModels.BatchRenameAssets;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
