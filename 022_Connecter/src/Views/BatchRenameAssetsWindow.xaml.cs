@@ -128,12 +128,20 @@ namespace Connecter.Views
         /// </summary>
         private void OnFileNameCellMouseEnterEventHandler(object sender, MouseEventArgs e)
         {
-            ((IBatchRenameAssetsAssetToDisplayViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = true;
+            var row = ((FrameworkElement)sender).DataContext as IBatchRenameAssetsAssetToDisplayViewModel;
+            if (row != null)
+            {
+                row.IsMouseOverFileName = true;
+            }
         }
 
         private void OnFileNameCellMouseLeaveEventHandler(object sender, MouseEventArgs e)
         {
-            ((IBatchRenameAssetsAssetToDisplayViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = false;
+            var row = ((FrameworkElement)sender).DataContext as IBatchRenameAssetsAssetToDisplayViewModel;
+            if (row != null)
+            {
+                row.IsMouseOverFileName = false;
+            }
         }
 
         private void OnEditFileNameTextBoxIsVisibleChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e)

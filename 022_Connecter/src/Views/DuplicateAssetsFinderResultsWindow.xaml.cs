@@ -180,12 +180,18 @@ namespace Connecter.Views
 		/// </summary>
 		private void OnFileNameMouseEnterEventHandler(object sender, MouseEventArgs e)
 		{
-			((IDuplicateAssetsFinderResultsGroupResultViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = true;
+			var row = ((FrameworkElement)sender).DataContext as IDuplicateAssetsFinderResultsGroupResultViewModel;
+			if (row != null) {
+				row.IsMouseOverFileName = true;
+			}
 		}
 
 		private void OnFileNameMouseLeaveEventHandler(object sender, MouseEventArgs e)
 		{
-			((IDuplicateAssetsFinderResultsGroupResultViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = false;
+			var row = ((FrameworkElement)sender).DataContext as IDuplicateAssetsFinderResultsGroupResultViewModel;
+			if (row != null) {
+				row.IsMouseOverFileName = false;
+			}
 		}
 
 		#endregion Event Handling

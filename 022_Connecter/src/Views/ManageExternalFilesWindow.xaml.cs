@@ -403,7 +403,10 @@ namespace Connecter.Views {
 		/// <param name="sender">The file name text block.</param>
 		/// <param name="e">Mouse event argument.</param>
 		private void OnFileNameMouseEnterEventHandler(object sender, MouseEventArgs e) {
-			((IExternalFileViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = true;
+			var row = ((FrameworkElement)sender).DataContext as IExternalFileViewModel;
+			if (row != null) {
+				row.IsMouseOverFileName = true;
+			}
 		}
 
 		/// <summary>
@@ -412,7 +415,10 @@ namespace Connecter.Views {
 		/// <param name="sender">The file name text block.</param>
 		/// <param name="e">Mouse event argument.</param>
 		private void OnFileNameMouseLeaveEventHandler(object sender, MouseEventArgs e) {
-			((IExternalFileViewModel)((FrameworkElement)sender).DataContext).IsMouseOverFileName = false;
+			var row = ((FrameworkElement)sender).DataContext as IExternalFileViewModel;
+			if (row != null) {
+				row.IsMouseOverFileName = false;
+			}
 		}
 		#endregion
 
