@@ -151,6 +151,9 @@ namespace Connecter.Views
         public LightboxWindow()
         {
             InitializeComponent();
+            // The window's tree is its template: applied here, so the Attach methods find its parts
+            // (and OnApplyTemplate the footer's elements).
+            ApplyTemplate();
             // The strip (FooterArea) is one row of thumbnails with their spacing and margins and the
             // scroll bar below; its height is also the zone near the bottom that shows it.
             ThumbnailsAreaMaxHeight = ThumbnailHeight + 2 * (ThumbnailSpacing + ThumbnailsAreaMargin) + SystemParameters.HorizontalScrollBarHeight;
@@ -488,11 +491,12 @@ namespace Connecter.Views
         /// </summary>
         private void AttachThumbnailsDragDropBehavior()
         {
-            var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(ThumbnailsList);
+            var thumbnailsList = (ListBox)GetTemplateChild("ThumbnailsList");
+            var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(thumbnailsList);
 
-            var dragDropBehavior = new ItemsControlDragDropBehavior { ItemsControl = ThumbnailsList, DropTargetAdvisor = dropTargetAdvisor };
-            BindingOperations.SetBinding(dragDropBehavior, ItemsControlDragDropBehavior.DragOverProperty, new Binding("DataContext.DragOverCommand") { Source = ThumbnailsList });
-            Interaction.GetBehaviors(ThumbnailsList).Add(dragDropBehavior);
+            var dragDropBehavior = new ItemsControlDragDropBehavior { ItemsControl = thumbnailsList, DropTargetAdvisor = dropTargetAdvisor };
+            BindingOperations.SetBinding(dragDropBehavior, ItemsControlDragDropBehavior.DragOverProperty, new Binding("DataContext.DragOverCommand") { Source = thumbnailsList });
+            Interaction.GetBehaviors(thumbnailsList).Add(dragDropBehavior);
         }
 
         /// <summary>
@@ -503,8 +507,8 @@ namespace Connecter.Views
         /// </summary>
         private void AttachCustomPreviewsDropBehavior()
         {
-            var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf(AddCustomPreviewsButton);
-            Interaction.GetBehaviors(LightboxContent).Add(new DragDropBehavior { DropTargetAdvisor = dropTargetAdvisor });
+            var dropTargetAdvisor = DropTargetAdvisor.ForDataContextOf((FrameworkElement)GetTemplateChild("AddCustomPreviewsButton"));
+            Interaction.GetBehaviors(GetTemplateChild("LightboxContent")).Add(new DragDropBehavior { DropTargetAdvisor = dropTargetAdvisor });
         }
 
         /// <summary>
