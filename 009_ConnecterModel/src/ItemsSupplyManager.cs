@@ -5,6 +5,8 @@ using System.Linq;
 using Connecter.Extensibility;
 using Connecter.Messaging;
 using Connecter.Model.Items;
+using Connecter.Model.Repositories;
+using Connecter.Model.Tags;
 using sybelio.Diagnostics;
 
 namespace Connecter.Model
@@ -16,8 +18,10 @@ namespace Connecter.Model
     /// CurrentItemsContainer (GalleryViewModel builds its pipeline from it). Actions of cachable
     /// descriptors are kept and reused while they can still supply the state (CanSupplyItems);
     /// the others are created anew for each state; "RefreshItemsMessage"
-    /// supplies the current state anew. The supply is announced with the mediator's
-    /// "ItemsSupplyStartedMessage" and "ItemsSupplyEndedMessage".
+    /// supplies the current state anew, and so does a changed "Show files in subfolders/subtags"
+    /// that leaves the current action unfit (the actions keep the setting they were created with).
+    /// The supply is announced with the mediator's "ItemsSupplyStartedMessage" and
+    /// "ItemsSupplyEndedMessage".
     /// </summary>
     [Export(typeof(IApplicationComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -44,6 +48,8 @@ namespace Connecter.Model
         {
             mCurrentStateService.CurrentAtomicStateChanged += OnCurrentAtomicStateChangedEventHandler;
             mMessageMediator.RegisterHandler(MediatorActionMessages.RefreshItems, OnRefreshItemsMessageHandler);
+            MessageBus.RegisterEventHandler<RepositoryShowFilesInSubfoldersChanged>(OnRepositoryShowFilesInSubfoldersChangedDomainEventHandler, EventRegistrationOptions.ExecuteOnUIThread);
+            MessageBus.RegisterEventHandler<ShowFilesInSubtagsChanged>(OnShowFilesInSubtagsChangedDomainEventHandler, EventRegistrationOptions.ExecuteOnUIThread);
             return AppComponentInitResult.Keep;
         }
 
@@ -51,6 +57,8 @@ namespace Connecter.Model
         {
             mCurrentStateService.CurrentAtomicStateChanged -= OnCurrentAtomicStateChangedEventHandler;
             mMessageMediator.UnregisterHandler(MediatorActionMessages.RefreshItems, OnRefreshItemsMessageHandler);
+            MessageBus.UnregisterEventHandler<RepositoryShowFilesInSubfoldersChanged>(OnRepositoryShowFilesInSubfoldersChangedDomainEventHandler);
+            MessageBus.UnregisterEventHandler<ShowFilesInSubtagsChanged>(OnShowFilesInSubtagsChangedDomainEventHandler);
             mSubscription?.Cancel();
             foreach (var action in mCachedActions.Concat(new[] { mCurrentAction }).Where(a => a != null).Distinct().ToArray())
                 action.Dispose();
@@ -66,6 +74,22 @@ namespace Connecter.Model
         private void OnRefreshItemsMessageHandler()
         {
             SupplyItems(refresh: true);
+        }
+
+        private void OnRepositoryShowFilesInSubfoldersChangedDomainEventHandler(RepositoryShowFilesInSubfoldersChanged evnt)
+        {
+            SupplyItemsIfCurrentActionIsUnfit();
+        }
+
+        private void OnShowFilesInSubtagsChangedDomainEventHandler(ShowFilesInSubtagsChanged evnt)
+        {
+            SupplyItemsIfCurrentActionIsUnfit();
+        }
+
+        private void SupplyItemsIfCurrentActionIsUnfit()
+        {
+            if (mCurrentAction != null && !mCurrentAction.CanSupplyItems(mCurrentStateService))
+                SupplyItems(refresh: false);
         }
 
         private void SupplyItems(bool refresh)

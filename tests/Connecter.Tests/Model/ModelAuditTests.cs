@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Threading.Tasks;
+using Connecter.Composition;
 using Connecter.DataAccess;
 using sybelio.IO;
 using Connecter.Messaging;
@@ -191,6 +194,42 @@ namespace Connecter.Tests.Model
 
             Assert.NotNull(state.Object.CurrentItemsContainer);
             mediator.Verify(m => m.SendMessage(MediatorNotificationMessages.ItemsSupplyStarted));
+        }
+
+        public class UIThreadDispatcher
+        {
+            [Export]
+            public IDispatcherService Dispatcher { get; } = Mock.Of<IDispatcherService>(d => d.IsApplicationDispatcherThread());
+        }
+
+        /// <summary>
+        /// "Show files in subtags" turned off for the shown tag: the tag's setter raises
+        /// ShowFilesInSubtagsChanged on commit, the tag's action no longer fits and the manager
+        /// supplies the tag again (a new container). The handler runs on the UI thread
+        /// (ExecuteOnUIThread), here the test's through a dispatcher that says it is there.
+        /// </summary>
+        [Fact]
+        public async Task ShowFilesInSubtagsTurnedOff_SuppliesTheShownTagAgain()
+        {
+            CompositionContainerInitializer.ApplyComposer(Mock.Of<IComposer>(c => c.InitializeContainer() == new TypeCatalog(typeof(UIThreadDispatcher))));
+            var wood = new Tag(1, Guid.NewGuid(), "wood", 1);
+            var state = new Mock<ICurrentStateService> { DefaultValue = DefaultValue.Mock };
+            state.SetupProperty(s => s.CurrentItemsContainer);
+            state.Setup(s => s.ItemsMode).Returns(ItemsSupplyMode.Normal);
+            state.Setup(s => s.ItemsSupplyType).Returns(ItemsSupplyType.Tags);
+            state.Setup(s => s.TagsSelection.SelectedTags).Returns(new ITag[] { wood });
+            var tags = new ItemsFromTagsSupplyActionDescriptor(new Mock<IItemTypeSystem> { DefaultValue = DefaultValue.Mock }.Object, new Mock<ISettingsManager> { DefaultValue = DefaultValue.Mock }.Object);
+            var manager = new ItemsSupplyManager(new IItemsSupplyActionDescriptor[] { tags }, state.Object, new Mock<IMessageMediator>().Object);
+            manager.Initialize();
+            state.Raise(s => s.CurrentAtomicStateChanged += null, state.Object, new AtomicStateChangedEventArgs(false, null, null));
+            var shown = state.Object.CurrentItemsContainer;
+
+            await new TransactionManager().ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, tx => wood.SetShowFilesInSubtags(tx, ShowFilesInSubtagsData.Disabled));
+            manager.ReleaseResources();
+            CompositionContainerInitializer.ApplyComposer(null);
+
+            Assert.NotNull(shown);
+            Assert.NotSame(shown, state.Object.CurrentItemsContainer);
         }
     }
 }
