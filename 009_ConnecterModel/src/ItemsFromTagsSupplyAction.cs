@@ -95,7 +95,7 @@ namespace Connecter.Model
 					return false;
 				}
 
-				if (tag.ShowFilesInSubtags != selectedTagEntry.Value)
+				if (tag.GetShowFilesInSubtagsDataToUseWhenSupplying() != selectedTagEntry.Value)
 				{
 					return false;
 				}

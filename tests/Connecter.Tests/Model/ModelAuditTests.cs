@@ -203,16 +203,20 @@ namespace Connecter.Tests.Model
         }
 
         /// <summary>
-        /// "Show files in subtags" turned off for the shown tag: the tag's setter raises
-        /// ShowFilesInSubtagsChanged on commit, the tag's action no longer fits and the manager
-        /// supplies the tag again (a new container). The handler runs on the UI thread
-        /// (ExecuteOnUIThread), here the test's through a dispatcher that says it is there.
+        /// "Show files in subtags" turned off for the shown tag, or on its parent applied on its
+        /// children: the tag's setter raises ShowFilesInSubtagsChanged on commit, the shown tag's
+        /// action no longer fits and the manager supplies the tag again (a new container). The
+        /// handler runs on the UI thread (ExecuteOnUIThread), here the test's through a dispatcher
+        /// that says it is there.
         /// </summary>
-        [Fact]
-        public async Task ShowFilesInSubtagsTurnedOff_SuppliesTheShownTagAgain()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task ShowFilesInSubtagsTurnedOff_SuppliesTheShownTagAgain(bool onParent)
         {
             CompositionContainerInitializer.ApplyComposer(Mock.Of<IComposer>(c => c.InitializeContainer() == new TypeCatalog(typeof(UIThreadDispatcher))));
             var wood = new Tag(1, Guid.NewGuid(), "wood", 1);
+            var materials = new Tag(2, Guid.NewGuid(), "materials", 1, new BaseItem[0], new[] { wood });
             var state = new Mock<ICurrentStateService> { DefaultValue = DefaultValue.Mock };
             state.SetupProperty(s => s.CurrentItemsContainer);
             state.Setup(s => s.ItemsMode).Returns(ItemsSupplyMode.Normal);
@@ -224,7 +228,7 @@ namespace Connecter.Tests.Model
             state.Raise(s => s.CurrentAtomicStateChanged += null, state.Object, new AtomicStateChangedEventArgs(false, null, null));
             var shown = state.Object.CurrentItemsContainer;
 
-            await new TransactionManager().ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, tx => wood.SetShowFilesInSubtags(tx, ShowFilesInSubtagsData.Disabled));
+            await new TransactionManager().ExecuteExclusiveTransactionAsync(TransactionOptions.Commit, tx => (onParent ? materials : wood).SetShowFilesInSubtags(tx, onParent ? ShowFilesInSubtagsData.DisabledWithApplyOnChildren : ShowFilesInSubtagsData.Disabled));
             manager.ReleaseResources();
             CompositionContainerInitializer.ApplyComposer(null);
 
