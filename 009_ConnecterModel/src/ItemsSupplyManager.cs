@@ -88,7 +88,8 @@ namespace Connecter.Model
 
         private void SupplyItemsIfCurrentActionIsUnfit()
         {
-            if (mCurrentAction != null && !mCurrentAction.CanSupplyItems(mCurrentStateService))
+            // Searches ignore the setting, and their actions never fit.
+            if (mCurrentAction != null && mCurrentStateService.ItemsMode == ItemsSupplyMode.Normal && !mCurrentAction.CanSupplyItems(mCurrentStateService))
                 SupplyItems(refresh: false);
         }
 
