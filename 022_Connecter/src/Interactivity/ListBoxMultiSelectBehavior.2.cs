@@ -28,10 +28,10 @@ namespace Connecter.Interactivity
 
             var typedSelectedItems = GetTypedSelectedItems();
 
-            // One added and one removed is treated as a single-selection swap: slot 0 is
-            // overwritten, so the collection must already hold at least one item.
+            // One added and one removed is a swap written in place of the removed item, which must
+            // be in the collection.
             if (addCount == 1 && removeCount == 1)
-                typedSelectedItems[0] = addedItmsArr[0];
+                typedSelectedItems[typedSelectedItems.IndexOf(removedItmsArr[0])] = addedItmsArr[0];
             else if (addCount > 0 && removeCount == 0)
             {
                 if (addedItems.Count > 1)
