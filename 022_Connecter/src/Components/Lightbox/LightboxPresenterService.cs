@@ -67,6 +67,7 @@ namespace Connecter.Components.Lightbox
 
             var window = new LightboxWindow();
             window.Owner = Application.Current.MainWindow;
+            window.InitDimensions();
             initialize(window);
 
             if (onClosed != null)
