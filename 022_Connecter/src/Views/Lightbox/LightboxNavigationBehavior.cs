@@ -5,7 +5,8 @@ namespace Connecter.Views.Lightbox
     /// <summary>
     /// Keyboard browsing of the lightbox window, with the keys the lightbox view uses: left/right
     /// move between the previews of the item, up/down between the items, space/backspace between
-    /// the items of the same type.
+    /// the items of the same type, Delete deletes the shown preview (before the window's view model
+    /// reads it as the item's shortcut that sends the asset's file to the recycle bin).
     /// </summary>
     internal class LightboxNavigationBehavior : ILightboxNavigationBehavior
     {
@@ -37,6 +38,18 @@ namespace Connecter.Views.Lightbox
                     return true;
                 case Key.Back:
                     mWindow.SwithToPreviousItemFromTheSameType();
+                    return true;
+                case Key.Delete:
+                    if (mWindow.DeletePreviewCommand == null || !mWindow.DeletePreviewCommand.CanExecute(null))
+                    {
+                        return false;
+                    }
+                    // Only the first press deletes; the auto-repeats are taken too, so holding
+                    // Delete deletes one preview.
+                    if (!e.IsRepeat)
+                    {
+                        mWindow.DeletePreviewCommand.Execute(null);
+                    }
                     return true;
                 default:
                     return false;
