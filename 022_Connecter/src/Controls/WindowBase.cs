@@ -390,7 +390,8 @@ namespace Connecter.Controls
 	
 		/// <summary>
 		/// The sender must be a Thumb. Its cursor picks the axis: SizeWE gives width, SizeNS gives
-		/// height, SizeNWSE gives both. E.g. Width 400, change -300, MinWidth 250 gives 250.
+		/// height, SizeNWSE gives both. E.g. width 400, change -300, MinWidth 250 gives 250. The
+		/// shown size is the start, so a window without a set Width or Height (NaN) resizes too.
 		/// </summary>
 		public void OnThumbDragDeltaEventHandler(object sender, DragDeltaEventArgs e)
 		{
@@ -398,12 +399,12 @@ namespace Connecter.Controls
 
 			if (thumb.Cursor == Cursors.SizeWE || thumb.Cursor == Cursors.SizeNWSE)
 			{
-				Width = Math.Max(Width + e.HorizontalChange, MinWidth);
+				Width = Math.Max(ActualWidth + e.HorizontalChange, MinWidth);
 			}
 
 			if (thumb.Cursor == Cursors.SizeNS || thumb.Cursor == Cursors.SizeNWSE)
 			{
-				Height = Math.Max(Height + e.VerticalChange, MinHeight);
+				Height = Math.Max(ActualHeight + e.VerticalChange, MinHeight);
 			}
 		}
 	    #endregion // Event Handlers
