@@ -127,6 +127,7 @@ namespace Connecter.ViewModels.TileViewer
 				});
 			}
 
+			this.OnPropertyChanged("Tiles");
 			this.ShowTilesAsync();
 		}
 
@@ -158,7 +159,19 @@ namespace Connecter.ViewModels.TileViewer
 				});
 			}
 
+			this.OnPropertyChanged("Tiles");
 			this.ShowTilesAsync();
+		}
+
+		/// <summary>
+		/// One entry per tile (rows times columns), for the view's tile indicator, which frames
+		/// each tile while ShowTileIndicator is set.
+		/// </summary>
+		public int[] Tiles
+		{
+			get {
+				return new int[this.RowsCount * this.ColumnsCount];
+			}
 		}
 
 		bool						mShowTileIndicator;
