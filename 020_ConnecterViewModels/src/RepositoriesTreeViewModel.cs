@@ -220,6 +220,7 @@ namespace Connecter.ViewModels
 			CurrentStateService.RepositoriesSearchModeExited += OnCurrentStateServiceRepositoriesSearchModeExitedEventHandler;
 			SettingsManager.SettingChanged += OnSettingsManagerSettingChangedEventHandler;
 			MessageMediator.RegisterHandler(MediatorActionMessages.RefreshRepositories, () => RefreshTreeView(true));
+			MessageMediator.RegisterHandler("ApplicationIsShuttingDownMessage", OnApplicationIsShuttingDownMessageHandler);
 
 			Search = new RepositoriesTreeSearchViewModel(this, messageMediator);
 			CompleteDropCommand = new DelegateCommand<DataObject>(CompleteDropAction, CanCompleteDrop);
@@ -697,7 +698,44 @@ namespace Connecter.ViewModels
 			{
 				if (!mIsCollectionInitialized)
 					InitializeCollection();
+				RestoreLastActiveRepository();
 			});
+		}
+
+		/// <summary>
+		/// Selects the folder OnApplicationIsShuttingDownMessageHandler saved for this workspace the
+		/// way the breadcrumb does, expanding the tree down to it. Nothing happens in search mode,
+		/// when no folder was saved, or when the folder is no longer in the tree.
+		/// </summary>
+		private async void RestoreLastActiveRepository()
+		{
+			try
+			{
+				string path = SettingsManager.ActiveWorkspace.SettingsProvider.TryGetStringValue(SettingsKeys.LastActiveRepository);
+				if (!IsInSearchMode && !path.IsNullOrEmpty())
+					await ExpandRepositoryAsync(path.ToDirectoryPath(), ExpandRepositoryOptions.Default);
+			}
+			catch (Exception ex)
+			{
+				Task.Run(() => Log.Error(ex, "Error while restoring the last selected folder"));
+			}
+		}
+
+		/// <summary>
+		/// Saves the path of the current folder, empty when a tag, collection or nothing is
+		/// selected instead, for RestoreLastActiveRepository to read back.
+		/// </summary>
+		private void OnApplicationIsShuttingDownMessageHandler()
+		{
+			try
+			{
+				if (SettingsManager.ActiveWorkspace != null)
+					SettingsManager.ActiveWorkspace.SettingsProvider.SetStringValue(SettingsKeys.LastActiveRepository, CurrentStateService.SelectedRepository?.DirectoryPath.FullPath ?? string.Empty);
+			}
+			catch (Exception ex)
+			{
+				Task.Run(() => Log.Error(ex, "Error while saving settings"));
+			}
 		}
 
 		private void OnRootRepositoriesAddedEventHandler(object sender, SingleValueEventArgs<IEnumerable<IRepository>> e)
