@@ -326,7 +326,11 @@ namespace Connecter.ViewModels
             var target = viewModel.GetSupplyResults().FirstOrDefault();
             if (target == null)
                 return null;
-            return new ItemsContextMenuCommandContext(new ItemsContextMenuTarget(target), executionContext, ItemsSelection.SelectedItems);
+            // A selected stack takes part with its items; the gallery is the client that the
+            // Lightbox browses.
+            var context = new ItemsContextMenuCommandContext(new ItemsContextMenuTarget(target), executionContext, ItemsSelection.SelectedElements.SelectMany(e => e.Items).ToArray());
+            context.SetClient(this);
+            return context;
         }
 
         public bool ExecuteContextMenuCommandOnItemsSelection(string commandID, GalleryItemViewModelBase viewModel, ItemsContextMenuCommandExecutionContext executionContext)
