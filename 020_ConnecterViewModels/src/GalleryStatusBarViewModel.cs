@@ -31,6 +31,7 @@ namespace Connecter.ViewModels
     {
         private readonly IDispatcherService mDispatcher;
         private readonly IItemsSelection mItemsSelection;
+        private readonly ISettingsManager mSettingsManager;
         private IBaseItem mLastSelectedItem;
         private ItemsViewPipeline mCurrentItemsViewPipeline;
         private string mSelectedItemName;
@@ -267,9 +268,11 @@ namespace Connecter.ViewModels
         public GalleryStatusBarViewModel(
             IDispatcherService dispatcher,
             IMessageMediator messageMediator,
-            ICurrentStateService currentStateService)
+            ICurrentStateService currentStateService,
+            ISettingsManager settingsManager)
         {
             mDispatcher = dispatcher;
+            mSettingsManager = settingsManager;
             mItemsSelection = currentStateService.ItemsSelection;
             mItemsSelection.ItemsSelectionChanged += OnItemsSelectionChangedEventHandler;
 
@@ -278,6 +281,8 @@ namespace Connecter.ViewModels
             // The pipeline arrives later by message, so ItemsCountText stays empty until the first
             // ItemsViewPipelineChanged.
             messageMediator.RegisterHandler<ItemsViewPipeline>("ItemsViewPipelineChanged", OnItemsViewPipelineChangedMessageHandler);
+            messageMediator.RegisterHandler("ApplicationFullyInitializedMessage", OnApplicationFullyInitializedMessageHandler);
+            messageMediator.RegisterHandler("ApplicationIsShuttingDownMessage", OnApplicationIsShuttingDownMessageHandler);
 
             UIState.Instance.PropertyChanged += OnUIInstancePropertyChangedEventHandler;
         }
@@ -359,6 +364,24 @@ namespace Connecter.ViewModels
 
             mLastSelectedItem.PropertyChanged += OnSelectedItemPropertyChangedEventHandler;
             mLastSelectedItem.FileDescription.PropertyChanged += OnSelectedItemFileDescriptionropertyChangedEventHandler;
+        }
+
+        private void OnApplicationFullyInitializedMessageHandler()
+        {
+            // Through the setter, so the details panel is shown or hidden as stored.
+            IsStatusBarVisible = mSettingsManager.ShowDetailsPanel;
+        }
+
+        private void OnApplicationIsShuttingDownMessageHandler()
+        {
+            try
+            {
+                mSettingsManager.ShowDetailsPanel = IsStatusBarVisible;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error while saving settings");
+            }
         }
 
         private void OnItemsViewPipelineChangedMessageHandler(ItemsViewPipeline pipeline)
