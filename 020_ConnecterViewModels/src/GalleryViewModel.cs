@@ -13,6 +13,7 @@ using Connecter.UI.Items;
 using Connecter.ViewModels.Gallery;
 using sybelio;
 using sybelio.Collections;
+using sybelio.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -110,6 +111,7 @@ namespace Connecter.ViewModels
             mEnsureItemIsVisibleRequest = new ViewModelRequest<EnsureItemIsVisibleRequest>(this);
 
             MessageMediator.RegisterHandler("ApplicationFullyInitializedMessage", OnApplicationFullyInitializedMessageHandler);
+            MessageMediator.RegisterHandler("ApplicationIsShuttingDownMessage", OnApplicationIsShuttingDownMessageHandler);
 
             // Before the first pipeline, whose ItemsViewPipelineChanged it follows
             FriendlyStatesViewModel = new GalleryViewFriendlyStatesViewModel(this);
@@ -374,16 +376,30 @@ namespace Connecter.ViewModels
         /// <summary>
         /// The commands with global shortcuts (Ctrl+T) also run on the last selected item while the
         /// gallery has no focus. Registered once the application has started, as the commands
-        /// manager can't be created while this view model is.
+        /// manager can't be created while this view model is. The tiles take the width saved at
+        /// shutdown, through the setter's clamp.
         /// </summary>
         private void OnApplicationFullyInitializedMessageHandler()
         {
             MessageMediator.UnregisterHandler("ApplicationFullyInitializedMessage", OnApplicationFullyInitializedMessageHandler);
+            ThumbWidth = SettingsManager.LastGalleryThumbnailWidth;
             foreach (var command in mItemsContextMenuCommandsManager.Value.AllCommands)
             {
                 var handler = new ItemsContextMenuCommandGlobalShortcutHandler(this, command);
                 if (handler.KeyCombinations.Any())
                     KeyboardService.RegisterHandler(handler);
+            }
+        }
+
+        private void OnApplicationIsShuttingDownMessageHandler()
+        {
+            try
+            {
+                SettingsManager.LastGalleryThumbnailWidth = ThumbWidth;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error while saving settings");
             }
         }
 
