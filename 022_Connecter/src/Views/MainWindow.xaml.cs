@@ -1,3 +1,5 @@
+using System;
+using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Documents;
@@ -30,10 +32,57 @@ namespace Connecter.Views
         [Import]
         private IDispatcherService mDispatcherService = null;
 
+        [Import]
+        private ISettingsManager mSettingsManager = null;
+
         public MainWindow()
         {
             InitializeComponent();
             Loaded += OnLoadedEventHandler;
+            SourceInitialized += OnSourceInitializedEventHandler;
+            Closing += OnClosingEventHandler;
+        }
+
+        /// <summary>
+        /// Before the window shows, it takes the bounds, maximised state and left and right column
+        /// widths saved when it last closed. Bounds never saved, or on no screen any more, leave
+        /// the XAML's size centred on the screen.
+        /// </summary>
+        private void OnSourceInitializedEventHandler(object sender, EventArgs e)
+        {
+            if (mSettingsManager.SettingExists(SettingsKeys.LastWindowPosX))
+            {
+                var bounds = new Rect(mSettingsManager.LastWindowPosX, mSettingsManager.LastWindowPosY, mSettingsManager.NormalWidth, mSettingsManager.NormalHeight);
+                if (bounds.IntersectsWith(new Rect(SystemParameters.VirtualScreenLeft, SystemParameters.VirtualScreenTop, SystemParameters.VirtualScreenWidth, SystemParameters.VirtualScreenHeight)))
+                {
+                    WindowStartupLocation = WindowStartupLocation.Manual;
+                    Left = bounds.Left;
+                    Top = bounds.Top;
+                    Width = bounds.Width;
+                    Height = bounds.Height;
+                }
+                MainArea.LeftContainerColumn.Width = new GridLength(mSettingsManager.LastWindowLeftContainerSizeX);
+                MainArea.RightContainerColumn.Width = new GridLength(mSettingsManager.LastWindowRightContainerSizeX);
+            }
+            if (mSettingsManager.WindowStateMaximized)
+                WindowState = WindowState.Maximized;
+        }
+
+        /// <summary>
+        /// NormalWidth/Height and LastWindowPos are the bounds the window restores to,
+        /// LastWindowSize its size as it closes.
+        /// </summary>
+        private void OnClosingEventHandler(object sender, CancelEventArgs e)
+        {
+            mSettingsManager.LastWindowPosX = RestoreBounds.Left;
+            mSettingsManager.LastWindowPosY = RestoreBounds.Top;
+            mSettingsManager.NormalWidth = RestoreBounds.Width;
+            mSettingsManager.NormalHeight = RestoreBounds.Height;
+            mSettingsManager.LastWindowSizeX = ActualWidth;
+            mSettingsManager.LastWindowSizeY = ActualHeight;
+            mSettingsManager.WindowStateMaximized = WindowState == WindowState.Maximized;
+            mSettingsManager.LastWindowLeftContainerSizeX = MainArea.LeftContainerColumn.ActualWidth;
+            mSettingsManager.LastWindowRightContainerSizeX = MainArea.RightContainerColumn.ActualWidth;
         }
 
         /// <summary>
