@@ -41,6 +41,10 @@ namespace Connecter.ViewModels
         /// view model as the items view, so a direct import would be a constructor cycle.
         /// </summary>
         private readonly Lazy<IItemsContextMenuCommandsManager> mItemsContextMenuCommandsManager;
+        /// <summary>
+        /// Lazy too: Paste files imports this view model as the items view.
+        /// </summary>
+        private readonly IEnumerable<Lazy<IItemsViewContextMenuCommand>> mItemsViewContextMenuCommands;
         private readonly ViewModelRequest mSelectAllItemsRequest;
         private readonly ViewModelRequest<IGalleryItemViewModel> mFocusItemRequest;
         private readonly ViewModelRequest<CanShowTooltipRequest> mCanShowTooltip;
@@ -73,6 +77,7 @@ namespace Connecter.ViewModels
                                 IMatFilesDragDropObjectManager matFilesDragObjectManager,
                                 IFilenameAnalizer filenameAnalizer,
                                 Lazy<IItemsContextMenuCommandsManager> itemsContextMenuCommandsManager,
+                                [ImportMany] IEnumerable<Lazy<IItemsViewContextMenuCommand>> itemsViewContextMenuCommands,
                                 ItemsSelection itemsSelection,
                                 ItemsComparer itemsComparer)
         {
@@ -98,6 +103,7 @@ namespace Connecter.ViewModels
             MatFilesDragObjectManager = matFilesDragObjectManager;
             FilenameAnalizer = filenameAnalizer;
             mItemsContextMenuCommandsManager = itemsContextMenuCommandsManager;
+            mItemsViewContextMenuCommands = itemsViewContextMenuCommands;
             ItemsComparer = itemsComparer;
 
             ItemsSelection = itemsSelection;
@@ -356,15 +362,23 @@ namespace Connecter.ViewModels
         }
 
         /// <summary>
-        /// Ctrl+A selects all tiles; any other key combination runs the items command whose
-        /// shortcut it is on the given tile and the selection, as the lightbox and the tile viewer
-        /// do for their item.
+        /// Ctrl+A selects all tiles and Ctrl+V pastes the copied or cut files into the folder, as
+        /// the gallery's Paste menu item, with or without a selected tile; any other key
+        /// combination runs the items command whose shortcut it is on the given tile and the
+        /// selection, as the lightbox and the tile viewer do for their item.
         /// </summary>
         internal bool HandleKeyDown(GalleryItemViewModelBase viewModel, KeyCombination keyCombination)
         {
             if (keyCombination.Equals(KeyCombination.ControlAnd(Key.A)))
             {
                 mSelectAllItemsRequest.Raise();
+                return true;
+            }
+            if (keyCombination.Equals(CommandShortcuts.Paste))
+            {
+                var paste = mItemsViewContextMenuCommands.Select(c => c.Value).FirstOrDefault(c => c.ID == ItemsContextMenuCommandIDs.PasteFiles);
+                if (paste != null && paste.GetStatus().Availability == CommandAvailability.Enabled)
+                    paste.Execute();
                 return true;
             }
             if (viewModel == null)
