@@ -445,8 +445,10 @@ namespace Connecter.ViewModels
         }
 
         /// <summary>
-        /// Selects the tiles from the last selected one up to the given one, in the direction
-        /// given; false when the item is not in that direction.
+        /// Moves the selection from the last selected tile to the given one (the gallery view's
+        /// arrow keys), in the direction given; false when the item is not in that direction. The
+        /// tile is scrolled into view, onto the bottom row going forward and the top row going
+        /// back, before it takes the focus.
         /// </summary>
         private bool MoveSelectionTo(IGalleryItemViewModel item, bool forward)
         {
@@ -461,10 +463,9 @@ namespace Connecter.ViewModels
             if (from < 0 || (forward ? to < from : to > from))
                 return false;
 
-            var range = forward ? items.GetRange(from, to - from + 1) : items.GetRange(to, from - to + 1);
-            SelectionViewModel.SetSelection(range);
+            SelectionViewModel.SetSelection(item);
+            mEnsureItemIsVisibleRequest.Raise(new EnsureItemIsVisibleRequest(item, forward ? GalleryItemRowPosition.Last : GalleryItemRowPosition.Top));
             mFocusItemRequest.Raise(item);
-            EnsureViewModelIsVisible(item);
             return true;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Connecter.Controls;
@@ -85,9 +86,12 @@ namespace Connecter.Views
         // Focus item handler
         viewModel.FocusItemRequest.Raised += delegate(object o, SingleValueEventArgs<IGalleryItemViewModel> e)
                                              {
-                                               // ContainerFromItem returns null when no container
-                                               // has been generated for the item, so nothing is
-                                               // focused then.
+                                               // A scroll just asked for realises the tile's
+                                               // container only in a layout pass, so one is run
+                                               // first. ContainerFromItem returns null when no
+                                               // container has been generated for the item, so
+                                               // nothing is focused then.
+                                               mListBox.UpdateLayout();
                                                ListBoxItem listBoxItem = mListBox.ItemContainerGenerator.ContainerFromItem(e.Value) as ListBoxItem;
 
                                                // Only check we can find item
@@ -379,6 +383,29 @@ namespace Connecter.Views
 
       // Call auxiliary helper
       e.Handled = EnsureListBoxSelectedItemIsVisible_PlaceOnTopIfNotVisible(null);
+    }
+
+    // The arrows without modifiers move the selection tile by tile and row by row through the
+    // view model, which scrolls the tile into view: the list box's own arrow handling only
+    // reaches the tiles the panel has realised, and the panel's LineDown/LineUp and MakeVisible
+    // never scroll. Shift and Ctrl arrows, and arrows with no selection, keep the list box's
+    // handling.
+    private void OnItemsListBoxPreviewKeyDownEventHandler(object sender, KeyEventArgs e)
+    {
+      IGalleryViewModel viewModel = GetViewModel();
+      if(viewModel == null || mPanel == null || e.KeyboardDevice.Modifiers != ModifierKeys.None)
+      {
+        return;
+      }
+
+      int step = e.Key == Key.Right ? 1 : e.Key == Key.Left ? -1 : e.Key == Key.Down ? mPanel.Columns : e.Key == Key.Up ? -mPanel.Columns : 0;
+      IGalleryItemViewModel lastSelected = viewModel.SelectedItems.LastOrDefault(i => i.IsLastSelected) ?? viewModel.SelectedItems.LastOrDefault();
+      int index = mListBox.Items.IndexOf(lastSelected) + step;
+      if(step != 0 && lastSelected != null && index >= 0 && index < mListBox.Items.Count)
+      {
+        IGalleryItemViewModel target = (IGalleryItemViewModel)mListBox.Items[index];
+        e.Handled = step > 0 ? viewModel.MoveSelectionForwardTo(target) : viewModel.MoveSelectionBackwardTo(target);
+      }
     }
 
     private void OnItemsListBoxKeyDownEventHandler(object sender, KeyEventArgs e)
