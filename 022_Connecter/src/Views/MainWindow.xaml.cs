@@ -80,7 +80,9 @@ namespace Connecter.Views
             mSettingsManager.NormalHeight = RestoreBounds.Height;
             mSettingsManager.LastWindowSizeX = ActualWidth;
             mSettingsManager.LastWindowSizeY = ActualHeight;
-            mSettingsManager.WindowStateMaximized = WindowState == WindowState.Maximized;
+            // Closed while minimised, the window keeps the maximised state it last stored.
+            if (WindowState != WindowState.Minimized)
+                mSettingsManager.WindowStateMaximized = WindowState == WindowState.Maximized;
             mSettingsManager.LastWindowLeftContainerSizeX = MainArea.LeftContainerColumn.ActualWidth;
             mSettingsManager.LastWindowRightContainerSizeX = MainArea.RightContainerColumn.ActualWidth;
         }
