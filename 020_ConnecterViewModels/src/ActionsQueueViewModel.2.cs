@@ -338,6 +338,7 @@ namespace Connecter.ViewModels
                     // Each view model is disposed before it is removed, so it releases its
                     // resources before leaving the list.
                     unused.Dispose();
+                    mSelectedActions.Remove(unused);
                     mActions.Remove(unused);
                 }
             });

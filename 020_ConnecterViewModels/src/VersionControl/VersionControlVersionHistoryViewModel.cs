@@ -481,7 +481,9 @@ namespace Connecter.ViewModels.VersionControl
             {
                 this.IsLoading = true;
 
-                //Clear the previously loaded versions
+                //Clear the previously loaded versions, and their selection, which the rows no longer in
+                //the grid can't clear
+                SelectedVersions.Clear();
                 mVersions.Clear();
 
                 // Recalculate current item version too (to show undo button in two-step reverts)

@@ -476,6 +476,8 @@ namespace Connecter.ViewModels.VersionControl
 			// once it is gone.
 			vm.PropertyChanged -= OnVariantViewModelPropertyChangedEventHandler;
 
+			// The handler is what takes a row out of SelectedVariants, so a removed row leaves it here.
+			SelectedVariants.Remove ( vm );
 			mVariants.Remove ( vm );
 			vm.Dispose ();
 		}
