@@ -11,5 +11,15 @@ namespace Connecter.Views
     public class GalleryListBox : ListBox
     {
         public BalancedWrapPanel ListBoxPanel { get; set; }
+
+        /// <summary>
+        /// Makes the item the start of the next Shift selection. The anchor takes only an item
+        /// that has a container, so an item without one leaves it as it is.
+        /// </summary>
+        public void SetAnchorItem(object item)
+        {
+            if (ItemContainerGenerator.ContainerFromItem(item) != null)
+                AnchorItem = item;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Connecter.Controls;
@@ -94,11 +95,24 @@ namespace Connecter.Views
                                                mListBox.UpdateLayout();
                                                ListBoxItem listBoxItem = mListBox.ItemContainerGenerator.ContainerFromItem(e.Value) as ListBoxItem;
 
-                                               // Only check we can find item
+                                               // Only check we can find item. The keyboard is
+                                               // taken only while the gallery's window is active:
+                                               // keyboard focus would activate it and take the keys
+                                               // from a viewer stepping through the gallery (the
+                                               // Lightbox). Otherwise the tile becomes the focused
+                                               // element of its scope and gets the keyboard when
+                                               // the window is active again.
                                                if(listBoxItem != null)
                                                {
-                                                 listBoxItem.Focus();
-                                                 Keyboard.Focus(listBoxItem);
+                                                 if(Window.GetWindow(mListBox)?.IsActive == true)
+                                                 {
+                                                   listBoxItem.Focus();
+                                                   Keyboard.Focus(listBoxItem);
+                                                 }
+                                                 else
+                                                 {
+                                                   FocusManager.SetFocusedElement(FocusManager.GetFocusScope(listBoxItem), listBoxItem);
+                                                 }
                                                }
                                              };
 
@@ -405,6 +419,12 @@ namespace Connecter.Views
       {
         IGalleryItemViewModel target = (IGalleryItemViewModel)mListBox.Items[index];
         e.Handled = step > 0 ? viewModel.MoveSelectionForwardTo(target) : viewModel.MoveSelectionBackwardTo(target);
+
+        // A Shift+arrow that follows selects from the moved-to tile, not from the last click
+        if(e.Handled)
+        {
+          mListBox.SetAnchorItem(target);
+        }
       }
     }
 
