@@ -75,14 +75,17 @@ namespace Connecter.IO
         {
             string directoryName = Path.GetFileName(fullPath);
 
-            // A case-only rename is sent straight to the kernel32 MoveFile; the result of that
-            // call is not checked, so a failure goes unreported.
+            // A case-only rename is sent straight to the kernel32 MoveFile; a failure of that
+            // call is raised as an exception.
             if (string.Equals(directoryName, newName, StringComparison.OrdinalIgnoreCase))
             {
                 string directoryPath = Path.GetDirectoryName(fullPath);
                 string newPath = Path.Combine(directoryPath, newName);
 
-                MoveFile(fullPath, newPath);
+                if (!MoveFile(fullPath, newPath))
+                {
+                    Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+                }
             }
             else
             {
