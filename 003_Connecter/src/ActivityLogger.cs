@@ -9,19 +9,21 @@ namespace Connecter
     public class ActivityLogger : IActivityLogger
     {
         /// <summary>
-        /// Unsynchronized list; AddActivityAsync writes to it from pool threads, so concurrent adds
-        /// and reads of ActivityHistory are not coordinated here.
+        /// List guarded by locking on itself; AddActivityAsync writes to it from pool threads, so
+        /// adds and reads of ActivityHistory take that lock.
         /// </summary>
         private readonly List<ProcessActivity> mActivityHistory = new List<ProcessActivity>();
 
         /// <summary>Gets history of activities.</summary>
         public IReadOnlyList<ProcessActivity> ActivityHistory
         {
-            // Returns the live list rather than a copy, so callers see later additions as they
-            // happen.
+            // Returns a copy taken under the lock, so later additions are not reflected in it.
             get
             {
-                return this.mActivityHistory;
+                lock (this.mActivityHistory)
+                {
+                    return this.mActivityHistory.ToArray();
+                }
             }
         }
 
@@ -29,7 +31,10 @@ namespace Connecter
         /// <param name="message">An activity message.</param>
         public void AddActivity(string message)
         {
-            this.mActivityHistory.Add(ProcessActivity.Now(message));
+            lock (this.mActivityHistory)
+            {
+                this.mActivityHistory.Add(ProcessActivity.Now(message));
+            }
             // A null operation name marks a plain activity, unlike the AddActivityForOperation
             // path which passes the name to OnActivityAdded.
             this.OnActivityAdded(operationName: null, message: message);
@@ -378,7 +383,10 @@ namespace Connecter
         /// </summary>
         private void AddActivityForOperation(string operationName, string message)
         {
-            this.mActivityHistory.Add(ProcessActivity.Now(message));
+            lock (this.mActivityHistory)
+            {
+                this.mActivityHistory.Add(ProcessActivity.Now(message));
+            }
             this.OnActivityAdded(operationName: operationName, message: message);
         }
 
