@@ -206,7 +206,10 @@ namespace Connecter
                     try
                     {
                         var appConfigContent = JsonConvert.DeserializeObject<AppConfigContent>(json);
-                        return appConfigContent;
+                        if (appConfigContent != null)
+                        {
+                            return appConfigContent;
+                        }
                     }
                     catch (Exception)
                     {}

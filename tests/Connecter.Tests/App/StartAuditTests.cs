@@ -52,5 +52,19 @@ namespace Connecter.Tests.App
             var part = new TypeCatalog(typeof(Connecter.ViewModels.AskForAnalyticsStartupAction)).Parts.Single();
             Assert.Contains(part.ExportDefinitions, e => e.ContractName == AttributedModelServices.GetContractName(typeof(IStartupAction)));
         }
+
+        /// <summary>
+        /// An app configuration file that holds only JSON null counts as no stored workspace type.
+        /// </summary>
+        [Fact]
+        public void A_start_over_an_app_configuration_holding_only_null_finds_no_stored_workspace_type()
+        {
+            var appData = Path.Combine(mDirectory, "appdata");
+            Directory.CreateDirectory(appData);
+            File.WriteAllText(Path.Combine(appData, "appconfig.json"), "null");
+
+            ApplicationConfiguration.Initialize(appData);
+            Assert.Equal(WorkspaceType.Unknown, ApplicationConfiguration.GetActiveWorkspaceType());
+        }
     }
 }
