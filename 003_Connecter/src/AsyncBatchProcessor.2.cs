@@ -62,9 +62,10 @@ namespace Connecter
 			}
 			catch (Exception ex)
 			{
-				// The list is written outside the lock, so concurrent failing calls can append to
-				// it at the same time.
-				mExceptions.Add(ex);
+				// The list is written outside the async lock, so appends are guarded by a lock on
+				// the list itself.
+				lock (mExceptions)
+					mExceptions.Add(ex);
 				return ex;
 			}
 
@@ -88,7 +89,8 @@ namespace Connecter
 			}
 			catch (Exception ex)
 			{
-				mExceptions.Add(ex);
+				lock (mExceptions)
+					mExceptions.Add(ex);
 				return ex;
 			}
 
