@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -34,7 +35,7 @@ namespace Connecter
 
 		public string SerializeToString(object obj)
 		{
-			return this.Encoding.GetString(this.SerializeToBytes(obj));
+			return Convert.ToBase64String(this.SerializeToBytes(obj));
 		}
 
 		public object DeserializeFromBytes(byte[] data)
@@ -50,7 +51,7 @@ namespace Connecter
 
 		public object DeserializeFromString(string data)
 		{
-			return this.DeserializeFromBytes(this.Encoding.GetBytes(data));
+			return this.DeserializeFromBytes(Convert.FromBase64String(data));
 		}
 
 		public T DeserializeFromBytes<T>(byte[] data)
@@ -60,7 +61,7 @@ namespace Connecter
 
 		public T DeserializeFromString<T>(string data)
 		{
-			return this.DeserializeFromBytes<T>(this.Encoding.GetBytes(data));
+			return this.DeserializeFromBytes<T>(Convert.FromBase64String(data));
 		}
 	}
 }
