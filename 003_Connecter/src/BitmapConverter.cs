@@ -16,9 +16,12 @@ namespace Connecter
             {
 	            var enc = new BmpBitmapEncoder() {Frames = {BitmapFrame.Create(bitmapSource)}};
 				enc.Save(outStream);
-                // The Bitmap reads from the stream while the stream is still open, before it is
-                // disposed.
-                return new Bitmap(outStream);
+                // The Bitmap is copied while the stream is still open, so the result does not
+                // depend on the stream once it is disposed.
+                using (var streamBitmap = new Bitmap(outStream))
+                {
+                    return new Bitmap(streamBitmap);
+                }
             }
         }
 
