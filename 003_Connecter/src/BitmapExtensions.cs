@@ -129,11 +129,12 @@ namespace Connecter
 		{
 			// We need to warp the encode action to run it on another thread.
 			// So the caller thread, where this method will run, won't be stuck.
+			var frozenBitmap = bitmap.IsFrozen ? bitmap : (BitmapSource)bitmap.GetAsFrozen();
 			return await Task.Run(() =>
 			{
 				// The bitmap is used on a thread-pool thread. A WPF object that is not frozen can
-				// only be used on the thread that created it.
-				return bitmap.EncodeImage(quality);
+				// only be used on the thread that created it, so a frozen copy is used here.
+				return frozenBitmap.EncodeImage(quality);
 			});
 		}
 
