@@ -169,10 +169,9 @@ namespace Connecter {
 		static ushort GetUshorPixelValue( byte value ) {
 			if( value == 0 )
 				return 0;
-			// Integer division makes this coarse: 255 gives scale 1 and 32767, 128 gives scale 1
-			// and also 32767, 100 gives scale 2 and 16383.
-			int scale = 255 / value;
-			return (ushort)( ushort.MaxValue / 2 / scale );
+			// Maps linearly onto the full 16-bit range: 255 gives 65535, 128 gives 32896, 100
+			// gives 25700.
+			return (ushort)( value * 257 );
 		}
 
 		/// <param name="value">Must be between 0 and 255</param>
