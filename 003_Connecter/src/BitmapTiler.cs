@@ -30,7 +30,8 @@ namespace Connecter {
 		}
 
 		public static Task<BitmapSource> TileAsync( BitmapSource bitmap, int rowsCount, int columnsCount ) {
-			return Task.Run( () => Tile( bitmap, rowsCount, columnsCount ) );
+			BitmapSource source = !bitmap.IsFrozen && bitmap.CanFreeze ? (BitmapSource)bitmap.GetAsFrozen() : bitmap;
+			return Task.Run( () => Tile( source, rowsCount, columnsCount ) );
 		}
 	}
 }
