@@ -33,7 +33,8 @@ namespace Connecter.Composition
                           select attr).FirstOrDefault();
             // Uses the first Export attribute found and returns the short type name of its
             // contract, or an empty string when there is none.
-            return result == null ? string.Empty : (result as ExportAttribute).ContractType.Name;
+            var export = result as ExportAttribute;
+            return export == null || export.ContractType == null ? string.Empty : export.ContractType.Name;
         }
     }
 }
