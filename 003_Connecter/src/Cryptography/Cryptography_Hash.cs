@@ -49,9 +49,8 @@ namespace Connecter.Cryptography
 
 		protected override int GetHashCodeCore()
 		{
-			// The hash code is case sensitive while equality is not, so equal values that differ
-			// only in case can give different hash codes.
-			return this.Value.GetHashCode();
+			// The hash code ignores case, matching equality.
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(this.Value);
 		}
 
 		public override string ToString()
@@ -61,9 +60,8 @@ namespace Connecter.Cryptography
 
 		public static bool operator ==(MD5Hash lhs, string rhs)
 		{
-			// Fails with NullReferenceException when the hash on the left is null; the reversed
-			// operator returns false instead.
-			return lhs.Equals(rhs);
+			// Returns false when the hash on the left is null, like the reversed operator.
+			return !ReferenceEquals(lhs, null) && lhs.Equals(rhs);
 		}
 
 		public static bool operator !=(MD5Hash lhs, string rhs)
@@ -152,14 +150,14 @@ namespace Connecter.Cryptography
 
 		protected override bool EqualsCore(SHA1Hash other)
 		{
-			// Upper and lower case hex compare as equal, but the plain-string Equals and
-			// GetHashCode stay case sensitive.
+			// Upper and lower case hex compare as equal, but the plain-string Equals stays
+			// case sensitive.
 			return string.Equals(this.Value, other.Value, System.StringComparison.OrdinalIgnoreCase);
 		}
 
 		protected override int GetHashCodeCore()
 		{
-			return this.Value.GetHashCode();
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(this.Value);
 		}
 
 		public override string ToString()
@@ -169,7 +167,7 @@ namespace Connecter.Cryptography
 
 		public static bool operator ==(SHA1Hash lhs, string rhs)
 		{
-			return lhs.Equals(rhs);
+			return !ReferenceEquals(lhs, null) && lhs.Equals(rhs);
 		}
 
 		public static bool operator !=(SHA1Hash lhs, string rhs)
@@ -367,7 +365,7 @@ namespace Connecter.Cryptography
 
 		protected override int GetHashCodeCore()
 		{
-			return this.Value.GetHashCode();
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(this.Value);
 		}
 
 		public override string ToString()
@@ -377,7 +375,7 @@ namespace Connecter.Cryptography
 
 		public static bool operator == (SHA256Hash lhs, string rhs)
 		{
-			return lhs.Equals(rhs);
+			return !ReferenceEquals(lhs, null) && lhs.Equals(rhs);
 		}
 
 		public static bool operator != (SHA256Hash lhs, string rhs)
