@@ -247,7 +247,7 @@ namespace Connecter.Extensibility
             // Unlike the reporter, errors here share the activity cap: at the cap the oldest error
             // is dropped first. A cap of zero or below is never equal to the count, so no trimming
             // happens.
-            if(Errors.Count == mMaxActivitiesCount) {
+            if(mMaxActivitiesCount > 0 && Errors.Count == mMaxActivitiesCount) {
                 Errors = Errors.RemoveAt(0);
             }
 
@@ -261,7 +261,7 @@ namespace Connecter.Extensibility
         /// <param name="args">The format arguments.</param>
         protected void AddError(string format, params object[] args)
         {
-            if(Errors.Count == mMaxActivitiesCount) {
+            if(mMaxActivitiesCount > 0 && Errors.Count == mMaxActivitiesCount) {
                 Errors = Errors.RemoveAt(0);
             }
 
@@ -276,7 +276,7 @@ namespace Connecter.Extensibility
         {
             // Keeps at most mMaxActivitiesCount entries, oldest out first; for example, at 20
             // entries the first one is dropped before the new one is added.
-            if(Activities.Count == mMaxActivitiesCount) {
+            if(mMaxActivitiesCount > 0 && Activities.Count == mMaxActivitiesCount) {
                 Activities = Activities.RemoveAt(0);
             }
 
