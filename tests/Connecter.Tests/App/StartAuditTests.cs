@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Connecter.Extensibility;
 using Connecter.Model;
@@ -65,6 +66,38 @@ namespace Connecter.Tests.App
 
             ApplicationConfiguration.Initialize(appData);
             Assert.Equal(WorkspaceType.Unknown, ApplicationConfiguration.GetActiveWorkspaceType());
+        }
+
+        /// <summary>
+        /// A pending update of an add-on whose folder holds a file besides the manifest and the
+        /// assembly overwrites that file and keeps the add-on.
+        /// </summary>
+        [Fact]
+        public void A_start_with_a_pending_update_over_an_add_on_folder_holding_a_readme_keeps_the_add_on()
+        {
+            var folders = new StartFolders(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(mDirectory, "appdata"), Path.Combine(mDirectory, "documents"));
+            var pluginDirectory = Path.Combine(folders.PluginsDataDirectory, "Lights");
+            Directory.CreateDirectory(pluginDirectory);
+            const string manifest = "{\"Name\":\"Lights\",\"TargetSdkVersion\":\"0.3.0\",\"AssemblyPath\":\"Lights.dll\"}";
+            File.WriteAllText(Path.Combine(pluginDirectory, "Lights.manifest"), manifest);
+            File.WriteAllText(Path.Combine(pluginDirectory, "Lights.dll"), "old");
+            File.WriteAllText(Path.Combine(pluginDirectory, "readme.txt"), "old");
+            File.WriteAllText(Path.Combine(folders.PluginsDataDirectory, "plugins.config"),
+                "{\"SdkVersion\":\"0.3.0\",\"Plugins\":[{\"Name\":\"Lights\",\"TargetSdkVersion\":\"0.3.0\",\"AssemblyPath\":\"Lights/Lights.dll\",\"AssemblyManifestPath\":\"Lights/Lights.manifest\",\"IsEnabled\":true}]}");
+
+            PluginManager.Initialize(folders.PluginsDataDirectory, folders.ApplicationDataDirectory);
+            var updatePath = Path.Combine(folders.ApplicationDataDirectory, "components_data", "PluginManager", "PendingUpdates", "Lights.zip");
+            using (var archive = ZipFile.Open(updatePath, ZipArchiveMode.Create))
+            {
+                foreach (var entry in new[] { new[] { "readme.txt", "new" }, new[] { "Lights.manifest", manifest }, new[] { "Lights.dll", "new" } })
+                {
+                    using (var writer = new StreamWriter(archive.CreateEntry(entry[0]).Open()))
+                        writer.Write(entry[1]);
+                }
+            }
+
+            Assert.Single(PluginManager.GetPluginAssemblyPaths());
+            Assert.Equal("new", File.ReadAllText(Path.Combine(pluginDirectory, "Lights.dll")));
         }
     }
 }

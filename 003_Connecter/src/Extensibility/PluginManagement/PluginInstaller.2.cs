@@ -52,7 +52,27 @@ namespace Connecter.Extensibility.PluginManagement
                             }
 
                             // Extract content of the plugin zip into plugin directory
-                            ZipFile.ExtractToDirectory(pluginZipFileFullPath, pluginDirectoryPath);
+                            string destinationRoot = Path.GetFullPath(pluginDirectoryPath + Path.DirectorySeparatorChar);
+                            using (ZipArchive archive = ZipFile.OpenRead(pluginZipFileFullPath))
+                            {
+                                foreach (ZipArchiveEntry entry in archive.Entries)
+                                {
+                                    string entryPath = Path.GetFullPath(Path.Combine(destinationRoot, entry.FullName));
+                                    if (!entryPath.StartsWith(destinationRoot, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        throw new IOException("Zip entry is outside of the destination directory.");
+                                    }
+
+                                    if (string.IsNullOrEmpty(entry.Name))
+                                    {
+                                        Directory.CreateDirectory(entryPath);
+                                        continue;
+                                    }
+
+                                    Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                                    entry.ExtractToFile(entryPath, true);
+                                }
+                            }
 
                             var manifest = PluginManifest.LoadFromFile(pluginMaifestLocation);
                             pluginConfigEntry.UpdateFrom(manifest);
