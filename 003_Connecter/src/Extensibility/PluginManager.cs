@@ -98,7 +98,11 @@ namespace Connecter.Extensibility
 
             var result = GetPluginAssemblyPaths(config);
 
-            config.Save();
+            // A file that could not be read is left as it is rather than replaced by an empty list.
+            if (!config.IsUnreadable)
+            {
+                config.Save();
+            }
 
             return result;
         }

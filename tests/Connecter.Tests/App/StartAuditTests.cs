@@ -99,5 +99,22 @@ namespace Connecter.Tests.App
             Assert.Single(PluginManager.GetPluginAssemblyPaths());
             Assert.Equal("new", File.ReadAllText(Path.Combine(pluginDirectory, "Lights.dll")));
         }
+
+        /// <summary>
+        /// A plugins config that cannot be read (here cut short) is not replaced by an empty one.
+        /// </summary>
+        [Fact]
+        public void A_start_over_an_unreadable_plugins_config_leaves_the_file_as_it_was()
+        {
+            var folders = new StartFolders(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(mDirectory, "appdata"), Path.Combine(mDirectory, "documents"));
+            Directory.CreateDirectory(folders.PluginsDataDirectory);
+            var configPath = Path.Combine(folders.PluginsDataDirectory, "plugins.config");
+            const string truncated = "{\"SdkVersion\":\"0.3.0\",\"Plugins\":[{\"Name\":\"Lights\"";
+            File.WriteAllText(configPath, truncated);
+
+            PluginManager.Initialize(folders.PluginsDataDirectory, folders.ApplicationDataDirectory);
+            Assert.Empty(PluginManager.GetPluginAssemblyPaths());
+            Assert.Equal(truncated, File.ReadAllText(configPath));
+        }
     }
 }

@@ -47,7 +47,8 @@ namespace Connecter.Extensibility.PluginManagement
 					catch (Exception exc)
 					{
 						Log.Error(exc, "Error while trying to deserialize config file content");
-						fileWasEmpty = true;
+						config = Empty(pluginsConfigFilePath, currentSdkVersion);
+						config.IsUnreadable = true;
 					}
 				}
 
@@ -80,6 +81,16 @@ namespace Connecter.Extensibility.PluginManagement
 		{
 			get;
 			set;
+		}
+
+		/// <summary>
+		/// Set when the file exists but could not be read; the start does not save such a config over it.
+		/// </summary>
+		[JsonIgnore]
+		internal bool IsUnreadable
+		{
+			get;
+			private set;
 		}
 
 		public PluginsConfig(string pluginsConfigFilePath)
