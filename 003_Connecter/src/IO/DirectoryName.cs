@@ -40,7 +40,7 @@ namespace Connecter.IO {
 				return new DirectoryName( directoryPath );
 			}
 
-			return new DirectoryName( Path.GetFileName( directoryPath ) );
+			return new DirectoryName( directoryInfo.Name );
 		}
 
 		public bool ContainsInvalidChars() {
