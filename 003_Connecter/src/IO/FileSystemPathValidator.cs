@@ -47,7 +47,16 @@ namespace Connecter.IO
 
 		public static bool IsValidFilePath(String filePath)
 		{
-			var root = Path.GetPathRoot(filePath);
+			String root;
+			try
+			{
+				root = Path.GetPathRoot(filePath);
+			}
+			catch (ArgumentException e)
+			{
+				Log.Debug(e, @"Error while checking is path valid {0}", filePath);
+				return false;
+			}
 			// The root must be a UNC root starting with two separators or end with a separator, so
 			// relative and drive-relative paths like "C:a" are rejected.
 			if (String.IsNullOrEmpty(root) || (!root.StartsWith(new String(Path.DirectorySeparatorChar, 2)) &&
