@@ -59,7 +59,7 @@ namespace Connecter.IPC
         {
             return Task.Run
             (
-                async () =>
+                () =>
                 {
                     // Each call opens, writes and closes its own connection, so the receiver sees
                     // one send as one whole stream ended by the close.
@@ -74,7 +74,7 @@ namespace Connecter.IPC
 
                             using (var networkStream = tcpClient.GetStream())
                             {
-                                await dataReader.CopyToAsync(networkStream).ConfigureAwait(false);
+                                dataReader.CopyTo(networkStream);
                             }
                         }
                     }
