@@ -124,9 +124,8 @@ namespace Connecter
 
         public static void PushErrorNotificationFormat(this IPopupNotificationsQueue queue, string messageFormat, params object[] args)
         {
-            // The raw format string becomes the message, and the formatted text becomes the short
-            // description.
-            queue.PushNotificationWithIcon(messageFormat, string.Format(messageFormat, args), "MessageDialogErrorIconGeometry");
+            // The formatted text becomes the message, and the short description is left empty.
+            queue.PushNotificationWithIcon(string.Format(messageFormat, args), string.Empty, "MessageDialogErrorIconGeometry");
         }
 
         public static void PushErrorNotification(this IPopupNotificationsQueue queue, Exception ex, string replacementMessage)
