@@ -49,8 +49,8 @@ namespace Connecter
         public static IconConfiguration WithDynamicWidth(string IconResourceName, double height,
             double canvasTop = 0, double canvasLeft = 0)
         {
-            // NaN leaves the width unset so the UI can derive it; NaN never equals NaN, so two
-            // such configurations differ under EqualsCore.
+            // NaN leaves the width unset so the UI can derive it; EqualsCore treats two NaN
+            // widths as equal, so two such configurations compare equal.
             return new IconConfiguration(IconResourceName, iconWidth: double.NaN, iconHeight: height,
                 canvasLeft: canvasLeft, canvasTop: canvasTop);
         }
@@ -110,13 +110,12 @@ namespace Connecter
         }
 
         /// <summary>
-        /// Compares every field; a NaN width or height makes the comparison false even against the
-        /// same instance's values.
+        /// Compares every field; a NaN width or height equals another NaN width or height.
         /// </summary>
         protected override bool EqualsCore(IconConfiguration other)
         {
-            return IconWidth == other.IconWidth && IconHeight == other.IconHeight
-                && CanvasLeft == other.CanvasLeft && CanvasTop == other.CanvasTop
+            return IconWidth.Equals(other.IconWidth) && IconHeight.Equals(other.IconHeight)
+                && CanvasLeft.Equals(other.CanvasLeft) && CanvasTop.Equals(other.CanvasTop)
                 && string.Equals(IconResourceName, other.IconResourceName);
         }
 
