@@ -105,7 +105,7 @@ namespace Connecter.Input
             {
                 return Dispatch((IKeyInputHandler)obj);
             }
-            else if (obj is IKeyDownInputHandler)
+            else if (obj is IKeyDownInputHandler && Type == InputEventType.KeyDown)
             {
                 return Dispatch((IKeyDownInputHandler)obj);
             }
