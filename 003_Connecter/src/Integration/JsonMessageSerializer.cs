@@ -31,9 +31,9 @@ namespace Connecter.Integration
 		/// </summary>
 		private bool TryReadMessage(JSONMessage jsonMessage, out IntegrationMessageData messageData)
 		{
-			// jsonMessage is null when the text is empty or is the JSON literal null, and this
-			// dereference then throws; it does not return false.
-			if(jsonMessage.Type.IsNotNullOrEmpty())
+			// jsonMessage is null when the text is empty or is the JSON literal null, and then
+			// this returns false.
+			if(jsonMessage != null && jsonMessage.Type.IsNotNullOrEmpty())
 			{
 				var metadata = new MessageMetadata(jsonMessage.Guid, jsonMessage.Type, string.Empty, jsonMessage.Version, jsonMessage.CorrelationID,
 				                                   jsonMessage.ResponseEndpoint == null ? null : jsonMessage.ResponseEndpoint.ToResponseEndpoint());

@@ -43,6 +43,16 @@ namespace Connecter.Tests.Core
             Assert.Null(data);
         }
 
+        [Theory]
+        [InlineData("")]
+        [InlineData("null")]
+        public void Empty_or_null_json_text_is_not_a_message(string json)
+        {
+            IntegrationMessageData data;
+            Assert.False(IntegrationMessageSerializers.JSON.TryReadMessage(json, out data));
+            Assert.Null(data);
+        }
+
         [Fact]
         public void Xml_dc_message_is_read_from_a_stream_with_its_body()
         {
