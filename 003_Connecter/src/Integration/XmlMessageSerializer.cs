@@ -1,6 +1,7 @@
 namespace Connecter.Integration
 {
 	using System;
+	using System.Collections.Concurrent;
 	using System.IO;
 	using System.Reflection;
 	using System.Text;
@@ -27,10 +28,10 @@ namespace Connecter.Integration
 		public byte[] Serialize(object message, Encoding encoding)
 		{
 			var sb = new StringBuilder();
-			// Writing into a StringBuilder makes the XML declaration report UTF-16 whatever
-			// encoding is set, while the bytes come from encoding.GetBytes below. So the
-			// declaration and the actual byte encoding can differ.
-			using(XmlWriter writer = XmlWriter.Create(sb, new XmlWriterSettings { Encoding = encoding }))
+			// The text writer reports the given encoding, so the XML declaration matches the
+			// bytes produced by encoding.GetBytes below.
+			using(var textWriter = new EncodingStringWriter(sb, encoding))
+			using(XmlWriter writer = XmlWriter.Create(textWriter, new XmlWriterSettings { Encoding = encoding }))
 			{
 				writer.WriteStartElement("Message");
 				SerializeObject(message, writer);
@@ -112,11 +113,11 @@ namespace Connecter.Integration
 					writer.WriteStartElement(propInfo.Name);
 
 					var array = (System.Array)propInfo.GetValue(obj);
-					for(int i = 0; i < array.Length; i++)
+					for(int i = 0; array != null && i < array.Length; i++)
 					{
 						var o = array.GetValue(i);
-						// A null array item throws here, and so does a null non-array property in
-						// WriteObject.
+						// Null array items are skipped, and a null array is written as an empty element.
+						if(o == null) continue;
 						WriteObject(writer, o.GetType().Name, o);
 					}
 
@@ -132,8 +133,20 @@ namespace Connecter.Integration
 		private void WriteObject(XmlWriter writer, string name, object obj)
 		{
 			writer.WriteStartElement(name);
-			SerializeObject(obj, writer);
+			if(obj != null) SerializeObject(obj, writer);
 			writer.WriteEndElement();
+		}
+
+		private sealed class EncodingStringWriter : StringWriter
+		{
+			private readonly Encoding mEncoding;
+
+			public EncodingStringWriter(StringBuilder sb, Encoding encoding) : base(sb)
+			{
+				mEncoding = encoding;
+			}
+
+			public override Encoding Encoding { get { return mEncoding; } }
 		}
 
 		private bool TryLoadXmlDocument(Stream stream, out XmlDocument doc)
@@ -173,6 +186,8 @@ namespace Connecter.Integration
 
 	internal class MessageSerializer
 	{
+		private static readonly ConcurrentDictionary<Type, System.Xml.Serialization.XmlSerializer> sSerializers = new ConcurrentDictionary<Type, System.Xml.Serialization.XmlSerializer>();
+
 		private readonly IIntegrationMessageSerializer mParent;
 
 		public MessageSerializer(IIntegrationMessageSerializer parent)
@@ -244,14 +259,18 @@ namespace Connecter.Integration
 		{
 			using(var reader = new System.Xml.XmlNodeReader((XmlNode)payloadData))
 			{
-				// The root element name is overridden to "Payload" so that the body type
-				// deserializes without its own XmlRoot matching.
-				var contentRootAttributes = new System.Xml.Serialization.XmlAttributes() { XmlRoot = new System.Xml.Serialization.XmlRootAttribute("Payload") };
+				System.Xml.Serialization.XmlSerializer serializer;
+				if(!sSerializers.TryGetValue(bodyType, out serializer))
+				{
+					// The root element name is overridden to "Payload" so that the body type
+					// deserializes without its own XmlRoot matching.
+					var contentRootAttributes = new System.Xml.Serialization.XmlAttributes() { XmlRoot = new System.Xml.Serialization.XmlRootAttribute("Payload") };
 
-				var xmlOverrides = new System.Xml.Serialization.XmlAttributeOverrides();
-				xmlOverrides.Add(bodyType, contentRootAttributes);
+					var xmlOverrides = new System.Xml.Serialization.XmlAttributeOverrides();
+					xmlOverrides.Add(bodyType, contentRootAttributes);
 
-				var serializer = new System.Xml.Serialization.XmlSerializer(bodyType, xmlOverrides);
+					serializer = sSerializers.GetOrAdd(bodyType, new System.Xml.Serialization.XmlSerializer(bodyType, xmlOverrides));
+				}
 				try
 				{
 					return serializer.Deserialize(reader);
@@ -266,6 +285,8 @@ namespace Connecter.Integration
 
 	internal class DCMessageSerializer
 	{
+		private static readonly ConcurrentDictionary<Type, System.Xml.Serialization.XmlSerializer> sSerializers = new ConcurrentDictionary<Type, System.Xml.Serialization.XmlSerializer>();
+
 		private readonly IIntegrationMessageSerializer mParent;
 
 		public DCMessageSerializer(IIntegrationMessageSerializer parent)
@@ -353,14 +374,18 @@ namespace Connecter.Integration
 		{
 			using(var reader = new System.Xml.XmlNodeReader((XmlNode)payloadData))
 			{
-				// The root element is overridden to "Body" to match the Content/Body node passed
-				// in.
-				var contentRootAttributes = new System.Xml.Serialization.XmlAttributes() { XmlRoot = new System.Xml.Serialization.XmlRootAttribute("Body") };
+				System.Xml.Serialization.XmlSerializer serializer;
+				if(!sSerializers.TryGetValue(bodyType, out serializer))
+				{
+					// The root element is overridden to "Body" to match the Content/Body node passed
+					// in.
+					var contentRootAttributes = new System.Xml.Serialization.XmlAttributes() { XmlRoot = new System.Xml.Serialization.XmlRootAttribute("Body") };
 
-				var xmlOverrides = new System.Xml.Serialization.XmlAttributeOverrides();
-				xmlOverrides.Add(bodyType, contentRootAttributes);
+					var xmlOverrides = new System.Xml.Serialization.XmlAttributeOverrides();
+					xmlOverrides.Add(bodyType, contentRootAttributes);
 
-				var serializer = new System.Xml.Serialization.XmlSerializer(bodyType, xmlOverrides);
+					serializer = sSerializers.GetOrAdd(bodyType, new System.Xml.Serialization.XmlSerializer(bodyType, xmlOverrides));
+				}
 				try
 				{
 					return serializer.Deserialize(reader);

@@ -117,6 +117,18 @@ namespace Connecter.Tests.Core
             Assert.Equal("g-2", data.Metadata.CorrelationID);
         }
 
+        [Fact]
+        public void Response_written_by_the_xml_serializer_in_utf8_reads_back_from_a_stream()
+        {
+            var response = new Reply { Type = "Ping", Guid = "r-1", CorrelationID = "g-2" };
+            var bytes = IntegrationMessageSerializers.XML.Serialize(response, Encoding.UTF8);
+
+            IntegrationMessageData data;
+            using (var stream = new MemoryStream(bytes))
+                Assert.True(IntegrationMessageSerializers.XML.TryReadMessage(stream, out data));
+            Assert.Equal("Ping", data.Metadata.Type);
+        }
+
         public class Reply
         {
             public string Guid { get; set; }
