@@ -180,13 +180,13 @@ namespace Connecter.Media
 
 		public static Color sRGBToLinear(Color color)
 		{
-			// The curve is applied to alpha as well as to the colour channels.
-			return Color.FromArgb(sRGBToLinear(color.A), sRGBToLinear(color.R), sRGBToLinear(color.G), sRGBToLinear(color.B));
+			// The curve is applied to the colour channels only; alpha is kept as it is.
+			return Color.FromArgb(color.A, sRGBToLinear(color.R), sRGBToLinear(color.G), sRGBToLinear(color.B));
 		}
 
 		public static Color LinearTosRGB(Color color)
 		{
-			return Color.FromArgb(LinearTosRGB(color.A), LinearTosRGB(color.R), LinearTosRGB(color.G), LinearTosRGB(color.B));
+			return Color.FromArgb(color.A, LinearTosRGB(color.R), LinearTosRGB(color.G), LinearTosRGB(color.B));
 		}
 	}
 }
