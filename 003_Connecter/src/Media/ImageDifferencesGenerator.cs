@@ -87,8 +87,8 @@ namespace Connecter.Media
 
         /// <summary>
         /// Two square images of any size are accepted. Otherwise their width/height ratios, rounded
-        /// to two decimals, must match or an ArgumentException is thrown. Only differing widths
-        /// trigger shrinking.
+        /// to two decimals, must match or an ArgumentException is thrown. Differing sizes trigger
+        /// shrinking.
         /// </summary>
         private void ValidateImages()
         {
@@ -105,7 +105,7 @@ namespace Connecter.Media
                 // example, 1366x768 gives 1.7786 and 1920x1080 gives 1.7778, and both round to
                 // 1.78.
                 if (Math.Round((float)mFirstImage.Width / mFirstImage.Height, 2) == Math.Round((float)mSecondImage.Width / mSecondImage.Height, 2)) {
-                    if (mFirstImage.Width != mSecondImage.Width)
+                    if (mFirstImage.Width != mSecondImage.Width || mFirstImage.Height != mSecondImage.Height)
                     {
                         this.ShrinkToSmallerSize();
                     }
@@ -264,7 +264,7 @@ namespace Connecter.Media
                 resultImage1.UnlockBits(resultImage1Data);
                 resultImage2.UnlockBits(resultImage2Data);
             }
-            catch
+            catch (Exception ex)
             {                
                 // Unlocks whatever was locked, ignoring further errors, and releases the partially
                 // built result bitmaps.
@@ -295,6 +295,8 @@ namespace Connecter.Media
                     resultImage2.Dispose();
                     resultImage2 = null;
                 }
+
+                return ImageDifferencesResult.Failed(ex.Message);
             }
 
             return ImageDifferencesResult.Successful(resultImage1, resultImage2);
@@ -380,7 +382,7 @@ namespace Connecter.Media
                 secondImage.UnlockBits(secondImageData);
                 resultImage1.UnlockBits(resultImage1Data);
             }
-            catch
+            catch (Exception ex)
             {                
                 if (firstImageData != null)
                 {
@@ -400,6 +402,8 @@ namespace Connecter.Media
                     resultImage1.Dispose();
                     resultImage1 = null;
                 }
+
+                return ImageDifferencesResult.Failed(ex.Message);
             }
 
             return ImageDifferencesResult.Successful(resultImage1, null);
