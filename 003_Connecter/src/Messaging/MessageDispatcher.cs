@@ -25,9 +25,9 @@ namespace Connecter.Messaging
 			// handler set mid-dispatch.
 			var current = mHandlers;
 			Delegate[] handlers;
-			// Lookup uses the message's runtime type, while handlers are stored under the TMessage
-			// they were registered with.
-			if (current.TryGetValue(message.GetType(), out handlers))
+			// Lookup uses TMessage, matching the type that handlers are stored under when
+			// registered.
+			if (current.TryGetValue(typeof(TMessage), out handlers))
 			{
 				foreach (var handler in handlers)
 				{
