@@ -17,6 +17,8 @@ namespace Connecter.Model
     {
 		// Only one user command can be executed at the same time, this field is used to synronize this behaviour
 		private bool mIsCommandRunning = false;
+		// The command that was started last; only its completion may start the next one.
+		private Task mRunningCommand;
 		// Use to order commands to be executed one after another.
 		private readonly Queue<Task> mCommandsQueue;
         private readonly TaskScheduler mCommandsTaskCheduler;
@@ -66,6 +68,7 @@ namespace Connecter.Model
                 {
                     task.Start(mCommandsTaskCheduler);
                     mIsCommandRunning = true;
+                    mRunningCommand = task;
                 }
             }
 
@@ -75,14 +78,27 @@ namespace Connecter.Model
             {
                 lock (mCommandsQueue)
                 {
+                    // A queued task cancelled before it started also completes; it must not
+                    // release the running command's turn.
+                    if (task != mRunningCommand)
+                        return;
                     mIsCommandRunning = false;
-                    // If a queued task was cancelled before it started, Start throws here. No
-                    // later command is then dequeued, and the flag stays true.
-                    if (mCommandsQueue.Count > 0)
+                    mRunningCommand = null;
+                    // Queued tasks that were cancelled before they started are skipped.
+                    while (mCommandsQueue.Count > 0)
                     {
-                        mIsCommandRunning = true;
                         var nextTask = mCommandsQueue.Dequeue();
-                        nextTask.Start(mCommandsTaskCheduler);
+                        try
+                        {
+                            nextTask.Start(mCommandsTaskCheduler);
+                        }
+                        catch (InvalidOperationException)
+                        {
+                            continue;
+                        }
+                        mIsCommandRunning = true;
+                        mRunningCommand = nextTask;
+                        break;
                     }
                 }
             }, TaskScheduler.Default);
