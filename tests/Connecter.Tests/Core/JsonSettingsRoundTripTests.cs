@@ -42,5 +42,23 @@ namespace Connecter.Tests.Core
             Assert.Equal(settings.CatalogueFile, read.CatalogueFile);
             Assert.Null(read.MissingFile);
         }
+
+        public class CachedFile
+        {
+            public sybelio.IO.FileIdentity Identity { get; set; }
+        }
+
+        [Fact]
+        public void File_identity_survives_a_json_round_trip()
+        {
+            var file = new CachedFile { Identity = new sybelio.IO.FileIdentity(2048, new System.DateTime(2024, 3, 5, 10, 30, 0, System.DateTimeKind.Utc), "ab12") };
+
+            var json = JSONSerializer.Instance.SerializeToString(file);
+            var read = JSONSerializer.Instance.DeserializeFromString<CachedFile>(json);
+
+            Assert.Equal(2048, read.Identity.FileSize);
+            Assert.Equal(file.Identity.LastWriteTime, read.Identity.LastWriteTime);
+            Assert.Equal("ab12", read.Identity.Hash);
+        }
     }
 }

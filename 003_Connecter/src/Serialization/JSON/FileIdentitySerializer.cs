@@ -32,9 +32,8 @@ namespace Connecter.Serialization.JSON
 						var prop = identity.GetType().GetProperty(propName);
 						if (prop != null)
 						{
-							// JSON integers arrive as long and are narrowed to int, so only
-							// integer values are accepted.
-							prop.SetValue(identity,(int)(long)reader.Value);
+							// The value is read as the property's own type.
+							prop.SetValue(identity, serializer.Deserialize(reader, prop.PropertyType));
 						}
 					}
 				}
@@ -46,7 +45,15 @@ namespace Connecter.Serialization.JSON
 
 		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
 		{
-			serializer.Serialize(writer, value);
+			writer.WriteStartObject();
+			foreach (var prop in value.GetType().GetProperties())
+			{
+				if (!prop.CanRead || !prop.CanWrite || prop.GetIndexParameters().Length != 0)
+					continue;
+				writer.WritePropertyName(prop.Name);
+				serializer.Serialize(writer, prop.GetValue(value));
+			}
+			writer.WriteEndObject();
 		}
 	}
 }
