@@ -65,7 +65,7 @@ namespace Connecter {
         /// True if character is newline.
         /// </summary>
         public static bool IsNewLine(this char c) {
-            return c.ToString() == Environment.NewLine;
+            return c == '\n' || c == '\r';
         }
 
         /// <summary>
@@ -93,8 +93,8 @@ namespace Connecter {
         /// Converts the first letter of a string to upper case.
         /// </summary>
         public static string FirstLetterToUpper(this string str) {
-            if(str == null) {
-                return null;
+            if(string.IsNullOrEmpty(str)) {
+                return str;
             }
 
             // A one-character string is handled on its own because Substring(1) is not needed.
@@ -573,7 +573,7 @@ namespace Connecter {
         /// Converts a string such as "10.1,10" to a vector or array of 2 floats.
         /// </summary>
         public static Array ToFloatVector(this string value) {
-            return value.ToVector(float.Parse);
+            return value.ToVector(s => float.Parse(s, CultureInfo.InvariantCulture));
         }
 
         /// <summary>
