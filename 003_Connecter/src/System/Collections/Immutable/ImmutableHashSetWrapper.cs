@@ -65,7 +65,7 @@ namespace System.Collections.Immutable
 
         public void Clear()
         {
-            HashSet = ImmutableHashSet<T>.Empty;
+            HashSet = HashSet.Clear();
         }
     }
 }
