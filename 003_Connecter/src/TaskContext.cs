@@ -173,9 +173,9 @@ namespace Connecter
         /// <returns>The TaskContext on which this method is being performed.</returns>
         public TaskContext<TResult> WhenDone(Action<TResult> action)
         {
-            // Unlike the non-generic version this continuation observes the token, so cancellation
-            // before it starts cancels the continuation.
-            var task = mTask.ContinueWith(t =>
+            // The token is read when the continuation runs; a task that completed normally
+            // after cancel is treated as canceled, and the success action is skipped.
+            mTask.ContinueWith(t =>
             {
                 if(mCancellation.IsCancellationRequested)
                 {
@@ -187,12 +187,9 @@ namespace Connecter
                     // task ran to completion.
                     action(t.Result);
                 }
-            }, mCancellation,
+            }, CancellationToken.None,
              TaskContinuationOptions.OnlyOnRanToCompletion,
              mTaskScheduler);
-            // A continuation canceled by the token still calls the cancel action, so both canceled
-            // paths end in the same callback.
-            task.ContinueWith(t => InvokeOnCancelAction(), CancellationToken.None, TaskContinuationOptions.OnlyOnCanceled, mTaskScheduler);
             return this;
         }
 
