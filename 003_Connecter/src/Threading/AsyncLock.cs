@@ -56,7 +56,9 @@ namespace Connecter.Threading
 					// state, because a new request may have queued in between.
 					Action<ItemEntry> removeAsync = (e) => mTaskFactory.StartNew(() =>
 					{
-						if (!e.HasWaitingLockInQueue && !e.HasActiveLock)
+						ItemEntry current;
+						if (!e.HasWaitingLockInQueue && !e.HasActiveLock
+							&& mItemEntriesMap.TryGetValue(itemLock.Item, out current) && current == e)
 						{
 							mItemEntriesMap.Remove(itemLock.Item);
 						}
