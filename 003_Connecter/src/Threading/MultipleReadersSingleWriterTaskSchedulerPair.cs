@@ -159,12 +159,12 @@ namespace Connecter.Threading
         {
             // Queued readers are preferred over writers, so a steady stream of readers can keep
             // writers waiting.
-            if (this.mReadersQueue.Count > 0) {
+            while (this.mReadersQueue.Count > 0 && this.mStatus < this.mMaxConcurrentReadersCount) {
                 var nextReader = this.mReadersQueue.Dequeue();
                 this.mReadersTaskScheduler.ExecuteTask(nextReader);
                 this.mStatus++;
             }
-            else if (this.mStatus == 0 && this.mWritersQueue.Count > 0) {
+            if (this.mStatus == 0 && this.mWritersQueue.Count > 0) {
                 var nextWriter = this.mWritersQueue.Dequeue();
                 this.mWritersTaskScheduler.ExecuteTask(nextWriter);
                 this.mStatus = -1;
