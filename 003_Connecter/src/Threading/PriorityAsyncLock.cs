@@ -145,8 +145,7 @@ namespace Connecter.Threading
                     return;
                 }
                 var next = mQueue.First();
-                // Removed before granting so a second dispose of the same holder grants the
-                // following waiter instead of this one again.
+                // Removed before granting so the list holds only waiting requests.
                 mQueue.RemoveAt(0);
                 HasWaitingLockInQueue = mQueue.Count > 0;
                 // Cancellation is only checked when the request reaches the front; a token
@@ -219,9 +218,10 @@ namespace Connecter.Threading
             public void Dispose()
             {
                 //Invoke the current lock release method.
-                OnLockReleased();
-                // Dispose calls the callback every time; disposing twice releases twice and can
-                // grant a waiter while the first one still runs.
+                var released = Interlocked.Exchange(ref OnLockReleased, null);
+                if (released != null)
+                    released();
+                // The callback is taken only once, so later disposes release nothing.
                 GC.SuppressFinalize(this);
             }
         }
