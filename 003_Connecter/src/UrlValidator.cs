@@ -158,24 +158,29 @@ namespace Connecter
             {
                 if (startIndex < value.Length && StartLetter == value[startIndex])
                 {
+                    var urlStartIndex = -1;
+
                     foreach (var prefix in Prefixes)
                     {
-                        var urlStartIndex = value
+                        var prefixIndex = value
                             .IndexOf(prefix, startIndex);
 
-                        if (urlStartIndex > -1)
-                        {
-                            var urlEndIndex = StringUtil
-                                .IndexOfWhitespace(value, urlStartIndex);
+                        if (prefixIndex > -1 && (urlStartIndex < 0 || prefixIndex < urlStartIndex))
+                            urlStartIndex = prefixIndex;
+                    }
 
-                            if (urlEndIndex < 0)
-                                urlEndIndex = value.Length;
+                    if (urlStartIndex > -1)
+                    {
+                        var urlEndIndex = StringUtil
+                            .IndexOfWhitespace(value, urlStartIndex);
 
-                            url = value.Substring(
-                                urlStartIndex,
-                                urlEndIndex - urlStartIndex);
-                            return true;
-                        }
+                        if (urlEndIndex < 0)
+                            urlEndIndex = value.Length;
+
+                        url = value.Substring(
+                            urlStartIndex,
+                            urlEndIndex - urlStartIndex);
+                        return true;
                     }
                 }
 
