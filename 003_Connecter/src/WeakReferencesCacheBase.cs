@@ -148,8 +148,9 @@ namespace Connecter
                     {
                         if (!this.HandleObjectKeysOverlap(oldKey, (TObject)objRef.Target, newKey, (TObject)otherObjRef.Target))
                         {
-                            // The old entry has already been removed, so an unresolved overlap
-                            // loses it.
+                            // The old entry was removed above, so it is put back when the overlap
+                            // is unresolved.
+                            this.mObjects[oldKey] = objRef;
                             return false;    // not resolved
                         }
                     }
