@@ -112,7 +112,7 @@ namespace Connecter
 
         protected override int GetHashCodeCore()
         {
-            return FullPathLowerCase.GetHashCode();
+            return (FullPathLowerCase ?? string.Empty).GetHashCode();
         }
     }
 
