@@ -102,9 +102,11 @@ namespace Connecter
         {
             object value = null;
             // OpenApplicationRegistryKey returns null when the application key does not exist, and
-            // GetValue would then throw a NullReferenceException.
+            // the setting is then reported as not found.
             using (var app_settings_key = OpenApplicationRegistryKey(false))
             {
+                if (app_settings_key == null)
+                    throw new SettingNotFoundException("could not find registry setting with that key " + key);
                 value = app_settings_key.GetValue(key.ToString(mNumberFormatter));
                 if (value == null)
                     throw new SettingNotFoundException("could not find registry setting with that key " + key);
@@ -118,7 +120,7 @@ namespace Connecter
         /// </summary>
         public static void SetApplicationRegistryStringValue(ushort key, string value)
         {
-            using (var app_settings_key = OpenApplicationRegistryKey(writable: true))
+            using (var app_settings_key = OpenApplicationRegistryKey(writable: true) ?? Registry.CurrentUser.CreateSubKey(@"Software\SybeLio\Connecter"))
             {
                 try
                 {
