@@ -50,12 +50,9 @@ namespace Connecter
 
         private static void OpenFileInExplorerCore(string fileFullPath)
         {
-            // The opening quote is never closed. A trailing backslash is appended when the path
-            // does not already end in one, so a file path is passed to explorer as, for example,
-            // /select, "C:\a\b.txt\.
-            string process_argument = "/select, \"" + fileFullPath;
-            if (process_argument.Last() != '\\')
-                process_argument += '\\';
+            // The path is enclosed in quotes, so a file path is passed to explorer as, for example,
+            // /select, "C:\a\b.txt".
+            string process_argument = "/select, \"" + fileFullPath + "\"";
 
             try
             {
