@@ -175,8 +175,8 @@ namespace Connecter.DataAccess.Cache
         public void DeletePreviews(CacheItem item)
         {
             // Remove also removes the preview from item.Previews through relationship fix-up, so
-            // the count can shrink while i grows and some previews may be left behind.
-            for (int i = 0; i < item.Previews.Count; i++)
+            // the list is walked from the end to keep the remaining indices valid.
+            for (int i = item.Previews.Count - 1; i >= 0; i--)
             {
                 DeleteObject<CachePreview>(item.Previews[i]);
             }
@@ -184,7 +184,7 @@ namespace Connecter.DataAccess.Cache
 
         public void DeleteAttributes(CacheItem item) 
         {
-            for (int i = 0; i < item.ItemAttributes.Count; i++)
+            for (int i = item.ItemAttributes.Count - 1; i >= 0; i--)
             {
                 DeleteObject<CacheItemAttribute>(item.ItemAttributes[i]);
             }
