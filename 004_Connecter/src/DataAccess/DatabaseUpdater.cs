@@ -23,12 +23,14 @@ namespace Connecter.DataAccess {
             if (supportedDbVersion == dbVersion)
                 return;
 
-            // Updates run in ascending version order; a failed step does not stop later ones,
-            // which still run since dbVersion is compared, not required to be contiguous.
+            // Updates run in ascending version order; a failed step stops the ones after it,
+            // so the database version never moves past a step that did not apply.
             foreach (var update in updates.OrderBy(c => c.Version)) {
                 if (update.Version > dbVersion) {
                     if (update.UpdateDatabase(databaseFullPath)) {
                         dbVersion = update.Version;
+                    } else {
+                        break;
                     }
                 }
             }
