@@ -58,9 +58,14 @@ namespace Connecter.DataAccess
             }
             else
             {
-                // StartsWith also matches sibling folders whose path begins with the same text,
-                // not just subfolders.
-                attributes = provider.Find(a => a.DirectoryFullPathEnc.StartsWith(repositoryFullPathEnc));
+                // The repository folder itself, or any folder below it, i.e. a path starting with
+                // the repository path followed by a separator.
+                string repositoryPrefix = repositoryFullPathEnc.TrimEnd('\\', '/');
+                string backslashPrefix = repositoryPrefix + "\\";
+                string slashPrefix = repositoryPrefix + "/";
+                attributes = provider.Find(a => a.DirectoryFullPathEnc == repositoryFullPathEnc
+                    || a.DirectoryFullPathEnc.StartsWith(backslashPrefix)
+                    || a.DirectoryFullPathEnc.StartsWith(slashPrefix));
             }
             
             // A null filter means no file filtering; the provider result is returned as is.
