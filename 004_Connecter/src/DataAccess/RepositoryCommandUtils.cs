@@ -32,9 +32,9 @@ namespace Connecter.DataAccess
 
         public static IEnumerable<RepositoryAttribute> UpdateRepositoryAttributesFullPaths(IRepositoryAttributesDataProvider provider, DirectoryPath oldRepositoryPath, DirectoryPath newRepositoryPath)
         {
-            // The prefix match takes the folder itself and every folder below it, so renaming a
+            // The lookup takes the folder itself and every folder below it, so renaming a
             // parent moves the attributes of all sub-folders too.
-            var repositoryAttributes = provider.Find(a => a.FullPathEnc.StartsWith(oldRepositoryPath.FullPathEnc));
+            var repositoryAttributes = provider.FindAttributes(oldRepositoryPath, true).ToList();
             foreach (var repositoryAttribute in repositoryAttributes)
             {
                 // Only the old prefix is swapped, so the part of the path below the renamed folder
