@@ -72,7 +72,7 @@ namespace Connecter.DataAccess
                 cmd => 
                     {
                         object result = cmd.ExecuteScalar();
-                        if (result == null)
+                        if (result == null || result == DBNull.Value)
                         {
                             return defaultIfNoResult;
                         }
@@ -349,9 +349,9 @@ namespace Connecter.DataAccess
                 sqlCmd =>
                     {
                         object result = sqlCmd.ExecuteScalar();
-                        if (result != null)
+                        if (result != null && result != DBNull.Value)
                         {
-                            return (T) result;
+                            return ConvertTo<T>(result);
                         }
 
                         return defaultIfNotFound;
@@ -382,7 +382,7 @@ namespace Connecter.DataAccess
                                 val = defaultIfNotFound;
                             }
 
-                            items.Add((T) val);
+                            items.Add(ConvertTo<T>(val));
                         }
                     }
 
@@ -400,6 +400,16 @@ namespace Connecter.DataAccess
 
 
         #region Private methods
+
+        private static T ConvertTo<T>(object value)
+        {
+            if (value == null || value is T)
+            {
+                return (T) value;
+            }
+
+            return (T) Convert.ChangeType(value, typeof(T));
+        }
 
         private static string BuildWhereCondition(SqlFieldValuePair[] queryParams)
         {
