@@ -80,7 +80,7 @@ namespace Connecter.Personal.DataAccess.WebProducts
         {
             // Pending additions are appended and pending deletions filtered out in memory after
             // the query materialises.
-            return GetWholeSet().Concat(mAddedEntities).Where(e => !mDeletedEntities.Contains(e)).ToList();
+            return GetWholeSet().ToArray().Concat(mAddedEntities).Where(e => !mDeletedEntities.Contains(e)).ToList();
         }
 
         public IEnumerable<TEntity> GetByIDs(IEnumerable<long> ids)
@@ -100,21 +100,23 @@ namespace Connecter.Personal.DataAccess.WebProducts
                 .Where(where)
                 .ToArray()
                 .Where(e => IsValid(e, predicate))
-                .Concat(mAddedEntities.Where(predicate)).ToList();
+                .Concat(mAddedEntities.Where(e => IsValid(e, predicate))).ToList();
         }
 
         public TEntity FirstOrDefault(Expression<Func<TEntity, bool>> where)
         {
-            // Only the first store match is tried; if it is pending deletion the method returns
-            // null rather than looking at further store rows or pending additions.
-            TEntity resultEntity = GetWholeSet()
-                .FirstOrDefault(where);
-
+            // Store matches pending deletion are skipped; pending additions are tried when no
+            // store row is left.
             var predicate = where.Compile();
+
+            TEntity resultEntity = GetWholeSet()
+                .Where(where)
+                .AsEnumerable()
+                .FirstOrDefault(e => IsValid(e, predicate));
 
             if (resultEntity == null)
             {
-                resultEntity = mAddedEntities.FirstOrDefault(predicate);
+                resultEntity = mAddedEntities.FirstOrDefault(e => IsValid(e, predicate));
             }
             else if (!IsValid(resultEntity, predicate))
             {
