@@ -197,9 +197,9 @@ namespace Connecter.Personal.DataAccess
 
                 if (entitiesToRevert.Any ())
                 {
-                    // Reloads the entities from the store while keeping their current values.
+                    // Reloads the entities from the store, replacing their current values.
                     // Refresh is called only when there is something to refresh.
-                    mContext.Refresh (RefreshMode.ClientWins, entitiesToRevert);
+                    mContext.Refresh (RefreshMode.StoreWins, entitiesToRevert);
                 }
             }
         }
