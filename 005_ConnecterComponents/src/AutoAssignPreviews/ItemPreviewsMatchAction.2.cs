@@ -26,6 +26,7 @@ namespace Connecter.Components.AutoAssignPreviews
 		/// </summary>
 		private volatile bool mHasAccessViolations;
 		private WorkspaceAccessException mWorkspaceAccessException;
+		private readonly List<Task> mPendingAdds = new List<Task>();
 
 
 		public ItemPreviewsMatchAction(IFileSystem fileSystem,
@@ -62,6 +63,16 @@ namespace Connecter.Components.AutoAssignPreviews
 						matchStrategy(match, enumerator);
 						OnItemMatchFinished(match);
 					}).ConfigureAwait(false);
+				}
+
+				Task[] pendingAdds;
+				lock (mPendingAdds) {
+					pendingAdds = mPendingAdds.ToArray();
+				}
+				await Task.WhenAll(pendingAdds).ConfigureAwait(false);
+
+				if (mHasAccessViolations) {
+					throw mWorkspaceAccessException;
 				}
 
 			}, mProgress.CancellationToken);
@@ -148,8 +159,8 @@ namespace Connecter.Components.AutoAssignPreviews
 		private void OnItemMatchFinished(ItemPreviewsMatch match)
 		{
 			// Access errors caught inside the unawaited add calls are surfaced here, so the run
-			// fails only when the next item finishes matching. The last item's error is logged but
-			// never thrown.
+			// fails only when the next item finishes matching. Errors from the last items are thrown
+			// once the run has awaited all adds.
 			if (mHasAccessViolations) {
 				throw mWorkspaceAccessException;
 			}
@@ -162,19 +173,31 @@ namespace Connecter.Components.AutoAssignPreviews
 			if (match.HasMatches) {
 				// Existing previews are replaced only when the item has custom previews and the
 				// mode asks for replacement; an item without matches keeps its previews.
+				Task removeTask = null;
 				if (match.Item.CustomPreviewsCount > 0 &&
 				    mMatchSettings.ExistingPreviewsMode == ExistingPreviewsMode.ReplaceExistingPreviews) {
-					// Not awaited, so this removal can still be running when the add below starts;
-					// the two are not ordered against each other.
-					RemoveItemPreviewsAsync(match);
+					// The add below starts only after this removal has finished.
+					removeTask = RemoveItemPreviewsAsync(match);
 				}
 
-				// Not awaited either: the item's progress is reported and the next item is matched
-				// while the previews are still being added.
-				AddPreviewsToItemAsync(match);
+				// Not awaited here: the item's progress is reported and the next item is matched
+				// while the previews are still being added; the run awaits all adds before it ends.
+				var addTask = AddPreviewsAfterAsync(removeTask, match);
+				lock (mPendingAdds) {
+					mPendingAdds.Add(addTask);
+				}
 			}
 
 			mProgress.Report(match);
+		}
+
+		private async Task AddPreviewsAfterAsync(Task removeTask, ItemPreviewsMatch match)
+		{
+			if (removeTask != null) {
+				await removeTask.ConfigureAwait(false);
+			}
+
+			await AddPreviewsToItemAsync(match).ConfigureAwait(false);
 		}
 
 		private async Task AddPreviewsToItemAsync(ItemPreviewsMatch match)
