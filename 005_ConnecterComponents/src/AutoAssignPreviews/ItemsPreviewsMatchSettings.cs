@@ -381,9 +381,7 @@ namespace Connecter.Components.AutoAssignPreviews {
             }
             set {
                 mImageFilesExcludePattern = value;
-                if (!mImageFilesExcludePattern.IsEmpty) {
-                    mSettingsProvider.SetStringValue(MatchSettingsKeys.ImageFilesExcludePattern, MatchPatternSerializer.ConvertToString(mImageFilesExcludePattern));
-                }
+                mSettingsProvider.SetStringValue(MatchSettingsKeys.ImageFilesExcludePattern, MatchPatternSerializer.ConvertToString(mImageFilesExcludePattern));
             }
         }
 
