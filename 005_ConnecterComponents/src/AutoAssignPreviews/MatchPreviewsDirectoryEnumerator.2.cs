@@ -484,18 +484,19 @@ namespace Connecter.Components.AutoAssignPreviews
 
                     List<FileVersionData> existingCandidates = null;
 
-                    // When the key already exists, no new entry is added, even if no candidate in
-                    // the list shares the new file's extension; that file is then left out of the
-                    // result.
+                    // When the key already exists, a new entry is added only if no candidate in
+                    // the list shares the new file's extension.
                     if (initialDict.TryGetValue(keyName, out existingCandidates))
                     {
+                        bool extensionFound = false;
                         foreach (FileVersionData candidateFileWithVersion in existingCandidates)
                         {
                             long candidateVersion = candidateFileWithVersion.Version;
+                            extensionFound |= StringMatcher.ExactMatchNoCase(candidateFileWithVersion.FileInfo.Extension, fileInfo.Extension);
 
                             // A candidate is replaced only by a strictly higher version with the
                             // same extension (compared ignoring case), so for "a01.jpg" then
-                            // "a03.png" the list keeps only "a01.jpg".
+                            // "a03.png" the list keeps both files.
                             if (candidateVersion < version)
                             {
                                 // We have a higher version of this preview, only replace the candidate if its extension matches
@@ -506,6 +507,11 @@ namespace Connecter.Components.AutoAssignPreviews
                                     candidateFileWithVersion.Version = version;
                                 }
                             }
+                        }
+
+                        if (!extensionFound)
+                        {
+                            initialDict.AddOrUpdate(keyName, new FileVersionData(fileInfo, version));
                         }
                     }
                     else
