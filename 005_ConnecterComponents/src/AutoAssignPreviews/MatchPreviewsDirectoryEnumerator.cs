@@ -414,23 +414,30 @@ namespace Connecter.Components.AutoAssignPreviews
                     // will replace that instance if a version is found with the same base name
                     // AND extension that ITEM...
                     List<FileVersionData> fileVersionDataList;
-                    // If the base name already has an entry, this file is never added as a new
-                    // one. It only replaces entries with the same extension (case-insensitive) and
-                    // a strictly lower version. Of two equal versions, such as "a01" and "a1", the
-                    // one enumerated first stays.
+                    // If the base name already has an entry with the same extension, this file is
+                    // not added as a new one. It only replaces entries with the same extension
+                    // (case-insensitive) and a strictly lower version. Of two equal versions, such
+                    // as "a01" and "a1", the one enumerated first stays.
                     if (allFilesByNormalizedFilenameOrderedByVersion.TryGetValue(normalizedFilename, out fileVersionDataList))
                     {
+                        bool sameExtensionFound = false;
                         foreach (var fileVersionData in fileVersionDataList)
                         {
-                            if (fileVersionData.Version < version
-                                && fileVersionData.FileInfo.Extension.ExactMatchNoCase(file.Extension))
+                            if (fileVersionData.FileInfo.Extension.ExactMatchNoCase(file.Extension))
                             {
-                                fileVersionData.FileInfo = file;
-                                fileVersionData.Version = version;
+                                sameExtensionFound = true;
+                                if (fileVersionData.Version < version)
+                                {
+                                    fileVersionData.FileInfo = file;
+                                    fileVersionData.Version = version;
+                                }
                             }
                         }
 
-                        continue;
+                        if (sameExtensionFound)
+                        {
+                            continue;
+                        }
                     }
                 }
                 else

@@ -146,6 +146,23 @@ namespace Connecter.Tests.Components
         }
 
         [Fact]
+        public async Task Latest_versions_of_assets_only_keeps_the_latest_version_of_each_format()
+        {
+            Directory.CreateDirectory(Path.Combine(mRoot, "formats"));
+            foreach (var name in new[] { "chair01.obj", "chair02.obj", "chair01.fbx", "chair02_preview.jpg" })
+            {
+                File.WriteAllText(Path.Combine(mRoot, "formats", name), "x");
+            }
+            var settings = Learn(new FileWithImagesPair(PathOf("formats/chair02.obj"), PathOf("formats/chair02_preview.jpg"), null), ItemPreviewMatchDirectoryMode.SameDirectory);
+            settings.ItemsFileFormats = new[] { ".obj", ".fbx" };
+            settings.IncludeLatestVersionItemsOnly = true;
+
+            var matches = await MatchAsync("formats", settings, s => new SameDirectoryMatchStrategy(s));
+
+            Assert.Equal(new[] { "chair01.fbx", "chair02.obj" }, matches.Keys.OrderBy(n => n));
+        }
+
+        [Fact]
         public async Task Previews_in_the_folder_above_the_assets_are_found_by_the_parent_directory_strategy()
         {
             // the example's preview sits one folder above its 3D file, which makes the window
