@@ -31,10 +31,10 @@ namespace Connecter.Components
       }
       set
       {
-        // Stores half the angle, in radians, from a value given in degrees: 90 becomes 45 * (pi /
-        // 180), about 0.785. The getter returns the stored half-angle, so reading and writing back
-        // halves it again.
-        mFieldOfView = value * 0.5f * (MathHelper.Pi / 180f);
+        // Stores the full angle, in radians, from a value given in degrees: 90 becomes 90 * (pi /
+        // 180), about 1.571. The getter returns the stored radians, so reading and writing back
+        // converts it again.
+        mFieldOfView = value * (MathHelper.Pi / 180f);
       }
     }
 
@@ -184,9 +184,9 @@ namespace Connecter.Components
       : this()
     {
       Viewport = viewport;
-      // This sets the field directly, not through the property, so 45 here is taken as radians and
-      // is not converted from degrees.
-      mFieldOfView = 45f;
+      // This sets the field through the property, so 45 here is taken as degrees and converted to
+      // radians.
+      FieldOfview = 45f;
       ClipPlaneNear = 1f;
       ClipPlaneFar = 40f;
       mUp = Vector3.UnitY;
