@@ -95,10 +95,12 @@ namespace Connecter.Components.DuplicateAssetsFinder
 
 		public List<IFileInfo> EnumerateFiles()
 		{
-			if (mFilesCache == null)
+			if (mFilesCache != null)
 			{
-				mFilesCache = new List<IFileInfo>();
+				return mFilesCache;
 			}
+
+			mFilesCache = new List<IFileInfo>();
 
 			try
 			{
