@@ -86,6 +86,7 @@ namespace Connecter.Components.FileSystemMonitor
 
             return this.mTaskFactory.StartNewWithErrorLogging(() =>
             {
+                var startErrors = new List<Exception>();
                 foreach (var repository in repositories)
                 {
                     //check if we want to monitor changes for this folder
@@ -101,12 +102,25 @@ namespace Connecter.Components.FileSystemMonitor
                         fsListener.ItemDeleted += this.OnFileSystemItemDeletedEventHandler;
                         fsListener.ItemChanged += this.OnFileSystemItemChangedEventHandler;
 
-                        // Started before being added to the list, so if Start throws the listener
-                        // is never tracked.
-                        fsListener.Start();
-                        this.mRepositoriesEventListeners.Add(fsListener);
+                        // Started before being added to the list; if Start throws the listener is
+                        // detached and disposed, and the remaining roots still get listeners.
+                        try
+                        {
+                            fsListener.Start();
+                            this.mRepositoriesEventListeners.Add(fsListener);
+                        }
+                        catch (Exception ex)
+                        {
+                            fsListener.ItemCreated -= this.OnFileSystemItemCreatedEventHandler;
+                            fsListener.ItemDeleted -= this.OnFileSystemItemDeletedEventHandler;
+                            fsListener.ItemChanged -= this.OnFileSystemItemChangedEventHandler;
+                            fsListener.Dispose();
+                            startErrors.Add(ex);
+                        }
                     }
                 }
+                if (startErrors.Count > 0)
+                    throw new AggregateException(startErrors);
             }, "Error while restarting repositories watchers!");
         }
 
