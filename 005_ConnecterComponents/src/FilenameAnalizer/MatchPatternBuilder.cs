@@ -29,12 +29,12 @@ namespace Connecter.Components.FilenameAnalizer
         /// Aligns two token sequences head to head. Example: filename [foo(A), vol1(Seq)] and other
         /// [vol2(Seq)]. Type A is absent from the other list, but Seq is found in the filename at
         /// index 1. So foo becomes Optional/Loose, and vol1 becomes Mandatory/Loose because the
-        /// names differ. Both lists are then empty, and the status is OK.
+        /// names differ. Both working copies are then empty, and the status is OK.
         /// </summary>
         public static MatchPatternBuilderResult Build(List<Token> filenameTokens, List<Token> otherFilenameTokens)
         {
             List<MatchPatternEntry> matchPatternEntries = new List<MatchPatternEntry>();
-            var processBuilderResult = ProcessSequences(filenameTokens, otherFilenameTokens, matchPatternEntries);
+            var processBuilderResult = ProcessSequences(filenameTokens.ToList(), otherFilenameTokens.ToList(), matchPatternEntries);
 
             // MatchPattern and the original token lists are set only on OK. On PatternNotFound,
             // MatchPattern stays null.
