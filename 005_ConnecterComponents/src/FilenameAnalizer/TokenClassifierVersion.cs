@@ -95,7 +95,11 @@ namespace Connecter.Components.FilenameAnalizer
 			if (nextTokenIndex < filenameTokens.Count() && !filenameTokens[nextTokenIndex].IsClassified)
 			{
 				Token nextToken = filenameTokens[nextTokenIndex];
-				result = TryToClassifySecondPart(currentToken, nextToken, regexVersionOneOrMoreDigits);
+				ApplyClassifierResult secondPartResult = TryToClassifySecondPart(currentToken, nextToken, regexVersionOneOrMoreDigits);
+				if (secondPartResult.IsClassifierApplied)
+				{
+					result = secondPartResult;
+				}
 			}
 			return result;
 		}
