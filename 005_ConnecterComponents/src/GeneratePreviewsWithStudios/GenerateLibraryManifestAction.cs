@@ -51,10 +51,14 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
             // Enumerate all .json manifest files
             foreach (FilePath filepath in mFileSystem.EnumerateFilePaths(DestDirectoryPath, "*.json", SearchOption.TopDirectoryOnly))
             {
+                // Skip the library manifest written by a previous run
+                if (string.Equals(filepath.ToString(), DestDirectoryPath.GetFilePath("studio_library.json").ToString(), StringComparison.OrdinalIgnoreCase))
+                    continue;
+
                 // Get the existing manifest
                 byte[] studioManifestData = mFileSystem.ReadFileBytes(filepath);
-                // Only top-level files matching *.json are read, and each one is expected to
-                // deserialize as a PreviewStudioManifest.
+                // Only top-level files matching *.json other than the library manifest are read,
+                // and each one is expected to deserialize as a PreviewStudioManifest.
                 PreviewStudioManifest studioManifest = JSONSerializer.Instance.DeserializeFromBytes<PreviewStudioManifest>(studioManifestData);
 
                 // Modify the manifest info
