@@ -146,7 +146,7 @@ namespace Connecter.Components.ImageItemsCatalogger
                     this.mProgress.Report(this.mInfo);
 
                     int i = currentDirPath.Name.Value.IndexOf('_');
-                    if (i > 0)
+                    if (i > 0 && !string.Equals(currentDirPath.FullPath, this.mParams.RepositoryPath.FullPath, StringComparison.OrdinalIgnoreCase))
                     {
                         var tagName = currentDirPath.Name.Value.Substring(0, i);
                         this.ProcessDirectoryAndSubdirectories(currentDirPath, tagName);
@@ -246,8 +246,7 @@ namespace Connecter.Components.ImageItemsCatalogger
 
         /// <summary>
         /// Picks which spelling survives a merge, trying rules from strictest to loosest and
-        /// falling back to index 0. Splits only on single spaces, so an empty word from a double
-        /// space makes w[0] throw.
+        /// falling back to index 0. Empty words from repeated or leading spaces are dropped.
         /// </summary>
         private int GetOriginalEntryIndex(List<string> tagNameEntries)
         {
@@ -256,7 +255,7 @@ namespace Connecter.Components.ImageItemsCatalogger
             for (int i = 0; i < tagNameEntries.Count; i++)
             {
                 string tagName = tagNameEntries[i];
-                string[] words = tagName.Split(' ');
+                string[] words = tagName.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length > 2)
                 {
                     bool all_words_uppercased = words.All(w => Char.IsUpper(w[0]));
@@ -277,7 +276,7 @@ namespace Connecter.Components.ImageItemsCatalogger
             for (int i = 0; i < tagNameEntries.Count; i++)
             {
                 string tagName = tagNameEntries[i];
-                string[] words = tagName.Split(' ');
+                string[] words = tagName.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length > 2 && Char.IsUpper(words.First()[0]))
                 {
                     return_value = i;
@@ -294,7 +293,7 @@ namespace Connecter.Components.ImageItemsCatalogger
             for (int i = 0; i < tagNameEntries.Count; i++)
             {
                 string tagName = tagNameEntries[i];
-                string[] words = tagName.Split(' ');
+                string[] words = tagName.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length > 2 && Char.IsUpper(words.Last()[0]))
                 {
                     return_value = i;
@@ -311,8 +310,8 @@ namespace Connecter.Components.ImageItemsCatalogger
             for (int i = 0; i < tagNameEntries.Count; i++)
             {
                 string tagName = tagNameEntries[i];
-                string[] words = tagName.Split(' ');
-                if (Char.IsUpper(words.First()[0]))
+                string[] words = tagName.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length > 0 && Char.IsUpper(words.First()[0]))
                 {
                     return_value = i;
                     break;
