@@ -56,10 +56,18 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
 
 		public async Task RunAsync()
 		{
-			await mActivityLogger.MeasureAsync("Load scene", LoadSceneAsync);
+			try
+			{
+				await mActivityLogger.MeasureAsync("Load scene", LoadSceneAsync);
 
-			if (HasScene)
-				await mActivityLogger.MeasureAsync("Load nodes", LoadNodesAsync);
+				if (HasScene)
+					await mActivityLogger.MeasureAsync("Load nodes", LoadNodesAsync);
+			}
+			catch (Exception)
+			{
+				Scene?.Dispose();
+				throw;
+			}
 		}
 
 		void LoadScene()
