@@ -343,7 +343,10 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
             mSettingsProvider.ParameterSetChanged -= OnSettingsProviderParamValueChangedEventHandler;
             // Null when PrepareRendering never ran or when resources were already released.
             if (mModelRenderingSettings != null)
+            {
                 mModelRenderingSettings.Parameters.ParamValueChanged -= OnRenderingSettingsParamValueChangedEventHandler;
+                mSettingsProvider.UnregisterActiveParamSet(ModelRenderingSettingsParams.AssimpRendererParamSetGuid, mModelRenderingSettings.Parameters);
+            }
 
             // Then clear references
             mSceneRenderer = null;
@@ -357,7 +360,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
         public void Dispose()
         {
             mSettingsProvider.ParameterSetChanged -= OnSettingsProviderParamValueChangedEventHandler;
-            if (mModelRenderingSettings != null)
+            if (mModelRenderingSettings != null && !mIsSceneLoaded)
                 mSettingsProvider.UnregisterActiveParamSet(ModelRenderingSettingsParams.AssimpRendererParamSetGuid, mModelRenderingSettings.Parameters);
             // A failed load has already called DisposeResources from its catch block and never set
             // mIsSceneLoaded, so resources are not released twice here.
