@@ -94,7 +94,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp {
         }
 
         GetTextureSourceForSlotResult ConvertEmbeddedTextureWithIndex(int textureIndex) {
-            GetTextureSourceForSlotResult result = null;
+            GetTextureSourceForSlotResult result = GetTextureSourceForSlotResult.Failed(new TextureDataNotAvailable(TextureSlot.FilePath));
 
             if (Scene.HasTextures && textureIndex < Scene.TextureCount) {
                 EmbeddedTexture texture = Scene.Textures[textureIndex];
