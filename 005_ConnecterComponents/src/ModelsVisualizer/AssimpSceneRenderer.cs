@@ -85,6 +85,7 @@ namespace Connecter.Components.ModelsVisualizer
             }
             catch (Exception)
             {
+                this.mIsSceneLoaded = false;
                 this.DisposeResources();
                 throw;
             }
