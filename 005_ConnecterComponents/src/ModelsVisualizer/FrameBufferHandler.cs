@@ -109,10 +109,12 @@ namespace Connecter.Components.ModelsVisualizer
         {
             if (mGlContext != null) {
                 mGlContext.MakeCurrent();
-                mGlContext.Dispose();
             }
             if (mFrameBuffer != null) {
                 mFrameBuffer.Dispose();
+            }
+            if (mGlContext != null) {
+                mGlContext.Dispose();
             }
         }
 
