@@ -75,11 +75,11 @@ namespace Connecter.Components.ModelsVisualizer
             using (var vertexStream = new MemoryStream(Components.Properties.Resources.VertextShader))
             using (var fragmentStream = new MemoryStream(Components.Properties.Resources.FragmentShader))
             {
-                // With ConfigureAwait(false), the rest of this method, including construction of
-                // the GLShaderProgram, may run on a thread-pool thread rather than the caller's
-                // context.
-                var vertexShader = await GLShader.FromStreamAsync(vertexStream, ShaderType.VertexShader).ConfigureAwait(false);
-                var fragmentShader = await GLShader.FromStreamAsync(fragmentStream, ShaderType.FragmentShader).ConfigureAwait(false);
+                // The awaits resume on the caller's context, so the rest of this method, including
+                // construction of the GLShaderProgram, runs there rather than on a thread-pool
+                // thread.
+                var vertexShader = await GLShader.FromStreamAsync(vertexStream, ShaderType.VertexShader);
+                var fragmentShader = await GLShader.FromStreamAsync(fragmentStream, ShaderType.FragmentShader);
 
                 return new GLPbrShaderProgram(vertexShader, fragmentShader);
             }
@@ -215,7 +215,7 @@ namespace Connecter.Components.ModelsVisualizer
             this.mShaderProgram.SetInt("roughnessMap", 3);
             this.mShaderProgram.SetInt("aoMap", 4);
             this.mShaderProgram.SetInt("depthMap", 5);
-            this.mShaderProgram.SetInt("depthMap", 6);
+            this.mShaderProgram.SetInt("opacityMap", 6);
 
             // Units 2 and 3 carry either metallic/roughness or specular/glossiness textures under
             // the same sampler names, so this flag is what tells the two workflows apart.
