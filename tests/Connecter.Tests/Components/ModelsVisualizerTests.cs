@@ -166,6 +166,17 @@ namespace Connecter.Tests.Components
         }
 
         [Fact]
+        public void GlbFileEndingAfterItsHeaderIsReportedInvalid()
+        {
+            var path = Path.Combine(mDirectory, "cut.glb");
+            File.WriteAllBytes(path, Glb(2, GltfJson, new byte[0]).Take(12).ToArray());
+
+            var result = new GlbReader(new sybelio.IO.FileSystem(), path.ToFilePath()).Read();
+
+            Assert.Equal(ReadGltfMetadataStatus.InvalidFormat, result.Status);
+        }
+
+        [Fact]
         public void Version1JsonIsReportedUnsupported()
         {
             // glTF 1.0 keeps its meshes in an object keyed by id, which the 2.0 model cannot read.

@@ -44,6 +44,8 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                     if (validateHeaderResult.IsSuccessful)
                     {
                         LoadGltfData(stream);
+                        if (Result == null)
+                            Result = ReadGltfMetadataResult.InvalidFormat(GlbParamters.GltfSupportedVersion);
                     }
                     else
                     {
@@ -113,6 +115,10 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                 else if (chunkInfo.Type == GlbChunkType.BIN)
                 {
                     mDataBuffers.Add(ReadDataBuffer(stream, chunkInfo));
+                }
+                else
+                {
+                    stream.Seek(chunkInfo.SizeInBytes, SeekOrigin.Current);
                 }
             }
         }
