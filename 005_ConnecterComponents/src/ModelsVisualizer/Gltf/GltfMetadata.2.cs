@@ -279,16 +279,16 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
     class GltfMaterialNormalTextureInfo : GltfTextureInfo
     {
         /// <summary>
-        /// Plain float: reads 0 when absent.
+        /// Plain float: reads 1 when absent.
         /// </summary>
         [JsonProperty("scale")]
-        public float Scale { get; set; }
+        public float Scale { get; set; } = 1f;
     }
 
     class GltfMaterialOcclusionTextureInfo : GltfTextureInfo
     {
         [JsonProperty("strength")]
-        public float Strength { get; set; }
+        public float Strength { get; set; } = 1f;
     }
 
     /// <summary>
