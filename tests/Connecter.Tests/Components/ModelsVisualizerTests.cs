@@ -186,6 +186,14 @@ namespace Connecter.Tests.Components
             Assert.Equal(1, result.GltfVersion);
         }
 
+        [Fact]
+        public void TextThatIsNotJsonIsReportedInvalid()
+        {
+            var result = GltfMetadataReader.Read(Encoding.UTF8.GetBytes("solid cube\nfacet normal 0 0 1\n"));
+
+            Assert.Equal(ReadGltfMetadataStatus.InvalidFormat, result.Status);
+        }
+
         private static byte[] Glb(int version, string json, byte[] bin)
         {
             var jsonBytes = Encoding.UTF8.GetBytes(json.PadRight((json.Length + 3) / 4 * 4));

@@ -23,7 +23,15 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
             {
                 // check if user is trying to open unsupported glTF version 1.x
                 // need to parse again to avoid exceptions
-                var versionCheck = JSONSerializer.Instance.DeserializeFromString<GltfMetadata_v1>(jsonString);
+                GltfMetadata_v1 versionCheck;
+                try
+                {
+                    versionCheck = JSONSerializer.Instance.DeserializeFromString<GltfMetadata_v1>(jsonString);
+                }
+                catch (JsonException)
+                {
+                    return ReadGltfMetadataResult.InvalidFormat(GltfMetadataVersion.Unknown);
+                }
 
                 if (!versionCheck.Asset.Version.Contains("2"))
                 {
