@@ -144,6 +144,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                 mEnvironmentRenderer = mObjectHolder.Add(() => new PBREnvironmentRenderer(SceneContext.ActiveCamera, SceneContext.SceneBoundingBox.Width,
                     envMap));
                 mObjectHolder.Add(envMap);
+                mEnvironmentTextures = new IGLTexture[] { envMap };
                                    
                 mShaderProgram.EnvironmentMap = envMap;
             }
@@ -191,6 +192,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
                 mEnvironmentRenderer = mObjectHolder.Add(() => new PBREnvironmentRenderer(SceneContext.ActiveCamera, SceneContext.SceneBoundingBox.Width,
                     envMap));
                 mObjectHolder.Add(envMap);
+                mEnvironmentTextures = new IGLTexture[] { envMap };
 
                 mFrameBufferHandler.Activate();
                 mShaderProgram.Activate();
