@@ -99,8 +99,8 @@ namespace Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading
 			if (!builder.HasMapForSlot(GLPbrTextureSlotType.MetallicRoughness))
 			{
 				// glTF packs roughness into green and metalness into blue, so this default means
-				// roughness 1 and metalness 0.
-				builder.WithMetallicRoughnessMap(GLTexture2DFactory.CreateTextureWithColor(256, new Color4(0f, 1f, 0f, 1f)));
+				// roughness 1 and metalness 1, leaving the factors to decide both values.
+				builder.WithMetallicRoughnessMap(GLTexture2DFactory.CreateTextureWithColor(256, new Color4(0f, 1f, 1f, 1f)));
 			}
 		}
 		#endregion
