@@ -177,6 +177,7 @@ namespace Connecter.Components.ModelsVisualizer
             {
                 using (var brdfShaderProgram = GLBrdfIntegrationMapShaderProgram.Create())
                 {
+                    brdfShaderProgram.Activate();
                     glFramebuffer.ChangeRenderTarget(BrdfIntegrationTexture, 0);
                     GL.Viewport(0, 0, mSettings.ViewportSize.Width, mSettings.ViewportSize.Height);
                     GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
