@@ -404,11 +404,52 @@ namespace Connecter.Components.ModelsVisualizer
 
             var gltexture = GLTexture2DFactory.Create(wrap, wrap, TextureMinFilter.Linear, TextureMagFilter.Linear);
 
-            // Uploaded as four-channel BGRA unsigned bytes at the texture's stated width and
-            // height.
-            gltexture.Upload(new Size(texture.Width, texture.Height), OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelInternalFormat.Four, PixelType.UnsignedByte, texture.CompressedData);
+            // Uploaded as four-channel BGRA unsigned bytes at the decoded image's width and
+            // height, or the texel width and height for uncompressed data.
+            Size size;
+            Byte[] bgraData = GetEmbeddedTextureBgraData(texture, out size);
+            gltexture.Upload(size, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelInternalFormat.Four, PixelType.UnsignedByte, bgraData);
 
             return gltexture;
+        }
+
+        private static Byte[] GetEmbeddedTextureBgraData(EmbeddedTexture texture, out Size size)
+        {
+            if (texture.HasCompressedData)
+            {
+                using (var stream = new MemoryStream(texture.CompressedData))
+                using (var bitmap = new System.Drawing.Bitmap(stream))
+                {
+                    size = bitmap.Size;
+                    var bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, size.Width, size.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                    try
+                    {
+                        Int32 rowLength = size.Width * 4;
+                        Byte[] data = new Byte[rowLength * size.Height];
+                        for (Int32 row = 0; row < size.Height; row++)
+                        {
+                            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0 + row * bitmapData.Stride, data, row * rowLength, rowLength);
+                        }
+                        return data;
+                    }
+                    finally
+                    {
+                        bitmap.UnlockBits(bitmapData);
+                    }
+                }
+            }
+
+            size = new Size(texture.Width, texture.Height);
+            Texel[] texels = texture.NonCompressedData;
+            Byte[] bytes = new Byte[texels.Length * 4];
+            for (Int32 i = 0; i < texels.Length; i++)
+            {
+                bytes[i * 4] = texels[i].B;
+                bytes[i * 4 + 1] = texels[i].G;
+                bytes[i * 4 + 2] = texels[i].R;
+                bytes[i * 4 + 3] = texels[i].A;
+            }
+            return bytes;
         }
         #endregion private methods
     }
