@@ -97,6 +97,7 @@ namespace Connecter.Components.ModelsVisualizer
 		/// </summary>
 		public void LoadScene(FilePath filePath, ModelVisualizerMode mode, CancellationToken cancellation)
 		{
+			UnloadScene();
 			mMode = mode;
 
 			CreateSceneRendererForFile(filePath);
@@ -105,6 +106,7 @@ namespace Connecter.Components.ModelsVisualizer
 
 		public async Task LoadSceneAsync(FilePath filePath, ModelVisualizerMode mode, CancellationToken cancellation)
 		{
+			UnloadScene();
 			mMode = mode;
 
 			CreateSceneRendererForFile(filePath);
@@ -116,6 +118,7 @@ namespace Connecter.Components.ModelsVisualizer
 		/// </summary>
 		public async Task LoadSceneAsync(DirectoryPath directoryPath, CancellationToken cancellation)
 		{
+			UnloadScene();
 			mSceneRenderer = new PbrMaterialFromDirectorySceneRenderer(mSettingsProvider, mFileSystem, directoryPath, PbrRenderingQuality.High);
 			await LoadSceneCoreAsync(cancellation);
 		}
@@ -314,8 +317,8 @@ namespace Connecter.Components.ModelsVisualizer
 
 		private void LoadSceneCore(CancellationToken cancellation)
 		{
-			// Any failure, cancellation included, is rethrown after UnloadScene, which only tears
-			// down while IsSceneLoaded is already true.
+			// Any failure, cancellation included, is rethrown after UnloadScene, which tears down
+			// the renderer even when IsSceneLoaded is not yet true.
 			try
 			{
 				InitializeRenderer();
@@ -458,7 +461,7 @@ namespace Connecter.Components.ModelsVisualizer
 		{
 			// Running twice is harmless. The flag is cleared first so events arriving during
 			// teardown are ignored.
-			if (IsSceneLoaded)
+			if (IsSceneLoaded || mSceneRenderer != null)
 			{
 				IsSceneLoaded = false;
 
