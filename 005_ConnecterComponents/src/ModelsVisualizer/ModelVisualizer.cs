@@ -271,7 +271,7 @@ namespace Connecter.Components.ModelsVisualizer
 				catch (OperationCanceledException)
 				{
 					// Cancellation gives a null preview instead of an exception. After Stop the
-					// stored token stays cancelled, so every later call returns null.
+					// stored token stays cancelled, so calls return null until the next load.
 					return null;
 				}
 				catch (Exception)
@@ -325,7 +325,7 @@ namespace Connecter.Components.ModelsVisualizer
 
 				if (!mIsDisposed)
 				{
-					mSceneRenderer.ExitAnimationMode();
+					mSceneRenderer?.ExitAnimationMode();
 
 					OnRefreshFrameRequired();
 				}
@@ -529,6 +529,12 @@ namespace Connecter.Components.ModelsVisualizer
 
 			mModelRenderingSettings.Parameters.ParamValueChanged += OnRenderingSettingsParamValueChangedEventHandler;
 
+			if (mGeneratePreviewsTokenSource == null)
+			{
+				mGeneratePreviewsTokenSource = new CancellationTokenSource();
+				mGeneratePreviewsCancellation = mGeneratePreviewsTokenSource.Token;
+			}
+
 			// Set after the manipulators exist, because RenderFrame draws nothing until this is
 			// true.
 			IsSceneLoaded = true;
@@ -633,7 +639,7 @@ namespace Connecter.Components.ModelsVisualizer
 				{
 					// Read the state before UnloadScene, which disposes the renderer and sets
 					// mSceneRenderer to null.
-					ISceneState sceneState = mSceneRenderer.SceneState;
+					ISceneState sceneState = mSceneRenderer?.SceneState;
 
 					UnloadScene();
 
