@@ -610,7 +610,10 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 			}
 
 			if (mTextureInspectionModeFrameBuffer != null)
+			{
 				mTextureInspectionModeFrameBuffer.Dispose();
+				mTextureInspectionModeFrameBuffer = null;
+			}
 
 			mSettingsProvider.ParameterSetChanged -= OnSettingsProviderParamValueChangedEventHandler;
 
