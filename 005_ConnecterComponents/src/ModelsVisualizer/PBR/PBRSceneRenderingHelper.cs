@@ -162,6 +162,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 
                 mEnvironmentRenderer = mObjectHolder.Add(() => new PBREnvironmentRenderer(Scene.Camera, CalculateEnvironmentSize(), envMap));
                 mObjectHolder.Add(envMap);
+                mEnvironmentTextures = new[] { envMap };
 
                 ShaderProgram.EnvironmentMap = envMap;
             }
@@ -243,6 +244,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 
             mEnvironmentRenderer = mObjectHolder.Add(() => new PBREnvironmentRenderer(Scene.Camera, CalculateEnvironmentSize(), envMap));
             mObjectHolder.Add(envMap);
+            mEnvironmentTextures = new[] { envMap };
 
             ShaderProgram.Activate();
             ShaderProgram.EnvironmentMap = envMap;
