@@ -148,10 +148,12 @@ namespace Connecter.Components.ModelsVisualizer
                     outputImage.Pixels);
                 }
 
-                // Textures already uploaded are not disposed on this path.
+                // Textures already uploaded are disposed on this path.
                 if (materialBuilder.RequiresMoreMaps)
                 {
-                    return SBSARPbrMaterialLoadResult.WithMissingMaps(materialBuilder.GetMissingRequiredMaps());
+                    var missingResult = SBSARPbrMaterialLoadResult.WithMissingMaps(materialBuilder.GetMissingRequiredMaps());
+                    materialBuilder.DisposeTextures();
+                    return missingResult;
                 }
 
                 var result = SBSARPbrMaterialLoadResult.Successful(materialBuilder.Build(), material);
