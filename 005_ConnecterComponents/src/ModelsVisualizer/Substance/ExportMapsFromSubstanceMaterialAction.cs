@@ -92,9 +92,10 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 			var imageFilePath = this.Settings.DirectoryPath.GetFilePath(this.GetFileName(image), this.Settings.Format.GetAssociatedExtension());
 			// Never overwrites an existing file; instead a numbered suffix is appended to the
 			// name.
-			if (this.mFileSystem.FileExists(imageFilePath))
+			var baseFilePath = imageFilePath;
+			while (this.mFileSystem.FileExists(imageFilePath))
 			{
-				imageFilePath = imageFilePath.AppendToFileName(string.Format("__{0}", ++uniqueId));
+				imageFilePath = baseFilePath.AppendToFileName(string.Format("__{0}", ++uniqueId));
 			}
 			return imageFilePath;
 		}
