@@ -337,11 +337,14 @@ namespace Connecter.Components.ModelsVisualizer._3MF
                 var document = entry.LoadToXDocument(LoadOptions.PreserveWhitespace | LoadOptions.SetBaseUri);
                 var objectElement = document.GetObjectElementByID(objectID);
 
-                var action = new LoadObjectWithMeshesAction(this.mActivityLogger, this.mObjectDisposerInCaseOfError, objectElement, mWarnings, mIdToColorGroupMap, mIdToTextureGroupMap);
-                var obj = action.Execute();
+                if (objectElement != null)
+                {
+                    var action = new LoadObjectWithMeshesAction(this.mActivityLogger, this.mObjectDisposerInCaseOfError, objectElement, mWarnings, mIdToColorGroupMap, mIdToTextureGroupMap);
+                    var obj = action.Execute();
 
-                node = new _3mfNode(obj, objectReferencingElement.GetTransformAttribute());
-                mObjectDisposerInCaseOfError.Add(node);
+                    node = new _3mfNode(obj, objectReferencingElement.GetTransformAttribute());
+                    mObjectDisposerInCaseOfError.Add(node);
+                }
             }
 
             return node;
