@@ -57,8 +57,9 @@ namespace Connecter.Components.Navigation
                 {
                     // Compared with the login captured in the constructor, so a logout or a change
                     // of user invalidates User-mode entries.
-                    if (mIsUserLoggedIn != mDCWebAccountsManager.IsUserLoggedIn ||
-                        mLoggedInUserName != (mDCWebAccountsManager.IsUserLoggedIn ? mDCWebAccountsManager.LoggedInUser.Name : null))
+                    bool isLoggedIn = mDCWebAccountsManager.IsUserLoggedIn && mDCWebAccountsManager.LoggedInUser != null;
+                    if (mIsUserLoggedIn != isLoggedIn ||
+                        mLoggedInUserName != (isLoggedIn ? mDCWebAccountsManager.LoggedInUser.Name : null))
                     {
                         return false;
                     }
