@@ -433,7 +433,7 @@ namespace Connecter.Components.PdfCatalogueGenerator
                 var encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(bmp));
                 encoder.Save(stream);
-                image = XImage.FromStream(stream);
+                image = XImage.FromStream(new MemoryStream(stream.ToArray()));
             }
             return image;
         }
