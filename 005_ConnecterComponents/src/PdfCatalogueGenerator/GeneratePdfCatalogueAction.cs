@@ -493,6 +493,7 @@ namespace Connecter.Components.PdfCatalogueGenerator
                 encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bmp));
                 encoder.Save(fileStream);
 
+                fileStream.Position = 0;
                 result = PdfSharp.Drawing.XImage.FromStream(fileStream);
             }
 
