@@ -40,7 +40,7 @@ namespace Connecter.Components.RemoveAllMissingFiles
                 yesButtonCaption: "Remove",
                 noButtonCaption: "Don't remove",
                 cancelButtonCaption: "Cancel");
-            if (result == MessageDialogResult.No)
+            if (result != MessageDialogResult.Yes)
             {
                 return;
             }
