@@ -72,6 +72,7 @@ namespace Connecter.IO
                     // because the FolderData already exists.
                     if (!mFileSystem.DirectoryExists(diRoot.FullName))
                     {
+                        folderInfo.AddListner(listener);
                         return;
                     }
 
@@ -213,7 +214,7 @@ namespace Connecter.IO
             }
 
             // If this folder has subfolders being monitored then notify the subfolder listeners too
-            foreach (var folderData in mWatchedFolders)
+            foreach (var folderData in GetWatchedFolders())
             {
                 // Only directory moves reach this point; monitored folders beneath the moved one
                 // are told through a ParentFolderName change that carries their computed new path.
@@ -286,13 +287,15 @@ namespace Connecter.IO
             while (true)
             {
                 string thisFolderPathEnc = PathUtil.GetEncodedDirectoryPath(di.FullName);
-                var folderData = mWatchedFolders.FirstOrDefault(f => f.FolderFullPathEnc == thisFolderPathEnc);
+                var folderData = GetWatchedFolders().FirstOrDefault(f => f.FolderFullPathEnc == thisFolderPathEnc);
 
                 if (folderData != null)
                 {
                     foreach (var listener in folderData.Listeners)
                     {
-                        if (listener.CanExecuteEventFor(args, diStart))
+                        var changedArgs = args as FileSystemItemChangedEventArgs;
+                        if (listener.CanExecuteEventFor(args, diStart)
+                            && (changedArgs == null || listener.Changes.HasFlag(changedArgs.ItemChangeType)))
                         {
                             listener.ExecuteEvent(args);
                         }
@@ -310,7 +313,7 @@ namespace Connecter.IO
 
         private void ExecuteEventForSubfolders(FileSystemChangedEventArgs args, Func<IFileSystemEventListener, bool> additionalCondition = null)
         {
-            foreach (var folderData in mWatchedFolders)
+            foreach (var folderData in GetWatchedFolders())
             {
                 if (PathUtil.IsSubdirectoryOf(folderData.FolderFullPath, args.ItemFullPath))
                 {
@@ -347,6 +350,14 @@ namespace Connecter.IO
                 CancellationToken.None,
                 TaskContinuationOptions.OnlyOnFaulted,
                 TaskScheduler.Default);
+        }
+
+        private List<FolderData> GetWatchedFolders()
+        {
+            lock (mLock)
+            {
+                return new List<FolderData>(mWatchedFolders);
+            }
         }
 
         #endregion
@@ -451,11 +462,15 @@ namespace Connecter.IO
                     ThrowIfRunning("Filter");
                     mFilter = value;
 
-                    // An empty filter or "*" keeps any previously built pattern; only on a fresh
-                    // listener, where the pattern is still null, does this mean every name passes.
+                    // An empty filter or "*" clears any previously built pattern, so every name
+                    // passes.
                     if (!string.IsNullOrEmpty(mFilter) && mFilter != "*")
                     {
                         mRegexPattern = WildcardPatternToRegexPattern(mFilter);
+                    }
+                    else
+                    {
+                        mRegexPattern = null;
                     }
                 }
             }
