@@ -75,9 +75,9 @@ namespace Connecter
             Assembly viewsAssembly = AppDomain.CurrentDomain.GetAssemblies().Single(a => a.GetCustomAttributes(typeof(ViewsAssemblyAttribute), true).Any());
             AssemblyName assemblyName = viewsAssembly.GetName();
             string colorSchemeSlug = string.IsNullOrEmpty(theme.ColorScheme) ? string.Empty : "." + theme.ColorScheme;
-            // Pack-style component path, e.g. name "Dark" and scheme "Blue" give "/<assembly full
+            // Pack-style component path, e.g. name "Dark" and scheme "Blue" give "/<assembly short
             // name>;component/Themes/Dark.Blue.xaml".
-            string uriStr = "/" + assemblyName.FullName + ";component/Themes/" + theme.Name + colorSchemeSlug + ".xaml";
+            string uriStr = "/" + assemblyName.Name + ";component/Themes/" + theme.Name + colorSchemeSlug + ".xaml";
             var uri = new Uri(uriStr, UriKind.Relative);
             // A resource that is not a ResourceDictionary yields null here.
             var themeDictionary = Application.LoadComponent(uri) as ResourceDictionary;
