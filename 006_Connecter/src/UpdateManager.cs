@@ -126,6 +126,7 @@ namespace Connecter
             {
                 LoadUpdaterMetainfo();
                 mUpdater.FlushResponses();
+                StartUpdatesCheckTimer();
             }
             return CurrentState;
         }
@@ -149,7 +150,18 @@ namespace Connecter
                 }
             }
 
-            mUpdater.ForceCheckForUpdate(true);
+            bool started;
+            try
+            {
+                started = mUpdater.ForceCheckForUpdate(true);
+            }
+            catch
+            {
+                OnUpdateCheckFinished();
+                throw;
+            }
+            if (!started)
+                OnUpdateCheckFinished();
         }
 
         /// <summary>
