@@ -1,5 +1,6 @@
 #region Directives
 
+using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
@@ -29,7 +30,7 @@ namespace Connecter {
         }
 
         public string SerializeToString(object obj) {
-            return Encoding.GetString(SerializeToBytes(obj));
+            return Convert.ToBase64String(SerializeToBytes(obj));
         }
 
         public object DeserializeFromBytes(byte[] data) {
@@ -44,7 +45,7 @@ namespace Connecter {
         }
 
         public object DeserializeFromString(string data) {
-            return DeserializeFromBytes(Encoding.GetBytes(data));
+            return DeserializeFromBytes(Convert.FromBase64String(data));
         }
 
         public T DeserializeFromBytes <T>(byte[] data) {
@@ -52,7 +53,7 @@ namespace Connecter {
         }
 
         public T DeserializeFromString <T>(string data) {
-            return DeserializeFromBytes <T>(Encoding.GetBytes(data));
+            return DeserializeFromBytes <T>(Convert.FromBase64String(data));
         }
     }
 }
