@@ -93,7 +93,7 @@ namespace Connecter.Compression
         {
             // FileShare.None keeps other handles off the file while it is written. The caller
             // keeps ownership of inputStream.
-            using (var outputStream = fileSystem.OpenFileStream(outputFilePath.FullPath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+            using (var outputStream = fileSystem.OpenFileStream(outputFilePath.FullPath, FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 await service.CompressAsync(inputStream, outputStream).ConfigureAwait(continueOnCapturedContext: false);
             }
