@@ -56,7 +56,7 @@ namespace Connecter.Cryptography
 
     protected override int GetHashCodeCore()
     {
-      return mValue.GetHashCode();
+      return StringComparer.OrdinalIgnoreCase.GetHashCode(mValue);
     }
 
     public override string ToString()
