@@ -54,7 +54,7 @@ namespace Connecter.Cryptography
 
     protected override int GetHashCodeCore()
     {
-      return mValue.GetHashCode();
+      return System.StringComparer.OrdinalIgnoreCase.GetHashCode(mValue);
     }
 
     public override string ToString()
