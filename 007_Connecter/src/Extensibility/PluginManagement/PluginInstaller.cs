@@ -149,7 +149,7 @@ namespace Connecter.Extensibility.PluginManagement
 
                             var extractDirectory = Path.Combine(pluginsDirectoryPath, pluginZipFileName);
                             if (!Directory.Exists(extractDirectory)) Directory.CreateDirectory(extractDirectory);
-                            ZipFile.ExtractToDirectory(zipFileFullPath, extractDirectory);
+                            ExtractToDirectoryOverwriting(zipFileFullPath, extractDirectory);
                             
                             var newManifest = PluginManifest.LoadFromFile(currentPluginManifestFullPath);
                             pluginConfigEntry.UpdateFrom(newManifest);
@@ -205,6 +205,22 @@ namespace Connecter.Extensibility.PluginManagement
                 }
             }
             return updatesDownloaded;
+        }
+
+        private static void ExtractToDirectoryOverwriting(string zipFileFullPath, string extractDirectory)
+        {
+            var root = Path.GetFullPath(extractDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            using (var archive = ZipFile.OpenRead(zipFileFullPath))
+            {
+                foreach (var entry in archive.Entries)
+                {
+                    var targetPath = Path.GetFullPath(Path.Combine(root, entry.FullName));
+                    if (!targetPath.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                        throw new IOException("Archive entry is outside the target directory.");
+                    Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
+                    if (entry.Name.Length > 0) entry.ExtractToFile(targetPath, true);
+                }
+            }
         }
     }
 }
