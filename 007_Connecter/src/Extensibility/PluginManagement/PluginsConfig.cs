@@ -44,7 +44,7 @@ namespace Connecter.Extensibility.PluginManagement
                     catch (Exception exc)
                     {
                         Log.Error(exc, "Error while trying to deserialize config file content");
-                        createEmpty = true;
+                        config = PluginsConfig.Empty(pluginsConfigFilePath, currentSdkVersion);
                     }
 
                 }
