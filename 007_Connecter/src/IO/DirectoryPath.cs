@@ -389,7 +389,8 @@ namespace Connecter.IO
             {
                 return string.Empty;
             }
-            return childPath.FullPath.Substring(FullPath.Length + 1);
+            var start = FullPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? FullPath.Length : FullPath.Length + 1;
+            return childPath.FullPath.Substring(start);
         }
 
         /// <summary>
