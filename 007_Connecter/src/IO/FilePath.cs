@@ -170,14 +170,22 @@ namespace Connecter.IO
 
         public bool IsContainedInDirectory(DirectoryPath directoryPath, bool includeSubdirectories)
         {
-            // With subdirectories this is a prefix match on the encoded forms. Without them, the
-            // file's own directory must equal directoryPath.
+            // With subdirectories this is a prefix match on the encoded forms that must end at a
+            // separator. Without them, the file's own directory must equal directoryPath.
             if (includeSubdirectories)
             {
-                return FullPathEnc.StartsWith(directoryPath.FullPathEnc);
+                var dirEnc = directoryPath.FullPathEnc;
+                return FullPathEnc.StartsWith(dirEnc)
+                    && (dirEnc.Length == 0 || IsSeparator(dirEnc[dirEnc.Length - 1])
+                        || (FullPathEnc.Length > dirEnc.Length && IsSeparator(FullPathEnc[dirEnc.Length])));
             }
 
             return DirectoryPath.FullPathEnc.Equals(directoryPath.FullPathEnc);
+        }
+
+        private static bool IsSeparator(char c)
+        {
+            return c == System.IO.Path.DirectorySeparatorChar || c == System.IO.Path.AltDirectorySeparatorChar;
         }
 
         /// <summary>
