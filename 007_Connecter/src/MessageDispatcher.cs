@@ -33,9 +33,13 @@ namespace Connecter {
 
             if (handlers.TryGetValue(message.GetType(), out array)) {
                 foreach (var handler in array) {
-                    var handlerAction = (Action <TMessage>) handler;
+                    var handlerAction = handler as Action <TMessage>;
 
-                    handlerAction(message);
+                    if (handlerAction != null) {
+                        handlerAction(message);
+                    } else {
+                        handler.DynamicInvoke(message);
+                    }
                 }
             }
         }
