@@ -22,21 +22,30 @@ namespace Connecter
             = new Dictionary<string, string>();
 
         /// <summary>
-        /// Reads the dictionary without taking the lock, so it can run alongside a write.
+        /// Reads the dictionary under the read lock, returning a snapshot copy.
         /// </summary>
         public IReadOnlyList<ParameterEntry> GetParameters()
         {
-            return mNameValueDictionary
-                .Select(kvp => new ParameterEntry(kvp.Key, kvp.Value))
-                .ToArray();
+            IReadOnlyList<ParameterEntry> result = null;
+            mReadWriteLock.DoRead(() =>
+            {
+                result = mNameValueDictionary
+                    .Select(kvp => new ParameterEntry(kvp.Key, kvp.Value))
+                    .ToArray();
+            });
+            return result;
         }
 
         /// <summary>
-        /// Exists also runs without the lock; between Exists and a later GetString another thread
-        /// may remove the name.
+        /// Exists takes the read lock only for its own lookup; between Exists and a later GetString
+        /// another thread may remove the name.
         /// </summary>
         public bool Exists(string name)
-        { return mNameValueDictionary.ContainsKey(name); }
+        {
+            bool found = false;
+            mReadWriteLock.DoRead(() => { found = mNameValueDictionary.ContainsKey(name); });
+            return found;
+        }
 
         public int GetInt(string name)
         {
