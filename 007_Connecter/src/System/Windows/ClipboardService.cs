@@ -112,20 +112,27 @@ namespace System.Windows
 
         /// <summary>
         /// Only a MemoryStream payload counts. A stream shorter than four bytes makes ReadInt32
-        /// throw, because no catch is present.
+        /// throw, which is caught and reported as false.
         /// </summary>
         public static bool TryExtractInt(string format, out int value)
         {
-            using (MemoryStream stream = Clipboard.GetData(format) as MemoryStream)
+            try
             {
-                if (stream != null)
+                using (MemoryStream stream = Clipboard.GetData(format) as MemoryStream)
                 {
-                    using (BinaryReader reader = new BinaryReader(stream))
+                    if (stream != null)
                     {
-                        value = reader.ReadInt32();
-                        return true;
+                        using (BinaryReader reader = new BinaryReader(stream))
+                        {
+                            value = reader.ReadInt32();
+                            return true;
+                        }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error while extracting value from clipboard");
             }
 
             value = 0;
