@@ -757,8 +757,7 @@ namespace sybelio.IO
                                                          lastException = ex;
                                                      }
 
-                                                     // ReSharper disable once AccessToModifiedClosure
-                                                     task.Wait(TimeSpan.FromMilliseconds(500));
+                                                     Thread.Sleep(TimeSpan.FromMilliseconds(500));
                                                  }
 
                                                  // A delete failure never escapes the task. Every
