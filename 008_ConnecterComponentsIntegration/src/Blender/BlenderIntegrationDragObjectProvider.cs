@@ -46,10 +46,10 @@ namespace Connecter.Components.Integration.Blender
 
       if (CanDragDropItems(items))
       {
-        var dataObject = CreateDataObject(items);
+        data = CreateDataObject(items);
       }
 
-      return false;
+      return data != null;
     }
 
     /// <summary>
