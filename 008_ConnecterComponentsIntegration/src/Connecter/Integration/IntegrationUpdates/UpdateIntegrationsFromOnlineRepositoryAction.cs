@@ -167,14 +167,14 @@ namespace Connecter.Integration.IntegrationUpdates
             mBackgroundProcessReporter.IntegrationUpdated(pluginInstaller.PluginName, updateResult.Version);
             break;
           case IntegrationPluginUpdateStatus.UpdateFailed:
-            mBackgroundProcessReporter.UpdatingIntegrationFromRepositoryFailed(pluginInstaller.PluginName);
-            break;
+            throw new InvalidOperationException($"Updating packages for {pluginInstaller.PluginName} failed");
         }
       }
       catch (Exception e)
       {
         Log.Error(e, "Error while downloading nad installing update for plugin {0}", pluginInstaller.PluginName);
         mBackgroundProcessReporter.UpdatingIntegrationFromRepositoryFailed(pluginInstaller.PluginName);
+        throw;
       }
     }
 
