@@ -44,8 +44,8 @@ namespace Connecter.Model.Integration
                     mMessageDialog.ShowQuestionAsync("Asset exported to Connecter. Add folder?", "Yes", "No", false, "Cancel")
                         .ConfigureAwait(false);
 
-                // Only an explicit No is a rejection; Yes and Cancel both go on to add the root.
-                if (question == MessageDialogResult.No)
+                // Only an explicit Yes goes on to add the root; No and Cancel are both a rejection.
+                if (question != MessageDialogResult.Yes)
                 {
                     result = EnsureAssetDirectoryResult.RejectedByUser;
                 }
