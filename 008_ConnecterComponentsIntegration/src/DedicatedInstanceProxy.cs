@@ -229,6 +229,7 @@ namespace Connecter.Components.Integration
 
             for (int index = 0; index < retryOptions.RetriesCount; ++index)
             {
+                bool hasSession = true;
                 // The lock is held per attempt and released before StartNewSessionAsync, which
                 // acquires the same lock.
                 using (IDisposable @lock = await mLock.AcquireLockAsync(cancellation).ConfigureAwait(continueOnCapturedContext: false))
@@ -240,23 +241,39 @@ namespace Connecter.Components.Integration
                         // block.
                         StopAutoStopWatcher();
 
-                        cancellation.ThrowIfCancellationRequested();
-                        result = await mSession.SendRequestResponseMessageAsync<TResponse>(message, responseWaitingOptions, cancellation).ConfigureAwait(continueOnCapturedContext: false);
-
-                        // Only connection failures and response timeouts are retried. Any other
-                        // status ends the loop.
-                        if (result.Status != SendTcpRequestResponseStatus.ConnectionFailed
-                            && result.Status != SendTcpRequestResponseStatus.WaitingForResponseTimeout)
+                        hasSession = mSession != null;
+                        if (hasSession)
                         {
-                            break;
+                            cancellation.ThrowIfCancellationRequested();
+                            result = await mSession.SendRequestResponseMessageAsync<TResponse>(message, responseWaitingOptions, cancellation).ConfigureAwait(continueOnCapturedContext: false);
+
+                            // Only connection failures and response timeouts are retried. Any other
+                            // status ends the loop.
+                            if (result.Status != SendTcpRequestResponseStatus.ConnectionFailed
+                                && result.Status != SendTcpRequestResponseStatus.WaitingForResponseTimeout)
+                            {
+                                break;
+                            }
                         }
                     }
                     finally
                     {
                         // After Dispose no new watcher is created.
-                        if (!mIsDisposed)
+                        if (!mIsDisposed && mSession != null)
                             StartAutoStopIfEnabled(mSession.SessionID);
                     }
+                }
+
+                if (!hasSession)
+                {
+                    var restartResult = await StartNewSessionAsync(ProxyStatus.Restarting, additionalStartedData: null, cancellation: cancellation).ConfigureAwait(false);
+                    if (restartResult.HasFailed)
+                    {
+                        return SendTcpRequestResponseResult<TResponse>.WithErrorResponse(new ErrorResponse(1, "Sorry... something went wrong"));
+                    }
+
+                    --index;
+                    continue;
                 }
 
                 // No restart or delay follows the last attempt. With RetriesCount 3 there are up
@@ -284,8 +301,11 @@ namespace Connecter.Components.Integration
             }
             else if (result.Status == SendTcpRequestResponseStatus.WaitingForResponseTimeout)
             {
-                ReleaseCurrentSession();
-                Status = ProxyStatus.Errored;
+                using (IDisposable @lock = await mLock.AcquireLockAsync(CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false))
+                {
+                    ReleaseCurrentSession();
+                    Status = ProxyStatus.Errored;
+                }
             }
 
             return result;
