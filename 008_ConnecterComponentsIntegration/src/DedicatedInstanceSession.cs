@@ -47,6 +47,7 @@ namespace Connecter.Components.Integration
         private Process mProcess;
         private TcpSender mSender;
         private volatile bool mHasStarted;
+        private volatile int mEarlyRequestingProcessID;
         private bool mIsDisposed;
         private int mFailedKeepAliveCount;
         private IStoppable mCurrentAction;
@@ -217,6 +218,13 @@ namespace Connecter.Components.Integration
             mProcess = process;
             mProcess.EnableRaisingEvents = true;
             mProcess.Exited += OnProcessExitedEventHandler;
+
+            // A start message that arrived before the process was known is checked here instead.
+            var earlyRequestingProcessID = mEarlyRequestingProcessID;
+            if (earlyRequestingProcessID != 0 && earlyRequestingProcessID != mProcess.Id)
+            {
+                throw new Exception($"Session ID {SessionID} - {mDedicatedInstanceInfo.ApplicationName} start message came from another process");
+            }
 
             RegisterActivity("Waiting for {0} to start", mDedicatedInstanceInfo.ApplicationName);
 
@@ -395,12 +403,19 @@ namespace Connecter.Components.Integration
 
             // A RequestingProcessID of 0 is accepted from any process. Any other value must match
             // the launched process, or the request is rejected and the session does not start.
-            if (body.RequestingProcessID != 0 && body.RequestingProcessID != mProcess.Id)
+            var process = mProcess;
+
+            if (body.RequestingProcessID != 0 && process != null && body.RequestingProcessID != process.Id)
             {
                 message.Response = StartTcpCommunicationResponse.Rejected();
             }
             else
             {
+                if (process == null)
+                {
+                    mEarlyRequestingProcessID = body.RequestingProcessID;
+                }
+
                 // This flag is set on the message bus thread and polled by
                 // WaitStartCommunicationMessageAsync, hence the volatile field. mSender exists
                 // only from this point on.

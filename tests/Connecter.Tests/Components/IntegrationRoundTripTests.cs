@@ -174,6 +174,32 @@ namespace Connecter.Tests.Components
             }
         }
 
+        // An instance that announces its channel, with its own process ID, before the launch call
+        // has handed its process back.
+        [Fact]
+        public async Task Dedicated_instance_that_announces_itself_before_its_launch_returns_still_starts()
+        {
+            var hostPort = await StartHostAsync(json: true);
+            var info = new DedicatedInstanceInfo("Test host", "Test instance", "test-requester", MessageFormat.JSON);
+            var reporter = new Connecter.Extensibility.BackgroundProcessReporter("Test", "Test", Connecter.Extensibility.BackgroundProcessStartupType.Manual);
+            var starter = new EarlyAnnouncingProcessStarter(async process =>
+            {
+                await SendAsync(hostPort, "{\"Guid\":\"s-2\",\"Version\":1,\"Type\":\"StartTcpCommunication\",\"Payload\":" +
+                    "{\"RequesterID\":\"test-requester\",\"RequestingProcessID\":" + process.Id + ",\"ID\":\"i-2\",\"Address\":\"127.0.0.1\",\"Port\":" + ReplyPort + "}," +
+                    "\"ResponseEndpoint\":{\"ChannelType\":\"tcp\",\"Address\":\"127.0.0.1:" + ReplyPort + "\"}}");
+                // The host's answer to the announcement.
+                await AcceptAsync();
+            });
+
+            using (var proxy = new DedicatedInstanceProxy(starter, NoLoggingRequestResponseLogger.Instance, reporter,
+                Connecter.IO.FilePath.Create("/bin/sleep"), info, DedicatedInstanceKeepAliveSettings.Disabled, null))
+            {
+                var start = proxy.StartAsync(null);
+                var started = await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(30)));
+                Assert.True(started == start && start.Result.IsSuccessful, "the dedicated instance session did not start");
+            }
+        }
+
         private static async Task SendAsync(int port, string message)
         {
             using (var client = new TcpClient())
@@ -192,6 +218,24 @@ namespace Connecter.Tests.Components
             using (var client = accept.Result)
             using (var reader = new StreamReader(client.GetStream(), Encoding.UTF8))
                 return await reader.ReadToEndAsync();
+        }
+
+        // Like SleepProcessStarter, but the instance announces itself before the process is returned.
+        private class EarlyAnnouncingProcessStarter : IDedicatedInstanceStarter
+        {
+            private readonly Func<System.Diagnostics.Process, Task> mAnnounce;
+
+            public EarlyAnnouncingProcessStarter(Func<System.Diagnostics.Process, Task> announce)
+            {
+                mAnnounce = announce;
+            }
+
+            public async Task<StartDedicatedInstanceResult> StartAsync(Connecter.IO.FilePath exeFilePath, IDedicatedInstanceStarterAdditionalData additionalData)
+            {
+                var process = System.Diagnostics.Process.Start("sleep", "60");
+                await mAnnounce(process);
+                return StartDedicatedInstanceResult.Successful(process);
+            }
         }
 
         // Stands in for launching the host program: a process that just waits.
