@@ -71,6 +71,7 @@ namespace Connecter.Components.Integration.InstallerActions
         private async Task<PluginInstallerResult> UpdateInstallationsAsync()
         {
             var results = new List<PluginInstallResult>();
+            PluginInstallerResult stopResult = null;
 
             foreach (var pluginUpdateData in mParams.Installations)
             {
@@ -84,8 +85,19 @@ namespace Connecter.Components.Integration.InstallerActions
 
                     var result = await UpdateAsync(pluginArchive, pluginUpdateData).ConfigureAwait(false);
 
+                    if (!result.IsSuccessful)
+                    {
+                        stopResult = result;
+                        return;
+                    }
+
                     results.AddRange(result.PluginInstallResults);
                 }).ConfigureAwait(false);
+
+                if (stopResult != null)
+                {
+                    return stopResult;
+                }
             }
 
             // Reaching this point means every plugin was processed without throwing.
