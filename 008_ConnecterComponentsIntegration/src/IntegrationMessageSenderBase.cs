@@ -234,7 +234,8 @@ namespace Connecter.Components.Integration
 
                     // A proxy that has errored but has not yet been disposed by the status handler
                     // yields service-unavailable.
-                    if (mProxy.Status == ProxyStatus.Errored)
+                    var proxy = mProxy;
+                    if (proxy == null || proxy.Status == ProxyStatus.Errored)
                     {
                         HandleStartProxyErroredWhenSendMessageCalled(serviceMode);
                         return CreateServiceUnavaiableResult<TResponse>();
@@ -289,7 +290,13 @@ namespace Connecter.Components.Integration
         {
             try
             {
-                var result = await mProxy.SendRequestResponseMessageAsync<TResponse>(message, responseWaitingOptions, retryOptions, cancellation)
+                var proxy = mProxy;
+                if (proxy == null)
+                {
+                    return CreateServiceUnavaiableResult<TResponse>();
+                }
+
+                var result = await proxy.SendRequestResponseMessageAsync<TResponse>(message, responseWaitingOptions, retryOptions, cancellation)
                     .ConfigureAwait(false);
                 return result;
             }
