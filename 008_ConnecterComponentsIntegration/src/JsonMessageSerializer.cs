@@ -49,10 +49,19 @@ namespace Connecter.Components.Integration
 		/// </remarks>
 		public bool TryReadMessage(Stream stream, out IntegrationMessageData messageData)
 		{
-			var jsonMessage = GetJsonMessageFromStream(stream);
+			JSONMessage jsonMessage;
+			try
+			{
+				jsonMessage = GetJsonMessageFromStream(stream);
+			}
+			catch (Newtonsoft.Json.JsonException)
+			{
+				messageData = null;
+				return false;
+			}
 			// A message is readable only with a non-empty type and a payload object. Otherwise the
 			// method returns false and messageData is null.
-			if (StringUtil.IsNotNullOrEmpty(jsonMessage.Type) && jsonMessage.Payload != null)
+			if (jsonMessage != null && StringUtil.IsNotNullOrEmpty(jsonMessage.Type) && jsonMessage.Payload != null)
 			{
 				// JSON messages carry no name, so the metadata name is empty. The version and
 				// correlation id are taken from the message itself.
