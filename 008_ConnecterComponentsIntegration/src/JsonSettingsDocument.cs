@@ -149,11 +149,36 @@ namespace Connecter.Components.Integration
         {
             lock (mLock)
             {
-                var settings = GetSettings();
+                var settings = ReadSettingsForUpdate();
                 action(settings);
                 SaveSettings(settings);
             }
         }   
+
+        /// <summary>
+        /// Like GetSettings, but only a missing or corrupt file yields defaults; any other read
+        /// failure, such as a locked file, is thrown so the stored settings are not overwritten.
+        /// </summary>
+        private JsonSettingsDTO ReadSettingsForUpdate()
+        {
+            JsonSettingsDTO result = null;
+            try
+            {
+                var data = mFileSystem.ReadFileBytes(FilePath);
+                result = JSONSerializer.Instance.DeserializeFromBytes<JsonSettingsDTO>(data);
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+            }
+            catch (System.IO.DirectoryNotFoundException)
+            {
+            }
+            catch (JsonException)
+            {
+            }
+
+            return result ?? new JsonSettingsDTO();
+        }
     }
 
     internal class JsonSettingsDTO
