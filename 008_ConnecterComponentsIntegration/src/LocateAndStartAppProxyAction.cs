@@ -322,9 +322,9 @@ namespace Connecter.Components.Integration
 
         void OnProxyStaringNewSessionEventHandler(object sender, EventArgs e)
         {
-            // The notification's callback sets mStopCurrentInstance. ExecuteAsync reads that flag
-            // only before it awaits the start.
-            mPopupNotificationQueue.PushNotification(PopupNotificationsFactory.StartingNewDedicatedInstance(mDedicatedInstanceInfo, () => mStopCurrentInstance = true));
+            // The notification's callback sets mStopInstanceIssuedByUser. ExecuteAsync reads that flag
+            // after it awaits the start.
+            mPopupNotificationQueue.PushNotification(PopupNotificationsFactory.StartingNewDedicatedInstance(mDedicatedInstanceInfo, () => mStopInstanceIssuedByUser = true));
         }
 
         void StopProcess()
