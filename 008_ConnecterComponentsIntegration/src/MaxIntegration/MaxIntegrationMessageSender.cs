@@ -182,14 +182,16 @@ namespace Connecter.Components.Integration.MaxIntegration
 				await this.StartLastUsedOrNewMaxInstanceAsync().ConfigureAwait(false);
 			}
 
+			var maxProxy = this.mMaxProxy;
+
 			// Still null when no installation was available, the start failed or the user
 			// cancelled.
-			if (this.mMaxProxy == null)
+			if (maxProxy == null)
 			{
 				return SendIntegrationMessageResult<TResponse>.ServiceUnavailable;
 			}
 
-			if (this.mMaxProxy.Status == MaxProxyStatus.Errored)
+			if (maxProxy.Status == MaxProxyStatus.Errored)
 			{
 				if (serviceMode == ServiceMode.Normal)
 				{
@@ -203,11 +205,16 @@ namespace Connecter.Components.Integration.MaxIntegration
 
 			try
 			{
-				return await this.mMaxProxy.SendRequestResponseMessageAsync<TResponse>(message, cancellation).ConfigureAwait(false);
+				return await maxProxy.SendRequestResponseMessageAsync<TResponse>(message, cancellation).ConfigureAwait(false);
 			}
 			catch (OperationCanceledException)
 			{
 				throw;
+			}
+			catch (ObjectDisposedException)
+			{
+				// The instance was stopped while this request was in flight.
+				return SendIntegrationMessageResult<TResponse>.ServiceUnavailable;
 			}
 			catch (Exception exception)
 			{
