@@ -79,9 +79,17 @@ namespace Connecter.Components.Integration.MaxIntegration
             }
         }
 
-        private void ReinstallPlugin()
+        private async void ReinstallPlugin()
         {
-            mMaxPluginInstaller.ReinstallPluginAsync();
+            try
+            {
+                await mMaxPluginInstaller.ReinstallPluginAsync().ConfigureAwait(false);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Error while reinstalling max plugin");
+                mPopupNotificationQueue.PushNotification("ERROR WHILE REINSTALLING PLUGIN");
+            }
         }
 
         /// <summary>
