@@ -144,6 +144,7 @@ namespace Connecter.Components.Integration.MaxIntegration
                 try
                 {
                     await mSender.SendAsync(EmptyPayload, MaxTcpSettings.SendTimeout).ConfigureAwait(false);
+                    mFailedKeepAliveCount = 0;
                 }
                 catch (SocketException)
                 {
