@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Xml;
 using System.Xml.Serialization;
 using Connecter.Integration;
@@ -11,6 +12,7 @@ namespace Connecter.Components.Integration
 	/// </summary>
 	internal class MessageSerializer
 	{
+		private static readonly ConcurrentDictionary<Type, XmlSerializer> SerializerCache = new ConcurrentDictionary<Type, XmlSerializer>();
 		public bool CanDeserializer(XmlDocument doc)
 		{
 			return string.Equals(doc.DocumentElement.Name, "Message");
@@ -66,7 +68,7 @@ namespace Connecter.Components.Integration
 				var overrides = new XmlAttributeOverrides();
 				overrides.Add(bodyType, xmlAttributes);
 
-				var serializer = new XmlSerializer(bodyType, overrides);
+				var serializer = SerializerCache.GetOrAdd(bodyType, t => new XmlSerializer(t, overrides));
 				try
 				{
 					return serializer.Deserialize(bodyReader);
@@ -87,6 +89,7 @@ namespace Connecter.Components.Integration
 	/// </summary>
 	internal class DCMessageSerializer
 	{
+		private static readonly ConcurrentDictionary<Type, XmlSerializer> SerializerCache = new ConcurrentDictionary<Type, XmlSerializer>();
 		public bool CanDeserializer(XmlDocument doc)
 		{
 			return string.Equals(doc.DocumentElement.Name, "DCMessage");
@@ -177,7 +180,7 @@ namespace Connecter.Components.Integration
 				var overrides = new XmlAttributeOverrides();
 				overrides.Add(bodyType, xmlAttributes);
 
-				var serializer = new XmlSerializer(bodyType, overrides);
+				var serializer = SerializerCache.GetOrAdd(bodyType, t => new XmlSerializer(t, overrides));
 				try
 				{
 					return serializer.Deserialize(bodyReader);
