@@ -92,6 +92,9 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
 
       var inputtedLibName = nameRes.Text;
 
+      if(!ctx.EnumerateSelectedItems().Any())
+        return;
+
       // The library file goes next to the first selected image and is named after the entered
       // text.
       var saveAsPath = ctx
@@ -181,6 +184,8 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
         if(!allParams.TryGetValue(createName, out prms))
         {
           prms = new MaterialNameParamsPair(createName);
+          prms.Parameters =
+            new CreateMaterialInRevitParams(createName, FilePath.Empty, FilePath.Empty);
           allParams.Add(createName, prms);
         }  
             // Relies on the base-colour pass above having set Parameters for this name, so the
