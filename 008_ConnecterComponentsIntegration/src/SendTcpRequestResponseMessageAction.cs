@@ -88,7 +88,7 @@ namespace Connecter.Components.Integration
         {
             // Makes the pending wait throw ActionStoppedException, which ExecuteAsync turns into a
             // ConnectionFailed result.
-            mWaitingForResponseTCS.SetException(new ActionStoppedException("Action was stopped"));
+            mWaitingForResponseTCS.TrySetException(new ActionStoppedException("Action was stopped"));
         }
 
         async Task SendMessageAsync()
