@@ -131,6 +131,12 @@ namespace Connecter.Components.Integration
             {
                 // Detaching and re-adding moves the whole subtree, so the element keeps its
                 // children under it.
+                // Nothing is saved when the new parent is not in the file or lies inside the
+                // moved subtree.
+                XElement parentElement = tag.IsRoot ? root : root.Descendants(mNodeName).FirstOrDefault(n => n.Attribute(mGuidAttributeName).Value == tag.Parent.Guid.ToString());
+                if (parentElement == null || parentElement.AncestorsAndSelf().Contains(element))
+                    return;
+
                 element.Remove();
                 if (tag.IsRoot)
                 {
@@ -138,8 +144,6 @@ namespace Connecter.Components.Integration
                 } 
                 else
                 {
-                    XElement parentElement = root.Descendants(mNodeName).FirstOrDefault(n => n.Attribute(mGuidAttributeName).Value == tag.Parent.Guid.ToString());
-
                     if (parentElement != null)
                     {
                         parentElement.Add(element);
