@@ -144,12 +144,12 @@ namespace Connecter.Components.Integration.UnrealEngine
 
 		private void InstallPlugin()
 		{
-			mIntegrationInstaller.InstallPluginAsync();
+			mIntegrationInstaller.InstallPluginAsync().ContinueWith(t => sybelio.Diagnostics.Log.Error(t.Exception, "Error while installing plugin"), TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		private void ManuallyInstallPlugin()
 		{
-			mIntegrationInstaller.ManuallyInstallPluginAsync();
+			mIntegrationInstaller.ManuallyInstallPluginAsync().ContinueWith(t => sybelio.Diagnostics.Log.Error(t.Exception, "Error while manually installing plugin"), TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		private void UninstallPlugin()
