@@ -37,10 +37,10 @@ namespace Connecter.Components.Integration
 		/// <remarks>The per client serializers should provide a valid serialization under socket communication constraints e.g. message body should not exceed the maximum allowed size.</remarks>
 		public byte[] Serialize(IntegrationMessage message)
 		{
-			var sb = new StringBuilder();
+			var ms = new MemoryStream();
 			// The root element "Message" is the one MessageSerializer accepts, so messages written
 			// here can be read back by that reader.
-			using (XmlWriter writer = XmlWriter.Create(sb, new XmlWriterSettings { Encoding = Encoding.UTF8 }))
+			using (XmlWriter writer = XmlWriter.Create(ms, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
 			{				
 				writer.WriteStartElement("Message");
 				SerializeObject(message, writer);
@@ -49,8 +49,8 @@ namespace Connecter.Components.Integration
 				writer.Flush();
 			}
 
-			// Convert the StringBuilder to a byte array using UTF-8 encoding
-			return Encoding.UTF8.GetBytes(sb.ToString());
+			// Return the UTF-8 bytes written to the stream
+			return ms.ToArray();
 		}
 
 		/// <summary>Tries to deserialize data to a format that we can read its metadata.</summary>
@@ -105,10 +105,10 @@ namespace Connecter.Components.Integration
 				{
 					writer.WriteStartElement(item.Name);
 					var arr = (System.Array)item.GetValue(obj);
-					for (int i = 0; i < arr.Length; i++)
+					for (int i = 0; arr != null && i < arr.Length; i++)
 					{
 						var arrayItem = arr.GetValue(i);
-						WriteObject(writer, arrayItem.GetType().Name, arrayItem);
+						WriteObject(writer, arrayItem != null ? arrayItem.GetType().Name : item.PropertyType.GetElementType().Name, arrayItem);
 					}
 					writer.WriteEndElement();
 				}
@@ -122,7 +122,8 @@ namespace Connecter.Components.Integration
 		private void WriteObject(XmlWriter writer, string name, object obj)
 		{
 			writer.WriteStartElement(name);
-			SerializeObject(obj, writer);
+			if (obj != null)
+				SerializeObject(obj, writer);
 			writer.WriteEndElement();
 		}
 
