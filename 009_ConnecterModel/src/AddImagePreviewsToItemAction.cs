@@ -129,10 +129,19 @@ namespace Connecter.Model
                 {
                     var width = 0;
                     var height = 0;
-                    using (var img = new FreeImageBitmap(filePath.FullPath))
+                    try
                     {
-                        width = img.Width;
-                        height = img.Height;
+                        using (var img = new FreeImageBitmap(filePath.FullPath))
+                        {
+                            width = img.Width;
+                            height = img.Height;
+                        }
+                    }
+                    catch (Exception x)
+                    {
+                        Log.Error(x, "Error while trying to add preview");
+                        mResults.Add(ImagePreviewAddResult.FailedFor(filePath, ImageFailedStatus.CorruptedFile));
+                        continue;
                     }
 
                     mPreviewsData.Add(new PreviewData(path, width, height));
@@ -154,7 +163,7 @@ namespace Connecter.Model
 
             //no need to keep duplicate images
             var previewsStorageHashes = existingHashes.ToHashSet();
-            previewsStorageHashes = new HashSet<MD5Hash>();
+            previewsStorageHashes = new HashSet<MD5Hash>(previewsStorageHashes);
 
             foreach (var item in mPreviewsPaths)
             {
