@@ -55,8 +55,9 @@ namespace Connecter.Model
 
 		public void Remove(T obj)
 		{
-			// A removal is recorded in its own set, so an object passed to both Add and Remove is
-			// first removed and then added again, and it ends up present.
+			// A removal is recorded in its own set and cancels an earlier pending addition of the
+			// same object, so the last call on an object decides whether it ends up present.
+			mAddedObjects.Remove(obj);
 			mRemovedObjects.Add(obj);
 		}
 
