@@ -209,7 +209,7 @@ namespace Connecter.Model.Components.Cinema4D
                     mFileSystem.DeleteFile(item.FullPath, false);
             }
 
-            var directories = installation.InstalledFileSystemItems.Where(i => i.Type == FileSystemItemType.Folder && !i.IsRootFolder).ToArray();
+            var directories = installation.InstalledFileSystemItems.Where(i => i.Type == FileSystemItemType.Folder && !i.IsRootFolder).OrderByDescending(i => i.FullPath.Length).ToArray();
             foreach (var item in directories)
             {
                 mFileSystem.DeleteDirectoryIfEmpty(item.FullPath);
