@@ -104,6 +104,7 @@ namespace Connecter.Components.FileSystemMonitor
         {
             return mTaskFactory.StartNewWithErrorLogging(() =>
             {
+                var errors = new List<Exception>();
                 foreach (var repo in repositories)
                 {
                     if (repo.IsNetworkPath && !mConfiguration.EnableNetworkFoldersMonitoring) continue;
@@ -121,9 +122,19 @@ namespace Connecter.Components.FileSystemMonitor
                     listener.ItemDeleted += OnFileSystemItemDeletedEventHandler;
                     listener.ItemChanged += OnFileSystemItemChangedEventHandler;
 
-                    listener.Start();
+                    try
+                    {
+                        listener.Start();
+                    }
+                    catch (Exception ex)
+                    {
+                        listener.Dispose();
+                        errors.Add(ex);
+                        continue;
+                    }
                     mRepositoriesEventListeners.Add(listener);
                 }
+                if (errors.Count > 0) throw new AggregateException(errors);
             }, "Error while restarting repositories watchers!");
         }
 
