@@ -115,6 +115,7 @@ namespace Connecter.Model
 
                 foreach (var itemData in itemsThatExistAlready)
                 {
+                    cancelMultidialog = true;
                     this.mMultiButtonDialog.Caption = $"File '{itemData.Item.FileName.Value}' already exists in this location";
                     this.mMultiButtonDialog.CloseOnButtonClick = true;
 
@@ -172,8 +173,8 @@ namespace Connecter.Model
                 string askMessage = options.Action == CopyMoveAction.Copy ? "Copy folder?" : "Move folder?";
 
                 MessageDialogResult result = await this.mMessageMediator.SendShowQuestionMessageAsync(askMessage, "Yes", "No", false, "Cancel").ConfigureAwait(false);
-                // Only answer Two ends the operation here. Any other answer carries on.
-                if (result == MessageDialogResult.Two)
+                // Only answer One carries on. Any other answer ends the operation here.
+                if (result != MessageDialogResult.One)
                     return;
             }
 
@@ -270,8 +271,9 @@ namespace Connecter.Model
 
                         // When there are several folders, any folder that would clash at the
                         // destination is silently left out. So is one whose path is not contained
-                        // in a catalogued location, or whose lookup throws.
-                        if (childPathInfo.IsContained && !childPathInfo.ExistsInFS && !childPathInfo.ContainsCataloguedItems)
+                        // in a catalogued location, one that would land in its own subtree, or
+                        // one whose lookup throws.
+                        if (childPathInfo.IsContained && !childPathInfo.ExistsInFS && !childPathInfo.ContainsCataloguedItems && !childPath.IsSubdirectoryOf(repositoryPath))
                         {
                             var repository = await this.mRepositoriesManager.GetRepositoryAsync(repositoryPath);
                             repositories.Add(repository);
@@ -406,7 +408,11 @@ namespace Connecter.Model
                 loadingDialog.StopLoadingAsync();
             }
 
-            if (moveErrors > 0)
+            if (moveErrors != itemsData.Count)
+            {
+                await this.mMessageMediator.SendShowErrorMessageAsync(moveErrors == 0 ? "Moving files failed" : "Moving some files failed").ConfigureAwait(false);
+            }
+            else if (moveErrors > 0)
             { 
                 this.mPopupNotificationsQueue.PushNotification(new PopupNotification("FILES MOVED SUCCESSFULLY"));
             }
