@@ -70,6 +70,7 @@ namespace Connecter.Model
             secondBitmap.RotateFlip(RotateFlipType.Rotate270FlipNone);
             mSecondGray = DifferencesManager.GetResizedGrayScale(secondBitmap);
             mSecondNormalizedHistogram = DifferencesManager.GetNormalizedHistogram(secondBitmap);
+            secondBitmap.Dispose();
         }
 
         public Task CalculateDifferencesAsync(byte threshold)
@@ -110,6 +111,7 @@ namespace Connecter.Model
             secondBitmap.RotateFlip(RotateFlipType.Rotate180FlipNone);
             mSecondGray = DifferencesManager.GetResizedGrayScale(secondBitmap);
             mSecondNormalizedHistogram = DifferencesManager.GetNormalizedHistogram(secondBitmap);
+            secondBitmap.Dispose();
 
         }
 
@@ -152,6 +154,7 @@ namespace Connecter.Model
             secondBitmap.RotateFlip(RotateFlipType.Rotate90FlipNone);
             mSecondGray = DifferencesManager.GetResizedGrayScale(secondBitmap);
             mSecondNormalizedHistogram = DifferencesManager.GetNormalizedHistogram(secondBitmap);
+            secondBitmap.Dispose();
         }
 
         public Task CalculateDifferencesAsync(byte threshold)
