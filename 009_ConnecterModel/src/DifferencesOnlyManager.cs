@@ -74,7 +74,7 @@ namespace Connecter.Model
             // count as the same shape.
             if (Math.Round(mFirstImage.Width/(float)mFirstImage.Height, 2) == Math.Round(mSecondImage.Width/(float)mSecondImage.Height, 2))
             {
-                if (mFirstImage.Width != mSecondImage.Width)
+                if (mFirstImage.Width != mSecondImage.Width || mFirstImage.Height != mSecondImage.Height)
                 {
                     ShrinkToSmallerSize(false);
                 }
@@ -87,7 +87,7 @@ namespace Connecter.Model
             // so only a 90 degree turn can align them.
             if (Math.Round(mFirstImage.Width / (float)mFirstImage.Height, 2) == Math.Round(mSecondImage.Height / (float)mSecondImage.Width, 2))
             {
-                if (mFirstImage.Width != mSecondImage.Height)
+                if (mFirstImage.Width != mSecondImage.Height || mFirstImage.Height != mSecondImage.Width)
                 {
                     ShrinkToSmallerSize(isRotated: true);
                 }
