@@ -75,10 +75,9 @@ namespace Connecter.Model
 
             if (configuration.Gamma != null)
             {
-                // The value is formatted with the current culture, but parsing uses the invariant
-                // culture, so under a comma-decimal culture "1,5" no longer parses and the setting
-                // drops on OK.
-                mGammaField.Text = configuration.Gamma.Value.ToString();
+                // The value is formatted with the invariant culture to match how the fields are
+                // parsed on OK.
+                mGammaField.Text = configuration.Gamma.Value.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
@@ -87,7 +86,7 @@ namespace Connecter.Model
             
             if (configuration.Contrast != null)
             {
-                mContrastField.Text = configuration.Contrast.Value.ToString();
+                mContrastField.Text = configuration.Contrast.Value.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
@@ -96,7 +95,7 @@ namespace Connecter.Model
 
             if (configuration.Brightness != null)
             {
-                mBrightnessField.Text = configuration.Brightness.Value.ToString();
+                mBrightnessField.Text = configuration.Brightness.Value.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
