@@ -85,9 +85,9 @@ namespace Connecter.Model
             // swap is still pending.
             IsEnabled = true;
             await mCurrentProcessor.EndProcessingAsync().ConfigureAwait(false);
-            // The swap is started but not awaited, so this method can finish before the old
-            // directory is deleted and the new path is set.
-            ChangeCurrentIndexDirectoryPathAsync(mCurrentProcessor.IndexDirectoryPath);
+            // The swap is awaited, so this method finishes only after the old directory is
+            // deleted and the new path is set.
+            await ChangeCurrentIndexDirectoryPathAsync(mCurrentProcessor.IndexDirectoryPath).ConfigureAwait(false);
             mCurrentProcessor = null;
         }
 
