@@ -24,6 +24,7 @@ namespace Connecter.Model.Integration
 		private FileSystemWatcher mWatcher;
         private bool mIsListening;
         private readonly LimitedConcurrencyLevelTaskFactory mTaskFactory;
+        private static readonly Dictionary<Type, XmlSerializer> sBodySerializers = new Dictionary<Type, XmlSerializer>();
 
         [ImportingConstructor]
         public IntegrationManager([ImportMany]IEnumerable<IMessageHandler> messageHandlers, ISettingsManager settingsManager, IFileSystem fileSystem)
@@ -363,11 +364,19 @@ namespace Connecter.Model.Integration
                 {
                     // The content type's root element is overridden to Body so the Content/Body
                     // node deserializes regardless of the type's own root name.
-                    var bodyAtt = new XmlAttributes() { XmlRoot = new XmlRootAttribute("Body") };
-                    var bodyOverrides = new XmlAttributeOverrides();
-                    bodyOverrides.Add(contentType, bodyAtt);
+                    XmlSerializer serializer;
+                    lock (sBodySerializers)
+                    {
+                        if (!sBodySerializers.TryGetValue(contentType, out serializer))
+                        {
+                            var bodyAtt = new XmlAttributes() { XmlRoot = new XmlRootAttribute("Body") };
+                            var bodyOverrides = new XmlAttributeOverrides();
+                            bodyOverrides.Add(contentType, bodyAtt);
 
-                    var serializer = new XmlSerializer(contentType, bodyOverrides);
+                            serializer = new XmlSerializer(contentType, bodyOverrides);
+                            sBodySerializers.Add(contentType, serializer);
+                        }
+                    }
                     try
                     {
                         content = serializer.Deserialize(reader);
