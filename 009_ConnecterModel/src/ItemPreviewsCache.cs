@@ -160,21 +160,28 @@ namespace Connecter.Model
 
         public void RemoveThumbnail(IImagePreview preview)
         {
-            PreviewEntry entry = null;
-            NativeImagePreview nativePreview = preview as NativeImagePreview;
-            if (nativePreview != null)
+            lock (this.mLock)
             {
-                this.mNativePreviewThumbnailsCache.TryRemove(nativePreview, out entry);
+                PreviewEntry entry = null;
+                NativeImagePreview nativePreview = preview as NativeImagePreview;
+                if (nativePreview != null)
+                {
+                    this.mNativePreviewThumbnailsCache.TryRemove(nativePreview, out entry);
+                }
+                else
+                {
+                    this.mPreviewThumbnailsCache.TryRemove(((ICustomImagePreview)preview).ID, out entry);
+                }
+                // Runs even when nothing was removed; the entry is then null.
+                this.mEntriesLock.DoWrite(() =>
+                {
+                    this.mEntries.Remove(entry);
+                });
+                if (entry != null)
+                {
+                    this.mSizeInBytes -= entry.BitmapSource.GetSizeInBytes();
+                }
             }
-            else
-            {
-                this.mPreviewThumbnailsCache.TryRemove(((ICustomImagePreview)preview).ID, out entry);
-            }
-            // Runs even when nothing was removed; the entry is then null.
-            this.mEntriesLock.DoWrite(() =>
-            {
-                this.mEntries.Remove(entry);
-            });
         }
 
         public void ClearThumbnails()
