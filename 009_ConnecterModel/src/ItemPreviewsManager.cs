@@ -349,8 +349,8 @@ namespace Connecter.Model
                     {
                         var imagePreveiwResult = await GetPreviewThumbnailAsync(imagePreview, cancellation).ConfigureAwait(false);
                         // A non-null result can still carry a missing image; in that case the
-                        // returned bitmap is that result's image, not a generated fallback.
-                        if (imagePreveiwResult != null)
+                        // thumbnail is generated from the item file below.
+                        if (imagePreveiwResult != null && !imagePreveiwResult.IsImageMissing)
                             return imagePreveiwResult.Image;
                     }
 
