@@ -63,16 +63,24 @@ namespace Connecter.Model.Items.AddAssetTags
         /// </summary>
         private async void ProcessData(ConnecterAssetTagsData data, IEnumerable<IBaseItem> items)
         {
-            var action = new AddAssetTagsAction(mItemsManager, mPopupNotificationsQueue, new AddAssetTagsActionParams(data.Tags, items));
-            AddAssetTagsActionResult result = await action.ExecuteAsync().ConfigureAwait(false);
-
-            // Undo registration and the notification happen only if at least one asset was tagged,
-            // so an all-failed paste leaves nothing to undo.
-            if (!result.HaveAllTaggingFailed)
+            try
             {
-                mUndoManager.RegisterActionAsync(action);
+                var action = new AddAssetTagsAction(mItemsManager, mPopupNotificationsQueue, new AddAssetTagsActionParams(data.Tags, items));
+                AddAssetTagsActionResult result = await action.ExecuteAsync().ConfigureAwait(false);
 
-                PushNotification(items, action);
+                // Undo registration and the notification happen only if at least one asset was tagged,
+                // so an all-failed paste leaves nothing to undo.
+                if (!result.HaveAllTaggingFailed)
+                {
+                    mUndoManager.RegisterActionAsync(action);
+
+                    PushNotification(items, action);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                // Nothing awaits this method, so an exception here must not leave it.
+                sybelio.Diagnostics.Log.Error(ex, "Error while pasting tags");
             }
 
         }
