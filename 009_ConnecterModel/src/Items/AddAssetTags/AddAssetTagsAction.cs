@@ -33,6 +33,8 @@ namespace Connecter.Model.Items.AddAssetTags {
         /// </summary>
         private IEnumerable<TagItemsResult> mTagResults;
 
+        private IEnumerable<IBaseItem> mTagResultItems = Enumerable.Empty<IBaseItem>();
+
         // OTHER PROPERTIES
         public UndoActionInfo ActionInfo {
             get {
@@ -84,11 +86,11 @@ namespace Connecter.Model.Items.AddAssetTags {
 
             //  restore previous tagging for affected items
             try {
-                // Results hold entries only for items whose tagging fully succeeded, yet each
-                // affected tag is reapplied to every item in the action.
-                foreach ( var tagResult in this.mTagResults ) {
-                    foreach ( var tagChange in tagResult.AffectedTagsInHierarchy ) {
-                        await ( this.mItemsManager.TagItemsAsync( this.mItems, tagChange.Tag ).ConfigureAwait( false ) );
+                // Results hold entries only for items whose tagging fully succeeded, and each
+                // affected tag is reapplied only to the item its result came from.
+                foreach ( var pair in this.mTagResults.Zip( this.mTagResultItems, ( tagResult, item ) => new { tagResult, item } ) ) {
+                    foreach ( var tagChange in pair.tagResult.AffectedTagsInHierarchy ) {
+                        await ( this.mItemsManager.TagItemsAsync( new[] { pair.item }, tagChange.Tag ).ConfigureAwait( false ) );
                     }
                 }
 
@@ -110,6 +112,7 @@ namespace Connecter.Model.Items.AddAssetTags {
         IEnumerable<ITag> tags ) {
 
             var tagggedItemsResults = new List<TagItemsResult>();
+            var taggedResultItems = new List<IBaseItem>();
             int failedTaggingsCount = 0;
             int successfulTaggingsCount = 0;
 
@@ -123,6 +126,7 @@ namespace Connecter.Model.Items.AddAssetTags {
                 } else {
                     successfulTaggingsCount++;
                     tagggedItemsResults.AddRange( result.TagItemsResults );
+                    taggedResultItems.AddRange( result.TagItemsResults.Select( r => item ) );
                 }
             }
 
@@ -131,6 +135,7 @@ namespace Connecter.Model.Items.AddAssetTags {
             if ( failedTaggingsCount > 0 ) {
                 this.NotifyUserForFailedActions( items, failedTaggingsCount );
             }
+            this.mTagResultItems = taggedResultItems;
             var taggingActionResult = new AddAssetTagsActionResult( 
                 successfulTaggingCouint: successfulTaggingsCount, 
                 failedTaggingsCount: failedTaggingsCount, 
