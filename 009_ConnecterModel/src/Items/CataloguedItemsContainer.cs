@@ -82,9 +82,9 @@ namespace Connecter.Model.Items
         /// <returns>An <see cref="IEnumerable{IBaseItem}" />.</returns>
         public IEnumerable<IBaseItem> EnumerateItems()
         {
-            // The lazy sequence is only created while the read lock is held; the items themselves
-            // are read later, after the lock is released.
-            return mLock.DoRead(() => mItemsFileSystem.EnumerateItems());
+            // The items are copied while the read lock is held, so the caller gets a snapshot
+            // that stays valid after the lock is released.
+            return mLock.DoRead(() => mItemsFileSystem.EnumerateItems().ToArray());
         }
 
         /// <summary>
