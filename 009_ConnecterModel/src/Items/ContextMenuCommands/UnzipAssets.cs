@@ -39,7 +39,14 @@ namespace Connecter.Model.Items.ContextMenuCommands
             // No extraction call is made when nothing remains after filtering out missing items.
             if (filePathsToUnzip.Any())
             {
-                await mArchivesApplicationService.ExtractAsync(filePathsToUnzip).ConfigureAwait(false);
+                try
+                {
+                    await mArchivesApplicationService.ExtractAsync(filePathsToUnzip).ConfigureAwait(false);
+                }
+                catch (System.Exception ex)
+                {
+                    sybelio.Diagnostics.Log.Error(ex, "Error while unzipping assets");
+                }
             }
         }        
     }
