@@ -312,7 +312,7 @@ namespace Connecter.Extensibility
             // Keeps at most mMaxActivitiesCount entries by dropping the oldest first. With a cap
             // of 20 and 20 stored, entry 0 goes and the new one becomes entry 19. Two assignments
             // mean ProgressChanged fires twice for one call.
-            if(Activities.Count == mMaxActivitiesCount) {
+            if(mMaxActivitiesCount > 0 && Activities.Count == mMaxActivitiesCount) {
                 Activities = Activities.RemoveAt(0);
             }
 
@@ -327,7 +327,7 @@ namespace Connecter.Extensibility
         public void RegisterActivity(string format, params object[] args)
         {
             // Same trim as the single-message overload; the format is applied only after the trim.
-            if(Activities.Count == mMaxActivitiesCount) {
+            if(mMaxActivitiesCount > 0 && Activities.Count == mMaxActivitiesCount) {
                 Activities = Activities.RemoveAt(0);
             }
 
