@@ -9,15 +9,17 @@ namespace Sybelio.FileFormats.Core.Utils
 	{
 		public static Bitmap ToBitmap(this BitmapSource bitmapSource) {
 			Bitmap bitmap;
-			// The bitmap is created while the stream is still open, and the stream is disposed
-			// after that, so the bitmap must not depend on it later.
+			// The bitmap is copied while the stream is still open, so the result does not depend
+			// on the stream once it is disposed.
 			using (var outStream = new MemoryStream()) {
 				// Encoding to BMP gives a format that System.Drawing's Bitmap constructor can read
 				// from a stream.
 				BitmapEncoder encoder = new BmpBitmapEncoder();
 				encoder.Frames.Add(BitmapFrame.Create(bitmapSource));
 				encoder.Save(outStream);
-				bitmap = new Bitmap(outStream);
+				using (var streamBitmap = new Bitmap(outStream)) {
+					bitmap = new Bitmap(streamBitmap);
+				}
 			}
 			return bitmap;
 		}
