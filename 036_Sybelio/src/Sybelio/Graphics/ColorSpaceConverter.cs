@@ -154,13 +154,12 @@ namespace Sybelio.Graphics
         /// <returns></returns>
         public static OpenTK.Graphics.Color4 sRGBToLinear(OpenTK.Graphics.Color4 color)
         {
-            // Alpha goes through the same curve as the colour channels, so any alpha other than 0
-            // or 1 changes.
+            // The curve is applied to the colour channels only; alpha is kept as it is.
             return new OpenTK.Graphics.Color4(
                 sRGBToLinear(color.R),
                 sRGBToLinear(color.G),
                 sRGBToLinear(color.B),
-                sRGBToLinear(color.A));
+                color.A);
         }
 
         /// <summary>
@@ -174,7 +173,7 @@ namespace Sybelio.Graphics
                 LinearTosRGB(color.R),
                 LinearTosRGB(color.G),
                 LinearTosRGB(color.B),
-                LinearTosRGB(color.A));
+                color.A);
         }
 
         /// <summary>
@@ -184,9 +183,9 @@ namespace Sybelio.Graphics
         /// <returns></returns>
         public static Color sRGBToLinear(Color color)
         {
-            // Here the alpha channel is also converted, like the colour channels.
+            // Alpha is kept as it is, as in the Color4 conversion.
             return Color.FromArgb(
-                sRGBToLinear(color.A),
+                color.A,
                 sRGBToLinear(color.R),
                 sRGBToLinear(color.G),
                 sRGBToLinear(color.B));
@@ -200,7 +199,7 @@ namespace Sybelio.Graphics
         public static Color LinearTosRGB(Color color)
         {
             return Color.FromArgb(
-                LinearTosRGB(color.A),
+                color.A,
                 LinearTosRGB(color.R),
                 LinearTosRGB(color.G),
                 LinearTosRGB(color.B));
