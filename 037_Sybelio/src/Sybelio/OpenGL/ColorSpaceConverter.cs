@@ -69,23 +69,23 @@ namespace Sybelio.OpenGL
 
         public static Color4 sRGBToLinear(Color4 color)
         {
-            // Alpha is converted along with the colour channels.
-            return new Color4(sRGBToLinear(color.R), sRGBToLinear(color.G), sRGBToLinear(color.B), sRGBToLinear(color.A));
+            // The curve is applied to the colour channels only; alpha is kept as it is.
+            return new Color4(sRGBToLinear(color.R), sRGBToLinear(color.G), sRGBToLinear(color.B), color.A);
         }
 
         public static Color4 LinearTosRGB(Color4 color)
         {
-            return new Color4(LinearTosRGB(color.R), LinearTosRGB(color.G), LinearTosRGB(color.B), LinearTosRGB(color.A));
+            return new Color4(LinearTosRGB(color.R), LinearTosRGB(color.G), LinearTosRGB(color.B), color.A);
         }
 
         public static System.Drawing.Color sRGBToLinear(System.Drawing.Color color)
         {
-            return System.Drawing.Color.FromArgb(sRGBToLinear(color.A), sRGBToLinear(color.R), sRGBToLinear(color.G), sRGBToLinear(color.B));
+            return System.Drawing.Color.FromArgb(color.A, sRGBToLinear(color.R), sRGBToLinear(color.G), sRGBToLinear(color.B));
         }
 
         public static System.Drawing.Color LinearTosRGB(System.Drawing.Color color)
         {
-            return System.Drawing.Color.FromArgb(LinearTosRGB(color.A), LinearTosRGB(color.R), LinearTosRGB(color.G), LinearTosRGB(color.B));
+            return System.Drawing.Color.FromArgb(color.A, LinearTosRGB(color.R), LinearTosRGB(color.G), LinearTosRGB(color.B));
         }
     }
 }
