@@ -87,12 +87,13 @@ namespace Connecter.Threading
 			public Action<ItemLock<T>> OnLockReleased;
 
 			/// <summary>
-			/// Must be disposed exactly once, after the lock was granted; before that
-			/// OnLockReleased is null.
+			/// Disposed after the lock was granted; only the first dispose releases the lock.
 			/// </summary>
 			public void Dispose()
 			{
-				OnLockReleased(this);
+				var released = Interlocked.Exchange(ref OnLockReleased, null);
+				if (released != null)
+					released(this);
 
 				GC.SuppressFinalize(this);
 			}
