@@ -233,7 +233,15 @@ namespace Connecter
 
             // Called outside the lock because the updater may raise its events, and so re-enter
             // OnUpdateCheckFinished, on this thread.
-            mUpdater.ForceCheckForUpdate(true);
+            try
+            {
+                mUpdater.ForceCheckForUpdate(true);
+            }
+            catch
+            {
+                OnUpdateCheckFinished();
+                throw;
+            }
         }
 
         /// <inheritdoc />
