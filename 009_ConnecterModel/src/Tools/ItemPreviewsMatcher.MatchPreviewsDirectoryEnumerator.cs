@@ -315,11 +315,13 @@ namespace Connecter.Model.Tools
                     List<FileVersionData> possibleHigherVersions;
                     // When the stem already exists, a versioned file only replaces entries of the
                     // same extension with a lower version; a new extension under a known stem is
-                    // not added.
+                    // added.
                     if(foundLatestVersionMap.TryGetValue(unversionedFilename, out possibleHigherVersions))
                     {
+                        bool extensionFound= false;
                         foreach(var highestVersionFile in possibleHigherVersions)
                         {
+                            extensionFound|= highestVersionFile.FileInfo.Extension.ExactMatchNoCase(fileInfo.Extension);
                             if(highestVersionFile.Version<version)
                             {
                                 if(highestVersionFile.FileInfo.Extension.ExactMatchNoCase(fileInfo.Extension))
@@ -330,8 +332,9 @@ namespace Connecter.Model.Tools
                             }
                         }
                         // Skips AddOrUpdate so a lower or equal version never adds a second entry
-                        // for the stem.
-                        continue;
+                        // for the stem and extension.
+                        if(extensionFound)
+                            continue;
                     }
                 }
                 else
