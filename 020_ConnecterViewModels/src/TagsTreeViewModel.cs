@@ -333,7 +333,7 @@ namespace Connecter.ViewModels
 
 			MessageDialogResult result = MessageDialog.ShowQuestion(message, "Yes", "No", false, "Cancel");
 
-			if(result == MessageDialogResult.No)
+			if(result != MessageDialogResult.Yes)
 				return;
 
 			List<Task<Exception>> deleteTasks = new List<Task<Exception>>();
