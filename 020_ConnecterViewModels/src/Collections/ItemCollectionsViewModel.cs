@@ -327,7 +327,7 @@ namespace Connecter.ViewModels.Collections
             var result = await MessageDialog.ShowQuestionWithWarningAsync("Are you sure you want to delete this collection?\nThere is no undo!",
                                                                           "Yes, Delete", 
                                                                           "No");
-            if (result == MessageDialogResult.No) return;
+            if (result != MessageDialogResult.Yes) return;
 
             // The batch is published here so OnItemsCollectionRemovedFromGroupEventHandler can
             // tell a deletion apart from a plain ungroup; the finally block resets it to empty
