@@ -97,7 +97,7 @@ namespace Connecter.ViewModels
                 return;
 
             var confirmResult = await mMessageDialog.ShowQuestionAsync("Are you sure you want to delete this connection?", "Yes, Delete", "No", false, "Cancel");
-            if (confirmResult == MessageDialogResult.No)
+            if (confirmResult != MessageDialogResult.Yes)
                 return;
             
             try
