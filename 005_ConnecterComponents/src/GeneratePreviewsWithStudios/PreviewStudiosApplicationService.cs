@@ -112,9 +112,9 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 				"Are you sure you want to remove this preview studio and its content?\n\n" +
 				"Studio files and metadata will be deleted. There’s no undo!",
 				"Yes, remove", "Cancel").ConfigureAwait(false);
-			// Only an explicit No cancels; any other answer removes. The studios are enumerated
+			// Only an explicit Yes removes; any other answer cancels. The studios are enumerated
 			// twice, by Count and by foreach.
-			if (result == MessageDialogResult.No)
+			if (result != MessageDialogResult.Yes)
 			{
 				return;
 			}
