@@ -354,11 +354,7 @@ namespace Connecter.Model.Tools
 			set
 			{
 				mImageFilesExcludePattern = value;
-
-				if (mImageFilesExcludePattern.IsEmpty == false)
-				{
-					mSettingsProvider.SetStringValue(MatchSettingsKeys.ImageFilesExcludePattern, MatchPatternSerializer.ConvertToString(mImageFilesExcludePattern));
-				}
+				mSettingsProvider.SetStringValue(MatchSettingsKeys.ImageFilesExcludePattern, MatchPatternSerializer.ConvertToString(mImageFilesExcludePattern));
 			}
 		}
 
