@@ -44,7 +44,7 @@ namespace Connecter.Model.Navigation
                 if (AtomicState.ItemsMode != ItemsSupplyMode.Web && AtomicState.SelectedRepository != null && !mRepositoriesManager.ContainsPath(AtomicState.SelectedRepository.DirectoryPath)) return false;
                 if (AtomicState.SelectedWebProduct != null && !AtomicState.SelectedWebProduct.IsSample && !mDCWebAccountsManager.IsUserLoggedIn) return false;
                 if (AtomicState.WebProductsMode == SupplyMode.Lightbox && 
-                   (mIsUserLoggedIn != mDCWebAccountsManager.IsUserLoggedIn || !String.Equals(mLoggedInUserName, mDCWebAccountsManager.IsUserLoggedIn ? mDCWebAccountsManager.LoggedInUser.Name : null))) return false;
+                   (mIsUserLoggedIn != (mDCWebAccountsManager.IsUserLoggedIn && mDCWebAccountsManager.LoggedInUser != null) || !String.Equals(mLoggedInUserName, mDCWebAccountsManager.IsUserLoggedIn && mDCWebAccountsManager.LoggedInUser != null ? mDCWebAccountsManager.LoggedInUser.Name : null))) return false;
               
 
                 // Tags are checked only when neither a repository nor a product is selected,
