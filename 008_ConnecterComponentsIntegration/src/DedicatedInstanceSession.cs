@@ -240,6 +240,7 @@ namespace Connecter.Components.Integration
             try
             {
                 await mSender.SendAsync(EmptyPayload, mTimeout).ConfigureAwait(continueOnCapturedContext:false);
+                mFailedKeepAliveCount = 0;
             }
             catch (SocketException)
             {
@@ -252,8 +253,9 @@ namespace Connecter.Components.Integration
                 mFailedKeepAliveCount++;
                 RegisterActivity($"Failed to send KeepAlive to {mDedicatedInstanceInfo.ApplicationName} {mFailedKeepAliveCount} times");
 
-                // Failures add up across timer ticks. The session disposes itself once the process
-                // has exited or the count reaches MaxFailedKeepAliveCount.
+                // Consecutive failures add up across timer ticks; a successful send resets the
+                // count. The session disposes itself once the process has exited or the count
+                // reaches MaxFailedKeepAliveCount.
                 if (mProcess.HasExited || mFailedKeepAliveCount == mKeepAliveSettings.MaxFailedKeepAliveCount)
                 {
                     Dispose();
