@@ -94,22 +94,14 @@ namespace Connecter.Model.MaxIntegration
 			if (tagNode != null)
 			{
 				// The node is detached with its children kept, then reattached under the new
-				// parent.
+				// parent. Nothing is saved when the new parent is not in the file or lies inside
+				// the moved subtree.
+				var parenNode = tag.IsRoot ? rootNode : rootNode.Descendants("Category").FirstOrDefault(n => n.Attribute("ID").Value == tag.Parent.Guid.ToString());
+				if (parenNode == null || parenNode.AncestorsAndSelf().Contains(tagNode))
+					return;
+
 				tagNode.Remove();
-				if (tag.IsRoot)
-				{
-					rootNode.Add(tagNode);
-				}
-				else
-				{
-					var parenNode = rootNode.Descendants("Category").FirstOrDefault(n => n.Attribute("ID").Value == tag.Parent.Guid.ToString());
-					// If the new parent is not found, the tag is left out of the file after the
-					// save.
-					if (parenNode != null)
-					{
-						parenNode.Add(tagNode);
-					}
-				}
+				parenNode.Add(tagNode);
 				doc.Save(FullPath);
 			}
 		}
