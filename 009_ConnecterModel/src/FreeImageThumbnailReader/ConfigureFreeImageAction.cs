@@ -58,7 +58,7 @@ namespace Connecter.Model.FreeImageThumbnailReader
 
 			if (configuration.Gamma.HasValue)
 			{
-				mGammaField.Text = configuration.Gamma.Value.ToString();
+				mGammaField.Text = configuration.Gamma.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else
 			{
@@ -66,7 +66,7 @@ namespace Connecter.Model.FreeImageThumbnailReader
 			}
 			if (configuration.Contrast.HasValue)
 			{
-				mContrastField.Text = configuration.Contrast.Value.ToString();
+				mContrastField.Text = configuration.Contrast.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else
 			{
@@ -74,7 +74,7 @@ namespace Connecter.Model.FreeImageThumbnailReader
 			}
 			if (configuration.Brightness.HasValue)
 			{
-				mBrightnessField.Text = configuration.Brightness.Value.ToString();
+				mBrightnessField.Text = configuration.Brightness.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else
 			{
