@@ -50,6 +50,7 @@ namespace Connecter.Model
 
         public void Remove(T obj)
         {
+            this.mAddedObjects.Remove(obj);
             this.mRemovedObjects.Add(obj);
         }
 
@@ -90,8 +91,8 @@ namespace Connecter.Model
             var oldState = new T[this.mAffectedList.Count];
             this.mAffectedList.CopyTo(oldState);
 
-            // Removals run before additions, so an item passed to both Add and Remove ends up in
-            // the set.
+            // Removals run before additions; Remove drops a pending Add of the same item, so the
+            // last call on an item decides whether it ends up in the set.
             if (removed > 0)
             {
                 this.mAffectedList.RemoveRange(this.mRemovedObjects);
