@@ -150,6 +150,7 @@ namespace Connecter.Components.Integration
         {
             var installedFolders = installation.InstalledFileSystemItems
                 .Where(i => i.Type == FileSystemItemType.Folder && !i.IsRootFolder)
+                .OrderByDescending(i => i.FullPath.Length)
                 .ToArray();
 
             foreach (var folder in installedFolders)
