@@ -218,7 +218,7 @@ namespace Connecter.Model
             // Folders are removed only when empty, after their files, so content added by others
             // keeps its folder.
             var nonRootFolders = installation.InstalledFileSystemItems
-                .Where(i => i.Type == FileSystemItemType.Folder && !i.IsRootFolder).ToArray();
+                .Where(i => i.Type == FileSystemItemType.Folder && !i.IsRootFolder).OrderByDescending(i => i.FullPath.Length).ToArray();
             for (int i = 0; i < nonRootFolders.Length; i++)
             {
                 var folder = nonRootFolders[i];
