@@ -87,6 +87,7 @@ namespace Connecter.Components.FileSystemMonitor
 		{
 			return mTaskFactory.StartNewWithErrorLogging(() =>
 			{
+				var errors = new List<Exception>();
 				foreach (var repo in repositories)
 				{
 					// Repositories skipped by these settings get no listener. A later stop for
@@ -110,12 +111,22 @@ namespace Connecter.Components.FileSystemMonitor
 					listener.ItemDeleted += OnFileSystemItemDeletedEventHandler;
 					listener.ItemChanged += OnFileSystemItemChangedEventHandler;
 
-					listener.Start();
+					// Tracked only after Start returns. If Start throws, that listener is
+					// disposed and the remaining repositories still get listeners.
+					try
+					{
+						listener.Start();
+					}
+					catch (Exception ex)
+					{
+						listener.Dispose();
+						errors.Add(ex);
+						continue;
+					}
 
-					// Tracked only after Start returns. If Start throws, that listener is not
-					// tracked and the rest of this batch is abandoned.
 					mRepositoriesEventListeners.Add(listener);
 				}
+				if (errors.Count > 0) throw new AggregateException(errors);
 			}, "Error while restarting repositories watchers!");
 		}
 
