@@ -378,7 +378,7 @@ namespace Connecter.Model.Items.Previews
                 if (preview is not null)
                 {
                     var bitmap = await GetPreviewThumbnailAsync(preview, cancellation).ConfigureAwait(false);
-                    if (bitmap is not null)
+                    if (bitmap is not null && !bitmap.IsImageMissing)
                     {
                         return bitmap.Image;
                     }
