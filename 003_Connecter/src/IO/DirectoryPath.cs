@@ -480,14 +480,15 @@ namespace Connecter.IO
         /// </summary>
         public string GetChildSubPath(DirectoryPath childPath)
         {
-            // Assumes childPath lies under this path; the +1 skips the separator, so "C:\Dev" and
-            // "C:\Dev\Code" give "Code". A root ending in a separator would lose a character.
+            // Assumes childPath lies under this path; the separator is skipped, so "C:\Dev" and
+            // "C:\Dev\Code" give "Code", and a root ending in a separator, "C:\", gives "Dev" for "C:\Dev".
             if (childPath.FullPath.Length <= FullPath.Length)
             {
                 return string.Empty;
             }
 
-            return childPath.FullPath.Substring(FullPath.Length + 1);
+            var start = FullPath.EndsWith(DirectorySeparator.ToString()) ? FullPath.Length : FullPath.Length + 1;
+            return childPath.FullPath.Substring(start);
         }
 
         /// <summary>
