@@ -184,7 +184,10 @@ namespace Connecter
                     try
                     {
                         AppConfigContent appConfigContent = JsonConvert.DeserializeObject<AppConfigContent>(fileContent);
-                        return appConfigContent;
+                        if (appConfigContent != null)
+                        {
+                            return appConfigContent;
+                        }
                     }
                     catch(Exception)
                     {
