@@ -56,6 +56,8 @@ namespace Connecter.Model.Items
                     await CopyCataloguedDataAsync(tx, newFilePath).ConfigureAwait(false);
 
                 CopyFileInFileSystem(filePath, newFilePath);
+                if (mNewFilePathItem != null)
+                    mNewFilePathItem.IsFileMissingInFS = !mFileSystem.FileExists(mNewFilePathItem.FilePath);
                 MessageBus.PublishEventAsync(new ItemCopiedInFS(filePath, newFilePath));
             }
             catch (Exception)
