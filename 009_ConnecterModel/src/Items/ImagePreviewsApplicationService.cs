@@ -486,6 +486,7 @@ namespace Connecter.Model.Items
                             await mFileSystem.DeleteFileAsync(p.FilePath, true).ConfigureAwait(false);
 
                             previewsData.Add(new RemovedImagePreviewData(p.FilePath, tempPath));
+                            continue;
                         }
                     }
                 }
@@ -495,6 +496,7 @@ namespace Connecter.Model.Items
                     // When the backup fails, the entry records no backup path, so undo re-adds the
                     // preview only if its file still exists.
                     previewsData.Add(new RemovedImagePreviewData(p.FilePath, null));
+                    continue;
                 }
 
                 previewsData.Add(new RemovedImagePreviewData(p.FilePath, tempPath));
