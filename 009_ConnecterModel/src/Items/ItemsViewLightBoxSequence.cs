@@ -142,6 +142,7 @@ namespace Connecter.Model.Items
             // lands on the current item itself, so a predicate that matches the current item ends
             // up reselecting it.
             var i = index;
+            var steps = 0;
             do
             {
                 i = getNextIndex(i);
@@ -156,7 +157,7 @@ namespace Connecter.Model.Items
                     HasChangedSelection = true;
                     return true;
                 }
-            } while (i != index);
+            } while (i != index && ++steps < VisibleItemsCache.Count);
 
             return false;
         }
@@ -315,6 +316,7 @@ namespace Connecter.Model.Items
 
             var index = VisibleItemsCache.IndexOf(CurrentItem);
             var i = index;
+            var steps = 0;
             do
             {
                 i = getNextIndex(i);
@@ -329,7 +331,7 @@ namespace Connecter.Model.Items
                     HasChangedSelection = true;
                     return true;
                 }
-            } while (i != index);
+            } while (i != index && ++steps < VisibleItemsCache.Count);
 
             return false;
         }
