@@ -156,15 +156,15 @@ namespace Connecter.Model.Items
             fileDirectories.Add(mRepositoryPath.FullPath);
             foreach (var subDirectory in subDirectories)
             {
-               // Excluded top-level folders get no file listing but are still queued below and
-               // walked for deeper folders.
+               // Excluded top-level folders get no file listing and are not walked for deeper
+               // folders.
                if (mOptions.RepositoriesExcludeFilter.ContainsFolder(Path.GetFileName(subDirectory)) == false)
                {
                   fileDirectories.Add(subDirectory);
                }
             }
 
-            var directories = new ConcurrentQueue<string>(subDirectories);
+            var directories = new ConcurrentQueue<string>(subDirectories.Where(d => mOptions.RepositoriesExcludeFilter.ContainsFolder(Path.GetFileName(d)) == false));
 
             var directoryTasks = new List<Task>();
             // A producer exits as soon as the queue looks empty, even if another producer is about
