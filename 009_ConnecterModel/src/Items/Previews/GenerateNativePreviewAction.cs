@@ -192,10 +192,13 @@ namespace Connecter.Model.Items.Previews
                         mThumbnailGenerationFlags
                     ).ConfigureAwait(continueOnCapturedContext: false);
 
-                    // Unlike the other paths, this one does not check for a bitmap first, so a
-                    // null bitmap here makes the pixel size read throw.
-                    CreateNativePreviewFromThumbnailData();
-                    mUpdateAction = CacheUpdateAction.UpdateThumbnailOnly;
+                    // As on the other paths, a preview and cache update are only made when a
+                    // bitmap was produced.
+                    if (mThumbnailData.Bitmap != null)
+                    {
+                        CreateNativePreviewFromThumbnailData();
+                        mUpdateAction = CacheUpdateAction.UpdateThumbnailOnly;
+                    }
                 }
             }
         }
