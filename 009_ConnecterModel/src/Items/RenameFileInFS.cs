@@ -67,7 +67,7 @@ namespace Connecter.Model.Items
 			}
 
 			FileName nextAvailableFileName = TryGetNextAvailableFileNameInFS(item,fileNameFromUser);
-			// An empty name means the user answered No to the clash question.
+			// An empty name means the user answered No or Cancel to the clash question.
 			if (nextAvailableFileName.IsNullOrEmpty())
 			{
 				return;
@@ -157,10 +157,10 @@ namespace Connecter.Model.Items
 				file = item.DirectoryPath.GetFilePath(fileName.AppendToName("({0})", counter.ToString()));
 			} while (mFileSystem.FileExists(file.FullPath));
 
-			// Both Yes and Cancel keep the suggested free name; only No aborts.
+			// Only Yes keeps the suggested free name; No and Cancel abort.
 			var result = mMessageDialog.ShowQuestion(QuestionMessages.FileAlreadyExistsRename(item.FileName, file.FileName), "Yes", "No", false, "Cancel");
 
-			if (result == MessageDialogResult.No)
+			if (result != MessageDialogResult.Yes)
 			{
 				return FileName.Empty;
 			}
