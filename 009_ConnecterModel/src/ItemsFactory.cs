@@ -219,7 +219,7 @@ namespace Connecter.Model
         {
             lock (this.mLock)
             {
-                var affectedItems = this.mItemsCache.Items.Where(i => i.FilePath.IsContainedInDirectory(oldDirectoryPath, true));
+                var affectedItems = this.mItemsCache.Items.Where(i => i.FilePath.IsContainedInDirectory(oldDirectoryPath, true)).ToList();
                 // Built eagerly into a dictionary keyed by path, so each move below checks for a
                 // file already sitting at the destination in constant time, using the destination
                 // as it was before any item in this call moved.
