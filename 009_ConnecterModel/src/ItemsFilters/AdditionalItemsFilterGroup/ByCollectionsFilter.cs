@@ -169,10 +169,11 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
             foreach (IItemsCollection collection in mItemsCollectionsContainer.FindCollectionsForItem(item))
             {
-                // Decrements for every collection the item is in, whether or not it was registered
-                // before.
-                ctx.Result.DecrementCountDelta(collection, 1);
-                filterState.UnregisterForItem(item.ID, collection);
+                // Decrements only for collections the item was registered for.
+                if (filterState.UnregisterForItem(item.ID, collection))
+                {
+                    ctx.Result.DecrementCountDelta(collection, 1);
+                }
             }
         }
 
@@ -188,12 +189,11 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
                 {
                     entry.BackgroundItemsCount += dataPair.ItemsCountDelta;
 
-                    // A collection whose count reaches zero loses its entry and is also dropped
-                    // from the active set, so an active entry never outlives its last item.
+                    // A collection whose count reaches zero loses its entry and is dropped from
+                    // the active set on the main thread, so an active entry never outlives its last item.
                     if (entry.BackgroundItemsCount == 0)
                     {
                         filterState.RemoveEntry(entry);
-                        mCollectionsHashset = mCollectionsHashset.Remove(entry.Collection);
                         changes.RemovedEntries.Add(entry);
                     }
                     else
@@ -226,6 +226,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
             if (changes.RemovedEntries.Any())
             {
                 needsInvalidation = true;
+                DeactivateEntries(changes.RemovedEntries);
                 RaiseEntriesChanged(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, changes.RemovedEntries);
             }
             if (changes.NewEntries.Any())

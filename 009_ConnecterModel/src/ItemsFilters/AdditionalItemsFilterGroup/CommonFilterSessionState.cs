@@ -94,8 +94,11 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
             if (mItemIDtoDataMap.TryGetValue(itemID, out idList))
             {
                 // Removes only one occurrence, so after double registration the item stays listed
-                // until a second unregister.
-                idList.Remove(info);
+                // until a second unregister. An info that was not registered is not counted.
+                if (!idList.Remove(info))
+                {
+                    return false;
+                }
                 if (idList.Count == 0)
                 {
                     mItemIDtoDataMap.Remove(itemID);
@@ -108,11 +111,11 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
             }
             else
             {
-                removed = false;
+                return false;
             }
 
-            // True when the last occurrence of info is gone or the ID was never present; false
-            // while duplicates remain.
+            // True when the last occurrence of info is gone; false while duplicates remain or
+            // when the info was never registered for the ID.
             return !removed;
         }
     }
