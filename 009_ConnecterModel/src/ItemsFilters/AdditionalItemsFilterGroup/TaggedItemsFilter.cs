@@ -241,17 +241,18 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
         }
 
         /// <summary>
-        /// Unlike the added path, this decrements every ancestor without checking whether the pair
-        /// was registered. A parent shared by two child tags is therefore decremented twice, and
-        /// BackgroundItemsCount clamps a negative result to zero.
+        /// Like the added path, this decrements a tag only when the pair was registered. A parent
+        /// shared by two child tags is therefore decremented once.
         /// </summary>
         protected override void ProcessItemRemovedOnBackground(ItemsContainerTrackerContext<TaggedItemsFilterContainerChange> ctx, IBaseItem item)
         {
             var state = (TaggedItemsFilterSessionState)ctx.State;
             foreach (var tag in item.GetTags().AncestorsAndSelf())
             {
-                state.UnregisterTagForItem(item, tag);
-                ctx.Result.DecrementCountDelta(tag);
+                if (state.UnregisterTagForItem(item, tag))
+                {
+                    ctx.Result.DecrementCountDelta(tag);
+                }
             }
         }
 
@@ -512,9 +513,9 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
                 var state = (TaggedItemsFilterSessionState)ctx.State;
                 var currentTag = evnt.Tag;
-                // Items from GetTaggedItems are not checked against the container here, unlike the
+                // Items from GetTaggedItems are checked against the container here, like the
                 // tagging handlers.
-                var taggedItems = currentTag.GetTaggedItems();
+                var taggedItems = currentTag.GetTaggedItems().Where(i => container.Contains(i)).ToList();
 
                 if (evnt.OldParent != null)
                 {
