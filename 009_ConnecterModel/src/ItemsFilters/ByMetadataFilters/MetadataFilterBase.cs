@@ -114,9 +114,9 @@ namespace Connecter.Model.ItemsFilters.ByMetadataFilters
                     RaiseActiveEntriesChanged(NotifyCollectionChangedAction.Remove, deactivatedEntries);
                 }
 
-                // The filter itself is activated only when an entry was switched on and some other
-                // entry exists; picking an already active entry leaves the filter as it is.
-                if (activatedEntries.Any() && deactivatedEntries.Any())
+                // The filter itself is activated only when an entry was switched on; picking an
+                // already active entry leaves the filter as it is.
+                if (activatedEntries.Any())
                 {
                     Activate();
                 }
