@@ -418,9 +418,9 @@ namespace Connecter.Model.ItemsFilters
             }
 
             var changeEventArgs = ctx.ItemsChangedEventArgs;
-            // Handled only after a counted changing event. Otherwise a rename from an untracked
-            // extension into a tracked one is never counted.
-            if (changeEventArgs != null && state.HasProcessedExtensionChangingEvent && changeEventArgs.PropertyName == "Extension")
+            // Handled for every rename, so a rename from an untracked extension into a tracked
+            // one is counted too.
+            if (changeEventArgs != null && changeEventArgs.PropertyName == "Extension")
             {
                 state.HasProcessedExtensionChangingEvent = false;
                 change.ItemsAvailableForFiltering = true;
@@ -431,10 +431,8 @@ namespace Connecter.Model.ItemsFilters
                 }
                 else
                 {
-                    // The new extension is not tracked, but it is still passed as a removal. It
-                    // lands in a delta bucket that no entry matches, while the total drops by one
-                    // more.
-                    ItemsRemoved(change, new[] { item.Extension.Value });
+                    // The new extension is not tracked. Any removal was already counted by the
+                    // changing event, so nothing more is subtracted here.
                 }
             }
 
