@@ -44,11 +44,11 @@ namespace Connecter.Model.ItemsFilters
             mFilterID = null;
         }
 
-        void IByTypeFilterTooltip.Show(object data)
+        void IByTypeFilterTooltip.Show(string data)
         {
             // The ID must be set before TryShowWithDelay, since OnIsVisibleChanged reads it to
             // address the main filter hint.
-            mFilterID = (string)data;
+            mFilterID = data;
             TryShowWithDelay();
         }
 
