@@ -169,7 +169,7 @@ namespace Connecter.Model.ItemsFilters
         mContainer.FileFormatDataChanged += OnFileDescriptionChangedEventHandler;
 
         IEnumerable<FileFormatData> fileFormataDataList =
-          mContainer.Select(result => result.Result.FileFormatData).Where(FilterFormatData);
+          mContainer.Select(result => result.Result.FileFormatData).Where(FilterFormatData).ToList();
 
         AddEntriesForAsync(mContainer, fileFormataDataList);
       }
@@ -372,17 +372,21 @@ namespace Connecter.Model.ItemsFilters
           }
 
           bool isNewEntry = false;
-          DynamicFilterEntry entry = mEntriesCache.FirstOrDefault(f => f.ID == entryID);
+          DynamicFilterEntry entry = mEntriesCache.FirstOrDefault(f => String.Equals(f.ID, entryID, StringComparison.OrdinalIgnoreCase));
           if (entry == null)
           {
             isNewEntry = true;
-            // CreateEntry may return null, and then the entry is not cached. That null is then
-            // used as the key of newEntries.
+            // CreateEntry may return null, and then the entry is not cached and the item is
+            // skipped.
             entry = CreateEntry(fileFormatData);
 
             if (entry != null)
             {
               mEntriesCache.Add(entry);
+            }
+            else
+            {
+              continue;
             }
           }
 
@@ -422,7 +426,7 @@ namespace Connecter.Model.ItemsFilters
         DynamicFilterEntry entry = data.Entry;
         entry.ItemsCount += data.ItemsCountDelta;
 
-        if (data.IsNewEntry)
+        if (mEntires.ContainsKey(entry.ID) == false)
         {
           addedEntries.Add(entry);
           // A new entry first appears in mEntires here, once its first count has been applied.
@@ -466,7 +470,7 @@ namespace Connecter.Model.ItemsFilters
           token.ThrowIfCancellationRequested();
 
           string entryID = GetEntryID(fileFormatData);
-          DynamicFilterEntry entry = mEntriesCache.FirstOrDefault(f => f.ID == entryID);
+          DynamicFilterEntry entry = mEntriesCache.FirstOrDefault(f => String.Equals(f.ID, entryID, StringComparison.OrdinalIgnoreCase));
 
           if (entry == null)
           {
@@ -506,7 +510,7 @@ namespace Connecter.Model.ItemsFilters
         entry.ItemsCount += data.ItemsCountDelta;
 
         // An entry whose count drops to zero is deactivated and hidden. It stays in mEntriesCache,
-        // so if a matching item is added later the same object is reused and flagged new again.
+        // so if a matching item is added later the same object is reused and added back.
         if (entry.ItemsCount == 0)
         {
           entry.Deactivate();
