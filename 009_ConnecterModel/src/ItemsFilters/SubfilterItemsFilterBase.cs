@@ -113,7 +113,8 @@ namespace Connecter.Model.ItemsFilters
 
                     var fileInfos = mContainer
                         .Select(r => r.Result.FileFormatData)
-                        .Where(FilterFormatData);
+                        .Where(FilterFormatData)
+                        .ToList();
 
                     // Seeds the entries from the items already present, because the change events
                     // only report later additions and removals.
@@ -145,7 +146,7 @@ namespace Connecter.Model.ItemsFilters
                         processedEntries.Add(processedEntry);
                     }
                     mEntires.Clear();
-                    mEntriesCache.Clear();
+                    mFilterUpdatesTaskFactory.StartNew(() => mEntriesCache.Clear());
                     mActiveEntryValues.Clear();
                     OnEntriesChanged(NotifyCollectionChangedAction.Remove, processedEntries);
                     OnActiveEntriesChanged(NotifyCollectionChangedAction.Reset, null);
@@ -297,7 +298,7 @@ namespace Connecter.Model.ItemsFilters
                         var isNewEntry = false;
                         // The cache is read only on the single worker thread, so this lookup and
                         // the Add below do not race.
-                        var entry = mEntriesCache.FirstOrDefault(f => f.ID == entryID);
+                        var entry = mEntriesCache.FirstOrDefault(f => string.Equals(f.ID, entryID, StringComparison.OrdinalIgnoreCase));
                         if (entry == null)
                         {
                             isNewEntry = true;
@@ -375,7 +376,7 @@ namespace Connecter.Model.ItemsFilters
                     token.ThrowIfCancellationRequested();
 
                     string entryID = GetEntryID(fileFormatData);
-                    var entry = mEntriesCache.FirstOrDefault(f => f.ID == entryID);
+                    var entry = mEntriesCache.FirstOrDefault(f => string.Equals(f.ID, entryID, StringComparison.OrdinalIgnoreCase));
                     if (entry != null)
                     {
                         DynamicFilterEntryData entryData = null;
