@@ -443,20 +443,24 @@ namespace Connecter.Model
             /// </summary>
             public void OnRepositoriesDeleted(string[] repositoryFullPaths)
             {
-                foreach (var folderFullPath in repositoryFullPaths)
+                // Runs on the same worker thread as the sync and cache-priming passes.
+                mTaskFactory.StartNew(() =>
                 {
-                    var repositoryPathEnc = folderFullPath.GetEncodedDirectoryPath();
-                    // The values are copied to an array because entries are removed while
-                    // iterating.
-                    foreach (var d in mDirectoryInfoCache.Values.ToArray())
+                    foreach (var folderFullPath in repositoryFullPaths)
                     {
-                        if (d.FullPathEnc == repositoryPathEnc
-                            || d.FullPathEnc.IsSubdirectoryOf(repositoryPathEnc))
+                        var repositoryPathEnc = folderFullPath.GetEncodedDirectoryPath();
+                        // The values are copied to an array because entries are removed while
+                        // iterating.
+                        foreach (var d in mDirectoryInfoCache.Values.ToArray())
                         {
-                            mDirectoryInfoCache.Remove(d.FullPathEnc);
+                            if (d.FullPathEnc == repositoryPathEnc
+                                || d.FullPathEnc.IsSubdirectoryOf(repositoryPathEnc))
+                            {
+                                mDirectoryInfoCache.Remove(d.FullPathEnc);
+                            }
                         }
                     }
-                }
+                });
             }
 
             public void SyncContainerWithRepositories(bool force = false)
@@ -554,7 +558,7 @@ namespace Connecter.Model
 
                 // The cache is refreshed after every visit, so the next pass compares against the
                 // timestamps read now.
-                UpdateRepositoryLastWriteTime(relativePath);
+                UpdateRepositoryLastWriteTime(folderFullPath);
             }
 
             private void SyncItemsFromContainerWithFolderAsync(string folderFullPath)
