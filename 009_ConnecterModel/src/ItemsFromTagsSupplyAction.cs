@@ -145,6 +145,7 @@ namespace Connecter.Model
 			// AddRange on a HashSet of GUIDs keeps the tag set free of duplicates when an item is
 			// added more than once.
 			entry.TagGUIDs.AddRange(item.GetTags()
+				.Where(t => mAllTags.Contains(t))
 				.Select(t => t.Guid));
 		}
 
@@ -524,7 +525,7 @@ namespace Connecter.Model
 					}
 				}
 			}
-			else
+			else if (e.OldItems != null && e.Action != NotifyCollectionChangedAction.Move)
 			{
 				foreach (ITag tag in e.OldItems)
 				{
