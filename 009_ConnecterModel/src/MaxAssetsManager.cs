@@ -77,6 +77,10 @@ namespace Connecter.Model
 
                     return result;
                 }
+                catch (OperationCanceledException)
+                {
+                    throw;
+                }
                 catch (Exception ex)
                 {
                     return GetMaxAssetsFromFileResult.Failed(filePath, ex);
