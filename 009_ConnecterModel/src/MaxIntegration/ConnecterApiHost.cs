@@ -51,7 +51,15 @@ namespace Connecter.Model.MaxIntegration
 
 						 mHost.AddServiceEndpoint(typeof (IConnecterApi), binding, pipeAddress);
 
-						 mHost.Open();
+						 try
+						 {
+							 mHost.Open();
+						 }
+						 catch (Exception ex)
+						 {
+							 Log.Error("Error while opening the Connecter API host: " + ex);
+							 mHost.Abort();
+						 }
 					 });
 		}
 	}
