@@ -106,9 +106,9 @@ namespace Connecter.Model.MaxIntegration
 
 							if (!scriptBakupDir.IsNullOrEmpty())
 							{
-								// Non-recursive delete requires the backup folder to be empty; the
-								// delete fails if the moved files are still in it.
-								mFileSystem.DeleteDirectory(scriptBakupDir.FullPath, recursive: false, ignoreNotExisting: false);
+								// Recursive delete removes the backup folder together with the
+								// moved files still in it.
+								mFileSystem.DeleteDirectory(scriptBakupDir.FullPath, recursive: true, ignoreNotExisting: false);
 							}
 
 							return MaxScriptPackageInsallResult.Successful;
@@ -168,7 +168,7 @@ namespace Connecter.Model.MaxIntegration
 			var scriptFilePath = GetScriptFilePath(tempDirPath);
 			var manifestFilePath = GetManifestFilePath(tempDirPath);
 			mFileSystem.CopyFiles(new[] { scriptFilePath.FullPath, manifestFilePath.FullPath }, installationDir.FullPath);
-			mFileSystem.DeleteDirectory(tempDirPath.FullPath, recursive: false, ignoreNotExisting: false);
+			mFileSystem.DeleteDirectory(tempDirPath.FullPath, recursive: true, ignoreNotExisting: false);
 		}
 
 		private void RemoveScriptFiles(DirectoryPath directoryPath)
