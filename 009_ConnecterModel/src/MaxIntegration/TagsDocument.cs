@@ -50,8 +50,12 @@ namespace Connecter.Model.MaxIntegration
 				if (parentTag != null)
 				{
 					// The parent is looked up by its Guid; if it is not in the file yet,
-					// parentNode is null and adding the tag throws.
+					// parentNode is null and the tag is skipped.
 					parentNode = rootNode.Descendants("Category").FirstOrDefault(n => n.Attribute("ID").Value == parentTag.Guid.ToString());
+					if (parentNode == null)
+					{
+						continue;
+					}
 				}
 				AddTags(new[] {tag}, parentNode);
 			}
