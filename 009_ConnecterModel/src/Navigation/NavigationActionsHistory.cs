@@ -133,6 +133,8 @@ namespace Connecter.Model.Navigation
                     // execute.
                     if (navigationIndex == mActions.Count - 1) break;
                 }
+
+                CurrentAction = (mCurrentNavigationCommandIndex > -1) ? mActions[mCurrentNavigationCommandIndex] : null;
             }
 
             return false;
@@ -152,10 +154,11 @@ namespace Connecter.Model.Navigation
                     CurrentAction = mActions[navigationIndex];
                     if (!CurrentAction.IsValid)
                     {
-                        // Removing an item below the current position shifts the current step
-                        // down, so the index is decremented to keep pointing at it.
+                        // Removing items below the current position (the step and a merged
+                        // duplicate) shifts the current step down by as many places.
+                        int countBeforeRemove = mActions.Count;
                         RemoveAction(CurrentAction, false);
-                        mCurrentNavigationCommandIndex--;
+                        mCurrentNavigationCommandIndex -= countBeforeRemove - mActions.Count;
                         if(mActions.Count == 0)
                         {
                             mCurrentNavigationCommandIndex = -1;
@@ -171,6 +174,8 @@ namespace Connecter.Model.Navigation
                     // Stop at the start of the list when no earlier step could be executed.
                     if (navigationIndex == 0) break;
                 }
+
+                CurrentAction = (mCurrentNavigationCommandIndex > -1) ? mActions[mCurrentNavigationCommandIndex] : null;
             }
 
             return false;
@@ -213,7 +218,7 @@ namespace Connecter.Model.Navigation
             if (mLastActiveAction != null && mLastActiveAction.Equals(action))
                 mLastActiveAction = null;
 
-            int toRemoveIndex = mActions.IndexOf(action);
+            int toRemoveIndex = mActions.FindIndex(a => ReferenceEquals(a, action));
             RemoveActionAt(toRemoveIndex);
 
             // The removal can leave two equal steps next to each other, and one of them is
