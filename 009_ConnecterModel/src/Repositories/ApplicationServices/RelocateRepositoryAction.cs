@@ -118,6 +118,11 @@ namespace Connecter.Model.Repositories.ApplicationServices
             {
               var result =
                 await mRepositoriesManager.RelocateRepositoryAsync(mParams.Repository, newRepositoryPath);
+
+              if (result.HasFailed)
+              {
+                await mMessageDialog.ShowErrorAsync("Could not locate folder.\nSomething went very wrong ...");
+              }
             }
           }
         }
