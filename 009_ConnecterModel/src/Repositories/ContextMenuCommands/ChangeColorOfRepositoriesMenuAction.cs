@@ -272,9 +272,9 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
       }
       else
       {
-        // Reached for folders without a color of their own even when preserveColor is set, so
-        // selectedColor must have a value there.
-        finalColor = selectedColor.Value;
+        // Reached for folders without a color of their own even when preserveColor is set; a
+        // picker with no color falls back to the default color.
+        finalColor = selectedColor ?? mRepositoriesManager.DefaultRepositoryColor;
       }
 
       finalRepoColor = new RepositoryColor(finalColor, finalApplyToSubfolders);
