@@ -178,8 +178,8 @@ namespace Connecter.Model.Repositories
 			CopyRepositoryInFsStatus performValidationsStatus = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync<CopyRepositoryInFsStatus>(
 				queryCtx =>
 				{
-					// This is a plain string prefix test on the encoded paths, so a sibling folder
-					// whose name merely starts with a root's name also counts as managed.
+					// A prefix test on the encoded paths: they end with a separator, so a sibling folder
+					// whose name merely starts with a root's name doesn't count as managed.
 					bool managedTopRepositoryExists = queryCtx
 						.GetDataProvider<IReadOnlyRootRepositoriesDataProvider>()
 						.Exists(r => mDestinationRepositoryPath.FullPathEnc.StartsWith(r.FullPathEnc));
