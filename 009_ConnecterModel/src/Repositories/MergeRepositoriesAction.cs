@@ -317,9 +317,9 @@ namespace Connecter.Model.Repositories
                 var sourceItem = this.mItemsFactory.CreateItemFromEntity(tx, itemEntity);
                 var targetItem = this.mItemsFactory.GetItemFor(targetItemPath);
                 // The moved item may point to a file that does not yet exist under the target
-                // folder; in that case a FileCreatedInFS domain event is raised for the new path.
+                // folder; when the file does exist, a FileCreatedInFS domain event is raised for the new path.
                 targetItem.IsFileMissingInFS = !this.mFileSystem.FileExists(targetItem.FilePath);
-                if (targetItem.IsFileMissingInFS)
+                if (!targetItem.IsFileMissingInFS)
                 {
                     tx.AddDomainEvent(new FileCreatedInFS(targetItemPath));
                 }
