@@ -95,8 +95,8 @@ namespace Connecter.Model.Repositories
         }
 
         /// <summary>
-        /// Only the first pending entry is examined; if it still overlaps an active lock, nothing
-        /// is promoted, even when later pending locks would be free.
+        /// Every pending entry is examined; each one that overlaps neither an active lock nor an
+        /// earlier still-pending lock is promoted.
         /// </summary>
         private void ProcessNextLock()
         {
@@ -106,19 +106,24 @@ namespace Connecter.Model.Repositories
             }
 
             // Dictionary enumeration order is used as the queue order here.
-            var pending = mPendingLocks.First();
-            var next = pending.Key;
-
-            if (mActiveLocks.Count > 0 && mActiveLocks.Any(l => l.OverlapsWith(next)))
+            var skipped = new List<RepositoryLock>();
+            foreach (var pending in mPendingLocks.ToList())
             {
-                return;
-            }
+                var next = pending.Key;
 
-            mPendingLocks.Remove(next);
-            mActiveLocks.Add(next);
-            // Completing the task may run the caller's continuation, so the lock is registered as
-            // active before it is handed out.
-            pending.Value.SetResult(next);
+                if ((mActiveLocks.Count > 0 && mActiveLocks.Any(l => l.OverlapsWith(next))) ||
+                    skipped.Any(l => l.OverlapsWith(next)))
+                {
+                    skipped.Add(next);
+                    continue;
+                }
+
+                mPendingLocks.Remove(next);
+                mActiveLocks.Add(next);
+                // Completing the task may run the caller's continuation, so the lock is registered as
+                // active before it is handed out.
+                pending.Value.SetResult(next);
+            }
         }
 
         #endregion
