@@ -233,6 +233,7 @@ namespace Connecter.Model.Repositories
 
     private void SearchAndSupplyFromRepositories(SearchRepositoriesSupplyContext ctx, IEnumerable<IRepository> repositories)
     {
+      bool storedPathsAdded = false;
       // ReSharper disable once AccessToModifiedClosure
       foreach (Repository repository in repositories)
       {
@@ -268,8 +269,12 @@ namespace Connecter.Model.Repositories
                 batchProcessor.Add(DirectoryPath.Create(directoryPath));
               });
 
-          // Also search for paths that already were in the database.
-          batchProcessor.AddRange(ctx.AttributesDictionary.Keys);
+          // Also search for paths that already were in the database, once across all roots.
+          if (!storedPathsAdded)
+          {
+            batchProcessor.AddRange(ctx.AttributesDictionary.Keys);
+            storedPathsAdded = true;
+          }
         }
       }
     }
