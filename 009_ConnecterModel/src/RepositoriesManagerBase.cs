@@ -113,7 +113,7 @@ namespace Connecter.Model
             // before this manager was built. Without it the wait in LoadRootRepositoriesAsync
             // could hang.
             MessageBus.RegisterEventHandler<CataloguedItemsLoaded>(OnCataloguedItemsLoadedDomainEventHandler, EventRegistrationOptions.ReplayLastEvent);
-            MessageBus.RegisterEventHandler<CataloguedItemsLoadingFailed>(OnCataloguedItemsLoadingFailedDomainEventHandler);
+            MessageBus.RegisterEventHandler<CataloguedItemsLoadingFailed>(OnCataloguedItemsLoadingFailedDomainEventHandler, EventRegistrationOptions.ReplayLastEvent);
             MessageBus.RegisterEventHandler<RepositoryIsHiddenChanged>(OnRepositoryIsHiddenChangedDomainEventHandler);
             MessageBus.RegisterEventHandler<RepositoryRenamedInFS>(OnRepositoryRenamedInFSDomainEventHandler);
             MessageBus.RegisterEventHandler<RepositoryCreatedInFS>(OnRepositoryCreatedInFSDomainEventHandler);
