@@ -86,7 +86,7 @@ namespace Connecter.Model
             // Every element must be a Repository, or the foreach cast throws InvalidCastException.
             foreach (Repository repository in repositories)
             {
-                attributesByDir.SetValues(repository);
+                attributesByDir.SetValues(repository, transaction);
             }
         }
 
