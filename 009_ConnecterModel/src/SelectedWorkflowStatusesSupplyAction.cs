@@ -97,7 +97,8 @@ namespace Connecter.Model
             // is never added.
             item.OnLastVersion(lastVersion =>
             {
-                if (lastVersion.HasAnyStatusOf(mStatuses))
+                if (lastVersion.HasAnyStatusOf(mStatuses) &&
+                    FilesFilter.FromString(mTypeSystem.GlobalFileTypesList).ContainsFile(item.FileName.Value))
                 {
                     container.Add(new ItemSupplyResult(item));
                 }
@@ -121,7 +122,7 @@ namespace Connecter.Model
         }
 
         /// <summary>
-        /// Removal and status removal events can never make an item match, so unlisted items are
+        /// Status removal events can never make an item match, so unlisted items are
         /// left alone.
         /// </summary>
         private void RemoveItemIfContained(IBaseItem item)
@@ -151,7 +152,7 @@ namespace Connecter.Model
         }
 
         private void OnItemVerionsAddedEventHandler(ItemVerionsAdded evnt) => AddOrRemoveItem(evnt.Item);
-        private void OnItemVersionsRemovedEventHandler(ItemVersionsRemoved evnt) => RemoveItemIfContained(evnt.Item);
+        private void OnItemVersionsRemovedEventHandler(ItemVersionsRemoved evnt) => AddOrRemoveItem(evnt.Item);
         private void OnItemVersionStatusRemovedEventHandler(ItemVersionStatusRemoved evnt) => RemoveItemIfContained(evnt.Item);
         private void OnItemVersionStatusesChangedEventHandler(ItemVersionStatusesChanged evnt) => AddOrRemoveItem(evnt.Item); protected override void OnDispose()
         {
