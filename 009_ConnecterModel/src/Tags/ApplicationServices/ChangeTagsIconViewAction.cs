@@ -142,9 +142,9 @@ namespace Connecter.Model.Tags.ApplicationServices
                         showCancel:	true,
                         cancelButtonCaption:	"Cancel").ConfigureAwait(false);
 
-                    // Only an explicit No keeps existing subtag icons; the Cancel label maps to
-                    // the cancel result, which leaves the override in place.
-                    if (result == MessageDialogResult.No)
+                    // Only an explicit Yes overrides existing subtag icons; No and the cancel
+                    // result both keep them.
+                    if (result != MessageDialogResult.Yes)
                     {
                         removeIconsFromChildren = false;
                     }
