@@ -178,17 +178,20 @@ namespace Connecter.Model.Tags
 
         public TagsHierarchyChange AddChildTag(ITransaction transaction, ITag iChild, ITag iParent)
         {
-            var child = (Tag)iChild;
-            var parent = (Tag)iParent;
+            return mLock.DoWrite(() =>
+            {
+                var child = (Tag)iChild;
+                var parent = (Tag)iParent;
 
-            // These checks run without taking the lock.
-            if (parent.Equals(child)) {
-                throw new ArgumentException(string.Format("Parent {0} and child {1} are the same object", parent, child));
-            }
-            if (parent.Children.Contains(child)) {
-                throw new ArgumentException(string.Format("Tag {0} already contains tag {1} as child", parent, child));
-            }
-            return parent.AddTagToHierarchy(transaction, child);            
+                // These checks run while holding the write lock.
+                if (parent.Equals(child)) {
+                    throw new ArgumentException(string.Format("Parent {0} and child {1} are the same object", parent, child));
+                }
+                if (parent.Children.Contains(child)) {
+                    throw new ArgumentException(string.Format("Tag {0} already contains tag {1} as child", parent, child));
+                }
+                return parent.AddTagToHierarchy(transaction, child);
+            });
         }
 
         public TagsHierarchyChange MoveTag(ITransaction transaction, ITag iTag, ITag iReferenceTag, 
