@@ -180,9 +180,9 @@ namespace Connecter.Model.Tools
 				// custom previews.
 				if (match.Item.CustomPreviewsCount > 0 && mMatchSettings.ExistingPreviewsMode == ExistingPreviewsMode.Replace)
 				{
-					RemoveItemPreviewsAsync(match);
+					RemoveItemPreviewsAsync(match).GetAwaiter().GetResult();
 				}
-				AddPreviewsToItemAsync(match);
+				AddPreviewsToItemAsync(match).GetAwaiter().GetResult();
 			}
 			mProgress.Report(match);
 		}
