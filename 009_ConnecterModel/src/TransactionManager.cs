@@ -68,8 +68,9 @@ namespace Connecter.Model {
                 }
                 var entry = mTransactionsQueue.Dequeue();
                 mActiveTransactions.Add(entry.Transaction);
-                // SetResult may run the caller's continuation inline on this scheduler thread.
-                entry.TransactionCompletionSource.SetResult(entry.Transaction);
+                // SetResult is posted to the default scheduler so the caller's continuation never
+                // runs inline on this scheduler thread.
+                Task.Run(() => entry.TransactionCompletionSource.SetResult(entry.Transaction));
             }
         }
 
