@@ -212,7 +212,7 @@ namespace Connecter.Model
         }
 
         /// <summary>
-        /// Appends to the undo history; the redo history is left as it is.
+        /// Appends to the undo history and clears the redo history.
         /// </summary>
         public async Task RegisterActionAsync(IUndoAction action)
         {
@@ -226,6 +226,7 @@ namespace Connecter.Model
                 }
 
                 mUndoActionsHistory = mUndoActionsHistory.Add(action);
+                mRedoActionsHistory = ImmutableList<IUndoAction>.Empty;
             }
         }
 
