@@ -275,14 +275,14 @@ namespace Connecter.Model.Web
 					{
 						var width = firstLoadBitmap.PixelWidth;
 						var height = firstLoadBitmap.PixelHeight;
-						// Assumes whole bytes per pixel; e.g. a 100 px wide Bgra32 image gives a
-						// stride of 100 * (32 / 8) = 400 bytes.
-						var stride = width * (firstLoadBitmap.Format.BitsPerPixel / 8);
+						// Rounds each row up to whole bytes; e.g. a 100 px wide Bgra32 image gives a
+						// stride of (100 * 32 + 7) / 8 = 400 bytes.
+						var stride = (width * firstLoadBitmap.Format.BitsPerPixel + 7) / 8;
 						var pixelData = new byte[stride * height];
 						firstLoadBitmap.CopyPixels(pixelData, stride, 0);
 
 
-						bmp = BitmapSource.Create(width, height, DC_PRODUCT_PREVIEW_DPI, DC_PRODUCT_PREVIEW_DPI, firstLoadBitmap.Format, null, pixelData, stride);
+						bmp = BitmapSource.Create(width, height, DC_PRODUCT_PREVIEW_DPI, DC_PRODUCT_PREVIEW_DPI, firstLoadBitmap.Format, firstLoadBitmap.Palette, pixelData, stride);
 
 						bmp.Freeze(); // let's not consume resources
 
