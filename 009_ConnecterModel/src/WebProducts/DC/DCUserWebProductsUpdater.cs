@@ -81,13 +81,40 @@ namespace Connecter.Model.WebProducts.DC
             mTaskFactory.StartNew(() =>
             {
                 mCancellationToken.ThrowIfCancellationRequested();
+                var wasLost = mConnectionState == ConnectionState.Lost;
                 mConnectionState = ConnectionState.Open;
-                // Blocks this single worker until the user's product list is known, so no update
-                // pass can start with an empty baseline.
-                var userProducts = mDCWebProductsServiceProvider.GetOrDownloadUserProductsAsync(mUser, mCancellationToken).Result;
+                try
+                {
+                    // Blocks this single worker until the user's product list is known, so no update
+                    // pass can start with an empty baseline.
+                    var userProducts = mDCWebProductsServiceProvider.GetOrDownloadUserProductsAsync(mUser, mCancellationToken).Result;
 
-                mCancellationToken.ThrowIfCancellationRequested();
-                mUserProducts.AddRange(userProducts.Cast<WebProduct>());
+                    mCancellationToken.ThrowIfCancellationRequested();
+                    mUserProducts.AddRange(userProducts.Cast<WebProduct>());
+                }
+                catch (Exception ex)
+                {
+                    if (mCancellationToken.IsCancellationRequested)
+                    {
+                        throw;
+                    }
+
+                    Log.Error(ex, "Initial download of user products failed!");
+                    mConnectionState = ConnectionState.Lost;
+                    if (!wasLost)
+                    {
+                        OnConnectionLost(ex);
+                    }
+
+                    // Tries the initial load again after one interval; Start does nothing once stopped.
+                    Task.Delay(mUpdatesInterval).ContinueWith(t => Start());
+                    return;
+                }
+
+                if (wasLost)
+                {
+                    OnConnectionRestored();
+                }
 
                 // Timer ticks only queue a pass; with one worker, a slow pass delays the next ones
                 // rather than overlapping them.
