@@ -106,9 +106,8 @@ namespace Connecter.Model.WebProducts.DC
 
 			if (mProductsCache.TryGetValue(categoryID, out category))
 			{
-				// Returns the live dictionary view, so a caller enumerating it after the lock is
-				// released can meet a concurrent modification.
-				return category.Values;
+				// Returns a snapshot copy, so a caller may enumerate it after the lock is released.
+				return category.Values.ToArray();
 			}
 
 			return Enumerable.Empty<IWebProduct>();
