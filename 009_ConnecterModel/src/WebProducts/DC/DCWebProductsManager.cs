@@ -329,14 +329,17 @@ namespace Connecter.Model.WebProducts.DC
                 var oldFilePath = evnt.OldItemPath;
                 var filesProvider = webProductsCmdContext.GetDataProviderFor<Products_UserItems>();
 
-                // Only the first record with the old path is moved; if several product files were
-                // cloned from one local file, the others keep the old path.
-                var dbProductFile = filesProvider.FirstOrDefault(
-                    f => f.FullPathEnc == oldFilePath.FullPathEnc );
+                // Every record with the old path is moved, including those cloned from one local
+                // file for several product files.
+                var dbProductFiles = filesProvider.Find(
+                    f => f.FullPathEnc == oldFilePath.FullPathEnc ).ToList();
 
-                if ( dbProductFile != null )
+                if ( dbProductFiles.Any() )
                 {
-                    dbProductFile.ChangeFullPath( newFilePath.FullPath );
+                    foreach ( var dbProductFile in dbProductFiles )
+                    {
+                        dbProductFile.ChangeFullPath( newFilePath.FullPath );
+                    }
                     webProductsCmdContext.SaveChanges();
                 }
             } ).ContinueOnDefaultContext()
@@ -350,8 +353,8 @@ namespace Connecter.Model.WebProducts.DC
                 var repositoryPath = evnt.Repository.DirectoryPath.FullPath;
                 var filesProvider = webProductsCmdContext.GetDataProviderFor<Products_UserItems>();
 
-                // Prefix match on the encoded path; a sibling folder whose name starts with the
-                // old folder name also matches.
+                // Prefix match on the encoded path; the encoded folder path ends with a separator,
+                // so a sibling folder whose name starts with the old folder name does not match.
                 var files = filesProvider.Find( f => f.FullPathEnc.StartsWith( evnt.OldRepositoryPath.FullPathEnc ) );
 
                 if ( files.Any() )
