@@ -66,6 +66,16 @@ namespace Connecter.Model.BusinessObjects.Cache
 			return string.Equals(FullPathEnc, other.FullPathEnc, StringComparison.OrdinalIgnoreCase);
 		}
 
+		public override bool Equals(object obj)
+		{
+			return Equals(obj as CacheItem);
+		}
+
+		public override int GetHashCode()
+		{
+			return FullPathEnc == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(FullPathEnc);
+		}
+
 		public override string ToString()
         {
             return string.Format("CacheItem - FullPathEnc:{0}", FullPathEnc);
