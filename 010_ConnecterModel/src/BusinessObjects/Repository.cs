@@ -376,10 +376,11 @@ namespace Connecter.Model.BusinessObjects
         {
             // Compares references, so an equal but distinct color instance is still registered
             // here, while the property setter then skips the actual notification.
-            if (Color == color) return;
-
-            transaction.RegisterPropertyChange(this, nameof(Color), Color);
-            Color = color;
+            if (Color != color)
+            {
+                transaction.RegisterPropertyChange(this, nameof(Color), Color);
+                Color = color;
+            }
 
             if (removeColorFromChildren)
             {
