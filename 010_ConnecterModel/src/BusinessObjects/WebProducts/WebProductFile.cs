@@ -237,7 +237,7 @@ namespace Connecter.Model.BusinessObjects.WebProducts
                     return true;
                 }
 
-                return String.Equals(
+                return mPhysicalFile != null && String.Equals(
                     mPhysicalFile.FileHash,
                     mProductFile.FileHash);
             }
@@ -272,11 +272,13 @@ namespace Connecter.Model.BusinessObjects.WebProducts
             if (mProductFile != null)
             {
                 return
+                    other.mProductFile != null &&
                     mProductFile.ID == other.mProductFile.ID &&
                     FileUtils.EqualFileNames(mProductFile.FileName, other.mProductFile.FileName);
             }
 
             return
+                other.mPhysicalFile != null &&
                 mPhysicalFile.ID == other.mPhysicalFile.ID &&
                 FileUtils.EqualFileNames(mPhysicalFile.FullPath, other.mPhysicalFile.FullPath);
         }
