@@ -173,7 +173,7 @@ namespace Connecter.Model.BusinessObjects.WebProducts
             {
                 IEnumerable<IWebProductFile> files = null;
                 // Only one list travels in the event. Added items win, and removed items are sent
-                // only when nothing was added, so a Replace reports just the new items.
+                // only when nothing was added; a Replace also carries the removed items, a Reset none.
                 if (newItems != null && newItems.Count > 0)
                 {
                     files = WrapProductFiles(newItems.Cast<ProductFile>());
@@ -182,7 +182,12 @@ namespace Connecter.Model.BusinessObjects.WebProducts
                 {
                     files = WrapProductFiles(oldItems.Cast<ProductFile>());
                 }
-                var args = new NotifyCollectionChangedEventArgs(action, files.ToList());
+                var args = action == NotifyCollectionChangedAction.Reset
+                    ? new NotifyCollectionChangedEventArgs(action)
+                    : action == NotifyCollectionChangedAction.Replace
+                        ? new NotifyCollectionChangedEventArgs(action, files.ToList(),
+                            WrapProductFiles(oldItems.Cast<ProductFile>()).ToList())
+                        : new NotifyCollectionChangedEventArgs(action, files.ToList());
                 handler(this, args);
             }
         }
@@ -205,7 +210,12 @@ namespace Connecter.Model.BusinessObjects.WebProducts
                 {
                     files = WrapPhysicalFiles(oldItems.Cast<Products_UserItems>());
                 }
-                var args = new NotifyCollectionChangedEventArgs(action, files.ToList());
+                var args = action == NotifyCollectionChangedAction.Reset
+                    ? new NotifyCollectionChangedEventArgs(action)
+                    : action == NotifyCollectionChangedAction.Replace
+                        ? new NotifyCollectionChangedEventArgs(action, files.ToList(),
+                            WrapPhysicalFiles(oldItems.Cast<Products_UserItems>()).ToList())
+                        : new NotifyCollectionChangedEventArgs(action, files.ToList());
                 handler(this, args);
             }
         }
