@@ -157,10 +157,10 @@ namespace Connecter.Model
         {
             get
             {
-                // FieldOfview already holds radians, so it can go straight into the projection.
+                // FieldOfview holds the half-angle in radians, so it is doubled for the projection.
                 // OpenTK throws if it is outside (0, pi), if the near plane is not positive, or if
                 // near is not less than far.
-                return Matrix4.CreatePerspectiveFieldOfView(FieldOfview, AspectRatio, ClipPlaneNear, ClipPlaneFar);
+                return Matrix4.CreatePerspectiveFieldOfView(FieldOfview * 2f, AspectRatio, ClipPlaneNear, ClipPlaneFar);
             }
         }
 
@@ -175,9 +175,8 @@ namespace Connecter.Model
         public CameraGL()
         {
             AspectRatio = 1;
-            // This writes the backing field directly, so 45 is stored without conversion and is
-            // read as 45 radians. Use the setter to get the degree conversion.
-            mFieldOfView = 45;
+            // This goes through the setter, so 45 degrees gets the degree conversion.
+            FieldOfview = 45;
             ClipPlaneNear = 1;
             ClipPlaneFar = 40;
 
