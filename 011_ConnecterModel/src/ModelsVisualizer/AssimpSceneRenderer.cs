@@ -137,6 +137,7 @@ namespace Connecter.Model.ModelsVisualizer
             {
                 mSettingsProvider.SaveRenderingSettings(mModelRenderingSettings);
                 mPreviewGenerationContext = null;
+                mIsSceneLoaded = false;
                 mPreviewGenerator.UnloadScene();
                 mPreviewGenerator = null;
             }
@@ -186,20 +187,20 @@ namespace Connecter.Model.ModelsVisualizer
                 return;
             }
 
+            // Clears any earlier model rebuild request before deciding whether this change needs one.
+            mPreviewGenerationContext.RendererInvalidateFlags = RendererFlagsInvalidate.None;
+
             if (e.PropertyName == nameof(mModelRenderingSettings.WireframeColor))
             {
                 if (mModelRenderingSettings.ShadingMode == ShadingMode.Wireframe)
                 {
-                    // Recompiling the shader matters only while wireframe shading is showing the
-                    // wireframe colour.
-                    mPreviewGenerationContext.RendererInvalidateFlags = RendererFlagsInvalidate.InvalidateShader;
+                    // The wireframe colour is baked into the model's display list, so the model is
+                    // rebuilt, which matters only while wireframe shading is showing that colour.
+                    mPreviewGenerationContext.RendererInvalidateFlags = RendererFlagsInvalidate.RebuildModel;
                 }
             }
 
             UpdatePreviewGenerationContext();
-            // Overwrites the shader invalidation flag set just above before the refresh is raised,
-            // so that flag never reaches rendering.
-            mPreviewGenerationContext.RendererInvalidateFlags = RendererFlagsInvalidate.None;
             RaiseRequiresRefresh();
         }
         #endregion
