@@ -162,6 +162,7 @@ namespace Connecter.Model.ModelsVisualizer
             using (var FrameBuffer = new GLFrameBuffer(mSettings.ViewportSize))
             using (var BrdfIntegrationProgram = GLBrdfIntegrationMapShaderProgram.Create())
             {
+                BrdfIntegrationProgram.Activate();
                 FrameBuffer.ChangeRenderTarget(BrdfIntegrationTexture, 0);
                 GL.Viewport(0, 0, mSettings.ViewportSize.Width, mSettings.ViewportSize.Height);
                 GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
