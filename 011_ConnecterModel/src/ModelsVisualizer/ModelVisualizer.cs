@@ -327,6 +327,7 @@ namespace Connecter.Model.ModelsVisualizer
         /// </summary>
         private async Task LoadSceneCoreAsync()
         {
+            var sceneRenderer = mSceneRenderer;
             try
             {
                 mSceneRenderer.RequiresRefresh += OnSceneRendererRequiresRefreshEventHandler;
@@ -363,8 +364,8 @@ namespace Connecter.Model.ModelsVisualizer
             catch( Exception )
             {
                 // Detaches handlers and drops the half-loaded renderer before the exception is
-                // rethrown to the caller.
-                UnloadScene();
+                // rethrown to the caller, unless a newer load or unload has already replaced it.
+                if( mSceneRenderer == sceneRenderer ) UnloadScene();
                 throw;
             }
         }
