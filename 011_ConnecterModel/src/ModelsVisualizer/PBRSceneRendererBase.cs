@@ -136,8 +136,8 @@ namespace Connecter.Model.ModelsVisualizer
 			// Renders an 800x800 preview regardless of the on-screen viewport size.
 			var previewViewport = new Viewport(mPreviewImageSize, mPreviewImageSize);
 			var backgroundColor = mModelRenderingSettings.BackgroundColor.ToDrawingColor();
-			var targetBitmap = new WriteableBitmap(mViewport.Size.Width, 
-				mViewport.Size.Height, 
+			var targetBitmap = new WriteableBitmap(previewViewport.Size.Width, 
+				previewViewport.Size.Height, 
 				96, 
 				96, 
 				PixelFormats.Bgra32,				
