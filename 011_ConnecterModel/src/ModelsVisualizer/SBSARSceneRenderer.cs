@@ -100,7 +100,12 @@ namespace Connecter.Model.ModelsVisualizer
                     {
                         // Any result that is not applied is disposed here, whether it failed or
                         // was superseded, so only the installed material stays alive.
-                        pbrMaterialLoadResult.Material.Dispose();
+                        pbrMaterialLoadResult.Material?.Dispose();
+
+                        if (!cancellation.IsCancellationRequested)
+                        {
+                            RaiseHideNotification();
+                        }
                     }
                 }
                 catch (OperationCanceledException)
