@@ -297,8 +297,8 @@ namespace Connecter
         public const string AddVariantUppercase = "ADD VARIANT";
         public const string AddVariants = "Add Variants";
         public const string AddVariantsUppercase = "ADD VARIANTS";
-        public const string RemoveVariant = "Add Variant";
-        public const string RemoveVariantUppercase = "ADD VARIANT";
+        public const string RemoveVariant = "Remove Variant";
+        public const string RemoveVariantUppercase = "REMOVE VARIANT";
         public const string DownloadForReview = "Download for Review";
         public const string Activity = "Activity";
         public const string Workflows = "Workflows";
