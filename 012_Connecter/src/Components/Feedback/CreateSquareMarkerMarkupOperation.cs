@@ -25,7 +25,8 @@ namespace Connecter.Components.Feedback {
 
 		public void MouseLeftButtonUp() {
 			// The marker is reported as soon as the button is released.
-			RaiseMarkupCreated();
+			if (mCurrentMarkup != null)
+				RaiseMarkupCreated();
 		}
 
 		public void MouseRightButtonUp() { }
