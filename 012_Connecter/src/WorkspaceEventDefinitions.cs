@@ -52,7 +52,7 @@ namespace Connecter
     }
 
     /// <summary>
-    /// Raised for each reply added. Timestamp and Author are filled from the parent comment by
+    /// Raised for each reply added. Timestamp and Author are filled from the reply by
     /// FromReply.
     /// </summary>
     public class ItemFeedbackCommentReplyAddedWorkspaceEvent : IWorkspaceEvent

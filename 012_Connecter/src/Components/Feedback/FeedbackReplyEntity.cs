@@ -33,7 +33,7 @@ namespace Connecter.Components.Feedback
 
         /// <summary>
         /// Creates the reply, its links and a reply-added event. The event's timestamp and author
-        /// are taken from the parent comment, not from the reply.
+        /// are taken from the reply.
         /// </summary>
         public static FeedbackReplyEntity FromReply(Guid itemGuid, FeedbackCommentEntity commentEntity, FeedbackReply reply)
         {
@@ -43,7 +43,7 @@ namespace Connecter.Components.Feedback
             };
             // Links are added after construction so that each one can refer back to this reply.
             replyEntity.ConnecterPaths.AddRange(reply.ConnecterPaths.Select(p => FeedbackReplyConnecterPathEntity.FromFeedbackConnecterPath(replyEntity, p)));
-            replyEntity.AddEvent(new ItemFeedbackCommentReplyAddedWorkspaceEvent(itemGuid, replyEntity.Guid, commentEntity.Guid, commentEntity.Timestamp, commentEntity.Author));
+            replyEntity.AddEvent(new ItemFeedbackCommentReplyAddedWorkspaceEvent(itemGuid, replyEntity.Guid, commentEntity.Guid, replyEntity.Timestamp, replyEntity.Author));
             return replyEntity;
         }
     }
