@@ -39,9 +39,9 @@ namespace Connecter.Components.FilenameAnalizer {
 
 		public string GetValueInText(string text) {
 			// Each space in Name becomes a character class, so "a b" matches one character between
-			// "a" and "b". Other regex metacharacters in Name are not escaped. Returns "" when
+			// "a" and "b". Other regex metacharacters in Name are matched literally. Returns "" when
 			// nothing matches.
-			Match match = Regex.Match(text, Name.Replace(" ", "[\\W+\\S+]"), RegexOptions.IgnoreCase);
+			Match match = Regex.Match(text, Regex.Escape(Name).Replace("\\ ", "[\\W+\\S+]"), RegexOptions.IgnoreCase);
 			return match.Value;
 		}
 
