@@ -56,9 +56,9 @@ namespace Connecter.Components.InterUserMessaging
             var messageStartIndex = text.IndexOf(InterUserMessagePrefixes.MessagePrefix, charIndex);
             if(messageStartIndex > -1)
             {
-                // The suffix search starts from charIndex plus the prefix length rather than from
-                // the found prefix, so a suffix lying before the prefix can be matched.
-                var messageEndIndex = text.IndexOf(InterUserMessagePrefixes.MessageSuffix, charIndex + InterUserMessagePrefixes.MessagePrefix.Length);
+                // The suffix search starts just after the found prefix, so only a suffix
+                // following the prefix can be matched.
+                var messageEndIndex = text.IndexOf(InterUserMessagePrefixes.MessageSuffix, messageStartIndex + InterUserMessagePrefixes.MessagePrefix.Length);
                 if (messageEndIndex > -1)
                 {
                     // Length covers from the prefix start through the end of the suffix, e.g.
