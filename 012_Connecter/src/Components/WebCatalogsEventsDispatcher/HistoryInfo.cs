@@ -14,7 +14,7 @@ namespace Connecter.Components.WebCatalogsEventsDispatcher
     }
 
     /// <summary>
-    /// Two syncers are equal by ID alone, but the hash also mixes in user and machine.
+    /// Two syncers are equal by ID alone, and the hash also uses the ID alone.
     /// </summary>
     public class SyncerInfo : ValueObject<SyncerInfo>
     {
@@ -36,8 +36,8 @@ namespace Connecter.Components.WebCatalogsEventsDispatcher
 
         protected override int GetHashCodeCore()
         {
-            // Null Username or MachineName throws here.
-            return SyncerID.GetHashCode() * 397 ^ (Username.GetHashCode() * 397 ^ MachineName.GetHashCode());
+            // Only the ID is hashed, matching EqualsCore.
+            return SyncerID.GetHashCode();
         }
     }
 
