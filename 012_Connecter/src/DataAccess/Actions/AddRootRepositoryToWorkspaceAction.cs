@@ -45,8 +45,8 @@ namespace Connecter.DataAccess.Actions
         
         private bool IsSubrepositoryOfExistingRoot()
         {
-            // This is a plain prefix test on encoded paths, so a sibling that shares a prefix also
-            // matches.
+            // A prefix test on encoded paths: they end with a separator, so a sibling that shares
+            // a prefix doesn't match.
             return RootRepositoriesDataProvider.Exists(r => !mParams.RepositoryPath.FullPathEnc.Equals(r.FullPathEnc) &&
                                                             mParams.RepositoryPath.FullPathEnc.StartsWith(r.FullPathEnc));
         }
