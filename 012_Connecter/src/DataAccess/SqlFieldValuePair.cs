@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Connecter.DataAccess
 {
@@ -30,12 +31,12 @@ namespace Connecter.DataAccess
 
         public static SqlFieldValuePair Float(string field, float value)
         {
-            return new SqlFieldValuePair(field, value.ToString());
+            return new SqlFieldValuePair(field, value.ToString(CultureInfo.InvariantCulture));
         }
 
         public static SqlFieldValuePair Double(string field, double value)
         {
-            return new SqlFieldValuePair(field, value.ToString());
+            return new SqlFieldValuePair(field, value.ToString(CultureInfo.InvariantCulture));
         }
 
         public static SqlFieldValuePair Date(string field, DateTime date)
