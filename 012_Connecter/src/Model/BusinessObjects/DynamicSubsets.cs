@@ -81,12 +81,13 @@ namespace Connecter.Model.BusinessObjects
 
         /// <summary>
         /// Matches when the selected tag set equals TagsIDs as a set: equal counts plus every ID
-        /// present. The search string plays no part here. Duplicate IDs in TagsIDs inflate Count(),
+        /// present. The search text must also equal SearchString. Duplicate IDs in TagsIDs inflate Count(),
         /// so such a subset never matches.
         /// </summary>
         public bool IsMatchingCurrentState(ICurrentStateService currentStateService)
         {
             return currentStateService.ItemsMode == ItemsSupplyMode.SearchInSelectedTags
+                && string.Equals(currentStateService.ItemsSearchString, SearchString)
                 && currentStateService.TagsSelection.SelectedTagsCount == TagsIDs.Count()
                 && TagsIDs.All(tagID => currentStateService.TagsSelection.SelectedTags.Any(t => t.ID == tagID));
         }
