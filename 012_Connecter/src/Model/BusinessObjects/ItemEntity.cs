@@ -94,10 +94,10 @@ namespace Connecter.Model.BusinessObjects
 
 		public void ReplaceDirectoryPath (DirectoryPath directoryPath, DirectoryPath newDirectoryPath)
 		{
-			// Cuts the old directory prefix off the encoded path and puts the remainder under the
+			// Cuts the old directory prefix off the plain path and puts the remainder under the
 			// new directory. Example: prefix C:\a and path C:\a\b\m.stl with new directory D:\x
 			// give D:\x\b\m.stl. Assumes the path really starts with directoryPath.
-			string newDirectoryPart = FullPathEnc.Substring (directoryPath.FullPath.Length).Trim (IOPath.DirectorySeparatorChar);
+			string newDirectoryPart = FullPath.Substring (directoryPath.FullPath.Length).Trim (IOPath.DirectorySeparatorChar);
 			var newPath = FilePath.Create (IOPath.Combine (newDirectoryPath.FullPath, newDirectoryPart));
 
 			ChangePath (newPath);
