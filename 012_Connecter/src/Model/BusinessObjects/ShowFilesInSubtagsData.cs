@@ -56,14 +56,14 @@ namespace Connecter.Model.BusinessObjects
             if (IsEnabled)
             {
                 if (ApplyOnChildren)
-                    return EnabledWithApplyOnChildren;
+                    return Default;
                 else
                     return Default;
             }
             else
             {
                 if (ApplyOnChildren)
-                    return DisabledWithApplyOnChildren;
+                    return Disabled;
                 else
                     return Disabled;
             }
