@@ -72,9 +72,8 @@ namespace Connecter.Model.BusinessObjects
 
         protected override bool EqualsCore(Status other)
         {
-            // Equality compares names without regard to case. String.GetHashCode is
-            // case-sensitive, so two statuses that differ only in case compare equal but can hash
-            // differently.
+            // Equality compares names without regard to case, so the hash code is computed from
+            // case-normalised names.
             return IsFromSameWorkflowAs(other) &&
                    Name.ExactMatchNoCase(other.Name);
         }
@@ -82,7 +81,7 @@ namespace Connecter.Model.BusinessObjects
         protected override int GetHashCodeCore()
         {
             // Throws NullReferenceException when WorkflowName or Name is null.
-            return WorkflowName.GetHashCode() * 397 ^ Name.GetHashCode();
+            return WorkflowName.ToUpperInvariant().GetHashCode() * 397 ^ Name.ToUpperInvariant().GetHashCode();
         }
 
         public override string ToString()
