@@ -22,10 +22,10 @@ namespace Connecter.Model.BusinessObjects
         {
             {
                 // The stack is seeded from node.Children, so the node itself is never yielded. The
-                // seed collection is enumerated in order, which leaves its last child on top; the
-                // first popped entry is therefore the last child of node, while every deeper level
+                // seed collection is reversed before it is pushed, which leaves its first child on
+                // top; the first popped entry is therefore the first child of node, and every level
                 // runs in index order.
-                var stack = new Stack<TagEntity>(node.Children);
+                var stack = new Stack<TagEntity>(Enumerable.Reverse(node.Children));
                 while (stack.Count > 0)
                 {
                     // Yielding happens before the children are pushed, so every entry comes before
