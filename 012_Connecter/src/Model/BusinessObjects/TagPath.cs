@@ -81,7 +81,7 @@ namespace Connecter.Model.BusinessObjects
 			get
 			{
 				if (mTagNames.Length > 1)
-					return new TagPath(mTagNames[Count - 2]);
+					return this[Count - 2];
 
 				return null;
 			}
