@@ -53,13 +53,16 @@ namespace Connecter.Model
 		public DeleteFileStatus Status { get; private set; }
 
 		/// <summary>
-		/// Cancellation is turned into Failed here, so the file result loses the CanceledByUser
-		/// status but keeps the exception.
+		/// Cancellation stays CanceledByUser here; any other non-success becomes Failed and keeps
+		/// the exception.
 		/// </summary>
 		public DeleteFileResult ToDeleteFileResult()
 		{
 			if (IsSuccessful)
 				return DeleteFileResult.Successful(Item.FilePath);
+
+			if (IsCanceledByUser)
+				return DeleteFileResult.CanceledByUser(Item.FilePath);
 
 			return DeleteFileResult.Failed(Item.FilePath, Exception);
 		}
