@@ -41,7 +41,7 @@ namespace Connecter.Model
     /// <summary>
     /// WebP image.
     /// </summary>
-    public static readonly FileMetadataType WebP = new FileMetadataType("WbP");
+    public static readonly FileMetadataType WebP = new FileMetadataType("WebP");
 
     /// <summary>
     /// Netpbm (PPM, PBM, PGM).
