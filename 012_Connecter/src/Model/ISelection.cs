@@ -164,10 +164,10 @@ namespace Connecter.Model
 
         public void ChangeSelectionTo(TItem item)
         {
-            // Only the first selected item is compared. An empty selection gives default, which
-            // skips the early return.
+            // The early return applies only when the selection is exactly this one item. An empty
+            // selection gives default, which skips the early return.
             var previousSelection = this.mSelectedItems.FirstOrDefault();
-            if(previousSelection != null && previousSelection.Equals(item))
+            if(this.mSelectedItems.Length == 1 && previousSelection != null && previousSelection.Equals(item))
             {
                 return;
             }
