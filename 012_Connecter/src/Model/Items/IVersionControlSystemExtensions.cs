@@ -89,7 +89,7 @@ namespace Connecter.Model.Items
         /// <returns></returns>
         public static bool HasPermissionsToAddVariants(this IVersionControlSystem vcs)
         {
-            return vcs.HasPermissionsForAction(VersionControlActionType.AddNewVersion);
+            return vcs.HasPermissionsForAction(VersionControlActionType.AddNewVariant);
         }
 
         /// <summary>
