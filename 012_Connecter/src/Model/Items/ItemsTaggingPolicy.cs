@@ -90,7 +90,7 @@ namespace Connecter.Model.Items
 		}
 		
 		/// <summary>
-		/// Preorder walk: a selected tag removes its direct parent from the list, so a deeper
+		/// Preorder walk: a selected tag removes its ancestors from the list, so a deeper
 		/// selected tag replaces the shallower one before it.
 		/// </summary>
 		private static void SelectBottomMostTagsFromHierarchy(ITag tag, HashSet<Guid> guids, List<ITag> tags)
@@ -99,9 +99,11 @@ namespace Connecter.Model.Items
 			{
 				if (tag.Parent != null)
 				{
-					// Only the direct parent is removed; with animal and its grandchild female
-					// selected but not the middle tag, animal stays.
-					tags.Remove(tag.Parent);
+					// Every ancestor up to the root is removed, selected or not.
+					for (var ancestor = tag.Parent; ancestor != null; ancestor = ancestor.Parent)
+					{
+						tags.Remove(ancestor);
+					}
 				}
 
 				tags.Add(tag);
