@@ -33,8 +33,8 @@ namespace Connecter.Model
     private ItemsStack(string title, ItemsStackType stackType, ImmutableList<ItemSupplyResult> items)
     {
       this.Title = title;
-      // Every stack gets Guid.Empty, so the memento's StackGuid does not tell stacks apart.
-      this.Guid = Guid.Empty;
+      // Every stack gets its own Guid, so the memento's StackGuid tells stacks apart.
+      this.Guid = System.Guid.NewGuid();
       this.AdditionalData = new Connecter.DataSet();
       this.StackType = stackType;
       this.mItems = items;
