@@ -95,9 +95,9 @@ namespace Connecter.Model
             {
                 case ImageGenerationStatus.ImageMissing: return GetPreviewImageResult.ImageMissing;
                 case ImageGenerationStatus.ImageNotAccessible: return GetPreviewImageResult.ImageNotAccessible;
-                case ImageGenerationStatus.ImageNotSupported: return GetPreviewImageResult.PreviewSizeNotSupported;
+                case ImageGenerationStatus.PreviewSizeNotSupported: return GetPreviewImageResult.PreviewSizeNotSupported;
                 case ImageGenerationStatus.FileContentNotAvailableOnDisk: return GetPreviewImageResult.FileContentNotAvailableOnDisk;
-                // Every unlisted failure status, including PreviewSizeNotSupported and
+                // Every unlisted failure status, including ImageNotSupported and
                 // ImageNotReadable, becomes ImageNotReadable.
                 default: return GetPreviewImageResult.ImageNotReadable;
             }
