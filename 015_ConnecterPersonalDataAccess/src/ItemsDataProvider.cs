@@ -44,7 +44,7 @@ namespace Connecter.Personal.DataAccess
 
             // Merges unsaved additions and hides pending deletions, so the result matches the
             // state that a save would produce.
-            return QueryableSet.Concat(AddedEntities).Where(e => !DeletedEntities.Contains(e)).ToList();
+            return QueryableSet.AsEnumerable().Concat(AddedEntities).Where(e => !DeletedEntities.Contains(e)).ToList();
         }
 
         public IEnumerable<ItemTagLink> GetItemTagLinks()
