@@ -83,6 +83,7 @@ namespace Connecter.Personal.DataAccess
 			if (mDeletedEntities.Add(entity)) {
 				OnDeletingEntity(entity);
 
+				mAddedEntities.Remove(entity);
 				this.EntitySet.Remove(entity);
 				
 				OnEntityDeleted(entity);
@@ -141,7 +142,7 @@ namespace Connecter.Personal.DataAccess
 			if (entity == null)
 				entity = AddedEntities.FirstOrDefault(predicate);
 			else if (!IsValid(entity, predicate))
-				return null;
+				entity = Find(where).FirstOrDefault();
 			
 			return entity;
 		}
