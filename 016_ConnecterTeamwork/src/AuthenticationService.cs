@@ -47,6 +47,8 @@ namespace Connecter.Teamwork
 			HookCallbacks();
 
 			var authenticationResult = await AuthenticateAsync().ConfigureAwait(false);
+			if (authenticationResult == null)
+				throw new InvalidOperationException("Microsoft account sign-in did not complete.");
 
 			// Hands back the serialized cache so the caller can persist it and pass it in next
 			// session.
