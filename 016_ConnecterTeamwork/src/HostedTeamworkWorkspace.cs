@@ -183,10 +183,8 @@ namespace Connecter.Teamwork
 		/// <inheritdoc/>
 		public override int GetHashCode()
 		{
-			// The hash uses ID and credentials while equality uses Location, so equal workspaces
-			// can hash differently.
-			int hashCode = ID.GetHashCode();
-			hashCode = hashCode * 397 ^ LoginCredentials.GetHashCode();
+			// The hash uses Location, matching equality, so equal workspaces hash alike.
+			int hashCode = Location.GetHashCode();
 			hashCode = hashCode * 397 ^ WorkspaceType.GetHashCode();
 			return hashCode;
 		}
