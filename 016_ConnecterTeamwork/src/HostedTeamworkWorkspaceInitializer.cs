@@ -138,9 +138,9 @@ namespace Connecter.Teamwork
                     using (var command = connection.CreateCommand())
                     {
                         // CREATE DATABASE cannot take a bound parameter for the name. The name is
-                        // therefore checked and inserted as an unquoted identifier, which
-                        // PostgreSQL folds to lower case.
-                        command.CommandText = string.Format("CREATE DATABASE {0} WITH ENCODING = 'UTF8' CONNECTION LIMIT = -1;", ValidateDatabaseName(dbName));
+                        // therefore checked and inserted as a quoted identifier, so PostgreSQL
+                        // keeps its case.
+                        command.CommandText = string.Format("CREATE DATABASE \"{0}\" WITH ENCODING = 'UTF8' CONNECTION LIMIT = -1;", ValidateDatabaseName(dbName));
                         await command.ExecuteNonQueryAsync().ConfigureAwait(false);
                     }
                 }
