@@ -249,14 +249,15 @@ namespace Connecter.Teamwork.HostedWorkspace
         }
 
         /// <summary>
-        /// Changes only the copy returned by TryGetStartupDataAsync; nothing is written back to the
-        /// settings here.
+        /// Changes the copy returned by TryGetStartupDataAsync and writes it back to the
+        /// settings.
         /// </summary>
         public async Task<bool> TryUpdateAuthenticationForUserAsync(HostedTeamworkWorkspaceUser user)
         {
             var startupData = await TryGetStartupDataAsync().ConfigureAwait(false);
             if (startupData != null) {
                 startupData.UpdateAuthenticationForUser(user);
+                mStartupDataSetting.SetStartupData(startupData);
                 return true;
             }
             return false;
