@@ -144,6 +144,11 @@ namespace Connecter.Teamwork.HostedWorkspace
         /// </summary>
         private void SaveStartupData()
         {                    
+            if (mWorkspaceStatus == null)
+            {
+                throw new WorkspaceException("Error while trying to get workspace status", (Exception)null);
+            }
+
             //Save auth data to be used to reopen the workspace
             StartupData data = StartupData.Create(mUser, mWorkspace, mWorkspaceStatus.Permissions, mWorkspaceStatus.CustomPermissions == null ? Enumerable.Empty<CustomPermissionsInfo>() : mWorkspaceStatus.CustomPermissions, mWorkspaceStatus.max_accounts);
 
