@@ -224,6 +224,9 @@ namespace Connecter.Teamwork
             })
             .ConfigureAwait(false);
 
+            if (webCatalog == null)
+                throw new ConnecterAppApiException("No web catalog details were returned from the server");
+
             // The service answers with an empty object instead of a 404 when the workspace has no
             // web catalog, so an empty Guid is turned into null, which means "not active".
             return StringUtil.IsNullOrEmpty(webCatalog.Guid) ? null : webCatalog;
