@@ -103,9 +103,8 @@ namespace Connecter.Components.StorageProviderViewer
                 {
                     if (storageItem is StorageFile) 
                     {
-                        var checkFile = (StorageFile)storageItem; //Bit of a hack here to get around DBX not returning file sizes for subfolder results
-                        if (checkFile.Size == 0)
-                            returnStorageItems.Add(checkFile);
+                        var checkFile = (StorageFile)storageItem; //Files are returned whatever their size, as DBX does not return file sizes for subfolder results
+                        returnStorageItems.Add(checkFile);
                     }
                     
                     else if(storageItem is StorageFolder)
