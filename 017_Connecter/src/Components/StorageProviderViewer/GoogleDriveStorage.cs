@@ -156,9 +156,7 @@ namespace Connecter.Components.StorageProviderViewer {
                 foreach (var storageItem in storageItems) {
                     switch (storageItem) {
                         case IO.StorageFile storageFile:
-                            if (storageFile.Size == 0) {
-                                resultItems.Add(storageFile);
-                            }
+                            resultItems.Add(storageFile);
                             break;
                         case IO.StorageFolder folder:
                             // Every folder is queued for listing, even when folders themselves are
