@@ -171,10 +171,7 @@ namespace Connecter.Components.StorageProviderViewer
                     if( item is StorageFile )
                     {
                         StorageFile file = (StorageFile)item;
-                        if( file.Size == 0 )
-                        {
-                            items.Add( item: file );
-                        }
+                        items.Add( item: file );
                     }
                     else if( item is StorageFolder )
                     {
