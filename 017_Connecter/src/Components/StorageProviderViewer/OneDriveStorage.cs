@@ -147,10 +147,7 @@ namespace Connecter.Components.StorageProviderViewer
                     if (storageItem is StorageFile)
                     {
                         var storageFile = (StorageFile)storageItem;
-                        if (storageFile.Size == 0)
-                        {
-                            storageItems.Add(storageFile);
-                        }
+                        storageItems.Add(storageFile);
                     }
                     else if (storageItem is StorageFolder)
                     {
