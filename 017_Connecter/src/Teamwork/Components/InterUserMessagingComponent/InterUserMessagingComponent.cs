@@ -65,21 +65,28 @@ namespace Connecter.Teamwork.Components.InterUserMessagingComponent
         /// </summary>
         private async void GenerateMessage()
         {
-            if (ShouldGenerateMessageFromSelectedRepository())
+            try
             {
-                await GenerateMessageFromSelectedRepositoryAsync().ConfigureAwait(false);
-                return;
-            }
+                if (ShouldGenerateMessageFromSelectedRepository())
+                {
+                    await GenerateMessageFromSelectedRepositoryAsync().ConfigureAwait(false);
+                    return;
+                }
 
-            if (mItemsSelection.HasSelectedStacks)
+                if (mItemsSelection.HasSelectedStacks)
+                {
+                    NotifyForStacksInSelection();
+
+                    return;
+                }
+
+                if (mItemsSelection.HasSelectedItems)
+                    await GenerateMessageFromSelectedItemsAsync().ConfigureAwait(false);
+            }
+            catch (Exception e)
             {
-                NotifyForStacksInSelection();
-
-                return;
+                Log.Error(e, "Error while generating messages");
             }
-
-            if (mItemsSelection.HasSelectedItems)
-                await GenerateMessageFromSelectedItemsAsync().ConfigureAwait(false);
         }
 
         private void NotifyForStacksInSelection()
@@ -118,8 +125,8 @@ namespace Connecter.Teamwork.Components.InterUserMessagingComponent
         }
 
         /// <summary>
-        /// GenerateMessage is async void, so this catch only sees exceptions thrown before its
-        /// first await; later failures are not caught here.
+        /// GenerateMessage is async void and logs its own failures, including those after its
+        /// first await.
         /// </summary>
         private void OnGenerateMessageKeyCombinationHandler()
         {
