@@ -119,11 +119,10 @@ namespace Connecter.Teamwork.Components.InterUserMessagingComponent
                 // notification and no published event.
                 if (mMessageTypeHandlerDictionary.TryGetValue(app_message.GetType(), out message_handler) == true)
                 {
-                    // DynamicInvoke returns the handler's Task without awaiting it. The processed
-                    // event below is therefore published once the handler reaches its first
-                    // incomplete await, not when the action finishes, and faults after that point
-                    // do not reach this method.
-                    message_handler.DynamicInvoke(app_message);
+                    // DynamicInvoke returns the handler's Task, which is awaited here. The processed
+                    // event below is therefore published only after the action finishes, and
+                    // faults from the action reach this method.
+                    await ((Task)message_handler.DynamicInvoke(app_message)).ConfigureAwait(false);
 
                     // Publish that we have processed an inter user message
                     MessageBus.PublishEventAsync(new InterUserMessageProcessed(app_message));
@@ -145,16 +144,16 @@ namespace Connecter.Teamwork.Components.InterUserMessagingComponent
         public Task ProcessMessageAsync(IInterUserAppMessage message)
         {
             // Always run this in the background
-            return Task.Run(() =>
+            return Task.Run(async () =>
             {
                 // Execute message handler (if one exists)
                 Delegate message_handler = null;
 
                 if (mMessageTypeHandlerDictionary.TryGetValue(message.GetType(), out message_handler) == true)
                 {
-                    // As in the string overload, the handler's Task is not awaited, so the
-                    // returned Task can complete before the action does.
-                    message_handler.DynamicInvoke(message);
+                    // As in the string overload, the handler's Task is awaited, so the
+                    // returned Task completes only after the action does.
+                    await ((Task)message_handler.DynamicInvoke(message)).ConfigureAwait(false);
 
                     // Publish that we have processed an inter user message
                     MessageBus.PublishEventAsync(new InterUserMessageProcessed(message));
