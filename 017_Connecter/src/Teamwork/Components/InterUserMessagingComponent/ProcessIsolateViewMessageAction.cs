@@ -68,8 +68,8 @@ namespace Connecter.Teamwork.Components.InterUserMessagingComponent
 
         private void ExecuteCoreAsync()
         {
-            // Resolving the references runs on a thread-pool thread. An exception here is not
-            // passed to the returned task, so that task would never complete.
+            // Resolving the references runs on a thread-pool thread. An exception here is
+            // passed to the returned task, which then faults.
             Task.Run(
                 async () =>
                 {
@@ -92,7 +92,9 @@ namespace Connecter.Teamwork.Components.InterUserMessagingComponent
                     }
 
                     await EnterIsolateViewAsync(items).ConfigureAwait(false);
-                });
+                }).ContinueWith(
+                t => mTaskCompletionSource.TrySetException(t.Exception.InnerExceptions),
+                TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private Task EnterIsolateViewAsync(List<IBaseItem> items)
