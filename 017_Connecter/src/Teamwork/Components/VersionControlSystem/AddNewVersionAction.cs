@@ -206,7 +206,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 case AddNewVersionContentSourceType.Variant:
                 {
                     // Load preview from the variant
-                    var variantPreview = mParams.ContentSource.Variant.Previews.First();
+                    var variantPreview = mParams.ContentSource.Variant.Previews.FirstOrDefault();
+                    if (variantPreview == null)
+                    {
+                        // The variant was stored without previews, so continue without any
+                        previewSource = VersionPreviewSource.None;
+                        break;
+                    }
 
                     var mainDataStorageOptions = ContentStoragePolicy.GetStorageOptions(variantPreview.FileName.Extension);
                     var previewResult = await mStorageProvider.GetContentAsync(mParams.Item.Guid, variantPreview.Hash, mainDataStorageOptions, variantPreview.StorageLocation).ConfigureAwait(false);
