@@ -470,8 +470,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
                     {
                         // With 40,000,000 bytes and 16,000,000-byte chunks this gives ceil(2.5) =
                         // 3 chunks: start, one append, then finish. The length is at least the
-                        // starting chunk size, so the count is at least 1.
-                        var numberOfChunks = (int)Math.Ceiling((double) stream.Length / (double) fileChunkSize);
+                        // starting chunk size, and the count is kept at 2 or more so the session
+                        // is always finished, even if the last chunk is empty.
+                        var numberOfChunks = Math.Max(2, (int)Math.Ceiling((double) stream.Length / (double) fileChunkSize));
                         // The buffer is sized for this attempt's chunk size and reused for every
                         // chunk. Each MemoryStream wraps only the first readCount bytes of it.
                         var buffer = new byte[fileChunkSize];
