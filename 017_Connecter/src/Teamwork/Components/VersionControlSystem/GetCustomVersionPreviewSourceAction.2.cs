@@ -32,7 +32,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
     /// </summary>
     protected override Task<ReadOnlyTeamworkResult<CustomVersionPreviewSource>> ExecuteActionAsync(CancellationToken cancellationToken)
     {
-      var previewSource = mPreviewsGenerator.GetCustomPreviewSource(mParams.FilePath);
+      var previewSource = mPreviewsGenerator.GetCustomPreviewSource(mParams.CustomPreviewFilePath);
       return AsyncTask.AsyncSuccess(ReadOnlyTeamworkResult<CustomVersionPreviewSource>.Succeeded(previewSource));
     }
 
