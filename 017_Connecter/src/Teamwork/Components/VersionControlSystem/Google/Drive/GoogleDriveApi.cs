@@ -37,9 +37,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.Drive
 
         public async Task<ListDriveItemsResult> ListItemsInRootFolderAsync(ListDriveItemsOptions options = ListDriveItemsOptions.None)
         {
-            GoogleDriveSearchQuery query = new GoogleDriveSearchQuery(GoogleDriveSearchQueryItemType.Folders);
-            // Only folders are searched here, so a top-level lookup by path only finds folders
-            // directly under the root folder, never plain files.
+            GoogleDriveSearchQuery query = new GoogleDriveSearchQuery();
+            // No item type is set here, so a top-level lookup by path finds both files and folders
+            // directly under the root folder.
             query.FolderID = mRootFolderID;
 
             var result = await ListItemsAsync(query, options).ConfigureAwait(false);
