@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 using Connecter.Teamwork.Components;
@@ -34,15 +35,27 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
 
 		public async Task ExecuteAsync()
 		{
-			// Only the objects in this single listing result are deleted.
-			var objects = await mApi.ListObjectsAsync(mParams.FolderPath.FullPath).ConfigureAwait(false);
-
-			foreach (var obj in objects.Items)
+			// The folder is listed again after each pass until no objects remain under it, or
+			// until a listing holds only objects already tried. An empty listing has null Items.
+			var triedNames = new HashSet<string>();
+			bool anyListed;
+			do
 			{
-				// Deletes run sequentially; an exception from one object ends the loop and
-				// propagates to the caller.
-				await TryDeleteBlobAsync(obj).ConfigureAwait(false);
-			}
+				anyListed = false;
+				var objects = await mApi.ListObjectsAsync(mParams.FolderPath.FullPath).ConfigureAwait(false);
+				if (!objects.HasItems)
+					break;
+
+				foreach (var obj in objects.Items)
+				{
+					if (!triedNames.Add(obj.Name))
+						continue;
+					anyListed = true;
+					// Deletes run sequentially; an exception from one object ends the loop and
+					// propagates to the caller.
+					await TryDeleteBlobAsync(obj).ConfigureAwait(false);
+				}
+			} while (anyListed);
 		}
 
 		private async Task TryDeleteBlobAsync(StoreObject obj) => 
