@@ -182,15 +182,20 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             }
 
             // Awaited outside the lock so other callers can join the running refresh meanwhile.
-            await refreshTask.ConfigureAwait(false);
-
-            // Only the caller that started the refresh clears it, so the next expiry starts a
-            // fresh refresh instead of reusing a finished one.
-            if (wasTaskNull)
+            try
             {
-                using (await mRefreshTokenLock.AcquireLockAsync().ConfigureAwait(false))
+                await refreshTask.ConfigureAwait(false);
+            }
+            finally
+            {
+                // Only the caller that started the refresh clears it, so the next expiry starts a
+                // fresh refresh instead of reusing a finished one.
+                if (wasTaskNull)
                 {
-                    mCurrentRefreshTask = null;
+                    using (await mRefreshTokenLock.AcquireLockAsync().ConfigureAwait(false))
+                    {
+                        mCurrentRefreshTask = null;
+                    }
                 }
             }
         }
