@@ -58,8 +58,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         return ReadOnlyTeamworkResult<ReviewVersionsResult>.Failed(ReviewVersionsResult.FileHasNoVersions());
 
       var result = await AddOrUpdateMainFilePreview(version.FileLocation, version.FileHash, version.ThumbnailFormat, cancellationToken);
-      // "Not available" counts as acceptable here; only a real download failure stops the review.
-      if (result.Value != null && !result.Value.FileReviewNotAvailable() && !result.Value.IsSuccessful())
+      // "Not available" counts as acceptable here; only a real download failure, or a result with
+      // no value (such as a cancelled one), stops the review.
+      if (result.Value == null || (!result.Value.FileReviewNotAvailable() && !result.Value.IsSuccessful()))
         return result;
 
       // With no preview available, the item's own checksum is used as the preview hash.
