@@ -57,6 +57,11 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 		/// </summary>
 		public override async void Execute(TagsContextMenuCommandContext ctx)
 		{
+			if (!mVersionControlSystem.HasPermissionsToUpdateToLatetsVersion())
+			{
+				mMessageDialog.ShowInsufficientPermissionsAync();
+				return;
+			}
 			var selectedItems = GetItemsWithVersionsFromTags(ctx);
 			if (selectedItems.Any())
 			{
@@ -70,7 +75,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 		}
 
 		/// <summary>
-		/// Only the direct item selection checks update permission. When permission is missing, it
+		/// The direct item selection checks update permission. When permission is missing, it
 		/// shows a dialog instead of acting.
 		/// </summary>
 		protected override void OnExecute(ItemsContextMenuCommandContext ctx)
@@ -87,6 +92,11 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
 		public override async void Execute(RepositoriesContextMenuCommandContext ctx)
 		{
+			if (!mVersionControlSystem.HasPermissionsToUpdateToLatetsVersion())
+			{
+				mMessageDialog.ShowInsufficientPermissionsAync();
+				return;
+			}
 			var selectedItems = GetItemsWithVersionsFromFolders(mCataloguedItemsContainer, ctx);
 			if (selectedItems.Any())
 			{
