@@ -84,15 +84,15 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         protected IReadOnlyList<IBaseItem> GetItemsWithVersionsFromTags(TagsContextMenuCommandContext ctx)
         {
             // Covers each selected tag and all its descendants; an item under several of these
-            // tags appears once per tag, because nothing removes duplicates.
-            return ctx.GetTags().DescendantsAndSelf().SelectMany(t => t.TaggedItems).Where(i => i.HasVersions()).ToArray();
+            // tags appears only once.
+            return ctx.GetTags().DescendantsAndSelf().SelectMany(t => t.TaggedItems).Where(i => i.HasVersions()).Distinct().ToArray();
         }
 
         protected IReadOnlyList<IBaseItem> GetItemsFromTags(TagsContextMenuCommandContext ctx)
         {
             // Same traversal as above without the version filter, so unversioned items are
             // included.
-            return ctx.GetTags().DescendantsAndSelf().SelectMany(t => t.TaggedItems).ToArray();
+            return ctx.GetTags().DescendantsAndSelf().SelectMany(t => t.TaggedItems).Distinct().ToArray();
         }
 
         protected IReadOnlyList<IBaseItem> GetItemsWithVersionsFromFolders(ICataloguedItemsContainer container, RepositoriesContextMenuCommandContext ctx)
