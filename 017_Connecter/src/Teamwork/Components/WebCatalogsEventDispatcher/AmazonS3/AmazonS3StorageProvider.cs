@@ -42,11 +42,11 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher.AmazonS3
 			return this.mApi.ShareFileAsync(WebFilePath.Create(filePath));
 		}
 
-		public Task UploadFileAsync(string filePath, byte[] data, CancellationToken cancellation)
+		public async Task UploadFileAsync(string filePath, byte[] data, CancellationToken cancellation)
 		{
 			using (MemoryStream content = data.ToMemoryStream())
 			{
-				return this.mApi.UploadFileAsync(WebFilePath.Create(filePath), content, CompressionServices.NoCompression);
+				await this.mApi.UploadFileAsync(WebFilePath.Create(filePath), content, CompressionServices.NoCompression);
 			}
 		}
 	}
