@@ -36,11 +36,11 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher.GoogleObjectS
 			return mApi.ShareFileAsync(WebFilePath.Create(filePath));
 		}
 
-		public Task UploadFileAsync(string filePath, byte[] data, CancellationToken cancellation)
+		public async Task UploadFileAsync(string filePath, byte[] data, CancellationToken cancellation)
 		{
 			using (MemoryStream stream = data.ToMemoryStream())
 			{
-				return mApi.UploadFileAsync(WebFilePath.Create(filePath), stream, CompressionServices.NoCompression);
+				await mApi.UploadFileAsync(WebFilePath.Create(filePath), stream, CompressionServices.NoCompression);
 			}
 		}
 	}
