@@ -56,7 +56,9 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         public Task UploadMetadataAsync(Guid webCatalogGuid, Guid assetGuid, ItemPreviewDetails previewDetails,
             ImageMetadata imageMetadata, CancellationToken cancellation)
         {
-            return SaveMetadataAsync(GetPreviewDirectoryPath(assetGuid, previewDetails), imageMetadata);
+            DirectoryPath previewDirectoryPath = GetPreviewDirectoryPath(assetGuid, previewDetails);
+            mFileSystem.CreateDirectoryIfNotExists(previewDirectoryPath);
+            return SaveMetadataAsync(previewDirectoryPath, imageMetadata);
         }
 
         /// <summary>
