@@ -38,11 +38,11 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher.OneDrive
 			return mOneDriveApi.ShareFileAsync(WebResourcePath.Create(filePath));
 		}
 
-		public Task UploadFileAsync(string filePath, byte[] data, CancellationToken cancellation)
+		public async Task UploadFileAsync(string filePath, byte[] data, CancellationToken cancellation)
 		{
 			using (MemoryStream stream = data.ToMemoryStream())
 			{
-				return mOneDriveApi.UploadFileAsync(stream, WebResourcePath.Create(filePath), CompressionServices.NoCompression);
+				await mOneDriveApi.UploadFileAsync(stream, WebResourcePath.Create(filePath), CompressionServices.NoCompression);
 			}
 		}
 	}
