@@ -328,9 +328,9 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 				else
 					result = ActionResult.Success;
 
-				// On Stop the event is not recorded as processed, so it is read again on the next
-				// pass.
-				if (result == ActionResult.Stop)
+				// On Stop or Failed the event is not recorded as processed, so it is read again on
+				// the next pass.
+				if (result == ActionResult.Stop || result == ActionResult.Failed)
 					break;
 
 				// Progress advances only on Success; any other result leaves the event unrecorded
