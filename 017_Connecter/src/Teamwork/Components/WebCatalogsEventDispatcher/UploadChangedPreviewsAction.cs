@@ -94,6 +94,13 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
         else
         {
           var generateMetadataResult = mPreviewMetadataGenerator.GenerateMetadata(mItem.NativePreview);
+          if (generateMetadataResult.ImageStatus != PreviewImageStatus.Found)
+          {
+            return NativePreviewUploadResult.Failed(
+              mItem.Guid,
+              generateMetadataResult.ImageStatus == PreviewImageStatus.Missing ? ErrorCode.MissingPreview : ErrorCode.PreviewNotReadable);
+          }
+
           var currentMetadata = generateMetadataResult.ImageMetadata;
           var metadata = await mPreviewsStorage
             .GetMetadataAsync(mWebCatalogGuid, mItem.Guid, mItem.NativePreview.GetDetails())
