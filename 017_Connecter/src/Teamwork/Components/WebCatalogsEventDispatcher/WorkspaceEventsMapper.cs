@@ -69,7 +69,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             builder.Add(typeof(ItemChangedWorkspaceEvent), HandleItemChangedAsync);
             builder.Add(typeof(ItemPreviewsAddedWorkspaceEvent), HandleItemPreviewsAddedAsync);
             builder.Add(typeof(ItemPreviewsRemovedWorkspaceEvent), HandleItemPreviewsRemovedAsync);
-            builder.Add(typeof(ItemRatingChangedWorkspaceEvent), HandleItemPreviewOrderingChangedAsync);
+            builder.Add(typeof(ItemPreviewsOrderingChangedWorkspaceEvent), HandleItemPreviewOrderingChangedAsync);
             builder.Add(typeof(ItemsAddedToCategoryWorkspaceEvent), HandleItemsTaggedAsync);
             builder.Add(typeof(ItemsRemovedFromCategoryWorkspaceEvent), HandleItemsUntaggedAsync);
             return builder.ToImmutable();
