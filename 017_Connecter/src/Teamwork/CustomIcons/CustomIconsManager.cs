@@ -17,6 +17,7 @@ namespace Connecter.Teamwork.CustomIcons
         private readonly IWorkspaceServiceProvider mWorkspaceServiceProvider;
         private readonly IHostedWorkspaceDbConnectionFactory mConnectionFactory;
         private readonly IHostedTeamworkWorkspace mHostedTeamworkWorkspace;
+        private readonly ITeamworkModuleState mTeamworkModuleState;
 
         [ImportingConstructor]
         public CustomIconsManager(
@@ -24,9 +25,10 @@ namespace Connecter.Teamwork.CustomIcons
             IWorkspaceServiceProvider workspaceServiceProvider,
             IHostedWorkspaceDbConnectionFactory connectionFactory)
         {
-            // The active workspace is read once, when this shared instance is built; later
-            // workspace switches are not seen, and a non-hosted workspace leaves this null.
+            // This holds the workspace active when this shared instance is built; contexts are
+            // created from the workspace that is active at each call.
             mHostedTeamworkWorkspace = teamworkModuleState.ActiveWorkspace as IHostedTeamworkWorkspace;
+            mTeamworkModuleState = teamworkModuleState;
             mConnectionFactory = connectionFactory;
             mWorkspaceServiceProvider = workspaceServiceProvider;
         }
@@ -34,7 +36,7 @@ namespace Connecter.Teamwork.CustomIcons
         public async Task<IEnumerable<CustomIconData>> GetAvailableCustomIconsAsync()
         {
             IEnumerable<CustomIconEntity> collection;
-            using (var context = CreateContext(mHostedTeamworkWorkspace))
+            using (var context = CreateContext(ActiveHostedWorkspace))
             {
                 collection = await context.CustomIcons.ToListAsync().ConfigureAwait(false);
             }
@@ -47,7 +49,7 @@ namespace Connecter.Teamwork.CustomIcons
             => Task.Run(async () =>
             {
                 IEnumerable<CustomItemsPackageEntity> collection;
-                using (var context = CreateContext(mHostedTeamworkWorkspace))
+                using (var context = CreateContext(ActiveHostedWorkspace))
                 {
                     collection = await context.IconsPackages.ToListAsync().ConfigureAwait(false);
                 }
@@ -64,17 +66,19 @@ namespace Connecter.Teamwork.CustomIcons
                 return IconsPackageInstallResult.PackageNotFound;
 
             var packageDTO = await CustomIconsDownloader.DownloadPackageAsync(info).ConfigureAwait(false);
+            // Versions are stored with three components, so a fourth component is dropped and a
+            // missing third one is stored as 0, matching the format parsed back when listing
+            // packages.
+            var packageVersion = new Version(packageDTO.Version.Major, packageDTO.Version.Minor, Math.Max(packageDTO.Version.Build, 0)).ToString(3);
             CustomIconsDatabaseContext context;
-            using (context = CreateContext(mHostedTeamworkWorkspace))
+            using (context = CreateContext(ActiveHostedWorkspace))
             {
                 // The duplicate check uses the guid from the downloaded package, not the requested
                 // one, so a mismatch is checked against what will actually be stored.
                 if (await context.IconsPackages.AnyAsync(p => p.Guid == packageDTO.Guid).ConfigureAwait(false))
                     return IconsPackageInstallResult.PackageAlreadyInstalled;
 
-                // Versions are stored with three components, so a fourth component is dropped and
-                // must match the format parsed back when listing packages.
-                var packageEntity = new CustomItemsPackageEntity(packageDTO.Guid, packageDTO.Version.ToString(3), packageDTO.Name);
+                var packageEntity = new CustomItemsPackageEntity(packageDTO.Guid, packageVersion, packageDTO.Name);
                 context.IconsPackages.Add(packageEntity);
                 foreach (var icon in packageDTO.Icons)
                 {
@@ -96,7 +100,7 @@ namespace Connecter.Teamwork.CustomIcons
                 {
                     Guid = packageDTO.Guid.ToString(),
                     Name = packageDTO.Name,
-                    Version = packageDTO.Version.ToString(3),
+                    Version = packageVersion,
                 });
                 cmdCtx.SaveChanges();
             }).ContinueOnDefaultContext();
@@ -108,7 +112,7 @@ namespace Connecter.Teamwork.CustomIcons
 
         public async Task UninstallPackageAsync(Guid packageGuid)
         {
-            using (var ctx = CreateContext(mHostedTeamworkWorkspace))
+            using (var ctx = CreateContext(ActiveHostedWorkspace))
             {
                 var package = await ctx.IconsPackages.FirstOrDefaultAsync(p => p.Guid == packageGuid).ConfigureAwait(false);
                 // A missing package row is tolerated so that icons left behind for that guid are
@@ -137,6 +141,9 @@ namespace Connecter.Teamwork.CustomIcons
             }).ContinueOnDefaultContext();
             ctx2.OnError(ex => sybelio.Diagnostics.Log.Error(ex, "Error while storing event for icon packages uninstalled"));
         }
+
+        private IHostedTeamworkWorkspace ActiveHostedWorkspace
+            => mTeamworkModuleState.ActiveWorkspace as IHostedTeamworkWorkspace;
 
         private CustomIconsDatabaseContext CreateContext(IHostedTeamworkWorkspace workspace)
             => new CustomIconsDatabaseContext(mConnectionFactory.CreateConnection(workspace.ConnectionString));
