@@ -211,6 +211,12 @@ namespace Connecter.Teamwork.MetadataHervester
                         mConcurrentProcessesCount = Environment.ProcessorCount;
                         break;
                 }
+
+                var extraSlots = mConcurrentProcessesCount - mOperationsSemaphor.CurrentCount;
+                if (extraSlots > 0)
+                {
+                    mOperationsSemaphor.Release(extraSlots);
+                }
             }
 
             private IEnumerable<Task> StartFileHarvesters(BlockingCollection<IFileInfo> files)
