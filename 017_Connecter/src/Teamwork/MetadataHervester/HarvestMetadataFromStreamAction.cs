@@ -491,13 +491,13 @@ namespace Connecter.Teamwork.MetadataHervester
                     null,
                     this.IncludePreviews,
                     this.Cancellation));
-            // Any exception from one entry drops only that entry. Other entries in the archive are
-            // still harvested.
+            // Any exception from one entry, other than cancellation of the shared token, drops only
+            // that entry. Other entries in the archive are still harvested.
             try
             {
                 return await harvester.ExecuteAsync().ConfigureAwait(false);
             }
-            catch (Exception)
+            catch (Exception ex) when (!(ex is OperationCanceledException && this.Cancellation.IsCancellationRequested))
             {
                 return null;
             }
