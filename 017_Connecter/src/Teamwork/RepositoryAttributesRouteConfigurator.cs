@@ -138,6 +138,7 @@ namespace Connecter.Teamwork
         if (workspace != null)
           UpdateRepositoryAttributesRouteFor(workspace, 
                                              RepositoryAttributeKeys.Color, 
+                                             !mSettingsProvider.Exists(UseSharedRepositoryColorSettingKey) ||
                                              mSettingsProvider.TryGetBoolValue(UseSharedRepositoryColorSettingKey));
       }
     }
