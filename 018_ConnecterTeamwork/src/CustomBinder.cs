@@ -36,7 +36,8 @@ namespace Connecter.Teamwork
 					Assembly assembly = mAssemblies.FirstOrDefault(a => a.GetName().Name == assemblyName);
 					if (assembly == null)
 					{
-						assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName);
+						assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
+							?? Assembly.Load(assemblyName);
 						mAssemblies.Add(assembly);
 					}
 
