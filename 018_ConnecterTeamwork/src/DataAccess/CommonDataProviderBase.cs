@@ -325,9 +325,9 @@ namespace Connecter.Teamwork.DataAccess
                 return queryableSet.ToList();
             }
 
-            // Concat with an in-memory collection moves the rest of the query to LINQ to Objects,
+            // AsEnumerable moves the rest of the query to LINQ to Objects,
             // after the database rows are loaded.
-            return queryableSet.Concat(AddedEntities).Where(e => !DeletedEntities.Contains(e)).ToList();
+            return queryableSet.AsEnumerable().Concat(AddedEntities).Where(e => !DeletedEntities.Contains(e)).ToList();
         }
 
         protected virtual IEnumerable<TEntity> FindCore(IQueryable<TEntity> queryableSet, Expression<Func<TEntity, bool>> where)
@@ -347,8 +347,8 @@ namespace Connecter.Teamwork.DataAccess
 
         protected virtual TEntity FirstOrDefaultCore(IQueryable<TEntity> queryableSet, Expression<Func<TEntity, bool>> where)
         {
-            // Only one database row is checked: if it is pending deletion, null is returned even
-            // when other rows or pending adds match.
+            // The first database row is checked: if it is pending deletion, the remaining rows and
+            // pending adds are searched.
             var result = queryableSet.FirstOrDefault(where);
 
             if (IsInReadOnlyMode)
@@ -367,7 +367,7 @@ namespace Connecter.Teamwork.DataAccess
                 return result;
             }
 
-            return null;
+            return queryableSet.Where(where).AsEnumerable().Where(e => IsValid(e, predicate)).Concat(AddedEntities.Where(predicate)).FirstOrDefault();
         }
 
         protected virtual void AttachCore(TEntity entity)
