@@ -164,11 +164,12 @@ namespace Connecter.Teamwork.DataAccess.ServerlessWorkspace
                 MessageBus.PublishEventAsync (new ItemAttributesDeletedFromWorkspaceEvent (DeletedEntities.ToArray ()));
             }
 
-            // The path-change list is passed as is and is never cleared here, so changes recorded
-            // earlier would be sent again after the next save.
+            // The published list is handed over to the event and a fresh one is started on the
+            // next path update, so each change is sent once.
             if (mAttributePathChanges != null && mAttributePathChanges.Any ())
             {
                 MessageBus.PublishEventAsync (new ItemAttributeFullPathChangedEvent (mAttributePathChanges));
+                mAttributePathChanges = null;
             }
         }
 
