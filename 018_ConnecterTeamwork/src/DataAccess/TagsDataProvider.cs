@@ -68,13 +68,13 @@ namespace Connecter.Teamwork.DataAccess
 		}
 
 		/// <summary>
-		/// Materialises every tag before converting guid strings, which loads the whole table into
+		/// Materialises the root tags (those with no parent) before converting guid strings in
 		/// memory.
 		/// </summary>
 		public IEnumerable<Guid> GetRootTagsGuids()
 		{
 			// We do the ToArray call on the queryable first because we cannot use string.ToGuid inside a LINQ to Entities Select as is...
-			return base.QueryableSet.ToArray().Select(t => t.Guid.ToGuid()).ToArray();
+			return base.QueryableSet.Where(t => t.Parent == null).ToArray().Select(t => t.Guid.ToGuid()).ToArray();
 		}
 
 		/// <summary>
