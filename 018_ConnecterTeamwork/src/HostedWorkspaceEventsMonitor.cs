@@ -150,9 +150,9 @@ namespace Connecter.Teamwork
                                     command.ExecuteNonQuery();
                                 }
 
-                                // With SSL the wait is effectively unbounded; otherwise a timeout
-                                // of zero is passed to Wait.
-                                int timeout = this.mWorkspace.LoginCredentials.UseSSL ? int.MaxValue : 0;
+                                // A timeout of zero is passed to Wait for all connections, since a
+                                // non-zero timeout is not supported over SSL.
+                                int timeout = 0;
                                 while (this.mIsListeningForEvents)
                                 {
                                     this.UpdateMessageWithDelay("Waiting for notifications...");
