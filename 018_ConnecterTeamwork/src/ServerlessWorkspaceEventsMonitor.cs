@@ -44,6 +44,7 @@ namespace Connecter.Teamwork
             this.TryDispatchUnobservedEventsAsync().ContinueOnDefaultContext().OnError(ex => Log.Error(ex, "Error while dispatching unobserved events"));
 
             Task pollingTask = null;
+            Task intervalTask = new TaskCompletionSource<bool>().Task;
             this.mPoll = true;
             pollingTask = this.mNotificationsTaskFactory.StartNew(() =>
                 {
@@ -52,7 +53,7 @@ namespace Connecter.Teamwork
                     Log.Info("Acquiring last workspace event ID");
                     // Blocks until the database answers, so polling always starts from a known
                     // baseline.
-                    var lastEventID = this.GetLastEventID(pollingTask);
+                    var lastEventID = this.GetLastEventID(intervalTask);
 
                     Log.Info("Last workspace event ID acquired. Starting polling");
                     this.Message = string.Empty;
@@ -61,7 +62,7 @@ namespace Connecter.Teamwork
                     {
                         // The wait comes first, so the first check happens one interval after
                         // startup, and StopMonitoring takes effect within at most one interval.
-                        pollingTask.Wait(this.PollingInterval);
+                        intervalTask.Wait(this.PollingInterval);
                         try
                         {
                             var newLastEventID = this.GetLatestEventID();
