@@ -246,11 +246,11 @@ namespace Connecter.ViewModels
 					ElapsedTime = TimeSpan.Zero;
 					break;
 				case ActionExecutionStatus.Running:
-					ElapsedTime = Action.StartedAt - DateTime.Now;
+					ElapsedTime = DateTime.Now - Action.StartedAt;
 					break;
 				case ActionExecutionStatus.Successful:
 				case ActionExecutionStatus.Failed:
-					ElapsedTime = Action.StartedAt - Action.FinishedAt;
+					ElapsedTime = Action.FinishedAt - Action.StartedAt;
 					break;
 			}
 		}
