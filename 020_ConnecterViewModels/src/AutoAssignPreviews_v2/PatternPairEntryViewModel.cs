@@ -60,9 +60,9 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
             {
                 // UpdatePair runs before the change notification, so bound views and
                 // SelectedFileChanged already see the shared pair updated.
+                UpdatePair();
                 if (mFilename == value) return;
                 mFilename = value;
-                UpdatePair();
                 OnPropertyChanged("Filename");
                 RefreshIsFileSelected();
             }
@@ -254,8 +254,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
         }
 
         /// <summary>
-        /// Pulls this slot's path out of the pair. When the path is empty, Filename keeps its old
-        /// value and is not cleared.
+        /// Pulls this slot's path out of the pair. When the path is empty, Filename is cleared.
         /// </summary>
         private void RefreshData()
         {
@@ -282,6 +281,10 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
                 // Setting Filename here calls UpdatePair, which writes the same path back into the
                 // pair.
                 Filename = FilePath.FileName;
+            }
+            else
+            {
+                Filename = null;
             }
         }
 
