@@ -52,7 +52,7 @@ namespace Connecter.ViewModels.BatchRenameAssets
         private string mStatusMessage;
         private bool mIsNewFileNameVisible;
         private bool mIsEditNewFileNameVisible;
-        private bool mIsStatusOK;
+        private bool mIsStatusOK = true;
 
         private bool mIsMouseOverFileName;
 
