@@ -346,7 +346,7 @@ namespace Connecter.ViewModels.BatchRenameAssets
             using (await mOperationsLock.AcquireLockAsync())
             {
                 // Undo only covers the assets the filter currently shows, not hidden ones.
-                foreach (BatchRenameAssetsAssetToDisplayViewModel vm in AssetsToDisplayCollectionView)
+                foreach (BatchRenameAssetsAssetToDisplayViewModel vm in AssetsToDisplayCollectionView.ToList<IBatchRenameAssetsAssetToDisplayViewModel>())
                 {
                     await vm.UndoAsync();
                 }
@@ -383,7 +383,7 @@ namespace Connecter.ViewModels.BatchRenameAssets
         public async void RefreshAssetsCommandAction()
         {
             var assetsToRemove = new List<IBatchRenameAssetsAssetToDisplayViewModel>();
-            foreach (var vm in AssetsToDisplay)
+            foreach (var vm in AssetsToDisplay.ToArray())
             {
                 var assetFileExists = await FileSystem.FileExistsAsync(vm.FilePath);
                 if (!assetFileExists) assetsToRemove.Add(vm);
@@ -596,7 +596,7 @@ namespace Connecter.ViewModels.BatchRenameAssets
         }
 
         /// <summary>
-        /// Removing an asset only takes it out of AssetsToDisplay. Its handlers are unhooked by the
+        /// Removing an asset takes it out of AssetsToDisplay and SelectedAssets. Its handlers are unhooked by the
         /// collection-changed handler.
         /// </summary>
         private void RemoveAssets(IEnumerable<IBatchRenameAssetsAssetToDisplayViewModel> assets)
@@ -604,6 +604,7 @@ namespace Connecter.ViewModels.BatchRenameAssets
             foreach (BatchRenameAssetsAssetToDisplayViewModel a in assets)
             {
                 AssetsToDisplay.Remove(a);
+                mSelectedAssets.Remove(a);
             }
             RefreshSelectedCount();
         }
