@@ -157,13 +157,14 @@ namespace Connecter.ViewModels.Collections
 
 		/// <summary>
 		/// Leaving edit mode with a name that differs from Group.Name triggers the rename. This
-		/// needs Group set, so the name-only constructors must override this method.
+		/// needs Group set, so groups built by the name-only constructors skip it.
 		/// </summary>
 		protected override async void OnIsInEditModeChanged()
 		{
 			base.OnIsInEditModeChanged();
 
 			if(IsInEditMode == false
+			   && Group != null
 			   && string.Equals(Name, Group.Name) == false)
 				await RenameCollectionAsync();
 		}
