@@ -824,7 +824,8 @@ namespace Connecter.ViewModels.Collections
             // that leaves its group because its group is being deleted in DeleteElements is not
             // re-added as a root entry; it relies on mElementsToRemoveViewModels still holding the
             // batch while those deletions are awaited.
-            bool isRemovedBecauseOfDeletion = mElementsToRemoveViewModels.OfType<ItemCollectionViewModel>().Any(vm => ReferenceEquals(vm.Collection, evnt.ItemsCollection));
+            bool isRemovedBecauseOfDeletion = mElementsToRemoveViewModels.OfType<ItemCollectionViewModel>().Any(vm => ReferenceEquals(vm.Collection, evnt.ItemsCollection))
+                || mElementsToRemoveViewModels.OfType<ItemCollectionsGroupViewModel>().Any(gvm => gvm.ItemsInternal.OfType<ItemCollectionViewModel>().Any(vm => ReferenceEquals(vm.Collection, evnt.ItemsCollection)));
             if (isRemovedBecauseOfDeletion) return;
             
             Dispatcher.QueueWorkAsync(delegate
@@ -927,9 +928,9 @@ namespace Connecter.ViewModels.Collections
                 // The real root entries are added after the placeholders are taken out, so a new
                 // collection does not appear twice. Grouped collections are filtered out here; a
                 // group's view model lists its own collections.
-                AddRootCollections(e.Value);
-
                 ExitEmptyStateIfNecessary();
+
+                AddRootCollections(e.Value);
             });
         }
 
@@ -953,9 +954,9 @@ namespace Connecter.ViewModels.Collections
                     }
                 }
 
-                AddGroups(e.Value);
-
                 ExitEmptyStateIfNecessary();
+
+                AddGroups(e.Value);
             });
         }
 
