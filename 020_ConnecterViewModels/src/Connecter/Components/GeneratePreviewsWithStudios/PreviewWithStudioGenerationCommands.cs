@@ -208,6 +208,11 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 			{
 				await GetPreviewStudiosFromWebWindowPresenterService.ShowAsync ();
 			}
+			catch (Exception ex)
+			{
+				mParent.PopupNotificationsQueue.PushUnexpectedErrorOccured ();
+				Task.Run (() => Log.Error (ex, "Error while executing command"));
+			}
 			finally
 			{
 				// The dialog is restored even if the download window fails.
