@@ -158,12 +158,17 @@ namespace Connecter.ViewModels
                 mParent.HideWindow();
 
                 // Shared definitions go to the shared presenter; every other definition uses the
-                // plain presenter. Only the plain path catches its own errors, so a failure in the
-                // shared edit leaves this async void method unhandled.
+                // plain presenter. A failure in the shared edit is logged and reported below,
+                // because this method is async void.
                 if (CustomPropertyDefinition is ISharedCustomPropertyDefinition)
                     await AddSharedCustomPropertyDefinitionPresenterService.ShowForUpdateAsync((ISharedCustomPropertyDefinition) CustomPropertyDefinition);
                 else
                     await EditNonSharedPropertyAsync();
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error while editing shared property");
+                PopupNotificationsQueue.PushUnexpectedErrorOccured();
             }
             finally
             {
