@@ -128,7 +128,7 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
             base.OnDispose();
 
             // Similar to keepers do
-            foreach (BaseViewModel viewModel in this.mResultsCollectionView.OfType<BaseViewModel>())
+            foreach (BaseViewModel viewModel in this.Results.OfType<BaseViewModel>().ToList())
             {
                 viewModel.Dispose();
             }
