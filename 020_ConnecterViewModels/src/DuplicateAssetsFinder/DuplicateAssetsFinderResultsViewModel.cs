@@ -423,7 +423,14 @@ namespace Connecter.ViewModels.DuplicateAssetsFinder
             }
 
             var selectedItems = mSelectedResults.Select(r => r.FilePath).ToArray();
-            await mDeleteItemsApplicationService.DeleteAsync(selectedItems);
+            try
+            {
+                await mDeleteItemsApplicationService.DeleteAsync(selectedItems);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error while deleting selected assets");
+            }
         }
 
         private void HandleShowPreviewsSettingChanged()
