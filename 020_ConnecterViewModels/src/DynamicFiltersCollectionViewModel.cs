@@ -56,6 +56,7 @@ namespace Connecter.ViewModels
             {
                 filter.EntriesChanged += OnEntriesChangedEventHandler;
             }
+            IsVisible = mFilters.Select(vm => vm.Filter).Cast<IDynamicItemsFilterPlugin>().Any(f => f.DynamicEntries.Any());
         }
 
         private void OnEntriesChangedEventHandler(object sender, NotifyCollectionChangedEventArgs e)
