@@ -214,7 +214,7 @@ namespace Connecter.ViewModels.ExternalFiles
             if (!path.IsNullOrEmpty())
             {
                 // Duplicates are rejected by comparing against the stored full path of each entry.
-                if (mDirectoriesForSearch.Any(d => path.Equals(d.DirectoryFullPath)))
+                if (mDirectoriesForSearch.Any(d => String.Equals(path.FullPath, d.DirectoryFullPath)))
                     return;
 
                 var directoryForSearchViewModel = new DirectoryForSearchViewModel(path.FullPath);
