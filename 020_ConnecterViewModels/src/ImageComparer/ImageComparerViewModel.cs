@@ -1049,9 +1049,9 @@ namespace Connecter.ViewModels.ImageComparer
                     ShowErrors();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                mMessageDialog.ShowError(ex.Message, "OK");
             }
             finally
             {
