@@ -401,9 +401,16 @@ namespace Connecter.ViewModels
   protected override void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
   {
    base.OnItemPropertyChanged(sender, e);
+   bool isEditingDescription = ItemDescriptionMode == ItemDescriptionMode.Edit;
+   string editedDescription = ItemDescription;
    // Every item property change rebuilds the whole section, including a new product status
    // request.
    ShowItemProperties();
+   if (isEditingDescription && Item != null)
+   {
+    ItemDescriptionMode = ItemDescriptionMode.Edit;
+    ItemDescription = editedDescription;
+   }
   }
  }
 
