@@ -196,8 +196,8 @@ namespace Connecter.ViewModels.ItemDetails
             this.ClearSearchCommand
                     = new DelegateCommand(ClearSearchCommandAction);
 
-            // Builds rows from the definitions present now. The EntitiesLoaded handler then adds
-            // the ones that arrive later.
+            // Builds rows from the definitions present now. The EntitiesLoaded handler then
+            // replaces them with the full loaded set.
             foreach (var definition in CustomPropertyDefinitionsContainer)
             {
                 mDefinitions.Add(new CustomPropertyDefinitionForAddViewModel(this, definition));
@@ -269,6 +269,7 @@ namespace Connecter.ViewModels.ItemDetails
             Dispatcher.SendWorkAsync(
                 new Action(delegate
                 {
+                    ClearDefinitions();
                     AddDefinitions(e.Value);
                 })
                 , DispatcherPriority.Normal);
