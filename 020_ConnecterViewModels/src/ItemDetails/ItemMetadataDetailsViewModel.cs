@@ -48,6 +48,8 @@ namespace Connecter.ViewModels.ItemDetails
 
         private string mItemDescription;
 
+        private int mCollectionsVersion;
+
         #endregion
 
         #region Interface
@@ -355,8 +357,8 @@ namespace Connecter.ViewModels.ItemDetails
 
                 ShowDescriptionProperty();
 
-                // The item may change while this awaits; collections found for the old item can
-                // then be added after a newer clear.
+                // The item may change while this awaits; collections found for the old item are
+                // then dropped after a newer clear.
                 await ShowCollectionsAsync();
 
                 VersionControlViewModel.ChangeItem(Item);
@@ -381,7 +383,10 @@ namespace Connecter.ViewModels.ItemDetails
 
         private async Task ShowCollectionsAsync()
         {
+            int version = mCollectionsVersion;
             var itemCollections = await mItemsCollectionsContainer.FindCollectionsForItemAsync(Item);
+            if (version != mCollectionsVersion)
+                return;
             foreach (var collection in itemCollections)
                 mCollections.Add(new ItemMetadataDetailsCollectionViewModel(this, collection));
         }
@@ -429,6 +434,7 @@ namespace Connecter.ViewModels.ItemDetails
                 collection.Dispose();
 
             mCollections.Clear();
+            mCollectionsVersion++;
         }
 
         private void SetItemDescriptionFromViewModel(IBaseItem item)
