@@ -249,6 +249,7 @@ namespace Connecter.ViewModels.ItemDetails
                     {
                         var maxAssets = getAssetsResult.MaxAssets;
                         var analyzeResult = await this.mMaxAssetsManager.AnalyzeMaxAssetsAsync(maxAssets.AssetsMetadata, cancellationToken);
+                        if (cancellationToken.IsCancellationRequested) return;
                         this.ShowExternalFilesDetails(analyzeResult.AssetsStats);
                         // The button is shown only when the file actually references external
                         // assets.
