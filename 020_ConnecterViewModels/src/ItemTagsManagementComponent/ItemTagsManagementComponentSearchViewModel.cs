@@ -33,6 +33,7 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
                 OnPropertyChanging("SearchString");
                 mSearchString = value;
                 OnPropertyChanged("SearchString");
+                OnPropertyChanged("HasSearchString");
                 // Every change to the text drives the search: an empty or null value ends search
                 // mode, anything else schedules a delayed search.
                 OnSearchStringChanged();
