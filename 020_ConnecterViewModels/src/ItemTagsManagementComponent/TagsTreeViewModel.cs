@@ -451,11 +451,11 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
                 // collection view so the sorting is applied again
                 if (e.PropertyName == "Name")
                 {
-                    // sender is assumed to be a tag node; a Name change from a placeholder would
-                    // fail on the null here.
+                    // sender may be a tag node or a placeholder; a placeholder refreshes the
+                    // first-level view.
                     var tagVM = sender as TagTreeNodeViewModel;
 
-                    if (tagVM.Parent != null)
+                    if (tagVM != null && tagVM.Parent != null)
                     {
                         ((TagTreeNodeViewModel)(tagVM.Parent)).RefreshChildrenCollectionView();
                     }
