@@ -109,7 +109,9 @@ internal class BreadcrumbRepositoryViewModel : BaseViewModel, IBreadcrumbElement
     {
         // Child view models are created fresh on each open. They are never attached to events, so
         // disposing them in UnloadChildren unhooks nothing.
-        ChildRepositories = mRepository.Children.Select(r => new BreadcrumbRepositoryViewModel(mParent, r)).ToArray();
+        ChildRepositories = mRepository == null
+            ? Enumerable.Empty<BreadcrumbRepositoryViewModel>()
+            : mRepository.Children.Select(r => new BreadcrumbRepositoryViewModel(mParent, r)).ToArray();
     }
 
     private void UnloadChildren()
