@@ -277,12 +277,16 @@ namespace Connecter.ViewModels.Items
             XRefsCommand.Title = $"{xrefCount} XRefs";
             XRefsCommand.IsVisible = true;
 
-            // The missing command appears only when at least one file is missing. It is never
-            // hidden here when the count drops back to zero; only Reset hides it.
+            // The missing command appears only when at least one file is missing. It is hidden
+            // again here when the count drops back to zero.
             if (missingAssetsCount > 0)
             {
                 MissingAssetsCommand.Title = $"{missingAssetsCount} missing";
                 MissingAssetsCommand.IsVisible = true;
+            }
+            else
+            {
+                MissingAssetsCommand.IsVisible = false;
             }
         }
 
@@ -309,7 +313,7 @@ namespace Connecter.ViewModels.Items
         {
             // The subscription can outlive a Show/Reset pair. This check makes a late event do
             // nothing once the token has been cancelled.
-            if (!mCancellationTokenSource.IsCancellationRequested)
+            if (!mCancellationTokenSource.IsCancellationRequested && mCurrentStateService.CurrentItemsContainer != null)
             {
                 SetContainerFromCurrentStateService();
             }
