@@ -170,13 +170,14 @@ namespace Connecter.ViewModels
             if (stackingSettings.Version == 0)
             {
                 // Old version didn't have the StackByName settings, so need to copy the old value.
+                UpdateFromStackingSettings(stackingSettings);
                 StackByName = stackingSettings.EnableStacking;
             }
             else
             {
                 StackByName = stackingSettings.StackByName;
+                UpdateFromStackingSettings(stackingSettings);
             }
-            UpdateFromStackingSettings(stackingSettings);
         }
 
         /// <summary>
