@@ -191,6 +191,15 @@ namespace Connecter.ViewModels
 
 			cancellation.ThrowIfCancellationRequested();
 
+			foreach (ItemSupplyResult removedItem in previousStageChange.RemovedItems)
+			{
+				if (mItems.Contains(removedItem))
+					continue;
+
+				foreach (ItemsStack s in mStacks)
+					s.RemoveItem(removedItem);
+			}
+
 			mItems = items;
 			mStacks = stacks;
 
@@ -203,6 +212,14 @@ namespace Connecter.ViewModels
 
 		private void RemoveItems_StackingDisabled(ItemsViewPipelineFilteringStageItemsChange previousStageChange, CancellationToken cancellation)
 		{
+			// In AllItems mode reference stacks exist even with stacking disabled, so removal
+			// has to go through the stacks as well.
+			if (mCurrentStateService.ItemsMode == ItemsSupplyMode.ReferencesView)
+			{
+				RemoveItems_StackingEnabled(previousStageChange, cancellation);
+				return;
+			}
+
 			mItems = previousStageChange.ItemsSnapshot;
 
 			cancellation.ThrowIfCancellationRequested();
@@ -222,6 +239,7 @@ namespace Connecter.ViewModels
 		{
 			List<ItemsStack> stacksToRemove = new List<ItemsStack>();
 			List<ItemSupplyResult> itemsToRemove = new List<ItemSupplyResult>();
+			Dictionary<ItemsStack, HashSet<ItemSupplyResult>> removedFromStacks = new Dictionary<ItemsStack, HashSet<ItemSupplyResult>>();
 
 			foreach (ItemSupplyResult itemResult in itemResults)
 			{
@@ -237,13 +255,20 @@ namespace Connecter.ViewModels
 
 					foreach (ItemsStack s in containingStacks)
 					{
-						// This mutates the stack in place, before cancellation is checked, so
-						// stacks can change even when the operation is later cancelled.
-						s.RemoveItem(itemResult);
+						// The removal is only recorded here; the stack itself is changed by the
+						// caller after cancellation is checked.
+						HashSet<ItemSupplyResult> removed;
+						if (!removedFromStacks.TryGetValue(s, out removed))
+						{
+							removed = new HashSet<ItemSupplyResult>();
+							removedFromStacks.Add(s, removed);
+						}
+
+						removed.Add(itemResult);
 
 						// A stack with fewer than two items no longer counts as a stack and is
 						// dissolved.
-						if (s.Items.Count < 2)
+						if (s.Items.Count(i => !removed.Contains(i)) < 2)
 						{
 							stacksToRemove.Add(s);
 						}
@@ -254,7 +279,7 @@ namespace Connecter.ViewModels
 			// A dissolved stack gives its remaining item back to the loose items. For example, a
 			// stack of 2 that loses 1 returns the other item, while a stack that loses both
 			// returns nothing.
-			ItemSupplyResult[] itemsFromKilledStacksToAdd = stacksToRemove.Where(s => s.Items.Any()).Select(s => s.Items.First()).ToArray();
+			ItemSupplyResult[] itemsFromKilledStacksToAdd = stacksToRemove.Where(s => s.Items.Any(i => !removedFromStacks[s].Contains(i))).Select(s => s.Items.First(i => !removedFromStacks[s].Contains(i))).ToArray();
 
 			return new RemoveItemsResult(
 				stacksToRemove: stacksToRemove,
@@ -327,14 +352,14 @@ namespace Connecter.ViewModels
 
 			// The set keeps an item held by several stacks from being reported more than once.
 			HashSet<ItemSupplyResult> itemsFromStacks = mStacks.SelectMany(s => s.Items).ToHashSet();
-			mItems = mItems.AddRange(itemsFromStacks);
+			ImmutableArray<ItemSupplyResult> newItems = mItems.AddRange(itemsFromStacks);
 
 			ImmutableArray<ItemsStack> oldStacks = mStacks;
 
-			// The stack list is cleared after this check, but mItems has already been extended
-			// above.
+			// Both the item list and the stack list are written after this check.
 			cancellation.ThrowIfCancellationRequested();
 
+			mItems = newItems;
 			mStacks = mStacks.Clear();
 
 			RaiseChangedEvent(new StackingStateChange(
