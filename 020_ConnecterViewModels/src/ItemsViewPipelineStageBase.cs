@@ -64,7 +64,7 @@ namespace Connecter.ViewModels
 
             // Counted before waiting, so queued jobs also count as pending and
             // HasRunningOperations stays true while they wait.
-            this.mOperationsCount++;
+            Interlocked.Increment(ref this.mOperationsCount);
 
             try
             {
@@ -74,7 +74,7 @@ namespace Connecter.ViewModels
             {
                 // Cancelled while queued: undo the count and return without raising
                 // OperationsFinished.
-                this.mOperationsCount--;
+                Interlocked.Decrement(ref this.mOperationsCount);
                 return;
             }
 
@@ -96,7 +96,7 @@ namespace Connecter.ViewModels
                 // Decrement before raising the event so a finishing last job sees zero. The
                 // semaphore is released only afterwards, so no queued job starts while handlers
                 // run.
-                this.mOperationsCount--;
+                Interlocked.Decrement(ref this.mOperationsCount);
                 this.OnOperationFinished();
                 this.mOperationsSemaphor.Release();
             }
