@@ -46,16 +46,15 @@ namespace Connecter.ViewModels.Lightbox
             switch (context.Type)
             {
                 case LightboxContextType.Item:
-                    // Item and archive-entry cases read the view model's current context rather
-                    // than the context argument, so they assume both are the same.
-                    return mTileViewerPresenterService.CanShow(mLightboxViewModel.Context.Item);
+                    // Item and archive-entry cases read the context argument.
+                    return mTileViewerPresenterService.CanShow(context.Item);
                 case LightboxContextType.File:
                     return mTileViewerPresenterService.CanShow(context.FileData.FilePath);
                 case LightboxContextType.Bitmap:
                     // Bitmap data is always accepted with no further check.
                     return true;
                 case LightboxContextType.ArchiveEntry:
-                    return mTileViewerPresenterService.CanShow(mLightboxViewModel.Context.ArchiveEntryPath.FileExtension);
+                    return mTileViewerPresenterService.CanShow(context.ArchiveEntryPath.FileExtension);
                 case LightboxContextType.WebProduct:
                 default:
                     return false;
