@@ -604,6 +604,10 @@ namespace Connecter.ViewModels
 
         private void OnLightboxWindowClosed()
         {
+            if (mEntity != null)
+            {
+                mEntity.ImagePreviewsChanged -= OnEntityPreviewsChangedEventHandler;
+            }
             DisposeItems();
         }
 
