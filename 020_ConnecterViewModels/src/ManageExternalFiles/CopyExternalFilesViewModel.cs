@@ -161,12 +161,13 @@ namespace Connecter.ViewModels.ManageExternalFiles
                 return;
             }
 
-            if (!mFileSystem.DirectoryExists(destination) &&
-                mMessageDialog.ShowQuestion("The directory doesn't exit, do you want to create it?",
-                                            "Yes", "No", false, "Cancel") == MessageDialogResult.Yes)
+            if (!mFileSystem.DirectoryExists(destination))
             {
-                // Starts as true so that an answer of No or Cancel, or an existing directory,
-                // skips the block; a thrown exception leaves it true and the copy goes ahead.
+                if (mMessageDialog.ShowQuestion("The directory doesn't exit, do you want to create it?",
+                                                "Yes", "No", false, "Cancel") != MessageDialogResult.Yes)
+                    return;
+
+                // Starts as true, so a thrown exception leaves it true and the copy goes ahead.
                 var succeeded = true;
 
                 try
