@@ -176,10 +176,11 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
             foreach (var propertyInstance in ((IContainCustomProperties)item).CustomProperties)
             {
                 propertyInfo = CreatePropertyInfo(propertyInstance);
-                // Decrements without checking registration. A negative result is clamped to zero
-                // by BackgroundItemsCount.
-                ctx.Result.DecrementCountDelta(propertyInfo);
-                state.UnregisterForItem(item.ID, propertyInfo);
+                // Decrements only for pairs the item was registered for.
+                if (state.UnregisterForItem(item.ID, propertyInfo))
+                {
+                    ctx.Result.DecrementCountDelta(propertyInfo);
+                }
             }
         }
 
@@ -405,7 +406,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
                 foreach (var propertyInstance in evnt.PropertyInstances)
                 {
                     propertyInfo = CreatePropertyInfo(propertyInstance);
-                    // Only pairs this item was actually registered for are decremented, unlike the
+                    // Only pairs this item was actually registered for are decremented, as on the
                     // container removal path.
                     if (state.UnregisterForItem(item.ID, propertyInfo))
                     {
