@@ -231,8 +231,7 @@ namespace Connecter.Model.ItemsFilters.ByTypeFilters
 
             var itemsChangingArgs = ctx.ItemsChangingEventArgs;
             // An extension change arrives as a changing event with the old value, then a changed
-            // event with the new one. The old extension is counted out here, and the flag lets the
-            // changed event below be paired with it.
+            // event with the new one. The old extension is counted out here.
             if (itemsChangingArgs != null && itemsChangingArgs.PropertyName == "Extension")
             {
                 var item = itemsChangingArgs.Object;
@@ -246,23 +245,22 @@ namespace Connecter.Model.ItemsFilters.ByTypeFilters
             }
 
             var itemsChangedArgs = ctx.ItemsChangedEventArgs;
-            // Only handled after a matching changing event. Example: an item going from one of
-            // this type's formats to another gives -1 then +1, so the net ItemsCount is 0.
-            // ItemsAvailableForFiltering still keeps the update from being cancelled.
-            if (itemsChangedArgs != null && state.HasProcessedExtensionChangingEvent == true && itemsChangedArgs.PropertyName == "Extension")
+            // Handled for every rename, so a rename from an untracked format into one of this
+            // type's is counted too. Example: an item going from one of this type's formats to
+            // another gives -1 then +1, so the net ItemsCount is 0. ItemsAvailableForFiltering
+            // still keeps the update from being cancelled.
+            if (itemsChangedArgs != null && itemsChangedArgs.PropertyName == "Extension")
             {
                 state.HasProcessedExtensionChangingEvent = false;
                 result.ItemsAvailableForFiltering = true;
 
                 var item = itemsChangedArgs.Object;
 
+                // A rename out of this type's formats was already counted out by the changing
+                // event.
                 if (allExtensions.Contains(item.Extension))
                 {
                     this.ItemsAdded(result, new[] { item.Extension });
-                }
-                else
-                {
-                    this.ItemsRemoved(result, new[] { item.Extension });
                 }
             }
 
