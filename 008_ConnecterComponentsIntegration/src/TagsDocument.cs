@@ -75,11 +75,14 @@ namespace Connecter.Components.Integration
             foreach (var tag in tags)
             {
                 // A tag without a parent goes under the root. Otherwise its parent element is
-                // found by Guid anywhere in the tree, so the parent must already be in the file.
+                // found by Guid anywhere in the tree; a tag whose parent is not in the file is
+                // skipped.
                 XElement parent = root;
                 if (tag.Parent != null)
                 {
                     parent = root.Descendants(mNodeName).FirstOrDefault(n => n.Attribute(mGuidAttributeName).Value == tag.Parent.Guid.ToString());
+                    if (parent == null)
+                        continue;
                 }
 
                 AddTags(new[] { tag }, parent);
