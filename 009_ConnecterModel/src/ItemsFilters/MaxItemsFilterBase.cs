@@ -205,7 +205,7 @@ namespace Connecter.Model.ItemsFilters
           }
 
           mEntires.Clear();
-          mEntriesCache.Clear();
+          mFilterUpdatesTaskFactory.StartNew(() => mEntriesCache.Clear());
           mActiveEntryValues.Clear();
 
           OnEntriesChanged(NotifyCollectionChangedAction.Remove, removedEntries);
