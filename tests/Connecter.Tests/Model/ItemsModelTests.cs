@@ -198,6 +198,30 @@ namespace Connecter.Tests.Model
         }
 
         [Fact]
+        public async Task ItemsMovedWithTheirRenamedFolderAreCheckedAgainstTheDisk()
+        {
+            var fileSystem = new FileSystem();
+            var factory = new ItemsFactory(new ItemsCache(), fileSystem, null, new ItemAttributesContainer(), null);
+            var oldFolder = Path.Combine(mFolder, "old");
+            var newFolder = Path.Combine(mFolder, "new");
+            Directory.CreateDirectory(oldFolder);
+            File.WriteAllText(Path.Combine(oldFolder, "lamp.obj"), "v 0 0 0");
+            var lamp = factory.CreateNonCataloguedItemsFromFileInfos(fileSystem.EnumerateFileInfos(oldFolder)).Single();
+
+            // the folder is renamed on disk, so the item's old path is gone
+            Directory.Move(oldFolder, newFolder);
+            lamp.IsFileMissingInFS = true;
+            using (var tx = await mTransactions.StartTransationAsync(TransationType.Exclusive))
+            {
+                factory.ChangeDirectoryPath(tx, oldFolder.ToDirectoryPath(), newFolder.ToDirectoryPath());
+                tx.Commit();
+            }
+
+            Assert.Equal(Path.Combine(newFolder, "lamp.obj"), lamp.FilePath.FullPath);
+            Assert.False(lamp.IsFileMissingInFS);
+        }
+
+        [Fact]
         public async Task MovingACustomPreviewReordersTheStoredPreviewsAndTheItems()
         {
             var fileSystem = new FileSystem();
