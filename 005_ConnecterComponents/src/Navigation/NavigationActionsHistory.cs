@@ -179,6 +179,12 @@ namespace Connecter.Components.Navigation
                         break;
                     }
                 }
+
+                // A failed move leaves the step at the cursor current, not the last one tried.
+                if (!moveSucceeded)
+                {
+                    CurrentAction = (mCurrentNavigationCommandIndex > -1) ? mActions[mCurrentNavigationCommandIndex] : null;
+                }
             }
 
             return moveSucceeded;
@@ -233,6 +239,12 @@ namespace Connecter.Components.Navigation
                     {
                         break;
                     }
+                }
+
+                // A failed move leaves the step at the cursor current, not the last one tried.
+                if (!moveSucceeded)
+                {
+                    CurrentAction = (mCurrentNavigationCommandIndex > -1) ? mActions[mCurrentNavigationCommandIndex] : null;
                 }
             }
 
