@@ -354,7 +354,7 @@ namespace Connecter.Model.Tools
 			set
 			{
 				mImageFilesExcludePattern = value;
-				mSettingsProvider.SetStringValue(MatchSettingsKeys.ImageFilesExcludePattern, MatchPatternSerializer.ConvertToString(mImageFilesExcludePattern));
+				mSettingsProvider.SetStringValue(MatchSettingsKeys.ImageFilesExcludePattern, mImageFilesExcludePattern == null ? string.Empty : MatchPatternSerializer.ConvertToString(mImageFilesExcludePattern));
 			}
 		}
 
@@ -587,7 +587,7 @@ namespace Connecter.Model.Tools
 					return;
 
 				FoldersMatchPatternInternal = value;
-				OnPropertyChanged("DirectoriesMatchPattern");
+				OnPropertyChanged(nameof(FoldersMatchPattern));
 			}
 		}
 		public IFoldersMatchPattern FoldersExcludePattern
@@ -603,7 +603,7 @@ namespace Connecter.Model.Tools
 					return;
 
 				FoldersExcludePatternInternal = value;
-				OnPropertyChanged("DirectoriesExcludePattern");
+				OnPropertyChanged(nameof(FoldersExcludePattern));
 			}
 		}
 
@@ -721,7 +721,7 @@ namespace Connecter.Model.Tools
 					return;
 
 				AutoHideImageFilesAfterAutoAssignedAsPreviewsInternal = value;
-				OnPropertyChanged("AutoHideImagesFilesAfterAutoAssignedAsPreviews");
+				OnPropertyChanged(nameof(AutoHideImageFilesAfterAutoAssignedAsPreviews));
 			}
 		}
 
