@@ -259,7 +259,7 @@ namespace Connecter.Components.AutoAssignPreviews {
                     return;
                 }
                 FoldersMatchPatternInternal = value;
-                OnPropertyChanged("DirectoriesMatchPattern");
+                OnPropertyChanged("FoldersMatchPattern");
             }
         }
 
@@ -288,7 +288,7 @@ namespace Connecter.Components.AutoAssignPreviews {
                     return;
                 }
                 FoldersExcludePatternInternal = value;
-                OnPropertyChanged("DirectoriesExcludePattern");
+                OnPropertyChanged("FoldersExcludePattern");
             }
         }
 
@@ -478,7 +478,7 @@ namespace Connecter.Components.AutoAssignPreviews {
                     return;
                 }
                 AutoHideImageFilesAfterAutoAssignedAsPreviewsInternal = value;
-                OnPropertyChanged("AutoHideImagesFilesAfterAutoAssignedAsPreviews");
+                OnPropertyChanged("AutoHideImageFilesAfterAutoAssignedAsPreviews");
             }
         }
 
