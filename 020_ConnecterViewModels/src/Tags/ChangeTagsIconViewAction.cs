@@ -113,9 +113,9 @@ namespace Connecter.ViewModels.Tags
                           "Cancel")
                        .ConfigureAwait(false);
 
-                // Only an explicit No keeps existing subtag icons; any other result still
-                // overrides them.
-                if (result == MessageDialogResult.No)
+                // Only an explicit Yes overrides existing subtag icons; any other result keeps
+                // them.
+                if (result != MessageDialogResult.Yes)
                 {
                     removeIconsFromChildren = false;
                 }
