@@ -66,6 +66,20 @@ namespace Connecter.Tests.Components
         }
 
         [Fact]
+        public void A_failed_forward_move_keeps_the_state_at_the_cursor_current()
+        {
+            var executed = new List<string>();
+            var history = new NavigationActionsHistory(10);
+            history.InsertAction(new Step("A", executed));
+            history.InsertAction(new Step("B", executed));
+            history.InsertAction(new Step("gone", executed, isValid: false));
+
+            Assert.True(history.MoveBackward());
+            Assert.False(history.MoveForward());
+            Assert.Equal("B", ((Step)history.CurrentAction).State);
+        }
+
+        [Fact]
         public void At_capacity_the_oldest_state_goes()
         {
             var executed = new List<string>();
