@@ -46,5 +46,21 @@ namespace Connecter.Tests.Model
             tag.Verify(a => a.RedoAsync(), Times.Once());
             Assert.Same(tag.Object.ActionInfo, manager.NextUndoActionInfo);
         }
+
+        [Fact]
+        public void ANewActionAfterAnUndo_ClearsTheRedoHistory()
+        {
+            var manager = new UndoManager(new Mock<IKeyboardService>().Object, new Mock<IPopupNotificationsQueue>().Object);
+            var rename = Action("rename");
+            var tag = Action("tag");
+            manager.RegisterActionAsync(rename.Object).GetAwaiter().GetResult();
+            manager.UndoAsync().GetAwaiter().GetResult();
+            manager.RegisterActionAsync(tag.Object).GetAwaiter().GetResult();
+
+            Assert.False(manager.CanRedo);
+            manager.RedoAsync().GetAwaiter().GetResult();
+            rename.Verify(a => a.RedoAsync(), Times.Never());
+            Assert.Same(tag.Object.ActionInfo, manager.NextUndoActionInfo);
+        }
     }
 }
