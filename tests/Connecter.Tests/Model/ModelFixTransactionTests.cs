@@ -38,5 +38,17 @@ namespace Connecter.Tests.Model
             Assert.NotNull(published);
             Assert.Equal("wood", published.OldName);
         }
+
+        [Fact]
+        public void CodeThatWaitsForASecondTransactionRightAfterTheFirstIsAdmittedGetsIt()
+        {
+            var manager = new TransactionManager();
+            var second = manager.StartTransationAsync(TransationType.Concurrent)
+                .ContinueWith(first => manager.StartTransationAsync(TransationType.Concurrent).Wait(5000),
+                    TaskContinuationOptions.ExecuteSynchronously);
+
+            Assert.True(second.Wait(10000));
+            Assert.True(second.Result);
+        }
     }
 }
