@@ -297,7 +297,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
       }
       else
       {
-        loadResult.Material.Dispose();
+        loadResult.Material?.Dispose();
       }
     }
 
@@ -458,7 +458,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
       }
       else
       {
-        loadResult.Material.Dispose();
+        loadResult.Material?.Dispose();
       }
     }
 
