@@ -152,6 +152,7 @@ namespace Connecter.Personal.DataAccess.WebProducts
             if (mDeletedEntities.Add(entity))
             {
                 OnDeletingEntity(entity);
+                mAddedEntities.Remove(entity);
                 ObjectSet.DeleteObject(entity);
                 OnEntityDeleted(entity);
             }
