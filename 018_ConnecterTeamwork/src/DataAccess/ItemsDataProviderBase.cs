@@ -24,7 +24,7 @@ namespace Connecter.Teamwork.DataAccess
 			// Writable mode merges pending, unsaved additions and drops pending deletions, so
 			// callers see the state as it will be after saving. Read-only mode returns only stored
 			// rows.
-			return this.GetQueryableSet(options).Concat(AddedEntities).Where((e => !DeletedEntities.Contains(e))).ToList();
+			return this.GetQueryableSet(options).AsEnumerable().Concat(AddedEntities).Where((e => !DeletedEntities.Contains(e))).ToList();
 		}
 
 		public IEnumerable<Connecter.DataAccess.ItemTagLink> GetItemTagLinks()
