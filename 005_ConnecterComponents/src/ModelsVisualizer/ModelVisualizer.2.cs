@@ -340,6 +340,7 @@ namespace Connecter.Components.ModelsVisualizer
 
 		private async Task LoadSceneCoreAsync(CancellationToken cancellation)
 		{
+			var sceneRenderer = mSceneRenderer;
 			try
 			{
 				InitializeRenderer();
@@ -350,7 +351,8 @@ namespace Connecter.Components.ModelsVisualizer
 			}
 			catch (Exception)
 			{
-				UnloadScene();
+				// A newer load or unload may already have replaced this renderer; that one is kept.
+				if (mSceneRenderer == sceneRenderer) UnloadScene();
 				throw;
 			}
 		}
