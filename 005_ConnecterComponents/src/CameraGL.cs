@@ -162,9 +162,9 @@ namespace Connecter.Components
         {
             get
             { 
-                // OpenTK throws unless FieldOfview is in (0, π] and ClipPlaneNear is positive and
-                // below ClipPlaneFar.
-                return Matrix4.CreatePerspectiveFieldOfView(FieldOfview,
+                // FieldOfview holds the half-angle, so it is doubled. OpenTK throws unless the full
+                // angle is in (0, π] and ClipPlaneNear is positive and below ClipPlaneFar.
+                return Matrix4.CreatePerspectiveFieldOfView(FieldOfview * 2f,
                     AspectRatio, ClipPlaneNear, ClipPlaneFar);
             }
         }
@@ -191,7 +191,7 @@ namespace Connecter.Components
         public CameraGL(Viewport viewport)
         {
             Viewport = viewport;
-            mFieldOfView = 45;
+            FieldOfview = 45;
             ClipPlaneNear = 1.0f;
             ClipPlaneFar = 40.0f;
             mUp = Vector3.UnitY;
