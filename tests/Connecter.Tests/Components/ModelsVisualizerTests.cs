@@ -68,6 +68,18 @@ namespace Connecter.Tests.Components
         }
 
         [Fact]
+        public void TheCameraProjectsWithTheFieldOfViewGivenInDegrees()
+        {
+            var camera = new CameraGL(new Viewport(400, 300));
+
+            // 45 degrees when nothing is set: 1 / tan(22.5 degrees) on the vertical axis.
+            Assert.Equal(2.4142f, camera.ProjectionMatrix.M22, 3);
+
+            camera.FieldOfview = 90;
+            Assert.Equal(1f, camera.ProjectionMatrix.M22, 3);
+        }
+
+        [Fact]
         public void ModelThatCannotBeImportedFailsTheLoad()
         {
             var path = Path.Combine(mDirectory, "broken.obj");
