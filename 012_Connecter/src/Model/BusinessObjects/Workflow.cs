@@ -48,8 +48,7 @@ namespace Connecter.Model.BusinessObjects
 
         /// <summary>
         /// Equality uses only the name and ignores case. Statuses and priority do not take part.
-        /// Name.GetHashCode is case-sensitive, so names that differ only in case compare equal but
-        /// can hash differently.
+        /// The hash code is computed from the case-normalised name to match.
         /// </summary>
         protected override bool EqualsCore(Workflow other)
         {
@@ -58,7 +57,7 @@ namespace Connecter.Model.BusinessObjects
 
         protected override int GetHashCodeCore()
         {
-            return Name.GetHashCode();
+            return Name.ToUpperInvariant().GetHashCode();
         }
 
         public override string ToString()
