@@ -16,7 +16,7 @@ namespace Connecter.ViewModels
         {
             // The node itself is never yielded here, only its children and their subtrees; a node
             // with no children yields nothing.
-            var stack = new Stack<WebCategoriesTreeNodeViewModel>(mAdapter.Children(node));
+            var stack = new Stack<WebCategoriesTreeNodeViewModel>(Enumerable.Reverse(mAdapter.Children(node)));
 
             while (stack.Count > 0)
             {
