@@ -27,7 +27,7 @@ namespace Connecter.ViewModels {
 		public static IEnumerable<RepositoriesTreeNodeViewModelBase> Descendants(this RepositoriesTreeNodeViewModelBase node) {
 			// Stack seeded with the direct children: the first child ends on top and is popped
 			// first, so the node itself is never yielded.
-			var stack = new Stack<RepositoriesTreeNodeViewModelBase>(mAdapter.Children(node));
+			var stack = new Stack<RepositoriesTreeNodeViewModelBase>(Enumerable.Reverse(mAdapter.Children(node)));
 			while (stack.Count > 0) {
 				var n = stack.Pop();
 				yield return n;
