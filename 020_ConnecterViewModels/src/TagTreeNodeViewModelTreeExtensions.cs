@@ -30,7 +30,7 @@ namespace Connecter.ViewModels
         {
             // Seeded with the root's children, not the root, so the root itself is never yielded;
             // DescendantsAndSelf adds it back in front.
-            var stack = new Stack<TagTreeNodeViewModel>(mAdapter.Children(node));
+            var stack = new Stack<TagTreeNodeViewModel>(Enumerable.Reverse(mAdapter.Children(node)));
             while (stack.Count > 0)
             {
                 // Each node is yielded before its children are pushed, so a caller that stops
