@@ -17,10 +17,10 @@ namespace Connecter.Model.BusinessObjects
         /// <returns>Returns the descendant nodes in a node tree in depth first order</returns>
         public static IEnumerable<IRepository> Descendants(this IRepository node)
         {
-            // The Stack constructor pushes the children in enumeration order, so the last child
-            // ends up on top and is popped first. With children A, B, C of the start node, C and
-            // its subtree come out before B and then A.
-            var stack = new Stack<IRepository>(node.Children);
+            // The children are reversed before the Stack constructor pushes them, so the first
+            // child ends up on top and is popped first. With children A, B, C of the start node, A
+            // and its subtree come out before B and then C.
+            var stack = new Stack<IRepository>(Enumerable.Reverse(node.Children));
             // This is a lazy iterator, so nothing is read, including node.Children, until the
             // first MoveNext. A null node therefore throws on enumeration, not at the call.
             // Changes to the tree during enumeration affect what is yielded.
@@ -30,7 +30,7 @@ namespace Connecter.Model.BusinessObjects
                 yield return nextNode;
 
                 var nodeChildrenCount = nextNode.ChildrenCount;
-                // Below the first level, children are pushed from the highest index down so that
+                // As at the first level, children are pushed from the highest index down so that
                 // index 0 is popped first. A node with children X0, X1 therefore yields X0, then
                 // X0's subtree, then X1.
                 for (var i = nodeChildrenCount - 1; i >= 0; i--)
