@@ -10,7 +10,7 @@ namespace Connecter.Model.BusinessObjects
         {
             // The sequence is lazy. Nothing is read from the tree until enumeration starts, and
             // tree changes made during enumeration show up in what is yielded.
-            var stack = new Stack<ITag>(node.Children);
+            var stack = new Stack<ITag>(Enumerable.Reverse(node.Children));
             while (stack.Count > 0)
             {
                 var n = stack.Pop();
