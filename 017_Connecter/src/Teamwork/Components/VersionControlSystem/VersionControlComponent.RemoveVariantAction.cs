@@ -39,7 +39,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
     public override string Description
     {
-      get { return "Add Variant"; }
+      get { return "Remove Variant"; }
     }
 
     #endregion
