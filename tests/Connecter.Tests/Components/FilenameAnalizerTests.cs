@@ -36,5 +36,13 @@ namespace Connecter.Tests.Components
             Assert.Empty(analizer.Analize(null, null));
             Assert.Empty(analizer.Analize("__", null));
         }
+
+        [Fact]
+        public void A_part_with_brackets_is_found_in_the_name_as_written()
+        {
+            var token = new Token("(2)");
+
+            Assert.Equal("(2)", token.GetValueInText("sofa_(2)"));
+        }
     }
 }
