@@ -255,5 +255,16 @@ namespace Connecter.Tests.Model
             Assert.Equal(0, second.Index);
             Assert.Same(second, item.MainImagePreview);
         }
+
+        [Fact]
+        public void AStoredItemMovedWithItsFolderKeepsTheNamesBelowTheFolderAsWritten()
+        {
+            var entity = StoredEntity(Path.Combine(mFolder, "Sub", "Chair.obj"), 11, "a chair");
+            var moved = Path.Combine(mFolder, "Moved");
+
+            entity.ReplaceDirectoryPath(DirectoryPath.Create(mFolder), DirectoryPath.Create(moved));
+
+            Assert.Equal(Path.Combine(moved, "Sub", "Chair.obj"), entity.FullPath);
+        }
     }
 }
