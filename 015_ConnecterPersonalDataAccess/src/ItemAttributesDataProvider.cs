@@ -17,7 +17,7 @@ namespace Connecter.Personal.DataAccess
 		
 		public ItemAttributesDataProvider()
 		{
-			// Collects path changes across an operation until OperationEnded clears them.
+			// Collects path changes until the next save publishes them or OperationEnded clears them.
 			mAttributePathChanges = new List<ItemAttributePathChange>();
 		}
 		
@@ -122,10 +122,13 @@ namespace Connecter.Personal.DataAccess
 			if (DeletedEntities.Count > 0)
 				MessageBus.PublishEventAsync(new ItemAttributesDeletedFromWorkspaceEvent(DeletedEntities.ToArray()));
 
-			// Path changes stay in the list until OperationEnded, so several saves in one
-			// operation resend the earlier changes.
+			// The published list is handed over to the event and a fresh one is started, so
+			// each change is sent once.
 			if (mAttributePathChanges.Any())
+			{
 				MessageBus.PublishEventAsync(new ItemAttributeFullPathChangedEvent(mAttributePathChanges));
+				mAttributePathChanges = new List<ItemAttributePathChange>();
+			}
 		}
 		
 		protected override void OnOperationEnded()
