@@ -168,6 +168,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
                 if (mAttributePathChanges.Any())
                 {
                     MessageBus.PublishEventAsync(new ItemAttributeFullPathChangedEvent(mAttributePathChanges));
+                    mAttributePathChanges = null;
                 }
             }
         }
@@ -175,8 +176,8 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
         
         #region Privates
         /// <summary>
-        /// Created on first use and never cleared here, so changes from earlier updates on this
-        /// instance are sent again with each later save.
+        /// Created on first use and handed over to the path-changed event on the next save, so
+        /// each change is sent once.
         /// </summary>
         private List<ItemAttributePathChange> mAttributePathChanges;
         private List<ItemAttributePathChange> AttributePathChanges
