@@ -96,8 +96,8 @@ namespace Connecter.Teamwork
 
         private void StartListeningForEvents()
         {
-            Task task = null;
-            task = this.mNotificationsTaskFactory.StartNew(
+            Task task = new TaskCompletionSource<bool>().Task;
+            this.mNotificationsTaskFactory.StartNew(
                 () =>
                 {
                     // Retry connection loop
@@ -172,8 +172,8 @@ namespace Connecter.Teamwork
                                 this.SetError("Error occured while checking for events");
                             }
                             
-                            // Blocks this thread for the back-off interval; it relies on the task
-                            // never having completed while its own body runs.
+                            // Blocks this thread for the back-off interval; the task never
+                            // completes, so the wait always lasts the whole interval.
                             task.Wait(this.mOnErrorWaitInterval);
                         }
                     }
