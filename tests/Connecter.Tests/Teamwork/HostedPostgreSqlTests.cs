@@ -157,6 +157,32 @@ namespace Connecter.Tests.Teamwork
         }
 
         /// <summary>
+        /// A new workspace whose database name has capitals gets its database under that very name,
+        /// so the initializer's own connection to it finds it.
+        /// </summary>
+        [PostgreSqlFact]
+        public async Task ANewWorkspaceDatabaseKeepsTheCapitalsOfItsName()
+        {
+            string name = "Studio_" + Guid.NewGuid().ToString("N");
+            mWorkspace.database_name = name;
+            try
+            {
+                var signedIn = await SignInAsync();
+
+                var created = await HostedTeamworkWorkspaceInitializer.InitializeWorkspaceAsync(signedIn.Item1, signedIn.Item2);
+
+                Assert.False(created.IsAlreadyInitialized);
+                Assert.True(PostgresDbService.IsWorkspaceAccessible(signedIn.Item2));
+            }
+            finally
+            {
+                NpgsqlConnection.ClearAllPools();
+                AsServerAdmin("DROP DATABASE IF EXISTS \"" + name + "\" WITH (FORCE)");
+                AsServerAdmin("DROP DATABASE IF EXISTS " + name + " WITH (FORCE)");
+            }
+        }
+
+        /// <summary>
         /// Starting a new workspace whose database account may not create its database is refused as
         /// an access problem; a server that does not answer, as a connection problem.
         /// </summary>
