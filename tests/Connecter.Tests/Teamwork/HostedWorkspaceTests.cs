@@ -1,14 +1,21 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.IO;
 using System.Linq;
 using Connecter.DataAccess;
+using Connecter.IO;
+using Connecter.Teamwork;
 using Connecter.Teamwork.DataAccess;
+using Moq;
 using Xunit;
 
 namespace Connecter.Tests.Teamwork
 {
     /// <summary>
     /// The hosted (PostgreSQL) workspace pieces that run without a server: the data providers the
-    /// PostgreSQL data access factory serves, and the schema template a new workspace is made from.
+    /// PostgreSQL data access factory serves, the schema template a new workspace is made from, and
+    /// the workspace's identity.
     /// </summary>
     public class HostedWorkspaceTests
     {
@@ -51,6 +58,24 @@ namespace Connecter.Tests.Teamwork
                 Assert.Contains("create table " + table + "\n", sql.Replace("if not exists ", "").Replace("\r", ""));
             }
             Assert.Contains("pg_notify('workspace_event_insrted_event'", sql);
+        }
+
+        /// <summary>
+        /// Two workspaces on the same server and database are equal whatever their ID or login
+        /// object, so a hashed set finds the one through the other.
+        /// </summary>
+        [Fact]
+        public void AWorkspaceOnTheSameDatabaseIsFoundInAHashedSet()
+        {
+            var settings = new Mock<IWorkspaceSettingsProvider>().Object;
+            var path = DirectoryPath.Create(Path.GetTempPath());
+            var listed = new HostedTeamworkWorkspace(new TeamworkServerLoginCredentials("db.example", 5432, "studio", null, false), settings, 3, Guid.NewGuid().ToString(), "studio_db", "Studio", path);
+            var opened = new HostedTeamworkWorkspace(new TeamworkServerLoginCredentials("db.example", 5432, "studio", null, false), settings, 4, Guid.NewGuid().ToString(), "studio_db", "Studio", path);
+
+            var workspaces = new HashSet<IWorkspace> { listed };
+
+            Assert.Equal<IWorkspace>(listed, opened);
+            Assert.Contains(opened, workspaces);
         }
     }
 }
