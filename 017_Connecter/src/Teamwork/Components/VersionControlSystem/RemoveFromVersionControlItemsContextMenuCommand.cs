@@ -60,6 +60,11 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 		/// </summary>
 		public override async void Execute(TagsContextMenuCommandContext ctx)
 		{
+			if (!mVersionControlSystem.HasPermissionsToRemoveFromVersionControl())
+			{
+				mMessageDialog.ShowInsufficientPermissionsAync();
+				return;
+			}
 			var selectedItems = GetItemsWithVersionsFromTags(ctx);
 			if (selectedItems.Any())
 			{
@@ -74,8 +79,8 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 		}
 
 		/// <summary>
-		/// The item-selection path skips the bulk warning but checks permissions first. The tag and
-		/// folder paths do no permission check here.
+		/// The item-selection path skips the bulk warning but checks permissions first, as the tag
+		/// and folder paths do.
 		/// </summary>
 		protected override void OnExecute(ItemsContextMenuCommandContext ctx)
 		{
@@ -91,6 +96,11 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
 		public override async void Execute(RepositoriesContextMenuCommandContext ctx)
 		{
+			if (!mVersionControlSystem.HasPermissionsToRemoveFromVersionControl())
+			{
+				mMessageDialog.ShowInsufficientPermissionsAync();
+				return;
+			}
 			var selectedItems = GetItemsWithVersionsFromFolders(mCataloguedItemsContainer, ctx);
 			if (selectedItems.Any())
 			{
