@@ -100,8 +100,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         /// <param name="ctx">Context in which this command is being executed</param>
         public override async void Execute(TagsContextMenuCommandContext ctx)
         {
-            // Unlike item selections, tag execution performs no permission check before adding
-            // versions.
+            // As for item selections, permission is checked before adding versions.
+            if (!mVersionControlSystem.HasPermissionsToAddVersions())
+            {
+                mMessageDialog.ShowInsufficientPermissionsAync();
+                return;
+            }
+
             var items = GetItemsFromTags(ctx);
 
             if (items.Any())
@@ -142,6 +147,12 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         /// <param name="ctx">Context in which this command is being executed</param>
         public override async void Execute(RepositoriesContextMenuCommandContext ctx)
         {
+            if (!mVersionControlSystem.HasPermissionsToAddVersions())
+            {
+                mMessageDialog.ShowInsufficientPermissionsAync();
+                return;
+            }
+
             // Enumeration can return an empty list when the user cancels or when it fails, and in
             // that case nothing is added.
             var items = await GetItemsFromRepositoryAsync(ctx.Target.DirectoryPath)
