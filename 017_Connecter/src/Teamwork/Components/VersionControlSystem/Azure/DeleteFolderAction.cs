@@ -28,15 +28,26 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Azure
 
         public async Task ExecuteAsync()
         {
-            // Only the results of a single ListBlobsAsync call are deleted; blobs that call does
-            // not return remain.
-            EnumerationResults results = await mApi.ListBlobsAsync(mParams.FolderPath.FullPath).ConfigureAwait(false);
-            // Deletes run one after another, and the first failure stops the loop, leaving the
-            // remaining blobs in place.
-            foreach (Blob blob in results.Blobs)
+            // The folder is listed again after each pass until no blobs remain under it, or until
+            // a listing holds only blobs already tried.
+            var triedNames = new System.Collections.Generic.HashSet<string>();
+            bool anyListed;
+            do
             {
-                await TryDeleteBlobAsync(blob).ConfigureAwait(false);
-            }
+                anyListed = false;
+                EnumerationResults results = await mApi.ListBlobsAsync(mParams.FolderPath.FullPath).ConfigureAwait(false);
+                if (results.Blobs == null)
+                    break;
+                // Deletes run one after another, and the first failure stops the loop, leaving the
+                // remaining blobs in place.
+                foreach (Blob blob in results.Blobs)
+                {
+                    if (!triedNames.Add(blob.Name))
+                        continue;
+                    anyListed = true;
+                    await TryDeleteBlobAsync(blob).ConfigureAwait(false);
+                }
+            } while (anyListed);
         }
 
         private async Task TryDeleteBlobAsync(Blob blob)
