@@ -7,9 +7,11 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using Connecter.Authentication;
 using Connecter.Cryptography;
 using Connecter.IO;
 using Connecter.Model.Items;
+using Connecter.Teamwork;
 using Connecter.Teamwork.Components.VersionControlSystem;
 using Connecter.Teamwork.Components.VersionControlSystem.Azure;
 using Connecter.Teamwork.Components.VersionControlSystem.InFolder;
@@ -121,6 +123,29 @@ namespace Connecter.Tests.Teamwork
             Assert.Equal(2, blocks.Count);
             Assert.Equal(content, committed);
             Assert.Equal("Bearer sas-token", authorization);
+        }
+
+        /// <summary>
+        /// A credentials refresh that failed once is run again on the next expired request,
+        /// instead of that request getting the old failure.
+        /// </summary>
+        [Fact]
+        public void AFailedCredentialsRefreshIsRunAgainOnTheNextExpiredRequest()
+        {
+            var refreshes = 0;
+            RequestService service = null;
+            service = new RequestService(null, (AccessTokenData)null, workspace => Task.FromResult(++refreshes == 1
+                ? RefreshDataStorageTokenResult.Failed(RefreshDataStorageTokenStatus.Failed, "refused")
+                : RefreshDataStorageTokenResult.Successful(DataStorageCredentials.WithAccessToken("fresh-token"))));
+            Func<Task<string>> request = () => service.AccessTokenData == null
+                ? Task.FromException<string>(new AuthenticationException())
+                : Task.FromResult(service.AccessTokenData.Token);
+
+            Assert.ThrowsAny<Exception>(() => service.MakeRequestAsync(request).Wait());
+            var result = service.MakeRequestAsync(request).Result;
+
+            Assert.Equal(2, refreshes);
+            Assert.Equal("fresh-token", result);
         }
     }
 }
