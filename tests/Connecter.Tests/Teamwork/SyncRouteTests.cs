@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Connecter.Extensibility;
 using Connecter.Model;
 using Connecter.Teamwork;
@@ -32,6 +33,21 @@ namespace Connecter.Tests.Teamwork
             Assert.Equal(AttributesDestination.Local, moduleState.Object.RepositoryAttributesRoute.GetDestinationFor(RepositoryAttributeKeys.Color));
             Assert.False(configurator.UseSharedRepositoryColor);
             settings.Verify(s => s.SetBoolValue(1, false), Times.Once());
+        }
+
+        [Fact]
+        public void FolderColoursStaySharedAfterAWorkspaceSwitchWhenNoChoiceIsStored()
+        {
+            var moduleState = new Mock<ITeamworkModuleState>();
+            moduleState.Setup(s => s.ActiveWorkspace).Returns(new Mock<IServerlessTeamworkWorkspace>().Object);
+            moduleState.SetupProperty(s => s.RepositoryAttributesRoute, AttributesRoute.Default);
+            var configurator = new RepositoryAttributesRouteConfigurator(moduleState.Object, new Mock<IComponentSettingsProvider>().Object);
+            configurator.Initialize();
+
+            moduleState.Raise(s => s.PropertyChanged += null, new PropertyChangedEventArgs(nameof(ITeamworkModuleState.ActiveWorkspace)));
+
+            Assert.Equal(AttributesDestination.Shared, moduleState.Object.RepositoryAttributesRoute.GetDestinationFor(RepositoryAttributeKeys.Color));
+            Assert.True(configurator.UseSharedRepositoryColor);
         }
     }
 }
