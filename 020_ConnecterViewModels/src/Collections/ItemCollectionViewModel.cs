@@ -154,11 +154,11 @@ namespace Connecter.ViewModels.Collections
             base.OnIsInEditModeChanged();
 
             // Saving happens only when edit mode ends, and only if the edited name differs from
-            // the stored one.
+            // the stored one. Entries built by the name-only constructor have no Collection and skip it.
             if (IsInEditMode)
                 return;
 
-            if (!string.Equals(Name, Collection.Name))
+            if (Collection != null && !string.Equals(Name, Collection.Name))
                 await RenameCollectionAsync();
         }
 
