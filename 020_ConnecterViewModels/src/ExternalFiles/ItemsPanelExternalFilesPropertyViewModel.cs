@@ -273,6 +273,10 @@ namespace Connecter.ViewModels.ExternalFiles
                 IMaxAssets maxFileAssets = maxAssetsResult.MaxAssets;
 
                 AnalyzeMaxAssetsResult analyzationResult = await AnalyzeAssetsAsync(maxFileAssets, cancellation);
+                if (cancellation.IsCancellationRequested)
+                {
+                    return;
+                }
 
                 // Adds to the set that Reset cleared, so only this file's found bitmaps are kept;
                 // the set removes duplicate paths.
