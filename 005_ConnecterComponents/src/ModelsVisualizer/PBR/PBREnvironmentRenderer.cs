@@ -42,9 +42,9 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 
             mEnvironmentShaderProgram.SetEnvironmentMapPosition(10);
 
-            // FieldOfview is in radians here. The backdrop's field of view is widened by 45
-            // degrees, e.g. a 45° camera gives a 90° backdrop projection.
-            mEnvironmentShaderProgram.SetProjectionMatrix(Matrix4.CreatePerspectiveFieldOfView(mCamera.FieldOfview + MathHelper.DegreesToRadians(45.0f), mCamera.AspectRatio, mCamera.ClipPlaneNear, mCamera.ClipPlaneFar));
+            // FieldOfview holds the half-angle in radians, so it is doubled. The backdrop's field of
+            // view is widened by 45 degrees, e.g. a 45° camera gives a 90° backdrop projection.
+            mEnvironmentShaderProgram.SetProjectionMatrix(Matrix4.CreatePerspectiveFieldOfView(mCamera.FieldOfview * 2f + MathHelper.DegreesToRadians(45.0f), mCamera.AspectRatio, mCamera.ClipPlaneNear, mCamera.ClipPlaneFar));
             // The rotation is applied before the camera's view, so it turns the environment in
             // world space.
             mEnvironmentShaderProgram.SetViewMatrix(environmentRotation * mCamera.WorldToCameraMatrix);
