@@ -49,9 +49,9 @@ namespace Connecter.Model.ModelsVisualizer
             mEnvironmentShaderProgram.SetEnvironmentMapPosition(10);
 
             var camera = mScene.Camera;
-            // The field of view is widened by 45 degrees over the scene camera; for a 45-degree
-            // camera the backdrop uses 90 degrees.
-            mEnvironmentShaderProgram.SetProjectionMatrix(Matrix4.CreatePerspectiveFieldOfView(camera.FieldOfview + MathHelper.DegreesToRadians(45f), camera.AspectRatio, camera.ClipPlaneNear, camera.ClipPlaneFar));
+            // FieldOfview holds the half-angle, so it is doubled. The field of view is widened by
+            // 45 degrees over the scene camera; for a 45-degree camera the backdrop uses 90 degrees.
+            mEnvironmentShaderProgram.SetProjectionMatrix(Matrix4.CreatePerspectiveFieldOfView(camera.FieldOfview * 2f + MathHelper.DegreesToRadians(45f), camera.AspectRatio, camera.ClipPlaneNear, camera.ClipPlaneFar));
             // Applies the environment rotation before the camera's world-to-view transform, so the
             // backdrop turns with the environment setting.
             mEnvironmentShaderProgram.SetViewMatrix(environmentRotation * mScene.Camera.WorldToCameraMatrix);
