@@ -31,13 +31,13 @@ namespace Connecter.ViewModels.ManageExternalFiles
         }
 
         /// <summary>
-        /// Reverts in registration order, not reverse order, so each change restores exactly the
+        /// Reverts in reverse registration order, so each change restores exactly the
         /// values it captured.
         /// </summary>
         public void RevertChangesOnAssets()
         {
-            foreach (ExternalFileChange change in mChanges)
-                change.Revert();
+            for (int i = mChanges.Count - 1; i >= 0; i--)
+                mChanges[i].Revert();
         }
     }
 }
