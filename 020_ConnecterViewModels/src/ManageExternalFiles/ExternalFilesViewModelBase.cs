@@ -10,6 +10,9 @@ namespace Connecter.ViewModels.ManageExternalFiles
         // Reference to the parent view.
         protected readonly ManageExternalFilesMainViewModel mParent;
 
+        // Whether this viewmodel is currently the active one.
+        private bool mIsActive;
+
         /// <summary>
         /// Returns the menu in which the viewmodel is available.
         /// </summary>
@@ -52,10 +55,12 @@ namespace Connecter.ViewModels.ManageExternalFiles
                 // Activation is only raised when the menu changes to this view model's own menu.
                 if (mParent.ActiveMenu == this.Menu)
                 {
+                    mIsActive = true;
                     OnActivated();
                 }
-                else if (mParent.ActiveMenu == ExternalFilesMenu.None)
+                else if (mIsActive)
                 {
+                    mIsActive = false;
                     OnDeactivated();
                 }
             }
