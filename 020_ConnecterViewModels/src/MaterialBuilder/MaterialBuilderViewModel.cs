@@ -675,7 +675,7 @@ namespace Connecter.ViewModels.MaterialBuilder
             // InteractiveViewportViewModel may still be the half-loaded instance.
             await EnsureHasLoadedSceneIfInitializationIsCompleteAsync();
 
-            InteractiveViewportViewModel.LoadMaterialAsync( message.MaterialSource );
+            InteractiveViewportViewModel?.LoadMaterialAsync( message.MaterialSource );
         }
 
         private void OnMaterialVisualizerWorkflowChanged( SingleValueEventArgs<WorkflowChangeReason> e )
@@ -735,7 +735,7 @@ namespace Connecter.ViewModels.MaterialBuilder
                 var hasAnyTextures = mTextureSlots.Any( s => s.HasTexture );
                 if( !hasAnyTextures )
                 {
-                    InteractiveViewportViewModel.ClearMaterialSource();
+                    InteractiveViewportViewModel?.ClearMaterialSource();
                 }
             }
         }
