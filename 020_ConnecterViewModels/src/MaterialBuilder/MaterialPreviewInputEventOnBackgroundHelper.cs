@@ -114,10 +114,7 @@ namespace Connecter.ViewModels.MaterialBuilder
         {
             // Guards against SetResult throwing when both the consumer and Stop complete the same
             // item.
-            if (Task.Status != TaskStatus.RanToCompletion)
-            {
-                mTaskCompletionSource.SetResult(true);
-            }
+            mTaskCompletionSource.TrySetResult(true);
         }
     }
 }
