@@ -71,8 +71,9 @@ namespace Connecter.ViewModels
             // Set shading modes.
             mShadingModes = new ObservableCollectionEx<string>(modes);
             mShadingModesCollectionView = new ListCollectionView(mShadingModes);
-            // No current item is chosen here, so the shading list starts on the view's default
-            // position until a ShadingMode change notification moves it.
+            // The stored shading mode is selected before CurrentChanged is attached, so the
+            // initial selection is not written back to the settings.
+            mShadingModesCollectionView.MoveCurrentTo(modelRenderingSettings.ShadingMode.ToString());
             mShadingModesCollectionView.CurrentChanged += OnShadingModesCurrentChangedEventHandler;
 
             var cameraModes = modelVisualizer.CameraModes.Select(c => new CameraModeViewModel(c)).ToArray();
@@ -174,11 +175,14 @@ namespace Connecter.ViewModels
                 // Guard skips the move while this view model is itself setting Preset, which stops
                 // the two handlers from calling each other.
                 mCurrentPresetGuard.Guard(
-                    () => { mPresetsCollectionView.MoveCurrentTo(mModelRenderingSettings.Preset.Name); });
+                    () => { mPresetsCollectionView.MoveCurrentTo(mModelRenderingSettings.Preset?.Name); });
             }
             else if (e.PropertyName == nameof(IModelRenderingSettings.Parameters))
             {
-                // Appends one parameter view model per descriptor to the existing list.
+                // Replaces the list with one parameter view model per descriptor.
+                foreach (var old in mParameters)
+                    old.Dispose();
+                mParameters.Clear();
                 foreach (var p in mModelRenderingSettings.Parameters.Descriptors)
                     mParameters.Add(ParamViewModelFactory.Create(mModelRenderingSettings.Parameters, p));
             }
