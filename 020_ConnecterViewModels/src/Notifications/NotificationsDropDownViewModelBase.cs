@@ -146,15 +146,15 @@ namespace Connecter.ViewModels.Notifications
         protected abstract BaseViewModel CreateViewModel(TNotification notification);
 
         /// <summary>
-        /// Dequeues everything that is pending. An empty batch only clears HasNotifications and
-        /// leaves the existing list untouched.
+        /// Dequeues everything that is pending. An empty batch only refreshes HasNotifications from
+        /// the existing list and leaves that list untouched.
         /// </summary>
         private void DisplayNotoficationsInQueue()
         {
             var availableNotifications = mNotificationsQueue.DequeuNotifications();
             if (availableNotifications.Any() == false)
             {
-                HasNotifications = false;
+                HasNotifications = mNotifications.Count > 0;
                 return;
             }
 
