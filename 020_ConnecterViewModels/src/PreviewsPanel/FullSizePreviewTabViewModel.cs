@@ -291,6 +291,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                             PreviewName = previewInfo.Name;
                             mCurrentPreviewInfo = previewInfo;
                             mPreviewState = FullSizePreviewState.Loaded;
+                            FriendlyStateViewModel.Hide();
                         }
                     }
                 }
