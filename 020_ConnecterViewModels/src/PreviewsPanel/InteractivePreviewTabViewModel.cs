@@ -95,10 +95,10 @@ namespace Connecter.ViewModels.PreviewsPanel
         protected override TabViewModelStatus GetStatusForSelection(ItemsSelectionSnapshot selectionSnapshot)
         {
             if (selectionSnapshot.SelectedItems.Any() &&
-                mModelVisualizerFactory.GetSupportedModes(selectionSnapshot.SelectedItems.Last().Result.FilePath).Any())
+                mModelVisualizerFactory.GetSupportedModes(selectionSnapshot.SelectedItems.Last().Result.FilePath).Contains(ModelVisualizerMode.Default))
             {
                 // A float.MaxValue relevance makes this tab win whenever the last selected item
-                // has a supported visualizer mode.
+                // supports the Default visualizer mode.
                 return TabViewModelStatus.WithRelevance(float.MaxValue);
             }
 
