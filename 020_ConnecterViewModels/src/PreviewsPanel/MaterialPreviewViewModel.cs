@@ -103,7 +103,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                 {
                     // On error or cancellation the task still completes normally, so awaiting
                     // callers never see the exception.
-                    completionSource.SetResult(true);
+                    completionSource.TrySetResult(true);
                 })
                 .OnCanceled(() =>
                 {
