@@ -324,6 +324,7 @@ namespace Connecter.ViewModels.PreviewsPanel.MaterialsTab
                 finally
                 {
                     foreach (MaterialViewModel vm in orderedSelection) vm.IsLoading = false;
+                    IsLoading = false;
                 }
             }
             catch (Exception ex)
