@@ -64,10 +64,9 @@ namespace Connecter.ViewModels.PreviewsPanel.MaterialsTab
 				var matchingMaterials = GetMatchingMaterialsByName(matDetailsList);
 				if (matchingMaterials.Count > 0)
 				{
-					// Only an explicit No stops the paste; any other answer, including Cancel,
-					// goes on to copy.
+					// No or Cancel stops the paste; any other answer goes on to copy.
 					var result = await mMaterialsTabViewModel.MessageDialog.ShowQuestionAsync(GetAlreadyContainsMaterialsWithSameNameMessage(currentAsset, matchingMaterials), "OK, copy", "Don't copy", false, "Cancel");
-					if (result == MessageDialogResult.No) return;
+					if (result == MessageDialogResult.No || result == MessageDialogResult.Cancel) return;
 				}
 
 				var copyResult = await mMaterialsTabViewModel.MatFilesManager.CopyMaterialAsync(materialCopyMoveData.Asset.FilePath, matDetailsList, currentAsset.FilePath);
@@ -101,8 +100,8 @@ namespace Connecter.ViewModels.PreviewsPanel.MaterialsTab
 				if (matchingMaterials.Count > 0)
 				{
 					var result = await mMaterialsTabViewModel.MessageDialog.ShowQuestionAsync(GetAlreadyContainsMaterialsWithSameNameMessage(currentAsset, matchingMaterials), "OK, move", "Don't move", false, "Cancel");
-					// As with copy, only No aborts the move; other answers proceed.
-					if (result == MessageDialogResult.No) return;
+					// As with copy, No or Cancel aborts the move; other answers proceed.
+					if (result == MessageDialogResult.No || result == MessageDialogResult.Cancel) return;
 				}
 
 				var moveResult = await mMaterialsTabViewModel.MatFilesManager.MoveMaterialAsync(materialCopyMoveData.Asset.FilePath, matDetailsList, currentAsset.FilePath);
