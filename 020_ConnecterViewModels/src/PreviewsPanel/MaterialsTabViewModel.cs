@@ -262,15 +262,20 @@ namespace Connecter.ViewModels.PreviewsPanel
         }
 
         /// <summary>
-        /// Reuses the existing source, so every load in a session shares one token and one cancel
-        /// stops them all.
+        /// Cancels the previous load's source and creates a new one, so only the latest load keeps
+        /// adding materials.
         /// </summary>
         private CancellationToken GetOrCreateCancellation()
         {
-            if (mTokenSource == null)
+            if (mTokenSource != null)
             {
-                mTokenSource = new CancellationTokenSource();
+                IsLoading = false;
+                mTokenSource.Cancel();
+                mTokenSource.Dispose();
+                mLoadingHelper.Stop();
             }
+
+            mTokenSource = new CancellationTokenSource();
 
             return mTokenSource.Token;
         }
@@ -288,7 +293,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 
                 // Clear current materials and reload them
 
-                mMaterials.Clear();
+                ClearMaterials();
 
                 // Ordering by Index keeps the list matching the file order even if the service
                 // returns materials unsorted.
@@ -321,8 +326,8 @@ namespace Connecter.ViewModels.PreviewsPanel
 
         /// <summary>
         /// Shared by first load, forced reload and refresh; async void, so every failure must be
-        /// caught here. All loads share one token source, which is cancelled only when the session
-        /// ends or the tab is disabled, not when a new load starts.
+        /// caught here. Each new load cancels the previous load's token source, as does ending the
+        /// session or disabling the tab.
         /// </summary>
         private async void LoadMaterials(IBaseItem asset, bool showLoading, bool ignoreCache,
             Func<IEnumerable<MaxMaterialInfo>, CancellationToken, Task> OnMaterialsLoadedAsync)
