@@ -193,6 +193,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 		{
 			if( CurrentAsset != null )
 			{
+				CancelCurrentOperation();
 				FriendlyStateViewModel.Hide();
 				ClearFamilies();
 				LoadFamiliesFromAsset( CurrentAsset, ignoreCache: true );
