@@ -38,8 +38,8 @@ namespace Connecter.ViewModels.PreviewsPanel.ZipAssetsTab
             // When the selection exceeds the viewer's limit the list is trimmed before showing.
             if (imagesPaths.Count > MultiImageViewerPresenterService.MaxImagesCount)
             {
-                // With 6 paths this removes 2 items starting at index 3, leaving 4.
-                imagesPaths.RemoveRange(3, imagesPaths.Count - 4);
+                // Removes every path beyond the limit, keeping the first MaxImagesCount items.
+                imagesPaths.RemoveRange(MultiImageViewerPresenterService.MaxImagesCount, imagesPaths.Count - MultiImageViewerPresenterService.MaxImagesCount);
             }
 
             MultiImageViewerPresenterService.Show(imagesPaths.ToMultipleFilesContentSource());
