@@ -354,7 +354,7 @@ namespace Connecter.ViewModels
                                 color = r.Color.Color;
                             else
                                 // if it is not preserving the color then it's safe to assume that selectedColor has value because the ColorPicker's OK button is enabled
-                                color = selectedColor.Value;
+                                color = selectedColor ?? mRepositoriesManager.DefaultRepositoryColor;
 
                             newColor = new RepositoryColor(color, applyOnSubfolders);
                             var task = mRepositoriesManager.UpdateRepositoryColorAsync(repositoryVm, newColor, overrideSubfolderColors);
@@ -803,8 +803,8 @@ namespace Connecter.ViewModels
             var title = viewModels.Length == 1 ? "Remove folder?" : "Remove folders?";
             var result = mMessageDialog.ShowQuestion(title, "Yes, remove", "No", false, "Cancel");
 
-            // Only an explicit Cancel result stops; any other answer proceeds with the removal.
-            if (result == MessageDialogResult.Cancel)
+            // Only the primary answer proceeds with the removal; any other answer stops.
+            if (result != MessageDialogResult.Primary)
                 return;
 
             RemoveRepositories(viewModels);
