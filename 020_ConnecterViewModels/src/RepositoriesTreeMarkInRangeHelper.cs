@@ -57,6 +57,7 @@ namespace Connecter.ViewModels
                 {
                     // Arguments are swapped so the root end always comes first; the helper works
                     // out direction from the root indexes.
+                    toNode.IsMarked = true;
                     MarkRange_RootToNonRoot(toNode, fromNode);
                 }
                 else
