@@ -30,7 +30,8 @@ namespace Connecter.ViewModels
 }
 if (SortMode == RepositoriesSortMode.ByNameDescending)
 {
-    return InvertResult(CompareByNameAscenting(x, y));
+    var cloudOrder = CompareCloudFolderFirst(x, y);
+    return cloudOrder != 0 ? cloudOrder : InvertResult(CompareByNameAscenting(x, y));
 }
 if (SortMode == RepositoriesSortMode.ByDateCreatedAscending)
 {
@@ -108,19 +109,26 @@ private int CompareByNameAscenting(object x, object y)
 {
     var xtvmb = (RepositoriesTreeNodeViewModelBase)x;
     var ytvmb = (RepositoriesTreeNodeViewModelBase)y;
-    // A cloud folder is reported as smaller in both argument positions, so two cloud folders never
-    // compare consistently; one cloud folder still ends up first.
-    if (xtvmb.IsCloudFolder)
+    // A cloud folder sorts before any other node; two cloud folders are ordered by name.
+    var cloudOrder = CompareCloudFolderFirst(x, y);
+    if (cloudOrder != 0)
     {
-        return -1;
-    }
-
-    if (ytvmb.IsCloudFolder)
-    {
-        return 1;
+        return cloudOrder;
     }
 
     return NaturalSortOrder.StrCmpLogicalW(xtvmb.WrappedObject.Name.Value, ytvmb.WrappedObject.Name.Value);
+}
+
+private int CompareCloudFolderFirst(object x, object y)
+{
+    var xCloud = ((RepositoriesTreeNodeViewModelBase)x).IsCloudFolder;
+    var yCloud = ((RepositoriesTreeNodeViewModelBase)y).IsCloudFolder;
+    if (xCloud == yCloud)
+    {
+        return 0;
+    }
+
+    return xCloud ? -1 : 1;
 }
 
 private int CompareByDateCreatedAscending(object x, object y)
