@@ -80,13 +80,13 @@ namespace Connecter.ViewModels
 			IEnumerable<FilePath> filesToCopyOrMove = dropList.FilePaths;
 			if (filesToCopyOrMove.Any())
 			{
-				await CopyOrMoveItemsAsync(filesToCopyOrMove).ConfigureAwait(false);
+				await CopyOrMoveItemsAsync(filesToCopyOrMove);
 			}
 
 			IEnumerable<DirectoryPath> repositoriesToCopyOrMove = dropList.Directories;
 			if (repositoriesToCopyOrMove.Any())
 			{
-				await CopyOrMoveRepositoriesAsync(repositoriesToCopyOrMove).ConfigureAwait(false);
+				await CopyOrMoveRepositoriesAsync(repositoriesToCopyOrMove);
 			}
 
 			ArchiveEntriesList archiveEntries = dropList.ArchiveEntries;
