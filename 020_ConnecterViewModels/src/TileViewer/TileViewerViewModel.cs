@@ -35,6 +35,7 @@ namespace Connecter.ViewModels.TileViewer
 
 		IBaseItem					mItem;
 		BitmapSource				mOriginalBitmap;
+		int							mTilesRequestVersion;
 
 		bool						mIsLoading;
 
@@ -519,6 +520,7 @@ namespace Connecter.ViewModels.TileViewer
 		{
 			if (this.mOriginalBitmap != null)
 			{
+				int	version	= ++this.mTilesRequestVersion;
 				try {
 					if (handleLoading) {
 						this.ShowImageLoadingIndicator	= true;
@@ -528,14 +530,17 @@ namespace Connecter.ViewModels.TileViewer
 						// The tiled result replaces the displayed bitmap while mOriginalBitmap
 						// keeps the untouched source for the next retile. If tiling fails, the
 						// previous tiles stay shown.
-						this.PreviewFullSize		= await mOriginalBitmap.TileAsync(this.RowsCount, this.ColumnsCount);
+						var	tiled	= await mOriginalBitmap.TileAsync(this.RowsCount, this.ColumnsCount);
+						if (version == this.mTilesRequestVersion) {
+							this.PreviewFullSize		= tiled;
+						}
 					}
 					catch (Exception ex) {
 						Task.Run(() => Log.Error(ex, "Error while tiling image"));
 					}
 				}
 				finally {
-					if (handleLoading) {
+					if (version == this.mTilesRequestVersion) {
 						this.ShowImageLoadingIndicator	= false;
 					}
 				}
