@@ -222,11 +222,11 @@ namespace Connecter.ViewModels
 
 		public virtual void EnsureVisible()
 		{
-			// Only the parent is expanded; OnIsExpandedChanged then expands the rest of the
-			// ancestors in turn.
-			if (!IsExpanded && Parent != null)
+			// Every ancestor is expanded: one collapsed higher up hides the node even when its
+			// parent is still expanded.
+			for (var ancestor = Parent; ancestor != null; ancestor = ancestor.Parent)
 			{
-				Parent.IsExpanded = true;
+				ancestor.IsExpanded = true;
 			}
 		}
 
