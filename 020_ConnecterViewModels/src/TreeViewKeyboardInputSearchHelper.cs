@@ -193,7 +193,8 @@ namespace Connecter.ViewModels
                 // Prepending restores typing order; e.g. keys c, a, t within 500 ms give "cat".
                 builder.Insert(0, mPressedKeys[i].Key);
                 // Support for search when repeatedly pressing the same key. F.e. pressing A,A,A -> A
-                if (mPressedKeys.Count > 1 && mPressedKeys[0].Key == mPressedKeys[1].Key)
+                if (mPressedKeys.Count > 1 && mPressedKeys[0].Key == mPressedKeys[1].Key
+                    && mPressedKeys.TakeWhile(k => Math.Abs(mPressedKeys[0].Timestamp - k.Timestamp) < ResetInterval).All(k => k.Key == mPressedKeys[0].Key))
                     break;
             }
 
