@@ -121,7 +121,7 @@ namespace Connecter.ViewModels.VersionControl
 
 		private void RefreshDateCreated()
 		{
-			DateCreated = DateTimeFormatter.Format(mItem.FileDescription.LastWriteTime);
+			DateCreated = DateTimeFormatter.Format(mItem.FileDescription.CreationTime);
 		}
 
 		private void RefreshDateModified()
