@@ -270,8 +270,8 @@ namespace Connecter.ViewModels.VersionControl
 
         /// <summary>
         /// Builds the custom preview list, then dispatches on mode. Every exception, including the
-        /// NotSupportedException from the default branch, is only logged here, so a failed add or
-        /// variant never reaches HandleException and shows no error dialog.
+        /// NotSupportedException from the default branch, is logged here and rethrown, so a failed
+        /// add or variant reaches HandleException and shows an error dialog.
         /// </summary>
         private async Task AddNewVersionOrVariantAsync()
         {
@@ -341,6 +341,7 @@ namespace Connecter.ViewModels.VersionControl
             catch (Exception ex)
             {
                 Log.Error(ex, "Error while adding new version");
+                throw;
             }
         }
 
