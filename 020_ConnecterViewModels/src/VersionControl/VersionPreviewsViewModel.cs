@@ -147,6 +147,8 @@ namespace Connecter.ViewModels.VersionControl
 			mCancellationTokenSource = new CancellationTokenSource();
 			var cancellation = mCancellationTokenSource.Token;
 
+			try
+			{
 			using (await mAsyncLock.AcquireLockAsync(cancellation))
 			{
 				// Cleared first so an old thumbnail is not shown while the new one loads or if
@@ -199,6 +201,11 @@ namespace Connecter.ViewModels.VersionControl
 				{
 					IsLoadingPreview = false;
 				}
+			}
+			}
+			catch (OperationCanceledException)
+			{
+				// A superseded load gives up while it is still waiting for the lock.
 			}
 		}
 
