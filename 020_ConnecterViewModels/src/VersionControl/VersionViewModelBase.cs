@@ -313,10 +313,10 @@ namespace Connecter.ViewModels.VersionControl
 
                     foreach (var preview in mRevision.Previews)
                     {
-                        // ConfigureAwait(false) means the code after this await, including the
-                        // presenter calls below, may run off the dispatcher thread.
+                        // The code after this await, including the presenter calls below,
+                        // resumes on the captured context.
                         var fullSizeDownloadResult =
-                            await mVersionControlSystem.GetPreviewContentAsync(mItem, preview, mCancellation).ConfigureAwait(false);
+                            await mVersionControlSystem.GetPreviewContentAsync(mItem, preview, mCancellation);
 
                         if (fullSizeDownloadResult.IsSuccessful)
                         {
@@ -325,7 +325,7 @@ namespace Connecter.ViewModels.VersionControl
                             // its download succeeds and stay null otherwise.
                             if (!mItemTypeSystem.IsImage(preview.FileName.Extension))
                             {
-                                var thumbnailResult = await mVersionControlSystem.GetPreviewThumbnailContentBytesAsync(mItem, preview, mCancellation).ConfigureAwait(false);
+                                var thumbnailResult = await mVersionControlSystem.GetPreviewThumbnailContentBytesAsync(mItem, preview, mCancellation);
                                 if (thumbnailResult.IsSuccessful)
                                 {
                                     thumbnailImage = BitmapSourceFactory.FromBytes(thumbnailResult.ContentBytes);
