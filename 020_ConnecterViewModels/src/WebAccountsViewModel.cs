@@ -208,6 +208,11 @@ namespace Connecter.ViewModels
                         ClearWebNotificationsAction();
                         OnPropertyChanged("ShowWebNotifications");
                         RefreshDCAccountProperties();
+                    }).OnError(ex =>
+                    {
+                        Log.Error(ex, "exception while trying to sign out of sybelio");
+                        IsSybelioAccountSigningOut = false;
+                        RefreshDCAccountProperties();
                     });
         }
         /// <summary>
