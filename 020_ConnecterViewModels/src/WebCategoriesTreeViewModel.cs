@@ -466,6 +466,7 @@ namespace Connecter.ViewModels
 
             CleanCollection();
             DeselectCurrentCategoryNode();
+            SetAreOnlySampleProductsShown(false);
             AllProductsCount = 0;
             IsDropDownEnabled = false;
             mCurrentStateService.SelectedWebCategoryID = -1;
