@@ -84,7 +84,7 @@ namespace Connecter.ViewModels
         }
         void OnSelectedTabIndexChanged(int newValue)
         {
-            if (newValue == 0)
+            if (newValue == 0 && mGalleryTabViewModel != null)
             {
                 mGalleryTabViewModel.InitializePreviews();
             }
@@ -174,9 +174,12 @@ namespace Connecter.ViewModels
         {
             IsDetailsWindowClosed = true;
 
-            GalleryTabViewModel.Dispose();
-            DescriptionTabViewModel.Dispose();
-            FilesTabViewModel.Dispose();
+            if (GalleryTabViewModel != null)
+                GalleryTabViewModel.Dispose();
+            if (DescriptionTabViewModel != null)
+                DescriptionTabViewModel.Dispose();
+            if (FilesTabViewModel != null)
+                FilesTabViewModel.Dispose();
         }
         void InitializeTabViewModels()
         {
