@@ -478,8 +478,7 @@ namespace Connecter.ViewModels
                 IsShowingStarredModeMessage = false;
             else if (IsShowingStarredModeMessage || ShowOnlyStarredWebProducts)
             {
-                if (!mWebProducts.Where(vm => vm.IsStarred).Any())
-                    IsShowingStarredModeMessage = true;
+                IsShowingStarredModeMessage = !mWebProducts.Where(vm => vm.IsStarred).Any();
             }
         }
 
@@ -519,7 +518,7 @@ namespace Connecter.ViewModels
         {
             if (product == null)
             {
-                mIgnoreNextProductSelection = true;
+                mIgnoreNextProductSelection = mSelectedWebProduct != null;
                 SelectedWebProduct = null;
                 return;
             }
