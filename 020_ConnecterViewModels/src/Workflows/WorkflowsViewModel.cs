@@ -158,6 +158,7 @@ namespace Connecter.ViewModels.Workflows
         private readonly AsyncLock mAsyncLock = new AsyncLock();
         private readonly EventCascadeGuard mSelectionGuard = new EventCascadeGuard();
         private readonly List<WorkflowStatusViewModel> mSelection = new List<WorkflowStatusViewModel>();
+        private bool mIsInitialized;
 
         [ImportingConstructor]
         public WorkflowsViewModel( IItemsManager itemsManager, IMessageMediator messageMediator, ISettingsManager settingsManager, IWorkflowsManager workflowsManager, IWorkflowsContainer workflowsContainer,
@@ -286,12 +287,14 @@ namespace Connecter.ViewModels.Workflows
             {
                 // The check runs inside the lock. The last trigger to arrive is the one that gets
                 // past it, so the order in which the events fire does not matter.
-                if ( !VersionControlSystem.IsEnabled
+                if ( mIsInitialized
+                    || !VersionControlSystem.IsEnabled
                     || !WorkflowsContainer.AreWorkflowsLoaded
                     || !CataloguedItemsContainer.AreItemsLoaded)
                 {
                     return;
                 }
+                mIsInitialized = true;
 
                 try
                 {
@@ -475,14 +478,16 @@ namespace Connecter.ViewModels.Workflows
                 {
                     foreach ( var item in e.NewValue )
                     {
-                        // Each status in NewValue is assumed to belong to a workflow that is
-                        // currently shown. A status with no matching view model makes
-                        // FirstOrDefault return null, and the next line then throws.
+                        // A status with no matching view model in the shown workflows is
+                        // skipped.
                         var status = Workflows.SelectMany( w => w.Statuses ).FirstOrDefault( s => s.Status == item );
-                        status.IsSelected = true;
-                        // Expanded so that the status's row is built and a click in the tree
-                        // (TreeViewSelectionBehavior.DeselectAll) can deselect it.
-                        status.Parent.IsCollapsed = false;
+                        if ( status != null )
+                        {
+                            status.IsSelected = true;
+                            // Expanded so that the status's row is built and a click in the tree
+                            // (TreeViewSelectionBehavior.DeselectAll) can deselect it.
+                            status.Parent.IsCollapsed = false;
+                        }
                     }
 
                     MessageMediator.SendMessage( "ActivateWorkflowsPanel" );
