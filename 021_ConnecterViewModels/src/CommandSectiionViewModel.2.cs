@@ -73,10 +73,9 @@ namespace Connecter.ViewModels
         ///<param name="command"></param>
         public void AddCommand(ICommonCommandViewModel<TCommandContext> command)
         {
-            // Compares each wrapped command with the view model passed in, not with its
-            // CommonCommand, so this check finds a match only when the view model is itself the
-            // wrapped command of an existing entry.
-            var exists = mCommands.Any(vm => ReferenceEquals(vm.CommonCommand, command));
+            // Compares each wrapped command with the CommonCommand of the view model passed in,
+            // so a view model wrapping a command already in this section is not added again.
+            var exists = mCommands.Any(vm => ReferenceEquals(vm.CommonCommand, command.CommonCommand));
 
             if (!exists)
             {
