@@ -64,20 +64,13 @@ namespace Connecter.ViewModels
 
 		int CompareAscending(FeedbackCommentViewModel commentX, FeedbackCommentViewModel commentY)
 		{
-			int result = commentX.RecentActivityTimestamp.CompareTo(commentY.RecentActivityTimestamp);
-			// Ties return -1 instead of 0, so equal activity times never compare equal and each
-			// comment's order is fixed by which is compared first.
-			if (result == 0)
-			{
-				result = -1;
-			}
-
-			return result;
+			// Ties return 0, so equal activity times compare equal whichever is compared first.
+			return commentX.RecentActivityTimestamp.CompareTo(commentY.RecentActivityTimestamp);
 		}
 
 		int CompareDescending(FeedbackCommentViewModel commentX, FeedbackCommentViewModel commentY)
 		{
-			// Descending ties stay 0, unlike the ascending branch.
+			// Descending ties stay 0, as in the ascending branch.
 			return commentX.RecentActivityTimestamp.CompareTo(commentY.RecentActivityTimestamp) * -1;
 		}
 	}
@@ -105,14 +98,8 @@ namespace Connecter.ViewModels
 
 		int CompareTimestampsAscending(FeedbackCommentViewModel commentX, FeedbackCommentViewModel commentY)
 		{
-			int result = commentX.Timestamp.CompareTo(commentY.Timestamp);
-			// Equal timestamps report less-than, the same tie rule as the activity comparer.
-			if (result == 0)
-			{
-				result = -1;
-			}
-
-			return result;
+			// Equal timestamps compare equal, the same tie rule as the activity comparer.
+			return commentX.Timestamp.CompareTo(commentY.Timestamp);
 		}
 
 		int CompareTimestampsDescending(FeedbackCommentViewModel commentX, FeedbackCommentViewModel commentY)
