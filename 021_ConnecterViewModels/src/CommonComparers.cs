@@ -25,9 +25,8 @@ namespace Connecter.ViewModels
             var c = v.CreatedAt.CompareTo(w.CreatedAt);
             if (c == 0)
             {
-                // Equal timestamps never compare as equal, so Compare(a, b) and Compare(b, a) both
-                // return 1; ties have no stable order.
-                return 1;
+                // Equal timestamps compare as equal.
+                return 0;
             }
             // Negating gives newest first.
             return c * -1;
@@ -58,8 +57,8 @@ namespace Connecter.ViewModels
             var c = v.CreatedAt.CompareTo(w.CreatedAt);
             if (c == 0)
             {
-                // Equal timestamps return -1 both ways, so ties are not ordered consistently.
-                return -1;
+                // Equal timestamps compare as equal.
+                return 0;
             }
             return c;
         }
