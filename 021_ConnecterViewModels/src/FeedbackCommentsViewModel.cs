@@ -513,7 +513,10 @@ namespace Connecter.ViewModels
 			}
 			else
 			{
-				NewComment.IsSelected = false;
+				if (!object.ReferenceEquals(comment, NewComment))
+				{
+					NewComment.IsSelected = false;
+				}
 				SelectedComment = comment;
 				// Deselect others if one is selected
 				foreach (var c in mCurrentContextComments)
