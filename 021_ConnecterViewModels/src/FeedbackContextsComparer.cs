@@ -22,11 +22,10 @@ namespace Connecter.ViewModels
 				}
 				return -1;
 			}
-			// Two non-video contexts always return -1, even a context against itself, so their
-			// relative order is unstable.
+			// Two non-video contexts compare as equal, so their relative order is not defined.
 			if (!vmY.IsVideoFrameContext)
 			{
-				return -1;
+				return 0;
 			}
 			return 1;
 		}
