@@ -10,10 +10,8 @@ namespace Connecter.ViewModels
 	{
 		public bool ProcessInputEvent(InputEvent evnt)
 		{
-			evnt.Dispatch(this);
-
-			// Always reports the event as unhandled, whatever the dispatched handler returned.
-			return false;
+			// Reports whether the dispatched handler handled the event.
+			return evnt.Dispatch(this);
 		}
 		
 		public virtual bool KeyDown(KeyInputEvent keyInputEvent)
