@@ -120,7 +120,6 @@ namespace Connecter.Components.AutoAssignPreviews
             if (mRunninCatalogingCancellationTokenSource != null)
             {
                 mRunninCatalogingCancellationTokenSource.Cancel();
-                mRunninCatalogingCancellationTokenSource.Dispose();
             }
         }
 
