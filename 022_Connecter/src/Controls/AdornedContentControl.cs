@@ -346,7 +346,7 @@ namespace Connecter.Controls
         /// Identifies the <see cref="MouseEnterExEvent"/> routed event.
         /// </summary>
         public static readonly RoutedEvent MouseEnterExEvent = EventManager.RegisterRoutedEvent(
-            "MouseEnterEx", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(AdornedContentControl));
+            "MouseEnterEx", RoutingStrategy.Bubble, typeof(MouseEventHandler), typeof(AdornedContentControl));
 
 
         /// <summary>
@@ -366,7 +366,7 @@ namespace Connecter.Controls
         /// Identifies the <see cref="MouseLeaveExEvent"/> routed event.
         /// </summary>
         public static readonly RoutedEvent MouseLeaveExEvent = EventManager.RegisterRoutedEvent(
-            "MouseLeaveEx", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(AdornedContentControl));
+            "MouseLeaveEx", RoutingStrategy.Bubble, typeof(MouseEventHandler), typeof(AdornedContentControl));
 
 
         /// <summary>
@@ -739,7 +739,7 @@ namespace Connecter.Controls
                         case AdornerShowState.FadingIn:
                             // Set the adorner placement just before it is displayed
                             // to update the placement if the mouse cursor has changed.
-                            if (IsAdornerOffsetRelativeToMouse == true)
+                            if (IsAdornerOffsetRelativeToMouse == true && this.mAdorner != null)
                             {
                                 this.PlaceAdornerNearMouseCursor();
                             }
@@ -1206,14 +1206,17 @@ namespace Connecter.Controls
         {
             // This runs only on an actual change, because the property callback fires only when
             // the value differs. Enter and leave events therefore always alternate.
+            MouseEventArgs args = new MouseEventArgs(Mouse.PrimaryDevice, Environment.TickCount);
             if (newValue == true)
             {
-                this.RaiseEvent(new RoutedEventArgs(MouseEnterExEvent, this));
+                args.RoutedEvent = MouseEnterExEvent;
             }
             else
             {
-                this.RaiseEvent(new RoutedEventArgs(MouseLeaveExEvent, this));
+                args.RoutedEvent = MouseLeaveExEvent;
             }
+            args.Source = this;
+            this.RaiseEvent(args);
 
             // Hover then drives IsAdornerVisible and, through it, the show and hide delays. Moving
             // from this control onto the adorner keeps the value true, so the adorner stays up
@@ -1279,11 +1282,11 @@ namespace Connecter.Controls
         {
             // A running DispatcherTimer is held by the dispatcher and would still tick on the
             // unloaded control, so both timers are stopped.
+            this.IsAdornerVisible = false;
             mShowAdornerTimer.Stop();
             mHideAdornerTimer.Stop();
-            // Clearing the content detaches the mouse and focus handlers from it.
-            this.AdornerContent = null;
-            this.IsAdornerVisible = false;
+            // The adorner is removed at once rather than faded out.
+            this.HideAdorner();
         }
 
 
