@@ -256,7 +256,9 @@ namespace Connecter.Controls
 
             //get top row
             int topRowIndex = (int) Math.Floor(VerticalOffset/(idealHeight + vertialSpacing));
-            int nRealizedRows = (int) Math.Ceiling((VerticalOffset + constraint.Height)/(idealHeight + vertialSpacing));
+            int nRealizedRows = Double.IsPositiveInfinity(constraint.Height)
+                ? rows
+                : (int) Math.Ceiling((VerticalOffset + constraint.Height)/(idealHeight + vertialSpacing));
 
             //now realize only children which are fully or partially visible
             int firstVisibleChildIndex = topRowIndex*columns;
