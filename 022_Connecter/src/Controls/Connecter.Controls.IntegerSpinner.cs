@@ -174,11 +174,24 @@ namespace Connecter.Controls {
         /// </summary>
         private void OnUnloadedEventHandler(object sender, RoutedEventArgs e) {
             this.Unloaded -= this.OnUnloadedEventHandler;
+            this.Loaded += this.OnReloadedEventHandler;
 
             // Unhook from events.
             mIntegerTextBox.GotFocus -= this.OnIntegerTextBoxGotFocusEventHandler;
             mIncrementButton.PreviewMouseLeftButtonDown -= this.OnIncementButtonMouseDownEventHandler;
             mDecrementButton.PreviewMouseLeftButtonDown -= this.OnDecrementButtonMouseDownEventHandler;
+        }
+
+        /// <summary>
+        /// Called when the control is loaded again after being unloaded.
+        /// </summary>
+        private void OnReloadedEventHandler(object sender, RoutedEventArgs e) {
+            this.Loaded -= this.OnReloadedEventHandler;
+            this.Unloaded += this.OnUnloadedEventHandler;
+
+            // Hook to events again.
+            mIntegerTextBox.GotFocus += this.OnIntegerTextBoxGotFocusEventHandler;
+            HookToEvents();
         }
 
         /// <summary>
