@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 
 namespace Connecter.Controls
@@ -65,9 +66,12 @@ namespace Connecter.Controls
         {
             if (Text.IsNotNullOrEmpty())
             {
-                // Parses with the current culture, while text set from Value uses the invariant
-                // culture.
-                Text = (double.Parse(Text) + delta).ToString();
+                // Parses and writes with the invariant culture, as text set from Value does. A lone
+                // minus sign, typed on the way to a negative number, is left as it is.
+                var d = 0.0;
+
+                if (double.TryParse(Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
+                    Text = (d + delta).ToInvariantCultureString();
             }
         }
 
@@ -108,6 +112,10 @@ namespace Connecter.Controls
             // reject a lone decimal point
             if (string.Equals(text, "."))
                 return false;
+
+            // accept a lone minus sign when negatives are allowed
+            if (string.Equals(text, "-"))
+                return MinValue < 0;
 
             // accept intermediary values!
             if (text.EndsWith(".") && text.Count('.') == 1)
@@ -195,7 +203,7 @@ namespace Connecter.Controls
                         // try update value when there's text
                         var d = 0.0;
 
-                        if (double.TryParse(Text, out d))
+                        if (double.TryParse(Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
                             Value = d;
                     }
                     
@@ -208,7 +216,7 @@ namespace Connecter.Controls
             Loaded -= OnLoadedEventHandler;
 
             if (Text.IsNullOrEmpty())
-                Text = DefaultValue.ToString();
+                Text = DefaultValue.ToInvariantCultureString();
         }
     }
 }
