@@ -41,6 +41,7 @@ namespace Connecter.Controls
         public DropDownBase()
         {
             this.Loaded += new RoutedEventHandler(OnLoaded);
+            this.Unloaded += new RoutedEventHandler(OnUnloaded);
         } 
 
         #endregion //Constructor
@@ -83,6 +84,8 @@ namespace Connecter.Controls
         /// <param name="e">The event data.</param>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            if (mParentWindow != null)
+                Mouse.RemovePreviewMouseDownHandler(mParentWindow, new MouseButtonEventHandler(OnPreviewMouseDownEventHandler));
             this.GetParentWindow();
             // A preview handler on the whole window sees every click before the clicked element
             // can handle it.
@@ -96,6 +99,19 @@ namespace Connecter.Controls
             // Initialize the control
             if(mToggle != null)
                 this.SetBindings();
+        }
+
+
+        /// <summary>
+        /// Called when this control receives a <see cref="FrameworkElement.Unloaded"/> event.
+        /// </summary>
+        /// <param name="sender">The object where the event handler is attached.</param>
+        /// <param name="e">The event data.</param>
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (mParentWindow != null)
+                Mouse.RemovePreviewMouseDownHandler(mParentWindow, new MouseButtonEventHandler(OnPreviewMouseDownEventHandler));
+            mParentWindow = null;
         }
 
 
