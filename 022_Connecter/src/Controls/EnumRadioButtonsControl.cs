@@ -24,7 +24,7 @@ namespace Connecter.Controls
 
     public object Value
     {
-      get { return (Enum)GetValue(ValueProperty); }
+      get { return GetValue(ValueProperty); }
       set { SetValue(ValueProperty, value); }
     }
 
