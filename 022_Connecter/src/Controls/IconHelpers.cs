@@ -254,12 +254,12 @@ namespace Connecter.Controls
          obj.SetValue(OffsetTopProperty, value);
       }
 
-      public static double GetIconInBorderMargin(DependencyObject obj)
+      public static Thickness GetIconInBorderMargin(DependencyObject obj)
       {
-         return (double) obj.GetValue(IconInBorderMarginProperty);
+         return (Thickness) obj.GetValue(IconInBorderMarginProperty);
       }
 
-      public static void SetIconInBorderMargin(DependencyObject obj, double value)
+      public static void SetIconInBorderMargin(DependencyObject obj, Thickness value)
       {
          obj.SetValue(IconInBorderMarginProperty, value);
       }
