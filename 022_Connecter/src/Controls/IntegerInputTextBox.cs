@@ -54,7 +54,9 @@ namespace Connecter.Controls
             if (Text.IsNotNullOrEmpty())
             {
                 // Nothing here checks the result against MinValue or MaxValue.
-                Text = (int.Parse(Text) + delta).ToString();
+                int value;
+                if (int.TryParse(Text, out value))
+                    Text = (value + delta).ToString();
             }
         }
 
