@@ -12,7 +12,9 @@ namespace Connecter.Controls
       var window = GetWindow(popup);
       mPopupWindowMap.AddOrUpdate(popup, window);
       mWindowOpnenedPopupsMap.AddOrUpdate(window, popup);
-      if (mWindowOpnenedPopupsMap.Count == 1)
+      var isFirstPopupOfWindow = false;
+      mWindowOpnenedPopupsMap.OnValue(window, popups => { isFirstPopupOfWindow = popups.Count == 1; });
+      if (isFirstPopupOfWindow)
       {
         HookToEventHandlers(window);
       }
