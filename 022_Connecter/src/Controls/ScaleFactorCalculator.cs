@@ -17,7 +17,7 @@ namespace Connecter.Controls
         {
             var margin = MinMargin * rowEntries.Count;
             // Example: 3 tiles in a 500 row leave 500 - 30 = 470 for content.
-            var availableWidth = rowWidth - margin;
+            var availableWidth = System.Math.Max(0, rowWidth - margin);
 
             var totalDesiredWidth = rowEntries.Sum(e => e.CurrentSize.Width);
             if (DoubleUtil.GreaterThan(totalDesiredWidth, availableWidth))
