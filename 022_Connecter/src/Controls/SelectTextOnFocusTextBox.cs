@@ -53,6 +53,8 @@ namespace Connecter.Controls
                 // Marked handled so later handling of this mouse up does not reset the selection.
                 e.Handled = true;
             }
+
+            mSelectAllTextOnMouseUp = false;
         }
 
         #endregion
