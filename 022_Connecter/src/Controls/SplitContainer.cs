@@ -53,7 +53,7 @@ namespace Connecter.Controls
                 "Orientation",
                 typeof(Orientation),
                 typeof(SplitContainer),
-                new PropertyMetadata(Orientation.Vertical));
+                new PropertyMetadata(Orientation.Vertical, new PropertyChangedCallback(OnOrientationPropertyChanged)));
 
         /// <summary>
         /// Identifies the <see cref="ItemOne"/> dependency property.
@@ -160,7 +160,8 @@ namespace Connecter.Controls
         private static void OnOrientationPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var splitContainer = (SplitContainer)d;
-            splitContainer.ChangeOrientation((Orientation)e.NewValue);
+            if (splitContainer.mLayoutGrid != null)
+                splitContainer.ChangeOrientation((Orientation)e.NewValue);
         }
 
         /// <summary>
@@ -521,6 +522,8 @@ namespace Connecter.Controls
         {
             // The weight to apply is calculated by dividing the actual left and right columns' widths.
             var widthRatio = mLeftColumn.ActualWidth / mRightColumn.ActualWidth;
+            if (double.IsInfinity(widthRatio) || double.IsNaN(widthRatio))
+                return;
 
             // Turns the pixel width back into a star weight relative to the right column, which is
             // 1*. The split then keeps its proportion when the container resizes. Example: 300 and
@@ -535,6 +538,8 @@ namespace Connecter.Controls
         {
             // The weight to apply is calculated by dividing the actual top and bottom rows' heights.
             var heightRatio = mTopRow.ActualHeight / mBottomRow.ActualHeight;
+            if (double.IsInfinity(heightRatio) || double.IsNaN(heightRatio))
+                return;
 
             // Example: heights 200 and 400 give 0.5*, so the top row keeps one third of the
             // height.
