@@ -157,7 +157,8 @@ namespace Connecter.Controls
                     return new Size(renderImage.PixelWidth, renderImage.PixelHeight);
             }
 
-            return constraint;
+            return new Size(double.IsInfinity(constraint.Width) ? 0.0 : constraint.Width,
+                            double.IsInfinity(constraint.Height) ? 0.0 : constraint.Height);
         }
 
         /// <summary>
