@@ -381,7 +381,7 @@ namespace Connecter.Controls.TextBlockWithInilneFormatting
                 overNextIteration = true;
             }
 
-            if ((lastIndicatorCharIndex == -1) && originalText.Last() == this.mIndicatorChar)
+            if ((lastIndicatorCharIndex == -1) && overNextIteration && originalText.Last() == this.mIndicatorChar)
             {
                 lastIndicatorCharIndex = originalText.Length - 1;
             }
