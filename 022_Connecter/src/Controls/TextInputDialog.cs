@@ -204,7 +204,7 @@ namespace Connecter.Controls
 
         private void NoButtonAction()
         {
-            DialogResult = true;
+            DialogResult = false;
             UserChoice = DialogUserChoice.No;
             // After a cancel, Text always reads as empty, whatever was typed.
             Text = string.Empty;
