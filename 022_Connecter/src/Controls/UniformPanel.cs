@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -55,6 +56,7 @@ namespace Connecter.Controls
         {
             var rows = RowsCount;
             var cols = ColumnsCount;
+            double maxWidth = 0, maxHeight = 0;
             if (Children.Count > 0 && rows > 0 && cols > 0)
             {
                 // Cells split the available size evenly; an infinite available size gives infinite
@@ -66,10 +68,16 @@ namespace Connecter.Controls
                 foreach (FrameworkElement element in Children)
                 {
                     element.Measure(childSize);
+                    maxWidth = Math.Max(maxWidth, element.DesiredSize.Width);
+                    maxHeight = Math.Max(maxHeight, element.DesiredSize.Height);
                 }
+                maxWidth *= cols;
+                maxHeight *= rows;
             }
-            // Claims the entire available size whatever the children request.
-            return availableSize;
+            // Claims the entire available size whatever the children request; an infinite
+            // dimension takes the size the children request instead.
+            return new Size(double.IsInfinity(availableSize.Width) ? maxWidth : availableSize.Width,
+                            double.IsInfinity(availableSize.Height) ? maxHeight : availableSize.Height);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
