@@ -61,7 +61,13 @@ namespace Connecter.Controls.ZoomAndPanControls
                 }
             }
 
-            // Scales at or above the last step, or below the first, end up at the maximum of 20.
+            // Scales below the first step move up to it, or past it when already close to it.
+            if (contentScale < ContentScaleValues.First())
+            {
+                return contentScale.IsCloseTo(ContentScaleValues.First(), 0.01) ? ContentScaleValues[1] : ContentScaleValues.First();
+            }
+
+            // Scales at or above the last step end up at the maximum of 20.
             return ContentScaleValues.Last();
         }
 
@@ -72,11 +78,16 @@ namespace Connecter.Controls.ZoomAndPanControls
                 var min = ContentScaleValues[i];
                 var max = ContentScaleValues[i + 1];
                 // A scale exactly on a step moves down one step, e.g. 1 becomes 0.9. Scales at or
-                // below 0.02, or above 20, return 0.02.
+                // below 0.02 return 0.02; scales above 20 return 20.
                 if (contentScale > min && contentScale <= max)
                 {
                     return min;
                 }
+            }
+
+            if (contentScale > ContentScaleValues.Last())
+            {
+                return ContentScaleValues.Last();
             }
 
             return ContentScaleValues.First();
