@@ -61,14 +61,14 @@ namespace Connecter
             RegisterForNotification(obj, propertyName, obj, callback);
         /// <summary>
         /// Binds the named property of source to a new attached property on obj, so callback runs
-        /// whenever the bound value changes. Each call registers a property named from propertyName
-        /// with obj's type as owner, and WPF rejects a second registration of the same name for the
-        /// same owner type.
+        /// whenever the bound value changes. Each call registers a property with a unique name built
+        /// from propertyName, with obj's type as owner, since WPF rejects a second registration of
+        /// the same name for the same owner type.
         /// </summary>
         public static void RegisterForNotification(this DependencyObject obj, string propertyName, object source, PropertyChangedCallback callback)
         {
             Binding binding = new Binding(propertyName) { Source = source };
-            DependencyProperty property = DependencyProperty.RegisterAttached("ListenAttached" + propertyName, typeof(object), obj.GetType(), new PropertyMetadata(callback));
+            DependencyProperty property = DependencyProperty.RegisterAttached("ListenAttached" + propertyName + Guid.NewGuid().ToString("N"), typeof(object), obj.GetType(), new PropertyMetadata(callback));
             BindingOperations.SetBinding(obj, property, binding);
         }
         /// <summary>
