@@ -16,6 +16,16 @@ namespace Connecter.Interactivity
         private readonly Func<bool> mCanEnterDrag;
 
         /// <summary>
+        /// Detaches the drag events from the element they are currently attached to, if any.
+        /// </summary>
+        private Action mDetachDragSource;
+
+        /// <summary>
+        /// Detaches the drop events from the element they are currently attached to, if any.
+        /// </summary>
+        private Action mDetachDropTarget;
+
+        /// <summary>
         /// Gets the Cursor while Dragging
         /// </summary>
         protected override Cursor OverrideCursor
@@ -88,6 +98,7 @@ namespace Connecter.Interactivity
                 // The old advisor is unhooked so its later DragSourceChanged events no longer
                 // reach this behavior.
                 oldDragSourceAdvisor.DragSourceChanged -= behavior.OnDragAdvisorDragSourceChanged;
+                behavior.mDetachDragSource = null;
             }
 
             // set up new drag advisor
@@ -114,7 +125,9 @@ namespace Connecter.Interactivity
                     if (behavior.AssociatedObject != null)
                     {
                         newDragSourceAdvisor.DragSource = behavior.AssociatedObject;
-                        behavior.AttachDragEvents(newDragSourceAdvisor.DragSource);
+                        var dragSource = newDragSourceAdvisor.DragSource;
+                        behavior.AttachDragEvents(dragSource);
+                        behavior.mDetachDragSource = () => behavior.DetachDragEvents(dragSource);
                     }
                 }
                 else
@@ -123,7 +136,9 @@ namespace Connecter.Interactivity
                     // a later assignment arrives through DragSourceChanged.
                     if (newDragSourceAdvisor.DragSource != null)
                     {
-                        behavior.AttachDragEvents(newDragSourceAdvisor.DragSource);
+                        var dragSource = newDragSourceAdvisor.DragSource;
+                        behavior.AttachDragEvents(dragSource);
+                        behavior.mDetachDragSource = () => behavior.DetachDragEvents(dragSource);
                     }
                 }
 
@@ -152,12 +167,23 @@ namespace Connecter.Interactivity
                     throw new ArgumentException("if not using custom drag source, one should not be set");
                 }
 
-                this.AttachDragEvents(dragSourceAdvisor.DragSource);
+                if (this.mDetachDragSource != null)
+                {
+                    this.mDetachDragSource();
+                }
+
+                var dragSource = dragSourceAdvisor.DragSource;
+                this.AttachDragEvents(dragSource);
+                this.mDetachDragSource = () => this.DetachDragEvents(dragSource);
             }
             else
             {
-                // Called here with a null DragSource.
-                this.DetachDragEvents(dragSourceAdvisor.DragSource);
+                // Called here with a null DragSource; the element attached before is detached.
+                if (this.mDetachDragSource != null)
+                {
+                    this.mDetachDragSource();
+                    this.mDetachDragSource = null;
+                }
             }
         }
         #endregion
@@ -240,6 +266,7 @@ namespace Connecter.Interactivity
                 }
 
                 oldDropTargetAdvisor.DropTargetChanged -= behavior.OnDropAdvisorDropTargetChanged;
+                behavior.mDetachDropTarget = null;
             }
 
             // set up new drop advisor
@@ -269,14 +296,18 @@ namespace Connecter.Interactivity
                         if (newDropTargetAdvisor.DropFeedbackForValidData != null)
                             newDropTargetAdvisor.DropFeedbackForValidData.DataContext = behavior.AssociatedObject.DataContext;
 
-                        behavior.AttachDropEvents(newDropTargetAdvisor.DropTarget);
+                        var dropTarget = newDropTargetAdvisor.DropTarget;
+                        behavior.AttachDropEvents(dropTarget);
+                        behavior.mDetachDropTarget = () => behavior.DetachDropEvents(dropTarget);
                     }
                 }
                 else
                 {
                     if (newDropTargetAdvisor.DropTarget != null)
                     {
-                        behavior.AttachDropEvents(newDropTargetAdvisor.DropTarget);
+                        var dropTarget = newDropTargetAdvisor.DropTarget;
+                        behavior.AttachDropEvents(dropTarget);
+                        behavior.mDetachDropTarget = () => behavior.DetachDropEvents(dropTarget);
                     }
                 }
 
@@ -305,12 +336,23 @@ namespace Connecter.Interactivity
                     throw new ArgumentException("if not using custom drop target, one should not be set");
                 }
 
-                this.AttachDropEvents(dropTargetAdvisor.DropTarget);
+                if (this.mDetachDropTarget != null)
+                {
+                    this.mDetachDropTarget();
+                }
+
+                var dropTarget = dropTargetAdvisor.DropTarget;
+                this.AttachDropEvents(dropTarget);
+                this.mDetachDropTarget = () => this.DetachDropEvents(dropTarget);
             }
             else
             {
-                // Called here with a null DropTarget.
-                this.DetachDropEvents(dropTargetAdvisor.DropTarget);
+                // Called here with a null DropTarget; the element attached before is detached.
+                if (this.mDetachDropTarget != null)
+                {
+                    this.mDetachDropTarget();
+                    this.mDetachDropTarget = null;
+                }
             }
         }
         #endregion
