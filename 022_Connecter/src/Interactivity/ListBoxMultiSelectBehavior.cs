@@ -120,8 +120,8 @@ namespace Connecter.Interactivity
             var selectedItemsList = SelectedItems;
 
             // One added and one removed item is a single-selection switch, written as an in-place
-            // replace. The removed item must be in the bound list, because IndexOf returning -1
-            // makes the indexer throw.
+            // replace. If the removed item is not in the bound list, the added item is appended
+            // instead.
             if (addedItems.Count == 1 && removedItems.Count == 1)
             {
                 foreach(var item in addedItems)
@@ -135,7 +135,14 @@ namespace Connecter.Interactivity
                 }
 
                 var removedItemIndex = selectedItemsList.IndexOf(removedItems[0]);
-                selectedItemsList[removedItemIndex] = addedItems[0];
+                if (removedItemIndex >= 0)
+                {
+                    selectedItemsList[removedItemIndex] = addedItems[0];
+                }
+                else
+                {
+                    selectedItemsList.Add(addedItems[0]);
+                }
 
                 return;
             }
