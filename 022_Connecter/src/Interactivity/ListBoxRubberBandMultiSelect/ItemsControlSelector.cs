@@ -144,7 +144,15 @@ namespace Connecter.Interactivity.ListBoxRubberBandMultiSelect
                             // Items before the anchor give a reversed range, and
                             // SelectItemsInRange walks it backwards.
                             var otherTagged = i;
-                            SelectItemsInRange(mSelection, pivotIndex, otherTagged);
+                            if (!Keyboard.Modifiers.HasFlag(ModifierKeys.Shift) && !Keyboard.Modifiers.HasFlag(ModifierKeys.Control))
+                            {
+                                // Plain click: only the clicked item stays selected.
+                                foreach (var selectedItem in mListBox.SelectedItems.OfType<IGalleryItemViewModel>().ToArray())
+                                    mSelection.RemoveItemFromSelection(selectedItem);
+                                SelectItemsInRange(mSelection, otherTagged, otherTagged);
+                            }
+                            else
+                                SelectItemsInRange(mSelection, pivotIndex, otherTagged);
                             break;
                         }
                     }
