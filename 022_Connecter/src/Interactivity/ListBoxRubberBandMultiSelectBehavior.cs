@@ -92,6 +92,8 @@ namespace Connecter.Interactivity
         }
         private void UnRegister()
         {
+            mListBox.Loaded -= OnListBoxLoadedEventHandler;
+            if (mScrollContent == null) return;
             StopSelection();
             mScrollContent.AdornerLayer.Remove(mSelectionRect);
             mListBox.PreviewMouseLeftButtonDown -= OnPreviewMouseLeftButtonDownEventHandler;
