@@ -20,6 +20,8 @@ namespace Connecter.Interactivity
       set { SetValue( DragSourceAdvisorProperty, value ); }
     }
 
+    private Action detachDragSourceEvents;
+
     /// <summary>
     /// Moves the drag event wiring from the old advisor to the new one. Without a custom drag
     /// source, the new advisor must arrive with no DragSource and is given the associated object.
@@ -45,6 +47,7 @@ namespace Connecter.Interactivity
         }
 
         oldAdvisor.DragSourceChanged -= behavior.OnDragAdvisorDragSourceChanged;
+        behavior.detachDragSourceEvents = null;
       }
 
       if ( args.NewValue != null )
@@ -74,6 +77,12 @@ namespace Connecter.Interactivity
           }
         }
 
+        var attachedSource = newAdvisor.DragSource;
+        if ( attachedSource != null )
+        {
+          behavior.detachDragSourceEvents = () => behavior.DetachDragEvents( attachedSource );
+        }
+
         // This subscribes after the DragSource assignment above. That assignment therefore does
         // not reach OnDragAdvisorDragSourceChanged and attach the events a second time.
         newAdvisor.DragSourceChanged += behavior.OnDragAdvisorDragSourceChanged;
@@ -96,10 +105,13 @@ namespace Connecter.Interactivity
           throw new ArgumentException( "if not using custom drag source, one should not be set" );
         }
         AttachDragEvents( advisor.DragSource );
+        var attachedSource = advisor.DragSource;
+        detachDragSourceEvents = () => DetachDragEvents( attachedSource );
       }
       else
       {
-        DetachDragEvents( advisor.DragSource );
+        detachDragSourceEvents?.Invoke();
+        detachDragSourceEvents = null;
       }
     }
 
@@ -120,6 +132,8 @@ namespace Connecter.Interactivity
       get { return (IDropTargetAdvisor)GetValue( DropTargetAdvisorProperty ); }
       set { SetValue( DropTargetAdvisorProperty, value ); }
     }
+
+    private Action detachDropTargetEvents;
 
     /// <summary>
     /// Follows the same rules as the drag side, applied to the drop target. In the default mode,
@@ -144,6 +158,7 @@ namespace Connecter.Interactivity
         }
 
         oldAdvisor.DropTargetChanged -= behavior.OnDropAdvisorDropTargetChanged;
+        behavior.detachDropTargetEvents = null;
       }
 
       if ( args.NewValue != null )
@@ -180,6 +195,12 @@ namespace Connecter.Interactivity
           }
         }
 
+        var attachedTarget = newAdvisor.DropTarget;
+        if ( attachedTarget != null )
+        {
+          behavior.detachDropTargetEvents = () => behavior.DetachDropEvents( attachedTarget );
+        }
+
         // This subscribes after the DropTarget assignment above, so that assignment does not
         // attach the drop events twice.
         newAdvisor.DropTargetChanged += behavior.OnDropAdvisorDropTargetChanged;
@@ -198,10 +219,13 @@ namespace Connecter.Interactivity
           throw new ArgumentException( "if not using custom drop target, one should not be set" );
         }
         AttachDropEvents( advisor.DropTarget );
+        var attachedTarget = advisor.DropTarget;
+        detachDropTargetEvents = () => DetachDropEvents( attachedTarget );
       }
       else
       {
-        DetachDropEvents( advisor.DropTarget );
+        detachDropTargetEvents?.Invoke();
+        detachDropTargetEvents = null;
       }
     }
 
