@@ -291,6 +291,7 @@ namespace Connecter.Interactivity
                     {
                         newAdvisor.DropTarget = beh.AssociatedObject;
                         beh.InitializeDropFeedback(newAdvisor);
+                        beh.AttachDropEvents(newAdvisor.DropTarget);
                     }
                 }
                 else if (newAdvisor.DropTarget != null)
