@@ -87,6 +87,7 @@ namespace Connecter.Interactivity
                     behavior.DetachDragEvents(dragSourceAdvisor.DragSource);
 
                 dragSourceAdvisor.DragSourceChanged -= behavior.OnDragAdvisorDragSourceChanged;
+                behavior.detachWiredDragSource = null;
             }
 
             if (args.NewValue != null)
@@ -111,6 +112,8 @@ namespace Connecter.Interactivity
                         // subscribed below, so the events are attached once, here.
                         dragSourceAdvisor.DragSource = behavior.AssociatedObject;
                         behavior.AttachDragEvents(dragSourceAdvisor.DragSource);
+                        var wiredSource = dragSourceAdvisor.DragSource;
+                        behavior.detachWiredDragSource = () => behavior.DetachDragEvents(wiredSource);
                     }
                 }
                 else
@@ -118,7 +121,11 @@ namespace Connecter.Interactivity
                     // With a custom source the advisor supplies the element; if it has none yet,
                     // wiring waits for DragSourceChanged.
                     if (dragSourceAdvisor.DragSource != null)
+                    {
                         behavior.AttachDragEvents(dragSourceAdvisor.DragSource);
+                        var wiredSource = dragSourceAdvisor.DragSource;
+                        behavior.detachWiredDragSource = () => behavior.DetachDragEvents(wiredSource);
+                    }
                 }
 
                 // Subscribed last so the assignment above does not trigger a second attach through
@@ -142,11 +149,15 @@ namespace Connecter.Interactivity
                 if (!this.UseCustomDragSource && dragSourceAdvisor.DragSource != this.AssociatedObject)
                     throw new ArgumentException("if not using custom drag source, one should not be set");
 
-                this.AttachDragEvents(dragSourceAdvisor.DragSource);
+                this.detachWiredDragSource?.Invoke();
+                var wiredSource = dragSourceAdvisor.DragSource;
+                this.AttachDragEvents(wiredSource);
+                this.detachWiredDragSource = () => this.DetachDragEvents(wiredSource);
             }
             else
             {
-                this.DetachDragEvents(dragSourceAdvisor.DragSource);
+                this.detachWiredDragSource?.Invoke();
+                this.detachWiredDragSource = null;
             }
         }
 
@@ -206,6 +217,7 @@ namespace Connecter.Interactivity
                     behavior.DetachDropEvents(dragSourceAdvisor.DropTarget);
 
                 dragSourceAdvisor.DropTargetChanged -= behavior.OnDropAdvisorDropTargetChanged;
+                behavior.detachWiredDropTarget = null;
             }
 
             if (args.NewValue != null)
@@ -232,12 +244,18 @@ namespace Connecter.Interactivity
                             dropTargetAdvisor.DropFeedbackForValidData.DataContext = behavior.AssociatedObject.DataContext;
 
                         behavior.AttachDropEvents(dropTargetAdvisor.DropTarget);
+                        var wiredTarget = dropTargetAdvisor.DropTarget;
+                        behavior.detachWiredDropTarget = () => behavior.DetachDropEvents(wiredTarget);
                     }
                 }
                 else
                 {
                     if (dropTargetAdvisor.DropTarget != null)
+                    {
                         behavior.AttachDropEvents(dropTargetAdvisor.DropTarget);
+                        var wiredTarget = dropTargetAdvisor.DropTarget;
+                        behavior.detachWiredDropTarget = () => behavior.DetachDropEvents(wiredTarget);
+                    }
                 }
 
                 // Subscribed last for the same reason as the drag source: the assignment above
@@ -257,11 +275,15 @@ namespace Connecter.Interactivity
                 if (!this.UseCustomDropTarget && dropTargetAdvisor.DropTarget != this.AssociatedObject)
                     throw new ArgumentException("if not using custom drop target, one should not be set");
 
-                this.AttachDropEvents(dropTargetAdvisor.DropTarget);
+                this.detachWiredDropTarget?.Invoke();
+                var wiredTarget = dropTargetAdvisor.DropTarget;
+                this.AttachDropEvents(wiredTarget);
+                this.detachWiredDropTarget = () => this.DetachDropEvents(wiredTarget);
             }
             else
             {
-                this.DetachDropEvents(dropTargetAdvisor.DropTarget);
+                this.detachWiredDropTarget?.Invoke();
+                this.detachWiredDropTarget = null;
             }
 
         }
@@ -287,6 +309,10 @@ namespace Connecter.Interactivity
         #endregion Public Properties
 
         #region Methods
+
+        // Undoes the wiring of the element last attached for each advisor.
+        private Action detachWiredDragSource;
+        private Action detachWiredDropTarget;
 
         #endregion Methods
     }
