@@ -120,13 +120,13 @@ namespace Connecter.Interactivity
                         // Raises DragSourceChanged, but the handler is subscribed only afterwards,
                         // so the events are attached once.
                         dragSourceAdvisor.DragSource = behavior.AssociatedObject;
-                        behavior.AttachDragEvents(dragSourceAdvisor.DragSource);
+                        behavior.AttachAdvisorDragSource(dragSourceAdvisor);
                     }
                 }
                 else
                 {
                     if (dragSourceAdvisor.DragSource != null)
-                        behavior.AttachDragEvents(dragSourceAdvisor.DragSource);
+                        behavior.AttachAdvisorDragSource(dragSourceAdvisor);
                 }
 
                 // Subscribed last so the assignment above does not also attach through the change
@@ -145,11 +145,12 @@ namespace Connecter.Interactivity
                 if (!this.UseCustomDragSource && dragSourceAdvisor.DragSource != this.AssociatedObject)
                     throw new ArgumentException("if not using custom drag source, one should not be set");
 
-                this.AttachDragEvents(dragSourceAdvisor.DragSource);
+                this.AttachAdvisorDragSource(dragSourceAdvisor);
             }
             else
             {
-                this.DetachDragEvents(dragSourceAdvisor.DragSource);
+                this.detachDragSource?.Invoke();
+                this.detachDragSource = null;
             }
         }
 
@@ -215,13 +216,13 @@ namespace Connecter.Interactivity
                         if (dropTargetAdvisor.DropFeedbackForValidData != null)
                             dropTargetAdvisor.DropFeedbackForValidData.DataContext = behavior.AssociatedObject.DataContext;
 
-                        behavior.AttachDropEvents(dropTargetAdvisor.DropTarget);
+                        behavior.AttachAdvisorDropTarget(dropTargetAdvisor);
                     }
                 }
                 else
                 {
                     if (dropTargetAdvisor.DropTarget != null)
-                        behavior.AttachDropEvents(dropTargetAdvisor.DropTarget);
+                        behavior.AttachAdvisorDropTarget(dropTargetAdvisor);
                 }
 
                 // Subscribed last so the assignment above does not attach a second time.
@@ -239,11 +240,12 @@ namespace Connecter.Interactivity
                 if (!this.UseCustomDropTarget && dropTargetAdvisor.DropTarget != this.AssociatedObject)
                     throw new ArgumentException("if not using custom drop target, one should not be set");
 
-                this.AttachDropEvents(dropTargetAdvisor.DropTarget);
+                this.AttachAdvisorDropTarget(dropTargetAdvisor);
             }
             else
             {
-                this.DetachDropEvents(dropTargetAdvisor.DropTarget);
+                this.detachDropTarget?.Invoke();
+                this.detachDropTarget = null;
             }
 
         }
@@ -251,6 +253,23 @@ namespace Connecter.Interactivity
         #endregion Public Properties
 
         #region Methods
+
+        private Action detachDragSource;
+        private Action detachDropTarget;
+
+        private void AttachAdvisorDragSource(IDragSourceAdvisor advisor)
+        {
+            var dragSource = advisor.DragSource;
+            this.AttachDragEvents(dragSource);
+            this.detachDragSource = () => this.DetachDragEvents(dragSource);
+        }
+
+        private void AttachAdvisorDropTarget(IDropTargetAdvisor advisor)
+        {
+            var dropTarget = advisor.DropTarget;
+            this.AttachDropEvents(dropTarget);
+            this.detachDropTarget = () => this.DetachDropEvents(dropTarget);
+        }
 
         #endregion Methods
     }
