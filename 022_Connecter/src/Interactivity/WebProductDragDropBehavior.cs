@@ -63,6 +63,7 @@ namespace Connecter.Interactivity
                     behavior.DetachDragEvents(dragSourceAdvisor.DragSource);
 
                 dragSourceAdvisor.DragSourceChanged -= behavior.OnDragAdvisorDragSourceChanged;
+                behavior.detachDragSource = null;
             }
 
             if (args.NewValue != null)
@@ -95,6 +96,10 @@ namespace Connecter.Interactivity
                         behavior.AttachDragEvents(dragSourceAdvisor.DragSource);
                 }
 
+                var attachedDragSource = dragSourceAdvisor.DragSource;
+                if (attachedDragSource != null)
+                    behavior.detachDragSource = () => behavior.DetachDragEvents(attachedDragSource);
+
                 // Subscribed last so the assignment above does not also attach through the
                 // handler.
                 dragSourceAdvisor.DragSourceChanged += behavior.OnDragAdvisorDragSourceChanged;
@@ -103,6 +108,8 @@ namespace Connecter.Interactivity
 
 
 
+
+        private Action detachDragSource;
 
         private void OnDragAdvisorDragSourceChanged(object sender, EventArgs e)
         {
@@ -115,10 +122,13 @@ namespace Connecter.Interactivity
                     throw new ArgumentException("if not using custom drag source, one should not be set");
 
                 this.AttachDragEvents(dragSourceAdvisor.DragSource);
+                var attachedSource = dragSourceAdvisor.DragSource;
+                this.detachDragSource = () => this.DetachDragEvents(attachedSource);
             }
             else
             {
-                this.DetachDragEvents(dragSourceAdvisor.DragSource);
+                this.detachDragSource?.Invoke();
+                this.detachDragSource = null;
             }
         }
 
@@ -177,6 +187,7 @@ namespace Connecter.Interactivity
                     behavior.DetachDropEvents(dragSourceAdvisor.DropTarget);
 
                 dragSourceAdvisor.DropTargetChanged -= behavior.OnDropAdvisorDropTargetChanged;
+                behavior.detachDropTarget = null;
             }
 
             if (args.NewValue != null)
@@ -211,10 +222,16 @@ namespace Connecter.Interactivity
                         behavior.AttachDropEvents(dropTargetAdvisor.DropTarget);
                 }
 
+                var attachedDropTarget = dropTargetAdvisor.DropTarget;
+                if (attachedDropTarget != null)
+                    behavior.detachDropTarget = () => behavior.DetachDropEvents(attachedDropTarget);
+
                 // Subscribed last so the assignment above does not attach a second time.
                 dropTargetAdvisor.DropTargetChanged += behavior.OnDropAdvisorDropTargetChanged;
             }
         }
+
+        private Action detachDropTarget;
 
         private void OnDropAdvisorDropTargetChanged(object sender, EventArgs e)
         {
@@ -227,10 +244,13 @@ namespace Connecter.Interactivity
                     throw new ArgumentException("if not using custom drop target, one should not be set");
 
                 this.AttachDropEvents(dropTargetAdvisor.DropTarget);
+                var attachedTarget = dropTargetAdvisor.DropTarget;
+                this.detachDropTarget = () => this.DetachDropEvents(attachedTarget);
             }
             else
             {
-                this.DetachDropEvents(dropTargetAdvisor.DropTarget);
+                this.detachDropTarget?.Invoke();
+                this.detachDropTarget = null;
             }
 
 
