@@ -68,9 +68,9 @@ namespace Connecter.Markup.Converters
 			var blackRect = new System.Windows.Media.GeometryDrawing();
 
 			{
-				// For an item narrower than 28 pixels this width is negative, and Rect throws for
-				// a negative size.
-				Rect drawingRect = new Rect(new Point(0, 0), new Size(item.ActualWidth - markerWidth, item.ActualHeight));
+				// For an item narrower than 28 pixels this width is held at zero, because Rect
+				// throws for a negative size.
+				Rect drawingRect = new Rect(new Point(0, 0), new Size(Math.Max(0, item.ActualWidth - markerWidth), item.ActualHeight));
 
 				blackRect.Geometry = new RectangleGeometry() { Rect = drawingRect };
 				blackRect.Brush = mBlackBrush;
