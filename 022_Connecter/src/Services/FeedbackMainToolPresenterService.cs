@@ -160,7 +160,7 @@ namespace Connecter.Services
         {
             FilePath targetFilePath = target.GetTargetFilePath();
 
-            return !targetFilePath.IsNotNullOrEmpty() || this.mFileContentService.IsContentAvailableOnDisk(targetFilePath);
+            return targetFilePath.IsNotNullOrEmpty() && this.mFileContentService.IsContentAvailableOnDisk(targetFilePath);
         }
     }
 }
