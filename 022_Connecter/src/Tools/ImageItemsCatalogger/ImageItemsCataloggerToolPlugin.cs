@@ -149,7 +149,7 @@ namespace Connecter.Tools.ImageItemsCatalogger
             if (mRunninCatalogingCancellationTokenSource != null)
             {
                 mRunninCatalogingCancellationTokenSource.Cancel();
-                mRunninCatalogingCancellationTokenSource.Dispose();
+                mRunninCatalogingCancellationTokenSource = null;
             }
         }
 
