@@ -36,6 +36,10 @@ namespace Connecter.Views
             // text cannot be stored as a char.
             if (value.GetType() == typeof(char))
             {
+                if (string.IsNullOrEmpty(Value))
+                {
+                    return value;
+                }
                 return Value[0];
             }
             return Value;
