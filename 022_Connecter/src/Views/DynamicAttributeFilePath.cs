@@ -104,7 +104,7 @@ namespace Connecter.Views
                 return false;
             }
             var parameterDescriptor = Descriptor as ParameterDescriptor;
-            if (parameterDescriptor != null && parameterDescriptor.FileSelectorFilter != null)
+            if (parameterDescriptor != null && parameterDescriptor.FileSelectorFilter != null && StringUtil.IsNotNullOrEmpty(newValue))
             {
                 // Only the extension is checked against the filter, so a value with a different
                 // extension is dropped without notice.
