@@ -98,18 +98,18 @@ namespace Connecter.Views
                     return new DynamicAttribute<DateTime>(args);
                 case DynamicAttributeControlType.DoubleInput:
                     return new DynamicAttribute<double>(args);
-                // An int property gets a scalar field. Int, float or double sequences get a vector
+                // An int property gets a scalar field. Int, float or double arrays get a vector
                 // field, and any other type gives null.
                 case DynamicAttributeControlType.IntegerOrPlusInfinity:
                     if (propertyInfo.PropertyType == typeof(int))
                         return new DynamicAttribute<int>(args);
-                    if (typeof(System.Collections.Generic.IEnumerable<int>).IsAssignableFrom(propertyInfo.PropertyType) ||
+                    if (propertyInfo.PropertyType.IsArray &&
+                        (typeof(System.Collections.Generic.IEnumerable<int>).IsAssignableFrom(propertyInfo.PropertyType) ||
                         typeof(System.Collections.Generic.IEnumerable<float>).IsAssignableFrom(propertyInfo.PropertyType) ||
-                        typeof(System.Collections.Generic.IEnumerable<double>).IsAssignableFrom(propertyInfo.PropertyType))
+                        typeof(System.Collections.Generic.IEnumerable<double>).IsAssignableFrom(propertyInfo.PropertyType)))
                     {
-                        // GetElementType returns a non-null value only for arrays, so this generic
-                        // construction expects the property to be an array such as int[] rather
-                        // than a List<int>.
+                        // The vector field reads and writes the value as an array, so only array
+                        // properties such as int[] get one; a List<int> gets no field.
                         Type vectorType = typeof(DynamicAttributeVector<>).MakeGenericType(new[] { propertyInfo.PropertyType.GetElementType() });
                         return Activator.CreateInstance(vectorType, new[] { args }) as DynamicAttribute;
                     }
@@ -149,14 +149,15 @@ namespace Connecter.Views
                 case DynamicAttributeControlType.HighQualityColor:
                     return new DynamicAttributeColor(args);
                 case DynamicAttributeControlType.Vector:
-                    if (typeof(System.Collections.Generic.IEnumerable<int>).IsAssignableFrom(propertyInfo.PropertyType) ||
+                    if (propertyInfo.PropertyType.IsArray &&
+                        (typeof(System.Collections.Generic.IEnumerable<int>).IsAssignableFrom(propertyInfo.PropertyType) ||
                         typeof(System.Collections.Generic.IEnumerable<float>).IsAssignableFrom(propertyInfo.PropertyType) ||
-                        typeof(System.Collections.Generic.IEnumerable<double>).IsAssignableFrom(propertyInfo.PropertyType))
+                        typeof(System.Collections.Generic.IEnumerable<double>).IsAssignableFrom(propertyInfo.PropertyType)))
                     {
                         Type vectorType = typeof(DynamicAttributeVector<>).MakeGenericType(new[] { propertyInfo.PropertyType.GetElementType() });
                         return Activator.CreateInstance(vectorType, new[] { args }) as DynamicAttribute;
                     }
-                    // If the property is not a numeric sequence, a Vector descriptor falls back to
+                    // If the property is not a numeric array, a Vector descriptor falls back to
                     // a plain DynamicAttribute of the property's own type, created through
                     // reflection.
                     Type attributeType = typeof(DynamicAttribute<>).MakeGenericType(new[] { propertyInfo.PropertyType });
