@@ -21,7 +21,7 @@ namespace Connecter.Views
         {
             get
             {
-                return (string)GetValue(PropertyNameProperty);
+                return (string)base.GetValue(PropertyNameProperty);
             }
             set
             {
