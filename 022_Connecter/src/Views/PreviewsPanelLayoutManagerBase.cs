@@ -346,23 +346,23 @@ namespace Connecter.Views
             {
                 double gap = newPanelSize - this.PanelSize;
 
-                // A small resize, under 20, is taken entirely from the multi pane, or from the
+                // A small resize, under 20, is applied entirely to the multi pane, or to the
                 // single pane if the multi pane is zero, and clamped at 0. For example, panel 800
-                // to 810 gives gap 10, and multi 600 becomes 590.
+                // to 810 gives gap 10, and multi 600 becomes 610.
                 if (Math.Abs(gap) < 20)
                 {
                     this.PanelSize = newPanelSize;
 
                     if (DoubleUtil.IsZero(this.MultiPreviewsPanelSize) == false)
                     {
-                        double mpSize = this.MultiPreviewsPanelSize - gap;
+                        double mpSize = this.MultiPreviewsPanelSize + gap;
                         this.MultiPreviewsPanelSize = mpSize <= 0 ? 0 : mpSize;
                     }
                     else
                     {
-                        // This branch subtracts the gap from the single pane, so growing the panel
+                        // This branch adds the gap to the single pane, so growing the panel
                         // makes it larger even when it was at zero.
-                        double spSize = this.SinglePreviewsPanelSize - gap;
+                        double spSize = this.SinglePreviewsPanelSize + gap;
                         this.SinglePreviewsPanelSize = spSize <= 0 ? 0 : spSize;
                     }
                 }
