@@ -170,6 +170,12 @@ namespace Connecter.Views
 		protected override void OnLoaded()
 		{
 			base.OnLoaded();
+			var viewModel = ViewModel;
+			if (viewModel != null)
+			{
+				viewModel.FocusRequest.Raised -= OnFocusRequestRaisedEventHandler;
+				viewModel.FocusRequest.Raised += OnFocusRequestRaisedEventHandler;
+			}
 			// Attaching is queued at Loaded priority. The CompleteDropCommand binding uses
 			// whatever DataContext is set when that queued work runs.
 			Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(InitializationAfterLoaded));
