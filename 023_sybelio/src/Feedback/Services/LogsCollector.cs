@@ -32,8 +32,8 @@ namespace sybelio.Feedback.Services
 					List<string> logFilePaths = GetAllLogFilePathsFromLogDirs();
 					result = CollectLogs(logFilePaths);
 				} else {
-					// Succeeds if at least one directory exists; missing ones are still enumerated
-					// below and would throw.
+					// Succeeds if at least one directory exists; missing ones are skipped when
+					// enumerating below.
 					result = CollectLogsResult.Failed("logs directories does not exist");
 				}
 			} else {
@@ -68,6 +68,9 @@ namespace sybelio.Feedback.Services
 		{
 			var result = new List<string>();
 			foreach (string dirPath in mParams.LogDirPaths) {
+				if (!Directory.Exists(dirPath)) {
+					continue;
+				}
 				string[] logFilePaths = Directory.GetFiles(dirPath, mParams.FileSearchPattern);
 				result.AddRange(logFilePaths);
 			}
