@@ -66,11 +66,10 @@ namespace sybelio.api.Rest.Web
 
         public WebResponse GetResponse()
         {
-            var request = InitializeWebRequest();
-
             WebResponse response = null;
             for (int i = 1; i <= RetriesCount; i++)
             {
+                var request = InitializeWebRequest();
                 try
                 {
                     response = request.GetResponse();
@@ -112,11 +111,10 @@ namespace sybelio.api.Rest.Web
 
         public async Task<WebResponse> GetResponseAsync()
         {
-            var request = await InitializeWebRequestAsync().ConfigureAwait(false);
-
             WebResponse response = null;
             for (int i = 1; i <= RetriesCount; i++)
             {
+                var request = await InitializeWebRequestAsync().ConfigureAwait(false);
                 try
                 {
                     response = await request.GetResponseAsync()
