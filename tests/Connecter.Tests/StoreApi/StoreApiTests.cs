@@ -56,7 +56,7 @@ namespace Connecter.Tests.StoreApi
         {
             mApi.Session.WebAuthorizationRequestedEvent += (s, e) => e.Params[OAuthLoginParams.USER_CREDENTIALS] = new UserCredentials("ada", password);
             mApi.Session.WebAuthorizationAcquiredEvent += (s, e) => e.Params[OAuthLoginParams.USER_ID] = LocalUserID;
-            Assert.True(mApi.Session.LogIn());
+            Assert.Equal(password == "pw", mApi.Session.LogIn());
         }
 
         [Fact]

@@ -214,12 +214,14 @@ namespace sybelio.api.Rest.Web.OAuth
             }
             catch (System.Exception ex)
             {
-                // An exception after a token attempt keeps that attempt's result instead of the
-                // exception.
-                if (result == null)
+                // An exception after a token attempt discards that attempt's token and reports
+                // the exception.
+                if (result != null)
                 {
-                    result = OAuth1SessionLoggerResult.Failed(ex);
+                    AccessToken = null;
                 }
+                result = OAuth1SessionLoggerResult.Failed(ex);
+                keepTrying = false;
             }
 
             if (EndSessionLogInEvent != null)
@@ -228,9 +230,8 @@ namespace sybelio.api.Rest.Web.OAuth
                 EndSessionLogInEvent(this, endSessionLogInEventArgs);
             }
 
-            // True only when the user did not cancel at either event; a failed token call with no
-            // cancel still returns true.
-            return keepTrying;
+            // True only when the user did not cancel at either event and the token call succeeded.
+            return keepTrying && result != null && result.IsSuccessful;
         }
 
         /// <summary>
