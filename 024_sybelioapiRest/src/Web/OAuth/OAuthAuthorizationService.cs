@@ -44,9 +44,9 @@ namespace sybelio.api.Rest.Web.OAuth
                                                          null,
                                                          new Parameter[0]);
 
-            // No Method is set, so the request goes out as a GET whatever the signed type says;
-            // the signature uses the given type.
+            // The request goes out with the same method type that the signature uses.
             var request = WebRequest.Create(requestTokenUrl) as HttpWebRequest;
+            request.Method = type.ToString().ToUpperInvariant();
             request.Headers["Authorization"] = authorization;
 
             if (proxy != null)
@@ -124,6 +124,7 @@ namespace sybelio.api.Rest.Web.OAuth
                                                                            new Parameter[0]);
 
             var request = WebRequest.Create(accessTokenUrl) as HttpWebRequest;
+            request.Method = type.ToString().ToUpperInvariant();
             request.Headers["Authorization"] = authorization;
             request.ContentType = "application/x-www-form-urlencoded";
 
@@ -136,13 +137,12 @@ namespace sybelio.api.Rest.Web.OAuth
             {
                 List<Parameter> parameters = response.ResponseText.ParseParameters();
 
-                // Only the token is percent-decoded here; the secret is used as received, unlike
-                // in GetRequestToken.
+                // Both the token and the secret are percent-decoded, as in GetRequestToken.
                 var accessToken =
                     new AccessToken(parameters.Find(p => p.Key == "oauth_token")
                                               .Value.OAuthPercentDecode(),
                                     parameters.Find(p => p.Key == "oauth_token_secret")
-                                              .Value);
+                                              .Value.OAuthPercentDecode());
 
                 IEnumerable<Parameter> extraParameters =
                     from p in parameters
