@@ -37,7 +37,8 @@ namespace Sybelio.FileFormats.Dwg
 			// The size argument is ignored; the preview comes back at its stored resolution.
 			if (DwgTumbnailReader.TryReadToStream(filePath, out thumbStream))
 				using (thumbStream)
-					thumbnail = new Bitmap(thumbStream);
+				using (var image = new Bitmap(thumbStream))
+					thumbnail = new Bitmap(image);
 
 			return thumbnail != null;
 		}
