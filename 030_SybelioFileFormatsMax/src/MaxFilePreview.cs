@@ -8,6 +8,8 @@ namespace Sybelio.FileFormats.Max
         public static BitmapSource CreateBitmapSource(byte[] thumbbytes)
         {
             var preview = new MaxFilePreview(thumbbytes);
+            if (preview.IsEmpty)
+                return null;
             return preview.ToBitmapSource();
         }
 

@@ -65,7 +65,7 @@ namespace Sybelio.FileFormats.Max
                 return false;
 
             thumbnail = MaxFilePreview.CreateBitmapSource(thumbBytes);
-            return true;
+            return thumbnail != null;
         }
         /// <summary>
         /// Unlike the path overload, exceptions thrown while opening or reading are not caught
@@ -85,7 +85,7 @@ namespace Sybelio.FileFormats.Max
                 return false;
 
             thumbnail = MaxFilePreview.CreateBitmapSource(thumbBytes);
-            return true;
+            return thumbnail != null;
         }
 
         #endregion
