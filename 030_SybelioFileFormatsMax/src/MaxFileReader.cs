@@ -225,7 +225,7 @@ namespace Sybelio.FileFormats.Max
                 string t = System.Text.Encoding.UTF8.GetString(dsi.Docparts, 0, dsi.Docparts.Length).Replace("\0", "");
                 if (t.Contains("Render Output"))
                 {
-                    System.Text.RegularExpressions.Regex filenameRegex = new System.Text.RegularExpressions.Regex(@"(Render Output=)([^0-9$\u001C]+).*(\$*Render Output Gamma)");
+                    System.Text.RegularExpressions.Regex filenameRegex = new System.Text.RegularExpressions.Regex(@"(Render Output=)([^$\u001C]+).*(\$*Render Output Gamma)");
                     var match = filenameRegex.Match(t);
                     if (match.Success)
                     {
