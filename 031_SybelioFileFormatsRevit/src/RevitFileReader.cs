@@ -93,9 +93,9 @@ namespace Sybelio.FileFormats.Revit
                 using (thumbStream)
                 {
                     // The PNG bytes sit in a MemoryStream that is disposed straight after this
-                    // line. GDI+ may need the source stream for the Bitmap's lifetime, so keep
-                    // this in mind before sharing the image.
-                    thumbnail = new Bitmap(thumbStream);
+                    // line. The returned Bitmap is a copy, so it does not depend on that stream.
+                    using (var image = new Bitmap(thumbStream))
+                        thumbnail = new Bitmap(image);
                 }
             }
 
@@ -154,7 +154,8 @@ namespace Sybelio.FileFormats.Revit
             {
                 using (thumbStream)
                 {
-                    thumbnail = new Bitmap(thumbStream);
+                    using (var image = new Bitmap(thumbStream))
+                        thumbnail = new Bitmap(image);
                 }
             }
 
