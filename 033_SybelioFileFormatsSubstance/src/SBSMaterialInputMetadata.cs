@@ -226,8 +226,8 @@ namespace Sybelio.FileFormats.Substance
         {
             get
             {
-                // Integer vectors are also parsed as floats here, so each element comes back as a
-                // boxed float, not an int.
+                // Integer vectors are parsed as ints here, so each element comes back as a boxed
+                // int, matching ValueAsObject.
                 if (ComponentsCount > 1)
                 {
                     var strings = ValueAsString.Split(new char[] { ',' });
@@ -239,7 +239,7 @@ namespace Sybelio.FileFormats.Substance
                     }
                     else if(Type.IsIntVector())
                     {
-                        var numbers = strings.Select((c) => (object)Parse(c)).ToArray();
+                        var numbers = strings.Select((c) => (object)int.Parse(c, CultureInfo.InvariantCulture)).ToArray();
                         return numbers;
                     }
                 }
