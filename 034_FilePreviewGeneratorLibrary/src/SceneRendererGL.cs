@@ -33,11 +33,12 @@ namespace FilePreviewGeneratorLibrary
 
         public void UnloadScene()
         {
-            // A zero id means no display list exists, so nothing is deleted. The id is not reset
-            // here, so a later render would call a deleted list unless InvalidateModel runs first.
+            // A zero id means no display list exists, so nothing is deleted. The id is reset
+            // here, so a later render rebuilds the list.
             if (mDisplayListID != 0)
             {
                 GL.DeleteLists(mDisplayListID, 1);
+                mDisplayListID = 0;
             }
 
             if (mMaterialManager != null)
@@ -360,6 +361,12 @@ namespace FilePreviewGeneratorLibrary
             for (int i = 0; i < face.IndexCount; i++)
             {
                 var index = face.Indices[i];
+
+                if (RenderMode.Wireframe != mRenderMode && mesh.HasVertexColors(0))
+                {
+                    var vc = mesh.VertexColorChannels[0][index];
+                    GL.Color4(vc.R, vc.G, vc.B, vc.A);
+                }
 
                 if (mesh.HasNormals)
                 {
