@@ -61,9 +61,9 @@ namespace sybelio.IO
 
     protected override int GetHashCodeCore()
     {
-      // Multiplication binds tighter than ^, so this is (size hash * 397) ^ time hash. The product
-      // wraps on overflow without error.
-      return FileSize.GetHashCode() * 397 ^ LastWriteTime.GetHashCode();
+      // Equality may rest on the hash alone or on size and last write time alone, so no field is
+      // shared by every pair of equal instances; a constant keeps equal instances on equal codes.
+      return 0;
     }
   }
 }
