@@ -154,9 +154,8 @@ namespace sybelio.IO
         public bool CopyFile(string sourceFullPath, string destinationFullPath, out string newFileName)
         {
             // Unlike the overload taking newFileName, destinationFullPath is used as a folder when
-            // the file name is added below, yet only its parent is ensured here; if that folder
-            // itself doesn't exist, the copy can fail.
-            if (!EnsurePath(Path.GetDirectoryName(destinationFullPath)))
+            // the file name is added below, so that folder itself is ensured here.
+            if (!EnsurePath(destinationFullPath))
             {
                 newFileName = string.Empty;
                 return false;
@@ -198,7 +197,17 @@ namespace sybelio.IO
                 {
                     var newFilePath = Path.Combine(destinationFullPath, newNameEnumerator.Current);
                     var sourceFileFullPath = sourceEnumerator.Current;
-                    if (!CopyFileCore(sourceFileFullPath, newFilePath))
+                    // A copy that throws is listed as failed, so the batch goes on.
+                    bool copied;
+                    try
+                    {
+                        copied = CopyFileCore(sourceFileFullPath, newFilePath);
+                    }
+                    catch (IOException)
+                    {
+                        copied = false;
+                    }
+                    if (!copied)
                         errors.Add(sourceFileFullPath);
                 }
             }
