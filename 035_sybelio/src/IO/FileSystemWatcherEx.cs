@@ -16,6 +16,7 @@ namespace sybelio.IO
         public event FileSystemEventHandler Created;
         public event FileSystemEventHandler Deleted;
         public event RenamedEventHandler Renamed;
+        public event ErrorEventHandler Error;
 
         public FileSystemWatcherEx()
         {
@@ -76,7 +77,15 @@ namespace sybelio.IO
 
         private void OnWatcherError(object sender, ErrorEventArgs error)
         {
-            Debugger.Break();
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
+            ErrorEventHandler aHandler = Error;
+            if (aHandler != null)
+            {
+                aHandler(this, error);
+            }
         }
 
         private void OnChanged(FileSystemEventArgs e)
