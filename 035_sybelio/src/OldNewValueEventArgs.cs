@@ -37,9 +37,9 @@ namespace sybelio
         /// <returns>A string representation of the object.</returns>
         public override string ToString()
         {
-            // ToString is called on each value directly, so for a reference type T both values
-            // must be non-null here.
-            return string.Format("OldValue is: {0}, NewValue is: {1}", OldValue.ToString(), NewValue.ToString());
+            // The values are passed to string.Format, which formats a null value as an empty
+            // string.
+            return string.Format("OldValue is: {0}, NewValue is: {1}", OldValue, NewValue);
         }
     }
 }
