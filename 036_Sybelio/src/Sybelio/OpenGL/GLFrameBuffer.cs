@@ -38,18 +38,29 @@ namespace Sybelio.OpenGL
         /// <param name="size">The new size.</param>
         public void Resize(Size size)
         {
-            // Only the depth renderbuffer is reallocated here; the color texture keeps its old
-            // storage. The calls act on whatever renderbuffer is bound at the time.
+            // Both the color texture and the depth renderbuffer are reallocated to the new size.
             this.Size = size;
+            var texturePixelFormat = PixelInternalFormat.Rgba8;
+            if (IsUsingsRGB)
+            {
+                texturePixelFormat = (mOptions == GLFrameBufferOptions.sRGB)
+                    ? PixelInternalFormat.Srgb8
+                    : PixelInternalFormat.Srgb8Alpha8;
+            }
+            mTexture.Upload(Size, PixelFormat.Bgra, texturePixelFormat, PixelType.UnsignedByte, IntPtr.Zero);
             if (mIsUsingGlExtensions)
             {
+                GL.Ext.BindRenderbuffer(RenderbufferTarget.RenderbufferExt, mDepthbufferId);
                 GL.Ext.RenderbufferStorage(RenderbufferTarget.RenderbufferExt, RenderbufferStorage.DepthComponent24,
                     Size.Width, Size.Height);
+                GL.Ext.BindRenderbuffer(RenderbufferTarget.RenderbufferExt, 0);
             }
             else
             {
+                GL.BindRenderbuffer(RenderbufferTarget.Renderbuffer, mDepthbufferId);
                 GL.RenderbufferStorage(RenderbufferTarget.Renderbuffer, RenderbufferStorage.DepthComponent24, Size.Width,
                     Size.Height);
+                GL.BindRenderbuffer(RenderbufferTarget.Renderbuffer, 0);
             }
         }
         /// <summary>
@@ -240,19 +251,19 @@ namespace Sybelio.OpenGL
         }
 
         /// <summary>
-        /// When the extension flag is set this uses the core call, and otherwise the extension
+        /// When the extension flag is set this uses the extension call, and otherwise the core
         /// call.
         /// </summary>
         private void SetRenderTarget(int textureID, TextureTarget target, int mipmapLevel)
         {
             if(mIsUsingGlExtensions)
             {
-                GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferAttachment.ColorAttachment0, target,
+                GL.Ext.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferAttachment.ColorAttachment0, target,
                     textureID, mipmapLevel);
             }
             else
             {
-                GL.Ext.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferAttachment.ColorAttachment0, target, textureID, mipmapLevel);
+                GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferAttachment.ColorAttachment0, target, textureID, mipmapLevel);
             }
         }
 
