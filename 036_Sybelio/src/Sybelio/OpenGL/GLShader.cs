@@ -36,8 +36,8 @@ namespace Sybelio.OpenGL
         }
 
         /// <summary>
-        /// ConfigureAwait(false) lets the compile resume on a thread pool thread, where the GL
-        /// context is usually not current. Callers must ensure a current context there.
+        /// The compile resumes on the calling context, so callers must ensure the GL context
+        /// is current there.
         /// </summary>
         public static async Task<GLShader> FromFileAsync(string filePath, ShaderType shaderType)
         {
@@ -66,7 +66,7 @@ namespace Sybelio.OpenGL
             string src;
             using (StreamReader reader = new StreamReader(stream))
             {
-                src = await reader.ReadToEndAsync().ConfigureAwait(false);
+                src = await reader.ReadToEndAsync();
             }
             return FromSource(src, shaderType);
         }
