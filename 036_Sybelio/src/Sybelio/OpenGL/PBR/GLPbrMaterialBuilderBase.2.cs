@@ -190,7 +190,7 @@ namespace Sybelio.OpenGL.PBR
 		{
 			// The optional loader is given a fallback color to use when it cannot produce the map
 			// from the file.
-			var tex = await mGLPbrTextureLoader.LoadOptionalMapFromFileAsync(filePath, GLPbrMaterialDefaultTexturesProvider.DefaultAoMapTextureColor, flipVertically);
+			var tex = await mGLPbrTextureLoader.LoadOptionalMapFromFileAsync(filePath, GLPbrMaterialDefaultTexturesProvider.DefaultNormalMapTextureColor, flipVertically);
 			WithNormalMap(tex);
 			return this as TBuilder;
 		}
