@@ -35,12 +35,12 @@ namespace Sybelio.OpenGL.PBR
         /// <summary>
         /// The old texture is captured before any disposal, so when the slot owns it, event
         /// handlers receive an already disposed texture as OldTexture. Filling with the same
-        /// texture an owning slot already holds disposes that texture.
+        /// texture an owning slot already holds leaves that texture undisposed.
         /// </summary>
         public void Fill(GlTexture2D texture)
         {
             var oldTexture = Texture;
-            if (OwnsTexture && Texture != null)
+            if (OwnsTexture && Texture != null && Texture != texture)
             {
                 Texture.Dispose();
                 Texture = null;
