@@ -39,9 +39,9 @@ namespace Connecter.Tests.Graphics
             Assert.Equal(1f, rotation.Y, 5);
             Assert.Equal(0f, rotation.Z, 5);
 
-            // No movement: no rotation axis.
+            // No movement: no rotation.
             var none = arcBall.GetRotation(new Vector3(20, 30, 0), new Vector3(20, 30, 0));
-            Assert.Equal(new Quaternion(), none);
+            Assert.Equal(Quaternion.Identity, none);
         }
 
         [Fact]

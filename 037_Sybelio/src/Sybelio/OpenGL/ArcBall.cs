@@ -27,11 +27,11 @@ namespace Sybelio.OpenGL
             Vector3 v2 = MapToSphere(end);
             Vector3 proof = Vector3.Cross(v1, v2);
             // The axis is normalized before its length is tested, so parallel vectors give a zero
-            // or invalid axis and fall through to the default quaternion.
+            // or invalid axis and fall through to the identity quaternion.
             proof.Normalize();
-            // The drag angle is doubled; the constructor is handed the axis and the angle.
-            if (proof.Length > 0.0001) return new Quaternion (proof, (float)Math.Acos((double)Vector3.Dot(v1, v2)) * 2);
-            return new Quaternion();
+            // The drag angle is doubled; FromAxisAngle builds the quaternion from the axis and the angle.
+            if (proof.Length > 0.0001) return Quaternion.FromAxisAngle(proof, (float)Math.Acos((double)Vector3.Dot(v1, v2)) * 2);
+            return Quaternion.Identity;
            
         }
 
