@@ -45,8 +45,8 @@ namespace Sybelio.OpenGL
         {
             using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                // After ConfigureAwait(false) the GL calls in FromSource may run on a thread-pool
-                // thread without a GL context.
+                // ConfigureAwait(false) here affects only the stream disposal; the GL calls in
+                // FromSource resume on the caller's context inside FromStreamAsync.
                 return await FromStreamAsync(stream, shaderType).ConfigureAwait(false);
             }
         }
@@ -67,7 +67,7 @@ namespace Sybelio.OpenGL
             string sourceCode = null;
             using (StreamReader vertexShaderReader = new StreamReader(stream))
             {
-                sourceCode = await vertexShaderReader.ReadToEndAsync().ConfigureAwait(false);
+                sourceCode = await vertexShaderReader.ReadToEndAsync();
             }
             return FromSource(sourceCode, shaderType);
         }
