@@ -66,11 +66,19 @@ namespace Sybelio.OpenGL
             VertexShader = vertexShader;
             FragmentShader = fragmentShader;
             ProgramID = GL.CreateProgram();
-            // Link status is never checked here, so a failed link shows up only later, when the
-            // program is used.
+            // Link status is checked here, so a failed link throws with the program info log.
             GL.AttachShader(ProgramID, fragmentShader.ID);
             GL.AttachShader(ProgramID, vertexShader.ID);
             GL.LinkProgram(ProgramID);
+            int linkStatus;
+            GL.GetProgram(ProgramID, GetProgramParameterName.LinkStatus, out linkStatus);
+            if (linkStatus == 0)
+            {
+                string infoLog = GL.GetProgramInfoLog(ProgramID);
+                GL.DeleteProgram(ProgramID);
+                ProgramID = 0;
+                throw new InvalidOperationException("Shader program link failed: " + infoLog);
+            }
 
             // Building a program also makes it the current program.
             Activate();
