@@ -139,10 +139,10 @@ namespace Sybelio.OpenGL
                         pixelSettings.PixelType,
                         pixels);
 
-                    // The mipmap target is always Texture2D, even for cube-map faces.
+                    // The mipmap target follows the texture's own target, so cube-map faces use the cube map.
                     if (ShouldGenerateMipmaps)
                     {
-                        GL.GenerateMipmap(GenerateMipmapTarget.Texture2D);
+                        GL.GenerateMipmap(GetMipmapTarget());
                     }
                 });
         }
@@ -175,7 +175,7 @@ namespace Sybelio.OpenGL
 
                     if (ShouldGenerateMipmaps)
                     {
-                        GL.GenerateMipmap(GenerateMipmapTarget.Texture2D);
+                        GL.GenerateMipmap(GetMipmapTarget());
                     }
                 });
         }
