@@ -14,7 +14,7 @@ namespace Sybelio.OpenGL
             byte[] imageData = null;
             byte[] newImageData = null;
             // Bmp object acquires a lock on the image
-            BitmapData data = bmp.LockBits(new Rectangle(System.Drawing.Point.Empty, bmp.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppPArgb);
+            BitmapData data = bmp.LockBits(new Rectangle(System.Drawing.Point.Empty, bmp.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             try
             {
                 // Save image data to a byte array for manipulating
@@ -30,7 +30,7 @@ namespace Sybelio.OpenGL
             newImageData = new byte[imageData.Length];
 
             // Get the number of bytes used per pixel, assuming a standard pixel format
-            var bytesPerPixel = Image.GetPixelFormatSize(bmp.PixelFormat) / 8;
+            var bytesPerPixel = Image.GetPixelFormatSize(data.PixelFormat) / 8;
             for (var y = 0; y < bmp.Height; y++)
             {
                 // Seek to position in memory
@@ -52,7 +52,7 @@ namespace Sybelio.OpenGL
 
             // Rows are assumed to be packed at width * 4 bytes, which matches the Stride of a
             // 32-bit bitmap.
-            return CreateBitmapFromPixelData(newImageData, bmp.Width, bmp.Height, bmp.PixelFormat);
+            return CreateBitmapFromPixelData(newImageData, bmp.Width, bmp.Height, PixelFormat.Format32bppArgb);
         }
 
         public static Bitmap CreateBitmapFromBitmapSource(BitmapSource bmpSource)
@@ -64,7 +64,8 @@ namespace Sybelio.OpenGL
             {
                 // Int32Rect.Empty copies the whole source; the buffer size must cover Height *
                 // Stride bytes.
-                bmpSource.CopyPixels(Int32Rect.Empty, data.Scan0, data.Height * data.Stride, data.Stride);
+                var converted = new FormatConvertedBitmap(bmpSource, System.Windows.Media.PixelFormats.Pbgra32, null, 0);
+                converted.CopyPixels(Int32Rect.Empty, data.Scan0, data.Height * data.Stride, data.Stride);
             }
             finally
             {
