@@ -13,6 +13,7 @@ namespace Sybelio.OpenGL
     public class GLVertexBuffer : IDisposable
     {
         private int mIndicesCount;
+        private int mVertexCount;
         private int mVertexArrayID;
         private int mVertexBufferID;
         private int mElementBufferID;
@@ -27,6 +28,7 @@ namespace Sybelio.OpenGL
         {
             mMode = mode;
             mIndicesCount = 0;
+            mVertexCount = vertices.Count;
 
             var vertexData = new List<float>();
 
@@ -221,12 +223,18 @@ namespace Sybelio.OpenGL
         }
 
         /// <summary>
-        /// Draws mIndicesCount unsigned int indices from the start of the element buffer. For a
-        /// buffer built without indices the count is 0, so nothing is drawn.
+        /// Draws mIndicesCount unsigned int indices from the start of the element buffer. A
+        /// buffer built without indices draws its vertices in order instead.
         /// </summary>
         public void Render(BeginMode mode)
         {
             GL.BindVertexArray(mVertexArrayID);
+
+            if (mElementBufferID == 0)
+            {
+                GL.DrawArrays((PrimitiveType)mode, 0, mVertexCount);
+                return;
+            }
 
             GL.DrawElements(mode, mIndicesCount, DrawElementsType.UnsignedInt, 0);
         }
