@@ -55,8 +55,7 @@ namespace Sybelio.OpenGL.PBR
         protected readonly GLPbrTextureLoader mGLPbrTextureLoader;
 
         /// <summary>
-        /// Used as the fallback color for missing AO files and, in WithNormalMapFromFileAsync, for
-        /// missing normal files too.
+        /// Used as the fallback color for missing AO files.
         /// </summary>
         public static OpenTK.Graphics.Color4 DefaultAoMapTextureColor = System.Drawing.Color.White;
         public static OpenTK.Graphics.Color4 DefaultDepthMapTextureColor = System.Drawing.Color.Gray;
@@ -266,9 +265,9 @@ namespace Sybelio.OpenGL.PBR
         /// <returns></returns>
         public async System.Threading.Tasks.Task<TBuilder> WithNormalMapFromFileAsync(string filePath, bool? flipVertically = null)
         {
-            // If the file is missing, a plain texture of the AO default color is used instead of a
+            // If the file is missing, a plain flat-normal texture is used instead of a
             // failure.
-            var tex = await mGLPbrTextureLoader.LoadOptionalMapFromFileAsync(filePath, DefaultAoMapTextureColor, flipVertically);
+            var tex = await mGLPbrTextureLoader.LoadOptionalMapFromFileAsync(filePath, new OpenTK.Graphics.Color4((byte)128, (byte)128, (byte)255, (byte)0), flipVertically);
             WithNormalMap(tex);
 
             return this as TBuilder;
