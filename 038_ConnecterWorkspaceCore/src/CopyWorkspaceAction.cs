@@ -59,11 +59,14 @@ namespace Connecter.Workspace.Core
             foreach (var file in files)
             {
                 var fileExists = FileSystem.FileExists(file.FullPath);
-                // A missing optional file is not skipped: the copy below still runs and fails,
-                // which throws WorkspaceManagementException.
+                // A missing optional file is skipped; a missing required file throws.
                 if (!fileExists && file.IsRequired)
                 {
                     throw new RequiredWorkspaceItemNotFoundException(file.FullPath);
+                }
+                if (!fileExists)
+                {
+                    continue;
                 }
 
                 // Make sure the destination folder exists, 
