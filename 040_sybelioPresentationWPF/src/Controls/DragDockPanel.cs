@@ -147,10 +147,15 @@ namespace sybelio.Presentation.WPF.Controls
 
 		/// <summary>
 		/// IsMinimized turns true only when the minimize animation completes, so a click during
-		/// that animation calls Minimize again.
+		/// that animation is ignored.
 		/// </summary>
 		private void MinimizeToggle_Click(object sender, RoutedEventArgs e)
 		{
+			if (IsMinimizing)
+			{
+				return;
+			}
+
 			if (IsMinimized)
 			{
 				Restore();
