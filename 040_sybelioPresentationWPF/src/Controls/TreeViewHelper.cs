@@ -48,6 +48,11 @@ namespace sybelio.Presentation.WPF.Controls
 			for (int i = 0; i < treeOrTreeItem.Items.Count; i++)
 			{
 				var item = (TreeViewItem)treeOrTreeItem.ItemContainerGenerator.ContainerFromIndex(i);
+				if (item == null)
+				{
+					continue;
+				}
+
 				Verify.IsTrue(item != null, $"the {i} th item is not TreeViewItem");
 
 				yield return item;
