@@ -100,11 +100,15 @@ namespace sybelio.Presentation.WPF.Media
                 Bitmap bmpTga = TargaImage.LoadTargaImage(stream);
                 BitmapFrame frame = BitmapFrame.Create(bmpTga.ToBitmapSource());
                 Bitmap bmpTga2 = null;
+                BitmapSource bmpTgaBS = null;
                 using (var mStream = frame.ToMemoryStream())
                 {
+                    mStream.Position = 0;
                     bmpTga2 = (Bitmap)Bitmap.FromStream(mStream);
+                    // A bitmap read from a stream keeps reading it, so it is converted while the
+                    // stream is open.
+                    bmpTgaBS = bmpTga2.ToBitmapSource();
                 }
-                BitmapSource bmpTgaBS = bmpTga2.ToBitmapSource();
                 BitmapFrame frame2 = BitmapFrame.Create(bmpTgaBS);
                 return frame2;
             }
@@ -145,9 +149,18 @@ namespace sybelio.Presentation.WPF.Media
             int height = source.PixelHeight;
 
             var pixelBuffer = new Bgra32Pixel[width, height];
-            // The buffer is indexed [width, height] but CopyPixels fills it row by row, and the
-            // stride assumes exactly four bytes per pixel.
-            source.CopyPixels(pixelBuffer, width * 4, 0);
+            // The source is converted to Bgra32 so the stride is four bytes per pixel; CopyPixels
+            // fills row by row, so the rows are copied into the [width, height] buffer afterwards.
+            var converted = new FormatConvertedBitmap(source, PixelFormats.Bgra32, null, 0);
+            var rows = new Bgra32Pixel[height, width];
+            converted.CopyPixels(rows, width * 4, 0);
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    pixelBuffer[x, y] = rows[y, x];
+                }
+            }
 
             return pixelBuffer;
         }
