@@ -73,8 +73,8 @@ namespace Connecter.ViewModels.ManageExternalFiles
             // being called off the UI thread.
             return Task.Run(() =>
             {
-                // Changes are reverted in the order the changeset lists them.
-                foreach (var change in mParams.ChangeSet.Changes)
+                // Changes are reverted in reverse order, so each restores the values it captured.
+                foreach (var change in mParams.ChangeSet.Changes.Reverse())
                 {
                     // First return the actual asset metadata to it's original state.
                     change.Revert();
