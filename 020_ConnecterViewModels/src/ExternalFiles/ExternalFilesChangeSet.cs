@@ -41,13 +41,13 @@ namespace Connecter.ViewModels.ExternalFiles
         }
 
         /// <summary>
-        /// Reverts in registration order, not reverse order; each revert restores the values
-        /// captured when that change was created.
+        /// Reverts in reverse registration order, so each revert restores the values captured
+        /// when that change was created.
         /// </summary>
         public void RevertChangesOnAssets()
         {
-            foreach (var change in mChanges)
-                change.Revert();
+            for (int i = mChanges.Count - 1; i >= 0; i--)
+                mChanges[i].Revert();
         }
     }
 }
