@@ -374,7 +374,7 @@ namespace Connecter.ViewModels.MaterialBuilder
             .ContinueOnDefaultContext()
             .OnError(ex =>
             {
-                completionSource.SetResult(false);
+                completionSource.TrySetResult(false);
             })
             .OnCanceled(() =>
             {
