@@ -332,12 +332,13 @@ namespace Connecter.ViewModels.PreviewsPanel
                 }
                 finally
                 {
-                    // Loading is cleared only for the selection; if this item was not part of it,
-                    // its own IsLoading stays true.
+                    // Loading is cleared for the selection and for this item, which may not be
+                    // part of it.
                     foreach (MaterialViewModel mat in selection)
                     {
                         mat.IsLoading = false;
                     }
+                    IsLoading = false;
                 }
             }
             catch (Exception ex)
