@@ -67,11 +67,15 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
         private void HookToEvents(IFullSizePreviewViewModel vm)
         {
             vm.LoadingPreviewFailed += OnLoadingPreviewFailedEventHandler;
+            if (vm is System.ComponentModel.INotifyPropertyChanged notifying)
+                notifying.PropertyChanged += OnFullSizePreviewPropertyChangedEventHandler;
         }
 
         private void UnhookFromEvents(IFullSizePreviewViewModel vm)
         {
             vm.LoadingPreviewFailed -= OnLoadingPreviewFailedEventHandler;
+            if (vm is System.ComponentModel.INotifyPropertyChanged notifying)
+                notifying.PropertyChanged -= OnFullSizePreviewPropertyChangedEventHandler;
         }
 
         public bool CanOpenContextMenu
@@ -215,6 +219,13 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
         private void OnLoadingPreviewFailedEventHandler(object sender, SingleValueEventArgs<string> e)
         {
             FriendlyStateViewModel.Show("ImageItemTypeIcon", e.Value);
+        }
+
+        private void OnFullSizePreviewPropertyChangedEventHandler(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            // A refresh that loads after a failed one takes the error message off the new image.
+            if (e.PropertyName == nameof(IFullSizePreviewViewModel.PreviewState) && FullSizePreviewViewModel.PreviewState == FullSizePreviewState.Loaded)
+                FriendlyStateViewModel.Hide();
         }
 
         private void OnPreviewsPanelTabImageSelectionChangedDomainEventHandler(PreviewsPanelTabImageSelectionChanged evnt)
