@@ -58,5 +58,21 @@ namespace Connecter.Tests.ViewModels
             asset.Verify(a => a.ChangeFileName(FileName.Create("wood.jpg")), Times.Once);
             Assert.True(changeSet.IsNotEmpty);
         }
+
+        [Fact]
+        public void ChangeSet_RevertOfTwoRenamesGivesTheFirstNameBack()
+        {
+            var name = FileName.Create("wood.jpg");
+            var asset = new Mock<IMaxAssetMetadata>();
+            asset.Setup(a => a.FileName).Returns(() => name);
+            asset.Setup(a => a.ChangeFileName(It.IsAny<FileName>())).Callback((FileName n) => name = n);
+            var changeSet = new ExternalFilesChangeSet();
+
+            changeSet.RegisterChanges(new ExternalFileChange[] { ExrnalFileFileNameChange.ApplyOn(asset.Object, FileName.Create("oak.jpg")) });
+            changeSet.RegisterChanges(new ExternalFileChange[] { ExrnalFileFileNameChange.ApplyOn(asset.Object, FileName.Create("ash.jpg")) });
+            changeSet.RevertChangesOnAssets();
+
+            Assert.Equal(FileName.Create("wood.jpg"), name);
+        }
     }
 }
