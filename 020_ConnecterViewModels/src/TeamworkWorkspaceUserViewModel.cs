@@ -108,6 +108,7 @@ namespace Connecter.ViewModels
             {
                 Log.Error(e, "Error while deleting user {0}", Username);
                 mMessageDialog.ShowError(e, "Could not delete connection.\nSomething went very wrong ...");
+                return;
             }
             mContainingVM.RemoveUserViewModel(this);
         }
