@@ -433,9 +433,9 @@ namespace Connecter.ViewModels.VersionControl
         internal async void SelectVersion(int versionNumber)
         {
             // Ensures no refresh of the versions is running meanwhile
-            using (await mRefreshLock.AcquireLockAsync(Cancellation))
+            try
             {
-                try
+                using (await mRefreshLock.AcquireLockAsync(Cancellation))
                 {
                     // If the version number is not shown yet, nothing is selected and the call
                     // does nothing quietly.
@@ -459,16 +459,16 @@ namespace Connecter.ViewModels.VersionControl
                         }
                     }
                 }
-                catch (OperationCanceledException)
-                {
-                    // Ignored
-                }
-                catch (Exception ex)
-                {
-                    // Logging runs on a worker task so this UI-thread continuation is not held up.
-                    // The exception is reported and not thrown again out of the async void.
-                    Task.Run(() => Log.Error(ex, "Error while selecting version"));
-                }
+            }
+            catch (OperationCanceledException)
+            {
+                // Ignored
+            }
+            catch (Exception ex)
+            {
+                // Logging runs on a worker task so this UI-thread continuation is not held up.
+                // The exception is reported and not thrown again out of the async void.
+                Task.Run(() => Log.Error(ex, "Error while selecting version"));
             }
         }
 
@@ -538,9 +538,9 @@ namespace Connecter.ViewModels.VersionControl
         private async void RefreshVersions()
         {
             // Ensures no previous task is running, (either one refreshing the versions or one performing some revert operation)
-            using (await mRefreshLock.AcquireLockAsync(Cancellation))
+            try
             {
-                try
+                using (await mRefreshLock.AcquireLockAsync(Cancellation))
                 {
                     // Step1: Obtain the list of versions currently shown
                     HashSet<int> versionNumbersShow = new HashSet<int>(this.mVersions.Select(r => r.Version.VersionNumber));
@@ -588,16 +588,16 @@ namespace Connecter.ViewModels.VersionControl
                     //Step4: Refresh the current content
                     this.CurrentContentViewModel.Refresh();
                 }
-                catch (OperationCanceledException)
-                {
-                    // Ignored
-                }
-                catch (Exception ex)
-                {
-                    // Errors are logged and swallowed because this async void method has no caller
-                    // that could observe them.
-                    Task.Run(() => Log.Error(ex, "Error while refreshing version"));
-                }
+            }
+            catch (OperationCanceledException)
+            {
+                // Ignored
+            }
+            catch (Exception ex)
+            {
+                // Errors are logged and swallowed because this async void method has no caller
+                // that could observe them.
+                Task.Run(() => Log.Error(ex, "Error while refreshing version"));
             }
         }
 
