@@ -543,7 +543,7 @@ namespace Connecter.ViewModels
             // as it is for later restoring.
             if (productvm != null && mWebProductsCollectionView.PassesFilter(productvm))
             {
-                mIgnoreNextProductSelection = true;
+                mIgnoreNextProductSelection = mSelectedWebProduct != productvm;
                 SelectedWebProduct = productvm;
             }
         }
