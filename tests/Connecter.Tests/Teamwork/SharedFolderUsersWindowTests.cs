@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 using Connecter;
 using Connecter.IO;
 using Connecter.Messaging;
@@ -89,6 +90,40 @@ namespace Connecter.Tests.Teamwork
             Assert.False(row.HasUpdates);
             Assert.Equal(TeamworkWorkspaceUserRights.ReadWrite, new TeamworkWorkspaceUsersDataProvider(fileSystem).GetForApplication(shared, member).UserRights);
             dialog.Verify(d => d.ShowDialog(It.IsAny<MessageDialogOptions>()), Times.Once);
+        }
+
+        [Fact]
+        public async Task ARowWhoseDeleteIsRefusedStaysInTheList()
+        {
+            var fileSystem = new FileSystem();
+            var shared = DirectoryPath.Create(Path.Combine(mRoot, "Shared"));
+            Directory.CreateDirectory(shared.FullPath);
+            var storedUsers = new TeamworkWorkspaceUsersDataProvider(fileSystem);
+            var owner = Guid.NewGuid();
+            storedUsers.AddNew(shared, new ServerlessTeamworkWorkspaceUser(shared, owner, "Anna", TeamworkWorkspaceUserRights.ReadWrite));
+            storedUsers.AddNew(shared, new ServerlessTeamworkWorkspaceUser(shared, Guid.NewGuid(), "Ben", TeamworkWorkspaceUserRights.Read));
+            var workspace = new ServerlessTeamworkWorkspace(new Mock<IWorkspaceSettingsProvider>().Object, new Mock<ISettingsProvider>().Object,
+                shared, DirectoryPath.Create(Path.Combine(mRoot, "Local", "1")), owner.ToString());
+            var settings = new Mock<ISettingsManager>();
+            settings.Setup(s => s.LocalTeamworkDataDirectory).Returns(DirectoryPath.Create(Path.Combine(mRoot, "Local")));
+            var manager = new ServerlessTeamworkWorkspaceManager(fileSystem, settings.Object, new Mock<IMessageMediator>().Object,
+                null, new Password(), null, null, null, null);
+            var dialog = new Mock<IMessageDialog>();
+            dialog.Setup(d => d.SendWorkAsync(It.IsAny<Func<IMessageDialog, MessageDialogResult>>(), It.IsAny<DispatcherPriority>()))
+                  .Returns(Task.FromResult(MessageDialogResult.Yes));
+            var users = await manager.GetWorkspaceUsersAsync(workspace, "s3cret");
+
+            // A wrong password: the server refuses the delete, so Ben is still a member and keeps his row.
+            var window = new TeamworkUsersManagementViewModel(users, users.Single(u => u.UserName == "Anna"), "wrong", null, manager, dialog.Object);
+            var reported = new TaskCompletionSource<bool>();
+            dialog.Setup(d => d.ShowDialog(It.Is<MessageDialogOptions>(o => o.MessageType == MessageDialogType.Error)))
+                  .Callback(() => reported.TrySetResult(true));
+            window.Users.Single(u => u.Username == "Ben").DeleteUserCommand.Execute(null);
+
+            // The command runs as async void: wait for the error, then for what would follow it.
+            Assert.Same(reported.Task, await Task.WhenAny(reported.Task, Task.Delay(5000)));
+            await Task.Delay(200);
+            Assert.Contains(window.Users, u => u.Username == "Ben");
         }
     }
 }
