@@ -66,5 +66,18 @@ namespace Connecter.Tests.WorkspaceCore
             if (failure is WorkspaceNotFoundException notFound)
                 Assert.Equal(WorkspaceType.CurrentWorkspace, notFound.WorkspaceType);
         }
+
+        [Fact]
+        public void Copying_a_workspace_skips_its_missing_optional_files()
+        {
+            // The current workspace holds only its database: no settings.xml, no cache databases.
+            var context = new ActionContext(Path.Combine(mRoot, "Connecter.exe"), new ConnecterWorkspace(Path.Combine(mRoot, "current")),
+                new ConnecterWorkspace(Path.Combine(mRoot, "new")), Path.Combine(mRoot, "connecter.cfg"));
+            var copy = (ActionBase)Activator.CreateInstance(typeof(ActionBase).Assembly.GetType("Connecter.Workspace.Core.CopyWorkspaceAction"), true);
+
+            copy.Execute(WorkspaceOperation.Move, context);
+
+            Assert.Equal("db", File.ReadAllText(Path.Combine(mRoot, "new", "default.dcdb")));
+        }
     }
 }
