@@ -175,7 +175,7 @@ namespace Connecter.Controls
                 {
                     var d = 0.0;
 
-                    if (double.TryParse(Text, out d))
+                    if (double.TryParse(Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
                         Value = d;
 
                 });
