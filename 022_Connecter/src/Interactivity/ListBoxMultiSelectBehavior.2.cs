@@ -28,10 +28,16 @@ namespace Connecter.Interactivity
 
             var typedSelectedItems = GetTypedSelectedItems();
 
-            // One added and one removed is a swap written in place of the removed item, which must
-            // be in the collection.
+            // One added and one removed is a swap written in place of the removed item; if that
+            // item is not in the collection, the added item is appended instead.
             if (addCount == 1 && removeCount == 1)
-                typedSelectedItems[typedSelectedItems.IndexOf(removedItmsArr[0])] = addedItmsArr[0];
+            {
+                int removedIndex = typedSelectedItems.IndexOf(removedItmsArr[0]);
+                if (removedIndex >= 0)
+                    typedSelectedItems[removedIndex] = addedItmsArr[0];
+                else if (!typedSelectedItems.Contains(addedItmsArr[0]))
+                    typedSelectedItems.Add(addedItmsArr[0]);
+            }
             else if (addCount > 0 && removeCount == 0)
             {
                 if (addedItems.Count > 1)
