@@ -104,6 +104,17 @@ namespace Connecter.Views
         protected override void OnLoaded()
         {
             base.OnLoaded();
+            // OnUnloaded clears the view model, and a reload with the same DataContext raises no
+            // DataContextChanged, so the view model and its handlers are restored here.
+            if (this.ViewModel == null)
+            {
+                ViewModel = DataContext as ITagTreeNodeViewModel;
+                if (ViewModel != null)
+                {
+                    ViewModel.FocusRequest.Raised += OnFocusRequestRaisedEventHandler;
+                    ViewModel.BringIntoViewRequest.Raised += OnBringIntoViewRequestRaisedEventHandler;
+                }
+            }
             // Queued on the dispatcher at Loaded priority rather than run inline.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(InitializationAfterLoaded));
         }
