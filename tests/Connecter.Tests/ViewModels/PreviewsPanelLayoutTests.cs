@@ -26,5 +26,19 @@ namespace Connecter.Tests.ViewModels
             Assert.Equal(600d, type.GetProperty("SinglePreviewsPanelSize").GetValue(layoutData));
             Assert.Equal(588d, type.GetProperty("MultiPreviewsPanelSize").GetValue(layoutData));
         }
+
+        [Fact]
+        public void A_small_resize_grows_the_multi_pane_by_the_same_amount()
+        {
+            var type = Type.GetType("Connecter.Views.PreviewsPanelLayoutManagerBase+LayoutData, Connecter.Views", true);
+            var layoutData = Activator.CreateInstance(type);
+            type.GetMethod("SetViewModel").Invoke(layoutData, new object[] { new Mock<IPreviewsPanelMainViewModel>().Object });
+
+            type.GetMethod("Restore").Invoke(layoutData, new object[] { 600d, 588d });
+            type.GetMethod("Adjust").Invoke(layoutData, new object[] { 1210d });
+
+            Assert.Equal(600d, type.GetProperty("SinglePreviewsPanelSize").GetValue(layoutData));
+            Assert.Equal(598d, type.GetProperty("MultiPreviewsPanelSize").GetValue(layoutData));
+        }
     }
 }
