@@ -62,7 +62,8 @@ namespace Sybelio.FileFormats.Dwg
 			Stream thumbStream = null;
 			if (DwgTumbnailReader.TryReadToStream(dwgStream, out thumbStream))
 				using (thumbStream)
-					thumbnail = new Bitmap(thumbStream);
+				using (var image = new Bitmap(thumbStream))
+					thumbnail = new Bitmap(image);
 
 			return thumbnail != null;
 		}
