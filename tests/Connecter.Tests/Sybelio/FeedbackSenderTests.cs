@@ -144,6 +144,21 @@ namespace Connecter.Tests.Sybelio
         }
 
         [Fact]
+        public void Collecting_from_two_folders_of_which_one_is_missing_gives_the_logs_of_the_other()
+        {
+            var result = new LogsCollector(CollectLogsParams.ForLogsDirs(new[] { Path.Combine(mRoot, "none"), Path.Combine(mRoot, "max") }, "*.log", -1, CollectLogsOptions.None)).Run();
+            try
+            {
+                Assert.True(result.IsSuccessful);
+                Assert.Equal("render.log", Path.GetFileName(Assert.Single(result.CollectLogResults).LogCopyFileFullPath));
+            }
+            finally
+            {
+                Directory.Delete(result.TempDirPath, true);
+            }
+        }
+
+        [Fact]
         public void Same_named_logs_from_two_folders_are_told_apart_by_their_folder_name()
         {
             Directory.CreateDirectory(Path.Combine(mRoot, "max2"));
