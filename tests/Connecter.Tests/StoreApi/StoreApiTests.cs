@@ -85,6 +85,20 @@ namespace Connecter.Tests.StoreApi
         }
 
         [Fact]
+        public void LogIn_AcquiredHandlerGivesNoUserID_FailsWithoutToken()
+        {
+            OAuth1SessionLoggerResult result = null;
+            mApi.Session.EndSessionLogInEvent += (s, e) => result = e.Result;
+            mApi.Session.WebAuthorizationRequestedEvent += (s, e) => e.Params[OAuthLoginParams.USER_CREDENTIALS] = new UserCredentials("ada", "pw");
+            mApi.Session.WebAuthorizationAcquiredEvent += (s, e) => { };
+
+            Assert.False(mApi.Session.LogIn());
+
+            Assert.False(mApi.Session.IsLoggedIn);
+            Assert.Equal(OAuth1SessionLoginStatus.Failed, result.Status);
+        }
+
+        [Fact]
         public void TryLogIn_UsesStoredToken_AndSignaturesWithWrongSecretAreRefused()
         {
             mServer.Tokens["tok"] = Tuple.Create(mUser, "sec");
