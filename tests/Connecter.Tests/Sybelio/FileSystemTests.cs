@@ -79,6 +79,28 @@ namespace Connecter.Tests.Sybelio
         }
 
         [Fact]
+        public void Copying_with_a_picked_name_into_a_missing_folder_creates_the_folder()
+        {
+            string newFileName;
+            Assert.True(mFileSystem.CopyFile(PathOf("src", "a.txt"), PathOf("new"), out newFileName));
+
+            Assert.Equal("a", File.ReadAllText(PathOf("new", newFileName)));
+        }
+
+        [Fact]
+        public void A_batch_copy_lists_the_files_it_could_not_copy_and_copies_the_rest()
+        {
+            Directory.CreateDirectory(PathOf("dest"));
+            File.WriteAllText(PathOf("dest", "a.txt"), "old");
+
+            var failed = mFileSystem.CopyFiles(new[] { PathOf("src", "a.txt"), PathOf("src", "missing.txt"), PathOf("src", "b.tmp") }, PathOf("dest"));
+
+            Assert.Equal(new[] { PathOf("src", "a.txt"), PathOf("src", "missing.txt") }, failed);
+            Assert.Equal("old", File.ReadAllText(PathOf("dest", "a.txt")));
+            Assert.Equal("b", File.ReadAllText(PathOf("dest", "b.tmp")));
+        }
+
+        [Fact]
         public void Copying_to_a_path_in_a_missing_folder_creates_the_folder()
         {
             Assert.True(mFileSystem.CopyFile(PathOf("src", "a.txt"), PathOf("new", "deeper", "a.txt")));
