@@ -79,8 +79,7 @@ namespace Sybelio.OpenGL
 
 
         /// <summary>
-        /// Link status is not checked here, so a link failure only shows up later as failed uniform
-        /// or draw calls.
+        /// Link status is checked here, so a link failure throws with the program info log.
         /// </summary>
         public GLShaderProgram(GLShader vertexShader, GLShader fragmentShader)
         {
@@ -91,6 +90,15 @@ namespace Sybelio.OpenGL
             GL.AttachShader(ProgramID, fragmentShader.ID);
             GL.AttachShader(ProgramID, vertexShader.ID);
             GL.LinkProgram(ProgramID);
+            int linkStatus;
+            GL.GetProgram(ProgramID, GetProgramParameterName.LinkStatus, out linkStatus);
+            if (linkStatus == 0)
+            {
+                var infoLog = GL.GetProgramInfoLog(ProgramID);
+                GL.DeleteProgram(ProgramID);
+                ProgramID = 0;
+                throw new InvalidOperationException("Shader program link failed: " + infoLog);
+            }
 
             // Leaves this program current in GL state, replacing whatever program was bound
             // before.
