@@ -32,7 +32,7 @@ namespace Sybelio.OpenGL.Shaders
                     uniform float u_heightRange;
                     uniform sampler2D u_heightMap;
     
-                    varying float v_height;
+                    out float v_height;
     
                     void main() {
                         float h = texture(u_heightMap, v_texcoord).r;
@@ -49,7 +49,7 @@ namespace Sybelio.OpenGL.Shaders
             var flagmentShader = GLShader.FromSource(
                 @"#version 330 core
                     out vec4 FragColor;
-                    varying float v_height;
+                    in float v_height;
 
                     void main() {
                         // use height for color;
