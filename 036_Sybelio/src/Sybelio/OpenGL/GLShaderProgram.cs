@@ -28,10 +28,10 @@ namespace Sybelio.OpenGL
 
         public async static Task<GLShaderProgram> FromFilesAsync(string vertexShaderFilePath, string flagmentShaderFilePath)
         {
-            // The continuation may resume on a pool thread, yet the constructor issues GL calls,
-            // so a current GL context is needed wherever this resumes.
-            GLShader vertexShader = await GLShader.FromFileAsync(vertexShaderFilePath, ShaderType.VertexShader).ConfigureAwait(false); // this means don't capture any context
-            GLShader flagmentShader = await GLShader.FromFileAsync(flagmentShaderFilePath, ShaderType.FragmentShader).ConfigureAwait(false); // this means don't capture any context
+            // The awaits resume on the caller's context, so the compiles and the constructor's GL
+            // calls run where the GL context is current.
+            GLShader vertexShader = await GLShader.FromFileAsync(vertexShaderFilePath, ShaderType.VertexShader);
+            GLShader flagmentShader = await GLShader.FromFileAsync(flagmentShaderFilePath, ShaderType.FragmentShader);
 
             return new GLShaderProgram(vertexShader, flagmentShader);
         }
@@ -45,10 +45,10 @@ namespace Sybelio.OpenGL
 
         public async static Task<GLShaderProgram> FromStreamsAsync(Stream vertexShaderStream, Stream flagmentShaderStream)
         {
-            // As in FromFilesAsync, the program is created on whatever thread the await resumes
-            // on, which must have the GL context current.
-            GLShader vertexShader = await GLShader.FromStreamAsync(vertexShaderStream, ShaderType.VertexShader).ConfigureAwait(false); // this means don't capture any context
-            GLShader flagmentShader = await GLShader.FromStreamAsync(flagmentShaderStream, ShaderType.FragmentShader).ConfigureAwait(false); // this means don't capture any context
+            // As in FromFilesAsync, the awaits resume on the caller's context, where the GL
+            // context is current.
+            GLShader vertexShader = await GLShader.FromStreamAsync(vertexShaderStream, ShaderType.VertexShader);
+            GLShader flagmentShader = await GLShader.FromStreamAsync(flagmentShaderStream, ShaderType.FragmentShader);
 
             return new GLShaderProgram(vertexShader, flagmentShader);
         }
