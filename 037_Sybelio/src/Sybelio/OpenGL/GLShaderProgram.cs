@@ -22,10 +22,10 @@ namespace Sybelio.OpenGL
 
         public static async Task<GLShaderProgram> FromFilesAsync(string vertexShaderFilePath, string flagmentShaderFilePath)
         {
-            // Both shaders compile after awaits with ConfigureAwait(false), so they may not run on
-            // the GL context thread.
-            GLShader vertexShader = await GLShader.FromFileAsync(vertexShaderFilePath, ShaderType.VertexShader).ConfigureAwait(false);
-            GLShader flagmentShader = await GLShader.FromFileAsync(flagmentShaderFilePath, ShaderType.FragmentShader).ConfigureAwait(false);
+            // The awaits resume on the caller's context, so both shaders compile on the GL context
+            // thread.
+            GLShader vertexShader = await GLShader.FromFileAsync(vertexShaderFilePath, ShaderType.VertexShader);
+            GLShader flagmentShader = await GLShader.FromFileAsync(flagmentShaderFilePath, ShaderType.FragmentShader);
             return new GLShaderProgram(vertexShader, flagmentShader);
         }
 
@@ -40,8 +40,8 @@ namespace Sybelio.OpenGL
 
         public static async Task<GLShaderProgram> FromStreamsAsync(Stream vertexShaderStream, Stream flagmentShaderStream)
         {
-            GLShader vertexShader = await GLShader.FromStreamAsync(vertexShaderStream, ShaderType.VertexShader).ConfigureAwait(false);
-            GLShader flagmentShader = await GLShader.FromStreamAsync(flagmentShaderStream, ShaderType.FragmentShader).ConfigureAwait(false);
+            GLShader vertexShader = await GLShader.FromStreamAsync(vertexShaderStream, ShaderType.VertexShader);
+            GLShader flagmentShader = await GLShader.FromStreamAsync(flagmentShaderStream, ShaderType.FragmentShader);
             return new GLShaderProgram(vertexShader, flagmentShader);
 
         }
