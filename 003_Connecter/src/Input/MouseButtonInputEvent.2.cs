@@ -1,3 +1,0 @@
-namespace Connecter.Input
-{
-}
