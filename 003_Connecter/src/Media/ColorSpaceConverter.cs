@@ -10,12 +10,12 @@ namespace Connecter.Media
 		{
 			// Exactly 1 takes its own branch because 1*256 would not fit in a byte. Other inputs
 			// in [0,1) floor after scaling by 256, e.g. 0.5 gives 128.
-			return (v != 1F) ? (byte) Math.Floor(v*256) : (byte) Byte.MaxValue;
+			return (v != 1F) ? (byte) Math.Floor(v*256) : Byte.MaxValue;
 		}
 
 		public static byte ToByteColorValue(double v)
 		{
-			return (v != 1) ? (byte)Math.Floor(v * 256) : (byte)Byte.MaxValue;
+			return (v != 1) ? (byte)Math.Floor(v * 256) : Byte.MaxValue;
 		}
 
 		public static float ToFloatColorValue(uint v)
