@@ -68,16 +68,12 @@ namespace Connecter.Input
         /// </summary>
         public bool Dispatch(IKeyDownInputHandler inputHandler)
         {
-            var t = Type;
-
-            return t == InputEventType.KeyDown && inputHandler.KeyDown(this); 
+            return Type == InputEventType.KeyDown && inputHandler.KeyDown(this); 
         }
 
         public bool Dispatch(IKeyUpInputHandler inputHandler)
         {
-            var t = Type;
-
-            return t == InputEventType.KeyUp && inputHandler.KeyUp(this);
+            return Type == InputEventType.KeyUp && inputHandler.KeyUp(this);
         }
 
         public override bool Dispatch(IInputHandler inputHandler)
