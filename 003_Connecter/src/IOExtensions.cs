@@ -238,8 +238,7 @@ namespace Connecter
 			// position are not included.
 			using (var memoryStream = stream.ToMemoryStream())
 			{
-				var bytes = memoryStream.ToArray();
-				return bytes;
+				return memoryStream.ToArray();
 			}
 		}
 
@@ -290,8 +289,7 @@ namespace Connecter
 		{
 			using (var memoryStream = await stream.ToMemoryStreamAsync(continueOnCapturedContext).ConfigureAwait(continueOnCapturedContext))
 			{
-				var bytes = memoryStream.ToArray();
-				return bytes;
+				return memoryStream.ToArray();
 			}
 		}
 

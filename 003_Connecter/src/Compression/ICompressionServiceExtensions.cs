@@ -21,9 +21,7 @@ namespace Connecter.Compression
 
             // Base64 makes the binary result text-safe at about 4/3 size, e.g. 30 compressed bytes
             // become 40 characters.
-            var outputStr = Convert.ToBase64String(compressed);
-
-            return outputStr;
+            return Convert.ToBase64String(compressed);
         }
 
         public static async Task<string> DecompressBase64StringAsync(this ICompressionService service, string str)
@@ -33,9 +31,7 @@ namespace Connecter.Compression
 
             var decompressed = await service.DecompressAsync(compressed).ConfigureAwait(false);
 
-            var outputStr = Encoding.UTF8.GetString(decompressed);
-
-            return outputStr;
+            return Encoding.UTF8.GetString(decompressed);
         }
 
         public static async Task CompressToFileAsync(this ICompressionService service, IFileSystem fileSystem, Stream inputStream, FilePath outputFilePath)

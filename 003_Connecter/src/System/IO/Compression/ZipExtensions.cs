@@ -18,16 +18,14 @@ namespace System.IO.Compression
 		/// </summary>
 		public static bool IsFile(this ZipArchiveEntry entry)
 		{
-			var isFile = !entry.IsDirectory();
-			return isFile;
+			return !entry.IsDirectory();
 		}
 
 		public static bool IsDirectory(this ZipArchiveEntry entry)
 		{
 			// An entry counts as a directory only when its name passes the directory check and it
 			// holds no bytes, so a named directory entry with content is treated as a file.
-			var isDirectory = ZipArchiveService.IsDirectory(entry.FullName) && (entry.Length == 0);
-			return isDirectory;
+			return ZipArchiveService.IsDirectory(entry.FullName) && (entry.Length == 0);
 		}
 
 		public static FileExtension FileExtension(this ZipArchiveEntry entry)
