@@ -127,8 +127,7 @@ namespace Connecter.Extensibility
                 using (var client = new WebClient())
                 {
                     var registry = PluginDownloader.DownloadPluginRegistry(client);
-                    var registryPlugins = registry.Plugins.Select(p => new PluginInfo(p.Name)).ToArray();
-                    return registryPlugins;
+                    return registry.Plugins.Select(p => new PluginInfo(p.Name)).ToArray();
                 }
             });
         }
@@ -159,9 +158,7 @@ namespace Connecter.Extensibility
                 }
 
                 var downloadedPluginPackagePath = PluginDownloader.DownloadPlugin(client, pluginRegistry, mPluginsDownloadDirectoryPath);
-                var result = PluginInstaller.InstallPlugin(config, downloadedPluginPackagePath, mPluginsDirectoryPath);
-
-                return result;
+                return PluginInstaller.InstallPlugin(config, downloadedPluginPackagePath, mPluginsDirectoryPath);
             }
         }
 
@@ -336,8 +333,7 @@ namespace Connecter.Extensibility
                     var directoryPathLength = mPluginsDirectoryPath.Length;
                     // Strips the plugins directory prefix. For "C:\p" and "C:\p\a\x.manifest" this
                     // gives "\a\x.manifest", with the separator kept at the start.
-                    var relativePath = manifestPath.Substring(directoryPathLength);
-                    return relativePath;
+                    return manifestPath.Substring(directoryPathLength);
                 }
             }
 

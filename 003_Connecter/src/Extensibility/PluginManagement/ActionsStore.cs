@@ -83,8 +83,7 @@ namespace Connecter.Extensibility.PluginManagement
         private List<ActionInfo> GetActionsCore()
         {
             var json = File.ReadAllText(mFilePath);
-            var actions = JsonConvert.DeserializeObject<List<ActionInfo>>(json);
-            return actions;
+            return JsonConvert.DeserializeObject<List<ActionInfo>>(json);
         }
 
         private void SaveActions(IEnumerable<ActionInfo> actions)
