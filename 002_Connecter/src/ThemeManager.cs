@@ -60,9 +60,7 @@ namespace Connecter
             // name>;component/Themes/Dark.Blue.xaml"; an empty scheme gives "Dark.xaml".
             string path = "/" + clientAssemblyName.FullName + ";component/Themes/" + theme.Name + colorSchemeString + ".xaml";
             var uri = new Uri(path, UriKind.Relative);
-            ResourceDictionary result = Application.LoadComponent(uri) as ResourceDictionary;
-
-            return result;
+            return Application.LoadComponent(uri) as ResourceDictionary;
         }
     }
 }

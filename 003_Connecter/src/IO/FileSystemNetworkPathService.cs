@@ -174,8 +174,7 @@ namespace Connecter.IO
             public bool IsEqualOrIsParentFolderOf(string path)
             {
                 string pathEnc = FileSystemPathEncoder.EncodeDirectoryPath(path);
-                bool isParent = pathEnc.StartsWith(FullPathEnc, StringComparison.OrdinalIgnoreCase);
-                return isParent;
+                return pathEnc.StartsWith(FullPathEnc, StringComparison.OrdinalIgnoreCase);
             }
 
             /// <summary>

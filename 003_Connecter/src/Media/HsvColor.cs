@@ -30,8 +30,7 @@ namespace Connecter.Media
 		{
 			unchecked
 			{
-				var hashCode = (S.GetHashCode()*397) ^ V.GetHashCode();
-				return hashCode;
+				return (S.GetHashCode()*397) ^ V.GetHashCode();
 			}
 		}
 	}

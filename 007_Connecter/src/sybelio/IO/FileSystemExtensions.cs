@@ -607,8 +607,7 @@ namespace sybelio.IO
 
         public static IEnumerable <DirectoryPath> EnumerateDirectoryPaths(this IFileSystem fileSystem, string directoryFullPath, SearchOption searchOption = SearchOption.TopDirectoryOnly)
         {
-            var directoryPaths = fileSystem.EnumerateDirectories(directoryFullPath, searchOption).Select(p => StringUtil.ToDirectoryPath(p));
-            return directoryPaths;
+            return fileSystem.EnumerateDirectories(directoryFullPath, searchOption).Select(p => StringUtil.ToDirectoryPath(p));
         }
 
         public static IEnumerable <DirectoryPath> EnumerateDirectoryPaths(this IFileSystem fileSystem, DirectoryPath directoryPath, SearchOption searchOption = SearchOption.TopDirectoryOnly)
