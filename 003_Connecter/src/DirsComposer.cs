@@ -28,7 +28,7 @@ namespace Connecter
 
         private AggregateCatalog GetCatalog()
         {
-            var retVal = new AggregateCatalog();
+            var catalog = new AggregateCatalog();
 
             foreach (var moduleDir in mDirs)
             {
@@ -36,7 +36,7 @@ namespace Connecter
                 // build.
                 var directoryCatalog = new DirectoryCatalog(moduleDir);
 
-                retVal.Catalogs.Add(directoryCatalog);
+                catalog.Catalogs.Add(directoryCatalog);
             }
 
             foreach (var assembly in mAssemblies)
@@ -47,7 +47,7 @@ namespace Connecter
                     // can be absent.
                     var assemblyCatalog = new AssemblyCatalog(assembly);
 
-                    retVal.Catalogs.Add(assemblyCatalog);
+                    catalog.Catalogs.Add(assemblyCatalog);
                 }
                 catch (Exception ex)
                 {
@@ -55,7 +55,7 @@ namespace Connecter
                 }
             }
 
-            return retVal;
+            return catalog;
         }
 
         public IEnumerable<ExportProvider> GetCustomExportProviders()

@@ -30,10 +30,10 @@ namespace Connecter
 
                 // Copies the delegate once, so a handler removed after the null check cannot cause
                 // a null invocation.
-                var tmp = Volatile.Read(ref AreInternalFeaturesEnabledChanged);
-                if (tmp != null)
+                var handler = Volatile.Read(ref AreInternalFeaturesEnabledChanged);
+                if (handler != null)
                 {
-                    tmp(null, EventArgs.Empty);
+                    handler(null, EventArgs.Empty);
                 }
             }
         }

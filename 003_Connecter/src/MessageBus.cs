@@ -102,7 +102,7 @@ namespace Connecter
 		/// </summary>
 		public bool RegisterHandler<T>(Action<T> handler, EventRegistrationOptions options)
 		{
-			var ret = false;
+			var registered = false;
 			Entry entry = null;
 			object lastEvent = null;
 			lock (mEntires)
@@ -111,7 +111,7 @@ namespace Connecter
 				{
 					entry = Entry.FromAction(handler, options);
 					mEntires.Add(entry);
-					ret = true;
+					registered = true;
 					if (options.HasFlag(EventRegistrationOptions.ReplayLastEvent))
 						mLastEvents.TryGetValue(entry.EventType, out lastEvent);
 				}
@@ -119,20 +119,20 @@ namespace Connecter
 			// A late subscriber gets the last event of its type at once, as if it had been there.
 			if (lastEvent != null)
 				DispatchTo(new[] { entry }, lastEvent);
-			return ret;
+			return registered;
 		}
 
 		public bool UnregisterHandler<T>(Action<T> handler)
 		{
-			var ret = false;
+			var removed = false;
 			lock (mEntires)
 			{
 				var entry = mEntires.FirstOrDefault(e => e.IsEntryFor(handler));
 				if (entry != null)
-					ret = mEntires.Remove(entry);
+					removed = mEntires.Remove(entry);
 			}
 
-			return ret;
+			return removed;
 		}
 
 		public void Dispatch(object evnt)
@@ -190,12 +190,12 @@ namespace Connecter
 				// Only the target is referenced, weakly, and never the delegate. A handler whose
 				// target nothing else references can therefore be collected and dropped without
 				// notice.
-				var r = action.Target != null
+				var targetReference = action.Target != null
 						? new WeakReference(action.Target)
 						: null;
 				// The event type comes from the Action<T> argument, so T must be the exact type
 				// that will be published.
-				return new Entry(action.GetType().GenericTypeArguments.First(), r, action.Method, options);
+				return new Entry(action.GetType().GenericTypeArguments.First(), targetReference, action.Method, options);
 			}
 
 			public Entry(Type eventType, WeakReference target, MethodInfo methodInfo, EventRegistrationOptions options)
