@@ -1,14 +1,15 @@
+using Connecter.IO;
+
 namespace Connecter.Components.AutoAssignPreviews
 {
-	/// <summary>
-	/// Inactive, and no entry can ever be appended.
-	/// </summary>
-	internal class DefaultExcludePattern : MatchPattern
-	{
-		public DefaultExcludePattern()
-			: base(new PatternEntryType[] { PatternEntryType.None })
-		{
-			IsActive = false;
-		}
-	}
+    /// <summary>
+    /// Inactive and allowing only Undefined, so it stays empty.
+    /// </summary>
+    internal class DefaultExcludePattern: MatchPattern
+    {
+        public DefaultExcludePattern(): base(new[] { PatternEntryType.None })
+        {
+            IsActive = false;
+        }
+    }
 }
