@@ -1,14 +1,15 @@
+using Connecter.IO;
+
 namespace Connecter.Components.AutoAssignPreviews
 {
-	/// <summary>
-	/// Inactive, and no entry can ever be appended.
-	/// </summary>
-	internal class EmptyMatchPattern : MatchPattern
-	{
-		public EmptyMatchPattern()
-			: base(new PatternEntryType[] { PatternEntryType.None })
-		{
-			IsActive = false;
-		}
-	}
+    /// <summary>
+    /// Allows only Undefined, so no entry can ever be appended, and it starts inactive.
+    /// </summary>
+    internal class EmptyMatchPattern : MatchPattern
+    {
+        public EmptyMatchPattern():base(new[] { PatternEntryType.None })
+        {
+            IsActive = false;
+        }
+    }
 }
