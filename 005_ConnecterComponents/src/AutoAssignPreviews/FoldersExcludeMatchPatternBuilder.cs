@@ -1,31 +1,37 @@
 using System;
-using System.ComponentModel.Composition;
 using System.Linq;
+using System.ComponentModel.Composition;
 
 namespace Connecter.Components.AutoAssignPreviews
 {
     /// <summary>
-    /// Exclude pattern for folders. It starts inactive and is checked against the main folder
-    /// builder given to SetMatchPatternBuilder.
+    /// Folder exclude builder; it must be given the matching builder before IsPatternValid is read.
     /// </summary>
     [Export(typeof(IExcludePatternBuilder<IFoldersMatchPattern>))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    class FoldersExcludeMatchPatternBuilder : FoldersMatchPatternBuilder, IExcludePatternBuilder<IFoldersMatchPattern>
+    internal class FoldersExcludeMatchPatternBuilder: FoldersMatchPatternBuilder, IExcludePatternBuilder<IFoldersMatchPattern>
     {
-        IMatchPatternBuilder<IFoldersMatchPattern> mMatchPatternBuilder;
+        private IMatchPatternBuilder<IFoldersMatchPattern> mMatchPatternBuilder;
 
-        MatchPattern MatchPatternInternal { get { return (MatchPattern)mMatchPatternBuilder.Pattern; } }
+        private MatchPattern MatchPatternInternal
+        {
+            get
+            {
+                return (MatchPattern)mMatchPatternBuilder.Pattern;
+            }
+        }
 
+        /// <summary>
+        /// Invalid when empty, when it equals the match pattern, or when it is a lone WordChars
+        /// entry, since any of these would exclude everything the match pattern finds.
+        /// </summary>
         public override bool IsPatternValid
         {
             get
             {
-                // Invalid when empty, when equal to the main pattern, or when it is a lone Any
-                // entry, which matches any name. The main builder is read only for a non-empty
-                // pattern.
-                return !MatchPattern.IsEmpty &&
-                       !MatchPattern.Equals(MatchPatternInternal) &&  
-                       !(MatchPattern.PatternEntries.Count() == 1 && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.WordChars);
+                return !MatchPattern.IsEmpty && !MatchPattern.Equals(MatchPatternInternal)
+                    && !(MatchPattern.PatternEntries.Count() == 1 
+                        && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.WordChars);
             }
         }
 
@@ -35,7 +41,7 @@ namespace Connecter.Components.AutoAssignPreviews
         }
 
         /// <summary>
-        /// Can be set only once; a second call throws.
+        /// Can be set once; a second call throws.
         /// </summary>
         public void SetMatchPatternBuilder(IMatchPatternBuilder<IFoldersMatchPattern> builder)
         {
