@@ -1,28 +1,33 @@
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.Linq;
+using System.ComponentModel.Composition;
 
 namespace Connecter.Components.AutoAssignPreviews
 {
     /// <summary>
-    /// Folder patterns offer every entry type except the 3D file's name, the image folder name and
-    /// the 3D file's folder name. NonShared gives each import its own builder.
+    /// One new builder per import, so each consumer edits its own pattern.
     /// </summary>
     [Export(typeof(IMatchPatternBuilder<IFoldersMatchPattern>))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    class FoldersMatchPatternBuilder : MatchPatternBuilderBase, IMatchPatternBuilder<IFoldersMatchPattern>
-    {        
+    internal class FoldersMatchPatternBuilder: MatchPatternBuilderBase, IMatchPatternBuilder<IFoldersMatchPattern>
+    {
+        /// <summary>
+        /// Folder patterns offer no name entries.
+        /// </summary>
         public override IEnumerable<IMatchPatternEntryDescriptor> ItemDescriptors
         {
-            get { return PatternEntryDescriptors.Descriptors.Where
-                                                       (desc => desc.EntryType != PatternEntryType.ItemName    && 
-                                                                desc.EntryType != PatternEntryType.ImageFolderName && 
-                                                                desc.EntryType != PatternEntryType.ItemFolderName); }
+            get 
+            { 
+                return PatternEntryDescriptors.Descriptors.Where(desc => 
+                    desc.EntryType != PatternEntryType.ItemName 
+                    && desc.EntryType != PatternEntryType.ImageFolderName 
+                    && desc.EntryType != PatternEntryType.ItemFolderName);
+            }
         }
 
         public IFoldersMatchPattern Pattern
         {
-            get { return MatchPattern; }
+            get { return this.MatchPattern; }
         }
     }
 }
