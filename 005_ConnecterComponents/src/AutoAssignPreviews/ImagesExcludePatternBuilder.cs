@@ -1,30 +1,38 @@
+using Connecter.IO;
 using System;
-using System.ComponentModel.Composition;
 using System.Linq;
+using System.ComponentModel.Composition;
 
 namespace Connecter.Components.AutoAssignPreviews
 {
     /// <summary>
-    /// Exclude pattern for image names. It starts inactive and is checked against the main images
-    /// builder given to SetMatchPatternBuilder.
+    /// Image exclude builder; it must be given the matching builder before IsPatternValid is read.
     /// </summary>
     [Export(typeof(IExcludePatternBuilder<IImagesMatchPattern>))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    class ImagesExcludePatternBuilder : ImagesMatchPatternBuilder, IExcludePatternBuilder<IImagesMatchPattern>
+    internal class ImagesExcludePatternBuilder : ImagesMatchPatternBuilder, IExcludePatternBuilder<IImagesMatchPattern>
     {
-        IMatchPatternBuilder<IImagesMatchPattern> mMatchPatternBuilder;
+        private IMatchPatternBuilder<IImagesMatchPattern> mMatchPatternBuilder;
 
-        MatchPattern MatchPatternInternal { get { return (MatchPattern)mMatchPatternBuilder.Pattern; } }
+        private MatchPattern MatchPatternInternal
+        {
+            get
+            {
+                return (MatchPattern)mMatchPatternBuilder.Pattern;
+            }
+        }
 
+        /// <summary>
+        /// Same rule as the folder exclude: not empty, not the same as the match pattern, not a
+        /// lone WordChars entry.
+        /// </summary>
         public override bool IsPatternValid
         {
             get
             {
-                // Invalid when empty, when equal to the main pattern, or when it is a lone Any
-                // entry, which matches any name.
-                return !MatchPattern.IsEmpty &&
-                       !MatchPattern.Equals(MatchPatternInternal) &&
-                       !(MatchPattern.PatternEntries.Count() == 1 && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.WordChars);
+                return !MatchPattern.IsEmpty && !MatchPattern.Equals(MatchPatternInternal)
+                    && !(MatchPattern.PatternEntries.Count() == 1 
+                        && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.WordChars);
             }
         }
 
@@ -34,7 +42,7 @@ namespace Connecter.Components.AutoAssignPreviews
         }
 
         /// <summary>
-        /// Can be set only once; a second call throws.
+        /// Can be set once; a second call throws.
         /// </summary>
         public void SetMatchPatternBuilder(IMatchPatternBuilder<IImagesMatchPattern> builder)
         {

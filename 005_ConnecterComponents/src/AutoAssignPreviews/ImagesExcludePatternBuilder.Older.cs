@@ -1,0 +1,47 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Linq;
+
+namespace Connecter.Components.AutoAssignPreviews
+{
+    /// <summary>
+    /// Exclude pattern for image names. It starts inactive and is checked against the main images
+    /// builder given to SetMatchPatternBuilder.
+    /// </summary>
+    [Export(typeof(IExcludePatternBuilder<IImagesMatchPattern>))]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    class ImagesExcludePatternBuilder : ImagesMatchPatternBuilder, IExcludePatternBuilder<IImagesMatchPattern>
+    {
+        IMatchPatternBuilder<IImagesMatchPattern> mMatchPatternBuilder;
+
+        MatchPattern MatchPatternInternal { get { return (MatchPattern)mMatchPatternBuilder.Pattern; } }
+
+        public override bool IsPatternValid
+        {
+            get
+            {
+                // Invalid when empty, when equal to the main pattern, or when it is a lone Any
+                // entry, which matches any name.
+                return !MatchPattern.IsEmpty &&
+                       !MatchPattern.Equals(MatchPatternInternal) &&
+                       !(MatchPattern.PatternEntries.Count() == 1 && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.WordChars);
+            }
+        }
+
+        public ImagesExcludePatternBuilder()
+        {
+            IsActive = false;
+        }
+
+        /// <summary>
+        /// Can be set only once; a second call throws.
+        /// </summary>
+        public void SetMatchPatternBuilder(IMatchPatternBuilder<IImagesMatchPattern> builder)
+        {
+            if (mMatchPatternBuilder == null)
+                mMatchPatternBuilder = builder;
+            else
+                throw new InvalidOperationException("pattern builder is already set!");
+        }
+    }
+}
