@@ -1,30 +1,37 @@
 using System;
-using System.ComponentModel.Composition;
 using System.Linq;
+using System.ComponentModel.Composition;
 
 namespace Connecter.Components.AutoAssignPreviews
 {
     /// <summary>
-    /// Exclude pattern for 3D files. It starts inactive and is checked against the main items
-    /// builder given to SetMatchPatternBuilder.
+    /// Item exclude builder; it must be given the matching builder before IsPatternValid is read.
     /// </summary>
     [Export(typeof(IExcludePatternBuilder<IItemsMatchPattern>))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    class ItemsExcludePatternBuilder : ItemsMatchPatternBuilder, IExcludePatternBuilder<IItemsMatchPattern>
+    internal class ItemsExcludePatternBuilder: ItemsMatchPatternBuilder, IExcludePatternBuilder<IItemsMatchPattern>
     {
-        IMatchPatternBuilder<IItemsMatchPattern> mMatchPatternBuilder;
+        private IMatchPatternBuilder<IItemsMatchPattern> mMatchPatternBuilder;
 
-        MatchPattern MatchPatternInternal { get { return (MatchPattern)mMatchPatternBuilder.Pattern; } }
+        private MatchPattern MatchPatternInternal
+        {
+            get
+            {
+                return (MatchPattern)mMatchPatternBuilder.Pattern;
+            }
+        }
 
+        /// <summary>
+        /// Same rule as the other exclude builders, so no exclude pattern can remove every matched
+        /// item.
+        /// </summary>
         public override bool IsPatternValid
         {
             get
             {
-                // Invalid when empty, when equal to the main pattern, or when it is a lone Any
-                // entry, which matches any name.
-                return !MatchPattern.IsEmpty &&
-                       !MatchPattern.Equals(MatchPatternInternal) &&
-                       !(MatchPattern.PatternEntries.Count() == 1 && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.WordChars);
+                return !MatchPattern.IsEmpty && !MatchPattern.Equals(MatchPatternInternal)
+                    && !(MatchPattern.PatternEntries.Count() == 1
+                        && MatchPattern.PatternEntries.First().Descriptor.EntryType == PatternEntryType.WordChars);
             }
         }
 
@@ -34,7 +41,7 @@ namespace Connecter.Components.AutoAssignPreviews
         }
 
         /// <summary>
-        /// Can be set only once; a second call throws.
+        /// Can be set once; a second call throws.
         /// </summary>
         public void SetMatchPatternBuilder(IMatchPatternBuilder<IItemsMatchPattern> builder)
         {
