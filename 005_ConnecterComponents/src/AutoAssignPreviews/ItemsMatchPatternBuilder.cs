@@ -1,27 +1,32 @@
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.Linq;
+using System.ComponentModel.Composition;
 
 namespace Connecter.Components.AutoAssignPreviews
 {
+    /// <summary>
+    /// Item patterns may use the folder of the item but not the item or image names.
+    /// </summary>
     [Export(typeof(IMatchPatternBuilder<IItemsMatchPattern>))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    class ItemsMatchPatternBuilder : MatchPatternBuilderBase, IMatchPatternBuilder<IItemsMatchPattern>
-    {        
-        /// <summary>
-        /// 3D file patterns exclude the 3D file's own name and the image folder name. Unlike folder
-        /// patterns, they keep the 3D file folder name.
-        /// </summary>
+    internal class ItemsMatchPatternBuilder: MatchPatternBuilderBase, IMatchPatternBuilder<IItemsMatchPattern>
+    {
         public override IEnumerable<IMatchPatternEntryDescriptor> ItemDescriptors
         {
-            get { return PatternEntryDescriptors.Descriptors.Where
-                                                       (desc => desc.EntryType != PatternEntryType.ItemName &&
-                                                                desc.EntryType != PatternEntryType.ImageFolderName); }
+            get 
+            { 
+                return PatternEntryDescriptors.Descriptors.Where(desc => 
+                    (desc.EntryType != PatternEntryType.ImageFolderName)
+                    && (desc.EntryType != PatternEntryType.ItemName));
+            }
         }
 
         public IItemsMatchPattern Pattern
         {
-            get { return MatchPattern; }
+            get 
+            { 
+                return this.MatchPattern; 
+            }
         }
     }
 }
