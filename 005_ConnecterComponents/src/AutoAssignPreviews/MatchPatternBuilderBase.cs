@@ -1,3 +1,5 @@
+using Connecter.Components.AutoAssignPreviews;
+using Connecter.IO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,38 +7,40 @@ using System.Linq;
 namespace Connecter.Components.AutoAssignPreviews
 {
     /// <summary>
-    /// Base for builders that assemble a MatchPattern one entry at a time from the descriptors a
-    /// derived class allows. PatternChanged is raised on every reset, append and removal.
+    /// Holds a lazily created pattern restricted to ItemDescriptors, plus start entries that
+    /// StartBuild replays into a fresh pattern.
     /// </summary>
-    abstract class MatchPatternBuilderBase: IMatchPatternBuilder
+    internal abstract class MatchPatternBuilderBase: IMatchPatternBuilder
     {
-        private readonly List<MatchPatternEntry> mIntialEntries;
+        #region Private Fields
 
-        private MatchPattern mMatchPattern;
-        private Dictionary<PatternEntryType, IMatchPatternEntryDescriptor> mItemsDescriptorsLookup;        
+        private readonly List<MatchPatternEntry> mStartEntries;
+        private MatchPattern mPattern;
+        private Dictionary<PatternEntryType, IMatchPatternEntryDescriptor> mItemsDescriptorsLookup;
         private bool mIsActive;
 
+        #endregion
 
-        public MatchPattern MatchPattern
+        #region Concreate IMatchPatternBuilder Commom Properties
+
+        /// <summary>
+        /// Setting null makes the next read create a new empty pattern using the current IsActive.
+        /// </summary>
+        public MatchPattern MatchPattern 
         {
             get
             {
-                // The pattern is created lazily, so StartBuild and ResetBuild only need to null
-                // it. A fresh pattern takes the current IsActive flag.
-                if (mMatchPattern == null)
+                if (mPattern == null)
                 {
-                    mMatchPattern = new MatchPattern(ItemDescriptors.Select(desc => desc.EntryType).ToArray());
-                    mMatchPattern.IsActive = IsActive;
+                    mPattern = new MatchPattern(ItemDescriptors.Select(desc => desc.EntryType).ToArray());
+                    mPattern.IsActive = IsActive;
                 }
-                    
-
-                return mMatchPattern;
+                return mPattern;
             }
             set
             {
-                mMatchPattern = value;
+                mPattern = value;
             }
-
         }
 
         private Dictionary<PatternEntryType, IMatchPatternEntryDescriptor> ItemsDescriptorsLookup
@@ -44,109 +48,150 @@ namespace Connecter.Components.AutoAssignPreviews
             get
             {
                 if (mItemsDescriptorsLookup == null)
-                {
-                    // Built once and cached. ToDictionary throws if two of ItemDescriptors share
-                    // an EntryType, so derived classes must list each type once.
-                    mItemsDescriptorsLookup = ItemDescriptors.ToDictionary(pdescr => pdescr.EntryType);                    
-                }
+                    mItemsDescriptorsLookup = ItemDescriptors.ToDictionary(pdescr => pdescr.EntryType);
                 return mItemsDescriptorsLookup;
             }
         }
 
-        /// <summary>
-        /// Item descriptors implemented in derived class for this pattern.
-        /// </summary>
-        public abstract IEnumerable<IMatchPatternEntryDescriptor> ItemDescriptors { get; }
+        #endregion
+
+        #region Abstract Properties
+
+        public abstract IEnumerable<IMatchPatternEntryDescriptor> ItemDescriptors
+        {
+            get;
+        }
+
+        #endregion
+
+        #region IMatchPatternBuilder Properties
 
         public virtual IEnumerable<IMatchPatternEntryDescriptor> AllowedEntryDescriptors
-         {
-           get
-           {
-               // First throws if an allowed entry type has no descriptor in
-               // PatternEntryDescriptors.Descriptors.
-               return MatchPattern.AllowedEntryTypes.Select(ptype => PatternEntryDescriptors.Descriptors.First(descr => descr.EntryType == ptype));                                  
-           }            
-         } 
+        {
+            get
+            {
+                return MatchPattern.AllowedEntryTypes.Select(ptype => PatternEntryDescriptors.Descriptors.First(descr => descr.EntryType == ptype));
+            }
+        }
 
         public IEnumerable<IMatchPatternEntry> PatternEntries
         {
-            get { return MatchPattern.PatternEntries; }
+            get
+            {
+                return MatchPattern.PatternEntries.AsEnumerable();
+            }
         }
 
         public bool IsPatternEmpty
         {
-            get { return MatchPattern.IsEmpty; }
+            get
+            {
+                return MatchPattern.IsEmpty;
+            }
         }
 
         public bool IsActive
         {
-            get { return mIsActive; }
+            get
+            {
+                return mIsActive;
+            }
             set
             {
                 mIsActive = value;
-                // Reading MatchPattern here creates the pattern if none exists yet, so this
-                // assignment never sees null.
+                // Also reaches MatchPattern, so setting this creates the pattern if it is missing.
                 MatchPattern.IsActive = value;
             }
         }
 
         public virtual bool IsPatternValid
         {
-            get { return !MatchPattern.IsEmpty; }
+            get
+            {
+                return !MatchPattern.IsEmpty;
+            }
         }
 
-        public MatchPatternBuilderBase()
+        #endregion
+
+        #region private methods
+
+        private void RaisePatternChanged(MatchPatternAction action)
         {
-            // The list must be created before StartBuild, because OnStartBuild iterates it.
-            IsActive = true;
-            mIntialEntries = new List<MatchPatternEntry>();
-            StartBuild();
+            MatchPatternChangedEventHandler handler = PatternChanged;
+            if (handler != null)
+            {
+                MatchPatternChangedEventArgs evArgs = new MatchPatternChangedEventArgs(action);
+                handler(this, evArgs);
+            }
         }
 
-        /// <summary>
-        /// Only records the entries; they take effect on the next StartBuild. Calls accumulate
-        /// entries until ResetBuild clears them. Any entry that is not a MatchPatternEntry makes
-        /// the cast throw.
-        /// </summary>
-        public void Initialize(IEnumerable<IMatchPatternEntry> initialEntries, bool isActive)
-        {                        
-            IsActive = isActive;
-            foreach (var entry in initialEntries)
-                mIntialEntries.Add((MatchPatternEntry)entry);
-        }
-        
+        #endregion
 
-        #region Events
+        #region IMatchPatternBuilder Events
 
-        /// <summary>
-        /// Fires when pattern builder's contents changed. <see cref="MatchPatternChangedEventArgs"/>      
-        /// </summary>
         public event MatchPatternChangedEventHandler PatternChanged;
 
         #endregion
 
+       
+
+        #region public methods
+
         /// <summary>
-        /// Restarts building process for this pattern-
+        /// The call to StartBuild runs virtual OnStartBuild and reads abstract ItemDescriptors
+        /// before derived constructors run; mStartEntries is still empty then.
+        /// </summary>
+        public MatchPatternBuilderBase()
+        {
+            IsActive = true;
+            mStartEntries = new List<MatchPatternEntry>();
+            StartBuild();
+        }
+
+        /// <summary>
+        /// Entries are cloned so edits in the builder do not change the caller's entries; they only
+        /// take effect at the next StartBuild.
+        /// </summary>
+        public void Initialize(IEnumerable<IMatchPatternEntry> entriesToStart, bool isActive)
+        {
+            IsActive = isActive;
+
+            foreach (var entry in entriesToStart)
+            {
+                mStartEntries.Add(((MatchPatternEntry)entry).Clone());
+            }
+        }
+
+        #endregion
+
+        #region IMatchPatternBuilder methods
+
+        /// <summary>
+        /// Unlike StartBuild the start entries are dropped, so a later StartBuild yields an empty
+        /// pattern.
         /// </summary>
         public void ResetBuild()
         {
             MatchPattern = null;
             RaisePatternChanged(MatchPatternAction.Reset);
-            // Unlike StartBuild, this drops the initial entries, so a later StartBuild yields an
-            // empty pattern.
-            mIntialEntries.Clear();
+            mStartEntries.Clear();
         }
 
-        /// <summary>
-        /// Starts building process for this pattern.
-        /// </summary>
         public void StartBuild()
         {
-            // Listeners get Reset first, then one Append for each initial entry that OnStartBuild
-            // re-adds.
             MatchPattern = null;
             RaisePatternChanged(MatchPatternAction.Reset);
+
             OnStartBuild();
+        }
+
+        protected virtual void OnStartBuild()
+        {
+            foreach (var entry in mStartEntries)
+            {
+                AddPatternEntry(entry.Descriptor.EntryType, entry.Value);
+            }
         }
 
         public bool CanAddPatternEntry(PatternEntryType type)
@@ -157,90 +202,60 @@ namespace Connecter.Components.AutoAssignPreviews
 
         public bool CanAddMoreEntries()
         {
-            // A pattern holds at most 5 entries; further additions are refused.
+            // A pattern holds at most five entries.
             return PatternEntries.Count() < 5;
         }
 
-        /// <summary>
-        /// Adds a pattern entry to the pattern. <see cref="PatternEntryType"/> 
-        /// </summary>              
         public bool AddPatternEntry(PatternEntryType type)
         {
             return AddPatternEntry(type, string.Empty);
         }
 
-
-        /// <summary>
-        /// Adds a pattern entry to the pattern. <see cref="PatternEntryType"/> 
-        /// </summary>              
         public bool AddPatternEntry(PatternEntryType type, string value)
         {
             IMatchPatternEntryDescriptor descr = null;
-            // Returns false without raising an event when the pattern is full, when the type is
-            // not offered by this builder, or when the pattern refuses the descriptor.
             if (CanAddPetternEntry(type, out descr))
             {
-                var res = MatchPattern.Append(descr, value);
-                if (res)
-                    RaisePatternChanged(MatchPatternAction.Append);
-                return res;
+                if (MatchPattern.Append(descr, value))
+                {
+                    RaisePatternChanged(MatchPatternAction.EntryAdded);
+                    return true;
+                }
             }
-            else
-                return false;
+            return false;
         }
 
         /// <summary>
-        /// Remove the last entry from the pattern.
-        /// </summary>        
+        /// Changes the value in place without raising PatternChanged.
+        /// </summary>
+        public bool EditPatternEntry(IMatchPatternEntry entry, string newValue)
+        {
+            if (PatternEntries.Contains(entry) && ((MatchPatternEntry)entry).SetValue(newValue))
+                return true;
+            return false;
+        }
+
         public bool RemoveLastEntry()
         {
             if (MatchPattern.RemoveLastEntry())
             {
-                RaisePatternChanged(MatchPatternAction.RemoveLast);
+                RaisePatternChanged(MatchPatternAction.EntryRemoved);
                 return true;
             }
-            else
-                return false;
+            return false;
         }
-
+        
         /// <summary>
-        /// Called when builder starts over from the scratch.
+        /// Needs room for one more entry, a type this builder offers and the pattern's order rules
+        /// all to hold.
         /// </summary>
-        protected virtual void OnStartBuild()
-        {
-            // The result of each add is ignored, so initial entries this builder does not allow,
-            // or entries past the 5-entry limit, are dropped silently.
-            foreach (var entry in mIntialEntries)
-            {
-                AddPatternEntry(entry.Descriptor.EntryType, entry.Value);
-            }
-        }
-
-        #region
-
         private bool CanAddPetternEntry(PatternEntryType type, out IMatchPatternEntryDescriptor descr)
         {
             descr = null;
-            // Short-circuits in this order; descr stays null whenever the limit is reached or the
-            // type is unknown.
-            return CanAddMoreEntries() &&
-                   ItemsDescriptorsLookup.TryGetValue(type, out descr) &&
-                   MatchPattern.CanAppend(descr);
+            return CanAddMoreEntries() && ItemsDescriptorsLookup.TryGetValue(type, out descr)
+                && MatchPattern.CanAppend(descr);
         }
 
-        
-
-        private void RaisePatternChanged(MatchPatternAction action)
-        {
-            // Copied to a local so that an unsubscribe between the null check and the call cannot
-            // null the handler.
-            var eventHandler = PatternChanged;
-            if (eventHandler != null)
-            {
-                var eventArgs = new MatchPatternChangedEventArgs(action);
-                eventHandler(this, eventArgs);
-            }
-        }
         #endregion
     }
 }
