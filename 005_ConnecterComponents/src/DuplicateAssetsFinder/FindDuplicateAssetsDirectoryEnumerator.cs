@@ -1,127 +1,135 @@
-using System;
 using System.Collections.Generic;
 using Connecter.IO;
-using sybelio.IO;
-using System.IO;
 using Connecter.Model;
+using sybelio.IO;
 
 namespace Connecter.Components.DuplicateAssetsFinder
 {
-	/// <summary>
-	/// Wraps one directory and creates neighbouring enumerators on demand. They all share this
-	/// instance's file system, items manager and settings.
-	/// </summary>
-	internal class FindDuplicateAssetsDirectoryEnumerator
-	{
-		private readonly IFileSystem mFileSystem;
-		private readonly IItemsManager mAssetsManager;
-		private readonly DuplicateAssetsFinderSettings mFinderSettings;
-		private List<IFileInfo> mFilesCache;
-		private FindDuplicateAssetsDirectoryEnumerator mParentDirectoryEnumerator;
-		private List<FindDuplicateAssetsDirectoryEnumerator> mSubDirectoriesEnumerators;
+    /// <summary>
+    /// Wraps one folder and lazily caches its file list, its subfolders and its parent. A folder
+    /// that cannot be read yields empty lists instead of failing the walk.
+    /// </summary>
+    internal class FindDuplicateAssetsDirectoryEnumerator
+    {
+        readonly IFileSystem mFileSystem;
+        readonly IItemsManager mAssetsManager;
+        readonly DuplicateAssetsFinderSettings mFinderSettings;
 
-		public DirectoryPath DirectoryPath
-		{
-			get;
-			set;
-		}
+        public DirectoryPath DirectoryPath { get; set; }
 
-		public FindDuplicateAssetsDirectoryEnumerator ParentDirectoryEnumerator
-		{
-			get
-			{
-				// The parent is built on first access. A root directory has none, so this returns
-				// null there. Children get this instance assigned directly, so walking back up
-				// reuses it instead of building a new one.
-				if (mParentDirectoryEnumerator == null && !DirectoryPath.IsRoot)
-				{
-					mParentDirectoryEnumerator = new FindDuplicateAssetsDirectoryEnumerator(mFileSystem, mAssetsManager, mFinderSettings, DirectoryPath.Parent);
-				}
+        List<IFileInfo> mFilesCache;
+        FindDuplicateAssetsDirectoryEnumerator mParentDirectoryEnumerator;
+        public FindDuplicateAssetsDirectoryEnumerator ParentDirectoryEnumerator
+        {
+            get
+            {
+                // A root has no parent, so this returns null there. Otherwise the parent is built
+                // on first access and reused afterwards.
+                if (mParentDirectoryEnumerator != null ||
+                    DirectoryPath.IsRoot)
+                {
+                    return mParentDirectoryEnumerator;
+                }
 
-				return mParentDirectoryEnumerator;
-			}
-			private set { mParentDirectoryEnumerator = value; }
-		}
+                mParentDirectoryEnumerator = 
+                    new FindDuplicateAssetsDirectoryEnumerator(mFileSystem, mAssetsManager, mFinderSettings, DirectoryPath.Parent);
+                return mParentDirectoryEnumerator;
+            }
+            private set
+            {
+                mParentDirectoryEnumerator = value;
+            }
+        }
 
-		public IEnumerable<FindDuplicateAssetsDirectoryEnumerator> SubDirectoriesEnumerators
-		{
-			get
-			{
-				// Subdirectories are listed only once, and later calls return the same list. After
-				// a failure the list keeps whatever entries were added before the error, and the
-				// listing is not retried.
-				if (mSubDirectoriesEnumerators == null)
-				{
-					mSubDirectoriesEnumerators = new List<FindDuplicateAssetsDirectoryEnumerator>();
 
-					try
-					{
-						IEnumerable<string> subDirectoryPaths = mFileSystem.EnumerateDirectories( DirectoryPath.FullPath, SearchOption.TopDirectoryOnly );
+        List<FindDuplicateAssetsDirectoryEnumerator> mSubDirectoriesEnumerators;
+        public IEnumerable<FindDuplicateAssetsDirectoryEnumerator> SubDirectoriesEnumerators
+        {
+            get
+            {
+                if (mSubDirectoriesEnumerators != null)
+                {
+                    return mSubDirectoriesEnumerators;
+                }
 
-						foreach (string subDirectoryPath in subDirectoryPaths)
-						{
-							var subDirectoryEnumerator = new FindDuplicateAssetsDirectoryEnumerator(mFileSystem, mAssetsManager, mFinderSettings, subDirectoryPath.ToDirectoryPath());
-							subDirectoryEnumerator.ParentDirectoryEnumerator = this;
+                // The list is stored before enumerating, so a folder that fails is not retried.
+                // Subfolders added before the failure stay in the list.
+                mSubDirectoriesEnumerators = new List<FindDuplicateAssetsDirectoryEnumerator>();
+                try
+                {
+                    var subDirectories = mFileSystem.EnumerateDirectories(DirectoryPath.FullPath, System.IO.SearchOption.TopDirectoryOnly);
+                    foreach (var subDirectoryPath in subDirectories)
+                    {
+                        var subEnumerator =
+                            new FindDuplicateAssetsDirectoryEnumerator(
+                                mFileSystem, mAssetsManager, mFinderSettings, subDirectoryPath.ToDirectoryPath());
+                        // Linking back to this instance means walking up from a child reuses this
+                        // enumerator and its caches instead of building a new one.
+                        subEnumerator.ParentDirectoryEnumerator = this;
+                        mSubDirectoriesEnumerators.Add(subEnumerator);
+                    }
+                }
+                catch (System.Exception ex)
+                {
+                    if (ex is System.IO.IOException ||
+                        ex is System.UnauthorizedAccessException ||
+                        ex is System.IO.PathTooLongException)
+                    {
+                        // Do nothing but ignore this folder. Can't get the files list here.
+                    }
+                    else
+                    {
+                        // Only the listed IO and access errors are swallowed. Anything else
+                        // propagates with its original stack.
+                        throw;
+                    }
+                }
+                return mSubDirectoriesEnumerators;
+            }
+        }
 
-							mSubDirectoriesEnumerators.Add(subDirectoryEnumerator);
-						}
-					}
-					catch (Exception e)
-					{
-						// Only IO, access and path-length errors are swallowed. Every other
-						// exception propagates to the caller.
-						if (e is IOException || e is UnauthorizedAccessException || e is PathTooLongException)
-						{
-							// Do nothing.
-						}
-						else
-						{
-							throw;
-						}
-					}
-				}
+        public FindDuplicateAssetsDirectoryEnumerator(
+            IFileSystem fileSystem,
+            IItemsManager assetsManager, 
+            DuplicateAssetsFinderSettings settings,
+            DirectoryPath directoryPath)
+        {
+            mFinderSettings = settings;
+            mFileSystem = fileSystem;
+            mAssetsManager = assetsManager;
+            DirectoryPath = directoryPath;
+        }
 
-				return mSubDirectoriesEnumerators;
-			}
-		}
+        public List<IFileInfo> EnumerateFiles()
+        {
+            if (mFilesCache != null)
+            {
+                return mFilesCache;
+            }
 
-		public FindDuplicateAssetsDirectoryEnumerator(IFileSystem fileSystem, IItemsManager assetsManager, DuplicateAssetsFinderSettings settings, DirectoryPath directoryPath)
-		{
-			mFileSystem = fileSystem;
-			mAssetsManager = assetsManager;
-			mFinderSettings = settings;
-			DirectoryPath = directoryPath;
-		}
+            // As with subfolders, the cache is set first, so an unreadable folder is read only
+            // once and stays empty. Files added before a failure are kept.
+            mFilesCache = new List<IFileInfo>();
 
-		public List<IFileInfo> EnumerateFiles()
-		{
-			if (mFilesCache != null)
-			{
-				return mFilesCache;
-			}
-
-			mFilesCache = new List<IFileInfo>();
-
-			try
-			{
-				// Only the top level is listed. Deeper files are reached through
-				// SubDirectoriesEnumerators.
-				IEnumerable<IFileInfo> fileInfos = mFileSystem.EnumerateFileInfos(DirectoryPath.FullPath, "*", SearchOption.TopDirectoryOnly);
-				mFilesCache.AddRange(fileInfos);
-			}
-			catch (Exception e)
-			{
-				if (e is IOException || e is UnauthorizedAccessException || e is PathTooLongException)
-				{
-					// Do nothing.
-				}
-				else
-				{
-					throw;
-				}
-			}
-
-			return mFilesCache;
-		}
-	}
+            try
+            {
+                var files = mFileSystem.EnumerateFileInfos(DirectoryPath.FullPath, "*", System.IO.SearchOption.TopDirectoryOnly);
+                mFilesCache.AddRange(files);
+            }
+            catch (System.Exception ex)
+            {
+                if (ex is System.IO.IOException ||
+                    ex is System.UnauthorizedAccessException ||
+                    ex is System.IO.PathTooLongException)
+                {
+                    // Do nothing but ignore this folder. Can't get the files list here.
+                }
+                else
+                {                 
+                    throw;  
+                }
+            }
+            return mFilesCache;
+        }
+    }
 }
