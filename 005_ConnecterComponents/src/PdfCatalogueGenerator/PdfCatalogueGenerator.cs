@@ -1,38 +1,56 @@
-using Connecter.Model;
-using Connecter.Model.BusinessObjects;
 using System;
-using System.Collections.Generic;
-using System.ComponentModel.Composition;
-using System.Threading;
 using System.Threading.Tasks;
+using System.Collections.Generic;
+using System.Threading;
+using System.ComponentModel.Composition;
+using Connecter.Model.BusinessObjects;
+using UnhandledExceptionEventArgs = System.UnhandledExceptionEventArgs;
 
 namespace Connecter.Components.PdfCatalogueGenerator
 {
     /// <summary>
-    /// Shared: one instance serves every importer, and it keeps no per-call state because each call
-    /// builds its own action.
+    /// Responsible for generation PDF catalogues of items
     /// </summary>
     [Export(typeof(IPdfCatalogueGenerator))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     internal class PdfCatalogueGenerator : IPdfCatalogueGenerator
     {
-        private readonly IItemTypeSystem mTypeSystem;
-        private readonly IItemPreviewsManager mItemPreviewsManager;
+        //Private Members
+        private readonly Connecter.Model.IItemTypeSystem mTypeSystem;
+        /// <summary>
+        /// Shared across every catalogue generation, since the part is exported with a Shared
+        /// creation policy.
+        /// </summary>
+        private readonly Connecter.Model.IItemPreviewsManager mItemPreviewsManager;
+
+        #region Constructor
 
         [ImportingConstructor]
-        public PdfCatalogueGenerator(IItemTypeSystem typeSystem, IItemPreviewsManager itemPreviewsManager)
+        public PdfCatalogueGenerator(Connecter.Model.IItemTypeSystem typeSystem, Connecter.Model.IItemPreviewsManager itemPreviewsManager)
         {
             mTypeSystem = typeSystem;
             mItemPreviewsManager = itemPreviewsManager;
         }
 
-        public async Task GenerateCatalogueAsync(IReadOnlyList<IBaseItem> items, PdfGenerationConfiguration configuration, CancellationToken cancellation)
+        #endregion
+       
+        #region Methods
+
+        /// <summary>
+        /// Each call builds its own action and resolver, so concurrent calls share only the two
+        /// injected services.
+        /// </summary>
+        public async Task GenerateCatalogueAsync(IReadOnlyList<IBaseItem> items, PdfGenerationConfiguration configuration, 
+            CancellationToken cancellation)
         {
-            // A new action and a new type resolver are created on every call, so concurrent calls
-            // share only the two imported services.
-            var action = new GeneratePdfCatalogueAction(mItemPreviewsManager, mTypeSystem.CreateTypeResolver(), cancellation, new GeneratePdfCatalogueActionParams(items, configuration));
-            // ConfigureAwait(false) means the rest of this method may run off the calling thread.
-            await action.ExecuteAsync().ConfigureAwait(false);
+            var catalogueActionParams = new GeneratePdfCatalogueActionParams(items, configuration);
+            var catalogueAction = new GeneratePdfCatalogueAction(mItemPreviewsManager,
+                mTypeSystem.CreateTypeResolver(), cancellation,
+                catalogueActionParams);
+            // ConfigureAwait(false) lets the continuation run off the caller's context, so nothing
+            // after this await may touch UI objects.
+            await catalogueAction.ExecuteAsync().ConfigureAwait(false);
         }
+        #endregion
     }
 }
