@@ -55,7 +55,7 @@ namespace Connecter.Components.BatchRenameAssets
 
             context.TransformedFileName = fileName;
             context.ResultType = fileName.IsNotNullOrEmpty()
-                ? (BatchRenameAssetsResultType)BatchRenameAssetsResultType.TransformationAppliedSuccessfully
+                ? BatchRenameAssetsResultType.TransformationAppliedSuccessfully
                 : BatchRenameAssetsResultType.TransformationWarningEmptyName;
         }
 

@@ -37,7 +37,7 @@ namespace Connecter.Components.BatchRenameAssets
             context.TransformedFileName = isBackward ? fileName.Reverse() : fileName;
 
             context.ResultType = context.TransformedFileName.IsNotNullOrEmpty()
-                ? (BatchRenameAssetsResultType)BatchRenameAssetsResultType.TransformationAppliedSuccessfully
+                ? BatchRenameAssetsResultType.TransformationAppliedSuccessfully
                 : BatchRenameAssetsResultType.TransformationWarningEmptyName;
         }
 

@@ -27,7 +27,7 @@ namespace Connecter.Components.BatchRenameAssets
             context.TransformedFileName = Regex.Replace(context.TransformedFileName, pattern, replacement, options);
 
             context.ResultType = context.TransformedFileName.IsNotNullOrEmpty()
-                ? (BatchRenameAssetsResultType)BatchRenameAssetsResultType.TransformationAppliedSuccessfully
+                ? BatchRenameAssetsResultType.TransformationAppliedSuccessfully
                 : BatchRenameAssetsResultType.TransformationWarningEmptyName;
         }
 
