@@ -56,7 +56,7 @@ namespace Connecter.Components.PluginManagerComponent
             var dialogParams = new MultiButtonDialogOptions { Caption = "PLUGINS" };
             // These buttons are for display only. Each has a no-op action, so the dialog works as
             // a list of names and statuses, and a click runs nothing.
-            dialogParams.SetButtons(plugins.Select(p => new ButtonInfo(string.Format("Name: {0}  Status: {1}", p.Name, p.Status), (Action)(() => { }))));
+            dialogParams.SetButtons(plugins.Select(p => new ButtonInfo(string.Format("Name: {0}  Status: {1}", p.Name, p.Status), () => { })));
 
             mButtonDialog.ShowDialog(dialogParams);
         }
@@ -103,7 +103,7 @@ namespace Connecter.Components.PluginManagerComponent
                         }
 
                         var dialogParams = new MultiButtonDialogOptions { Caption = "SELECT PLUGIN" };
-                        dialogParams.SetButtons(plugins.Select(p => new ButtonInfo(p.Name, (Action)(() => InstallPlugin(p.Name)))));
+                        dialogParams.SetButtons(plugins.Select(p => new ButtonInfo(p.Name, () => InstallPlugin(p.Name))));
 
                         mButtonDialog.ShowDialog(dialogParams);
                     });
@@ -130,7 +130,7 @@ namespace Connecter.Components.PluginManagerComponent
                         var dialogParams = new MultiButtonDialogOptions { Caption = "SELECT PLUGIN", CloseOnButtonClick = true };
                         // p is the lambda parameter of Select, so each button keeps the name of
                         // its own plugin.
-                        dialogParams.SetButtons(plugins.Select(p => new ButtonInfo(p.Name, (Action)(() => UninstallPlugin(p.Name)))));
+                        dialogParams.SetButtons(plugins.Select(p => new ButtonInfo(p.Name, () => UninstallPlugin(p.Name))));
 
                         mButtonDialog.ShowDialog(dialogParams);
                     });
