@@ -71,7 +71,7 @@ namespace Connecter.Components.Navigation
         public bool RepresentSameStateAs(INavigationAction action)
         {
             TAction typedAction = action as TAction;
-            if (typedAction == (TAction)null)
+            if (typedAction == null)
             {
                 return false;
             }
