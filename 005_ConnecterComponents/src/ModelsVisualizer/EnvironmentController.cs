@@ -56,8 +56,7 @@ namespace Connecter.Components.ModelsVisualizer
           
         private bool ShouldHandleMouseMove()
         {
-            // InputState must be a KeyboardInputState, or the cast throws.
-            return ((KeyboardInputState)InputState).IsCtrlActive && InputState.HasActiveMouseButton && InputState.ActiveMouseButton == MouseButton.Left;
+            return InputState.IsCtrlActive && InputState.HasActiveMouseButton && InputState.ActiveMouseButton == MouseButton.Left;
         }
     }
 }
