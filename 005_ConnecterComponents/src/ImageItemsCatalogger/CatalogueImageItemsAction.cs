@@ -306,15 +306,15 @@ namespace Connecter.Components.ImageItemsCatalogger
     {
       if (tagPath.Count == 1 && tagPath.Name == ParentTagName)
         return false;
-      char? nullable = Options.TagPathSeparator;
-      if (nullable.HasValue)
+      char? tagPathSeparator = Options.TagPathSeparator;
+      if (tagPathSeparator.HasValue)
       {
         char separator = Options.TagPathSeparator.Value;
         foreach (var t in Options.IgnoredTags)
         {
           if (t.Contains(separator))
           {
-            TagPath tagPath2 = new TagPath(StringUtil.ToStringArray(t, separator));
+            TagPath ignoredTagPath = new TagPath(StringUtil.ToStringArray(t, separator));
             TagPath other = tagPath;
             if (
                     tagPath.First() == ParentTagName
@@ -324,7 +324,7 @@ namespace Connecter.Components.ImageItemsCatalogger
               // match, e.g. "Imported keywords/Animals/Cat" is compared as "Animals/Cat".
               other = tagPath.RemoveRoot();
             }
-            if (tagPath2.EqualsCaseInsensitive(other))
+            if (ignoredTagPath.EqualsCaseInsensitive(other))
               return true;
           }
         }
