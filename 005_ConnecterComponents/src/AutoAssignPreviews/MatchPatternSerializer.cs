@@ -15,13 +15,13 @@ namespace Connecter.Components.AutoAssignPreviews
 			// Text without the "p:" prefix carries no IsActive part and is read as active.
 			if (value.StartsWith("p:"))		// [New]
 			{
-				var parts = value.IndexOf(';');
-				var props = value.Substring(0, parts);
-				var propIsActive = props.IndexOf("=");
-				var isActiveValue = props.Substring(propIsActive + 1);
+				var semicolonIndex = value.IndexOf(';');
+				var props = value.Substring(0, semicolonIndex);
+				var equalsSignIndex = props.IndexOf("=");
+				var isActiveValue = props.Substring(equalsSignIndex + 1);
 				matchPattern.IsActive = bool.Parse(isActiveValue);
 
-				patternValue = value.Substring(parts + 1);
+				patternValue = value.Substring(semicolonIndex + 1);
 			}
 			else	// backward-compatible
 			{
