@@ -71,8 +71,7 @@ namespace Connecter.Components.AutoAssignPreviews
             if (excludePatternCheck)
                 return false;
 
-            bool matchPatternCheck = imageFilesMatchPattern.IsEmpty || imageFilesMatchPattern.IsMatch(imageFilePath, itemFilePath);
-            return matchPatternCheck;
+            return imageFilesMatchPattern.IsEmpty || imageFilesMatchPattern.IsMatch(imageFilePath, itemFilePath);
         }
     }
 }

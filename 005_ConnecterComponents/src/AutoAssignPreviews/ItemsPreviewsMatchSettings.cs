@@ -578,8 +578,7 @@ namespace Connecter.Components.AutoAssignPreviews {
         /// array rather than one empty entry.
         /// </summary>
         private string[] ReadStrings(string stringsstr, char separator) {
-            var result = stringsstr.Split(new [] { separator }, StringSplitOptions.RemoveEmptyEntries);
-            return result;
+            return stringsstr.Split(new [] { separator }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>

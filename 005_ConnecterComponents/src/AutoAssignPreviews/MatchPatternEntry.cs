@@ -45,8 +45,7 @@ namespace Connecter.Components.AutoAssignPreviews
         /// </summary>
         public MatchPatternEntry Clone()
         {
-            var result = new MatchPatternEntry(this.Descriptor, this.Value);
-            return result;
+            return new MatchPatternEntry(this.Descriptor, this.Value);
         }
     }
 }
