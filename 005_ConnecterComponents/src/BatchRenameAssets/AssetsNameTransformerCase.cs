@@ -62,8 +62,7 @@ namespace Connecter.Components.BatchRenameAssets
         {
             // Each letter's case is flipped and other characters pass through, so "Box_01a"
             // becomes "bOX_01A".
-            string transformedFileName = new string(fileName.Select(c => (char.IsLetter(c) ? (char.IsUpper(c) ? char.ToLower(c) : char.ToUpper(c)) : c)).ToArray());
-            return transformedFileName;
+            return new string(fileName.Select(c => (char.IsLetter(c) ? (char.IsUpper(c) ? char.ToLower(c) : char.ToUpper(c)) : c)).ToArray());
         }
 
         private string ToFirstLetterCapital(string fileName) 
@@ -71,8 +70,7 @@ namespace Connecter.Components.BatchRenameAssets
             // Only the first character is raised and all the rest is lowered, so "myCAR_01"
             // becomes "Mycar_01".
             string firstChar = fileName.First().ToString();
-            string transformedFileName = firstChar.ToUpper() + fileName.Substring(1).ToLower();
-            return transformedFileName;
+            return firstChar.ToUpper() + fileName.Substring(1).ToLower();
         }
 
         private string ToCapitalizeWords(string fileName) 
