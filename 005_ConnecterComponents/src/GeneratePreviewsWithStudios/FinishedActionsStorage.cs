@@ -203,8 +203,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         {
             if (mSettingsManager.ActiveWorkspace.WorkspaceType == WorkspaceType.HostedTeamwork)
             {
-                var teamworkWorkspaceGuid = ((IHostedTeamworkWorkspace)mSettingsManager.ActiveWorkspace).Guid.ToString();
-                return teamworkWorkspaceGuid;
+                return ((IHostedTeamworkWorkspace)mSettingsManager.ActiveWorkspace).Guid.ToString();
             }
             return mSettingsManager.ActiveWorkspace.Location.ToLower();
         }

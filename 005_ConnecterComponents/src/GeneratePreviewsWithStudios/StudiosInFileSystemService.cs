@@ -103,8 +103,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         public PreviewRenderingStudio GetStudioByGuid(Guid studioGuid)
         {
             DirectoryPath studioDirectoryPath = GetStudioDirectoryPath(studioGuid);
-            var studio = TryGetStudioFromDirectory(studioDirectoryPath);
-            return studio;
+            return TryGetStudioFromDirectory(studioDirectoryPath);
         }
 
         public async Task AddStudioFromPackageAsync(Guid studioGuid, FileName studioFileName, FilePath packageFilePath, bool isUserAdded)
@@ -133,8 +132,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 
             // Built from the inputs, not checked on disk, e.g.
             // Studios/<guid>/Content/<studioFileName>.
-            var studioFilePath = StudiosDirectoryPath.GetFilePath(studioGuid.ToString(), ContentFolderName, studioFileName.ToString());
-            return studioFilePath;
+            return StudiosDirectoryPath.GetFilePath(studioGuid.ToString(), ContentFolderName, studioFileName.ToString());
         }
 
         public void AddOrUpdateTemplate(RenderWithStudioTemplate template)
