@@ -97,8 +97,7 @@ namespace Connecter.Components.ModelsVisualizer
                     source: AssimpSceneSource.ForFilePath(mFilePath),
                     cancellationToken: System.Threading.CancellationToken.None));
 
-            var result = await action.ExecuteAsync().ConfigureAwait(false);
-            return result;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         /// <summary>

@@ -100,8 +100,7 @@ namespace Connecter.Components.ModelsVisualizer
                             renderingResult.Freeze();
                         }
 
-                        var generatedImageThumbnailData = ThumbnailData.ForImage(renderingResult, this.mParams.OriginalImageSize.ToSystemWindowSize());
-                        return generatedImageThumbnailData;
+                        return ThumbnailData.ForImage(renderingResult, this.mParams.OriginalImageSize.ToSystemWindowSize());
 
                     case Load3mfSceneStatus.SceneNotAvailable:
                     case Load3mfSceneStatus.Invalid3mfFile:

@@ -40,8 +40,7 @@ namespace Connecter.Components.ModelsVisualizer
 			var hdriLoader = new HDRLoader(fileSystem, filePath, PBR.PBRDefaultRenderingSettings.HdrLoadMode);
 			// ConfigureAwait(false) avoids resuming on the WPF dispatcher, so blocking on this
 			// task there does not deadlock.
-			var result = await hdriLoader.LoadAsync().ConfigureAwait(false);
-			return result;
+			return await hdriLoader.LoadAsync().ConfigureAwait(false);
 		}
 
 		public HDRLoader(IFileSystem fileSystem, Connecter.IO.FilePath hdrFilePath, HdrLoadMode loadMode)

@@ -79,8 +79,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
       InitializeObjects();
       MaterialsLoadResult materialsLoadResult = mActivityLogger.Measure("Load materials", () => LoadMaterials());
       mRenderingSettings.Parameters.ParamValueChanging += OnRenderingParametersParamValueChangingEventHandler;
-      var result = new RenderingSetupResult(materialsLoadResult);
-      return result;
+      return new RenderingSetupResult(materialsLoadResult);
     }
 
     public async Task<RenderingSetupResult> InitializeAsync()
@@ -88,8 +87,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
       InitializeObjects();
       MaterialsLoadResult materialsLoadResult = await mActivityLogger.MeasureAsync("Load materials", LoadMaterialsAsync);
       mRenderingSettings.Parameters.ParamValueChanging += OnRenderingParametersParamValueChangingEventHandler;
-      var result = new RenderingSetupResult(materialsLoadResult);
-      return result;
+      return new RenderingSetupResult(materialsLoadResult);
     }
 
     /// <summary>
@@ -235,8 +233,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
         case MeshRendererType.Geometry:
           return new GeometryOnlyMeshRenderer(mShaderProgramsManager, mRenderingSettings, mesh);
         default:
-          IMeshRenderer animationMeshRenderer = new AnimationMeshRenderer(mShaderProgramsManager, mRenderingSettings, mesh, mAnimation);
-          return animationMeshRenderer;
+          return new AnimationMeshRenderer(mShaderProgramsManager, mRenderingSettings, mesh, mAnimation);
       }
     }
 

@@ -109,8 +109,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
         Aggregate((k1, k2) => k1.Time > k2.Time ? k1 : k2);
       var scalingKeys = channel.ScalingKeys.Where(f => f.Time > tick).ToList();
       VectorKey endKey = ((scalingKeys.Count() > 0) ? scalingKeys.Aggregate((k1, k2) => k1.Time < k2.Time ? k1 : k2) : startKey);
-      Vector3 scaleVector = Interpolater.GetVector(startKey, endKey, tick);
-      return scaleVector;
+      return Interpolater.GetVector(startKey, endKey, tick);
     }
 
     private static Matrix4 GetRotationMatrix(int tick, NodeAnimationChannel channel)
@@ -120,8 +119,7 @@ namespace Connecter.Components.ModelsVisualizer.Assimp
       var rotationKeys = channel.RotationKeys.Where(f => f.Time > tick).ToList();
       QuaternionKey endKey = ((rotationKeys.Count() > 0) ? rotationKeys.Aggregate((k1, k2) => k1.Time < k2.Time ? k1 : k2) : startKey);
       OpenTK.Quaternion rotationQ = Interpolater.GetQuaternion(startKey, endKey, tick);
-      Matrix4 returnMatrix = Matrix4.CreateFromQuaternion(rotationQ);
-      return returnMatrix;
+      return Matrix4.CreateFromQuaternion(rotationQ);
     }
   }
 }

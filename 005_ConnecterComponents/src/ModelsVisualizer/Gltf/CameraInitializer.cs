@@ -59,8 +59,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
             float distance = Math.Max(Math.Max(sceneBoundingBox.Width, sceneBoundingBox.Height), sceneBoundingBox.Depth) * 4;
             Vector3 cameraDirZ = sceneBoundingBox.ZAxis.HasNaNComponents() ? Vector3.UnitZ : sceneBoundingBox.ZAxis;
             // Subtracting the negated axis moves the camera along +Z from the front-face center.
-            Vector3 position = sceneBoundingBox.FrontCenter - -cameraDirZ * distance;
-            return position;
+            return sceneBoundingBox.FrontCenter - -cameraDirZ * distance;
         }
     }
 }

@@ -34,8 +34,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf
 
         private static byte[] DecodeTextData(string mimeType, string encodedBufferData)
         {
-            byte[] bufferData = encodedBufferData.DecodeBase64EncodedToBytes();
-            return bufferData;
+            return encodedBufferData.DecodeBase64EncodedToBytes();
         }
     }
 }

@@ -72,8 +72,7 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 
 			var materials = await reader.GetMaterialsAsync(this.mParams.FilePath.FullPath).ConfigureAwait(false);
 			// Only the first material of a multi-material package is exported.
-			var material = materials.FirstOrDefault();
-			return material;
+			return materials.FirstOrDefault();
 		}
 
 		private async Task ExportMapsFromMaterialAsync(SBSMaterialMetadata material)
