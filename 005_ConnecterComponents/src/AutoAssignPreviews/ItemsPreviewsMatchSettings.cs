@@ -577,8 +577,8 @@ namespace Connecter.Components.AutoAssignPreviews {
         /// separator. "max;fbx;" reads back as { "max", "fbx" }, and "" reads back as an empty
         /// array rather than one empty entry.
         /// </summary>
-        private string[] ReadStrings(string stringsstr, char separator) {
-            return stringsstr.Split(new [] { separator }, StringSplitOptions.RemoveEmptyEntries);
+        private string[] ReadStrings(string joinedStrings, char separator) {
+            return joinedStrings.Split(new [] { separator }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
