@@ -7,7 +7,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
     /// Passes every path through unchanged and never fails, for transfers where the paths need no
     /// conversion.
     /// </summary>
-    internal class PathConverter_ : PathConverter
+    internal class IdentityPathConverter : PathConverter
     {
         public override bool Convert(RepositoryEntity repository, out string path)
         {
