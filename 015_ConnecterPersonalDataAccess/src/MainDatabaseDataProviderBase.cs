@@ -102,9 +102,9 @@ namespace Connecter.Personal.DataAccess
 		{
 			// Both the stored rows and pending additions are combined, then anything pending
 			// deletion is filtered out.
-			IEnumerable<TEntity> issueEntities = QueryableSet;
+			IEnumerable<TEntity> storedEntities = QueryableSet;
 
-			return issueEntities.Concat(AddedEntities)
+			return storedEntities.Concat(AddedEntities)
 								.Where(e => !DeletedEntities.Contains(e))
 								.ToList();
 		}
