@@ -113,8 +113,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             // The cancellation token goes into the action's parameters, so the validation itself
             // can stop partway through.
             var action = new ValidateForNewVersionAction(mFileSystem, mStorageProvider, new ValidateForNewVersionActionParams(item, cancellation));
-            var res = await action.ExecuteAsync().ConfigureAwait(false);
-            return res;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
         
         async void okNewFolderClickEventHandler(DirectoryPath newDirectoryPath) {

@@ -37,9 +37,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // each enumeration.
             var addNewVersionActionsArray = addNewVersionActions.ToArray();
 
-            var actionExecutionResult = await mBatchExecutor.ExecuteAsync<AddNewVersionResult>(addNewVersionActionsArray).ConfigureAwait(false);
-
-            return actionExecutionResult;
+            return await mBatchExecutor.ExecuteAsync<AddNewVersionResult>(addNewVersionActionsArray).ConfigureAwait(false);
         }
 
         public async Task<IEnumerable<RollbackToVersionResult>> RollbackToVersionAsync(
@@ -64,11 +62,9 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                     .Select(i => CreateRollbackAction(i.Item, i.Version, description, uploadProgress))
                     .ToArray();
 
-                var actionExecutionResult = await mBatchExecutor
+                return await mBatchExecutor
                     .ExecuteAsync<RollbackToVersionResult>(rollbackActions)
                     .ConfigureAwait(false);
-
-                return actionExecutionResult;
             }
             else
             {
@@ -97,17 +93,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                     mStorageProvider,
                     new UpdateFileContentToLatestVersionActionParams(item, version));
 
-                var actionExecutionResult = await mBatchExecutor
+                return await mBatchExecutor
                     .ExecuteAsync<RevertFileContentToVersionResult>(action)
                     .ConfigureAwait(false);
-
-                return actionExecutionResult;
             }
             else
             {
-                var updateStateResult = RevertFileContentToVersionResult.Cancelled(item.Guid);
-
-                return updateStateResult;
+                return RevertFileContentToVersionResult.Cancelled(item.Guid);
             }
         }
 
@@ -138,19 +130,15 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 // cancelled projection below returns an empty sequence.
                 if (itemActionPairs.Any())
                 {
-                    var updateStateResult = await mBatchExecutor
+                    return await mBatchExecutor
                         .ExecuteAsync<RevertFileContentToVersionResult>(itemActionPairs)
                         .ConfigureAwait(false);
-
-                    return updateStateResult;
                 }
             }
 
-            var cancelledUpdateStateResults = items
+            return items
                 .Select(i => RevertFileContentToVersionResult.Cancelled(i.Guid))
                 .ToArray();
-
-            return cancelledUpdateStateResults;
         }
 
         public async Task<DownloadVersionFileContentResult> GetRevisionContentAsync(
@@ -171,9 +159,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
             // Runs the action directly rather than through the batch executor, which the action
             // receives to run its own steps.
-            var actionResult = await action.ExecuteAsync().ConfigureAwait(false);
-
-            return actionResult;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
     }
 }
