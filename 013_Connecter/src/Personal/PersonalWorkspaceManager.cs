@@ -137,9 +137,7 @@ namespace Connecter.Personal
 
                 var actionParams = new ValidatePersonalWorkspaceActionParams(personalWorkspace);
                 var action = new ValidatePersonalWorkspaceAction(mFileSystem, actionParams);
-                var result = await action.ExecuteAsync().ConfigureAwait(false);
-
-                return result;
+                return await action.ExecuteAsync().ConfigureAwait(false);
             }
         }
 
@@ -388,9 +386,7 @@ namespace Connecter.Personal
 
             // A new instance with its own settings provider is created on every call. Two calls
             // for the same path give distinct objects.
-            var workspace = new PersonalWorkspace(workspaceSettingsProvider, workspacePath);
-
-            return workspace;
+            return new PersonalWorkspace(workspaceSettingsProvider, workspacePath);
         }
 
         private void OnApplicationShuttingDownMessageHandler()

@@ -14,14 +14,12 @@ namespace Connecter.Personal.Components.WorkspaceBackup
 
 		public static PersonalWorkspaceBackupSettings CreateDefaultSettings()
 		{
-			var result = new PersonalWorkspaceBackupSettings()
+			return new PersonalWorkspaceBackupSettings()
 			{
 				BackupMode = DefaultBackupMode,
 				MaxBackupsCount = DefaultMaxBackupsCount,
 				BackupsDirectoryPath = DirectoryPath.Empty,
 			};
-
-			return result;
 		}
 	}
 }
