@@ -225,10 +225,8 @@ namespace Connecter.Teamwork
 
             // Microsoft sign-in always builds a new user and never touches the users cache, unlike
             // password sign-in.
-            var user = new HostedTeamworkWorkspaceUser(
+            return new HostedTeamworkWorkspaceUser(
                 accountInfo.ID, accountInfo.Guid.ToGuid(), accountInfo.Email, accountInfo.Name, UserAuthenticationMethod.ForToken(token));
-
-            return user;
         }
 
         public Task<IHostedTeamworkWorkspaceUser> AuthenticateUserAsync(string email, string password)

@@ -165,11 +165,10 @@ namespace Connecter.Teamwork.Serverless.DataAccess
 			userDocument.LoadXml(utf_8String);
 
 			//Create TeamworkWorkspaceUser instance from the document content
-			var result = new ServerlessTeamworkWorkspaceUser(workspacePath,
+			return new ServerlessTeamworkWorkspaceUser(workspacePath,
 				Guid.Parse(userDocument.GetElementsByTagName("ApplicationGUID").Item(0).InnerXml),
 				userDocument.GetElementsByTagName("UserName").Item(0).InnerText,
 				(TeamworkWorkspaceUserRights)Enum.Parse(typeof(TeamworkWorkspaceUserRights), userDocument.GetElementsByTagName("UserRights").Item(0).InnerXml));
-			return result;
 		}
 
 		private const string UserEntryDocumentContent = "<WorkspaceUser>" +
