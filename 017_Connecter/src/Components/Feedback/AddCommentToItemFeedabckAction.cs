@@ -45,9 +45,7 @@ namespace Connecter.Components.Feedback
             // The item must be catalogued before the transaction runs, because the context entity
             // is keyed on Item.ID and Item.Guid.
             await CatalogueItemIfNecessaryAsync().ConfigureAwait(false);
-            var result = await AddCommentAsync().ConfigureAwait(false);
-
-            return result;
+            return await AddCommentAsync().ConfigureAwait(false);
         }
 
         #endregion

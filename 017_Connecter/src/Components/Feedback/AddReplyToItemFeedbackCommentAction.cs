@@ -44,8 +44,7 @@ namespace Connecter.Components.Feedback
             return mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit,
                 async tx =>
                 {
-                    var result = await AddReplyToCommentAsync().ConfigureAwait(false);
-                    return result;
+                    return await AddReplyToCommentAsync().ConfigureAwait(false);
                 });
         }
 

@@ -36,9 +36,7 @@ namespace Connecter.Components.Feedback
             // command starts.
             VerifyUserCanUpdateReply();
 
-            var result = await AddReplyAsync().ConfigureAwait(false);
-
-            return result;
+            return await AddReplyAsync().ConfigureAwait(false);
         }
 
         #endregion
