@@ -583,16 +583,14 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         private VersionPreviewEntity CreateVersionPreviewEntity(VersionEntity version, PreviewData previewData)
         {
-            var entity = new VersionPreviewEntity(version, previewData.PreviewSource.PreviewFileName.ToString(), GetPreviewFormat(previewData), previewData.PreviewHash,
+            return new VersionPreviewEntity(version, previewData.PreviewSource.PreviewFileName.ToString(), GetPreviewFormat(previewData), previewData.PreviewHash,
                 GetThumbnailHashAsString(previewData), GetThumbnailFormat(previewData));
-            return entity;
         }
 
         private VersionVariantPreviewEntity CreateVariantPreviewEntity(VersionVariantEntity variant, PreviewData previewData)
         {
-            var entity = new VersionVariantPreviewEntity(variant, previewData.PreviewSource.PreviewFileName.ToString(), GetPreviewFormat(previewData), previewData.PreviewHash, 
+            return new VersionVariantPreviewEntity(variant, previewData.PreviewSource.PreviewFileName.ToString(), GetPreviewFormat(previewData), previewData.PreviewHash, 
                 GetThumbnailHashAsString(previewData), GetThumbnailFormat(previewData));
-            return entity;
         }
 
         private string GetThumbnailHashAsString(PreviewData previewData)

@@ -50,9 +50,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // The target folder must exist before the write in SaveFileToDiskAsync.
             this.mFileSystem.CreateDirectoryIfNotExists(this.Params.VersionFilePath.DirectoryPath);
 
-            var result = await this.DownloadVersionFileAsync().ConfigureAwait(false);
-
-            return result;
+            return await this.DownloadVersionFileAsync().ConfigureAwait(false);
         }
 
         private async Task<DownloadVersionFileContentResult> DownloadVersionFileAsync()

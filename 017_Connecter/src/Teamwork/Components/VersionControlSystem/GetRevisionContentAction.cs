@@ -88,8 +88,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // download targets the same item, revision and path.
             var action = new DownloadFileContentForVersionAction(mFileSystem, mStorageProvider, new DownloadFileContentForVersionActionParams(mParams.Item, revisionDetails, versionFilePath));
             // The download runs through the shared batch executor rather than directly.
-            var result = await mBatchExecutor.ExecuteAsync<DownloadVersionFileContentResult>(action).ConfigureAwait(false);
-            return result;
+            return await mBatchExecutor.ExecuteAsync<DownloadVersionFileContentResult>(action).ConfigureAwait(false);
         }
     }
 }

@@ -101,8 +101,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // "scan.png" becomes "scan" with the JPEG extension.
             var previewFileName = sourcePreviewFileName.ChangeExtension(thumbnailExtension);
 
-            var previewSource = VersionPreviewSource.FromImageData(previewFileName, imageData, new VersionPreviewThumbnailData(thumbnailData, thumbnailExtension));
-            return previewSource;
+            return VersionPreviewSource.FromImageData(previewFileName, imageData, new VersionPreviewThumbnailData(thumbnailData, thumbnailExtension));
         }
     }
 }

@@ -134,18 +134,14 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         async Task<ReviewVersionResult> DownloadRevisionAsync(FilePath versionFilePath, IRevisionDetails revisionDetails)
         {
             var result = await DownloadRevisionContentAsync(versionFilePath, revisionDetails).ConfigureAwait(false);
-            var reviewVersionResult = ProcessDownloadResult(result);
-
-            return reviewVersionResult;
+            return ProcessDownloadResult(result);
         }
 
         async Task<DownloadVersionFileContentResult> DownloadRevisionContentAsync(FilePath versionFilePath, IRevisionDetails revisionDetails)
         {
             var downloadAction = new DownloadFileContentForVersionAction(mFileSystem, mStorageProvider, new DownloadFileContentForVersionActionParams(mParams.Item, revisionDetails, versionFilePath));
             // The download runs through the shared batch executor.
-            var result = await mBatchExecutor.ExecuteAsync<DownloadVersionFileContentResult>(downloadAction).ConfigureAwait(false);
-
-            return result;
+            return await mBatchExecutor.ExecuteAsync<DownloadVersionFileContentResult>(downloadAction).ConfigureAwait(false);
         }
 
         ReviewVersionResult ProcessDownloadResult(DownloadVersionFileContentResult downloadResult)

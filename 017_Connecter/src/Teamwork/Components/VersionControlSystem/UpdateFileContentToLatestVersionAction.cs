@@ -145,9 +145,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             // Passes this action as the activity logger, so the download step is timed under this
             // action.
             var action = new DownloadAndUpdateFileContentToVersionAction(this.mFileSystem, this, this.mStorageProvider, new DownloadAndUpdateFileContentToVersionActionParams(Item, this.Version));
-            var result = await action.ExecuteAsync().ConfigureAwait(false);
-
-            return result;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         protected override IVersionControlActionResult GetCancelledResult()

@@ -12,11 +12,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
         public static UpdateFileContentToVersionResult Successful(byte[] fileContent)
         {
-            var result = new UpdateFileContentToVersionResult(fileContent)
+            return new UpdateFileContentToVersionResult(fileContent)
             {
                 IsSuccessful = true
             };
-            return result;
         }
         
         /// <summary>

@@ -60,8 +60,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.DataAccess
             var obj = await GetObjectForItemAsync(itemID).ConfigureAwait(false);
             if (obj == null)
                 return Enumerable.Empty<Revision>();
-            var rev = await Revisions.Where(c => c.ObjectID == obj.ID).OrderBy(c => c.RevisionNumber).ToListAsync();
-            return rev;
+            return await Revisions.Where(c => c.ObjectID == obj.ID).OrderBy(c => c.RevisionNumber).ToListAsync();
         }
 
         /// <summary>

@@ -77,8 +77,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
                 .ConfigureAwait(false);
 
             // Folders, deleted entries and missing paths all count as not existing.
-            var exists = (metadata != null) && metadata.IsFile && !metadata.IsDeleted;
-            return exists;
+            return (metadata != null) && metadata.IsFile && !metadata.IsDeleted;
         }
 
         /// <summary>
@@ -116,14 +115,12 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
             // The stream is disposed only after the awaited upload has finished.
             using (var stream = new MemoryStream(data))
             {
-                var result = await UploadFileCoreAsync(
+                return await UploadFileCoreAsync(
                     oauth2AccessToken,
                     stream,
                     dropboxPath,
                     new DummyProgress(),
                     cancellation).ConfigureAwait(false);
-
-                return result;
             }
         }
 
@@ -159,15 +156,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
         {
             using (var stream = new MemoryStream(data))
             {
-                var result = await UploadFileAsync(
+                return await UploadFileAsync(
                     oauth2AccessToken,
                     dropboxPath,
                     stream,
                     compressionService,
                     uploadProgress,
                     cancellation).ConfigureAwait(false);
-
-                return result;
             }
         }
 
@@ -432,7 +427,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
 
                     memoryStream.Position = 0;
 
-                    var metadata = await client.Files.UploadAsync(
+                    return await client.Files.UploadAsync(
                         filePath,
                         mode:       WriteMode.Overwrite.Instance,
                         autorename: false,
@@ -440,8 +435,6 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
                         mute:       false,
                         propertyGroups: null,
                         body:       memoryStream).ConfigureAwait(false);
-
-                    return metadata;
                 }
             });
         }
@@ -597,8 +590,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
             {
                 using (var client = new DropboxClient(oauth2AccessToken))
                 {
-                    var result = await asyncAction(client).ConfigureAwait(false);
-                    return result;
+                    return await asyncAction(client).ConfigureAwait(false);
                 }
             }
             catch (AuthException ex)
@@ -625,8 +617,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
         private static Boolean IsPathNotFoundError(ApiException<DeleteError> ex)
         {
             DeleteError.PathLookup pathLookup = ex.ErrorResponse.AsPathLookup;
-            var isPathNotFoundError = (pathLookup != null) && pathLookup.Value.IsNotFound;
-            return isPathNotFoundError;
+            return (pathLookup != null) && pathLookup.Value.IsNotFound;
         }
 
         private static void ProcessAuthError(ApiException<global::Dropbox.Api.Auth.AuthError> ex)

@@ -44,9 +44,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
             {
                 var filePath = mPathProvider.GetFilePathFor(itemGuid, hash, storageLocation);
 
-                var isAvailable = await mDropboxApi.FileExistsAsync(filePath).ConfigureAwait(false);
-
-                return isAvailable;
+                return await mDropboxApi.FileExistsAsync(filePath).ConfigureAwait(false);
             }
             catch (global::Dropbox.Api.AuthException e)
             {
@@ -172,9 +170,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
             {
                 var filePath = mPathProvider.GetFilePathFor(itemGuid, hash, storageLocation);
 
-                var sharedPath = await mDropboxApi.ShareFileAsync(filePath).ConfigureAwait(false);
-
-                return sharedPath;
+                return await mDropboxApi.ShareFileAsync(filePath).ConfigureAwait(false);
             }
             catch (global::Dropbox.Api.AuthException e)
             {

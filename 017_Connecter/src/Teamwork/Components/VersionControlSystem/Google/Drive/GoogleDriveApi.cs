@@ -42,9 +42,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.Drive
             // directly under the root folder.
             query.FolderID = mRootFolderID;
 
-            var result = await ListItemsAsync(query, options).ConfigureAwait(false);
-
-            return result;
+            return await ListItemsAsync(query, options).ConfigureAwait(false);
         }
 
         public async Task<ListDriveItemsResult> ListItemsAsync(GoogleDriveSearchQuery query, ListDriveItemsOptions options = ListDriveItemsOptions.None)
@@ -110,9 +108,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.Drive
             GoogleDriveSearchQuery listFolderContentQuery = new GoogleDriveSearchQuery();
             listFolderContentQuery.FolderID = folderID;
 
-            var folderContent = await ListItemsAsync(listFolderContentQuery, options).ConfigureAwait(false);
-
-            return folderContent;
+            return await ListItemsAsync(listFolderContentQuery, options).ConfigureAwait(false);
         }
 
         public async Task<GetDriveItemResult> GetItemByPathAsync(WebResourcePath itemPath, ListDriveItemsOptions options = ListDriveItemsOptions.None)
@@ -451,9 +447,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.Drive
                 throw new FileNotFoundException("Sharing file failed");
             }
 
-            var result = await ShareFileByIDAsync(getItemResult.Item.ID).ConfigureAwait(false);
-
-            return result;
+            return await ShareFileByIDAsync(getItemResult.Item.ID).ConfigureAwait(false);
         }
 
         public async Task<string> ShareFileByIDAsync(string itemID)
@@ -479,9 +473,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.Drive
 
                 if (getItemResult.IsSuccessful)
                 {
-                    var webViewLink = getItemResult.Item.WebContentLink;
-
-                    return webViewLink;
+                    return getItemResult.Item.WebContentLink;
                 }
 
                 throw new FileNotFoundException("Sharing file failed");
@@ -554,9 +546,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.Drive
 
                 AddSharedDrivesParam(request);
 
-                var driveItem = await request.GetResponseAsync<DriveItem>().ConfigureAwait(false);
-
-                return driveItem;
+                return await request.GetResponseAsync<DriveItem>().ConfigureAwait(false);
             }).ConfigureAwait(false);
 
             return createdItem;

@@ -68,9 +68,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.Drive
 		public async Task<string> ShareContentAsync(Guid itemGuid, SHA256Hash hash, StorageLocation storageLocation)
 		{
 			var storagePath    = GetStoragePath(itemGuid, hash, storageLocation);
-			var contentLink = await mApi.ShareFileAsync(storagePath).ConfigureAwait(false);
-
-			return contentLink;
+			return await mApi.ShareFileAsync(storagePath).ConfigureAwait(false);
 		}
 
 		public async Task CopyContentAsync(Guid itemGuid, CopyContentSource sourceContentData, StorageLocation destinationLocation)

@@ -46,7 +46,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
             (
                 async () =>
                 {
-                    var rsp = await this.mWebRequestFactory
+                    return await this.mWebRequestFactory
                         .CreateGetRequestWithAuthorization
                         (
                             this.mUrlProvider.GetListObjectsUrl(),
@@ -55,7 +55,6 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorag
                         )
                         .GetResponseAsync<ListObjectsResult>()
                         .ConfigureAwait( false );
-                    return rsp;
                 }
             )
                 .ConfigureAwait( false );
