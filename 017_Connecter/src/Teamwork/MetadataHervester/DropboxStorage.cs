@@ -30,9 +30,7 @@ namespace Connecter.Teamwork.MetadataHervester
                 return null;
             }
 
-            var bitmapSource = BitmapSourceFactory.FromBytes(downloadFileContentResult.FileContent);
-
-            return bitmapSource;
+            return BitmapSourceFactory.FromBytes(downloadFileContentResult.FileContent);
         }
 
         public async Task<bool> StoreAsync(IO.FileName thumbnailName, byte[] data)

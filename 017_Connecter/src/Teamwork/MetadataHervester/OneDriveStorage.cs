@@ -35,8 +35,7 @@ namespace Connecter.Teamwork.MetadataHervester
             // "no thumbnail available".
             if (downloadContent.IsSuccessful)
             {
-                var image = BitmapSourceFactory.FromBytes(downloadContent.FileContent);
-                return image;
+                return BitmapSourceFactory.FromBytes(downloadContent.FileContent);
             }
             else
             {

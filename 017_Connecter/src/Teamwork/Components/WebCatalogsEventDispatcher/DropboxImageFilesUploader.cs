@@ -88,9 +88,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 
             // Links are requested only after both uploads complete, since sharing needs the
             // thumbnail file to exist at its path.
-            var contentLinks = await GenerateDropboxLinksAsync(dropboxPaths).ConfigureAwait(false);
-
-            return contentLinks;
+            return await GenerateDropboxLinksAsync(dropboxPaths).ConfigureAwait(false);
         }
 
         private PreviewDropboxPaths GetDropboxPaths(IBaseItem item, IItemPreview preview)

@@ -192,8 +192,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 			mProgress.OperationInfo.StatusMessage = syncAssetsData.GetStatusMessage();
 			await mProgressStorage.SaveSyncProgressAsync(mProgress).ConfigureAwait(false);
 
-			var uploadResult = await mItemPreviewsUploader.UploadNativePreviewAsync(asset, UnavailableImagesStrategy.ReplaceImage, mCancellation).ConfigureAwait(false);
-			return uploadResult;
+			return await mItemPreviewsUploader.UploadNativePreviewAsync(asset, UnavailableImagesStrategy.ReplaceImage, mCancellation).ConfigureAwait(false);
 		}
 
 		private async Task<ProcessedAssetData> UploadPreviewsSuccessfulAsync(IBaseItem asset, NativePreviewUploadResult uploadResult, SyncAssetsData syncAssetsData)

@@ -69,13 +69,11 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             }
 
             // Proceed with custom image previews
-            var customPreviewsResults = await UploadCustomImagePreviewsAsync(
+            return await UploadCustomImagePreviewsAsync(
                item.Guid,
                item.GetCustomImagePreviews(),
                unavailableImagesStrategy,
                cancellation).ConfigureAwait(false);
-
-            return customPreviewsResults;
         }
 
         public async Task<NativePreviewUploadResult> UploadNativePreviewAsync(
