@@ -32,8 +32,7 @@ namespace Connecter.Teamwork.DataAccess
 			// Raw SQL bypasses the entity set, so pending, unsaved changes are not reflected in
 			// the result.
 			var query = DatabaseContext.Database.SqlQuery<ItemTagLink>("SELECT Item_ID as ItemID, Tag_ID as TagID FROM Items_Tags");
-			var itemsTags = query.ToArray();
-			return itemsTags;
+			return query.ToArray();
 		}
 
 		public Connecter.Model.BusinessObjects.ItemEntity FindByID(long id, ItemLoadOptions options)

@@ -82,8 +82,7 @@ namespace Connecter.Teamwork.DataAccess
 		/// </summary>
 		public IEnumerable<TagEntity> GetRootTags()
 		{
-			var oQuery = Find(t => t.Parent == null);
-			return oQuery;
+			return Find(t => t.Parent == null);
 		}
 
 		/// <summary>
