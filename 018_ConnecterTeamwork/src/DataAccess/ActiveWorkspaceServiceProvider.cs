@@ -10,7 +10,7 @@ namespace Connecter.Teamwork.DataAccess
 
   /// <summary>
   /// The one IWorkspaceServiceProvider export (all parts share one container). When composed it
-  /// takes the provider of the active workspace, as 015's provider binds to the personal workspace
+  /// takes the provider of the active workspace, as PersonalWorkspaceServiceProvider binds to the personal workspace
   /// then: the teamwork one when the serverless or hosted workspace manager has set a team
   /// workspace on ITeamworkModuleState, the personal one otherwise; the other is never created.
   /// Its importers are first composed after the startup workspace is activated, and a workspace

@@ -41,7 +41,7 @@ namespace Connecter.Teamwork.DataAccess
             ITeamworkWorkspace workspace = teamworkModuleState.ActiveWorkspace;
 
             // No team workspace is active in a personal session: its previews folder is used, as
-            // 015's provider (left out, all parts share one container) did.
+            // the personal ItemPreviewImagesDataProvider (left out, all parts share one container) did.
             if (workspace == null)
                 mProvider = new InFolderItemPreviewImagesDataProvider(fileSystem, previewsGenerator,
                                                                       personalModuleState.ActiveWorkspace.FullSizePreviewsDirectoryPath);

@@ -7,7 +7,7 @@ namespace Connecter.Model.Personal
     /// Shared MEF export: every command is permitted, so the permission set never changes and
     /// PermissionsChanged is never raised.
     /// </summary>
-    [Export("PersonalPermissionsManager", typeof(IPermissionsManager))] // taken by 017 ActiveWorkspacePermissionsManager (the one IPermissionsManager export) in a personal session
+    [Export("PersonalPermissionsManager", typeof(IPermissionsManager))] // taken by ActiveWorkspacePermissionsManager (the one IPermissionsManager export) in a personal session
     [PartCreationPolicy(CreationPolicy.Shared)]
     class PermissionsManager : IPermissionsManager
     {

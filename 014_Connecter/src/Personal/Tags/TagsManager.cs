@@ -8,7 +8,7 @@ namespace Connecter.Personal.Tags {
     /// imported services to the base class.
     /// </summary>
     [PartCreationPolicy(CreationPolicy.Shared)]
-    [Export("PersonalTagsManager", typeof(ITagsManager))] // taken by 017 ActiveWorkspaceTagsManager (the one ITagsManager export) in a personal session
+    [Export("PersonalTagsManager", typeof(ITagsManager))] // taken by ActiveWorkspaceTagsManager (the one ITagsManager export) in a personal session
     class TagsManager : TagsManagerBase {
         [ImportingConstructor]
         public TagsManager(ITagsTree tagsTree, ITagFactory tagFactory, IConcurrencyManager concurrencyManager, IPermissionsManager permissionsManager, ITransactionManager transactionManager, IWorkspaceServiceProvider workspaceServiceProvider)

@@ -6,8 +6,8 @@ namespace Connecter.Model.Teamwork
 
   /// <summary>
   /// The one IPermissionsManager export (all parts share one container). When composed it takes
-  /// the manager of the active workspace, as ActiveWorkspaceServiceProvider (018) does: this
-  /// part's PermissionsManager when a team workspace is set on ITeamworkModuleState, 014's
+  /// the manager of the active workspace, as ActiveWorkspaceServiceProvider does: the
+  /// teamwork PermissionsManager when a team workspace is set on ITeamworkModuleState, the personal one
   /// (everything permitted) otherwise; the other is never created. A workspace stays active for
   /// the whole process (activating another restarts it).
   /// </summary>

@@ -10,9 +10,9 @@ namespace Connecter.Teamwork.Tags
 
   /// <summary>
   /// The one ITagsManager export (all parts share one container). When composed it takes the
-  /// manager of the active workspace, as ActiveWorkspaceServiceProvider (018) does: this part's
+  /// manager of the active workspace, as ActiveWorkspaceServiceProvider does: the teamwork
   /// TagsManager (ordering priorities kept as tag attributes) when a team workspace is set on
-  /// ITeamworkModuleState, 014's otherwise; the other is never created.
+  /// ITeamworkModuleState, the personal one otherwise; the other is never created.
   /// </summary>
   [PartCreationPolicy(CreationPolicy.Shared)]
   [Export(typeof(ITagsManager))]
