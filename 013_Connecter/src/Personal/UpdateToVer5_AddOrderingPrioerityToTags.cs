@@ -25,11 +25,11 @@ namespace Connecter.Personal
 				double priority = 0.0;
 				var propertyValue = tagDTO.Properties.FirstOrDefault(p => p.Name == "Description");
 
-				if (propertyValue != null && !string.IsNullOrEmpty((string)(object)propertyValue.Value))
+				if (propertyValue != null && !string.IsNullOrEmpty((string)propertyValue.Value))
 				{
 					// Invariant culture means "2.5" parses to 2.5 whatever the locale; when
 					// parsing fails, TryParse sets priority to 0.
-					double.TryParse((string)(object)propertyValue.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out priority);
+					double.TryParse((string)propertyValue.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out priority);
 					// Any non-empty Description is cleared, even one that was not numeric.
 					tagDTO.SetPropertyValue("Description", null);
 				}
