@@ -48,7 +48,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
 			// The recorded Type field is ignored, so the caller's T alone decides the shape and
 			// unknown properties are dropped.
-			return (T) ( (JObject) ( (dynamic) obj ).Data ).ToObject<T>();
+			return ( (JObject) ( (dynamic) obj ).Data ).ToObject<T>();
 		}
 
 		/// <summary>

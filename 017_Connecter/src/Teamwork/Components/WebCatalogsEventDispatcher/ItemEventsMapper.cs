@@ -117,8 +117,8 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
             // to the catalog, so a move into another folder with the same name sends nothing.
             if (itemChangedEvent.PropertyName == "FullPath" || itemChangedEvent.PropertyName == "FileName")
             {
-                FilePath oldPath = ((string) itemChangedEvent.OldPropertyValue).ToFilePath();
-                FilePath newPath = ((string)itemChangedEvent.PropertyValue).ToFilePath();
+                FilePath oldPath = itemChangedEvent.OldPropertyValue.ToFilePath();
+                FilePath newPath = itemChangedEvent.PropertyValue.ToFilePath();
 
                 if (newPath.FileName != oldPath.FileName)
                 {
