@@ -94,7 +94,7 @@ namespace Connecter.Teamwork
                     // The mutexes below guard this whole startup pass. Live dispatch through
                     // DispatchEventsAsync waits until the replay finishes, so the saved ID and
                     // pending list are never written by two passes at once.
-                    if (!mSettingsProvider.Exists((ushort)SettingsKeys.LastProccessedTeamworkEventID))
+                    if (!mSettingsProvider.Exists(SettingsKeys.LastProccessedTeamworkEventID))
                     {
                         // The newest existing ID becomes the baseline. Events already in the table
                         // at first run are never delivered.
@@ -102,13 +102,13 @@ namespace Connecter.Teamwork
 
                         //No last event id, so this is like a fresh app that has just got the monitoring going.
                         //So, just dispatch this id as the last id to avoid processing unnecessary events from earlier sessions.
-                        mSettingsProvider.SetLongValue((ushort)SettingsKeys.LastProccessedTeamworkEventID, id == -1 ? 0L : id);
+                        mSettingsProvider.SetLongValue(SettingsKeys.LastProccessedTeamworkEventID, id == -1 ? 0L : id);
                         return;
                     }
 
                     // The zero default applies only if the stored value cannot be read, since its
                     // existence was checked above.
-                    var lastSessionEventID = mSettingsProvider.TryGetLongValue((ushort)SettingsKeys.LastProccessedTeamworkEventID, 0L);
+                    var lastSessionEventID = mSettingsProvider.TryGetLongValue(SettingsKeys.LastProccessedTeamworkEventID, 0L);
 
                     // A stored value of zero means no event ID was known when the baseline was
                     // taken, so nothing is replayed this session.
@@ -117,7 +117,7 @@ namespace Connecter.Teamwork
                         return;
                     }
 
-                    var pendingHandlersString = mSettingsProvider.TryGetStringValue((ushort)SettingsKeys.PendingWorkspaceEventHandlersIDs);
+                    var pendingHandlersString = mSettingsProvider.TryGetStringValue(SettingsKeys.PendingWorkspaceEventHandlersIDs);
                     var pendingHandlersExist = string.IsNullOrEmpty(pendingHandlersString) == false;
 
                     if (!pendingHandlersExist)
@@ -222,8 +222,8 @@ namespace Connecter.Teamwork
                 // The ID is saved before the event is decoded or handed out, so after a crash the
                 // next startup treats this event as the last one recorded. The pending list saved
                 // on the next line is what lets startup tell which handlers still need it.
-                mSettingsProvider.SetLongValue((ushort)SettingsKeys.LastProccessedTeamworkEventID, e.ID); //Save current id as last id
-                mSettingsProvider.SetStringValue((ushort)SettingsKeys.PendingWorkspaceEventHandlersIDs, pendingHandlerIDs.ToString(';'));
+                mSettingsProvider.SetLongValue(SettingsKeys.LastProccessedTeamworkEventID, e.ID); //Save current id as last id
+                mSettingsProvider.SetStringValue(SettingsKeys.PendingWorkspaceEventHandlersIDs, pendingHandlerIDs.ToString(';'));
 
                 Connecter.IWorkspaceEvent workspaceEvent = null;
                 try
@@ -234,7 +234,7 @@ namespace Connecter.Teamwork
                 {
                     // An empty list is saved so that startup does not replay an event that cannot
                     // be decoded. The saved ID still advances past it.
-                    mSettingsProvider.SetStringValue((ushort)SettingsKeys.PendingWorkspaceEventHandlersIDs, string.Empty); //Save empty since there were no successful handlers
+                    mSettingsProvider.SetStringValue(SettingsKeys.PendingWorkspaceEventHandlersIDs, string.Empty); //Save empty since there were no successful handlers
                     Log.Error(ex, "Error while deserializing event");
                     continue;
                 }
@@ -269,7 +269,7 @@ namespace Connecter.Teamwork
                     // Saving after every handler keeps the stored list accurate at any point a
                     // crash could interrupt the loop. If every handler is reached, the stored
                     // string ends up empty.
-                    mSettingsProvider.SetStringValue((ushort)SettingsKeys.PendingWorkspaceEventHandlersIDs, pendingHandlerIDs.ToString(';'));
+                    mSettingsProvider.SetStringValue(SettingsKeys.PendingWorkspaceEventHandlersIDs, pendingHandlerIDs.ToString(';'));
                 }
             }
 
