@@ -94,7 +94,7 @@ namespace Connecter.Teamwork.CustomIcons
 
             // The workspace event is recorded in the background; a failure is only logged and the
             // method still reports success.
-            var ctx = mWorkspaceServiceProvider.StartWorkspaceCommandAsync(cmdCtx =>
+            var storeEventTask = mWorkspaceServiceProvider.StartWorkspaceCommandAsync(cmdCtx =>
             {
                 cmdCtx.AddEvent(new CustomIconsPackageInstalledWorkspaceEvent
                 {
@@ -104,7 +104,7 @@ namespace Connecter.Teamwork.CustomIcons
                 });
                 cmdCtx.SaveChanges();
             }).ContinueOnDefaultContext();
-            ctx.OnError(ex => sybelio.Diagnostics.Log.Error(ex, "Error while storing event for icon packages installed"));
+            storeEventTask.OnError(ex => sybelio.Diagnostics.Log.Error(ex, "Error while storing event for icon packages installed"));
 
             return IconsPackageInstallResult.Success;
         }
@@ -131,7 +131,7 @@ namespace Connecter.Teamwork.CustomIcons
             MessageBus.PublishEventAsync(new CustomIconsPackageUninstalled());
 
             // Like install, the event is recorded in the background and errors are only logged.
-            var ctx2 = mWorkspaceServiceProvider.StartWorkspaceCommandAsync(cmdCtx =>
+            var storeEventTask = mWorkspaceServiceProvider.StartWorkspaceCommandAsync(cmdCtx =>
             {
                 cmdCtx.AddEvent(new CustomIconsPackageUninstalledWorkspaceEvent
                 {
@@ -139,7 +139,7 @@ namespace Connecter.Teamwork.CustomIcons
                 });
                 cmdCtx.SaveChanges();
             }).ContinueOnDefaultContext();
-            ctx2.OnError(ex => sybelio.Diagnostics.Log.Error(ex, "Error while storing event for icon packages uninstalled"));
+            storeEventTask.OnError(ex => sybelio.Diagnostics.Log.Error(ex, "Error while storing event for icon packages uninstalled"));
         }
 
         private IHostedTeamworkWorkspace ActiveHostedWorkspace
