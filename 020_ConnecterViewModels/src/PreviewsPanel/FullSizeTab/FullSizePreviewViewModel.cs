@@ -133,23 +133,22 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
 
                 var result = await GetPreviewFromSourceAsync();
 
-                GetPreviewFromSourceResult result1 = result;
                 // Cancellation is checked before the result, so a disposed view model ends in
                 // Cancelled even if the load succeeded.
                 if (mCancellation.IsCancellationRequested)
                 {
                     PreviewState = FullSizePreviewState.Cancelled;
                 }
-                else if (result1.IsSuccessful)
+                else if (result.IsSuccessful)
                 {
-                    FullSizeImage = result1.Image;
+                    FullSizeImage = result.Image;
 
                     PreviewState = FullSizePreviewState.Loaded;
                 }
                 else
                 {
                     // Listeners hear about the failure before PreviewState changes to Failed.
-                    RaiseLoadingPreviewFailed(result1.ErrorMessage);
+                    RaiseLoadingPreviewFailed(result.ErrorMessage);
 
                     PreviewState = FullSizePreviewState.Failed;
                 }
