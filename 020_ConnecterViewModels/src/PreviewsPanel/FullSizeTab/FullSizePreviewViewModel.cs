@@ -195,17 +195,17 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
             // type goes through the previews provider.
             if (mPreviewInfo.PreviewSource.Type == PreviewSourceType.Preview)
             {
-                var result1 =
+                var previewResult =
                     await mItemPreviewsManager.GetPreviewFullSizeAsync(mPreviewInfo.PreviewSource.Preview,
                                                                        UnsupportedFullSizeResolutionStrategy.None,
                                                                        null,
                                                                        mCancellation);
 
-                if (result1.IsSuccessful)
+                if (previewResult.IsSuccessful)
                 {
-                    image = result1.Image;
+                    image = previewResult.Image;
                 }
-                else if (result1.Status == GetPreviewImageStatus.FileContentNotAvailableOnDisk)
+                else if (previewResult.Status == GetPreviewImageStatus.FileContentNotAvailableOnDisk)
                 {
                     errorMessage = "The content of the asset is not available on disk";
                 }
@@ -216,14 +216,14 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
             }
             else
             {
-                var result2 = await GetPreviewWithProviderAsync();
-                if (result2.IsSuccessful)
+                var providerResult = await GetPreviewWithProviderAsync();
+                if (providerResult.IsSuccessful)
                 {
-                    image = result2.Bitmap;
+                    image = providerResult.Bitmap;
                 }
                 else
                 {
-                    errorMessage = GetErrorMessage(result2.Status);
+                    errorMessage = GetErrorMessage(providerResult.Status);
                 }
             }
 
