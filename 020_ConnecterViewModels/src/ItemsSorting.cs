@@ -373,10 +373,10 @@ namespace Connecter.ViewModels
             var itemx = (GalleryItemViewModelBase)x;
             var itemy = (GalleryItemViewModelBase)y;
 
-            int result1 = CompareByType(itemx, itemy);
-            if (result1 != 0)
+            int typeComparison = CompareByType(itemx, itemy);
+            if (typeComparison != 0)
             {
-                return result1;
+                return typeComparison;
             }
 
             return CurrentSorter.Compare(itemx, itemy) * mResultModifier;
