@@ -83,20 +83,20 @@ namespace Connecter.ViewModels
 		{
 			// A result of -1 (not found) or 0 (the first root) has no previous sibling, and both
 			// return null.
-			int locxInd = mFirstLevelCollectionView.IndexOf(target);
-			if (locxInd < 1)
+			int targetIndex = mFirstLevelCollectionView.IndexOf(target);
+			if (targetIndex < 1)
 				return null;
-			return (TreeNodeBaseViewModel<T>)mFirstLevelCollectionView.GetItemAt(locxInd - 1);
+			return (TreeNodeBaseViewModel<T>)mFirstLevelCollectionView.GetItemAt(targetIndex - 1);
 		}
 
 		internal TreeNodeBaseViewModel<T> GetNextRootNode(TreeNodeBaseViewModel<T> target)
 		{
-			int locxInd = mFirstLevelCollectionView.IndexOf(target);
+			int targetIndex = mFirstLevelCollectionView.IndexOf(target);
 			// This returns null when the target is missing or is the last item. Indices follow the
 			// view, so sorting or filtering on FirstLevel changes which node counts as next.
-			if (locxInd < 0 || locxInd == mFirstLevelCollectionView.Count - 1)
+			if (targetIndex < 0 || targetIndex == mFirstLevelCollectionView.Count - 1)
 				return null;
-			return (TreeNodeBaseViewModel<T>)mFirstLevelCollectionView.GetItemAt(locxInd + 1);
+			return (TreeNodeBaseViewModel<T>)mFirstLevelCollectionView.GetItemAt(targetIndex + 1);
 		}
 
 		protected TreeNodeBaseViewModel<T> FindNodeByWrappedObject(T wrapped)
