@@ -48,8 +48,8 @@ namespace Connecter {
             try {
                 if (mDispatcher.UnregisterHandler(handler)) {
                     if (mDispatcher.EntriesCount == 0 && mHookPointer != IntPtr.Zero) {
-                        bool b = User32NativeMethods.UnhookWindowsHookEx(mHookPointer);
-                        if (!b) {
+                        bool unhooked = User32NativeMethods.UnhookWindowsHookEx(mHookPointer);
+                        if (!unhooked) {
                             Task.Run(() => Log.Error("Error while underistering handler with UnhookWindowsHookEx function"));
                         }
                         mHookPointer = IntPtr.Zero;
