@@ -203,13 +203,13 @@ namespace Connecter.Views
 			if (isHovered)
 			{
 				// The fade is 30 px wide and sits just left of the controls panel. Example: panel
-				// width 60, right margin 4 gives x4 = 58 and x5 = 88. With ActualWidth 200 the
-				// fade runs from x=112 to x=142. Narrow items clamp at 0.
-				var x4 = mControlsPanel.ActualWidth + mControlsPanel.Margin.Right - 6;
-				var x5 = x4 + 30;
+				// width 60, right margin 4 gives fadeEndOffset = 58 and fadeStartOffset = 88. With
+				// ActualWidth 200 the fade runs from x=112 to x=142. Narrow items clamp at 0.
+				var fadeEndOffset = mControlsPanel.ActualWidth + mControlsPanel.Margin.Right - 6;
+				var fadeStartOffset = fadeEndOffset + 30;
 				
-				mOpacityGradientHovered.StartPoint = new Point(Math.Max(ActualWidth - x5, 0), 0);
-				mOpacityGradientHovered.EndPoint = new Point(Math.Max(ActualWidth - x4, 0), 0);
+				mOpacityGradientHovered.StartPoint = new Point(Math.Max(ActualWidth - fadeStartOffset, 0), 0);
+				mOpacityGradientHovered.EndPoint = new Point(Math.Max(ActualWidth - fadeEndOffset, 0), 0);
 			}
 
 			base.OnHoveredChanged(isHovered);
@@ -229,23 +229,23 @@ namespace Connecter.Views
 			// The defaults keep the same 30 px fade width (36 - 6). Only a selected item showing
 			// files in subfolders moves the fade to clear the controls panel, using the same
 			// formula as the hover case.
-			double value1 = 36;
-			double value2 = 6;
+			double startSubtractAmount = 36;
+			double endSubtractAmount = 6;
 			
 			if (isSelected && IsShowingFilesInSubfolders)
 			{
-				value2 = mControlsPanel.ActualWidth + mControlsPanel.Margin.Right - 6;
-				value1 = value2 + 30;
+				endSubtractAmount = mControlsPanel.ActualWidth + mControlsPanel.Margin.Right - 6;
+				startSubtractAmount = endSubtractAmount + 30;
 			}
 			
 			// Changing SubstractAmount on the converters is not observed by the bindings. When the
 			// values change, UpdateTarget forces the brush points to re-evaluate. When they match,
 			// the rebinding is skipped.
-			if (DoubleUtil.AreClose(value1, mOpacityGradientStartConverter.SubstractAmount) && DoubleUtil.AreClose(value2, mOpacityGradientEndConverter.SubstractAmount))
+			if (DoubleUtil.AreClose(startSubtractAmount, mOpacityGradientStartConverter.SubstractAmount) && DoubleUtil.AreClose(endSubtractAmount, mOpacityGradientEndConverter.SubstractAmount))
 				return;
 			
-			mOpacityGradientStartConverter.SubstractAmount = value1;
-			mOpacityGradientEndConverter.SubstractAmount = value2;
+			mOpacityGradientStartConverter.SubstractAmount = startSubtractAmount;
+			mOpacityGradientEndConverter.SubstractAmount = endSubtractAmount;
 			
 			BindingOperations.GetBindingExpressionBase(mOpacityGradientNormal, LinearGradientBrush.StartPointProperty).UpdateTarget();
 			BindingOperations.GetBindingExpressionBase(mOpacityGradientNormal, LinearGradientBrush.EndPointProperty).UpdateTarget();
