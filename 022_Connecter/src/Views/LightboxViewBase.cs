@@ -219,7 +219,7 @@ namespace Connecter.Views
 
       // Height follows the viewport's aspect ratio plus spacing on both sides, rounded up.
       // Example: width 208 on a 1920x1080 screen gives ceil(208*1080/1920 + 8) = ceil(125) = 125.
-      ThumbnailHeight = Math.Ceiling((double)ThumbnailWidth * (double)desiredSize.Height / (double)desiredSize.Width + (double)ThumbnailSpacing * 2.0d);
+      ThumbnailHeight = Math.Ceiling(ThumbnailWidth * desiredSize.Height / desiredSize.Width + ThumbnailSpacing * 2.0d);
 
       double thumbsAreaMaxHeight = 0.0d;
       double maxHeightCandidate = desiredSize.Height / 3.0d;
@@ -229,7 +229,7 @@ namespace Connecter.Views
       // viewport (limit 360): 1 row = 205, 2 rows = 330, 3 rows = 455, so the result is 330.
       for (int i = 1; true; i++)
       {
-        totalHeight = i * (double)ThumbnailHeight + 2.0d * (double)ThumbnailsAreaMargin;
+        totalHeight = i * ThumbnailHeight + 2.0d * ThumbnailsAreaMargin;
         if (totalHeight > maxHeightCandidate)
           break;
 
