@@ -54,9 +54,9 @@ namespace Connecter.Views
             return Descriptor is ParameterDescriptor ? ((ParameterDescriptor)Descriptor).FileSelectorFilter : null;
         }
 
-        public DynamicAttributeFilePath(IFileBrowserDialog folderBrowserDialog, AttributesCreationArgs args) : base(args)
+        public DynamicAttributeFilePath(IFileBrowserDialog fileBrowserDialog, AttributesCreationArgs args) : base(args)
         {
-            mFileBrowserDialog = folderBrowserDialog;
+            mFileBrowserDialog = fileBrowserDialog;
             SelectCommand = new DelegateCommand(SelectCommandAction);
 
             var path = mAccessor.GetValue();
