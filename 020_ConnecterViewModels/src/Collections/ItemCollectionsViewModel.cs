@@ -284,8 +284,7 @@ namespace Connecter.ViewModels.Collections
             var collections = data.GetItemsCollections();
             // Only drops in which every collection is currently grouped are accepted, since
             // dropping on the panel means ungrouping; a null or empty payload is refused.
-            var result = collections != null && collections.Any() && collections.All(c => c.IsInGroup());
-            return result;
+            return collections != null && collections.Any() && collections.All(c => c.IsInGroup());
         }
 
         /// <summary>
