@@ -232,8 +232,7 @@ namespace Connecter.Views
                                                .Select(a => a.Title)
                                                .ToArray();
 
-                var result = new CheckRequiredAttributesResult(missingAttributes);
-                return result;
+                return new CheckRequiredAttributesResult(missingAttributes);
             }
             catch (Exception e)
             {

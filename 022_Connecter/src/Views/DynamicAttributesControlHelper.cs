@@ -120,8 +120,7 @@ namespace Connecter.Views
         /// </summary>
         public static IEnumerable<DynamicAttribute> Create(IParameterSet paramSet, DynamicAttributesControl control)
         {
-            var result = Create(paramSet, paramSet.Descriptors, control);
-            return result;
+            return Create(paramSet, paramSet.Descriptors, control);
         }
 
 
