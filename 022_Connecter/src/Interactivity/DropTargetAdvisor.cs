@@ -100,8 +100,7 @@ namespace Connecter.Interactivity
         public bool IsValidDataObject(IDataObject obj)
         {
             ICommand completeDrop = CompleteDrop;
-            bool result = completeDrop != null && completeDrop.CanExecute(obj);
-            return result;
+            return completeDrop != null && completeDrop.CanExecute(obj);
         }
 
         /// <summary>
