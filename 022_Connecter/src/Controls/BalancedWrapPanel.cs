@@ -215,8 +215,7 @@ namespace Connecter.Controls
             {
                 // Unbounded, zero or narrower-than-one-tile widths fall back to the base measure,
                 // so no column math runs.
-                var result = base.MeasureOverride(constraint);
-                return result;
+                return base.MeasureOverride(constraint);
             }
             double itemProportions = this.ItemProportions;
             if (!Double.IsNaN(itemProportions))

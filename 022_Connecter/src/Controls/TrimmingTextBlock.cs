@@ -354,8 +354,7 @@ namespace Connecter.Controls
                 // for different sizes and fonts. So this is a tricky way to forcefully adjust the 
                 // value based on the outer container. Ideally, the correction should be measured
                 // based on the size of ellipsis..
-                bool result = DoubleUtil.GreaterThan(formattedText.Width + MeasureCorrection, width);
-                return result;
+                return DoubleUtil.GreaterThan(formattedText.Width + MeasureCorrection, width);
             }
             catch (Exception ex)
             {
