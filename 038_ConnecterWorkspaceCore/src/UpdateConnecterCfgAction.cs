@@ -152,8 +152,7 @@ namespace Connecter.Workspace.Core
         { 
             // Empty entries are dropped, so the trailing separator written by MakeString does not
             // yield an empty path.
-            string[] strings = stringsstr.Split(new char []{separator}, StringSplitOptions.RemoveEmptyEntries);
-            return strings;
+            return stringsstr.Split(new char []{separator}, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
