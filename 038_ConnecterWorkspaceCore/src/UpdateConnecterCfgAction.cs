@@ -148,11 +148,11 @@ namespace Connecter.Workspace.Core
             mSettingsDocument.Save(mConnecterSettingsFullPath);
         }
 
-        private string[] ReadStrings(string stringsstr, char separator)
+        private string[] ReadStrings(string joinedStrings, char separator)
         { 
             // Empty entries are dropped, so the trailing separator written by MakeString does not
             // yield an empty path.
-            return stringsstr.Split(new char []{separator}, StringSplitOptions.RemoveEmptyEntries);
+            return joinedStrings.Split(new char []{separator}, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
