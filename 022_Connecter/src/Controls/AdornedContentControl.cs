@@ -671,11 +671,9 @@ namespace Connecter.Controls
         /// </summary>
         protected virtual FrameworkElementAdorner CreateAdorner()
         {
-            FrameworkElementAdorner ad = null;
             // Placement is read only here, so a change takes effect on the next creation. Offsets
             // are also reapplied by RefreshAdornerPlacement.
-            ad = new FrameworkElementAdorner(this.AdornerContent, this, this.HorizontalAdornerPlacement, this.VerticalAdornerPlacement, this.AdornerOffsetX, this.AdornerOffsetY);
-            return ad;
+            return new FrameworkElementAdorner(this.AdornerContent, this, this.HorizontalAdornerPlacement, this.VerticalAdornerPlacement, this.AdornerOffsetX, this.AdornerOffsetY);
         }
 
 
