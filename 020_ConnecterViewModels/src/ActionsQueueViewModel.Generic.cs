@@ -333,13 +333,13 @@ namespace Connecter.ViewModels
                 // needed because the loop modifies mActions.
                 var elements = mActions.Where(a => e.Value.Contains(a.Action.Guid)).ToArray();
 
-                foreach (var unused in elements)
+                foreach (var removedViewModel in elements)
                 {
                     // Each view model is disposed before it is removed, so it releases its
                     // resources before leaving the list.
-                    unused.Dispose();
-                    mSelectedActions.Remove(unused);
-                    mActions.Remove(unused);
+                    removedViewModel.Dispose();
+                    mSelectedActions.Remove(removedViewModel);
+                    mActions.Remove(removedViewModel);
                 }
             });
         }
