@@ -156,11 +156,11 @@ namespace Connecter.ViewModels.MaterialBuilder {
                 else if (content.HasOnlySupportedImageArchiveEntries) {
                     // Only the first archive entry is used.
                     var archiveEntryPath = content.ArchiveEntries.EntryPaths.First();
-                    var data2 = await FileSystem.TryReadEntryDataAsync(archiveEntryPath);
+                    var entryData = await FileSystem.TryReadEntryDataAsync(archiveEntryPath);
                     // If the entry read returns no bytes, the drop is abandoned silently and the
                     // current texture is kept.
-                    if (!data2.Any()) return;
-                    ChangeTextureAsync(TextureSource.FromBitmapData(data2, archiveEntryPath.FileExtension));
+                    if (!entryData.Any()) return;
+                    ChangeTextureAsync(TextureSource.FromBitmapData(entryData, archiveEntryPath.FileExtension));
                 }
                 else {
                     PopupNotificationsQueue.PushInvalidSelectionError();
