@@ -25,10 +25,10 @@ namespace Connecter.Controls
 
         private static void IsIndeterminateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var this1 = (LinearProgressBar)d;
+            var progressBar = (LinearProgressBar)d;
 
             var isIndeterminate = (bool)e.NewValue;
-            this1.StartStopIndeterminateGlowAnimation(isIndeterminate);
+            progressBar.StartStopIndeterminateGlowAnimation(isIndeterminate);
         }
 
         public override void OnApplyTemplate()
