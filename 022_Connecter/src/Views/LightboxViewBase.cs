@@ -124,10 +124,10 @@ namespace Connecter.Views
     private const double BTNS_MARGIN = 1.0d;
 
     private Rect mPreviousPreviewBtnRect = Rect.Empty;
-    private Rect mPreviousPreviewBtnRect2 = Rect.Empty;
+    private Rect mPreviousPreviewBtnOuterRect = Rect.Empty;
 
     private Rect mNextPreviewBtnRect = Rect.Empty;
-    private Rect mNextPreviewBtnRect2 = Rect.Empty;
+    private Rect mNextPreviewBtnOuterRect = Rect.Empty;
 
     private FrameworkElement mPreviousPreviewBtn;
     private FrameworkElement mNextPreviewBtn;
@@ -349,7 +349,7 @@ namespace Connecter.Views
         {
           mPreviousPreviewBtn.Opacity = 1.0d;
         }
-        else if (!mPreviousPreviewBtnRect2.Contains(relativeMousePos))
+        else if (!mPreviousPreviewBtnOuterRect.Contains(relativeMousePos))
         {
           mPreviousPreviewBtn.Opacity = 0.0d;
         }
@@ -357,7 +357,7 @@ namespace Connecter.Views
         {
           // Opacity equals exactly 1 at the inner rectangle boundaries and falls to 0 at the outer rectangle boundaries.
 
-          double relativeWidthFactor = -1 * (((relativeMousePos.X - mPreviousPreviewBtnRect2.Width) / BTNS_MARGIN));
+          double relativeWidthFactor = -1 * (((relativeMousePos.X - mPreviousPreviewBtnOuterRect.Width) / BTNS_MARGIN));
           // Above the button Y is negative, which gives (1+Y)/margin, falling from 1 to 0 across
           // the margin band; below it, Height−Y is negative in the same way.
           double relativeHeightFactor = relativeMousePos.Y < 0 ? relativeMousePos.Y : (mPreviousPreviewBtnRect.Height - relativeMousePos.Y);
@@ -373,7 +373,7 @@ namespace Connecter.Views
         {
           mNextPreviewBtn.Opacity = 1.0d;
         }
-        else if (!mNextPreviewBtnRect2.Contains(relativeMousePos))
+        else if (!mNextPreviewBtnOuterRect.Contains(relativeMousePos))
         {
           mNextPreviewBtn.Opacity = 0.0d;
         }
@@ -455,14 +455,14 @@ namespace Connecter.Views
       mPreviousPreviewBtnRect = new Rect(0.0d, 0.0d, mPreviousPreviewBtn.ActualWidth, mPreviousPreviewBtn.ActualHeight);
       // The outer rectangle extends the inner one by BTNS_MARGIN above, below and to the right
       // (towards the screen centre), forming the fade band.
-      mPreviousPreviewBtnRect2 = new Rect(0.0d, -BTNS_MARGIN, mPreviousPreviewBtn.ActualWidth + BTNS_MARGIN, mPreviousPreviewBtn.ActualHeight + BTNS_MARGIN * 2.0d);
+      mPreviousPreviewBtnOuterRect = new Rect(0.0d, -BTNS_MARGIN, mPreviousPreviewBtn.ActualWidth + BTNS_MARGIN, mPreviousPreviewBtn.ActualHeight + BTNS_MARGIN * 2.0d);
     }
 
     private void UpdateNextPreviewBtnRects()
     {
       mNextPreviewBtnRect = new Rect(0.0d, 0.0d, mNextPreviewBtn.ActualWidth, mNextPreviewBtn.ActualHeight);
       // The fade band for the right-hand button extends to its left, towards the screen centre.
-      mNextPreviewBtnRect2 = new Rect(-BTNS_MARGIN, -BTNS_MARGIN, mNextPreviewBtn.ActualWidth + BTNS_MARGIN, mNextPreviewBtn.ActualHeight + BTNS_MARGIN * 2.0d);
+      mNextPreviewBtnOuterRect = new Rect(-BTNS_MARGIN, -BTNS_MARGIN, mNextPreviewBtn.ActualWidth + BTNS_MARGIN, mNextPreviewBtn.ActualHeight + BTNS_MARGIN * 2.0d);
     }
 
     #endregion Methods
