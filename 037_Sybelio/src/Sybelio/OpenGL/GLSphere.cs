@@ -95,8 +95,8 @@ namespace Sybelio.OpenGL.Shapes
 
             var stackCount = segmentsCount;
             var sectorCount = segmentsCount;
-            float sectorStep = 2.0f * (float)pi / sectorCount;
-            float stackStep = (float)pi / stackCount;
+            float sectorStep = 2.0f * pi / sectorCount;
+            float stackStep = pi / stackCount;
 
             var invRadius = 1.0f / radius;
 
@@ -141,8 +141,8 @@ namespace Sybelio.OpenGL.Shapes
             for (var r = 0; r < stackCount; r++)
             {
                 // Index of the first vertex in row r; b is the one directly below it in row r + 1.
-                var a = r * ((int)sectorCount + 1);
-                var b = a + (int)sectorCount + 1;
+                var a = r * (sectorCount + 1);
+                var b = a + sectorCount + 1;
 
                 for (var s = 0; s < sectorCount; s++)
                 {
