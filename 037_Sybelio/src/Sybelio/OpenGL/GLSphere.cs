@@ -39,7 +39,7 @@ namespace Sybelio.OpenGL.Shapes
             Radius = radius;
             Transform = transform;
             // Must run before the buffer is created, since the buffer receives the filled lists.
-            GenerateSphere1(Radius, segmentsCount);
+            GenerateSphereWithTangents(Radius, segmentsCount);
             LocalToWorldMatrix = transform;
         }
 
@@ -89,7 +89,7 @@ namespace Sybelio.OpenGL.Shapes
         /// Vertices run row by row from the +Y pole (i = 0) to the -Y pole, sectorCount + 1 per
         /// row.
         /// </summary>
-        private void GenerateSphere1(float radius, int segmentsCount)
+        private void GenerateSphereWithTangents(float radius, int segmentsCount)
         {
             var pi = (float)Math.PI;
 
@@ -192,7 +192,7 @@ namespace Sybelio.OpenGL.Shapes
             mBitangents.Add(bitangent);
         }
 
-        private void GenerateSphere2(int segmentsCount)
+        private void GenerateUnitSphere(int segmentsCount)
         {
             var horizontalPoints = segmentsCount;
             var verticalPoints = segmentsCount;
