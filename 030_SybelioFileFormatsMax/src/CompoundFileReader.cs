@@ -52,9 +52,9 @@ namespace Sybelio.FileFormats.Max
             // A missing stream is a data fault, not an IO one: the path reader then reports no thumbnail.
             if (!compoundFile.TryOpenStream(SummaryInformation.DEFAULT_STREAM_NAME, out var thumb_summmaryinfostream))
                 throw new InvalidDataException("The file has no summary information stream");
-            var ps2 = new PropertySet(thumb_summmaryinfostream.GetData());
-            var si2 = new SummaryInformation(ps2);
-            thumbbytes = si2.Thumbnail;
+            var summaryPropertySet = new PropertySet(thumb_summmaryinfostream.GetData());
+            var summaryInfo = new SummaryInformation(summaryPropertySet);
+            thumbbytes = summaryInfo.Thumbnail;
 
             return thumbbytes;
         }
@@ -94,35 +94,35 @@ namespace Sybelio.FileFormats.Max
         public static void GetFirstNDocpartsFromCompoundFile(RootStorage compundFile, int numParts, List<string> props)
         {
             var streamDocSummaryInfo = compundFile.OpenStream(DocumentSummaryInformation.DEFAULT_STREAM_NAME);
-            var psDS2 = new PropertySet(streamDocSummaryInfo.GetData());
-            var dsi2 = new DocumentSummaryInformation(psDS2);
+            var docSummaryPropertySet = new PropertySet(streamDocSummaryInfo.GetData());
+            var docSummaryInfo = new DocumentSummaryInformation(docSummaryPropertySet);
             var start = 4; // docpart sizeinbytes is actially in 1 byte blocks,2 byte chars counting from the back
             for (var i = 0; i < numParts; i++)
             {
-                var docParts = BitConverter.ToInt32(dsi2.Docparts, start);
+                var partLength = BitConverter.ToInt32(docSummaryInfo.Docparts, start);
                 start += 4;
                 // Stops quietly when a length would run past the blob, so fewer than numParts
                 // strings may be returned.
-                if ((docParts + start) > dsi2.Docparts.Length)
+                if ((partLength + start) > docSummaryInfo.Docparts.Length)
                     return; // something went wrong 
-                var text = Encoding.UTF8.GetString(dsi2.Docparts, start, docParts).Replace("\0", "");
+                var text = Encoding.UTF8.GetString(docSummaryInfo.Docparts, start, partLength).Replace("\0", "");
                 props.Add(text);
-                start += docParts;
+                start += partLength;
             }
         }
 
         public static ReadRendererResult ReadAssignedRenderer(RootStorage compoundFile)
         {
             var streamDocSummaryInfo = compoundFile.OpenStream(DocumentSummaryInformation.DEFAULT_STREAM_NAME);
-            var psDS2 = new PropertySet(streamDocSummaryInfo.GetData());
-            var dsi2 = new DocumentSummaryInformation(psDS2);
+            var docSummaryPropertySet = new PropertySet(streamDocSummaryInfo.GetData());
+            var docSummaryInfo = new DocumentSummaryInformation(docSummaryPropertySet);
 
             // Decodes the whole blob instead of single parts, because the position of the renderer
             // entry is not fixed.
-            var bytesInText = dsi2.Docparts.Length;
+            var bytesInText = docSummaryInfo.Docparts.Length;
             // is seems the first N parts are the object types in the scene, therefore there is a possibility the renderer's 
             // name is enumerated, making it not very practical to just read the N parts
-            var text = Encoding.UTF8.GetString(dsi2.Docparts, 0, bytesInText).Replace("\0", "");
+            var text = Encoding.UTF8.GetString(docSummaryInfo.Docparts, 0, bytesInText).Replace("\0", "");
 
             if (text.Contains("Renderer Name"))
             {
