@@ -83,9 +83,7 @@ namespace sybelio
             string replacement = " ";
 
             Regex regex = new Regex(pattern);
-            string res = regex.Replace(sentence, replacement);
-
-            return res;
+            return regex.Replace(sentence, replacement);
         }
 
         /// <summary>
@@ -109,8 +107,7 @@ namespace sybelio
         /// <returns>The sentence with the escape chars replaced accordingly.</returns>
         private string stripEscapeChars(string sentence)
         {
-            string escapedSentence = sentence.Replace("_", " ");
-            return escapedSentence;
+            return sentence.Replace("_", " ");
         }
 
         /// <summary>

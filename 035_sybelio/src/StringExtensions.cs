@@ -52,8 +52,7 @@ namespace sybelio
             char[] decodedChar = new char[charCount];
             utf8Decoder.GetChars(todecodeByte, 0, todecodeByte.Length, decodedChar, 0);
 
-            string result = new String(decodedChar);
-            return result;
+            return new String(decodedChar);
         }
 
         /// <summary>

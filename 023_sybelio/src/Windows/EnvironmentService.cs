@@ -164,8 +164,7 @@ namespace sybelio.Windows {
                 }
 
                 // Name and Architecture are both null when the query yields no instances.
-                var info = new OSInfo(Name, Architecture);
-                return info;
+                return new OSInfo(Name, Architecture);
             }
         }
         #endregion

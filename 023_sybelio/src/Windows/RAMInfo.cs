@@ -11,8 +11,7 @@ namespace sybelio.Windows {
         public int GetRAMInGB() {
             // Adds 0.5 before Convert.ToInt32, which also rounds half to even. Exactly 8 GiB gives
             // 8.5, which becomes 8.
-            int RAMSizeRounded = Convert.ToInt32((RAM / (Math.Pow(1024, 3))) + 0.5);
-            return RAMSizeRounded;
+            return Convert.ToInt32((RAM / (Math.Pow(1024, 3))) + 0.5);
         }
     }
 }
