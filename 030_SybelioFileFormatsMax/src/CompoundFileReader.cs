@@ -48,15 +48,12 @@ namespace Sybelio.FileFormats.Max
 
         public static byte[] ReadThumbnail(RootStorage compoundFile)
         {
-            byte[] thumbbytes;
             // A missing stream is a data fault, not an IO one: the path reader then reports no thumbnail.
             if (!compoundFile.TryOpenStream(SummaryInformation.DEFAULT_STREAM_NAME, out var thumb_summmaryinfostream))
                 throw new InvalidDataException("The file has no summary information stream");
             var summaryPropertySet = new PropertySet(thumb_summmaryinfostream.GetData());
             var summaryInfo = new SummaryInformation(summaryPropertySet);
-            thumbbytes = summaryInfo.Thumbnail;
-
-            return thumbbytes;
+            return summaryInfo.Thumbnail;
         }
 
         /// <summary>

@@ -17,8 +17,7 @@ namespace Sybelio.FileFormats.Max
                 return verValue.ToString();
             }
 
-            string verString = (1998 + verValue).ToString();
-            return verString;
+            return (1998 + verValue).ToString();
         }
     }
 }
