@@ -234,13 +234,11 @@ namespace Sybelio.FileFormats.Substance
 
                     if (Type.IsFloatVector())
                     {
-                        var numbers = strings.Select((c) => (object)Parse(c)).ToArray();
-                        return numbers;
+                        return strings.Select((c) => (object)Parse(c)).ToArray();
                     }
                     else if(Type.IsIntVector())
                     {
-                        var numbers = strings.Select((c) => (object)int.Parse(c, CultureInfo.InvariantCulture)).ToArray();
-                        return numbers;
+                        return strings.Select((c) => (object)int.Parse(c, CultureInfo.InvariantCulture)).ToArray();
                     }
                 }
                 
