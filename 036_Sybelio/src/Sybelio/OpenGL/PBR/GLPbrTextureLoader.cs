@@ -287,8 +287,7 @@ namespace Sybelio.OpenGL.PBR
             // LoadMapAsync has uploaded it.
             using (Bitmap invertedBitmap = GLTextureImageService.CreateImageWithInvertPixelColors(bmp))
             {
-                GlTexture2D glTexture2D = await this.LoadMapAsync(invertedBitmap, textureParameters, flipVertically);
-                return glTexture2D;
+                return await this.LoadMapAsync(invertedBitmap, textureParameters, flipVertically);
             }
         }
 
