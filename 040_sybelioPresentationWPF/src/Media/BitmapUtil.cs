@@ -109,8 +109,7 @@ namespace sybelio.Presentation.WPF.Media
                     // stream is open.
                     bmpTgaBS = bmpTga2.ToBitmapSource();
                 }
-                BitmapFrame frame2 = BitmapFrame.Create(bmpTgaBS);
-                return frame2;
+                return BitmapFrame.Create(bmpTgaBS);
             }
             return BitmapFrame.Create(stream);
         }
