@@ -99,15 +99,15 @@ namespace sybelio.Presentation.WPF.Media
                 // before it becomes the final frame.
                 Bitmap bmpTga = TargaImage.LoadTargaImage(stream);
                 BitmapFrame frame = BitmapFrame.Create(bmpTga.ToBitmapSource());
-                Bitmap bmpTga2 = null;
+                Bitmap reloadedBmpTga = null;
                 BitmapSource bmpTgaBS = null;
                 using (var mStream = frame.ToMemoryStream())
                 {
                     mStream.Position = 0;
-                    bmpTga2 = (Bitmap)Bitmap.FromStream(mStream);
+                    reloadedBmpTga = (Bitmap)Bitmap.FromStream(mStream);
                     // A bitmap read from a stream keeps reading it, so it is converted while the
                     // stream is open.
-                    bmpTgaBS = bmpTga2.ToBitmapSource();
+                    bmpTgaBS = reloadedBmpTga.ToBitmapSource();
                 }
                 return BitmapFrame.Create(bmpTgaBS);
             }
