@@ -143,7 +143,7 @@ namespace Sybelio.FileFormats.Max
         internal static AssetMetaData ReadAssetMetadata2FromStream(Stream stream)
         {
             var guid         = ReadGuid(stream, GuidSize);
-            var typeSize     = ReadSize(stream, 4);
+            var typeSize     = ReadSize(stream, TypeSizeSize);
             var type         = ReadString(stream, typeSize);
             var filenameSize = ReadSize(stream, 4);
             var filename     = ReadString(stream, filenameSize);
@@ -154,7 +154,7 @@ namespace Sybelio.FileFormats.Max
         internal static AssetMetaData3 ReadAssetMetadata3FromStream(Stream stream)
         {
             var guid                     = ReadGuid(stream, GuidSize);
-            var typeSize                 = ReadSize(stream, 4);
+            var typeSize                 = ReadSize(stream, TypeSizeSize);
             var type                     = ReadString(stream, typeSize);
             var filenameSize             = ReadSize(stream, 4);
             var filename                 = ReadString(stream, filenameSize);
