@@ -54,18 +54,18 @@ namespace Sybelio.FileFormats.C4D
 
         public bool ReadThumbnail(string filePath, ThumbnailSize size, out BitmapSource thumbnail)
         {
-            using (var p = C4DFilePreview.CreatePreviewFromFile(filePath))
+            using (var preview = C4DFilePreview.CreatePreviewFromFile(filePath))
             {
                 // Files with no embedded preview go to the generic reader instead.
-                if (p.IsEmpty)                
+                if (preview.IsEmpty)                
                     return FileThumbnailReader.ReadThumbnail(filePath, size, out thumbnail);                
                 
                 // Rgb24 matches the 3-byte packed layout that Stride and GetPixelColor assume.
-                var writableBitmap = new WriteableBitmap(p.Width, p.Height,
+                var writableBitmap = new WriteableBitmap(preview.Width, preview.Height,
                     96d, 96d, System.Windows.Media.PixelFormats.Rgb24, null);
 
-                writableBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, p.Width, p.Height),
-                    p.Pixels, p.Stride, 0);
+                writableBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, preview.Width, preview.Height),
+                    preview.Pixels, preview.Stride, 0);
 
                 // Frozen so other threads can use it, because the native preview is freed when the
                 // using block ends.
