@@ -222,11 +222,11 @@ namespace Sybelio.FileFormats.Max
                 NPOI.HPSF.DocumentSummaryInformation dsi = new NPOI.HPSF.DocumentSummaryInformation(propertySet);
                 // The docparts are decoded as UTF-8 with the NUL characters stripped, so the
                 // name-value pairs can be matched as plain text.
-                string t = System.Text.Encoding.UTF8.GetString(dsi.Docparts, 0, dsi.Docparts.Length).Replace("\0", "");
-                if (t.Contains("Render Output"))
+                string docPartsText = System.Text.Encoding.UTF8.GetString(dsi.Docparts, 0, dsi.Docparts.Length).Replace("\0", "");
+                if (docPartsText.Contains("Render Output"))
                 {
                     System.Text.RegularExpressions.Regex filenameRegex = new System.Text.RegularExpressions.Regex(@"(Render Output=)([^$\u001C]+).*(\$*Render Output Gamma)");
-                    var match = filenameRegex.Match(t);
+                    var match = filenameRegex.Match(docPartsText);
                     if (match.Success)
                     {
                         rendererOutput = match.Groups[2].Value;
