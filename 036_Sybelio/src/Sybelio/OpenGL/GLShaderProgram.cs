@@ -156,9 +156,9 @@ namespace Sybelio.OpenGL
             {
                 throw new System.ArgumentException("Slot with thi sname is already contained");
             }
-            var s = new GLShaderTextureSlot(this, textureName, texture, textureUnit, ownsTexture);
-            mTextureSlots.Add(textureName, s);
-            return s;
+            var slot = new GLShaderTextureSlot(this, textureName, texture, textureUnit, ownsTexture);
+            mTextureSlots.Add(textureName, slot);
+            return slot;
         }
 
         /// <summary>
