@@ -77,10 +77,10 @@ namespace sybelio.api.Rest.Web.OAuth
         {
             var items = response.Split('&');
 
-            var parts1 = items[0].Split('=');
-            var parts2 = items[1].Split('=');
+            var tokenParts = items[0].Split('=');
+            var secretParts = items[1].Split('=');
             
-            return new AccessToken(parts1[1], parts2[1]);
+            return new AccessToken(tokenParts[1], secretParts[1]);
         }
     }
 }
