@@ -30,8 +30,7 @@ namespace Connecter.Components.DuplicateAssetsFinder
 		{
 			var fileInfoExtension = fileInfo.Extension;
 			// An empty extension set rejects every file.
-			var contains = mExtensions.Contains(fileInfoExtension);
-			return contains;
+			return mExtensions.Contains(fileInfoExtension);
 		}
 		#endregion
 	}

@@ -112,8 +112,7 @@ namespace Connecter.Components.DuplicateAssetsFinder
 
 			if(otherResult != null)
 			{
-				var orderingPriorityDiff = this.ComparisonResultContentType.OrderingPriority.CompareTo(otherResult.ComparisonResultContentType.OrderingPriority);
-				return orderingPriorityDiff;
+				return this.ComparisonResultContentType.OrderingPriority.CompareTo(otherResult.ComparisonResultContentType.OrderingPriority);
 			}
 
 			return 1;

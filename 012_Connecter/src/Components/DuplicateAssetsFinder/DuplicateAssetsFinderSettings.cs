@@ -186,20 +186,17 @@ namespace Connecter.Components.DuplicateAssetsFinder
 		public FileFormatsSettingEntry GetFileFormatsEntryForType(ItemType itemType)
 		{
 			// Returns null for a type that Initialize never added; the helpers below then throw.
-			var result = FileFormatEntries.FirstOrDefault(f => f.ItemType == itemType.TypeID);
-			return result;
+			return FileFormatEntries.FirstOrDefault(f => f.ItemType == itemType.TypeID);
 		}
 
 		public bool ContainsExtension(ItemType itemType, FileExtension extensions)
 		{
-			var result = GetFileFormatsEntryForType(itemType).Extensions.Contains(extensions);
-			return result;
+			return GetFileFormatsEntryForType(itemType).Extensions.Contains(extensions);
 		}
 
 		public bool AreExtensionsForItemTypeActive(ItemType itemType)
 		{
-			var result = GetFileFormatsEntryForType(itemType).IsActive;
-			return result;
+			return GetFileFormatsEntryForType(itemType).IsActive;
 		}
 
 		public void ActivateExtenionsForItemType(ItemType itemType)
