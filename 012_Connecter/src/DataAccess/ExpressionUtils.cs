@@ -18,8 +18,7 @@ namespace Connecter.DataAccess
                         var                    idProperty        = Expression.Property(parameterExp, "ID");
                         IEnumerable<Expression> comparisonTerms = ids.Select(value => Expression.Equal(idProperty, Expression.Constant(value, typeof(long))));
                         Expression             body            = comparisonTerms.Aggregate((accumulate, equal) => Expression.Or(accumulate, equal));
-                        Expression<Func<TEntity, bool>> where = Expression.Lambda<Func<TEntity, bool>>(body, parameterExp);
-                        return where;
+                        return Expression.Lambda<Func<TEntity, bool>>(body, parameterExp);
                 }
         }
 }

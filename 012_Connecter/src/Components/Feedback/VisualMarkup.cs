@@ -99,8 +99,7 @@ namespace Connecter.Components.Feedback {
 				return Colors.Transparent;
 			if (!IsSelected && IsHovered) {
 				byte alpha = (byte)Math.Min(255, fillColor.A + 51);
-				Color changedFillColor = Color.FromArgb(alpha, fillColor.R, fillColor.G, fillColor.B);
-				return changedFillColor;
+				return Color.FromArgb(alpha, fillColor.R, fillColor.G, fillColor.B);
 			}
 			
 			return fillColor;

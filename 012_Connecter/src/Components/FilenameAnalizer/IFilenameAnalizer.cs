@@ -49,8 +49,7 @@ namespace Connecter.Components.FilenameAnalizer
         public static ITokenClassifierDictionary GetDictionaryByClassifier(this IFilenameAnalizer analizer, ClassifierTypeID type)
         {
             // Returns null when no dictionary has this type.
-            var dictionaryRecord = analizer.Dictionaries.FirstOrDefault(r => r.Type == type);
-            return dictionaryRecord;
+            return analizer.Dictionaries.FirstOrDefault(r => r.Type == type);
         }
 
         public static Token FindSequentialNumberToken(this IEnumerable<Token> tokens)
