@@ -78,8 +78,7 @@ namespace Connecter.Model
     {
       // filePaths is searched once for each item, so a lazy sequence is enumerated many times. The
       // result is materialised so callers get a fixed snapshot.
-      var items = container.EnumerateItems().Where(i => filePaths.Contains(i.FilePath)).ToArray();
-      return items;
+      return container.EnumerateItems().Where(i => filePaths.Contains(i.FilePath)).ToArray();
     }
 
     /// <summary>
@@ -92,8 +91,7 @@ namespace Connecter.Model
     {
       // itemIDs is searched once per item, and the result is in container order, not request
       // order. An unknown ID is skipped silently.
-      var items = container.EnumerateItems().Where(i => itemIDs.Contains(i.ID)).ToArray();
-      return items;
+      return container.EnumerateItems().Where(i => itemIDs.Contains(i.ID)).ToArray();
     }
 
     /// <summary>
@@ -104,8 +102,7 @@ namespace Connecter.Model
     /// <param name="itemGuids">The Guids of the items.</param>
     public static IEnumerable<IBaseItem> GetItemsByGuids(this ICataloguedItemsContainer container, IEnumerable<Guid> itemGuids)
     {
-      var items = container.EnumerateItems().Where(i => itemGuids.Contains(i.Guid)).ToArray();
-      return items;
+      return container.EnumerateItems().Where(i => itemGuids.Contains(i.Guid)).ToArray();
     }
 
     /// <summary>
@@ -118,8 +115,7 @@ namespace Connecter.Model
     {
       // Materialised so the status filter runs once here rather than on each enumeration by the
       // caller.
-      var items = container.EnumerateItemsWithLastVersionStatus(status).ToArray();
-      return items;
+      return container.EnumerateItemsWithLastVersionStatus(status).ToArray();
     }
 
     /// <summary>
@@ -131,8 +127,7 @@ namespace Connecter.Model
     {
       // An item carrying two instances of the same definition still appears once, because Any
       // stops at the first match.
-      var items = container.EnumerateItems().Where(i => i.CustomProperties.Any(p => p.Definition.Guid == definitionGuid)).ToArray();
-      return items;
+      return container.EnumerateItems().Where(i => i.CustomProperties.Any(p => p.Definition.Guid == definitionGuid)).ToArray();
     }
 
     /// <summary>
@@ -156,8 +151,7 @@ namespace Connecter.Model
     public static IEnumerable<IBaseItem> GetItemsWithLastVersionStatuses(this ICataloguedItemsContainer container,
       IEnumerable<Status> statuses)
     {
-      var items = container.EnumerateItemsWithLastVersionStatuses(statuses).ToArray();
-      return items;
+      return container.EnumerateItemsWithLastVersionStatuses(statuses).ToArray();
     }
 
     /// <summary>
@@ -194,8 +188,7 @@ namespace Connecter.Model
     {
       return await Task.Run(() =>
       {
-        var items = container.EnumerateItems().Where(i => itemIDs.Contains(i.ID)).ToArray();
-        return items;
+        return container.EnumerateItems().Where(i => itemIDs.Contains(i.ID)).ToArray();
       });
     }
 

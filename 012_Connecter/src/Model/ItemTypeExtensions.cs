@@ -45,9 +45,7 @@ namespace Connecter.Model
             var typeId = itemTypeSystem.GetItemTypeID(extension);
             // Goes through the type ID instead of reusing the matched type, so the result is the
             // first type with that ID, not necessarily the one that matched the extension.
-            var itemType = itemTypeSystem.ItemTypes.First(t => t.TypeID == typeId);
-
-            return itemType;
+            return itemTypeSystem.ItemTypes.First(t => t.TypeID == typeId);
         }
 
 

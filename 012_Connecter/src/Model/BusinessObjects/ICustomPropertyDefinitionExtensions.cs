@@ -16,9 +16,7 @@ namespace Connecter.Model.BusinessObjects
             {
                 var sharedDefinition = (ISharedCustomPropertyDefinition)definition;
 
-                var firstSharedValue = sharedDefinition.Values.FirstOrDefault();
-
-                return firstSharedValue;
+                return sharedDefinition.Values.FirstOrDefault();
             }
 
             return definition.PropertyType.GetDefaultValue();

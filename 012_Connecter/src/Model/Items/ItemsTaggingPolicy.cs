@@ -36,8 +36,7 @@ namespace Connecter.Model.Items
         /// </returns>
 		public static IEnumerable<ITag> ResolveConflictingTags(IEnumerable<ITag> tags)
 		{
-			var resultTags = SelectBottomMostTagsFromHierarchies(tags);
-			return resultTags;
+			return SelectBottomMostTagsFromHierarchies(tags);
 		}
 
         /// <summary>
