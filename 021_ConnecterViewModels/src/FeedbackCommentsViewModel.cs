@@ -427,8 +427,7 @@ namespace Connecter.ViewModels
 		{
 			try
 			{
-				var state = await FeedbackLocalStorage.GetSavedStateAsync(target);
-				return state;
+				return await FeedbackLocalStorage.GetSavedStateAsync(target);
 			}
 			catch (Exception ex)
 			{

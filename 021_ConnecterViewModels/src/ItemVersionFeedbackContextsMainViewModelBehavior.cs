@@ -38,8 +38,7 @@ namespace Connecter.ViewModels
     {
       // Unlike the other calls here, this one does not resume on the captured context, so code
       // after awaiting it must not assume it runs on the UI thread.
-      GetFeedbackResult getFeedbackResult = await mItemVersionsFeedbackManager.GetFeedbackAsync(VersionDetails).ConfigureAwait(false);
-      return getFeedbackResult;
+      return await mItemVersionsFeedbackManager.GetFeedbackAsync(VersionDetails).ConfigureAwait(false);
     }
 
     /// <inheritdoc />
