@@ -15,7 +15,7 @@ namespace Connecter.Components.ImageItemsCatalogger {
         /// <summary>
         /// Places the tag list in Group2 with ordering priority 2.
         /// </summary>
-        [DynamicAttributeDescriptor("Ignore Keywords", 2d, Group2.ID, null, 2d, GroupCollapseOptions.NotCollapsable, DynamicAttributeControlType.TextEntryList, "DefaultTagIconGeometry", "Enter keyword name", ParamUIMode.Update, null, null, null, 1f, null, false, false, null)]
+        [DynamicAttributeDescriptor("Ignore Keywords", 2d, Group2.ID, null, Group2.OrderingPriority, GroupCollapseOptions.NotCollapsable, DynamicAttributeControlType.TextEntryList, "DefaultTagIconGeometry", "Enter keyword name", ParamUIMode.Update, null, null, null, 1f, null, false, false, null)]
         public IEnumerable<string> IgnoredTags { get; set; }
 
         public string ParentChildSeparator { get; set; }
