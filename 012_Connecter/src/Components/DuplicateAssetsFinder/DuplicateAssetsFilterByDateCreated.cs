@@ -30,15 +30,15 @@ namespace Connecter.Components.DuplicateAssetsFinder
 
 		public bool IsSatisfiedBy(IFileInfo fileInfo)
 		{
-			DateTime c;
-			// The result of the try call is ignored; on failure c keeps whatever value the call
+			DateTime creationTime;
+			// The result of the try call is ignored; on failure creationTime keeps whatever value the call
 			// leaves in it, and that value is still compared to the range.
-			fileInfo.TryGetCreationTime(out c);
+			fileInfo.TryGetCreationTime(out creationTime);
 
 			// The upper bound is compared without .Date, so a to-date carrying a time of day drops
 			// files created on that day. For example, with a to-date of 10:00 on the 5th, a file
 			// from the 5th compares as midnight, passes, while the bound stays 10:00.
-			return c.Date >= mFromDate.Date && c.Date <= mToDate;
+			return creationTime.Date >= mFromDate.Date && creationTime.Date <= mToDate;
 		}
 		#endregion
 	}

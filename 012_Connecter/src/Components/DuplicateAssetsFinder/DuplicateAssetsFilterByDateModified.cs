@@ -30,11 +30,11 @@ namespace Connecter.Components.DuplicateAssetsFinder
 
 		public bool IsSatisfiedBy(IFileInfo fileInfo)
 		{
-			DateTime c;
+			DateTime lastWriteTime;
 			// The success flag of the try call is not checked.
-			fileInfo.TryGetLastWriteTime(out c);
+			fileInfo.TryGetLastWriteTime(out lastWriteTime);
 
-			return c.Date >= mFromDate.Date && c.Date <= mToDate;
+			return lastWriteTime.Date >= mFromDate.Date && lastWriteTime.Date <= mToDate;
 		}
 		#endregion
 	}
