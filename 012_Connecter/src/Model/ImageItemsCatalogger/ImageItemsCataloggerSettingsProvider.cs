@@ -17,36 +17,36 @@ namespace Connecter.Model.ImageItemsCatalogger
         {
             // When the setting was never stored, this returns false. The other bool getters rely
             // on TryGetBoolValue alone, with no Exists check.
-            get { return mSettingsProvider.Exists((ushort)ImageItemsCataloggerSettingsKeys.EnableTool) ? mSettingsProvider.TryGetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.EnableTool) : false; }
-            set { mSettingsProvider.SetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.EnableTool, value); }
+            get { return mSettingsProvider.Exists(ImageItemsCataloggerSettingsKeys.EnableTool) ? mSettingsProvider.TryGetBoolValue(ImageItemsCataloggerSettingsKeys.EnableTool) : false; }
+            set { mSettingsProvider.SetBoolValue(ImageItemsCataloggerSettingsKeys.EnableTool, value); }
         }
 
         /// <summary>Gets or sets ignore whitespace in names flag.</summary>
         public bool IgnoreWhitespaceInNames
         {
-            get { return mSettingsProvider.TryGetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.IgnoreWhitespaceInNames); }
-            set { mSettingsProvider.SetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.IgnoreWhitespaceInNames, value); }
+            get { return mSettingsProvider.TryGetBoolValue(ImageItemsCataloggerSettingsKeys.IgnoreWhitespaceInNames); }
+            set { mSettingsProvider.SetBoolValue(ImageItemsCataloggerSettingsKeys.IgnoreWhitespaceInNames, value); }
         }
 
         /// <summary>Gets or sets uppercase first letter in tag names flag.</summary>
         public bool UppercaseFirstLetterInTagNames
         {
-            get { return mSettingsProvider.TryGetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.UppercaseFirstLetterInTagNames); }
-            set { mSettingsProvider.SetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.UppercaseFirstLetterInTagNames, value); }
+            get { return mSettingsProvider.TryGetBoolValue(ImageItemsCataloggerSettingsKeys.UppercaseFirstLetterInTagNames); }
+            set { mSettingsProvider.SetBoolValue(ImageItemsCataloggerSettingsKeys.UppercaseFirstLetterInTagNames, value); }
         }
 
         /// <summary>Gets or sets value indicating whether keywords are used as tag paths.</summary>
         public bool ParseKeywordAsTagPath
         {
-            get { return mSettingsProvider.TryGetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.ParseKeywordAsTagPath); }
-            set { mSettingsProvider.SetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.ParseKeywordAsTagPath, value); }
+            get { return mSettingsProvider.TryGetBoolValue(ImageItemsCataloggerSettingsKeys.ParseKeywordAsTagPath); }
+            set { mSettingsProvider.SetBoolValue(ImageItemsCataloggerSettingsKeys.ParseKeywordAsTagPath, value); }
         }
 
         /// <summary>Gets or sets parent tag name.</summary>
         public string ParentTagName
         {
-            get { return mSettingsProvider.TryGetStringValue((ushort)ImageItemsCataloggerSettingsKeys.ParentTagName); }
-            set { mSettingsProvider.SetStringValue((ushort)ImageItemsCataloggerSettingsKeys.ParentTagName, value); }
+            get { return mSettingsProvider.TryGetStringValue(ImageItemsCataloggerSettingsKeys.ParentTagName); }
+            set { mSettingsProvider.SetStringValue(ImageItemsCataloggerSettingsKeys.ParentTagName, value); }
         }
 
         /// <summary>Gets or sets image extensions.</summary>
@@ -54,7 +54,7 @@ namespace Connecter.Model.ImageItemsCatalogger
         {
             get
             {
-                string value = mSettingsProvider.TryGetStringValue((ushort)ImageItemsCataloggerSettingsKeys.ImageExtensions);
+                string value = mSettingsProvider.TryGetStringValue(ImageItemsCataloggerSettingsKeys.ImageExtensions);
                 // All extensions are kept in one ';'-joined string. For example, ".jpg;.png" reads
                 // back as two entries. A missing or empty value gives an empty sequence, and an
                 // extension that itself contains ';' would be split in two.
@@ -62,14 +62,14 @@ namespace Connecter.Model.ImageItemsCatalogger
             }
             // The setter joins the values with the same ';' separator that the getter splits on,
             // so the two must stay in step.
-            set { mSettingsProvider.SetStringValue((ushort)ImageItemsCataloggerSettingsKeys.ImageExtensions, StringUtil.ToString(value, ';')); }
+            set { mSettingsProvider.SetStringValue(ImageItemsCataloggerSettingsKeys.ImageExtensions, StringUtil.ToString(value, ';')); }
         }
 
         /// <summary>Indicates wheter subfolders are catalogged.</summary>
         public bool IncludeSubrepositories
         {
-            get { return mSettingsProvider.TryGetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.IncludeSubrepositories); }
-            set { mSettingsProvider.SetBoolValue((ushort)ImageItemsCataloggerSettingsKeys.IncludeSubrepositories, value); }
+            get { return mSettingsProvider.TryGetBoolValue(ImageItemsCataloggerSettingsKeys.IncludeSubrepositories); }
+            set { mSettingsProvider.SetBoolValue(ImageItemsCataloggerSettingsKeys.IncludeSubrepositories, value); }
         }
 
         /// <summary>Gets or sets value indicating whether all folders in repository or only folders defined by variables are catalogged.</summary>
@@ -78,8 +78,8 @@ namespace Connecter.Model.ImageItemsCatalogger
         {
             // AllFolders is used when nothing is stored. The value is written as the enum member's
             // name, so renaming a member makes previously stored values unreadable.
-            get { return mSettingsProvider.Exists((ushort)ImageItemsCataloggerSettingsKeys.RepositoryMode) ? mSettingsProvider.TryGetEnumValue<ImageItemsCataloggerRepositoryMode>((ushort)ImageItemsCataloggerSettingsKeys.RepositoryMode) : ImageItemsCataloggerRepositoryMode.AllFolders; }
-            set { mSettingsProvider.SetStringValue((ushort)ImageItemsCataloggerSettingsKeys.RepositoryMode, value.ToString()); }
+            get { return mSettingsProvider.Exists(ImageItemsCataloggerSettingsKeys.RepositoryMode) ? mSettingsProvider.TryGetEnumValue<ImageItemsCataloggerRepositoryMode>(ImageItemsCataloggerSettingsKeys.RepositoryMode) : ImageItemsCataloggerRepositoryMode.AllFolders; }
+            set { mSettingsProvider.SetStringValue(ImageItemsCataloggerSettingsKeys.RepositoryMode, value.ToString()); }
         }
 
         /// <summary>Initializes instance of <see cref="ImageItemsCataloggerSettingsProvider"/> class.</summary>
@@ -98,8 +98,8 @@ namespace Connecter.Model.ImageItemsCatalogger
             mSettingsProvider.Initialize(ImageItemsCataloggerDescriptor.ComponentName);
 
             // if version doesn't exist, then store it in the settings databse
-            if (!mSettingsProvider.Exists((ushort)ImageItemsCataloggerSettingsKeys.Version))
-                mSettingsProvider.SetStringValue((ushort)ImageItemsCataloggerSettingsKeys.Version, ImageItemsCataloggerDescriptor.Version.ToString());
+            if (!mSettingsProvider.Exists(ImageItemsCataloggerSettingsKeys.Version))
+                mSettingsProvider.SetStringValue(ImageItemsCataloggerSettingsKeys.Version, ImageItemsCataloggerDescriptor.Version.ToString());
         }
     }
 }
