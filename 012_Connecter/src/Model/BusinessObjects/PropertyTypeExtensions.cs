@@ -74,7 +74,7 @@ namespace Connecter.Model.BusinessObjects
                 case CustomPropertyType.Boolean:
                 return false;
                 case CustomPropertyType.Double:
-                return (double)0d;
+                return 0d;
                 case CustomPropertyType.Date:
                 return DateTime.Now;
                 default:

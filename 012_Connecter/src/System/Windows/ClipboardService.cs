@@ -146,7 +146,7 @@ namespace System.Windows
 			{
 				// The raw int is cast straight to the flags enum, so Move gives Move and Copy
 				// gives Copy.
-				effects = ((DragDropEffects) (int) efffectsValue);
+				effects = ((DragDropEffects) efffectsValue);
 
 				return true;
 			}
