@@ -144,8 +144,8 @@ namespace Connecter.Components.FilenameAnalizer {
             return builder.ToString();
         }
 
-        public static TokenTransformationsSequence GetTransformationsTo(this IReadOnlyList<Token> fromSequence, IReadOnlyList<Token> toSequence2, ITokenSequenceTransformationRules transformationRules) {
-            return TokenSequenceDiffer.GetTransformations(fromSequence, toSequence2, transformationRules);
+        public static TokenTransformationsSequence GetTransformationsTo(this IReadOnlyList<Token> fromSequence, IReadOnlyList<Token> toSequence, ITokenSequenceTransformationRules transformationRules) {
+            return TokenSequenceDiffer.GetTransformations(fromSequence, toSequence, transformationRules);
         }
 
     }
