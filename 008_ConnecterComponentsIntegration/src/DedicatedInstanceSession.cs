@@ -117,14 +117,14 @@ namespace Connecter.Components.Integration
             {
                 RegisterActivity("Starting new {0} instance", mDedicatedInstanceInfo.ApplicationName);
 
-                var result2 = await mInstanceStarter.StartAsync(mExeFilePath, additionalStartedData).ConfigureAwait(continueOnCapturedContext:false);
+                var startResult = await mInstanceStarter.StartAsync(mExeFilePath, additionalStartedData).ConfigureAwait(continueOnCapturedContext:false);
 
-                if (result2.IsSuccessful)
+                if (startResult.IsSuccessful)
                 {
-                    await StartCommunicationWithNewProcessAsync(result2.Process).ConfigureAwait(continueOnCapturedContext:false);
+                    await StartCommunicationWithNewProcessAsync(startResult.Process).ConfigureAwait(continueOnCapturedContext:false);
                     result = StartDedicatedInstanceSessionResult.Successful();
                 }
-                else if (result2.Status == StartDedicatedInstanceStatus.Cancelled)
+                else if (startResult.Status == StartDedicatedInstanceStatus.Cancelled)
                 {
                     result = StartDedicatedInstanceSessionResult.WithCancelledException(mDedicatedInstanceInfo.ApplicationName);
                 }
