@@ -128,9 +128,9 @@ namespace Connecter.Components.Integration
                         return SendIntegrationMessageResult<TResponse>.Failed(new ErrorResponse(1, "Sorry... something went wrong"));
                 }
 
-                SendTcpRequestResponseResult<TResponse> result2 = await SendMessageCoreAsync<TResponse>(message, responseWaitingOptions, retryOptions, token).ConfigureAwait(false);
+                SendTcpRequestResponseResult<TResponse> sendResult = await SendMessageCoreAsync<TResponse>(message, responseWaitingOptions, retryOptions, token).ConfigureAwait(false);
 
-                return SendIntegrationMessageResult.CreateFromOrThrow(result2);
+                return SendIntegrationMessageResult.CreateFromOrThrow(sendResult);
             }
             finally
             {
