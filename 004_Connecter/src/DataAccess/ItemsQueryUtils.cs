@@ -36,9 +36,7 @@ namespace Connecter.DataAccess
 
         public static IEnumerable<ItemAttribute> FindAttributes(IItemAttributesDataProvider provider, FilePath itemPath)
         {
-            var q = provider.Find(a => a.FullPathEnc == itemPath.FullPathEnc);
-
-            return q;
+            return provider.Find(a => a.FullPathEnc == itemPath.FullPathEnc);
         }
 
         public static IEnumerable<ItemAttribute> FindAttributes(IItemAttributesDataProvider provider, FilePath itemPath, int attribute)
@@ -76,9 +74,7 @@ namespace Connecter.DataAccess
 
             // The file filter runs in memory after the provider query, and ToArray evaluates it
             // once so callers don't repeat it.
-            var filteredAttributes = attributes.Where(a => itemsIncludeFilter.ContainsFile(a.FileName)).ToArray();
-
-            return filteredAttributes;
+            return attributes.Where(a => itemsIncludeFilter.ContainsFile(a.FileName)).ToArray();
         }
 
         public static IEnumerable<ItemAttribute> FindAttributes(IItemAttributesDataProvider provider, IEnumerable<IBaseItem> items)

@@ -292,8 +292,7 @@ namespace Connecter.DataAccess
 
                     using (var command = new SQLiteCommand(query, con))
                     {
-                        TResult result = action(command);
-                        return result;
+                        return action(command);
                     }
                 }
                 catch (SQLiteException se)

@@ -253,15 +253,12 @@ namespace Connecter.DataAccess.Cache
         public IEnumerable<T1> ExecuteSqlQuery<T1>(string p)
         {
             // The raw query runs lazily, each time the result is enumerated, not here.
-            DbRawSqlQuery<T1> data = this.Database.SqlQuery<T1>(p);
-            return data;
+            return this.Database.SqlQuery<T1>(p);
         }
 
         public int ExecuteSqlCommand(string commandText, params object[] parameters)
         {
-            var res = Database.ExecuteSqlCommand(commandText, parameters);
-
-            return res;
+            return Database.ExecuteSqlCommand(commandText, parameters);
         }
 
     }

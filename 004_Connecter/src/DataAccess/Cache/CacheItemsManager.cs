@@ -1343,8 +1343,7 @@ namespace Connecter.DataAccess.Cache
                 work: (context) =>
                 {
                     // Load the possibly cached item
-                    CacheItem cachedItem = context.GetCacheItem(filePath, includePreviews: false);
-                    return cachedItem;
+                    return context.GetCacheItem(filePath, includePreviews: false);
                 },
                 cancellation: cancellation,
                 priority: priority);

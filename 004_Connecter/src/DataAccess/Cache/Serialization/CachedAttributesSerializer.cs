@@ -34,9 +34,7 @@ namespace Connecter.DataAccess.Cache.Serialization
         /// </summary>
         public static string Serialize(object dto)
         {
-            var value = JSONSerializer.Instance.SerializeToString(dto);
-
-            return value;
+            return JSONSerializer.Instance.SerializeToString(dto);
         }
     }
 }

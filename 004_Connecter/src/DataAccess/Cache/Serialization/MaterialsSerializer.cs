@@ -16,8 +16,7 @@ namespace Connecter.DataAccess.Cache.Serialization
 		{
 			// Only the renderer's name is stored, so a null RendererUsedForPreviews throws here.
 			var materialsInfoSer = materials.Select(m => new MaxMaterialSerializationInfo(m.Index, m.Name, m.MaterialsCount, m.RendererUsedForPreviews.Name)).ToArray();
-			string matInfosStr = JSONSerializer.Instance.SerializeToString(materialsInfoSer);
-			return matInfosStr;
+			return JSONSerializer.Instance.SerializeToString(materialsInfoSer);
 		}
 
 		public static IEnumerable<MaxMaterialInfo> Deserialize(FilePath matFilePath, IEnumerable<MatMaterialPreviewThumbnail> previewThumbnails, string value)
