@@ -161,8 +161,7 @@ namespace Connecter.Components.Integration
                 mPopupNotificationQueue.PushNotification(PopupNotificationMessages.Integrations.GetToSetupDedicatedInstanceMessageText(mDedicatedInstanceInfo.ApplicationName));
             }
 
-            var result = LocateAndStartAppProxyResult.Cancelled();
-            return result;
+            return LocateAndStartAppProxyResult.Cancelled();
         }
 
         MultiButtonDialogOptions GetDialogOptions(IEnumerable<AppInstallationInfo> installations)

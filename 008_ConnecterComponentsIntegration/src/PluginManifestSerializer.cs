@@ -95,8 +95,7 @@ namespace Connecter.Components.Integration
 
         public static byte[] SerializeToBytes<TManifest>(TManifest pluginManifest)
         {
-            byte[] pluginManifestData = JSONSerializer.Instance.SerializeToBytes(pluginManifest);
-            return pluginManifestData;
+            return JSONSerializer.Instance.SerializeToBytes(pluginManifest);
         }
     }
 }

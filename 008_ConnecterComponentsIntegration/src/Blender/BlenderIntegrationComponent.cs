@@ -82,9 +82,7 @@ namespace Connecter.Components.Integration.Blender
 			var dropFilePath = BlenderIntegrationSettings.DropFilePath;
 
 			SaveDropFileToFS(dropFilePath, dropFile);
-			DataObject dropData = CreateDataObjectForDropFile(dropFilePath);
-
-			return dropData;
+			return CreateDataObjectForDropFile(dropFilePath);
 		}
 
 		private void SaveDropFileToFS(FilePath dropFilePath, ConnecterDropFile dropFile)

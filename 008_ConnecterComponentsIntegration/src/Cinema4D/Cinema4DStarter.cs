@@ -70,9 +70,7 @@ namespace Connecter.Components.Integration.Cinema4D
             osOptions.OKButtonCaption = "Start";
             osOptions.CancelButtonCaption = "Use defaults";
 
-            var result = await mSettingsDialog.ShowDialogAsync( osOptions ).ConfigureAwait( continueOnCapturedContext: false );
-
-            return result;
+            return await mSettingsDialog.ShowDialogAsync( osOptions ).ConfigureAwait( continueOnCapturedContext: false );
         }
     }
 }

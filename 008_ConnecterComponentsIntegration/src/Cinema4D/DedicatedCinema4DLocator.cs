@@ -28,8 +28,7 @@ namespace Connecter.Components.Integration.Cinema4D
 
         public async Task<IEnumerable<AppInstallationInfo>> LocateAsync()
         {
-            var c4dInstallations = await mCinema4DLocator.LocateAsync().ConfigureAwait( continueOnCapturedContext: false );
-            return c4dInstallations;
+            return await mCinema4DLocator.LocateAsync().ConfigureAwait( continueOnCapturedContext: false );
         }
     }
 }

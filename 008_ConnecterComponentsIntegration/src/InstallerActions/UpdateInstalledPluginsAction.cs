@@ -184,8 +184,7 @@ namespace Connecter.Components.Integration.InstallerActions
         private async Task<PluginInstallerResult> InstallPluginAsync(PluginData pluginData, DirectoryPath appPluginsFolderPath)
         {
             var action = new InstallPluginToApplicationAction(mFileSystem, mSettingsManager, mInstallationsProvider, new InstallPluginToApplicationActionParams(pluginData, appPluginsFolderPath, this.mParams.ExtractionOptions));
-            var ret = await action.ExecuteAsync().ConfigureAwait(false);
-            return ret;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
 
@@ -193,8 +192,7 @@ namespace Connecter.Components.Integration.InstallerActions
         {
             // All listed installations are removed in a single action before any reinstall starts.
             var action = new UninstallPluginFromApplicationAction(mFileSystem, mInstallationsProvider, new UninstallPluginFromApplicationActionParams(this.mParams.Installations.Select(i => i.InstallationInfo).ToArray()));
-            var ret = await action.ExecuteAsync().ConfigureAwait(false);
-            return ret;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
 
@@ -203,8 +201,7 @@ namespace Connecter.Components.Integration.InstallerActions
         private async Task<PluginInstallationInfo> ReadInstallationInfoLAsync(DirectoryPath pluginFolderPath)
         {
             var reader = new PluginDirectoryReader(this.mFileSystem);
-            var ret = await reader.ReadInstallationInfoAsync(pluginFolderPath).ConfigureAwait(false);
-            return ret;
+            return await reader.ReadInstallationInfoAsync(pluginFolderPath).ConfigureAwait(false);
         }
 
 

@@ -99,8 +99,7 @@ namespace Connecter.Components.Integration.MaxIntegration
 			// The action gets the notification queue and the dialog, so any prompt or notice about
 			// the folder comes from here.
 			EnsureAssetDirectoryIsContainedAction action = new(mMessageDialog, mCurrentStateService, mRepositoriesManager, mPopupNotificationsQueue, new EnsureAssetDirectoryIsContainedActionParams(assetDirectory));
-			EnsureAssetDirectoryResult result = await action.ExecuteAsync().ConfigureAwait(false);
-			return result;
+			return await action.ExecuteAsync().ConfigureAwait(false);
 		}
 	}
 }

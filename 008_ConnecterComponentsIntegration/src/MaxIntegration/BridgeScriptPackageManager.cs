@@ -36,9 +36,7 @@ namespace Connecter.Components.Integration.MaxIntegration
         public async Task<InstallScriptResult> InstallFromBuildInVersionAsync(ScriptInstallOptions options)
         {
             // Always installs the archive embedded in Resources.ConnecterBridge.
-            var result = await InstallFromPackageCoreAsync(Resources.ConnecterBridge).ConfigureAwait(false);
-
-            return result;
+            return await InstallFromPackageCoreAsync(Resources.ConnecterBridge).ConfigureAwait(false);
         }
 
         /// <summary>

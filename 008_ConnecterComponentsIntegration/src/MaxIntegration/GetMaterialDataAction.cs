@@ -194,9 +194,7 @@ namespace Connecter.Components.Integration.MaxIntegration
         private async Task<SendIntegrationMessageResult<GetMaterialsDataResponse>> SendMessageAsync()
         {
             var message = MaterialsMessagesFactory.CreateGetMaterialsDataMessage(this.mFilePath, this.mPreviewsDirectoryPath);
-            var result = await this.mMessageSender.SendMessageAsync<GetMaterialsDataResponse>(message, this.mServiceMode, this.mCancellation).ConfigureAwait(false);
-
-            return result;
+            return await this.mMessageSender.SendMessageAsync<GetMaterialsDataResponse>(message, this.mServiceMode, this.mCancellation).ConfigureAwait(false);
         }
 
         private static IEnumerable<MaxMaterialInfo> CreateMaterialInfoList(

@@ -119,8 +119,7 @@ namespace Connecter.Components.Integration.MessageHandlers
         {
             var action = new EnsureAssetDirectoryIsContainedAction(mMessageDialog, mCurrentStateService, mRepositoriesManager, mPopupNotificationsQueue,
                 new EnsureAssetDirectoryIsContainedActionParams(assetDirectory));
-            var result = await action.ExecuteAsync().ConfigureAwait(false);
-            return result;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         private Task SetDescriptionAsync(CatalogueAssetMessagePayload payload, IBaseItem item)

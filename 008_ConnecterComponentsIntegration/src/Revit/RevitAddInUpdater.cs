@@ -116,9 +116,7 @@ namespace Connecter.Components.Integration.Revit
                     RevitAddInInstallOptions.ReplaceExistingInstallation
                 ));
 
-            var result = await action.ExecuteAsync().ConfigureAwait(false);
-
-            return result;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         private void ProcessInstallResults(IEnumerable<InstallRevitAddInResult> installResults)

@@ -115,9 +115,7 @@ namespace Connecter.Components.Integration.Revit
                 this.mCachedRevitFileInfoDataProvider,
                 new GetFamilyDetailsActionParams(filePath, ServiceMode.Dedicated, cancellation));
 
-            var result = await action.ExecuteAsync().ConfigureAwait(false);
-
-            return result;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         public async Task<GetRevitFamilyTypesResult> GetFamilyTypesAsync(FilePath filePath, Connecter.ServiceMode serviceMode, ServiceCachingOptions cachingOptions, CancellationToken cancellation)
@@ -129,9 +127,7 @@ namespace Connecter.Components.Integration.Revit
                 this.mCachedRevitFileInfoDataProvider,
                 new GetRevitFamilyTypesActionParams(filePath, serviceMode.ToSenderServiceMode(), cachingOptions, cancellation));
 
-            var result = await action.ExecuteAsync().ConfigureAwait(false);
-
-            return result;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         public async Task<RevitActionResult> ChangeRfaFilePreviewAsync(FilePath familyFilePath)
@@ -178,9 +174,7 @@ namespace Connecter.Components.Integration.Revit
                 this.mFileContentService,
                 new GenerateRevitFamilyPreviewsActionParams(filePath, destDirectoryPath, serviceMode.ToSenderServiceMode(), 1200, cancellation));
 
-            var result = await action.ExecuteAsync().ConfigureAwait(false);
-
-            return result;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         public async Task<GenerateRevitFamilyTypesPreviewsResult> GenerateFamilyTypesThumbnailAsync(FilePath filePath, Connecter.ServiceMode serviceMode, ServiceCachingOptions cachingOptions, CancellationToken cancellation)
@@ -194,9 +188,7 @@ namespace Connecter.Components.Integration.Revit
                 this.mCachedRevitFileInfoDataProvider,
                 new GenerateFamilyTypesThumbnailActionParams(filePath, serviceMode.ToSenderServiceMode(), 256, cachingOptions, cancellation));
 
-            var result = await action.ExecuteAsync().ConfigureAwait(false);
-
-            return result;
+            return await action.ExecuteAsync().ConfigureAwait(false);
         }
 
         public async Task<RevitActionResult> CreateMaterialAsync(FilePath materialLibraryFilePath, IEnumerable<CreateMaterialInRevitParams> materialParametersList)

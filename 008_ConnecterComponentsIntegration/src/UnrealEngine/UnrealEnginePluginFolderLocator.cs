@@ -28,9 +28,7 @@ namespace Connecter.Components.Integration.UnrealEngine
 				return Enumerable.Empty<DirectoryPath>();
 			}
 
-			var result = new IO.DirectoryPath[] {engineInstallDir.GetChildDirectoryPath(PluginDirectorySubPath)};
-
-			return result;
+			return new IO.DirectoryPath[] {engineInstallDir.GetChildDirectoryPath(PluginDirectorySubPath)};
 		}
 
 		private DirectoryPath TryGetEngineInstallDir()

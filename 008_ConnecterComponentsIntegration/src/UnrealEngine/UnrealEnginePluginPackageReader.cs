@@ -28,8 +28,7 @@ namespace Connecter.Components.Integration.UnrealEngine
 		{
 			// ToArray reads every entry now, while Read still holds the archive open. A lazy
 			// sequence would be enumerated after the archive is disposed.
-			var dataList = zipArchive.Entries.Select(e => TryGetPluginDataFromEntry(e)).Where(d => d != null).ToArray();
-			return dataList;
+			return zipArchive.Entries.Select(e => TryGetPluginDataFromEntry(e)).Where(d => d != null).ToArray();
 		}
 
 		private static UnrealEnginePluginData TryGetPluginDataFromEntry(ZipArchiveEntry entry)
