@@ -308,9 +308,7 @@ namespace Connecter.Model.Web
 
 				// The file name is the URL path with every '/' removed, e.g. "/img/a/b.jpg" gives
 				// "imgab.jpg", so different paths can map to the same file.
-				var res = Path.Combine(mMediaDirectory.FullPath, uri.LocalPath.Replace("/", string.Empty));
-
-				return res;
+				return Path.Combine(mMediaDirectory.FullPath, uri.LocalPath.Replace("/", string.Empty));
 			}
 		}
 	}

@@ -95,8 +95,7 @@ namespace Connecter.Model.WebProducts.DC
 
         public IEnumerable<IWebProduct> CreateWebProducts(IEnumerable<Product> products)
         {
-            var webProducts = products.Select(p => CreateWebProduct(p)).ToArray();
-            return webProducts;
+            return products.Select(p => CreateWebProduct(p)).ToArray();
         }
 
         public Task<IEnumerable<IWebProduct>> SaveWebProductsToDBAsync(User user,

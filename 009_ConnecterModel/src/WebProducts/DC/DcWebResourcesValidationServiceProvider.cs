@@ -21,8 +21,7 @@ namespace Connecter.Model.WebProducts.DC
             var categoriesErrors = this.ValidateWebCategories(resources.Categories);
             var resourcePackagesErrors = this.ValidateResourcePackages(resources.ResourcePackages);
 
-            var result = new WebMarketResourcesValidationResult(categoriesErrors, resourcePackagesErrors);
-            return result;
+            return new WebMarketResourcesValidationResult(categoriesErrors, resourcePackagesErrors);
         }
 
         /// <summary>

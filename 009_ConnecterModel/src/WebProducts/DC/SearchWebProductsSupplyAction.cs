@@ -57,8 +57,7 @@ namespace Connecter.Model.WebProducts.DC
                         }
 
                         var products = GetProducts();
-                        var searchResults = GetProductSearchResults(products, cancellation);
-                        return searchResults;
+                        return GetProductSearchResults(products, cancellation);
                     },
                 cancellation);
         }
@@ -69,8 +68,7 @@ namespace Connecter.Model.WebProducts.DC
             // or the cast throws.
             if (mProductsCache.IsValid)
             {
-                var products = mProductsCache.GetProducts().Cast<DCWebProduct>().Select(p => p.WrappedProduct);
-                return products;
+                return mProductsCache.GetProducts().Cast<DCWebProduct>().Select(p => p.WrappedProduct);
             }
 
             return mWebProductsWorkspaceServiceProvider.StartWorkspaceQuery(
@@ -132,8 +130,7 @@ namespace Connecter.Model.WebProducts.DC
                 // The products sequence is enumerated again here, so a lazy source such as the
                 // cache query is run a second time.
                 var productResults = products.Where(p => productResultsIDs.Contains(p.ID)).ToArray();
-                var results = CreateSupplyResultFromSearchResults(productResults, searchResult);
-                return results;
+                return CreateSupplyResultFromSearchResults(productResults, searchResult);
             }
 
             return SupplyResults.Create(Enumerable.Empty<SupplyResult<IWebProduct>>());

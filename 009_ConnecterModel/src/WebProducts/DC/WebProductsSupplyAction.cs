@@ -54,8 +54,7 @@ namespace Connecter.Model.WebProducts.DC
 
             // Every item gets weight 0, since nothing is ranked here; duplicates between sample
             // and user products are kept.
-            var results = new SupplyResults<IWebProduct>(products.Select(p => new SupplyResult<IWebProduct>(p, 0)));
-            return results;
+            return new SupplyResults<IWebProduct>(products.Select(p => new SupplyResult<IWebProduct>(p, 0)));
         }
     }
 }

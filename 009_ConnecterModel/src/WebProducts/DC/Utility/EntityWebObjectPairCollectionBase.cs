@@ -133,8 +133,7 @@ namespace Connecter.Model.WebProducts.DC.Utility
         /// </summary>
         public virtual IEnumerable<Pair<TEntity, TWebObject>> GetPairsWithChagnes()
         {
-            var result = this.Pairs.Where(p => p.HasEntity && p.HasWebObject && this.HasChangesInProperties(p.Entity, p.WebObject)).ToArray();
-            return result;
+            return this.Pairs.Where(p => p.HasEntity && p.HasWebObject && this.HasChangesInProperties(p.Entity, p.WebObject)).ToArray();
         }
 
         /// <summary>
