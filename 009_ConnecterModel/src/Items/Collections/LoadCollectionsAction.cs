@@ -67,9 +67,7 @@ namespace Connecter.Model.Items.Collections
 
             // ToArray runs the projection once here, so later enumerations do not rebuild the
             // groups.
-            var groups = entities.Select(e => new ItemsCollectionGroup(e.ID, e.Name)).ToArray();
-
-            return groups;
+            return entities.Select(e => new ItemsCollectionGroup(e.ID, e.Name)).ToArray();
         }
 
         private async Task<IEnumerable<ItemsCollection>> GetCollectionsAsync(IEnumerable<ItemsCollectionGroup> groups)
@@ -82,9 +80,7 @@ namespace Connecter.Model.Items.Collections
             // block and leaves both containers empty.
             var groupsDictionary = groups.ToDictionary(g => g.ID);
 
-            var collections = entities.Select(e => CreateCollectionFromEntity(e, groupsDictionary)).ToArray();
-
-            return collections;
+            return entities.Select(e => CreateCollectionFromEntity(e, groupsDictionary)).ToArray();
         }
 
 

@@ -175,8 +175,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
       // follows the caller's parameters.
       var  action = new DeleteSingleItemAction( mItemsManager, mMessageDialog, new DeleteSingleFileActionParams(item,mParams.MoveToRecycleBin,DeleteItemsActionOptions.DoNotAskUser) );
       
-      var  result = await action.ExecuteAsync().ConfigureAwait(continueOnCapturedContext:false);
-      return result;
+      return await action.ExecuteAsync().ConfigureAwait(continueOnCapturedContext:false);
     }
 
 
@@ -184,8 +183,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
     {
       var  action = new DeleteMultipleItemsAction( mItemsManager, mMessageDialog, mLoadingDialogPresenterService, new DeleteMultipleItemsActionParams(items,mParams.MoveToRecycleBin,DeleteItemsActionOptions.DoNotAskUser) );
       
-      var  results = await action.ExecuteAsync().ConfigureAwait(continueOnCapturedContext:false);
-      return results;
+      return await action.ExecuteAsync().ConfigureAwait(continueOnCapturedContext:false);
     }
 
     #endregion

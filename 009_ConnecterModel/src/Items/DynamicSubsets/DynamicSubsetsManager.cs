@@ -76,9 +76,7 @@ namespace Connecter.Model.Items.DynamicSubsets
             using (var operationLock = await mOperationsLock.AcquireLockAsync().ConfigureAwait(false))
             {
                 var createDynamicSubsetAction = new CreateDynamicSubsetAction(mDynamicSubsetsContainer, mDynamicSubsetDataFactory, mWorkspaceServiceProvider);
-                var createDynamicSubsetResult = await createDynamicSubsetAction.ExecuteAsync().ConfigureAwait(false);
-
-                return createDynamicSubsetResult;
+                return await createDynamicSubsetAction.ExecuteAsync().ConfigureAwait(false);
             }
         }
 
@@ -106,8 +104,7 @@ namespace Connecter.Model.Items.DynamicSubsets
                 var updateSubsetSourceAction = new UpdateSubsetSourceAction(mDynamicSubsetDataFactory, mWorkspaceServiceProvider,
                     new UpdateSubsetSourceActionParams((DynamicSubset)dynamicSubset));
 
-                var actionResult = await updateSubsetSourceAction.ExecuteAsync().ConfigureAwait(false);
-                return actionResult;
+                return await updateSubsetSourceAction.ExecuteAsync().ConfigureAwait(false);
             }
         }
 
@@ -147,8 +144,7 @@ namespace Connecter.Model.Items.DynamicSubsets
                                                                                 mCurrentStateService, mRepositoriesManager, mAdditionalItemsFiltersSettings,
                                                                                 new ActivateDynamicSubsetActionParams((DynamicSubset)dynamicSubset));
 
-                var result = await activateDynamicSubsetAction.ExecuteAsync().ConfigureAwait(false);
-                return result;
+                return await activateDynamicSubsetAction.ExecuteAsync().ConfigureAwait(false);
             }
         }
     }

@@ -115,9 +115,7 @@ namespace Connecter.Model.Items.Previews
 					await AddPreviewsToItemAsync(tx).ConfigureAwait(false);
 				}
 				
-				var result = new AddImagePreviewsResult(mItem, mAddedPreviews, mResults.Where(r=> r.HasFailed).Select(r=> r.ToFailedResult()).ToArray());					
-
-				return result;
+				return new AddImagePreviewsResult(mItem, mAddedPreviews, mResults.Where(r=> r.HasFailed).Select(r=> r.ToFailedResult()).ToArray());
 			});
 		}
 

@@ -600,8 +600,7 @@ namespace Connecter.Model.Items.Previews
                            this.mImageFilesManager,
                            actionParams);
 
-                    var result = await this.mItemsActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
-                    return result;
+                    return await this.mItemsActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
                 }
                 finally
                 {

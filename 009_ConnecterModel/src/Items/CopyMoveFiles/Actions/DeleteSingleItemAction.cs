@@ -48,8 +48,7 @@ namespace Connecter.Model.Items.CopyMoveFiles.Actions
             var msg = QuestionMessages.GetDeleteFileMessage(
                 mParams.MoveToRecycleBin,
                 mParams.Item.FileName);
-            var res = await mMessageDialog.ShowQuestionWithWarningAsync(msg, "Yes", "No").ConfigureAwait(false);
-            return res;
+            return await mMessageDialog.ShowQuestionWithWarningAsync(msg, "Yes", "No").ConfigureAwait(false);
         }
         private async Task<DeleteItemResult> TryDeleteFileAsync()
         {
