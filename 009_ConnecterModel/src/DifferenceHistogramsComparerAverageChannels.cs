@@ -58,8 +58,7 @@ namespace Connecter.Model
             // Normalizing by pixel count lets images of different sizes be compared.
             int pixCount = bmp.Width * bmp.Height;
             var histogram = GetHistogram(bmp);
-            var normalizedHistogram = NormalizeHistogram(histogram, pixCount);
-            return normalizedHistogram;
+            return NormalizeHistogram(histogram, pixCount);
         }
         private int[] GetHistogram(Bitmap bmp)
         {

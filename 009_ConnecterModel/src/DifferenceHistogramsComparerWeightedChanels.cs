@@ -63,8 +63,7 @@ namespace Connecter.Model
         {
             int pixCount = bitmap.Width * bitmap.Height;
             var histogram = GetHistogram(bitmap);
-            var normalizedHistogram = NormalizeHistogram(histogram, pixCount);
-            return normalizedHistogram;
+            return NormalizeHistogram(histogram, pixCount);
         }
         private int[] GetHistogram(Bitmap bmp)
         {

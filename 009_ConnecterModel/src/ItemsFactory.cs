@@ -154,9 +154,7 @@ namespace Connecter.Model
         {
             var items = this.GetTagItemsNonLocking(targetEntity, newItems);
             var children = this.GetTagChildrenNonLocking(targetEntity, newItems);
-            var tag = new Tag(targetEntity.ID, targetEntity.Guid.ToGuid(), targetEntity.Name, targetEntity.OrderingPriority, items, children);
-
-            return tag;
+            return new Tag(targetEntity.ID, targetEntity.Guid.ToGuid(), targetEntity.Name, targetEntity.OrderingPriority, items, children);
         }
 
         private ImmutableList<BaseItem> GetTagItemsNonLocking(TagEntity entity, List<BaseItem> newItems = null)

@@ -73,9 +73,7 @@ namespace Connecter.Model
                     // Assets whose metadata could not be read do not fail the file; they are
                     // reported next to the assets that were read.
                     var invalidAssetsMetadataInfo = creationResults.FailedResults.Select(r => new InvalidAssetMetadataInfo(filePath, r.AssetPath, r.Exception)).ToArray();
-                    var result = GetMaxAssetsFromFileResult.Successful(filePath, creationResults.MaxAssets, invalidAssetsMetadataInfo);
-
-                    return result;
+                    return GetMaxAssetsFromFileResult.Successful(filePath, creationResults.MaxAssets, invalidAssetsMetadataInfo);
                 }
                 catch (OperationCanceledException)
                 {

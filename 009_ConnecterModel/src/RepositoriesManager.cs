@@ -217,8 +217,7 @@ namespace Connecter.Model {
 		#region business actions
 
 		public IRepository CreateDummyRepository(DirectoryPath path) {
-			var repo = Repository.Create(path);
-			return repo;
+			return Repository.Create(path);
 		}
 
 		public Task LoadRootRepositoriesAsync() {
@@ -386,8 +385,7 @@ namespace Connecter.Model {
 			mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false)) {
 				var action = new CreateNewRepositoryInFSAction(mFileSystem, mRepositoryFactory, mTransactionManager, new CreateNewRepositoryInFSActionParams(path));
-				var result = await action.ExecuteAsync().ConfigureAwait(false);
-				return result;
+				return await action.ExecuteAsync().ConfigureAwait(false);
 			}
 		}
 
@@ -431,8 +429,7 @@ namespace Connecter.Model {
 			mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false)) {
 				var action = new CopyRepositoryInFSAction(mFileSystem, mTagFactory, mItemsFactory, mRepositoriesTree, mTransactionManager, mWorkspaceServiceProvider, new CopyRepositoryInFSActionParams(repository.DirectoryPath, newParentPath, options));
-				var result = await action.ExecuteAsync().ConfigureAwait(false);
-				return result;
+				return await action.ExecuteAsync().ConfigureAwait(false);
 			}
 		}
 

@@ -116,9 +116,7 @@ namespace Connecter.Model
                     }
                 }
 
-                var dirs = StringUtil.ToDirectoryPath(dirPath);
-
-                return dirs;
+                return StringUtil.ToDirectoryPath(dirPath);
             }
         }
         public Int32 MaxNavigationActionsCount
@@ -1153,8 +1151,7 @@ namespace Connecter.Model
 
         private Boolean GetCachedSettingValue(UInt16 key, out String value)
         {
-            Boolean exists = this.mSettingsCache.TryGetValue(key, out value);
-            return exists;
+            return this.mSettingsCache.TryGetValue(key, out value);
         }
 
         private void CacheSettingValue(UInt16 key, String value)

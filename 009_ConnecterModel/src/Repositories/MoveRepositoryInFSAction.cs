@@ -87,8 +87,7 @@ namespace Connecter.Model.Repositories
             }
 
             // The disk-only checks run first; the workspace check runs last.
-            var validateResult = await mWorkspaceServiceProvider.StartWorkspaceQueryAsync<MoveRepositoryInFsStatus>(ValidateRepositoryPathInWorkspace).ConfigureAwait(false);
-            return validateResult;
+            return await mWorkspaceServiceProvider.StartWorkspaceQueryAsync<MoveRepositoryInFsStatus>(ValidateRepositoryPathInWorkspace).ConfigureAwait(false);
         }
 
         private async Task<MoveRepositoryInFsResult> MoveRepositoryAsync(ITransaction tx)

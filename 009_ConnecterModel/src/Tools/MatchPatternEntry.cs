@@ -57,9 +57,7 @@ namespace Connecter.Model.Tools
         /// </summary>
         public MatchPatternEntry Clone()
         {
-            var patternEntryClone = new MatchPatternEntry(Descriptor, Value);
-
-            return patternEntryClone;
+            return new MatchPatternEntry(Descriptor, Value);
         }
     }
 }

@@ -108,9 +108,7 @@ namespace Connecter.Model.ItemsFilters.ByMetadataFilters
 					{
 						var dateModified = GetDateModified(item);
 
-						var inverterModified = activeFilters.Any(s => s.IsInRange(dateModified));
-
-						return inverterModified;
+						return activeFilters.Any(s => s.IsInRange(dateModified));
 					}
 
 					// With no active entry no item matches, rather than all items.

@@ -64,9 +64,7 @@ namespace Connecter.Model.ItemsFilters.ByMetadataFilters
 					if (item.IsMaxFile() && activeRanges.Any())
 					{
 						var numberOfFaces = GetNumberOfFacesCount(item);
-						var inverterModified = activeRanges.Any(r => r.IsInRange(numberOfFaces));
-
-						return inverterModified;
+						return activeRanges.Any(r => r.IsInRange(numberOfFaces));
 					}
 
 					return false;

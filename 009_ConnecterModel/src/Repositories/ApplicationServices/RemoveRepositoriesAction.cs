@@ -112,8 +112,7 @@ namespace Connecter.Model.Repositories.ApplicationServices
             await this.mMessageDialog.ShowQuestionWithWarningAsync(message, "Yes, remove", "No");
 
             // Any answer other than Yes, including a dismissed dialog, counts as a refusal.
-            bool result = response == MessageDialogResult.Yes;
-            return result;
+            return response == MessageDialogResult.Yes;
         }
 
         private async Task ProcessExceptionsAsync(IReadOnlyList<Exception> failedTasks)
