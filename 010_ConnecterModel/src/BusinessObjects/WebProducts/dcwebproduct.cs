@@ -43,8 +43,7 @@ namespace Connecter.Model.BusinessObjects.WebProducts
                 .Where(file => file.ProductFile == null);
             var physicalFiles = DCWebProductFile.Create(wrappedPhysicalFiles);
 
-            List<DCWebProductFile> result = wrappedProductFiles.Concat(physicalFiles).ToList();
-            return result;
+            return wrappedProductFiles.Concat(physicalFiles).ToList();
         }
 
         protected override IEnumerable<IWebProductFile> WrapProductFiles(IEnumerable<ProductFile> files)
