@@ -435,7 +435,7 @@ namespace Connecter.Model
                             RepositoryProxy current = branch[i];
                             // Each node in the branch is also locked while its children load. The
                             // root stays locked for the whole walk.
-                            lock (((Repository)current.Repository).SyncObject)
+                            lock (current.Repository.SyncObject)
                             {
                                 LoadChildRepositoriesAction loadChildrenAction = new LoadChildRepositoriesAction(mFileSystem, mRepositoryFactory, mCataloguedItemsContainer, current, repositoryAttributeEntities);
                                 loadChildrenAction.Execute();

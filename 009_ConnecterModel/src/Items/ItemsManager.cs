@@ -349,9 +349,9 @@ namespace Connecter.Model.Items
         {
             mPermissionsManager.VerifyPermissions("5d710e83-6ecd-4619-89ed-72f1270eaca4");
 
-            // The target item is resolved from the path through the factory, and the result is
-            // cast to the concrete BaseItem that the merge action needs.
-            BaseItem targetItem = (BaseItem)await mItemsFactory.GetItemForAsync(targetItemPath)
+            // The target item is resolved from the path through the factory, as the concrete
+            // BaseItem that the merge action needs.
+            BaseItem targetItem = await mItemsFactory.GetItemForAsync(targetItemPath)
                 .ConfigureAwait(continueOnCapturedContext: false);
 
             MergeItemsAction mergeItemsAction = new MergeItemsAction(

@@ -346,7 +346,7 @@ namespace Connecter.Model.Repositories
               var directoryPath = DirectoryPath.Create(result.ItemKey);
 
               // ... this will also check if the file exists, and return an empty object if not.
-              var repository = (Repository)this.mRepositoryFactory.GetOrCreateRepository(
+              var repository = this.mRepositoryFactory.GetOrCreateRepository(
                 directoryPath, RepositoryLoadOptions.SkipAttributes);
 
               // ... add DB attributes.
