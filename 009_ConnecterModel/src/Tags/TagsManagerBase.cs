@@ -123,7 +123,7 @@ namespace Connecter.Model.Tags
 
         public async Task<ITag> AddTagAsync(Guid guid, string name, ITag parentTag)
         {
-            mPermissionsManager.VerifyPermissions("37086e5c-a721-4e18-8641-71a68359a043");
+            mPermissionsManager.VerifyPermissions(TagPermissions.AddTag);
 
             var action = new AddNewTagAction(mTagsTree, mTagFactory, mTransactionManager, mWorkspaceServiceProvider,
                 OnNewTagAdded, new AddNewTagActionParams(guid, name, (Tag)parentTag));
@@ -132,7 +132,7 @@ namespace Connecter.Model.Tags
 
         public async Task AddChildTagAsync(ITag parent, ITag child)
         {
-            mPermissionsManager.VerifyPermissions("4d85f975-0470-43d7-ba68-be2035783892");
+            mPermissionsManager.VerifyPermissions(TagPermissions.AddChildTag);
 
             var action = new AddChildTagAction(
                 mTagsTree, mTransactionManager, mWorkspaceServiceProvider,
@@ -142,7 +142,7 @@ namespace Connecter.Model.Tags
 
         public async Task DeleteTagAsync(ITag tag)
         {
-            mPermissionsManager.VerifyPermissions("10572539-a3ab-44c4-9e62-c97e822ca3a9");
+            mPermissionsManager.VerifyPermissions(TagPermissions.DeleteTag);
 
             var action = new DeleteTagAction(mTagsTree, mTransactionManager, mWorkspaceServiceProvider, new DeleteTagActionParams((Tag)tag));
             await mActionExecutionManager.ExecuteActionAsync(action).ConfigureAwait(false);
@@ -155,7 +155,7 @@ namespace Connecter.Model.Tags
             bool fromSameLevel = tagToMove.IsFromSameLevelAs(referenceTag);
             if (!fromSameLevel)
             {
-                mPermissionsManager.VerifyPermissions("4d85f975-0470-43d7-ba68-be2035783892");
+                mPermissionsManager.VerifyPermissions(TagPermissions.AddChildTag);
             }
             
             var action = new MoveTagAction(
@@ -166,7 +166,7 @@ namespace Connecter.Model.Tags
 
         public async Task RenameTagAsync(ITag tag, string newName)
         {
-            mPermissionsManager.VerifyPermissions("c20132f7-6279-4a36-986d-798676487b03");
+            mPermissionsManager.VerifyPermissions(TagPermissions.RenamTag);
 
             // The slot is always taken before the per-tag lock, in the same order in all four
             // methods. So at most four actions hold or wait on tag locks at once.
@@ -180,7 +180,7 @@ namespace Connecter.Model.Tags
 
         public async Task UpdateTagColorAsync(ITag tag, TagColor color, bool removeColorsFromChildren)
         {
-            mPermissionsManager.VerifyPermissions("0a131f51-4953-443a-b522-2ce051310214");
+            mPermissionsManager.VerifyPermissions(TagPermissions.UpdateTagColor);
 
             using (await mConcurrentTagActionsSemaphore.AcquireSlotAsync().ConfigureAwait(false))
             using (await mConcurrencyManager.AcquireLockForTagAsync(tag).ConfigureAwait(false))
@@ -192,7 +192,7 @@ namespace Connecter.Model.Tags
 
         public async Task UpdateTagIconAsync(ITag tag, TagIcon tagIcon, bool removeIconsFromChildren)
         {
-            mPermissionsManager.VerifyPermissions("e198d597-a969-4da0-b299-0eed72e9e7d1");
+            mPermissionsManager.VerifyPermissions(TagPermissions.UpdateTagIcon);
 
             using (await mConcurrentTagActionsSemaphore.AcquireSlotAsync().ConfigureAwait(false))
             using (await mConcurrencyManager.AcquireLockForTagAsync(tag).ConfigureAwait(false))
