@@ -358,31 +358,31 @@ namespace Connecter.Model {
 
 		public async Task<AddRootRepositoryResult> AddRootRepositoryAsync(DirectoryPath path) {
 			// Permissions are checked before the action is built, so nothing is touched first.
-			mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.AddRootRepository);
 			var addRepoAction = new AddRootRepositoryAction(mFileSystem, mRepositoriesTree, mRepositoryFactory, mTransactionManager, mWorkspaceServiceProvider, AddRootRepositoryActionParams.ForRepository(path));
 			return await addRepoAction.ExecuteAsync().ConfigureAwait(false);
 		}
 
 		public async Task<AddRootRepositoryResult> AddCloudRepositoryAsync(DirectoryPath path) {
-			mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.AddRootRepository);
 			var addRepoAction = new AddRootRepositoryAction(mFileSystem, mRepositoriesTree, mRepositoryFactory, mTransactionManager, mWorkspaceServiceProvider, AddRootRepositoryActionParams.ForCloudRepository(path));
 			return await addRepoAction.ExecuteAsync().ConfigureAwait(false);
 		}
 
 		public async Task<ChangeStatusToCloudRepositoryResult> ChangeStatusToCloudRepositoryAsync(IRepository repository) {
-			mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.AddRootRepository);
 			var updateCloudRepositoryAction = new ChangeStatusToCloudRepositoryAction(mTransactionManager, mWorkspaceServiceProvider, new ChangeStatusToCloudRepositoryActionParams((Repository)repository));
 			return await updateCloudRepositoryAction.ExecuteAsync().ConfigureAwait(false);
 		}
 
 		public async Task RemoveRepositoryAsync(IRepository repository) {
-			mPermissionsManager.VerifyPermissions("0309b0fb-5fe6-49ec-a780-64450ffbb312");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.RemoveRepository);
 			var action = new RemoveRepositoryAction(mRepositoriesTree, mTransactionManager, mWorkspaceServiceProvider, new RemoveRepositoryActionParams((Repository)repository));
 			await action.ExecuteAsync().ConfigureAwait(false);
 		}
 
 		public async Task<IRepository> AddNewRepositoryInFSAsync(DirectoryPath path) {
-			mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false)) {
 				var action = new CreateNewRepositoryInFSAction(mFileSystem, mRepositoryFactory, mTransactionManager, new CreateNewRepositoryInFSActionParams(path));
 				return await action.ExecuteAsync().ConfigureAwait(false);
@@ -390,7 +390,7 @@ namespace Connecter.Model {
 		}
 
 		public async Task DeleteRepositoryFromFSAsync(IRepository repository, bool moveToRecycleBin) {
-			mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false)) {
 				var action = new DeleteRepositoryFromFSAction(mFileSystem, mRepositoriesTree, mTransactionManager, mWorkspaceServiceProvider, new DeleteRepostioryFromFSActionParams((Repository)repository, moveToRecycleBin));
 				await action.ExecuteAsync().ConfigureAwait(false);
@@ -398,7 +398,7 @@ namespace Connecter.Model {
 		}
 
 		public async Task<RenameRepositoryInFSResult> RenameRepositoryInFSAsync(IRepository repository, DirectoryName newName) {
-			mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false)) {
 				var repositoryOldPath = repository.DirectoryPath;
 				var action = new RenameRepositoryInFSAction(mFileSystem, mRepositoriesTree, mTransactionManager, mWorkspaceServiceProvider, new RenameRepositoryInFSActionParams((Repository)repository, newName));
@@ -411,7 +411,7 @@ namespace Connecter.Model {
 		}
 
 		public async Task<MoveRepositoryInFsResult> MoveRepositoryInFSAsync(IRepository repository, DirectoryPath newParentPath) {
-			mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 			MoveRepositoryInFsResult result = null;
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false)) {
 				var action = new MoveRepositoryInFSAction(mFileSystem, mRepositoriesTree, mTransactionManager, mWorkspaceServiceProvider, new MoveRepositoryInFSActionParams((Repository)repository, newParentPath));
@@ -426,7 +426,7 @@ namespace Connecter.Model {
 		}
 
 		public async Task<CopyRepositoryInFsResult> CopyRepositoryInFSAsync(IRepository repository, DirectoryPath newParentPath, CopyRepositoryOptions options) {
-			mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false)) {
 				var action = new CopyRepositoryInFSAction(mFileSystem, mTagFactory, mItemsFactory, mRepositoriesTree, mTransactionManager, mWorkspaceServiceProvider, new CopyRepositoryInFSActionParams(repository.DirectoryPath, newParentPath, options));
 				return await action.ExecuteAsync().ConfigureAwait(false);
@@ -462,7 +462,7 @@ namespace Connecter.Model {
 		}
 
 		public async Task<RelocateRepositoryResult> RelocateRepositoryAsync(IRepository repository, DirectoryPath newPath) {
-			mPermissionsManager.VerifyPermissions("7f48f65a-1a79-410c-8d81-4f8474c8239c");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.RelocateRepository);
 			var action = new RelocateRepositoryAction(mFileSystem, mRepositoriesTree, mTransactionManager, mWorkspaceServiceProvider, new RelocateRepositoryActionParams((Repository)repository, newPath));
 			var result = await action.ExecuteAsync().ConfigureAwait(false);
 			// Started after the relocation and not awaited; the result is returned before the sync
@@ -474,7 +474,7 @@ namespace Connecter.Model {
 		}
 
 		public async Task<MergeRepositoriesResult> MergeRepositoriesAsync(IRepository repository, DirectoryPath targetPath) {
-			mPermissionsManager.VerifyPermissions("7f48f65a-1a79-410c-8d81-4f8474c8239c");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.MergeRepositories);
 			var action = new MergeRepositoriesAction(mFileSystem, mItemsFactory, mRepositoriesTree, mRepositoryFactory, mTransactionManager, mWorkspaceServiceProvider, new MergeRepositoriesActionParams((Repository)repository, targetPath));
 			var result = await action.ExecuteAsync().ConfigureAwait(false);
 			// The merge target is synced only when the merge succeeds.
@@ -491,7 +491,7 @@ namespace Connecter.Model {
 		#region repository attributes
 
 		public async Task UpdateRepositoryColorAsync(IRepository repository, RepositoryColor color, bool clearColorsFromChildren) {
-			mPermissionsManager.VerifyPermissions("b8e86f7d-23ba-4b05-8f5e-a26a8ed619c5");
+			mPermissionsManager.VerifyPermissions(RepositoryPermissions.UpdateRepositoryColor);
 			// A repository-wide concurrency lock is needed only when the change also affects
 			// subfolders.
 			var useConcurrency = color.ApplyOnSubfolders || clearColorsFromChildren;

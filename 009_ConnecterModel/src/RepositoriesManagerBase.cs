@@ -481,7 +481,7 @@ namespace Connecter.Model
 
         public async Task<AddRootRepositoryResult> AddRootRepositoryAsync(DirectoryPath path)
         {
-            mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.AddRootRepository);
 
             // For ordinary roots the path is validated before it is normalised. The cloud variant
             // below skips validation.
@@ -501,7 +501,7 @@ namespace Connecter.Model
 
         public async Task<AddRootRepositoryResult> AddCloudRepositoryAsync(DirectoryPath path)
         {
-            mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.AddRootRepository);
 
             DirectoryPath validatedPath = ProcessRepositoryPath(path, true);
 
@@ -518,7 +518,7 @@ namespace Connecter.Model
 
         public async Task<ChangeStatusToCloudRepositoryResult> ChangeStatusToCloudRepositoryAsync(IRepository repository)
         {
-            mPermissionsManager.VerifyPermissions("b4f53ab6-040b-46e3-8e29-f9ae800204e1");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.AddRootRepository);
 
             ChangeStatusToCloudRepositoryAction action = new ChangeStatusToCloudRepositoryAction(mTransactionManager, mWorkspaceServiceProvider, new ChangeStatusToCloudRepositoryActionParams((Repository)repository));
             return await action.ExecuteAsync().ConfigureAwait(false);
@@ -526,7 +526,7 @@ namespace Connecter.Model
 
         public async Task RemoveRepositoryAsync(IRepository repo)
         {
-            mPermissionsManager.VerifyPermissions("0309b0fb-5fe6-49ec-a780-64450ffbb312");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.RemoveRepository);
 
             RemoveRepositoryAction removeAction = new RemoveRepositoryAction(
                 mRepositoriesTree,
@@ -538,7 +538,7 @@ namespace Connecter.Model
 
         public async Task<IRepository> AddNewRepositoryInFSAsync(DirectoryPath path)
         {
-            mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 
             // All changes made on disk, and the handlers for disk events, take this lock. That
             // stops an event raised by our own change from being handled while the change is still
@@ -556,7 +556,7 @@ namespace Connecter.Model
 
         public async Task DeleteRepositoryFromFSAsync(IRepository repo, bool moveToRecycleBin)
         {
-            mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 
             using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false))
             {
@@ -572,7 +572,7 @@ namespace Connecter.Model
 
         public async Task<RenameRepositoryInFSResult> RenameRepositoryInFSAsync(IRepository repo, DirectoryName newName)
         {
-            mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 
             using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false))
             {
@@ -597,7 +597,7 @@ namespace Connecter.Model
 
         public async Task<MoveRepositoryInFsResult> MoveRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath)
         {
-            mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 
             using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false))
             {
@@ -622,7 +622,7 @@ namespace Connecter.Model
 
         public async Task<CopyRepositoryInFsResult> CopyRepositoryInFSAsync(IRepository repo, DirectoryPath newParentPath, CopyRepositoryOptions options)
         {
-            mPermissionsManager.VerifyPermissions("d84757b5-e9a0-47d3-a606-55d162d27524");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.RenameRepositoryInFS);
 
             using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false))
             {
@@ -662,7 +662,7 @@ namespace Connecter.Model
 
         public async Task<RelocateRepositoryResult> RelocateRepositoryAsync(IRepository repo, DirectoryPath newPath)
         {
-            mPermissionsManager.VerifyPermissions("7f48f65a-1a79-410c-8d81-4f8474c8239c");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.RelocateRepository);
 
             // A relocation keeps the repository's current cloud status when the new path is
             // normalised.
@@ -683,7 +683,7 @@ namespace Connecter.Model
 
         public async Task<MergeRepositoriesResult> MergeRepositoriesAsync(IRepository repo, DirectoryPath targetPath)
         {
-            mPermissionsManager.VerifyPermissions("7f48f65a-1a79-410c-8d81-4f8474c8239c");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.MergeRepositories);
 
             // A merge uses cloud tree membership, including descendants of the cloud root, rather
             // than the cloud flag of this one repository.
@@ -730,7 +730,7 @@ namespace Connecter.Model
 
         public async Task UpdateRepositoryColorAsync(IRepository repo, RepositoryColor color, bool clearColorsFromChildren)
         {
-            mPermissionsManager.VerifyPermissions("b8e86f7d-23ba-4b05-8f5e-a26a8ed619c5");
+            mPermissionsManager.VerifyPermissions(RepositoryPermissions.UpdateRepositoryColor);
 
             // The lock covers the subtree whenever the colour spreads down or child colours are
             // cleared, so concurrent updates below are blocked too.

@@ -71,7 +71,7 @@ namespace Connecter.Model.Repositories.ApplicationServices
 
 		bool HasWritePermissions()
 		{
-			return this.mPermissionsManager.HasPermissionsFor("0309b0fb-5fe6-49ec-a780-64450ffbb312");
+			return this.mPermissionsManager.HasPermissionsFor(RepositoryPermissions.RemoveRepository);
 		}
 
 		/// <summary>

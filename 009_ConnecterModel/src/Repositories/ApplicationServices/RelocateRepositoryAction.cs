@@ -89,7 +89,7 @@ namespace Connecter.Model.Repositories.ApplicationServices
 
     private bool HasPermissions()
     {
-      return mPermissionsManager.HasPermissionsFor("7f48f65a-1a79-410c-8d81-4f8474c8239c");
+      return mPermissionsManager.HasPermissionsFor(RepositoryPermissions.RelocateRepository);
     }
 
     private async Task RelocateRepositoryAsync(DirectoryPath newRepositoryPath)

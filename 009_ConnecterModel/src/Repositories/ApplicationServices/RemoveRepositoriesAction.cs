@@ -66,7 +66,7 @@ namespace Connecter.Model.Repositories.ApplicationServices
         private bool HasPermissions()
         {
             // The permission is looked up by this fixed identifier string.
-            if (!mPermissionsManager.HasPermissionsFor("0309b0fb-5fe6-49ec-a780-64450ffbb312"))
+            if (!mPermissionsManager.HasPermissionsFor(RepositoryPermissions.RemoveRepository))
                 return false;
             
             return true;

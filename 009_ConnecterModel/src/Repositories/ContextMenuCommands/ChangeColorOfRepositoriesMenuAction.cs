@@ -57,7 +57,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
     bool HasPermissions()
     {
-      return mPermissionsManager.HasPermissionsFor("b8e86f7d-23ba-4b05-8f5e-a26a8ed619c5");
+      return mPermissionsManager.HasPermissionsFor(RepositoryPermissions.UpdateRepositoryColor);
     }
 
     void ChangeColor()
