@@ -62,7 +62,7 @@ namespace Connecter.Model.Items
         {
             // The permission is checked on execute rather than in GetStatus, so the entry stays
             // visible and the user gets an explanation instead.
-            if (!this.mPermissionsManager.HasPermissionsFor("8d0cd632-52f4-4223-ad2f-20ea8882c255"))
+            if (!this.mPermissionsManager.HasPermissionsFor(ItemPermissions.AddCustomPreviews))
             {
                 this.mMessageDialog.ShowError("You don't have permissions to perform this action", "OK");
                 return;

@@ -48,7 +48,7 @@ namespace Connecter.Model.Items.Previews
 
 		public string Permissions
 		{
-			get { return "8d0cd632-52f4-4223-ad2f-20ea8882c255"; }
+			get { return ItemPermissions.AddCustomPreviews; }
 		}
 		#endregion
 

@@ -31,7 +31,7 @@ namespace Connecter.Model.Items.Previews
 
     public string Permissions
     {
-      get { return "94eba9bc-55d0-45c5-add3-e404460cc83c"; }
+      get { return ItemPermissions.ReorderCustomPreviews; }
     }
 
     public Connecter.Model.TransationType TransationType

@@ -23,7 +23,7 @@ namespace Connecter.Model.Items.Previews
 
     public string Permissions
     {
-      get { return "da40439d-cc80-4273-bf95-24834480ecd3"; }
+      get { return ItemPermissions.RemoveCustomPreviews; }
     }
 
     public Connecter.Model.TransationType TransationType

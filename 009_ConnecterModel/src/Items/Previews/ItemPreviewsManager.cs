@@ -544,7 +544,7 @@ namespace Connecter.Model.Items.Previews
             CustomPreviewInsertPosition position)
         {
             //Validate permissions
-            this.mPermissionsManager.VerifyPermissions("8d0cd632-52f4-4223-ad2f-20ea8882c255");
+            this.mPermissionsManager.VerifyPermissions(ItemPermissions.AddCustomPreviews);
 
             // The field is copied once because the ItemTypeExtensionsChanged handler can replace
             // it from another thread during this call.
@@ -613,7 +613,7 @@ namespace Connecter.Model.Items.Previews
         public async Task DeleteCustomImagePreviewsAsync(IBaseItem item, IEnumerable<IImagePreview> previews)
         {
             //Validate permissions
-            this.mPermissionsManager.VerifyPermissions("da40439d-cc80-4273-bf95-24834480ecd3");
+            this.mPermissionsManager.VerifyPermissions(ItemPermissions.RemoveCustomPreviews);
 
             // Deleting takes only the per-item previews lock and not the item concurrency lock
             // that adding uses.
@@ -642,7 +642,7 @@ namespace Connecter.Model.Items.Previews
         public async Task DeleteAllCustomImagePreviewsAsync(IBaseItem item)
         {
             //Validate permissions
-            this.mPermissionsManager.VerifyPermissions("da40439d-cc80-4273-bf95-24834480ecd3");
+            this.mPermissionsManager.VerifyPermissions(ItemPermissions.RemoveCustomPreviews);
 
             using (await this.mItemPreviewsActionsLock.AcquireLockAsync(item).ConfigureAwait(false))
             {
@@ -669,7 +669,7 @@ namespace Connecter.Model.Items.Previews
         public async Task ChangeCustomPreviewPositionAsync(IBaseItem item, IImagePreview preview, int newPosition)
         {
             //Validate permissions
-            this.mPermissionsManager.VerifyPermissions("94eba9bc-55d0-45c5-add3-e404460cc83c");
+            this.mPermissionsManager.VerifyPermissions(ItemPermissions.ReorderCustomPreviews);
 
             using (await this.mItemPreviewsActionsLock.AcquireLockAsync(item).ConfigureAwait(false))
             {
