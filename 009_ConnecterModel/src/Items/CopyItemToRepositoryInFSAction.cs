@@ -18,7 +18,7 @@ namespace Connecter.Model.Items
     {
         public override string Permissions
         {
-            get { return "7a8fb4d0-0b23-4614-970e-bf4f4b3502de"; }
+            get { return ItemPermissions.DeleteItemInFS; }
         }
 
         private readonly IFileSystem mFileSystem;

@@ -20,7 +20,7 @@ namespace Connecter.Model.Items
 
         public override string Permissions
         {
-            get { return "aa985314-3149-4784-b364-9819be884c00"; }
+            get { return ItemPermissions.UncatalogueItems; }
         }
 
         public DeleteAllMissingItemsAction(IFileSystem fileSystem, ITransactionManager transactionManager, IPermissionsManager permissionsManager, ICataloguedItemsContainer cataloguedItemsContainer, IWorkspaceServiceProvider workspaceServiceProvider)

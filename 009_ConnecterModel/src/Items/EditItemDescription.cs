@@ -54,7 +54,7 @@ namespace Connecter.Model.Items
         {
             // The permission check comes before any dialog, so a user without the permission never
             // sees the text input.
-            if (!mPermissionsManager.HasPermissionsFor("7108dcfd-b2f1-4920-a0e4-23ddd9e644e6"))
+            if (!mPermissionsManager.HasPermissionsFor(ItemPermissions.UpdateDescription))
             {
                 mMessageDialog.ShowErrorAsync("You don't have permissions to perform this action");
                 return;

@@ -329,7 +329,7 @@ namespace Connecter.Model.Items
         {
             // Relocate and merge check the same permission. The check runs before any action is
             // built, so a denied call throws without touching any state.
-            mPermissionsManager.VerifyPermissions("5d710e83-6ecd-4619-89ed-72f1270eaca4");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.RelocateItem);
 
             var actionParams = new RelocateItemActionParams(item, newItemPath);
             var action = new RelocateItemAction(
@@ -347,7 +347,7 @@ namespace Connecter.Model.Items
 
         public async Task MergeItemsAsync(IBaseItem source, FilePath targetItemPath)
         {
-            mPermissionsManager.VerifyPermissions("5d710e83-6ecd-4619-89ed-72f1270eaca4");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.MergeItems);
 
             // The target item is resolved from the path through the factory, as the concrete
             // BaseItem that the merge action needs.
@@ -370,7 +370,7 @@ namespace Connecter.Model.Items
         {
             // Uncatalogue for a chosen set and uncatalogue for every missing item share one
             // permission.
-            mPermissionsManager.VerifyPermissions("aa985314-3149-4784-b364-9819be884c00");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.UncatalogueItems);
 
             UncatalogueItemsAction uncatalogueItemsAction = new UncatalogueItemsAction(
                 mTransactionManager,
@@ -384,7 +384,7 @@ namespace Connecter.Model.Items
 
         public async Task RateItemAsync(IBaseItem item, ItemRating rating)
         {
-            mPermissionsManager.VerifyPermissions("65023951-bf4f-40fc-a056-8ce36248994f");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.RateItems);
 
             RateItemAction rateItemAction = new RateItemAction(
                                 mTransactionManager,
@@ -398,7 +398,7 @@ namespace Connecter.Model.Items
 
         public async Task RenameItemInFSAsync(IBaseItem item, FileName newName)
         {
-            mPermissionsManager.VerifyPermissions("45954733-75b7-4494-a1b9-c9e3ce6cd53e");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.RenameItemInFS);
 
             // The rename holds the global file lock for the whole action, so the rename event
             // raised by the file system is handled only after the action has finished updating the
@@ -423,7 +423,7 @@ namespace Connecter.Model.Items
 
         public async Task DeleteItemFromFSAsync(IBaseItem item, bool moveToRecycleBin)
         {
-            mPermissionsManager.VerifyPermissions("7a8fb4d0-0b23-4614-970e-bf4f4b3502de");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.DeleteItemInFS);
 
             using (var globalFileOperationLock = await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(continueOnCapturedContext: false))
             {
@@ -446,7 +446,7 @@ namespace Connecter.Model.Items
         {
             // Delete, move and copy to a repository share one permission, and all three run under
             // the global file operation lock.
-            mPermissionsManager.VerifyPermissions("7a8fb4d0-0b23-4614-970e-bf4f4b3502de");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.DeleteItemInFS);
 
             using (var globalFileOperationLock = await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(continueOnCapturedContext: false))
             {
@@ -474,7 +474,7 @@ namespace Connecter.Model.Items
             DirectoryPath repositoryPath,
             CopyItemToRepositoryOptions options)
         {
-            mPermissionsManager.VerifyPermissions("7a8fb4d0-0b23-4614-970e-bf4f4b3502de");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.DeleteItemInFS);
 
             using (var globalFileOperationLock = await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(continueOnCapturedContext: false))
             {
@@ -498,7 +498,7 @@ namespace Connecter.Model.Items
 
         public async Task UncatalogueAllMissingItemsAsync()
         {
-            mPermissionsManager.VerifyPermissions("aa985314-3149-4784-b364-9819be884c00");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.UncatalogueItems);
 
             DeleteAllMissingItemsAction uncatalogueAction = new DeleteAllMissingItemsAction(
                 mFileSystem,
@@ -617,7 +617,7 @@ namespace Connecter.Model.Items
 
         public async Task SetItemDescriptionAsync(IBaseItem item, string description)
         {
-            mPermissionsManager.VerifyPermissions("7108dcfd-b2f1-4920-a0e4-23ddd9e644e6");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.UpdateDescription);
 
             await mItemDescriptionSemaphore.WaitAsync().ConfigureAwait(continueOnCapturedContext: false);
             try
@@ -647,7 +647,7 @@ namespace Connecter.Model.Items
 
         public async Task<TagItemsResult> TagItemsAsync(IEnumerable<IBaseItem> items, ITag tag)
         {
-            mPermissionsManager.VerifyPermissions("37210117-f7f7-4312-99cc-422a4ead4ab4");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.AddItemsToTag);
 
             // Tag, untag and untag-from-all share a pool of 4 slots, so at most 4 of these actions
             // run at once, in any mix.
@@ -667,7 +667,7 @@ namespace Connecter.Model.Items
 
         public async Task UntagItemsAsync(IEnumerable<IBaseItem> items, ITag tag)
         {
-            mPermissionsManager.VerifyPermissions("f162d8e9-fb4d-4fe8-b0ee-8b03b9931514");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.RemoveItemsFromTag);
 
             using (await mTagUntagItemsSemaphor.AcquireSlotAsync()
                     .ConfigureAwait(continueOnCapturedContext: false))
@@ -685,7 +685,7 @@ namespace Connecter.Model.Items
 
         public async Task UntagItemFromAllTagsAsync(IBaseItem item)
         {
-            mPermissionsManager.VerifyPermissions("f162d8e9-fb4d-4fe8-b0ee-8b03b9931514");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.RemoveItemsFromTag);
 
             using (await mTagUntagItemsSemaphor.AcquireSlotAsync()
                     .ConfigureAwait(continueOnCapturedContext: false))

@@ -262,7 +262,7 @@ namespace Connecter.Model.Items
 
 		public async Task RelocateItemAsync(IBaseItem item, FilePath newItemPath)
 		{
-			mPermissionsManager.VerifyPermissions("5d710e83-6ecd-4619-89ed-72f1270eaca4");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.RelocateItem);
 
 			var actionParams = new RelocateItemActionParams(item, newItemPath);
 			var action = new RelocateItemAction(
@@ -279,7 +279,7 @@ namespace Connecter.Model.Items
 
 		public async Task MergeItemsAsync(IBaseItem source, FilePath targetItemPath)
 		{
-			mPermissionsManager.VerifyPermissions("5d710e83-6ecd-4619-89ed-72f1270eaca4");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.MergeItems);
 
 			// The target item is resolved from its path before the merge action is built.
 			var target = await mItemsFactory.GetItemForAsync(targetItemPath).ConfigureAwait(false);
@@ -296,7 +296,7 @@ namespace Connecter.Model.Items
 
 		public async Task UncatalogueItemsAsync(IEnumerable<IBaseItem> items)
 		{
-			mPermissionsManager.VerifyPermissions("aa985314-3149-4784-b364-9819be884c00");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.UncatalogueItems);
 
 			var action = new UncatalogueItemsAction(
 				mTransactionManager, 
@@ -309,7 +309,7 @@ namespace Connecter.Model.Items
 
 		public async Task RateItemAsync(IBaseItem item, ItemRating rating)
 		{
-			mPermissionsManager.VerifyPermissions("65023951-bf4f-40fc-a056-8ce36248994f");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.RateItems);
 
 			var action = new RateItemAction(
 				mTransactionManager,
@@ -322,7 +322,7 @@ namespace Connecter.Model.Items
 
 		public async Task RenameItemInFSAsync(IBaseItem item, FileName newName)
 		{
-			mPermissionsManager.VerifyPermissions("45954733-75b7-4494-a1b9-c9e3ce6cd53e");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.RenameItemInFS);
 
 			// Rename, delete, move and copy take the same lock as the created, renamed and deleted
 			// file-system event handlers. This keeps a user-started change and the event it
@@ -345,7 +345,7 @@ namespace Connecter.Model.Items
 
 		public async Task DeleteItemFromFSAsync(IBaseItem item, bool moveToRecycleBin)
 		{
-			mPermissionsManager.VerifyPermissions("7a8fb4d0-0b23-4614-970e-bf4f4b3502de");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.DeleteItemInFS);
 
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false))
 			{
@@ -362,7 +362,7 @@ namespace Connecter.Model.Items
 
 		public async Task<ItemResult> MoveItemToRepositoryInFSAsync(IBaseItem item, DirectoryPath repositoryPath, MoveItemToRepositoryOptions options)
 		{
-			mPermissionsManager.VerifyPermissions("7a8fb4d0-0b23-4614-970e-bf4f4b3502de");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.DeleteItemInFS);
 
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false))
 			{
@@ -381,7 +381,7 @@ namespace Connecter.Model.Items
 
 		public async Task<ItemResult> CopyItemToRepositoryInFSAsync(IBaseItem item, DirectoryPath repositoryPath, CopyItemToRepositoryOptions options)
 		{
-			mPermissionsManager.VerifyPermissions("7a8fb4d0-0b23-4614-970e-bf4f4b3502de");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.DeleteItemInFS);
 
 			using (await mFileSystemOperationsLock.AcquireLockAsync().ConfigureAwait(false))
 			{
@@ -399,7 +399,7 @@ namespace Connecter.Model.Items
 
 		public async Task UncatalogueAllMissingItemsAsync()
 		{
-			mPermissionsManager.VerifyPermissions("aa985314-3149-4784-b364-9819be884c00");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.UncatalogueItems);
 
 			var action = new DeleteAllMissingItemsAction(
 				mFileSystem,
@@ -518,7 +518,7 @@ namespace Connecter.Model.Items
 
 		public async Task SetItemDescriptionAsync(IBaseItem item, string description)
 		{
-			mPermissionsManager.VerifyPermissions("7108dcfd-b2f1-4920-a0e4-23ddd9e644e6");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.UpdateDescription);
 
 			await mItemDescriptionSemaphore.WaitAsync().ConfigureAwait(false);
 			try
@@ -548,7 +548,7 @@ namespace Connecter.Model.Items
 
 		public async Task<TagItemsResult> TagItemsAsync(IEnumerable<IBaseItem> items, ITag tag)
 		{
-			mPermissionsManager.VerifyPermissions("37210117-f7f7-4312-99cc-422a4ead4ab4");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.AddItemsToTag);
 
 			// At most 4 tag or untag operations run at once. Tag, untag and untag-from-all share
 			// this semaphore, and the slot is released when the using block ends.
@@ -568,7 +568,7 @@ namespace Connecter.Model.Items
 
 		public async Task UntagItemsAsync(IEnumerable<IBaseItem> items, ITag tag)
 		{
-			mPermissionsManager.VerifyPermissions("f162d8e9-fb4d-4fe8-b0ee-8b03b9931514");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.RemoveItemsFromTag);
 
 			using (await mTagUntagItemsSemaphor.AcquireSlotAsync().ConfigureAwait(false))
 			{
@@ -586,7 +586,7 @@ namespace Connecter.Model.Items
 
 		public async Task UntagItemFromAllTagsAsync(IBaseItem item)
 		{
-			mPermissionsManager.VerifyPermissions("f162d8e9-fb4d-4fe8-b0ee-8b03b9931514");
+			mPermissionsManager.VerifyPermissions(ItemPermissions.RemoveItemsFromTag);
 
 			using (await mTagUntagItemsSemaphor.AcquireSlotAsync().ConfigureAwait(false))
 			{

@@ -30,7 +30,7 @@ namespace Connecter.Model.Items
         {
             get
             {
-                return "5d710e83-6ecd-4619-89ed-72f1270eaca4";
+                return ItemPermissions.MergeItems;
             }
         }
 

@@ -14,7 +14,7 @@ namespace Connecter.Model.Items
     internal class MoveItemToRepositoryInFSAction : 
         ItemsActionBase<ItemResult>
     {
-        public override string Permissions => "7a8fb4d0-0b23-4614-970e-bf4f4b3502de";
+        public override string Permissions => ItemPermissions.DeleteItemInFS;
 
         private readonly IFileSystem mFileSystem;
         private readonly IItemsCache mItemsCache;

@@ -65,7 +65,7 @@ namespace Connecter.Model.Items
         {
             try
             {
-                if (!mPermissionsManager.HasPermissionsFor("65023951-bf4f-40fc-a056-8ce36248994f"))
+                if (!mPermissionsManager.HasPermissionsFor(ItemPermissions.RateItems))
                 {
                     mMessageDialog.ShowError("You don't have permissions to perform this action", "OK");
                     return;

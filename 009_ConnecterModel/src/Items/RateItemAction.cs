@@ -17,7 +17,7 @@ namespace Connecter.Model.Items
     /// <summary>
     /// Unlike hide, unhide and star, rating requires a specific permission.
     /// </summary>
-    public override string Permissions { get { return "65023951-bf4f-40fc-a056-8ce36248994f"; } }
+    public override string Permissions { get { return ItemPermissions.RateItems; } }
 
     public override Connecter.Model.TransationType TransationType { get { return Connecter.Model.TransationType.Exclusive; } }
 

@@ -81,7 +81,7 @@ namespace Connecter.Model.Items
 
 			// The permission is checked on every execution, not in GetStatus, so the command stays
 			// visible and users without the permission get an error instead.
-			if(!mPermissionsManager.HasPermissionsFor("5d710e83-6ecd-4619-89ed-72f1270eaca4"))
+			if(!mPermissionsManager.HasPermissionsFor(ItemPermissions.RelocateItem))
 			{
 				mMessageDialog.ShowError("You don't have permissions to perform this action", "OK");
 				return;

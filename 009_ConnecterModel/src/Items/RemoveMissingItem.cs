@@ -52,7 +52,7 @@ namespace Connecter.Model.Items
         {
             // Permission is checked at execution, not in GetStatus, so the menu entry still shows
             // for users who lack it and they get an error instead.
-            if (!mPermissionsManager.HasPermissionsFor("aa985314-3149-4784-b364-9819be884c00"))
+            if (!mPermissionsManager.HasPermissionsFor(ItemPermissions.UncatalogueItems))
             {
                 mMessageDialog.ShowError("You don't have permissions to perform this action", "OK");
                 return;

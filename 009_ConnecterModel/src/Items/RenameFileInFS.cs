@@ -87,7 +87,7 @@ namespace Connecter.Model.Items
 
 		private bool VerityHasPermissions()
 		{
-			if (!mPermissionsManager.HasPermissionsFor("45954733-75b7-4494-a1b9-c9e3ce6cd53e"))
+			if (!mPermissionsManager.HasPermissionsFor(ItemPermissions.RenameItemInFS))
 			{
 				mMessageDialog.ShowError("You don't have permissions to perform this action");
 				return false;

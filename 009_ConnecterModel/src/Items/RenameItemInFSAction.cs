@@ -14,7 +14,7 @@ namespace Connecter.Model.Items
     /// </summary>
     internal class RenameItemInFSAction : ItemsActionBase
     {
-        public override string Permissions => "45954733-75b7-4494-a1b9-c9e3ce6cd53e";
+        public override string Permissions => ItemPermissions.RenameItemInFS;
 
         private readonly IFileSystem mFileSystem;
         private readonly IItemsCache mItemsCache;

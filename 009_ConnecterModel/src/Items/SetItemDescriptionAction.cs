@@ -20,7 +20,7 @@ namespace Connecter.Model.Items
         {
             get
             {
-                return "7108dcfd-b2f1-4920-a0e4-23ddd9e644e6";
+                return ItemPermissions.UpdateDescription;
             }
         }
         

@@ -13,7 +13,7 @@ namespace Connecter.Model.Items
         public readonly Tag mTag;
         public readonly IEnumerable<BaseItem> mItems;
 
-        public override string Permissions => "37210117-f7f7-4312-99cc-422a4ead4ab4";
+        public override string Permissions => ItemPermissions.AddItemsToTag;
 
         public TagItemsAction(
             ITransactionManager transactionManager,

@@ -22,7 +22,7 @@ namespace Connecter.Model.Items
 			this.mWorkspaceServiceProvider = workspaceServiceProvider;
 		}
 
-		public override string Permissions => "aa985314-3149-4784-b364-9819be884c00";
+		public override string Permissions => ItemPermissions.UncatalogueItems;
 
 		/// <summary>
 		/// Workspace removal runs first under a shared warehouse lock; per-item uncatalogue and

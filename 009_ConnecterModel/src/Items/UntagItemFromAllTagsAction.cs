@@ -17,7 +17,7 @@ namespace Connecter.Model.Items
 
         public override string Permissions
         {
-            get { return "f162d8e9-fb4d-4fe8-b0ee-8b03b9931514"; }
+            get { return ItemPermissions.RemoveItemsFromTag; }
         }
 
         public UntagItemFromAllTagsAction(IPermissionsManager permissionsManager, ITransactionManager transactionManager, IWorkspaceServiceProvider workspaceServiceProvider, UntagItemFromAllTagsActionParams prms)

@@ -24,7 +24,7 @@ namespace Connecter.Model.Items
         {
             get
             {
-                return "f162d8e9-fb4d-4fe8-b0ee-8b03b9931514";
+                return ItemPermissions.RemoveItemsFromTag;
             }
         }
 
