@@ -1,6 +1,6 @@
 namespace Connecter.Components.Integration.MaxIntegration
 {
-  internal static class MaxInstegrationSettingsKeys
+  internal static class MaxIntegrationSettingsKeys
   {
     public const ushort DedicatedMaxInstanceConfig = 2;
     /// <summary>
