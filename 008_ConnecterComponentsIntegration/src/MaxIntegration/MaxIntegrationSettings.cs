@@ -39,10 +39,10 @@ namespace Connecter.Components.Integration.MaxIntegration
 				// getter then returns FilePath.Empty.
 				if (value.IsNullOrEmpty())
 				{
-					MaxIntegrationSettings.msPluginSettingsProvider.DeleteSetting(2);
+					MaxIntegrationSettings.msPluginSettingsProvider.DeleteSetting(MaxIntegrationSettingsKeys.DedicatedMaxInstanceConfig);
 					return;
 				}
-				MaxIntegrationSettings.msPluginSettingsProvider.SetSettingValueJSON(2, new DedicatedMaxInstanceConfiguration(value.FullPath));
+				MaxIntegrationSettings.msPluginSettingsProvider.SetSettingValueJSON(MaxIntegrationSettingsKeys.DedicatedMaxInstanceConfig, new DedicatedMaxInstanceConfiguration(value.FullPath));
 			}
 		}
 
@@ -193,11 +193,11 @@ namespace Connecter.Components.Integration.MaxIntegration
 		{
 			get
 			{
-				return MaxIntegrationSettings.msPluginSettingsProvider.TryGetSettingValueJSON<DedicatedMaxInstanceConfiguration>(2);
+				return MaxIntegrationSettings.msPluginSettingsProvider.TryGetSettingValueJSON<DedicatedMaxInstanceConfiguration>(MaxIntegrationSettingsKeys.DedicatedMaxInstanceConfig);
 			}
 			set
 			{
-				MaxIntegrationSettings.msPluginSettingsProvider.SetSettingValueJSON(2, value);
+				MaxIntegrationSettings.msPluginSettingsProvider.SetSettingValueJSON(MaxIntegrationSettingsKeys.DedicatedMaxInstanceConfig, value);
 			}
 		}
 
@@ -205,13 +205,13 @@ namespace Connecter.Components.Integration.MaxIntegration
 		{
 			get
 			{
-				return MaxIntegrationSettings.msPluginSettingsProvider.TryGetSettingValueJSON<MaxIntegrationDevSettings>(1000);
+				return MaxIntegrationSettings.msPluginSettingsProvider.TryGetSettingValueJSON<MaxIntegrationDevSettings>(MaxIntegrationSettingsKeys.DevSettings);
 			}
 			// Stores the value first and then raises DevSettingsChanged, so handlers that read
 			// DevSettings see the new value.
 			set
 			{
-				MaxIntegrationSettings.msPluginSettingsProvider.SetSettingValueJSON(1000, value);
+				MaxIntegrationSettings.msPluginSettingsProvider.SetSettingValueJSON(MaxIntegrationSettingsKeys.DevSettings, value);
 				MaxIntegrationSettings.RaiseMaxIntegrationDevSettingsChanged(value);
 			}
 		}
