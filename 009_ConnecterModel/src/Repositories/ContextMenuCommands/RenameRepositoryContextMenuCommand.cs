@@ -7,7 +7,7 @@ using sybelio.Diagnostics;
 namespace Connecter.Model.Repositories.ContextMenuCommands {
 [Export(typeof(IRepositoriesContextMenuCommand))]
 [PartCreationPolicy(CreationPolicy.Shared)]
-internal class РenameRepositoryContextMenuCommand : RepositoriesContextMenuCommandBase {
+internal class RenameRepositoryContextMenuCommand : RepositoriesContextMenuCommandBase {
     #region IRepositoriesContextMenuCommand implementation
     public override ElementType CommandType {
         get {
