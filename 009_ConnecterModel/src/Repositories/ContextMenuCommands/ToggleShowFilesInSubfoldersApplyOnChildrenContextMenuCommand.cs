@@ -66,7 +66,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 				mCurrentStateService.SelectedRepository = ctx.Target;
 			}
 
-			TogglеApplyOnSubfolders(ctx.Target);
+			ToggleApplyOnSubfolders(ctx.Target);
 		}
 		
 
@@ -88,7 +88,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 		/// <summary>
 		/// Async void; exceptions are caught and logged here because nothing awaits this method.
 		/// </summary>
-		async void TogglеApplyOnSubfolders(IRepository repository)
+		async void ToggleApplyOnSubfolders(IRepository repository)
 		{
 			try
 			{
