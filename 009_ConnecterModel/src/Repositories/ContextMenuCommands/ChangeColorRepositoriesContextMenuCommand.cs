@@ -38,7 +38,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
         public override double OrderingPriority
         {
-            get { return 30; }
+            get { return RepositoriesContextMenuCommandOrdering.ChangeColor; }
         }
 
         public override CommandStatus GetStatus( RepositoriesContextMenuCommandContext ctx )

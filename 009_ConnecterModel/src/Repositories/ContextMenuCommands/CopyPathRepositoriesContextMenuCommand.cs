@@ -21,7 +21,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override double OrderingPriority
 		{
-			get { return 95; }
+			get { return RepositoriesContextMenuCommandOrdering.CopyPath; }
 		}
 
 		public override CommandStatus GetStatus( RepositoriesContextMenuCommandContext ctx )

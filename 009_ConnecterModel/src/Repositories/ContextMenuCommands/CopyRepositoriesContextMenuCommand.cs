@@ -21,7 +21,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
         public override double OrderingPriority
         {
-            get { return 120; }
+            get { return RepositoriesContextMenuCommandOrdering.CopyRepositories; }
         }
         
         public override CommandStatus GetStatus(RepositoriesContextMenuCommandContext ctx)

@@ -19,7 +19,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override double OrderingPriority
 		{
-			get { return 100; }
+			get { return RepositoriesContextMenuCommandOrdering.CreateNewRepository; }
 		}
 
 		public override CommandStatus GetStatus( RepositoriesContextMenuCommandContext ctx )

@@ -19,7 +19,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override double OrderingPriority
 		{
-			get { return 110; }
+			get { return RepositoriesContextMenuCommandOrdering.CutRepositories; }
 		}
 
 		public override CommandStatus GetStatus( RepositoriesContextMenuCommandContext ctx )

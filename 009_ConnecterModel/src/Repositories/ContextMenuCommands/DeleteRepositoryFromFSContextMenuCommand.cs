@@ -31,7 +31,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override double OrderingPriority
 		{
-			get { return 150; }
+			get { return RepositoriesContextMenuCommandOrdering.DeleteRepositoryFromFS; }
 		}
 
 		public override CommandStatus GetStatus( RepositoriesContextMenuCommandContext ctx )

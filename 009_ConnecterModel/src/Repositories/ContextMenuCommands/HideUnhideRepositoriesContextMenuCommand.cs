@@ -32,7 +32,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override double OrderingPriority
 		{
-			get { return 50; }
+			get { return RepositoriesContextMenuCommandOrdering.HideUnhide; }
 		}
 
         public override CommandStatus GetStatus(RepositoriesContextMenuCommandContext ctx)

@@ -32,7 +32,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override double OrderingPriority
 		{
-			get { return 90; }
+			get { return RepositoriesContextMenuCommandOrdering.OpenInExplorer; }
 		}
 
 		public override CommandStatus GetStatus( RepositoriesContextMenuCommandContext ctx )

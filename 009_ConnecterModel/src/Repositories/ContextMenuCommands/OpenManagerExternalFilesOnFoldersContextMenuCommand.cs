@@ -28,7 +28,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override double OrderingPriority
 		{
-			get { return 60; }
+			get { return RepositoriesContextMenuCommandOrdering.ManageExternalFiles; }
 		}
 
 		public override CommandStatus GetStatus( RepositoriesContextMenuCommandContext ctx )

@@ -24,7 +24,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
         public override double OrderingPriority
         {
-            get { return 140; }
+            get { return RepositoriesContextMenuCommandOrdering.PasteFoldersRepositories; }
         }
 
 

@@ -20,7 +20,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
         public override double OrderingPriority
         {
-            get { return 70; }
+            get { return RepositoriesContextMenuCommandOrdering.PbrMaterialPreview; }
         }
 
         public override CommandStatus GetStatus( RepositoriesContextMenuCommandContext ctx )

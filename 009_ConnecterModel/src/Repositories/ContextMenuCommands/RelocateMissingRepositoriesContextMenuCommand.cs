@@ -20,7 +20,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
         public override double OrderingPriority
         {
-            get { return 10; }
+            get { return RepositoriesContextMenuCommandOrdering.RelocateMissingRepositories; }
         }
 
 

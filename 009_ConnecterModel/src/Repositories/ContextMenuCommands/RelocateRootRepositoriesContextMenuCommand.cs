@@ -20,7 +20,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override double OrderingPriority
 		{
-			get { return 40; }
+			get { return RepositoriesContextMenuCommandOrdering.RelocateRootRepositories; }
 		}
 
 

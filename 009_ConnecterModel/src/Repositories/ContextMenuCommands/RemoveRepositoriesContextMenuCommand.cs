@@ -21,7 +21,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
         public override double OrderingPriority
         {
-            get { return 45; }
+            get { return RepositoriesContextMenuCommandOrdering.RemoveRepositories; }
         }
 
 		readonly IRepositoriesApplicationService mRepositoriesApplicationService;

@@ -22,7 +22,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
         public override double OrderingPriority
         {
-            get { return 165; }
+            get { return RepositoriesContextMenuCommandOrdering.Properties; }
         }
 
 

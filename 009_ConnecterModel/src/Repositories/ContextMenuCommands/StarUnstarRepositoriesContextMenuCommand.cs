@@ -21,7 +21,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
         public override double OrderingPriority
         {
-            get { return 20; }
+            get { return RepositoriesContextMenuCommandOrdering.StarUnstar; }
         }
 
 

@@ -20,7 +20,7 @@ namespace Connecter.Model.Repositories.ContextMenuCommands
 
 		public override double OrderingPriority
 		{
-			get { return 180; }
+			get { return RepositoriesContextMenuCommandOrdering.ToggleShowFilesInSubfoldersApplyOnChildren; }
 		}
 
 		public override CheckableCommandFlags Flags

@@ -30,7 +30,7 @@ internal class ToggleShowFilesInSubfoldersContextMenuCommand : CheckableReposito
 
     public override double OrderingPriority {
         get {
-            return 170D;
+            return RepositoriesContextMenuCommandOrdering.ToggleShowFilesInSubfolders;
         }
     }
 
