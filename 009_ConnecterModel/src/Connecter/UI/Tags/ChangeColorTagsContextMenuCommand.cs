@@ -18,7 +18,7 @@ namespace Connecter.UI.Tags
 
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
 
-        public override double OrderingPriority => 30.0;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.ChangeColorTags;
 
         [ImportingConstructor]
         public ChangeColorTagsContextMenuCommand( ITagsApplicationService tagsApplicationService )

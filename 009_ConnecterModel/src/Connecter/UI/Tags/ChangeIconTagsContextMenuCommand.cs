@@ -17,7 +17,7 @@ namespace Connecter.UI.Tags
 
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
 
-        public override double OrderingPriority => 40.0;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.ChangeIconTags;
 
         [ImportingConstructor]
         public ChangeIconTagsContextMenuCommand( ITagsApplicationService tagsApplicationService )

@@ -15,7 +15,7 @@ namespace Connecter.UI.Tags
     {
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
 
-        public override double OrderingPriority => 50.0;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.CreateNewSubtagTags;
 
         public override CommandStatus GetStatus( TagsContextMenuCommandContext ctx )
         {

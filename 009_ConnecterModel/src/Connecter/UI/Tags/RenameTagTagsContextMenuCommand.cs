@@ -15,7 +15,7 @@ namespace Connecter.UI.Tags
         /// <summary>
         /// Lowest priority in Group1, so Rename sorts first among the tag commands.
         /// </summary>
-        public override double OrderingPriority => 10.0;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.RenameTagTags;
 
         public override CommandStatus GetStatus( TagsContextMenuCommandContext ctx )
         {

@@ -24,7 +24,7 @@ namespace Connecter.UI.Tags
 
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group2;
 
-        public override double OrderingPriority => 80.0;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.ToggleShowFilesInSubtagsApplyOnChildren;
 
         public override CheckableCommandFlags Flags => CheckableCommandFlags.None;
 

@@ -24,7 +24,7 @@ namespace Connecter.UI.Tags
 
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group2;
 
-        public override double OrderingPriority => 70.0;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.ToggleShowFilesInSubtags;
 
         [ImportingConstructor]
         public ToggleShowFilesInSubtagsContextMenuCommand( ITagsManager tagsManager, IPopupNotificationsQueue popupNotificationQueue )
