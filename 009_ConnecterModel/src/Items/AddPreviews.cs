@@ -24,7 +24,7 @@ namespace Connecter.Model.Items
 
         public override string ID => "AddPreviews";
 
-        public override double OrderingPriority => 90.0;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.AddCustomPreviews;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ManagePreviews;
 

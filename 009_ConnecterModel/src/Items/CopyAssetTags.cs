@@ -10,7 +10,7 @@ namespace Connecter.Model.Items
     {
         public override string ID => "CopyAssetTags";
 
-        public override double OrderingPriority => 142;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.CopyAssetTags;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Tags;
 

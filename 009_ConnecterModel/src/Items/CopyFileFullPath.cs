@@ -10,7 +10,7 @@ namespace Connecter.Model.Items
     {              
         public override string ID => "CopyFilePath";
 
-        public override double OrderingPriority => 35.0;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.CopyFileFullPath;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.WindowsOperations;
 

@@ -13,7 +13,7 @@ namespace Connecter.Model.Items
     class CopyFilesToClipboard : ItemsContextMenuCommandBase
     {
         public override string ID { get { return "CopyFiles"; } }
-        public override double OrderingPriority => 132;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.CopyFiles;
         public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations | ItemsContextMenuCommandType.WindowsOperations; } }
 
         public CopyFilesToClipboard() : base(CommandShortcuts.Copy)

@@ -12,7 +12,7 @@ namespace Connecter.Model.Items
   class CutFilesToClipboard : ItemsContextMenuCommandBase
   {
     public override string ID { get { return "CutFiles"; } }
-    public override double OrderingPriority => 131;
+    public override double OrderingPriority => ItemsContextMenuCommandsOrdering.CutFiles;
     public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations | ItemsContextMenuCommandType.WindowsOperations; } }
 
     public CutFilesToClipboard() : base(CommandShortcuts.Cut)

@@ -19,7 +19,7 @@ namespace Connecter.Model.Items
         private readonly IDeleteItemsApplicationService mDeleteItemsApplicationService;
 
         public override string ID { get { return "DeleteFile"; } }
-        public override double OrderingPriority => 139;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.DeleteFileFromFS;
         public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations | ItemsContextMenuCommandType.WindowsOperations; } }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Connecter.Model.Items
         /// other.
         /// </summary>
         public override string ID { get { return "DeleteAssetAndPreviews"; } }
-        public override double OrderingPriority => 139.5;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.DeleteAssetAndPreviewsFromFS;
         public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations | ItemsContextMenuCommandType.WindowsOperations; } }
       
         [ImportingConstructor]

@@ -28,7 +28,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 168; }
+            get { return ItemsContextMenuCommandsOrdering.EditItemDescription; }
         }
 
         [ImportingConstructor]

@@ -23,7 +23,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 170; }
+            get { return ItemsContextMenuCommandsOrdering.HideUnhideItems; }
         }
 
         [ImportingConstructor]

@@ -15,7 +15,7 @@ namespace Connecter.Model.Items
     {
         private readonly IManageExternalFilesPresenterService mManageExternalFilesPresetnerService;
         public override string ID => "ManageExternalFiles";
-        public override double OrderingPriority => 50;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.ManageExternalFiles;
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ManageExternalFiles;
 
         [ImportingConstructor]

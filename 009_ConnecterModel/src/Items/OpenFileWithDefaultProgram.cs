@@ -8,7 +8,7 @@ namespace Connecter.Model.Items
     class OpenFileWithDefaultProgram : ItemsContextMenuCommandBase
     {
         public override string ID => "OpenFileWithDefaultProgram";
-        public override double OrderingPriority => 10;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.OpenFileWithDefaultProgram;
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.OpenAsset;
 
         public OpenFileWithDefaultProgram() : base(CommandShortcuts.Open)

@@ -13,7 +13,7 @@ namespace Connecter.Model.Items
         /// <summary>
         /// 105 sorts this after the other commands here, which use 10 to 50.
         /// </summary>
-        public override double OrderingPriority => 105;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.InteractivePreview;
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.PreviewAsset;
 
         [ImportingConstructor]

@@ -9,7 +9,7 @@ namespace Connecter.Model.Items
     class OpenInExplorer : ItemsContextMenuCommandBase
     {
         public override string ID => "OpenInExplorer";
-        public override double OrderingPriority => 30;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.OpenInExplorer;
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.LocateAsset;
 
         public override CommandStatus GetStatus(ItemsContextMenuCommandContext ctx)

@@ -25,7 +25,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 160; }
+            get { return ItemsContextMenuCommandsOrdering.OpenItemTagsManagementComponent; }
         }
 
         [ImportingConstructor]

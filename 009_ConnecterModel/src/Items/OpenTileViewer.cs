@@ -12,7 +12,7 @@ namespace Connecter.Model.Items
 
         public override string ID => "OpenTileViewer";
 
-        public override double OrderingPriority => 48.0;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.OpenTileViewer;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.TileImage;
 

@@ -8,7 +8,7 @@ namespace Connecter.Model.Items
     class OpenWithProgram : ItemsContextMenuCommandBase
     {
         public override string ID => "OpenWithProgram";
-        public override double OrderingPriority => 20;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.OpenWithProgram;
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.OpenAsset;
 
         public override CommandStatus GetStatus(ItemsContextMenuCommandContext ctx)

@@ -12,7 +12,7 @@ namespace Connecter.Model.Items
         /// <summary>
         /// 47 sorts this between Open in Explorer (30) and Manage External Files (50).
         /// </summary>
-        public override double OrderingPriority => 47;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.PlayVideo;
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.PreviewAsset;
 
         [ImportingConstructor]

@@ -25,7 +25,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 166; }
+            get { return ItemsContextMenuCommandsOrdering.RateItems; }
         }
 
         public override string IconResourceName

@@ -50,7 +50,7 @@ namespace Connecter.Model.Items
 
 		public override double OrderingPriority
 		{
-			get { return 130; }
+			get { return ItemsContextMenuCommandsOrdering.RelocateMissingItem; }
 		}
 
 		public override ItemsContextMenuCommandType CommandType

@@ -39,7 +39,7 @@ namespace Connecter.Model.Items
 
 		public override double OrderingPriority
 		{
-			get { return 110; }
+			get { return ItemsContextMenuCommandsOrdering.RemoveFileFromWebProduct; }
 		}	
 
 		public override ItemsContextMenuCommandType CommandType

@@ -21,7 +21,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 80d; }
+            get { return ItemsContextMenuCommandsOrdering.RemoveFromIsolatedView; }
         }
 
         public override ItemsContextMenuCommandType CommandType

@@ -23,7 +23,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 120d; }
+            get { return ItemsContextMenuCommandsOrdering.RemoveMissingItem; }
         }
 
         public override ItemsContextMenuCommandType CommandType

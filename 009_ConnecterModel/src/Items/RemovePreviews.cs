@@ -19,7 +19,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 95d; }
+            get { return ItemsContextMenuCommandsOrdering.RemoveCustomPreviews; }
         }
 
         public override ItemsContextMenuCommandType CommandType

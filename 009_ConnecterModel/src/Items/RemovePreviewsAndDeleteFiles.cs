@@ -10,7 +10,7 @@ namespace Connecter.Model.Items {
 
 		public override string ID { get { return "RemovePreviewsAndDeleteFiles"; } }
 
-		public override double OrderingPriority { get { return 98d; } }
+		public override double OrderingPriority { get { return ItemsContextMenuCommandsOrdering.RemoveCustomPreviewsAndDeleteFiles; } }
 		public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.WindowsOperations; } }
 
 		readonly ICurrentStateService mCurrentStateService;

@@ -23,7 +23,7 @@ namespace Connecter.Model.Items
 		
 		public override string ID => "RenameFile";
 
-		public override double OrderingPriority => 140d;
+		public override double OrderingPriority => ItemsContextMenuCommandsOrdering.RenameFileInFS;
 
 		public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.WindowsOperations;
 

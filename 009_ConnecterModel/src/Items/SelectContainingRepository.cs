@@ -17,7 +17,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 60d; }
+            get { return ItemsContextMenuCommandsOrdering.LocateFolder; }
         }
 
         public override ItemsContextMenuCommandType CommandType

@@ -15,7 +15,7 @@ namespace Connecter.Model.Items
     {
         public override string ID => "ShowFileProperties";
 
-        public override double OrderingPriority => 150.0;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.ShowFileProperties;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.WindowsOperations;
 

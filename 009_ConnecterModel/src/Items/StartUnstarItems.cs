@@ -27,7 +27,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 165.0; }
+            get { return ItemsContextMenuCommandsOrdering.StartUnstarItems; }
         }
 
         [ImportingConstructor]

@@ -22,7 +22,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 100d; }
+            get { return ItemsContextMenuCommandsOrdering.ViewGallery; }
         }
 
         public override ItemsContextMenuCommandType CommandType

@@ -29,7 +29,7 @@ namespace Connecter.Model.Items
 
         public override double OrderingPriority
         {
-            get { return 100.0; }
+            get { return ItemsContextMenuCommandsOrdering.ViewGallery; }
         }
 
         public override ItemsContextMenuCommandType CommandType

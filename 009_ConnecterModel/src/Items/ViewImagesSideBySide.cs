@@ -15,7 +15,7 @@ namespace Connecter.Model.Items
 
         public override string ID => "ViewImagesSideBySide";
 
-        public override double OrderingPriority => 155.0;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.ViewImagesSideBySide;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.CompareImages;
 

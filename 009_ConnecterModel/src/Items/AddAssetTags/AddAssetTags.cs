@@ -16,7 +16,7 @@ namespace Connecter.Model.Items.AddAssetTags
     {
         public override string ID { get { return "AddAssetTags"; } }
 
-        public override double OrderingPriority { get { return 144; } }
+        public override double OrderingPriority { get { return ItemsContextMenuCommandsOrdering.AddAssetTags; } }
 
         public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.Tags | ItemsContextMenuCommandType.Tags; } }
 

@@ -20,7 +20,7 @@ namespace Connecter.Model.Items.AddAssetTags
 
         public override string ID => "RemoveItemsFromCollections";
 
-        public override double OrderingPriority => 200;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.RemoveItemsFromCollections;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.Collections;
 

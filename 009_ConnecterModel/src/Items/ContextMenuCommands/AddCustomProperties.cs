@@ -14,7 +14,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.CustomProperties;
 
-        public override double OrderingPriority => 10;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.AddCustomProperties;
 
         [ImportingConstructor]
         public AddCustomProperties(Connecter.UI.IAddCustomPropertiesToItemsPresenterService addCustomPropertiesToItemsPresenterService)

@@ -13,7 +13,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
         private readonly ICurrentStateService mCurrentStateService;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ManageExternalFiles | ItemsContextMenuCommandType.ManageExternalFiles;
-        public override double OrderingPriority => 55;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.ReferencesView;
 
         [ImportingConstructor]
         public EnterExternalReferencesViewMode(IMaxAssetsManager maxAssetsManager, ICurrentStateService stateService)

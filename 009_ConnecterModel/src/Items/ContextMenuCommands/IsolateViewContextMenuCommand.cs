@@ -25,7 +25,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
 
         public override string ID => "IsolateView";
 
-        public override double OrderingPriority => 70.0;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.IsolateView;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.LocateAsset;
 

@@ -21,7 +21,7 @@ namespace Connecter.Model.Items.ContextMenuCommands
         readonly IItemCustomPropertiesManager mItemCustomPropertiesManager;
 
         public override ItemsContextMenuCommandType CommandType { get { return ItemsContextMenuCommandType.CustomProperties; } }
-        public override double OrderingPriority => 20;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.RemoveCustomProperties;
 
         [ImportingConstructor]
         public RemoveCustomProperties(IMessageDialog messageDialog, IPopupNotificationsQueue popupNotificationsQueue, IItemCustomPropertiesManager itemCustomPropertiesManager)

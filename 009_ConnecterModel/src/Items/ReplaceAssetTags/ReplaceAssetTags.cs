@@ -16,7 +16,7 @@ namespace Connecter.Model.Items.ReplaceAssetTags
         private readonly IPopupNotificationsQueue mPopupNotificationsQueue;
 
         public override String ID { get { return "ReplaceAssetTags"; } }
-        public override Double OrderingPriority { get { return 148d; } }
+        public override Double OrderingPriority { get { return ItemsContextMenuCommandsOrdering.ReplaceAssetTags; } }
         public override ItemsContextMenuCommandType CommandType { get { return (ItemsContextMenuCommandType.Tags | ItemsContextMenuCommandType.Tags); } }
 
 
