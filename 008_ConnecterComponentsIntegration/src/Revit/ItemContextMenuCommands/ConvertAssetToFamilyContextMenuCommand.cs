@@ -23,7 +23,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
 
         public override string ID => GetType().Name;
 
-        public override double OrderingPriority => 195;
+        public override double OrderingPriority => ItemsContextMenuCommandsOrdering.RevitConvertAsset;
 
         public override ItemsContextMenuCommandType CommandType => ItemsContextMenuCommandType.ExternalOperations;
 
