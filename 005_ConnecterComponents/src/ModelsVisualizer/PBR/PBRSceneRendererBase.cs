@@ -51,7 +51,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 
 		protected readonly IFileSystem                      mFileSystem;
 		protected readonly IDispatcher                      mDispatcher;
-		protected readonly IActivityLogger                  mМodelsVisualizerLogger;
+		protected readonly IActivityLogger                  mModelsVisualizerLogger;
 		protected readonly IImagePreviewsGenerator          mImagePreviewsGenerator;
 		protected readonly IPopupNotificationsQueue         mPopupNotificationsQueue;
 		protected readonly IModelVisualizerSettingsProvider mSettingsProvider;
@@ -377,7 +377,7 @@ namespace Connecter.Components.ModelsVisualizer.PBR
 		{
 			mFileSystem             = fileSystem;
 			mDispatcher             = dispatcher;
-			mМodelsVisualizerLogger = modelsVisualizerLogger;
+			mModelsVisualizerLogger = modelsVisualizerLogger;
 			mImagePreviewsGenerator = imagePreviewsGenerator;
 			mPopupNotificationsQueue = popupNotificationsQueue;
 			mSettingsProvider       = settingsProvider;

@@ -27,7 +27,7 @@ namespace Connecter.Model.Repositories
         /// The first letter of this name is not the Latin "P", so searching for the name with a
         /// Latin letter will not find it.
         /// </summary>
-        public const double РenameRepository = 160d;
+        public const double RenameRepository = 160d;
         public const double Properties = 165d;
         public const double ToggleShowFilesInSubfolders = 170d;
         public const double ToggleShowFilesInSubfoldersApplyOnChildren = 180d;
