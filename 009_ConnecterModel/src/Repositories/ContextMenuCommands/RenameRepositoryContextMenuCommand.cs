@@ -17,7 +17,7 @@ internal class RenameRepositoryContextMenuCommand : RepositoriesContextMenuComma
 
     public override double OrderingPriority {
         get {
-            return 160D;
+            return RepositoriesContextMenuCommandOrdering.RenameRepository;
         }
     }
 
