@@ -33,7 +33,7 @@ namespace Connecter.Composition
 
                 // The handler is declared first and assigned here so the lambda can refer to
                 // itself when it unsubscribes.
-                dataContextChangedHandler = (param0, param1) =>
+                dataContextChangedHandler = (sender, e) =>
                 {
                     if (containerElement.DataContext != null)
                     {
