@@ -23,7 +23,7 @@ namespace Connecter.ViewModels.ImageItemsCatalogger
 
         public override ElementType CommandType { get { return TagsContxtMenuCommandTypes.Group1; } }
 
-        public override double OrderingPriority { get { return 90; } }
+        public override double OrderingPriority { get { return TagsContextMenuCommandOrdering.AddTagsToIgnoreList; } }
         
         [ImportingConstructor]
         public AddTagsToIgnoreListContextMenuCommand

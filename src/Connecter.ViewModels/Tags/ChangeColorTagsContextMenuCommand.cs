@@ -13,7 +13,7 @@ namespace Connecter.ViewModels.Tags
     {
         private const string Title = "Change color";
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
-        public override double OrderingPriority => 30;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.ChangeColorTags;
         private readonly ITagsManager mTagsManager;
         private readonly IMessageDialog mMessageDialog;
         private readonly IMessageMediator mMessageMediator;

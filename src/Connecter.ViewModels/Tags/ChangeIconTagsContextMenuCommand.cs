@@ -13,7 +13,7 @@ namespace Connecter.ViewModels.Tags
     {
         private const string Title = "Change icon";
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
-        public override double OrderingPriority => 40;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.ChangeIconTags;
         private readonly ITagsManager mTagsManager;
         private readonly IMessageDialog mMessageDialog;
         private readonly IMessageMediator mMessageMediator;

@@ -9,7 +9,7 @@ namespace Connecter.ViewModels.Tags
     {
         private const string Title = "Create new subtag";
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
-        public override double OrderingPriority => 50;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.CreateNewSubtagTags;
 
         public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
         {

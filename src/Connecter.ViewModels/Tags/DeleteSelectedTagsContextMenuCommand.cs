@@ -8,7 +8,7 @@ namespace Connecter.ViewModels.Tags
     {
         private const string Title = "Delete";
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
-        public override double OrderingPriority => 20;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.DeleteSelectedTags;
         /// <summary>
         /// Built once and returned for every context, so Delete is always offered regardless of
         /// selection.

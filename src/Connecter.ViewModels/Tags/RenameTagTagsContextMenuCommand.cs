@@ -9,7 +9,7 @@ namespace Connecter.ViewModels.Tags
     {
         private const string Title = "Rename";
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
-        public override double OrderingPriority => 10;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.RenameTagTags;
 
         public CommandStatus GetStatus(TagsViewContextMenuCommandContext ctx)
         {

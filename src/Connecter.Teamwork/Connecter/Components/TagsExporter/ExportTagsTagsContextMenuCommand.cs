@@ -17,7 +17,7 @@ namespace Connecter.Components.TagsExporter
         readonly ILoadingDialogPresenterService mLoadingDialogPresenter;
 
         public override ElementType CommandType => TagsContxtMenuCommandTypes.Group1;
-        public override double OrderingPriority => 60;
+        public override double OrderingPriority => TagsContextMenuCommandOrdering.ExportTagsTags;
 
         public ExportTagsTagsContextMenuCommand(IFileSystem fileSystem, IItemsManager itemsManager, IFileBrowserDialog fileBrowserDialog, ILoadingDialogPresenterService loadingDialogPresenterService)
         {
