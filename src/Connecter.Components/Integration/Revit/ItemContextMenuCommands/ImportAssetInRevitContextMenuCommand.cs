@@ -28,7 +28,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
 
         public override double OrderingPriority
         {
-            get { return 19 * 10; }
+            get { return ItemsContextMenuCommandsOrdering.RevitImportAsset; }
         }
 
         public override ItemsContextMenuCommandType CommandType

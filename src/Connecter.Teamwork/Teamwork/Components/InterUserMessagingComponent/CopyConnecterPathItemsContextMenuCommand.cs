@@ -29,7 +29,7 @@ namespace Connecter.Teamwork.Components.InterUserMessagingComponent
         /// </summary>
         public override double OrderingPriority
         {
-            get { return 32; }
+            get { return ItemsContextMenuCommandsOrdering.CopyIxsavoPath; }
         }
 
         public override ItemsContextMenuCommandType CommandType
