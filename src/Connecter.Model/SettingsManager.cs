@@ -132,7 +132,7 @@ namespace Connecter.Model
         {
             get
             {
-                return 1051;
+                return MainWindowSizes.MainWindowMinWidth;
             }
         }
 
@@ -140,7 +140,7 @@ namespace Connecter.Model
         {
             get
             {
-                return 465;
+                return MainWindowSizes.MainWindowMinHeight;
             }
         }
 
