@@ -55,9 +55,7 @@ namespace Connecter.Components.Integration
 
         private void ViewLog()
         {
-            // The logger must also implement IReadOnlyMessageLog, or this cast throws
-            // InvalidCastException. Both shown loggers do.
-            mMessageLogViewerPresenterService.ShowAsync((IReadOnlyMessageLog)mIntegrationMessageLogger);
+            mMessageLogViewerPresenterService.ShowAsync(mIntegrationMessageLogger);
         }
 
         private Task DumpLogAsync()

@@ -24,11 +24,11 @@ namespace Connecter.Components.Integration
         /// The shorter overloads leave Encoding null, use the default response waiting options, and
         /// have no cancellation.
         /// </summary>
-        public SendMessageToClientParams(object message) : this(message, (Encoding)null, ResponseWaitingOptions.Default, CancellationToken.None)
+        public SendMessageToClientParams(object message) : this(message, null, ResponseWaitingOptions.Default, CancellationToken.None)
         {
         }
 
-        public SendMessageToClientParams(object message, CancellationToken cancellation) : this(message, (Encoding)null, ResponseWaitingOptions.Default, cancellation)
+        public SendMessageToClientParams(object message, CancellationToken cancellation) : this(message, null, ResponseWaitingOptions.Default, cancellation)
         {
         }
         public SendMessageToClientParams(object message, Encoding encoding) : this(message, encoding, ResponseWaitingOptions.Default, CancellationToken.None)
