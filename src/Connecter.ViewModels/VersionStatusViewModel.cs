@@ -16,14 +16,14 @@ namespace Connecter.ViewModels
             set
             {
                 // Reference comparison, so reassigning the same instance raises no notification.
-                if ((object)mValue == (object)value)
+                if (mValue == value)
                     return;
 
                 mValue = value;
                 OnPropertyChanged("Value");
 
                 // On null, Color and IsNone keep their previous values rather than being reset.
-                if ((object)mValue != null)
+                if (mValue != null)
                 {
                     Color = mValue.Color;
                     IsNone = mValue.IsNone;

@@ -31,11 +31,10 @@ namespace Connecter.ViewModels.VersionControl
         {
             try
             {
-                // The cast requires the version-control system to also implement this interface;
-                // otherwise the invalid cast is caught and logged below. Execute is async void, so
-                // exceptions must be caught here or they reach the dispatcher unhandled.
-                await ((IActionsWithExuctionStatusManager)mParent.VersionControlSystem).RemoveFinishedActionsAsync()
-                                                                                       .ConfigureAwait(false);
+                // Execute is async void, so exceptions must be caught here or they reach the
+                // dispatcher unhandled.
+                await mParent.VersionControlSystem.RemoveFinishedActionsAsync()
+                                                  .ConfigureAwait(false);
             }
             catch(Exception ex)
             {

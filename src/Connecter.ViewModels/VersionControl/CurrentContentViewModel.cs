@@ -50,7 +50,7 @@ namespace Connecter.ViewModels.VersionControl
 
 			mDelayedRefreshHelper = new DelayedOperationHelper(Refresh);
 
-			((INotifyPropertyChanged)mItem).PropertyChanged += OnItemPropertyChangedEventHandler;
+			mItem.PropertyChanged += OnItemPropertyChangedEventHandler;
 			((INotifyPropertyChanged)mItem.FileDescription).PropertyChanged += OnFileDescriptionPropertyChangedEventHandler;
 
 			mCancellationTokenSource = new CancellationTokenSource();
@@ -259,7 +259,7 @@ namespace Connecter.ViewModels.VersionControl
 
 		private void OpenPreviewInLightbox()
 		{
-			mParent.LightboxPresenterService.ShowAsync((IContainsPreviews)this.mItem);
+			mParent.LightboxPresenterService.ShowAsync(this.mItem);
 		}
 
 		private void RaiseRefreshFinished()
@@ -292,7 +292,7 @@ namespace Connecter.ViewModels.VersionControl
 			mCancellationTokenSource.Dispose();
 			ThumbnailViewModel.Dispose();
 
-			((INotifyPropertyChanged)mItem).PropertyChanged -= OnItemPropertyChangedEventHandler;
+			mItem.PropertyChanged -= OnItemPropertyChangedEventHandler;
 			((INotifyPropertyChanged)mItem.FileDescription).PropertyChanged -= OnFileDescriptionPropertyChangedEventHandler;
 		}
 	}

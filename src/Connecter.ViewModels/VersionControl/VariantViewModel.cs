@@ -124,7 +124,7 @@ namespace Connecter.ViewModels.VersionControl
 
                 // A downloads directory not set or missing means the files cannot be put locally,
                 // so the user is asked for a folder and the review runs once more.
-                var mResult = await this.mVersionControlSystem.ReviewRevisionAsync(this.mItem, (IRevisionDetails)this.Variant);
+                var mResult = await this.mVersionControlSystem.ReviewRevisionAsync(this.mItem, this.Variant);
                 if (mResult.Status == ReviewVersionsStatus.VersionDownloadsDirectoryNotSet || mResult.Status == ReviewVersionsStatus.VersionDownloadsDirectoryMissing)
                 {
                     var downloadsDirectoryPath = await this.mFolderBrowserDialog.BrowseForFolderAsync("Select folder");
@@ -137,7 +137,7 @@ namespace Connecter.ViewModels.VersionControl
                         this.mVersionControlSystem.VersionDownloadsDirectoryPath = downloadsDirectoryPath;
 
                         // The status of this second review is not inspected.
-                        await this.mVersionControlSystem.ReviewRevisionAsync(this.mItem, (IRevisionDetails)this.Variant);
+                        await this.mVersionControlSystem.ReviewRevisionAsync(this.mItem, this.Variant);
                     }
                 }
             }

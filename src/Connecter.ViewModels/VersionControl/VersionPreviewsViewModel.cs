@@ -174,7 +174,7 @@ namespace Connecter.ViewModels.VersionControl
 							case AddNewVersionContentSourceType.Variant:
 								var content = await VersionControlSystem.GetPreviewThumbnailContentAsync(
 									newVersionOrVariantContentSourcePair.Item,
-									((IRevision) newVersionOrVariantContentSourcePair.ContentSource.Variant!).Previews.First(),
+									newVersionOrVariantContentSourcePair.ContentSource.Variant!.Previews.First(),
 									cancellation);
 								// If the revision preview cannot be fetched, Image stays null and
 								// no thumbnail is shown.
