@@ -372,7 +372,7 @@ namespace Connecter.ViewModels
             // and PreviewThumbnailStatus.
             mPreviewsLoader = new ItemPreviewsLoader(imageCache, itemPreviewsManager, thumb => PreviewThumbnail = thumb, status => PreviewThumbnailStatus = status, supplyResult.Result);
 
-            ((INotifyPropertyChanged)Item).PropertyChanged += OnItemPropertyChangedEventHandler;
+            Item.PropertyChanged += OnItemPropertyChangedEventHandler;
             Item.FileDescription.PropertyChanged += OnFileDescriptionPropertyChangedEventHandler;
 
             mItemTypeId = (ushort)mContainingVM.TypeSystem.GetItemTypeID(Item);
@@ -696,7 +696,7 @@ namespace Connecter.ViewModels
         {
             base.OnDispose();
 
-            ((INotifyPropertyChanged)Item).PropertyChanged -= OnItemPropertyChangedEventHandler;
+            Item.PropertyChanged -= OnItemPropertyChangedEventHandler;
             if (!Item.FileFormatData.IsNullOrEmpty())
             {
                 Item.FileFormatData.PropertyChanged -= OnFileFormatDataPropertyChangedEventHandler;

@@ -171,7 +171,7 @@ namespace Connecter.ViewModels
                     return null;
                 }
 
-                return ((IContainsPreviews)Stack.Items.First().Result).MainImagePreview;
+                return Stack.Items.First().Result.MainImagePreview;
             }
         }
 
@@ -588,7 +588,7 @@ namespace Connecter.ViewModels
             // and the main preview is that native preview. The loader is already handling that
             // preview.
             if (vm.mPreviewsLoader.IsInitializingNativePreview &&
-                ((IContainsPreviews)vm.mFirstItem).MainImagePreview == vm.mFirstItem.NativePreview)
+                vm.mFirstItem.MainImagePreview == vm.mFirstItem.NativePreview)
             {
                 return;
             }
@@ -599,7 +599,7 @@ namespace Connecter.ViewModels
             {
                 // The preview is checked again inside the queued call, because it may have changed
                 // before this runs at idle priority.
-                if (((IContainsPreviews)vm.mFirstItem).MainImagePreview == null)
+                if (vm.mFirstItem.MainImagePreview == null)
                 {
                     vm.PreviewThumbnailStatus = ImageStatus.Missing;
                     vm.PreviewThumbnail = null;

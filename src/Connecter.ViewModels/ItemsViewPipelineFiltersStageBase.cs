@@ -127,7 +127,7 @@ namespace Connecter.ViewModels
 
             mItemsContainer.ItemChanged += OnItemsContainerItemChangedEventHandler;
             mItemsContainer.ItemChanging += OnItemsContainerItemChangingEventHandler;
-            (mItemsContainer as INotifyCollectionChanged).CollectionChanged += OnItemsContainerCollectionChangedEventHandler;
+            mItemsContainer.CollectionChanged += OnItemsContainerCollectionChangedEventHandler;
             mItemsContainer.FileFormatDataChanged += OnItemsContainerFileFormatDataChangedEventHandler;
             mItemsContainer.FileDescriptionChanged += OnItemsContainerFileDescriptionChangedEventHandler;
         }
@@ -337,7 +337,7 @@ namespace Connecter.ViewModels
             // longer reacts to the source.
             mItemsContainer.ItemChanged -= OnItemsContainerItemChangedEventHandler;
             mItemsContainer.ItemChanging -= OnItemsContainerItemChangingEventHandler;
-            (mItemsContainer as INotifyCollectionChanged).CollectionChanged -= OnItemsContainerCollectionChangedEventHandler;
+            mItemsContainer.CollectionChanged -= OnItemsContainerCollectionChangedEventHandler;
             mItemsContainer.FileFormatDataChanged -= OnItemsContainerFileFormatDataChangedEventHandler;
             mItemsContainer.FileDescriptionChanged -= OnItemsContainerFileDescriptionChangedEventHandler;
 

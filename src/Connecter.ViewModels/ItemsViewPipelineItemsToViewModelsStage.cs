@@ -520,9 +520,7 @@ namespace Connecter.ViewModels
 
         private void OnSettingsManagerSettingChangedEventHandler(object sender, SettingChangedEventArgs e)
         {
-            // The event arguments are cast to a ushort-valued event to read the setting key; a
-            // SettingChangedEventArgs of another shape would throw here.
-            if (((sybelio.SingleValueEventArgs<ushort>)e).Value == SettingsKeys.ItemThumbnailsMaxSize)
+            if (e.Value == SettingsKeys.ItemThumbnailsMaxSize)
             {
                 this.ReloadAllPreviewThumbnails();
             }

@@ -565,9 +565,8 @@ namespace Connecter.ViewModels
         internal void ShowLightbox(Interfaces.WebProducts.IWebProduct product)
         {
             Analytics.TrackFeature(Analytics.Features.WebProducts_ShowLightbox);
-            // The preview opens at index 0. The product must implement IContainsPreviews, or the
-            // cast throws.
-            mLightboxPresenterService.Show((IContainsPreviews)product, 0, null);
+            // The preview opens at index 0.
+            mLightboxPresenterService.Show(product, 0, null);
         }
         
         #endregion

@@ -93,7 +93,7 @@ namespace Connecter.ViewModels.Lightbox
             FriendlyStateViewModel = new FriendlyStateViewModel();
             mRemovePreviewCommand = new DelegateCommand(RemovePreviewAction, CanRemovePreview);
 
-            ((INotifyPropertyChanged)mPreview).PropertyChanged += OnPreviewPropertyChangedEventHandler;
+            mPreview.PropertyChanged += OnPreviewPropertyChangedEventHandler;
         }
 
         #endregion Constructors
@@ -258,7 +258,7 @@ namespace Connecter.ViewModels.Lightbox
         protected override void OnDispose()
         {
             base.OnDispose();
-            ((INotifyPropertyChanged)mPreview).PropertyChanged -= OnPreviewPropertyChangedEventHandler;
+            mPreview.PropertyChanged -= OnPreviewPropertyChangedEventHandler;
 
             CancelAnyUnfinishedThumbnailLoading();
             CancelAnyUnfinishedFullsizeLoading();

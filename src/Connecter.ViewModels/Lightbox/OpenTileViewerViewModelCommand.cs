@@ -23,8 +23,7 @@ namespace Connecter.ViewModels.Lightbox
             switch (currentContext.Type)
             {
                 case LightboxContextType.Item:
-                    // The cast selects the item overload of Show.
-                    this.mTileViewerPresenterService.Show((IBaseItem)mLightboxViewModel.Context.Item);
+                    this.mTileViewerPresenterService.Show(mLightboxViewModel.Context.Item);
                     break;
                 case LightboxContextType.File:
                     this.mTileViewerPresenterService.Show(mLightboxViewModel.Context.FileData.FilePath);

@@ -325,7 +325,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 
             foreach (var preview in previews)
             {
-                var imageResult = await mItemPreviewsManager.GetPreviewThumbnailAsync((IImagePreview)preview, cancellation).ConfigureAwait(false);
+                var imageResult = await mItemPreviewsManager.GetPreviewThumbnailAsync(preview, cancellation).ConfigureAwait(false);
                 result.Add(Tuple.Create(preview, imageResult.Image));
             }
 
@@ -389,7 +389,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                                 var previews = mItems.Where(i => i.Preview.FilePath == filePath).ToArray();
                                 foreach (var preview in previews)
                                 {
-                                    var thumbnail = await mItemPreviewsManager.GetPreviewThumbnailAsync((IImagePreview)preview.Preview, cancellation);
+                                    var thumbnail = await mItemPreviewsManager.GetPreviewThumbnailAsync(preview.Preview, cancellation);
                                     // An empty result keeps the old thumbnail rather than blanking
                                     // it.
                                     if (thumbnail.IsSuccessful)

@@ -51,7 +51,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 
 		public int Index
 		{
-			get { return ((IIndexable)Preview).Index; }
+			get { return Preview.Index; }
 		}
 
 		public string FileName
@@ -205,7 +205,7 @@ namespace Connecter.ViewModels.PreviewsPanel
 				var itemsSequence = new ItemsLightboxSequence(parent.Assets, Asset, parent.mItemTypeSystem);
 
 				// The lightbox opens on this preview's index within the asset's sequence.
-				parent.mLightboxService.Show(itemsSequence, ((IIndexable)Preview).Index);
+				parent.mLightboxService.Show(itemsSequence, Preview.Index);
 			}
 			catch (Exception ex)
 			{

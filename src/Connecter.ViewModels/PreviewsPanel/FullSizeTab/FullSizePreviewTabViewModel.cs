@@ -211,7 +211,7 @@ namespace Connecter.ViewModels.PreviewsPanel.FullSizeTab
 
         private bool HasPotentialAssetsToShow(IEnumerable<IBaseItem> selectedItems)
         {
-            return selectedItems.Any(i => ((IContainsPreviews)i).ImagePreviewsCount > 0);
+            return selectedItems.Any(i => i.ImagePreviewsCount > 0);
         }
         #region event handlers
 

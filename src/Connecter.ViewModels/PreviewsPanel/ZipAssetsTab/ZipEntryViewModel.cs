@@ -235,7 +235,7 @@ internal class ZipEntryViewModel : AssetViewModelBase, IContextMenuSupportingVie
             base.OnDispose();
 			mData = null;
             if (mContextMenuViewModel != null)
-                ((BaseViewModel)mContextMenuViewModel).Dispose();
+                mContextMenuViewModel.Dispose();
         }
 
 		#endregion
