@@ -521,7 +521,7 @@ namespace Connecter.ViewModels
                 this.mChildrenCollectionView = new ListCollectionView(this.mChildren);
                 // Sorting is done by the tree's comparer rather than by insertion order, so tags
                 // added later still appear in sorted position.
-                this.mChildrenCollectionView.CustomSort = (System.Collections.IComparer)this.ContainerTree.Comparer;
+                this.mChildrenCollectionView.CustomSort = this.ContainerTree.Comparer;
                 this.OnPropertyChanged(nameof(this.ChildrenCollectionView));
             }
 

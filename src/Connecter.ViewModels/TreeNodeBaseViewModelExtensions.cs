@@ -5,9 +5,8 @@ namespace Connecter.ViewModels
         public static bool IsFromSameLevelAs<T>(this TreeNodeBaseViewModel<T> node, TreeNodeBaseViewModel<T> other)
         {
             TreeNodeBaseViewModel<T> parent = node.Parent;
-            // Casts to object force reference comparison, bypassing any overloaded == on the node
-            // type; two root nodes (both parents null) count as the same level.
-            return (object)parent == null ? (object)other.Parent == null : ReferenceEquals(parent, other.Parent);
+            // Two root nodes (both parents null) count as the same level.
+            return parent == null ? other.Parent == null : ReferenceEquals(parent, other.Parent);
         }
 
         public static bool IsPositionedAfter<T>(this TreeNodeBaseViewModel<T> node, TreeNodeBaseViewModel<T> other)

@@ -175,7 +175,7 @@ namespace Connecter.ViewModels.DynamicSubsets
 			// Both the drop target and a dragged subset must be present. Other drag payloads never
 			// put the panel into drop mode.
 			var draggedDynamicSubset = data.GetDynamicSubset();
-			return (object)dropTargetData != null && (object)draggedDynamicSubset != null;
+			return dropTargetData != null && draggedDynamicSubset != null;
 		}
 
 		/// <summary>
@@ -186,7 +186,7 @@ namespace Connecter.ViewModels.DynamicSubsets
 		{
 			var dropTargetData = data.GetDropTargetData();
 			var draggedDynamicSubset = data.GetDynamicSubset();
-			if ((object)dropTargetData == null || (object)draggedDynamicSubset == null) return;
+			if (dropTargetData == null || draggedDynamicSubset == null) return;
 
 			// The dragged item is matched by reference to the model object, not by equality.
 			var draggedSubsetVM = mDynamicSubsets.FirstOrDefault(vm =>
@@ -203,7 +203,7 @@ namespace Connecter.ViewModels.DynamicSubsets
 		protected override void CompleteDrop(DataObject data)
 		{
 			var draggedDynamicSubset = data.GetDynamicSubset();
-			if ((object)draggedDynamicSubset == null) return;
+			if (draggedDynamicSubset == null) return;
 
 			var draggedSubsetVM = mDynamicSubsets.FirstOrDefault(vm =>
 				object.ReferenceEquals(vm.DynamicSubset, draggedDynamicSubset));

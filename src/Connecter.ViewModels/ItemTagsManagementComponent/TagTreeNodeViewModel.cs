@@ -245,7 +245,7 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
 
         private void Initiaize()
         {
-            this.mChildrenCollectionView = new ListCollectionView((System.Collections.IList)this.mChildren);
+            this.mChildrenCollectionView = new ListCollectionView(this.mChildren);
             // Children are shown sorted by the tree's comparer; RefreshChildrenCollectionView is
             // needed after changes that affect sort order.
             this.mChildrenCollectionView.CustomSort = TreeView.Comparer;
@@ -285,7 +285,7 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
             // Reparents the child so its parent link matches the collection it is in.
             child.SetParent(this);
 
-            this.mContainerTree.ConnectMe((TagTreeNodeViewModelBase)child);
+            this.mContainerTree.ConnectMe(child);
             this.ConnectChildNode(child);
         }
 
@@ -320,7 +320,7 @@ namespace Connecter.ViewModels.ItemTagsManagementComponent
             mChildren.Add(tagViewModel);
 
             ConnectChildNode(tagViewModel);
-            mContainerTree.ConnectMe((TagTreeNodeViewModelBase)tagViewModel);
+            mContainerTree.ConnectMe(tagViewModel);
             // HasChildren is raised only on the transition from zero to one child, and in
             // RemoveChildTag on one to zero.
             if (mChildren.Count == 1)
