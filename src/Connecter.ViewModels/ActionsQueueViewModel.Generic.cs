@@ -228,7 +228,7 @@ namespace Connecter.ViewModels
             mActions = new ObservableCollectionEx<TViewModel>();
             mActionsCollectionView = new ListCollectionView(mActions);
             // Without a comparer, actions sort by creation time ascending.
-            mActionsCollectionView.CustomSort = actionsComparer == null ? (IComparer) IContainCreatedAtAscSorter.Instance : actionsComparer;
+            mActionsCollectionView.CustomSort = actionsComparer == null ? IContainCreatedAtAscSorter.Instance : actionsComparer;
 
             mSelectedActions = new ObservableCollectionEx<TViewModel>();
             mSelectedActionsCollectionView = new ListCollectionView(mSelectedActions);

@@ -114,7 +114,7 @@ namespace Connecter.ViewModels
 
         public double OrderingPriority
         {
-            get { return ((IOrderable)this.mCommandGroup).OrderingPriority; }
+            get { return this.mCommandGroup.OrderingPriority; }
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace Connecter.ViewModels
 
         public double OrderingPriority
         {
-            get { return ((IOrderable)this.mCommand).OrderingPriority; }
+            get { return this.mCommand.OrderingPriority; }
         }
         #endregion Implementation of IItemsContextMenuElementViewModel
 

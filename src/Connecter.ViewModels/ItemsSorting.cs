@@ -321,7 +321,7 @@ namespace Connecter.ViewModels
             ItemsSorters.Add(mSearchRelevanceItemsSorterVM);
 
             var sorters = from s in itemsSorters
-                          orderby (s as IOrderable).OrderingPriority
+                          orderby s.OrderingPriority
                           select new ItemsSorterViewModel(s, this);           
             foreach (var s in sorters)
             {

@@ -1034,30 +1034,30 @@ namespace Connecter.ViewModels
 		public bool KeyDown(KeyInputEvent keyInputEvent)
 		{
 			mKeyboardInputState.KeyDown(keyInputEvent.Key);
-			return ((IKeyDownInputHandler)mModelVisualizer).KeyDown(keyInputEvent);
+			return mModelVisualizer.KeyDown(keyInputEvent);
 		}
 
 		public bool KeyUp(KeyInputEvent keyInputEvent)
 		{
 			mKeyboardInputState.KeyUp(keyInputEvent.Key);
-			return ((IKeyUpInputHandler)mModelVisualizer).KeyUp(keyInputEvent);
+			return mModelVisualizer.KeyUp(keyInputEvent);
 		}
 
 		public bool MouseButtonDown(MouseButtonInputEvent mouseInputEvent)
 		{
 			// Clicks outside the viewport are reported as handled and are not passed to
 			// navigation.
-			return !IsMouseOverViewport || ((IMouseButtonDownInputHandler)mModelVisualizer).MouseButtonDown(mouseInputEvent);
+			return !IsMouseOverViewport || mModelVisualizer.MouseButtonDown(mouseInputEvent);
 		}
 
 		public bool MouseButtonUp(MouseButtonInputEvent mouseInputEvent)
 		{
-			return ((IMouseButtonUpInputHandler)mModelVisualizer).MouseButtonUp(mouseInputEvent);
+			return mModelVisualizer.MouseButtonUp(mouseInputEvent);
 		}
 
 		public bool MouseMove(MouseMoveInputEvent mouseMoveInputEvent)
 		{
-			return ((IMouseMoveInputHandler)mModelVisualizer).MouseMove(mouseMoveInputEvent);
+			return mModelVisualizer.MouseMove(mouseMoveInputEvent);
 		}
 
 		public bool MouseWheel(MouseWheelInputEvent mouseWheelInputEvent)
@@ -1067,7 +1067,7 @@ namespace Connecter.ViewModels
 			if (CanDrawMarkups)
 				return false;
 
-			return ((IMouseWheelInputHandler)mModelVisualizer).MouseWheel(mouseWheelInputEvent);
+			return mModelVisualizer.MouseWheel(mouseWheelInputEvent);
 		}
 
 		/// <summary>
@@ -1078,7 +1078,7 @@ namespace Connecter.ViewModels
 		{
 			base.OnWindowActivated();
 			foreach (var activeKey in mKeyboardInputState.ActiveKeys) {
-				((IKeyUpInputHandler)mModelVisualizer).KeyUp(KeyInputEvent.KeyDown(activeKey, ModifierKeys.None));
+				mModelVisualizer.KeyUp(KeyInputEvent.KeyDown(activeKey, ModifierKeys.None));
 			}
 			mKeyboardInputState.Reset();
 		}

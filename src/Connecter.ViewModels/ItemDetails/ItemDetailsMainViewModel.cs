@@ -112,7 +112,7 @@ namespace Connecter.ViewModels.ItemDetails
 			mViewModels = new IItemDetailsViewModel[] {FileDetailsViewModel, MaxItemDetailsViewModel, ItemMetadataDetailsViewModel, TypeSpecificItemDetailsViewModel, CustomPropertiesDetailsViewModel};
 
 			//listen to 'toggle' setting changes to notify the services about the changes
-			((NotifyingPropertyChangeObject) mUIState).PropertyChanged += OnUIStatePropertyChangedEventHandler;
+			mUIState.PropertyChanged += OnUIStatePropertyChangedEventHandler;
 			// The property-changed handler only reacts to later changes, so a panel that is
 			// already visible at construction has to be activated here.
 			if (mUIState.IsFileDetailsPanelVisible)

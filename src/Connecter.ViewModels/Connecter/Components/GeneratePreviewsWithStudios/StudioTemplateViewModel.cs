@@ -41,7 +41,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         /// <summary>
         /// Read straight from the template on every access, so it is never stale, unlike Name.
         /// </summary>
-        public DateTime CreatedAt => ((IContainCreatedAt)Template).CreatedAt;
+        public DateTime CreatedAt => Template.CreatedAt;
 
         public bool IsSelected
         {
@@ -78,7 +78,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
             this.Template = template;
             this.Dispatcher = dispatcher;
             // The backing field is set directly so construction raises no PropertyChanged.
-            this.mName = ((IContainName)Template).Name;
+            this.mName = Template.Name;
 
             this.RemoveCommand = new DelegateCommand(RemoveCommandAction);
 
@@ -93,7 +93,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         internal void DiscardChanges()
         {
             // Goes through the setter so bound views are notified when the edit is reverted.
-            Name = ((IContainName)Template).Name;
+            Name = Template.Name;
         }
 
         void RaiseRemoveRequested()
@@ -114,7 +114,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                 // to application idle so Name changes on the dispatcher.
                 Dispatcher.OnApplicationIdle(() =>
                 {
-                    Name = ((IContainName)Template).Name;
+                    Name = Template.Name;
                 });
             }
         }
