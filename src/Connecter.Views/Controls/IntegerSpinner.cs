@@ -17,7 +17,7 @@ namespace Connecter.Controls {
         private const string PART_DecrementButton = "PART_DecrementButton";
 
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(int), typeof(IntegerSpinner), 
-            new PropertyMetadata(0, (PropertyChangedCallback)null, CoerceValue));
+            new PropertyMetadata(0, null, CoerceValue));
 
         public int Value {
             get => (int)GetValue(ValueProperty);

@@ -374,7 +374,7 @@ namespace Connecter.Controls
 			closeableViewModel.CloseRequest.Raised -= OnCloseRequestRaisedEventHandler;
 			// Close is posted rather than called, so it runs after the VM's raising code has
 			// returned.
-			this.Dispatcher.BeginInvoke((Action)(() => { this.Close(); }));
+			this.Dispatcher.BeginInvoke(() => { this.Close(); });
         }
 		
 		private void OnHideWindowRequestRaisedEventHandler(object sender, EventArgs e)

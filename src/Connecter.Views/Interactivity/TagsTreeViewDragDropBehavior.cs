@@ -106,7 +106,7 @@ namespace Connecter.Interactivity
         /// </summary>
         public object DropTargetItemDataContext
         {
-            get { return (object)GetValue(DropTargetItemDataContextProperty); }
+            get { return GetValue(DropTargetItemDataContextProperty); }
             set { SetValue(DropTargetItemDataContextProperty, value); }
         }
 
@@ -377,7 +377,7 @@ namespace Connecter.Interactivity
             if (IsItemInserter)
                 CreateOrUpdateInsertionAdorners(dropTarget, e);
 
-            PositionAdorner(dropTarget, e.GetPosition((IInputElement)dropTarget), e);
+            PositionAdorner(dropTarget, e.GetPosition(dropTarget), e);
 
             AutoScroll(e);
 

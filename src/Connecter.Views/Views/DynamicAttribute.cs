@@ -58,12 +58,11 @@ namespace Connecter.Views
         {
             get
             {
-                // Custom-property rows have no descriptor and sort at 0. Any other descriptor must
-                // implement IOrderable, or the cast throws.
+                // Custom-property rows have no descriptor and sort at 0.
                 if (Descriptor == null)
                     return 0;
 
-                return ((IOrderable)Descriptor).OrderingPriority;
+                return Descriptor.OrderingPriority;
             }
         }
 

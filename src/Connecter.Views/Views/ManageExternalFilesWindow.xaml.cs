@@ -144,7 +144,7 @@ namespace Connecter.Views {
 		/// </summary>
 		/// <param name="e">Event Argument.</param>
 		protected override void OnClosed(EventArgs e) {
-			((IDisposable)this.mViewModel).Dispose();
+			this.mViewModel.Dispose();
 		}
 
 		/// <summary>

@@ -14,7 +14,7 @@ namespace Connecter.Views
 
         public static readonly DependencyProperty IconIDProperty =
             DependencyProperty.Register("IconID", typeof(string), typeof(WindowWithHeader),
-            new PropertyMetadata((PropertyChangedCallback)null));
+            new PropertyMetadata(null));
 
         public string IconID
         {

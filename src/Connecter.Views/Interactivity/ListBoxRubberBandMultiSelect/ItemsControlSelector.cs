@@ -58,7 +58,7 @@ namespace Connecter.Interactivity.ListBoxRubberBandMultiSelect
              */
             if (mSelection != null)
             {
-                ((IDisposable)mSelection).Dispose();
+                mSelection.Dispose();
                 mSelection = null;
             }
             mSelection = GetGalleryViewModel().StartDifferedSelection();
