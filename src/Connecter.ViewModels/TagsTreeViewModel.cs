@@ -625,7 +625,7 @@ namespace Connecter.ViewModels
 				SetFirstLevelTagsFromRootTagsContainer();
 
 				var workspace = SettingsManager.ActiveWorkspace.SettingsProvider;
-				IReadOnlyList<long> selectedTagIDs = workspace.GetLongValues(2002, ';');
+				IReadOnlyList<long> selectedTagIDs = workspace.GetLongValues(SettingsKeys.LastActiveTags, ';');
 
 				if(selectedTagIDs.Any())
 				{
@@ -893,7 +893,7 @@ namespace Connecter.ViewModels
 					var workspace = SettingsManager.ActiveWorkspace.SettingsProvider;
 					IEnumerable<long> selectedTagIDs = mSelectedNodes.Cast<TagTreeNodeViewModel>().Select(n => n.WrappedObject.ID);
 
-					workspace.SetLongValues(2002, selectedTagIDs, ';');
+					workspace.SetLongValues(SettingsKeys.LastActiveTags, selectedTagIDs, ';');
 				}
 			}
 			catch(Exception ex)
