@@ -16,9 +16,7 @@ namespace Connecter.Model
 
 		public static Task RemoveItemPathFromIsolatedViewAsync(this ICurrentStateService stateService, FilePath itemPath)
 		{
-			// The casts assume every ICurrentStateService also implements IDispatcherObject;
-			// otherwise they throw InvalidCastException.
-			return ((IDispatcherObject)stateService).SendWorkAsync(() => stateService.RemoveItemPathsFromIsolatedView(new FilePath[] { itemPath }), DispatcherPriority.Normal);
+			return stateService.SendWorkAsync(() => stateService.RemoveItemPathsFromIsolatedView(new FilePath[] { itemPath }), DispatcherPriority.Normal);
 		}
 
 		public static bool EnterReferencesViewItemsMode(this ICurrentStateService stateService, IBaseItem item)
@@ -37,27 +35,27 @@ namespace Connecter.Model
 			// Both reads run inside the dispatched work, so the selection cannot change between
 			// the null check and the path read. With no selection the result is
 			// DirectoryPath.Empty, not null.
-			return ((IDispatcherObject)stateService).SendWorkAsync(() => stateService.SelectedRepository == null ? DirectoryPath.Empty : stateService.SelectedRepository.DirectoryPath, DispatcherPriority.Normal);
+			return stateService.SendWorkAsync(() => stateService.SelectedRepository == null ? DirectoryPath.Empty : stateService.SelectedRepository.DirectoryPath, DispatcherPriority.Normal);
 		}
 
 		public static Task SelectRepositoryAsync(this ICurrentStateService stateService, IRepository repository)
 		{
 			// The assignment is sent through the dispatcher, so setting the selection from a
 			// background thread goes through the state service's dispatcher.
-			return ((IDispatcherObject<ICurrentStateService>)stateService).SendWorkAsync(s => s.SelectedRepository = repository, DispatcherPriority.Normal);
+			return stateService.SendWorkAsync(s => s.SelectedRepository = repository, DispatcherPriority.Normal);
 		}
 
 
 		public static Task<bool> EnterIsolateViewItemsModeAsync(this ICurrentStateService stateService, params FilePath[] itemPaths)
 		{
-			return ((IDispatcherObject<ICurrentStateService>)stateService).SendWorkAsync((s) => s.EnterIsolateViewItemsMode(itemPaths), DispatcherPriority.Normal);
+			return stateService.SendWorkAsync((s) => s.EnterIsolateViewItemsMode(itemPaths), DispatcherPriority.Normal);
 		}
 
 		public static Task<bool> EnterIsolateViewItemsModeAsync(this ICurrentStateService stateService, IEnumerable<FilePath> itemPaths)
 		{
 			// The sequence is enumerated only when the dispatched work runs, so a lazy or
 			// later-modified source yields the items present at that time.
-			return ((IDispatcherObject<ICurrentStateService>)stateService).SendWorkAsync((s) => s.EnterIsolateViewItemsMode(itemPaths), DispatcherPriority.Normal);
+			return stateService.SendWorkAsync((s) => s.EnterIsolateViewItemsMode(itemPaths), DispatcherPriority.Normal);
 		}
 	}
 }

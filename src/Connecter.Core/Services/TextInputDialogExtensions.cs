@@ -39,11 +39,7 @@ namespace Connecter.Services
   /// </summary>
   public static class DialogExtensions
   {
-    /// <summary>
-    /// The cast picks the Action overload of SendWorkAsync; without it the lambda could bind to a
-    /// result-returning overload.
-    /// </summary>
-    public static Task ShowDialogAsync(this IDialog dialog) => dialog.SendWorkAsync((System.Action)(() => dialog.ShowDialog()), DispatcherPriority.Normal);
+    public static Task ShowDialogAsync(this IDialog dialog) => dialog.SendWorkAsync(() => dialog.ShowDialog(), DispatcherPriority.Normal);
     public static Task<TDialogResult> ShowDialogAsync<TDialogResult>(this IDialog<TDialogResult> dialog) => dialog.SendWorkAsync<TDialogResult>(() => dialog.ShowDialog(), DispatcherPriority.Normal);
     public static Task<TDialogResult> ShowDialogAsync<TDialogResult, TOptions>(this IDialog<TDialogResult, TOptions> dialog, TOptions options) => dialog.SendWorkAsync<TDialogResult>(() => dialog.ShowDialog(options), DispatcherPriority.Normal);
   }
@@ -110,16 +106,16 @@ namespace Connecter.Services
     public static Task ShowDialogWithDelayAndCancelButtonAsync(this ILoadingDialog dialog, TimeSpan delay, CancellationTokenSource tokenSource) => dialog.SendWorkAsync(d => ShowDialogWithDelayAndCancelButton(d, delay, tokenSource), DispatcherPriority.Normal);
     public static Task ShowDialogWithDelayAndCancelButtonAsync(this ILoadingDialog dialog, TimeSpan delay, Action onCancelButtonClick) => dialog.SendWorkAsync(d => ShowDialogWithDelayAndCancelButton(d, delay, onCancelButtonClick), DispatcherPriority.Normal);
     public static Task ShowDialogWithDelayAsync(this ILoadingDialog dialog, TimeSpan delay) => dialog.SendWorkAsync(d => ShowDialogWithDelay(d, delay), DispatcherPriority.Normal);
-    public static Task ShowDialogWithCancelButtonAsync(this ILoadingDialog dialog, Action onCancelButtonClick) => dialog.SendWorkAsync((Action)(() => dialog.ShowDialogWithCancelButton(onCancelButtonClick)), DispatcherPriority.Normal);
-    public static Task ShowDialogWithCancelButtonAsync(this ILoadingDialog dialog, CancellationTokenSource tokenSource) => dialog.SendWorkAsync((Action)(() => ShowDialogWithCancelButton(dialog, tokenSource)), DispatcherPriority.Normal);
+    public static Task ShowDialogWithCancelButtonAsync(this ILoadingDialog dialog, Action onCancelButtonClick) => dialog.SendWorkAsync(() => dialog.ShowDialogWithCancelButton(onCancelButtonClick), DispatcherPriority.Normal);
+    public static Task ShowDialogWithCancelButtonAsync(this ILoadingDialog dialog, CancellationTokenSource tokenSource) => dialog.SendWorkAsync(() => ShowDialogWithCancelButton(dialog, tokenSource), DispatcherPriority.Normal);
 
     // Update
-    public static Task UpdateLoadingMessageAsync(this ILoadingDialog loadingDialog, string message) => loadingDialog.SendWorkAsync((Action)(() => loadingDialog.UpdateLoadingMessage(message)), DispatcherPriority.Normal);
+    public static Task UpdateLoadingMessageAsync(this ILoadingDialog loadingDialog, string message) => loadingDialog.SendWorkAsync(() => loadingDialog.UpdateLoadingMessage(message), DispatcherPriority.Normal);
     /// <summary>
     /// Formatting happens on the interface thread when the queued work runs, so args are read then,
     /// not at the call; a bad format string faults the returned task rather than throwing here.
     /// </summary>
-    public static Task UpdateLoadingMessageAsync(this ILoadingDialog loadingDialog, string format, params object[] args) => loadingDialog.SendWorkAsync((Action)(() => loadingDialog.UpdateLoadingMessage(string.Format(format, args))), DispatcherPriority.Normal);
+    public static Task UpdateLoadingMessageAsync(this ILoadingDialog loadingDialog, string format, params object[] args) => loadingDialog.SendWorkAsync(() => loadingDialog.UpdateLoadingMessage(string.Format(format, args)), DispatcherPriority.Normal);
 
     // Stop
     public static Task StopLoadingAsync(this ILoadingDialog dialog) => dialog.SendWorkAsync(d => d.StopLoading(), DispatcherPriority.Normal);

@@ -20,7 +20,7 @@ namespace Connecter.Components.Lightbox
 			// SetResult throws if called twice, so the presenter must call the completion callback
 			// at most once.
 			var tcs = new TaskCompletionSource<bool>();
-			((IDispatcherObject)presenter).SendWorkAsync(delegate
+			presenter.SendWorkAsync(delegate
 			{
 				presenter.Show(filePath, () => tcs.SetResult(true));
 			}, DispatcherPriority.Normal);
@@ -31,7 +31,7 @@ namespace Connecter.Components.Lightbox
 		public static Task ShowAsync(this ILightboxPresenterService presenter, BitmapFromFileData bitmapData)
 		{
 			var tcs = new TaskCompletionSource<bool>();
-			((IDispatcherObject)presenter).SendWorkAsync(delegate
+			presenter.SendWorkAsync(delegate
 			{
 				presenter.Show(bitmapData, () => tcs.SetResult(true));
 			}, DispatcherPriority.Normal);
@@ -43,7 +43,7 @@ namespace Connecter.Components.Lightbox
 		public static Task ShowAsync(this ILightboxPresenterService presenter, LightboxFilesSequence sequence)
 		{
 			var tcs = new TaskCompletionSource<bool>();
-			((IDispatcherObject)presenter).SendWorkAsync(delegate
+			presenter.SendWorkAsync(delegate
 			{
 				presenter.Show(sequence, () => tcs.SetResult(true));
 			}, DispatcherPriority.Normal);
@@ -54,7 +54,7 @@ namespace Connecter.Components.Lightbox
 		public static Task ShowAsync(this ILightboxPresenterService presenter, LightboxArchiveEntriesSequence sequence)
 		{
 			var tcs = new TaskCompletionSource<bool>();
-			((IDispatcherObject)presenter).SendWorkAsync(delegate
+			presenter.SendWorkAsync(delegate
 			{
 				presenter.Show(sequence, () => tcs.SetResult(true));
 			}, DispatcherPriority.Normal);
@@ -65,7 +65,7 @@ namespace Connecter.Components.Lightbox
 		public static Task ShowAsync(this ILightboxPresenterService presenter, ILightboxSequence sequence)
 		{
 			var tcs = new TaskCompletionSource<bool>();
-			((IDispatcherObject)presenter).SendWorkAsync(delegate
+			presenter.SendWorkAsync(delegate
 			{
 				presenter.Show(sequence, () => tcs.SetResult(true));
 			}, DispatcherPriority.Normal);
@@ -79,7 +79,7 @@ namespace Connecter.Components.Lightbox
 		public static Task ShowAsync(this ILightboxPresenterService presenter, ILightboxSequence sequence, int previewIndex)
 		{
 			var tcs = new TaskCompletionSource<bool>();
-			((IDispatcherObject)presenter).SendWorkAsync(delegate
+			presenter.SendWorkAsync(delegate
 			{
 				presenter.Show(sequence, previewIndex, () => tcs.SetResult(true));
 			}, DispatcherPriority.Normal);
@@ -96,7 +96,7 @@ namespace Connecter.Components.Lightbox
 		public static Task ShowAsync(this ILightboxPresenterService presenter, IContainsPreviews obj, int previewIndex)
 		{
 			var tcs = new TaskCompletionSource<bool>();
-			((IDispatcherObject)presenter).SendWorkAsync(delegate
+			presenter.SendWorkAsync(delegate
 			{
 				presenter.Show(obj, previewIndex, () => tcs.SetResult(true));
 			}, DispatcherPriority.Normal);

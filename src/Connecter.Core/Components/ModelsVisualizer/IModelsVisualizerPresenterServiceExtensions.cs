@@ -15,20 +15,18 @@ namespace Connecter.Components.ModelsVisualizer {
         }
 
         public static Task VisualizeAsync(this IModelsVisualizerPresenterService service, IO.FilePath filePath) {
-            // The service must also implement IDispatcherObject or this cast throws
-            // InvalidCastException.
-            return ((IDispatcherObject)service).SendWorkAsync(() => service.Visualize(filePath, null, null), DispatcherPriority.Normal);
+            return service.SendWorkAsync(() => service.Visualize(filePath, null, null), DispatcherPriority.Normal);
         }
 
         public static Task VisualizeAsync(this IModelsVisualizerPresenterService service, IBaseItem item) {
-            return ((IDispatcherObject)service).SendWorkAsync(() => service.Visualize(item, null, null), DispatcherPriority.Normal);
+            return service.SendWorkAsync(() => service.Visualize(item, null, null), DispatcherPriority.Normal);
         }
 
         /// <summary>
         /// Null navigation and scene state leave those choices to the service.
         /// </summary>
         public static Task VisualizerWithFeedbackAsync(this IModelsVisualizerPresenterService service, IBaseItem item, SceneNavigationState navigationState = null, ISceneState sceneState = null) {
-            return ((IDispatcherObject)service).SendWorkAsync(() => service.VisualizeWithFeedback(item, navigationState, sceneState), DispatcherPriority.Normal);
+            return service.SendWorkAsync(() => service.VisualizeWithFeedback(item, navigationState, sceneState), DispatcherPriority.Normal);
         }
 
     }
