@@ -48,7 +48,7 @@ namespace Connecter
         
         public static void SetValue<T>(this IParameterSet paramSet, ParameterDescriptor descriptor, T value)
         {
-            paramSet.SetValue(descriptor, (object)value);
+            paramSet.SetValue(descriptor, value);
         }
 
         public static Array GetArray(this IParameterSet paramSet, ParameterDescriptor descriptor)

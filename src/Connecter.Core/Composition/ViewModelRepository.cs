@@ -31,7 +31,7 @@ namespace Connecter.Composition
                 IComposer composer = CompositionContainerInitializer.Composer;
                 var isDesignTime = composer == null && Designer.IsInDesignMode;
                 if (composer == null)
-                    composer = isDesignTime ? (IComposer)new DefaultDesignTimeComposer() : new DefaultRuntimeComposer();
+                    composer = isDesignTime ? new DefaultDesignTimeComposer() : new DefaultRuntimeComposer();
                 mInstance = new ViewModelRepository(new MEFedMVVMResolver(composer, isDesignTime));
             }
         }

@@ -14,13 +14,13 @@ namespace Connecter.Model
         public static void UpdateSelectedItemsResource(this ICurrentStateServiceAtomicState state,
             ItemsSelectionState itemsSelectionState)
         {
-            state.Resources.AddOrUpdate("SelectedItems", (object)itemsSelectionState);
+            state.Resources.AddOrUpdate("SelectedItems", itemsSelectionState);
         }
 
         public static bool TryGetSelectedItemsResource(this ICurrentStateServiceAtomicState state, out ItemsSelectionState itemsSelectionState)
         {
             // The read and the update must use the same "SelectedItems" key.
-            return ((IReadOnlyDictionary<string, object>)state.Resources).TryGetValue("SelectedItems", out itemsSelectionState);
+            return state.Resources.TryGetValue("SelectedItems", out itemsSelectionState);
         }
     }
 

@@ -10,7 +10,7 @@ namespace Connecter.Teamwork
         /// </summary>
         public static ISettingsProvider CreateSettingsProvider(this IServerlessTeamworkSharedSettingsProviderFactory factory, IServerlessTeamworkWorkspace workspace, string sectionID)
         {
-            return factory.CreateSettingsProvider(((IFileSystemWorkspace)workspace).WorkspacePath, sectionID);
+            return factory.CreateSettingsProvider(workspace.WorkspacePath, sectionID);
         }
     }
 }

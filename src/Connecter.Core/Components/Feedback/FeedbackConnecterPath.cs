@@ -34,7 +34,7 @@ namespace Connecter.Components.Feedback
             // are compared, so a saved and an unsaved copy never match.
             if (ID == 0 && other.ID == 0)
             {
-                return ConnecterPathMessage.Equals((IInterUserAppMessage)other.ConnecterPathMessage);
+                return ConnecterPathMessage.Equals(other.ConnecterPathMessage);
             }
             return ID == other.ID;
         }

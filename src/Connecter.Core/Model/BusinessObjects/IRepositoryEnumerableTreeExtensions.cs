@@ -42,7 +42,7 @@ namespace Connecter.Model.BusinessObjects
                 {
                     if (child is T)
                     {
-                        yield return (IRepository)(T)child;
+                        yield return (T)child;
                     }
                 }
             }
