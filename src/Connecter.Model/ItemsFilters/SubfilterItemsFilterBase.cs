@@ -438,7 +438,7 @@ namespace Connecter.Model.ItemsFilters
         }
         private void OnActiveEntriesChangedWithSingleEntry(NotifyCollectionChangedAction action, IDynamicFilterPluginEntry entry)
         {
-            ActiveEntriesChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, (object)entry));
+            ActiveEntriesChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, entry));
         }
         #endregion
         #region Containers event handlers

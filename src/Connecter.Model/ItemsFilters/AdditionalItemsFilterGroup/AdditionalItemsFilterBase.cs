@@ -319,7 +319,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
             if (action == NotifyCollectionChangedAction.Reset || entries == null)
                 return new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
 
-            return new NotifyCollectionChangedEventArgs(action, (IList)entries.Cast<object>().ToList());
+            return new NotifyCollectionChangedEventArgs(action, entries.Cast<object>().ToList());
         }
 
         #endregion

@@ -41,10 +41,10 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
       var workspaceSettingsProvider = mActiveWorkspace.SettingsProvider;
       // A stored value wins; without one, missing assets start shown and hidden assets start
       // hidden.
-      if (workspaceSettingsProvider.Exists((ushort)SettingsKeys.LastAdditionalFiltersOptions))
+      if (workspaceSettingsProvider.Exists(SettingsKeys.LastAdditionalFiltersOptions))
       {
         // An unreadable stored value falls back to ShowNone, which unchecks both items.
-        options = workspaceSettingsProvider.TryGetEnumValue<AdditionalItemsFiltersOptions>((ushort)SettingsKeys.LastAdditionalFiltersOptions, AdditionalItemsFiltersOptions.ShowNone);
+        options = workspaceSettingsProvider.TryGetEnumValue<AdditionalItemsFiltersOptions>(SettingsKeys.LastAdditionalFiltersOptions, AdditionalItemsFiltersOptions.ShowNone);
         this.mShowMissingFilesMenuItem.IsChecked = options.HasFlag(AdditionalItemsFiltersOptions.ShowMissingItems);
         this.mShowHiddenFilesMenuItem.IsChecked = options.HasFlag(AdditionalItemsFiltersOptions.ShowHiddenItems);
       }
@@ -80,7 +80,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
         var provider = mActiveWorkspace.SettingsProvider;
         // Saved as the enum's name string and read back with TryGetEnumValue; renaming enum
         // members breaks loading of saved workspaces.
-        provider.SetStringValue((ushort)SettingsKeys.LastAdditionalFiltersOptions, this.mAddtionalItemsFiltersSettings.ToOptions().ToString());
+        provider.SetStringValue(SettingsKeys.LastAdditionalFiltersOptions, this.mAddtionalItemsFiltersSettings.ToOptions().ToString());
       }
       catch (Exception ex)
       {

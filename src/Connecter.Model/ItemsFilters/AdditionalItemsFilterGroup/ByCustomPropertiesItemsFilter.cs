@@ -72,9 +72,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
         protected override bool TargetsItemCore(IBaseItem item)
         {
-            // Assumes every item reaching this filter implements IContainCustomProperties; any
-            // other item makes the cast throw.
-            return ((IContainCustomProperties)item).CustomProperties.Any();
+            return item.CustomProperties.Any();
         }
 
         protected override object CreateSessionState()
@@ -156,7 +154,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
             var state = (CustomPropertyFilterSessionState)ctx.State;
             string propertyInfo;
 
-            foreach (var propertyInstance in ((IContainCustomProperties)item).CustomProperties)
+            foreach (var propertyInstance in item.CustomProperties)
             {
                 propertyInfo = CreatePropertyInfo(propertyInstance);
 
@@ -173,7 +171,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
         {
             var state = (CustomPropertyFilterSessionState)ctx.State;
             string propertyInfo;
-            foreach (var propertyInstance in ((IContainCustomProperties)item).CustomProperties)
+            foreach (var propertyInstance in item.CustomProperties)
             {
                 propertyInfo = CreatePropertyInfo(propertyInstance);
                 // Decrements only for pairs the item was registered for.
@@ -276,7 +274,7 @@ namespace Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup
 
         private IEnumerable<string> EnumeratePropertyInfoList(IBaseItem item)
         {
-            return ((IContainCustomProperties)item).CustomProperties.Select(p => CreatePropertyInfo(p));
+            return item.CustomProperties.Select(p => CreatePropertyInfo(p));
         }
 
         private string CreatePropertyInfo(ICustomPropertyInstance propertyInstance)

@@ -77,7 +77,7 @@ namespace Connecter.Model.ItemsFilters.ByMetadataFilters
             // takes two entries; an odd count would run past the end.
             for (var i = 0; i < values.Count; i += 2)
             {
-                result.Add(new Size((double)values[i], (double)values[i + 1]));
+                result.Add(new Size(values[i], values[i + 1]));
             }
 
             return result;
@@ -150,7 +150,7 @@ namespace Connecter.Model.ItemsFilters.ByMetadataFilters
 
             // Size.Empty stands for "not cached"; a cached 0 by 0 size stays distinct from it.
             return values.Any() ?
-                new Size((double)values[0], (double)values[1]) :
+                new Size(values[0], values[1]) :
                 Size.Empty;
         }
 
