@@ -83,7 +83,7 @@ namespace Connecter.Model
                       .Element("connecter")
                       .Element("settings")
                       .Descendants("setting")
-                      .FirstOrDefault(n => (int)n.Attribute("key") == (int)SettingsKeys.GlobalFolderNamesIgnoreList);
+                      .FirstOrDefault(n => (int)n.Attribute("key") == SettingsKeys.GlobalFolderNamesIgnoreList);
 
             if (folders != null)
             {
@@ -114,7 +114,7 @@ namespace Connecter.Model
                         .Element("connecter")
                         .Element("settings")
                         .Descendants("setting")
-                        .FirstOrDefault(n => (int)n.Attribute("key") == (int)SettingsKeys.LastActiveSorter);
+                        .FirstOrDefault(n => (int)n.Attribute("key") == SettingsKeys.LastActiveSorter);
 
                if (lastActiveSorterNode != null)
                   {

@@ -20,7 +20,7 @@ namespace Connecter.Model
             FilePath filePath = item.GetFilePath();
             // No file info is passed, so the description is built without touching the file system
             // and the missing flag is left at its default.
-            return new(filePath, item, new FileDescription(mFileSystem, filePath, (IFileInfo)null), CreateFileFormatData(filePath));
+            return new(filePath, item, new FileDescription(mFileSystem, filePath, null), CreateFileFormatData(filePath));
         }
         
         public BaseItem CreateBaseItemFromItem(ItemEntity item)

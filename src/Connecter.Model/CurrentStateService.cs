@@ -1095,7 +1095,7 @@ namespace Connecter.Model {
 			var settingsProvider = webProductsWorkspace.SettingsProvider;
 			SelectedWebCategoryID = settingsProvider.GetLongSettingValue(
 				LastActiveCategoryIDSettingKey,
-				(long)-1
+				-1
 			);
 		}
 

@@ -33,7 +33,7 @@ namespace Connecter.Model
                 {
                     for (int y = 0; y < 16; ++y)
                     {
-                        matrix[y, x] = (byte)System.Math.Abs((short)gray.GetPixel(y, x).R);
+                        matrix[y, x] = (byte)System.Math.Abs(gray.GetPixel(y, x).R);
                     }
                 }
 

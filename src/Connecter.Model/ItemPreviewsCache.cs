@@ -207,7 +207,7 @@ namespace Connecter.Model
         {
             // Drops the oldest 30 percent, truncated: with 10 entries, 3 are removed; with fewer
             // than 4, none are.
-            int entriesToRemoveCount = (int)((double)(this.mEntries.Count) * 0.3);
+            int entriesToRemoveCount = (int)(this.mEntries.Count * 0.3);
             var entriesToRemove = this.mEntriesLock.DoRead(() =>
             {
                 // Copies the nodes to an array so the list can be changed while they are removed

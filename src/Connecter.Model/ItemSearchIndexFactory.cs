@@ -81,9 +81,7 @@ namespace Connecter.Model
 
 		private void AddCustomProperties(IBaseItem item, IndexedItem index)
 		{
-			// The cast assumes every item also implements IContainCustomProperties; any other item
-			// throws InvalidCastException.
-			var customProperties = ((IContainCustomProperties)item).CustomProperties;
+			var customProperties = item.CustomProperties;
 			if (customProperties.Any())
 			{
 				index.AddCustomProperties(customProperties);

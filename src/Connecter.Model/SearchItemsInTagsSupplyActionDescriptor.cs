@@ -42,7 +42,7 @@ namespace Connecter.Model
 		{
 			// The tags are copied into an array here, so later changes to the selection or the
 			// root container do not alter this action.
-			var tags = state.ItemsMode == ItemsSupplyMode.SearchInAllTags ? ((IEnumerable<ITag>)mRootTagsContainer).ToArray() : state.TagsSelection.SelectedTags.ToArray();
+			var tags = state.ItemsMode == ItemsSupplyMode.SearchInAllTags ? mRootTagsContainer.ToArray() : state.TagsSelection.SelectedTags.ToArray();
 			return new SearchItemsInTagsSupplyAction(mTypeSystem, mSettingsManager, mImageFilesManager, tags, state.ItemsSearchString, state.ItemsSearchOptions, state.ItemsMode == ItemsSupplyMode.InSelectedTagsIntersection);
 		}
 	}

@@ -91,7 +91,7 @@ namespace Connecter.Model
 
 		private Task<IEnumerable<ItemSupplyResult>> GetItemsAsync(ItemsSupplyContext supplyContext)
 		{
-			return Task.Run((Func<IEnumerable<ItemSupplyResult>>)(() =>
+			return Task.Run(() =>
 			{
 				var matched = GetMatchedProductFiles(supplyContext);
 
@@ -108,7 +108,7 @@ namespace Connecter.Model
 				}
 
 				return results;
-			}), supplyContext.CancellationToken);
+			}, supplyContext.CancellationToken);
 		}
 
 		private List<WebProductFile> GetMatchedProductFiles(ItemsSupplyContext supplyContext)

@@ -35,7 +35,7 @@ namespace Connecter.Model.Items
             : base(
                 transactionManager,
                 permissionsManager,
-                (IBaseItem)prms.Item)
+                prms.Item)
         {
             mItem = prms.Item;
             mItemsCache = itemsCache;

@@ -94,7 +94,7 @@ namespace Connecter.Model.Items
         {
             try
             {
-                this.mLightboxPresenter.ShowAsync((IContainsPreviews)item);
+                this.mLightboxPresenter.ShowAsync(item);
             }
             catch (Exception ex)
             {

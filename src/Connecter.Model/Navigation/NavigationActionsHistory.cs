@@ -244,7 +244,7 @@ namespace Connecter.Model.Navigation
             INavigationAction toRemove = mActions[index];
             mActions.RemoveAt(index);
 
-            IDisposable disposable = toRemove as IDisposable;
+            IDisposable disposable = toRemove;
             if(disposable != null) disposable.Dispose();
         }
 

@@ -250,7 +250,7 @@ namespace Connecter.Model.BusinessObjects.WebProducts
         public bool Equals(WebProductFile other)
         {
             // This is required for casting to IEquatable
-            if ((object)other == null)
+            if (other == null)
             {
                 return false;
             }

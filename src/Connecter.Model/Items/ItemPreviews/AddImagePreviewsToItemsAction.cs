@@ -81,7 +81,7 @@ namespace Connecter.Model.Items.ItemPreviews
 				// Only custom image previews whose file path was recorded at execute time are
 				// removed, so previews the item already had, or ones added later from other paths,
 				// are left alone.
-				var previewsToDelete = (from p in ((IContainsPreviews) item).GetImagePreviews().OfType<ICustomImagePreview>() where undoItem.PreviewFilePaths.Contains(((IItemPreview)p).FilePath) select p).ToArray();
+				var previewsToDelete = (from p in item.GetImagePreviews().OfType<ICustomImagePreview>() where undoItem.PreviewFilePaths.Contains(p.FilePath) select p).ToArray();
 				if(previewsToDelete.Any())
 					await mPreviewsManager.DeleteCustomImagePreviewsAsync(item, previewsToDelete).ConfigureAwait(false);
 			}
