@@ -128,7 +128,7 @@ namespace Connecter.Teamwork
 
             // Module state is initialized only after the action succeeds. A failed activation
             // leaves the module state untouched.
-            mTeamworkModuleState.Initialize((ITeamworkWorkspaceUser)action.User, (ITeamworkWorkspace)action.Workspace, action.Configuration);
+            mTeamworkModuleState.Initialize(action.User, action.Workspace, action.Configuration);
             workspace = action.Workspace;
             // The connection is kept so that it can be disposed when a release or shutdown message
             // arrives.
@@ -309,7 +309,7 @@ namespace Connecter.Teamwork
                 // DateTime.MinValue, so one incomplete row never drops the whole list.
                 var activeSessions = connections.Where(c => !c.IsExpired()).Select(c => new HostedTeamworkWorkspaceUserSession(
                     c.ID, 
-                    StringUtil.IsNullOrEmpty(c.ApplicationVersion) ? (Version) null : Version.Parse(c.ApplicationVersion),
+                    StringUtil.IsNullOrEmpty(c.ApplicationVersion) ? null : Version.Parse(c.ApplicationVersion),
                     c.ConnectionTime ?? DateTime.MinValue, 
                     new HostedTeamworkWorkspaceUserInfo(c.UserID, c.UserName))
                 ).ToImmutableArray();

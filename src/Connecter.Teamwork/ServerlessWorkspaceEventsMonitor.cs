@@ -25,7 +25,7 @@ namespace Connecter.Teamwork
         #region Construction
 
         public ServerlessWorkspaceEventsMonitor(ITeamworkModuleState teamworkModuleState, IEnumerable<IWorkspaceEventsHandler> handlers)
-            : base(SQLiteConnectionFactory.Instance, ((IWorkspace)teamworkModuleState.ActiveWorkspace).SettingsProvider, handlers, teamworkModuleState.ApplicationGUID, "ApplicationGuid", null, ((IServerlessTeamworkWorkspace)teamworkModuleState.ActiveWorkspace).WorkspaceEventsDatabasePath.FullPath)
+            : base(SQLiteConnectionFactory.Instance, teamworkModuleState.ActiveWorkspace.SettingsProvider, handlers, teamworkModuleState.ApplicationGUID, "ApplicationGuid", null, ((IServerlessTeamworkWorkspace)teamworkModuleState.ActiveWorkspace).WorkspaceEventsDatabasePath.FullPath)
         {
             this.mNotificationsTaskFactory = new SingleThreadTaskFactory("Workspace events polling thread");
         }

@@ -169,7 +169,7 @@ namespace Connecter.Personal.DataAccess
                 // workspace is read on the worker thread.
                 Task.Run(() =>
                 {
-                    DirectoryPath dirPath = ((IFileSystemWorkspace)GetWorkspace()).FullSizePreviewsDirectoryPath;
+                    DirectoryPath dirPath = GetWorkspace().FullSizePreviewsDirectoryPath;
                     foreach (string fileName in fileNames)
                     {
                         // A failure on one file is only logged so that the rest are still deleted;

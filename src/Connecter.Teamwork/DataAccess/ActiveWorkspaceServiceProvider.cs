@@ -27,7 +27,7 @@ namespace Connecter.Teamwork.DataAccess
       Lazy<TeamworkWorkspaceServiceProvider> teamworkProvider, Lazy<PersonalWorkspaceServiceProvider> personalProvider)
     {
       this.mProvider = teamworkModuleState.ActiveWorkspace != null
-        ? (IWorkspaceServiceProvider)teamworkProvider.Value
+        ? teamworkProvider.Value
         : personalProvider.Value;
     }
 

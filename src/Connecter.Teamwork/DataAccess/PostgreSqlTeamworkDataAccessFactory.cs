@@ -29,7 +29,7 @@ namespace Connecter.Teamwork.DataAccess
         public IDataProvider CreateDataProvider<TDataProvider>(OperationType operation) where TDataProvider : IDataProvider
         {
             // The operation argument does not affect which provider is returned.
-            return (IDataProvider)mContainer.GetExportedValue<TDataProvider>();
+            return mContainer.GetExportedValue<TDataProvider>();
         }
 
         public DatabaseContextBase CreateDatabaseContext(TargetResources targetResources, Connecter.Model.SharedResources sharedResources)

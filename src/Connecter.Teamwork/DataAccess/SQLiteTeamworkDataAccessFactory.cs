@@ -27,7 +27,7 @@ namespace Connecter.Teamwork.DataAccess
 
         public IDataProvider CreateDataProvider<TDataProvider>(OperationType operation) where TDataProvider : IDataProvider
         {
-            return (IDataProvider)mContainer.GetExportedValue<TDataProvider>();
+            return mContainer.GetExportedValue<TDataProvider>();
         }
 
         public DatabaseContextBase CreateDatabaseContext(TargetResources targetResources, Connecter.Model.SharedResources sharedResources)

@@ -29,7 +29,7 @@ namespace Connecter.Teamwork.DataAccess
 
 		protected IEnumerable<DatabaseContextBase> DatabaseContexts { get { return mDatabaseContexts.Values; } }
 
-		protected IReadOnlyList<IDataProvider> DataProviders { get { return (IReadOnlyList<IDataProvider>)mDataProviders; } }
+		protected IReadOnlyList<IDataProvider> DataProviders { get { return mDataProviders; } }
 
 
 		protected WorkspaceOperationContextBase(ITeamworkDataAccessFactory factory, DatabaseAccessMode accessMode, TeamworkWorkspaceAccessData accessData, SharedResources sharedResources, AttributesRoute repositoryAttributesRoute)

@@ -146,7 +146,7 @@ namespace Connecter.Teamwork.HostedWorkspace
         {                    
             if (mWorkspaceStatus == null)
             {
-                throw new WorkspaceException("Error while trying to get workspace status", (Exception)null);
+                throw new WorkspaceException("Error while trying to get workspace status", null);
             }
 
             //Save auth data to be used to reopen the workspace

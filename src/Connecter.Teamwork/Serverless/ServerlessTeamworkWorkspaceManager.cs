@@ -147,7 +147,7 @@ namespace Connecter.Teamwork.Serverless
             if (!result.WorkspaceNotAvailable)
             {
                 mActiveConnection = result.ActiveConnection;
-                mUsersCache.AddItemLocking(((IFileSystemWorkspace)result.Workspace).WorkspacePath, (ServerlessTeamworkWorkspaceUser)result.User);
+                mUsersCache.AddItemLocking(result.Workspace.WorkspacePath, (ServerlessTeamworkWorkspaceUser)result.User);
                 workspace = result.Workspace;
                 return true;
             }

@@ -190,12 +190,12 @@ namespace Connecter.Teamwork.Items {
 
         private Task OnItemAddedEventHandler(ItemsAddedWorkspaceEvent evnt) {
             return LoadCataloguedItemsAsync(evnt.Items.Select(i => i.Guid.ToGuid()).ToArray())
-                .OnError(ex => Log.Error(ex, "Error while processing ItemsAddedWorkspaceEvent for {0}", (object[])evnt.Items));
+                .OnError(ex => Log.Error(ex, "Error while processing ItemsAddedWorkspaceEvent for {0}", evnt.Items));
         }
 
         private Task OnItemRemovedEventHandler(ItemsRemovedWorkspaceEvent evnt) {
             return UncatalogueItemsAsync(evnt.Items.Select(i => i.Guid.ToGuid()).ToArray())
-                .OnError(ex => Log.Error(ex, "Error while processing ItemsRemovedWorkspaceEvent for {0}", (object[])evnt.Items));
+                .OnError(ex => Log.Error(ex, "Error while processing ItemsRemovedWorkspaceEvent for {0}", evnt.Items));
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 		{
 			var defaultVersionPreview = DefaultVersionPreviewType.None;
 
-			var preview = ((IContainsPreviews)item).MainImagePreview;
+			var preview = item.MainImagePreview;
 
 			if (preview != null)
 			{

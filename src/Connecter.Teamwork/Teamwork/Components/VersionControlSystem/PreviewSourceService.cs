@@ -39,9 +39,8 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         public static async Task<VersionPreviewSource> GetPreviewSourceFromFileAsync(IFileSystem fileSystem, IPreviewsGenerator previewsGenerator, FilePath previewFilePath)
         {
             VersionPreviewSource versionPreviewSource = null;
-            // GIFs always take the raw-file path below, even when the generator supports them. The
-            // cast throws if the generator does not also implement IImagePreviewsGenerator.
-            if (previewFilePath.FileExtension.IsGIF() == false && ((IImagePreviewsGenerator)previewsGenerator).IsImageFormatSupported(previewFilePath.FileExtension)) 
+            // GIFs always take the raw-file path below, even when the generator supports them.
+            if (previewFilePath.FileExtension.IsGIF() == false && previewsGenerator.IsImageFormatSupported(previewFilePath.FileExtension)) 
             {
                 var result = await previewsGenerator.GenerateFullSizePreviewForAsync(previewFilePath, ImageGenerationOptions.None).ConfigureAwait(false);
                 if (result.IsSuccessful)

@@ -63,7 +63,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
                 .StartWorkspaceQuery(queryContext => queryContext.GetDataProvider<IReadOnlyItemPreviewsDataProvider>().GetAll())
                 .ToDictionaryOfList(p => p.Item.ID);
             var batchCount = 0;
-            var fullsizeSubfolderFullPath = ((IFileSystemWorkspace)mPersonalWorkspace).FullSizePreviewsDirectoryPath.FullPath;
+            var fullsizeSubfolderFullPath = mPersonalWorkspace.FullSizePreviewsDirectoryPath.FullPath;
 
             foreach (var kvp in personalWorkspacePreviewsByItemId)
             {

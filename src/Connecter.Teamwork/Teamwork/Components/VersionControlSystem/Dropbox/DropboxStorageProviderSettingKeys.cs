@@ -12,8 +12,8 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.Dropbox
         /// The numbers are the stored setting keys; renumbering them makes stored Dropbox settings
         /// unreadable.
         /// </summary>
-        public const UInt16 Key = (UInt16)1;
-        public const UInt16 IV = (UInt16)2;
-        public const UInt16 Token = (UInt16)3;
+        public const UInt16 Key = 1;
+        public const UInt16 IV = 2;
+        public const UInt16 Token = 3;
     }
 }

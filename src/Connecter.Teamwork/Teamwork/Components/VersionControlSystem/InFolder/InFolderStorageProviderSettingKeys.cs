@@ -12,6 +12,6 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.InFolder
         /// The key value is stored with the setting, so changing it stops the stored repository
         /// path from being found.
         /// </summary>
-        public const UInt16 VersionControlRepositoryFullPath = (UInt16)2;
+        public const UInt16 VersionControlRepositoryFullPath = 2;
     }
 }
