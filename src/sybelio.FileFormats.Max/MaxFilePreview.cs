@@ -99,7 +99,7 @@ namespace Sybelio.FileFormats.Max
                     bitmapBytes[bp++] = thumbbytes[p++];
                     bitmapBytes[bp++] = thumbbytes[p++];
                     bitmapBytes[bp++] = thumbbytes[p++];
-                    bitmapBytes[bp++] = (byte)255;       // A
+                    bitmapBytes[bp++] = 255;       // A
                 }
                 p += skipBytes;
             }

@@ -130,7 +130,7 @@ namespace Sybelio.OpenGL
         // texture slots
         public GLShaderTextureSlot AddTextureSlot(string textureName, bool ownsTexture = false)
         {
-            return AddTextureSlot(textureName, (IGLTexture)null, ownsTexture);
+            return AddTextureSlot(textureName, null, ownsTexture);
         }
 
         /// <summary>

@@ -9,8 +9,7 @@ namespace System.Windows.Media
         /// <returns></returns>
         public static System.Drawing.Color ToDrawingColor(this Color color)
         {
-            // WPF Color channels are already bytes, so the casts only widen the values.
-            return System.Drawing.Color.FromArgb((int)color.A, (int)color.R, (int)color.G, (int)color.B);
+            return System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
         }
     }
 }
