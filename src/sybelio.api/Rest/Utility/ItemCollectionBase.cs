@@ -135,14 +135,14 @@ namespace sybelio.api.Rest.Utility {
         public IEnumerator<TValue> GetEnumerator() {
             // Adding or removing elements while enumerating makes the enumerator throw
             // InvalidOperationException.
-            return (IEnumerator<TValue>)m_elements.Values.GetEnumerator();
+            return m_elements.Values.GetEnumerator();
         }
 
         /// <summary>
         /// GetEnumerator of the IEnumerable interface.
         /// </summary>
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
-            return (System.Collections.IEnumerator)m_elements.Values.GetEnumerator();
+            return m_elements.Values.GetEnumerator();
         }
     }
 }

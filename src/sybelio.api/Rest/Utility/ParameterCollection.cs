@@ -156,11 +156,11 @@ namespace sybelio.api.Rest.Utility {
         /// Enumeration order is the dictionary's and is not guaranteed to be insertion order.
         /// </summary>
         public IEnumerator<Parameter> GetEnumerator() {
-            return (IEnumerator<Parameter>)this.mNameParameterMap.Values.GetEnumerator();
+            return this.mNameParameterMap.Values.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
-            return (System.Collections.IEnumerator)this.mNameParameterMap.Values.GetEnumerator();
+            return this.mNameParameterMap.Values.GetEnumerator();
         }
     }
 }

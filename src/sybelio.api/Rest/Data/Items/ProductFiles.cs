@@ -14,7 +14,7 @@ namespace sybelio.api.Rest.Data.Items {
         }
 
         public IEnumerator<ProductFile> GetEnumerator() {
-            return (IEnumerator<ProductFile>)files.GetEnumerator();
+            return files.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
