@@ -185,7 +185,7 @@ namespace StoreServer
                 {
                     var ids = JArray.Parse(body).Select(t => (long)t).ToList();
                     var parts2 = Products.Where(p => ids.Contains(p.productID)).Select(p => ProductPart(p, parts[2], query)).ToList();
-                    reply = parts[2] == "files" ? (object)parts2.SelectMany(f => (IEnumerable<StoreFile>)f).ToList() : parts2;
+                    reply = parts[2] == "files" ? parts2.SelectMany(f => (IEnumerable<StoreFile>)f).ToList() : parts2;
                 }
             }
             else if (parts.Length == 3 && parts[0] == "rest" && parts[1] == "common")
