@@ -318,8 +318,7 @@ namespace Connecter.ViewModels
                 return false;
 
             var droppedFilePathsCollection = data.GetFileDropList();
-            var containsSupportedImages = droppedFilePathsCollection.Cast<string>().Any(path => !Item.FilePath.Equals(path) && CanUseImageFileForCustomPreview(path));
-            return containsSupportedImages;
+            return droppedFilePathsCollection.Cast<string>().Any(path => !Item.FilePath.Equals(path) && CanUseImageFileForCustomPreview(path));
         }
 
         bool CanUseImageFileForCustomPreview(string imageFullPath)

@@ -15,8 +15,7 @@ namespace Connecter.ViewModels
         {
             // ToArray creates the view models once, so enumerating the result again does not build
             // new nodes.
-            var rootViewModels = rootTagsContainer.OrderBy(t => t.OrderingPriority).Select(t => new TagTreeNodeViewModel(treeView, t, treeAdapter)).ToArray();
-            return rootViewModels;
+            return rootTagsContainer.OrderBy(t => t.OrderingPriority).Select(t => new TagTreeNodeViewModel(treeView, t, treeAdapter)).ToArray();
         }
 
         public static IEnumerable<TagTreeNodeForSearchViewModel> CreateAsTreeViewForSearch(TagsTreeViewModel treeView, ITreeAdapter<ITag> treeAdapter, string searchString, IEnumerable<SupplyResult<ITag>> tagResults)

@@ -198,8 +198,7 @@ namespace Connecter.ViewModels
                     break;
             }
 
-            string newSearchString = builder.ToString().ToLowerInvariant();
-            return newSearchString;
+            return builder.ToString().ToLowerInvariant();
         }
         
         #endregion

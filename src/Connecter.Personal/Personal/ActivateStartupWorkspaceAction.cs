@@ -96,8 +96,7 @@ namespace Connecter.Personal
       {
          IWorkspaceSettingsProvider workspaceSettingsProvider = mWorkspaceSettingsProviderFactory.CreateProvider();
 
-         PersonalWorkspace workspace = new PersonalWorkspace(workspaceSettingsProvider, workspacePath);
-         return workspace;
+         return new PersonalWorkspace(workspaceSettingsProvider, workspacePath);
       }
 
       private void ThrowCannotActivateWorkspaceException(PersonalWorkspace presonalWorkspace)

@@ -53,8 +53,7 @@ namespace Connecter.Teamwork.HostedWorkspace
                 HandleWorkspaceNotAvailableAndThrowException();
             }
 
-            bool result = await HandleWorkspaceAvailable().ConfigureAwait(false);
-            return result;
+            return await HandleWorkspaceAvailable().ConfigureAwait(false);
         }
 
         private async Task<bool> TryLoadStartupDataAsync()

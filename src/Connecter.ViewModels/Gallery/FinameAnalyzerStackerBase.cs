@@ -164,8 +164,7 @@ namespace Connecter.ViewModels.Gallery
             // added classifier entries.
             ProcessPatternEntries(stackedItemTokenSequence, matchPatternEntries);
 
-            var matchPattern = new MatchPattern(matchPatternEntries, true);
-            return matchPattern;
+            return new MatchPattern(matchPatternEntries, true);
         }
 
         /// <summary>

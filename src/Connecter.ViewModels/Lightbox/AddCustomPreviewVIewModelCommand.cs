@@ -156,8 +156,7 @@ namespace Connecter.ViewModels.Lightbox
             if (!data.ContainsFileDropList())
                 return false;
             StringCollection dropList = data.GetFileDropList();
-            bool hasSupportedImagesForPreviews = dropList.Cast<string>().Any(path => this.CanUseImageFileForCustomPreview(path));
-            return hasSupportedImagesForPreviews;
+            return dropList.Cast<string>().Any(path => this.CanUseImageFileForCustomPreview(path));
         }
     }
 }

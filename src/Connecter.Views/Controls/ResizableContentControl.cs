@@ -151,8 +151,7 @@ namespace Connecter.Controls
                 }
             }
 
-            Rect desiredRect = new Rect(left, top, right - left, bottom - top);
-            return desiredRect;
+            return new Rect(left, top, right - left, bottom - top);
         }
 
         /// <summary>

@@ -62,8 +62,7 @@ namespace Connecter.Components.Feedback
         public async Task<GetFeedbackResult> GetFeedbackAsync(IBaseItem item)
         {
             GetFeedbackForItemAction action = new GetFeedbackForItemAction(mWorkspaceServiceProvider, new GetFeedbackForItemActionParams(item));
-            GetFeedbackResult feedbackResult = await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
-            return feedbackResult;
+            return await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
         }
 
         public async Task RefreshHasFeedbackPropertyForItemAsync(IBaseItem item)
@@ -101,16 +100,14 @@ namespace Connecter.Components.Feedback
             // never reaches the workspace.
             mPermissionsManager.VerifyPermissions("1b263931-4997-4bd9-8633-6174e8bd1dfb");
             AddCommentToItemFeedabckAction action = new AddCommentToItemFeedabckAction(mItemsManager, mTransactionManager, mWorkspaceServiceProvider, new AddCommentToItemFeedabckActionParams((BaseItem)item, context, comment));
-            FeedbackActionResult result = await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
-            return result;
+            return await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
         }
 
         public async Task<FeedbackActionResult> AddReplyToCommentAsync(Guid itemGuid, FeedbackComment comment, FeedbackReply reply)
         {
             mPermissionsManager.VerifyPermissions("f3325911-041e-472e-b441-8166e688a986");
             AddReplyToItemFeedbackCommentAction action = new AddReplyToItemFeedbackCommentAction(mTransactionManager, mWorkspaceServiceProvider, new AddReplyToItemFeedbackCommentActionParams(itemGuid, comment, reply));
-            FeedbackActionResult result = await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
-            return result;
+            return await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
         }
 
         public async Task<FeedbackActionResult> UpdateReplyAsync(FeedbackReply reply)

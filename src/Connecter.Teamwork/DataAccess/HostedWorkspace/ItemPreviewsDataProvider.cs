@@ -147,8 +147,7 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
                 return null;
             }
 
-            PreviewEntity preview = this.FirstOrDefault((PreviewEntity p) => ((p.Item.ID == itemID) && (p.Index == 0)));
-            return preview;
+            return this.FirstOrDefault((PreviewEntity p) => ((p.Item.ID == itemID) && (p.Index == 0)));
         }
 
         public System.Collections.Generic.IEnumerable<PreviewEntity> FindImagePreviews(long itemID)
@@ -161,16 +160,14 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
 
         public System.Collections.Generic.IEnumerable<PreviewEntity> FindImagePreviewsWithPath(FilePath filePath)
         {
-            System.Collections.Generic.IEnumerable<PreviewEntity> previews = this.Find((PreviewEntity p) => (p.OriginalFullPathEnc == filePath.FullPathEnc));
-            return previews;
+            return this.Find((PreviewEntity p) => (p.OriginalFullPathEnc == filePath.FullPathEnc));
         }
 
         public System.Collections.Generic.IEnumerable<PreviewEntity> FindImagePreviewsFromRepository(DirectoryPath repositoryPath)
         {
             // StartsWith on the encoded path matches every preview whose original file lies under
             // the repository folder, at any depth.
-            System.Collections.Generic.IEnumerable<PreviewEntity> previews = this.Find((PreviewEntity p) => p.OriginalFullPathEnc.StartsWith(repositoryPath.FullPathEnc));
-            return previews;
+            return this.Find((PreviewEntity p) => p.OriginalFullPathEnc.StartsWith(repositoryPath.FullPathEnc));
         }
 
         public PreviewEntity ClonePreview(PreviewEntity preview)

@@ -24,8 +24,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
                 versionPreviewThumbnailData = new VersionPreviewThumbnailData(GetImageData(thumbnailData.Bitmap), BitmapSourceSaveFormat.Jpeg.GetAssociatedExtension());
             }
 
-            VersionPreviewSource versionPreviewSource = VersionPreviewSource.FromItem(previewFileName, versionPreviewThumbnailData);
-            return versionPreviewSource;
+            return VersionPreviewSource.FromItem(previewFileName, versionPreviewThumbnailData);
         }
 
         public static async Task<ThumbnailData> GetThumbnailAsync(IPreviewsGenerator previewsGenerator, FilePath filePath)
