@@ -184,7 +184,7 @@ namespace Connecter.ViewModels
         public ICommand RunFindItemPreviewsCommand { get { return mRunFindItemPreviewsCommand; } }
         private void RunFindItemPreviewsAction()
         {
-            if (!mPermissionsManager.HasPermissionsFor("8d0cd632-52f4-4223-ad2f-20ea8882c255"))
+            if (!mPermissionsManager.HasPermissionsFor(ItemPermissions.AddCustomPreviews))
             {
                 mMessageDialog.ShowError("You don't have permissions to perform this action", "OK");
                 return;

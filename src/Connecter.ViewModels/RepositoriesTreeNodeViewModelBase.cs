@@ -1068,7 +1068,7 @@ namespace Connecter.ViewModels
 
    set
    {
-    if(!ContainerTree.CheckPermissionsAndNotifyUserIfNot("d84757b5-e9a0-47d3-a606-55d162d27524"))
+    if(!ContainerTree.CheckPermissionsAndNotifyUserIfNot(RepositoryPermissions.RenameRepositoryInFS))
     {
      return;
     }
@@ -1214,7 +1214,7 @@ namespace Connecter.ViewModels
    }
    set
    {
-    if (!ContainerTree.CheckPermissionsAndNotifyUserIfNot("d84757b5-e9a0-47d3-a606-55d162d27524"))
+    if (!ContainerTree.CheckPermissionsAndNotifyUserIfNot(RepositoryPermissions.RenameRepositoryInFS))
     {
         return;
     }

@@ -431,7 +431,7 @@ namespace Connecter.ViewModels
 		/// </summary>
 		internal void BeginAddNewRepository(RepositoriesTreeNodeViewModelBase parent)
 		{
-			if (!CheckPermissionsAndNotifyUserIfNot("d84757b5-e9a0-47d3-a606-55d162d27524"))
+			if (!CheckPermissionsAndNotifyUserIfNot(RepositoryPermissions.RenameRepositoryInFS))
 				return;
 
 			parent.IsExpanded = true;

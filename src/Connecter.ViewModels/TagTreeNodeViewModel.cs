@@ -100,7 +100,7 @@ namespace Connecter.ViewModels
 
             public async void DeleteTag()
             {
-                if (!this.ContainerTree.PermissionsManager.HasPermissionsFor("10572539-a3ab-44c4-9e62-c97e822ca3a9"))
+                if (!this.ContainerTree.PermissionsManager.HasPermissionsFor(TagPermissions.DeleteTag))
                 {
                     this.ContainerTree.MessageDialog.ShowError(
                         "You don't have permissions to perform this action",
@@ -583,7 +583,7 @@ namespace Connecter.ViewModels
             get { return this.mName; }
             set
             {
-                if (!this.ContainerTree.PermissionsManager.HasPermissionsFor("c20132f7-6279-4a36-986d-798676487b03"))
+                if (!this.ContainerTree.PermissionsManager.HasPermissionsFor(TagPermissions.RenamTag))
                 {
                     this.ContainerTree.MessageDialog.ShowError("You don't have permissions to perform this action", "OK");
                     return;
@@ -753,7 +753,7 @@ namespace Connecter.ViewModels
 
         protected virtual bool CanEnterEditMode()
         {
-            if (!this.ContainerTree.PermissionsManager.HasPermissionsFor("c20132f7-6279-4a36-986d-798676487b03"))
+            if (!this.ContainerTree.PermissionsManager.HasPermissionsFor(TagPermissions.RenamTag))
             {
                 this.ContainerTree.MessageDialog.ShowError(
                     "You don't have permissions to perform this action",

@@ -317,7 +317,7 @@ namespace Connecter.ViewModels
 
 			HashSet<TagTreeNodeViewModel> tagsToDelete;
 
-			if(!PermissionsManager.HasPermissionsFor("10572539-a3ab-44c4-9e62-c97e822ca3a9"))
+			if(!PermissionsManager.HasPermissionsFor(TagPermissions.DeleteTag))
 			{
 				MessageDialog.ShowError("You don't have permissions to perform this action", "OK");
 				return;
@@ -454,7 +454,7 @@ namespace Connecter.ViewModels
 		/// </summary>
 		internal void BeginAddNewTag(TagTreeNodeViewModel parentVM)
 		{
-			if(!PermissionsManager.HasPermissionsFor("37086e5c-a721-4e18-8641-71a68359a043"))
+			if(!PermissionsManager.HasPermissionsFor(TagPermissions.AddTag))
 			{
 				MessageDialog.ShowError("You don't have permissions to perform this action", "OK");
 				return;

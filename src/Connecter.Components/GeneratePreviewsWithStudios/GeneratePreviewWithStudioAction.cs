@@ -35,8 +35,8 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         {
             get
             {
-                return new[]{ "8d0cd632-52f4-4223-ad2f-20ea8882c255",
-                              "67b66fb9-e50c-4f7b-8758-cfb4edb09733" };
+                return new[]{ ItemPermissions.AddCustomPreviews,
+                              ItemPermissions.GenerateCustomPreviews.GeneratePreviews };
             }
         }
 

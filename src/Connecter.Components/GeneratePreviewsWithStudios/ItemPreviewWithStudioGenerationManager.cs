@@ -201,7 +201,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                         // Without the permission, the error is shown and the path stays empty, so
                         // the method resolves false.
                         if (!mPermissionsManager.HasPermissionsFor(
-                            "5ef85208-1b56-4284-87d3-0850227d9a90"))
+                            ItemPermissions.GenerateCustomPreviews.ManagePreviewStudiosFolder))
                         {
                             await mMessageDialog.ShowErrorAsync(
                                 "You don't have permissions to update the workspace studios folder").ConfigureAwait(
@@ -272,7 +272,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
                 // This runs inside Task.Run, so a failed permission check faults the returned task
                 // rather than throwing to the caller.
                 mPermissionsManager.VerifyPermissions(
-                    "5ef85208-1b56-4284-87d3-0850227d9a90");
+                    ItemPermissions.GenerateCustomPreviews.ManagePreviewStudiosFolder);
 
                 mSettingsProvider.StudiosDirectoryPath = directoryPath;
                 // The event OnSettingsProviderStudiosDirectoryPathChangedEventHandler is going
@@ -450,7 +450,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         {
             // Checked before validation, so a caller without the permission never sees the folder
             // dialog. The same check guards add, update and remove.
-            mPermissionsManager.VerifyPermissions("a5073a98-d5df-4b76-94c2-8353d4c96f98");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.GenerateCustomPreviews.AddAndManagePreviewStudios);
 
             StudiosActionStatus validationStatus = await ValidateStudiosDirectoryAsync()
                 .ConfigureAwait(continueOnCapturedContext: false);
@@ -473,7 +473,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         
         public async Task<AddStudioResult> AddNewStudioAsync(PreviewRenderingStudioDetails details)
         {
-            mPermissionsManager.VerifyPermissions("a5073a98-d5df-4b76-94c2-8353d4c96f98");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.GenerateCustomPreviews.AddAndManagePreviewStudios);
 
             StudiosActionStatus validationStatus = await ValidateStudiosDirectoryAsync()
                 .ConfigureAwait(continueOnCapturedContext: false);
@@ -510,7 +510,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         {
             return Task.Run(async () =>
             {
-                mPermissionsManager.VerifyPermissions("a5073a98-d5df-4b76-94c2-8353d4c96f98");
+                mPermissionsManager.VerifyPermissions(ItemPermissions.GenerateCustomPreviews.AddAndManagePreviewStudios);
 
                 StudiosActionStatus validationStatus = await ValidateStudiosDirectoryAsync()
                     .ConfigureAwait(continueOnCapturedContext: false);
@@ -537,7 +537,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
         {
             return Task.Run(async () =>
             {
-                mPermissionsManager.VerifyPermissions("a5073a98-d5df-4b76-94c2-8353d4c96f98");
+                mPermissionsManager.VerifyPermissions(ItemPermissions.GenerateCustomPreviews.AddAndManagePreviewStudios);
 
                 StudiosActionStatus validationStatus = await ValidateStudiosDirectoryAsync()
                     .ConfigureAwait(continueOnCapturedContext: false);
@@ -594,8 +594,8 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
             IPreviewWithStudioGenerationSettings settings)
         {
             // Both permissions are required before any work or folder prompt.
-            mPermissionsManager.VerifyPermissions("8d0cd632-52f4-4223-ad2f-20ea8882c255");
-            mPermissionsManager.VerifyPermissions("67b66fb9-e50c-4f7b-8758-cfb4edb09733");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.AddCustomPreviews);
+            mPermissionsManager.VerifyPermissions(ItemPermissions.GenerateCustomPreviews.GeneratePreviews);
 
             // The result is ignored. Actions are built even when no folder was chosen.
             await EnsureStudiosDirectoryPathAsync().ConfigureAwait(continueOnCapturedContext: false);

@@ -129,7 +129,7 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
         {
             try
             {
-                if(!mPermissionsManager.HasPermissionsFor("8d0cd632-52f4-4223-ad2f-20ea8882c255"))
+                if(!mPermissionsManager.HasPermissionsFor(ItemPermissions.AddCustomPreviews))
                 {
                     mMessageDialog.ShowErrorAsync("You don't have permissions to perform this action");
                     return;

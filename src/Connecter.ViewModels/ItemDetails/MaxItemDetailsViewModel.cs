@@ -284,7 +284,7 @@ namespace Connecter.ViewModels.ItemDetails
         {
             Analytics.TrackFeature(Analytics.Features.Files_OpenManageExternalFilesWindow);
 
-            if (!this.mPermissionsManager.HasPermissionsFor("f3f8038c-57ae-4cf0-b013-f9a977b08293"))
+            if (!this.mPermissionsManager.HasPermissionsFor(ComponentPermissions.ManageExternalFiles))
             {
                 this.mMessageDialog.ShowError("You don't have permissions to perform this action", "OK");
                 return;

@@ -47,7 +47,7 @@ namespace Connecter.ViewModels.Tags
             {
                 // Runs before any node is marked as processing, so a permission failure goes
                 // straight to the catch with no marks to undo.
-                this.mTagsTreeViewModel.PermissionsManager.VerifyPermissions("4d85f975-0470-43d7-ba68-be2035783892");
+                this.mTagsTreeViewModel.PermissionsManager.VerifyPermissions(TagPermissions.AddChildTag);
 
                 ITag dropTargetTag = mParams.DropTargetVM.WrappedObject;
 

@@ -29,12 +29,12 @@ namespace Connecter.Components.Feedback
         /// <summary>
         /// Indicator if the current user has permissions to reply to comments
         /// </summary>
-        public bool HasPermissionsToReply => this.mPermissionsManager.HasPermissionsFor("f3325911-041e-472e-b441-8166e688a986");
+        public bool HasPermissionsToReply => this.mPermissionsManager.HasPermissionsFor(ItemPermissions.Feedback.AddReplies);
 
         /// <summary>
         /// Indicator if the current user has permissions to add comments
         /// </summary>
-        public bool HasPermissionsToAddComments => this.mPermissionsManager.HasPermissionsFor("1b263931-4997-4bd9-8633-6174e8bd1dfb");
+        public bool HasPermissionsToAddComments => this.mPermissionsManager.HasPermissionsFor(ItemPermissions.Feedback.AddComments);
 
         #endregion
 
@@ -93,7 +93,7 @@ namespace Connecter.Components.Feedback
             // Runs before the action is built, so a caller without this permission never reaches
             // the workspace. The same identifier guards removal, so one permission covers both
             // adding and removing contexts.
-            this.mPermissionsManager.VerifyPermissions("d56b9007-b98b-4b0a-b8df-aeedd45a2f68");
+            this.mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.AddRemoveFeedbackContexts);
 
             var action = new AddFeedbackContextToItemVersionAction(mWorkspaceServiceProvider, new AddFeedbackContextToItemVersionActionParams(versionDetails, context));
 
@@ -105,7 +105,7 @@ namespace Connecter.Components.Feedback
         /// </summary>
         public async Task<FeedbackActionResult> RemoveFeedbackContextAsync(IVersionDetails versionDetails, IFeedbackContext context)
         {
-            this.mPermissionsManager.VerifyPermissions("d56b9007-b98b-4b0a-b8df-aeedd45a2f68");
+            this.mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.AddRemoveFeedbackContexts);
 
             var action = new RemoveFeedbackContextFromItemVersionAction(mWorkspaceServiceProvider, new RemoveFeedbackContextFromItemVersionActionParams(context, versionDetails));
 
@@ -120,7 +120,7 @@ namespace Connecter.Components.Feedback
             // Uses the same identifier as HasPermissionsToAddComments, so the property and this
             // check agree on who may add a comment. If one identifier changes, the other must
             // change with it.
-            this.mPermissionsManager.VerifyPermissions("1b263931-4997-4bd9-8633-6174e8bd1dfb");
+            this.mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.AddComments);
 
             var action = new AddCommentToItemVersionFeedabckAction(mWorkspaceServiceProvider, new AddCommentToItemVersionFeedabckActionParams(versionDetails, context, comment));
 
@@ -134,7 +134,7 @@ namespace Connecter.Components.Feedback
         {
             // Shares its identifier with HasPermissionsToReply, so the user interface can hide
             // replying where this call would be refused.
-            this.mPermissionsManager.VerifyPermissions("f3325911-041e-472e-b441-8166e688a986");
+            this.mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.AddReplies);
 
             var action = new AddReplyToItemVersionFeedbackCommentAction(mWorkspaceServiceProvider, new AddReplyToItemVersionFeedbackCommentActionParams(versionGuid, comment, reply));
 
@@ -178,7 +178,7 @@ namespace Connecter.Components.Feedback
             // Status changes have their own permission identifier, separate from adding comments
             // or replying, so a user may be able to comment without being able to change a
             // comment's status.
-            this.mPermissionsManager.VerifyPermissions("4f7ccd2e-7ef2-4265-bf91-ac3e9db5982e");
+            this.mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.ChangeCommentStatus);
 
             var action = new ChangeItemVersionCommentStatusAction(mTeamworkModuleState, mWorkspaceServiceProvider, new ChangeItemVersionCommentStatusActionParams(versionGuid, comment, status));
 

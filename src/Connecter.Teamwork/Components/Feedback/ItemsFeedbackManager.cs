@@ -31,8 +31,8 @@ namespace Connecter.Components.Feedback
         /// These two properties check the same permission IDs that AddReplyToCommentAsync and
         /// AddCommentAsync verify, so a caller can hide an action that would otherwise be rejected.
         /// </summary>
-        public bool HasPermissionsToReply => mPermissionsManager.HasPermissionsFor("f3325911-041e-472e-b441-8166e688a986");
-        public bool HasPermissionsToAddComments => mPermissionsManager.HasPermissionsFor("1b263931-4997-4bd9-8633-6174e8bd1dfb");
+        public bool HasPermissionsToReply => mPermissionsManager.HasPermissionsFor(ItemPermissions.Feedback.AddReplies);
+        public bool HasPermissionsToAddComments => mPermissionsManager.HasPermissionsFor(ItemPermissions.Feedback.AddComments);
 
         [ImportingConstructor]
         public ItemsFeedbackManager(IItemsManager itemsManager, IPermissionsManager permissionsManager, ITransactionManager transactionManager,
@@ -77,14 +77,14 @@ namespace Connecter.Components.Feedback
         {
             // Adding and removing a context share this permission ID, so a user who can do one can
             // also do the other.
-            mPermissionsManager.VerifyPermissions("d56b9007-b98b-4b0a-b8df-aeedd45a2f68");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.AddRemoveFeedbackContexts);
             AddFeedbackContextToItemAction action = new AddFeedbackContextToItemAction(mItemsManager, mTransactionManager, mWorkspaceServiceProvider, new AddFeedbackContextToItemActionParams((BaseItem)item, context));
             await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
         }
 
         public async Task<FeedbackActionResult> RemoveFeedbackContextAsync(IBaseItem item, IFeedbackContext context)
         {
-            mPermissionsManager.VerifyPermissions("d56b9007-b98b-4b0a-b8df-aeedd45a2f68");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.AddRemoveFeedbackContexts);
             RemoveFeedbackContextFromItemAction action = new RemoveFeedbackContextFromItemAction(mTransactionManager, mWorkspaceServiceProvider, new RemoveFeedbackContextFromItemActionParams((BaseItem)item, context));
             FeedbackActionResult removalResult = await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
 
@@ -98,14 +98,14 @@ namespace Connecter.Components.Feedback
         {
             // The permission is verified before the action is built, so a user without rights
             // never reaches the workspace.
-            mPermissionsManager.VerifyPermissions("1b263931-4997-4bd9-8633-6174e8bd1dfb");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.AddComments);
             AddCommentToItemFeedabckAction action = new AddCommentToItemFeedabckAction(mItemsManager, mTransactionManager, mWorkspaceServiceProvider, new AddCommentToItemFeedabckActionParams((BaseItem)item, context, comment));
             return await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
         }
 
         public async Task<FeedbackActionResult> AddReplyToCommentAsync(Guid itemGuid, FeedbackComment comment, FeedbackReply reply)
         {
-            mPermissionsManager.VerifyPermissions("f3325911-041e-472e-b441-8166e688a986");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.AddReplies);
             AddReplyToItemFeedbackCommentAction action = new AddReplyToItemFeedbackCommentAction(mTransactionManager, mWorkspaceServiceProvider, new AddReplyToItemFeedbackCommentActionParams(itemGuid, comment, reply));
             return await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
         }
@@ -128,7 +128,7 @@ namespace Connecter.Components.Feedback
         {
             // Status changes have their own permission ID, separate from the ones for adding
             // comments and replies.
-            mPermissionsManager.VerifyPermissions("4f7ccd2e-7ef2-4265-bf91-ac3e9db5982e");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.Feedback.ChangeCommentStatus);
             ChangeItemCommentStatusAction action = new ChangeItemCommentStatusAction(mTeamworkModuleState, mWorkspaceServiceProvider, new ChangeItemCommentStatusActionParams(itemGuid, comment, status));
             return await mActionExecutionsManager.ExecuteAsync(action).ConfigureAwait(false);
         }

@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using Connecter.Diagnostics;
 using Connecter.Extensibility;
+using Connecter.Model;
 using Connecter.Services;
 using Connecter.Views.AutoAssignPreviews_v2;
 
@@ -68,12 +69,12 @@ namespace Connecter.Components.AutoAssignPreviews
 
             // Both permissions must pass before the intro notice or window appears. Either failure
             // shows a message and ends the run.
-            if (!mPermissionsManager.HasPermissionsFor("37210117-f7f7-4312-99cc-422a4ead4ab4"))
+            if (!mPermissionsManager.HasPermissionsFor(ItemPermissions.AddItemsToTag))
             {
                 await mMessageDialog.ShowInfoAsync("You don't have permissions to add items to tags");
                 return;
             }
-            if (!mPermissionsManager.HasPermissionsFor("37086e5c-a721-4e18-8641-71a68359a043"))
+            if (!mPermissionsManager.HasPermissionsFor(TagPermissions.AddTag))
             {
                 await mMessageDialog.ShowInfoAsync("You don't have permissions to add new tags");
                 return;

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Connecter.Common;
 using Connecter.Extensibility;
 using Connecter.Components.ImageItemsCatalogger;
+using Connecter.Model;
 using Connecter.Services;
 using Connecter.Views.ImageItemsCatalogger;
 using System.Windows;
@@ -95,11 +96,11 @@ namespace Connecter.Tools.ImageItemsCatalogger
 
             // The checks run in order, and only the first missing permission is reported. The
             // window opens only when both are held.
-            if (!mPermissionsManager.HasPermissionsFor("37210117-f7f7-4312-99cc-422a4ead4ab4"))
+            if (!mPermissionsManager.HasPermissionsFor(ItemPermissions.AddItemsToTag))
             {
                 await mMessageDialog.ShowInfoAsync("You don't have permissions to add items to tags");
             }
-            else if (!mPermissionsManager.HasPermissionsFor("37086e5c-a721-4e18-8641-71a68359a043"))
+            else if (!mPermissionsManager.HasPermissionsFor(TagPermissions.AddTag))
             {
                 await mMessageDialog.ShowInfoAsync("You don't have permissions to add new tags");
             }

@@ -5,6 +5,7 @@ using System.Windows;
 using Connecter.Services;
 using Connecter.Views;
 using Connecter.Extensibility;
+using Connecter.Model;
 using Connecter.Views.ItemsCatalogger;
 
 namespace Connecter.Tools.ItemsCatalogger
@@ -26,7 +27,7 @@ namespace Connecter.Tools.ItemsCatalogger
 
         private static PluginAvailability GetAvailability(IPermissionsManager permissionsManager)
         {
-            if (!permissionsManager.HasPermissionsFor("37210117-f7f7-4312-99cc-422a4ead4ab4"))
+            if (!permissionsManager.HasPermissionsFor(ItemPermissions.AddItemsToTag))
                 return PluginAvailability.Disabled;
             return PluginAvailability.Enabled;
         }  
@@ -35,7 +36,7 @@ namespace Connecter.Tools.ItemsCatalogger
         {
             // Availability may lag behind a permission change, so the permission is checked again
             // before opening.
-            if (!mPermissionsManager.HasPermissionsFor("37210117-f7f7-4312-99cc-422a4ead4ab4"))
+            if (!mPermissionsManager.HasPermissionsFor(ItemPermissions.AddItemsToTag))
                 return;
             var window = new ItemsCataloggerWindow { Owner = Application.Current.MainWindow };
             window.Show();           

@@ -109,7 +109,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             get
             {
-                return "7d02c4cb-f58d-457c-a485-77e62332210a";
+                return ItemPermissions.VersionControl.AddItemVersion;
             }
         }
 

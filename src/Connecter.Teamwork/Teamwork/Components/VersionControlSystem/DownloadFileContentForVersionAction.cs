@@ -32,7 +32,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             }
         }
 
-        public override string Permissions => "a56b086c-7441-431c-b79a-5808971d8d99";
+        public override string Permissions => ItemPermissions.VersionControl.ReviewVersion;
 
         public override string Description => "Download for Review";
 

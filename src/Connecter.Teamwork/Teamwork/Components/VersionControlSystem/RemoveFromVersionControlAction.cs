@@ -33,7 +33,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             {
                 // Permission key checked for this action; it is an opaque identifier and must
                 // match wherever the permission is granted.
-                return "3f67eeb1-4862-4f3e-8e72-559e52017b2b";
+                return ItemPermissions.VersionControl.RemoveFromVersionControl;
             }
         }
 

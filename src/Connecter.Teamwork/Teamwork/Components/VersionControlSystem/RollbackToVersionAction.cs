@@ -30,7 +30,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             get
             {
-                return "050c7c8f-6053-406d-9c63-ec3d8257925e";
+                return ItemPermissions.VersionControl.RollbackToVersion;
             }
         }
 

@@ -1,4 +1,5 @@
 using Connecter.Cryptography;
+using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items;
 using System;
@@ -45,7 +46,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         {
             get
             {
-                return "52c4c8a5-819c-47c8-8727-a5b39d9a2b91";
+                return ItemPermissions.VersionControl.updateToLatestVersion;
             }
         }
 

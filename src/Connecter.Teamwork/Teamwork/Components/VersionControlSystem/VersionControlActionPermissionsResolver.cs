@@ -1,5 +1,6 @@
 using System;
 using Connecter.Model.Items;
+using Connecter.Model;
 
 namespace Connecter.Teamwork.Components.VersionControlSystem
 {
@@ -20,21 +21,21 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
             switch (type)
             {
                 case VersionControlActionType.DownloadVersionForReview:
-                    return "a56b086c-7441-431c-b79a-5808971d8d99";
+                    return ItemPermissions.VersionControl.ReviewVersion;
                 case VersionControlActionType.DownloadVariantForReview:
-                    return "a56b086c-7441-431c-b79a-5808971d8d99";
+                    return ItemPermissions.VersionControl.ReviewVersion;
                 case VersionControlActionType.AddNewVersion:
-                    return "7d02c4cb-f58d-457c-a485-77e62332210a";
+                    return ItemPermissions.VersionControl.AddItemVersion;
                 case VersionControlActionType.RemoveFromVersionControl:
-                    return "3f67eeb1-4862-4f3e-8e72-559e52017b2b";
+                    return ItemPermissions.VersionControl.RemoveFromVersionControl;
                 case VersionControlActionType.UpdateFileContentToVersion:
-                    return "52c4c8a5-819c-47c8-8727-a5b39d9a2b91";
+                    return ItemPermissions.VersionControl.updateToLatestVersion;
                 case VersionControlActionType.RollbackToVersion:
-                    return "050c7c8f-6053-406d-9c63-ec3d8257925e";
+                    return ItemPermissions.VersionControl.RollbackToVersion;
                 case VersionControlActionType.AddNewVariant:
-                    return "7d02c4cb-f58d-457c-a485-77e62332210a";
+                    return ItemPermissions.VersionControl.AddItemVersion;
                 case VersionControlActionType.RemoveVariant:
-                    return "7d02c4cb-f58d-457c-a485-77e62332210a";
+                    return ItemPermissions.VersionControl.AddItemVersion;
                 // Any action type not listed throws NotSupportedException, so adding a new action
                 // type needs a case here.
                 default:

@@ -34,7 +34,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
 
     public override string Permissions
     {
-      get { return "7d02c4cb-f58d-457c-a485-77e62332210a"; }
+      get { return ItemPermissions.VersionControl.AddItemVersion; }
     }
 
     public override string Description

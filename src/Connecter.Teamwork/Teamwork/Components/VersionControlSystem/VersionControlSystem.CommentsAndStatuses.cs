@@ -15,7 +15,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
                                             string text) {
             // The permission check runs before the workspace is opened, so a denied caller writes
             // nothing.
-            mPermissionsManager.VerifyPermissions("5088a850-799f-47ad-88db-e996c3f87fbc");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.VersionControl.Comment);
             await mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, (ctx) => {
                 var entity = ctx.ItemVersionProvider().GetVersionByID(versionDetails.ID);
                 var comment = entity.CreateComment(Publisher, text);
@@ -45,7 +45,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
 
 
         public async Task AddStatusToVersionAsync(IBaseItem item, IVersionDetails version, Status status) {
-            mPermissionsManager.VerifyPermissions("bbb9dfb5-51ea-4a94-b8b6-3e76f584b346");
+            mPermissionsManager.VerifyPermissions(ItemPermissions.VersionControl.ChangeWorkflowStatus);
             // The workspace write runs inside the transaction and comes before the item update, so
             // the item's statuses change only after the stored version has accepted them.
             await mTransactionManager.ExecuteConcurrentTransactionAsync(TransactionOptions.Commit, async (tx) => {
@@ -67,10 +67,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem {
             // Each permission is checked only for the part that was asked for, so a status-only
             // call does not need comment rights and the reverse.
             if (statuses.Any()) {
-                mPermissionsManager.VerifyPermissions("bbb9dfb5-51ea-4a94-b8b6-3e76f584b346");
+                mPermissionsManager.VerifyPermissions(ItemPermissions.VersionControl.ChangeWorkflowStatus);
             }
             if (StringUtil.IsNotNullOrEmpty(commentText)) {
-                mPermissionsManager.VerifyPermissions("5088a850-799f-47ad-88db-e996c3f87fbc");
+                mPermissionsManager.VerifyPermissions(ItemPermissions.VersionControl.Comment);
             }
 
             // Statuses and the comment are written in one command inside one transaction. If

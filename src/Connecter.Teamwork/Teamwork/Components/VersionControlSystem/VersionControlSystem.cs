@@ -209,13 +209,13 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         public bool HasPermissionsToComment()
         {
             // Commenting is gated by a fixed permission identifier.
-            return mPermissionsManager.HasPermissionsFor("5088a850-799f-47ad-88db-e996c3f87fbc");
+            return mPermissionsManager.HasPermissionsFor(ItemPermissions.VersionControl.Comment);
         }
 
         public bool HasPermissionsToChangeWorkflowsStatuses()
         {
             // Changing workflow statuses is gated by its own fixed permission identifier.
-            return mPermissionsManager.HasPermissionsFor("bbb9dfb5-51ea-4a94-b8b6-3e76f584b346");
+            return mPermissionsManager.HasPermissionsFor(ItemPermissions.VersionControl.ChangeWorkflowStatus);
         }
 
         public async Task<bool> IsDownloadingContentForAsync(IBaseItem item, IRevisionDetails revision, CancellationToken cancellation)

@@ -28,7 +28,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         public CanExecutionActionOnItemResult CanExecuteActionOn(IBaseItem item, string permissions)
         {
             // This exact permissions value bypasses the folder check and always allows the action.
-            if (permissions.IsNotNullOrEmpty() && permissions == "7a8fb4d0-0b23-4614-970e-bf4f4b3502de")
+            if (permissions.IsNotNullOrEmpty() && permissions == ItemPermissions.DeleteItemInFS)
             {
                 return CanExecutionActionOnItemResult.CanExecute;
             }

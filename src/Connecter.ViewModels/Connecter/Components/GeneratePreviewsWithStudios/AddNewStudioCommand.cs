@@ -3,6 +3,7 @@ using Connecter.ViewModels;
 using sybelio.Diagnostics;
 using System;
 using System.Threading.Tasks;
+using Connecter.Model;
 
 namespace Connecter.Components.GeneratePreviewsWithStudios
 {
@@ -52,7 +53,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
             try
             {
                 // Can't execute?
-                if (!this.PermissionsManager.HasPermissionsFor("a5073a98-d5df-4b76-94c2-8353d4c96f98"))
+                if (!this.PermissionsManager.HasPermissionsFor(ItemPermissions.GenerateCustomPreviews.AddAndManagePreviewStudios))
                 {
                     this.MessageDialog.ShowInsufficientPermissionsAync();
                     return;

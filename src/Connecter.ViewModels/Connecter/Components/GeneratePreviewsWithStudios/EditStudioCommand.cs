@@ -4,6 +4,7 @@ using sybelio.Diagnostics;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Connecter.Model;
 
 namespace Connecter.Components.GeneratePreviewsWithStudios
 {
@@ -48,7 +49,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
             try
             {
                 // Can't execute?
-                if (!this.PermissionsManager.HasPermissionsFor("a5073a98-d5df-4b76-94c2-8353d4c96f98"))
+                if (!this.PermissionsManager.HasPermissionsFor(ItemPermissions.GenerateCustomPreviews.AddAndManagePreviewStudios))
                 {
                     this.MessageDialog.ShowInsufficientPermissionsAync();
                     return;

@@ -6,6 +6,7 @@ using sybelio.Diagnostics;
 using Connecter.Extensibility;
 using sybelio;
 using Connecter.IO;
+using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Services;
 using Connecter.ViewModels;
@@ -196,7 +197,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 		protected override async void Execute ()
 		{
 			// The check runs before the dialog hides, so a refusal leaves the dialog visible.
-			if (PermissionsManager.HasPermissionsFor ("a5073a98-d5df-4b76-94c2-8353d4c96f98") == false)
+			if (PermissionsManager.HasPermissionsFor (ItemPermissions.GenerateCustomPreviews.AddAndManagePreviewStudios) == false)
 			{
 				MessageDialog.ShowInsufficientPermissionsAync ();
 				return;
@@ -310,7 +311,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 					// actually edited the path.
 					if (ItemPreviewWithStudioGenerationManager.StudiosDirectoryPath != mStudioLibraryDirectorySetting.StudioLibraryDirectory)
 					{
-						if (PermissionsManager.HasPermissionsFor ("5ef85208-1b56-4284-87d3-0850227d9a90") == true)
+						if (PermissionsManager.HasPermissionsFor (ItemPermissions.GenerateCustomPreviews.ManagePreviewStudiosFolder) == true)
 						{
 							await ItemPreviewWithStudioGenerationManager.ChangeStudioDirectoryPathAsync (mStudioLibraryDirectorySetting.StudioLibraryDirectory);
 						}
@@ -430,7 +431,7 @@ namespace Connecter.Components.GeneratePreviewsWithStudios
 			try
 			{
 				// The check runs before the selection is read, so a refusal removes nothing.
-				if (PermissionsManager.HasPermissionsFor ("a5073a98-d5df-4b76-94c2-8353d4c96f98") == false)
+				if (PermissionsManager.HasPermissionsFor (ItemPermissions.GenerateCustomPreviews.AddAndManagePreviewStudios) == false)
 				{
 					MessageDialog.ShowInsufficientPermissionsAync ();
 					return;
