@@ -79,7 +79,7 @@ internal class FilterItemsByMaxVersionAndRendererTooltip : TooltipBase, IByTypeF
             // container is not scanned.
             if (renderers.Count == 2)
             {
-                filterID = "b6fed590-250c-4827-a5e1-81209309e04c";
+                filterID = ByRendererItemsFilter.FilterID;
 
                 break;
             }
@@ -88,7 +88,7 @@ internal class FilterItemsByMaxVersionAndRendererTooltip : TooltipBase, IByTypeF
 
             if (versions.Count == 2)
             {
-                filterID = "ed1b2ad2-94e3-4f3d-811f-e0cb060701c8";
+                filterID = ByMaxVersionItemsFilter.FilterID;
 
                 break;
             }
