@@ -127,14 +127,13 @@ namespace Connecter.Model.Items.ItemPreviews
 
         private async Task<bool> AskUserToRemovePreviewsAsync()
         {
-            MessageDialogOptions messageDialogOption6 = new MessageDialogOptions();
+            MessageDialogOptions options = new MessageDialogOptions();
             // Uses the caller's message when one is given, otherwise a generic prompt.
-            messageDialogOption6.Message = (!StringUtil.IsNullOrEmpty(mParams.Message) ? mParams.Message : "Remove previews?");
-            messageDialogOption6.ButtonOptions = MessageDialogButtonOption.YesNo;
-            messageDialogOption6.MessageType = mParams.DialogType;
-            messageDialogOption6.YesButtonCaption = "Yes, remove";
-            messageDialogOption6.NoButtonCaption = "No";
-            MessageDialogOptions options = messageDialogOption6;
+            options.Message = (!StringUtil.IsNullOrEmpty(mParams.Message) ? mParams.Message : "Remove previews?");
+            options.ButtonOptions = MessageDialogButtonOption.YesNo;
+            options.MessageType = mParams.DialogType;
+            options.YesButtonCaption = "Yes, remove";
+            options.NoButtonCaption = "No";
             MessageDialogResult messageDialogResult = await this.mMessageDialog.ShowDialogAsync(options).ConfigureAwait(false);
             // Any result other than Yes, including closing the dialog, counts as a refusal.
             return messageDialogResult == MessageDialogResult.Yes;

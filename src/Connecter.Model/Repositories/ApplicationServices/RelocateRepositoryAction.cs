@@ -184,9 +184,9 @@ namespace Connecter.Model.Repositories.ApplicationServices
       }
       else if (result == MessageDialogResult.No)
       {
-        var message2 = new Connecter.UI.ExpandAndSelectFolderMessage(newRepositoryPath, true);
+        var expandAndSelectMessage = new Connecter.UI.ExpandAndSelectFolderMessage(newRepositoryPath, true);
 
-        mMessageMediator.SendMessage(message2);
+        mMessageMediator.SendMessage(expandAndSelectMessage);
       }
     }
 
