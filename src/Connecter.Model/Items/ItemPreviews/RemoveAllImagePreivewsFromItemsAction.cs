@@ -80,11 +80,11 @@ namespace Connecter.Model.Items.ItemPreviews
                     // finishes before cancellation takes effect. On cancel the loop stops, the
                     // results gathered so far are kept and returned, and the remaining items get
                     // no result at all.
-                    foreach (IBaseItem iteratorVariable1 in mParams.Items)
+                    foreach (IBaseItem item in mParams.Items)
                     {
                         this.mCancellationToken.ThrowIfCancellationRequested();
-                        RemoveImagePreviewsFromItemResult iteratorVariable2 = await this.RemovePreviewsFromItemAsync(iteratorVariable1).ConfigureAwait(false);
-                        results.Add(iteratorVariable2);
+                        RemoveImagePreviewsFromItemResult result = await this.RemovePreviewsFromItemAsync(item).ConfigureAwait(false);
+                        results.Add(result);
                     }
                 }
                 catch (OperationCanceledException)
