@@ -11,11 +11,11 @@ namespace Connecter
         public Key Key { get; private set; }
         public ModifierKeys ModifierKeys { get; private set; }
         /// <summary>
-        /// None is built with Key.NoName, not Key.None, so KeyCombination.None.IsNone is false.
+        /// None is built with Key.None, so KeyCombination.None.IsNone is true.
         /// </summary>
         public bool IsNone { get { return Key == Key.None && ModifierKeys == ModifierKeys.None; } }
 
-        public static readonly KeyCombination None = new KeyCombination(Key.NoName, ModifierKeys.None);
+        public static readonly KeyCombination None = new KeyCombination(Key.None, ModifierKeys.None);
 
         public static KeyCombination SingleKey(Key key)
         {
@@ -68,7 +68,7 @@ namespace Connecter
     public static class KeyCombinationExtensions
     {
         /// <summary>
-        /// Relies on the IsNone property, so the None instance counts as not none here.
+        /// Relies on the IsNone property, so the None instance counts as none here.
         /// </summary>
         public static bool IsNullOrNone(this KeyCombination combination)
         {

@@ -219,5 +219,12 @@ namespace Connecter.Tests.Core
             Assert.All(entries.EntryPaths, e => Assert.Equal(archive, e.ArchiveFilePath));
             Assert.Equal(new ArchiveEntryPath(archive, "readme.txt"), entries.EntryPaths.Last());
         }
+
+        [Fact]
+        public void The_no_key_combination_counts_as_none_and_a_shortcut_does_not()
+        {
+            Assert.True(KeyCombination.None.IsNullOrNone());
+            Assert.False(KeyCombination.ControlAnd(System.Windows.Input.Key.A).IsNullOrNone());
+        }
     }
 }
