@@ -118,7 +118,7 @@ namespace Connecter
 
         public const UInt16 RecentFolderPaths = 2007;
 
-        public const UInt16 MigrationData = 2008;
+        public const UInt16 MigrationData = 2009;
 
         public const UInt16 LastActiveItemCollections = 2008;
         #endregion

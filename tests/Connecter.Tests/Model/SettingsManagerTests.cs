@@ -44,5 +44,18 @@ namespace Connecter.Tests.Model
             Assert.True(reopened.SettingExists(SettingsKeys.TagsSortMode));
             Assert.False(reopened.SettingExists(SettingsKeys.LastActiveSearchFiltersString));
         }
+
+        [Fact]
+        public void AWorkspaceKeepsItsMigrationDataApartFromItsLastActiveCollections()
+        {
+            Directory.CreateDirectory(mDirectory);
+            var provider = new WorkspaceSettingsProviderFactory(new FileSystem()).CreateProvider();
+            provider.Initialize(Path.Combine(mDirectory, "settings.xml"));
+
+            provider.SetLongValues(SettingsKeys.LastActiveItemCollections, new[] { 3L, 5L });
+            provider.SetStringValue(SettingsKeys.MigrationData, "migrated");
+
+            Assert.Equal(new[] { 3L, 5L }, provider.GetLongValues(SettingsKeys.LastActiveItemCollections));
+        }
     }
 }
