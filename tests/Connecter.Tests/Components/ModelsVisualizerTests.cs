@@ -206,6 +206,21 @@ namespace Connecter.Tests.Components
             Assert.Equal(ReadGltfMetadataStatus.InvalidFormat, result.Status);
         }
 
+        [Fact]
+        public void TextureTransformScalesTheUvBeforeItRotatesIt()
+        {
+            var extension = new GltfKhrTextureTransformExtension { Rotation = (float)(Math.PI / 2), Scale = new[] { 2f, 1f } };
+            var create = typeof(Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading.GltfPbrMaterialTextureReader)
+                .GetMethod("CreateTexCoordsTransform", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+            var transform = (Matrix4)create.Invoke(new Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading.GltfPbrMaterialTextureReader(null), new object[] { extension });
+
+            // The spec's order: u = 1 is scaled to 2, then a quarter turn takes (2, 0) to (0, -2).
+            var uv = Vector4.Transform(new Vector4(1f, 0f, 0f, 1f), transform);
+            Assert.Equal(0f, uv.X, 4);
+            Assert.Equal(-2f, uv.Y, 4);
+        }
+
         private static byte[] Glb(int version, string json, byte[] bin)
         {
             var jsonBytes = Encoding.UTF8.GetBytes(json.PadRight((json.Length + 3) / 4 * 4));

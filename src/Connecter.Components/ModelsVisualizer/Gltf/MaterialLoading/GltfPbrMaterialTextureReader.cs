@@ -108,9 +108,10 @@ namespace Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading
         }
 
         /// <summary>
-        /// With OpenTK's row-vector convention (uv * M), this product rotates first, then scales,
-        /// then offsets, so reordering the multiplications changes the result. Example: scale (2,
-        /// 2) and offset (0.5, 0) map uv (0.25, 0.5) to (0.5, 1) and then to (1, 1).
+        /// With OpenTK's row-vector convention (uv * M), this product scales first, then rotates,
+        /// then offsets, as KHR_texture_transform asks, so the scale is put in front of the
+        /// rotation. Example: scale (2, 2) and offset (0.5, 0) map uv (0.25, 0.5) to (0.5, 1) and
+        /// then to (1, 1).
         /// </summary>
         private Matrix4 CreateTexCoordsTransform(GltfKhrTextureTransformExtension khrTextureExtension)
         {
@@ -124,7 +125,7 @@ namespace Connecter.Components.ModelsVisualizer.Gltf.MaterialLoading
             {
                 // Scale and offset are read as two-element arrays; a shorter array throws.
                 var scale = khrTextureExtension.Scale;
-                uvTransform *= Matrix4.CreateScale(scale[0], scale[1], 1f);
+                uvTransform = Matrix4.CreateScale(scale[0], scale[1], 1f) * uvTransform;
 
             }
             if (khrTextureExtension.Offset != null)
