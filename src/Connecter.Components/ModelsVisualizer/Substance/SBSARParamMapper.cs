@@ -162,6 +162,14 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 				return;
 			}
 
+			if (!input.IsTypeAndInputWidgetCombinationValid)
+			{
+				if (!input.TryFixInvalidTypeAndInputWidgetCombination())
+				{
+					return;
+				}
+			}
+
 			// Map type
 			ParamType paramType = InputTypeMapper.MapToParamType(input);
 			// Invalid types and combinations that cannot be fixed are skipped without an error
@@ -169,14 +177,6 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 			if (paramType == ParamType.None)
 			{
 				return;
-			}
-
-			if (!input.IsTypeAndInputWidgetCombinationValid)
-			{
-				if (!input.TryFixInvalidTypeAndInputWidgetCombination())
-				{
-					return;
-				}
 			}
 
 			// Create descriptor
