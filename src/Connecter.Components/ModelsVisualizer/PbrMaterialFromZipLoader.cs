@@ -137,12 +137,12 @@ namespace Connecter.Components.ModelsVisualizer
         private SBSWorkflowType SelectWorkflowType(ZipArchive zipArchive)
         {
             // Check for metalRoughness maps
-            if (zipArchive.Entries.Any(e => PbrMaterialFromFileSystemHelper.CanUseFileForMap(GLPbrTextureSlotType.MetallicRoughness, e.Name)))
+            if (zipArchive.Entries.Any(e => PbrMaterialFromFileSystemHelper.CanUseFileForMap(GLPbrTextureSlotType.Metallic, e.Name)))
             {
-                return SBSWorkflowType.MetalRoughness;
+                return SBSWorkflowType.MetallicRoughness;
             }
             // See if specularGlossiness types are present
-            if (zipArchive.Entries.Any(e => PbrMaterialFromFileSystemHelper.CanUseFileForMap(GLPbrTextureSlotType.SpecularGlossiness, e.Name)))
+            if (zipArchive.Entries.Any(e => PbrMaterialFromFileSystemHelper.CanUseFileForMap(GLPbrTextureSlotType.Specular, e.Name)))
             {
                 return SBSWorkflowType.SpecularGlossiness;
             }
