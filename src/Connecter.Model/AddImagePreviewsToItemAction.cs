@@ -235,7 +235,7 @@ namespace Connecter.Model
 
         private Task<ItemEntity> AddPreviewsToWorkspaceAsync()
         {
-            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.Readonly, cmdCtx =>
+            return this.mWorkspaceServiceProvider.StartWorkspaceCommandAsync(WorkspaceCommandOptions.SaveChanges, cmdCtx =>
             {
                 //we might still not be catalogued since we need to insert the image to the cataloge and later on on catalogingn are id
                 var ie = GetOrCreateItemEntity(cmdCtx);
