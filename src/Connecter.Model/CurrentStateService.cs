@@ -423,6 +423,9 @@ namespace Connecter.Model {
 			mStateData.Save(this);
 			mItemsSearchString = searchString;
 			mAtomicChangeHelper.Begin();
+			// The new mode is set first, so that clearing the repository below is not taken for
+			// the end of a repository-scoped search, whose exit would drop the saved state.
+			ItemsMode = seachMode;
 			// A repository-scoped search keeps its repository, and a tags-based search keeps its
 			// tags. Statuses and collections are always cleared.
 			if (seachMode != ItemsSupplyMode.SearchInSelectedFolder) {
@@ -433,7 +436,6 @@ namespace Connecter.Model {
 			}
 			ClearSelections(TagsSelection);
 			SelectedWebProduct = null;
-			ItemsMode = seachMode;
 			OnItemsSearchModeEntered();
 			mAtomicChangeHelper.Commit();
 		}
