@@ -7,9 +7,12 @@ using Connecter.Extensibility;
 namespace Connecter.Model.FreeImageThumbnailReader
 {
     /// <summary>
-    /// NonShared gives each import its own instance, with its own settings wrapper.
+    /// NonShared gives each import its own instance, with its own settings wrapper. Not
+    /// discoverable: ConfigureFreeImageThumbnailReaderStartupAction is the startup action that
+    /// runs, and a second one would publish the initialized event again, without the version change.
     /// </summary>
     [Export(typeof(IStartupAction))]
+    [PartNotDiscoverable]
     [PartCreationPolicy(CreationPolicy.NonShared)]
     class ConfigureFreeImageReaderStartupAction : IStartupAction, IOrderable
     {
