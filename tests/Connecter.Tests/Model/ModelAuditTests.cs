@@ -235,5 +235,26 @@ namespace Connecter.Tests.Model
             Assert.NotNull(shown);
             Assert.NotSame(shown, state.Object.CurrentItemsContainer);
         }
+
+        /// <summary>
+        /// The folder copy stops at Cancel: it opens no loading dialog and reaches no repositories
+        /// manager (none is given; its interface holds a WPF colour, so no stand-in loads here).
+        /// </summary>
+        [Fact]
+        public async Task CancelOnTheCopyWorkspaceDataQuestion_CopiesNoFolder()
+        {
+            var dialog = new Mock<IMessageDialog>();
+            dialog.Setup(d => d.SendWorkAsync(It.IsAny<Func<IMessageDialog, MessageDialogResult>>(), It.IsAny<System.Windows.Threading.DispatcherPriority>()))
+                  .Returns(Task.FromResult(MessageDialogResult.Cancel));
+            var loading = new Mock<ILoadingDialogPresenterService>();
+            var options = new CopyMoveRepositoryOptions(CopyMoveAction.Copy, false, true, false, RevolveConflictingRepositoryStrategy.None);
+
+            await new Connecter.Model.Items.CopyMoveFiles.CopyOrMoveRepositoryToNewParentAction(dialog.Object, null, loading.Object,
+                new Connecter.Model.Items.CopyMoveFiles.CopyOrMoveFolderToNewParentActionParams(new Mock<IRepository>().Object,
+                    Connecter.IO.DirectoryPath.Create(System.IO.Path.GetTempPath()), options)).ExecuteAsync();
+
+            Assert.Empty(loading.Invocations);
+            dialog.Verify(d => d.SendWorkAsync(It.IsAny<Func<IMessageDialog, MessageDialogResult>>(), It.IsAny<System.Windows.Threading.DispatcherPriority>()), Times.Once());
+        }
     }
 }

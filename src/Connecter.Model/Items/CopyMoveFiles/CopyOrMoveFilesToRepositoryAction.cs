@@ -64,6 +64,8 @@ namespace Connecter.Model.Items.CopyMoveFiles
                 var answer = await mMessageDialog.ShowQuestionAsync(
                     "Copy workspace data (previews, description, tags)?",
                     showCancel: true).ConfigureAwait(false);
+                if (answer == MessageDialogResult.Cancel)
+                    return Enumerable.Empty<IBaseItem>();
                 copyCataloguedData = answer == MessageDialogResult.Yes;
             }
 

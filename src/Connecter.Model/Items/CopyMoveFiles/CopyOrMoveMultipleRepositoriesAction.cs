@@ -35,6 +35,8 @@ namespace Connecter.Model.Items.CopyMoveFiles
         {
             var copyCataloguedItemsData = await ShouldCopyCataloguedItemsDataAsync()
                 .ConfigureAwait(false);
+            if (copyCataloguedItemsData == null)
+                return;
 
             ILoadingDialog loadingDialog = await CreateLoadingDialogAsync()
                 .ConfigureAwait(false);
@@ -50,7 +52,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
                 {
                     try
                     {
-                        var res = await CopyMoveRepositoryAsync(repository, copyCataloguedItemsData)
+                        var res = await CopyMoveRepositoryAsync(repository, copyCataloguedItemsData.Value)
                             .ConfigureAwait(false);
                         // A result that is not successful counts as a failure just like an
                         // exception does.
@@ -118,12 +120,12 @@ namespace Connecter.Model.Items.CopyMoveFiles
             return loadingDialog;
         }
 
-        async Task<bool> ShouldCopyCataloguedItemsDataAsync()
+        async Task<bool?> ShouldCopyCataloguedItemsDataAsync()
         {
-            bool copyCataloguedItemsData = mParams.Options.CopyCataloguedData;
+            bool? copyCataloguedItemsData = mParams.Options.CopyCataloguedData;
             // The question is asked only when the options do not already request catalogue data,
             // so an explicit true is never overridden.
-            if (!copyCataloguedItemsData && mParams.Options.AskUserToCopyCataloguedData)
+            if (copyCataloguedItemsData == false && mParams.Options.AskUserToCopyCataloguedData)
             {
                 copyCataloguedItemsData = await AskUserToCopyCataloguedDataForRepositoriesAsync()
                     .ConfigureAwait(false);
@@ -131,14 +133,14 @@ namespace Connecter.Model.Items.CopyMoveFiles
             return copyCataloguedItemsData;
         }
 
-        async Task<bool> AskUserToCopyCataloguedDataForRepositoriesAsync()
+        async Task<bool?> AskUserToCopyCataloguedDataForRepositoriesAsync()
         {
             var dialogResult = await mMessageDialog.ShowQuestionAsync(
                 "Copy workspace data (previews, description, tags)?",
                 showCancel: true, cancelButtonCaption: "Cancel").ConfigureAwait(false);
-            // Any answer other than Yes, including Cancel, means no catalogue data is copied; the
-            // folders are still copied or moved.
-            return dialogResult == MessageDialogResult.Yes;
+            // Cancel gives null, which ends the action before any folder is copied or moved; any
+            // other answer than Yes means no catalogue data is copied.
+            return dialogResult == MessageDialogResult.Cancel ? (bool?)null : dialogResult == MessageDialogResult.Yes;
         }
 
         async Task NotifyUserForFailedOperationsAsync(int failedOperationsCount)

@@ -70,13 +70,13 @@ namespace Connecter.Model.Items.CopyMoveFiles
             }
         }
         
-        private async Task<bool> ShouldCopyItemsDataAsync()
+        private async Task<bool?> ShouldCopyItemsDataAsync()
         {
-            var copyCataloguedData = mParams.Options.CopyCataloguedData;
+            bool? copyCataloguedData = mParams.Options.CopyCataloguedData;
 
             // Only a copy can ask about catalogued data, and only when the options leave it off
             // and allow asking; a move never asks and passes the option value through unchanged.
-            if (mParams.Options.Action == CopyMoveAction.Copy && !copyCataloguedData && mParams.Options.AskUserToCopyCataloguedData)
+            if (mParams.Options.Action == CopyMoveAction.Copy && copyCataloguedData == false && mParams.Options.AskUserToCopyCataloguedData)
             {
                 copyCataloguedData = await AskUserToCopyCataloguedDataForRepositoriesAsync().ConfigureAwait(continueOnCapturedContext: false);
             }
@@ -92,10 +92,11 @@ namespace Connecter.Model.Items.CopyMoveFiles
             return result == MessageDialogResult.Yes;
         }
 
-        private async Task<bool> AskUserToCopyCataloguedDataForRepositoriesAsync()
+        private async Task<bool?> AskUserToCopyCataloguedDataForRepositoriesAsync()
         {
             var result = await mMessageDialog.ShowQuestionAsync(message: "Copy workspace data (previews, description, tags)?", yesButtonCaption: "Yes", noButtonCaption: "No", showCancel: true, cancelButtonCaption: "Cancel").ConfigureAwait(continueOnCapturedContext: false);
-            return result == MessageDialogResult.Yes;
+            // Cancel gives null, which ends the action before anything is copied.
+            return result == MessageDialogResult.Cancel ? (bool?)null : result == MessageDialogResult.Yes;
         }
         
         private async Task CopyMoveRepositoryAsync()
@@ -103,6 +104,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
             // The catalogued-data question is asked before the loading dialog is created, so the
             // question dialog and the loading dialog are never shown together.
             var copyItemData = await ShouldCopyItemsDataAsync().ConfigureAwait(continueOnCapturedContext: false);
+            if (copyItemData == null) return;
 
             var dialog = await mLoadingDialogService.CreateLoadingDialogAsync(LoadingMessages.GetCopyMoveRepositoriesLoadingMessage(mParams.Options.Action, new[] { mParams.Repository })).ConfigureAwait(continueOnCapturedContext: false);
             try
@@ -118,7 +120,7 @@ namespace Connecter.Model.Items.CopyMoveFiles
                 }
                 else
                 {
-                    await CopyRepositoryAsync(copyItemData: copyItemData).ConfigureAwait(continueOnCapturedContext: false);
+                    await CopyRepositoryAsync(copyItemData: copyItemData.Value).ConfigureAwait(continueOnCapturedContext: false);
                 }
             }
             finally
