@@ -8,6 +8,7 @@ using Connecter.Model;
 using Connecter.DataAccess;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.Items.Previews;
+using Connecter.Services;
 using Moq;
 using sybelio.IO;
 using Xunit;
@@ -265,6 +266,37 @@ namespace Connecter.Tests.Model
             entity.ReplaceDirectoryPath(DirectoryPath.Create(mFolder), DirectoryPath.Create(moved));
 
             Assert.Equal(Path.Combine(moved, "Sub", "Chair.obj"), entity.FullPath);
+        }
+
+        /// <summary>
+        /// Remove all previews, then its redo stopped at once from the background processes: the
+        /// stop cancels the redo's own token source. The item has no previews, so no previews
+        /// manager is reached (its interface holds WPF bitmaps, so no stand-in loads here).
+        /// </summary>
+        [Fact]
+        public async Task StoppingTheRedoOfRemoveAllPreviews_StopsItWithoutAnError()
+        {
+            var item = FolderItems()[0];
+            item.LoadNativePreview(null);
+            item.LoadCustomPreviews(Enumerable.Empty<CustomImagePreview>());
+            var dialog = new Mock<IMessageDialog>();
+            dialog.Setup(d => d.SendWorkAsync(It.IsAny<Func<MessageDialogResult>>(), It.IsAny<System.Windows.Threading.DispatcherPriority>()))
+                  .Returns(Task.FromResult(MessageDialogResult.Yes));
+            var processes = new Mock<Connecter.Extensibility.IBackgroundProcessesManager>();
+            var runs = 0;
+            Task stop = null;
+            processes.Setup(p => p.RegisterProcess(It.IsAny<Connecter.Extensibility.IBackgroundProcess>()))
+                     .Callback((Connecter.Extensibility.IBackgroundProcess p) => { if (++runs == 2) stop = p.StopAsync(); });
+            var action = new Connecter.Model.Items.ItemPreviews.RemoveAllImagePreivewsFromItemsAction(new FileSystem(), new Mock<IUndoManager>().Object,
+                new Mock<IItemsManager>().Object, dialog.Object, null, new Mock<IPopupNotificationsQueue>().Object, processes.Object,
+                new Connecter.Model.Items.AddPreviewsSettingManager(new Mock<Connecter.Messaging.IMessageMediator>().Object, null),
+                new Connecter.Model.Items.RemoveAllImagePreviewsFromItemsParams(new[] { item }), DirectoryPath.Create(mFolder));
+
+            await action.ExecuteAsync();
+            await ((IUndoAction)action).RedoAsync();
+
+            Assert.Equal(2, runs);
+            await stop;
         }
     }
 }

@@ -22,8 +22,6 @@ namespace Connecter.Model.Items.ItemPreviews
             this.mPopupNotificationsQueue    = popupNotificationsQueue;
             this.mBackgroundProcessesManager = backgroundProcessesManager;
             this.mParams                   = prms;
-            mCancellationTokenSource = new CancellationTokenSource();
-            mCancellationToken       = mCancellationTokenSource.Token;
             // The caption follows the option: "Delete" for DeleteCustomPreviews, "Remove" for any
             // other option.
             var reportermCaptionTitle = (mParams.Options == RemovePreviewsFromItemOptions.DeletePreviewFiles ? "Delete Custom Previews" : "Remove Custom Previews");
@@ -72,6 +70,11 @@ namespace Connecter.Model.Items.ItemPreviews
             if (await AskUserToRemovePreviewsAsync().ConfigureAwait(false))
             {
                 mPopupNotificationsQueue.PushNotification("PREVIEWS ARE BEING REMOVED NOW");
+                // Each run, the first and each redo, gets its own token source and Stop, as the
+                // run before disposed its source and a Stop there cancelled it and disabled Stop.
+                mCancellationTokenSource = new CancellationTokenSource();
+                mCancellationToken       = mCancellationTokenSource.Token;
+                mBackgroundProcessReporter.CanStop = true;
                 mBackgroundProcessReporter.Status = BackgroundProcessStatus.Running;
                 mBackgroundProcessesManager.RegisterProcess(mBackgroundProcessReporter);
                 try
@@ -154,8 +157,8 @@ namespace Connecter.Model.Items.ItemPreviews
         private readonly IPopupNotificationsQueue mPopupNotificationsQueue;
         private readonly IBackgroundProcessesManager mBackgroundProcessesManager;
         private readonly RemoveAllImagePreviewsFromItemsParams mParams;
-        private readonly CancellationTokenSource mCancellationTokenSource;
-        private readonly CancellationToken mCancellationToken;
+        private CancellationTokenSource mCancellationTokenSource;
+        private CancellationToken mCancellationToken;
         private readonly BackgroundProcessReporter mBackgroundProcessReporter;
     }
 }
