@@ -219,8 +219,8 @@ namespace Connecter.Model.ItemsFilters
             //Collection state was changed, we need to update results
             ItemsContainerTrackerContext<T> ctx = null;
 
-            // Only Add, Remove and Reset build a context; other actions such as Replace or Move
-            // pass null, which ProcessItemsAsync then dereferences.
+            // Add, Remove and Reset build a context; a Replace is processed as its old items
+            // removed, then its new items added. A Move changes no membership and builds none.
             if (e.Action == NotifyCollectionChangedAction.Add)
             {         
                 ctx = ItemsContainerTrackerContext<T>.Create(State, NotifyCollectionChangedAction.Add,
@@ -236,8 +236,18 @@ namespace Connecter.Model.ItemsFilters
                 // Reset carries no items; handlers are expected to rebuild from their own state.
                 ctx = ItemsContainerTrackerContext<T>.Create(State, NotifyCollectionChangedAction.Reset, Enumerable.Empty<IBaseItem>(), mCancellation);                
             }
+            else if (e.Action == NotifyCollectionChangedAction.Replace)
+            {
+                ProcessItemsAsync(ItemsContainerTrackerContext<T>.Create(State, NotifyCollectionChangedAction.Remove,
+                    e.OldItems.OfType<SupplyResult<IBaseItem>>().Select( r=> r.Result).ToArray(), mCancellation));
+                ctx = ItemsContainerTrackerContext<T>.Create(State, NotifyCollectionChangedAction.Add,
+                    e.NewItems.OfType<SupplyResult<IBaseItem>>().Select( r=> r.Result).ToArray(), mCancellation);
+            }
 
-            ProcessItemsAsync(ctx);
+            if (ctx != null)
+            {
+                ProcessItemsAsync(ctx);
+            }
         }
 
         /// <summary>
