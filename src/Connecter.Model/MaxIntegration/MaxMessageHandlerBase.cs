@@ -280,7 +280,7 @@ namespace Connecter.Model.MaxIntegration
         }
 
         /// <summary>
-        /// Returns false only on Cancel. "Yes" and "No" both add the folder as a root repository.
+        /// Returns false on "No" and Cancel; only "Yes" adds the folder as a root repository.
         /// Selecting the new repository is dispatched through BeginInvoke and is not awaited.
         /// </summary>
         protected async Task<bool> EnsureAssetDirectoryIsContainedAsync(string assetDirectory)
@@ -291,7 +291,7 @@ namespace Connecter.Model.MaxIntegration
                 var userResult = await mMessageDialog.ShowQuestionAsync("Asset exported to Connecter. Add folder?",
                     "Yes", "No", cancelButtonText: "Cancel").ConfigureAwait(false);
 
-                if (userResult == MessageDialogResult.Cancel)
+                if (userResult != MessageDialogResult.Yes)
                 {
                     return false;
                 }
