@@ -172,8 +172,8 @@ namespace Connecter.Components.ModelsVisualizer.Substance
 
 			// Map type
 			ParamType paramType = InputTypeMapper.MapToParamType(input);
-			// Invalid types and combinations that cannot be fixed are skipped without an error
-			// entry.
+			// Invalid types, like the combinations that cannot be fixed above, are skipped without
+			// an error entry.
 			if (paramType == ParamType.None)
 			{
 				return;
