@@ -166,10 +166,10 @@ public abstract class ObjectsContainerBase<T> : IEnumerable<T>, INotifyCollectio
     private class ThreadSafeEnumerator<TItem> : IEnumerator<TItem> {
         public ThreadSafeEnumerator(ReaderWriterLockSlim lck, IEnumerable<TItem> collection) {
             mLock = lck;
-            mEnumerator = collection.GetEnumerator();
-            // The lock is taken after GetEnumerator is called; the read lock is not recursive
-            // inside a held write lock, so enumerating from inside DoWrite throws.
+            // The lock is taken before GetEnumerator is called, so no writer can change the
+            // collection between the two.
             mLock.EnterReadLock();
+            mEnumerator = collection.GetEnumerator();
         }
 
         public Boolean MoveNext() {

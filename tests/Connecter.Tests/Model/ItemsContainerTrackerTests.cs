@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
@@ -37,6 +39,24 @@ namespace Connecter.Tests.Model
             var processed = await Task.Run(() => new List<string> { Take(seen), Take(seen) });
             Assert.Equal(new[] { "Remove:old", "Add:new" }, processed);
             tracker.Dispose();
+        }
+
+        private class Numbers : ObjectsContainerBase<int> { }
+
+        [Fact]
+        public void AnEnumerationWaitingForAWriter_SeesTheCollectionAsTheWriterLeftIt()
+        {
+            var numbers = new Numbers();
+            numbers.Add(1);
+            var lck = (ReaderWriterLockSlim)typeof(ObjectsContainerBase<int>)
+                .GetField("mLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(numbers);
+            lck.EnterWriteLock();
+            var reader = Task.Run(() => numbers.ToList());
+            while (lck.WaitingReadCount == 0) Thread.Sleep(1);
+            numbers.Add(2);
+            lck.ExitWriteLock();
+
+            Assert.Equal(new[] { 1, 2 }, reader.Result);
         }
 
         private static string Take(BlockingCollection<string> seen)
