@@ -33,7 +33,7 @@ namespace Connecter.Model.ItemsCatalogger
                 foreach (var operation in mOperationsFile.GetOperations())
                 {
                     var tag = mRootTags.DescendantsAndSelf()
-                                       .FirstOrDefault(t => Equals(t.Guid, operation.TagGuid));
+                                       .FirstOrDefault(t => t.Guid == operation.TagGuid.ToGuid());
                     // If the tag no longer exists, the operation is dropped from the log and
                     // nothing is undone.
                     if (tag == null)
