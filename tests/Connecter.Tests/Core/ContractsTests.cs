@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Connecter.Components.Feedback;
 using Connecter.Components.ModelsVisualizer;
 using Connecter.DataAccess;
 using Connecter.IO;
@@ -218,6 +219,20 @@ namespace Connecter.Tests.Core
             Assert.Equal(new[] { "albedo.png", "readme.txt" }, entries.EntryPaths.Select(e => e.FileName.Value));
             Assert.All(entries.EntryPaths, e => Assert.Equal(archive, e.ArchiveFilePath));
             Assert.Equal(new ArchiveEntryPath(archive, "readme.txt"), entries.EntryPaths.Last());
+        }
+
+        [Fact]
+        public void A_folder_move_keeps_an_external_image_comment_in_its_subfolder_below_the_new_folder()
+        {
+            JSONSerializer.RegisterConverters(new FeedbackContextConverter(), new FeedbackContextSourceConverter());
+            var image = ExternalImageFeedbackContext.Create(FilePath.Create("/tmp/assets/wood/refs/grain.png"));
+            var entity = ItemFeedbackContextEntity.CreateNewForFeedbackContext(1, Guid.NewGuid(), image);
+            WorkspaceEventsRegistry.ClearEvents();
+
+            entity.UpdateExternalImageDirectoryPath(DirectoryPath.Create("/tmp/assets/wood"), DirectoryPath.Create("/tmp/assets/oak"));
+
+            var moved = (ExternalImageFeedbackContext)entity.ToFeedbackContext();
+            Assert.Equal(FilePath.Create("/tmp/assets/oak/refs/grain.png"), moved.ContextSource.AsExternalAssetFeedbackContextSource().FilePath);
         }
 
         [Fact]

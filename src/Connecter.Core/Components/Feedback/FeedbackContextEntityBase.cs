@@ -46,13 +46,13 @@ namespace Connecter.Components.Feedback
 
         /// <summary>
         /// For a folder move, any external image inside the old folder, subfolders included, is
-        /// moved to the new folder, and every link gets the same folder update.
+        /// moved to the same place below the new folder, and every link gets the same folder update.
         /// </summary>
         public void UpdateExternalImageDirectoryPath(DirectoryPath oldDirectoryPath, DirectoryPath newDirectoryPath)
         {
             UpdateIfExternalImageContext(
                 context => context.ContextSource.AsExternalAssetFeedbackContextSource().FilePath.IsContainedInDirectory(oldDirectoryPath, true)
-                    ? context.WithDirectoryPath(newDirectoryPath) : null);
+                    ? context.WithFilePath(context.ContextSource.AsExternalAssetFeedbackContextSource().FilePath.ReplaceDirectory(oldDirectoryPath, newDirectoryPath)) : null);
 
             foreach (var connecterPath in EnumerateAllConnecterPaths())
             {
