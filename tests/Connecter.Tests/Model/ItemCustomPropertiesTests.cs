@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -17,7 +18,8 @@ namespace Connecter.Tests.Model
 {
     /// <summary>
     /// Item details' custom properties: Remove (RemoveCustomPropertyViewModel's entries) takes one
-    /// property off the asset through the custom properties manager.
+    /// property off the asset through the custom properties manager; values are stored as text
+    /// that reads back the same.
     /// </summary>
     public class ItemCustomPropertiesTests
     {
@@ -46,6 +48,24 @@ namespace Connecter.Tests.Model
             instances.Verify(p => p.Delete(stored), Times.Once);
             Assert.Equal(new ICustomPropertyInstance[] { finish }, item.CustomProperties);
             Assert.Equal(new ICustomPropertyInstance[] { supplier }, removed);
+        }
+
+        [Fact]
+        public void A_date_value_written_under_one_culture_reads_back_whole_under_another()
+        {
+            var date = new DateTime(2024, 3, 5, 14, 7, 9);
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("en-US");
+                var stored = CustomPropertyType.Date.SerializeValueToString(date);
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(date, CustomPropertyType.Date.DeserializeValueFromString(stored));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

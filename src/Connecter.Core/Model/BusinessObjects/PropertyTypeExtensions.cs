@@ -9,6 +9,8 @@ namespace Connecter.Model.BusinessObjects
     /// </summary>
     public static class CustomPropertyTypeExtensions
     {
+        private const string SerializedDateFormat = "yyyy-MM-ddTHH:mm:ss.fffffff";
+
         /// <summary>
         /// The runtime type must match exactly: an int is not valid for Double, and null is valid
         /// for no type.
@@ -136,10 +138,9 @@ namespace Connecter.Model.BusinessObjects
                 case CustomPropertyType.Double:
                 return ((double)value).ToInvariantCultureString();
                 case CustomPropertyType.Date:
-                // Dates are written in the current culture's short date form and lose the time of
-                // day. They also read back correctly only under a compatible culture, because
-                // DeserializeValueFromString parses with the current culture.
-                return ((DateTime)value).ToShortDateString();
+                // Dates are written in one fixed invariant form with the time of day, so they read
+                // back the same under any culture.
+                return ((DateTime)value).ToString(SerializedDateFormat, CultureInfo.InvariantCulture);
                 default:
                 return value.ToString();
             }
@@ -163,7 +164,9 @@ namespace Connecter.Model.BusinessObjects
                 case CustomPropertyType.Double:
                 return double.Parse(value, CultureInfo.InvariantCulture);
                 case CustomPropertyType.Date:
-                return DateTime.Parse(value);
+                // Values stored before in the current culture's short date form still read that way.
+                return DateTime.TryParseExact(value, SerializedDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)
+                    ? date : DateTime.Parse(value);
                 default:
                 return null;
             }
