@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using Connecter.Components.Feedback;
 using Connecter.DataAccess;
 using Connecter.IO;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork;
 using Connecter.Teamwork.DataAccess;
 using Moq;
@@ -14,8 +18,8 @@ namespace Connecter.Tests.Teamwork
 {
     /// <summary>
     /// The hosted (PostgreSQL) workspace pieces that run without a server: the data providers the
-    /// PostgreSQL data access factory serves, the schema template a new workspace is made from, and
-    /// the workspace's identity.
+    /// PostgreSQL data access factory serves, the schema template a new workspace is made from, the
+    /// workspace's identity and a version comment's update.
     /// </summary>
     public class HostedWorkspaceTests
     {
@@ -76,6 +80,47 @@ namespace Connecter.Tests.Teamwork
 
             Assert.Equal<IWorkspace>(listed, opened);
             Assert.Contains(opened, workspaces);
+        }
+
+        /// <summary>
+        /// A version comment edited with a new reply (ID 0): the save gives the reply's entity an
+        /// ID, and the caller's reply takes it.
+        /// </summary>
+        [Fact]
+        public void ANewReplyOfAnUpdatedVersionCommentTakesTheIDItIsStoredUnder()
+        {
+            var author = new FeedbackAuthor(Guid.NewGuid(), "Ann");
+            var comment = new FeedbackComment(null, author);
+            comment.InitializeID(5);
+            comment.UpdateMarkups(null); // the markup type needs WPF
+            typeof(FeedbackComment).GetProperty("Replies").SetValue(comment, new[] { new FeedbackReply(author) });
+
+            var stored = new VersionFeedbackCommentEntity(null, 5, comment.Guid, author, "Scale it", "[]", DateTime.UtcNow, CommentStatus.Open);
+            var feedback = new Mock<IItemVersionFeedbackContextsDataProvider>();
+            feedback.Setup(f => f.GetCommentByID(5)).Returns(stored);
+            var versions = new Mock<IItemVersionsDataProvider>();
+            versions.Setup(v => v.GetRegistryByVersionGuid(It.IsAny<Guid>())).Returns(new Mock<IVersionActivityRegistry>().Object);
+            var command = new Mock<IWorkspaceCommandContext>();
+            command.Setup(c => c.GetDataProvider<IItemVersionFeedbackContextsDataProvider>()).Returns(feedback.Object);
+            command.Setup(c => c.GetDataProvider<IItemVersionsDataProvider>()).Returns(versions.Object);
+            // the save gives each new reply its ID
+            var workspace = new Mock<IWorkspaceServiceProvider>();
+            workspace.Setup(w => w.StartWorkspaceCommandAsync(It.IsAny<WorkspaceCommandOptions>(), It.IsAny<Func<IWorkspaceCommandContext, VersionFeedbackCommentEntity>>()))
+                .Returns((WorkspaceCommandOptions o, Func<IWorkspaceCommandContext, VersionFeedbackCommentEntity> f) =>
+                {
+                    var entity = f(command.Object);
+                    typeof(VersionFeedbackReplyEntity).GetProperty("ID").SetValue(entity.Replies.Single(), 9L);
+                    return Task.FromResult(entity);
+                });
+            var user = new Mock<IHostedTeamworkWorkspaceUser>();
+            user.Setup(u => u.Guid).Returns(author.Guid);
+            var state = new Mock<ITeamworkModuleState>();
+            state.Setup(s => s.ActiveUser).Returns(user.Object);
+
+            var result = new UpdateItemVersionCommentAction(state.Object, workspace.Object, new UpdateItemVersionCommentActionParams(Guid.NewGuid(), comment)).ExecuteAsync().Result;
+
+            Assert.Equal(FeedbackActionResult.Success, result);
+            Assert.Equal(9, comment.Replies.Single().ID);
         }
     }
 }

@@ -100,7 +100,7 @@ namespace Connecter.Components.Feedback
             // once it has been saved.
             foreach (var reply in this.Comment.Replies.Where(r => r.ID == 0))
             {
-                var replyEntity = commentEntity.Replies.FirstOrDefault(e => e.ID == reply.ID);
+                var replyEntity = commentEntity.Replies.FirstOrDefault(e => e.Guid == reply.Guid);
                 reply.InitializeID(replyEntity.ID);
             }
         }
