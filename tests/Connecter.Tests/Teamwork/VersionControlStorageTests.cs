@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -15,7 +16,11 @@ using Connecter.Teamwork;
 using Connecter.Teamwork.Components.VersionControlSystem;
 using Connecter.Teamwork.Components.VersionControlSystem.Azure;
 using Connecter.Teamwork.Components.VersionControlSystem.InFolder;
+using Connecter.Teamwork.Components.VersionControlSystem.OneDrive;
+using Moq;
 using sybelio.IO;
+using sybelio.api.Rest.Web;
+using sybelio.api.Rest.Web.JSON;
 using sybelio.api.Rest.Web.XML;
 using Xunit;
 
@@ -123,6 +128,42 @@ namespace Connecter.Tests.Teamwork
             Assert.Equal(2, blocks.Count);
             Assert.Equal(content, committed);
             Assert.Equal("Bearer sas-token", authorization);
+        }
+
+        /// <summary>
+        /// Listing a OneDrive folder that is not there: the folder's id lookup gets a 404 (from a
+        /// listener on 127.0.0.1 in place of the service), and the listing reports FolderNotFound.
+        /// </summary>
+        [Fact]
+        public void ListingAMissingOneDriveFolderReportsFolderNotFound()
+        {
+            var freePort = new TcpListener(IPAddress.Loopback, 0);
+            freePort.Start();
+            var port = ((IPEndPoint)freePort.LocalEndpoint).Port;
+            freePort.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            Task.Run(() =>
+            {
+                var ctx = listener.GetContext();
+                ctx.Response.StatusCode = 404;
+                ctx.Response.Close();
+            });
+            var factory = new Mock<IWebRequestFactory>();
+            factory.Setup(f => f.CreateGetRequest(It.IsAny<string>()))
+                .Returns((string url) => HttpWebRequestFactoryJSON.Instance.CreateGetRequest(url.Replace("https://graph.microsoft.com", $"http://127.0.0.1:{port}")));
+            var api = new OneDriveApi(null, null, null);
+            typeof(OneDriveApi).GetField("mWebRequestFactory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(api, factory.Object);
+
+            try
+            {
+                Assert.Equal(ListOneDriveItemsStatus.FolderNotFound, api.ListItemsAsync(WebDirectoryPath.Create("Missing")).Result.Status);
+            }
+            finally
+            {
+                listener.Close();
+            }
         }
 
         /// <summary>

@@ -37,13 +37,12 @@ namespace Connecter.Teamwork.Components.VersionControlSystem.OneDrive
         /// <returns></returns>
         public async Task<ListOneDriveItemsResult> ListItemsAsync(WebDirectoryPath directoryPath)
         {
-            // The folder id is resolved outside the request below, so a missing folder fails here
-            // through the id lookup's own error handling rather than being mapped to
-            // FolderNotFound.
-            var folderID = await GetItemIdAsync(directoryPath.ToWebResourcePath()).ConfigureAwait(false);
-
             return await mRequestService.MakeRequestAsync(async () =>
             {
+                // The folder id is resolved inside the request, so a missing folder's 404 from the
+                // id lookup is mapped to FolderNotFound below as well.
+                var folderID = await GetItemIdAsync(directoryPath.ToWebResourcePath()).ConfigureAwait(false);
+
                 var rsp = await mWebRequestFactory.CreateGetRequestWithAuthorization(OneDriveUrlProvider.GetFolderChildrenUrl(folderID),
                                         mRequestService.GetBearerTokenAuthHeaderValue())
                                                   .GetResponseAsync<OneDriveListItemsApiResult>().ConfigureAwait(false);
