@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Connecter.Extensibility;
 using Connecter.Teamwork;
 using Connecter.Teamwork.Components.WebCatalogsEventDispatcher;
 using Moq;
@@ -10,7 +11,8 @@ namespace Connecter.Tests.Teamwork
 {
     /// <summary>
     /// The web-catalog dispatcher's event step: tag events of a workspace are mapped, sent to the
-    /// web catalog and the sync progress is kept in the workspace's shared settings.
+    /// web catalog and the sync progress is kept in the workspace's shared settings, from which
+    /// the background process shows it.
     /// </summary>
     public class WebCatalogsDispatcherTests
     {
@@ -70,6 +72,21 @@ namespace Connecter.Tests.Teamwork
 
             progressStorage.ClearProgressAsync().Wait();
             Assert.Null(progressStorage.GetSyncProgressAsync().Result);
+        }
+
+        /// <summary>
+        /// A sync running without errors, with its progress kept in the workspace's settings, is
+        /// shown as running.
+        /// </summary>
+        [Fact]
+        public void ASyncRunningWithoutErrorsIsShownAsRunning()
+        {
+            IProgressStorage progressStorage = new ToDBProgressStorage(null, mSettingsFactory.Object);
+            progressStorage.SaveSyncProgressAsync(WebCatalogSyncProgress.Create(Guid.NewGuid(), StepType.SyncFromEvents, null, 41, false)).Wait();
+            var reporter = new WebCatalogsBackgroundProgress(null) { Status = BackgroundProcessStatus.Running };
+            reporter.AutoreportFromStorage(progressStorage);
+
+            Assert.Equal(BackgroundProcessStatus.Running, reporter.GetProgressAsync().Result.Status);
         }
     }
 }

@@ -69,8 +69,8 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 		}
 
 		/// <summary>
-		/// The status is always Failure here, even when there are no errors. Stored sync errors
-		/// come first, followed by this reporter's own Errors.
+		/// The status is Errored when there are errors, else this reporter's own Status. Stored
+		/// sync errors come first, followed by this reporter's own Errors.
 		/// </summary>
 		BackgroundProcessProgress CreateProgressFromSyncProgress(WebCatalogSyncProgress progress)
 		{
@@ -85,7 +85,7 @@ namespace Connecter.Teamwork.Components.WebCatalogsEventDispatcher
 			}
 			return new BackgroundProcessProgress(
 				Name, GetMessage(progress),
-				BackgroundProcessStatus.Errored,
+				activities.Any() ? BackgroundProcessStatus.Errored : Status,
 				activities, Activities);
 		}
 
