@@ -53,12 +53,12 @@ namespace Connecter.Teamwork.DataAccess.HostedWorkspace
 
         public ImageStorageType GetStorageType(ICustomImagePreview preview)
         {
-            // An encrypted local file name marks an external file; without one the image is taken
-            // to be in the database.
+            // A local file name marks an image stored in the database; without one the image is
+            // an external file.
             if (!preview.LocalFileNameEnc.IsNullOrEmpty())
-                return ImageStorageType.LinkedFromFS;
+                return ImageStorageType.StoredInWorkspace;
 
-            return ImageStorageType.StoredInWorkspace;
+            return ImageStorageType.LinkedFromFS;
         }
 
         public string GetStorageLocation(ICustomImagePreview preview)
