@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Connecter.Components.Feedback;
 using Connecter.DataAccess;
@@ -11,6 +12,7 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork;
 using Connecter.Teamwork.DataAccess;
+using Connecter.Teamwork.Tools.WorkspaceMigrationTool;
 using Moq;
 using Xunit;
 
@@ -121,6 +123,41 @@ namespace Connecter.Tests.Teamwork
 
             Assert.Equal(FeedbackActionResult.Success, result);
             Assert.Equal(9, comment.Replies.Single().ID);
+        }
+
+        /// <summary>
+        /// A rerun of the move from a shared-folder workspace links the assets the target holds
+        /// already by path and copies the attributes of the new assets alone.
+        /// </summary>
+        [Fact]
+        public void ARerunOfTheTransferCopiesTheAttributesOfTheNewAssetsOnly()
+        {
+            var folder = DirectoryPath.Create(Path.GetTempPath());
+            FilePath linked = folder.GetFilePath("linked.max"), added = folder.GetFilePath("added.max");
+            Func<FilePath, long, ItemEntity> item = (path, id) =>
+            {
+                var entity = new ItemEntity(path, null, ItemRating.None);
+                typeof(ItemEntity).GetProperty("ID").SetValue(entity, id);
+                return entity;
+            };
+            Func<FilePath, ItemAttribute> attribute = path => ItemAttribute.Create(Mock.Of<IBaseItem>(i => i.FilePath == path), 1, "x");
+            var source = new Mock<IWorkspaceServiceProvider>();
+            source.Setup(s => s.StartWorkspaceQuery(It.IsAny<Func<IWorkspaceQueryContext, IEnumerable<ItemEntity>>>())).Returns(new[] { item(linked, 1), item(added, 2) });
+            source.Setup(s => s.StartWorkspaceQuery(It.IsAny<Func<IWorkspaceQueryContext, IEnumerable<ItemAttribute>>>())).Returns(new[] { attribute(linked), attribute(added) });
+            var attributes = new Mock<IItemAttributesDataProvider>();
+            var target = new Mock<IWorkspaceCommandContext>();
+            target.Setup(c => c.GetDataProvider<IItemsDataProvider>()).Returns(Mock.Of<IItemsDataProvider>(p => p.GetAll(ItemLoadOptions.None) == new[] { item(linked, 7) }));
+            target.Setup(c => c.GetDataProvider<IItemAttributesDataProvider>()).Returns(attributes.Object);
+            var workspace = (ITeamworkWorkspace)new Mock<ITeamworkWorkspace>().As<IFileSystemWorkspace>().Object;
+            var transfer = new ServerlessTeamworkToHostedTeamworkWorkspaceTransferAction(null, null, null, new TeamworkWorkspaceAccessData(null, workspace, null, false), null, Mock.Of<IProgress<string>>(), 0);
+
+            foreach (var step in new[] { "TransferItems", "TransferItemAttributes" })
+            {
+                transfer.GetType().GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(transfer, new object[] { target.Object, source.Object });
+            }
+
+            attributes.Verify(p => p.Add(It.IsAny<ItemAttribute>()), Times.Once());
+            attributes.Verify(p => p.Add(It.Is<ItemAttribute>(a => a.FullPathEnc == added.FullPathEnc)));
         }
     }
 }

@@ -30,6 +30,11 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
         private bool mHasTransferedItems;
 
         /// <summary>
+        /// The encoded file paths of the source assets linked to assets the target already holds.
+        /// </summary>
+        private readonly HashSet<string> mLinkedItemsFullPathEnc = new HashSet<string>();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ServerlessTeamworkToHostedTeamworkWorkspaceTransferAction"/> class.
         /// </summary>
         /// <param name="fileSystem">The file system.</param>
@@ -237,6 +242,7 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
                         // destination assets by source ID still find it. Add throws on a repeated
                         // source ID, so the source must not yield the same ID twice.
                         mSourceItemIDDestinationItemMap.Add(sourceItem.ID, matchedItem);
+                        mLinkedItemsFullPathEnc.Add(sourceItem.FullPathEnc);
                     }
                     else
                     {
@@ -312,8 +318,12 @@ namespace Connecter.Teamwork.Tools.WorkspaceMigrationTool
             int entitiesTransferedCount = 0;
             foreach (var itemAttributeEntity in itemAttributes)
             {
-                // Attributes of every source asset are copied, including those of assets that were
-                // linked rather than copied.
+                // Assets linked rather than copied already have their attributes in the target.
+                if (mLinkedItemsFullPathEnc.Contains(itemAttributeEntity.FullPathEnc))
+                {
+                    continue;
+                }
+
                 destinationItemAttributesDataProvider.Add(itemAttributeEntity.Clone());
                 entitiesTransferedCount++;
                 if (entitiesTransferedCount >= EntityBatchCount)
