@@ -130,12 +130,12 @@ namespace Connecter.ViewModels.ItemsCatalogger {
                 this.mSettingsProvider.SetStringValue(ModelExtensions, mViewModel.ModelExtensionsInternal.Where(vm => vm.IsChecked).Select(vm => vm.Extension).ToString(';'));
                 this.mSettingsProvider.SetStringValue(ImageExtensions, mViewModel.ImageExtensionsInternal.Where(vm => vm.IsChecked).Select(vm => vm.Extension).ToString(';'));
 
-                // Returns false when every value was written and true when an exception stopped
+                // Returns true when every value was written and false when an exception stopped
                 // the save.
-                return false;
+                return true;
             } catch (Exception ex) {
                 Log.Error(ex, "Error while saving settings");
-                return true;
+                return false;
             }
         }
     }
