@@ -397,7 +397,7 @@ namespace Connecter.ViewModels.VersionControl
         public async void Initialize(IBaseItem item)
         {
             // When version control is off, the window closes before Item is set. Item stays null,
-            // and OnDispose later uses Item without a null check.
+            // which OnDispose allows for.
             if (VersionControlSystem.IsEnabled == false)
             {
                 // Version control no longer available. Close view.
@@ -407,8 +407,7 @@ namespace Connecter.ViewModels.VersionControl
             }
 
             this.Item = item;
-            // This subscription is removed in OnDispose, which dereferences Item. Disposal
-            // therefore assumes Initialize got at least this far.
+            // This subscription is removed in OnDispose when Item is set.
             this.Item.PropertyChanged += OnItemPropertyChangedEventHandler;
 
             try
@@ -886,8 +885,11 @@ namespace Connecter.ViewModels.VersionControl
                 this.CurrentContentViewModel.RefreshFinished -= OnCurrentContentViewModelRefreshFinishedEventHandler;
             }
 
-            // This throws a NullReferenceException if Initialize returned before setting Item.
-            this.Item.PropertyChanged -= OnItemPropertyChangedEventHandler;
+            // Item is null when Initialize returned before setting it.
+            if (this.Item != null)
+            {
+                this.Item.PropertyChanged -= OnItemPropertyChangedEventHandler;
+            }
 
             // Cancel all attachable tasks
             mTokenSource.Cancel();
