@@ -77,7 +77,7 @@ namespace Connecter.ViewModels.ImageItemsCatalogger
 		}
 
 		/// <summary>
-		/// Returns false when all values were stored and true when saving threw; the exception is
+		/// Returns true when all values were stored and false when saving threw; the exception is
 		/// logged, not rethrown.
 		/// </summary>
 		public bool TrySaveSettings()
@@ -99,12 +99,12 @@ namespace Connecter.ViewModels.ImageItemsCatalogger
 					? ImageItemsCataloggerRepositoryMode.FolderAndSubfolders : ImageItemsCataloggerRepositoryMode.SelectedFolderOnly;
 				mSettingsProvider.RepositoryMode = repositoryMode;
 
-				return false;
+				return true;
 			}
 			catch (System.Exception exception)
 			{
 				Log.Error(exception, "Error while saving settings");
-				return true;
+				return false;
 			}
 		}
 
