@@ -126,6 +126,36 @@ namespace Connecter.Tests.Teamwork
         }
 
         /// <summary>
+        /// The same for an asset comment: the reply keeps the ID it is stored under, so a later
+        /// update does not store it again.
+        /// </summary>
+        [Fact]
+        public void ANewReplyOfAnUpdatedAssetCommentTakesTheIDItIsStoredUnder()
+        {
+            var author = new FeedbackAuthor(Guid.NewGuid(), "Ann");
+            var comment = new FeedbackComment(null, author);
+            comment.InitializeID(5);
+            comment.UpdateMarkups(null); // the markup type needs WPF
+            typeof(FeedbackComment).GetProperty("Replies").SetValue(comment, new[] { new FeedbackReply(author) });
+            var feedback = Mock.Of<IItemFeedbackContextsDataProvider>(f => f.GetCommentByID(5) == new FeedbackCommentEntity(null, 5, comment.Guid, author, "Scale it", "[]", DateTime.UtcNow, CommentStatus.Open));
+            var command = Mock.Of<IWorkspaceCommandContext>(c => c.GetDataProvider<IItemFeedbackContextsDataProvider>() == feedback);
+            var workspace = new Mock<IWorkspaceServiceProvider>();
+            workspace.Setup(w => w.StartWorkspaceCommandAsync(It.IsAny<WorkspaceCommandOptions>(), It.IsAny<Func<IWorkspaceCommandContext, FeedbackCommentEntity>>()))
+                .Returns((WorkspaceCommandOptions o, Func<IWorkspaceCommandContext, FeedbackCommentEntity> f) =>
+                {
+                    var entity = f(command);
+                    typeof(FeedbackReplyEntity).GetProperty("ID").SetValue(entity.Replies.Single(), 9L);
+                    return Task.FromResult(entity);
+                });
+            var state = Mock.Of<ITeamworkModuleState>(s => s.ActiveUser == Mock.Of<IHostedTeamworkWorkspaceUser>(u => u.Guid == author.Guid));
+
+            var result = new UpdateItemCommentAction(state, workspace.Object, new UpdateItemCommentActionParams(Guid.NewGuid(), comment)).ExecuteAsync().Result;
+
+            Assert.Equal(FeedbackActionResult.Success, result);
+            Assert.Equal(9, comment.Replies.Single().ID);
+        }
+
+        /// <summary>
         /// A rerun of the move from a shared-folder workspace links the assets the target holds
         /// already by path and copies the attributes of the new assets alone.
         /// </summary>

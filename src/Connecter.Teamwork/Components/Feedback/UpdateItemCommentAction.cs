@@ -97,13 +97,13 @@ namespace Connecter.Components.Feedback
 
         private void InitializeNewReplies(FeedbackCommentEntity commentEntity)
         {
-            // Replies with ID 0 are treated as new; those that match a stored reply entity get
-            // that entity's ID.
+            // Replies with ID 0 are treated as new; each one that matches a stored reply entity by
+            // its Guid gets that entity's ID.
             var newReplies = Comment.Replies.Where((r) => { return r.ID == 0; });
 
             foreach (var reply in newReplies)
             {
-                var replyEntity = commentEntity.Replies.FirstOrDefault((e) => { return e.ID == reply.ID; });
+                var replyEntity = commentEntity.Replies.FirstOrDefault((e) => { return e.Guid == reply.Guid; });
 
                 if (replyEntity != null)
                 {
