@@ -27,13 +27,13 @@ namespace Connecter.Model.Repositories
 
                 if (changeStatus == ChangeStatusToCloudRepositoryStatus.Successful)
                 {
-                    // Skipped on AlreadyOnCloud, so the in-memory flag is set only when the
-                    // attribute was newly written.
+                    // Skipped on CloudRepositoryAlreadyExists, so the in-memory flag is set only
+                    // when the attribute was newly written.
                     mParams.Repository.ChangeIsCloudFolder(tx, true);
                 }
 
-                // Returned whatever the status, so callers can report that the folder already was
-                // a cloud folder.
+                // Returned whatever the status, so callers can report that the workspace already
+                // has a cloud folder.
                 return new ChangeStatusToCloudRepositoryResult(mParams.Repository, changeStatus);
             });
         }

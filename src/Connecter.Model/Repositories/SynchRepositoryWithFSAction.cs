@@ -139,7 +139,7 @@ namespace Connecter.Model.Repositories
                     continue;
                 }
 
-                // A child is synced again only when UpdateOnlyLoaded is set and it carries the
+                // A child is synced again only when UpdateTree is set and it carries the
                 // loaded-children property; without that flag no recursion happens.
                 if (mParams.SyncOptions.HasFlag(Model.RepositorySyncOptions.UpdateTree)
                     && child.Repository.ExternalProperties.Contains("AreChildrenLoadedExternalProperty"))
