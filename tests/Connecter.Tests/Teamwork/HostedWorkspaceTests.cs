@@ -84,6 +84,15 @@ namespace Connecter.Tests.Teamwork
             Assert.Contains(opened, workspaces);
         }
 
+        private static FeedbackComment StoredCommentWithANewReply(FeedbackAuthor author)
+        {
+            var comment = new FeedbackComment(null, author);
+            comment.InitializeID(5);
+            comment.UpdateMarkups(null); // the markup type needs WPF
+            typeof(FeedbackComment).GetProperty("Replies").SetValue(comment, new[] { new FeedbackReply(author) });
+            return comment;
+        }
+
         /// <summary>
         /// A version comment edited with a new reply (ID 0): the save gives the reply's entity an
         /// ID, and the caller's reply takes it.
@@ -92,10 +101,7 @@ namespace Connecter.Tests.Teamwork
         public void ANewReplyOfAnUpdatedVersionCommentTakesTheIDItIsStoredUnder()
         {
             var author = new FeedbackAuthor(Guid.NewGuid(), "Ann");
-            var comment = new FeedbackComment(null, author);
-            comment.InitializeID(5);
-            comment.UpdateMarkups(null); // the markup type needs WPF
-            typeof(FeedbackComment).GetProperty("Replies").SetValue(comment, new[] { new FeedbackReply(author) });
+            var comment = StoredCommentWithANewReply(author);
 
             var stored = new VersionFeedbackCommentEntity(null, 5, comment.Guid, author, "Scale it", "[]", DateTime.UtcNow, CommentStatus.Open);
             var feedback = new Mock<IItemVersionFeedbackContextsDataProvider>();
@@ -133,10 +139,7 @@ namespace Connecter.Tests.Teamwork
         public void ANewReplyOfAnUpdatedAssetCommentTakesTheIDItIsStoredUnder()
         {
             var author = new FeedbackAuthor(Guid.NewGuid(), "Ann");
-            var comment = new FeedbackComment(null, author);
-            comment.InitializeID(5);
-            comment.UpdateMarkups(null); // the markup type needs WPF
-            typeof(FeedbackComment).GetProperty("Replies").SetValue(comment, new[] { new FeedbackReply(author) });
+            var comment = StoredCommentWithANewReply(author);
             var feedback = Mock.Of<IItemFeedbackContextsDataProvider>(f => f.GetCommentByID(5) == new FeedbackCommentEntity(null, 5, comment.Guid, author, "Scale it", "[]", DateTime.UtcNow, CommentStatus.Open));
             var command = Mock.Of<IWorkspaceCommandContext>(c => c.GetDataProvider<IItemFeedbackContextsDataProvider>() == feedback);
             var workspace = new Mock<IWorkspaceServiceProvider>();

@@ -43,6 +43,18 @@ namespace Connecter.Tests.Teamwork
             Directory.Delete(mRoot, true);
         }
 
+        private static HttpListener ListenOnAFreePort(out int port)
+        {
+            var freePort = new TcpListener(IPAddress.Loopback, 0);
+            freePort.Start();
+            port = ((IPEndPoint)freePort.LocalEndpoint).Port;
+            freePort.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            return listener;
+        }
+
         private class RecordingProgress : IProgress<StoreFileContentProgressData>
         {
             public StoreFileContentProgressData Last;
@@ -83,16 +95,10 @@ namespace Connecter.Tests.Teamwork
         [Fact]
         public void ALargeContentIsUploadedToAzureAsBlocksAndCommittedInOrder()
         {
-            var freePort = new TcpListener(IPAddress.Loopback, 0);
-            freePort.Start();
-            var port = ((IPEndPoint)freePort.LocalEndpoint).Port;
-            freePort.Stop();
+            var listener = ListenOnAFreePort(out var port);
             var blocks = new ConcurrentDictionary<string, byte[]>();
             byte[] committed = null;
             string authorization = null;
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
             var server = Task.Run(() =>
             {
                 while (committed == null)
@@ -137,13 +143,7 @@ namespace Connecter.Tests.Teamwork
         [Fact]
         public void ListingAMissingOneDriveFolderReportsFolderNotFound()
         {
-            var freePort = new TcpListener(IPAddress.Loopback, 0);
-            freePort.Start();
-            var port = ((IPEndPoint)freePort.LocalEndpoint).Port;
-            freePort.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
+            var listener = ListenOnAFreePort(out var port);
             Task.Run(() =>
             {
                 var ctx = listener.GetContext();
