@@ -195,10 +195,11 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
        
         
         // Dialogs are awaited one after another, so only one is open at a time. Each dialog gets
-        // the params object itself.
+        // the params object itself; cancelling one creates no material and writes no library.
         foreach(var kv in allParams)
         {
-          await GetMaterialParams(kv.Key, kv.Value.Parameters).ConfigureAwait(false);
+          if(!await GetMaterialParams(kv.Key, kv.Value.Parameters).ConfigureAwait(false))
+            return;
         }
 
         await CreateMaterialsAsync(
@@ -215,7 +216,7 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
     }
 
 
-    async Task GetMaterialParams(string name, CreateMaterialInRevitParams prms)
+    async Task<bool> GetMaterialParams(string name, CreateMaterialInRevitParams prms)
     {
         var opts = new SettingsDialogOptions(
           string.Format("Material {0} Settings", name),
@@ -225,8 +226,9 @@ namespace Connecter.Components.Integration.Revit.ItemContextMenuCommands
           OKButtonCaption = "Create"
         };
     
-        await mSettingsDialog.ShowDialogAsync(opts)
+        var res = await mSettingsDialog.ShowDialogAsync(opts)
           .ConfigureAwait(false);
+        return res.UserChoice != DialogUserChoice.Cancel;
     }
 
     async Task CreateMaterialsAsync(
