@@ -111,8 +111,8 @@ namespace Connecter.Components.Integration.UnrealEngine
 
         /// <summary>
         /// Each supported preview is rewritten as PNG, with trailing digits trimmed from its name,
-        /// and the original is deleted. The delete sits outside the using block, so the read stream
-        /// is already closed.
+        /// and the original is deleted, unless it already is that PNG. The delete sits outside the
+        /// using block, so the read stream is already closed.
         /// </summary>
         private void ConvertPreviewsToPng()
         {
@@ -124,6 +124,9 @@ namespace Connecter.Components.Integration.UnrealEngine
                     var bitmapSource = BitmapSourceFactory.FromStream(fs);
                     var destinationFilePath = filePath.ChangeExtension(FileExtensions.PNG);
                     destinationFilePath = destinationFilePath.ChangeFileName(destinationFilePath.FileName.TrimDigitsFromEnd());
+                    // A PNG whose name has no trailing digits is already in place: it is kept as is.
+                    if (destinationFilePath == filePath)
+                        continue;
 
                     bitmapSource.Save(mFileSystem, destinationFilePath, BitmapSourceSaveFormat.Png);
                 }
