@@ -66,17 +66,6 @@ namespace Connecter.Components.DuplicateAssetsFinder
 				if (result.UserChoice != DialogUserChoice.Cancel)
 				{
 					var settings = result.GetSettings<DuplicateAssetsFinderSettings>();
-					// Whatever the dialog returned for extension, date range and folder is
-					// overwritten here, so the search always covers .avi files changed in the last
-					// year under this folder and its subfolders.
-					settings.FilterByExtensionsMode = DuplicateAssetsFilterByExtensionsMode.On;
-					settings.Extensions = new List<string> { ".avi" };
-					settings.FilterByDateMode = DuplicateAssetsFilterByDateMode.On;
-					settings.FromDate = DateTime.Now.AddYears(-1);
-					settings.ToDate = DateTime.Now;
-					settings.Directory = @"\\files.example\public\Work\Dev\Connecter\Files\Videos".ToDirectoryPath();
-					settings.SearchSelectedFolder = true;
-					settings.IncludeSubfolders = true;
 
 					// Releases the previous run's progress before replacing it; the constructor's
 					// no-op instance means there is always one to dispose.
