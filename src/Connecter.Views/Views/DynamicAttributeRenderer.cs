@@ -80,7 +80,7 @@ namespace Connecter.Views
 
         protected override void OnAttributeValueChanged()
         {
-            mUpdateValueGuard.GuardAndActivate(() => SyncValueWithAttribute());
+            SyncValueWithAttribute();
         }
 
         private void UpdatePropertyValueFromSelectedItems()
