@@ -97,13 +97,13 @@ namespace Connecter.Model.Items
             if (numberOfItems > 1)
             {
                 // The warning only appears when the dialog started empty but some selected file
-                // had text. Only Cancel stops the write; Yes and No both go on to apply the new
-                // text.
+                // had text. Only Yes goes on to apply the new text; No (or closing the dialog)
+                // stops the write.
                 if (anyItemHasDescription && StringUtil.IsNullOrEmpty(description))
                 {
                     questionResult = mMessageDialog.ShowQuestion("This will override existing descriptions within the currently\nselected files", "Yes", "No", false, "Cancel");
 
-                    if (questionResult == MessageDialogResult.Cancel)
+                    if (questionResult != MessageDialogResult.Yes)
                         return;
                 }
             }

@@ -256,5 +256,30 @@ namespace Connecter.Tests.Model
             Assert.Empty(loading.Invocations);
             dialog.Verify(d => d.SendWorkAsync(It.IsAny<Func<IMessageDialog, MessageDialogResult>>(), It.IsAny<System.Windows.Threading.DispatcherPriority>()), Times.Once());
         }
+
+        /// <summary>
+        /// Two files with differing descriptions get a new text, and the user answers No to the
+        /// overwrite warning: neither file's description is written.
+        /// </summary>
+        [Fact]
+        public void NoOnTheOverwriteDescriptionsWarning_WritesNoDescription()
+        {
+            var chair = new Mock<IBaseItem>();
+            chair.Setup(i => i.Description).Returns("a chair");
+            var table = new Mock<IBaseItem>();
+            table.Setup(i => i.Description).Returns("a table");
+            var items = new Mock<IItemsManager>();
+            var dialog = new Mock<IMessageDialog>();
+            dialog.Setup(d => d.ShowDialog(It.IsAny<MessageDialogOptions>())).Returns(MessageDialogResult.No);
+            var permissions = new Mock<IPermissionsManager>();
+            permissions.Setup(p => p.HasPermissionsFor(It.IsAny<string>())).Returns(true);
+            var input = new Mock<ITextInputDialog>();
+            input.Setup(d => d.ShowDialog(It.IsAny<TextInputDialogOptions>())).Returns(TextInputDialogResult.WithText("furniture"));
+
+            new EditItemDescription(items.Object, null, dialog.Object, permissions.Object, input.Object)
+                .Execute(ItemsContextMenuCommandContext.ForKeyPress(chair.Object, new[] { chair.Object, table.Object }));
+
+            items.Verify(m => m.SetItemDescriptionAsync(It.IsAny<IBaseItem>(), It.IsAny<string>()), Times.Never());
+        }
     }
 }
