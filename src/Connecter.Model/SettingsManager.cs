@@ -766,8 +766,9 @@ namespace Connecter.Model
         }
 
         /// <summary>
-        /// Application keys are checked against the provider. Workspace keys are answered from the
-        /// existence cache, and any other key returns false.
+        /// Application keys are checked against the provider. Workspace keys are checked against the
+        /// active workspace's settings once, then answered from the existence cache, and any other
+        /// key returns false.
         /// </summary>
         public Boolean SettingExists(UInt16 settingKey)
         {
@@ -787,6 +788,7 @@ namespace Connecter.Model
                     return cachedExists;
                 }
 
+                cachedExists = this.ActiveWorkspace.SettingsProvider.Exists(settingKey);
                 this.CacheSettingExistence(settingKey, cachedExists);
                 return cachedExists;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Connecter.Model;
+using Moq;
 using sybelio.IO;
 using Xunit;
 
@@ -56,6 +57,23 @@ namespace Connecter.Tests.Model
             provider.SetStringValue(SettingsKeys.MigrationData, "migrated");
 
             Assert.Equal(new[] { 3L, 5L }, provider.GetLongValues(SettingsKeys.LastActiveItemCollections));
+        }
+
+        [Fact]
+        public void AWorkspaceSettingStoredInTheActiveWorkspace_IsReportedAsExisting()
+        {
+            Directory.CreateDirectory(mDirectory);
+            var provider = new WorkspaceSettingsProviderFactory(new FileSystem()).CreateProvider();
+            provider.Initialize(Path.Combine(mDirectory, "settings.xml"));
+            provider.SetStringValue(SettingsKeys.MigrationData, "migrated");
+            var workspace = new Mock<IWorkspace>();
+            workspace.Setup(w => w.SettingsProvider).Returns(provider);
+
+            var manager = Open();
+            manager.InitializeActiveWorkspace(workspace.Object);
+
+            Assert.True(manager.SettingExists(SettingsKeys.MigrationData));
+            Assert.False(manager.SettingExists(SettingsKeys.RecentFolderPaths));
         }
     }
 }
