@@ -13,11 +13,11 @@ namespace Connecter.ViewModels
 		public const ushort Script = 9;
 
 		/// <summary>
-		/// Accepts only ids 1 to 5, Model through Video. Ids 6 to 9 return false.
+		/// Accepts the ids 1 to 9, Model through Script.
 		/// </summary>
 		public static bool IsValidID( ushort id )
 		{
-			return id >= ItemTypeIds.Model && id <= ItemTypeIds.Video;
+			return id >= ItemTypeIds.Model && id <= ItemTypeIds.Script;
 		}
 	}
 }

@@ -10,6 +10,7 @@ using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Teamwork.Items;
 using Connecter.UndoRedo;
+using Connecter.ViewModels;
 using Xunit;
 
 namespace Connecter.Tests.Core
@@ -191,6 +192,14 @@ namespace Connecter.Tests.Core
             Assert.Equal(new[] { "d" }, change.AddedItems);
             Assert.Equal(new[] { "a" }, change.RemovedItems);
             Assert.False(new[] { "x" }.DiffWith(new[] { "x" }).HasChanges);
+        }
+
+        [Fact]
+        public void Every_item_type_the_ids_define_is_a_valid_id_and_none_past_them()
+        {
+            Assert.All(new[] { ItemTypeIds.Model, ItemTypeIds.Video, ItemTypeIds.Audio, ItemTypeIds.Script }, id => Assert.True(ItemTypeIds.IsValidID(id)));
+            Assert.False(ItemTypeIds.IsValidID(0));
+            Assert.False(ItemTypeIds.IsValidID(10));
         }
 
         [Fact]
