@@ -388,7 +388,7 @@ namespace Connecter
 
     public static DictionaryOfHashSet<TKey, TObj> ToDictionaryOfHashSet<TKey, TObj>(this IEnumerable<TObj> items, Func<TObj, TKey> keySelector, IEqualityComparer<TKey> comparer = null)
     {
-      var dictionary = new DictionaryOfHashSet<TKey, TObj>();
+      var dictionary = new DictionaryOfHashSet<TKey, TObj>(comparer);
       foreach (var item in items)
       {
         dictionary.AddOrUpdate(keySelector(item), item);

@@ -4,6 +4,17 @@ namespace Connecter
 {
     public class DictionaryOfHashSet<TKey, TValue> : Dictionary<TKey, HashSet<TValue>>
     {
+        public DictionaryOfHashSet()
+        {
+        }
+
+        /// <summary>
+        /// A null comparer takes the key type's default equality.
+        /// </summary>
+        public DictionaryOfHashSet(IEqualityComparer<TKey> comparer) : base(comparer)
+        {
+        }
+
         /// <summary>
         /// Creates the set on first use for a key. Returns false when the value was already
         /// present.

@@ -195,6 +195,15 @@ namespace Connecter.Tests.Core
         }
 
         [Fact]
+        public void Grouping_into_sets_by_key_uses_the_given_key_comparer()
+        {
+            var groups = new[] { "Wood.png", "wood.jpg", "Stone.png" }.ToDictionaryOfHashSet(n => n.Substring(0, n.IndexOf('.')), StringComparer.OrdinalIgnoreCase);
+
+            Assert.Equal(2, groups.Count);
+            Assert.Equal(new[] { "Wood.png", "wood.jpg" }, groups["WOOD"].OrderBy(n => n, StringComparer.Ordinal));
+        }
+
+        [Fact]
         public void Every_item_type_the_ids_define_is_a_valid_id_and_none_past_them()
         {
             Assert.All(new[] { ItemTypeIds.Model, ItemTypeIds.Video, ItemTypeIds.Audio, ItemTypeIds.Script }, id => Assert.True(ItemTypeIds.IsValidID(id)));
