@@ -156,11 +156,12 @@ namespace Sybelio.FileFormats.Skp
                             return false;
                         }
 
-                        byte[] pngImage = new byte[endPNGPosition - startPNGPosition];
+                        // The image ends after the end chunk's 4-byte tag and its 4-byte checksum.
+                        byte[] pngImage = new byte[endPNGPosition + 8 - startPNGPosition];
                         // The chunk loop has already moved the stream past these bytes, so it
                         // seeks back to copy the image bytes directly from the file.
                         reader.BaseStream.Seek(startPNGPosition, SeekOrigin.Begin);
-                        reader.Read(pngImage, 0, (endPNGPosition - startPNGPosition));
+                        reader.Read(pngImage, 0, (endPNGPosition + 8 - startPNGPosition));
 
                         thumbnail = LoadImage(pngImage);
                         return true;
@@ -277,16 +278,16 @@ namespace Sybelio.FileFormats.Skp
             byte[] fileData = File.ReadAllBytes(filePath);
             int startPNG = SearchBytes_OLD(fileData, START_PNG);
             int endPNG = SearchBytes_OLD(fileData, END_PNG);
-            // The end index marks the first byte of the end marker. Adding 4 takes in the whole
-            // marker.
-            if (startPNG == -1 || endPNG == -1 || endPNG + 4 < startPNG)
+            // The end index marks the first byte of the end marker. Adding 8 takes in the whole
+            // marker and the end chunk's 4-byte checksum after it.
+            if (startPNG == -1 || endPNG == -1 || endPNG + 8 < startPNG)
             {
                 thumbnail = null;
                 return false;
             }
 
-            byte[] pngImage = new byte[endPNG + 4 - startPNG];
-            Array.Copy(fileData, startPNG, pngImage, 0, endPNG + 4 - startPNG);
+            byte[] pngImage = new byte[endPNG + 8 - startPNG];
+            Array.Copy(fileData, startPNG, pngImage, 0, endPNG + 8 - startPNG);
 
             thumbnail = LoadImage(pngImage);
             return true;
