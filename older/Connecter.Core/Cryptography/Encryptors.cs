@@ -82,7 +82,8 @@ namespace Connecter.Cryptography
             using (var rijndael = new RijndaelManaged())
             {
                 // Must match Decrypt. Zero padding fills the last 16-byte block and is not
-                // stripped on decrypt, so 20 bytes of input come back as 32.
+                // stripped on decrypt, so 20 bytes of input come back as 32; text read back
+                // through DecryptFromBase64String drops the padding's null characters.
                 rijndael.Padding = PaddingMode.Zeros;
                 rijndael.Key = encryptionKey.Key;
                 rijndael.IV = encryptionKey.IV;

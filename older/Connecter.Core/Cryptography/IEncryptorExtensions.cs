@@ -20,8 +20,9 @@ namespace Connecter.Cryptography
         public static string DecryptFromBase64String<TEncryptionKey>(this IEncryptor<TEncryptionKey> encryptor, string cipherText, Encoding encoding, TEncryptionKey encryptionKey)
         {
             // Throws FormatException if cipherText is not valid Base64; the decrypted bytes are
-            // then decoded with the given encoding.
-            return encoding.GetString(encryptor.Decrypt(Convert.FromBase64String(cipherText), encryptionKey));
+            // then decoded with the given encoding. The zeros that pad the Rijndael cipher's last
+            // block decode as trailing null characters, which are dropped.
+            return encoding.GetString(encryptor.Decrypt(Convert.FromBase64String(cipherText), encryptionKey)).TrimEnd('\0');
         }
     }
 }

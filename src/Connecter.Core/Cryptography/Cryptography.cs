@@ -168,7 +168,8 @@ namespace Connecter.Cryptography
 		{
 			var cipherBytes = Convert.FromBase64String(cipherText);
 			var plainBytes = encryptor.Decrypt(cipherBytes, encryptionKey);
-			var plainText = encoding.GetString(plainBytes); // PlainString
+			// The zeros that pad the Rijndael cipher's last block decode as trailing null characters.
+			var plainText = encoding.GetString(plainBytes).TrimEnd('\0'); // PlainString
 
 			return plainText;
 		}

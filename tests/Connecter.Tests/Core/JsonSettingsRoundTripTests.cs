@@ -43,6 +43,17 @@ namespace Connecter.Tests.Core
             Assert.Null(read.MissingFile);
         }
 
+        [Fact]
+        public void A_rijndael_encrypted_utf16_setting_reads_back_as_the_stored_text()
+        {
+            var key = Encryptors.Rijndael.GenerateEncryptionKey();
+
+            // 12 UTF-16 characters fill 24 bytes, so the cipher's last block is padded with zeros.
+            var cipherText = Encryptors.Rijndael.EncryptToBase64String("access-token", System.Text.Encoding.Unicode, key);
+
+            Assert.Equal("access-token", Encryptors.Rijndael.DecryptFromBase64String(cipherText, System.Text.Encoding.Unicode, key));
+        }
+
         public class CachedFile
         {
             public sybelio.IO.FileIdentity Identity { get; set; }
