@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Connecter.Authentication;
+using Connecter.Components.StorageProviderViewer;
 using Connecter.Cryptography;
 using Connecter.IO;
 using Connecter.Model.Items;
@@ -86,6 +87,25 @@ namespace Connecter.Tests.Teamwork
             provider.DeleteAllStoredContentForItemAsync(asset).Wait();
             Assert.False(provider.IsContentAvailableAsync(asset, hash, StorageLocation.Subfolder(variant)).Result);
             Assert.False(provider.GetContentAsync(ItemContentData.InRootFolder(asset, hash, ContentStorageOptions.Compressed)).Result.IsSuccessful);
+        }
+
+        /// <summary>
+        /// The storage viewer lists the version control's own data store, here a local folder.
+        /// </summary>
+        [Fact]
+        public void TheStorageViewerListsTheFilesOfTheVersionControlsDataStore()
+        {
+            File.WriteAllText(Path.Combine(mRoot, "chair.max"), "chair");
+            var api = new Mock<IConnecterAppApi>();
+            api.Setup(a => a.GetVersionControlAsync(It.IsAny<IHostedTeamworkWorkspace>()))
+                .ReturnsAsync(GetVersionControlResult.Available(Guid.NewGuid(), WorkspaceDataStoreInfo.Local(DirectoryPath.Create(mRoot))));
+            var state = new Mock<ITeamworkModuleState>();
+            state.Setup(s => s.ActiveWorkspace).Returns(Mock.Of<IHostedTeamworkWorkspace>());
+            var service = new StorageProviderFoldersService(new FileSystem(), api.Object, state.Object);
+
+            var items = service.GetStorageItemsInFolderAsync(WebDirectoryPath.Empty).Result;
+
+            Assert.Equal("chair.max", Assert.IsType<StorageFile>(Assert.Single(items)).Path.FullPath);
         }
 
         /// <summary>

@@ -4,6 +4,12 @@ using System.ComponentModel.Composition;
 using System.IO;
 using System.Threading.Tasks;
 using Connecter.IO;
+using Connecter.Teamwork.Components.VersionControlSystem.AmazonS3;
+using Connecter.Teamwork.Components.VersionControlSystem.Azure;
+using Connecter.Teamwork.Components.VersionControlSystem.Dropbox;
+using Connecter.Teamwork.Components.VersionControlSystem.Google.Drive;
+using Connecter.Teamwork.Components.VersionControlSystem.Google.ObjectStorage;
+using Connecter.Teamwork.Components.VersionControlSystem.OneDrive;
 using sybelio;
 using sybelio.IO;
 
@@ -102,7 +108,37 @@ namespace Connecter.Components.StorageProviderViewer
 		{
             if (!mIsInitialized)
 			{
-				var result = await mConnecterAppApi.GetVersionControlAsync((Teamwork.IHostedTeamworkWorkspace)mTeamworkModuleState.ActiveWorkspace).ConfigureAwait(false);
+				var workspace = (Teamwork.IHostedTeamworkWorkspace)mTeamworkModuleState.ActiveWorkspace;
+				var result = await mConnecterAppApi.GetVersionControlAsync(workspace).ConfigureAwait(false);
+				var dataStoreInfo = result.DataStoreInfo;
+
+				// The storage API follows the version control's data store, with its access refreshed
+				// as version control's is.
+				switch (dataStoreInfo.Type)
+				{
+					case Teamwork.WorkspaceDataStoreType.Dropbox:
+						mStorageApi = new DropboxStorage(new DropboxApi(workspace, dataStoreInfo.AccessToken, mConnecterAppApi.RefreshVersionControlAccessTokenAsync));
+						break;
+					case Teamwork.WorkspaceDataStoreType.OneDrive:
+						mStorageApi = new OneDriveStorage(new OneDriveApi(workspace, new Authentication.AccessTokenData(dataStoreInfo.AccessToken, null), mConnecterAppApi.RefreshVersionControlAccessTokenAsync));
+						break;
+					case Teamwork.WorkspaceDataStoreType.GoogleDrive:
+						mStorageApi = new GoogleDriveStorage(new GoogleDriveApi(workspace, dataStoreInfo.GoogleDriveStorgeData, mConnecterAppApi.RefreshVersionControlAccessTokenAsync));
+						break;
+					case Teamwork.WorkspaceDataStoreType.Local:
+						mStorageApi = new LocalStorage(mFileSystem, dataStoreInfo.LocalDirectoryPath);
+						break;
+					case Teamwork.WorkspaceDataStoreType.GoogleObjectStore:
+						mStorageApi = new GoogleObjectStore(new GoogleObjectStorageApi(workspace, dataStoreInfo.GoogleObjectStorageData, mConnecterAppApi.RefreshVersionControlAccessTokenAsync));
+						break;
+					case Teamwork.WorkspaceDataStoreType.AzureBlobStore:
+						mStorageApi = new AzureBloblStorage(new AzureBlobStoreApi(workspace, dataStoreInfo.AzureBlobStorageData, mConnecterAppApi.RefreshVersionControlAccessTokenAsync));
+						break;
+					case Teamwork.WorkspaceDataStoreType.AmazonS3:
+						mStorageApi = new AmazonS3Storage(new AmazonS3Api(workspace, dataStoreInfo.AWSStorageData, mConnecterAppApi.RefreshVersionControlAccessTokenAsync));
+						break;
+				}
+				mIsInitialized = true;
 			}
 		}
 		#region Raise Events
