@@ -175,8 +175,8 @@ namespace Connecter.ViewModels
             get { return mAreAllActionsSelected; }
             set
             {
-                // The early return also stops the recursion when Refresh recomputes this property
-                // from the selection counts.
+                // The early return keeps a repeated value from selecting or deselecting every
+                // action again.
                 if (mAreAllActionsSelected == value) { return; }
                 mAreAllActionsSelected = value;
                 OnPropertyChanged("AreAllActionsSelected");
@@ -381,8 +381,10 @@ namespace Connecter.ViewModels
         }
         void RefreshAreAllActionsSelected()
         {
-            // An empty queue with nothing selected counts as all selected (0 == 0).
-            AreAllActionsSelected = mSelectedActions.Count == mActions.Count;
+            // An empty queue with nothing selected counts as all selected (0 == 0). The field is
+            // set directly: the setter would select or deselect every action to match.
+            mAreAllActionsSelected = mSelectedActions.Count == mActions.Count;
+            OnPropertyChanged("AreAllActionsSelected");
         }
 
         void RefreshFriendlyState()
