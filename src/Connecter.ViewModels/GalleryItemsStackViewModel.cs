@@ -397,8 +397,11 @@ namespace Connecter.ViewModels
             if (firstResult == null)
             {
                 // An empty stack counts as a type change, so the loader is rebuilt and the
-                // thumbnail and mixed-type state are cleared.
+                // thumbnail and mixed-type state are cleared. The removed first item is let go,
+                // its handlers detached, so the rebuilt loader has no item to load.
                 itemTypeChanged = true;
+                UnhookFromItemEvents();
+                mFirstItem = null;
                 PreviewThumbnail = null;
                 PreviewThumbnailStatus = ImageStatus.NotLoaded;
                 mContainsMixedItemTypes = false;
@@ -433,8 +436,8 @@ namespace Connecter.ViewModels
                 CreatePreviewsLoader();
 
                 // A Missing status before the change means no preview was available, so no load is
-                // attempted for the new loader.
-                if (loadingStateBeforeChange != ImageStatus.Missing)
+                // attempted for the new loader; nor is one for an empty stack.
+                if (loadingStateBeforeChange != ImageStatus.Missing && mFirstItem != null)
                 {
                     LoadThumbnail();
                 }
