@@ -441,19 +441,20 @@ namespace Connecter.ViewModels.VersionControl
                     var versionViewModel = this.mVersions.FirstOrDefault(r => r.Version.VersionNumber == versionNumber);
                     if (versionViewModel != null)
                     {
-                        // Both branches clear the selection and then select the wanted version, so
-                        // the result is always exactly one selected version. This holds even if
-                        // that version was the one already selected.
+                        // Both branches deselect the selected versions (each leaves SelectedVersions
+                        // as it flips) and then select the wanted version, so the result is always
+                        // exactly one selected version. This holds even if that version was the one
+                        // already selected.
                         if (this.SelectedVersions.Count == 1 && versionViewModel != this.SelectedVersions.First())
                         {
                             // A single, different version is selected, deselect it, and select version wanted
-                            this.SelectedVersions.Clear();
+                            foreach (var selectedVersion in this.SelectedVersions.ToArray()) selectedVersion.IsSelected = false;
                             versionViewModel.IsSelected = true;
                         }
                         else
                         {
                             // Select version
-                            this.SelectedVersions.Clear();
+                            foreach (var selectedVersion in this.SelectedVersions.ToArray()) selectedVersion.IsSelected = false;
                             versionViewModel.IsSelected = true;
                         }
                     }
