@@ -1,7 +1,21 @@
+using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Connecter.DataAccess;
+using Connecter.Extensibility;
+using Connecter.IO;
+using Connecter.Model;
+using Connecter.Model.BusinessObjects;
 using Connecter.Model.BusinessObjects.WebProducts;
+using Connecter.Model.Web;
+using Connecter.Model.WebProducts;
+using Connecter.Model.WebProducts.DC;
+using Moq;
+using sybelio.IO;
 using Xunit;
 
 namespace Connecter.Tests.Model
@@ -49,6 +63,60 @@ namespace Connecter.Tests.Model
             Assert.Equal(NotifyCollectionChangedAction.Replace, reported.Action);
             Assert.Equal("chair-v2.max", reported.NewItems.Cast<IWebProductFile>().Single().FileName);
             Assert.Equal("chair.max", reported.OldItems.Cast<IWebProductFile>().Single().FileName);
+        }
+
+        [Fact]
+        public void TheAutomaticMatcherFreesTheLockItSharesWithManualScans_WhenItsScanEnds()
+        {
+            var syncLock = new object();
+            var folder = DirectoryPath.Create(Path.Combine(Path.GetTempPath(), "library"));
+            var fileSystem = new Mock<IFileSystem>();
+            fileSystem.Setup(f => f.DirectoryExists(folder.FullPath)).Returns(true);
+            fileSystem.Setup(f => f.EnumerateFiles(folder.FullPath, "*", SearchOption.TopDirectoryOnly))
+                .Returns(new[] { Path.Combine(folder.FullPath, "table.max"), Path.Combine(folder.FullPath, "lamp.max") });
+            fileSystem.Setup(f => f.EnumerateDirectories(folder.FullPath, SearchOption.TopDirectoryOnly)).Returns(new string[0]);
+            var repository = new Mock<IRepository>();
+            repository.Setup(r => r.DirectoryPath).Returns(folder);
+            var repositories = new Mock<IRootRepositoriesContainer>();
+            repositories.Setup(r => r.AreRootRepositoriesLoaded).Returns(true);
+            repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { repository.Object }.GetEnumerator());
+            var account = new Mock<IDCWebAccountManager>();
+            account.Setup(a => a.IsUserLoggedIn).Returns(true);
+            account.Setup(a => a.LoggedInUser).Returns(new User());
+            var workspace = new Mock<IWorkspace>();
+            workspace.Setup(w => w.WorkspaceType).Returns(WorkspaceType.Personal);
+            var product = new Product { ID = 1, Name = "Chair", IDOnWeb = 12 };
+            product.ProductFiles.Add(new ProductFile { ID = 3, FileName = "chair.max" });
+            var matcher = new AutomaticProductFilesMatcher(syncLock, workspace.Object, fileSystem.Object, account.Object, repositories.Object,
+                new Mock<IDCWebProductsUpdatesManager>().Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new UserProducts(new DCWebProduct(product, null)));
+
+            matcher.Initialize();
+
+            var process = (IBackgroundProcess)matcher;
+            for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
+                Thread.Sleep(10);
+            Assert.Equal(BackgroundProcessStatus.Finished, process.GetProgressAsync().Result.Status);
+            Assert.True(Monitor.TryEnter(syncLock, 1000));
+            Monitor.Exit(syncLock);
+        }
+
+        /// <summary>
+        /// The signed-in user's products, as the service provider hands them out; the test calls
+        /// nothing else of it.
+        /// </summary>
+        class UserProducts : IDCWebProductsServiceProvider
+        {
+            readonly IWebProduct[] mProducts;
+            public UserProducts(params IWebProduct[] products) { mProducts = products; }
+            public Task<IEnumerable<IWebProduct>> GetOrDownloadUserProductsAsync(User user) { return Task.FromResult<IEnumerable<IWebProduct>>(mProducts); }
+            public string DCRestApiLocale { get { throw new NotSupportedException(); } }
+            public DCWebProduct CreateWebProduct(Product product) { throw new NotSupportedException(); }
+            public IEnumerable<IWebProduct> CreateWebProducts(IEnumerable<Product> products) { throw new NotSupportedException(); }
+            public Task<IEnumerable<IWebProduct>> SaveWebProductsToDBAsync(User user, IEnumerable<DCWebProductPartsHolder> webProductsInfo) { throw new NotSupportedException(); }
+            public IEnumerable<IWebProduct> SaveWebProductsToDB(IWorkspaceCommandContext commandContext, User user, IEnumerable<DCWebProductPartsHolder> products) { throw new NotSupportedException(); }
+            public Task<IEnumerable<IWebProduct>> GetSampleProductsAsync() { throw new NotSupportedException(); }
+            public Task<IEnumerable<IWebProduct>> GetOrDownloadUserProductsAsync(User user, CancellationToken cancellation) { throw new NotSupportedException(); }
+            public IEnumerable<DCWebProductPartsHolder> DownloadProductsData(IEnumerable<sybelio.api.Rest.Data.Items.ProductInfo> purchasedProducts, CancellationToken cancellation) { throw new NotSupportedException(); }
         }
     }
 }

@@ -626,9 +626,10 @@ namespace Connecter.Model.WebProducts.DC
                 base.OnBeforeMatchFile(fsFileFullPath);
                 mInfo.ProcessedFilesCount++;
                 Message = mInfo.ToString();
-                // Entered here so that OnAfterMatchFile can call Monitor.Wait on the same object
-                // for this file.
-                Monitor.Enter(mMatchSyncLock);
+                // Entered at the first file, once, so that OnAfterMatchFile can call Monitor.Wait on
+                // the same object for each file, and the base releases it after the match.
+                if (!Monitor.IsEntered(mMatchSyncLock))
+                    Monitor.Enter(mMatchSyncLock);
             }
 
             protected override void OnAfterMatchFile(string fsFileFullPath, int matchedProductFilesCount)
