@@ -66,14 +66,22 @@ namespace Connecter.Tests.Model
         }
 
         [Fact]
-        public void TheAutomaticMatcherFreesTheLockItSharesWithManualScans_WhenItsScanEnds()
+        public void TheAutomaticMatcherRestartedDuringAScan_EndsFinished_AndFreesTheLockItSharesWithManualScans()
         {
             var syncLock = new object();
+            var scanning = new ManualResetEventSlim();
+            var goOn = new ManualResetEventSlim();
+            int scans = 0;
             var folder = DirectoryPath.Create(Path.Combine(Path.GetTempPath(), "library"));
             var fileSystem = new Mock<IFileSystem>();
             fileSystem.Setup(f => f.DirectoryExists(folder.FullPath)).Returns(true);
             fileSystem.Setup(f => f.EnumerateFiles(folder.FullPath, "*", SearchOption.TopDirectoryOnly))
-                .Returns(new[] { Path.Combine(folder.FullPath, "table.max"), Path.Combine(folder.FullPath, "lamp.max") });
+                .Returns(() =>
+                {
+                    // The first scan waits here until the restart has been asked for.
+                    if (Interlocked.Increment(ref scans) == 1) { scanning.Set(); goOn.Wait(5000); }
+                    return new[] { Path.Combine(folder.FullPath, "table.max"), Path.Combine(folder.FullPath, "lamp.max") };
+                });
             fileSystem.Setup(f => f.EnumerateDirectories(folder.FullPath, SearchOption.TopDirectoryOnly)).Returns(new string[0]);
             var repository = new Mock<IRepository>();
             repository.Setup(r => r.DirectoryPath).Returns(folder);
@@ -87,15 +95,23 @@ namespace Connecter.Tests.Model
             workspace.Setup(w => w.WorkspaceType).Returns(WorkspaceType.Personal);
             var product = new Product { ID = 1, Name = "Chair", IDOnWeb = 12 };
             product.ProductFiles.Add(new ProductFile { ID = 3, FileName = "chair.max" });
+            var updates = new Mock<IDCWebProductsUpdatesManager>();
             var matcher = new AutomaticProductFilesMatcher(syncLock, workspace.Object, fileSystem.Object, account.Object, repositories.Object,
-                new Mock<IDCWebProductsUpdatesManager>().Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new UserProducts(new DCWebProduct(product, null)));
+                updates.Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new UserProducts(new DCWebProduct(product, null)));
 
             matcher.Initialize();
+            Assert.True(scanning.Wait(5000));
+            // A product bought during the scan restarts it.
+            var newProduct = new Product { ID = 2, Name = "Desk", IDOnWeb = 13 };
+            newProduct.ProductFiles.Add(new ProductFile { ID = 4, FileName = "desk.max" });
+            updates.Raise(u => u.NewProductsAvailable += null, updates.Object, new NewProductsAvailableEventArgs(new[] { new DCWebProduct(newProduct, null) }));
+            goOn.Set();
 
             var process = (IBackgroundProcess)matcher;
             for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
                 Thread.Sleep(10);
             Assert.Equal(BackgroundProcessStatus.Finished, process.GetProgressAsync().Result.Status);
+            // A manual scan can take the shared lock now.
             Assert.True(Monitor.TryEnter(syncLock, 1000));
             Monitor.Exit(syncLock);
         }

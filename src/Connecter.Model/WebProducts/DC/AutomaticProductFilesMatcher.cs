@@ -553,16 +553,18 @@ namespace Connecter.Model.WebProducts.DC
                 var products = mWebProducts.ToArray();
                 var directories = mDirectories.ToArray();
 
-                mCancellationTokenSource = new CancellationTokenSource();
-                this.StartMatchAsync(directories, products, mCancellationTokenSource.Token)
+                var cancellationTokenSource = mCancellationTokenSource = new CancellationTokenSource();
+                this.StartMatchAsync(directories, products, cancellationTokenSource.Token)
                     .ContinueOnDefaultContext()
                     .WhenFinishes(t =>
                     {
                         lock (mLock)
                         {
                             // mIsRunning is cleared by Stop, so a continuation from a stopped run
-                            // only refreshes the message and leaves Status as Stop set it.
-                            if (!mIsRunning)
+                            // only refreshes the message and leaves Status as Stop set it. A run
+                            // that a restart replaced with a new one does the same, and leaves
+                            // mIsRunning and Status to the new run.
+                            if (!mIsRunning || (mCancellationTokenSource != null && mCancellationTokenSource != cancellationTokenSource))
                             {
                                 UpdateMessage();
                                 return;
