@@ -104,8 +104,9 @@ namespace Connecter.Controls
         }
 
         /// <summary>
-        /// A candidate is accepted only if it parses and lies within the bounds, so with MinValue 1
-        /// a typed "0" is refused even on the way to "0.5".
+        /// A candidate is accepted only if it parses and lies at or below MaxValue. Values under
+        /// MinValue are allowed here so that, with MinValue 10, "1" can be typed on the way to
+        /// "15"; MinValue is checked when the text goes into Value.
         /// </summary>
         private bool ValidateText(string text)
         {
@@ -124,7 +125,7 @@ namespace Connecter.Controls
             // filter double
             var value = 0.0;
 
-            return double.TryParse(text, out value) && MinValue <= value && value <= MaxValue;
+            return double.TryParse(text, out value) && value <= MaxValue;
         }
 
         private void UpdateTextFromValue(double newValue)
@@ -169,13 +170,14 @@ namespace Connecter.Controls
             if (!UpdateValueOnTextChange)
                 return;
 
-            // Text that fails to parse, such as "12.", leaves Value unchanged.
+            // Text that fails to parse, such as "12.", leaves Value unchanged, and so does text under
+            // MinValue, which may be typed on the way to a value in range.
             mValueChangeGuard.GuardAndActivate(
                 () =>
                 {
                     var d = 0.0;
 
-                    if (double.TryParse(Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
+                    if (double.TryParse(Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) && MinValue <= d)
                         Value = d;
 
                 });
@@ -204,7 +206,13 @@ namespace Connecter.Controls
                         var d = 0.0;
 
                         if (double.TryParse(Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
-                            Value = d;
+                        {
+                            // Text under MinValue shows the current Value again.
+                            if (MinValue <= d)
+                                Value = d;
+                            else
+                                UpdateTextFromValue(Value);
+                        }
                     }
                     
                 });
