@@ -94,6 +94,20 @@ namespace Connecter.Views
             SwitchSelectedState(isSelected, useTransitions: true);
         }
 
+        /// <summary>
+        /// Child containers are TreeViewItemExs too, as TreeViewEx makes them for its top level, so
+        /// nested items get the same input dispatch and visual states.
+        /// </summary>
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new TreeViewItemEx();
+        }
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            return item is TreeViewItemEx;
+        }
+
         #endregion
 
         #region Input pattern
