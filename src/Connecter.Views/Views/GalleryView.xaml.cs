@@ -295,8 +295,8 @@ namespace Connecter.Views
       }
 
       // Now, how many rows we should skip is the difference between the endingRow and the redered
-      // point in the list
-      int skipRows = beginningRow + Math.Abs(endingRow - rowNumberSelectedItem);
+      // point in the list, fewer when the target lies above the visible rows
+      int skipRows = beginningRow + (rowNumberSelectedItem - endingRow);
 
       // Result point is
       double resultPoint = skipRows * offset;
