@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading.Tasks;
 using Connecter.Components.Integration;
+using Connecter.Components.Integration.InstallerActions;
 using Connecter.IO;
+using Moq;
 using sybelio.IO;
 using Xunit;
 
@@ -72,6 +75,68 @@ namespace Connecter.Tests.Components
 
             new PluginExtractor(new FileSystem(), PluginExtractionOptions.OverwriteExisingFiles).Extract(CreatePackage(), new[] { folder });
             Assert.Equal("print('bridge')", File.ReadAllText(installed));
+        }
+
+        // A plugins folder in which new files cannot be made (a program folder for a user who is
+        // not an administrator), so updates there go through the installer tool.
+        private class ReadOnlyFolderFileSystem : FileSystem
+        {
+            private readonly string mFolder;
+
+            public ReadOnlyFolderFileSystem(string folder)
+            {
+                mFolder = folder;
+            }
+
+            protected override FileStream OpenFileStreamCore(string fullPath, FileMode mode, FileAccess access, FileShare share, int bufferSize, FileOptions options)
+            {
+                if (Path.GetDirectoryName(fullPath) == mFolder)
+                    throw new UnauthorizedAccessException();
+                return base.OpenFileStreamCore(fullPath, mode, access, share, bufferSize, options);
+            }
+        }
+
+        // The installations recorded by an update.
+        private class RecordedInstallations : IPluginInstallationsProvider
+        {
+            public readonly System.Collections.Generic.List<PluginInstallationInfo> Added = new System.Collections.Generic.List<PluginInstallationInfo>();
+
+            public void AddOrUpdateInstallation(PluginInstallationInfo installation)
+            {
+                Added.Add(installation);
+            }
+
+            public void RemoveInstallation(PluginInstallationInfo installation)
+            {
+            }
+        }
+
+        private UpdateInstalledPluginsAction CreateUpdate(IFileSystem fileSystem, RecordedInstallations installations, params PluginInstallationInfo[] installed)
+        {
+            var settings = new Mock<ISettingsManager>();
+            settings.Setup(s => s.TemporaryDataDirectory).Returns(DirectoryPath.Create(mRoot));
+            var data = new PluginData(new VersionInfo(1, 1, 0), File.ReadAllBytes(CreatePackage().FullPath));
+            return new UpdateInstalledPluginsAction(fileSystem, settings.Object, installations,
+                new UpdateInstalledPluginsActionParams(installed.Select(i => new PluginUpdateData(i, data)).ToArray(), PluginExtractionOptions.None));
+        }
+
+        [Fact]
+        public async Task An_update_made_by_the_installer_tool_records_the_plugin_root_folder()
+        {
+            var folder = CreateFolder("app");
+            var root = DirectoryPath.Create(Directory.CreateDirectory(Path.Combine(folder.FullPath, "ConnecterBridge")).FullName);
+            File.WriteAllText(Path.Combine(root.FullPath, "bridge.py"), "old");
+            var installed = await new PluginDirectoryReader(new FileSystem()).ReadInstallationInfoAsync(root);
+            // Stands in for the installer tool: it puts the plugin's folder back.
+            PluginInstallerTool.ToolPath = Path.Combine(mRoot, "tool.sh");
+            File.WriteAllText(PluginInstallerTool.ToolPath, "#!/bin/sh\nmkdir -p '" + root.FullPath + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + PluginInstallerTool.ToolPath).WaitForExit();
+            var installations = new RecordedInstallations();
+
+            var result = await CreateUpdate(new ReadOnlyFolderFileSystem(folder.FullPath), installations, installed).ExecuteAsync();
+
+            Assert.True(result.IsSuccessful);
+            Assert.Equal(new[] { root.FullPath }, installations.Added.Select(i => i.PluginRootFolderFullPath.FullPath));
         }
     }
 }

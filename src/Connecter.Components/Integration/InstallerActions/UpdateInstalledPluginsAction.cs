@@ -136,7 +136,7 @@ namespace Connecter.Components.Integration.InstallerActions
             }
             else
             {
-                ret = await UpdateWithExternalToolAsync(packageFilePath, pluginsParentFolderPath).ConfigureAwait(false);
+                ret = await UpdateWithExternalToolAsync(packageFilePath, pluginsParentFolderPath, pluginUpdateData.InstallationInfo.PluginRootFolderFullPath).ConfigureAwait(false);
             }
 
             return ret;
@@ -155,7 +155,7 @@ namespace Connecter.Components.Integration.InstallerActions
             return ret;
         }
 
-        private async Task<PluginInstallerResult> UpdateWithExternalToolAsync(FilePath packageFilePath, DirectoryPath appPluginsFolderPath)
+        private async Task<PluginInstallerResult> UpdateWithExternalToolAsync(FilePath packageFilePath, DirectoryPath appPluginsFolderPath, DirectoryPath pluginRootFolderPath)
         {
             PluginInstallerResult ret = null;
 
@@ -169,7 +169,7 @@ namespace Connecter.Components.Integration.InstallerActions
             else
             {
                 // retrieve the reinstalled plugin installation info
-                var installationInfo = await ReadInstallationInfoLAsync(appPluginsFolderPath).ConfigureAwait(false);
+                var installationInfo = await ReadInstallationInfoLAsync(pluginRootFolderPath).ConfigureAwait(false);
 
                 // update the installation
                 this.mInstallationsProvider.AddOrUpdateInstallation(installationInfo);
