@@ -138,5 +138,26 @@ namespace Connecter.Tests.Components
             Assert.True(result.IsSuccessful);
             Assert.Equal(new[] { root.FullPath }, installations.Added.Select(i => i.PluginRootFolderFullPath.FullPath));
         }
+
+        [Fact]
+        public async Task An_update_leaves_a_folder_whose_plugin_is_in_use_and_updates_the_others()
+        {
+            var installed = new[] { CreateFolder("app2023"), CreateFolder("app2024") }.Select(folder =>
+            {
+                new PluginExtractor(new FileSystem(), PluginExtractionOptions.None).Extract(CreatePackage(), new[] { folder });
+                File.WriteAllText(Path.Combine(folder.FullPath, "ConnecterBridge", "bridge.py"), "old");
+                return new PluginDirectoryReader(new FileSystem()).ReadInstallationInfoAsync(folder.GetChildDirectoryPath(DirectoryName.Create("ConnecterBridge"))).Result;
+            }).ToArray();
+
+            PluginInstallerResult result;
+            // The host program of 2023 is running and holds its plugin open.
+            using (File.Open(Path.Combine(mRoot, "app2023", "ConnecterBridge", "bridge.py"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                result = await CreateUpdate(new FileSystem(), new RecordedInstallations(), installed).ExecuteAsync();
+
+            Assert.True(result.IsSuccessful);
+            Assert.Equal(new[] { PluginInstallStatus.CannotAccessFiles, PluginInstallStatus.Successful }, result.PluginInstallResults.Select(r => r.Status).ToArray());
+            Assert.Equal("old", File.ReadAllText(Path.Combine(mRoot, "app2023", "ConnecterBridge", "bridge.py")));
+            Assert.Equal("print('bridge')", File.ReadAllText(Path.Combine(mRoot, "app2024", "ConnecterBridge", "bridge.py")));
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace Connecter.Components.Integration.InstallerActions
 
     /// <summary>
     /// Updates every installation listed in the params. All of them are removed first, and only
-    /// then is each plugin package reinstalled.
+    /// then is each removed installation reinstalled.
     /// </summary>
     internal class UpdateInstalledPluginsAction
     {
@@ -46,7 +46,7 @@ namespace Connecter.Components.Integration.InstallerActions
                     // removal result is returned unchanged.
                     if (result.IsSuccessful)
                     {
-                        result = await UpdateInstallationsAsync().ConfigureAwait(false);
+                        result = await UpdateInstallationsAsync(result.PluginInstallResults.ToArray()).ConfigureAwait(false);
                     }
 
 
@@ -68,12 +68,14 @@ namespace Connecter.Components.Integration.InstallerActions
         }
 
 
-        private async Task<PluginInstallerResult> UpdateInstallationsAsync()
+        private async Task<PluginInstallerResult> UpdateInstallationsAsync(PluginInstallResult[] removeResults)
         {
-            var results = new List<PluginInstallResult>();
+            // The removal gives one result per installation, in their order. An installation whose
+            // removal failed is not reinstalled over, and its failed result is kept.
+            var results = removeResults.Where(r => r.HasFailed).ToList();
             PluginInstallerResult stopResult = null;
 
-            foreach (var pluginUpdateData in mParams.Installations)
+            foreach (var pluginUpdateData in mParams.Installations.Where((installation, index) => removeResults[index].IsSuccessful))
             {
                 // The archive is available only inside this callback, so validation and the update
                 // must both happen here.
@@ -100,7 +102,7 @@ namespace Connecter.Components.Integration.InstallerActions
                 }
             }
 
-            // Reaching this point means every plugin was processed without throwing.
+            // Reaching this point means every removed plugin was processed without throwing.
             return PluginInstallerResult.Successful(results);
         }
 
