@@ -105,10 +105,11 @@ namespace Connecter.Components.Integration
                 await mStartAppTCS.Task.ConfigureAwait(false);
 
                 // Set from the Stop button of the starting notification. It is read only after the
-                // start finishes, so a user stop still reports a cancellation even though the
-                // instance was started.
+                // start finishes, so the instance started meanwhile is stopped here and a
+                // cancellation reported.
                 if (mStopInstanceIssuedByUser)
                 {
+                    mProxy.Dispose();
                     result = CanceledByUser();
                     return result;
                 }
