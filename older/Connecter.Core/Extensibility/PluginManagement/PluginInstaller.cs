@@ -51,6 +51,8 @@ namespace Connecter.Extensibility.PluginManagement
                 var manifest = PluginManifest.LoadFromFile(manifestFullPath);
 
                 currentStep = InstallStep.AddingPluginToConfig;
+                // A reinstalled plugin replaces its entry instead of being listed twice.
+                config.Plugins.RemoveAll(e => string.Equals(e.Name, pluginName, StringComparison.OrdinalIgnoreCase));
                 config.Plugins.Add(PluginEntry.FromManifest(manifest, manifestFullPath, true));
                 config.Save();
 

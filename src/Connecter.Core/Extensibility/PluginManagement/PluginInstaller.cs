@@ -40,6 +40,8 @@ namespace Connecter.Extensibility.PluginManagement
                 var manifest = PluginManifest.LoadFromFile(pluginManifestFullPath);
 
                 step = InstallStep.AddingPluginToConfig;
+                // A reinstalled plugin replaces its entry instead of being listed twice.
+                config.Plugins.RemoveAll(e => string.Equals(e.Name, pluginZipFileName, StringComparison.OrdinalIgnoreCase));
                 config.Plugins.Add(PluginEntry.FromManifest(manifest, pluginManifestFullPath, true));
                 config.Save();
 
