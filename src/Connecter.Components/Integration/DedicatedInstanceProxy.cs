@@ -227,7 +227,8 @@ namespace Connecter.Components.Integration
         {
             SendTcpRequestResponseResult<TResponse> result = null;
 
-            for (int index = 0; index < retryOptions.RetriesCount; ++index)
+            // A RetriesCount of 0 still sends once.
+            for (int index = 0; index < Math.Max(1, retryOptions.RetriesCount); ++index)
             {
                 bool hasSession = true;
                 // The lock is held per attempt and released before StartNewSessionAsync, which

@@ -135,9 +135,11 @@ namespace Connecter.Tests.Components
 
         // A host program's dedicated instance as the message senders drive it: the instance
         // announces its channel to the host, the proxy sends a request to it and gets the reply
-        // the instance sends back to the host.
-        [Fact]
-        public async Task Dedicated_instance_proxy_request_reaches_the_instance_and_its_reply_comes_back()
+        // the instance sends back to the host. A retries count of 0, as of 1, sends once.
+        [Theory]
+        [InlineData(1)]
+        [InlineData(0)]
+        public async Task Dedicated_instance_proxy_request_reaches_the_instance_and_its_reply_comes_back(int retriesCount)
         {
             var hostPort = await StartHostAsync(json: true);
             var info = new DedicatedInstanceInfo("Test host", "Test instance", "test-requester", MessageFormat.JSON);
@@ -156,7 +158,7 @@ namespace Connecter.Tests.Components
                 Assert.True(started == start && start.Result.IsSuccessful, "the dedicated instance session did not start");
 
                 var send = proxy.SendRequestResponseMessageAsync<GenericResponse>(new IntegrationMessage("TestRequest", new { Value = 7 }),
-                    ResponseWaitingOptions.ForTimeout(TimeSpan.FromSeconds(30)), new RetryOptions(1), System.Threading.CancellationToken.None);
+                    ResponseWaitingOptions.ForTimeout(TimeSpan.FromSeconds(30)), new RetryOptions(retriesCount), System.Threading.CancellationToken.None);
 
                 // The instance reads the request (skipping the host's approval) and replies to the host.
                 Newtonsoft.Json.Linq.JObject request;
