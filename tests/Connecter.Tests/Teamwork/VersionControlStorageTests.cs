@@ -109,6 +109,22 @@ namespace Connecter.Tests.Teamwork
         }
 
         /// <summary>
+        /// A folder listed by the local storage viewer is deleted with its files.
+        /// </summary>
+        [Fact]
+        public void DeletingAListedLocalFolderRemovesIt()
+        {
+            Directory.CreateDirectory(Path.Combine(mRoot, "chairs"));
+            File.WriteAllText(Path.Combine(mRoot, "chairs", "chair.max"), "chair");
+            var storage = new LocalStorage(new FileSystem(), DirectoryPath.Create(mRoot));
+            var folder = Assert.IsType<StorageFolder>(Assert.Single(storage.GetStorageItemsInFolderAsync(WebDirectoryPath.Empty, GetStorageItemsOptions.None).Result));
+
+            storage.DeleteItemAsync(folder).Wait();
+
+            Assert.False(Directory.Exists(Path.Combine(mRoot, "chairs")));
+        }
+
+        /// <summary>
         /// Content above 4 MB goes to an Azure blob container as blocks, then one block list commits
         /// them in order; a listener on 127.0.0.1 answers the REST calls as the service would.
         /// </summary>

@@ -43,6 +43,11 @@ namespace Connecter.Components.StorageProviderViewer
         
         public async Task DeleteItemAsync( StorageItem storageItem )
         {
+            if( storageItem is StorageFolder )
+            {
+                await mFileSystem.DeleteDirectoryAsync( directoryPath:GetDirectoryPath( ( (StorageFolder)storageItem ).DirectoryPath ) ).ConfigureAwait( continueOnCapturedContext:false );
+                return;
+            }
             FilePath filePath = GetFilePath( storageItem );
             await mFileSystem.DeleteFileAsync( filePath:filePath ).ConfigureAwait( continueOnCapturedContext:false );
         }
