@@ -71,7 +71,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
       version.AddPreview(previewHash, FileType.FPF_ProductPreview, VersionStatus.OnReview);
       await ExecuteAsync(new UpdateStageAction(version, VersionStatus.OnReview, version.PreviewHash, version.ThumbnailHash));
 
-      RemoveOldVariants();
+      await RemoveOldVariants();
 
       return result;
     }
@@ -131,7 +131,7 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
     /// Collects this item's InRender and ReadyToRev versions, clears their preview and thumbnail
     /// hashes, and deletes their stored variants.
     /// </summary>
-    private void RemoveOldVariants()
+    private async Task RemoveOldVariants()
     {
       foreach (var version in mParams.Versions)
       {
@@ -145,10 +145,10 @@ namespace Connecter.Teamwork.Components.VersionControlSystem
         mVariantsToDelete.RemoveAt(mVariantsToDelete.Count - 1);
 
       foreach (var prevVersion in mVariantsToDelete)
-        ExecuteAsync(new UpdateStageAction(prevVersion, prevVersion.Stage, null, null));
+        await ExecuteAsync(new UpdateStageAction(prevVersion, prevVersion.Stage, null, null));
 
       if (mVariantsToDelete.Count > 0)
-        mBatchExecutor.ExecuteAsync(mVariantsToDelete.Select(v => new RemoveVariantAction(mStorageProvider, new TransactionManager(),
+        await mBatchExecutor.ExecuteAsync(mVariantsToDelete.Select(v => new RemoveVariantAction(mStorageProvider, new TransactionManager(),
           new WorkspaceServiceProvider(), new RemoveVariantActionParams(mParams.Item, v))).ToArray());
     }
 
