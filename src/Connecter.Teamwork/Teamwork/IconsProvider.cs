@@ -69,6 +69,9 @@ namespace Connecter.Teamwork
 
 		public override AppComponentInitResult Initialize()
 		{
+			// Icons of packages installed in an earlier session are loaded here; the handlers
+			// above only follow later installs and uninstalls.
+			this.ReloadCustomIconsAsync(loadingNew: true);
 			return AppComponentInitResult.Keep;
 		}
 		
