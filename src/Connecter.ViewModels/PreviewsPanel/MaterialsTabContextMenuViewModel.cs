@@ -119,9 +119,9 @@ namespace Connecter.ViewModels.PreviewsPanel
                         false,
                         "Cancel"
                     );
-                    // Only Cancel aborts; both "OK, copy" and "Don't copy" carry on to the same
-                    // copy call, and how clashing names are treated is up to MatFilesManager.
-                    if (dialogResult == MessageDialogResult.Cancel)
+                    // "Don't copy" (No) or Cancel aborts; only "OK, copy" carries on to the copy
+                    // call, and how clashing names are treated is up to MatFilesManager.
+                    if (dialogResult == MessageDialogResult.No || dialogResult == MessageDialogResult.Cancel)
                     {
                         return;
                     }
