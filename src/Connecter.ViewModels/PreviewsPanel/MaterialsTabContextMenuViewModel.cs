@@ -167,7 +167,7 @@ namespace Connecter.ViewModels.PreviewsPanel
                         false,
                         "Cancel"
                     );
-                    if (dialogResult == MessageDialogResult.Cancel)
+                    if (dialogResult == MessageDialogResult.No || dialogResult == MessageDialogResult.Cancel)
                     {
                         return;
                     }
