@@ -81,10 +81,10 @@ namespace Connecter.ViewModels.AutoAssignPreviews_v2
                 messageDialog);
 
             // The slots already hold this pair, so assigning it here runs RefreshViews and
-            // RefreshVisibility. At this point mViewMode is still its default, because it is set
-            // on the next line.
-            FilenameWithImagesPair = filenameWithImagesPair;
+            // RefreshVisibility. mViewMode is set first, so that run already hides the empty slots
+            // of an existing pattern.
             mViewMode = viewMode;
+            FilenameWithImagesPair = filenameWithImagesPair;
         }
 
         public void RefreshPatternPairMode(PatternPairMode patternPairMode)

@@ -23,5 +23,17 @@ namespace Connecter.Tests.ViewModels
             Assert.Null(slot.Filename);
             Assert.False(slot.IsFileSelected);
         }
+
+        [Fact]
+        public void An_existing_pattern_pair_hides_its_empty_preview_slots_from_the_start()
+        {
+            var pair = new FileWithImagesPair(Path.Combine(Path.GetTempPath(), "models", "chair.obj").ToFilePath(), null, null);
+
+            var pairViewModel = new PatternPairViewModel(null, null, null, PatternPairMode.Existing, pair, null);
+
+            Assert.True(pairViewModel.PatternPairEntryItemViewModel.IsVisible);
+            Assert.False(pairViewModel.PatternPairEntryPreview1ViewModel.IsVisible);
+            Assert.False(pairViewModel.PatternPairEntryPreview2ViewModel.IsVisible);
+        }
     }
 }
