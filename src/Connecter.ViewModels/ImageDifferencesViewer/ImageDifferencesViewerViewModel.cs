@@ -204,6 +204,10 @@ namespace Connecter.ViewModels.ImageDifferencesViewer
 
         void RefreshImageOrder()
         {
+            // Until Initialize has set the images there is nothing to reorder; Initialize applies
+            // an order switched meanwhile.
+            if (Image1 == null || Image2 == null) return;
+
             // The collection is emptied and refilled in the new order, so views bound to Images
             // see the swap as a reset and not as a move.
             mImages.Clear();
@@ -249,6 +253,10 @@ namespace Connecter.ViewModels.ImageDifferencesViewer
         {
             // In overlay mode the two opacities always add up to 1, so the stack shows a blend.
             // Example: Opacity 0.3 in normal order gives FirstImage 0.7 and SecondImage 0.3.
+            // Until Initialize has set the images there is nothing to change; Initialize applies
+            // the opacity then.
+            if (Image1 == null || Image2 == null) return;
+
             if (IsOverlayMode)
             {
                 // When the order is switched, FirstImage holds Image2, so the assignments are
@@ -393,8 +401,10 @@ namespace Connecter.ViewModels.ImageDifferencesViewer
                 // Settings are loaded after the images exist. Setting ShowDifferences then raises
                 // PropertyChanged, which schedules the first diff refresh when it is turned on.
                 LoadSettings();
-                // Applies opacity for the starting overlay state, because the setters that usually
-                // call RefreshOpacity have not run yet.
+                // Applies the image order and the opacity for the starting state, because the
+                // setters that usually call RefreshImageOrder and RefreshOpacity have not run yet,
+                // or ran (a key or toggle pressed while loading) before the images were there.
+                if (IsSwitchedImageOrder) RefreshImageOrder();
                 RefreshOpacity();
             }
             catch (OperationCanceledException)
