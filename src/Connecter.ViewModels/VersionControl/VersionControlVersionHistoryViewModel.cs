@@ -481,16 +481,25 @@ namespace Connecter.ViewModels.VersionControl
             {
                 this.IsLoading = true;
 
-                //Clear the previously loaded versions, and their selection, which the rows no longer in
-                //the grid can't clear
-                SelectedVersions.Clear();
-                mVersions.Clear();
+                // Ensures no refresh of the versions is running meanwhile, so none adds the versions
+                // it was fetching to the reloaded list
+                using (await mRefreshLock.AcquireLockAsync(Cancellation))
+                {
+                    //Clear the previously loaded versions, and their selection, which the rows no longer in
+                    //the grid can't clear
+                    SelectedVersions.Clear();
+                    mVersions.Clear();
 
-                // Recalculate current item version too (to show undo button in two-step reverts)
-                this.CurrentContentViewModel.Refresh();
+                    // Recalculate current item version too (to show undo button in two-step reverts)
+                    this.CurrentContentViewModel.Refresh();
 
-                //Add the more recent version from the server
-                await this.ShowVersionsForItemAsync();
+                    //Add the more recent version from the server
+                    await this.ShowVersionsForItemAsync();
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                // Ignored
             }
             finally { IsLoading = false; }
         }
