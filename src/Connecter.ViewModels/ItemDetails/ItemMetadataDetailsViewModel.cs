@@ -472,7 +472,7 @@ namespace Connecter.ViewModels.ItemDetails
             mUpdateDescriptionGuard.GuardAndActivate(() => ItemDescription = value);
         }
 
-        private void HandleItemsRemovedFromCollection(IEnumerable<long> itemIDs)
+        private void HandleItemsRemovedFromCollection(IEnumerable<long> itemIDs, IItemsCollection itemsCollection)
         {
             var item = Item;
             if (item == null)
@@ -492,6 +492,15 @@ namespace Connecter.ViewModels.ItemDetails
                     // nothing once another item is selected.
                     if (Item == null || !itemIDs.Contains(Item.ID))
                         return;
+
+                    // The row of the collection the item left is disposed and removed, matched by
+                    // reference as for additions; the other rows refresh their counts.
+                    var itemsCollectionVM = mCollections.FirstOrDefault(vm => ReferenceEquals(vm.Collection, itemsCollection));
+                    if (itemsCollectionVM != null)
+                    {
+                        itemsCollectionVM.Dispose();
+                        mCollections.Remove(itemsCollectionVM);
+                    }
 
                     foreach (var collection in mCollections)
                         collection.RefreshItemsCount();
@@ -587,7 +596,7 @@ namespace Connecter.ViewModels.ItemDetails
 
         private void OnItemsRemovedFromCollectionEventHandler(ItemsRemovedFromCollection evnt)
         {
-            HandleItemsRemovedFromCollection(evnt.ItemIDs);
+            HandleItemsRemovedFromCollection(evnt.ItemIDs, evnt.ItemsCollection);
         }
 
         private void OnCollectionChangedEventHandler(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
