@@ -31,8 +31,8 @@ namespace Connecter.ViewModels
         }
 
         /// <summary>
-        /// Only MessageDialogResult.No aborts a clash prompt, so Cancel still lets the copy or move
-        /// run; any exception ends in a generic popup.
+        /// "Don't copy"/"Don't move" (No) or Cancel aborts a clash prompt; any exception ends in a
+        /// generic popup.
         /// </summary>
         public async Task ExecuteAsync()
         {
@@ -93,7 +93,7 @@ namespace Connecter.ViewModels
             if (matchingMaterialsDetailsList.Count > 0)
             {
                 var dialogResult = await mMessageDialog.ShowQuestionAsync(GetAlreadyContainsMaterialsWithSameNameMessage(Item, matchingMaterialsDetailsList), "OK, copy", "Don't copy", showCancel: true, cancelButtonCaption: "Cancel");
-                if (dialogResult == MessageDialogResult.No) return;
+                if (dialogResult == MessageDialogResult.No || dialogResult == MessageDialogResult.Cancel) return;
             }
 
             var getResult = await mMatFilesManager.CopyMaterialAsync(dropList.FilePath, matDetailsList, Item.FilePath);
@@ -118,7 +118,7 @@ namespace Connecter.ViewModels
             if (matchingMaterialsDetailsList.Count > 0)
             {
                 var dialogResult = await mMessageDialog.ShowQuestionAsync(GetAlreadyContainsMaterialsWithSameNameMessage(Item, matchingMaterialsDetailsList), "OK, move", "Don't move", showCancel: true, cancelButtonCaption: "Cancel");
-                if (dialogResult == MessageDialogResult.No) return;
+                if (dialogResult == MessageDialogResult.No || dialogResult == MessageDialogResult.Cancel) return;
             }
 
             var getResult = await mMatFilesManager.MoveMaterialAsync(dropList.FilePath, matDetailsList, Item.FilePath);
