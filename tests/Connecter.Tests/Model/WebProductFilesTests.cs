@@ -15,6 +15,7 @@ using Connecter.Model.Web;
 using Connecter.Model.WebProducts;
 using Connecter.Model.WebProducts.DC;
 using Moq;
+using sybelio;
 using sybelio.IO;
 using Xunit;
 
@@ -114,6 +115,44 @@ namespace Connecter.Tests.Model
             // A manual scan can take the shared lock now.
             Assert.True(Monitor.TryEnter(syncLock, 1000));
             Monitor.Exit(syncLock);
+        }
+
+        [Fact]
+        public void ARepositoryRemovedAfterAFinishedScanIsNotScannedWhenANewProductRestartsTheMatcher()
+        {
+            var folder = DirectoryPath.Create(Path.Combine(Path.GetTempPath(), "library"));
+            var fileSystem = new Mock<IFileSystem>();
+            fileSystem.Setup(f => f.DirectoryExists(folder.FullPath)).Returns(true);
+            fileSystem.Setup(f => f.EnumerateFiles(folder.FullPath, "*", SearchOption.TopDirectoryOnly)).Returns(new[] { Path.Combine(folder.FullPath, "table.max") });
+            fileSystem.Setup(f => f.EnumerateDirectories(folder.FullPath, SearchOption.TopDirectoryOnly)).Returns(new string[0]);
+            var repository = new Mock<IRepository>();
+            repository.Setup(r => r.DirectoryPath).Returns(folder);
+            var repositories = new Mock<IRootRepositoriesContainer>();
+            repositories.Setup(r => r.AreRootRepositoriesLoaded).Returns(true);
+            repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { repository.Object }.GetEnumerator());
+            var account = new Mock<IDCWebAccountManager>();
+            account.Setup(a => a.IsUserLoggedIn).Returns(true);
+            account.Setup(a => a.LoggedInUser).Returns(new User());
+            var workspace = new Mock<IWorkspace>();
+            workspace.Setup(w => w.WorkspaceType).Returns(WorkspaceType.Personal);
+            var product = new Product { ID = 1, Name = "Chair", IDOnWeb = 12 };
+            product.ProductFiles.Add(new ProductFile { ID = 3, FileName = "chair.max" });
+            var updates = new Mock<IDCWebProductsUpdatesManager>();
+            var matcher = new AutomaticProductFilesMatcher(new object(), workspace.Object, fileSystem.Object, account.Object, repositories.Object,
+                updates.Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new UserProducts(new DCWebProduct(product, null)));
+            var process = (IBackgroundProcess)matcher;
+            matcher.Initialize();
+            for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
+                Thread.Sleep(10);
+
+            // The only repository goes, then a bought product restarts the matcher: no folder is left to scan.
+            repositories.Raise(r => r.RootRepositoriesRemoved += null, repositories.Object, new SingleValueEventArgs<IEnumerable<IRepository>>(new[] { repository.Object }));
+            var newProduct = new Product { ID = 2, Name = "Desk", IDOnWeb = 13 };
+            updates.Raise(u => u.NewProductsAvailable += null, updates.Object, new NewProductsAvailableEventArgs(new[] { new DCWebProduct(newProduct, null) }));
+
+            var progress = process.GetProgressAsync().Result;
+            Assert.Equal(BackgroundProcessStatus.Finished, progress.Status);
+            Assert.Equal("No repositories are available", progress.Message);
         }
 
         /// <summary>

@@ -327,10 +327,13 @@ namespace Connecter.Model.WebProducts.DC
 
         private void OnRootRepositoriesRemovedEventHandler(object sender, SingleValueEventArgs<IEnumerable<IRepository>> e)
         {
-            // Removing folders after a completed run does not start a new scan; the stale folders
-            // stay in the set until the next restart.
+            // Removing folders after a completed run, or while no restart is due, starts no new
+            // scan; the folders are only taken out of the set, so later restarts skip them.
             if (Status == BackgroundProcessStatus.Finished || !ShouldStartOnEvent)
+            {
+                mAutomaticMatchHelper.RemoveDirectories(e.Value.Select(r => r.DirectoryPath).ToArray());
                 return;
+            }
 
             mAutomaticMatchHelper.RemoveDirectoriesAndRestart(e.Value.Select(r => r.DirectoryPath).ToArray());
         }
@@ -478,6 +481,14 @@ namespace Connecter.Model.WebProducts.DC
                 {
                     mDirectories.AddRange(directoryPaths);
                     RestartNonLocking();
+                }
+            }
+
+            public void RemoveDirectories(IEnumerable<DirectoryPath> directoryPaths)
+            {
+                lock (mLock)
+                {
+                    mDirectories.RemoveRange(directoryPaths);
                 }
             }
 
