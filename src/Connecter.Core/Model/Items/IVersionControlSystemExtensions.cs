@@ -555,7 +555,7 @@ namespace Connecter.Model.Items
         /// <param name="items"></param>
         /// <param name="description"></param>
         /// <returns></returns>
-        public static async Task<RollbackToVersionResult> RollbackToVersionAsync(
+        public static async Task<IEnumerable<RollbackToVersionResult>> RollbackToVersionAsync(
             this IVersionControlSystem vcs,
             IEnumerable<ItemRollbackToRevisionData> items,
             string description)
@@ -567,7 +567,7 @@ namespace Connecter.Model.Items
                 description,
                 uploadProgress).ConfigureAwait(false);
 
-            return result.First();
+            return result;
         }
 
         /// <summary>
