@@ -49,6 +49,12 @@ namespace Connecter.Model.ItemsFilters
     /// Values of the activated entries. The filter stays active only while this set is non-empty.
     /// </summary>
     private readonly HashSet<String> mActiveEntryValues;
+    /// <summary>
+    /// The entry ID each counted item's format data was counted under, so an item whose value
+    /// changes, or that is removed, leaves that entry. Read and written only on the single-worker
+    /// scheduler.
+    /// </summary>
+    private readonly Dictionary<FileFormatData, String> mCountedEntryIDs;
 
     private CancellationTokenSource mTokenSource;
 
@@ -70,6 +76,7 @@ namespace Connecter.Model.ItemsFilters
       // shared cache and each per-batch delta see a consistent state.
       mFilterUpdatesTaskFactory = new TaskFactory(new System.Threading.Tasks.Schedulers.LimitedConcurrencyLevelTaskScheduler(1));
       mActiveEntryValues = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
+      mCountedEntryIDs = new Dictionary<FileFormatData, String>();
     }
 
     #endregion
@@ -205,7 +212,7 @@ namespace Connecter.Model.ItemsFilters
           }
 
           mEntires.Clear();
-          mFilterUpdatesTaskFactory.StartNew(() => mEntriesCache.Clear());
+          mFilterUpdatesTaskFactory.StartNew(() => { mEntriesCache.Clear(); mCountedEntryIDs.Clear(); });
           mActiveEntryValues.Clear();
 
           OnEntriesChanged(NotifyCollectionChangedAction.Remove, removedEntries);
@@ -400,6 +407,7 @@ namespace Connecter.Model.ItemsFilters
           }
 
           ++data.ItemsCountDelta;
+          mCountedEntryIDs[fileFormatData] = entryID;
         }
 
         if (newEntries.Any() == false)
@@ -469,7 +477,15 @@ namespace Connecter.Model.ItemsFilters
         {
           token.ThrowIfCancellationRequested();
 
-          string entryID = GetEntryID(fileFormatData);
+          // The item leaves the entry it was counted under, even when its value has changed since;
+          // an item that was never counted changes nothing.
+          string entryID;
+          if (mCountedEntryIDs.TryGetValue(fileFormatData, out entryID) == false)
+          {
+            continue;
+          }
+
+          mCountedEntryIDs.Remove(fileFormatData);
           DynamicFilterEntry entry = mEntriesCache.FirstOrDefault(f => String.Equals(f.ID, entryID, StringComparison.OrdinalIgnoreCase));
 
           if (entry == null)
@@ -558,8 +574,13 @@ namespace Connecter.Model.ItemsFilters
 
     private void OnFileDescriptionChangedEventHandler(object sender, ObjectChangeEventArgs<FileFormatData> e)
     {
-      // Only a change to the property this filter is keyed on, on qualifying data, is counted. The
-      // change is counted as an added item.
+      // Only a change to the property this filter is keyed on is handled. The item leaves the entry
+      // of its old value, and on qualifying data the change is counted as an added item.
+      if (e.PropertyName == PropertyName)
+      {
+        RemoveEntriesForAsync((IItemsContainer)sender, new[] { e.Object });
+      }
+
       if (e.PropertyName == PropertyName && FilterFormatData(e.Object))
       {
         IItemsContainer container = (IItemsContainer)sender;

@@ -39,6 +39,11 @@ namespace Connecter.Model.ItemsFilters
         /// later activations.
         /// </summary>
         private readonly HashSet<string> mActiveEntryValues;
+        /// <summary>
+        /// The entry ID each counted item's format data was counted under, so an item whose value
+        /// changes, or that is removed, leaves that entry; read and written on the worker thread.
+        /// </summary>
+        private readonly Dictionary<FileFormatData, string> mCountedEntryIDs;
 
         private CancellationTokenSource mTokenSource;
         private readonly TaskFactory mFilterUpdatesTaskFactory;
@@ -86,6 +91,7 @@ namespace Connecter.Model.ItemsFilters
             // another, so two passes never touch the entry cache at the same time.
             mFilterUpdatesTaskFactory = new TaskFactory(new System.Threading.Tasks.Schedulers.LimitedConcurrencyLevelTaskScheduler(1));
             mActiveEntryValues = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            mCountedEntryIDs = new Dictionary<FileFormatData, string>();
         }
 
         public override void Reset()
@@ -146,7 +152,7 @@ namespace Connecter.Model.ItemsFilters
                         processedEntries.Add(processedEntry);
                     }
                     mEntires.Clear();
-                    mFilterUpdatesTaskFactory.StartNew(() => mEntriesCache.Clear());
+                    mFilterUpdatesTaskFactory.StartNew(() => { mEntriesCache.Clear(); mCountedEntryIDs.Clear(); });
                     mActiveEntryValues.Clear();
                     OnEntriesChanged(NotifyCollectionChangedAction.Remove, processedEntries);
                     OnActiveEntriesChanged(NotifyCollectionChangedAction.Reset, null);
@@ -320,6 +326,7 @@ namespace Connecter.Model.ItemsFilters
                         // Counts are grouped per entry, so three items of one version cost a
                         // single update with a delta of 3.
                         entryData.ItemsCountDelta++;
+                        mCountedEntryIDs[fileFormatData] = entryID;
                     }
                 }
                 if (!newEntries.Any())
@@ -375,7 +382,14 @@ namespace Connecter.Model.ItemsFilters
                 {
                     token.ThrowIfCancellationRequested();
 
-                    string entryID = GetEntryID(fileFormatData);
+                    // The item leaves the entry it was counted under, even when its value has
+                    // changed since; an item that was never counted changes nothing.
+                    string entryID;
+                    if (!mCountedEntryIDs.TryGetValue(fileFormatData, out entryID))
+                    {
+                        continue;
+                    }
+                    mCountedEntryIDs.Remove(fileFormatData);
                     var entry = mEntriesCache.FirstOrDefault(f => string.Equals(f.ID, entryID, StringComparison.OrdinalIgnoreCase));
                     if (entry != null)
                     {
@@ -445,14 +459,15 @@ namespace Connecter.Model.ItemsFilters
 
         private void OnFileDescriptionChangedEventHandler(object sender, ObjectChangeEventArgs<FileFormatData> e)
         {
-            // Only a change to the property this filter groups by is handled; the item then counts
-            // as one more for its new value.
+            // Only a change to the property this filter groups by is handled; the item leaves the
+            // entry of its old value, then counts as one more for its new value.
             if (e.PropertyName == PropertyName)
             {
                 var fileFormatData = e.Object;
+                var container = (IItemsContainer)sender;
+                RemoveEntriesForAsync(container, new[] { fileFormatData });
                 if (FilterFormatData(fileFormatData))
                 {
-                    var container = (IItemsContainer)sender;
                     AddEntriesForAsync(container, new[] { e.Object }, () =>
                     {
                         if (IsActive)

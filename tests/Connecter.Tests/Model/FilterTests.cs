@@ -1,15 +1,22 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Windows.Threading;
 using Connecter.Model;
 using Connecter.Model.BusinessObjects;
 using Connecter.Model.ItemsFilters;
 using Connecter.Model.ItemsFilters.AdditionalItemsFilterGroup;
+using Connecter.Services;
 using Moq;
 using Xunit;
 
 namespace Connecter.Tests.Model
 {
     /// <summary>
-    /// The starred-assets filter of the additional filters, in a plugins group of its own.
+    /// The starred-assets filter of the additional filters, in a plugins group of its own, and the
+    /// item counts of the max-version subfilter.
     /// </summary>
     public class FilterTests
     {
@@ -109,6 +116,31 @@ namespace Connecter.Tests.Model
 
             filter.IsEnabled = true;
             Assert.True(filter.IsActive);
+        }
+
+        [Fact]
+        public void AnItemWhoseMaxVersionChangesIsCountedUnderItsNewVersionOnly()
+        {
+            // The dispatcher's work is run here, on the test thread, once the filter's worker posted it.
+            var posted = new BlockingCollection<Action>();
+            var dispatcher = new Mock<IDispatcherService>();
+            dispatcher.Setup(d => d.BeginInvoke(It.IsAny<Action>(), It.IsAny<CancellationToken>(), It.IsAny<DispatcherPriority>()))
+                .Callback<Action, CancellationToken, DispatcherPriority>((action, token, priority) => posted.Add(action));
+            var filter = new ByMaxVersionItemsFilter(new ModelItemsSubfilterFiltersGroup(dispatcher.Object), dispatcher.Object);
+            var data = new MaxFileFormatData { MaxVersion = "2019" };
+            var item = new Mock<IBaseItem>();
+            item.Setup(i => i.FileFormatData).Returns(data);
+            var container = new Mock<IItemsContainer>();
+            container.Setup(c => c.GetEnumerator()).Returns(() => new List<ItemSupplyResult> { new ItemSupplyResult(item.Object) }.GetEnumerator());
+
+            filter.AttachToContainer(container.Object);
+            data.MaxVersion = "2021";
+            container.Raise(c => c.FileFormatDataChanged += null, container.Object, ObjectChangeEventArgs.Create<FileFormatData>(data, MaxFileFormatDataProperties.MaxVersion, "2021"));
+            Action next;
+            while (posted.TryTake(out next, 1000))
+                next();
+
+            Assert.Equal(new[] { "2021: 1" }, filter.DynamicEntries.Select(e => e.DisplayName + ": " + e.ItemsCount));
         }
     }
 }
