@@ -155,6 +155,49 @@ namespace Connecter.Tests.Model
             Assert.Equal("No repositories are available", progress.Message);
         }
 
+        [Fact]
+        public void ARepositoryAddedWhileAManualMatcherIsFinishedIsScannedAtItsNextStart()
+        {
+            var library = DirectoryPath.Create(Path.Combine(Path.GetTempPath(), "library"));
+            var added = DirectoryPath.Create(Path.Combine(Path.GetTempPath(), "added-library"));
+            var fileSystem = new Mock<IFileSystem>();
+            foreach (var folder in new[] { library, added })
+            {
+                fileSystem.Setup(f => f.DirectoryExists(folder.FullPath)).Returns(true);
+                fileSystem.Setup(f => f.EnumerateFiles(folder.FullPath, "*", SearchOption.TopDirectoryOnly)).Returns(new string[0]);
+                fileSystem.Setup(f => f.EnumerateDirectories(folder.FullPath, SearchOption.TopDirectoryOnly)).Returns(new string[0]);
+            }
+            var repository = new Mock<IRepository>();
+            repository.Setup(r => r.DirectoryPath).Returns(library);
+            var addedRepository = new Mock<IRepository>();
+            addedRepository.Setup(r => r.DirectoryPath).Returns(added);
+            var repositories = new Mock<IRootRepositoriesContainer>();
+            repositories.Setup(r => r.AreRootRepositoriesLoaded).Returns(true);
+            repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { repository.Object }.GetEnumerator());
+            var account = new Mock<IDCWebAccountManager>();
+            account.Setup(a => a.IsUserLoggedIn).Returns(true);
+            account.Setup(a => a.LoggedInUser).Returns(new User());
+            var workspace = new Mock<IWorkspace>();
+            workspace.Setup(w => w.WorkspaceType).Returns(WorkspaceType.Teamwork);
+            var product = new Product { ID = 1, Name = "Chair", IDOnWeb = 12 };
+            product.ProductFiles.Add(new ProductFile { ID = 3, FileName = "chair.max" });
+            var matcher = new AutomaticProductFilesMatcher(new object(), workspace.Object, fileSystem.Object, account.Object, repositories.Object,
+                new Mock<IDCWebProductsUpdatesManager>().Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new UserProducts(new DCWebProduct(product, null)));
+            var process = (IBackgroundProcess)matcher;
+            matcher.Initialize();
+
+            // A shared workspace's matcher runs when started; a repository added after its run stays for the next one.
+            process.StartAsync().Wait();
+            for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
+                Thread.Sleep(10);
+            repositories.Raise(r => r.RootRepositoriesAdded += null, repositories.Object, new SingleValueEventArgs<IEnumerable<IRepository>>(new[] { addedRepository.Object }));
+            process.StartAsync().Wait();
+            for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
+                Thread.Sleep(10);
+
+            fileSystem.Verify(f => f.EnumerateFiles(added.FullPath, "*", SearchOption.TopDirectoryOnly), Times.Once());
+        }
+
         /// <summary>
         /// The signed-in user's products, as the service provider hands them out; the test calls
         /// nothing else of it.

@@ -319,8 +319,13 @@ namespace Connecter.Model.WebProducts.DC
 
         private void OnRootRepositoriesAddedEventHandler(object sender, SingleValueEventArgs<IEnumerable<IRepository>> e)
         {
+            // Adding folders while no restart is due starts no scan; the folders are only added to
+            // the set, so the next start scans them.
             if (!ShouldStartOnEvent)
+            {
+                mAutomaticMatchHelper.AddDirectories(e.Value.Select(r => r.DirectoryPath).ToArray());
                 return;
+            }
 
             mAutomaticMatchHelper.AddDirectoriesAndRestart(e.Value.Select(r => r.DirectoryPath).ToArray());
         }
@@ -481,6 +486,14 @@ namespace Connecter.Model.WebProducts.DC
                 {
                     mDirectories.AddRange(directoryPaths);
                     RestartNonLocking();
+                }
+            }
+
+            public void AddDirectories(IEnumerable<DirectoryPath> directoryPaths)
+            {
+                lock (mLock)
+                {
+                    mDirectories.AddRange(directoryPaths);
                 }
             }
 
