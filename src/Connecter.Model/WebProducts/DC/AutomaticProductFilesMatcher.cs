@@ -310,8 +310,12 @@ namespace Connecter.Model.WebProducts.DC
 
         private void OnRootRepositoriesLoadedEventHandler(object sender, SingleValueEventArgs<IEnumerable<IRepository>> e)
         {
+            // Loaded folders are kept even while no restart is due, so the next start scans them.
             if (!ShouldStartOnEvent)
+            {
+                mAutomaticMatchHelper.AddDirectories(e.Value.Select(r => r.DirectoryPath).ToArray());
                 return;
+            }
 
             if (e.Value.Any())
                 mAutomaticMatchHelper.AddDirectoriesAndRestart(e.Value.Select(r => r.DirectoryPath));
