@@ -78,26 +78,54 @@ namespace Connecter.Tests.App
             var folders = new StartFolders(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(mDirectory, "appdata"), Path.Combine(mDirectory, "documents"));
             var pluginDirectory = Path.Combine(folders.PluginsDataDirectory, "Lights");
             Directory.CreateDirectory(pluginDirectory);
+            File.WriteAllText(Path.Combine(pluginDirectory, "readme.txt"), "old");
+            InstallLightsAndLeaveAPackage(folders, "PendingUpdates", new[] { "readme.txt", "new" });
+
+            Assert.Single(PluginManager.GetPluginAssemblyPaths());
+            Assert.Equal("new", File.ReadAllText(Path.Combine(pluginDirectory, "Lights.dll")));
+        }
+
+        /// <summary>
+        /// A package left to install for an add-on the config already lists replaces its files and
+        /// its entry, so the config lists the add-on once.
+        /// </summary>
+        [Fact]
+        public void A_start_with_a_pending_install_of_an_installed_add_on_keeps_one_entry_for_it()
+        {
+            var folders = new StartFolders(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(mDirectory, "appdata"), Path.Combine(mDirectory, "documents"));
+            InstallLightsAndLeaveAPackage(folders, "PendingInstalls");
+
+            PluginManager.GetPluginAssemblyPaths();
+            Assert.Equal("new", File.ReadAllText(Path.Combine(folders.PluginsDataDirectory, "Lights", "Lights.dll")));
+            var config = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(folders.PluginsDataDirectory, "plugins.config")));
+            Assert.Equal(new[] { "Lights" }, config["Plugins"].Select(p => (string)p["Name"]));
+        }
+
+        /// <summary>
+        /// Installs the add-on Lights (its manifest and an "old" assembly) and lists it in the plugins
+        /// config, initializes the plugin manager, then leaves a package of Lights (the given entries,
+        /// its manifest and a "new" assembly) in the plugin manager's pending folder of that name.
+        /// </summary>
+        private static void InstallLightsAndLeaveAPackage(StartFolders folders, string pendingFolderName, params string[][] entries)
+        {
+            var pluginDirectory = Path.Combine(folders.PluginsDataDirectory, "Lights");
+            Directory.CreateDirectory(pluginDirectory);
             const string manifest = "{\"Name\":\"Lights\",\"TargetSdkVersion\":\"0.3.0\",\"AssemblyPath\":\"Lights.dll\"}";
             File.WriteAllText(Path.Combine(pluginDirectory, "Lights.manifest"), manifest);
             File.WriteAllText(Path.Combine(pluginDirectory, "Lights.dll"), "old");
-            File.WriteAllText(Path.Combine(pluginDirectory, "readme.txt"), "old");
             File.WriteAllText(Path.Combine(folders.PluginsDataDirectory, "plugins.config"),
                 "{\"SdkVersion\":\"0.3.0\",\"Plugins\":[{\"Name\":\"Lights\",\"TargetSdkVersion\":\"0.3.0\",\"AssemblyPath\":\"Lights/Lights.dll\",\"AssemblyManifestPath\":\"Lights/Lights.manifest\",\"IsEnabled\":true}]}");
 
             PluginManager.Initialize(folders.PluginsDataDirectory, folders.ApplicationDataDirectory);
-            var updatePath = Path.Combine(folders.ApplicationDataDirectory, "components_data", "PluginManager", "PendingUpdates", "Lights.zip");
-            using (var archive = ZipFile.Open(updatePath, ZipArchiveMode.Create))
+            var packagePath = Path.Combine(folders.ApplicationDataDirectory, "components_data", "PluginManager", pendingFolderName, "Lights.zip");
+            using (var archive = ZipFile.Open(packagePath, ZipArchiveMode.Create))
             {
-                foreach (var entry in new[] { new[] { "readme.txt", "new" }, new[] { "Lights.manifest", manifest }, new[] { "Lights.dll", "new" } })
+                foreach (var entry in entries.Concat(new[] { new[] { "Lights.manifest", manifest }, new[] { "Lights.dll", "new" } }))
                 {
                     using (var writer = new StreamWriter(archive.CreateEntry(entry[0]).Open()))
                         writer.Write(entry[1]);
                 }
             }
-
-            Assert.Single(PluginManager.GetPluginAssemblyPaths());
-            Assert.Equal("new", File.ReadAllText(Path.Combine(pluginDirectory, "Lights.dll")));
         }
 
         /// <summary>

@@ -84,21 +84,8 @@ namespace Connecter.Tests.Model
                     return new[] { Path.Combine(folder.FullPath, "table.max"), Path.Combine(folder.FullPath, "lamp.max") };
                 });
             fileSystem.Setup(f => f.EnumerateDirectories(folder.FullPath, SearchOption.TopDirectoryOnly)).Returns(new string[0]);
-            var repository = new Mock<IRepository>();
-            repository.Setup(r => r.DirectoryPath).Returns(folder);
-            var repositories = new Mock<IRootRepositoriesContainer>();
-            repositories.Setup(r => r.AreRootRepositoriesLoaded).Returns(true);
-            repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { repository.Object }.GetEnumerator());
-            var account = new Mock<IDCWebAccountManager>();
-            account.Setup(a => a.IsUserLoggedIn).Returns(true);
-            account.Setup(a => a.LoggedInUser).Returns(new User());
-            var workspace = new Mock<IWorkspace>();
-            workspace.Setup(w => w.WorkspaceType).Returns(WorkspaceType.Personal);
-            var product = new Product { ID = 1, Name = "Chair", IDOnWeb = 12 };
-            product.ProductFiles.Add(new ProductFile { ID = 3, FileName = "chair.max" });
             var updates = new Mock<IDCWebProductsUpdatesManager>();
-            var matcher = new AutomaticProductFilesMatcher(syncLock, workspace.Object, fileSystem.Object, account.Object, repositories.Object,
-                updates.Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new UserProducts(new DCWebProduct(product, null)));
+            var matcher = SignedInMatcher(syncLock, WorkspaceType.Personal, fileSystem.Object, LoadedRepositories(Repository(folder).Object).Object, updates.Object);
 
             matcher.Initialize();
             Assert.True(scanning.Wait(5000));
@@ -109,8 +96,7 @@ namespace Connecter.Tests.Model
             goOn.Set();
 
             var process = (IBackgroundProcess)matcher;
-            for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
-                Thread.Sleep(10);
+            WaitUntilFinished(process);
             Assert.Equal(BackgroundProcessStatus.Finished, process.GetProgressAsync().Result.Status);
             // A manual scan can take the shared lock now.
             Assert.True(Monitor.TryEnter(syncLock, 1000));
@@ -125,25 +111,13 @@ namespace Connecter.Tests.Model
             fileSystem.Setup(f => f.DirectoryExists(folder.FullPath)).Returns(true);
             fileSystem.Setup(f => f.EnumerateFiles(folder.FullPath, "*", SearchOption.TopDirectoryOnly)).Returns(new[] { Path.Combine(folder.FullPath, "table.max") });
             fileSystem.Setup(f => f.EnumerateDirectories(folder.FullPath, SearchOption.TopDirectoryOnly)).Returns(new string[0]);
-            var repository = new Mock<IRepository>();
-            repository.Setup(r => r.DirectoryPath).Returns(folder);
-            var repositories = new Mock<IRootRepositoriesContainer>();
-            repositories.Setup(r => r.AreRootRepositoriesLoaded).Returns(true);
-            repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { repository.Object }.GetEnumerator());
-            var account = new Mock<IDCWebAccountManager>();
-            account.Setup(a => a.IsUserLoggedIn).Returns(true);
-            account.Setup(a => a.LoggedInUser).Returns(new User());
-            var workspace = new Mock<IWorkspace>();
-            workspace.Setup(w => w.WorkspaceType).Returns(WorkspaceType.Personal);
-            var product = new Product { ID = 1, Name = "Chair", IDOnWeb = 12 };
-            product.ProductFiles.Add(new ProductFile { ID = 3, FileName = "chair.max" });
+            var repository = Repository(folder);
+            var repositories = LoadedRepositories(repository.Object);
             var updates = new Mock<IDCWebProductsUpdatesManager>();
-            var matcher = new AutomaticProductFilesMatcher(new object(), workspace.Object, fileSystem.Object, account.Object, repositories.Object,
-                updates.Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new UserProducts(new DCWebProduct(product, null)));
+            var matcher = SignedInMatcher(new object(), WorkspaceType.Personal, fileSystem.Object, repositories.Object, updates.Object);
             var process = (IBackgroundProcess)matcher;
             matcher.Initialize();
-            for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
-                Thread.Sleep(10);
+            WaitUntilFinished(process);
 
             // The only repository goes, then a bought product restarts the matcher: no folder is left to scan.
             repositories.Raise(r => r.RootRepositoriesRemoved += null, repositories.Object, new SingleValueEventArgs<IEnumerable<IRepository>>(new[] { repository.Object }));
@@ -167,35 +141,58 @@ namespace Connecter.Tests.Model
                 fileSystem.Setup(f => f.EnumerateFiles(folder.FullPath, "*", SearchOption.TopDirectoryOnly)).Returns(new string[0]);
                 fileSystem.Setup(f => f.EnumerateDirectories(folder.FullPath, SearchOption.TopDirectoryOnly)).Returns(new string[0]);
             }
-            var repository = new Mock<IRepository>();
-            repository.Setup(r => r.DirectoryPath).Returns(library);
-            var addedRepository = new Mock<IRepository>();
-            addedRepository.Setup(r => r.DirectoryPath).Returns(added);
-            var repositories = new Mock<IRootRepositoriesContainer>();
-            repositories.Setup(r => r.AreRootRepositoriesLoaded).Returns(true);
-            repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { repository.Object }.GetEnumerator());
-            var account = new Mock<IDCWebAccountManager>();
-            account.Setup(a => a.IsUserLoggedIn).Returns(true);
-            account.Setup(a => a.LoggedInUser).Returns(new User());
-            var workspace = new Mock<IWorkspace>();
-            workspace.Setup(w => w.WorkspaceType).Returns(WorkspaceType.Teamwork);
-            var product = new Product { ID = 1, Name = "Chair", IDOnWeb = 12 };
-            product.ProductFiles.Add(new ProductFile { ID = 3, FileName = "chair.max" });
-            var matcher = new AutomaticProductFilesMatcher(new object(), workspace.Object, fileSystem.Object, account.Object, repositories.Object,
-                new Mock<IDCWebProductsUpdatesManager>().Object, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new UserProducts(new DCWebProduct(product, null)));
+            var addedRepository = Repository(added);
+            var repositories = LoadedRepositories(Repository(library).Object);
+            var matcher = SignedInMatcher(new object(), WorkspaceType.Teamwork, fileSystem.Object, repositories.Object, new Mock<IDCWebProductsUpdatesManager>().Object);
             var process = (IBackgroundProcess)matcher;
             matcher.Initialize();
 
             // A shared workspace's matcher runs when started; a repository added after its run stays for the next one.
             process.StartAsync().Wait();
-            for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
-                Thread.Sleep(10);
+            WaitUntilFinished(process);
             repositories.Raise(r => r.RootRepositoriesAdded += null, repositories.Object, new SingleValueEventArgs<IEnumerable<IRepository>>(new[] { addedRepository.Object }));
             process.StartAsync().Wait();
-            for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
-                Thread.Sleep(10);
+            WaitUntilFinished(process);
 
             fileSystem.Verify(f => f.EnumerateFiles(added.FullPath, "*", SearchOption.TopDirectoryOnly), Times.Once());
+        }
+
+        static Mock<IRepository> Repository(DirectoryPath folder)
+        {
+            var repository = new Mock<IRepository>();
+            repository.Setup(r => r.DirectoryPath).Returns(folder);
+            return repository;
+        }
+
+        static Mock<IRootRepositoriesContainer> LoadedRepositories(IRepository repository)
+        {
+            var repositories = new Mock<IRootRepositoriesContainer>();
+            repositories.Setup(r => r.AreRootRepositoriesLoaded).Returns(true);
+            repositories.Setup(r => r.GetEnumerator()).Returns(() => new List<IRepository> { repository }.GetEnumerator());
+            return repositories;
+        }
+
+        /// <summary>
+        /// The matcher of a signed-in user who owns one product, Chair.
+        /// </summary>
+        static AutomaticProductFilesMatcher SignedInMatcher(object syncLock, WorkspaceType workspaceType, IFileSystem fileSystem,
+            IRootRepositoriesContainer repositories, IDCWebProductsUpdatesManager updates)
+        {
+            var account = new Mock<IDCWebAccountManager>();
+            account.Setup(a => a.IsUserLoggedIn).Returns(true);
+            account.Setup(a => a.LoggedInUser).Returns(new User());
+            var workspace = new Mock<IWorkspace>();
+            workspace.Setup(w => w.WorkspaceType).Returns(workspaceType);
+            var product = new Product { ID = 1, Name = "Chair", IDOnWeb = 12 };
+            product.ProductFiles.Add(new ProductFile { ID = 3, FileName = "chair.max" });
+            return new AutomaticProductFilesMatcher(syncLock, workspace.Object, fileSystem, account.Object, repositories,
+                updates, new Mock<IWebProductsWorkspaceServiceProvider>().Object, new UserProducts(new DCWebProduct(product, null)));
+        }
+
+        static void WaitUntilFinished(IBackgroundProcess process)
+        {
+            for (int i = 0; i < 500 && process.GetProgressAsync().Result.Status != BackgroundProcessStatus.Finished; i++)
+                Thread.Sleep(10);
         }
 
         /// <summary>
